@@ -1,0 +1,16 @@
+namespace Dratavo.Connect.Protocols.Utilities.PACommon.Connections
+{
+    /// <summary>
+    /// Kind of channel a message arrived on.
+    /// </summary>
+    public enum ConnectionType
+    {
+        TransactionEngine,
+        Snmp,
+        Http,
+        Mqtt,
+        Onvif,
+        Tcp,
+        PrintServer
+    }
+}

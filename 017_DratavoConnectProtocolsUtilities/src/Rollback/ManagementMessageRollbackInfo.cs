@@ -1,0 +1,41 @@
+using System.Text.Json;
+using System.Text.Json.Serialization;
+using Dratavo.Connect.Common.Json;
+
+namespace Dratavo.Connect.Protocols.Utilities.PACommon.Rollback;
+
+/// <summary>
+/// Pairs a rollback operation with an untyped payload that serializes to JSON alongside it.
+/// </summary>
+public class ManagementMessageRollbackInfo
+{
+    private static readonly JsonSerializerOptions JsonSerializerOptions = JsonSerializerUtilities.DefaultOptions;
+
+    /// <summary>
+    /// Parameterless constructor used by System.Text.Json when reading this type back.
+    /// </summary>
+    [JsonConstructor]
+    public ManagementMessageRollbackInfo() {}
+
+    public ManagementMessageRollbackInfo(RollbackOperation rollbackOperation, object rollbackInfo)
+    {
+        RollbackOperation = rollbackOperation;
+        RollbackInfo = rollbackInfo;
+    }
+
+    public RollbackOperation RollbackOperation { get; set; }
+
+    public object? RollbackInfo { get; set; }
+
+    public T? GetRollbackInfoAsType<T>()
+    {
+        // Returns the default of T when RollbackInfo is null or of another type; it never
+        // converts.
+        return RollbackInfo is T typedRollbackInfo ? typedRollbackInfo : default;
+    }
+
+    public string Serialize()
+    {
+        return JsonSerializer.Serialize(this, JsonSerializerOptions);
+    }
+}

@@ -1,0 +1,16 @@
+namespace Dratavo.Connect.ManagementServer.WebEntities
+{
+    public class ProtocolActionExecutionView
+    {
+        /// <summary>
+        /// The instance id is a string, unlike the int adapter ids elsewhere.
+        /// </summary>
+        [JsonProperty("protocolInstanceId")]
+        [JsonPropertyName("protocolInstanceId")]
+        public string ProtocolInstanceId { get; set; }
+
+        [JsonProperty("inputAction")]
+        [JsonPropertyName("inputAction")]
+        public BrowserInputActionView InputAction { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+namespace Dratavo.Connect.ManagementServer.WebEntities.RuleEntities;
+
+/// <summary>
+/// Both lists are nullable; together they pick device types that are members of the listed groups.
+/// </summary>
+public class DeviceTypeInDeviceGroups
+{
+    [JsonProperty("deviceGroupIds")]
+    [JsonPropertyName("deviceGroupIds")]
+    public List<int>? DeviceGroupIds { get; set; }
+
+    [JsonProperty("deviceTypeIds")]
+    [JsonPropertyName("deviceTypeIds")]
+    public List<int>? DeviceTypeIds { get; set; }
+}

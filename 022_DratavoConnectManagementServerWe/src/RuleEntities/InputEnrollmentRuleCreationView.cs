@@ -1,0 +1,21 @@
+namespace Dratavo.Connect.ManagementServer.WebEntities.RuleEntities;
+
+/// <summary>
+/// Represents a request to add or update a new enrollment rule.
+/// </summary>
+public class InputEnrollmentRuleCreationView
+{
+    /// <summary>
+    /// Wraps the enrollment rule with an activation flag kept outside the rule.
+    /// </summary>
+    [JsonProperty("ruleView")]
+    [JsonPropertyName("ruleView")]
+    public InputEnrollmentRuleView RuleView { get; set; } = default!;
+
+    /// <summary>
+    /// Nullable, so a request may leave the activation state unset.
+    /// </summary>
+    [JsonProperty("isActive")]
+    [JsonPropertyName("isActive")]
+    public bool? IsActive { get; set; }
+}

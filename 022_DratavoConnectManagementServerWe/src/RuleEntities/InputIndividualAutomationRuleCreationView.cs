@@ -1,0 +1,21 @@
+namespace Dratavo.Connect.ManagementServer.WebEntities.RuleEntities;
+
+/// <summary>
+/// Represents a request to add or update a new individual automation rule.
+/// </summary>
+public class InputIndividualAutomationRuleCreationView
+{
+    /// <summary>
+    /// Wraps the automation rule with an activation flag kept outside the rule.
+    /// </summary>
+    [JsonProperty("ruleView")]
+    [JsonPropertyName("ruleView")]
+    public InputIndividualAutomationRuleView RuleView { get; set; } = default!;
+
+    /// <summary>
+    /// Nullable, so a request may leave the activation state unset.
+    /// </summary>
+    [JsonProperty("isActive")]
+    [JsonPropertyName("isActive")]
+    public bool? IsActive { get; set; }
+}

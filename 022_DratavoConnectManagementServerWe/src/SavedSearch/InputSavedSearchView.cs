@@ -1,0 +1,22 @@
+namespace Dratavo.Connect.ManagementServer.WebEntities.SavedSearch;
+
+using Dratavo.Connect.ManagementServer.DataStructures.SavedSearches;
+
+/// <summary>
+/// Body for creating a saved search; the Id is assigned by the server and returned in
+/// SavedSearchView.
+/// </summary>
+public class InputSavedSearchView
+{
+    [JsonProperty("name")]
+    [JsonPropertyName("name")]
+    public string Name { get; set; }
+
+    [JsonProperty("searchType")]
+    [JsonPropertyName("searchType")]
+    public SavedSearchType SearchType { get; set; }
+
+    [JsonProperty("query")]
+    [JsonPropertyName("query")]
+    public FilterExBoolBase Query { get; set; }
+}

@@ -1,0 +1,15 @@
+namespace Dratavo.Connect.ManagementServer.WebEntities.StoredProperties;
+
+/// <summary>
+/// Links one stored property to one device group, with no value.
+/// </summary>
+public class StoredPropertyDeviceGroupView
+{
+    [JsonProperty("propertyId")]
+    [JsonPropertyName("propertyId")]
+    public string PropertyId { get; set; }
+
+    [JsonProperty("deviceGroupId")]
+    [JsonPropertyName("deviceGroupId")]
+    public int DeviceGroupId { get; set; }
+}

@@ -1,0 +1,32 @@
+using System;
+
+namespace Dratavo.Connect.ManagementServer.DataStructures.ActivityTracking
+{
+    /// <summary>
+    /// Write-only builder for an execution; Id is read-only.
+    /// </summary>
+    public interface IActivityExecutionBuilder
+    {
+        int Id { get; }
+
+        ActivityExecutionTypes Type { set; }
+
+        string Name { set; }
+
+        string ExternalIdText { set; }
+
+        long? ExternalId { set; }
+
+        ExternalObjectTypes ExternalType { set; }
+
+        DateTimeOffset StartTime { set; }
+
+        DateTimeOffset? EndTime { set; }
+
+        ActivityTrackingProgressState ProgressState { set; }
+
+        ActivityTrackingResultState ResultState { set; }
+
+        string ResultStateDescription { set; }
+    }
+}

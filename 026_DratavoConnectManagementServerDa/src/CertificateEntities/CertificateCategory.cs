@@ -1,0 +1,16 @@
+namespace Dratavo.Connect.ManagementServer.DataStructures.CertificateEntities
+{
+    /// <summary>
+    /// Explicit values persist the category; add new members with new numbers.
+    /// </summary>
+    public enum CertificateCategory
+    {
+        Generic_Client_Certificate = 0,
+        MQTT_Client_Certificate = 1,
+        DRATAVO_Connect_FileStore_Client_Certificate = 2,
+        Device_Registry_Client_Certificate = 3,
+        WiFi_Client_Certificate = 4,
+        HTTP_Server_Certificate = 5,
+        Ethernet_Client_Certificate = 6,
+    }
+}

@@ -1,0 +1,13 @@
+namespace Dratavo.Connect.ManagementServer.DataStructures.Settings.Directories
+{
+    /// <summary>
+    /// Undefined is the zero default.
+    /// </summary>
+    public enum LdapAttributeSection
+    {
+        Undefined = 0,
+        General = 1,
+        Group = 2,
+        User = 3
+    }
+}

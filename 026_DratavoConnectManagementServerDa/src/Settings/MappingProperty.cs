@@ -1,0 +1,12 @@
+namespace Dratavo.Connect.ManagementServer.DataStructures.Settings
+{
+    /// <summary>
+    /// Values start at 1; None is 3, not zero.
+    /// </summary>
+    public enum MappingProperty
+    {
+        FQDN = 1,
+        IPAddress = 2,
+        None = 3
+    }
+}

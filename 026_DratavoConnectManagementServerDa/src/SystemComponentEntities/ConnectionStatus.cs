@@ -1,0 +1,16 @@
+namespace Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities
+{
+    /// <summary>
+    /// Zero is Unknown; later values are implicit, so append new ones.
+    /// </summary>
+    public enum ConnectionStatus
+    {
+        Unknown = 0,
+        DeviceOnline,
+        DeviceUnreachable,
+        PaNotConnected,
+        GatewayNotAvailable,
+        PaRemoved,
+        Timeout
+    }
+}

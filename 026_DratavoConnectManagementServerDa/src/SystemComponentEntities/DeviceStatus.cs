@@ -1,0 +1,12 @@
+namespace Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities
+{
+    /// <summary>
+    /// Starts at 1, so a default of zero is not a valid status.
+    /// </summary>
+    public enum DeviceStatus
+    {
+        Green = 1,
+        Yellow = 2,
+        Red = 3
+    }
+}

@@ -1,0 +1,11 @@
+namespace Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities
+{
+    /// <summary>
+    /// NotAvailable is the zero default.
+    /// </summary>
+    public enum RemoteControlCapability
+    {
+        NotAvailable = 0,
+        HTMLRemoteControl = 1,
+    }
+}

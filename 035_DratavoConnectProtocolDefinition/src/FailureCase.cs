@@ -1,0 +1,145 @@
+using System;
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.IO;
+using System.Reflection;
+using System.Xml;
+using System.Xml.Serialization;
+using Serilog;
+using Dratavo.Connect.Common.Definitions.DataTypes;
+using Dratavo.Connect.ProtocolDefinitions.Parser.Extensions;
+
+// ReSharper disable once CheckNamespace
+namespace Dratavo.Connect.ProtocolDefinitions.Parser
+{
+    [GeneratedCode("System.Xml", "4.8.4084.0")]
+    [Serializable]
+    [DesignerCategory("code")]
+    [XmlType(AnonymousType = true, Namespace = "http://schemas.example/connect-definitions")]
+    [XmlRoot(Namespace = "http://schemas.example/connect-definitions", IsNullable = false)]
+    public class FailureCase
+    {
+        private static readonly ILogger Log = Serilog.Log.ForContext(MethodBase.GetCurrentMethod().DeclaringType);
+
+        private static XmlSerializer serializer;
+
+        private Enumeration enumerationField;
+
+        public Enumeration Enumeration
+        {
+            get => enumerationField;
+            set => enumerationField = value;
+        }
+
+        private static XmlSerializer Serializer => serializer ?? (serializer = new XmlSerializer(typeof(FailureCase)));
+
+        public bool Initialize()
+        {
+            if (Enumeration.Value == null || Enumeration.Value.Count == 0)
+            {
+                Log.Error("{Type} Initialization failed. No values provided for failure case", this.GetType());
+                return false;
+            }
+            return true;
+        }
+
+        public virtual string Serialize()
+        {
+            using (var memoryStream = new MemoryStream())
+            {
+                Serializer.Serialize(memoryStream, this);
+                memoryStream.Seek(0, SeekOrigin.Begin);
+                using (var reader = new StreamReader(memoryStream))
+                {
+                    return reader.ReadToEnd();
+                }
+            }
+        }
+
+        public static bool Deserialize(string xml, out FailureCase obj, out Exception exception)
+        {
+            exception = null;
+            obj = null;
+            try
+            {
+                obj = Deserialize(xml);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                exception = ex;
+                return false;
+            }
+        }
+
+        public static bool Deserialize(string xml, out FailureCase obj)
+        {
+            return Deserialize(xml, out obj, out _);
+        }
+
+        public static FailureCase Deserialize(string xml)
+        {
+            using (var stringReader = new StringReader(xml))
+            {
+                return (FailureCase)Serializer.Deserialize(XmlReader.Create(stringReader));
+            }
+        }
+
+        public virtual bool SaveToFile(string fileName, out Exception exception)
+        {
+            exception = null;
+            try
+            {
+                SaveToFile(fileName);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                exception = ex;
+                return false;
+            }
+        }
+
+        public virtual void SaveToFile(string fileName)
+        {
+            var xml = Serialize();
+            var fileInfo = new FileInfo(fileName);
+            using (var writer = fileInfo.CreateText())
+            {
+                writer.WriteLine(xml);
+            }
+        }
+
+        public static bool LoadFromFile(string fileName, out FailureCase obj, out Exception exception)
+        {
+            exception = null;
+            obj = null;
+            try
+            {
+                obj = LoadFromFile(fileName);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                exception = ex;
+                return false;
+            }
+        }
+
+        public static bool LoadFromFile(string fileName, out FailureCase obj)
+        {
+            return LoadFromFile(fileName, out obj, out _);
+        }
+
+        public static FailureCase LoadFromFile(string fileName)
+        {
+            string xml;
+            using (var fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
+            using (var reader = new StreamReader(fileStream))
+            {
+                xml = reader.ReadToEnd();
+            }
+            return Deserialize(xml);
+        }
+    }
+}

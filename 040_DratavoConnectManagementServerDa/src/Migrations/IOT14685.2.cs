@@ -1,0 +1,11 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+namespace Dratavo.Connect.ManagementServer.Database.Migrations
+{
+    [DbContext(typeof(ApplicationDbContext))]
+    [Migration("20240613212348_IOT-14685")]
+    public partial class IOT14685 : Migration
+    {
+    }
+}

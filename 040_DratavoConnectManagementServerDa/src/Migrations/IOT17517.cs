@@ -1,0 +1,8 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+namespace Dratavo.Connect.ManagementServer.Database.Migrations
+{
+    public partial class IOT17517 : Migration
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+namespace Dratavo.Connect.ManagementServer.Database.Migrations;
+
+public partial class IOT18700_2 : Migration
+{
+}

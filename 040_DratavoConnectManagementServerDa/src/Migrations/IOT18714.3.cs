@@ -1,0 +1,10 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace Dratavo.Connect.ManagementServer.Database.Migrations
+{
+    public partial class IOT18714 : Migration
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace Dratavo.Connect.ManagementServer.Database.Migrations
+{
+    public partial class IOT18715 : Migration
+    {
+        public IOT18715()
+        {
+        }
+    }
+}

@@ -1,0 +1,92 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace Dratavo.Connect.ManagementServer.Database.Migrations;
+
+/// <inheritdoc />
+[DbContext(typeof(ApplicationDbContext))]
+[Migration("20240314193338_IOT-19665")]
+public partial class IOT19665 : Migration
+{
+    /// <inheritdoc />
+    protected override void Up(MigrationBuilder migrationBuilder)
+    {
+        // Nullable so rows written before this column existed stay valid; for those the view takes
+        // the name from the current template instead.
+        migrationBuilder.AddColumn<string> (
+            name: "TemplateName",
+            table: "CertificateHistories",
+            type: "nvarchar(max)",
+            schema: "dbo",
+            nullable: true);
+
+        // The view must be recreated after the column is added, because its SELECT reads
+        // h.TemplateName and would fail to compile without it.
+        AlterDeviceCertificatesView(migrationBuilder);
+    }
+
+    /// <summary>
+    /// Id is a row number ordered by generation time, so it changes whenever rows are added or
+    /// removed and identifies a row only within a single query.
+    /// </summary>
+    private void AlterDeviceCertificatesView(MigrationBuilder migrationBuilder)
+    {
+        // Each history row is merged with its current certificate: a history value wins, and the
+        // certificate or device link fills in only where the history column is NULL. The FULL JOIN
+        // keeps certificates with no history and history rows whose certificate no longer exists.
+        const string viewSQL = 
+@"
+CREATE OR ALTER VIEW DeviceCertificatesView AS
+SELECT 
+
+CAST(ROW_NUMBER() OVER (ORDER BY COALESCE (h.GeneratedDateTime, c.GeneratedDateTime)) AS int) AS Id, 
+COALESCE (h.CertificateId, c.Id) AS CertificateId, 
+COALESCE (h.TemplateId, c.TemplateId) AS TemplateId, 
+COALESCE (h.CertificateLocation, c.CertificateLocation) AS CertificateLocation, 
+COALESCE (h.KeyLocation, c.KeyLocation) AS KeyLocation, 
+COALESCE (h.KeyPassword, c.KeyPassword) AS KeyPassword,
+COALESCE (h.Format, c.Format) AS Format, 
+COALESCE (h.Thumbprint, c.Thumbprint) AS Thumbprint, 
+COALESCE (h.IssuedBy, c.IssuedBy) AS IssuedBy, 
+COALESCE (h.CommonName, c.CommonName) AS CommonName,
+COALESCE (h.GeneratedDateTime, c.GeneratedDateTime) AS GeneratedDateTime,
+COALESCE (h.ExpirationDateTime, c.ExpirationDateTime) AS ExpirationDateTime,
+COALESCE (h.Description, c.Description) AS Description,
+COALESCE (h.Category, c.Category) AS Category,
+COALESCE (h.RevocationReason, c.RevocationReason) AS RevocationReason,
+COALESCE (h.RevocationStatus, c.RevocationStatus) AS RevocationStatus,
+COALESCE (h.RevocationDateTime, c.RevocationDateTime) AS RevocationDateTime,
+COALESCE (h.SerialNumber, c.SerialNumber) AS SerialNumber,
+COALESCE (h.SubjectAlternativeNames, c.SubjectAlternativeNames) AS SubjectAlternativeNames,
+COALESCE (h.IsRenewed, c.IsRenewed) AS IsRenewed,
+COALESCE (h.RenewOfCertificateId, c.RenewOfCertificateId) AS RenewOfCertificateId,
+COALESCE (h.RenewDate, c.RenewDate) AS RenewDate,
+COALESCE (h.DeployDate, c.DeployDate) AS DeployDate,
+COALESCE (h.ErrorMessage, c.ErrorMessage) AS ErrorMessage,
+COALESCE (h.DeviceId, d.DeviceId) AS DeviceId,
+COALESCE (h.AssociationDateTime, d.AssociationDateTime) AS AssociationDateTime,
+COALESCE (h.DeploymentDateTime, d.DeploymentDateTime) AS DeploymentDateTime,
+COALESCE (h.DeploymentStatus, d.DeploymentStatus) AS DeploymentStatus,
+COALESCE (h.TemplateName, ct.Name) AS TemplateName
+
+FROM [CertificateHistories] h 
+	FULL JOIN [Certificates] c ON h.CertificateId = c.Id
+	LEFT JOIN [DeviceToCertificates] d ON c.Id = d.CertificateId
+    LEFT JOIN [CertificateTemplates] ct ON ct.Id = c.TemplateId";
+
+        migrationBuilder.Sql(viewSQL);
+    }
+
+    /// <inheritdoc />
+    protected override void Down(MigrationBuilder migrationBuilder)
+    {
+        // Only the column is dropped here; the view still references TemplateName.
+        migrationBuilder.DropColumn(
+            name: "TemplateName",
+            table: "CertificateHistories",
+            schema: "dbo");
+    }
+}

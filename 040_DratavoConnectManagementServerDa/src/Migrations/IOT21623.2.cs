@@ -1,0 +1,17 @@
+#pragma warning disable CA1814 // Prefer jagged arrays over multidimensional
+
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
+using Newtonsoft.Json;
+using Dratavo.Connect.ManagementServer.DataStructures;
+
+#nullable disable
+
+namespace Dratavo.Connect.ManagementServer.Database.Migrations {
+    /// <inheritdoc />
+    [DbContext(typeof(ApplicationDbContext))]
+    [Migration("20240910193633_IOT-21623")]
+    public partial class IOT21623 : Migration {
+    }
+}

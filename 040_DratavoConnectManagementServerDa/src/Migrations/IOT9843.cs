@@ -1,0 +1,9 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+namespace Dratavo.Connect.ManagementServer.Database.Migrations
+{
+    /// <inheritdoc />
+    public partial class IOT9843 : Migration
+    {
+    }
+}

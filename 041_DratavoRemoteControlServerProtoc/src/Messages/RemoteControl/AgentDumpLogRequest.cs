@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+using Dratavo.Comm.Protocol;
+
+namespace Dratavo.RemoteControl.Server.Protocol.Messages.RemoteControl
+{
+    public class AgentDumpLogRequest : AgentDumpLogBaseMessage
+    {
+        public IList<string> Categories { get; set; }
+
+        protected override void DeserializePayload(DratavoStreamReader reader)
+        {
+            base.DeserializePayload(reader);
+
+            // Categories are read only for the by-list type; for any other type it stays null.
+            if (DumpType == DumpLogMessageTypes.MCDebugReportByList)
+            {
+                var n = reader.ReadInt32();
+                Categories = new List<string>();
+
+                for (int i = 0; i < n; i++)
+                {
+                    Categories.Add(reader.ReadDratavoString());
+                }
+            }
+        }
+
+        protected override void SerializePayload(DratavoStreamWriter writer)
+        {
+            // Only the dump type is written, so Categories is never sent.
+            base.SerializePayload(writer);
+        }
+    }
+}

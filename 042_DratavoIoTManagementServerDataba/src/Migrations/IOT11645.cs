@@ -1,0 +1,19 @@
+namespace Dratavo.IoT.ManagementServer.Database.Migrations
+{
+    using System;
+    using System.Data.Entity.Migrations;
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("EntityFramework.Migrations", "6.1.0-30225")]
+    public sealed partial class IOT11645 : DbMigration
+    {
+        public override void Up()
+        {
+            AddColumn("dbo.ApiClients", "IsEditable", c => c.Boolean(nullable: false));
+        }
+        
+        public override void Down()
+        {
+            DropColumn("dbo.ApiClients", "IsEditable");
+        }
+    }
+}

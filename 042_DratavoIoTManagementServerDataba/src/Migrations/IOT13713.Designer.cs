@@ -1,0 +1,28 @@
+namespace Dratavo.IoT.ManagementServer.Database.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("EntityFramework.Migrations", "6.4.4")]
+    public sealed partial class IOT13713 : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(IOT13713));
+
+        string IMigrationMetadata.Id
+        {
+            get { return "202205271407522_IOT-13713"; }
+        }
+
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

@@ -1,0 +1,28 @@
+namespace Dratavo.IoT.ManagementServer.Database.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.4.4")]
+    public sealed partial class IOT15847 : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(IOT15847));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "202302211634426_IOT-15847"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

@@ -1,0 +1,11 @@
+#nullable disable
+
+using Microsoft.EntityFrameworkCore.Migrations;
+
+namespace Dratavo.IoT.ManagementServer.Database.Migrations
+{
+    /// <inheritdoc />
+    public partial class IOT21409cleanup3 : Migration
+    {
+    }
+}

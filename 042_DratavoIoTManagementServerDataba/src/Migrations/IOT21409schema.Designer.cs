@@ -1,0 +1,10 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace Dratavo.IoT.ManagementServer.Database.Migrations
+{
+    public partial class IOT21409schema : Migration
+    {
+    }
+}

@@ -1,0 +1,12 @@
+#nullable disable
+
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+namespace Dratavo.IoT.ManagementServer.Database.Migrations
+{
+    /// <inheritdoc />
+    public partial class IOT22795 : Migration
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace Dratavo.IoT.ManagementServer.Database.Migrations
+{
+    /// <inheritdoc />
+    public partial class IOT23428dbspeedup : Migration
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace Dratavo.IoT.ManagementServer.Database.Migrations
+{
+    /// <inheritdoc />
+    public partial class IOT23582 : Migration
+    { }
+}

@@ -1,0 +1,43 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace Dratavo.IoT.ManagementServer.Database.Migrations;
+
+[DbContext(typeof(ApplicationDbContext))]
+[Migration("20250908180740_IOT-27333-action-scheduler-reconfiguration")]
+public partial class IOT27333actionschedulerreconfiguration : Migration
+{
+    /// <summary>
+    /// Rewrites the stored actionScheduler, activityTracking and resourceMonitor settings in one
+    /// batch.
+    /// </summary>
+    protected override void Up(MigrationBuilder migrationBuilder)
+    {
+        // Each UPDATE replaces the whole JSON value rather than merging into it, so any earlier
+        // edits to these three keys are overwritten. If a key's row is missing, that statement
+        // changes nothing and no row is inserted. Doubled quotes in the verbatim string reach SQL
+        // as single double-quote characters. Passing false keeps all three statements inside the
+        // migration's transaction, so a failure applies none of them.
+        migrationBuilder.Sql(@"UPDATE [dbo].[ApplicationConfigs]
+SET [Value] = '{""queueTimeoutMin"":1440,""workersCountMultiplierPerCore"":2,""queues"":[{""queueId"":""CommonActionsQueue"",""detachMinUnitsAmount"":1250},{""queueId"":""FsRelatedActionsQueue"",""detachMinUnitsAmount"":50},{""queueId"":""LimitedConnectivityDevicesActionsQueue"",""detachMinUnitsAmount"":1250},{""queueId"":""DbOperations""},{""queueId"":""SmsMessagesQueue"", ""AggregationDelayMs"":2000, ""AggregationBucketLimit"":2500},{""queueId"":""SlackMessagesQueue"", ""AggregationDelayMs"":2000, ""AggregationBucketLimit"":2500},{""queueId"":""EmailsQueue"", ""AggregationDelayMs"":2000, ""AggregationBucketLimit"":2500},{""queueId"":""WorkflowActionsQueue"", ""detachMinUnitsAmount"":1250, ""maxUnitsAmountToProcess"":1250, ""maxQueueLength"":10000000},{""queueId"":""CertificateGenerationQueue"", ""detachMinUnitsAmount"":50, ""maxUnitsAmountToProcess"":100}]}'
+WHERE [key] = 'actionScheduler'
+
+UPDATE [dbo].[ApplicationConfigs]
+SET [Value] = '{""deactivated"":false,""syncQueueSize"":500000,""pageSize"":1250,""startupResetPageSize"":5000,""startupResetWatchdogCyclesCount"":1000}'
+WHERE  [key] = 'activityTracking'
+
+UPDATE [dbo].[ApplicationConfigs]
+SET [Value] = '{""resourceDescriptions"":[{""typeId"":""GeneralWorkload"",""threshold"":2500},{""typeId"":""FsRelatedActiveTransactions"",""threshold"":100},{""typeId"":""LimitedConnectivityDevicesActiveTransactions"",""threshold"":10000000},{""typeId"":""DbRelatedOperations"",""threshold"":2500},{""typeId"":""DbRelatedWorkers"",""threshold"":3,""softMaintenancePenalty"":1},{""typeId"":""ActionSchedulerQueueLength"",""threshold"":5000},{""typeId"":""SlackWorkers"",""threshold"":1},{""typeId"":""SentSlackMessageOperations"",""threshold"":100},{""typeId"":""EmailWorkers"",""threshold"":1},{""typeId"":""SentEmailOperations"",""threshold"":100},{""typeId"":""SmsWorkers"",""threshold"":1},{""typeId"":""SentSmsMessageOperations"",""threshold"":100},{""typeId"":""WorkflowsWorkers"",""threshold"":5},{""typeId"":""CertificateGenerationWorkers"",""threshold"":1},{""typeId"":""CertificateGenerations"",""threshold"":100}]}'
+WHERE  [key] = 'resourceMonitor'", false);
+    }
+
+    /// <summary>
+    /// Rolling back this migration leaves the rewritten values in place, because no previous values
+    /// are kept to restore.
+    /// </summary>
+    protected override void Down(MigrationBuilder migrationBuilder)
+    {
+    }
+}

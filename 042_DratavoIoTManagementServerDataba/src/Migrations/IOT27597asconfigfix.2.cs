@@ -1,0 +1,14 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace Dratavo.IoT.ManagementServer.Database.Migrations
+{
+    /// <inheritdoc />
+    [DbContext(typeof(ApplicationDbContext))]
+    [Migration("20250916200342_IOT-27597-as-config-fix")]
+    public partial class IOT27597asconfigfix : Migration
+    {
+    }
+}

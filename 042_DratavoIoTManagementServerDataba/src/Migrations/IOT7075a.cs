@@ -1,0 +1,38 @@
+namespace Dratavo.IoT.ManagementServer.Database.Migrations
+{
+  using System;
+  using System.CodeDom.Compiler;
+  using System.Data.Entity.Migrations;
+  using System.Data.Entity.Migrations.Infrastructure;
+  using System.Resources;
+  
+  [GeneratedCode("EntityFramework.Migrations", "6.1.0-30225")]
+  public sealed class IOT7075a : DbMigration, IMigrationMetadata
+  {
+    private readonly ResourceManager Resources = new ResourceManager(typeof(IOT7075a));
+
+    string IMigrationMetadata.Id
+    {
+      get { return "202003261306368_IOT-7075a"; }
+    }
+
+    string IMigrationMetadata.Source
+    {
+      get { return null; }
+    }
+
+    string IMigrationMetadata.Target
+    {
+      get { return Resources.GetString("Target"); }
+    }
+
+    public override void Up()
+    {
+      AddColumn("dbo.Devices", "StateJson", c => c.String());
+    }
+    
+    public override void Down()
+    {
+    }
+  }
+}

@@ -1,0 +1,28 @@
+namespace Dratavo.IoT.ManagementServer.Database.Migrations
+{
+    using System;
+    using System.Data.Entity.Migrations;
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("EntityFramework.Migrations", "6.1.0-30225")]
+    public sealed partial class IOT7211 : DbMigration
+    {
+        public override void Up()
+        {
+            CreateTable(
+                "dbo.DataEncryptionKeys",
+                c => new
+                    {
+                        Id = c.Int(nullable: false, identity: true),
+                        PublicKey = c.String(),
+                        PrivateKey = c.String(),
+                    })
+                .PrimaryKey(t => t.Id);
+            
+        }
+        
+        public override void Down()
+        {
+            DropTable("dbo.DataEncryptionKeys");
+        }
+    }
+}

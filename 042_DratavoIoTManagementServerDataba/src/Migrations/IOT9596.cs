@@ -1,0 +1,19 @@
+namespace Dratavo.IoT.ManagementServer.Database.Migrations
+{
+    using System;
+    using System.Data.Entity.Migrations;
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("EntityFramework.Migrations", "6.1.0-30225")]
+    public sealed partial class IOT9596 : DbMigration
+    {
+        public override void Up()
+        {
+            AddColumn("dbo.ProductInformations", "Fqdn", c => c.String(maxLength: 64));
+        }
+        
+        public override void Down()
+        {
+            DropColumn("dbo.ProductInformations", "Fqdn");
+        }
+    }
+}

@@ -1,0 +1,19 @@
+namespace Dratavo.IoT.ManagementServer.Database.Migrations
+{
+    using System;
+    using System.Data.Entity.Migrations;
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("EntityFramework.Migrations", "6.1.0-30225")]
+    public sealed partial class IOT9596v1 : DbMigration
+    {
+        public override void Up()
+        {
+            AlterColumn("dbo.ProductInformations", "Fqdn", c => c.String(maxLength: 255));
+        }
+        
+        public override void Down()
+        {
+            AlterColumn("dbo.ProductInformations", "Fqdn", c => c.String(maxLength: 64));
+        }
+    }
+}

@@ -1,0 +1,28 @@
+namespace Dratavo.IoT.ManagementServer.Database.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+
+    [GeneratedCode("EntityFramework.Migrations", "6.1.0-30225")]
+    public sealed partial class IOT9952 : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(IOT9952));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "202101181526442_IOT-9952"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using Dratavo.Connect.Common.Binary;
+using Dratavo.Connect.Protocols.Stacks.Mqtt.Utilities.MessageTags;
+using Dratavo.Connect.Protocols.Utilities.Definitions.ConfigurationDefinitions;
+
+namespace Dratavo.Connect.Protocols.Stacks.Mqtt.Utilities.Definitions
+{
+    /// <summary>
+    /// Explicit values keep stored settings stable; zero, the default, means no security.
+    /// </summary>
+    public enum AuthorizationType
+    {
+        NoSecurity = 0,
+        Basic = 1,
+        AccessToken = 2,
+        Certificate = 3
+    }
+}

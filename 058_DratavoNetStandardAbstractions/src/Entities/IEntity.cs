@@ -1,0 +1,12 @@
+namespace Dratavo.NetStandard.Abstractions.Entities
+{
+    /// <summary>
+    /// An identifier paired with its stored data.
+    /// </summary>
+    public interface IEntity<out TIdentifier, out TData>
+    {
+        TIdentifier Identifier { get; }
+
+        TData Data { get; }
+    }
+}

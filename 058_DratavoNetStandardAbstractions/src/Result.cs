@@ -1,0 +1,12 @@
+namespace Dratavo.NetStandard.Abstractions
+{
+    /// <summary>
+    /// Outcome of an operation.
+    /// </summary>
+    public enum Result
+    {
+        Succeeded,
+        Failed,
+        Cancelled
+    }
+}

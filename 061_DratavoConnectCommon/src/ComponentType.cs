@@ -1,0 +1,37 @@
+namespace Dratavo.Connect.Common;
+
+/// <summary>
+/// Represent all available modules </summary>
+///
+public enum ComponentType
+{
+    /// <summary>
+    /// Unknown comes first, so it is value 0, the default for an unset field.
+    /// </summary>
+    Unknown,
+    
+    ManagementServer,
+    FileStoreService,
+    LoggingService,
+    WebhookReceiver,
+    
+    RestPA,
+    RestProtocolInstance,
+    MqttPA,
+    MqttServerInstance,
+    SQL,
+    DratavoIdentity,
+    DratavoXSight,
+    MqttRpcPA,
+    ProxyService,
+    GenericSAML,
+    RegistryService,
+    ManagementServerSettings,
+    SnmpPA,
+    OnvifPA,
+    CloudLinkBroker,
+    Ldap,
+    
+    PrintServer,
+    GoogleCloudPubSub
+}

@@ -1,0 +1,33 @@
+namespace Dratavo.Connect.Common;
+
+/// <summary>
+/// Only ItemEnqueued and ItemReplaced leave the item in the queue; the other three mean it was not
+/// added.
+/// </summary>
+public enum EnqueueResult
+{
+    /// <summary>
+    /// Item was successfully added to the queue
+    /// </summary>
+    ItemEnqueued,
+
+    /// <summary>
+    /// Item was successfully added to the queue, replacing an existing item with the same sequenceId
+    /// </summary>
+    ItemReplaced,
+
+    /// <summary>
+    /// Item was not added because the queue reached its maximum capacity
+    /// </summary>
+    QueueFull,
+
+    /// <summary>
+    /// Item was not added because cancellation was requested
+    /// </summary>
+    CancellationRequested,
+
+    /// <summary>
+    /// Item was not added because there are no active subscribers to the queue
+    /// </summary>
+    NoSubscribers
+}

@@ -1,0 +1,27 @@
+namespace Dratavo.Connect.Common.Installer;
+
+/// <summary>
+/// Each member name is an installed service name, so renaming or reordering one changes which
+/// service is addressed.
+/// </summary>
+public enum ServiceNamesEnum
+{
+    SOTICONNECTMS,
+    SOTICONNECTPAREST,
+    SOTICONNECTPAMQTT,
+    SOTICONNECTPAMQTTRPC,
+    SOTICONNECTPASNMP,
+    SOTICONNECTLS,
+    SOTICONNECTSIMHUE,
+    SOTICONNECTSIMMQTTPRINT,
+    SOTICONNECTSIMMQTTSENS,
+    SOTICONNECTSIMHC,
+    SOTICONNECTFSS,
+    SOTICONNECTSIMGENTHERMAL,
+    SOTICONNECTSIMMQTT,
+    SOTICONNECTSIMMQTTRPCZEBRA,
+    SOTICONNECTSIMMQTTRFID,
+    SOTICONNECTDATABASE,
+    SOTICONNECTPAONVIF,
+    SOTICONNECTADMINUTILITY
+}

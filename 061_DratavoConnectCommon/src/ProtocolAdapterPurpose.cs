@@ -1,0 +1,36 @@
+namespace Dratavo.Connect.Common
+{
+    public enum ProtocolAdapterPurpose
+    {
+        DeviceManagement,
+        DirectPrint
+    }
+
+    /// <summary>
+    /// Unknown is the default, so a status that was never set reads as Unknown.
+    /// </summary>
+    public enum ProtocolAdapterUpdateStatus
+    {
+        Unknown,
+        InProgress,
+        UpToDate,
+        Failed,
+        NeedsUpdate,
+        PreparingForUpdate
+    }
+
+    public enum ProtocolInstanceState
+    {
+        NotConfigured,
+        NotRunning,
+        Running
+    }
+    
+    public enum ProtocolStatus
+    {
+        Disconnected,
+        Connected,
+        Initialized,
+        OnHold
+    }
+}

@@ -1,0 +1,16 @@
+using Dratavo.TelnoNex.AppleStoreSearchService;
+using Dratavo.TelnoNex.DraveNia.Faults;
+
+namespace Dratavo.TelnoNex.DraveNia.AppleStoreSearchService
+{
+    /// <summary>
+    /// Failures reach the caller as a ServerError fault.
+    /// </summary>
+    [System.ServiceModel.ServiceContract]
+    public interface IAppleStoreSearchService
+    {
+        [System.ServiceModel.OperationContract]
+        [System.ServiceModel.FaultContract(typeof(ServerError))]
+        CountryInfo[] GetCountryInfos(McInstallationData installationData);
+    }
+}

@@ -1,0 +1,16 @@
+using System.ServiceModel;
+using Dratavo.TelnoNex.DraveNia.Faults;
+
+namespace Dratavo.TelnoNex.DraveNia.Common
+{
+    /// <summary>
+    /// Shared by service contracts that expose a state check, such as the messaging service.
+    /// </summary>
+    [ServiceContract]
+    public interface IStateCheckable
+    {
+        [OperationContract]
+        [FaultContract(typeof(ServerError))]
+        CheckServiceStateResponse CheckServiceState(CheckServiceStateRequest request);
+    }
+}

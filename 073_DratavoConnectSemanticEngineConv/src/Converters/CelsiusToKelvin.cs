@@ -1,0 +1,28 @@
+using System;
+
+namespace Dratavo.Connect.SemanticEngine.Conversions.Converters;
+
+/// <summary>
+/// Adds 273.15 to a Celsius value, so 25 gives 298.15. Unparsable input returns null.
+/// </summary>
+internal class CelsiusToKelvin(string name) : Converter(name)
+{
+    public override object? Execute(string[] args)
+    {
+        if (args == null || args.Length == 0)
+        {
+            return null;
+        }
+
+        // The value is parsed with the current culture but written out invariantly, so on a
+        // comma-decimal system "25,5" is read as 25.5.
+        if (!float.TryParse(args[0], out var val))
+        {
+            return null;
+        }
+
+        // The float is widened to double before the addition, so float rounding can show in the
+        // output digits.
+        return (val + 273.15).ToString(System.Globalization.CultureInfo.InvariantCulture);
+    }
+}

@@ -1,0 +1,12 @@
+using System.Net;
+
+namespace Dratavo.IoT.RalroFen.Location;
+
+public interface IDratavoLocationServiceClient
+{
+    /// <summary>
+    /// Installation id comes before registration code here, which is the reverse of the activation
+    /// client.
+    /// </summary>
+    Task<string> GetBingMapKeyAsync(string installationId, string registrationCode, IPAddress remoteEndpoint, bool isLocalRequest);
+}

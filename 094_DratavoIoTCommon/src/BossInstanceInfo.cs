@@ -1,0 +1,11 @@
+namespace Dratavo.IoT.Common;
+
+/// <summary>
+/// Identifies a running server instance by component and version.
+/// </summary>
+public class BossInstanceInfo
+{
+    public string? ComponentId { get; set; }
+
+    public ProductVersion? ProductVersion { get; set; }
+}

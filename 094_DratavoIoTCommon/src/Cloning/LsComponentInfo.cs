@@ -1,0 +1,9 @@
+namespace Dratavo.IoT.Common.Cloning;
+
+/// <summary>
+/// Logging service component with its HTTPS port.
+/// </summary>
+public class LsComponentInfo : ConnectComponentInfo
+{
+    public int HttpsPort { get; set; }
+}

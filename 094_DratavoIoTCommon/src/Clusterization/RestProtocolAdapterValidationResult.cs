@@ -1,0 +1,15 @@
+using System.Text.Json.Serialization;
+
+namespace Dratavo.IoT.Common.Clusterization;
+
+/// <summary>
+/// REST adapter result, adding which API instances could not be reached.
+/// </summary>
+[PublicAPI]
+public class RestProtocolAdapterValidationResult : ProtocolAdapterValidationResult
+{
+    /// <summary>
+    ///     A dictionary of API IDs to unreachable API instances.
+    /// </summary>
+    public Dictionary<string, IList<string>>? UnreachableApiInstancesByApiIds { get; set; }
+}

@@ -1,0 +1,12 @@
+namespace Dratavo.IoT.Telemetry;
+
+/// <summary>
+/// Telemetry service
+/// </summary>
+public interface ITelemetryHubRegistrator
+{
+    /// <summary>
+    /// Registers new telemetry hub for service
+    /// </summary>
+    void RegisterTelemetryHub<T>() where T : TelemetryHub, new();
+}

@@ -1,0 +1,14 @@
+namespace Dratavo.IoT.Telemetry;
+
+public class TelemetryMetricState
+{
+    /// <summary>
+    /// Public fields so that Interlocked can take them by ref.
+    /// </summary>
+    public string MetricId;
+    public long Gauge;
+    public long IncrementalDelta;
+    public long Incremental;
+    public long UpDown;
+    public MetricsTypes TypesSet;
+}

@@ -1,0 +1,28 @@
+using Dratavo.IoT.Common.Logging;
+using System.IO;
+
+namespace Dratavo.IoT.Common.LocalSettings
+{
+    public class LogLevelStore : ObjectPersister
+    {
+        public LogLevelStore(ILogWrapper log) : base(GetPath(), null, log)
+        {
+        }
+
+        public void SetLogLevel(string level)
+        {
+            Write(level, false);
+        }
+
+        public string GetLoglevel()
+        {
+
+            return Read<string>();
+        }
+
+        private static string GetPath()
+        {
+            return Path.Combine(Paths.GetPathSettings(), "LogLevelStore.dat");
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+using Serilog;
+using Serilog.Events;
+
+namespace Dratavo.IoT.Common.Logging
+{
+    public sealed partial class LazyLogger : ILogger
+    {
+        public LazyLogger(Type t)
+        {
+            // Log.ForContext runs on first Write, so later global logger configuration is picked
+            // up.
+            lazy = new Lazy<ILogger>(() => Log.ForContext(t));
+        }
+
+        public void Write(LogEvent logEvent) => lazy.Value.Write(logEvent);
+    }
+}

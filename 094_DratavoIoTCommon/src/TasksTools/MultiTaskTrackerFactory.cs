@@ -1,0 +1,13 @@
+namespace Dratavo.IoT.Common.TasksTools
+{
+    /// <summary>
+    /// Builds a new real tracker on every call.
+    /// </summary>
+    public class MultiTaskTrackerFactory : IMultiTaskTrackerFactory
+    {
+        public IMultiTaskTracker Build(int maxConcurrentTasks)
+        {
+            return new MultiTaskTracker(maxConcurrentTasks);
+        }
+    }
+}

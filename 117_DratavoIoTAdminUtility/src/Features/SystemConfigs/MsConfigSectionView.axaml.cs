@@ -1,0 +1,8 @@
+namespace Dratavo.IoT.AdminUtility.Features.SystemConfigs;
+
+using Avalonia.Controls;
+
+public partial class MsConfigSectionView : UserControl
+{
+    public MsConfigSectionView() => InitializeComponent();
+}

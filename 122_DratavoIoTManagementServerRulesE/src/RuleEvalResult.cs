@@ -1,0 +1,65 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using Dratavo.IoT.ManagementServer.DataStructures;
+using Dratavo.IoT.ManagementServer.DataStructures.RuleEntities;
+using Dratavo.IoT.ManagementServer.Rules.Engine2.Outputs;
+
+namespace Dratavo.IoT.ManagementServer.Rules.Engine2
+{
+    /// <summary>
+    /// Outcome of one rule evaluation: the actions to run, any notes gathered and an optional debug
+    /// tree.
+    /// </summary>
+    public class RuleEvalResult
+    {
+        public int ruleId;
+        public string ruleName;
+        public RuleType ruleType;
+        public RuleDebug ruleDebug;
+        public string note;
+        public RuleEvalTrigger ruleEvalTrigger;
+
+        public List<ResultAction> actions = new List<ResultAction>();
+
+        public RuleEvalResult()
+        {
+        }
+
+        /// <summary>
+        /// Writes one summary line, then each action on its own line using its ToString, then the
+        /// debug output. A null actions list is reported in the text rather than throwing.
+        /// </summary>
+        public override string ToString()
+        {
+            StringBuilder sw = new StringBuilder();
+            sw.Append($"rule id {ruleId}: ");
+            bool hasActions = false;
+            if (actions == null)
+                sw.Append("null actions. ");
+            else
+            {
+                sw.Append($"{actions.Count} actions ");
+                hasActions = actions.Count > 0;
+            }
+
+            if (!string.IsNullOrEmpty(note))
+            {
+                sw.Append($"   Note: {note}");
+            }
+
+            if (hasActions)
+            {
+                sw.AppendLine();
+                sw.Append($"{string.Join(Environment.NewLine, actions)}");
+            }
+
+            if (ruleDebug != null)
+            {
+                sw.AppendLine();
+                sw.Append(ruleDebug.ToString());
+            }
+            return sw.ToString();
+        }
+    }
+}

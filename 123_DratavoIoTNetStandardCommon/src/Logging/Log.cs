@@ -1,0 +1,33 @@
+namespace Dratavo.IoT.NetStandardCommon.Logging
+{
+    using System;
+    using Microsoft.Extensions.Logging;
+
+    public static partial class Log
+    {
+        [LoggerMessage(
+    Level = LogLevel.Debug,
+    Message = "{msg}")]
+        public static partial void Debug(this ILogger log, string msg, Exception e);
+
+        [LoggerMessage(
+    Level = LogLevel.Information,
+    Message = "{msg}")]
+        public static partial void Info(this ILogger log, string msg);
+
+        [LoggerMessage(
+    Level = LogLevel.Warning,
+    Message = "{msg}")]
+        public static partial void Warn(this ILogger log, string msg, Exception e);
+
+        [LoggerMessage(
+    Level = LogLevel.Error,
+    Message = "{msg}")]
+        public static partial void Error(this ILogger log, string msg, Exception e);
+
+        [LoggerMessage(
+    Level = LogLevel.Critical,
+    Message = "{msg}")]
+        public static partial void Fatal(this ILogger log, string msg, Exception e);
+    }
+}

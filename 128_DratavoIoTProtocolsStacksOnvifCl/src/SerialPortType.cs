@@ -1,0 +1,19 @@
+namespace Dratavo.IoT.Protocols.Stacks.Onvif.Client {
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Tools.ServiceModel.Svcutil", "2.0.3")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.onvif.org/ver10/deviceIO/wsdl")]
+    public enum SerialPortType {
+        
+        RS232,
+        
+        RS422HalfDuplex,
+        
+        RS422FullDuplex,
+        
+        RS485HalfDuplex,
+        
+        RS485FullDuplex,
+        
+        Generic,
+    }
+
+}

@@ -1,0 +1,13 @@
+namespace Dratavo.IoT.Simulators.Common.FailureManager;
+
+public enum FailureType
+{
+    /// <summary>
+    /// 0 is the default, so an unset value means no failure.
+    /// </summary>
+    None,
+    FailAction,
+    FailMetatransaction,
+    TimeoutAction,
+    TimeoutMetatransaction
+}

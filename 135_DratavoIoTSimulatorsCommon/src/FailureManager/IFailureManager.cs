@@ -1,0 +1,11 @@
+using Dratavo.IoT.Simulators.Common.FailureManager.FailureGenerators;
+
+namespace Dratavo.IoT.Simulators.Common.FailureManager;
+
+public interface IFailureManager
+{
+    /// <summary>
+    /// The new() constraint lets the manager build a generator with no arguments.
+    /// </summary>
+    T GetGenerator<T>() where T : IFailureGenerator, new();
+}

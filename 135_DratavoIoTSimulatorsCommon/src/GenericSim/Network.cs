@@ -1,0 +1,38 @@
+using System.Text.Json;
+using System.Text.Json.Serialization;
+
+namespace Dratavo.IoT.Simulators.Common.GenericSim
+{
+    /// <summary>
+    /// Wired (LAN) settings, embedded as Networking.Lan.
+    /// </summary>
+    public class Network
+    {
+        /// <summary>
+        /// This deserializes a Networking object, not a Network. Callers receive the outer type.
+        /// </summary>
+        public static Networking FromJson(string data) => System.Text.Json.JsonSerializer.Deserialize<Networking>(data, SerializerSettings.Settings);
+        public string ToJson() => System.Text.Json.JsonSerializer.Serialize(this, SerializerSettings.Settings);
+
+        [JsonPropertyName("NetworkMode")]
+        public NetworkingNetworkMode? networkMode { get; set; } = NetworkingNetworkMode.Auto;
+
+        [JsonPropertyName("AutoObtainIpAddress")]
+        public bool? autoObtainIpAddress { get; set; } = true;
+
+        [JsonPropertyName("IpAddress")]
+        public string ipAddress { get; set; } = "10.0.0.1";
+
+        [JsonPropertyName("SubnetMask")]
+        public string subnetMask { get; set; } = "255.255.254.0";
+
+        [JsonPropertyName("NetworkGateway")]
+        public string networkGateway { get; set; } = "10.0.0.1";
+
+        [JsonPropertyName("DnsIpAddress")]
+        public string dnsIpAddress { get; set; } = "8.8.8.8";
+
+        [JsonPropertyName("MacAddress")]
+        public string macAddress { get; set; } = "30-9C-23-C9-58-9A";
+    }
+}

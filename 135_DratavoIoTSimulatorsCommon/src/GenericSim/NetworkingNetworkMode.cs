@@ -1,0 +1,10 @@
+namespace Dratavo.IoT.Simulators.Common.GenericSim;
+
+public enum NetworkingNetworkMode
+{
+    /// <summary>
+    /// 0, the default.
+    /// </summary>
+    Auto,
+    Static
+}

@@ -1,0 +1,10 @@
+namespace Dratavo.IoT.Simulators.Common.GenericSim;
+
+public enum SettingsSensorMark
+{
+    /// <summary>
+    /// MARKI is 0, the default.
+    /// </summary>
+    MARKI,
+    MARKII
+}

@@ -1,0 +1,81 @@
+using System.Net.Http.Headers;
+using System.Security.Claims;
+using System.Text;
+using System.Text.Encodings.Web;
+using Microsoft.AspNetCore.Authentication;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Options;
+using Dratavo.IoT.Simulators.GenericThermal.Config;
+using Dratavo.IoT.Simulators.GenericThermal.Models;
+
+namespace Dratavo.IoT.Simulators.GenericThermal.Helpers
+{
+    public class BasicAuthenticationHandler : AuthenticationHandler<AuthenticationSchemeOptions>
+    {
+        private readonly User userInstance;
+        private AppSettings Settings;
+
+        public BasicAuthenticationHandler(
+            IOptionsMonitor<AuthenticationSchemeOptions> options,
+            UrlEncoder encoder,
+            ILoggerFactory logger,
+            ISystemClock clock,
+            IConfiguration configuration)
+            : base(options, logger, encoder, clock)
+        {
+            Settings = configuration.GetSection("AppSettings").Get<AppSettings>();
+
+            userInstance = User.GetInstance(Settings);
+        }
+
+        protected override Task<AuthenticateResult> HandleAuthenticateAsync()
+        {
+            string? username = string.Empty, password = string.Empty;
+            if (!Request.Headers.ContainsKey("Authorization"))
+            {
+                return Task.FromResult(AuthenticateResult.Fail("Missing Authorization Header"));
+            }
+
+            try
+            {
+                var authHeader = AuthenticationHeaderValue.Parse(Request.Headers["Authorization"]);
+                var credential = Convert.FromBase64String(authHeader.Parameter!);
+                var credentials = Encoding.UTF8.GetString(credential).Split(new[] { ':' }, 2);
+                username = credentials[0];
+                password = credentials[1];
+
+                if (string.IsNullOrWhiteSpace(username) || string.IsNullOrWhiteSpace(password))
+                {
+                    return Task.FromResult(AuthenticateResult.Fail("Blank Username or Password"));
+                }
+            }
+            catch
+            {
+                return Task.FromResult(AuthenticateResult.Fail("Invalid Authorization Header"));
+            }
+
+            if (!string.Equals(username, userInstance.GetUserName()) ||
+                !string.Equals(password, userInstance.GetPassword()))
+            {
+                return Task.FromResult(AuthenticateResult.Fail("Invalid Username or Password"));
+            }
+
+            if (!Context.Request.IsHttps)
+            {
+                return Task.FromResult(AuthenticateResult.Fail("Need to use HTTPS"));
+            }
+
+            var claims = new[]
+            {
+                new Claim(ClaimTypes.Name, userInstance.GetUserName())
+            };
+
+            var identity = new ClaimsIdentity(claims, Scheme.Name);
+            var claimsPrincipal = new ClaimsPrincipal(identity);
+            var ticket = new AuthenticationTicket(claimsPrincipal, Scheme.Name);
+
+            return Task.FromResult(AuthenticateResult.Success(ticket));
+        }
+    }
+}

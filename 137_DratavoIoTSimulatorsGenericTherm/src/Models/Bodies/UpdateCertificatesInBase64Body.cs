@@ -1,0 +1,22 @@
+using System.Text.Json;
+using System.Text.Json.Serialization;
+using Dratavo.IoT.Simulators.Common;
+
+namespace Dratavo.IoT.Simulators.GenericThermal.Models.Bodies
+{
+    public class UpdateCertificatesInBase64Body
+    {
+        [JsonPropertyName("EncodedCert")]
+        public string? encodedCert { get; set; }
+
+        [JsonPropertyName("Password")]
+        public string? password { get; set; }
+
+        [JsonPropertyName("Timeout")]
+        public int? Timeout { get; set; }
+
+        public static UpdateCertificatesInBase64Body? FromJson(string data) => JsonSerializer.Deserialize<UpdateCertificatesInBase64Body>(data, SerializerSettings.Settings);
+
+        public string ToJson() => JsonSerializer.Serialize(this, SerializerSettings.Settings);
+    }
+}

@@ -1,0 +1,11 @@
+namespace Dratavo.CertificateManagement.Model
+{
+    public enum CertificateTarget
+    {
+        /// <summary>
+        /// Device is the zero default target.
+        /// </summary>
+        Device,
+        User
+    }
+}

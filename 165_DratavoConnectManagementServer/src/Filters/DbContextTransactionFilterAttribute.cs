@@ -1,0 +1,56 @@
+using Dratavo.Connect.ManagementServer.Database;
+
+namespace Dratavo.Connect.ManagementServer.Filters;
+
+public class DbContextTransactionFilterAttribute : TypeFilterAttribute
+{
+    public DbContextTransactionFilterAttribute() : base(typeof(DbContextTransactionFilter))
+    {
+    }
+}
+
+public class DbContextTransactionFilter : IAsyncActionFilter
+{
+    private ApplicationDbContext DbContext { get; }
+
+    public DbContextTransactionFilter(ApplicationDbContext dbContext)
+    {
+        DbContext = dbContext;
+    }
+
+    /// <summary>
+    /// Wraps the action in one transaction that is committed only for a 2xx status and rolled back
+    /// otherwise.
+    /// </summary>
+    public async Task OnActionExecutionAsync(ActionExecutingContext context, ActionExecutionDelegate next)
+    {
+        using var transaction = DbContext.BeginTransaction(true);
+        try
+        {
+            await next().ConfigureAwait(false);
+
+            // Checks the status as set when the action has run; a later result that changes the
+            // status does not affect the commit.
+            if (IsSuccessStatusCode(context.HttpContext.Response))
+            {
+                transaction.Commit();
+            }
+            else
+            {
+                transaction.Rollback();
+            }
+        }
+        catch
+        {
+            // Rollback on an exception keeps partial writes out of the database, and the exception
+            // is rethrown for the outer handlers.
+            transaction.Rollback();
+            throw;
+        }
+    }
+
+    public bool IsSuccessStatusCode(HttpResponse response)
+    {
+        return response.StatusCode is >= 200 and <= 299;
+    }
+}

@@ -1,0 +1,17 @@
+using Dratavo.Connect.ProtocolDefinitions.Models.Actions;
+using System.Collections.Generic;
+
+namespace Dratavo.Connect.ManagementServer.Services.Actions;
+
+/// <summary>
+/// Request ids added here are linked to ResultHandler, so results that arrive for them reach this
+/// request.
+/// </summary>
+public interface IActionFiringRequest
+{
+    ActionResultCallback ResultHandler { get; }
+
+    Action Action { get; }
+
+    void AddRequestIds(IEnumerable<uint> requestIds);
+}

@@ -1,0 +1,7 @@
+namespace Dratavo.DirectoryServices;
+
+public enum PrincipalType
+{
+    User,        // Represents a user account
+    Group        // Represents a group
+}

@@ -1,0 +1,19 @@
+using Dratavo.IoT.ManagementServer.WebEntities;
+using Dratavo.IoT.ProtocolDefinitions.Models.Actions;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace Dratavo.IoT.ManagementServer.Services
+{
+    public interface IInputFileExpiryUpdater
+    {
+        /// <summary>
+        /// Takes the action inputs keyed by name.
+        /// </summary>
+        Task UpdateFileStoreFileAvailabilityAsync(IDictionary<string, InputView> inputs);
+        /// <summary>
+        /// Returns a flag and a message as a tuple.
+        /// </summary>
+        Task<(bool, string)> UpdateFileStoreActionInputsCheckAvailability(Action action);
+    }
+}

@@ -1,0 +1,13 @@
+using Dratavo.IoT.ProtocolDefinitions.Models.State;
+
+namespace Dratavo.IoT.ManagementServer.DataStructures.HistoricalData
+{
+    /// <summary>
+    /// Data model for the current state as shown in the UI.
+    /// </summary>
+    public class CurrentDataModel : DataModel
+    {
+        //UX only property, this value should not be save to Db.
+        public StateLite StateLite;
+    }
+}

@@ -1,0 +1,11 @@
+namespace Dratavo.IoT.ManagementServer.DataStructures.SystemComponentEntities
+{
+    public enum CanvasType
+    {
+        /// <summary>
+        /// VisualBoard is 0, the default.
+        /// </summary>
+        VisualBoard,
+        Dashboard
+    }
+}

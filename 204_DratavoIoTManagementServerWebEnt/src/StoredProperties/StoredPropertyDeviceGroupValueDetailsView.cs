@@ -1,0 +1,25 @@
+using Newtonsoft.Json;
+using System.Text.Json.Serialization;
+
+namespace Dratavo.IoT.ManagementServer.WebEntities.StoredProperties
+{
+    /// <summary>
+    /// Represents value and details about a stored property and a device group.
+    /// </summary>
+    public class StoredPropertyDeviceGroupValueDetailsView : StoredPropertyDeviceGroupValueView
+    {
+        /// <summary>
+        /// Tells the caller where the value came from, extending the base value view.
+        /// </summary>
+        [JsonProperty("origin")]
+        [System.Text.Json.Serialization.JsonPropertyName("origin")]
+        public StoredPropertyDeviceGroupValueOrigin Origin { get; set; }
+
+        /// <summary>
+        /// Carries only the System.Text.Json name, so Newtonsoft writes this property as
+        /// "OriginDeviceGroup".
+        /// </summary>
+        [JsonPropertyName("originDeviceGroup")]
+        public StoredPropertyDeviceGroupValueOriginGroupView OriginDeviceGroup { get; set; }
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+using System.Globalization;
+
+namespace Dratavo.IoT.SemanticEngine.Conversions.Converters
+{
+    /// <summary>
+    /// Scales 0..64 to a whole percent. 32 gives "50" and 64 gives "100". Out-of-range values give
+    /// null.
+    /// </summary>
+    class From64To100 : NormalizedTo
+    {
+        public From64To100(string name) : base(name)
+        {
+        }
+
+        internal override object ExecuteExpression(int val)
+        {
+            if (val < 0 || val > 64)
+            {
+                return null;
+            }
+            return (Math.Round((decimal)val / (decimal)64 * (decimal)100, MidpointRounding.AwayFromZero)).ToString(CultureInfo.InvariantCulture);
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+using System.Globalization;
+
+namespace Dratavo.IoT.SemanticEngine.Conversions.Converters
+{
+    /// <summary>
+    /// Scales 0..65535 to whole degrees. 32768 gives 180.0027, which rounds to "180". Out-of-range
+    /// values give null.
+    /// </summary>
+    class From65535To360 : NormalizedTo
+    {
+        public From65535To360(string name) : base(name)
+        {
+        }
+
+        internal override object ExecuteExpression(int val)
+        {
+            if (val < 0 || val > 65535)
+            {
+                return null;
+            }
+            return (Math.Round((decimal)val / (decimal)65535 * (decimal)360, MidpointRounding.AwayFromZero)).ToString(CultureInfo.InvariantCulture);
+        }
+    }
+}

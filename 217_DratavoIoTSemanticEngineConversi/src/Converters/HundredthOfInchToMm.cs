@@ -1,0 +1,29 @@
+using System;
+using System.Globalization;
+
+namespace Dratavo.IoT.SemanticEngine.Conversions.Converters
+{
+    /// <summary>
+    /// Converts hundredths of an inch to millimetres, rounded to two decimal places.
+    /// </summary>
+    internal class HundredthOfInchToMm : Converter
+    {
+        public HundredthOfInchToMm(string name) : base(name)
+        {
+        }
+
+        public override object Execute(string[] args)
+        {
+            if (args == null || args.Length == 0)
+                return null;
+
+            if (!Single.TryParse(args[0], out float val))
+                return null;
+
+            // For example 100 becomes 25.4 and 50 becomes 12.7.
+            double mm = Math.Round(25.4*val/100.0, 2, MidpointRounding.AwayFromZero);
+
+            return mm.ToString(CultureInfo.InvariantCulture);
+        }
+    }
+}

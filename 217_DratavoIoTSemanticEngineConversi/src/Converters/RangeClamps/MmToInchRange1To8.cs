@@ -1,0 +1,15 @@
+namespace Dratavo.IoT.SemanticEngine.Conversions.Converters.RangeClamps;
+
+using Dratavo.IoT.SemanticEngine.Conversions.Converters.Shells;
+
+/// <summary>
+/// Sets the clamp bounds to 1 and 8 for the inherited range handling.
+/// </summary>
+internal class MmToInchRange1To8 : MmToInchRangeShell
+{
+    public MmToInchRange1To8(string name) : base(name)
+    {
+        MinBound = 1;
+        MaxBound = 8;
+    }
+}

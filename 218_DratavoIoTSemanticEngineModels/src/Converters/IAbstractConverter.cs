@@ -1,0 +1,9 @@
+using Dratavo.IoT.SemanticEngine.Conversions;
+
+namespace Dratavo.IoT.SemanticEngine.Models.Converters
+{
+    public interface IAbstractConverter
+    {
+        IConverter Converter { get; }
+    }
+}

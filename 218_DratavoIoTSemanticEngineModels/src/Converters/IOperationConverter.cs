@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using Dratavo.IoT.SemanticEngine.Models.Operations;
+
+namespace Dratavo.IoT.SemanticEngine.Models.Converters
+{
+    public interface IOperationConverter : IAbstractConverter
+    {
+        IReadOnlyList<IOperationInput> MappingFunctionArguments { get; }
+    }
+}

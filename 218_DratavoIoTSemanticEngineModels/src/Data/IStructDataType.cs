@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Dratavo.IoT.SemanticEngine.Models.Data
+{
+    public interface IStructDataType : IDataType
+    {
+        List<IDataType> Properties { get; }
+    }
+}

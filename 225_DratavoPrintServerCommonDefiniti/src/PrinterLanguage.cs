@@ -1,0 +1,39 @@
+namespace Dratavo.PrintServer.Common.Definitions;
+
+public enum PrinterLanguage
+{
+    Unknown,
+    Zpl
+}
+
+public static class PrinterLanguageExtensions
+{
+    /// <summary>
+    /// Maps a raw language name to PrinterLanguage; null, empty or unrecognized input gives Unknown
+    /// instead of throwing.
+    /// </summary>
+    public static PrinterLanguage CreateSafely(string rawString)
+    {
+        if (string.IsNullOrEmpty(rawString))
+        {
+            return PrinterLanguage.Unknown;
+        }
+
+        // Both "epl_zpl" and "epl" map to Zpl, matched ignoring case.
+        if (string.Equals(rawString, "epl_zpl", StringComparison.OrdinalIgnoreCase))
+        {
+            return PrinterLanguage.Zpl;
+        }
+
+        if (string.Equals(rawString, "epl", StringComparison.OrdinalIgnoreCase))
+        {
+            return PrinterLanguage.Zpl;
+        }
+
+        // Case-sensitive, so "zpl" becomes Unknown while "Zpl" parses; numeric strings also parse
+        // to any value.
+        return Enum.TryParse<PrinterLanguage>(rawString, out var parsedLanguage)
+            ? parsedLanguage
+            : PrinterLanguage.Unknown;
+    }
+}

@@ -1,0 +1,13 @@
+namespace Dratavo.SecurityTokens.Model
+{
+  /// <summary>
+  /// Purpose a certificate file serves for a token service.
+  /// </summary>
+  public enum SecurityTokenServiceCertificateRole
+  {
+    EncryptionAndSigning,
+    Encryption,
+    Signing,
+    Root
+  }
+}

@@ -1,0 +1,25 @@
+using System.Diagnostics.CodeAnalysis;
+using System.Runtime.Serialization;
+
+namespace Dratavo.HelpDesk.Framework.Client.MobiControl.Models
+{
+    [DataContractAttribute()]
+    [ExcludeFromCodeCoverage]
+    public class MobiControlUserGroup
+    {
+        /// <summary>
+        /// Read from and written under the member name "false", not "IsInherited".
+        /// </summary>
+        [DataMemberAttribute(Name="false")]
+        public bool IsInherited{ get; set; }
+
+        [DataMemberAttribute(Name="Name")]
+        public string GroupName { get; set; }
+
+        /// <summary>
+        /// Kind of group, kept as text.
+        /// </summary>
+        [DataMemberAttribute(Name="GroupKind")]
+        public string GroupKind { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace Dratavo.HelpDesk.Service.Activity.Database.Interface
+{
+	[System.CodeDom.Compiler.GeneratedCode("NG Code Generator", "1.0")]
+	public partial class OutboundEmailActivityData : IActivityTypeData
+	{
+		// Primary Key(s)
+		public Int32 ActivityId { get; set; }
+
+		// Columns
+		public String Body { get; set; }
+		public String Status { get; set; }
+	}
+}

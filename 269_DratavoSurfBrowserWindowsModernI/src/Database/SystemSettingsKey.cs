@@ -1,0 +1,9 @@
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Dratavo.SurfBrowser.WindowsModern.Implementation.Database
+{
+    public enum SystemSettingsKey
+    {
+        SurfVersionNo
+    }
+}

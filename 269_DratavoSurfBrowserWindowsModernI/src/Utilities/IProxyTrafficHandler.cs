@@ -1,0 +1,11 @@
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Dratavo.SurfBrowser.WindowsModern.Implementation.Utilities
+{
+    internal interface IProxyTrafficHandler
+    {
+        Task ProcessBidirectionalCommunicationAsync(NetworkStream clientStream, NetworkStream serverStream, bool isErg, bool isHttps, CancellationToken cancellationToken);
+    }
+}
