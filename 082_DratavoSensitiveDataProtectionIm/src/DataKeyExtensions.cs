@@ -12,7 +12,7 @@ internal static class DataKeyExtensions
             throw new ArgumentNullException(nameof(dataKey));
         }
 
-        if (dataKey.DataKeyAlgorithm is DataKeyAlgorithm.Undefined)
+        if (dataKey.DataKeyAlgorithm is DataKeyAlgorithm.Unknown)
         {
             throw new ArgumentException($"The mandatory parameter {nameof(DataKey.DataKeyAlgorithm)} is undefined");
         }

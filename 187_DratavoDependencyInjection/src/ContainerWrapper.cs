@@ -109,6 +109,20 @@ namespace Dratavo.DependencyInjection
             _serviceCollection.AddNamedTransient<TService, TImplementation>(name);
         }
 
+        public void AddNamedSingleton<TService, TImplementation>(string name, Func<IServiceProvider, TImplementation> implementationFactory)
+            where TService : class
+            where TImplementation : class, TService
+        {
+            _serviceCollection.AddNamedSingleton<TService, TImplementation>(name, implementationFactory);
+        }
+
+        public void AddNamedTransient<TService, TImplementation>(string name, Func<IServiceProvider, TImplementation> implementationFactory)
+            where TService : class
+            where TImplementation : class, TService
+        {
+            _serviceCollection.AddNamedTransient<TService, TImplementation>(name, implementationFactory);
+        }
+
         public void AddSingleton<TService>(TService implementationInstance) where TService : class
         {
             // The instance itself is stored, so every resolution returns this same object.

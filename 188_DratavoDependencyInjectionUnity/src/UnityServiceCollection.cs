@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Injection;
+using Unity.Lifetime;
 
 //NOTE: this file must be UTF8 encoded without BOM/signature
 
@@ -94,7 +96,7 @@ namespace Dratavo.DependencyInjection.Unity
             }
         }
 
-        private void RegisterFactory(ServiceDescriptor serviceDescriptor, LifetimeManager lifetimeManager)
+        private void RegisterFactory(ServiceDescriptor serviceDescriptor, ITypeLifetimeManager lifetimeManager)
         {
             #pragma warning disable CS8603 // 'serviceDescriptor.ImplementationFactory!(...)' may be null.
             // The factory receives a provider over the container doing the resolve, so services it

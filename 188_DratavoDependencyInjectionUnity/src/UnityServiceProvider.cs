@@ -1,6 +1,6 @@
 using System;
 
-using Microsoft.Practices.Unity;
+using Unity;
 
 //NOTE: this file must be UTF8 encoded without BOM/signature
 

@@ -13,10 +13,10 @@ namespace Dratavo.NetStandard.Abstractions.Entities
             return builder.NotNull().AddCollection<IEntityCollection<IEntity<TIdentifier, TData>, TIdentifier, TData>, IEntity<TIdentifier, TData>, TIdentifier, TData>(collectionSupplier);
         }                                                                                                                              
                                                                                                                                        
-        public static IEntityStoreBuilder AddCollection<TData>(this IEntityStoreBuilder builder, Func<IEntityCollection<IEntity<TData>, TData>> collectionSupplier)
+        public static IEntityStoreBuilder AddCollection<TData>(this IEntityStoreBuilder builder, Func<IEntityCollection<TData>> collectionSupplier)
         {                                                                                                                              
             // This overload fixes the identifier type to string.
-            return builder.NotNull().AddCollection<IEntityCollection<IEntity<TData>, TData>, IEntity<TData>, string, TData>(collectionSupplier);
+            return builder.NotNull().AddCollection<IEntityCollection<TData>, IEntity<TData>, string, TData>(collectionSupplier);
         }                                                                                                                              
                                                                                                                                        
         public static IEntityStoreBuilder NotNull(this IEntityStoreBuilder builder)                                                    

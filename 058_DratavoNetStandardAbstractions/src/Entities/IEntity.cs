@@ -9,4 +9,11 @@ namespace Dratavo.NetStandard.Abstractions.Entities
 
         TData Data { get; }
     }
+
+    /// <summary>
+    /// An entity whose identifier is a string.
+    /// </summary>
+    public interface IEntity<out TData> : IEntity<string, TData>
+    {
+    }
 }

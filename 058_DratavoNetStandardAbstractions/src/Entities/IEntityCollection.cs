@@ -23,4 +23,11 @@ namespace Dratavo.NetStandard.Abstractions.Entities
         /// </summary>
         IEnumerable<TEntity> All(int take, int skip);
     }
+
+    /// <summary>
+    /// A collection of entities keyed by a string identifier.
+    /// </summary>
+    public interface IEntityCollection<TData> : IEntityCollection<IEntity<TData>, string, TData>
+    {
+    }
 }

@@ -32,7 +32,12 @@ public enum ApplicationHostType
     /// <summary>
     /// Admin tool.
     /// </summary>
-    AdminUtility
+    AdminUtility,
+
+    /// <summary>
+    /// Client (default of ContainerWrapper).
+    /// </summary>
+    Client
 }
 
 /// <summary>
