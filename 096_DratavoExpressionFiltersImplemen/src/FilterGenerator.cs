@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Reflection.Emit;
 using Dratavo.ExpressionFilters.Core.Binary;
 using Dratavo.ExpressionFilters.Core.Timestamp;
+using Dratavo.ExpressionFilters.Core.Version;
 using Version = Dratavo.ExpressionFilters.Core.Version.Version;
 using Dratavo.ExpressionFilters.Filter.Expression;
 using Dratavo.ExpressionFilters.Filter.Expression.Array;
@@ -35,22 +36,47 @@ internal sealed partial class FilterGenerator<T> : IExpressionVisitor<bool>
         { typeof(BinaryBlob), n => new BinarySymbol(n) },
         { typeof(DateTime), n => new DateSymbol(n) },
         { typeof(Timestamp), n => new DateSymbol(n) },
-        { typeof(System.Version), n => new VersionSymbol(n, VersionTypes.Millennial) }
+        { typeof(System.Version), n => new VersionSymbol(n, VersionTypes.Strict) }
     }.ToImmutableDictionary();
+
+    // Operator groups, each the set the parser and this generator handle for one kind of
+    // expression. Every symbol type below is the union of the groups its parser branch builds.
+    private static readonly IImmutableSet<ComparisonOperators> _nullOperators =
+        ImmutableHashSet.Create(ComparisonOperators.IsNull, ComparisonOperators.IsNotNull);
+    private static readonly IImmutableSet<ComparisonOperators> _arrayOperators =
+        ImmutableHashSet.Create(ComparisonOperators.In, ComparisonOperators.NotIn);
+    private static readonly IImmutableSet<ComparisonOperators> _rangeOperators =
+        ImmutableHashSet.Create(ComparisonOperators.Between, ComparisonOperators.NotBetween);
+    private static readonly IImmutableSet<ComparisonOperators> _timeOperators =
+        ImmutableHashSet.Create(ComparisonOperators.Within, ComparisonOperators.NotWithin);
+    private static readonly IImmutableSet<ComparisonOperators> _booleanOperators =
+        _nullOperators.Union([ComparisonOperators.Equal, ComparisonOperators.NotEqual]);
+    private static readonly IImmutableSet<ComparisonOperators> _numericOperators =
+        _booleanOperators.Union([ComparisonOperators.GreaterThan, ComparisonOperators.LessThan,
+            ComparisonOperators.GreaterThanOrEqual, ComparisonOperators.LessThanOrEqual]);
+    private static readonly IImmutableSet<ComparisonOperators> _stringOperators =
+        _booleanOperators.Union([ComparisonOperators.Contains, ComparisonOperators.NotContains,
+            ComparisonOperators.StartsWith, ComparisonOperators.NotStartsWith,
+            ComparisonOperators.EndsWith, ComparisonOperators.NotEndsWith]);
+    private static readonly IImmutableSet<ComparisonOperators> _blobOperators = _stringOperators;
+    private static readonly IImmutableSet<ComparisonOperators> _versionOperators = _numericOperators;
+    private static readonly IImmutableSet<ComparisonOperators> _dateOperators = _numericOperators;
 
     private static readonly IImmutableDictionary<SymbolTypes, IImmutableSet<ComparisonOperators>> _operators =
         new Dictionary<SymbolTypes, IImmutableSet<ComparisonOperators>>()
         {
-            { SymbolTypes.Array, _arrayOperators },
-            { SymbolTypes.String, _stringOperators },
-            { SymbolTypes.Range, _rangeOperators },
-            { SymbolTypes.Numeric, _numericOperators },
-            { SymbolTypes.Version, _versionOperators },
-            { SymbolTypes.Time, _timeOperators },
-            { SymbolTypes.Date, _dateOperators },
-            { SymbolTypes.Bool, _booleanOperators },
-            { SymbolTypes.Blob, _blobOperators },
-            { SymbolTypes.Null, _nullOperators }
+            { SymbolTypes.Boolean, _booleanOperators },
+            { SymbolTypes.Enum, _numericOperators.Union(_arrayOperators) },
+            { SymbolTypes.Byte, _numericOperators.Union(_rangeOperators).Union(_arrayOperators) },
+            { SymbolTypes.Short, _numericOperators.Union(_rangeOperators).Union(_arrayOperators) },
+            { SymbolTypes.Integer, _numericOperators.Union(_rangeOperators).Union(_arrayOperators) },
+            { SymbolTypes.Long, _numericOperators.Union(_rangeOperators).Union(_arrayOperators) },
+            { SymbolTypes.Memory, _numericOperators.Union(_rangeOperators).Union(_arrayOperators) },
+            { SymbolTypes.Float, _numericOperators.Union(_rangeOperators) },
+            { SymbolTypes.String, _stringOperators.Union(_arrayOperators) },
+            { SymbolTypes.Version, _versionOperators.Union(_rangeOperators).Union(_arrayOperators) },
+            { SymbolTypes.Date, _dateOperators.Union(_rangeOperators).Union(_timeOperators) },
+            { SymbolTypes.Binary, _blobOperators.Union(_arrayOperators) }
         }
         .ToImmutableDictionary();
 
@@ -125,7 +151,7 @@ internal sealed partial class FilterGenerator<T> : IExpressionVisitor<bool>
     public bool BinaryBlobArrayComparison(BinaryBlobArrayComparisonExpression expression)
     {
         CompareArray(expression.Operand, expression.FilterComparisonOperator, expression.Values,
-            () => CompareByOperators<BinaryBlob>(ComparisonOperators.EqualTo),
+            () => CompareByOperators<BinaryBlob>(ComparisonOperators.Equal),
             ConvertToBinaryBlob);
 
         return true;
@@ -141,30 +167,30 @@ internal sealed partial class FilterGenerator<T> : IExpressionVisitor<bool>
                 switch (expression.FilterComparisonOperator)
                 {
                     case ComparisonOperators.StartsWith:
-                    case ComparisonOperators.DoesNotStartWith:
+                    case ComparisonOperators.NotStartsWith:
                         _generator.Emit(OpCodes.Call, typeof(FilterHelper).GetMethod("BinaryBlobStartsWith", BindingFlags.Public | BindingFlags.Static)!);
-                        if (expression.FilterComparisonOperator == ComparisonOperators.DoesNotStartWith)
+                        if (expression.FilterComparisonOperator == ComparisonOperators.NotStartsWith)
                         {
                             BooleanNot();
                         }
 
                         break;
                     case ComparisonOperators.EndsWith:
-                    case ComparisonOperators.DoesNotEndWith:
+                    case ComparisonOperators.NotEndsWith:
                         _generator.Emit(OpCodes.Call, typeof(FilterHelper).GetMethod("BinaryBlobEndsWith", BindingFlags.Public | BindingFlags.Static)!);
-                        if (expression.FilterComparisonOperator == ComparisonOperators.DoesNotEndWith)
+                        if (expression.FilterComparisonOperator == ComparisonOperators.NotEndsWith)
                         {
                             BooleanNot();
                         }
 
                         break;
                     case ComparisonOperators.Contains:
-                    case ComparisonOperators.DoesNotContain:
+                    case ComparisonOperators.NotContains:
                         // The search result is tested against 0 in the same way as IndexOf: a
                         // negative result means not found, so Contains inverts it.
                         _generator.Emit(OpCodes.Call, typeof(FilterHelper).GetMethod("BinaryBlobSearch", BindingFlags.Public | BindingFlags.Static)!);
                         _generator.Emit(OpCodes.Ldc_I4_0);
-                        CompareNumbers(ComparisonOperators.IsLessThan);
+                        CompareNumbers(ComparisonOperators.LessThan);
                         if (expression.FilterComparisonOperator == ComparisonOperators.Contains)
                         {
                             BooleanNot();
@@ -180,8 +206,8 @@ internal sealed partial class FilterGenerator<T> : IExpressionVisitor<bool>
                 // As with strings, only equality works with a null member. The other operators
                 // need a non-null value and give false without it. A byte[] member is then wrapped
                 // in a BinaryBlob.
-                if (expression.FilterComparisonOperator != ComparisonOperators.EqualTo &&
-                    expression.FilterComparisonOperator != ComparisonOperators.NotEqualTo)
+                if (expression.FilterComparisonOperator != ComparisonOperators.Equal &&
+                    expression.FilterComparisonOperator != ComparisonOperators.NotEqual)
                 {
                     CheckNullInstance(exitLabel, expression.FilterComparisonOperator == ComparisonOperators.IsNull);
                 }
@@ -253,9 +279,9 @@ internal sealed partial class FilterGenerator<T> : IExpressionVisitor<bool>
         // OccursWithin maps to the inclusive in-range test. Any other operator maps to
         // IsNotBetweenInclusive.
         ValueRange(expression.Operand,
-            expression.FilterComparisonOperator == ComparisonOperators.OccursWithin
-                ? ComparisonOperators.IsIn
-                : ComparisonOperators.IsNotBetweenInclusive,
+            expression.FilterComparisonOperator == ComparisonOperators.Within
+                ? ComparisonOperators.In
+                : ComparisonOperators.NotBetween,
             minimal, maximum, LoadTimestamp, CompareTimestamp, ConvertToTimestamp);
         
         return true;
@@ -268,7 +294,7 @@ internal sealed partial class FilterGenerator<T> : IExpressionVisitor<bool>
     public bool EnumArrayComparison(EnumArrayComparisonExpression expression)
     {
         CompareArray(expression.Operand, expression.FilterComparisonOperator, expression.Values,
-            () => CompareNumbers(ComparisonOperators.EqualTo), t =>
+            () => CompareNumbers(ComparisonOperators.Equal), t =>
         {
             if (t != typeof(long))
                 _generator.Emit(OpCodes.Conv_I8);
@@ -412,39 +438,39 @@ internal sealed partial class FilterGenerator<T> : IExpressionVisitor<bool>
             {
                 switch (expression.FilterComparisonOperator)
                 {
-                    case ComparisonOperators.EqualTo:
-                    case ComparisonOperators.NotEqualTo:
+                    case ComparisonOperators.Equal:
+                    case ComparisonOperators.NotEqual:
                         // The member is loaded before the constant, so the calls below receive the
                         // member value as the first argument or the receiver, and the filter text
                         // as the argument.
                         _generator.Emit(OpCodes.Call, typeof(string).GetMethod("Equals", BindingFlags.Static | BindingFlags.Public, null, new Type[] { typeof(string), typeof(string) }, null)!);
                         if (expression.FilterComparisonOperator ==
-                            ComparisonOperators.NotEqualTo)
+                            ComparisonOperators.NotEqual)
                         {
                             BooleanNot();
                         }
 
                         break;
                     case ComparisonOperators.StartsWith:
-                    case ComparisonOperators.DoesNotStartWith:
+                    case ComparisonOperators.NotStartsWith:
                         _generator.Emit(OpCodes.Call, typeof(string).GetMethod("StartsWith", BindingFlags.Public | BindingFlags.Instance, null, [typeof(string)], null)!);
-                        if (expression.FilterComparisonOperator == ComparisonOperators.DoesNotStartWith)
+                        if (expression.FilterComparisonOperator == ComparisonOperators.NotStartsWith)
                         {
                             BooleanNot();
                         }
 
                         break;
                     case ComparisonOperators.EndsWith:
-                    case ComparisonOperators.DoesNotEndWith:
+                    case ComparisonOperators.NotEndsWith:
                         _generator.Emit(OpCodes.Call, typeof(string).GetMethod("EndsWith", BindingFlags.Public | BindingFlags.Instance, null, [typeof(string)], null)!);
-                        if (expression.FilterComparisonOperator == ComparisonOperators.DoesNotEndWith)
+                        if (expression.FilterComparisonOperator == ComparisonOperators.NotEndsWith)
                         {
                             BooleanNot();
                         }
 
                         break;
                     case ComparisonOperators.Contains:
-                    case ComparisonOperators.DoesNotContain:
+                    case ComparisonOperators.NotContains:
                         // IndexOf returns -1 when the text is absent. The value "< 0" means not
                         // found, so Contains inverts it and DoesNotContain keeps it.
                         _generator.Emit(OpCodes.Call, typeof(string).GetMethod("IndexOf", BindingFlags.Public | BindingFlags.Instance, null, [typeof(string)], null)!);
@@ -466,8 +492,8 @@ internal sealed partial class FilterGenerator<T> : IExpressionVisitor<bool>
                 // test is skipped for EqualTo and NotEqualTo. The instance methods used by the
                 // other operators need a non-null receiver, and a null member gives false for
                 // them.
-                if (expression.FilterComparisonOperator != ComparisonOperators.EqualTo &&
-                    expression.FilterComparisonOperator != ComparisonOperators.NotEqualTo)
+                if (expression.FilterComparisonOperator != ComparisonOperators.Equal &&
+                    expression.FilterComparisonOperator != ComparisonOperators.NotEqual)
                 {
                     CheckNullInstance(exitLabel, expression.FilterComparisonOperator == ComparisonOperators.IsNull);
                 }
@@ -480,7 +506,7 @@ internal sealed partial class FilterGenerator<T> : IExpressionVisitor<bool>
     public bool VersionArrayComparison(VersionArrayComparisonExpression expression)
     {
         CompareArray(expression.Operand, expression.FilterComparisonOperator, expression.Values,
-            () => CompareByOperators<Version>(ComparisonOperators.EqualTo),
+            () => CompareByOperators<Version>(ComparisonOperators.Equal),
             ConvertToVersion);
         
         return true;
@@ -499,6 +525,28 @@ internal sealed partial class FilterGenerator<T> : IExpressionVisitor<bool>
     {
         ValueRange(expression.Operand, expression.FilterComparisonOperator, expression.Minimal, expression.Maximum,
             LoadVersion, CompareByOperators<Version>, ConvertToVersion);
+        return true;
+    }
+
+    public bool ExtendedVersionArrayComparison(ExtendedVersionArrayComparisonExpression expression)
+    {
+        CompareArray(expression.Operand, expression.FilterComparisonOperator, expression.Values,
+            () => CompareByOperators<ExtendedVersion>(ComparisonOperators.Equal));
+        return true;
+    }
+
+    public bool ExtendedVersionComparison(ExtendedVersionComparisonExpression expression)
+    {
+        ValueComparison(expression.Operand,
+            () => _module.LoadObject(_generator, expression.Value),
+            () => CompareByOperators<ExtendedVersion>(expression.FilterComparisonOperator));
+        return true;
+    }
+
+    public bool ExtendedVersionRange(ExtendedVersionRangeComparisonExpression expression)
+    {
+        ValueRange(expression.Operand, expression.FilterComparisonOperator, expression.Minimal, expression.Maximum,
+            v => _module.LoadObject(_generator, v), CompareByOperators<ExtendedVersion>);
         return true;
     }
 
@@ -675,24 +723,24 @@ internal sealed partial class FilterGenerator<T> : IExpressionVisitor<bool>
     {
         switch (filterComparisonOperator)
         {
-            case ComparisonOperators.EqualTo:
+            case ComparisonOperators.Equal:
                 _generator.Emit(OpCodes.Ceq);
                 break;
-            case ComparisonOperators.NotEqualTo:
+            case ComparisonOperators.NotEqual:
                 _generator.Emit(OpCodes.Ceq);
                 BooleanNot();
                 break;
-            case ComparisonOperators.IsGreaterThan:
+            case ComparisonOperators.GreaterThan:
                 _generator.Emit(OpCodes.Cgt);
                 break;
-            case ComparisonOperators.IsLessThan:
+            case ComparisonOperators.LessThan:
                 _generator.Emit(OpCodes.Clt);
                 break;
-            case ComparisonOperators.IsGreaterThanOrEqualTo:
+            case ComparisonOperators.GreaterThanOrEqual:
                 _generator.Emit(OpCodes.Clt);
                 BooleanNot();
                 break;
-            case ComparisonOperators.IsLessThanOrEqualTo:
+            case ComparisonOperators.LessThanOrEqual:
                 _generator.Emit(OpCodes.Cgt);
                 BooleanNot();
                 break;
@@ -711,22 +759,22 @@ internal sealed partial class FilterGenerator<T> : IExpressionVisitor<bool>
         MethodInfo? method = null;
         switch (filterComparisonOperator)
         {
-            case ComparisonOperators.EqualTo:
+            case ComparisonOperators.Equal:
                 method = typeof(TValue).GetMethod("op_Equality", BindingFlags.Public | BindingFlags.Static);
                 break;
-            case ComparisonOperators.NotEqualTo:
+            case ComparisonOperators.NotEqual:
                 method = typeof(TValue).GetMethod("op_Inequality", BindingFlags.Public | BindingFlags.Static);
                 break;
-            case ComparisonOperators.IsGreaterThan:
+            case ComparisonOperators.GreaterThan:
                 method = typeof(TValue).GetMethod("op_GreaterThan", BindingFlags.Public | BindingFlags.Static);
                 break;
-            case ComparisonOperators.IsLessThan:
+            case ComparisonOperators.LessThan:
                 method = typeof(TValue).GetMethod("op_LessThan", BindingFlags.Public | BindingFlags.Static);
                 break;
-            case ComparisonOperators.IsGreaterThanOrEqualTo:
+            case ComparisonOperators.GreaterThanOrEqual:
                 method = typeof(TValue).GetMethod("op_GreaterThanOrEqual", BindingFlags.Public | BindingFlags.Static);
                 break;
-            case ComparisonOperators.IsLessThanOrEqualTo:
+            case ComparisonOperators.LessThanOrEqual:
                 method = typeof(TValue).GetMethod("op_LessThanOrEqual", BindingFlags.Public | BindingFlags.Static);
                 break;
         }
@@ -840,7 +888,7 @@ internal sealed partial class FilterGenerator<T> : IExpressionVisitor<bool>
         // The lower test is built as "not (value < minimal)", which is value >= minimal, so the
         // lower bound is inclusive.
         load(minimal);
-        compare(ComparisonOperators.IsLessThan);
+        compare(ComparisonOperators.LessThan);
         BooleanNot();
         _generator.Emit(OpCodes.Stloc_S, result);
         _generator.Emit(OpCodes.Ldloc_S, result);
@@ -852,14 +900,14 @@ internal sealed partial class FilterGenerator<T> : IExpressionVisitor<bool>
         // inclusive. With minimal 5 and maximum 10, the values 5, 7 and 10 give true and 4 and 11
         // give false.
         load(maximum);
-        compare(ComparisonOperators.IsGreaterThan);
+        compare(ComparisonOperators.GreaterThan);
         BooleanNot();
         _generator.Emit(OpCodes.Stloc_S, result);
         _generator.MarkLabel(resultLabel);
         _generator.Emit(OpCodes.Ldloc_S, result);
         // Only IsNotBetweenInclusive inverts the result. Every other operator that reaches here is
         // treated as "inside the inclusive range".
-        if (filterComparisonOperator == ComparisonOperators.IsNotBetweenInclusive)
+        if (filterComparisonOperator == ComparisonOperators.NotBetween)
         {
             BooleanNot();
         }
@@ -876,11 +924,11 @@ internal sealed partial class FilterGenerator<T> : IExpressionVisitor<bool>
         {
             if (typeof(TValue).IsPrimitive)
             {
-                CompareNumbers(ComparisonOperators.EqualTo);
+                CompareNumbers(ComparisonOperators.Equal);
             }
             else
             {
-                CompareByOperators<TValue>(ComparisonOperators.EqualTo);
+                CompareByOperators<TValue>(ComparisonOperators.Equal);
             }
         });
     }
@@ -892,8 +940,8 @@ internal sealed partial class FilterGenerator<T> : IExpressionVisitor<bool>
     private void CompareArray<TValue>(string operand, ComparisonOperators filterComparisonOperator,
         IEnumerable<TValue> values, Action equals, Action<Type?>? convert = null)
     {
-        if (filterComparisonOperator != ComparisonOperators.IsIn &&
-            filterComparisonOperator != ComparisonOperators.IsNotIn)
+        if (filterComparisonOperator != ComparisonOperators.In &&
+            filterComparisonOperator != ComparisonOperators.NotIn)
         {
             throw new NotSupportedException(
                 $"Operator {filterComparisonOperator} not supported for {nameof(IEnumerable)}");
@@ -974,7 +1022,7 @@ internal sealed partial class FilterGenerator<T> : IExpressionVisitor<bool>
             }
         }
 
-        if (filterComparisonOperator == ComparisonOperators.IsNotIn)
+        if (filterComparisonOperator == ComparisonOperators.NotIn)
         {
             BooleanNot();
         }
@@ -999,6 +1047,15 @@ internal sealed partial class FilterGenerator<T> : IExpressionVisitor<bool>
         var constructor = typeof(Timestamp).GetConstructor(BindingFlags.Instance | BindingFlags.Public, null, new Type[]{ typeof(DateTime) }, null) ??
             throw new MissingMethodException($"Timestamp doesn't have the expected constructor");
         _generator.Emit(OpCodes.Newobj, constructor);
+    }
+
+    /// <summary>
+    /// A Version has no IL constant form, so the parsed instance is embedded through the module,
+    /// as binary blobs are.
+    /// </summary>
+    private void LoadVersion(Version value)
+    {
+        _module.LoadObject(_generator, value);
     }
 
     /// <summary>

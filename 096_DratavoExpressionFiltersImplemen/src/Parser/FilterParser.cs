@@ -205,7 +205,7 @@ namespace Dratavo.ExpressionFilters.Implementation.Filter.Parser
 
             if (!symbols.TryTakeTable(identifier.Id, out var joinTableSymbols))
             {
-                throw new SymbolException(SymbolErrors.NoJoinTable, $"Identifier '{identifier.Id}' is not found join table.");
+                throw new SymbolException(SymbolErrors.Table, $"Identifier '{identifier.Id}' is not found join table.");
             }
 
             if (!reader.IsAtEnd() && reader.Peek()!.TokenType == FilterTokenType.With)
@@ -226,14 +226,15 @@ namespace Dratavo.ExpressionFilters.Implementation.Filter.Parser
             var identifier = reader.Read<Identifier>();
             if (!symbols.TryTakeSymbol(identifier.Id, out var symbol))
             {
-                throw new SymbolException(SymbolErrors.NoSymbol, $"Identifier '{identifier.Id}' is not found in the symbol table.");
+                throw new SymbolException(SymbolErrors.Ordinal, $"Identifier '{identifier.Id}' is not found in the symbol table.");
             }
 
             // Operators may span several keyword tokens, for example the words of "is not null".
             // All consecutive operator tokens are gathered and mapped as one operator. The loop
             // stops at the first token that is not an operator, which is normally the value.
             var tokens = new List<FilterTokenType>();
-            while (reader.Peek() != null && OperatorMapper.IsComparisonOperator(reader.Peek()!.TokenType))
+            while (reader.Peek() != null && (OperatorMapper.IsComparisonOperator(reader.Peek()!.TokenType) ||
+                                             reader.Peek()!.TokenType is FilterTokenType.Not or FilterTokenType.Null))
             {
                 tokens.Add(reader.Read<Keyword>().TokenType);
             }
@@ -256,18 +257,18 @@ namespace Dratavo.ExpressionFilters.Implementation.Filter.Parser
             return symbol.Type switch
             {
                 SymbolTypes.Boolean => CreateBooleanComparisonExpression(identifier.Id, comparisonOperator, reader),
-                SymbolTypes.Enumeration => CreateEnumerationComparisonExpression(identifier.Id, comparisonOperator, reader, (symbol as EnumSymbol)!),
+                SymbolTypes.Enum => CreateEnumerationComparisonExpression(identifier.Id, comparisonOperator, reader, (symbol as EnumSymbol)!),
                 SymbolTypes.Byte => CreateByteComparisonExpression(identifier.Id, comparisonOperator, reader),
                 SymbolTypes.Short => CreateShortComparisonExpression(identifier.Id, comparisonOperator, reader),
                 SymbolTypes.Integer => CreateIntegerComparisonExpression(identifier.Id, comparisonOperator, reader),
                 SymbolTypes.Long => CreateLongComparisonExpression(identifier.Id, comparisonOperator, reader),
                 SymbolTypes.String => CreateStringComparisonExpression(identifier.Id, comparisonOperator, reader),
-                SymbolTypes.DateTime => CreateDateComparisonExpression(identifier.Id, comparisonOperator, reader),
+                SymbolTypes.Date => CreateDateComparisonExpression(identifier.Id, comparisonOperator, reader),
                 SymbolTypes.Version => CreateVersionComparisonExpression(identifier.Id, comparisonOperator, reader, (symbol as VersionSymbol)!),
                 SymbolTypes.Memory => CreateMemoryComparisonExpression(identifier.Id, comparisonOperator, reader),
                 SymbolTypes.Float => CreateFloatComparisonExpression(identifier.Id, comparisonOperator, reader),
                 SymbolTypes.Binary => CreateBinaryComparisonExpression(identifier.Id, comparisonOperator, reader),
-                _ => throw new SymbolException(SymbolErrors.UnsupportedSymbol, $"Symbol type '{symbol.Type}' is not supported.")
+                _ => throw new SymbolException(SymbolErrors.Type, $"Symbol type '{symbol.Type}' is not supported.")
             };
         }
 

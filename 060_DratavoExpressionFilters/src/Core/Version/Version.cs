@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using Dratavo.ExpressionFilters.Core.Utilities;
 
-using static Dratavo.ExpressionFilters.Filter.Symbols.Symbol;
+using Dratavo.ExpressionFilters.Filter.Symbols.Symbol;
 
 namespace Dratavo.ExpressionFilters.Core.Version;
 

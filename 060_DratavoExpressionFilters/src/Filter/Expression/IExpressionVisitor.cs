@@ -34,6 +34,9 @@ public interface IExpressionVisitor<out T>
     T VersionComparison(VersionComparisonExpression expression);
     T VersionArrayComparison(VersionArrayComparisonExpression expression);
     T VersionRange(VersionRangeComparisonExpression expression);
+    T ExtendedVersionComparison(ExtendedVersionComparisonExpression expression);
+    T ExtendedVersionArrayComparison(ExtendedVersionArrayComparisonExpression expression);
+    T ExtendedVersionRange(ExtendedVersionRangeComparisonExpression expression);
     T DateComparison(DateComparisonExpression expression);
     T DateWithin(DateWithinComparisonExpression expression);
     T DateRange(DateRangeComparisonExpression expression);

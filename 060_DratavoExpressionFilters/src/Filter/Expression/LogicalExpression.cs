@@ -14,7 +14,7 @@ namespace Dratavo.ExpressionFilters.Filter.Expression
         /// </summary>
         public LogicalExpression(IFilterExpression left, LogicalOperators logicalOperator, IFilterExpression right)
         {
-            if (logicalOperator == LogicalOperators._ || !Enum.IsDefined(typeof(LogicalOperators), logicalOperator))
+            if (logicalOperator == LogicalOperators.Unknown || !Enum.IsDefined(typeof(LogicalOperators), logicalOperator))
             {
                 throw new ArgumentException(
                     $"Logical operator type '{logicalOperator}' is not defined. ",

@@ -229,12 +229,12 @@ namespace Dratavo.ExpressionFilters.Filter.Symbols
         {
             // The "_" member counts as undefined, so it is rejected here along with values outside
             // the enum.
-            if (type == SymbolTypes._ || !Enum.IsDefined(typeof(SymbolTypes), type))
+            if (type == SymbolTypes.Unknown || !Enum.IsDefined(typeof(SymbolTypes), type))
             {
                 throw new ArgumentException($"Symbol type '{type}' is not defined. ", nameof(type));
             }
 
-            if (comparisonOperator == ComparisonOperators._ || !Enum.IsDefined(typeof(ComparisonOperators), comparisonOperator))
+            if (comparisonOperator == ComparisonOperators.Unknown || !Enum.IsDefined(typeof(ComparisonOperators), comparisonOperator))
             {
                 throw new ArgumentException(
                     $"Comparison operator '{comparisonOperator}' is not defined. ",

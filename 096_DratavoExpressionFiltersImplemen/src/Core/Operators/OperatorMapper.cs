@@ -49,27 +49,27 @@ namespace Dratavo.ExpressionFilters.Implementation.Filter.Core.Operators
                 // One-token sequences cover the symbol operators and keyword operators that need
                 // no second word.
                 Tokens = new[] { FilterTokenType.Equality },
-                ComparisonOperator = ComparisonOperators.Equality
+                ComparisonOperator = ComparisonOperators.Equal
             },
             new TokenSequence {
                 Tokens = new[] { FilterTokenType.NotEquality },
-                ComparisonOperator = ComparisonOperators.NotEquality
+                ComparisonOperator = ComparisonOperators.NotEqual
             },
             new TokenSequence {
                 Tokens = new[] { FilterTokenType.GreaterOrEquals },
-                ComparisonOperator = ComparisonOperators.GreaterOrEquals
+                ComparisonOperator = ComparisonOperators.GreaterThanOrEqual
             },
             new TokenSequence {
                 Tokens = new[] { FilterTokenType.Greater },
-                ComparisonOperator = ComparisonOperators.Greater
+                ComparisonOperator = ComparisonOperators.GreaterThan
             },
             new TokenSequence {
                 Tokens = new[] { FilterTokenType.LessOrEquals },
-                ComparisonOperator = ComparisonOperators.LessOrEquals
+                ComparisonOperator = ComparisonOperators.LessThanOrEqual
             },
             new TokenSequence {
                 Tokens = new[] { FilterTokenType.Less },
-                ComparisonOperator = ComparisonOperators.Less
+                ComparisonOperator = ComparisonOperators.LessThan
             },
             new TokenSequence {
                 Tokens = new[] { FilterTokenType.Contains },
@@ -82,10 +82,6 @@ namespace Dratavo.ExpressionFilters.Implementation.Filter.Core.Operators
             new TokenSequence {
                 Tokens = new[] { FilterTokenType.Not, FilterTokenType.Starts, FilterTokenType.With },
                 ComparisonOperator = ComparisonOperators.NotStartsWith
-            },
-            new TokenSequence {
-                Tokens = new[] { FilterTokenType.With },
-                ComparisonOperator = ComparisonOperators.With
             },
             new TokenSequence {
                 Tokens = new[] { FilterTokenType.Between },
@@ -111,13 +107,16 @@ namespace Dratavo.ExpressionFilters.Implementation.Filter.Core.Operators
                 Tokens = new[] { FilterTokenType.Not, FilterTokenType.In },
                 ComparisonOperator = ComparisonOperators.NotIn
             },
+            // HAS (a join) and a lone WITH name no comparison operator, so they are left unmapped
+            // and rejected below. The parser reads the WITHIN amount and unit itself, so WITHIN
+            // maps on its own; the unit sequences that follow are never gathered by the parser.
             new TokenSequence {
-                Tokens = new[] { FilterTokenType.Has },
-                ComparisonOperator = ComparisonOperators.Has
+                Tokens = new[] { FilterTokenType.Within },
+                ComparisonOperator = ComparisonOperators.Within
             },
             new TokenSequence {
-                Tokens = new[] { FilterTokenType.Not, FilterTokenType.Has },
-                ComparisonOperator = ComparisonOperators.NotHas
+                Tokens = new[] { FilterTokenType.Not, FilterTokenType.Within },
+                ComparisonOperator = ComparisonOperators.NotWithin
             },
             new TokenSequence {
                 Tokens = new[] { FilterTokenType.Ends, FilterTokenType.With },
@@ -129,88 +128,88 @@ namespace Dratavo.ExpressionFilters.Implementation.Filter.Core.Operators
             },
             new TokenSequence {
                 Tokens = new[] { FilterTokenType.Within, FilterTokenType.Hours },
-                ComparisonOperator = ComparisonOperators.WithinLast
+                ComparisonOperator = ComparisonOperators.Within
             },
             new TokenSequence {
                 Tokens = new[] { FilterTokenType.Within, FilterTokenType.Days },
-                ComparisonOperator = ComparisonOperators.WithinLast
+                ComparisonOperator = ComparisonOperators.Within
             },
             new TokenSequence {
                 Tokens = new[] { FilterTokenType.Within, FilterTokenType.Weeks },
-                ComparisonOperator = ComparisonOperators.WithinLast
+                ComparisonOperator = ComparisonOperators.Within
             },
             new TokenSequence {
                 Tokens = new[] { FilterTokenType.Within, FilterTokenType.Months },
-                ComparisonOperator = ComparisonOperators.WithinLast
+                ComparisonOperator = ComparisonOperators.Within
             },
             new TokenSequence {
                 Tokens = new[] { FilterTokenType.Within, FilterTokenType.Years },
-                ComparisonOperator = ComparisonOperators.WithinLast
+                ComparisonOperator = ComparisonOperators.Within
             },
             new TokenSequence {
                 Tokens = new[] { FilterTokenType.Within, FilterTokenType.Hours, FilterTokenType.Tilde },
-                ComparisonOperator = ComparisonOperators.WithinFuture
+                ComparisonOperator = ComparisonOperators.Within
             },
             new TokenSequence {
                 Tokens = new[] { FilterTokenType.Within, FilterTokenType.Days, FilterTokenType.Tilde },
-                ComparisonOperator = ComparisonOperators.WithinFuture
+                ComparisonOperator = ComparisonOperators.Within
             },
             new TokenSequence {
                 Tokens = new[] { FilterTokenType.Within, FilterTokenType.Weeks, FilterTokenType.Tilde },
-                ComparisonOperator = ComparisonOperators.WithinFuture
+                ComparisonOperator = ComparisonOperators.Within
             },
             new TokenSequence {
                 Tokens = new[] { FilterTokenType.Within, FilterTokenType.Months, FilterTokenType.Tilde },
-                ComparisonOperator = ComparisonOperators.WithinFuture
+                ComparisonOperator = ComparisonOperators.Within
             },
             new TokenSequence {
                 Tokens = new[] { FilterTokenType.Within, FilterTokenType.Years, FilterTokenType.Tilde },
-                ComparisonOperator = ComparisonOperators.WithinFuture
+                ComparisonOperator = ComparisonOperators.Within
             },
             new TokenSequence {
                 Tokens = new[] { FilterTokenType.Not, FilterTokenType.Within, FilterTokenType.Hours },
-                ComparisonOperator = ComparisonOperators.NotWithinLast
+                ComparisonOperator = ComparisonOperators.NotWithin
             },
             new TokenSequence {
                 Tokens = new[] { FilterTokenType.Not, FilterTokenType.Within, FilterTokenType.Days },
-                ComparisonOperator = ComparisonOperators.NotWithinLast
+                ComparisonOperator = ComparisonOperators.NotWithin
             },
             new TokenSequence {
                 Tokens = new[] { FilterTokenType.Not, FilterTokenType.Within, FilterTokenType.Weeks },
-                ComparisonOperator = ComparisonOperators.NotWithinLast
+                ComparisonOperator = ComparisonOperators.NotWithin
             },
             new TokenSequence {
                 Tokens = new[] { FilterTokenType.Not, FilterTokenType.Within, FilterTokenType.Months },
-                ComparisonOperator = ComparisonOperators.NotWithinLast
+                ComparisonOperator = ComparisonOperators.NotWithin
             },
             new TokenSequence {
                 Tokens = new[] { FilterTokenType.Not, FilterTokenType.Within, FilterTokenType.Years },
-                ComparisonOperator = ComparisonOperators.NotWithinLast
+                ComparisonOperator = ComparisonOperators.NotWithin
             },
             new TokenSequence {
                 Tokens = new[] { FilterTokenType.Not, FilterTokenType.Within, FilterTokenType.Hours,
                     FilterTokenType.Tilde },
-                ComparisonOperator = ComparisonOperators.NotWithinFuture
+                ComparisonOperator = ComparisonOperators.NotWithin
             },
             new TokenSequence {
                 Tokens = new[] { FilterTokenType.Not, FilterTokenType.Within, FilterTokenType.Days,
                     FilterTokenType.Tilde },
-                ComparisonOperator = ComparisonOperators.NotWithinFuture
+                ComparisonOperator = ComparisonOperators.NotWithin
             },
             new TokenSequence {
                 Tokens = new[] { FilterTokenType.Not, FilterTokenType.Within, FilterTokenType.Weeks,
                     FilterTokenType.Tilde },
-                ComparisonOperator = ComparisonOperators.NotWithinFuture
+                ComparisonOperator = ComparisonOperators.NotWithin
             },
             new TokenSequence {
                 Tokens = new[] { FilterTokenType.Not, FilterTokenType.Within, FilterTokenType.Months,
                     FilterTokenType.Tilde },
-                ComparisonOperator = ComparisonOperators.NotWithinFuture
+                ComparisonOperator = ComparisonOperators.NotWithin
             },
             new TokenSequence {
                 Tokens = new[] { FilterTokenType.Not, FilterTokenType.Within, FilterTokenType.Years,
                     FilterTokenType.Tilde },
-                ComparisonOperator = ComparisonOperators.NotWithinFuture
+                ComparisonOperator = ComparisonOperators.NotWithin
             }
         }.ToImmutableArray();
 

@@ -10,7 +10,7 @@ namespace Dratavo.ExpressionFilters.Implementation.Filter.Core.Tokens
     {
         protected FilterToken(FilterTokenType tokenType)
         {
-            if (!Enum.IsDefined(typeof(FilterTokenType), tokenType) || tokenType == FilterTokenType.None)
+            if (!Enum.IsDefined(typeof(FilterTokenType), tokenType) || tokenType == FilterTokenType.Unknown)
             {
                 throw new ArgumentException($"Invalid filter token type specified '{tokenType}'.", nameof(tokenType));
             }

@@ -29,7 +29,7 @@ namespace Dratavo.ExpressionFilters.Implementation.Filter.Parser.Type
         /// The version types come from the symbol, so the same literal text may convert differently
         /// for different symbols.
         /// </summary>
-        Version ConvertVersionLiteral(Literal literal, Symbol.VersionTypes versionTypes);
+        Version ConvertVersionLiteral(Literal literal, ExpressionFilters.Filter.Symbols.Symbol.VersionTypes versionTypes);
 
         Timestamp ConvertDateTimeLiteral(Literal literal);
 

@@ -185,7 +185,7 @@ namespace Dratavo.ExpressionFilters.Implementation.Filter.Parser.Type
             return new BinaryBlob(value);
         }
 
-        public Core.Version.Version ConvertVersionLiteral(Literal literal, Symbol.VersionTypes versionTypes)
+        public ExpressionFilters.Core.Version.Version ConvertVersionLiteral(Literal literal, ExpressionFilters.Filter.Symbols.Symbol.VersionTypes versionTypes)
         {
             if (literal == null)
             {
@@ -197,7 +197,7 @@ namespace Dratavo.ExpressionFilters.Implementation.Filter.Parser.Type
                 throw new FilterException($"Literal type : '{literal.Type}' can not be converted to version primitive.");
             }
 
-            if (!Core.Version.Version.TryParse(literal.Value, versionTypes, out var version))
+            if (!ExpressionFilters.Core.Version.Version.TryParse(literal.Value, versionTypes, out var version))
             {
                 throw new FilterException($"Literal value : '{literal.Value}' can not be converted to version primitive.");
             }
@@ -241,7 +241,7 @@ namespace Dratavo.ExpressionFilters.Implementation.Filter.Parser.Type
             }
             else if (TodayMacro.Equals(input, StringComparison.OrdinalIgnoreCase))
             {
-                return new Timestamp(TodayMacro);
+                return new Timestamp(TodayMacro, null);
             }
 
             throw new FilterException($"Literal value : '{literal.Value}' can not be converted to a DateTime primitive.");

@@ -22,7 +22,7 @@ namespace Dratavo.ExpressionFilters.Filter.Expression.Array
                 throw new ArgumentException("Operand must be specified.");
             }
             // Enum.IsDefined rejects numbers cast to the enum that match no member.
-            if (!Enum.IsDefined(typeof(ComparisonOperators), filterComparisonOperator) || filterComparisonOperator == ComparisonOperators.None)
+            if (!Enum.IsDefined(typeof(ComparisonOperators), filterComparisonOperator) || filterComparisonOperator == ComparisonOperators.Unknown)
             {
                 throw new ArgumentException($"Comparison operator type '{filterComparisonOperator}' is not defined. ", nameof(filterComparisonOperator));
             }

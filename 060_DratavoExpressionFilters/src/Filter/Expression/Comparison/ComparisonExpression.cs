@@ -27,7 +27,7 @@ namespace Dratavo.ExpressionFilters.Filter.Expression.Comparison
                 throw new ArgumentException("Operand must be specified.");
             }
 
-            if (filterComparisonOperator == ComparisonOperators._ ||
+            if (filterComparisonOperator == ComparisonOperators.Unknown ||
                 !Enum.IsDefined(typeof(ComparisonOperators), filterComparisonOperator))
             {
                 throw new ArgumentException(

@@ -23,7 +23,7 @@ namespace Dratavo.ExpressionFilters.Filter.Expression.Range
                 throw new ArgumentException("Operand must be specified.");
             }
 
-            if (filterComparisonOperator == ComparisonOperators._ ||
+            if (filterComparisonOperator == ComparisonOperators.Unknown ||
                 !Enum.IsDefined(typeof(ComparisonOperators), filterComparisonOperator))
             {
                 throw new ArgumentException(
@@ -40,7 +40,7 @@ namespace Dratavo.ExpressionFilters.Filter.Expression.Range
 
             // The "_" member is rejected like any undefined value, so RangeType always holds a
             // real unit.
-            if (rangeType == DateRangeTypes._ || !Enum.IsDefined(typeof(DateRangeTypes), rangeType))
+            if (rangeType == DateRangeTypes.Unknown || !Enum.IsDefined(typeof(DateRangeTypes), rangeType))
             {
                 throw new ArgumentException(
                     $"Date range type '{rangeType}' is not defined. ",

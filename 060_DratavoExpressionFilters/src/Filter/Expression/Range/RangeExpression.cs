@@ -29,7 +29,7 @@ namespace Dratavo.ExpressionFilters.Filter.Expression.Range
                 throw new ArgumentException("Operand must be specified.");
             }
 
-            if (filterComparisonOperator == ComparisonOperators._ ||
+            if (filterComparisonOperator == ComparisonOperators.Unknown ||
                 !Enum.IsDefined(typeof(ComparisonOperators), filterComparisonOperator))
             {
                 throw new ArgumentException(

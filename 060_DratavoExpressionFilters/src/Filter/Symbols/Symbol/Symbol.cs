@@ -23,7 +23,7 @@ namespace Dratavo.ExpressionFilters.Filter.Symbols.Symbol
 
             // The "_" member and values outside the enum are both rejected, so Type always holds a
             // defined, non-placeholder member.
-            if (type == SymbolTypes._ || !Enum.IsDefined(typeof(SymbolTypes), type))
+            if (type == SymbolTypes.Unknown || !Enum.IsDefined(typeof(SymbolTypes), type))
             {
                 throw new ArgumentException($"Symbol type '{type}' is not defined. ", nameof(name));
             }

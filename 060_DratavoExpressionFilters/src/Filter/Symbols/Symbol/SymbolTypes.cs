@@ -32,5 +32,7 @@ public enum SymbolTypes
     // These are evaluated by using the value as if it were an integer.
     Enum,
     // A binary array of fixed length, padded if value is storing less value than length.
-    Binary
+    Binary,
+    // A product version resource text, compared through its normalized semantic version.
+    ExtendedVersion
 }
