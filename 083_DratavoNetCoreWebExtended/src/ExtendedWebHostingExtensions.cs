@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 using Serilog;
 
 namespace Dratavo.NetCore.Web.Extended
@@ -33,6 +34,14 @@ namespace Dratavo.NetCore.Web.Extended
         }
 
         /// <summary>
+        /// Uses Kestrel with the endpoints, certificates and limits of the "Kestrel" configuration section.
+        /// </summary>
+        private static IWebHostBuilder ConfigureKestrel(this IWebHostBuilder builder)
+        {
+            return builder.UseKestrel((context, options) => options.Configure(context.Configuration.GetSection("Kestrel")));
+        }
+
+        /// <summary>
         /// Setup Serilog for WebHost application
         /// </summary>
         /// <param name="builder"></param>
@@ -54,7 +63,8 @@ namespace Dratavo.NetCore.Web.Extended
                 throw new ArgumentException(nameof(applicationName));
             }
 
-            builder.UseSerilog((context, configuration) =>
+            // Serilog.AspNetCore no longer extends IWebHostBuilder; the logger is registered on its services instead.
+            builder.ConfigureServices((context, services) => services.AddSerilog(configuration =>
             {
                 var logLevel = Serilog.Events.LogEventLevel.Information;
                 string logLevelConfigValue = context.Configuration["Logging:LogLevel"];
@@ -98,7 +108,7 @@ namespace Dratavo.NetCore.Web.Extended
                         fileSizeLimitBytes: 1L << 30, // 1 GB
                         rollingInterval: Serilog.RollingInterval.Day,
                         retainedFileCountLimit: 31);
-            });
+            }));
 
             // The same builder is returned so calls can be chained.
             return builder;
