@@ -4,6 +4,9 @@ using Dratavo.Cryptography.Est;
 using Dratavo.Cryptography.Implementation.DistinguishedName;
 using Dratavo.Cryptography.Implementation.Est;
 using Dratavo.DependencyInjection.Abstractions;
+// The base library has classes of the same names; this part registers its own.
+using DistinguishedNameParser = Dratavo.Cryptography.Implementation.DistinguishedName.DistinguishedNameParser;
+using EstClientFactory = Dratavo.Cryptography.Implementation.Est.EstClientFactory;
 
 namespace Dratavo.Cryptography.Implementation
 {

@@ -8,7 +8,7 @@ namespace Dratavo.Cryptography.CertEnrol
     /// Builds a DER-encoded PKCS#10 request from a stored key; the result is the raw request bytes,
     /// decoded from the Base64 text the request object reports.
     /// </summary>
-    public static class Pksc10RequestFactory
+    public static partial class Pksc10RequestFactory
     {
         public static byte[] Create(string subjectName, dynamic privateKey, bool useForEncryption = true, bool useForSigning = true, string alternativeSubjectName = null, string challenge = null)
         {

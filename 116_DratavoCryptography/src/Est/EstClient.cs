@@ -68,6 +68,32 @@ namespace Dratavo.Cryptography.Est
         }
 
         /// <summary>
+        /// Gets the CA certificates the EST server publishes at its "/cacerts" path.
+        /// </summary>
+        public async Task<X509Certificate2Collection> GetCACertificates()
+        {
+            var requestUriBuilder = new UriBuilder(Uri.UriSchemeHttps, _serviceUri.Host, _serviceUri.Port, _basePath + "/cacerts");
+            string content;
+            try
+            {
+                var response = await _httpClient.GetAsync(requestUriBuilder.Uri).ConfigureAwait(false);
+                if (!response.IsSuccessStatusCode)
+                {
+                    throw new EstResponseException(string.Format(ResponseExceptionMessage, response.StatusCode, response.ReasonPhrase));
+                }
+                content = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+            }
+            catch (HttpRequestException ex)
+            {
+                throw new EstServerConnectionFailedException(string.Format(ConnectionFailureExMessage, requestUriBuilder.Uri), ex.InnerException);
+            }
+
+            var certificates = new X509Certificate2Collection();
+            certificates.Import(CertificateRequestsExtensions.FromPkcs7(content));
+            return certificates;
+        }
+
+        /// <summary>
         /// Call to enroll a certificate with the EST server.
         /// </summary>
         /// <param name="keySize">The key size of the certificate.</param>

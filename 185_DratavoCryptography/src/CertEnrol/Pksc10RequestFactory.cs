@@ -6,7 +6,7 @@ namespace Dratavo.Cryptography.CertEnrol
     /// <summary>
     /// PKCS10 Certificate Request Factory is a wrapper around the.NET Framework CX509CertificateRequestPkcs10 Crypto interface.
     /// </summary>
-    public static class Pksc10RequestFactory
+    public static partial class Pksc10RequestFactory
     {
         /// <summary>
         /// Creates a PKCS10 Certificate Signing Request using the underlying .NET CX509CertificateRequestPkcs10 Crypto interface.

@@ -40,6 +40,14 @@ namespace Dratavo.Cryptography.Est
             return new EstClient(serviceUri, alias, timeout, httpClientHandler);
         }
 
+        /// <summary>
+        /// Returns an EST client with a 120-second timeout and its own http client handler.
+        /// </summary>
+        public IEstClient GetClient(Uri serviceUri, string alias)
+        {
+            return GetClient(serviceUri, alias, 120);
+        }
+
         #endregion
     }
 }

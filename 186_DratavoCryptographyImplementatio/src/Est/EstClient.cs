@@ -181,6 +181,12 @@ namespace Dratavo.Cryptography.Implementation.Est
             return ExtractCertificate(content, rsa);
         }
 
+        Task<X509Certificate2Collection> IEstClient.GetCACertificates() => GetCACertificates();
+
+        Task<X509Certificate2> IEstClient.Enroll(int keySize, string subject, string altSubject, X509KeyUsageFlags keyUsageFlags,
+            AuthenticationHeaderValue authenticationHeader, X509Certificate2 certificate, CancellationToken cancellationToken) =>
+            Enroll(keySize, subject, altSubject, keyUsageFlags, authenticationHeader, certificate, cancellationToken);
+
         private X509Certificate2 ExtractCertificate(string response, RSACryptoServiceProvider privateKey)
         {
             var certCollection = new X509Certificate2Collection();

@@ -1,4 +1,5 @@
 using System;
+using System.Net.Http;
 using Dratavo.Cryptography.Est;
 
 namespace Dratavo.Cryptography.Implementation.Est
@@ -15,6 +16,14 @@ namespace Dratavo.Cryptography.Implementation.Est
         public IEstClient GetClient(Uri serviceUri, string alias)
         {
             return new EstClient(serviceUri, alias);
+        }
+
+        /// <summary>
+        /// A custom timeout or handler needs the base library's client, which takes both.
+        /// </summary>
+        public IEstClient GetClient(Uri serviceUri, string alias, int timeout, HttpClientHandler httpClientHandler = null)
+        {
+            return new Dratavo.Cryptography.Est.EstClientFactory().GetClient(serviceUri, alias, timeout, httpClientHandler);
         }
     }
 }
