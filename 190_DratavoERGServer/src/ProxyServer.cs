@@ -322,7 +322,7 @@ namespace Dratavo.ERG.Server
                     {
                         if (state != null)
                         {
-                            if (state.clientSocket != null && ((Socket)sender).RemoteEndPoint == state.clientSocket.Socket.RemoteEndPoint)
+                            if (state.clientSocket != null && ((Socket)sender).RemoteEndPoint.Equals(state.clientSocket.Socket.RemoteEndPoint))
                             {
                                 if (e.LastOperation == SocketAsyncOperation.Receive)
                                 {
@@ -340,7 +340,7 @@ namespace Dratavo.ERG.Server
                                     }
                                 }
                             }
-                            else if (state.serverSocket != null && ((Socket)sender).RemoteEndPoint == state.serverSocket.Socket.RemoteEndPoint)
+                            else if (state.serverSocket != null && ((Socket)sender).RemoteEndPoint.Equals(state.serverSocket.Socket.RemoteEndPoint))
                             {
                                 if (e.LastOperation == SocketAsyncOperation.Receive)
                                 {
@@ -768,7 +768,7 @@ namespace Dratavo.ERG.Server
                                 new Thread(() =>
                                 {
                                     new CleanUp(this.logger, this.configuration).StartCleanUp(false);
-                                });
+                                }).Start();
                             }
                         }
 
@@ -1008,7 +1008,7 @@ namespace Dratavo.ERG.Server
                                                 new Thread(() =>
                                                 {
                                                     new CleanUp(this.logger, this.configuration).StartCleanUp(false);
-                                                });
+                                                }).Start();
                                             }
                                         }
 

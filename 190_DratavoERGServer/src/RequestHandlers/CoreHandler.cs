@@ -10,6 +10,8 @@ using System.Threading;
 
 namespace Dratavo.ERG.Server.RequestHandlers
 {
+    using Server = global::Dratavo.ERG.Server;
+
     /// <summary>
     /// Processes request from the client
     /// </summary>

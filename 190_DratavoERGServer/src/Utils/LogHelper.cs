@@ -13,7 +13,7 @@ namespace Dratavo.ERG.Server.Utils
         /// <summary>
         /// Writes an entering or exiting line that names the calling method, at verbose level.
         /// </summary>
-        public static void LogVerboseInfo(bool enter, IProgramTrace logger, StateObject state)
+        public static void LogVerboseInfo(bool enter, IProgramTrace logger, StateObject state = null)
         {
             try
             {
