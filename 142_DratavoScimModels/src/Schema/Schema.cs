@@ -29,7 +29,8 @@ namespace Dratavo.Scim.Models.Schema
         /// <summary>
         /// Schema of the resource, identified by SchemaIdentifier defined in RFC 7643. 
         /// </summary>
-        [JsonProperty(PropertyName = "schemas")]
+        // Replace: reading "schemas" must not add to the list the constructor already filled.
+        [JsonProperty(PropertyName = "schemas", ObjectCreationHandling = ObjectCreationHandling.Replace)]
         public IList<string> SupportedSchemas { get; private set; }
 
         /// <summary>

@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 using Dratavo.Identity.Resources.Events;
-using Dratavo.Identity.Resources.Exception;
+using Dratavo.Identity.Resources.Exceptions;
 using Dratavo.Identity.Resources.Extensions;
 using System;
 using System.Net.Http;

@@ -6,7 +6,7 @@ using System.Net.Http.Headers;
 using System.Threading;
 using Newtonsoft.Json;
 using Dratavo.Identity.Resources.Enums;
-using Dratavo.Identity.Resources.Exception;
+using Dratavo.Identity.Resources.Exceptions;
 using Dratavo.Identity.Resources.Extensions;
 using Dratavo.Identity.Resources.InternalFlows;
 using Dratavo.Identity.Resources.Model;

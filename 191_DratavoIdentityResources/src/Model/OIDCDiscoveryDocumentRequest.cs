@@ -1,4 +1,4 @@
-using Dratavo.Identity.Resources.Policies;
+using IdentityModel.Client;
 
 namespace Dratavo.Identity.Resources.Model
 {

@@ -15,7 +15,6 @@ using Dratavo.Identity.Resources.Model.TenantApiResponse;
 using Dratavo.Identity.Resources.Model.TenantStatusApiResponse;
 using Dratavo.Identity.Resources.Model.RoleDetails;
 using System.Linq;
-using Dratavo.Identity.Resources.Model.UserTenantApiResponse;
 using Dratavo.Identity.Resources.Model.ApplicationApiResponse;
 using System.Net.Http.Headers;
 using Dratavo.Identity.Resources.Model.DeleteTenantResponse;
@@ -27,7 +26,6 @@ using Dratavo.Identity.Resources.Model.ApplicationUpdateRequest;
 using Dratavo.Identity.Resources.Model.DeleteApplicationResponse;
 using Dratavo.Identity.Resources.Model.ApplicationExtensionsMapping;
 using Dratavo.Identity.Resources.Model.ApplicationClientCredentials;
-using Dratavo.Identity.Resources.Serializer;
 using Dratavo.Identity.Resources.Model.DomainApiResponse;
 using Dratavo.Identity.Resources.Model.DomainFilterModel;
 using Dratavo.Identity.Resources.Model.ApplicationCredentialRequest;
@@ -37,7 +35,6 @@ using Dratavo.Identity.Resources.Model.UpdateTenantRequest;
 using Dratavo.Identity.Resources.Model.TenantDetailsApiResponse;
 using Dratavo.Identity.Resources.Model.UserApiResponse;
 using Dratavo.Identity.Resources.Model.UserRoles;
-using Dratavo.Identity.Resources.Model.UserConsentRequest;
 
 namespace Dratavo.Identity.Resources.Implementation.V1
 {

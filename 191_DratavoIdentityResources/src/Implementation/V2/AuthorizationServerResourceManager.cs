@@ -5,6 +5,29 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading.Tasks;
+// The model namespaces are named by their last part below.
+using UserRolesApiResponse = Dratavo.Identity.Resources.Model.UserRolesApiResponse;
+using UserRoles = Dratavo.Identity.Resources.Model.UserRoles;
+using DeleteTenantResponse = Dratavo.Identity.Resources.Model.DeleteTenantResponse;
+using ApplicationRolesApiResponse = Dratavo.Identity.Resources.Model.ApplicationRolesApiResponse;
+using DeleteApplicationResponse = Dratavo.Identity.Resources.Model.DeleteApplicationResponse;
+using TenantSpecificUrlRegistrationRequest = Dratavo.Identity.Resources.Model.TenantSpecificUrlRegistrationRequest;
+using TenantSpecificUrlRegistrationApiResponse = Dratavo.Identity.Resources.Model.TenantSpecificUrlRegistrationApiResponse;
+using TenantApiResponse = Dratavo.Identity.Resources.Model.TenantApiResponse;
+using UserApiResponse = Dratavo.Identity.Resources.Model.UserApiResponse;
+using ApplicationApiResponse = Dratavo.Identity.Resources.Model.ApplicationApiResponse;
+using TenantStatusApiResponse = Dratavo.Identity.Resources.Model.TenantStatusApiResponse;
+using ApplicationCredentialRequest = Dratavo.Identity.Resources.Model.ApplicationCredentialRequest;
+using ApplicationClientCredentials = Dratavo.Identity.Resources.Model.ApplicationClientCredentials;
+using SamlMetadataExchangeApiResponse = Dratavo.Identity.Resources.Model.SamlMetadataExchangeApiResponse;
+using ApplicationClaimsMappingApiResponse = Dratavo.Identity.Resources.Model.ApplicationClaimsMappingApiResponse;
+using ApplicationUpdateRequest = Dratavo.Identity.Resources.Model.ApplicationUpdateRequest;
+using ApplicationStatusResponse = Dratavo.Identity.Resources.Model.ApplicationStatusResponse;
+using DomainFilterModel = Dratavo.Identity.Resources.Model.DomainFilterModel;
+using DomainApiResponse = Dratavo.Identity.Resources.Model.DomainApiResponse;
+using UpdateTenantRequest = Dratavo.Identity.Resources.Model.UpdateTenantRequest;
+using TenantDetailsApiResponse = Dratavo.Identity.Resources.Model.TenantDetailsApiResponse;
+using ApplicationRoles = Dratavo.Identity.Resources.Model.ApplicationRoles;
 
 namespace Dratavo.Identity.Resources.Implementation.V2
 {
