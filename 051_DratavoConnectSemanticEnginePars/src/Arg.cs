@@ -172,7 +172,7 @@ namespace Dratavo.Connect.SemanticEngine.Parser
                     return false;
                 }
 
-                if (!DataType.Initialize(isActionInput: true))
+                if (!DataType.Initialize(true))
                 {
                     return false;
                 }

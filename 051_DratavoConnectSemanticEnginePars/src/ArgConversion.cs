@@ -177,7 +177,7 @@ namespace Dratavo.Connect.SemanticEngine.Parser
 
         private bool CheckFileStoreTypeNotExistInArg(Arg arg)
         {
-            return (arg.DataType.SimpleType.type != Dratavo.Connect.Common.Definitions.DataTypes.PropertyType.FileStore);
+            return (arg.DataType.SimpleType.type != Dratavo.Connect.Common.Definitions.DataTypes.PropertyType.filestore);
         }
 
         [XmlElementAttribute("inputArgName")]

@@ -33,7 +33,7 @@ namespace Dratavo.Connect.SemanticEngine.Parser
                 return false;
             }
 
-            if (!this.DataType.Initialize(isActionInput: false))
+            if (!this.DataType.Initialize(false))
             {
                 Log.Error("{Type} Initialization failed. DataType could not be initialized", GetType());
                 return false;

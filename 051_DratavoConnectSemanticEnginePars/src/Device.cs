@@ -79,7 +79,7 @@ namespace Dratavo.Connect.SemanticEngine.Parser
             DataPointsMap = new Dictionary<string, DataPoint>();
             EventsMap = new Dictionary<string, Event>();
 
-            if (!PropertyHelper.Exists(id))
+            if (!PropertyHelper.Exists(id, nameof(id)))
             {
                 Log.Error("Initializing device: {Type} with id {S}: Initialization failed. Id property does not exist in Device",
                     GetType(), id);
@@ -93,7 +93,7 @@ namespace Dratavo.Connect.SemanticEngine.Parser
                 return false;
             }
 
-            if (!PropertyHelper.Exists(name))
+            if (!PropertyHelper.Exists(name, nameof(name)))
             {
                 Log.Error("Initializing device: {Type} with id {S}: Initialization failed. Name property does not exist in Device",
                     GetType(), id);
@@ -114,7 +114,7 @@ namespace Dratavo.Connect.SemanticEngine.Parser
                 return false;
             }
 
-            if (!PropertyHelper.Exists(Modules))
+            if (!PropertyHelper.Exists(Modules, nameof(Modules)))
             {
                 Log.Error("Initializing device: {Type} with id {S}: Initialization failed. Modules property does not exist in Device",
                     GetType(), id);

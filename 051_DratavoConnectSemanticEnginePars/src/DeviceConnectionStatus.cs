@@ -31,7 +31,7 @@ namespace Dratavo.Connect.SemanticEngine.Parser
 
         public bool Initialize()
         {
-            if (!PropertyHelper.Exists(Item))
+            if (!PropertyHelper.Exists(Item, nameof(Item)))
             {
                 Log.Error("{Type} Initialization failed.  Item property does not exist", GetType());
                 return false;

@@ -54,7 +54,7 @@ public class ExtendsModule
             return false;
         }
 
-        if (!PropertyHelper.IsValidRestrictedId(id, isEnumerationItem: false))
+        if (!PropertyHelper.IsValidRestrictedId(id, false))
         {
             ExtendsModule.Log.Error(
                 "{Type} with domain {Domain} and id {Id}: Initialization failed. Validation failed for Id property", GetType(), domain, id);

@@ -187,14 +187,14 @@ namespace Dratavo.Connect.SemanticEngine.Parser
 		private bool InitMaps()
 		{
 			bool returnValue = true;
-			returnValue &= ActionsMap.TryAddItems(Actions);
-			returnValue &= DataPointsMap.TryAddItems(Data);
-			returnValue &= EventsMap.TryAddItems(Events);
+			returnValue &= ActionsMap.TryAddItems(Actions, "LongId");
+			returnValue &= DataPointsMap.TryAddItems(Data, "LongId");
+			returnValue &= EventsMap.TryAddItems(Events, "LongId");
 			if (ExtendsModule != null)
 			{
-				returnValue &= ActionsMap.TryAddItems(ExtendsModule.ExtendsFrom.Actions);
-				returnValue &= DataPointsMap.TryAddItems(ExtendsModule.ExtendsFrom.Data);
-				returnValue &= EventsMap.TryAddItems(ExtendsModule.ExtendsFrom.Events);
+				returnValue &= ActionsMap.TryAddItems(ExtendsModule.ExtendsFrom.Actions, "LongId");
+				returnValue &= DataPointsMap.TryAddItems(ExtendsModule.ExtendsFrom.Data, "LongId");
+				returnValue &= EventsMap.TryAddItems(ExtendsModule.ExtendsFrom.Events, "LongId");
 			}
 
 			return returnValue;

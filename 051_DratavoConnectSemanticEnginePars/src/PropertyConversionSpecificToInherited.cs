@@ -233,8 +233,8 @@ namespace Dratavo.Connect.SemanticEngine.Parser
 		
 		private bool CheckFileStoreTypeNotExistInDataPoint()
 		{
-			bool isBaseDataPointTypeFileStore = FromDataPoints.ToList().Exists(x => x.DataType.SimpleType.type == PropertyType.file_store );
-			bool isDelegateDataPointTypeFileStore = ToDataPoint.DataType.SimpleType.type == PropertyType.file_store ;
+			bool isBaseDataPointTypeFileStore = FromDataPoints.ToList().Exists(x => x.DataType.SimpleType.type == PropertyType.filestore );
+			bool isDelegateDataPointTypeFileStore = ToDataPoint.DataType.SimpleType.type == PropertyType.filestore ;
 
 			//If one of them is file store type, the check fails. 
 			return !(isBaseDataPointTypeFileStore || isDelegateDataPointTypeFileStore);

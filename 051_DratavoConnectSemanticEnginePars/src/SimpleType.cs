@@ -268,31 +268,31 @@ namespace Dratavo.Connect.SemanticEngine.Parser
             bool fits;
             switch (type)
             {
-                case PropertyType.Byte:
+                case PropertyType.@byte:
                     fits = min >= byte.MinValue && max <= byte.MaxValue;
                     break;
-                case PropertyType.Int16:
+                case PropertyType.@short:
                     fits = min >= short.MinValue && max <= short.MaxValue;
                     break;
-                case PropertyType.UInt16:
+                case PropertyType.unsignedshort:
                     fits = min >= ushort.MinValue && max <= ushort.MaxValue;
                     break;
-                case PropertyType.Int32:
+                case PropertyType.integer:
                     fits = min >= int.MinValue && max <= int.MaxValue;
                     break;
-                case PropertyType.UInt32:
+                case PropertyType.unsignedinteger:
                     fits = min >= uint.MinValue && max <= uint.MaxValue;
                     break;
-                case PropertyType.Int64:
+                case PropertyType.@long:
                     fits = min >= long.MinValue && max <= long.MaxValue;
                     break;
-                case PropertyType.UInt64:
+                case PropertyType.unsignedlong:
                     fits = min >= ulong.MinValue && max <= ulong.MaxValue;
                     break;
-                case PropertyType.Float:
+                case PropertyType.@float:
                     fits = min >= float.MinValue && max <= float.MaxValue;
                     break;
-                case PropertyType.Double:
+                case PropertyType.@double:
                     fits = min >= double.MinValue && max <= double.MaxValue;
                     break;
                 default:

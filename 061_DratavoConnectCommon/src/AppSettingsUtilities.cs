@@ -1,5 +1,6 @@
 using Dratavo.Connect.Common.Json;
 using Dratavo.Connect.Common.Logging;
+using Serilog;
 
 namespace Dratavo.Connect.Common;
 

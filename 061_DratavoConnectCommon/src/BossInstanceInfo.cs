@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.Common;
+namespace Dratavo.Connect.Common;
 
 /// <summary>
 /// Identifies a running server instance by component and version.

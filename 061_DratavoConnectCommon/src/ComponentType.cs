@@ -33,5 +33,11 @@ public enum ComponentType
     Ldap,
     
     PrintServer,
-    GoogleCloudPubSub
+    GoogleCloudPubSub,
+
+    // Short names the installer and its cloning manifest use for the component kinds
+    MS,
+    LS,
+    FS,
+    PA
 }

@@ -2,7 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 
-namespace Dratavo.IoT.NetStandardCommon
+namespace Dratavo.Connect.Common
 {
     public static class CSVBuilder
     {

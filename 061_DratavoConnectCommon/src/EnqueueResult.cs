@@ -1,7 +1,7 @@
 namespace Dratavo.Connect.Common;
 
 /// <summary>
-/// Only ItemEnqueued and ItemReplaced leave the item in the queue; the other three mean it was not
+/// Only AddedNewItem and ReplacedDuplicateItem leave the item in the queue; the other three mean it was not
 /// added.
 /// </summary>
 public enum EnqueueResult
@@ -9,12 +9,12 @@ public enum EnqueueResult
     /// <summary>
     /// Item was successfully added to the queue
     /// </summary>
-    ItemEnqueued,
+    AddedNewItem,
 
     /// <summary>
     /// Item was successfully added to the queue, replacing an existing item with the same sequenceId
     /// </summary>
-    ItemReplaced,
+    ReplacedDuplicateItem,
 
     /// <summary>
     /// Item was not added because the queue reached its maximum capacity

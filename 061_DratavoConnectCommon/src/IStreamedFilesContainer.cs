@@ -5,5 +5,5 @@ public interface IStreamedFilesContainer<TFileId>: IDisposable
     /// <summary>
     /// Each tuple pairs a file id with a stream of that file's content.
     /// </summary>
-    IEnumerable<(TFileId, Stream)> GetContent();
+    IEnumerable<(TFileId fileName, Stream fileContents)> GetContent();
 }

@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.Common
+namespace Dratavo.Connect.Common
 {
     /// <summary>
     /// Size is optional; null means no size given for the column.

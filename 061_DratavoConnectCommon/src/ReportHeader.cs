@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.Common
+namespace Dratavo.Connect.Common
 {
     /// <summary>
     /// Title and column type of one report column.

@@ -257,7 +257,7 @@ ALTER DATABASE [{safeDbName}] SET AUTO_SHRINK {(properties.IsAutoShrinkOn ? "ON"
                     // is in the second one, so the first is skipped. Returns -1 when that row is
                     // missing.
                     if (await result.NextResultAsync() && await result.ReadAsync())
-                        return GetDigitsFromResult(result["reserved"].ToString()).KilobytesToMegaBytes();
+                        return ((long)GetDigitsFromResult(result["reserved"].ToString())).KilobytesToMegaBytes();
                 }
             }
             return -1;

@@ -4,6 +4,7 @@ using Polly.Retry;
 using Serilog;
 using Dratavo.Connect.Common.Archival;
 using Dratavo.Connect.Common.Databases;
+using ComponentMode = Dratavo.Connect.Common.Clusterization.ComponentClusterMode;
 using System;
 using System.Data;
 using System.Diagnostics;

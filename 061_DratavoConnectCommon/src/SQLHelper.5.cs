@@ -537,6 +537,17 @@ namespace Dratavo.Connect.Common
             }
         }
 
+        private static async Task<bool> ColumnExistsAsync(SqlConnection connection, string table, string column, string schema)
+        {
+            const string query = @"SELECT COUNT(*) FROM INFORMATION_SCHEMA.COLUMNS
+                WHERE TABLE_SCHEMA = @schema AND TABLE_NAME = @table AND COLUMN_NAME = @column";
+            using var cmd = new SqlCommand(query, connection);
+            cmd.Parameters.AddWithValue("@schema", schema);
+            cmd.Parameters.AddWithValue("@table", table);
+            cmd.Parameters.AddWithValue("@column", column);
+            return Convert.ToInt32(await cmd.ExecuteScalarAsync()) > 0;
+        }
+
         /// <returns>The data column names from a data reader.</returns>
         public static IEnumerable<string> GetColumnNames(IDataReader reader)
         {

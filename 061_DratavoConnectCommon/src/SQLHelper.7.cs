@@ -1,17 +1,17 @@
 using Microsoft.Data.SqlClient;
 using Serilog;
-using Dratavo.IoT.Common.Cloning;
-using Dratavo.IoT.Common.Encryption;
-using Dratavo.IoT.Common.Exceptions;
-using Dratavo.IoT.Common.Logging;
+using Dratavo.Connect.Common.Cloning;
+using Dratavo.Connect.Common.Encryption;
+using Dratavo.Connect.Common.Exceptions;
+using Dratavo.Connect.Common.Logging;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
-using Dratavo.IoT.Common.Databases;
+using Dratavo.Connect.Common.Databases;
 
-namespace Dratavo.IoT.Common
+namespace Dratavo.Connect.Common
 {
     public static partial class SQLHelper
     {

@@ -3,6 +3,7 @@ using Microsoft.Data.SqlClient;
 using Serilog;
 using Dratavo.Connect.Common.Cloning;
 using Dratavo.Connect.Common.Databases;
+using LogManager = Serilog.Log;
 
 // ReSharper disable InconsistentNaming
 
@@ -23,8 +24,8 @@ public static partial class SQLHelper
     public static readonly int sqlAccountDisabled = 18463;
     private const int ConnectTimeoutSeconds = 30;
 
-    private static ApplicationConfigTableSchema? _defaultAppConfigSchema = null;
-    private static ApplicationConfigTableSchema? _loggingServiceAppConfigSchema = null;
+    private static ApplicationConfigTableSchema? _defaultAppConfigSchema = new("ApplicationConfigs", "Key", "Value");
+    private static ApplicationConfigTableSchema? _loggingServiceAppConfigSchema = new("Settings", "Name", "Json");
 
     /// <summary>
     ///     Builds the SQL connection string.
@@ -569,6 +570,10 @@ END", QuoteName(dbName), dbNameEscapedForBuiltInMoveFunction, dbNameEscapedForBu
         return result;
     }
 
+    /// <summary>
+    /// The name as a bracket-quoted T-SQL identifier, as QUOTENAME does: "a]b" gives "[a]]b]".
+    /// </summary>
+    private static string QuoteName(string name) => "[" + name.Replace("]", "]]") + "]";
 
     public static async Task<bool> DropDatabaseAsync(string connectionString, string dbName)
     {

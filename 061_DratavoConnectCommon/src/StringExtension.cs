@@ -2,9 +2,9 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using Dratavo.IoT.Common.RegularExpressions;
+using Dratavo.Connect.Common.RegularExpressions;
 
-namespace Dratavo.IoT.Common
+namespace Dratavo.Connect.Common
 {
     /// <summary>
     /// String helpers; each one keeps a null or empty input as it is unless noted otherwise.
@@ -24,7 +24,7 @@ namespace Dratavo.IoT.Common
             return value.Length > maxLength ? value.Substring(0, maxLength) : value;
         }
 
-        public static bool IsBase64(string base64String)
+        public static bool IsBase64(this string base64String)
         {
             // Padding and length rules are checked up front so that Convert only runs on strings
             // that could decode, and whitespace that Convert would ignore is rejected here.
@@ -57,7 +57,7 @@ namespace Dratavo.IoT.Common
         /// </summary>
         /// <param name="input"></param>
         /// <returns></returns>
-        public static string RemoveNumericalCharactersBetweenSquareBrackets(string input)
+        public static string RemoveNumericalCharactersBetweenSquareBrackets(this string input)
         {
             // Brackets themselves are kept; only digits inside them are dropped, and a bracket
             // left open drops digits until the end of the input.

@@ -46,7 +46,7 @@ _real_import = builtins.__import__
 def _is_allowed_module(name: str) -> bool:
     # Prefix-based allowlist for dotted modules
     for prefix in ALLOWED_PREFIXES:
-        if name == prefix or name.startswith(prefix + ""."")):
+        if name == prefix or name.startswith(prefix + "".""):
             return True
     return False
 

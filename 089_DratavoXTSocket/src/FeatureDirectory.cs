@@ -9,13 +9,8 @@ using Dratavo.XTSocket.Transform.Controllers;
 using Dratavo.XTSocket.Transform.Interfaces;
 using Dratavo.XTSocket.Transform.Models;
 
-namespace Dratavo.XTSocket;
-
-public abstract class FeatureDirectory 
-{
-    protected FeatureDirectory()
-    {
-    }
+// FeatureDirectory is the namespace its callers import (XtsHostBuilder and 268's App).
+namespace Dratavo.XTSocket.FeatureDirectory;
 
     /// <summary>
     /// Gathers the producer configuration. Its constructor is internal, so callers only get a
@@ -108,4 +103,3 @@ public abstract class FeatureDirectory
             return iFeaturesToRegister;
         }
     }
-}

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Dratavo.Connect.SemanticEngine.Models.Converters;
 using Dratavo.Connect.SemanticEngine.Models.Data;
 using Dratavo.Connect.SemanticEngine.Models.Operations;
-using ProtocolConverter = Dratavo.Connect.SemanticEngine.Parser.ProtocolConverter;
 
 namespace Dratavo.Connect.SemanticEngine.Models
 {

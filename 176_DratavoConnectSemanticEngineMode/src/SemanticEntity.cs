@@ -17,7 +17,7 @@ namespace Dratavo.Connect.SemanticEngine.Models;
 /// <inheritdoc />
 public class SemanticEntity : ISemanticEntity
 {
-    private static SemanticOperation PlaceholderSemanticOperation = new("none#none", isHidden: true);
+    private static SemanticOperation PlaceholderSemanticOperation = new("none#none", true);
 
     private static SemanticEntityOperation PlaceholderSemanticEntityOperation = new(
         null,

@@ -1,7 +1,7 @@
 using System.IO;
 using System.IO.Compression;
 
-namespace Dratavo.IoT.LoggingService.Utilities.Compression
+namespace Dratavo.Connect.Common.Compression
 {
     /// <summary>
     /// Raw Deflate data, with no GZip or zlib framing.

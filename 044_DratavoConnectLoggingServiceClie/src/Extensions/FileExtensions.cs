@@ -1,4 +1,6 @@
-namespace Dratavo.IoT.Common.Extensions;
+using System.IO;
+
+namespace Dratavo.Connect.Common.Extensions;
 
 public static class FileExtensions
 {
@@ -9,7 +11,7 @@ public static class FileExtensions
     /// </summary>
     /// <param name="path">The file path to open</param>
     /// <returns>FileStream opened for async reading</returns>
-    public static FileStream OpenAsyncRead(string path)
+    public static FileStream OpenAsyncRead(this string path)
         => new(
             path: path,
             mode: FileMode.Open,

@@ -419,7 +419,7 @@ namespace Dratavo.Connect.LoggingService.Client.Network
             return response.IsSuccessStatusCode;
         }
 
-        public async Task<(HealthCheckState result, string error)> GetHealthCheckStateAsync(CancellationToken cancellation)
+        public async Task<(HealthCheckState, string)> GetHealthCheckStateAsync(CancellationToken cancellation)
         {
             var uri = new Uri(httpClient.BaseAddress, HealthCheckPath);
             var response = await httpClient.GetAsync(uri, cancellation).ConfigureAwait(false);

@@ -181,8 +181,8 @@ internal class OldestFirstLogFilesUploader : ILogFilesUploader
             return files;
         }
 
-        // With oneIndexed: true, the first discardCount items go to toDiscard and the rest stay.
-        var (toDiscard, remaining) = SpanExtensions.SplitAt<FileInfo>(files, discardCount, oneIndexed: true);
+        // With inclusive: true, the first discardCount items go to toDiscard and the rest stay.
+        var (toDiscard, remaining) = SpanExtensions.SplitAt<FileInfo>(files, discardCount, inclusive: true);
         Log.Warning("Number of pending log files is higher than limit={I}, discarding {DiscardCount} oldest files", MaxPendingFileCount, discardCount);
         foreach (var fileInfo in toDiscard)
         {

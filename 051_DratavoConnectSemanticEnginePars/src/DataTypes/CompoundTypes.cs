@@ -1,4 +1,8 @@
+using System;
 using System.CodeDom.Compiler;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.ComponentModel;
 using System.Reflection;
 using System.Text.Json.Nodes;
@@ -6,10 +10,10 @@ using System.Text.Json.Serialization;
 using System.Xml;
 using System.Xml.Serialization;
 using Serilog;
-using Dratavo.IoT.Common.Definitions.FileStoreModels;
-using Dratavo.IoT.Common.Definitions.ParsingUtilities;
+using Dratavo.Connect.Common.Definitions.FileStoreModels;
+using Dratavo.Connect.Common.Definitions.ParsingUtilities;
 
-namespace Dratavo.IoT.Common.Definitions.DataTypes;
+namespace Dratavo.Connect.Common.Definitions.DataTypes;
 
 public class CompoundTypeArray : CompoundType
 {

@@ -22,7 +22,7 @@ namespace Dratavo.Connect.Common.Archival
 			this.entryNames = entryNames;
 		}
 
-		public IEnumerable<(string FileId, Stream Stream)> GetContent()
+		public IEnumerable<(string fileName, Stream fileContents)> GetContent()
 		{
 			// Entries are matched on their full path inside the archive, but each result is
 			// yielded under the entry's bare file name.

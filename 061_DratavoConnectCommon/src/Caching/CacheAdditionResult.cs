@@ -1,11 +1,11 @@
-namespace Dratavo.IoT.NGCommon.Caching
+namespace Dratavo.Connect.Common.Caching
 {
     /// <summary>
-    /// Whether an addition succeeded, plus the stored bytes.
+    /// Whether an addition succeeded, plus the stored data.
     /// </summary>
-    public class CacheAdditionResult
+    public class CacheAdditionResult<TMeta>
     {
         public bool Success { get; set; }
-        public byte[] Value { get; set; }
+        public CachedData<TMeta> CachedData { get; set; }
     }
 }

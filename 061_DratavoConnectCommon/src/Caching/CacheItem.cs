@@ -1,18 +1,20 @@
 using System;
 using System.Timers;
+using Timer = System.Timers.Timer;
 
-namespace Dratavo.IoT.NGCommon.Caching
+namespace Dratavo.Connect.Common.Caching
 {
     /// <summary>
     /// A cache entry that raises EvictionEvent once after the sliding expiration has passed with no
     /// reset.
     /// </summary>
-    public class CacheItem
+    public class CacheItem<TMeta>
     {
-        public CacheItem(string key, byte[] value, long size, DateTime timestampUtc, TimeSpan slidingExpiration)
+        public CacheItem(string key, byte[] value, TMeta metadata, long size, DateTime timestampUtc, TimeSpan slidingExpiration)
         {
             this.Key = key;
             this.Value = value;
+            this.Metadata = metadata;
             this.Size = size;
             this.TimestampUtc = timestampUtc;
             this.LastAccessedUtc = timestampUtc;
@@ -24,13 +26,14 @@ namespace Dratavo.IoT.NGCommon.Caching
 
         public string Key { get; }
         public byte[] Value { get; }
+        public TMeta Metadata { get; }
         public long Size { get; }
         public DateTime TimestampUtc { get; }
         public DateTime LastAccessedUtc { get; set; }
 
         private Timer SlidingExpirationTimer { get; }
 
-        public event EventHandler<CacheItem> EvictionEvent;
+        public event EventHandler<CacheItem<TMeta>> EvictionEvent;
 
         /// <summary>
         /// Stop then Start restarts the full interval; LastAccessedUtc is not updated here.
@@ -46,6 +49,8 @@ namespace Dratavo.IoT.NGCommon.Caching
             SlidingExpirationTimer?.Stop();
             SlidingExpirationTimer?.Dispose();
         }
+
+        public void Dispose() => DisposeExpirationTimer();
 
         private void EvictTimerExpired(object sender, ElapsedEventArgs e)
         {

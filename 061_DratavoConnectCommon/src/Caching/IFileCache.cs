@@ -18,3 +18,10 @@ public interface IFileCache<TMeta>
     void Stop();
     Task ClearAsync();
 }
+
+/// <summary>
+/// The cache of files whose metadata is a string.
+/// </summary>
+public interface IFileCache : IFileCache<string>
+{
+}

@@ -28,7 +28,7 @@ namespace Dratavo.Connect.Common.Certificate
         /// <param name="dataEncryptionKeySecured">The base64-encrypted-by-KEK string for the DEK</param>
         /// <param name="dataEncryptionKeyBytes">The raw DEK in byte array form</param>
         /// <returns>the certificate object and the raw password used to create it</returns>
-        public (X509Certificate2 certificate, string certificatePassword) GenerateEncryptionCertForComponent(
+        public (X509Certificate2 EncryptionCert, string Password) GenerateEncryptionCertForComponent(
             string componentName,
             int numYearsValid,
             ICertificateUtilities certificateUtilities,
@@ -41,10 +41,10 @@ namespace Dratavo.Connect.Common.Certificate
 
 			//Step 1: Generate the actual certificate object
 			
-			var result = certificateUtilities.GenerateCACertificate(x500, GetFriendlyNameForComponentEncryptionCert(componentName), numYearsValid, bypassEnforceTrustedRootAuthorityCheck: true, keySize: 4096);
+			var result = certificateUtilities.GenerateCACertificate(x500, GetFriendlyNameForComponentEncryptionCert(componentName), numYearsValid, keyStrength: 4096);
 
-            X509Certificate2 certificate = result.cert;
-            RSA rsa = RSA.Create(result.rsaPar);
+            X509Certificate2 certificate = result.Certificate;
+            RSA rsa = RSA.Create(result.CertificateKey);
 
             //Step 2: Generate the key encryption key by generating a random byte array
             byte[] kek = EncryptionHelper.CreateEncryptionKeyBytes();
@@ -67,7 +67,7 @@ namespace Dratavo.Connect.Common.Certificate
 			dataEncryptionKeyBytes = dek;
 
 			//Step 8: Encrypt it using the KEK
-			ISensitiveDataProtector dataProtector = new NgAESDataProtector("secure data encryption key", kek, Log.Wrap());
+			IDataProtector dataProtector = new NgAESDataProtector("secure data encryption key", kek, Log.Wrap());
             byte[] encryptedDek = dataProtector.Encrypt(dek);
 
             //Step 9: Encode to base64
@@ -93,7 +93,7 @@ namespace Dratavo.Connect.Common.Certificate
             byte[] dek = EncryptionHelper.CreateEncryptionKeyBytes();
             dataEncryptionKeyBytes = dek;
             //Step 8: Encrypt it using the KEK
-            ISensitiveDataProtector dataProtector = new NgAESDataProtector("secure data encryption key", kek, Log.Wrap());
+            IDataProtector dataProtector = new NgAESDataProtector("secure data encryption key", kek, Log.Wrap());
             byte[] encryptedDek = dataProtector.Encrypt(dek);
 
             //Step 9: Encode to base64

@@ -15,8 +15,6 @@ namespace Dratavo.Connect.Common.Certificate
     using System.Text.RegularExpressions;
     using System.Threading.Tasks;
     using Extensions;
-    using IO.FileSystem;
-    using ExtendedLogging.Console;
     using Microsoft.IO;
     using RegularExpressions;
     using Serilog;

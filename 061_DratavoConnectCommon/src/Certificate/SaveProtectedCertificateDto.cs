@@ -1,6 +1,6 @@
 using System.IO;
 
-namespace Dratavo.IoT.NGCommon.Certificate
+namespace Dratavo.Connect.Common.Certificate
 {
     /// <summary>
     /// Input for saving a certificate stream and its already encrypted password as two files.

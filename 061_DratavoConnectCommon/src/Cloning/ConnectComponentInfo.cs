@@ -1,9 +1,9 @@
 using System.Collections;
 using System.ComponentModel;
 using System.Text.Json.Serialization;
-using Dratavo.IoT.Common.LocalSettings;
+using Dratavo.Connect.Common.LocalSettings;
 
-namespace Dratavo.IoT.Common.Cloning;
+namespace Dratavo.Connect.Common.Cloning;
 
 /// <summary>
 ///     Info about a Connect component that can have a corresponding Windows service entry.

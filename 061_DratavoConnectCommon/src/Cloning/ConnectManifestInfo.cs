@@ -1,4 +1,5 @@
-namespace Dratavo.IoT.Common.Cloning;
+using JetBrains.Annotations;
+namespace Dratavo.Connect.Common.Cloning;
 
 /// <summary>
 /// Top-level description of an installation captured for cloning or migration.

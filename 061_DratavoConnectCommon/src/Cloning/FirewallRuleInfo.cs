@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.Common.Cloning;
+namespace Dratavo.Connect.Common.Cloning;
 
 /// <summary>
 /// One firewall rule; LocalPorts may be null when no ports are recorded.

@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.Common.Cloning;
+namespace Dratavo.Connect.Common.Cloning;
 
 /// <summary>
 /// License data copied into the manifest; nullable dates may be absent for a license.

@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.Common.Cloning;
+namespace Dratavo.Connect.Common.Cloning;
 
 /// <summary>
 /// Logging service component with its HTTPS port.

@@ -1,6 +1,7 @@
-using Dratavo.IoT.Common.Certificate;
+using JetBrains.Annotations;
+using Dratavo.Connect.Common.Certificate;
 
-namespace Dratavo.IoT.Common.Cloning;
+namespace Dratavo.Connect.Common.Cloning;
 
 /// <summary>
 /// Primary constructor sets the three classifying values; the rest is filled afterwards.

@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.Common.Cloning;
+namespace Dratavo.Connect.Common.Cloning;
 
 /// <summary>
 /// Management server component; its own folder plus two more are copied.
@@ -20,8 +20,8 @@ public class MsComponentInfo : ConnectComponentInfo
     public override ICollection<string> GetProgramFilesFolderNames()
     {
         var names = base.GetProgramFilesFolderNames();
-        names.Add("Dratavo.IoT.ManagementServer.Database");
-        names.Add("Dratavo.IoT.ManagementServer.Frontend");
+        names.Add("Dratavo.Connect.ManagementServer.Database");
+        names.Add("Dratavo.Connect.ManagementServer.Frontend");
         return names;
     }
 }

@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.Common.Cloning;
+namespace Dratavo.Connect.Common.Cloning;
 
 /// <summary>
 /// Protocol adapter component with its cluster membership values.

@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.Common.Databases;
+namespace Dratavo.Connect.Common.Databases;
 
 /// <summary>
 /// Plain holder for one table's row count and data size in kilobytes.

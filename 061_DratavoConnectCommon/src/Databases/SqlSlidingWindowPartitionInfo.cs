@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.Common.Databases;
+namespace Dratavo.Connect.Common.Databases;
 
 /// <summary>
 /// Describes one partition of a sliding-window partitioned SQL table: its number, upper boundary

@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.Common.Databases;
+namespace Dratavo.Connect.Common.Databases;
 
 /// <summary>
 /// Can be applied several times to one method, each instance carrying its own argument set for a

@@ -1,8 +1,8 @@
-using Dratavo.IoT.Common.Logging;
+using Dratavo.Connect.Common.Logging;
 using System.Runtime.CompilerServices;
 using System.Text;
 
-namespace Dratavo.IoT.Common.Encryption;
+namespace Dratavo.Connect.Common.Encryption;
 
 public abstract class BaseDataProtector(string purpose, byte[]? entropy, ILogWrapper log)
 {

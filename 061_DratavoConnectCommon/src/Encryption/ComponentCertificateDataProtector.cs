@@ -3,9 +3,9 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
-using Dratavo.IoT.Common.Logging;
+using Dratavo.Connect.Common.Logging;
 
-namespace Dratavo.IoT.Common.Encryption
+namespace Dratavo.Connect.Common.Encryption
 {
 	/// <summary>
 	/// Encrypts directly with the RSA key of a certificate, so each call handles only inputs

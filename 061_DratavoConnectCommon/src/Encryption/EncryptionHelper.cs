@@ -1,10 +1,10 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Reflection;
 using System.Security.Cryptography;
-using Dratavo.IoT.Common.Logging;
+using Dratavo.Connect.Common.Logging;
 using ILogger = Serilog.ILogger;
 
-namespace Dratavo.IoT.Common.Encryption
+namespace Dratavo.Connect.Common.Encryption
 {
 	[ExcludeFromCodeCoverage] //exclude this class from test coverage since it needs to be verified in runtime scenarios
 	public static class EncryptionHelper

@@ -2,7 +2,7 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 
-namespace Dratavo.IoT.Common.Encryption
+namespace Dratavo.Connect.Common.Encryption
 {
 	public class HashHelper
 	{ 

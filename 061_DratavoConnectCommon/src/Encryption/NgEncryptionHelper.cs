@@ -68,7 +68,7 @@ namespace Dratavo.Connect.Common.Encryption
             return new NgAESDataProtector("Kek protector", encryptionKeySecured, encryptionCertificateFileName, Log.Wrap());
         }
 
-        public static BaseDataProtector GetCertificateBasedAesProtector(IConfigurationSection configAppSettingsDefaultSection)
+        public static BaseDataProtector GetCertificateBasedAesProtector(this IConfigurationSection configAppSettingsDefaultSection)
         {
             var encryptionKeySecured = configAppSettingsDefaultSection.GetValue<string>("encryptionKeySecured");
             var encryptionCertificateFileName = configAppSettingsDefaultSection.GetValue<string>("encryptionCertificateFileName");

@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.Common.Exceptions;
+namespace Dratavo.Connect.Common.Exceptions;
 
 /// <summary>
 /// Carries a typed error code plus an optional parameter so handlers can switch on the enum instead

@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.Common.Extensions
+namespace Dratavo.Connect.Common.Extensions
 {
     public static class Extensions
     {

@@ -1,6 +1,6 @@
 using System.Linq.Expressions;
 
-namespace Dratavo.IoT.Common.Extensions
+namespace Dratavo.Connect.Common.Extensions
 {
     public static class IEnumerableExtensions
     {

@@ -1,10 +1,10 @@
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using Dratavo.IoT.Common.Json;
+using Dratavo.Connect.Common.Json;
 using BlushingPenguin.JsonPath;
-using Dratavo.IoT.Common.Logging;
+using Dratavo.Connect.Common.Logging;
 
-namespace Dratavo.IoT.Common.Extensions
+namespace Dratavo.Connect.Common.Extensions
 {
     /// <summary>
     /// Extensions for JsonNode (analogous to JToken)

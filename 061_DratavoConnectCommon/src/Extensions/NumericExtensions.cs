@@ -22,7 +22,7 @@ namespace Dratavo.Connect.Common.Extensions
         /// </summary>
         /// <param name="sizeInBytes">The size in bytes.</param>
         /// <returns>The size in megabytes.</returns>
-        public static double KilobytesToMegaBytes(long sizeInBytes)
+        public static double KilobytesToMegaBytes(this long sizeInBytes)
         {
             return sizeInBytes / 1024d;
         }
@@ -32,7 +32,7 @@ namespace Dratavo.Connect.Common.Extensions
         /// </summary>
         /// <param name="sizeInBytes">The size in bytes.</param>
         /// <returns>The size in megabytes as a double.</returns>
-        public static double BytesToMegabytes(long sizeInBytes)
+        public static double BytesToMegabytes(this long sizeInBytes)
         {
             // Divides twice by 1024, so 1,048,576 bytes gives 1.0.
             return sizeInBytes / 1024d / 1024d;

@@ -1,7 +1,7 @@
 using System.Text;
 using Microsoft.IO;
 
-namespace Dratavo.IoT.Common.Extensions;
+namespace Dratavo.Connect.Common.Extensions;
 
 /// <summary>
 /// Extension methods to work with Streams

@@ -73,6 +73,22 @@ public class FsJwtService : IFsJwtService
         }
     }
 
+    /// <summary>
+    /// Sets the key that IssuerSigningKeyResolver hands to token validation.
+    /// </summary>
+    public void InitializeTokenConsumer(X509Certificate2 certificate)
+    {
+        signingKeyLocker.EnterWriteLock();
+        try
+        {
+            signingKeyThreadUnsafe = [new X509SecurityKey(certificate)];
+        }
+        finally
+        {
+            signingKeyLocker.ExitWriteLock();
+        }
+    }
+
     public IEnumerable<SecurityKey> IssuerSigningKeyResolver(string token, SecurityToken securityToken, string kid, TokenValidationParameters validationParameters)
     {
         signingKeyLocker.EnterReadLock();

@@ -1,8 +1,8 @@
-using Dratavo.IoT.Common.Encryption;
-using Dratavo.IoT.Common.Extensions;
-using Dratavo.IoT.Common.HostAccess;
-using Dratavo.IoT.Common.Json;
-using Dratavo.IoT.Common.Logging;
+using Dratavo.Connect.Common.Encryption;
+using Dratavo.Connect.Common.Extensions;
+using Dratavo.Connect.Common.HostAccess;
+using Dratavo.Connect.Common.Json;
+using Dratavo.Connect.Common.Logging;
 
 using System;
 using System.IO;
@@ -11,7 +11,7 @@ using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace Dratavo.IoT.Common.LocalSettings
+namespace Dratavo.Connect.Common.LocalSettings
 {
 	/// <summary>
 	/// Stores one object per file as JSON, optionally encrypted. A per-instance semaphore
@@ -23,7 +23,7 @@ namespace Dratavo.IoT.Common.LocalSettings
 
 		private const int BUFFER_SIZE = 4096;
 
-		protected readonly ILogWrapper oh;
+		protected readonly ILogWrapper Log;
 		private BaseDataProtector DataProtector { get; set; }
 		private bool UseEncryption {get;}
 		private readonly SemaphoreSlim semaphore = new SemaphoreSlim(1);
@@ -37,7 +37,7 @@ namespace Dratavo.IoT.Common.LocalSettings
 			// Without a container the path is used as given.
 			container ??= PassthroughFileContainer.Instance;
 
-			oh = log;
+			Log = log;
 
 			this.filePath = container.ResolvePath(filePath);
 
@@ -48,7 +48,7 @@ namespace Dratavo.IoT.Common.LocalSettings
 			// returning false on failure.
 			if (!Directory.CreateDirectory(dirPath).Exists)
 			{
-				oh.Error($"Could not create folder {this.filePath}");
+				Log.Error($"Could not create folder {this.filePath}");
 			}
 
 			if (dataProtector != null)
@@ -74,7 +74,7 @@ namespace Dratavo.IoT.Common.LocalSettings
 			}
 			catch (Exception ex)
 			{
-				oh.Error($"Could not serialize, encrypt and store data to {dirPath}", ex);
+				Log.Error($"Could not serialize, encrypt and store data to {dirPath}", ex);
 
 				// By default, failures are only logged, and the caller cannot tell the write did
 				// not happen.
@@ -102,7 +102,7 @@ namespace Dratavo.IoT.Common.LocalSettings
 			}
 			catch (Exception ex)
 			{
-				oh.Error($"Could not serialize, encrypt and store data to {dirPath}", ex);
+				Log.Error($"Could not serialize, encrypt and store data to {dirPath}", ex);
 			}
 			finally
 			{
@@ -127,7 +127,7 @@ namespace Dratavo.IoT.Common.LocalSettings
 			}
 			catch (Exception ex)
 			{
-				oh.Error($"Could not serialize, encrypt and store data to {dirPath}", ex);
+				Log.Error($"Could not serialize, encrypt and store data to {dirPath}", ex);
 			}
 			finally
 			{
@@ -154,15 +154,15 @@ namespace Dratavo.IoT.Common.LocalSettings
 			catch (FileNotFoundException)
 			{
 				var folderName = Path.GetDirectoryName(filePath);
-				oh.Warn($"Data file not found: {folderName}");
+				Log.Warn($"Data file not found: {folderName}");
 			}
 			catch (IOException ex)
 			{
-				oh.Warn($"Cannot open file {filePath}: {ex.Message}");
+				Log.Warn($"Cannot open file {filePath}: {ex.Message}");
 			}
 			catch (Exception ex)
 			{
-				oh.Error($"Could not read, decrypt and deserialize data from file. Will delete it: {dirPath}", ex);
+				Log.Error($"Could not read, decrypt and deserialize data from file. Will delete it: {dirPath}", ex);
 				// Delete does not take the semaphore, which is already held here; taking it would
 				// deadlock.
 				Delete();
@@ -192,11 +192,11 @@ namespace Dratavo.IoT.Common.LocalSettings
 			}
 			catch (FileNotFoundException)
 			{
-				oh.Warn($"Data file not found: {dirPath}");
+				Log.Warn($"Data file not found: {dirPath}");
 			}
 			catch (Exception e)
 			{
-				oh.Error($"Could not read, decrypt and deserialize data from file. Will delete it: {dirPath}", e);
+				Log.Error($"Could not read, decrypt and deserialize data from file. Will delete it: {dirPath}", e);
 				Delete();
 			}
 			finally
@@ -223,11 +223,11 @@ namespace Dratavo.IoT.Common.LocalSettings
 			}
 			catch (FileNotFoundException)
 			{
-				oh.Warn($"Data file not found: {dirPath}");
+				Log.Warn($"Data file not found: {dirPath}");
 			}
 			catch (Exception e)
 			{
-				oh.Error($"Could not read, decrypt and deserialize data from file. Will delete it: {dirPath}", e);
+				Log.Error($"Could not read, decrypt and deserialize data from file. Will delete it: {dirPath}", e);
 				Delete();
 			}
 			finally
@@ -249,12 +249,12 @@ namespace Dratavo.IoT.Common.LocalSettings
 				{
 					throw new Exception("No filename has been assigned.");
 				}
-				oh.Debug($"Deleting persistent storage file at: {filePath}");
+				Log.Debug($"Deleting persistent storage file at: {filePath}");
 				File.Delete(filePath);
 			}
 			catch (Exception ex)
 			{
-				oh.Error($"Failed to delete file: {filePath}", ex);
+				Log.Error($"Failed to delete file: {filePath}", ex);
 			}
 		}
 

@@ -27,7 +27,7 @@ public static class Paths
         return Path.Combine(GetPathConnect(), "Archive", archiveSubFolderName);
     }
 
-    public static string GetPathForAppConfigJson(string component)
+    public static string GetPathForAppConfigJson(string component = null)
     {
         return GetPathForAppConfig(component, "json");
     }

@@ -1,7 +1,7 @@
 using System;
 using System.Text.Json.Serialization;
 
-namespace Dratavo.IoT.Common.RateLimiting;
+namespace Dratavo.Connect.Common.RateLimiting;
 
 public record RateLimitedBufferOptions()
 {

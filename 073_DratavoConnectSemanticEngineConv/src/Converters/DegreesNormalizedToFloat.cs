@@ -1,6 +1,6 @@
 using System.Globalization;
 
-namespace Dratavo.IoT.SemanticEngine.Conversions.Converters
+namespace Dratavo.Connect.SemanticEngine.Conversions.Converters
 {
     /// <summary>
     /// Maps degrees onto a fraction of a full turn. 90 becomes "0.25" and 360 becomes "1". Values

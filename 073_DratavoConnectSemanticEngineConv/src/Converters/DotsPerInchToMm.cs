@@ -1,6 +1,6 @@
 using System;
 
-namespace Dratavo.IoT.SemanticEngine.Conversions.Converters
+namespace Dratavo.Connect.SemanticEngine.Conversions.Converters
 {
     class DotsPerInchToMm : Converter
     {

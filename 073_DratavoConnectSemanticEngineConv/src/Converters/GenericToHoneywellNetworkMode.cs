@@ -1,6 +1,6 @@
 using System;
 
-namespace Dratavo.IoT.SemanticEngine.Conversions.Converters
+namespace Dratavo.Connect.SemanticEngine.Conversions.Converters
 {
     /// <summary>
     /// Maps "static" and "dhcp", ignoring case, to the Honeywell setting text. Any other value

@@ -1,6 +1,6 @@
 using System;
 
-namespace Dratavo.IoT.SemanticEngine.Conversions.Converters
+namespace Dratavo.Connect.SemanticEngine.Conversions.Converters
 {
     /// <summary>
     /// Converter that converts from Generic Sensortype (gap, mark, none) to TSC sensor types (Gap, Black Mark, Continuous)

@@ -1,6 +1,6 @@
 using System;
 
-namespace Dratavo.IoT.SemanticEngine.Conversions.Converters
+namespace Dratavo.Connect.SemanticEngine.Conversions.Converters
 {
     /// <summary>
     /// Converter that converts from Generic Sensortype (gap, mark, none) to Toshiba sensor types (Gap, I-Mark, Disable Sensor)

@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 
-namespace Dratavo.IoT.SemanticEngine.Conversions.Converters
+namespace Dratavo.Connect.SemanticEngine.Conversions.Converters
 {
   /// <summary>
   /// Requires two arguments although only the first is used; scales 0 to 30 onto 0 to 100.

@@ -1,6 +1,6 @@
 using System;
 
-namespace Dratavo.IoT.SemanticEngine.Conversions.Converters
+namespace Dratavo.Connect.SemanticEngine.Conversions.Converters
 {
     /// <summary>
     /// Converts from HoneywellNetworkType (DHCP, Static/BOOTP) to generic types (DHCP, Static)

@@ -1,6 +1,6 @@
 using System;
 
-namespace Dratavo.IoT.SemanticEngine.Conversions.Converters
+namespace Dratavo.Connect.SemanticEngine.Conversions.Converters
 {
     /// <summary>
     /// Converts from Honeywell Sensortype (Gap, Continuous, Top Black Mark) to generic sensor types (Gap, None, Mark)

@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 
-namespace Dratavo.IoT.SemanticEngine.Conversions.Converters
+namespace Dratavo.Connect.SemanticEngine.Conversions.Converters
 {
   /// <summary>
   /// Divides one million by an integer mired value and rounds to whole kelvin.

@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 
-namespace Dratavo.IoT.SemanticEngine.Conversions.Converters
+namespace Dratavo.Connect.SemanticEngine.Conversions.Converters
 {
   /// <summary>
   /// Converts millimetres to hundredths of an inch, rounded to a whole number.

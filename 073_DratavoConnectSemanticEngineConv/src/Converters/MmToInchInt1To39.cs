@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 
-namespace Dratavo.IoT.SemanticEngine.Conversions.Converters
+namespace Dratavo.Connect.SemanticEngine.Conversions.Converters
 {
   /// <summary>
   /// Converts millimeters to inches in integer form, rounded to nearest integer and clamped to the range [1, 39].

@@ -1,6 +1,6 @@
 using System;
 
-namespace Dratavo.IoT.SemanticEngine.Conversions.Converters
+namespace Dratavo.Connect.SemanticEngine.Conversions.Converters
 {
     /// <summary>
     /// Converts a Mqtt SimWifiAuth string (WPA, WPA PSK, WPA2 PSK, LEAP, WPA LEAP, Host Based EAP) to generic WPA or WPA2 types

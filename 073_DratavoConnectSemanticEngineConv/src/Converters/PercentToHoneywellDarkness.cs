@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 
-namespace Dratavo.IoT.SemanticEngine.Conversions.Converters
+namespace Dratavo.Connect.SemanticEngine.Conversions.Converters
 {
   /// <summary>
   /// Scales a percentage onto 0 to 30 with no clamping.

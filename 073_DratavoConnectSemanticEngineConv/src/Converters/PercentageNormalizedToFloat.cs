@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 
-namespace Dratavo.IoT.SemanticEngine.Conversions.Converters
+namespace Dratavo.Connect.SemanticEngine.Conversions.Converters
 {
     /// <summary>
     /// A concrete implementation of the Percentage Converter the takes a percentage value and returns the divided by 100.0f scale value

@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.Text.Json.Serialization;
 
-namespace Dratavo.IoT.SemanticEngine.Conversions.Converters
+namespace Dratavo.Connect.SemanticEngine.Conversions.Converters
 {
     /// <summary>
     /// Converter that converts from Phillips Hue and Saturation to RGB colors.

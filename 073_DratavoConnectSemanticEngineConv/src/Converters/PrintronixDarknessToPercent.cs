@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 
-namespace Dratavo.IoT.SemanticEngine.Conversions.Converters
+namespace Dratavo.Connect.SemanticEngine.Conversions.Converters
 {
     /// <summary>
     /// Inverse of the percent mapping: -15 gives 1 and 15 gives 100, with no clamping.

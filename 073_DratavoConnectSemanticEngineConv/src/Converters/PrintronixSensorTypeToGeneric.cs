@@ -1,6 +1,6 @@
 using System;
 
-namespace Dratavo.IoT.SemanticEngine.Conversions.Converters
+namespace Dratavo.Connect.SemanticEngine.Conversions.Converters
 {
     /// <summary>
     /// Converts from Printronix Sensortype (Gap, Mark, Advanced Notch, Disable) to generic sensor types (Gap, None, Mark)

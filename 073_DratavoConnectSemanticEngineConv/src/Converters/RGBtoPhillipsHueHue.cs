@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Globalization;
 using System.Text.Json.Serialization;
 
-namespace Dratavo.IoT.SemanticEngine.Conversions.Converters
+namespace Dratavo.Connect.SemanticEngine.Conversions.Converters
 {
     /// <summary>
     /// Converter that converts from RGB to Phllips Hue which uses a scale from 0 to 65535.

@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 
-namespace Dratavo.IoT.SemanticEngine.Conversions.Converters
+namespace Dratavo.Connect.SemanticEngine.Conversions.Converters
 {
     /// <summary>
     /// Converts from Toshiba darkness which range from -30 to +30 to percentage

@@ -1,9 +1,9 @@
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
-using Dratavo.IoT.Common.Definitions.FileStoreModels;
+using Dratavo.Connect.Common.Definitions.FileStoreModels;
 
-namespace Dratavo.IoT.Common.Definitions.DataTypes;
+namespace Dratavo.Connect.Common.Definitions.DataTypes;
 
 /// <summary>
 /// Listing the derived types lets serialization through the base type write their own properties.

@@ -1,6 +1,7 @@
+using System;
 using System.Text.Json.Serialization;
 
-namespace Dratavo.IoT.Common.Definitions.DataTypes;
+namespace Dratavo.Connect.Common.Definitions.DataTypes;
 
 public class DataFileType : CompoundType
 {

@@ -220,6 +220,12 @@ namespace Dratavo.Connect.Common.Definitions.DataTypes
       return AssignOutParamIfSuccess<T, object>(c, t, out systemValue);
     }
 
+    private static bool AssignOutParamIfSuccess<TSource, TTarget>(bool success, TSource source, out TTarget target)
+    {
+      target = success ? (TTarget)(object)source : default;
+      return success;
+    }
+
     private static bool TryConvertHexStringToByteArray(string source, out byte[] value)
     {
       // "0AFF" gives {0x0A, 0xFF}. An empty string gives an empty array and true.

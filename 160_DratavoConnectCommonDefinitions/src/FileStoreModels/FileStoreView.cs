@@ -1,10 +1,12 @@
+using System;
+using System.IO;
 using System.Linq;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
 using Newtonsoft.Json;
 
-namespace Dratavo.IoT.Common.Definitions.FileStoreModels;
+namespace Dratavo.Connect.Common.Definitions.FileStoreModels;
 
 public class FileStoreView: IFileStoreView
 {
@@ -87,10 +89,14 @@ public class FileStoreView: IFileStoreView
     [JsonProperty("description")]
     [JsonPropertyName("description")]
     public string? Description { get; set;  }
+
+    [JsonProperty("version")]
+    [JsonPropertyName("version")]
+    public string? Version { get; set; }
     
     [JsonProperty("isX509CertificateData")]
     [JsonPropertyName("isX509CertificateData")]
-    public CertificateFileCheckResult? IsX509CertificateData  { get; set; }
+    public CertificateFileCheckResult IsX509CertificateData  { get; set; }
 
     public JsonObject ToJsonObject() => System.Text.Json.JsonSerializer.SerializeToNode(this)!.AsObject();
     

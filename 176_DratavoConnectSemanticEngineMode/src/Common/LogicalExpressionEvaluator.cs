@@ -2,9 +2,9 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Serilog;
-using Dratavo.IoT.Common.Logging;
+using Dratavo.Connect.Common.Logging;
 
-namespace Dratavo.IoT.Common;
+namespace Dratavo.Connect.Common;
 
 /// <summary>
 /// Recursive-descent evaluator over a char array: every comparison and logical operator is two

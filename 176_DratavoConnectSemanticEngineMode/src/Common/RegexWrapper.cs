@@ -1,6 +1,6 @@
 using System.Text.RegularExpressions;
 
-namespace Dratavo.IoT.Common
+namespace Dratavo.Connect.Common
 {
     public static partial class RegexWrapper
     {

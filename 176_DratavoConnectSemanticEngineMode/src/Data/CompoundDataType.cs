@@ -31,14 +31,13 @@ public class CompoundDataType : DataType, ICompoundDataType, ISimpleDataType
   {
     switch (type)
     {
-      case PropertyType.File:
+      case PropertyType.@file:
         return new FileType();
-      case PropertyType.FileStore:
-      case PropertyType.DataFileStore:
+      case PropertyType.filestore:
         return new FileStoreType();
-      case PropertyType.GeoLocation:
+      case PropertyType.geolocation:
         return new GeoLocation();
-      case PropertyType.DataFile:
+      case PropertyType.datafile:
         return new DataFileType();
     }
 
@@ -58,11 +57,10 @@ public class CompoundDataType : DataType, ICompoundDataType, ISimpleDataType
   {
     switch (type)
     {
-      case PropertyType.File:
-      case PropertyType.FileStore:
-      case PropertyType.GeoLocation:
-      case PropertyType.DataFile:
-      case PropertyType.DataFileStore:
+      case PropertyType.@file:
+      case PropertyType.filestore:
+      case PropertyType.geolocation:
+      case PropertyType.datafile:
         return true;
     }
 

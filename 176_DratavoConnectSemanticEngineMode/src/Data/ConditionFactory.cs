@@ -1,6 +1,5 @@
 using Dratavo.Connect.Common;
 using Dratavo.Connect.Common.Definitions.DataTypes;
-using Dratavo.Connect.Common.Definitions.PropertyTypesGuids;
 using Dratavo.Connect.SemanticEngine.Parser;
 
 namespace Dratavo.Connect.SemanticEngine.Models.Data;

@@ -1,5 +1,4 @@
 using Dratavo.Connect.Common.Definitions.DataTypes;
-using Dratavo.Connect.Common.Definitions.PropertyTypesGuids;
 using Dratavo.Connect.SemanticEngine.Parser;
 
 using System.Text.Json.Serialization;
@@ -49,7 +48,7 @@ public abstract class DataType : IDataType
   /// </summary>
   private uint? DetermineMaxFileSize(Parser.DataType type)
   {
-    if (type?.SimpleType is null || type.SimpleType.type != PropertyType.File)
+    if (type?.SimpleType is null || type.SimpleType.type != PropertyType.@file)
     {
       return null;
     }

@@ -1,5 +1,6 @@
 using System.Text.Json.Serialization;
 using Dratavo.Connect.Common.Definitions.DataTypes;
+using Range = Dratavo.Connect.Common.Definitions.DataTypes.Range;
 
 namespace Dratavo.Connect.SemanticEngine.Models.Data
 {

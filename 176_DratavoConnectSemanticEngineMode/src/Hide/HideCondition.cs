@@ -1,3 +1,4 @@
+using Dratavo.Connect.SemanticEngine.Models.Data;
 using Dratavo.Connect.SemanticEngine.Parser;
 
 using System.Text.Json.Serialization;

@@ -2,7 +2,6 @@ using Dratavo.XTSocket.Common.Interfaces;
 using Dratavo.XTSocket.Common.Models;
 using Dratavo.XTSocket.Common.Utils;
 using Dratavo.XTSocket.Error.Authentication;
-using Dratavo.XTSocket.Error.IpcService;
 using Dratavo.XTSocket.Features.IpcService.Models;
 using Dratavo.XTSocket.Ipc.Enums;
 using Dratavo.XTSocket.Ipc.Interfaces;
@@ -321,7 +320,7 @@ namespace Dratavo.XTSocket.Ipc.Controller
             var responses = requestHandler.ProcessRequests(attributes);
             // Values from the requests overwrite collector fields that have the same key.
             foreach (var payload in responses)
-                json[payload.Key] = payload.Value.GetValue();
+                json[payload.Key] = payload.Value.GetValue() is { } value ? JToken.FromObject(value) : null;
 
             return json;
         }

@@ -81,7 +81,7 @@ internal class ResponseManager : IResponse
             }
 
             this.logger.LogDebug($"Event: {{Value}}", response.value);
-            xtSockListener.OnEvent(programId: programId, response: response);
+            xtSockListener.OnEvent(programId, response);
         }
         catch (Exception ex)
         {

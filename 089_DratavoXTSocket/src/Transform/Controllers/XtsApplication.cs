@@ -15,7 +15,7 @@ namespace Dratavo.XTSocket.Transform.Controllers
         /// setters run.
         /// </summary>
         public List<Plugin> Plugins { get; private set; } = new();
-        public List<Schema> Schema { get; private set; } = new();
+        public List<Models.Schema> Schema { get; private set; } = new();
         public SocketConfig? SocketInfo { get; private set; }
         public bool EnableDataValidation { get;  private set; }
 
@@ -23,7 +23,7 @@ namespace Dratavo.XTSocket.Transform.Controllers
         {
             Plugins = plugins;
         }
-        public void SetSchema(List<Schema> schema)
+        public void SetSchema(List<Models.Schema> schema)
         {
             Schema = schema;
         }

@@ -5,7 +5,6 @@ namespace Dratavo.XTSocket.Transform.Enums
     /// <summary>
     /// Defines the possible values of the featureType field  
     /// </summary> 
-    [ExcludeFromCodeCoverage(Justification = "Enum")]
     public enum FeatureType   
     {
         /// <summary>

@@ -6,7 +6,6 @@ namespace Dratavo.XTSocket.Transform.Enums
     /// <summary>
     /// Defines the possible return types present in a schema of a service provider  
     /// </summary> 
-    [ExcludeFromCodeCoverage(Justification = "Enum")]
     internal enum ReturnType
     {
         /// <summary>

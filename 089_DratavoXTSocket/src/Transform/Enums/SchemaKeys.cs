@@ -5,7 +5,6 @@ namespace Dratavo.XTSocket.Transform.Enums
     /// <summary>
     /// Defines all possible schema keys and its respective values
     /// </summary> 
-    [ExcludeFromCodeCoverage(Justification = "Enum")]
     public enum SchemaKeys
     {
         /// <summary>

@@ -2,11 +2,9 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using Dratavo.XTSocket.Transform.Utilities;
 
 namespace Dratavo.XTSocket.Transform.Models
 {
-    [ExcludeFromCodeCoverage(Justification = "Enum")]
     public enum TopicType
     {
         /// <summary>

@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.Telemetry;
+namespace Dratavo.Connect.Telemetry;
 
 /// <summary>
 /// Attribute for instructing how to name compound metrics based on the enum value

@@ -1,6 +1,6 @@
 using System.Diagnostics.Metrics;
 
-namespace Dratavo.IoT.Telemetry;
+namespace Dratavo.Connect.Telemetry;
 
 public class SimpleCounterMetric : ICounterMetricTracker
 {

@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.Telemetry;
+namespace Dratavo.Connect.Telemetry;
 
 public class TelemetryMetricState
 {

@@ -1,7 +1,7 @@
-using Dratavo.IoT.Common.Telemetry;
+using Dratavo.Connect.Common.Telemetry;
 using System.Diagnostics;
 
-namespace Dratavo.IoT.Telemetry;
+namespace Dratavo.Connect.Telemetry;
 
 /// <summary>
 /// Telemetry stopwatch

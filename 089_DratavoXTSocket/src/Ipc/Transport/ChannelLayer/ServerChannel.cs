@@ -14,7 +14,7 @@ using Dratavo.XTSocket.Ipc.Transport.RpcLayer.Interfaces;
 
 namespace Dratavo.XTSocket.Ipc.Transport.ChannelLayer
 {
-    internal sealed class ServerChannel : IServerChannel
+    internal sealed class ServerChannel : IServerChannel, IMessageHandler
     {
         public event EventHandler<XtsQueryEventData> XtsQueryEvent;
         public event EventHandler<ConnectionData> ConnectionEvent;

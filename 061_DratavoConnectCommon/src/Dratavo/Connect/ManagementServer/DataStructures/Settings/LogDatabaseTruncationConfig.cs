@@ -1,6 +1,6 @@
-using Dratavo.IoT.Common.Settings;
+using Dratavo.Connect.Common.Settings;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.Settings;
+namespace Dratavo.Connect.ManagementServer.DataStructures.Settings;
 
 /// <summary>
 /// Configuration class for log database truncation settings.

@@ -1,0 +1,9 @@
+namespace Dratavo.XTSocket.Common.Iam.Interfaces;
+
+public interface IMemoryApi
+{
+    /// <summary>
+    /// Physical memory of the machine in MiB.
+    /// </summary>
+    long FetchTotalMemorySize();
+}
