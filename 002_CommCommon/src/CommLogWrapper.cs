@@ -1,5 +1,5 @@
 using Serilog;
-using Dratavo.Comm.Log;
+using static Dratavo.Comm.Log;
 
 namespace CommCommon;
 

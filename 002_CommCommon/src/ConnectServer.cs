@@ -1,6 +1,6 @@
 using Serilog;
 using Dratavo.Comm;
-using Dratavo.Comm.Log;
+using static Dratavo.Comm.Log;
 using Dratavo.Comm.Protocol;
 using Dratavo.Connect.Common.Certificate;
 using System.Collections.Concurrent;

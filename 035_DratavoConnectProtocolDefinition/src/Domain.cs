@@ -11,7 +11,6 @@ using System.Xml.Serialization;
 using Newtonsoft.Json;
 using Serilog;
 using Dratavo.Connect.Common.Definitions.ParsingUtilities;
-using Dratavo.Connect.ProtocolDefinitions.Parser.Interfaces;
 using Dratavo.Connect.ProtocolDefinitions.Parser.Extensions;
 using Dratavo.Connect.SemanticEngine;
 using Dratavo.Connect.SemanticEngine.Models;
@@ -24,8 +23,8 @@ namespace Dratavo.Connect.ProtocolDefinitions.Parser
     [GeneratedCode("System.Xml", "4.8.4084.0")]
     [Serializable]
     [DesignerCategory("code")]
-    [XmlType(AnonymousType = true, Namespace = "http://schemas.example/connect-definitions")]
-    [XmlRoot(Namespace = "http://schemas.example/connect-definitions", IsNullable = false)]
+    [XmlType(AnonymousType = true, Namespace = "http://www.dratavo.net/connect-definitions")]
+    [XmlRoot(Namespace = "http://www.dratavo.net/connect-definitions", IsNullable = false)]
     [JsonObject(MemberSerialization.Fields)]
     public class Domain : IDomain
     {

@@ -15,8 +15,8 @@ namespace Dratavo.Connect.ProtocolDefinitions.Parser
     [GeneratedCode("System.Xml", "4.8.4084.0")]
     [Serializable]
     [DesignerCategory("code")]
-    [XmlType(AnonymousType = true, Namespace = "http://schemas.example/connect-definitions")]
-    [XmlRoot(Namespace = "http://schemas.example/connect-definitions", IsNullable = false)]
+    [XmlType(AnonymousType = true, Namespace = "http://www.dratavo.net/connect-definitions")]
+    [XmlRoot(Namespace = "http://www.dratavo.net/connect-definitions", IsNullable = false)]
     public class FailureCase
     {
         private static readonly ILogger Log = Serilog.Log.ForContext(MethodBase.GetCurrentMethod().DeclaringType);

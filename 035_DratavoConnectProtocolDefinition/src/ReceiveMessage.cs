@@ -1,8 +1,8 @@
-namespace Dratavo.IoT.ProtocolDefinitions.Parser
+namespace Dratavo.Connect.ProtocolDefinitions.Parser
 {
     using Newtonsoft.Json;
     using Serilog;
-    using Dratavo.IoT.Common.Definitions.ParsingUtilities;
+    using Dratavo.Connect.Common.Definitions.ParsingUtilities;
     using System;
     using System.Linq;
     using System.Xml.Serialization;

@@ -1,11 +1,11 @@
-namespace Dratavo.IoT.ProtocolDefinitions.Parser
+namespace Dratavo.Connect.ProtocolDefinitions.Parser
 {
     using Newtonsoft.Json;
     using Serilog;
-    using Dratavo.IoT.Common.Definitions.ParsingUtilities;
-    using Dratavo.IoT.SemanticEngine;
-    using Dratavo.IoT.SemanticEngine.Models.Operations;
-    using Dratavo.IoT.SemanticEngine.Parser;
+    using Dratavo.Connect.Common.Definitions.ParsingUtilities;
+    using Dratavo.Connect.SemanticEngine;
+    using Dratavo.Connect.SemanticEngine.Models.Operations;
+    using Dratavo.Connect.SemanticEngine.Parser;
     using System;
     using System.Collections.Generic;
     using System.Linq;

@@ -1,10 +1,10 @@
 // THIS FILE IS AUTO-GENERATED WITH XSD.Exe
-namespace Dratavo.IoT.ProtocolDefinitions.Parser
+namespace Dratavo.Connect.ProtocolDefinitions.Parser
 {
     using Newtonsoft.Json;
     using Serilog;
-    using Dratavo.IoT.Common.Definitions.DataTypes;
-    using Dratavo.IoT.Common.Definitions.ParsingUtilities;
+    using Dratavo.Connect.Common.Definitions.DataTypes;
+    using Dratavo.Connect.Common.Definitions.ParsingUtilities;
     using System.Xml.Serialization;
     
     

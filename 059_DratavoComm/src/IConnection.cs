@@ -18,7 +18,7 @@ namespace Dratavo.Comm
         /// <summary>
         /// Client or server user context
         /// </summary>
-        object UserContext { get; }
+        object UserContext { get; set; }
 
         /// <summary>
         /// Connection name

@@ -9,6 +9,8 @@ namespace Dratavo.Connect.Common
     public static class ProtocolAdapterMessageConstants
     {
         public const string SuccessMessageId = "Success";
+        /// <summary>Logged in place of a message whose action asks not to be logged.</summary>
+        public const string PreventLogTokenString = "<not logged>";
         public const string ErrorMessageId = "Error";
         public const string ApiRegisteredMessageId = "ApiRegistered";
         public const string PACustomAlertMessageId = "PACustomAlert";

@@ -18,6 +18,11 @@ namespace Dratavo.Comm.Protocol
         /// <summary>
         /// Comm v2 protocol supported in MobiControl 7.x and later
         /// </summary>
-        Comm2 = 0xD0  
+        Comm2 = 0xD0,
+
+        /// <summary>
+        /// Comm v2 by its signature byte 208 (0xD0).
+        /// </summary>
+        CommV208 = Comm2
     }
 }

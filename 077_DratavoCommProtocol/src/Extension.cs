@@ -7,7 +7,6 @@ using System.Runtime.CompilerServices;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
-using Dratavo.Comm.Configuration;
 using Dratavo.TelnoNex.PerfMetrics;
 
 namespace Dratavo.Comm.Protocol

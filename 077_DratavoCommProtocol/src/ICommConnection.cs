@@ -1,4 +1,3 @@
-using Dratavo.Comm.Protocol.Messages;
 using System;
 using System.Threading;
 using System.Threading.Tasks;

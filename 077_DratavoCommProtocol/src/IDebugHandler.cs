@@ -1,5 +1,4 @@
 using System;
-using Dratavo.Comm.Protocol.Messages;
 
 namespace Dratavo.Comm.Protocol
 {

@@ -1,4 +1,3 @@
-using Dratavo.Comm.Protocol.Messages;
 
 namespace Dratavo.Comm.Protocol
 {

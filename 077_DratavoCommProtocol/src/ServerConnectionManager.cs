@@ -5,7 +5,6 @@ using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
-using Dratavo.Comm.Implementation;
 
 namespace Dratavo.Comm.Protocol
 {

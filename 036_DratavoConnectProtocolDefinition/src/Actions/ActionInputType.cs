@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Serialization;
-using Dratavo.Connect.Common.DataTypes;
 using Dratavo.Connect.Common.Definitions.DataTypes;
 using Dratavo.Connect.SemanticEngine.Models.Data;
 

@@ -1,8 +1,8 @@
-using Dratavo.IoT.SemanticEngine.Parser;
+using Dratavo.Connect.ProtocolDefinitions.Models.Actions;
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
 
-namespace Dratavo.IoT.ProtocolDefinitions.Models.Actions
+namespace Dratavo.Connect.SemanticEngine.Parser
 {
     /// <summary>
     /// Defines an input for an action
@@ -93,13 +93,13 @@ namespace Dratavo.IoT.ProtocolDefinitions.Models.Actions
         /// List of enum values, for populating the options in dropdown
         /// </summary>
         [JsonPropertyName("enumValues")]
-        Data.Enum EnumValues { get; set; }
+        ProtocolDefinitions.Models.Data.Enum EnumValues { get; set; }
 
         /// <summary>
         /// Range values for User to enter, should not be specified if an enum input is provided
         /// </summary>
         [JsonPropertyName("rangeValues")]
-        Data.Range RangeValues { get; set; }
+        ProtocolDefinitions.Models.Data.Range RangeValues { get; set; }
 
         /// <summary>
         /// Conditional values for User to enter

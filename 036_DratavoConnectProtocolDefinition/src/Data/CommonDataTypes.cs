@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
 
-namespace Dratavo.IoT.ProtocolDefinitions.Models.Data
+namespace Dratavo.Connect.SemanticEngine.Parser
 {
     /// <summary>
     /// Pairs option values with display labels by position. The entry at index i of Values is shown

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
 
-namespace Dratavo.IoT.ProtocolDefinitions.Models.Profile
+namespace Dratavo.Connect.ProtocolDefinitions.Models.Profile
 {
     /// <summary>
     /// Defines a Property schema

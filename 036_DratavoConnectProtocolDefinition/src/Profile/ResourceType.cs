@@ -3,6 +3,7 @@ using System.Text.Json.Serialization;
 using Newtonsoft.Json;
 using Dratavo.Connect.Common.Definitions.DataTypes;
 using Dratavo.Connect.ProtocolDefinitions.Models.Data;
+using Range = Dratavo.Connect.ProtocolDefinitions.Models.Data.Range;
 
 namespace Dratavo.Connect.ProtocolDefinitions.Models.Profile
 {

@@ -1,9 +1,9 @@
-using Dratavo.IoT.Common.Definitions.DataTypes;
-using Dratavo.IoT.ProtocolDefinitions.Models.Profile;
+using Dratavo.Connect.Common.Definitions.DataTypes;
+using Dratavo.Connect.ProtocolDefinitions.Models.Profile;
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
 
-namespace Dratavo.IoT.ProtocolDefinitions.Models.State
+namespace Dratavo.Connect.ProtocolDefinitions.Models.State
 {
     /// <summary>
     /// Defines a state property schema

@@ -1,4 +1,3 @@
-using Dratavo.Comm.Protocol.RemoteControl.Messages;
 
 namespace Dratavo.Comm.Protocol.RemoteControl
 {

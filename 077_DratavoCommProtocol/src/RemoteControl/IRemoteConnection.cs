@@ -1,4 +1,3 @@
-using Dratavo.Comm.Protocol.RemoteControl.Messages;
 using System.Threading;
 using System.Threading.Tasks;
 

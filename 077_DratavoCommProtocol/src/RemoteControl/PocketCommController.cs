@@ -13,7 +13,7 @@ namespace Dratavo.Comm.Protocol.RemoteControl
     /// <summary>
     /// Processs commands for pocket console (remote control)
     /// </summary>
-    public class PocketCommController : IRemoteConnection
+    public class PocketCommController : IRemoteConnection, IProtocolHandler, IMessageProcessor, IDisposable
     {
         private readonly ConcurrentPriorityQueue<PocketMessage> pocketCommMessageQueue;
         private TaskCompletionSource<PocketMessage> tcsWaitAsync;

@@ -33,8 +33,8 @@ namespace Dratavo.Comm.Protocol.RemoteControl
         /// </summary>
         public MessageType Type
         {
-            get { return (MessageType)MessageType; }
-            set { MessageType = (int)value; }
+            get { return (MessageType)this.MessageType; }
+            set { this.MessageType = (int)value; }
         }
 
         /// <summary>
@@ -59,7 +59,7 @@ namespace Dratavo.Comm.Protocol.RemoteControl
         {
             var msg = new T();
             // Only the type is copied; the signature comes from the derived type's own override.
-            msg.MessageType = MessageType;
+            msg.MessageType = this.MessageType;
 
             // Payloads that are null or empty are skipped, so the new message keeps its default
             // fields.

@@ -180,68 +180,67 @@ namespace Dratavo.Connect.ProtocolDefinitions.Loader.DataManipulation
             bool success = false;
             switch (type)
             {
-                case PropertyType.Byte:
+                case PropertyType.@byte:
                     // These parses use the current culture, so decimal separators in floats depend
                     // on the host settings.
                     success = byte.TryParse(value, out var b);
                     typedValue = b;
                     break;
-                case PropertyType.Int16:
+                case PropertyType.@short:
                     success = short.TryParse(value, out var i16);
                     typedValue = i16;
                     break;
-                case PropertyType.UInt16:
+                case PropertyType.unsignedshort:
                     success = ushort.TryParse(value, out var u16);
                     typedValue = u16;
                     break;
-                case PropertyType.Int32:
+                case PropertyType.integer:
                     success = int.TryParse(value, out var i32);
                     typedValue = i32;
                     break;
-                case PropertyType.UInt32:
+                case PropertyType.unsignedinteger:
                     success = uint.TryParse(value, out var u32);
                     typedValue = u32;
                     break;
-                case PropertyType.Int64:
+                case PropertyType.@long:
                     success = long.TryParse(value, out var i64);
                     typedValue = i64;
                     break;
-                case PropertyType.UInt64:
+                case PropertyType.unsignedlong:
                     success = ulong.TryParse(value, out var u64);
                     typedValue = u64;
                     break;
-                case PropertyType.Float:
+                case PropertyType.@float:
                     success = float.TryParse(value, out var f);
                     typedValue = f;
                     break;
-                case PropertyType.Double:
-                case PropertyType.Percentage:
+                case PropertyType.@double:
                     success = double.TryParse(value, out var d);
                     typedValue = d;
                     break;
-                case PropertyType.Boolean:
+                case PropertyType.boolean:
                     success = bool.TryParse(value, out var bo);
                     typedValue = bo;
                     break;
-                case PropertyType.IpV4Address:
+                case PropertyType.ipv4:
                     success = IPAddress.TryParse(value, out var ipv4) && ipv4.IsIpv4Address();
                     // IP addresses are validated but written as the original string.
                     typedValue = value;
                     break;
-                case PropertyType.IpV6Address:
+                case PropertyType.ipv6:
                     success = IPAddress.TryParse(value, out var ipv6) && ipv6.IsIpv6Address();
                     typedValue = value;
                     break;
-                case PropertyType.String:
+                case PropertyType.@string:
                     success = true;
                     typedValue = value;
                     break;
-                case PropertyType.Duration:
+                case PropertyType.time:
                     success = TimeSpan.TryParse(value, out var timeSpan);
                     typedValue = timeSpan;
                     break;
-                case PropertyType.DateTime:
-                case PropertyType.DateTimeOffset:
+                case PropertyType.datetime:
+                case PropertyType.date:
                     // Dates are parsed with en-US rules regardless of host culture, so
                     // "03/04/2024" is March 4; both kinds are stored as DateTimeOffset.
                     var culture = System.Globalization.CultureInfo.CreateSpecificCulture("en-US");
@@ -250,16 +249,16 @@ namespace Dratavo.Connect.ProtocolDefinitions.Loader.DataManipulation
                     success = DateTimeOffset.TryParse(value, culture, styles, out var dateTime);
                     typedValue = dateTime;
                     break;
-                case PropertyType.Guid:
+                case PropertyType.uuid:
                     success = Guid.TryParse(value, out var guid);
                     typedValue = guid;
                     break;
-                case PropertyType.Uri:
+                case PropertyType.uri:
                     // Only absolute URIs are accepted; relative ones fail.
                     success = Uri.TryCreate(value, UriKind.Absolute, out var uri);
                     typedValue = uri;
                     break;
-                case PropertyType.ByteArray:
+                case PropertyType.bytes:
                     try
                     {
                         // Convert.FromBase64String throws on null as well as malformed input, and

@@ -4,6 +4,7 @@ using Dratavo.Connect.ProtocolDefinitions.Models.Actions;
 using Dratavo.Connect.ProtocolDefinitions.Models.Data;
 using Dratavo.Connect.SemanticEngine.Models.Operations;
 using ActionInput = Dratavo.Connect.ProtocolDefinitions.Models.Actions.ActionInput;
+using Range = Dratavo.Connect.ProtocolDefinitions.Models.Data.Range;
 
 namespace Dratavo.Connect.ProtocolDefinitions.Loader.Profiles;
 

@@ -138,7 +138,7 @@ public class ActionTypeFactory : IActionTypeFactory
     {
         // An integer with no step size gets a step of 1. For example, a range 0..10 then allows 11
         // values. Every other type keeps the given step, which may be null.
-        if (!stepSize.HasValue && actionInputType.Type == PropertyType.Integer)
+        if (!stepSize.HasValue && actionInputType.Type == PropertyType.integer)
             actionInputType.StepSize = 1;
         else
             actionInputType.StepSize = stepSize;

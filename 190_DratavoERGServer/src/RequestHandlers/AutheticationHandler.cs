@@ -292,9 +292,11 @@ namespace Dratavo.ERG.Server.RequestHandlers
                     var response = (HttpWebResponse)result;
                     var stream = response.GetResponseStream();
 
-                    using (StreamReader read = new StreamReader(stream))
-                    {
-                        read.ReadToEndAsync().ContinueWith(x =>
+                    // The reader is disposed when the read completes, not before it does.
+                    StreamReader read = new StreamReader(stream);
+                    read.ReadToEndAsync().ContinueWith(x =>
+                        {
+                            using (read)
                             {
                                 try
                                 {
@@ -302,8 +304,8 @@ namespace Dratavo.ERG.Server.RequestHandlers
                                 }
                                 catch
                                 { }
-                            });
-                    }
+                            }
+                        });
                 }
                 catch (Exception ex)
                 {
@@ -380,19 +382,20 @@ namespace Dratavo.ERG.Server.RequestHandlers
                     HttpWebResponse response = (HttpWebResponse)result;
 
                     var stream = response.GetResponseStream();
-                    using (StreamReader read = new StreamReader(stream))
-                    {
-                        read.ReadToEndAsync().ContinueWith
-                            (x =>
+                    // The reader is disposed when the read completes, not before it does.
+                    StreamReader read = new StreamReader(stream);
+                    read.ReadToEndAsync().ContinueWith
+                        (x =>
+                        {
+                            using (read)
                             {
                                 try
                                 {
                                     this.LDAPAuthCallBackHandling(x.Result, state, response);
                                 }catch
                                 {}
-                                
-                            }, TaskContinuationOptions.OnlyOnRanToCompletion);
-                    }
+                            }
+                        }, TaskContinuationOptions.OnlyOnRanToCompletion);
                 }
                 catch (Exception ex)
                 {

@@ -88,7 +88,7 @@ public class PrintServerMessage : Message
     public Dictionary<string, string>? ExtraHeaders { get; set; }
 
     public PrintServerMessage()
-        : base((uint)MessageType.PrintServerMessage)
+        : base((int)MessageType.PrintServerMessage)
     {
         Clear();
     }

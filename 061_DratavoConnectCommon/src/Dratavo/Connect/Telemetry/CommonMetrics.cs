@@ -6,5 +6,8 @@ namespace Dratavo.Connect.Telemetry;
 public enum CommonMetrics
 {
     [CommonMetricInfo("DeviceProfileProcessing")]
-    DeviceProfileProcessing
+    DeviceProfileProcessing,
+
+    [CommonMetricInfo("ProfileSerialization")]
+    ProfileSerialization
 }

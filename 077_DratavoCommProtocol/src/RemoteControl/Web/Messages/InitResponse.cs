@@ -1,5 +1,4 @@
 using Dratavo.Comm.Protocol.RemoteControl.Web.Messages;
-using Dratavo.Comm.Protocol.RemoteControl.Messages;
 using System;
 
 namespace Dratavo.Comm.Protocol.RemoteControl.Web.Messages

@@ -1,5 +1,3 @@
-using Dratavo.Comm.Protocol.RemoteControl.Messages;
-using Dratavo.Comm.Protocol.Utility;
 
 namespace Dratavo.Comm.Protocol.RemoteControl.Web.Messages
 {
@@ -21,7 +19,7 @@ namespace Dratavo.Comm.Protocol.RemoteControl.Web.Messages
             {
                 // Sub-code distinguishes this request from other PC_ADMIN messages sharing the
                 // same type.
-                writer.Write((byte)MessageCode.PC_ADMIN_JOIN_SESSION_REQ);
+                writer.Write((byte)AdminCmd.JoinSessionRequest);
                 writer.Write(UserId);
                 writer.Write(UserName);
             }

@@ -1,4 +1,3 @@
-using Dratavo.Comm.Protocol.RemoteControl.Messages;
 
 namespace Dratavo.Comm.Protocol.RemoteControl.Web.Messages
 {
@@ -19,7 +18,7 @@ namespace Dratavo.Comm.Protocol.RemoteControl.Web.Messages
         protected override void SerializePayload()
         {
             using var writer = GetPayloadWriter();
-            writer.Write((byte)MessageCode.PC_ADMIN_MULTIVIEW_DATA);
+            writer.Write((byte)AdminCmd.MultiviewInfo);
             writer.Write(UserId);
             writer.Write(Permissions);
             writer.Write(Organizer);

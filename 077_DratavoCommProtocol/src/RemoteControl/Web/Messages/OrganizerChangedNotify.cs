@@ -16,7 +16,7 @@ namespace Dratavo.Comm.Protocol.RemoteControl.Web.Messages
         {
             using (DratavoStreamWriter writer = GetPayloadWriter())
             {
-                writer.Write((byte)RemoteAdminCmd.OrganizerChanged);
+                writer.Write((byte)AdminCmd.OrganizerChanged);
                 writer.Write(UserId);
             }
         }

@@ -89,7 +89,7 @@ namespace Dratavo.Comm.Protocol.RemoteControl.Web.Messages
                     throw new ArgumentNullException(nameof(writer));
                 }
 
-                writer.Write((byte) RemoteAdminCmd.ViewerList);
+                writer.Write((byte) AdminCmd.ViewerList);
                 writer.Write(FullList);
 
                 // Each viewer is written as id, name, flags (uint) and online (bool); a reader

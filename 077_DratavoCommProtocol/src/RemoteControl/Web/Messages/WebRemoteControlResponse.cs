@@ -1,4 +1,3 @@
-using Dratavo.Comm.Protocol.RemoteControl.Messages.Init;
 using System;
 
 namespace Dratavo.Comm.Protocol.RemoteControl.Web.Messages
