@@ -39,5 +39,10 @@ public enum ComponentType
     MS,
     LS,
     FS,
-    PA
+    PA,
+
+    // Component kinds of protocol adapters that serve connection points, pushes and webhooks
+    AgentConnectionPoints,
+    PushNotifications,
+    WebHook
 }

@@ -58,6 +58,7 @@ namespace Dratavo.Comm.Protocol
             AutoRetry,
             SetErrorCode,
             EnablePeerPulse,
+            NoExecutionAck,
         }
     }
 }

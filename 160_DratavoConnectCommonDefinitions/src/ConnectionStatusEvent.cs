@@ -96,5 +96,15 @@ namespace Dratavo.Connect.Common.Definitions
     /// Sent only from standalone mode
     /// </summary>
     DeviceActionSuccessStandalone = 16,
+
+    /// <summary>
+    /// The transport to the device is up.
+    /// </summary>
+    TransportUp = 17,
+
+    /// <summary>
+    /// The secure channel to the device is up.
+    /// </summary>
+    SecureChannelUp = 18,
   }
 }

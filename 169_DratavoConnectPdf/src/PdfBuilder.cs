@@ -1,6 +1,8 @@
+#if MIGRADOC // MigraDoc for PDFsharp 6 is served only as PDFsharp-MigraDoc 6.5.0 (AGPL, not to use); CreateTableUsingDocument (its one user) is called nowhere.
 using MigraDoc.DocumentObjectModel;
 using MigraDoc.DocumentObjectModel.Tables;
 using MigraDoc.Rendering;
+#endif
 using PdfSharp.Drawing;
 using PdfSharp.Fonts;
 using PdfSharp.Pdf;
@@ -37,8 +39,11 @@ namespace Dratavo.Connect.Pdf
             // SegoeWpFontResolver must be before arial due to arial having bad support for some chars.
             // PdfSharp is setting this statically so if multiple PdfBuilder are used then it will be changed.
             GlobalFontSettings.FontResolver = new SegoeWpFontResolver();
+            // A family that resolver lacks (Times New Roman, absent off Windows) is drawn in Segoe WP instead of failing.
+            GlobalFontSettings.FallbackFontResolver = new FailsafeFontResolver();
         }
 
+#if MIGRADOC
         public void CreateTableUsingDocument(string[] headers, IEnumerable<string[]> data)
         {
             // Headers are checked before data is touched; only the first row is compared against
@@ -150,6 +155,8 @@ namespace Dratavo.Connect.Pdf
                 gfx.EndContainer(state);
             }
         }
+
+#endif
 
         /// <summary>
         /// Just used to test unicode fonts with PdfSharp

@@ -8,6 +8,7 @@ namespace Dratavo.Connect.ManagementServer.DataStructures.Permissions
     [Flags]
     public enum FunctionPermissions
     {
+        None = 0,
         Create = 1,
         Read = 2,
         Update = 4,

@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.ManagementServer.DataStructures.SqTables;
+namespace Dratavo.Connect.ManagementServer.DataStructures.SqTables;
 
 public class TblSecurityUserGroups : global::SqExpress.TableBase
 {
@@ -342,80 +342,4 @@ public global::SqExpress.DateTimeOffsetTableColumn Created { get; }
 public global::SqExpress.DateTimeOffsetTableColumn Updated { get; }
 }
 
-public class TblStoredPropertyDeviceTypes : global::SqExpress.TableBase
-{
-public TblStoredPropertyDeviceTypes() : this(global::SqExpress.Alias.Auto)
-{
-}
-public TblStoredPropertyDeviceTypes(global::SqExpress.Alias @alias) : base("dbo", "StoredPropertyDeviceTypes", @alias)
-{
-	this.Id = base.CreateInt32Column("Id", ((global::SqExpress.ColumnMeta)(global::SqExpress.ColumnMeta.PrimaryKey().Identity())));
-	// A link row between a stored property and a device type. No unique index covers this pair, so
-	// the same pairing can be stored more than once.
-	this.StoredPropertyId = base.CreateInt32Column("StoredPropertyId", ((global::SqExpress.ColumnMeta)(global::SqExpress.ColumnMeta.ForeignKey<TblStoredProperties>((TblStoredProperties t) => (t.Id)))));
-	this.DeviceTypeId = base.CreateInt32Column("DeviceTypeId", ((global::SqExpress.ColumnMeta)(global::SqExpress.ColumnMeta.ForeignKey<TblDeviceTypes>((TblDeviceTypes t) => (t.Id)))));
-	// One index per foreign key, so lookups from either side use an index.
-	this.AddIndex(((global::SqExpress.IndexMetaColumn)(global::SqExpress.TableColumn)(this.DeviceTypeId)));
-	this.AddIndex(((global::SqExpress.IndexMetaColumn)(global::SqExpress.TableColumn)(this.StoredPropertyId)));
-}
-
-public global::SqExpress.Int32TableColumn Id { get; }
-
-public global::SqExpress.Int32TableColumn StoredPropertyId { get; }
-
-public global::SqExpress.Int32TableColumn DeviceTypeId { get; }
-}
-
-public class TblSysdiagrams : global::SqExpress.TableBase
-{
-public TblSysdiagrams() : this(global::SqExpress.Alias.Auto)
-{
-}
-public TblSysdiagrams(global::SqExpress.Alias @alias) : base("dbo", "sysdiagrams", @alias)
-{
-	// Column names here are lowercase with underscores. The property names differ, so queries must
-	// use the properties and not guess the column text.
-	this.DiagramId = base.CreateInt32Column("diagram_id", ((global::SqExpress.ColumnMeta)(global::SqExpress.ColumnMeta.PrimaryKey().Identity())));
-	this.Name = base.CreateStringColumn("name", 128);
-	this.PrincipalId = base.CreateInt32Column("principal_id");
-	this.Version = base.CreateNullableInt32Column("version");
-	// Nullable binary column with no length limit.
-	this.Definition = base.CreateNullableByteArrayColumn("definition");
-	// A diagram name must be unique per principal; the same name may be reused by different
-	// principals.
-	this.AddUniqueIndex(((global::SqExpress.IndexMetaColumn)(global::SqExpress.TableColumn)(this.PrincipalId)), ((global::SqExpress.IndexMetaColumn)(global::SqExpress.TableColumn)(this.Name)));
-}
-
-public global::SqExpress.Int32TableColumn DiagramId { get; }
-
-public global::SqExpress.StringTableColumn Name { get; }
-
-public global::SqExpress.Int32TableColumn PrincipalId { get; }
-
-public global::SqExpress.NullableInt32TableColumn Version { get; }
-
-public global::SqExpress.NullableByteArrayTableColumn Definition { get; }
-}
-
-public class TblUserDeviceDisplayProperties : global::SqExpress.TableBase
-{
-public TblUserDeviceDisplayProperties() : this(global::SqExpress.Alias.Auto)
-{
-}
-public TblUserDeviceDisplayProperties(global::SqExpress.Alias @alias) : base("dbo", "UserDeviceDisplayProperties", @alias)
-{
-	this.Id = base.CreateInt32Column("Id", ((global::SqExpress.ColumnMeta)(global::SqExpress.ColumnMeta.PrimaryKey().Identity())));
-	// Nullable and up to 255 characters. No unique index covers user and code, so a user may hold
-	// repeated codes.
-	this.PropertyCode = base.CreateNullableStringColumn("PropertyCode", 255);
-	// A required foreign key. Each row belongs to exactly one existing user.
-	this.UserId = base.CreateInt32Column("UserId", ((global::SqExpress.ColumnMeta)(global::SqExpress.ColumnMeta.ForeignKey<TblSecurityUsers>((TblSecurityUsers t) => (t.Id)))));
-	this.AddIndex(((global::SqExpress.IndexMetaColumn)(global::SqExpress.TableColumn)(this.UserId)));
-}
-
-public global::SqExpress.Int32TableColumn Id { get; }
-
-public global::SqExpress.NullableStringTableColumn PropertyCode { get; }
-
-public global::SqExpress.Int32TableColumn UserId { get; }
-}
+// TblStoredPropertyDeviceTypes, TblSysdiagrams and TblUserDeviceDisplayProperties are in their own files of this folder.

@@ -4,7 +4,7 @@ using SqExpress.Syntax;
 using SqExpress.Syntax.Names;
 using SqExpress.Syntax.Type;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.SqTables
+namespace Dratavo.Connect.ManagementServer.DataStructures.SqTables
 {
     /// <summary>
     /// Each row records the state of a certificate at one point in time. It carries the same

@@ -4,7 +4,7 @@ using SqExpress.Syntax;
 using SqExpress.Syntax.Names;
 using SqExpress.Syntax.Type;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.SqTables
+namespace Dratavo.Connect.ManagementServer.DataStructures.SqTables
 {
     /// <summary>
     /// This holds the current state of each certificate. TblCertificateHistories repeats these

@@ -3,7 +3,7 @@ using SqExpress.DataAccess;
 using SqExpress.Syntax;
 using SqExpress.Syntax.Names;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.SqTables
+namespace Dratavo.Connect.ManagementServer.DataStructures.SqTables
 {
     /// <summary>
     /// Each row is one certificate set for a cloud link agent. An agent can have several rows, and

@@ -3,7 +3,7 @@ using SqExpress.DataAccess;
 using SqExpress.Syntax;
 using SqExpress.Syntax.Names;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.SqTables
+namespace Dratavo.Connect.ManagementServer.DataStructures.SqTables
 {
     /// <summary>
     /// Each row describes one certificate observed on a connection between two cluster components.

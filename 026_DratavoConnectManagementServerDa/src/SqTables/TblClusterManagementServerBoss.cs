@@ -1,6 +1,6 @@
 using SqExpress;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.SqTables
+namespace Dratavo.Connect.ManagementServer.DataStructures.SqTables
 {
     /// <summary>
     /// Keyed by ComponentType alone, so there is at most one row, and thus one holder, per

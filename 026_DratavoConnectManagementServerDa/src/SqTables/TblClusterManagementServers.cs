@@ -1,6 +1,6 @@
 using SqExpress;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.SqTables
+namespace Dratavo.Connect.ManagementServer.DataStructures.SqTables
 {
     /// <summary>
     /// ComponentId is the key other tables reference, so changing its type or length means changing

@@ -1,6 +1,6 @@
 using SqExpress;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.SqTables
+namespace Dratavo.Connect.ManagementServer.DataStructures.SqTables
 {
     /// <summary>
     /// DeviceId, UserId and RuleId have no foreign keys or indexes here, so the database does not

@@ -1,6 +1,6 @@
 using SqExpress;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.SqTables
+namespace Dratavo.Connect.ManagementServer.DataStructures.SqTables
 {
     /// <summary>
     /// Join table between devices and groups. Its own identity key means nothing here stops the

@@ -1,6 +1,6 @@
 using SqExpress;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.SqTables
+namespace Dratavo.Connect.ManagementServer.DataStructures.SqTables
 {
     /// <summary>
     /// Each note needs an existing device and user, because both columns are non-null foreign keys.

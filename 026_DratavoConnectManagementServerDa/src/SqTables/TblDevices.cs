@@ -1,7 +1,7 @@
 using SqExpress;
 using SqExpress.Syntax.Value;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.SqTables
+namespace Dratavo.Connect.ManagementServer.DataStructures.SqTables
 {
     public class TblDevices : TableBase
     {
@@ -44,6 +44,8 @@ namespace Dratavo.IoT.ManagementServer.DataStructures.SqTables
             // The default is raw SQL text passed through UnsafeValue, and it is emitted into DDL
             // verbatim, so it must stay valid for the target server.
             NewFirmwareAvailable = CreateBooleanColumn(nameof(NewFirmwareAvailable), ColumnMeta.DefaultValue(SqQueryBuilder.UnsafeValue("(CONVERT([bit],(0)))")));
+            // Connect's Devices table also records a manual unenrolment (Device.UnenrolledManually, SqDeviceEfDto).
+            UnenrolledManually = CreateBooleanColumn(nameof(UnenrolledManually), ColumnMeta.DefaultValue(false));
             // Each foreign-key column gets its own index, so joins and lookups by these ids do not
             // scan the whole table.
             AddIndex(DeviceTypeId);
@@ -101,5 +103,7 @@ namespace Dratavo.IoT.ManagementServer.DataStructures.SqTables
         public Int32TableColumn ComplianceStatus { get; }
         [SqModel("SqDeviceEfDto")]
         public BooleanTableColumn NewFirmwareAvailable { get; }
+        [SqModel("SqDeviceEfDto")]
+        public BooleanTableColumn UnenrolledManually { get; }
     }
 }

@@ -1,7 +1,7 @@
 using SqExpress;
 using System.Data.Common;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.SqTables
+namespace Dratavo.Connect.ManagementServer.DataStructures.SqTables
 {
     /// <summary>
     /// Link table between firmware files and device types. One file can be linked to many device

@@ -1,7 +1,7 @@
 using SqExpress;
 using System.Data.Common;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.SqTables
+namespace Dratavo.Connect.ManagementServer.DataStructures.SqTables
 {
     /// <summary>
     /// Links a firmware file to model names stored as free text rather than as foreign keys. A null

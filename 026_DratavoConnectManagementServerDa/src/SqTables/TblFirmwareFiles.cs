@@ -2,7 +2,7 @@ using SqExpress;
 using System;
 using System.Data.Common;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.SqTables
+namespace Dratavo.Connect.ManagementServer.DataStructures.SqTables
 {
     /// <summary>
     /// Maps the dbo.FirmwareFiles table. Each instance gets its own alias, so two instances can

@@ -1,7 +1,7 @@
 using SqExpress;
 using System.Data.Common;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.SqTables
+namespace Dratavo.Connect.ManagementServer.DataStructures.SqTables
 {
     /// <summary>
     /// Notes attached to a group, each written by a security user.

@@ -2,7 +2,7 @@ using SqExpress;
 using System;
 using System.Data.Common;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.SqTables
+namespace Dratavo.Connect.ManagementServer.DataStructures.SqTables
 {
     /// <summary>
     /// Settings for one identity provider. The columns cover OAuth style client settings, SCIM

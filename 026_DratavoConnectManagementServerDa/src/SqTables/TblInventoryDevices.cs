@@ -1,7 +1,7 @@
 using SqExpress;
 using System.Data.Common;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.SqTables
+namespace Dratavo.Connect.ManagementServer.DataStructures.SqTables
 {
     /// <summary>
     /// Devices found on the network, optionally linked to a managed device and to the protocol

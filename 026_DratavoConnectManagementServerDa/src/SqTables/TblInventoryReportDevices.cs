@@ -1,7 +1,7 @@
 using SqExpress;
 using System.Data.Common;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.SqTables
+namespace Dratavo.Connect.ManagementServer.DataStructures.SqTables
 {
     /// <summary>
     /// Records which discovered devices appear in which inventory report, with their first and last

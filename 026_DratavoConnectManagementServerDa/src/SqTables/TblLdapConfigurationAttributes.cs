@@ -5,7 +5,7 @@ using SqExpress.Syntax.Names;
 using SqExpress.Syntax.Value;
 using SqExpress.Utils;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.SqTables
+namespace Dratavo.Connect.ManagementServer.DataStructures.SqTables
 {
     public class TblLdapConfigurationAttributes : TableBase
     {

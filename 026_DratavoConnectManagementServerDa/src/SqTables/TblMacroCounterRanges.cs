@@ -6,7 +6,7 @@ using SqExpress.Syntax.Value;
 using SqExpress.Syntax.Type;
 using SqExpress.Utils;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.SqTables
+namespace Dratavo.Connect.ManagementServer.DataStructures.SqTables
 {
     public class TblMacroCounterRanges : TableBase
     {

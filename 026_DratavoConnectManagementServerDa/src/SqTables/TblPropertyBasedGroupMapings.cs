@@ -1,6 +1,6 @@
 using System.CodeDom.Compiler;
 using SqExpress;
-namespace Dratavo.IoT.ManagementServer.DataStructures.SqTables
+namespace Dratavo.Connect.ManagementServer.DataStructures.SqTables
 {
     /// <summary>
     /// Maps devices into a target group by IP range or mask, FQDN, model or manufacturer; the

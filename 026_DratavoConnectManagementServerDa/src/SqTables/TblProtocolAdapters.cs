@@ -1,7 +1,7 @@
 using System;
 using System.CodeDom.Compiler;
 using SqExpress;
-namespace Dratavo.IoT.ManagementServer.DataStructures.SqTables
+namespace Dratavo.Connect.ManagementServer.DataStructures.SqTables
 {
     /// <summary>
     /// Protocol adapter nodes, which may form a cluster through a reference back to this same

@@ -1,6 +1,6 @@
 using System.CodeDom.Compiler;
 using SqExpress;
-namespace Dratavo.IoT.ManagementServer.DataStructures.SqTables
+namespace Dratavo.Connect.ManagementServer.DataStructures.SqTables
 {
     /// <summary>
     /// Protocol definitions; device types and adapters link to them through the ProtocolTo* join

@@ -1,6 +1,6 @@
 using System.CodeDom.Compiler;
 using SqExpress;
-namespace Dratavo.IoT.ManagementServer.DataStructures.SqTables
+namespace Dratavo.Connect.ManagementServer.DataStructures.SqTables
 {
     /// <summary>
     /// A running protocol instance, optionally bound to one protocol-adapter pairing.

@@ -1,6 +1,6 @@
 using System.CodeDom.Compiler;
 using SqExpress;
-namespace Dratavo.IoT.ManagementServer.DataStructures.SqTables
+namespace Dratavo.Connect.ManagementServer.DataStructures.SqTables
 {
     /// <summary>
     /// Many-to-many link between protocol definitions and device types; no unique key stops the

@@ -1,7 +1,7 @@
 using System;
 using System.CodeDom.Compiler;
 using SqExpress;
-namespace Dratavo.IoT.ManagementServer.DataStructures.SqTables
+namespace Dratavo.Connect.ManagementServer.DataStructures.SqTables
 {
     /// <summary>
     /// Scheduled delivery of a report by email or Slack.

@@ -1,6 +1,6 @@
 using SqExpress;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.SqTables {
+namespace Dratavo.Connect.ManagementServer.DataStructures.SqTables {
     /// <summary>
     /// The surrogate Id means the same role and group pair can be stored more than once.
     /// </summary>

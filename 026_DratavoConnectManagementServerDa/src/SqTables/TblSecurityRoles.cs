@@ -1,6 +1,6 @@
 using SqExpress;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.SqTables {
+namespace Dratavo.Connect.ManagementServer.DataStructures.SqTables {
     /// <summary>
     /// Maps SecurityRoles; Name is required and limited to 100 characters.
     /// </summary>

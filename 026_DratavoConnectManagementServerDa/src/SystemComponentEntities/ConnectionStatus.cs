@@ -11,6 +11,9 @@ namespace Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntitie
         PaNotConnected,
         GatewayNotAvailable,
         PaRemoved,
-        Timeout
+        Timeout,
+        // Names DeviceTemplate (and the management server) use for the same two states.
+        Connected = DeviceOnline,
+        Disconnected = DeviceUnreachable
     }
 }

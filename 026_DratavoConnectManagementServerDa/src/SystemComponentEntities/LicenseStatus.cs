@@ -8,5 +8,9 @@ namespace Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntitie
         Valid,
         Blocked,
         Expired,
+        // Other names the management server uses for the valid state; same value, so a stored Valid licence passes their checks.
+        Enabled = Valid,
+        Active = Valid,
+        Ok = Valid,
     }
 }

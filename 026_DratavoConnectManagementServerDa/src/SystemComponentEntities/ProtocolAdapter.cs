@@ -96,7 +96,7 @@ public class ProtocolAdapter : IDatabaseEntity
     {
         // Any role other than Standalone counts, so this is true both for the cluster entry itself
         // and for its members.
-        return ClusterRole != ProtocolAdapterClusterRole.Standalone;
+        return ClusterRole != ProtocolAdapterClusterRole.NotClustered;
     }
 
     /// <summary>
@@ -105,7 +105,7 @@ public class ProtocolAdapter : IDatabaseEntity
     /// <returns>True if <see cref="ClusterRole"/> is PaCluster, otherwise false.</returns>
     public bool IsCluster()
     {
-        return ClusterRole == ProtocolAdapterClusterRole.PaCluster;
+        return ClusterRole == ProtocolAdapterClusterRole.Cluster;
     }
 
     /// <summary>
@@ -116,7 +116,7 @@ public class ProtocolAdapter : IDatabaseEntity
     {
         // A member role alone is not enough; the member must also point at its cluster entry,
         // otherwise it is treated as not being a member.
-        return ClusterRole == ProtocolAdapterClusterRole.PaClusterMember && ClusterProtocolAdapterId is not null;
+        return ClusterRole == ProtocolAdapterClusterRole.ClusterMember && ClusterProtocolAdapterId is not null;
     }
 
     /// <summary>

@@ -16,7 +16,7 @@ public class ProtocolAdapterUpdateState(int id, bool isUpToDate, string version)
     /// <summary>
     /// Last update status.
     /// </summary>
-    public ProtocolAdapterUpdateStatus ProtocolAdapterUpdateStatus { get; set; } = isUpToDate ? ProtocolAdapterUpdateStatus.Successful : ProtocolAdapterUpdateStatus.Failed;
+    public ProtocolAdapterUpdateStatus ProtocolAdapterUpdateStatus { get; set; } = isUpToDate ? ProtocolAdapterUpdateStatus.UpToDate : ProtocolAdapterUpdateStatus.Failed;
 
     /// <summary>
     /// Total number of attempts to update the pa.

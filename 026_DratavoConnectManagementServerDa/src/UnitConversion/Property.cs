@@ -1,6 +1,8 @@
 using Dratavo.Connect.ProtocolDefinitions.Models.Data;
 using Dratavo.Connect.ProtocolDefinitions.Models.Profile;
 using System.Text.Json.Serialization;
+// The project imports System for its files, whose System.Range would clash with the profile Range.
+using Range = Dratavo.Connect.ProtocolDefinitions.Models.Data.Range;
 
 namespace Dratavo.Connect.ManagementServer.DataStructures.UnitConversion
 {

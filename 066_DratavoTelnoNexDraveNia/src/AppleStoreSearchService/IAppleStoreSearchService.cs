@@ -1,5 +1,3 @@
-using Dratavo.TelnoNex.AppleStoreSearchService;
-using Dratavo.TelnoNex.DraveNia.Faults;
 
 namespace Dratavo.TelnoNex.DraveNia.AppleStoreSearchService
 {

@@ -1,5 +1,4 @@
 using System.ServiceModel;
-using Dratavo.TelnoNex.DraveNia.Faults;
 
 namespace Dratavo.TelnoNex.DraveNia.CustomerStatisticsService
 {

@@ -1,6 +1,5 @@
 using System.Runtime.Serialization;
 using System.ServiceModel;
-using Dratavo.TelnoNex.DraveNia.Faults;
 
 namespace Dratavo.TelnoNex.DraveNia.KnoxAttestationService
 {

@@ -1,6 +1,5 @@
 using System.Runtime.Serialization;
 using System.ServiceModel;
-using Dratavo.TelnoNex.DraveNia.AttestationService;
 
 namespace Dratavo.TelnoNex.DraveNia.KnoxAttestationService
 {

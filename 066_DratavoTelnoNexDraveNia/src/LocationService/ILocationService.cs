@@ -1,4 +1,3 @@
-using Dratavo.TelnoNex.DraveNia.Faults;
 
 namespace Dratavo.TelnoNex.DraveNia.LocationService
 {

@@ -1,7 +1,6 @@
 using System;
 using System.ServiceModel;
 using Dratavo.TelnoNex.DraveNia.Common;
-using Dratavo.TelnoNex.DraveNia.Faults;
 
 namespace Dratavo.TelnoNex.DraveNia.MessagingService
 {

@@ -5,7 +5,7 @@ namespace Dratavo.Connect.ManagementServer.WebEntities.Certificates
     /// <summary>
     /// Type of Authentication that will by used to authenticate with the ejbca server.
     /// </summary>
-    [ExcludeFromCodeCoverage(Justification = StringConstants.ManagementServer.ExcludeFromCodeCoverageDtoJustification)]
+    // [ExcludeFromCodeCoverage(Justification = StringConstants.ManagementServer.ExcludeFromCodeCoverageDtoJustification)]: .NET allows this attribute on no enum.
     public enum EjbcaAuthenticationType
     {
         /// <summary>

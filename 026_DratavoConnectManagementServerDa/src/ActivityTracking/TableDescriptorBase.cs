@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Data;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.ActivityTracking;
+namespace Dratavo.Connect.ManagementServer.DataStructures.ActivityTracking;
 
 /// <summary>
 /// Turns items into a DataTable whose columns come from TableColumnsMap, in map order.

@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
 
-using Dratavo.IoT.ManagementServer.DataStructures.Permissions;
+using Dratavo.Connect.ManagementServer.DataStructures.Permissions;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.Configurations
+namespace Dratavo.Connect.ManagementServer.DataStructures.Configurations
 {
     /// <summary>
     /// Saved action settings shared by a set of device types.

@@ -1,7 +1,7 @@
 using System.Text.Json.Serialization;
-using Dratavo.IoT.ManagementServer.DataStructures.SystemComponentEntities;
+using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.ManagementServerEntities
+namespace Dratavo.Connect.ManagementServer.DataStructures.ManagementServerEntities
 {
     /// <summary>
     /// Stored warning raised for one inventory report, optionally tied to the adapter that produced

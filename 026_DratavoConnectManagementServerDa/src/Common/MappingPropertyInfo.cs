@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.ManagementServer.DataStructures.Common
+namespace Dratavo.Connect.ManagementServer.DataStructures.Common
 {
     /// <summary>
     /// Member names from the source root to the mapped property.
