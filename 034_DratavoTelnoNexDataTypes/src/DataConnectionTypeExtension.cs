@@ -34,13 +34,13 @@ namespace Dratavo.TelnoNex.DataTypes
         public static bool IsCellularOnly(this DataConnectionType conn)
         {
             return conn != 0
-                && (conn & (DataConnectionType.CONNMGR_TYPE_ETHERNET_MASK | DataConnectionType.CONNMGR_TYPE_HTC_ACTIVESYNC
-                    | DataConnectionType.CONNMGR_TYPE_WIFI | DataConnectionType.CONNMGR_TYPE_BLUETOOTH | DataConnectionType.CONNMGR_TYPE_SATELLITE)) == 0;
+                && (conn & (DataConnectionType.CONNMGR_TYPE_NIC_ETHERNET | DataConnectionType.CONNMGR_TYPE_PC_USB | DataConnectionType.CONNMGR_TYPE_PC_IR
+                    | DataConnectionType.CONNMGR_TYPE_NIC_WIFI | DataConnectionType.CONNMGR_TYPE_BLUETOOTH)) == 0;
         }
 
         public static bool IsEthernet(this DataConnectionType conn)
         {
-            return (conn & (DataConnectionType.CONNMGR_TYPE_ETHERNET | DataConnectionType.CONNMGR_TYPE_HTC_ACTIVESYNC)) != 0;
+            return (conn & (DataConnectionType.CONNMGR_TYPE_NIC_ETHERNET | DataConnectionType.CONNMGR_TYPE_PC_USB)) != 0;
         }
 
         /// <summary>
@@ -48,7 +48,7 @@ namespace Dratavo.TelnoNex.DataTypes
         /// </summary>
         public static bool IsWifi(this DataConnectionType conn)
         {
-            return (conn & (DataConnectionType.CONNMGR_TYPE_WIFI | DataConnectionType.CONNMGR_TYPE_BLUETOOTH)) != 0;
+            return (conn & (DataConnectionType.CONNMGR_TYPE_NIC_WIFI | DataConnectionType.CONNMGR_TYPE_BLUETOOTH)) != 0;
         }
 
         public static bool IsVpn(this DataConnectionType conn)

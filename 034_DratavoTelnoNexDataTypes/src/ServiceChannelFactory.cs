@@ -642,7 +642,7 @@ namespace Dratavo.TelnoNex.DataTypes
         newService.Target = target;
         newService.PreExecutor = authorizer;
       }
-      return newService;
+      return (IReverseProxy)newService;
     }
 
     public interface IReverseProxy

@@ -6,6 +6,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http.Features;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Rewrite;
@@ -13,6 +14,7 @@ using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
 using NSwag.AspNetCore;
 using Quartz;
 using Quartz.Spi;
@@ -88,7 +90,7 @@ public class Program : IHostedService
             });
             builder.UseWindowsService(options =>
             {
-                options.ServiceName = ServiceNamesEnum.LoggingService.ToString();
+                options.ServiceName = ServiceNamesEnum.SOTICONNECTLS.ToString();
             });
             builder.ConfigureServices(options =>
             {
@@ -198,7 +200,7 @@ public class Program : IHostedService
             var syslogClientService = new SyslogClientService(syslogConfigService, syslogClientFactory, MetricsStaticService.Instance);
 
             // Print count of all logs
-            var logCountsDictionary = logDatabaseService.CountLogsByLevelAsync(null, null, null, Array.Empty<string>()).Result;
+            var logCountsDictionary = logDatabaseService.CountLogsByLevelAsync(null, null, null, Array.Empty<string>(), null).Result;
             // Summed as long; counts per level are added without a cap. With INFO 10 and ERROR 2
             // the log shows 12.
             var logCountsSum = 0L;
@@ -232,7 +234,7 @@ public class Program : IHostedService
             builder.Services
                 .AddControllers()
                 .AddApplicationPart(typeof(Api.Controllers.LogController).Assembly)
-                .AddJsonOptions(options => options.JsonSerializerOptions.UpdateOptionsWithDefaults());
+                .AddJsonOptions(options => JsonSerializerUtilities.UpdateOptionsWithDefaults(options.JsonSerializerOptions));
 
             builder.Services.AddSwaggerDocument();
 

@@ -289,7 +289,7 @@ namespace Dratavo.HelpDesk.Framework.Caching
                 var message = BuildMessage(operation, key, configuration);
                 // Publishing blocks until the messenger finishes, so the caller's update returns
                 // only after the message is sent, and a publish failure surfaces as an exception.
-                this.Messenger.PublishAsync(messageName, message).Wait();
+                this.Messenger.Publish(messageName, message).Wait();
             }
 
             Log.TraceEnd();

@@ -180,21 +180,21 @@ namespace Dratavo.Connect.LoggingService.Database.Ado
         /// </summary>
         private static ExprOrderBy BuildOrderByExpression(LogQuerySorting sortField, bool sortAsc)
         {
-            TblLogs tLogs = AllTables.GetLogs();
+            TblLogs tLogs = AllTables.GetLogs(Alias.Empty);
 
             ExprColumn field;
 
             switch (sortField)
             {
-                // DEPRECATED_ID falls through to the timestamp sort, so older callers still get a
+                // Default (the former DEPRECATED_ID) falls through to the timestamp sort, so older callers still get a
                 // valid ordering.
                 case LogQuerySorting.TimeStamp:
                 //This case used to be component ID, but ordering by that is terrible for performance, and already coded to do this instead
-                case LogQuerySorting.DEPRECATED_ID:
+                case LogQuerySorting.Default:
                     field = tLogs.TimeStamp;
                     break;
-                case LogQuerySorting.ComponentId:
-                    throw new NotImplementedException("Sorting by ComponentId has not been implemented yet");
+                case LogQuerySorting.Domain:
+                    throw new NotImplementedException("Sorting by Domain has not been implemented yet");
                 case LogQuerySorting.Level:
                     field = tLogs.Level;
                     break;
@@ -457,12 +457,14 @@ namespace Dratavo.Connect.LoggingService.Database.Ado
                         // The bulk copy runs under the partition sync lock identified by
                         // PartitionSyncLockId. The lock is held on a separate connection from the
                         // one that writes the rows.
-                        await BulkCopyPartitionSynchronizationHelper.RunSynchronizedBulkCopyAsync(
+                        await using (await BulkCopyPartitionSynchronizationHelper.SynchronizePartitionOperationTryReuseTransactionAsync(
                                 LogDatabaseConstants.PartitionSyncLockId,
-                                con,
                                 syncConnection,
-                                "Logs",
-                                dataTable);
+                                shared: true))
+                        using (var bulkCopy = new SqlBulkCopy(con) { DestinationTableName = "Logs" })
+                        {
+                            await bulkCopy.WriteToServerAsync(dataTable);
+                        }
                     };
 
                     // Elapsed time runs from the start of the method, so it includes building the

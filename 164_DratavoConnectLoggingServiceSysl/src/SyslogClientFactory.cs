@@ -27,7 +27,7 @@ namespace Dratavo.Connect.LoggingService.Syslog
             ISyslogMessageSerializer serializer = new SyslogRfc5424MessageSerializer();
             // The serializer is always returned, even when the sender could not be created, so
             // callers never get a null serializer from this method.
-            if (config.SyslogMessageFormat == SyslogMessageFormat.Rfc3164)
+            if (config.SyslogMessageFormat == SyslogMessageFormat.RFC_3164)
             {
                 serializer = new SyslogRfc3164MessageSerializer();
             }
@@ -40,7 +40,7 @@ namespace Dratavo.Connect.LoggingService.Syslog
                 ISyslogMessageSender sender;
                 switch (config.SyslogProtocol)
                 {
-                    case SyslogProtocol.TCP_TLS:
+                    case SyslogProtocol.SECURE_TCP:
                         // The third argument is a timeout in milliseconds; the fourth is passed as
                         // false, unlike the TCP sender's true.
                         sender = new SyslogEncryptedTcpSender(config.ServerAddress,
@@ -55,9 +55,9 @@ namespace Dratavo.Connect.LoggingService.Syslog
                         sender = new SyslogUdpSender(config.ServerAddress, config.ServerPort);
                         break;
                     default:
-                        // An unknown protocol is reported as InvalidMessageFormat, not as a
+                        // An unknown protocol is reported as ConfigError, not as a
                         // separate protocol status; callers compare only against Connected.
-                        return (SyslogConnectionStatus.InvalidMessageFormat, null, serializer);
+                        return (SyslogConnectionStatus.ConfigError, null, serializer);
                 }
 
                 return (SyslogConnectionStatus.Connected, sender, serializer);
@@ -71,15 +71,15 @@ namespace Dratavo.Connect.LoggingService.Syslog
                     ex.Message,
                     ex.InnerException?.Message);
 
-                return (SyslogConnectionStatus.AuthenticationFailed, null, serializer);
+                return (SyslogConnectionStatus.TlsHandshakeError, null, serializer);
             }
             catch (Exception ex)
             {
                 Log.Warning("Syslog connection failed: {ExMessage}", ex.Message);
 
                 // Any other failure, such as an unresolvable host or refused port, is reported as
-                // Failed without rethrowing.
-                return (SyslogConnectionStatus.Failed, null, serializer);
+                // Disconnected without rethrowing.
+                return (SyslogConnectionStatus.Disconnected, null, serializer);
             }
         }
     }

@@ -253,7 +253,7 @@ namespace Dratavo.Connect.LoggingService.Syslog
             catch (Exception ex)
             {
                 Log.Warning("Syslog test message failed to send: {EMessage}", ex.Message);
-                return SyslogConnectionStatus.Failed;
+                return SyslogConnectionStatus.Disconnected;
             }
 
             return SyslogConnectionStatus.Connected;

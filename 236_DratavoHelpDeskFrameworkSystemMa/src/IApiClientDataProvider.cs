@@ -17,7 +17,7 @@ namespace Dratavo.HelpDesk.Framework.SystemManagement.Database.Interface
         /// <summary>
         /// Returns a collection of all matching <see cref="ApiClientData" />.
         /// </summary>
-        Task<IEnumerable<ApiClientData>> GetAllAsync(CancellationToken cancellationToken);
+        Task<IEnumerable<ApiClientData>> GetAllAsync(CancellationToken cancellationToken = default(CancellationToken));
         /// <summary>
         /// Identify a <see cref="ApiClientData" />.
         /// </summary>
@@ -25,7 +25,7 @@ namespace Dratavo.HelpDesk.Framework.SystemManagement.Database.Interface
         /// <summary>
         /// Identify a <see cref="ApiClientData" />.
         /// </summary>
-        Task<ApiClientData> GetAsync(int? id, CancellationToken cancellationToken);
+        Task<ApiClientData> GetAsync(int? id, CancellationToken cancellationToken = default(CancellationToken));
         /// <summary>
         /// Returns a collection of all matching <see cref="ApiClientData" />.
         /// </summary>
@@ -33,10 +33,10 @@ namespace Dratavo.HelpDesk.Framework.SystemManagement.Database.Interface
         /// <summary>
         /// Returns a collection of all matching <see cref="ApiClientData" />.
         /// </summary>
-        Task<IEnumerable<ApiClientData>> GetByClientIdAsync(string clientId, CancellationToken cancellationToken);
+        Task<IEnumerable<ApiClientData>> GetByClientIdAsync(string clientId, CancellationToken cancellationToken = default(CancellationToken));
 
         void Insert(ApiClientData value);
-        Task<int> InsertAsync(ApiClientData value, CancellationToken cancellationToken);
+        Task<int> InsertAsync(ApiClientData value, CancellationToken cancellationToken = default(CancellationToken));
 
         /// <summary>
         ///  Identify a <see cref="ApiClientData" />.
@@ -46,6 +46,6 @@ namespace Dratavo.HelpDesk.Framework.SystemManagement.Database.Interface
         /// <summary>
         ///  Identify a <see cref="ApiClientData" />.
         /// </summary>
-        Task<int> DeleteAsync(int? id, CancellationToken cancellationToken);
+        Task<int> DeleteAsync(int? id, CancellationToken cancellationToken = default(CancellationToken));
     }
 }

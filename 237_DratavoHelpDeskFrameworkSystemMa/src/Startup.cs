@@ -1,4 +1,5 @@
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Injection;
 using Dratavo.HelpDesk.Framework.Core.Configuration;
 using Dratavo.HelpDesk.Framework.Core.Cryptography;
 using Dratavo.HelpDesk.Framework.Messaging;
@@ -8,6 +9,7 @@ using Dratavo.HelpDesk.Framework.Security.Models;
 using Dratavo.HelpDesk.Framework.SystemManagement.Database.Interface;
 using Dratavo.HelpDesk.Framework.SystemManagement.RestApi.Providers;
 
+using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 
 namespace Dratavo.HelpDesk.Framework.SystemManagement.RestApi
@@ -27,6 +29,8 @@ namespace Dratavo.HelpDesk.Framework.SystemManagement.RestApi
 		public override string ConfigSectionName => ServiceName;
 
 		public override bool UseDependencyResolver => true;
+
+		public override IEnumerable<string> ConnectionStringNames => new[] { "SystemDatabaseConnection" };
 		#endregion Properties
 
 		[SuppressMessage("Microsoft.Maintainability", "CA1506:AvoidExcessiveClassCoupling", Justification = "This rule does not apply to Dependency Injection Bootstrapping (by definition they will couple classes)")]
@@ -39,10 +43,11 @@ namespace Dratavo.HelpDesk.Framework.SystemManagement.RestApi
 			var restMessenger = container.Resolve<RestMessenger>();
 			container.RegisterInstance<IMessenger>(restMessenger);
 			container.RegisterInstance<IRestMessenger>(restMessenger);
+			container.RegisterType<IApiClientDataProvider, ApiClientDataProvider>(new InjectionConstructor(container.Resolve<IConfigurationManager>().GetConnectionString("SystemDatabaseConnection")));
 			// Resolved lazily on each request for ServiceConfigSection, looking up the "services"
 			// entry whose name equals ConfigSectionName ("system").
 			container.RegisterType<ServiceConfigSection>(new InjectionFactory(c => c.Resolve<IConfigurationManager>().GetSection<ServiceConfigCollection>("services").GetConfig(ConfigSectionName)));
-			container.RegisterType<IApiClientProvider, DefaultApiClientProvider>(
+			container.RegisterType<IApiClientProvider>(
 				new InjectionFactory(c =>
 				{
 					// The provider encrypts and decrypts client secrets with this key, so stored

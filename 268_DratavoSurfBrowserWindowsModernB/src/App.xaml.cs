@@ -1,7 +1,7 @@
 namespace Dratavo.SurfBrowser.WindowsModern.BrowserApp;
 
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Practices.Unity;
+using Unity;
 
 using Dratavo.SurfBrowser.WindowsModern.Abstractions;
 using Dratavo.SurfBrowser.WindowsModern.BrowserApp.Analytics;

@@ -34,5 +34,16 @@ namespace BlushingPenguin.JsonPath
                 throw new InvalidOperationException("Path returned multiple tokens.");
             return matches.FirstOrDefault();
         }
+
+        /// <summary>
+        /// As SelectToken; with errorWhenNoMatch, a path that matches nothing throws.
+        /// </summary>
+        public static JsonNode SelectToken(this JsonNode node, string path, bool errorWhenNoMatch)
+        {
+            var match = node.SelectToken(path);
+            if (match == null && errorWhenNoMatch && !node.SelectTokens(path).Any())
+                throw new InvalidOperationException($"Path '{path}' does not match any token.");
+            return match;
+        }
     }
 }

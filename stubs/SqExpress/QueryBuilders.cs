@@ -13,7 +13,7 @@ using SqExpress.Utils;
 
 namespace SqExpress
 {
-    public static class SqQueryBuilder
+    public static partial class SqQueryBuilder
     {
         public static ExprValue Null { get; } = new ExprLiteral(null);
 
@@ -95,6 +95,8 @@ namespace SqExpress.QueryBuilders.Select
         private TableBase from;
         private ExprBoolean where;
 
+        internal int? Top { get; set; }
+
         internal SelectBuilder(IReadOnlyList<ExprColumn> columns)
         {
             this.columns = columns;
@@ -112,7 +114,7 @@ namespace SqExpress.QueryBuilders.Select
             return this;
         }
 
-        public ExprQuerySpecification Done() => new ExprQuerySpecification(columns, from, where);
+        public ExprQuerySpecification Done() => new ExprQuerySpecification(columns, from, where) { Top = Top };
     }
 
     public sealed class ExprQuerySpecification : Expr
@@ -130,6 +132,8 @@ namespace SqExpress.QueryBuilders.Select
 
         public ExprBoolean Where { get; }
 
+        internal int? Top { get; set; }
+
         internal override void Write(SqlWriter writer)
         {
             if (From != null)
@@ -137,7 +141,7 @@ namespace SqExpress.QueryBuilders.Select
                 // The FROM table takes the first alias, before the columns name it.
                 writer.AliasOf(From);
             }
-            writer.Append("SELECT ");
+            writer.Append(Top.HasValue ? $"SELECT TOP({Top}) " : "SELECT ");
             for (var i = 0; i < Columns.Count; i++)
             {
                 if (i > 0)

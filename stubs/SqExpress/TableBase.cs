@@ -46,6 +46,8 @@ namespace SqExpress
 
         protected void AddIndex(params IndexMetaColumn[] indexColumns) => indexes.Add((false, indexColumns));
 
+        protected void AddClusteredIndex(params IndexMetaColumn[] indexColumns) => indexes.Add((false, indexColumns));
+
         protected void AddUniqueIndex(params IndexMetaColumn[] indexColumns) => indexes.Add((true, indexColumns));
 
         private TColumn Add<TColumn>(TColumn column) where TColumn : TableColumn

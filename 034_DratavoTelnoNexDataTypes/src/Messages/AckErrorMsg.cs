@@ -21,7 +21,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
         /// Default constructor.
         /// </summary>
         public AckErrorMsg()
-            : base(MessageType.AckError)
+            : base((int)MessageType.AckError)
         {
         }
 

@@ -47,7 +47,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
         public DratavoKeyString Macro { get; set; }
 
         #region Constructor
-        public AlertMsg() : base(MessageType.Alert)
+        public AlertMsg() : base((int)MessageType.Alert)
         {
         }
         #endregion

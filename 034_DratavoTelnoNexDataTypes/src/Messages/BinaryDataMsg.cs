@@ -39,7 +39,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
         [JsonConverter(typeof(StreamAsLengthJsonConverter))]
         public MemoryStream BinaryData { get; private set; }
 
-        public BinaryDataMsg() : base(MessageType.BinaryData)
+        public BinaryDataMsg() : base((int)MessageType.BinaryData)
         {
             BinaryData = new MemoryStream();
         }

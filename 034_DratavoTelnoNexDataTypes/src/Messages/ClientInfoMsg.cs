@@ -19,7 +19,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
         /// <summary>
         /// Default constructor.
         /// </summary>
-        public ClientInfoMsg() : base(MessageType.ClientInfo)
+        public ClientInfoMsg() : base((int)MessageType.ClientInfo)
         {
         }
 

@@ -86,43 +86,43 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
             public bool RestrictShare
             {
                 get => UserFlags.TestBit(RESTRICTSHARE);
-                set => UserFlags.SetBit(RESTRICTSHARE, value);
+                set => Extension.SetBit(ref UserFlags, RESTRICTSHARE, value);
             }
 
             public bool RestrictCopy
             {
                 get => UserFlags.TestBit(RESTRICTCOPY);
-                set => UserFlags.SetBit(RESTRICTCOPY, value);
+                set => Extension.SetBit(ref UserFlags, RESTRICTCOPY, value);
             }
 
             public bool OnDemand
             {
                 get => UserFlags.TestBit(ONDEMAND);
-                set => UserFlags.SetBit(ONDEMAND, value);
+                set => Extension.SetBit(ref UserFlags, ONDEMAND, value);
             }
 
             public bool IsLastVersion
             {
                 get => UserFlags.TestBit(ISLASTVERSION);
-                set => UserFlags.SetBit(ISLASTVERSION, value);
+                set => Extension.SetBit(ref UserFlags, ISLASTVERSION, value);
             }
 
             public bool PushIfNotOnDevice
             {
                 get => UserFlags.TestBit(PUSHIFNOTONDEVICE);
-                set => UserFlags.SetBit(PUSHIFNOTONDEVICE, value);
+                set => Extension.SetBit(ref UserFlags, PUSHIFNOTONDEVICE, value);
             }
 
             public bool IsArchiveVersion
             {
                 get => UserFlags.TestBit(ISARCHIVEVERSION);
-                set => UserFlags.SetBit(ISARCHIVEVERSION, value);
+                set => Extension.SetBit(ref UserFlags, ISARCHIVEVERSION, value);
             }
 
             public bool IsExpired
             {
                 get => UserFlags.TestBit(ISEXPIRED);
-                set => UserFlags.SetBit(ISEXPIRED, value);
+                set => Extension.SetBit(ref UserFlags, ISEXPIRED, value);
             }
 
             public bool IsDeletable
@@ -310,9 +310,9 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
         /// <summary>
         /// Default constructor.
         /// </summary>
-        public ContentInfoMsg() : base(MessageType.ContentInfo)
+        public ContentInfoMsg() : base((int)MessageType.ContentInfo)
         {
-            Result = ErrorCode.NoError;
+            Result = DataTypes.ErrorCode.NoError;
             ContentInfoType = ContentInfoMsgType.Last;
             Files = new List<ContentItemInfo>();
         }
@@ -326,7 +326,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
         public override void Clear()
         {
             base.Clear();
-            Result = ErrorCode.NoError;
+            Result = DataTypes.ErrorCode.NoError;
             Files.Clear();
             ContentInfoType = ContentInfoMsgType.Last;
         }

@@ -40,7 +40,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
         /// <summary>
         /// Default constructor.
         /// </summary>
-        public ContentSyncMsg() : base(MessageType.ContentSync)
+        public ContentSyncMsg() : base((int)MessageType.ContentSync)
         {
             Files = new List<ContentFileInfo>();
         }

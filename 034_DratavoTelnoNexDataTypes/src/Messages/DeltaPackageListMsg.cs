@@ -10,7 +10,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
 
 		public byte[] PackageList { get; set; }
 
-		public DeltaPackageListMsg() : base((int)MsgTypeCode.DeltaPackageList) { }
+		public DeltaPackageListMsg() : base((int)MessageType.DeltaPackageList) { }
 
 		public override void Clear()
 		{

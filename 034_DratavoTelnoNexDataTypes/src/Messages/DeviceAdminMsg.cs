@@ -73,7 +73,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
 
 		public DratavoKeyString ExtraInfo { get; set; }
 
-		public DeviceAdminMsg() : base((int)MsgTypeCode.DeviceAdmin) { }
+		public DeviceAdminMsg() : base((int)MessageType.DeviceAdmin) { }
 
 		/// <summary>
 		/// Clear leaves UsingLogicalId and ServerId untouched, so a reused instance carries them

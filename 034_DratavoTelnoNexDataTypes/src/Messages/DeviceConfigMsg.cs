@@ -7,7 +7,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
 	{
 		public DratavoKeyString Configuration { get; private set; }
 
-		public DeviceConfigMsg() : base((int)MsgTypeCode.DeviceConfig)
+		public DeviceConfigMsg() : base((int)MessageType.DeviceConfig)
 		{
 			// Message contains sensitive information. It should be encrypted and signed.
 			SignMessage = true;

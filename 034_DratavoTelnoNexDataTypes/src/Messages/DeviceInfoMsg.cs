@@ -11,7 +11,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
 		[MessageLog]
 		public byte[] PackageList { get; set; }
 
-		public DeviceInfoMsg() : base((int)MsgTypeCode.DeviceInfo)
+		public DeviceInfoMsg() : base((int)MessageType.DeviceInfo)
 		{
 			Snapshot = new Snapshot();
 		}

@@ -24,7 +24,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
 
 		public List<DeviceInfo> Devices { get; private set; }
 
-		public DeviceListMsg() : base((int)MsgTypeCode.DeviceList)
+		public DeviceListMsg() : base((int)MessageType.DeviceList)
 		{
 			Devices = new List<DeviceInfo>();
 		}

@@ -15,7 +15,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
 		[MessageLog]
 		public string Message { get; set; }
 
-		public DeviceMessageBoxMsg() : base((int)MsgTypeCode.DeviceMessageBox) { }
+		public DeviceMessageBoxMsg() : base((int)MessageType.DeviceMessage) { }
 
 		protected override void SerializePayload(DratavoStreamWriter writer)
 		{

@@ -66,7 +66,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
 		/// <summary>
 		/// NotifyData starts empty so Clear can call Clear on it without a null check.
 		/// </summary>
-		public DeviceNotifyMsg() : base((int)MsgTypeCode.DeviceNotify) => NotifyData = new DratavoKeyString();
+		public DeviceNotifyMsg() : base((int)MessageType.DeviceNotify) => NotifyData = new DratavoKeyString();
 
 		/// <summary>
 		/// NotifyType is not reset by Clear.

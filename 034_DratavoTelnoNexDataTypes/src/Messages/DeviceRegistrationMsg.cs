@@ -22,7 +22,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
 		[MessageLog]
 		public string GroupId { get; set; }
 
-		public DeviceRegistrationMsg() : base((int)MsgTypeCode.DeviceRegistration) { }
+		public DeviceRegistrationMsg() : base((int)MessageType.DeviceRegistration) { }
 
 		protected override void SerializePayload(DratavoStreamWriter writer)
 		{

@@ -18,7 +18,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
 
 		public byte[] Data { get; set; }
 
-		public DeviceRequestDataMsg() : base((int)MsgTypeCode.DeviceRequestData) { }
+		public DeviceRequestDataMsg() : base((int)MessageType.DeviceRequestData) { }
 
 		/// <summary>
 		/// RequestType keeps its value after Clear; only Data is reset.

@@ -42,7 +42,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
 		/// <summary>
 		/// Scripts are signed, as is the device configuration.
 		/// </summary>
-		public DeviceScriptMsg() : base((int)MsgTypeCode.DeviceScript) => SignMessage = true;
+		public DeviceScriptMsg() : base((int)MessageType.DeviceScript) => SignMessage = true;
 
 		public override void Clear()
 		{

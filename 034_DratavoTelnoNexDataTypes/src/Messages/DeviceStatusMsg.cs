@@ -152,7 +152,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
 
 		public DratavoKeyString ExtraInfo { get; set; }
 
-		public DeviceStatusMsg() : base((int)MsgTypeCode.DeviceStatus) { }
+		public DeviceStatusMsg() : base((int)MessageType.DeviceStatus) { }
 
 		/// <summary>
 		/// Clear resets Status, DeviceId and ExtraInfo only; IsOnline, IsRelocated, DeviceType and

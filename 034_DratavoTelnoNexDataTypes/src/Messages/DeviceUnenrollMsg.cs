@@ -11,7 +11,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
 		[MessageLog]
 		public string ExtraInfo { get; set; }
 
-		public DeviceUnenrollMsg() : base((int)MsgTypeCode.DeviceUnenroll) { }
+		public DeviceUnenrollMsg() : base((int)MessageType.DeviceUnenroll) { }
 
 		public override void Clear()
 		{

@@ -53,7 +53,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
 		/// </summary>
 		public bool IsVerion2 => Command >= DirectoryInfoType.QueryDirectory2;
 
-		public DirectoryInfoMsg() : base((int)MsgTypeCode.DirectoryInfo) => Files = new List<WIN32_FIND_DATA>();
+		public DirectoryInfoMsg() : base((int)MessageType.DirectoryInfo) => Files = new List<WIN32_FIND_DATA>();
 
 		public override void Clear()
 		{

@@ -29,7 +29,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
 
 		public byte[] EncryptedData { get; set; }
 
-		public DirectoryRequestMsg() : base((int)MsgTypeCode.DirectoryRequest) => Salt = new byte[SizeOfSalt];
+		public DirectoryRequestMsg() : base((int)MessageType.DirectoryRequest) => Salt = new byte[SizeOfSalt];
 
 		public override void Clear()
 		{

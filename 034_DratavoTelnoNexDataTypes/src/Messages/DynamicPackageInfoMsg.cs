@@ -10,7 +10,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
 	{
 		public RmlJobData JobData { get; private set; }
 
-		public DynamicPackageInfoMsg() : base((int)MsgTypeCode.DynamicPackageInfo)
+		public DynamicPackageInfoMsg() : base((int)MessageType.DynamicPackageInfo)
 		{
 			// JobData is created once here; Clear and DeserializePayload fill this same instance.
 			JobData = new RmlJobData();

@@ -11,7 +11,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
         }
 
         public ExchangeFileMsg() :
-            base(DratavoMessageType.ExchangeFileMsg)
+            base((int)MessageType.ExchangeFile)
         {
         }
 

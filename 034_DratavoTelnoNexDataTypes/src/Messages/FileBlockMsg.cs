@@ -19,7 +19,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
         }
 
         public FileBlockMsg()
-            : base(DratavoMessageType.FileBlockMsg)
+            : base((int)MessageType.FileBlock)
         {
             SignMessage = true;
             FileData = new MemoryStream();

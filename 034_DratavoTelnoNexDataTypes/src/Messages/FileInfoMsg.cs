@@ -21,7 +21,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
         private const uint IsTempFileFlag = 0x00004000; // Output is indeed a temp file, but THE NAME IS NOT RESERVED FOR SECURITY. Use only on the NPU/Agent!
 
         public FileInfoMsg() :
-            base(DratavoMessageType.FileInfoMsg)
+            base((int)MessageType.FileInfo)
         {
         }
 
@@ -33,61 +33,61 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
         public bool GetFileInfo
         {
             get => _flags.TestBit(GetFileInfoFlag);
-            set => _flags.SetBit(GetFileInfoFlag, value);
+            set => Extension.SetBit(ref _flags, GetFileInfoFlag, value);
         } 
 
         public bool GetFreeDiskSpace
         {
             get => _flags.TestBit(GetFreeDiskSpaceFlag);
-            set => _flags.SetBit(GetFreeDiskSpaceFlag, value);
+            set => Extension.SetBit(ref _flags, GetFreeDiskSpaceFlag, value);
         }
 
         public bool IsFileLength64bit
         {
             get => _flags.TestBit(Is64BitFlag);
-            set => _flags.SetBit(Is64BitFlag, value);
+            set => Extension.SetBit(ref _flags, Is64BitFlag, value);
         }
 
         public bool MakeTempCopy
         {
             get => _flags.TestBit(MakeTempCopyFlag);
-            set => _flags.SetBit(MakeTempCopyFlag, value);
+            set => Extension.SetBit(ref _flags, MakeTempCopyFlag, value);
         }
 
         public bool CompareAndReceive
         {
             get => _flags.TestBit(CompareAndReceiveFlag);
-            set => _flags.SetBit(CompareAndReceiveFlag, value);
+            set => Extension.SetBit(ref _flags, CompareAndReceiveFlag, value);
         }
 
         public bool SetFileInfo
         {
             get => _flags.TestBit(SetFileInfoFlag);
-            set => _flags.SetBit(SetFileInfoFlag, value);
+            set => Extension.SetBit(ref _flags, SetFileInfoFlag, value);
         }
 
         public bool CreateFolder
         {
             get => _flags.TestBit(CreateFolderFlag);
-            set => _flags.SetBit(CreateFolderFlag, value);
+            set => Extension.SetBit(ref _flags, CreateFolderFlag, value);
         }
 
         public bool PackageFile
         {
             get => _flags.TestBit(PackageFileFlag);
-            set => _flags.SetBit(PackageFileFlag, value);
+            set => Extension.SetBit(ref _flags, PackageFileFlag, value);
         }
 
         public bool FileModified
         {
             get => _flags.TestBit(FileModifiedFlag);
-            set => _flags.SetBit(FileModifiedFlag, value);
+            set => Extension.SetBit(ref _flags, FileModifiedFlag, value);
         }
 
         public bool IsTempFile
         {
             get => _flags.TestBit(IsTempFileFlag);
-            set => _flags.SetBit(IsTempFileFlag, value);
+            set => Extension.SetBit(ref _flags, IsTempFileFlag, value);
         }
 
         public uint FileAttributes { get; set; }

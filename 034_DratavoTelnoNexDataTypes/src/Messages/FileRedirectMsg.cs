@@ -6,7 +6,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
     public class FileRedirectMsg : Message
     {
         public FileRedirectMsg() :
-            base(DratavoMessageType.FileRedirectMsg)
+            base((int)MessageType.FileRedirect)
         {
             SignMessage = true;
         }

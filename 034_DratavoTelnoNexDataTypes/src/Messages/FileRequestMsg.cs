@@ -6,7 +6,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
     public class FileRequestMsg : Message
     {
         public FileRequestMsg() :
-            base(DratavoMessageType.FileRequestMsg)
+            base((int)MessageType.FileRequest)
         {
         }
 

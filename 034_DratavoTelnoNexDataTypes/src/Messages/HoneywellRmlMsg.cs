@@ -26,7 +26,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
         private int _rmlId;
 
         public HoneywellRmlMsg() :
-            base(DratavoMessageType.HoneywellRmlMsg)
+            base((int)MessageType.HoneywellRml)
         {
             // All three constructors start with the id unset, so an id of 0 is sent as "not set"
             // until RmlId is assigned.
@@ -43,7 +43,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
         }
 
         public HoneywellRmlMsg(SeriesData sd, string deviceId) :
-            base(DratavoMessageType.HoneywellRmlMsg)
+            base((int)MessageType.HoneywellRml)
         {
             IsRmlIdSet = false;
             _rmlId = 0;
@@ -55,7 +55,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
         }
 
         public HoneywellRmlMsg(RmlMsgType msgType) :
-            base(DratavoMessageType.HoneywellRmlMsg)
+            base((int)MessageType.HoneywellRml)
         {
             IsRmlIdSet = false;
             _rmlId = 0;

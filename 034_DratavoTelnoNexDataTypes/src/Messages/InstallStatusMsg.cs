@@ -5,7 +5,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
     public class InstallStatusMsg : Message
     {        
         public InstallStatusMsg() :
-            base(DratavoMessageType.InstallStatusMsg)
+            base((int)MessageType.InstallStatus)
         {
         }
 

@@ -6,7 +6,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
     public class LbsMsg : Message
     {
         public LbsMsg()
-            : base(DratavoMessageType.LbsMsg)
+            : base((int)MessageType.Lbs)
         {
         }
 

@@ -29,7 +29,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
         public RemoteCallMsg() : base(55)
         {
             m_params = new List<object>();
-            Priority = ServiceChannelFactory.HighPriorityMessage ? MessageHeader.MessagePriority.High : MessageHeader.MessagePriority.Immediate;
+            Priority = ServiceChannelFactory.HighPriorityMessage ? MessageHeader.MessagePriority.High : MessageHeader.MessagePriority.Intermediate;
             IsServiceCall = true;
         }
 

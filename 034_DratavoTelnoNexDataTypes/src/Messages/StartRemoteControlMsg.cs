@@ -37,7 +37,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
         public StartRemoteControlMsg()
             : base((int)MessageType.StartRemoteControl)
         {
-            Priority = MessageHeader.MessagePriority.SupervisionHigh;
+            Priority = MessageHeader.MessagePriority.High;
             // Sized for exactly four entries, because the legacy layout always writes and reads
             // four connection ints.
             Connections = new int[4];
@@ -158,7 +158,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
         /// only), then the payload blob. The type is truncated to a byte, so values above 255 wrap.
         /// </summary>
         public void EmbedPocketMessage(int messageType, byte[] payload = null,
-            bool isResponse = false, int errCode = (int)ErrorCode.NoError)
+            bool isResponse = false, int errCode = (int)DataTypes.ErrorCode.NoError)
         {
             byte[] embededPocketMessage = null;
 
@@ -209,10 +209,10 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
                     while (ms.Position < ms.Length)
                     {
                         var request = pocketReader.ReadByte();
-                        var status = isResponse ? pocketReader.ReadInt32() : (int)ErrorCode.NoError;
+                        var status = isResponse ? pocketReader.ReadInt32() : (int)DataTypes.ErrorCode.NoError;
                         // A record with a non-zero status carries no blob, so no blob is read for
                         // it. A match on such a record returns null, the same as not found.
-                        var blob = status == (int)ErrorCode.NoError ? pocketReader.ReadBlob() : null;
+                        var blob = status == (int)DataTypes.ErrorCode.NoError ? pocketReader.ReadBlob() : null;
 
                         if (request == messageType)
                         {
@@ -269,20 +269,20 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
                     ir.Deserialize(pocketReader);
 
                     // attach screen/model info if it was requested and is not in this response message
-                    if (RequestScreenInfo && ir.SysInfo?.Flags.HasFlag(PkkFlags.HasScreenInfo) != true)
+                    if (RequestScreenInfo && ir.SysInfo?.Flags.HasFlag(PkkFlags.PkkScreenInfo) != true)
                     {
                         if (ir.SysInfo == null)
                         {
                             ir.SysInfo = new AttachedSysInfo();
                         }
 
-                        ir.SysInfo.Flags |= PkkFlags.HasScreenInfo;
+                        ir.SysInfo.Flags |= PkkFlags.PkkScreenInfo;
                         ir.SysInfo.ScreenWidth = this.ScreenWidth;
                         ir.SysInfo.ScreenHeight = this.ScreenHeight;
                         ir.SysInfo.ScreenOrientation = ScreenRotation;
                     }
 
-                    if (RequestModelInfo && ir.SysInfo?.Flags.HasFlag(PkkFlags.HasDevModel) != true)
+                    if (RequestModelInfo && ir.SysInfo?.Flags.HasFlag(PkkFlags.PkkModelInfo) != true)
                     {
                         if (ir.SysInfo == null)
                         {

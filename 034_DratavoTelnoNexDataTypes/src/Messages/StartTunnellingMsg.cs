@@ -53,7 +53,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
         public StartTunnellingMsg()
             : base((int)MessageType.StartTunnelling)
         {
-            Priority = MessageHeader.MessagePriority.SupervisionHigh;
+            Priority = MessageHeader.MessagePriority.High;
         }
 
         public override void Clear()

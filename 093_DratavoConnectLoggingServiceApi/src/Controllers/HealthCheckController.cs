@@ -6,7 +6,6 @@ using Microsoft.Extensions.Options;
 using Serilog;
 using Dratavo.Connect.Common;
 using Dratavo.Connect.Common.Certificate;
-using Dratavo.Connect.Common.Constants;
 using Dratavo.Connect.Common.HealthCheck;
 using Dratavo.Connect.LoggingService.Api.Options;
 using Dratavo.Connect.LoggingService.Database;
@@ -64,11 +63,11 @@ public class HealthCheckController : LsControllerBase
             healthStatus.Timestamp = DateTime.UtcNow;
 
             CertificateData cd = certificateStorage.HttpCertificate.MapToCertificateData(
-                componentType: ComponentType.LoggingService,
-                certListenerType: CertificateType.Server,
-                protocol: Protocol.Https,
-                bindPort: loggingServiceOptions.Port,
-                configuredInJobs: false
+                component: ComponentType.LoggingService,
+                certificateType: CertificateType.server,
+                protocol: Protocol.Http,
+                port: loggingServiceOptions.Port,
+                isFromTrustStore: false
             );
             // Replaced on each call rather than appended, so exactly one certificate entry is
             // reported.
@@ -86,9 +85,9 @@ public class HealthCheckController : LsControllerBase
         HealthCheckState sqlState = new()
         {
             Address = loggingServiceOptions.DbServerName,
-            ComponentId = ComponentType.DatabaseServer.ToString(),
-            ComponentType = ComponentType.DatabaseServer,
-            Name = ComponentType.DatabaseServer + " (Logging Service)"
+            ComponentId = ComponentType.SQL.ToString(),
+            ComponentType = ComponentType.SQL,
+            Name = ComponentType.SQL + " (Logging Service)"
         };
 
         try

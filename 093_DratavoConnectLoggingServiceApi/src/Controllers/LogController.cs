@@ -78,7 +78,7 @@ public class LogController : LsControllerBase
         [FromQuery] String? searchText = "",
         [FromQuery] int skip = 0,
         [FromQuery] int take = 20,
-        [FromQuery] LogQuerySorting sortField = LogQuerySorting.Timestamp,
+        [FromQuery] LogQuerySorting sortField = LogQuerySorting.TimeStamp,
         [FromQuery] bool sortAsc = true
     )
     {

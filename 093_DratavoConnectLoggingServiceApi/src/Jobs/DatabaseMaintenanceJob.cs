@@ -100,7 +100,7 @@ namespace Dratavo.Connect.LoggingService.Api.Jobs
 				var truncationSettings = await SettingsService.GetDatabaseTruncationConfigAsync().ConfigureAwait(false);
 
 				await using ISynchronizedProcess synchronizedProcess =
-					await SynchronizedProcessesService.TryStartProcessAsync(TableTruncationSynchronizedProcessId, ignoreException: true).ConfigureAwait(false);
+					await SynchronizedProcessesService.TryStartProcessAsync(TableTruncationSynchronizedProcessId, openQueryConnection: true).ConfigureAwait(false);
 
 				// Null means another process holds the truncation lock, or starting it failed,
 				// since exceptions are ignored.
@@ -173,8 +173,8 @@ namespace Dratavo.Connect.LoggingService.Api.Jobs
 						// does not run while one is in progress.
 						await using (ISynchronizedProcess synchronizedProcessReIndect = await SynchronizedProcessesService.TryStartProcessAsync(
 								"connect_bulkCopy_partition_lock_for_Logs",
-								processServicesDisposeRequested: true,
-								ignoreException: true)
+								openQueryConnection: true,
+								wait: true)
 							.ConfigureAwait(false))
 						{
 							using var telemetryTimerReIndex = TeleHub?.StartDatabaseReIndex();
@@ -266,7 +266,7 @@ namespace Dratavo.Connect.LoggingService.Api.Jobs
 			return deletionTime;
 		}
 
-		private static void EnsureTruncationSettingsAreEnabled(IDbTruncationConfig config)
+		private static void EnsureTruncationSettingsAreEnabled(LogDatabaseTruncationConfig config)
 		{
 			config.Enabled = true; // Always enforce enabling truncation settings from LS. Must have for archiving regardless of enabled/disabled truncation.
 		}

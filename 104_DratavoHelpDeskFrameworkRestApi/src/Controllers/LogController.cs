@@ -23,7 +23,7 @@ namespace Dratavo.HelpDesk.Framework.RestApi.Controllers
     /// Every action here requires the Administrator role claim.
     /// </summary>
     [RoutePrefix("logs")]
-    [ClaimAuthorize(ClaimTypes.Role, new[] { "Administrator" })]
+    [ClaimAuthorize(ClaimTypes.Role, "Administrator")]
     public class LogController : ApiController
     {
         private static readonly ILog Log = LogManager.GetLogger(typeof(LogController));

@@ -6,6 +6,7 @@ namespace Dratavo.HelpDesk.Framework.SelfHost.Logging
     using log4net;
     using log4net.Core;
     using Microsoft.Owin.Logging;
+    using ILogger = Microsoft.Owin.Logging.ILogger;
 
     /// <summary>
     /// the Owin logger.  The Owin component has a logging mechansim implemented which will

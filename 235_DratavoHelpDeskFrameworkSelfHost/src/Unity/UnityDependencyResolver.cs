@@ -7,7 +7,7 @@ namespace Dratavo.HelpDesk.Framework.SelfHost.Unity
 
     using log4net;
 
-    using Microsoft.Practices.Unity;
+    using global::Unity;
 
     using Dratavo.HelpDesk.Framework.Core;
 

@@ -5,7 +5,7 @@ namespace Dratavo.HelpDesk.Framework.SelfHost.Unity
     using System.Web.Http.Controllers;
     using System.Web.Http.Filters;
 
-    using Microsoft.Practices.Unity;
+    using global::Unity;
 
     /// <summary>
     /// Filter provider that returns the attribute filters, the configured global filters and the

@@ -45,7 +45,7 @@ namespace Dratavo.SurfBrowser.WindowsModern.BrowserApp.Service
         /// </summary>
         /// <param name="pageUrl">Page url</param>
         /// <returns>Returns tupple with page url, page title as well as view</returns>
-        (string PageUrl, string Title, string View) GetTabInfoByPageUrl(string pageUrl);
+        (string PageName, string PageIcon, string TabType) GetTabInfoByPageUrl(string pageUrl);
 
         /// <summary>
         /// Navigates to settings page.

@@ -277,7 +277,7 @@ namespace Dratavo.SurfBrowser.WindowsModern.BrowserApp.ViewModels
             // 1601), stored as a decimal string.
             bookmark.Timestamp = DateTime.Now.ToFileTime().ToString();
             bookmark.Url = URL;
-            bookmark.BookmarkType = (int)BookmarkType.Personal;
+            bookmark.BookmarkType = (int)BookMarkType.Personal;
 
             // A missing icon or the tab default icon is replaced by the app icon, and FavIcon
             // itself is overwritten so the popup shows the saved icon.
@@ -311,7 +311,7 @@ namespace Dratavo.SurfBrowser.WindowsModern.BrowserApp.ViewModels
         {
             // Only personal bookmarks count, so a URL present under another bookmark type still
             // gets a new personal entry.
-            return mPersonalBookmarkService.IsAlreadyInBookmark(url, (int)BookmarkType.Personal);
+            return mPersonalBookmarkService.IsAlreadyInBookmark(url, (int)BookMarkType.Personal);
         }
 
         /// <summary>

@@ -110,7 +110,7 @@ namespace Dratavo.SurfBrowser.WindowsModern.BrowserApp.ViewModels
                 return;
             }
 
-            if (item is AppCatalogModel selectedItem && selectedItem.AppCatalogType == AppCatalogType.CorporateBookmark)
+            if (item is AppCatalogModel selectedItem && selectedItem.AppCatalogType == AppCatalogType.BookmarkFolder)
             {
                 IsBookmarkFolderPopupVisible = true;
                 var bookmarks = selectedItem.Bookmarks;
@@ -126,7 +126,7 @@ namespace Dratavo.SurfBrowser.WindowsModern.BrowserApp.ViewModels
                 BookmarkFolderViewModelInstance.FolderName = selectedItem.Title;
 
             }
-            else if (item is AppCatalogModel selectedItemModel && selectedItemModel.AppCatalogType == AppCatalogType.Addressbar)
+            else if (item is AppCatalogModel selectedItemModel && selectedItemModel.AppCatalogType == AppCatalogType.Bookmark)
             {
                 RedirectBookmarkUrl(selectedItemModel.Url);
             }

@@ -25,7 +25,7 @@ namespace Dratavo.SurfBrowser.WindowsModern.Implementation.Converters
                 Title = bookmarkFolder.Name,
                 Bookmarks = bookmarkFolder.Bookmarks,
                 ImageUrl = "/Assets/Folder.png",
-                AppCatalogType = AppCatalogType.Folder
+                AppCatalogType = AppCatalogType.BookmarkFolder
             };
         }
 

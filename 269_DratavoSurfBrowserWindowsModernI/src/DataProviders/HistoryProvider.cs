@@ -4,7 +4,6 @@ using Microsoft.Data.Sqlite;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using System;
-using Dratavo.SurfBrowser.WindowsModern.Providers;
 using Dratavo.SurfBrowser.WindowsModern.Implementation.Utils;
 using Dratavo.SurfBrowser.WindowsModern.Implementation.Services;
 using Dratavo.SurfBrowser.WindowsModern.Implementation.Providers;

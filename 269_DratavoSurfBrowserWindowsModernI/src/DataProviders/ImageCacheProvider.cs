@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using Microsoft.Data.Sqlite;
 using System.Data;
 using Dratavo.SurfBrowser.WindowsModern.Logging;
-using Dratavo.SurfBrowser.WindowsModern.Providers;
 using Dratavo.SurfBrowser.WindowsModern.Implementation.Utils;
 using Dratavo.SurfBrowser.WindowsModern.Implementation.Providers;
 using Dratavo.SurfBrowser.WindowsModern.Model;

@@ -3,7 +3,6 @@ namespace Dratavo.SurfBrowser.WindowsModern.Implementation.DataProviders
     using System;
     using Microsoft.Data.Sqlite;
     using Dratavo.SurfBrowser.WindowsModern.Logging;
-    using Dratavo.SurfBrowser.WindowsModern.Providers;
     using Dratavo.SurfBrowser.WindowsModern.Implementation.Utils;
     using Dratavo.SurfBrowser.WindowsModern.Implementation.Providers;
 

@@ -226,16 +226,16 @@ internal sealed class CategoryService : ICategoryService
         {
             case CategoryErrorCodes.None:
                 break;
-            case CategoryErrorCodes.MissingParameter:
+            case CategoryErrorCodes.MissingParam:
                 _logger.Error($"{ClassName} Missing mandatory parameter while updating web filter categories");
                 break;
-            case CategoryErrorCodes.Unregistered:
+            case CategoryErrorCodes.InfoValid:
                 this._logger.Error($"{ClassName} Web filter registration information is invalid");
                 break;
-            case CategoryErrorCodes.CategoryServiceUnavailable:
+            case CategoryErrorCodes.ServiceUnavailable:
                 this._logger.Error($"{ClassName} URL service is not available");
                 break;
-            case CategoryErrorCodes.ServiceIsDisabled:
+            case CategoryErrorCodes.OrganisationDisabled:
                 this._logger.Error($"{ClassName} URL service is disabled");
                 break;
         }

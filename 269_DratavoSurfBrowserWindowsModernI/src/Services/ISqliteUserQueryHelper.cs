@@ -10,7 +10,7 @@ namespace Dratavo.SurfBrowser.WindowsModern.Implementation.Services
         /// The condition goes on the query builder, while AddUserIdParameter supplies the value on
         /// the command.
         /// </summary>
-        void AddUserIdCondition(SqliteQueryBuilder builder, string userIdColumn);
+        void AddUserIdCondition(SqliteQueryBuilder builder, string userIdColumn = "UserId");
 
         void AddUserIdParameter(SqliteCommand command);
     }

@@ -37,7 +37,7 @@ namespace Dratavo.SurfBrowser.WindowsModern.Implementation.Utilities
         /// the raw byte array of the request, and the UTF-8 decoded request string if successful.
         /// If reading or decoding fails, the byte array or string may be null.
         /// </returns>
-        public async Task<(byte[] request, string requestString)> ReadInitialRequestAsync(NetworkStream stream, CancellationToken cancellationToken)
+        public async Task<(byte[] requestBytes, string requestStr)> ReadInitialRequestAsync(NetworkStream stream, CancellationToken cancellationToken)
         {
             byte[] buffer = ArrayPool<byte>.Shared.Rent(InitialBufferSize);
             try

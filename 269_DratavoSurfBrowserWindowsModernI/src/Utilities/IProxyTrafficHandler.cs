@@ -6,6 +6,6 @@ namespace Dratavo.SurfBrowser.WindowsModern.Implementation.Utilities
 {
     internal interface IProxyTrafficHandler
     {
-        Task ProcessBidirectionalCommunicationAsync(NetworkStream clientStream, NetworkStream serverStream, bool isErg, bool isHttps, CancellationToken cancellationToken);
+        Task ProcessBidirectionalCommunicationAsync(NetworkStream clientStream, NetworkStream serverStream, bool isErgTarget, bool isConnectMethod, CancellationToken cancellationToken);
     }
 }

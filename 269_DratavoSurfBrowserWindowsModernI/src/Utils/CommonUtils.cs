@@ -30,7 +30,7 @@ namespace Dratavo.SurfBrowser.WindowsModern.Implementation.Utils
         /// A null array throws. An empty array is not null and returns "". For example, ("a", "b")
         /// gives "a, b".
         /// </summary>
-        public static string ToCommaSeparatedString(params string[] values)
+        public static string ToCommaSeparatedString(this string[] values)
         {
             ValidateParam(values, nameof(values));
             return string.Join(", ", values);
@@ -65,7 +65,7 @@ namespace Dratavo.SurfBrowser.WindowsModern.Implementation.Utils
         /// On success the error value is always null. On failure the body is read as TError only
         /// when requested; otherwise it throws.
         /// </summary>
-        public static async Task<(T response, TError errorResponse)> CheckAndDeserializeHttpResponse<T, TError>(HttpResponseMessage response, bool readErrorResponse = false)
+        public static async Task<(T response, TError errorResponse)> CheckAndDeserializeHttpResponse<T, TError>(this HttpResponseMessage response, bool readErrorResponse = false)
             where T : class
             where TError : class
         {

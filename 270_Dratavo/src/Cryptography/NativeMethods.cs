@@ -18,6 +18,30 @@ namespace Dratavo.Cryptography.Signers.WinCryptHelper
             public IntPtr pbData;
         }
 
+        /// <summary>
+        /// CERT_QUERY_CONTENT_FLAG_* values of CryptQueryObject (the content types expected).
+        /// </summary>
+        public enum CertQueryObjectType
+        {
+            CERT_QUERY_CONTENT_FLAG_ALL = 0x3FFE
+        }
+
+        /// <summary>
+        /// CERT_QUERY_FORMAT_FLAG_* values of CryptQueryObject (binary, base64, ASN.1 hex).
+        /// </summary>
+        public enum CertQueryFormatFlag
+        {
+            CERT_QUERY_FORMAT_FLAG_ALL = 0xE
+        }
+
+        /// <summary>
+        /// Parameter types of CryptMsgGetParam.
+        /// </summary>
+        public enum CryptMsgGetParamType
+        {
+            CMSG_ENCODED_MESSAGE = 29
+        }
+
         [DllImport("crypt32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
         [return: MarshalAs(UnmanagedType.Bool)]
         public static extern bool CryptQueryObject(int dwObjectType, IntPtr pvObject, int dwExpectedContentTypeFlags,

@@ -9,7 +9,6 @@ namespace Dratavo.InfoExtraction.Data.ModernAppInfoExtractionLogic
     using System.Security.Cryptography.X509Certificates;
     using System.Xml;
 
-    using Dratavo.Utilities.Cryptography;
     using Dratavo.Utilities.Extensions;
 
     /// <summary>

@@ -180,7 +180,7 @@ namespace Dratavo.InfoExtraction.Data.ModernAppInfoExtractionLogic
                 {
                     // Each executable is extracted from the package stream; the first one that is
                     // missing, has no certificates or does not match fails the whole package.
-                    using (var stream = ZipArchive.ExtractFileFromZip(ApplicationStream, executable, false))
+                    using (var stream = ZipArchiveHelper.ExtractFileFromZip(ApplicationStream, executable, false))
                     {
 
 

@@ -20,7 +20,7 @@ namespace Dratavo.SurfBrowser.WindowsModern.BrowserApp.Utilities.DownloadManager
         /// <summary>
         /// totalBytes is nullable because the server may not report a size.
         /// </summary>
-        void Add(string url, string location, int id, ulong? totalBytes);
+        void Add(string url, string location, int id, ulong? totalBytes = null);
         void Pause(string location);
         void StartRemainingDownloads();
         void ResumeAsync(string url, string location);

@@ -1,0 +1,21 @@
+namespace Dratavo.HelpDesk.Framework.Client.Connection
+{
+    using System.Threading.Tasks;
+    using Dratavo.HelpDesk.Framework.Client.Models;
+    using Dratavo.HelpDesk.Framework.Security.Clients;
+
+    /// <summary>
+    /// A client of another service over its REST API connection.
+    /// </summary>
+    public interface IBasicConnection
+    {
+        IRestApiConnection Connection { get; }
+
+        /// <summary>
+        /// Whether the service is one of the HelpDesk's own services.
+        /// </summary>
+        bool IsLocalService { get; }
+
+        Task<HealthCheckResult> HealthCheck(params string[] parameters);
+    }
+}

@@ -1,0 +1,8 @@
+namespace Dratavo.HelpDesk.Framework.SelfHost
+{
+    public enum ServiceStatus
+    {
+        Stopped,
+        Started
+    }
+}

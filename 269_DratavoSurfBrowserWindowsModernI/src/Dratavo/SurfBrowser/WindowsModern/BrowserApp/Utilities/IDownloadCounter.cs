@@ -1,0 +1,6 @@
+namespace Dratavo.SurfBrowser.WindowsModern.BrowserApp.Utilities
+{
+    public interface IDownloadCounter
+    {
+    }
+}

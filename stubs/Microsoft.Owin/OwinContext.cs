@@ -1,0 +1,127 @@
+// Stands in for Microsoft.Owin.IOwinContext/OwinContext/IOwinRequest/IOwinResponse of the Microsoft.Owin package:
+// typed views over the OWIN environment dictionary (keys of the OWIN 1.0 specification).
+namespace Microsoft.Owin
+{
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Security.Claims;
+    using System.Security.Principal;
+    using System.Threading;
+
+    public interface IOwinContext
+    {
+        IDictionary<string, object> Environment { get; }
+
+        IOwinRequest Request { get; }
+
+        IOwinResponse Response { get; }
+    }
+
+    public interface IOwinRequest
+    {
+        string Method { get; }
+
+        string Scheme { get; }
+
+        string PathBase { get; }
+
+        string Path { get; }
+
+        string QueryString { get; }
+
+        Uri Uri { get; }
+
+        IDictionary<string, string[]> Headers { get; }
+
+        Stream Body { get; }
+
+        CancellationToken CallCancelled { get; }
+
+        bool IsLocal { get; }
+
+        IPrincipal User { get; set; }
+    }
+
+    public interface IOwinResponse
+    {
+        int StatusCode { get; set; }
+
+        string ReasonPhrase { get; set; }
+
+        IDictionary<string, string[]> Headers { get; }
+
+        Stream Body { get; }
+    }
+
+    public class OwinContext : IOwinContext, IOwinRequest, IOwinResponse
+    {
+        public OwinContext(IDictionary<string, object> environment)
+        {
+            Environment = environment ?? throw new ArgumentNullException(nameof(environment));
+        }
+
+        public IDictionary<string, object> Environment { get; private set; }
+
+        public IOwinRequest Request => this;
+
+        public IOwinResponse Response => this;
+
+        string IOwinRequest.Method => Get<string>("owin.RequestMethod");
+
+        string IOwinRequest.Scheme => Get<string>("owin.RequestScheme");
+
+        string IOwinRequest.PathBase => Get<string>("owin.RequestPathBase") ?? string.Empty;
+
+        string IOwinRequest.Path => Get<string>("owin.RequestPath") ?? string.Empty;
+
+        string IOwinRequest.QueryString => Get<string>("owin.RequestQueryString") ?? string.Empty;
+
+        Uri IOwinRequest.Uri
+        {
+            get
+            {
+                var request = Request;
+                string[] host;
+                request.Headers.TryGetValue("Host", out host);
+                string query = request.QueryString.Length > 0 ? "?" + request.QueryString : string.Empty;
+                return new Uri(request.Scheme + "://" + (host != null && host.Length > 0 ? host[0] : "localhost") + request.PathBase + request.Path + query);
+            }
+        }
+
+        IDictionary<string, string[]> IOwinRequest.Headers => Get<IDictionary<string, string[]>>("owin.RequestHeaders");
+
+        Stream IOwinRequest.Body => Get<Stream>("owin.RequestBody");
+
+        CancellationToken IOwinRequest.CallCancelled => Environment.TryGetValue("owin.CallCancelled", out var value) ? (CancellationToken)value : CancellationToken.None;
+
+        bool IOwinRequest.IsLocal => Environment.TryGetValue("server.IsLocal", out var value) && (bool)value;
+
+        IPrincipal IOwinRequest.User
+        {
+            get { return Get<IPrincipal>("server.User"); }
+            set { Environment["server.User"] = value; }
+        }
+
+        int IOwinResponse.StatusCode
+        {
+            get { return Environment.TryGetValue("owin.ResponseStatusCode", out var value) ? (int)value : 200; }
+            set { Environment["owin.ResponseStatusCode"] = value; }
+        }
+
+        string IOwinResponse.ReasonPhrase
+        {
+            get { return Get<string>("owin.ResponseReasonPhrase"); }
+            set { Environment["owin.ResponseReasonPhrase"] = value; }
+        }
+
+        IDictionary<string, string[]> IOwinResponse.Headers => Get<IDictionary<string, string[]>>("owin.ResponseHeaders");
+
+        Stream IOwinResponse.Body => Get<Stream>("owin.ResponseBody");
+
+        private T Get<T>(string key)
+        {
+            return Environment.TryGetValue(key, out var value) ? (T)value : default(T);
+        }
+    }
+}

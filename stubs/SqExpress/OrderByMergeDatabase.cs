@@ -1,0 +1,274 @@
+// Stands in for SqExpress (not served): ORDER BY items, SELECT TOP, MERGE of data rows (upsert), and
+// ISqDatabase / SqDatabase running the exported T-SQL over an ADO.NET connection.
+using System;
+using System.Collections.Generic;
+using System.Data.Common;
+using System.Linq;
+using System.Threading.Tasks;
+using SqExpress.QueryBuilders.Merge;
+using SqExpress.QueryBuilders.RecordSetter;
+using SqExpress.QueryBuilders.Select;
+using SqExpress.SqlExport;
+using SqExpress.Syntax;
+using SqExpress.Syntax.Select;
+using SqExpress.Syntax.Value;
+using SqExpress.Utils;
+
+namespace SqExpress
+{
+    public static partial class SqQueryBuilder
+    {
+        public static ExprOrderBy Asc(ExprValue value) => new ExprOrderBy(value, false);
+
+        public static ExprOrderBy Desc(ExprValue value) => new ExprOrderBy(value, true);
+
+        public static SelectBuilder SelectTop(int top, params Syntax.Names.ExprColumn[] columns) => new SelectBuilder(columns) { Top = top };
+
+        public static MergeDataBuilder<TTable, TItem> MergeDataInto<TTable, TItem>(TTable table, IEnumerable<TItem> data) where TTable : TableBase
+            => new MergeDataBuilder<TTable, TItem>(table, data);
+    }
+
+    /// <summary>Runs statements on one database connection.</summary>
+    public interface ISqDatabase : IDisposable
+    {
+        /// <summary>Runs a query and calls the handler for every row of its result.</summary>
+        Task Query(Expr query, Action<ISqDataRecordReader> handler);
+
+        /// <summary>Runs a statement that returns no rows.</summary>
+        Task Exec(Expr statement);
+    }
+
+    /// <summary>
+    /// An ISqDatabase over an ADO.NET connection: the connection is opened on first use, the command
+    /// comes from the factory, and the connection is disposed with it when asked to.
+    /// </summary>
+    public sealed class SqDatabase<TConnection> : ISqDatabase where TConnection : DbConnection
+    {
+        private readonly TConnection connection;
+        private readonly Func<TConnection, string, DbCommand> commandFactory;
+        private readonly TSqlExporter exporter;
+        private readonly bool disposeConnection;
+
+        public SqDatabase(TConnection connection, Func<TConnection, string, DbCommand> commandFactory, TSqlExporter exporter, bool disposeConnection)
+        {
+            this.connection = connection;
+            this.commandFactory = commandFactory;
+            this.exporter = exporter;
+            this.disposeConnection = disposeConnection;
+        }
+
+        public async Task Query(Expr query, Action<ISqDataRecordReader> handler)
+        {
+            using var command = await CreateCommandAsync(query).ConfigureAwait(false);
+            using var reader = await command.ExecuteReaderAsync().ConfigureAwait(false);
+            var record = new DataAccess.SqDataRecordReader(reader);
+            while (await reader.ReadAsync().ConfigureAwait(false))
+            {
+                handler(record);
+            }
+        }
+
+        public async Task Exec(Expr statement)
+        {
+            using var command = await CreateCommandAsync(statement).ConfigureAwait(false);
+            await command.ExecuteNonQueryAsync().ConfigureAwait(false);
+        }
+
+        private async Task<DbCommand> CreateCommandAsync(Expr expr)
+        {
+            if (connection.State != System.Data.ConnectionState.Open)
+            {
+                await connection.OpenAsync().ConfigureAwait(false);
+            }
+            return commandFactory(connection, exporter.ToSql(expr));
+        }
+
+        public void Dispose()
+        {
+            if (disposeConnection)
+            {
+                connection.Dispose();
+            }
+        }
+    }
+
+    public static class SqDatabaseExtensions
+    {
+        public static Task Query(this SelectBuilder select, ISqDatabase database, Action<ISqDataRecordReader> handler)
+            => database.Query(select.Done(), handler);
+
+        public static Task Exec(this Expr statement, ISqDatabase database) => database.Exec(statement);
+    }
+}
+
+namespace SqExpress.Syntax.Select
+{
+    /// <summary>ORDER BY of one value, ascending or descending.</summary>
+    public sealed class ExprOrderBy : Expr
+    {
+        public ExprOrderBy(ExprValue value, bool descendant)
+        {
+            Value = value;
+            Descendant = descendant;
+        }
+
+        public ExprValue Value { get; }
+
+        public bool Descendant { get; }
+
+        internal override void Write(SqlWriter writer)
+        {
+            Value.Write(writer);
+            writer.Append(Descendant ? " DESC" : " ASC");
+        }
+    }
+}
+
+namespace SqExpress.QueryBuilders.Merge
+{
+    /// <summary>
+    /// MERGE of data rows into a table: rows match the target on the key columns (MapDataKeys); a
+    /// matched row is updated with the AlsoSet values, an unmatched one inserted with its keys and
+    /// the AlsoInsert values.
+    /// </summary>
+    public sealed class MergeDataBuilder<TTable, TItem> where TTable : TableBase
+    {
+        private readonly TTable table;
+        private readonly IReadOnlyList<TItem> data;
+        private Func<IDataMapSetter<TTable, TItem>, IRecordSetterNext> keyMapping;
+        private Func<IDataMapSetter<TTable, TItem>, IRecordSetterNext> updateMapping;
+        private Func<IDataMapSetter<TTable, TItem>, IRecordSetterNext> insertMapping;
+        private bool update;
+        private bool insert;
+
+        internal MergeDataBuilder(TTable table, IEnumerable<TItem> data)
+        {
+            this.table = table;
+            this.data = data.ToList();
+        }
+
+        public MergeDataBuilder<TTable, TItem> MapDataKeys(Func<IDataMapSetter<TTable, TItem>, IRecordSetterNext> keys)
+        {
+            keyMapping = keys;
+            return this;
+        }
+
+        public MergeDataBuilder<TTable, TItem> WhenMatchedThenUpdate()
+        {
+            update = true;
+            return this;
+        }
+
+        public MergeDataBuilder<TTable, TItem> AlsoSet(Func<IDataMapSetter<TTable, TItem>, IRecordSetterNext> values)
+        {
+            updateMapping = values;
+            return this;
+        }
+
+        public MergeDataBuilder<TTable, TItem> WhenNotMatchedByTargetThenInsert()
+        {
+            insert = true;
+            return this;
+        }
+
+        public MergeDataBuilder<TTable, TItem> AlsoInsert(Func<IDataMapSetter<TTable, TItem>, IRecordSetterNext> values)
+        {
+            insertMapping = values;
+            return this;
+        }
+
+        public Expr Done()
+        {
+            if (data.Count == 0 || keyMapping == null)
+            {
+                throw new InvalidOperationException("A merge needs data rows and MapDataKeys.");
+            }
+            var rows = data.Select(item =>
+            {
+                var setter = new DataMapSetter<TTable, TItem>(table, item);
+                keyMapping(setter);
+                return setter.Values;
+            }).ToList();
+            return new ExprMergeData(table, rows[0].Select(v => v.Column).ToList(),
+                rows.Select(r => (IReadOnlyList<object>)r.Select(v => v.Value).ToList()).ToList(),
+                update ? Values(updateMapping) : null,
+                insert ? Values(insertMapping) : null);
+        }
+
+        private List<(TableColumn Column, object Value)> Values(Func<IDataMapSetter<TTable, TItem>, IRecordSetterNext> mapping)
+        {
+            var setter = new DataMapSetter<TTable, TItem>(table, default);
+            mapping?.Invoke(setter);
+            return setter.Values;
+        }
+    }
+
+    internal sealed class ExprMergeData(TableBase table, IReadOnlyList<TableColumn> keys, IReadOnlyList<IReadOnlyList<object>> rows,
+        List<(TableColumn Column, object Value)> updateValues, List<(TableColumn Column, object Value)> insertValues) : Expr
+    {
+        internal override void Write(SqlWriter writer)
+        {
+            var target = writer.AliasOf(table) ?? writer.NewAlias();
+            var source = writer.NewAlias();
+            writer.Append("MERGE ").TableName(table).Append(" ").Name(target).Append(" USING (VALUES ");
+            for (var r = 0; r < rows.Count; r++)
+            {
+                writer.Append(r > 0 ? ",(" : "(");
+                for (var c = 0; c < rows[r].Count; c++)
+                {
+                    if (c > 0)
+                    {
+                        writer.Append(",");
+                    }
+                    writer.Literal(rows[r][c]);
+                }
+                writer.Append(")");
+            }
+            writer.Append(") ").Name(source).Append("(");
+            WriteNames(writer, keys.Select(k => k.ColumnName.Name));
+            writer.Append(") ON ");
+            for (var k = 0; k < keys.Count; k++)
+            {
+                writer.Append(k > 0 ? " AND " : "").Name(target).Append(".").Name(keys[k].ColumnName.Name)
+                    .Append("=").Name(source).Append(".").Name(keys[k].ColumnName.Name);
+            }
+            if (updateValues != null && updateValues.Count > 0)
+            {
+                writer.Append(" WHEN MATCHED THEN UPDATE SET ");
+                for (var i = 0; i < updateValues.Count; i++)
+                {
+                    writer.Append(i > 0 ? "," : "").Name(target).Append(".").Name(updateValues[i].Column.ColumnName.Name).Append("=");
+                    writer.Literal(updateValues[i].Value);
+                }
+            }
+            if (insertValues != null)
+            {
+                writer.Append(" WHEN NOT MATCHED BY TARGET THEN INSERT(");
+                WriteNames(writer, keys.Select(k => k.ColumnName.Name).Concat(insertValues.Select(v => v.Column.ColumnName.Name)));
+                writer.Append(") VALUES(");
+                for (var k = 0; k < keys.Count; k++)
+                {
+                    writer.Append(k > 0 ? "," : "").Name(source).Append(".").Name(keys[k].ColumnName.Name);
+                }
+                foreach (var value in insertValues)
+                {
+                    writer.Append(",");
+                    writer.Literal(value.Value);
+                }
+                writer.Append(")");
+            }
+            // T-SQL requires MERGE to end with a semicolon.
+            writer.Append(";");
+        }
+
+        private static void WriteNames(SqlWriter writer, IEnumerable<string> names)
+        {
+            var first = true;
+            foreach (var name in names)
+            {
+                writer.Append(first ? "" : ",").Name(name);
+                first = false;
+            }
+        }
+    }
+}
