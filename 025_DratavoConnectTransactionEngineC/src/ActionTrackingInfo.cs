@@ -31,6 +31,9 @@ public enum ActionTrackingFlag
 
     //Action initiated by a ping LUGI
     IsPing = 1 << 7,
+
+    //Response of a transaction the device started: only the action it names is tracked
+    TrackOnlySpecifiedActionForEmbeddedTransaction = 1 << 8,
 }
 
 public class ActionTrackingInfo

@@ -37,6 +37,12 @@ public class Block
     }
 
     /// <summary>
+    /// Instead of a block action: waits for a message and takes the block action of the case it
+    /// matches.
+    /// </summary>
+    public Switch Switch { get; set; }
+
+    /// <summary>
     /// What follows once all items are done.
     /// </summary>
     public BlockAction BlockAction
@@ -58,9 +64,9 @@ public class Block
     /// </summary>
     public bool Initialize(IDomain domain, Transaction transaction, bool isEntry)
     {
-        if (!id.Exists("id") || !Items.Exists("Items") || !BlockAction.Exists("BlockAction"))
+        if (!id.Exists("id") || !Items.Exists("Items") || (Switch == null && !BlockAction.Exists("BlockAction")))
         {
-            Log.Error("{Type}:{Id} Initialization failed. Id, Items or BlockAction does not exist in Block", GetType(), id);
+            Log.Error("{Type}:{Id} Initialization failed. Id, Items or BlockAction (or Switch) does not exist in Block", GetType(), id);
             return false;
         }
 
@@ -79,6 +85,9 @@ public class Block
             }
         }
 
+        if (Switch != null)
+            return Switch.Initialize(domain, transaction, isEntry && Items.Count == 0);
+
         if (!BlockAction.Initialize(transaction))
         {
             Log.Error("{Type}:{Id} Initialization failed. BlockAction could not be initialized", GetType(), id);
@@ -89,7 +98,8 @@ public class Block
     }
 
     public bool Validate(IDomain domain, string deviceId)
-        => Items.All(item => item is SendMessage send ? send.Validate(domain, deviceId) : ((ReceiveMessage)item).Validate(domain, deviceId));
+        => Items.All(item => item is SendMessage send ? send.Validate(domain, deviceId) : ((ReceiveMessage)item).Validate(domain, deviceId))
+           && (Switch?.Validate(domain, deviceId) ?? true);
 
     public bool IsReceivedInitiated(out string msgId)
     {
@@ -99,5 +109,5 @@ public class Block
 
     public SendMessage GetSendMessage() => Items?.OfType<SendMessage>().FirstOrDefault();
 
-    public List<ReceiveMessage> GetReceiveMessages() => Items?.OfType<ReceiveMessage>().ToList();
+    public List<ReceiveMessage> GetReceiveMessages() => Items?.OfType<ReceiveMessage>().Concat(Switch?.GetReceiveMessages() ?? []).ToList();
 }

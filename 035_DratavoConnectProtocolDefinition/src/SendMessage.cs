@@ -46,6 +46,12 @@ public class SendMessage
         set => userAssignmentField = value;
     }
 
+    /// <summary>
+    /// Variables of the transaction written into the message before it is sent.
+    /// </summary>
+    [XmlElementAttribute("VariableReference")]
+    public List<VariableReference> VariableReference { get; set; }
+
     /// <remarks/>
     [XmlAttributeAttribute(DataType = "IDREF")]
     public string id
@@ -65,7 +71,8 @@ public class SendMessage
             return false;
         }
 
-        if (!ConstantAssignment.All(item => item.Initialize(message)) || !UserAssignment.All(item => item.Initialize(message)))
+        if (!ConstantAssignment.All(item => item.Initialize(message)) || !UserAssignment.All(item => item.Initialize(message))
+            || !VariableReference.All(item => item.Initialize(message)))
         {
             Log.Error("{Type}:{Id} Initialization failed. Assignment could not be initialized", GetType(), id);
             return false;
@@ -167,4 +174,23 @@ public class UserAssignment
         IsArray = isArray;
         return found;
     }
+}
+
+/// <summary>
+/// Writes the value a receive message stored in a transaction variable to a field of the message.
+/// </summary>
+[GeneratedCodeAttribute("System.Xml", "4.8.4084.0")]
+[SerializableAttribute()]
+[DesignerCategoryAttribute("code")]
+[XmlTypeAttribute(AnonymousType = true, Namespace = "http://www.dratavo.net/connect-definitions")]
+public class VariableReference
+{
+    [XmlAttributeAttribute()]
+    public string variableId { get; set; }
+
+    [XmlAttributeAttribute()]
+    public string path { get; set; }
+
+    public bool Initialize(MessageCollection message)
+        => variableId.Exists("variableId") && SchemaHelper.TryGetTargetPropertyType(path, message, out _);
 }

@@ -44,6 +44,10 @@ namespace Dratavo.Connect.SemanticEngine.Parser
     public enum DataPointSemanticType
     {
         None = 0,
+        AlertId,
+        AlertMessage,
+        AlertDescription,
+        AlertTimeStamp,
     }
 
     /// <summary>

@@ -106,5 +106,10 @@ namespace Dratavo.Connect.Common.Definitions
     /// The secure channel to the device is up.
     /// </summary>
     SecureChannelUp = 18,
+
+    /// <summary>
+    /// The device is connected but its state could not be determined.
+    /// </summary>
+    ConnectedUnknown = 19,
   }
 }

@@ -11,15 +11,12 @@ using Dratavo.Connect.Common.Definitions;
 using Dratavo.Connect.Common.Encryption;
 using Dratavo.Connect.Common.Exceptions;
 using Dratavo.Connect.Common.HealthCheck;
-using Dratavo.Connect.Common.ID;
 using Dratavo.Connect.Common.LocalSettings;
 using Dratavo.Connect.Common.Logging;
 using Dratavo.Connect.FileStoreService.DataAccess;
-using Dratavo.Connect.FileStoreService.Extensions;
 using Dratavo.Connect.FileStoreService.Helpers;
 using Dratavo.Connect.FileStoreService.Jobs;
 using Dratavo.Connect.FileStoreService.Options;
-using Dratavo.Connect.LoggingService.Utilities.Extensions;
 
 namespace Dratavo.Connect.FileStoreService
 {
@@ -40,7 +37,7 @@ namespace Dratavo.Connect.FileStoreService
                 .Build();
 
             var encryptionOptions = config.GetSection("AppSettings").Get<EncryptionOptions>();
-            var encryptionCertificateFilePath = Paths.GetCertificateFilePath(ComponentType.FileStorage.ToString(),
+            var encryptionCertificateFilePath = Paths.GetCertificateFilePath(ComponentType.FileStoreService.ToString(),
                 encryptionOptions.EncryptionCertificateFileName);
             // The stored key is unwrapped with the certificate, and the resulting protector
             // decrypts the credentials held in the settings.

@@ -22,7 +22,7 @@ public class FileStoreMappingProfile : Profile
 
             .ForMember(
                 dest => dest.Extension, opt
-                    => opt.MapFrom(src => src.Name.GetExtensionWithoutDot()))
+                    => opt.MapFrom(src => PathExtensions.GetExtensionWithoutDot(src.Name)))
 
             .ReverseMap();
     }

@@ -19,7 +19,7 @@ public class FileUploadRequest
     /// <summary>
     /// Must be set by the caller; the default is only a placeholder.
     /// </summary>
-    public FileStoreModels.FileStoreFilePurpose FilePurpose { get; set; } = default!;
+    public Common.Definitions.FileStoreModels.FileStoreFilePurpose FilePurpose { get; set; } = default!;
     public bool UserVisible { get; set; } = true;
     public bool RemovalAllowedFromFS { get; set; } = true;
     public bool Overwrite { get; set; } = false;

@@ -116,11 +116,11 @@ namespace Dratavo.Connect.TransactionEngine.Connections
             // The server certificate is listed for health checks even if setting up the root CA
             // fails later.
             certificateDataList.Add(new CertificateData(certificate.Thumbprint,
-                ComponentType.ProtocolAdapter,
+                ComponentType.ManagementServer,
                 certificate.NotAfter.ToUniversalTime(),
-                CertificateType.WiFi,
-                Common.Certificate.Protocol.Tls,
-                ComponentType.AndroidAdapter));
+                CertificateType.server,
+                Common.Certificate.Protocol.Ssl,
+                ComponentType.PA));
 
             lock (connectionLock)
             {
@@ -136,7 +136,7 @@ namespace Dratavo.Connect.TransactionEngine.Connections
                 if (certificateRootCa != null)
                 {
                     // get the certificate for health check
-                    var dbCa = certificateRootCa.MapToCertificateData(ComponentType.ProtocolAdapter, CertificateType.CA, Common.Certificate.Protocol.NotApplicable);
+                    var dbCa = certificateRootCa.MapToCertificateData(ComponentType.ManagementServer, CertificateType.root, Common.Certificate.Protocol.Ssl, protocolAdapterPort);
                     certificateDataList.Add(dbCa);
 
                     connection = new ProtocolAdapterServer(

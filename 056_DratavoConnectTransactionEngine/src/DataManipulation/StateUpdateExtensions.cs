@@ -29,7 +29,7 @@ namespace Dratavo.Connect.TransactionEngine.DataManipulation
     {
         private static readonly ILogger Log = new LazyLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
-        public static void UpdateState(State.State state, Dictionary<string, ProfileProperty> profile, string path, string value)
+        public static void UpdateState(this State.State state, Dictionary<string, ProfileProperty> profile, string path, string value)
         {
             // A path with no profile entry leaves the state untouched; the value is dropped
             // without logging.

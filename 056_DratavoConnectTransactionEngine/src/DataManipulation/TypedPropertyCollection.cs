@@ -21,7 +21,7 @@ namespace Dratavo.Connect.TransactionEngine.DataManipulation
             string resultValue = null;
             if (profileProperty.Type != null)
             {
-                if (profileProperty.Type.Type == PropertyType.DateTime)
+                if (profileProperty.Type.Type == PropertyType.datetime)
                 {
                     // Only values without zone information are stamped as UTC. Values with Z or an
                     // offset, and unparsable values, are stored as received.
@@ -31,7 +31,7 @@ namespace Dratavo.Connect.TransactionEngine.DataManipulation
                         resultValue = dateTime.ToString(DateTimeToStringPattern);
                     }
                 }
-                else if (profileProperty.Type.Type == PropertyType.UnixTimestamp)
+                else if (profileProperty.Type.Type == PropertyType.unixtimestamp)
                 {
                     // An unparsable timestamp gives null, so the raw value is stored.
                     resultValue = ConvertUnixTimestampToDateTimeString(value);

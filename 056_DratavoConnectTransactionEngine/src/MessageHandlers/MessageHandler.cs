@@ -17,6 +17,7 @@ using Dratavo.Connect.TransactionEngine.Communication;
 using Dratavo.Connect.TransactionEngine.Connections;
 using Dratavo.Connect.TransactionEngine.Messages;
 using Dratavo.Connect.TransactionEngine.Transactions;
+using Transaction = Dratavo.Connect.ProtocolDefinitions.Parser.Transaction;
 
 namespace Dratavo.Connect.TransactionEngine.MessageHandlers;
 
@@ -40,11 +41,11 @@ internal class MessageHandler
     /// <param name="invocation">The action invocation.</param>
     internal void StartTransaction(ProtocolActionInvocation invocation)
     {
-        Log.WithContextParams(protocolId: invocation.ProtocolId, protocolInstanceId: invocation.ProtocolInstanceId, requestId:(int) invocation.RequestId)
+        Log.WithContextParams(protocolId: invocation.ProtocolId, protocolInstanceId: invocation.ProtocolInstanceId, transactionId:(int) invocation.RequestId)
             .Debug("StartTransaction {ProtocolActionInvocation}", invocation);
         //even if we get validation errors, we still create a device response because it makes it easier to create and there will be a deployment runner waiting for it
-        ActionResponse response = MessageHelper.CreateErrorResponse(responseProtocolId: invocation.ProtocolId, operationId: invocation.Action.Id, typeName: invocation.Action.Name,
-            requestId: invocation.RequestId, targetProtocolAdapterId: invocation.ProtocolAdapterId, priority: invocation.Action.Priority); //no return address
+        ActionResponse response = MessageHelper.CreateErrorResponse(protocolInternalId: invocation.ProtocolId, actionId: invocation.Action.Id, semanticName: invocation.Action.Name,
+            requestId: invocation.RequestId, trackingInfo: invocation.ActionTrackingInfo, protocolAdapterInternalId: invocation.ProtocolAdapterId, priority: invocation.Action.Priority); //no return address
 
         if (TEAvailableMSServices.PAClusterManager.IsClusterPA(invocation.ProtocolAdapterId)
             && !TEAvailableMSServices.PAClusterManager.ActionAddressableToClusterPA(invocation.Action.Id))
@@ -79,11 +80,11 @@ internal class MessageHandler
 
     internal void StartProtocolAdapterTransactionFromTelriviaDefs(ProtocolAdapterActionInvocation invocation)
     {
-        Log.WithContextParams(requestId: (int)invocation.RequestId)
+        Log.WithContextParams(transactionId: (int)invocation.RequestId)
             .Debug("StartTransaction {ProtocolAdapterActionInvocation}", invocation);
 
-        ActionResponse response = MessageHelper.CreateErrorResponse(null, operationId: invocation.Action.Id, typeName: invocation.Action.Name,
-            requestId: invocation.RequestId, targetProtocolAdapterId: invocation.ProtocolAdapterId, priority: invocation.Action.Priority); //no return address
+        ActionResponse response = MessageHelper.CreateErrorResponse(null, actionId: invocation.Action.Id, semanticName: invocation.Action.Name,
+            requestId: invocation.RequestId, trackingInfo: invocation.ActionTrackingInfo, protocolAdapterInternalId: invocation.ProtocolAdapterId, priority: invocation.Action.Priority); //no return address
 
         if (TEAvailableMSServices.PAClusterManager.IsClusterPA(invocation.ProtocolAdapterId)
             && !TEAvailableMSServices.PAClusterManager.ActionAddressableToClusterPA(invocation.Action.Id))
@@ -145,13 +146,13 @@ internal class MessageHandler
             // the others; the failed ids are thrown together after the loop.
             try //to collect all possible errors
             {
-                ActionResponse response = MessageHelper.CreateErrorResponse(invocation.ProtocolInternalId, operationId: invocation.Action.Id,
-                    typeName: invocation.Action.Name, requestId: requestId, actionTrackingInfo: invocation.ActionTrackingInfo,
-                    responseDeviceProfileInternalId: invocation.DeviceProfileInternalId,
-                    targetProtocolAdapterId: device?.ProtocolAdapterInternalId, targetDeviceId: device?.DeviceInternalId,
-                    targetProtocolInstanceId: device?.ProtocolInstanceAddress, batchId: batchId, priority: invocation.Action.Priority);
+                ActionResponse response = MessageHelper.CreateErrorResponse(invocation.ProtocolInternalId, actionId: invocation.Action.Id,
+                    semanticName: invocation.Action.Name, requestId: requestId, trackingInfo: invocation.ActionTrackingInfo,
+                    profileInternalId: invocation.DeviceProfileInternalId,
+                    protocolAdapterInternalId: device?.ProtocolAdapterInternalId, deviceInternalId: device?.DeviceInternalId,
+                    protocolInstanceAddress: device?.ProtocolInstanceAddress, batchTransactionId: batchId, priority: invocation.Action.Priority);
 
-                Log.WithContextParams(requestId: (int)requestId, protocolId: invocation.ProtocolInternalId).Debug("StartTransaction {S}", invocation.ToString(i));
+                Log.WithContextParams(transactionId: (int)requestId, protocolId: invocation.ProtocolInternalId).Debug("StartTransaction {S}", invocation.ToString(i));
 
                 // If this is a virtual cluster PA, we want to load balance the action to the available physical instances.
                 // The cluster PA doesn't have any actions defined, so doing the action addressable check here avoid file-not-found errors on parsing later.
@@ -298,7 +299,7 @@ internal class MessageHandler
         Transaction? transaction = MessageHelper.GetReceiveInitiatedTransaction(transactions, msg.MessageId);
         if (transaction == null)
         {
-            Log.WithContextParams(messageId: msg.MessageId, requestId: (int)msg.RequestId, operationId: msg.OperationId)
+            Log.WithContextParams(messageId: msg.MessageId, transactionId: (int)msg.RequestId, operationId: msg.OperationId)
                 .Error("Failed to find action initiated with message:{MsgMessageId}", msg.MessageId);
             throw new ArgumentException();
         }
@@ -318,7 +319,7 @@ internal class MessageHandler
         // start received initiated transaction from the transaction handler
         if (!TransactionHandler.Instance.StartTransaction(transactionInformtion, transaction, protocol!, null!, out ErrorCodes _, profile, msg, txOverrides))
         {
-            Log.WithContextParams(messageId: msg.MessageId, requestId: (int)msg.RequestId, operationId: msg.OperationId)
+            Log.WithContextParams(messageId: msg.MessageId, transactionId: (int)msg.RequestId, operationId: msg.OperationId)
                 .Error("Failed to start action initiated with message:{MsgMessageId}", msg.MessageId);
             throw new ArgumentException();
         }
@@ -379,8 +380,8 @@ internal class MessageHandler
         if (msg.MessageId == "Disconnected") //DevSim outputs this message ID but TELRIVIA outputs "Disconnect" for both DeviceConnectionStatus and DeviceStatusChange messages
         {
             actionResponse.ActionId = actionResponse.ActionName = "DisconnectedNotification";
-            actionResponse.Priority = Priorities.ExtremeHigh;
-            serverMsg = new IncomingManagementServerMessage(Priorities.ExtremeHigh)
+            actionResponse.Priority = Priorities.Initialization;
+            serverMsg = new IncomingManagementServerMessage(Priorities.Initialization)
             {
                 ActionResponse = actionResponse
             };
@@ -408,7 +409,7 @@ internal class MessageHandler
         // For example, 5 is rejected from the adapter and 3000000000 is rejected from the server.
         if ((fromMS && requestId > int.MaxValue) || (!fromMS && requestId <= int.MaxValue))
         {
-            Log.WithContextParams(requestId:(int)requestId)
+            Log.WithContextParams(transactionId:(int)requestId)
                 .Error("Transaction invocation failed: Invalid request id trid:{RequestId}. Possible transaction timeout.", requestId);
             SendErrorResponse(response, ErrorCodes.INVALID_REQUEST_ID, device); //currently no responses are expected back from PA. but just in case
             return false;
@@ -509,7 +510,7 @@ internal class MessageHandler
 
     /// <summary>Check the specified flag to see if the request is meant for disconnected devices.</summary>
     /// <param name="flag">The flag.</param>
-    private bool IsMessageForDisconnectedDevices(ActionTrackingFlag flag) => flag.HasFlag(ActionTrackingFlag.ForDisconnectedDevices);
+    private bool IsMessageForDisconnectedDevices(ActionTrackingFlag flag) => flag.HasFlag(ActionTrackingFlag.DisconnectedDevices);
 
     private void SendErrorResponse(ActionResponse response, ErrorCodes code, DeviceIdentificationInfo device = null!)
     {

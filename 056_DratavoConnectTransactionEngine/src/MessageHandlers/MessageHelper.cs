@@ -28,7 +28,7 @@ internal static class MessageHelper
         string actionId,
         string semanticName,
         uint requestId,
-        ActionTrackingInfo trackingInfo,
+        ActionTrackingInfo trackingInfo = null,
         string? profileInternalId = null,
         string? protocolAdapterInternalId = null,
         string? deviceInternalId = null,

@@ -138,7 +138,7 @@ internal static class PAManager
     {
         try
         {
-            MessageHandler.Instance.StartProtocolAdapterTransactionFromSatoDefs(invocation);
+            MessageHandler.Instance.StartProtocolAdapterTransactionFromTelriviaDefs(invocation);
         }
         catch (ArgumentException e)
         {

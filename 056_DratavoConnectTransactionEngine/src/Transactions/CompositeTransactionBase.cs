@@ -7,6 +7,7 @@ using System.Linq;
 using Dratavo.Connect.ProtocolDefinitions.Loader;
 using Dratavo.Connect.ProtocolDefinitions.Models.Actions;
 using Dratavo.Connect.TransactionEngine.Communication;
+using ProtocolDefinitions = Dratavo.Connect.ProtocolDefinitions;
 
 /// <summary>
 /// Base class for composite transactions
@@ -365,7 +366,7 @@ public class CompositeTransactionBase
         if (clusterMembers.Any())
         {
             actionResponce.Metadata = new();
-            actionResponce.Metadata.Add(ActionResponseMetadataIds.ClusterTransactionInfo, new ActionResponseClusterMetadata(clusterMembers));
+            actionResponce.Metadata.Add(ActionResponseMetadataIds.ActionResponseClusterMetadata, new ActionResponseClusterMetadata(clusterMembers));
         }
     }
 

@@ -47,9 +47,9 @@ public static class JsonHelper
             return false;
         }
 
-        // The explicit string conversion expects a JSON string; other value kinds such as numbers
-        // may throw here.
-        value = (string)jsonValue;
+        // A JSON string gives its text; numbers and booleans give their JSON text (42, true), which
+        // the numeric and boolean switches parse.
+        value = jsonValue.GetValueKind() == System.Text.Json.JsonValueKind.String ? (string)jsonValue : jsonValue.ToJsonString();
         return true;
     }
 
@@ -93,7 +93,7 @@ public static class JsonHelper
     /// </summary>
     /// <param name="token"></param>
     /// <returns></returns>
-    public static System.Text.Json.Nodes.JsonNode RemoveEmptyChildren(System.Text.Json.Nodes.JsonNode token)
+    public static System.Text.Json.Nodes.JsonNode RemoveEmptyChildren(this System.Text.Json.Nodes.JsonNode token)
     {
         if (token is System.Text.Json.Nodes.JsonObject jsonObject)
         {

@@ -62,7 +62,7 @@ internal static class SwitchCaseHelper
         // listed from the narrowest.
         foreach (NumericCase aCase in switchOn.NumericCase)
         {
-            double value = aCase.value;
+            double value = (double)aCase.value;
             switch (aCase.comparator)
             {
                 case NumericComparator.Equal:

@@ -8,7 +8,6 @@ using Dratavo.Connect.Common.Definitions;
 using Dratavo.Connect.Common.Definitions.DataTypes;
 using Dratavo.Connect.Common.Extensions;
 using Dratavo.Connect.Common.Json;
-using Dratavo.Connect.Common.PhysicalPresence;
 using Dratavo.Connect.Common.ProcessingPriorities;
 using Dratavo.Connect.ProtocolDefinitions.Loader;
 using Dratavo.Connect.ProtocolDefinitions.Loader.DataManipulation;
@@ -17,8 +16,6 @@ using Dratavo.Connect.ProtocolDefinitions.Models.Profile;
 using Dratavo.Connect.ProtocolDefinitions.Models.State;
 using Dratavo.Connect.ProtocolDefinitions.Parser;
 using Dratavo.Connect.Protocols.Utilities.Messages;
-using Dratavo.Connect.TransactionEngine.Common;
-using Dratavo.Connect.TransactionEngine.Common.Cluster;
 using Dratavo.Connect.TransactionEngine.Communication;
 using Dratavo.Connect.TransactionEngine.Connections;
 using Dratavo.Connect.TransactionEngine.DataManipulation;
@@ -172,7 +169,7 @@ internal sealed class Transaction
     {
         RunTransitions((() =>
         {
-            if (process.CurrentState == TransactionFSM.State.Start)
+            if (process.CurrentState == TransactionFSM.State.Init)
             {
                 Advance();
             }
@@ -372,7 +369,7 @@ internal sealed class Transaction
         if (baseMsg.MessageId.Equals("Disconnected", StringComparison.InvariantCultureIgnoreCase) &&
             !string.IsNullOrWhiteSpace(baseMsg.DeviceId))
         {
-            response.Priority = Priorities.ConnectionHandling;
+            response.Priority = Priorities.High;
             // The cached internal info is dropped, so the next NewDevices for this device is no
             // longer filtered as a duplicate and is reported again.
             if (TransactionHandler.Instance.NewDeviceInternalInfoMapping.TryRemove(baseMsg.DeviceId, out _))
@@ -392,7 +389,7 @@ internal sealed class Transaction
 
         // Data-file messages take precedence over profile state updates. Without a profile, the
         // Resource text becomes the response message.
-        var dataFileMessage = receivedMsg.Object.Any(x => x.Segment.Any(y => y.type == PropertyType.dataFile));
+        var dataFileMessage = receivedMsg.Object.Any(x => x.Segment.Any(y => y.type == PropertyType.datafile));
         if (dataFileMessage)
         {
             CollectDataFile(baseMsg);
@@ -507,7 +504,7 @@ internal sealed class Transaction
                     newDevices = notFilteredNewDevices;
                 }
 
-                var newDevicesMsg = new IncomingManagementServerMessage(Priorities.ConnectionHandling);
+                var newDevicesMsg = new IncomingManagementServerMessage(Priorities.High);
                 newDevicesMsg.NewDevices = newDevices;
                 sendOutgoingMessage(newDevicesMsg);
             }
@@ -607,7 +604,7 @@ internal sealed class Transaction
 
     private void ProcessApiRegisteredMessage(BasePAMessage msg)
     {
-        var outgoing = new IncomingManagementServerMessage(Priorities.ConnectionHandling);
+        var outgoing = new IncomingManagementServerMessage(Priorities.High);
         var apiSettingsString = msg.Data?[ResourceId]?.ToString();
         var apiRegistered = new ApiRegistered
         {
@@ -622,7 +619,7 @@ internal sealed class Transaction
 
     private void ProcessPaCustomAlertMessage(BasePAMessage msg)
     {
-        var outgoing = new IncomingManagementServerMessage(Priorities.ConnectionHandling);
+        var outgoing = new IncomingManagementServerMessage(Priorities.High);
         var paCustomAlert = new PACustomAlert
         {
             ProtocolAdapterInternalId = msg.ProtocolAdapterId,
@@ -636,7 +633,7 @@ internal sealed class Transaction
 
     private void ProcessHealthCheckStateMessage(BasePAMessage msg)
     {
-        var outgoing = new IncomingManagementServerMessage(Priorities.ConnectionHandling);
+        var outgoing = new IncomingManagementServerMessage(Priorities.High);
         var healthCheckData = new ProtocolAdapterHealthCheckState
         {
             RequestId = msg.RequestId,
@@ -650,7 +647,7 @@ internal sealed class Transaction
 
     private void ProcessRemoteControlResponseMessage(BasePAMessage msg)
     {
-        var outgoing = new IncomingManagementServerMessage(Priorities.ConnectionHandling);
+        var outgoing = new IncomingManagementServerMessage(Priorities.High);
         var remoteControlResponseData = new ProtocolAdapterRemoteControlResponse
         {
             RequestId = msg.RequestId,
@@ -714,7 +711,7 @@ internal sealed class Transaction
             {
                 Log.Warning("Protocol adapter:{TransactionInfoProtocolAdapterId} is disconnected.", transactionInfo.ProtocolAdapterId);
                 errorCode = ErrorCodes.NoProtocolAdapterAvailableToProcessTheRequest;
-                response.ConnectionStatusEvent = ConnectionStatusEvent.Disconnected;
+                response.ConnectionStatusEvent = ConnectionStatusEvent.PaDisconnected;
                 return false;
             }
         }
@@ -722,7 +719,7 @@ internal sealed class Transaction
         var token = new JsonObject();
         if (protocol != null)
         {
-            if (!protocol.JsonMessageFactory.TryGetMessageCopy(send.id, ref token))
+            if (!protocol.JsonMessageFactory.TryGetMessageCopy(send.id, out token))
             {
                 Log.Error("Failed to find json message for id:{SendId}", send.id);
                 errorCode = ErrorCodes.InternalError;
@@ -737,7 +734,7 @@ internal sealed class Transaction
             {
                 // Without a protocol, the body comes from a fixed default protocol if it is
                 // registered. Otherwise an empty body is used.
-                defaultProtocol.JsonMessageFactory.TryGetMessageCopy(send.id, ref token);
+                if (defaultProtocol.JsonMessageFactory.TryGetMessageCopy(send.id, out var defaultToken)) token = defaultToken;
             }
         }
 
@@ -1080,7 +1077,7 @@ internal sealed class Transaction
     /// </summary>
     private void StepAdvance()
     {
-        if (process.CurrentState == TransactionFSM.State.Start)
+        if (process.CurrentState == TransactionFSM.State.Init)
         {
             currentBlock = transaction.EntryBlock;
             currentItemIndex = 0;

@@ -1,8 +1,6 @@
 using Serilog;
 using Dratavo.Connect.TransactionEngine.Connections;
 using Dratavo.Connect.TransactionEngine.Exceptions;
-using Dratavo.Connect.TransactionEngine.Messages.Constants;
-using Dratavo.Connect.TransactionEngine.Transactions.CompositeTransaction;
 using Dratavo.Connect.TransactionEngine.Transactions.MetaTransactions;
 using System;
 using System.Collections.Concurrent;
@@ -10,7 +8,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Dratavo.Connect.Common.Clusterization;
 using Dratavo.Connect.TransactionEngine.Communication;
-using Dratavo.Connect.TransactionEngine.Instrumentation;
 using Dratavo.Connect.TransactionEngine.Messages;
 using Action = Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action;
 
@@ -238,7 +235,7 @@ namespace Dratavo.Connect.TransactionEngine.Transactions {
 
             // Actions that carry the ActionDisconnectedDevice flag are refused before any
             // transaction is created.
-            if (info.ActionTrackingInfo.ActionTrackingFlag.HasFlag(ActionTrackingFlag.ActionDisconnectedDevice))
+            if (info.ActionTrackingInfo.ActionTrackingFlag.HasFlag(ActionTrackingFlag.DisconnectedDevices))
             {
                 errorCode = ErrorCodes.DisconnectedDeviceActionsNotSupported;
                 Log.Debug("Transaction is for disconnected devices, dropping transaction");
@@ -265,10 +262,10 @@ namespace Dratavo.Connect.TransactionEngine.Transactions {
             {
                 switch (isComposite)
                 {
-                    case ProtocolAdapterClusterRole.Standalone:
+                    case ProtocolAdapterClusterRole.NotClustered:
                         // ignore
                         break;
-                    case ProtocolAdapterClusterRole.Master:
+                    case ProtocolAdapterClusterRole.Cluster:
                         
                         if (TEAvailableMSServices.PAClusterManager.ActionAddressableToClusterPA(action.Id))
                         {

@@ -31,7 +31,7 @@ namespace Dratavo.Connect.TransactionEngine.Transactions
         /// </summary>
         public bool UseClusterLoadBalancing { get; set; }
 
-        public (uint Id, string Name)[] TransactionStack { get; set; }
+        public (uint RequestId, string DeviceId)[] TransactionStack { get; set; }
         public uint? BatchTransactionId { get; set; }
 
         /// <summary>

@@ -26,7 +26,7 @@ public class CertificateService(
 
     public async Task<X509Certificate2> GetApiTokenEncryptionCertificateAsync()
     {
-        return await GetCertificateFromDbAsync(Protocol.ApiToken, CertificateType.ApiToken);
+        return await GetCertificateFromDbAsync(Protocol.FsApiToken, CertificateType.root);
     }
 
     public bool AreHttpCertificatesInTrustStore(string httpServerCertificateThumbprint, string httpRootCertificateThumbprint)
@@ -49,7 +49,7 @@ public class CertificateService(
             (_, httpRootCertificate) = await GetHttpCertificatesFromDbAsync();
         }
 
-        return PemHelper.ExportCert(httpRootCertificate).pemString;
+        return PemHelper.ExportCert(httpRootCertificate).certificate;
     }
 
     private async Task<X509Certificate2> GetCertificateFromDbAsync(Protocol protocol, CertificateType certificateType)
@@ -78,7 +78,7 @@ public class CertificateService(
     {
         // This query tracks the entity, unlike the other reads. If no row matches, certificate is
         // null and the conversion below dereferences it.
-        ConnectCertificate? certificate = dbContext.ConnectCertificates.FirstOrDefault(x => x.CertificateType == CertificateType.SystemRootCertificate.ToString() && x.Protocol == Protocol.NoProtocol.ToString() && x.IsActive);
+        ConnectCertificate? certificate = dbContext.ConnectCertificates.FirstOrDefault(x => x.CertificateType == CertificateType.root.ToString() && x.Protocol == Protocol.Ssl.ToString() && x.IsActive);
 
         return CertificateEntityToX509(certificate);
     }
@@ -122,7 +122,7 @@ public class CertificateService(
             result = (await dbContext.ConnectCertificates
                 .AsNoTracking()
                 .Where(x => thumbprintsDistinct.AsEnumerable().Contains(x.Thumbprint))
-                .Where(x => !(x.CertificateType == CertificateType.SystemRootCertificate.ToString() && x.Protocol == Protocol.NoProtocol.ToString()))
+                .Where(x => !(x.CertificateType == CertificateType.root.ToString() && x.Protocol == Protocol.Ssl.ToString()))
                 .ToListAsync()
                 .ConfigureAwait(false)).Select(x => CertificateEntityToX509(x, includePrivateKey: true)).ToList();
         }
@@ -145,13 +145,13 @@ public class CertificateService(
             throw new InvalidArgumentException(ErrorCode.ExtraItemsInSystemCertificatesCollection, nameof(certificates));
         }
 
-        List<CertificateBase64Dto> systemCerts = certificates.Where(x => x.CertificateType == CertificateType.SystemRootCertificate).ToList();
+        List<CertificateBase64Dto> systemCerts = certificates.Where(x => x.CertificateType == CertificateType.root).ToList();
 
-        CertificateBase64Dto systemRootCertificate = systemCerts.FirstOrDefault(x => x.Protocol == Protocol.NoProtocol);
+        CertificateBase64Dto systemRootCertificate = systemCerts.FirstOrDefault(x => x.Protocol == Protocol.Ssl);
 
         CertificateBase64Dto httpRootCertificate = systemCerts.FirstOrDefault(x => x.Protocol == Protocol.Http);
 
-        CertificateBase64Dto httpServerCertificate = certificates.FirstOrDefault(x => x.CertificateType == CertificateType.HttpSslEncryption);
+        CertificateBase64Dto httpServerCertificate = certificates.FirstOrDefault(x => x.CertificateType == CertificateType.server);
 
         // The system root is required; HTTP root and server certificates are optional.
         if (systemRootCertificate == null)
@@ -242,7 +242,7 @@ public class CertificateService(
 
         X509Certificate2 x509Certificate = new(certificateBytes, certificate.Password);
 
-        string label = $"{ComponentType.FileStore}  {certificate.Protocol} {certificate.CertificateType}  certificate {ComponentType.Server}";
+        string label = $"FileStore  {certificate.Protocol} {certificate.CertificateType}  certificate Server";
 
         // The duplicate check matches on thumbprint with protocol Http only. It does not look at
         // certificate type, so any existing Http row with that thumbprint, root or server, skips
@@ -295,9 +295,9 @@ public class CertificateService(
         // empty password and later loaded without a private key.
         X509Certificate2 publicRootCert = CertificatePublicPortion(x509Certificate);
 
-        string label = $"{ComponentType.FileStore}  {Protocol.NoProtocol.ToString()} {certificate.CertificateType}  certificate {ComponentType.Server}";
+        string label = $"FileStore  {Protocol.Ssl.ToString()} {certificate.CertificateType}  certificate Server";
 
-        ConnectCertificate dbExistingCertificate = await dbContext.ConnectCertificates.FirstOrDefaultAsync(x => x.Thumbprint == x509Certificate.Thumbprint && x.Protocol == Protocol.NoProtocol.ToString()).ConfigureAwait(false);
+        ConnectCertificate dbExistingCertificate = await dbContext.ConnectCertificates.FirstOrDefaultAsync(x => x.Thumbprint == x509Certificate.Thumbprint && x.Protocol == Protocol.Ssl.ToString()).ConfigureAwait(false);
 
         if (dbExistingCertificate != null)
         {
@@ -311,7 +311,7 @@ public class CertificateService(
 
         var dbCertificate = new ConnectCertificate
         {
-            CertificateType = CertificateType.SystemRootCertificate.ToString(),
+            CertificateType = CertificateType.root.ToString(),
             FileName = "root.pfx",
             Password = dataProtector.Encrypt(string.Empty),
             UploadedTimeStamp = DateTimeOffset.UtcNow,
@@ -319,7 +319,7 @@ public class CertificateService(
             ExpiryDate = new DateTimeOffset(x509Certificate.NotAfter.ToUniversalTime()),
             Thumbprint = x509Certificate.Thumbprint,
             Label = label,
-            Protocol = Protocol.NoProtocol.ToString(),
+            Protocol = Protocol.Ssl.ToString(),
             RootCertificateThumbprint = certificate.RootCertificateThumbprint,
             Content = dataProtector.Encrypt(publicRootCert.Export(X509ContentType.Cert))
         };
@@ -361,12 +361,12 @@ public class CertificateService(
     {
         ConnectCertificate? httpServerCertificateToActivate = await dbContext.ConnectCertificates
             .FirstOrDefaultAsync(x => x.Thumbprint == httpServerCertificateThumbprint
-                                      && x.CertificateType == CertificateType.HttpSslEncryption.ToString()
+                                      && x.CertificateType == CertificateType.server.ToString()
                                       && x.Protocol == Protocol.Http.ToString())
             .ConfigureAwait(false);
         ConnectCertificate? httpRootCertificateToActivate = await dbContext.ConnectCertificates
             .FirstOrDefaultAsync(x => x.Thumbprint == httpRootCertificateThumbprint
-                                      && x.CertificateType == CertificateType.SystemRootCertificate.ToString()
+                                      && x.CertificateType == CertificateType.root.ToString()
                                       && x.Protocol == Protocol.Http.ToString())
             .ConfigureAwait(false);
 
@@ -382,15 +382,15 @@ public class CertificateService(
         // The root is switched and saved before the server certificate is looked at again. Both
         // rows were found above, so a missing server certificate cannot leave only the root
         // switched.
-        await SwitchCertificateInDbAsync(Protocol.Http, CertificateType.SystemRootCertificate, httpRootCertificateToActivate);
+        await SwitchCertificateInDbAsync(Protocol.Http, CertificateType.root, httpRootCertificateToActivate);
         X509Certificate2 activeHttpRootCert = CertificateEntityToX509(httpRootCertificateToActivate, includePrivateKey: true);
-        SaveCertificateInStorage(CertificateType.SystemRootCertificate, activeHttpRootCert);
-        Log.Debug("Switched / activated certificate of type {CertificateType}, protocol {Protocol}", CertificateType.SystemRootCertificate, Protocol.Http);
+        SaveCertificateInStorage(CertificateType.root, activeHttpRootCert);
+        Log.Debug("Switched / activated certificate of type {CertificateType}, protocol {Protocol}", CertificateType.root, Protocol.Http);
 
-        await SwitchCertificateInDbAsync(Protocol.Http, CertificateType.HttpSslEncryption, httpServerCertificateToActivate);
+        await SwitchCertificateInDbAsync(Protocol.Http, CertificateType.server, httpServerCertificateToActivate);
         X509Certificate2 activeHttpServerCert = CertificateEntityToX509(httpServerCertificateToActivate, includePrivateKey: true);
-        SaveCertificateInStorage(CertificateType.HttpSslEncryption, activeHttpServerCert);
-        Log.Debug("Switched / activated certificate of type {CertificateType}, protocol {Protocol}", CertificateType.HttpSslEncryption, Protocol.Http);
+        SaveCertificateInStorage(CertificateType.server, activeHttpServerCert);
+        Log.Debug("Switched / activated certificate of type {CertificateType}, protocol {Protocol}", CertificateType.server, Protocol.Http);
     }
     private async Task ActivateHttpCertificatesFromTrustStoreAsync(string httpRootCertificateThumbprint, string httpServerCertificateThumbprint)
     {
@@ -411,11 +411,11 @@ public class CertificateService(
 
         (X509Certificate2 serverCert, X509Certificate2 rootCert) = certificateUtilities.GetHttpCertificatesFromTrustStore(httpServerCertificateThumbprint, httpRootCertificateThumbprint);
 
-        SaveCertificateInStorage(CertificateType.HttpSslEncryption, serverCert);
-        Log.Debug("Switched / activated certificate of type {CertificateType}, protocol {Protocol}, thumbprint {HttpServerCertificateThumbprint}", CertificateType.HttpSslEncryption, Protocol.Http, httpServerCertificateThumbprint);
+        SaveCertificateInStorage(CertificateType.server, serverCert);
+        Log.Debug("Switched / activated certificate of type {CertificateType}, protocol {Protocol}, thumbprint {HttpServerCertificateThumbprint}", CertificateType.server, Protocol.Http, httpServerCertificateThumbprint);
 
-        SaveCertificateInStorage(CertificateType.SystemRootCertificate, rootCert);
-        Log.Debug("Switched / activated certificate of type {CertificateType}, protocol {Protocol}, thumbprint {HttpRootCertificateThumbprint}", CertificateType.SystemRootCertificate, Protocol.Http, httpRootCertificateThumbprint);
+        SaveCertificateInStorage(CertificateType.root, rootCert);
+        Log.Debug("Switched / activated certificate of type {CertificateType}, protocol {Protocol}, thumbprint {HttpRootCertificateThumbprint}", CertificateType.root, Protocol.Http, httpRootCertificateThumbprint);
 
 
     }
@@ -424,7 +424,7 @@ public class CertificateService(
     {
 
         ConnectCertificate? systemRootCertificateToActivate = await dbContext.ConnectCertificates
-            .FirstOrDefaultAsync(x => x.Thumbprint == systemRootCertificateThumbprint && x.CertificateType == CertificateType.SystemRootCertificate.ToString() && x.Protocol == Protocol.NoProtocol.ToString())
+            .FirstOrDefaultAsync(x => x.Thumbprint == systemRootCertificateThumbprint && x.CertificateType == CertificateType.root.ToString() && x.Protocol == Protocol.Ssl.ToString())
             .ConfigureAwait(false);
 
         if (systemRootCertificateToActivate == null)
@@ -433,7 +433,7 @@ public class CertificateService(
             throw new FailedOperationException(ErrorCode.CouldNotFindCertificatesByRootThumbprint, "systemRootCertificateThumbprint");
         }
 
-        await SwitchCertificateInDbAsync(Protocol.NoProtocol, CertificateType.SystemRootCertificate, systemRootCertificateToActivate);
+        await SwitchCertificateInDbAsync(Protocol.Ssl, CertificateType.root, systemRootCertificateToActivate);
 
         // The system root was stored as public-only, so no private key is requested.
         X509Certificate2 activeSystemRootCert = CertificateEntityToX509(systemRootCertificateToActivate, includePrivateKey: false);
@@ -522,8 +522,8 @@ public class CertificateService(
 
             // The lookups may return null, for example when no active row exists. The null is
             // passed on to storage unchanged.
-            SaveCertificateInStorage(CertificateType.HttpSslEncryption, serverCert);
-            SaveCertificateInStorage(CertificateType.SystemRootCertificate, rootHttpCert);
+            SaveCertificateInStorage(CertificateType.server, serverCert);
+            SaveCertificateInStorage(CertificateType.root, rootHttpCert);
 
             X509Certificate2 activeSystemRootCert = GetSystemRootCertificateFromDb();
             SwitchSystemToDifferentSystemRootCertificate(activeSystemRootCert);
@@ -549,20 +549,20 @@ public class CertificateService(
 
     private async Task<(X509Certificate2 serverCert, X509Certificate2 rootHttpCert)> GetHttpCertificatesFromDbAsync()
     {
-        X509Certificate2 httpServerCertificate = await GetCertificateFromDbAsync(Protocol.Http, CertificateType.HttpSslEncryption);
+        X509Certificate2 httpServerCertificate = await GetCertificateFromDbAsync(Protocol.Http, CertificateType.server);
 
-        X509Certificate2 rootHttpCert = await GetCertificateFromDbAsync(Protocol.Http, CertificateType.SystemRootCertificate);
+        X509Certificate2 rootHttpCert = await GetCertificateFromDbAsync(Protocol.Http, CertificateType.root);
         return (httpServerCertificate, rootHttpCert);
     }
 
     private void SaveCertificateInStorage(CertificateType certificateType, X509Certificate2? certificate)
     {
-        if (certificateType == CertificateType.HttpSslEncryption)
+        if (certificateType == CertificateType.server)
         {
             certificateStorage.UpdateHttpServerCertificate(certificate);
         }
 
-        if (certificateType == CertificateType.SystemRootCertificate)
+        if (certificateType == CertificateType.root)
         {
             certificateStorage.UpdateHttpRootCertificate(certificate);
         }

@@ -11,6 +11,7 @@ using Dratavo.Connect.FileStoreService.DataAccess;
 using Dratavo.Connect.FileStoreService.ErrorHandling;
 using Dratavo.Connect.FileStoreService.ErrorHandling.Exceptions;
 using Dratavo.Connect.FileStoreService.Helpers;
+using Dratavo.Connect.FileStoreService.Models;
 using Dratavo.Connect.FileStoreService.Options;
 using Dratavo.Connect.FileStoreService.Pagination;
 using Dratavo.Connect.FileStoreService.Services.FileManagement;
@@ -67,7 +68,7 @@ public class FileService : IFileService
         return new FileStoreView(fileEntry, FileUrlOverrideService.BaseUrlDownload, fileEntry.UserVisible is not false, fileEntry.Encrypted, fileEntry.FolderPath.ToFileStoreFilePurpose(), fileEntry.Extension);
     }
 
-    public async Task<(Stream stream, string streamMetadata)> GetDataStreamForDownloadAsync(string token)
+    public async Task<(Stream stream, string fileName)> GetDataStreamForDownloadAsync(string token)
     {
         if (string.IsNullOrWhiteSpace(token))
         {
@@ -303,7 +304,7 @@ public class FileService : IFileService
             // This reads the file through the download path before the null check below, so it
             // runs while fileStoreEntry may still be null.
             bool isCertificateCheckSuccessful = CertificateUtilities.IsValidCertificateData((await GetDataStreamForDownloadAsync(token)).stream, fileStoreEntry.Size);
-            fileStoreEntry.IsX509CertificateData = isCertificateCheckSuccessful ? CertificateFileCheckResult.CertificateFileCheckSuccess : CertificateFileCheckResult.CertificateFileCheckFail;
+            fileStoreEntry.IsX509CertificateData = isCertificateCheckSuccessful ? CertificateFileCheckResult.IsCertificate : CertificateFileCheckResult.NotCertificate;
         }
 
         if (fileStoreEntry == null)

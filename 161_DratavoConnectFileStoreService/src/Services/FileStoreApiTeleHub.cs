@@ -26,10 +26,10 @@ public class FileStoreApiTeleHub : TelemetryHub, IFileStoreApiTeleHub
     {
         // Active streams use an up-down counter because each one is raised on creation and lowered
         // on disposal; the others only grow.
-        throttledActiveIOStreams = BuildSimpleCounterMetric("ThrottledActiveIOStreams",MetricsTypes.UpDownCounter);
-        throttledBytesTransferedTotal = BuildSimpleCounterMetric("ThrottledBytesTransferedTotal",MetricsTypes.Counter);
-        downloads = BuildSimpleCounterMetric("Downloads", MetricsTypes.Counter);
-        uploads = BuildSimpleCounterMetric("Uploads", MetricsTypes.Counter);
+        throttledActiveIOStreams = BuildSimpleCounterMetric("ThrottledActiveIOStreams",MetricsTypes.UpDown);
+        throttledBytesTransferedTotal = BuildSimpleCounterMetric("ThrottledBytesTransferedTotal",MetricsTypes.IncrementalCounter);
+        downloads = BuildSimpleCounterMetric("Downloads", MetricsTypes.IncrementalCounter);
+        uploads = BuildSimpleCounterMetric("Uploads", MetricsTypes.IncrementalCounter);
     }
 
     public void ThrottledIOstreamCreated()

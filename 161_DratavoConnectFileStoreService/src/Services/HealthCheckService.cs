@@ -178,8 +178,8 @@ public class HealthCheckService : IHealthCheckService
         // indexer leaves one key mapped to RootCa, and only one certificate is looked up.
         var thumbprintTypeMap = new Dictionary<string, (CertificateType Type, Protocol Protocol)>
         {
-            [healthDto.HttpsCertificateThumbprint] = (CertificateType.HttpServer, Protocol.HTTPS),
-            [healthDto.RootCertificateThumbprint] = (CertificateType.RootCa, Protocol.HTTPS)
+            [healthDto.HttpsCertificateThumbprint] = (CertificateType.server, Protocol.Http),
+            [healthDto.RootCertificateThumbprint] = (CertificateType.root, Protocol.Http)
         };
 
         var certs = await certificateService.GetCertificatesAsync(thumbprintTypeMap.Keys.ToArray()).ConfigureAwait(false);

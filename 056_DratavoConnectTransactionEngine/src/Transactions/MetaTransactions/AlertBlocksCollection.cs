@@ -1,13 +1,15 @@
 using Dratavo.Connect.ProtocolDefinitions.Models.Actions;
 using Dratavo.Connect.ProtocolDefinitions.Parser;
 using Serilog;
-using Dratavo.Connect.TransactionEngine.Processors;
 using System.Linq;
 
 // Note: because AlertBlocks transaction property list is not supporting inheritors class types, we wrap the AlertBlock with
 // AlertBlockWrapper, so we could add additional properties that we need for processing
 namespace Dratavo.Connect.TransactionEngine.Transactions.MetaTransactions
 {
+	using Action = Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action;
+	using Transaction = Dratavo.Connect.ProtocolDefinitions.Parser.Transaction;
+
 	// Note: it is not thread safe, use its own lock for concurrent access
 	internal class AlertBlocksCollection
 	{

@@ -13,7 +13,6 @@ using Dratavo.Connect.TransactionEngine.DataManipulation;
 using Dratavo.Connect.TransactionEngine.MessageHandlers;
 using Dratavo.Connect.TransactionEngine.Messages;
 using Dratavo.Connect.TransactionEngine.Statistics;
-using Dratavo.Connect.TransactionEngine.Utility;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,6 +21,9 @@ using Action = Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action;
 
 namespace Dratavo.Connect.TransactionEngine.Transactions.MetaTransactions
 {
+    using Transaction = Dratavo.Connect.ProtocolDefinitions.Parser.Transaction;
+    using Device = Dratavo.Connect.ProtocolDefinitions.Parser.Device;
+
     /// <summary>
     /// Tracks actions that finish only when the device later sends matching alerts. It keeps one
     /// timeout timer per request id and alert block index, and sends an error response when a
@@ -315,7 +317,7 @@ namespace Dratavo.Connect.TransactionEngine.Transactions.MetaTransactions
 
                 result.Status = AlertProcessingStatus.ExpectedAlert;
                 // The overrides report success only while no alert block has failed.
-                result.SetOverridesStatus(isSuccessStatus: !hasAnyErrorAlert);
+                result.SetOverridesStatus(success: !hasAnyErrorAlert);
 
                 // Tracking info is attached only to the final outcome, not to intermediate alerts.
                 bool allAlertsReceivedOrHasError = info.AlertBlocksCollection.AllAlertsReceived || hasAnyErrorAlert;

@@ -6,6 +6,8 @@ using System.Collections.Generic;
 
 namespace Dratavo.Connect.TransactionEngine.Transactions.MetaTransactions
 {
+    using Transaction = Dratavo.Connect.ProtocolDefinitions.Parser.Transaction;
+
     /// <summary>
     /// Produces objects related for a specific device, profile and a transaction 
     /// </summary>
