@@ -235,8 +235,8 @@ namespace Dratavo.HelpDesk.Framework.SelfHost
             var config = new HttpConfiguration();
             config.MapHttpAttributeRoutes();
 
-            // Only this service's controllers are served at its base URI.
-            config.Services.Replace(typeof(IAssembliesResolver), new AssemblyResolver(new List<Assembly> { GetType().Assembly }));
+            // Only this service's controllers, and the framework's message receiver, are served at its base URI.
+            config.Services.Replace(typeof(IAssembliesResolver), new AssemblyResolver(new List<Assembly> { GetType().Assembly, typeof(ServiceStartup).Assembly }));
             config.Services.Add(typeof(IExceptionLogger), new GlobalExceptionLogger());
             config.Services.Replace(typeof(IExceptionHandler), new GlobalExceptionHandler());
             config.Services.Clear(typeof(IFilterProvider));

@@ -83,6 +83,29 @@ namespace Dratavo.HelpDesk.Host.Tests
             Assert.Contains("\"Started\"", await admin.GetStringAsync(_host.BaseUri("system") + "services/echo"));
         }
 
+        /// <summary>
+        /// A message posted to a service's Messaging/Receive as RestMessenger posts it reaches the service's subscribers
+        /// (the system service's ApiClient.Created handler answers Completed = 1); a name nobody subscribed to stays
+        /// NotRead (0), and a token without the Service=Messaging claim is refused.
+        /// </summary>
+        [Theory]
+        [InlineData("ApiClient.Created", "Messaging", HttpStatusCode.OK, 1)]
+        [InlineData("Ticket.Created", "Messaging", HttpStatusCode.OK, 0)]
+        [InlineData("ApiClient.Created", null, HttpStatusCode.Forbidden, -1)]
+        public async Task ReceivedMessageGoesToTheServicesSubscribers(string name, string service, HttpStatusCode expected, int expectedStatus)
+        {
+            using var client = _host.Client(service == null ? Admin : new { Service = service });
+
+            var response = await client.PostAsync(_host.BaseUri("system") + "Messaging/Receive",
+                new StringContent("{\"Id\":\"" + Guid.NewGuid() + "\",\"Name\":\"" + name + "\",\"Content\":{}}", Encoding.UTF8, "application/json"));
+
+            Assert.Equal(expected, response.StatusCode);
+            if (expected == HttpStatusCode.OK)
+            {
+                Assert.Equal(expectedStatus, JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement.GetProperty("Status").GetInt32());
+            }
+        }
+
         [Fact]
         public async Task ApiClientRegistrationIsRefusedWhileTheLicenseIsNotActive()
         {

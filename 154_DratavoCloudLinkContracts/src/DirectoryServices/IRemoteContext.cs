@@ -3,8 +3,9 @@ namespace Dratavo.CloudLink.Contracts.DirectoryServices
     using System.Collections.Generic;
     using System.ServiceModel;
 
-    using Dratavo.CloudLink.Contracts.DirectoryServices.Requests;
-    using Dratavo.CloudLink.Contracts.DirectoryServices.Responses;
+    using Dratavo.CloudLink.Abstractions.LegacyContracts;
+    using Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices.Requests;
+    using Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices.Responses;
 
     /// <summary>
     /// CloudLink Directory Services Remote Context Service Contract.

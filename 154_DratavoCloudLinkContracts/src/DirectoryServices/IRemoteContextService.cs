@@ -3,7 +3,8 @@ namespace Dratavo.CloudLink.Contracts.DirectoryServices
     using System;
     using System.ServiceModel;
 
-    using Dratavo.CloudLink.Contracts.DirectoryServices.Requests;
+    using Dratavo.CloudLink.Abstractions.LegacyContracts;
+    using Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices.Requests;
 
     /// <summary>
     /// CloudLink Remote Context Service Contract.

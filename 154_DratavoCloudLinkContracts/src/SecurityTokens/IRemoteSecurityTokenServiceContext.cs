@@ -3,8 +3,9 @@ namespace Dratavo.CloudLink.Contracts.SecurityTokens
     using System;
     using System.ServiceModel;
 
-    using Dratavo.CloudLink.Contracts.SecurityTokens.Requests;
-    using Dratavo.CloudLink.Contracts.SecurityTokens.Responses;
+    using Dratavo.CloudLink.Abstractions.LegacyContracts;
+    using Dratavo.CloudLink.Abstractions.LegacyContracts.SecurityTokens.Requests;
+    using Dratavo.CloudLink.Abstractions.LegacyContracts.SecurityTokens.Responses;
 
     /// <summary>
     /// CloudLink Security Token Service Context Service Contract.

@@ -1,5 +1,6 @@
 using Dratavo.NetStandard.Abstractions.Entities;
 using Dratavo.SensitiveDataProtection;
+using Dratavo.SensitiveDataProtection.Implementation.Providers;
 using Dratavo.SensitiveDataProtection.Model;
 using System;
 using System.Collections.Generic;
@@ -29,7 +30,7 @@ namespace Dratavo.TelnoNex.Persistence.SensitiveData
                 {
                     Id = entity.Identifier,
                     MasterKeyId = entityData.MasterKeyId,
-                    CreationTime = entityData.CreationTime,
+                    CreationTime = entityData.CreationTime.GetValueOrDefault(),
                     DataKeyAlgorithm = (DataKeyAlgorithm)entityData.EncryptionAlgorithm,
                     KeyData = entityData.EncryptionKey
                 };
@@ -41,7 +42,7 @@ namespace Dratavo.TelnoNex.Persistence.SensitiveData
 #nullable enable
             // A key with no creation time is stamped with the current UTC time, and the change is
             // also made on the caller's object.
-            if (key.CreationTime == null)
+            if (key.CreationTime == default)
             {
                 key.CreationTime = DateTime.UtcNow;
             }

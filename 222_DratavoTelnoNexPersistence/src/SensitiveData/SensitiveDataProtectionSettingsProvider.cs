@@ -1,6 +1,7 @@
 using Dratavo.TelnoNex.Persistence.Abstractions;
 using Dratavo.NetStandard.Abstractions.Entities;
 using Dratavo.SensitiveDataProtection;
+using Dratavo.SensitiveDataProtection.Implementation.Providers;
 using Dratavo.SensitiveDataProtection.Model;
 
 namespace Dratavo.TelnoNex.Persistence.SensitiveData
@@ -19,12 +20,11 @@ namespace Dratavo.TelnoNex.Persistence.SensitiveData
 
         public SensitiveDataProtectionSettings GetSettings()
         {
-            // A missing setting yields null.
-            var isFipsEnabled = _settings.SingleOrDefault("FipsEnabled")?.Value;
-            return new SensitiveDataProtectionSettings
-            {
-                IsFipsEnabled = isFipsEnabled != null && isFipsEnabled == "1"
-            };
+            // A missing setting yields null. The settings model now names the algorithm instead of a
+            // FIPS flag: read it from the same setting 082's provider reads, AES-256 when unset.
+            var algorithmName = _settings.SingleOrDefault(nameof(SensitiveDataProtectionSettings.DataProtectionAlgorithm))?.Value;
+            return new SensitiveDataProtectionSettings(
+                System.Enum.TryParse<DataKeyAlgorithm>(algorithmName, out var algorithm) ? algorithm : DataKeyAlgorithm.Aes256);
         }
     }
 }
