@@ -77,7 +77,7 @@ internal sealed class CommServer : IProtocolHandler, IDisposable
     public bool Process(IConnection connection, Stream stream)
     {
         int messageSize, messageFlags;
-        if (connection.ConnectionType == ConnectionType.Client)
+        if (connection.ConnectionType == ConnectionType.Tcp)
         {
             var messageType = PocketMessage.GetMessageInfo(stream, out messageSize, out messageFlags);
             if (messageType == 216)
@@ -129,7 +129,7 @@ internal sealed class CommServer : IProtocolHandler, IDisposable
                         serverConnection.DataLink.CustomProtocol = context;
 
                         ProxyHandler.Link(serverConnection.DataLink, clientConnection,
-                            remoteClientRequest: false, context.Subscription);
+                            keepServerConnection: false, context.Subscription);
 
                         _logger.Info($"{clientConnection}: Linked to {serverConnection} as proxy");
 

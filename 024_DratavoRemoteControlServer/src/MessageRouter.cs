@@ -99,7 +99,7 @@ public sealed class MessageRouter : IMessageRouter, IDisposable
         {
             if (session == null)
             {
-                if (source.Type == ChannelType.Web && message is message initMessage)
+                if ((source.Type == ChannelType.Web || source.Type == ChannelType.WebSocket) && message is message initMessage)
                 {
                     _logger.DebugFormat("Query permission: {0}", initMessage.DeviceId);                    
                     

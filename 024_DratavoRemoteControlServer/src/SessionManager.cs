@@ -8,23 +8,16 @@ using System.Collections.Generic;
 using System.Linq;
 using Dratavo.Comm;
 using Dratavo.RemoteControl.Channel.DeploymentServer;
-using Dratavo.RemoteControl.Common;
 using Dratavo.RemoteControl.Server.Core;
 using Dratavo.RemoteControl.Server.Interfaces;
 using Dratavo.RemoteControl.Server.Protocol;
 using Dratavo.RemoteControl.Server.Protocol.Messages;
-using Dratavo.RemoteControl.Server.Protocol.Messages.Enums;
 using Dratavo.RemoteControl.Server.Protocol.Messages.RemoteControl;
-using Dratavo.RemoteControl.Server.Protocol.Messages.RemoteControl.Agent;
 using Dratavo.RemoteControl.Server.Protocol.Messages.RemoteControl.Web;
-using Dratavo.RemoteControl.Server.Protocol.Messages.RemoteWipe;
 using Dratavo.XSight.Framework.Configuration.DirectoryAccessor;
 using Dratavo.XSight.Framework.Client;
 using Dratavo.XSight.Framework.Core;
-using Dratavo.XSight.Framework.Security.Certificates;
-using Dratavo.XSight.Framework.Security.Models.CertificateValidation;
 using Dratavo.XSight.Service.RemoteControl.Database.Interface;
-using MobiControl;
 using log4net;
 
 
@@ -94,7 +87,9 @@ namespace Dratavo.RemoteControl.Server
         {
             ConfigSettings = configSettings;
 
-            VideoEncoder.MaxConcurrentRecordings = configSettings.VideoRecordingSettings.MaxConcurrentRecordings.Clamp(1, 1000);
+            // The recording limit went to VideoEncoder.MaxConcurrentRecordings (clamped to 1..1000); the video encoder is
+            // not in this build (WPF imaging over the native codec of 229), so there is no recording to limit.
+            // VideoEncoder.MaxConcurrentRecordings = configSettings.VideoRecordingSettings.MaxConcurrentRecordings.Clamp(1, 1000);
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using Dratavo.Comm.Protocol;
 using Dratavo.Comm.Protocol.RemoteControl;
+using Dratavo.RemoteControl.Server.Protocol.Messages;
 using Dratavo.RemoteControl.Server.Protocol.Messages.CommManager;
 using Dratavo.RemoteControl.Server.Protocol.Messages.RemoteControl;
 using System;
@@ -51,7 +52,7 @@ namespace Dratavo.RemoteControl.Server.Protocol
 
             switch ((MessageType)messageType)
             {
-                case MessageType.InitRCMessage:
+                case MessageType.PC_INIT:
                     // Init messages are read with key 0 because the keys they carry apply only to
                     // the messages that follow them.
                     if (fromConsole)
@@ -59,91 +60,91 @@ namespace Dratavo.RemoteControl.Server.Protocol
                         // this class should not create these messages,
                         // but it is only here because otherwise we would have to
                         // encode them outside, in the MessageHandler class's switch
-                        InitRCMessageRequest irmr = new InitRCMessageRequest();
+                        InitRcMessageRequest irmr = new InitRcMessageRequest();
                         irmr.Deserialize(stream, 0);
                         DecryptionCode = irmr.RequestData.Code;
                         message = irmr;
                     }
                     else
                     {
-                        InitRCMessageResponse irmr = new InitRCMessageResponse();
+                        InitRcMessageResponse irmr = new InitRcMessageResponse();
                         irmr.Deserialize(stream, 0);
-                        CryptoCode = irmr.ResponseData.CryptoCode;
+                        CryptoCode = irmr.ResponseData.DecryptionCode;
                         message = irmr;
                     }
                     return true;
 
-                case MessageType.LogOn:
+                case MessageType.PC_LOGIN:
                     if (fromConsole)
                     {
-                        message = new LogOnRequest();
+                        message = new LoginRequest();
                     }
                     else
                     {
-                        message = new LogOnMessage();
+                        message = new LoginMessage();
                     }
                     break;
 
-                case MessageType.FullScreen:
+                case MessageType.PC_FULLSCREEN:
                     message = new FullScreenMessage();
                     break;
 
-                case MessageType.DeltaScreen:
+                case MessageType.PC_DELTASCREEN:
                     // DeltaScreen takes the codec flags from the most recent FullScreen, so a
                     // delta that arrives before any FullScreen uses flags 0.
                     message = new DeltaScreenMessage() { CodecFlags = ImageCodecFlags};
                     break;
 
-                case MessageType.Restart:
+                case MessageType.PC_RESTART:
                     message = new RestartMessage();
                     break;
 
-                case MessageType.MouseEvent:
+                case MessageType.PC_MOUSE_EVENT:
                     message = new MouseMessage();
                     break;
 
-                case MessageType.AgentMessageRecording:
+                case MessageType.PC_AGENT_RECORD:
                     // Messages from the console are never encrypted; messages from the device use
                     // the CryptoCode learned from the init response.
                     return AgentRecordingMessageHandler.Decode(stream, out message, fromConsole ? (byte)0 : CryptoCode);
 
-                case MessageType.AgentMessageAnnotation:
+                case MessageType.PC_ANNOTATION:
                     return AnnotationMessageHandler.Decode(stream, out message, fromConsole ? (byte)0 : CryptoCode);
                 //Dos Messages
-                case MessageType.DosGetFileResponse:
+                case MessageType.PC_DOS_GET_FILE:
                     message = new DosGetFileResponseMessage();
                     break;
-                case MessageType.DosGetFileDataResponse:
+                case MessageType.PC_DOS_GET_FILE_DATA:
                     message = new DosGetFileDataResponseMessage();
                     break;
-                case MessageType.DosCompressFile:
+                case MessageType.PC_DOS_ZIP_FILE:
                     message = new DosCompressFileMessage();
                     break;
-                case MessageType.CancelAsync:
+                case MessageType.PC_CANCEL_ASYNC:
                     message = new CancelAsyncMessage();
                     break;
-                case MessageType.DosRenameFile:
+                case MessageType.PC_DOS_RENAME:
                     message = new DosRenameFileMessage();
                     break;
-                case MessageType.DosMakeDirectory:
+                case MessageType.PC_DOS_MKDIR:
                     message = new DosMakeDirectoryMessage();
                     break;
-                case MessageType.DosDeleteFile:
+                case MessageType.PC_DOS_DEL:
                     message = new DosDeleteFileMessage();
                     break;
-                case MessageType.DosDeleteFolder:
+                case MessageType.PC_DOS_RMDIR:
                     message = new DosDeleteFolderMessage();
                     break;
-                case MessageType.DosEmptyFolder:
+                case MessageType.PC_DOS_EMPTY_FOLDER:
                     message = new DosEmptyFolderMessage();
                     break;
-                case MessageType.DosSendFileRequest:
+                case MessageType.PC_DOS_SEND_FILE:
                     message = new DosSendFileRequestMessage();
                     break;
-                case MessageType.DosSendFileDataRequest:
+                case MessageType.PC_DOS_SEND_FILE_DATA:
                     message = new DosSendFileDataRequestMessage();
                     break;
-                case MessageType.AgentLog:
+                case MessageType.PC_AGENT_DUMP_LOG:
                     message = AgentLogMessageHandler(fromConsole);
                     break;
                 default:
@@ -159,7 +160,7 @@ namespace Dratavo.RemoteControl.Server.Protocol
             }
 
             // a special handling of fullscreen message - it contains codec type
-            if (messageType == (int)MessageType.FullScreen)
+            if (messageType == (int)MessageType.PC_FULLSCREEN)
             {
                 ImageCodecFlags = ((FullScreenMessage)message).CodecFlags;
             }
@@ -191,7 +192,7 @@ namespace Dratavo.RemoteControl.Server.Protocol
             }
 
             // save the encryption key for encoding the following messages
-            InitRCMessageRequest irq = message as InitRCMessageRequest;
+            InitRcMessageRequest irq = message as InitRcMessageRequest;
 
             if (irq != null)
             {
@@ -199,10 +200,10 @@ namespace Dratavo.RemoteControl.Server.Protocol
             }
             else
             {
-                InitRCMessageResponse irq2 = message as InitRCMessageResponse;
+                InitRcMessageResponse irq2 = message as InitRcMessageResponse;
                 if (irq2 != null)
                 {
-                    CryptoCode = irq2.ResponseData.CryptoCode;
+                    CryptoCode = irq2.ResponseData.DecryptionCode;
                 }
             }
             //here DecryptionCode key is not used when sending to the console
@@ -238,7 +239,7 @@ namespace Dratavo.RemoteControl.Server.Protocol
             {
                 if (startMsg.OptionalInitResponse != null)
                 {
-                    CryptoCode = startMsg.OptionalInitResponse.CryptoCode;
+                    CryptoCode = startMsg.OptionalInitResponse.DecryptionCode;
                 }
             }
         }

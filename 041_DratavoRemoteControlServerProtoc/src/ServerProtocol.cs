@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Runtime.InteropServices;
 using Dratavo.Comm.Protocol;
-using Dratavo.TelnoNex.DataTypes.Core;
 
 namespace Dratavo.RemoteControl.Server.Protocol
 {
@@ -105,6 +104,8 @@ namespace Dratavo.RemoteControl.Server.Protocol
     {
         RequestDumpLogs = 1,
         MCDebugReportByList = 2,
+        MCDebugReport = 4,
+        AgentDebugFile = 8,
         MCDebugReportQuery = 16,
     }
 

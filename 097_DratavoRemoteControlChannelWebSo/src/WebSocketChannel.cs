@@ -62,12 +62,12 @@ namespace Dratavo.RemoteControl.Channel.WebSocket
                 throw new ArgumentNullException(nameof(message));
             }
 
-            _tracerManager.LogWsToTracer(message, CommDebugMsg.DebugFlags.DIR_OUTGOING, _connection);
+            _tracerManager.LogWsToTracer(message, CommDebugMsg.DebugFlags.Outbound, _connection);
 
             // PocketCommMsg goes through the handler's own framing; every other message type
             // serializes itself.
             MemoryStream serialized = message is PocketCommMsg pocketCommMsg
-                ? _pocketCommMessageHandler.Encode(pocketCommMsg)
+                ? _pocketCommMessageHandler.Encode(pocketCommMsg, true)
                 : message.Serialize();
             try
             {
@@ -157,8 +157,8 @@ namespace Dratavo.RemoteControl.Channel.WebSocket
                     // finish with them or copy them before returning.
                     using (message)
                     {
-                        _tracerManager.LogWsToTracer(message, CommDebugMsg.DebugFlags.DIR_INCOMMING, _connection);
-                        _router.Route(message, channel: this);
+                        _tracerManager.LogWsToTracer(message, CommDebugMsg.DebugFlags.Inbound, _connection);
+                        _router.Route(message, source: this);
                     }
                 }
             }
@@ -167,8 +167,8 @@ namespace Dratavo.RemoteControl.Channel.WebSocket
                 using (var request = new WebInitRCSessionMessageRequest())
                 {
                     request.Deserialize(stream);
-                    _tracerManager.LogWsToTracer(request, CommDebugMsg.DebugFlags.DIR_INCOMMING, _connection);
-                    _router.Route(request, channel: this);
+                    _tracerManager.LogWsToTracer(request, CommDebugMsg.DebugFlags.Inbound, _connection);
+                    _router.Route(request, source: this);
                 }
             }
             else if (header == ValraNixMessageSignature)
@@ -181,8 +181,8 @@ namespace Dratavo.RemoteControl.Channel.WebSocket
                 {
                     using (message)
                     {
-                        _tracerManager.LogWsToTracer(message, CommDebugMsg.DebugFlags.DIR_INCOMMING, _connection);
-                        _router.Route(message, channel: this);
+                        _tracerManager.LogWsToTracer(message, CommDebugMsg.DebugFlags.Inbound, _connection);
+                        _router.Route(message, source: this);
                     }
                 }
             }

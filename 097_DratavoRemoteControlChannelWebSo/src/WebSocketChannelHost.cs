@@ -8,7 +8,7 @@ using Dratavo.XSight.Framework.Security.Clients;
 
 namespace Dratavo.RemoteControl.Channel.WebSocket
 {
-    public sealed class WebSocketChannelHost : IChannelHost
+    public sealed class WebSocketChannelHost : IChannelHost, IProtocolHandler
     {
         private readonly IMessageRouter _router;
         private readonly ITokenGenerator _tokenGenerator;

@@ -165,9 +165,9 @@ namespace Dratavo.Connect.Simulators.Mqtt.Sensors
                     // Replies go to a topic keyed by the requester and this device, with the
                     // requester's transaction id so it can match them.
                     respTopic = GetTopicWithTenantIdCheck($"SOTICONNECT/clients/response/json/{msg.From}/{deviceId}");
-                    responseMsg.To = msg.From;
-                    responseMsg.TransactionId = msg.TransactionId;
-                    await Handler.PublishMessageAsync(responseMsg, respTopic, retain: false).ConfigureAwait(false);
+                    ((ConnectMessage)responseMsg).To = msg.From;
+                    ((ConnectMessage)responseMsg).TransactionId = msg.TransactionId;
+                    await Handler.PublishMessageAsync(responseMsg, respTopic).ConfigureAwait(false);
                 }
             }
             catch (Exception e)
@@ -195,7 +195,7 @@ namespace Dratavo.Connect.Simulators.Mqtt.Sensors
                               };
 
             var top = GetTopicWithTenantIdCheck($"SOTICONNECT/clients/observations/json/{this.deviceId}");
-            await Handler.PublishMessageAsync(msg, top, retain: false).ConfigureAwait(false);
+            await Handler.PublishMessageAsync(msg, top).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -265,7 +265,7 @@ namespace Dratavo.Connect.Simulators.Mqtt.Sensors
             };
 
             var top = GetTopicWithTenantIdCheck($"SOTICONNECT/clients/alerts/json/{this.deviceId}");
-            await Handler.PublishMessageAsync(msg, top, retain: false).ConfigureAwait(false);
+            await Handler.PublishMessageAsync(msg, top).ConfigureAwait(false);
         }
 
         internal void CycleTimerElapsed(object sender, SMM.ElapsedEventArgs e)

@@ -12,5 +12,13 @@ public enum ChannelType
     /// <summary>
     /// client
     /// </summary>
-    Client
+    Client,
+    /// <summary>
+    /// web client (WCF WebSocket host)
+    /// </summary>
+    Web,
+    /// <summary>
+    /// web client (Comm WebSocket host)
+    /// </summary>
+    WebSocket
 }

@@ -1,5 +1,5 @@
 using Dratavo.CloudLink.Abstractions.Data;
-using Dratavo.CloudLink.Client.Messenger;
+using static Dratavo.CloudLink.Messenger;
 
 namespace Dratavo.CloudLink.Client;
 

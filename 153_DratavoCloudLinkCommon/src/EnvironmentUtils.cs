@@ -3,7 +3,6 @@ using System.IO;
 using System.Net;
 using System.Net.NetworkInformation;
 using Dratavo.CloudLinkAgent.NetCore.Setup;
-using Dratavo.CloudLinkAgent.NetCore.NetCore.Setup;
 using Newtonsoft.Json;
 using Dratavo.CloudLinkAgent.NetCore;
 using System.Collections.Generic;

@@ -28,7 +28,7 @@ public class NetworkManager
 
     public int? Port { get; init; }
 
-    public NetworkManager(string ipStart, string fdnPrefix, string fqdnSuffix, int min, int max, int? port)
+    public NetworkManager(string ipStart, string fdnPrefix, string fqdnSuffix, int min, int max, int? port = null)
     {
         Port = port;
         if (IPAddress.TryParse(ipStart, out var ipAdd))

@@ -14,7 +14,7 @@ public class SimulatorPersister : ObjectPersister
     /// <summary>
     /// Each name and device id pair gets its own folder, so devices never share state files.
     /// </summary>
-    public SimulatorPersister(string deviceId, string name) : base(Path.Combine(Paths.GetSimulatorsStatePath(), name, deviceId), logger: Log.ForContext<SimulatorPersister>().Wrap())
+    public SimulatorPersister(string deviceId, string name) : base(Path.Combine(Paths.GetSimulatorsStatePath(), name, deviceId), null, Serilog.Log.ForContext<SimulatorPersister>().Wrap())
     {
     }
 

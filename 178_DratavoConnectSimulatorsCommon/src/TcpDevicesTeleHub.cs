@@ -36,12 +36,12 @@ public class TcpDevicesTeleHub : TelemetryHub
     /// </summary>
     protected override void OnActivate()
     {
-        openedConnections = BuildSimpleCounterMetric("OpenedConnections", MetricsTypes.Normal);
-        closedConnections = BuildSimpleCounterMetric("ClosedConnections", MetricsTypes.Normal);
+        openedConnections = BuildSimpleCounterMetric("OpenedConnections", MetricsTypes.IncrementalCounter);
+        closedConnections = BuildSimpleCounterMetric("ClosedConnections", MetricsTypes.IncrementalCounter);
         activeConnections = BuildSimpleCounterMetric("ActiveConnections", MetricsTypes.Gauge);
-        requestsReceived = BuildSimpleCounterMetric("RequestsReceived", MetricsTypes.Normal);
-        responsesSent = BuildSimpleCounterMetric("ResponsesSent", MetricsTypes.Normal);
-        errorsCount = BuildSimpleCounterMetric("ErrorsCount", MetricsTypes.Normal);
+        requestsReceived = BuildSimpleCounterMetric("RequestsReceived", MetricsTypes.IncrementalCounter);
+        responsesSent = BuildSimpleCounterMetric("ResponsesSent", MetricsTypes.IncrementalCounter);
+        errorsCount = BuildSimpleCounterMetric("ErrorsCount", MetricsTypes.IncrementalCounter);
         totalBytesReceived = BuildSimpleCounterMetric("TotalBytesReceived", MetricsTypes.Gauge);
         totalBytesSent = BuildSimpleCounterMetric("TotalBytesSent", MetricsTypes.Gauge);
     }

@@ -3,8 +3,8 @@ using Dratavo.Connect.Common.Extensions;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Serialization;
+using System.Buffers;
 using MQTTnet;
-using MQTTnet.Client;
 using MQTTnet.Packets;
 using System;
 using System.Collections.Generic;
@@ -70,7 +70,7 @@ namespace Dratavo.Connect.Simulators.Common.Mqtt
 
         public MQTTConfiguration config;
         private IMqttClient client;
-        private MQTTnet.MqttFactory mqttFactory = new MQTTnet.MqttFactory();
+        private MQTTnet.MqttClientFactory mqttFactory = new MQTTnet.MqttClientFactory();
         private MqttClientOptions mqttClientOptions;
         bool disconnecting;
 
@@ -279,23 +279,23 @@ namespace Dratavo.Connect.Simulators.Common.Mqtt
                         var clientCertificate =
                             string.IsNullOrEmpty(config.ClientCertPassword) ? new X509Certificate2(config.ClientCertificatePath) : new X509Certificate2(config.ClientCertificatePath, config.ClientCertPassword);
                         // The client certificate is listed before the CA certificate.
-                        builder = builder.WithTls(new MqttClientOptionsBuilderTlsParameters
+                        builder = builder.WithTlsOptions(new MqttClientTlsOptions
                         {
                             UseTls = true,
                             SslProtocol = SslProtocols.Tls12,
-                            Certificates = new List<X509Certificate>
-                                    {clientCertificate, caCertificate},
+                            ClientCertificatesProvider = new DefaultMqttCertificatesProvider(new List<X509Certificate>
+                                    {clientCertificate, caCertificate}),
                             CertificateValidationHandler = ClientRemoteCertificateValidationCallback,
                         });
                         mqttClientOptions = builder.Build();
                     }
                     else
                     {
-                        builder = builder.WithTls(new MqttClientOptionsBuilderTlsParameters
+                        builder = builder.WithTlsOptions(new MqttClientTlsOptions
                         {
                             UseTls = true,
                             SslProtocol = SslProtocols.Tls12,
-                            Certificates = new List<X509Certificate> { caCertificate },
+                            ClientCertificatesProvider = new DefaultMqttCertificatesProvider(new List<X509Certificate> { caCertificate }),
                             CertificateValidationHandler = ClientRemoteCertificateValidationCallback,
                         });
                         mqttClientOptions = builder.Build();
@@ -502,15 +502,15 @@ namespace Dratavo.Connect.Simulators.Common.Mqtt
         internal async Task ClientMqttMsgPublishReceivedAsync(MqttApplicationMessageReceivedEventArgs args)
         {
             Log.Information("Received message on topic {ApplicationMessageTopic}", args.ApplicationMessage.Topic);
-            // A default segment is not null, so this check never fires.
-            if(args.ApplicationMessage.PayloadSegment == null)
+            // MQTTnet 5 hands the payload over as a sequence: an empty one is logged and dropped.
+            if(args.ApplicationMessage.Payload.IsEmpty)
             {
                 Log.Error("Empty payload in received message from the topic {ApplicationMessageTopic}", args.ApplicationMessage.Topic);
                 return;
             }
             // Not awaited, so the receive callback returns at once and a failure in the device
             // handler is not seen here.
-            Task.Run(async () => await device.HandleRequestMessage(args.ApplicationMessage.PayloadSegment.ToArray()).ConfigureAwait(false));
+            Task.Run(async () => await device.HandleRequestMessage(args.ApplicationMessage.Payload.ToArray()).ConfigureAwait(false));
         }
 
         /// <summary>

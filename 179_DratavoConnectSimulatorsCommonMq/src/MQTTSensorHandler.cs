@@ -8,8 +8,8 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Serialization;
+using System.Buffers;
 using MQTTnet;
-using MQTTnet.Client;
 using MQTTnet.Packets;
 using Serilog;
 using Dratavo.Connect.Common.Extensions;
@@ -27,7 +27,7 @@ namespace Dratavo.Connect.Simulators.Common.Mqtt
             WriteIndented = true
         };
 
-        private MqttFactory mqttFactory = new MqttFactory();
+        private MqttClientFactory mqttFactory = new MqttClientFactory();
 
         private static readonly string[] ConnectionErrors = new[]
         {
@@ -200,11 +200,11 @@ namespace Dratavo.Connect.Simulators.Common.Mqtt
                             ? new X509Certificate2(config.ClientCertificatePath)
                             : new X509Certificate2(config.ClientCertificatePath, config.ClientCertPassword);
 
-                        builder = builder.WithTls(new MqttClientOptionsBuilderTlsParameters
+                        builder = builder.WithTlsOptions(new MqttClientTlsOptions
                             {
                                 UseTls = true,
                                 SslProtocol = SslProtocols.Tls12,
-                                Certificates = new List<X509Certificate>() { ClientCert, CaCert },
+                                ClientCertificatesProvider = new DefaultMqttCertificatesProvider(new List<X509Certificate>() { ClientCert, CaCert }),
                                 CertificateValidationHandler = ClientRemoteCertificateValidationCallback,
                             });
 
@@ -212,11 +212,11 @@ namespace Dratavo.Connect.Simulators.Common.Mqtt
                     }
                     else
                     {
-                        builder = builder.WithTls(new MqttClientOptionsBuilderTlsParameters
+                        builder = builder.WithTlsOptions(new MqttClientTlsOptions
                         {
                             UseTls = true,
                             SslProtocol = SslProtocols.Tls12,
-                            Certificates = new List<X509Certificate>() { CaCert },
+                            ClientCertificatesProvider = new DefaultMqttCertificatesProvider(new List<X509Certificate>() { CaCert }),
                             CertificateValidationHandler = ClientRemoteCertificateValidationCallback,
                         });
                         mqttClientOptions = builder.Build();
@@ -386,7 +386,7 @@ namespace Dratavo.Connect.Simulators.Common.Mqtt
         {
 
             Log.Debug("Received message on topic {ApplicationMessageTopic}", args.ApplicationMessage.Topic);
-            if (args.ApplicationMessage.PayloadSegment == null)
+            if (args.ApplicationMessage.Payload.IsEmpty)
             {
                 Log.Error("Empty payload in received message from the topic {ApplicationMessageTopic}", args.ApplicationMessage.Topic);
                 return;
@@ -394,7 +394,7 @@ namespace Dratavo.Connect.Simulators.Common.Mqtt
 
             Task.Run(async () =>
             {
-                await device.HandleRequestMessage(args.ApplicationMessage.PayloadSegment.ToArray()).ConfigureAwait(false);
+                await device.HandleRequestMessage(args.ApplicationMessage.Payload.ToArray()).ConfigureAwait(false);
             });
         }
      

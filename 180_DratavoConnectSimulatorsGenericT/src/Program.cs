@@ -13,6 +13,7 @@ using LogLevel = Microsoft.Extensions.Logging.LogLevel;
 using Dratavo.Connect.Common;
 using Dratavo.Connect.Common.Logging;
 using Dratavo.Connect.Common.Encryption;
+using LocalSettings = Dratavo.Connect.Common.LocalSettings;
 using Dratavo.Connect.Simulators.GenericThermal.Config;
 using Dratavo.Connect.Simulators.GenericThermal.Services;
 using System.Security.Cryptography.X509Certificates;

@@ -10,7 +10,6 @@ namespace Dratavo.RemoteControl.Server.Permissions
     using System.Configuration;
     using System.Security.Cryptography.X509Certificates;
     using Dratavo.XSight.Framework.Client;
-    using Dratavo.XSight.Framework.Security.Certificates;
     using Dratavo.XSight.Framework.Security.Models;
 
     public static class PermissionsClientFactory

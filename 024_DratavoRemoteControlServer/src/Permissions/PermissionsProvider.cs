@@ -6,15 +6,10 @@ using Dratavo.XSight.Framework.MobiControl.Client.Models;
 using Dratavo.XSight.Framework.Security.Clients;
 using Dratavo.XSight.Framework.Session.Services;
 using Dratavo.XSight.Framework.Security.Models;
-using Dratavo.XSight.Framework.MobiControl.Contracts.Dto;
-using Dratavo.XSight.Framework.MobiControl.Contracts.ScriptParameters;
 using Dratavo.XSight.Framework.Client;
-using Dratavo.XSight.Framework.Client.Http;
-using Dratavo.XSight.Framework.Exceptions;
 using Dratavo.XSight.Framework.Client.Connection;
 using Dratavo.XSight.Framework.Core;
 using System.Security.Claims;
-using Dratavo.XSight.Service.RemoteControl.Database.Interface.Exceptions;
 
 namespace Dratavo.RemoteControl.Server.Permissions
 {

@@ -29,6 +29,11 @@ namespace Dratavo.RemoteControl.Server.Protocol.Messages
         }
 
         /// <summary>
+        ///     True when the header carries a non-zero error code.
+        /// </summary>
+        public bool HasErrorCode => ErrorCode != 0;
+
+        /// <summary>
         /// The writer is disposed when serialization ends; subclasses write only through the
         /// overload.
         /// </summary>

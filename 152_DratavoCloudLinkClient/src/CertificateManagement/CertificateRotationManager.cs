@@ -40,7 +40,7 @@ namespace Dratavo.CloudLink.Client.CertificateManagement
         private TResponse GetResponse<TRequest, TResponse>(
             TRequest request,
             Expression<Func<ICertificateRotationManager, Func<TRequest, TResponse>>> expression,
-            RequestDeliveryType requestDeliveryType = RequestDeliveryType.BestEffort)
+            RequestDeliveryType requestDeliveryType = RequestDeliveryType.AnyNode)
         {
             // A null request throws before any transport call is made.
             if (request == null)

@@ -1,5 +1,6 @@
 using System;
 
+using Dratavo.CloudLink.Abstractions.Abstractions.LegacyContracts.CertificateManagement.Requests;
 using Dratavo.CloudLink.Abstractions;
 using Dratavo.CloudLink.Abstractions.CertificateManagement;
 using Dratavo.CloudLink.Abstractions.LegacyContracts;
@@ -28,45 +29,51 @@ namespace Dratavo.CloudLink.Client.CertificateManagement
         /// <inheritdoc/>
         public CertificateResponse GetCertificate(GetCertificateRequest request)
         {
-            return GetResponse(request, ds => ds.GetCertificate);
+            return GetResponse<GetCertificateRequest, CertificateResponse>(request, ds => ds.GetCertificate);
         }
 
         /// <inheritdoc/>
         public VoidResponse RevokeCertificate(RevokeCertificateRequest request)
         {
-            return GetResponse(request, ds => ds.RevokeCertificate);
+            return GetResponse<RevokeCertificateRequest, VoidResponse>(request, ds => ds.RevokeCertificate);
         }
 
         /// <inheritdoc/>
         public bool TestConnection(RoutableRequest request)
         {
-            // The same lambda form works for a bool result because TResponse is inferred from the
-            // selected member's return type.
-            return GetResponse(request, ds => ds.TestConnection);
+            // The same lambda form works for a bool result; the type arguments are given because
+            // TResponse cannot be inferred from a method group.
+            return GetResponse<RoutableRequest, bool>(request, ds => ds.TestConnection);
+        }
+
+        /// <inheritdoc/>
+        public bool TestConnection(TestConnectionServiceRequest request)
+        {
+            return GetResponse<TestConnectionServiceRequest, bool>(request, ds => ds.TestConnection);
         }
 
         /// <inheritdoc/>
         public StringValueResponse GetScepPasswordChallenge(RoutableRequest request)
         {
-            return GetResponse(request, ds => ds.GetScepPasswordChallenge);
+            return GetResponse<RoutableRequest, StringValueResponse>(request, ds => ds.GetScepPasswordChallenge);
         }
 
         /// <inheritdoc/>
         public StringValueResponse GetScepFingerprint(RoutableRequest request)
         {
-            return GetResponse(request, ds => ds.GetScepFingerprint);
+            return GetResponse<RoutableRequest, StringValueResponse>(request, ds => ds.GetScepFingerprint);
         }
 
         /// <inheritdoc/>
         public CertificateResponse GetCertificateChainUsingCsr(CertificateChainUsingCsrRequest request)
         {
-            return GetResponse(request, ds => ds.GetCertificateChainUsingCsr);
+            return GetResponse<CertificateChainUsingCsrRequest, CertificateResponse>(request, ds => ds.GetCertificateChainUsingCsr);
         }
 
         /// <inheritdoc/>
         public CertificateResponse GetCertificateChainUsingBinaryCsr(CertificateChainUsingBinaryCsrRequest request)
         {
-            return GetResponse(request, ds => ds.GetCertificateChainUsingBinaryCsr);
+            return GetResponse<CertificateChainUsingBinaryCsrRequest, CertificateResponse>(request, ds => ds.GetCertificateChainUsingBinaryCsr);
         }
 
         /// <summary>
@@ -76,7 +83,7 @@ namespace Dratavo.CloudLink.Client.CertificateManagement
         private TResponse GetResponse<TRequest, TResponse>(
             TRequest request,
             System.Linq.Expressions.Expression<Func<IRemoteAdcsManager, Func<TRequest, TResponse>>> expression,
-            RequestDeliveryType requestDeliveryType = RequestDeliveryType.None)
+            RequestDeliveryType requestDeliveryType = RequestDeliveryType.AnyNode)
         {
             if (request == null)
             {

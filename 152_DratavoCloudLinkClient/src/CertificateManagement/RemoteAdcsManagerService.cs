@@ -1,5 +1,6 @@
 using System;
 using System.Linq.Expressions;
+using Dratavo.CloudLink.Abstractions.Abstractions.LegacyContracts.CertificateManagement.Requests;
 using Dratavo.CloudLink.Abstractions;
 using Dratavo.CloudLink.Abstractions.CertificateManagement;
 using Dratavo.CloudLink.Abstractions.Data;
@@ -43,42 +44,47 @@ namespace Dratavo.CloudLink.Client.CertificateManagement
             createAdcsCertificationAuthorityManagerRequest = request;
             // Sent as non-replayable, unlike the other calls, so the transport does not repeat a
             // create on its own.
-            return GetResponse<CreateAdcsCertificationAuthorityManagerRequest, Guid>(request, ds => ds.CreateAdcsCertificationAuthorityManager, RequestDeliveryType.NonReplayable);
+            return GetResponse<CreateAdcsCertificationAuthorityManagerRequest, Guid>(request, ds => ds.CreateAdcsCertificationAuthorityManager, RequestDeliveryType.AnyNode);
         }
 
         public CertificateResponse GetCertificate(GetCertificateRequest request)
         {
-            return GetResponse<GetCertificateRequest, CertificateResponse>(request, ds => ds.GetCertificate, RequestDeliveryType.Replayable);
+            return GetResponse<GetCertificateRequest, CertificateResponse>(request, ds => ds.GetCertificate, RequestDeliveryType.AnyNode);
         }
 
         public VoidResponse RevokeCertificate(RevokeCertificateRequest request)
         {
-            return GetResponse<RevokeCertificateRequest, VoidResponse>(request, ds => ds.RevokeCertificate, RequestDeliveryType.Replayable);
+            return GetResponse<RevokeCertificateRequest, VoidResponse>(request, ds => ds.RevokeCertificate, RequestDeliveryType.AnyNode);
         }
 
         public bool TestConnection(RoutableRequest request)
         {
-            return GetResponse<RoutableRequest, bool>(request, ds => ds.TestConnection, RequestDeliveryType.Replayable);
+            return GetResponse<RoutableRequest, bool>(request, ds => ds.TestConnection, RequestDeliveryType.AnyNode);
+        }
+
+        public bool TestConnection(TestConnectionServiceRequest request)
+        {
+            return GetResponse<TestConnectionServiceRequest, bool>(request, ds => ds.TestConnection, RequestDeliveryType.AnyNode);
         }
 
         public StringValueResponse GetScepPasswordChallenge(RoutableRequest request)
         {
-            return GetResponse<RoutableRequest, StringValueResponse>(request, ds => ds.GetScepPasswordChallenge, RequestDeliveryType.Replayable);
+            return GetResponse<RoutableRequest, StringValueResponse>(request, ds => ds.GetScepPasswordChallenge, RequestDeliveryType.AnyNode);
         }
 
         public StringValueResponse GetScepFingerprint(RoutableRequest request)
         {
-            return GetResponse<RoutableRequest, StringValueResponse>(request, ds => ds.GetScepFingerprint, RequestDeliveryType.Replayable);
+            return GetResponse<RoutableRequest, StringValueResponse>(request, ds => ds.GetScepFingerprint, RequestDeliveryType.AnyNode);
         }
 
         public CertificateResponse GetCertificateChainUsingCsr(CertificateChainUsingCsrRequest request)
         {
-            return GetResponse<CertificateChainUsingCsrRequest, CertificateResponse>(request, ds => ds.GetCertificateChainUsingCsr, RequestDeliveryType.Replayable);
+            return GetResponse<CertificateChainUsingCsrRequest, CertificateResponse>(request, ds => ds.GetCertificateChainUsingCsr, RequestDeliveryType.AnyNode);
         }
 
         public CertificateResponse GetCertificateChainUsingBinaryCsr(CertificateChainUsingBinaryCsrRequest request)
         {
-            return GetResponse<CertificateChainUsingBinaryCsrRequest, CertificateResponse>(request, ds => ds.GetCertificateChainUsingBinaryCsr, RequestDeliveryType.Replayable);
+            return GetResponse<CertificateChainUsingBinaryCsrRequest, CertificateResponse>(request, ds => ds.GetCertificateChainUsingBinaryCsr, RequestDeliveryType.AnyNode);
         }
 
         #endregion
@@ -88,7 +94,7 @@ namespace Dratavo.CloudLink.Client.CertificateManagement
         /// Throws ArgumentNullException on a null request and rethrows any exception carried back
         /// in the transport response.
         /// </summary>
-        private TResponse GetResponse<TRequest, TResponse>(TRequest request, Expression<Func<IRemoteAdcsManagerService, Func<TRequest, TResponse>>> expression, RequestDeliveryType requestDeliveryType = RequestDeliveryType.Replayable)
+        private TResponse GetResponse<TRequest, TResponse>(TRequest request, Expression<Func<IRemoteAdcsManagerService, Func<TRequest, TResponse>>> expression, RequestDeliveryType requestDeliveryType = RequestDeliveryType.AnyNode)
         {
             if (request == null)
             {
@@ -106,7 +112,7 @@ namespace Dratavo.CloudLink.Client.CertificateManagement
                 {
                     // There is no limit on retries: the call recurses for as long as the remote
                     // keeps reporting ConfigurationRequired.
-                    _ = _transport.RequestResponse<CreateAdcsCertificationAuthorityManagerRequest, Guid>(RemoteAction.GetName<IRemoteAdcsManagerService, CreateAdcsCertificationAuthorityManagerRequest, Guid>(ds => ds.CreateAdcsCertificationAuthorityManager), createAdcsCertificationAuthorityManagerRequest, RequestDeliveryType.NonReplayable);
+                    _ = _transport.RequestResponse<CreateAdcsCertificationAuthorityManagerRequest, Guid>(RemoteAction.GetName<IRemoteAdcsManagerService, CreateAdcsCertificationAuthorityManagerRequest, Guid>(ds => ds.CreateAdcsCertificationAuthorityManager), createAdcsCertificationAuthorityManagerRequest, RequestDeliveryType.AnyNode);
 
                     // Recursion to ensure configuration is successful
                     return GetResponse(request, expression, requestDeliveryType);

@@ -42,7 +42,7 @@ namespace Dratavo.CloudLink.Client.CertificateManagement
         /// Same flow as the ADCS proxy without the configuration retry: an error is rethrown as is
         /// and the call is never repeated.
         /// </summary>
-        private TResponse GetResponse<TRequest, TResponse>(TRequest request, System.Linq.Expressions.Expression<Func<ICertificateRevocationCheckerService, Func<TRequest, TResponse>>> expression, RequestDeliveryType requestDeliveryType = RequestDeliveryType.Replayable)
+        private TResponse GetResponse<TRequest, TResponse>(TRequest request, System.Linq.Expressions.Expression<Func<ICertificateRevocationCheckerService, Func<TRequest, TResponse>>> expression, RequestDeliveryType requestDeliveryType = RequestDeliveryType.AnyNode)
         {
             if (request == null)
             {

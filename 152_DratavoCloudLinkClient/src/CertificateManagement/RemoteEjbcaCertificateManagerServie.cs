@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
+using Dratavo.CloudLink.Abstractions.Abstractions.LegacyContracts.CertificateManagement.Requests;
 using Dratavo.CloudLink.Abstractions;
 using Dratavo.CloudLink.Abstractions.CertificateManagement;
 using Dratavo.CloudLink.Abstractions.Data;
@@ -30,7 +31,7 @@ namespace Dratavo.CloudLink.Client.CertificateManagement
             // reports missing configuration; each call replaces the previously stored request.
             createEjbcaCertificationAuthorityManagerRequest = request;
             return GetResponse<CreateEjbCaEstCertificationAuthorityManagerRequest, Guid>(request, ds => ds.CreateEjbcaCertificationAuthorityManager,
-                RequestDeliveryType.Guaranteed);
+                RequestDeliveryType.AnyNode);
         }
 
         public List<CertificateResponse> GetCACertificates(RoutableRequest request)
@@ -76,6 +77,11 @@ namespace Dratavo.CloudLink.Client.CertificateManagement
             return GetResponse<RoutableRequest, bool>(request, ds => ds.TestConnection);
         }
 
+        public bool TestConnection(TestConnectionServiceRequest request)
+        {
+            return GetResponse<TestConnectionServiceRequest, bool>(request, ds => ds.TestConnection);
+        }
+
         /// <summary>
         /// Sends the request under the action name derived from the expression and returns the
         /// typed response; delivery defaults to best effort, and only authority manager setup asks
@@ -83,7 +89,7 @@ namespace Dratavo.CloudLink.Client.CertificateManagement
         /// </summary>
         private TResponse GetResponse<TRequest, TResponse>(TRequest request,
             Expression<Func<IRemoteEjbcaManagerService, Func<TRequest, TResponse>>> expression,
-            RequestDeliveryType requestDeliveryType = RequestDeliveryType.BestEffort)
+            RequestDeliveryType requestDeliveryType = RequestDeliveryType.AnyNode)
         {
             if (request == null)
                 throw new ArgumentNullException(nameof(request));
@@ -104,7 +110,7 @@ namespace Dratavo.CloudLink.Client.CertificateManagement
                 {
                     _transport.RequestResponse<CreateEjbCaEstCertificationAuthorityManagerRequest, Guid>(
                     RemoteAction.GetName<IRemoteEjbcaManagerService, CreateEjbCaEstCertificationAuthorityManagerRequest, Guid>(ds => ds.CreateEjbcaCertificationAuthorityManager),
-                    createEjbcaCertificationAuthorityManagerRequest, RequestDeliveryType.Guaranteed);
+                    createEjbcaCertificationAuthorityManagerRequest, RequestDeliveryType.AnyNode);
                     // After resending the stored setup request, the whole call is retried with the
                     // same arguments; nothing limits the number of retries, so a remote side that
                     // keeps reporting missing configuration keeps this recursing.

@@ -31,7 +31,7 @@ namespace Dratavo.CloudLink.Client.CmxServices
         public AddCmxResponse AddCmx(CmxInfo request)
         {
             cmxInfo = request;
-            return GetResponse<CmxInfo, AddCmxResponse>(request, cs => cs.AddCmx, RequestDeliveryType.Guaranteed);
+            return GetResponse<CmxInfo, AddCmxResponse>(request, cs => cs.AddCmx, RequestDeliveryType.AnyNode);
         }
 
         public void SetCmxInfoToBroadcast(CmxInfo request)
@@ -41,18 +41,18 @@ namespace Dratavo.CloudLink.Client.CmxServices
 
         public CmxResponse GetData(CmxRequest cmxRequest)
         {
-            return GetResponse<CmxRequest, CmxResponse>(cmxRequest, cs => cs.GetData, RequestDeliveryType.BestEffort);
+            return GetResponse<CmxRequest, CmxResponse>(cmxRequest, cs => cs.GetData, RequestDeliveryType.AnyNode);
         }
 
         public CmxFloorImageResponse GetFloorImage(CmxRequest cmxRequest)
         {
-            return GetResponse<CmxRequest, CmxFloorImageResponse>(cmxRequest, cs => cs.GetFloorImage, RequestDeliveryType.BestEffort);
+            return GetResponse<CmxRequest, CmxFloorImageResponse>(cmxRequest, cs => cs.GetFloorImage, RequestDeliveryType.AnyNode);
         }
 
         private TResponse GetResponse<TRequest, TResponse>(
             TRequest request,
             Expression<Func<ICmxService, Func<TRequest,TResponse>>> expression,
-            RequestDeliveryType requestDeliveryType = RequestDeliveryType.BestEffort)
+            RequestDeliveryType requestDeliveryType = RequestDeliveryType.AnyNode)
         {
             // Checked here so that every public call rejects null before anything is sent.
             if (request == null)
@@ -74,7 +74,7 @@ namespace Dratavo.CloudLink.Client.CmxServices
                     var requestName = RemoteAction.GetName(ds);
                     // The registration response is not checked; any failure surfaces through the
                     // retried call instead.
-                    _transport.RequestResponse<CmxInfo, AddCmxResponse>(requestName, cmxInfo, RequestDeliveryType.Guaranteed);
+                    _transport.RequestResponse<CmxInfo, AddCmxResponse>(requestName, cmxInfo, RequestDeliveryType.AnyNode);
                     // Retries the original call with the same action and delivery type; each
                     // further "ConfigurationRequired" answer repeats the re-registration.
                     return GetResponse(request, expression, requestDeliveryType);

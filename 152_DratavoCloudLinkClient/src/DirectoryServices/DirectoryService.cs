@@ -40,7 +40,7 @@ namespace Dratavo.CloudLink.Client.DirectoryServices
             return GetResponse<LdapConnectionInfo, DirectoryResponse>(
                 request,
                 ds => ds.AddDirectory,
-                RequestDeliveryType.BroadcastAll);
+                RequestDeliveryType.Broadcast);
         }
 
         /// <inheritdoc />
@@ -56,9 +56,27 @@ namespace Dratavo.CloudLink.Client.DirectoryServices
         }
 
         /// <inheritdoc />
+        public IEnumerable<UserPrincipal> GetBatchUsers(DirectoryBulkSearchRequest request)
+        {
+            return GetResponse<DirectoryBulkSearchRequest, IEnumerable<UserPrincipal>>(request, ds => ds.GetBatchUsers);
+        }
+
+        /// <inheritdoc />
+        public IEnumerable<UserPrincipal> GetUsersByDN(DirectorySearchRequest request)
+        {
+            return GetResponse<DirectorySearchRequest, IEnumerable<UserPrincipal>>(request, ds => ds.GetUsersByDN);
+        }
+
+        /// <inheritdoc />
         public IEnumerable<GroupPrincipal> GetGroups(DirectorySearchRequest request)
         {
             return GetResponse<DirectorySearchRequest, IEnumerable<GroupPrincipal>>(request, ds => ds.GetGroups);
+        }
+
+        /// <inheritdoc />
+        public IEnumerable<GroupPrincipal> GetBatchGroups(DirectoryBulkSearchRequest request)
+        {
+            return GetResponse<DirectoryBulkSearchRequest, IEnumerable<GroupPrincipal>>(request, ds => ds.GetBatchGroups);
         }
 
         /// <inheritdoc />
@@ -77,7 +95,7 @@ namespace Dratavo.CloudLink.Client.DirectoryServices
 
         private TResponse GetResponse<TRequest, TResponse>(TRequest request,
             Expression<Func<IDirectoryService, Func<TRequest, TResponse>>> expression,
-            RequestDeliveryType requestDeliveryType = RequestDeliveryType.Standard)
+            RequestDeliveryType requestDeliveryType = RequestDeliveryType.AnyNode)
         {
             if (request is null)
             {
@@ -103,7 +121,7 @@ namespace Dratavo.CloudLink.Client.DirectoryServices
                     // SetLdapConnectionInfoToBroadcast has run.
                     _transport.RequestResponse<LdapConnectionInfo, DirectoryResponse>(RemoteAction.GetName(addDirExp),
                                                                                       ldapConnectionInfo,
-                                                                                      RequestDeliveryType.BroadcastAll);
+                                                                                      RequestDeliveryType.Broadcast);
                     // Recursive retry with no limit: it repeats for as long as the server keeps
                     // reporting "ConfigurationRequired" after each re-broadcast.
                     return GetResponse(request, expression, requestDeliveryType);

@@ -177,6 +177,12 @@ namespace Dratavo.CloudLink.Client.DirectoryServices
             GetResponse<GroupPrincipalRequest, List<string>>(request, ds => ds.GetGroupPrincipalGroupsSids);
 
         /// <summary>
+        /// Get the SIDs of the disabled users that match the search expression.
+        /// </summary>
+        public List<string> GetDisabledUserSids(SearchExpressionRequest request) =>
+            GetResponse<SearchExpressionRequest, List<string>>(request, ds => ds.GetDisabledUserSids);
+
+        /// <summary>
         /// Get a list of group SIDs to which the specified user principal is a member.
         /// </summary>
         /// <param name="request">UserPrincipal request containing the principal name.</param>
@@ -202,9 +208,9 @@ namespace Dratavo.CloudLink.Client.DirectoryServices
             // replaces the settings that the configuration retry in GetResponse will send again.
             // With concurrent callers, the retry uses whichever request was stored last.
             ldapConnectionInfoReqeust = request;
-            // Context creation goes to a single owner instead of every subscriber, unlike the
-            // other operations, which take the EachSubscriber default.
-            return GetResponse<LdapConnectionInfoRequest, Guid>(request, ds => ds.CreateContext, RequestDeliveryType.SingleOwner);
+            // Context creation goes to any one node, like the other operations (AnyNode default);
+            // a node that lacks the context later asks for it through "ConfigurationRequired".
+            return GetResponse<LdapConnectionInfoRequest, Guid>(request, ds => ds.CreateContext, RequestDeliveryType.AnyNode);
         }
 
         /// <summary>
@@ -215,7 +221,7 @@ namespace Dratavo.CloudLink.Client.DirectoryServices
         private TResponse GetResponse<TRequest, TResponse>(
             TRequest request,
             System.Linq.Expressions.Expression<Func<IRemoteContextService, Func<TRequest, TResponse>>> expression,
-            RequestDeliveryType requestDeliveryType = RequestDeliveryType.EachSubscriber)
+            RequestDeliveryType requestDeliveryType = RequestDeliveryType.AnyNode)
         {
             // A null request is rejected before anything is sent over the transport.
             if (request == null)
@@ -241,7 +247,7 @@ namespace Dratavo.CloudLink.Client.DirectoryServices
                     _transport.RequestResponse<LdapConnectionInfoRequest, Guid>(
                         RemoteAction.GetName<IRemoteContextService, LdapConnectionInfoRequest, Guid>(ds => ds.CreateContext),
                         ldapConnectionInfoReqeust,
-                        RequestDeliveryType.SingleOwner);
+                        RequestDeliveryType.AnyNode);
                     // The retry calls this method again with the same request, expression and
                     // delivery type. Nothing limits how many times this can happen, so an agent
                     // that keeps reporting "ConfigurationRequired" makes the calls recurse without

@@ -22,10 +22,10 @@ namespace Dratavo.CloudLink.Client.Heartbeat
         }
 
         /// <summary>
-        /// Unless a caller passes another value, requests go out with the TemporaryFailure delivery
+        /// Unless a caller passes another value, requests go out with the AnyNode delivery
         /// type. Ping relies on that default.
         /// </summary>
-        private TResponse GetResponse<TRequest, TResponse>(TRequest request, Expression<Func<IHeartbeatService, Func<TRequest, TResponse>>> expression, RequestDeliveryType requestDeliveryType = RequestDeliveryType.TemporaryFailure)
+        private TResponse GetResponse<TRequest, TResponse>(TRequest request, Expression<Func<IHeartbeatService, Func<TRequest, TResponse>>> expression, RequestDeliveryType requestDeliveryType = RequestDeliveryType.AnyNode)
         {
             if (request is null)
             {

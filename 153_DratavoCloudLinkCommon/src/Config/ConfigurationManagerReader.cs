@@ -1,10 +1,12 @@
+using System.Configuration;
+
 namespace Dratavo.CloudLink.Common.Config
 {
     /// <summary>
-    /// Has no members of its own; it satisfies the reader interface only through how it is
-    /// declared.
+    /// Reads the sections of the running program's configuration through ConfigurationManager.
     /// </summary>
     public sealed class ConfigurationManagerReader : IAppConfigReader
     {
+        public T FindSection<T>(string sectionName) where T : ConfigurationSection => (T)ConfigurationManager.GetSection(sectionName);
     }
 }

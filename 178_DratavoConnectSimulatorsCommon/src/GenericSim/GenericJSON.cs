@@ -470,7 +470,7 @@ namespace Dratavo.Connect.Simulators.Common.GenericSim
     /// <remarks>This class is typically used to encapsulate error information returned from service
     /// operations. The serialized property names are interoperable with external systems that expect specific error
     /// formats.</remarks>
-    public class Error
+    public partial class Error
     {
         /// <summary>
         /// Gets or sets a description of the item.

@@ -17,8 +17,8 @@ using Dratavo.Connect.Simulators.GenericThermal.Services;
 using Serilog;
 using Dratavo.Connect.Simulators.GenericThermal.Controllers.Common;
 using Dratavo.Connect.Simulators.GenericThermal.Models.Bodies;
-using Dratavo.Connect.Simulators.GenericThermal.Models.Requests;
 using Dratavo.Connect.Simulators.GenericThermal.Models.Responses;
+using Action = Dratavo.Connect.Simulators.GenericThermal.Models.Common.BluetoothMessageIdConstants;
 using System;
 
 
@@ -129,7 +129,7 @@ public class BluetoothDeviceController : ControllerBase
     [OpenApiOperationProcessor(typeof(DeviceStateSampleProcessor))]
     [SwaggerResponse(HttpStatusCode.OK, typeof(BluetoothResponse),
         Description = "On success, returns success message and sends info to webhook.")]
-    [HttpGet("v3/printer/{deviceId}/aepdm/filesystem/list/queue", Name = "Device_" + nameof(DeviceController.GetDeviceFiles) + "_Bluetooth")]
+    [HttpGet("v3/printer/{deviceId}/aepdm/filesystem/list/queue", Name = "Device_GetDeviceFiles_Bluetooth")]
     public async Task<IActionResult> GetDeviceFolder([BindRequired, Description("Id of the device")] string deviceId,
         [FromBody, Description("Timeout")]
         BluetoothTimeout timeout,
@@ -162,7 +162,7 @@ public class BluetoothDeviceController : ControllerBase
     [OpenApiOperationProcessor(typeof(DeviceStateSampleProcessor))]
     [SwaggerResponse(HttpStatusCode.OK, typeof(BluetoothResponse),
         Description = "On success, returns success message and sends info to webhook.")]
-    [HttpGet("v3/printer/{deviceId}/aepdm/system/certificates/list/queue", Name = "Device_" + nameof(DeviceController.GetDeviceCertificates) + "_Bluetooth")]
+    [HttpGet("v3/printer/{deviceId}/aepdm/system/certificates/list/queue", Name = "Device_GetDeviceCertificates_Bluetooth")]
     public async Task<IActionResult> GetDeviceCertificates([BindRequired, Description("Id of the device")] string deviceId,
         [FromBody, Description("Timeout")]
         BluetoothTimeout timeout,

@@ -8,6 +8,8 @@ using Dratavo.Connect.Simulators.Common.BluetoothDevice.Responses;
 using Dratavo.Connect.Simulators.Common.GenericSim;
 using Dratavo.Connect.Simulators.Common.Sato;
 using Dratavo.Connect.Simulators.Common.Sato.DTO;
+using Response = Dratavo.Connect.Simulators.Common.GenericSim.Response;
+using Error = Dratavo.Connect.Simulators.Common.GenericSim.Error;
 using Dratavo.Connect.Simulators.GenericThermal.Models.Responses;
 using Dratavo.Connect.Simulators.GenericThermal.Services;
 using System.ComponentModel;

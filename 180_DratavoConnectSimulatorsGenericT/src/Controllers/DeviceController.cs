@@ -154,7 +154,7 @@ public class DeviceController(
         await DeviceServiceImpl.ShouldActionTimeOut(actionId);
         if (await DeviceServiceImpl.ShouldActionFail(actionId).ConfigureAwait(false))
         {
-            var response2 = new Common.GenericSim.Response();
+            var response2 = new Simulators.Common.GenericSim.Response();
             response2 = DeviceServiceImpl.BuildErrorResponse("Action Error simulation Enabled For this action", ErrorId.GetDeviceFailure);
             return Ok(response2);
         }
@@ -196,7 +196,7 @@ public class DeviceController(
         await DeviceServiceImpl.ShouldActionTimeOut(actionId);
         if (await DeviceServiceImpl.ShouldActionFail(actionId).ConfigureAwait(false))
         {
-            var response2 = new Common.GenericSim.Response();
+            var response2 = new Simulators.Common.GenericSim.Response();
             response2 = DeviceServiceImpl.BuildErrorResponse("Action Error simulation Enabled For this action", ErrorId.GetDeviceFailure);
             return Ok(response2);
         }
@@ -240,7 +240,7 @@ public class DeviceController(
         await DeviceServiceImpl.ShouldActionTimeOut(actionId);
         if (await DeviceServiceImpl.ShouldActionFail(actionId))
         {
-            var response2 = new Common.GenericSim.Response();
+            var response2 = new Simulators.Common.GenericSim.Response();
             response2 = DeviceServiceImpl.BuildErrorResponse("Action Error simulation Enabled For this action", ErrorId.GetDeviceFailure);
             return Ok(response2);
         }
@@ -281,7 +281,7 @@ public class DeviceController(
         await DeviceServiceImpl.ShouldActionTimeOut(actionId);
         if (await DeviceServiceImpl.ShouldActionFail(actionId).ConfigureAwait(false))
         {
-            var response2 = new Common.GenericSim.Response();
+            var response2 = new Simulators.Common.GenericSim.Response();
             response2 = DeviceServiceImpl.BuildErrorResponse("Action Error simulation Enabled For this action", ErrorId.GetDeviceFailure);
             return Ok(response2);
         }
@@ -328,7 +328,7 @@ public class DeviceController(
     /// <param name="cancellationToken">Cancellation token passed by kestrel into each request</param>
     /// <returns>On success, return confirmation of reboot success</returns>
     [OpenApiOperation("Reboots device.", "On success, return confirmation of reboot success")]
-    [SwaggerResponse(HttpStatusCode.OK, typeof(Common.GenericSim.Response), IsNullable = false, Description = "On success, return confirmation of reboot success")]
+    [SwaggerResponse(HttpStatusCode.OK, typeof(Simulators.Common.GenericSim.Response), IsNullable = false, Description = "On success, return confirmation of reboot success")]
     [HttpPost]
     [Route("printers/{deviceId}/cmd/reboot", Name = "Device_RebootDevice")]
     public async Task<IActionResult> RebootDevice([BindRequired] [Description("deviceId required to identify the device")] string deviceId, CancellationToken cancellationToken)
@@ -337,13 +337,13 @@ public class DeviceController(
         await DeviceServiceImpl.ShouldActionTimeOut(actionId);
         if (await DeviceServiceImpl.ShouldActionFail(actionId).ConfigureAwait(false))
         {
-            var response2 = new Common.GenericSim.Response();
+            var response2 = new Simulators.Common.GenericSim.Response();
             response2 = DeviceServiceImpl.BuildErrorResponse("Action Error simulation Enabled For this action", ErrorId.RebootDeviceFailure);
             return Ok(response2);
         }
 
         bool   success = await DeviceServiceImpl.RebootDeviceAsync(deviceId, cancellationToken).ConfigureAwait(false);
-        var    resp    = new Common.GenericSim.Response();
+        var    resp    = new Simulators.Common.GenericSim.Response();
         string message = string.Empty;
 
         if (success)
@@ -377,7 +377,7 @@ public class DeviceController(
     /// <param name="cancellationToken">Cancellation token passed by kestrel into each request</param>
     /// <returns>On success, return confirmation of factory reset</returns>
     [OpenApiOperation("Restore device to factory settings", "On success, return confirmation of factory reset")]
-    [SwaggerResponse(HttpStatusCode.OK, typeof(Common.GenericSim.Response), IsNullable = false, Description = "On success, return confirmation of factory reset")]
+    [SwaggerResponse(HttpStatusCode.OK, typeof(Simulators.Common.GenericSim.Response), IsNullable = false, Description = "On success, return confirmation of factory reset")]
     [HttpPost]
     [Route("printers/{deviceId}/cmd/factoryReset", Name = "Device_FactoryReset")]
     public async Task<IActionResult> FactoryReset([FromBody] FactoryResetBody body, [BindRequired] [Description("deviceId required to identify the device")] string deviceId, CancellationToken cancellationToken)
@@ -386,13 +386,13 @@ public class DeviceController(
         await DeviceServiceImpl.ShouldActionTimeOut(actionId);
         if (await DeviceServiceImpl.ShouldActionFail(actionId).ConfigureAwait(false))
         {
-            var response2 = new Common.GenericSim.Response();
+            var response2 = new Simulators.Common.GenericSim.Response();
             response2 = DeviceServiceImpl.BuildErrorResponse("Action Error simulation Enabled For this action", ErrorId.FactoryResetFailure);
             return Ok(response2);
         }
 
         bool   success = await DeviceServiceImpl.FactoryResetAsync(body, deviceId, cancellationToken).ConfigureAwait(false);
-        var    resp    = new Common.GenericSim.Response();
+        var    resp    = new Simulators.Common.GenericSim.Response();
         string message = string.Empty;
 
         if (success)
@@ -419,7 +419,7 @@ public class DeviceController(
     #region InstallFirmwareUpdate
 
     [OpenApiOperation("Update device firmware", "On success, return confirmation of firmware update start download")]
-    [SwaggerResponse(HttpStatusCode.OK, typeof(Common.GenericSim.Response), IsNullable = false, Description = "On success, return confirmation of firmware update start download")]
+    [SwaggerResponse(HttpStatusCode.OK, typeof(Simulators.Common.GenericSim.Response), IsNullable = false, Description = "On success, return confirmation of firmware update start download")]
     [HttpPost]
     [Route("printers/{deviceId}/cmd/installFirmwareUpdate", Name = "Device_InstallFirmwareUpdate")]
     public async Task<IActionResult> InstallFirmwareUpdate([FromBody] DownloadFileBody body, [BindRequired] [Description("deviceId required to identify the device")] string deviceId, CancellationToken cancellationToken)
@@ -428,7 +428,7 @@ public class DeviceController(
         await DeviceServiceImpl.ShouldActionTimeOut(actionId);
         if (await DeviceServiceImpl.ShouldActionFail(actionId).ConfigureAwait(false))
         {
-            var response2 = new Common.GenericSim.Response();
+            var response2 = new Simulators.Common.GenericSim.Response();
             response2 = DeviceServiceImpl.BuildErrorResponse("Action Error simulation Enabled For this action", ErrorId.DownloadFirmwareFailure);
             return Ok(response2);
         }
@@ -439,7 +439,7 @@ public class DeviceController(
         // The final argument false selects a full download. The partial-download endpoint below
         // passes true to the same service call.
         bool   success    = await DeviceServiceImpl.InstallFirmwareUpdateAsync(body, deviceId, deviceType, false).ConfigureAwait(true);
-        var    resp       = new Common.GenericSim.Response();
+        var    resp       = new Simulators.Common.GenericSim.Response();
         string message    = string.Empty;
 
         if (success)
@@ -462,7 +462,7 @@ public class DeviceController(
     }
 
     [OpenApiOperation("Update device firmware", "On success, return confirmation of firmware update start download")]
-    [SwaggerResponse(HttpStatusCode.OK, typeof(Common.GenericSim.Response), IsNullable = false, Description = "On success, return confirmation of firmware update start download")]
+    [SwaggerResponse(HttpStatusCode.OK, typeof(Simulators.Common.GenericSim.Response), IsNullable = false, Description = "On success, return confirmation of firmware update start download")]
     [HttpPost]
     [Route("printers/{deviceId}/cmd/installFirmwareUpdatePartialDownload", Name = "Device_InstallFirmwareUpdatePartialDownload")]
     public async Task<IActionResult> InstallFirmwareUpdatePartialDownload([FromBody] DownloadFileBody body, [BindRequired] [Description("deviceId required to identify the device")] string deviceId, CancellationToken cancellationToken)
@@ -471,7 +471,7 @@ public class DeviceController(
         await DeviceServiceImpl.ShouldActionTimeOut(actionId);
         if (await DeviceServiceImpl.ShouldActionFail(actionId).ConfigureAwait(false))
         {
-            var response2 = new Common.GenericSim.Response();
+            var response2 = new Simulators.Common.GenericSim.Response();
             response2 = DeviceServiceImpl.BuildErrorResponse("Action Error simulation Enabled For this action", ErrorId.DownloadFirmwareFailure);
             return Ok(response2);
         }
@@ -479,7 +479,7 @@ public class DeviceController(
         string deviceType = (await DeviceServiceImpl.GetDeviceStateAsync(deviceId, cancellationToken).ConfigureAwait(false)).generalInfo.deviceType;
         // true selects the partial-download variant of the firmware update.
         bool   success    = await DeviceServiceImpl.InstallFirmwareUpdateAsync(body, deviceId, deviceType, true).ConfigureAwait(true);
-        var    resp       = new Common.GenericSim.Response();
+        var    resp       = new Simulators.Common.GenericSim.Response();
         string message    = string.Empty;
 
         if (success)
@@ -516,7 +516,7 @@ public class DeviceController(
     )]
     [SwaggerResponse(
         HttpStatusCode.OK,
-        typeof(Common.GenericSim.Response),
+        typeof(Simulators.Common.GenericSim.Response),
         IsNullable = false,
         Description = "On success, confirm device search started. Confirmation of newly devices being added will come as a notification"
     )]
@@ -527,7 +527,7 @@ public class DeviceController(
         // Search has no timeout or failure simulation. The new-device count limit and server
         // address come from AppSettings read when the controller is built.
         bool   success = await DeviceServiceImpl.SearchDevicesAsync(Settings.MaxNumberNewDevices, Settings.ServerAddress, cancellationToken).ConfigureAwait(false);
-        var    resp    = new Common.GenericSim.Response();
+        var    resp    = new Simulators.Common.GenericSim.Response();
         string message = string.Empty;
 
         if (success)
@@ -560,7 +560,7 @@ public class DeviceController(
     /// <param name="cancellationToken">Cancellation token passed by kestrel into each request</param>
     /// <returns>On success, return confirmation of shutdown success</returns>
     [OpenApiOperation("Shutsdown device.", "On success, return confirmation of shutdown success")]
-    [SwaggerResponse(HttpStatusCode.OK, typeof(Common.GenericSim.Response), IsNullable = false, Description = "On success, return confirmation of shutdown success")]
+    [SwaggerResponse(HttpStatusCode.OK, typeof(Simulators.Common.GenericSim.Response), IsNullable = false, Description = "On success, return confirmation of shutdown success")]
     [HttpPost]
     [Route("printers/{deviceId}/cmd/shutdown", Name = "Device_ShutdownDevice")]
     public async Task<IActionResult> ShutdownDevice([BindRequired] [Description("deviceId required to identify the device")] string deviceId, CancellationToken cancellationToken)
@@ -569,13 +569,13 @@ public class DeviceController(
         await DeviceServiceImpl.ShouldActionTimeOut(actionId);
         if (await DeviceServiceImpl.ShouldActionFail(actionId).ConfigureAwait(false))
         {
-            var response2 = new Common.GenericSim.Response();
+            var response2 = new Simulators.Common.GenericSim.Response();
             response2 = DeviceServiceImpl.BuildErrorResponse("Action Error simulation Enabled For this action", ErrorId.ShutdownDeviceFailure);
             return Ok(response2);
         }
 
         bool   success = await DeviceServiceImpl.ShutdownDeviceAsync(deviceId, cancellationToken).ConfigureAwait(false);
-        var    resp    = new Common.GenericSim.Response();
+        var    resp    = new Simulators.Common.GenericSim.Response();
         string message = string.Empty;
 
         if (success)
@@ -608,7 +608,7 @@ public class DeviceController(
     /// <param name="cancellationToken">Cancellation token passed by kestrel into each request</param>
     /// <returns>On success, return confirmation of printing success</returns>
     [OpenApiOperation("Prints a test page on the device.", "On success, return confirmation of printing success")]
-    [SwaggerResponse(HttpStatusCode.OK, typeof(Common.GenericSim.Response), IsNullable = false, Description = "On success, return confirmation of printing success")]
+    [SwaggerResponse(HttpStatusCode.OK, typeof(Simulators.Common.GenericSim.Response), IsNullable = false, Description = "On success, return confirmation of printing success")]
     [HttpPost]
     [Route("printers/{deviceId}/cmd/printTestPage", Name = "Device_PrintTestPage")]
     public async Task<IActionResult> PrintTestPage([BindRequired] [Description("deviceId required to identify the device")] string deviceId, CancellationToken cancellationToken)
@@ -617,13 +617,13 @@ public class DeviceController(
         await DeviceServiceImpl.ShouldActionTimeOut(actionId);
         if (await DeviceServiceImpl.ShouldActionFail(actionId).ConfigureAwait(false))
         {
-            var response2 = new Common.GenericSim.Response();
+            var response2 = new Simulators.Common.GenericSim.Response();
             response2 = DeviceServiceImpl.BuildErrorResponse("Action Error simulation Enabled For this action", ErrorId.PrintTestPageFailure);
             return Ok(response2);
         }
 
         bool   success = await DeviceServiceImpl.PrintTestPageAsync(deviceId, cancellationToken).ConfigureAwait(false);
-        var    resp    = new Common.GenericSim.Response();
+        var    resp    = new Simulators.Common.GenericSim.Response();
         string message = string.Empty;
 
         if (success)
@@ -672,7 +672,7 @@ public class DeviceController(
         await DeviceServiceImpl.ShouldActionTimeOut(actionId);
         if (await DeviceServiceImpl.ShouldActionFail(actionId).ConfigureAwait(false))
         {
-            var response2 = new Common.GenericSim.Response();
+            var response2 = new Simulators.Common.GenericSim.Response();
             response2 = DeviceServiceImpl.BuildErrorResponse("Action Error simulation Enabled For this action", ErrorId.SetSettingsFailure);
             return Ok(response2);
         }
@@ -715,7 +715,7 @@ public class DeviceController(
         await DeviceServiceImpl.ShouldActionTimeOut(actionId);
         if (await DeviceServiceImpl.ShouldActionFail(actionId).ConfigureAwait(false))
         {
-            var response2 = new Common.GenericSim.Response();
+            var response2 = new Simulators.Common.GenericSim.Response();
             response2 = DeviceServiceImpl.BuildErrorResponse("Action Error simulation Enabled For this action", ErrorId.SetSettingsFailure);
             return Ok(response2);
         }
@@ -751,7 +751,7 @@ public class DeviceController(
     [OpenApiOperation("Update certificates", "On success, return confirmation of staring download of certificate files")]
     [SwaggerResponse(
         HttpStatusCode.OK,
-        typeof(Common.GenericSim.Response),
+        typeof(Simulators.Common.GenericSim.Response),
         IsNullable  = false,
         Description = "On success, return confirmation of staring download of certificate files"
     )]
@@ -763,7 +763,7 @@ public class DeviceController(
         await DeviceServiceImpl.ShouldActionTimeOut(actionId);
         if (await DeviceServiceImpl.ShouldActionFail(actionId).ConfigureAwait(false))
         {
-            var response2 = new Common.GenericSim.Response();
+            var response2 = new Simulators.Common.GenericSim.Response();
             response2 = DeviceServiceImpl.BuildErrorResponse("Action Error simulation Enabled For this action", ErrorId.UpdateCertificateFailure);
             return Ok(response2);
         }
@@ -772,7 +772,7 @@ public class DeviceController(
         // Pfx.
         string deviceType = (await DeviceServiceImpl.GetDeviceStateAsync(deviceId, cancellationToken).ConfigureAwait(false)).generalInfo.deviceType;
         bool   success    = await DeviceServiceImpl.UpdateCertificatesAsync(body, deviceId, deviceType, CertificateFormat.Default).ConfigureAwait(false);
-        var    resp       = new Common.GenericSim.Response();
+        var    resp       = new Simulators.Common.GenericSim.Response();
         string message    = string.Empty;
 
         if (success)
@@ -797,7 +797,7 @@ public class DeviceController(
     [OpenApiOperation("Update certificates", "On success, return confirmation of staring download of certificate files")]
     [SwaggerResponse(
         HttpStatusCode.OK,
-        typeof(Common.GenericSim.Response),
+        typeof(Simulators.Common.GenericSim.Response),
         IsNullable  = false,
         Description = "On success, return confirmation of starting download of certificate files"
     )]
@@ -809,7 +809,7 @@ public class DeviceController(
         await DeviceServiceImpl.ShouldActionTimeOut(actionId);
         if (await DeviceServiceImpl.ShouldActionFail(actionId).ConfigureAwait(false))
         {
-            var response2 = new Common.GenericSim.Response();
+            var response2 = new Simulators.Common.GenericSim.Response();
             response2 = DeviceServiceImpl.BuildErrorResponse("Action Error simulation Enabled For this action", ErrorId.UpdateCertificateFailure);
             return Ok(response2);
         }
@@ -818,7 +818,7 @@ public class DeviceController(
         // message differs for the ethernet route.
         string deviceType = (await DeviceServiceImpl.GetDeviceStateAsync(deviceId, cancellationToken).ConfigureAwait(false)).generalInfo.deviceType;
         bool   success    = await DeviceServiceImpl.UpdateCertificatesAsync(body, deviceId, deviceType, CertificateFormat.Default).ConfigureAwait(false);
-        var    resp       = new Common.GenericSim.Response();
+        var    resp       = new Simulators.Common.GenericSim.Response();
         string message    = string.Empty;
 
         if (success)
@@ -843,7 +843,7 @@ public class DeviceController(
     [OpenApiOperation("Update certificates", "On success, return confirmation of staring download of certificate files")]
     [SwaggerResponse(
         HttpStatusCode.OK,
-        typeof(Common.GenericSim.Response),
+        typeof(Simulators.Common.GenericSim.Response),
         IsNullable  = false,
         Description = "On success, return confirmation of staring download of certificate files"
     )]
@@ -855,14 +855,14 @@ public class DeviceController(
         await DeviceServiceImpl.ShouldActionTimeOut(actionId);
         if (await DeviceServiceImpl.ShouldActionFail(actionId).ConfigureAwait(false))
         {
-            var response2 = new Common.GenericSim.Response();
+            var response2 = new Simulators.Common.GenericSim.Response();
             response2 = DeviceServiceImpl.BuildErrorResponse("Action Error simulation Enabled For this action", ErrorId.UpdateCertificateFailure);
             return Ok(response2);
         }
 
         string deviceType = (await DeviceServiceImpl.GetDeviceStateAsync(deviceId, cancellationToken).ConfigureAwait(false)).generalInfo.deviceType;
         bool   success    = await DeviceServiceImpl.UpdateCertificatesAsync(body, deviceId, deviceType, CertificateFormat.Pfx).ConfigureAwait(false);
-        var    resp       = new Common.GenericSim.Response();
+        var    resp       = new Simulators.Common.GenericSim.Response();
         string message    = string.Empty;
 
         if (success)
@@ -890,7 +890,7 @@ public class DeviceController(
     )]
     [SwaggerResponse(
         HttpStatusCode.OK,
-        typeof(Common.GenericSim.Response),
+        typeof(Simulators.Common.GenericSim.Response),
         IsNullable  = false,
         Description = "On success, return confirmation if passed encoded string and password are valid certificate and credentials"
     )]
@@ -909,7 +909,7 @@ public class DeviceController(
         // No device lookup happens here. Validation runs on the Base64 body and password only, and
         // an unknown deviceId is not rejected at this step.
         bool   success = await DeviceServiceImpl.ValidateCertificateBase64(body, deviceId);
-        var    resp    = new Common.GenericSim.Response();
+        var    resp    = new Simulators.Common.GenericSim.Response();
         string message = string.Empty;
 
         if (success)
@@ -934,7 +934,7 @@ public class DeviceController(
     [OpenApiOperation("Update connect root certificate", "On success, return confirmation of staring download of certificate")]
     [SwaggerResponse(
         HttpStatusCode.OK,
-        typeof(Common.GenericSim.Response),
+        typeof(Simulators.Common.GenericSim.Response),
         IsNullable  = false,
         Description = "On success, return confirmation of staring download of certificate"
     )]
@@ -946,7 +946,7 @@ public class DeviceController(
         await DeviceServiceImpl.ShouldActionTimeOut(actionId);
         if (await DeviceServiceImpl.ShouldActionFail(actionId).ConfigureAwait(false))
         {
-            var response2 = new Common.GenericSim.Response();
+            var response2 = new Simulators.Common.GenericSim.Response();
             response2 = DeviceServiceImpl.BuildErrorResponse("Action Error simulation Enabled For this action", ErrorId.UpdateCertificateFailure);
             return Ok(response2);
         }
@@ -959,7 +959,7 @@ public class DeviceController(
         // below is therefore sent before the download runs and whatever its result is. It still
         // receives the request token, so it may be cancelled when the request completes.
         Task.Run(async () => { return await DeviceServiceImpl.UpdateConnectRootCertificateAsync(body, deviceId, deviceType, cancellationToken).ConfigureAwait(false); });
-        var response = new Common.GenericSim.Response();
+        var response = new Simulators.Common.GenericSim.Response();
         var message  = "Download root certificate update started.";
         Logger.Debug(message);
         response.success = message;
@@ -969,7 +969,7 @@ public class DeviceController(
     [OpenApiOperation("Update webhook certificate", "On success, return confirmation of staring download of certificate")]
     [SwaggerResponse(
         HttpStatusCode.OK,
-        typeof(Common.GenericSim.Response),
+        typeof(Simulators.Common.GenericSim.Response),
         IsNullable  = false,
         Description = "On success, return confirmation of staring download of certificate"
     )]
@@ -981,14 +981,14 @@ public class DeviceController(
         await DeviceServiceImpl.ShouldActionTimeOut(actionId);
         if (await DeviceServiceImpl.ShouldActionFail(actionId).ConfigureAwait(false))
         {
-            var response2 = new Common.GenericSim.Response();
+            var response2 = new Simulators.Common.GenericSim.Response();
             response2 = DeviceServiceImpl.BuildErrorResponse("Action Error simulation Enabled For this action", ErrorId.UpdateCertificateFailure);
             return Ok(response2);
         }
 
         var device = await DeviceServiceImpl.GetDeviceStateAsync(deviceId, cancellationToken).ConfigureAwait(false);
 
-        var response = new Common.GenericSim.Response();
+        var response = new Simulators.Common.GenericSim.Response();
 
         // This endpoint checks for a missing device but reports it as SetSettingsFailure, not
         // UpdateCertificateFailure.
@@ -1029,7 +1029,7 @@ public class DeviceController(
     #region File Handling
 
     [OpenApiOperation("Download file", "On success, return confirmation of staring download of file.")]
-    [SwaggerResponse(HttpStatusCode.OK, typeof(Common.GenericSim.Response), IsNullable = false, Description = "On success, return confirmation of staring download of file.")]
+    [SwaggerResponse(HttpStatusCode.OK, typeof(Simulators.Common.GenericSim.Response), IsNullable = false, Description = "On success, return confirmation of staring download of file.")]
     [HttpPost]
     [Route("printers/{deviceId}/cmd/downloadFile", Name = "Device_DownloadFile")]
     public async Task<IActionResult> DownloadFile([FromBody] DownloadFileBody body, [BindRequired] [Description("deviceId required to identify the device")] string deviceId, CancellationToken cancellationToken)
@@ -1038,7 +1038,7 @@ public class DeviceController(
         await DeviceServiceImpl.ShouldActionTimeOut(actionId);
         if (await DeviceServiceImpl.ShouldActionFail(actionId).ConfigureAwait(false))
         {
-            var response2 = new Common.GenericSim.Response();
+            var response2 = new Simulators.Common.GenericSim.Response();
             response2 = DeviceServiceImpl.BuildErrorResponse("Action Error simulation Enabled For this action", ErrorId.DownloadFirmwareFailure);
             return Ok(response2);
         }
@@ -1050,7 +1050,7 @@ public class DeviceController(
         // Fire-and-forget: success is reported as soon as the download is queued. Its outcome and
         // any exception are not passed back to the caller.
         Task.Run(async () => { await DeviceServiceImpl.DownloadFileAsync(body, deviceId, deviceType, FileDownloadType.Default, false).ConfigureAwait(false); });
-        var response = new Common.GenericSim.Response();
+        var response = new Simulators.Common.GenericSim.Response();
         var message  = "Download file start success.";
         Logger.Debug(message);
         response.success = message;
@@ -1058,7 +1058,7 @@ public class DeviceController(
     }
 
     [OpenApiOperation("Install Certificate", "On success, return result of installation.")]
-    [SwaggerResponse(HttpStatusCode.OK, typeof(Common.GenericSim.Response), IsNullable = false, Description = "On success, return result of installation.")]
+    [SwaggerResponse(HttpStatusCode.OK, typeof(Simulators.Common.GenericSim.Response), IsNullable = false, Description = "On success, return result of installation.")]
     [HttpPost]
     [Route("printers/{deviceId}/cmd/pushCertificate", Name = "Device_InstallCert")]
     public async Task<IActionResult> PushCertificate([FromBody] PushCertificateBody body, [BindRequired] [Description("deviceId required to identify the device")] string deviceId, CancellationToken cancellationToken)
@@ -1067,7 +1067,7 @@ public class DeviceController(
         await DeviceServiceImpl.ShouldActionTimeOut(actionId);
         if (await DeviceServiceImpl.ShouldActionFail(actionId).ConfigureAwait(false))
         {
-            var response2 = new Common.GenericSim.Response();
+            var response2 = new Simulators.Common.GenericSim.Response();
             response2 = DeviceServiceImpl.BuildErrorResponse("Action Error simulation Enabled For this action", ErrorId.InstallCertificateFailure);
             return Ok(response2);
         }
@@ -1076,7 +1076,7 @@ public class DeviceController(
         // certificate install is attempted.
         string deviceType = (await DeviceServiceImpl.GetDeviceStateAsync(deviceId, cancellationToken).ConfigureAwait(false)).generalInfo.deviceType;
         bool   success    = await DeviceServiceImpl.InstallCertificateAsync(body, deviceId, cancellationToken).ConfigureAwait(false);
-        var    response   = new Common.GenericSim.Response();
+        var    response   = new Simulators.Common.GenericSim.Response();
         if (success)
         {
             var message = "Install certificate success";

@@ -1,10 +1,12 @@
 using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.ModelBinding;
 using NSwag.Annotations;
 using Serilog;
 using Dratavo.Connect.Simulators.Common.Sato;
 using Dratavo.Connect.Simulators.Common.Sato.DTO;
+using ErrorId = Dratavo.Connect.Simulators.Common.GenericSim.ErrorId;
 using Dratavo.Connect.Simulators.GenericThermal.Services;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
@@ -252,7 +254,7 @@ namespace Dratavo.Connect.Simulators.GenericThermal.Controllers
                 // though this action uploads a file.
                 return BadRequest(new Response()
                 {
-                    error = new Common.Sato.DTO.Error()
+                    error = new Simulators.Common.Sato.DTO.Error()
                     {
                         errorId = ErrorId.InstallFirmwareFileNotFound,
                         errorMessage = $"Error while writing file. Check if device with {deviceId} exists."
@@ -292,7 +294,7 @@ namespace Dratavo.Connect.Simulators.GenericThermal.Controllers
                 // A failed delete reuses the InstallFirmwareFileNotFound error id.
                 return BadRequest(new Response()
                 {
-                    error = new Common.Sato.DTO.Error()
+                    error = new Simulators.Common.Sato.DTO.Error()
                     {
                         errorId = ErrorId.InstallFirmwareFileNotFound,
                         errorMessage = $"Error while deleting file. Check if device with {deviceId} exists."
@@ -329,7 +331,7 @@ namespace Dratavo.Connect.Simulators.GenericThermal.Controllers
                     });
                 return BadRequest(new Response()
                 {
-                    error = new Common.Sato.DTO.Error()
+                    error = new Simulators.Common.Sato.DTO.Error()
                     {
                         errorId = ErrorId.InstallFsCertFailed,
                         errorMessage = $"Error while validating fs certificate. Check if device with {deviceId} exists."

@@ -9,5 +9,6 @@ public enum Protocol
     bt,
     sato,
     generic,
-    epson
+    epson,
+    WEBSOCKET
 }

@@ -15,7 +15,7 @@ namespace Dratavo.Connect.Simulators.GenericThermal.Helpers{
     {
         private ConcurrentDictionary<string, ConcurrentDictionary<Protocol, Subscriber>> subscriptionStore = new ConcurrentDictionary<string, ConcurrentDictionary<Protocol, Subscriber>>();
 
-        public SubscriptionStore(string name) : base(GetPath(name), logger: Log.ForContext<SubscriptionStore>().Wrap())
+        public SubscriptionStore(string name) : base(GetPath(name), null, Serilog.Log.ForContext<SubscriptionStore>().Wrap())
         {
             _ = Task.Run(ReadSubscribers);
         }

@@ -1,5 +1,6 @@
 using System.Collections.Concurrent;
 using System.Reflection;
+using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
 using Serilog;
 using Dratavo.Connect.Simulators.Common.BluetoothDevice;
@@ -19,7 +20,7 @@ public class BluetoothDeviceQueueService : IBluetoothDeviceQueueService, IDispos
     private static readonly ILogger Logger = Log.ForContext(MethodBase.GetCurrentMethod()!.DeclaringType!);
 
     private readonly IBluetoothDeviceService bluetoothDeviceService;
-    private readonly ConcurrentDictionary<BluetoothDevice.BluetoothDevice, ConcurrentQueue<BluetoothQueueItem>> deviceQueue = new();
+    private readonly ConcurrentDictionary<Simulators.Common.BluetoothDevice.BluetoothDevice, ConcurrentQueue<BluetoothQueueItem>> deviceQueue = new();
     private readonly BluetoothSimulatorConfig settings;
     private readonly int sleepTimeAvailableActions;
     private readonly int sleepTimePerActionQueue;
@@ -232,7 +233,7 @@ public class BluetoothDeviceQueueService : IBluetoothDeviceQueueService, IDispos
         {
             var now = DateTime.UtcNow;
 
-            var availableDevices = new List<KeyValuePair<BluetoothDevice.BluetoothDevice, ConcurrentQueue<BluetoothQueueItem>>>();
+            var availableDevices = new List<KeyValuePair<Simulators.Common.BluetoothDevice.BluetoothDevice, ConcurrentQueue<BluetoothQueueItem>>>();
             foreach (var (device, queue) in deviceQueue)
             {
                 // "Immediate" devices are available on every tick. Other devices become available
@@ -245,7 +246,7 @@ public class BluetoothDeviceQueueService : IBluetoothDeviceQueueService, IDispos
                     UpdateAvailabilityTime(device);
                     if (!queue.IsEmpty)
                     {
-                        availableDevices.Add(new KeyValuePair<BluetoothDevice.BluetoothDevice,
+                        availableDevices.Add(new KeyValuePair<Simulators.Common.BluetoothDevice.BluetoothDevice,
                             ConcurrentQueue<BluetoothQueueItem>>(device, queue));
                     }
                 }
@@ -342,7 +343,7 @@ public class BluetoothDeviceQueueService : IBluetoothDeviceQueueService, IDispos
         }
     }
 
-    private async Task FireActionsInLimitedTimeAsync(ConcurrentQueue<BluetoothQueueItem> queue, BluetoothDevice.BluetoothDevice device)
+    private async Task FireActionsInLimitedTimeAsync(ConcurrentQueue<BluetoothQueueItem> queue, Simulators.Common.BluetoothDevice.BluetoothDevice device)
     {
         // Dequeue for as long as sleepTimePerActionQueue allows.
         var endTime = DateTime.UtcNow.AddSeconds(sleepTimePerActionQueue);
@@ -369,7 +370,7 @@ public class BluetoothDeviceQueueService : IBluetoothDeviceQueueService, IDispos
         UpdateAvailabilityTime(device);
     }
 
-    private void UpdateAvailabilityTime(BluetoothDevice.BluetoothDevice device)
+    private void UpdateAvailabilityTime(Simulators.Common.BluetoothDevice.BluetoothDevice device)
     {
         // Only "Middle" devices get a random next availability time. All other groups keep their
         // current time.
@@ -449,7 +450,7 @@ public class BluetoothDeviceQueueService : IBluetoothDeviceQueueService, IDispos
                     var changeSettingsModel = JsonConvert.DeserializeObject<ChangeSettingsModel>(item.Payload);
                     // A device object is used only to carry the Printing and Interface settings to
                     // ChangeSettingsAsync.
-                    var bodySettings = new BluetoothDevice.BluetoothDevice()
+                    var bodySettings = new Simulators.Common.BluetoothDevice.BluetoothDevice()
                     {
                         Printing = changeSettingsModel.Printing,
                         Interface = changeSettingsModel.Interface

@@ -8,7 +8,6 @@ using Dratavo.Connect.Simulators.Common.GenericSim;
 using Dratavo.Connect.Simulators.Common.Sato.DTO;
 using Dratavo.Connect.Simulators.GenericThermal.Config;
 using Dratavo.Connect.Simulators.GenericThermal.Helpers;
-using Dratavo.Connect.Simulators.GenericThermal.Interfaces;
 using Dratavo.Connect.Simulators.GenericThermal.Models.BluetoothDevice;
 using Dratavo.Connect.Simulators.GenericThermal.Models.Bodies;
 using Dratavo.Connect.Simulators.GenericThermal.Models.Webhook;
@@ -34,7 +33,7 @@ namespace Dratavo.Connect.Simulators.GenericThermal.Services
         /// This is keyed by GuidId. Command handlers look devices up by deviceId with the same
         /// dictionary, so ids from callers must be GuidIds.
         /// </summary>
-        private ConcurrentDictionary<string, BluetoothDevice.BluetoothDevice> devices = new ConcurrentDictionary<string, BluetoothDevice.BluetoothDevice>();
+        private ConcurrentDictionary<string, Simulators.Common.BluetoothDevice.BluetoothDevice> devices = new ConcurrentDictionary<string, Simulators.Common.BluetoothDevice.BluetoothDevice>();
         /// <summary>
         /// This is used as a concurrent set of taken GuidIds; the string value is always empty.
         /// Nothing shown removes entries, so a device stays taken until the process restarts.
@@ -134,9 +133,9 @@ namespace Dratavo.Connect.Simulators.GenericThermal.Services
         /// id list meaning all untaken devices. Any other shape, including ObtainNewDevice with an
         /// empty DeviceType, returns null rather than an empty list.
         /// </summary>
-        public async Task<List<BluetoothDevice.BluetoothDevice>> ObtainDeviceAsync(ObtainDeviceRequest request, CancellationToken cancellationToken)
+        public async Task<List<Simulators.Common.BluetoothDevice.BluetoothDevice>> ObtainDeviceAsync(ObtainDeviceRequest request, CancellationToken cancellationToken)
         {
-            List<BluetoothDevice.BluetoothDevice> obtainDeviceList = new List<BluetoothDevice.BluetoothDevice>();
+            List<Simulators.Common.BluetoothDevice.BluetoothDevice> obtainDeviceList = new List<Simulators.Common.BluetoothDevice.BluetoothDevice>();
             if (request.ObtainNewDevice && !string.IsNullOrEmpty(request.DeviceType))
             {
                 // This takes the first device of the requested model not already marked taken; if
@@ -260,13 +259,13 @@ namespace Dratavo.Connect.Simulators.GenericThermal.Services
 
         public void LoadDevicesFromFile()
         {
-            foreach (var device in Simulator.LoadSimulatorsFromDir<BluetoothDevice.BluetoothDevice>("BluetoothSimulator"))
+            foreach (var device in Simulator.LoadSimulatorsFromDir<Simulators.Common.BluetoothDevice.BluetoothDevice>("BluetoothSimulator"))
             {
                 AddDevice(device);
             }
         }
 
-        public BluetoothDevice.BluetoothDevice GetDevice(string deviceId)
+        public Simulators.Common.BluetoothDevice.BluetoothDevice GetDevice(string deviceId)
         {
             if (devices.TryGetValue(deviceId, out var device))
             {
@@ -301,7 +300,7 @@ namespace Dratavo.Connect.Simulators.GenericThermal.Services
             return response;
         }
 
-        public List<BluetoothDevice.BluetoothDevice> GetAllDevices()
+        public List<Simulators.Common.BluetoothDevice.BluetoothDevice> GetAllDevices()
         {
             return devices.Values.ToList();
         }
@@ -639,7 +638,7 @@ namespace Dratavo.Connect.Simulators.GenericThermal.Services
             }
         }
 
-        public async Task ChangeSettingsAsync(string deviceId, BluetoothDevice.BluetoothDevice body, Operation operation, CancellationToken cancellationToken)
+        public async Task ChangeSettingsAsync(string deviceId, Simulators.Common.BluetoothDevice.BluetoothDevice body, Operation operation, CancellationToken cancellationToken)
         {
             try
             {
@@ -661,7 +660,7 @@ namespace Dratavo.Connect.Simulators.GenericThermal.Services
                         JsonNode mergedValue = JsonSerializer.SerializeToNode(device.Printing);
                         JsonNode newPrinting = JsonSerializer.SerializeToNode(body.Printing);
                         mergedValue = device.MergeJsonNode(mergedValue, newPrinting);
-                        device.Printing = JsonSerializer.Deserialize<BluetoothDevice.Printing>(mergedValue);
+                        device.Printing = JsonSerializer.Deserialize<Simulators.Common.BluetoothDevice.Printing>(mergedValue);
 
                         // Update Interface section
                         mergedValue = JsonSerializer.SerializeToNode(device.Interface);
@@ -826,7 +825,7 @@ namespace Dratavo.Connect.Simulators.GenericThermal.Services
         /// This rejects null devices, uninitialised devices and duplicate GuidIds. The shared
         /// counter only rises when the device is actually stored.
         /// </summary>
-        private BluetoothDevice.BluetoothDevice AddDevice(BluetoothDevice.BluetoothDevice device)
+        private Simulators.Common.BluetoothDevice.BluetoothDevice AddDevice(Simulators.Common.BluetoothDevice.BluetoothDevice device)
         {
             if (device == null || !device.Initialized())
             {
@@ -845,11 +844,11 @@ namespace Dratavo.Connect.Simulators.GenericThermal.Services
         /// deviceTypeCount is a static shared field. The wifiDeviceNumber and serverAddress
         /// arguments are not read here.
         /// </summary>
-        private BluetoothDevice.BluetoothDevice AddDevice(int wifiDeviceNumber, string serverAddress, string deviceType, string ip, string fqdn)
+        private Simulators.Common.BluetoothDevice.BluetoothDevice AddDevice(int wifiDeviceNumber, string serverAddress, string deviceType, string ip, string fqdn)
         {
             try
             {
-                var device = BluetoothDevice.BluetoothDevice.CreateDevice();
+                var device = Simulators.Common.BluetoothDevice.BluetoothDevice.CreateDevice();
                 device.InitDevice(deviceType, ip, true, fqdn);
                 devices.TryAdd(device.GuidId, device);
                 Interlocked.Increment(ref deviceTypeCount);

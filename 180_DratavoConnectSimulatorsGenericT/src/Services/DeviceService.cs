@@ -16,12 +16,17 @@ using Dratavo.Connect.Common.Certificate;
 using Dratavo.Connect.Common.Extensions;
 using Dratavo.Connect.Simulators.Common;
 using SimulatorAlertsHandler = Dratavo.Connect.Simulators.Common.SimulatorAlertsHandler;
+using Protocol = Dratavo.Connect.Simulators.GenericThermal.Helpers.Protocol;
+using ErrorAlert = Dratavo.Connect.Simulators.GenericThermal.Models.Alerts.ErrorAlert;
+using LocalSettings = Dratavo.Connect.Common.LocalSettings;
 using Dratavo.Connect.Simulators.GenericThermal.Config;
 using Dratavo.Connect.Simulators.GenericThermal.Helpers;
 using Dratavo.Connect.Simulators.GenericThermal.Models.Bodies;
 using Dratavo.Connect.Simulators.GenericThermal.Models.Alerts;
 using Dratavo.Connect.Simulators.Common.GenericSim;
 using Dratavo.Connect.Simulators.Common.Sato.DTO;
+using Response = Dratavo.Connect.Simulators.Common.GenericSim.Response;
+using Error = Dratavo.Connect.Simulators.Common.GenericSim.Error;
 
 namespace Dratavo.Connect.Simulators.GenericThermal.Services
 {
@@ -586,7 +591,7 @@ namespace Dratavo.Connect.Simulators.GenericThermal.Services
                 "Simulators.GenericThermal",
                 rootCertName);
             // A missing file only logs a warning and sends no alert, unlike a load failure.
-            if (!File.Exists(folderPath))
+            if (!System.IO.File.Exists(folderPath))
             {
                 Logger.Warning("Root Certificate file {RootPath} doesn't exist", folderPath);
                 return;
@@ -872,7 +877,7 @@ namespace Dratavo.Connect.Simulators.GenericThermal.Services
             ErrorAlert errorAlert = new()
             {
                 description = "Battery Low Error " + (sendClearErrorToggle ? "Clear" : ""),
-                eventId = sendClearErrorToggle ? ErrorAlertID.BATTERY_DEFAULT : ErrorAlertID.BATTERY_LOW,
+                eventId = sendClearErrorToggle ? ErrorAlertID.BATTERY_LOW_CLEAR : ErrorAlertID.BATTERY_LOW,
                 deviceId = deviceId,
                 deviceType = deviceType
             };

@@ -1,19 +1,14 @@
 using System.Buffers;
 using System.IO.Pipelines;
 using Serilog;
-using Dratavo.Connect.Common.Check;
-using Dratavo.Connect.Common.Exceptions.SimulatorExceptions;
 using Dratavo.Connect.Common.Extensions;
 using Dratavo.Connect.Simulators.Common;
 using Dratavo.Connect.Simulators.GenericThermal.Config;
 using Dratavo.Connect.Simulators.GenericThermal.Helpers;
-using Dratavo.Connect.Simulators.GenericThermal.Helpers.URIGenerator;
 using Dratavo.Connect.Simulators.GenericThermal.Models;
 using Dratavo.Connect.Simulators.GenericThermal.Models.Alerts;
 using Dratavo.Connect.Simulators.GenericThermal.Models.Bodies;
-using Dratavo.Connect.Simulators.GenericThermal.Repository;
 using Dratavo.Connect.Simulators.GenericThermal.Services.SimulatorSettings;
-using Dratavo.Connect.Simulators.SimulatorConfig;
 
 namespace Dratavo.Connect.Simulators.GenericThermal.Services
 {
@@ -26,11 +21,9 @@ namespace Dratavo.Connect.Simulators.GenericThermal.Services
     using System.Security.Cryptography.X509Certificates;
     using System.Text;
     using Dratavo.Connect.Common.Certificate;
+    using Protocol = Dratavo.Connect.Simulators.GenericThermal.Helpers.Protocol;
     using Common.FailureManager;
     using Common.FailureManager.FailureGenerators;
-    using Exceptions;
-    using Extensions;
-    using GenericThermal.Exceptions;
     using Microsoft.AspNetCore.Mvc;
     using static SimulatorSettings.FailureSettingsService;
     using static Common.FailureManager.FailureGenerators.CounterFailureGenerator;

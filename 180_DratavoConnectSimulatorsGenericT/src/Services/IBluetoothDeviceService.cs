@@ -1,8 +1,6 @@
 using NSwag.Annotations;
-using Dratavo.Connect.Common.Validators;
 using Dratavo.Connect.Simulators.Common;
 using Dratavo.Connect.Simulators.Common.BluetoothDevice;
-using Dratavo.Connect.Simulators.Common.BluetoothDevice.Models;
 using Dratavo.Connect.Simulators.Common.BluetoothDevice.Requests;
 using Dratavo.Connect.Simulators.Common.BluetoothDevice.Responses;
 using Dratavo.Connect.Simulators.Common.GenericSim;
@@ -12,17 +10,8 @@ using Dratavo.Connect.Simulators.GenericThermal.Models.Bodies;
 using Dratavo.Connect.Simulators.GenericThermal.Models.Epson;
 using Dratavo.Connect.Simulators.GenericThermal.Models.Responses;
 using System.Net.Http;
-using static Dratavo.Connect.Simulators.Common.Sato.Constants;
-using static Dratavo.Connect.Simulators.Common.LogConstants;
 using static Dratavo.Connect.Simulators.GenericThermal.Services.ChannelService;
 using static Dratavo.Connect.Simulators.GenericThermal.Services.FileService;
-using static Dratavo.Connect.Simulators.GenericThermal.Validators.CommandValidationHelper;
-using static Dratavo.Connect.Simulators.Common.CommandValidationHelper;
-using static Dratavo.Connect.Simulators.GenericThermal.Validators.BluetoothDeviceValidator;
-using static Dratavo.Connect.Simulators.GenericThermal.Validators.ValidateFirmwareContent;
-using static Dratavo.Connect.Simulators.Common.Validators.ValidatorBase;
-using static Dratavo.Connect.Simulators.Common.ConnectConfigHelper;
-using static Dratavo.Connect.Simulators.Common.Sato.DeviceService;
 
 namespace Dratavo.Connect.Simulators.GenericThermal.Services;
 

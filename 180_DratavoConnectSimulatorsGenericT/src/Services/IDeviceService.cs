@@ -4,15 +4,15 @@ using Dratavo.Connect.Common;
 using Dratavo.Connect.Simulators.Common;
 using Dratavo.Connect.Simulators.Common.GenericSim;
 using Dratavo.Connect.Simulators.Common.Sato.DTO;
+using Response = Dratavo.Connect.Simulators.Common.GenericSim.Response;
+using Error = Dratavo.Connect.Simulators.Common.GenericSim.Error;
 using Dratavo.Connect.Simulators.GenericThermal.Config;
 using Dratavo.Connect.Simulators.GenericThermal.Helpers;
 using Dratavo.Connect.Simulators.GenericThermal.Models.Bodies;
 using System.Collections.Generic;
-using static Dratavo.Connect.Simulators.Common.LogConstants;
 using static Dratavo.Connect.Simulators.GenericThermal.Services.ChannelService;
 using static Dratavo.Connect.Simulators.GenericThermal.Services.FileService;
 using static Dratavo.Connect.Simulators.GenericThermal.Services.SimulatorSettings.FailureSettingsService;
-using static Dratavo.Connect.Simulators.GenericThermal.Validators.DeviceValidator;
 
 namespace Dratavo.Connect.Simulators.GenericThermal.Services;
 

@@ -6,11 +6,7 @@ using Dratavo.Connect.Simulators.GenericThermal.Helpers;
 using Dratavo.Connect.Simulators.GenericThermal.Models.Bodies;
 using System.IO.Compression;
 using System.Security.Cryptography.X509Certificates;
-using static Dratavo.Connect.Simulators.Common.CommandValidationHelper;
-using static Dratavo.Connect.Simulators.Common.ConnectConfigHelper;
-using static Dratavo.Connect.Simulators.Common.LogConstants;
 using static Dratavo.Connect.Simulators.GenericThermal.Services.DeviceService;
-using static Dratavo.Connect.Simulators.GenericThermal.Services.KeyCodeRegistry;
 using static Dratavo.Connect.Simulators.GenericThermal.Services.SimulatorSettings.FailureSettingsService;
 
 namespace Dratavo.Connect.Simulators.GenericThermal.Services;

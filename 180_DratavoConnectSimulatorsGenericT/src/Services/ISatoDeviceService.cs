@@ -1,21 +1,11 @@
 using NSwag.Annotations;
 using Serilog;
 using Dratavo.Connect.Common;
-using Dratavo.Connect.Common.Validators;
-using Dratavo.Connect.Simulators.Common.BluetoothDevice.Models;
 using Dratavo.Connect.Simulators.Common.Sato;
 using Dratavo.Connect.Simulators.Common.Sato.DTO;
-using Dratavo.Connect.Simulators.Common.Sato.Models;
 using Dratavo.Connect.Simulators.GenericThermal.Config;
-using Dratavo.Connect.Simulators.GenericThermal.Models.Endpoints;
 using Dratavo.Connect.Simulators.GenericThermal.Models.Responses;
 using System.Collections.Generic;
-using static Dratavo.Connect.Simulators.Common.Constants;
-using static Dratavo.Connect.Simulators.Common.ConnectConfigHelper;
-using static Dratavo.Connect.Simulators.Common.LogConstants;
-using static Dratavo.Connect.Simulators.Common.Sato.Constants;
-using static Dratavo.Connect.Simulators.Common.Sato.DeviceService;
-using static Dratavo.Connect.Simulators.Common.Validators.ValidatorBase;
 using static Dratavo.Connect.Simulators.GenericThermal.Services.ChannelService;
 using static Dratavo.Connect.Simulators.GenericThermal.Services.FileService;
 

@@ -289,7 +289,7 @@ namespace Dratavo.Connect.Simulators.GenericThermal.Services
 
             // False from the directory means the file was rejected, for example because of
             // DirectorySizeCap.
-            var result = device.SatoDirectory.DirectoryDetails.AddFile(new File
+            var result = device.SatoDirectory.DirectoryDetails.AddFile(new Simulators.Common.Sato.File
             {
                 Path = fileName,
                 Size = fileSize,

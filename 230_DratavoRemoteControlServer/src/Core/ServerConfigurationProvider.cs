@@ -79,7 +79,7 @@ namespace Dratavo.RemoteControl.Server.Core
         private static ServerConfiguration loadConfiguration()
         {
             var retVal = new ServerConfiguration();
-            var fileName = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+            var fileName = (string)AppDomain.CurrentDomain.GetData("APP_CONFIG_FILE") ?? System.Reflection.Assembly.GetEntryAssembly().Location + ".config";
             // Reads the application's own .config file. A missing file or invalid XML throws here.
             var xdoc = XDocument.Load(fileName);
 

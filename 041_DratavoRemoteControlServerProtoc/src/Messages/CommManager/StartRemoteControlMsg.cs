@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using Dratavo.Comm.Protocol;
-using Dratavo.TelnoNex.DataTypes.Core;
+using Dratavo.Comm.Protocol.RemoteControl.Web.Messages;
 using Dratavo.TelnoNex.DataTypes.Messages;
 using Dratavo.RemoteControl.Server.Protocol.Messages.RemoteControl;
 
@@ -11,11 +11,11 @@ namespace Dratavo.RemoteControl.Server.Protocol.Messages.CommManager
     /// Start message that wraps an InitRequestData into the base class ExtraData as a tagged field
     /// before it is sent.
     /// </summary>
-    public class StartRemoteControlMsg : MobiControl.DataTypes.Messages.StartRemoteControlMsg
+    public class StartRemoteControlMsg : TelnoNex.DataTypes.Messages.StartRemoteControlMsg
     {
-        public InitRequestData OptionalInitRequest { get; set; }
+        public InitRequest OptionalInitRequest { get; set; }
 
-        public InitResponseData OptionalInitResponse { get; set; }
+        public InitResponse OptionalInitResponse { get; set; }
 
         protected override void SerializePayload(DratavoStreamWriter writer)
         {
@@ -83,7 +83,7 @@ namespace Dratavo.RemoteControl.Server.Protocol.Messages.CommManager
                 {
                     using (var readerTemp = new DratavoStreamReader(new MemoryStream(bufferTemp)))
                     {
-                        OptionalInitResponse = new InitResponseData();
+                        OptionalInitResponse = new InitResponse();
                         OptionalInitResponse.Deserialize(readerTemp);
                     }
                 }

@@ -7,7 +7,7 @@ namespace Dratavo.RemoteControl.Server.Protocol.Messages.RemoteControl
     public abstract class AgentDumpLogBaseMessage : RemoteControlMessage
     {
         protected AgentDumpLogBaseMessage()
-            : base(MessageType.AgentDebugDumpType)
+            : base(MessageType.PC_AGENT_DUMP_LOG)
         {
         }
 

@@ -19,7 +19,7 @@ namespace Dratavo.RemoteControl.Server.Protocol.Messages.RemoteControl
         /// Initializes an instance with the message type preset.
         /// </summary>
         public AnnotationMessage()
-            : base(MessageType.Annotate_Cmd)
+            : base(MessageType.PC_ANNOTATION)
         {
         }
 

@@ -12,7 +12,7 @@ namespace Dratavo.RemoteControl.Server.Protocol.Messages.RemoteControl
         /// It has no payload fields, so only the message type identifies the request.
         /// </summary>
         public CancelAsyncMessage()
-            : base(MessageType.Cancel_Async)
+            : base(MessageType.PC_CANCEL_ASYNC)
         {
         }
     }

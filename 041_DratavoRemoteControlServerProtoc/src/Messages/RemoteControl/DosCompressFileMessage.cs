@@ -25,7 +25,7 @@ namespace Dratavo.RemoteControl.Server.Protocol.Messages.RemoteControl
         /// Initializes an instance with the message type preset.
         /// </summary>
         public DosCompressFileMessage()
-            : base(MessageType.Dos_Compress_File_Message)
+            : base(MessageType.PC_DOS_ZIP_FILE)
         {
         }
 

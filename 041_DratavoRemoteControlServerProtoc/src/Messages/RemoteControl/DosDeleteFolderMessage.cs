@@ -19,7 +19,7 @@ namespace Dratavo.RemoteControl.Server.Protocol.Messages.RemoteControl
         /// Initializes an instance with the message type preset.
         /// </summary>
         public DosDeleteFolderMessage()
-            : base(MessageType.Dos_Rm_Dir_Message)
+            : base(MessageType.PC_DOS_RMDIR)
         {
         }
 

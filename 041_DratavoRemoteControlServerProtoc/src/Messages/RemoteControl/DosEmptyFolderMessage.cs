@@ -19,7 +19,7 @@ namespace Dratavo.RemoteControl.Server.Protocol.Messages.RemoteControl
         /// Initializes an instance with the message type preset.
         /// </summary>
         public DosEmptyFolderMessage()
-            : base(MessageType.Dos_Rmdir_Empty_Message)
+            : base(MessageType.PC_DOS_EMPTY_FOLDER)
         {
         }
 

@@ -12,7 +12,7 @@ namespace Dratavo.RemoteControl.Server.Protocol.Messages.RemoteControl
         /// Initializes an instance with the message type preset.
         /// </summary>
         public DosMakeDirectoryMessage()
-            : base(MessageType.Dos_Mk_Dir_Message)
+            : base(MessageType.PC_DOS_MKDIR)
         {
         }
     }

@@ -25,7 +25,7 @@ namespace Dratavo.RemoteControl.Server.Protocol.Messages.RemoteControl
         /// Initializes an instance with the message type preset.
         /// </summary>
         public DosRenameFileMessage()
-            : base(MessageType.Dos_Rename_Message)
+            : base(MessageType.PC_DOS_RENAME)
         {
         }
 

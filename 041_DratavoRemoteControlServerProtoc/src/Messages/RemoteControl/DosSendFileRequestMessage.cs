@@ -12,7 +12,7 @@ namespace Dratavo.RemoteControl.Server.Protocol.Messages.RemoteControl
         /// Initializes an instance with the message type preset.
         /// </summary>
         public DosSendFileRequestMessage()
-            : base(MessageType.Dos_Send_File_Request_Message)
+            : base(MessageType.PC_DOS_SEND_FILE)
         {
         }
     }

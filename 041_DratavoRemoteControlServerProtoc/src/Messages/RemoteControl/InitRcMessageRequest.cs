@@ -1,5 +1,6 @@
 using Dratavo.Comm.Protocol;
 using Dratavo.Comm.Protocol.RemoteControl;
+using Dratavo.Comm.Protocol.RemoteControl.Web.Messages;
 
 namespace Dratavo.RemoteControl.Server.Protocol.Messages.RemoteControl
 {
@@ -9,12 +10,12 @@ namespace Dratavo.RemoteControl.Server.Protocol.Messages.RemoteControl
     public class InitRcMessageRequest : RemoteControlMessage
     {
         public InitRcMessageRequest()
-            : base(MessageType.INIT_RC_SESSION) { }
+            : base(MessageType.PC_INIT) { }
 
         /// <summary>
         /// Client initialization data
         /// </summary>
-        public InitRequestData RequestData;
+        public InitRequest RequestData;
 
         /// <summary>
         /// Serializes payload from internal fields to writer
@@ -24,6 +25,16 @@ namespace Dratavo.RemoteControl.Server.Protocol.Messages.RemoteControl
         {
             // RequestData must be set before serializing, since it is used directly.
             RequestData.Serialize(writer);
+        }
+
+        /// <summary>
+        /// De-serializes payload from reader to internal fields (the handler reads the console's request).
+        /// </summary>
+        /// <param name="reader">reader to deserialize data from</param>
+        protected override void DeserializePayload(DratavoStreamReader reader)
+        {
+            RequestData = new InitRequest();
+            RequestData.Deserialize(reader);
         }
     }
 }

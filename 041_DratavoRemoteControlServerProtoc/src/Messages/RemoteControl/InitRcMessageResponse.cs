@@ -1,5 +1,6 @@
 using Dratavo.Comm.Protocol;
 using Dratavo.Comm.Protocol.RemoteControl;
+using Dratavo.Comm.Protocol.RemoteControl.Web.Messages;
 
 namespace Dratavo.RemoteControl.Server.Protocol.Messages.RemoteControl
 {
@@ -9,12 +10,12 @@ namespace Dratavo.RemoteControl.Server.Protocol.Messages.RemoteControl
     public class InitRcMessageResponse : RemoteControlMessage
     {
         public InitRcMessageResponse()
-            : base(MessageType.INIT_RC_SESSION) { }
+            : base(MessageType.PC_INIT) { }
 
         /// <summary>
         /// Server initialization data
         /// </summary>
-        public InitResponseData ResponseData;
+        public InitResponse ResponseData;
 
         /// <summary>
         /// De-serializes payload from reader to internal fields
@@ -24,7 +25,7 @@ namespace Dratavo.RemoteControl.Server.Protocol.Messages.RemoteControl
         {
             // A fresh instance is made on every read, so no data carries over from an earlier
             // message.
-            ResponseData = new InitResponseData();
+            ResponseData = new InitResponse();
             ResponseData.Deserialize(reader);
         }
     }

@@ -32,7 +32,7 @@ namespace Dratavo.RemoteControl.Server.Protocol.Messages.RemoteControl
         /// the state.
         /// </summary>
         public KeyboardSendCtrledAltedMessage()
-            : base(MessageType.CTRLED_ALTED_SENDKEY) { }
+            : base(MessageType.PC_CTRLED_ALTED_SENDKEY) { }
 
         /// <summary>
         /// Virtual key code for sending

@@ -12,7 +12,7 @@ namespace Dratavo.RemoteControl.Server.Protocol.Messages.RemoteControl
         /// Incoming plain key message whose payload is a single 32-bit key code.
         /// </summary>
         public KeyboardSendMessage()
-            : base(MessageType.SENDKEY) { }
+            : base(MessageType.PC_SENDKEY) { }
 
         /// <summary>
         /// Virtual key code for sending

@@ -9,7 +9,7 @@ namespace Dratavo.RemoteControl.Server.Protocol.Messages.RemoteControl
     public class LoginMessage : RemoteControlMessage
     {
         public LoginMessage()
-            : base(MessageType.LOGIN) { }
+            : base(MessageType.PC_LOGIN) { }
 
         /// <summary>
         /// Login response status code (PCR_CODE)

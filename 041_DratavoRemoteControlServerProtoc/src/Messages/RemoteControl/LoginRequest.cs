@@ -9,7 +9,7 @@ namespace Dratavo.RemoteControl.Server.Protocol.Messages.RemoteControl
     public class LoginRequest : RemoteControlMessage
     {
         public LoginRequest()
-            : base(MessageType.LOGIN) { }
+            : base(MessageType.PC_LOGIN) { }
 
         /// <summary>
         /// User name

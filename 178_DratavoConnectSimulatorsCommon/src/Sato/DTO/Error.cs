@@ -2,6 +2,7 @@ namespace Dratavo.Connect.Simulators.Common.Sato.DTO;
 
 using System.Text.Json;
 using System.Text.Json.Serialization;
+using Dratavo.Connect.Simulators.Common.GenericSim;
 
 public class Error
 {

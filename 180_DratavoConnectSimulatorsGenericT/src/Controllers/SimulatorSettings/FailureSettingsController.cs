@@ -49,9 +49,9 @@ public class FailureSettingsController : ControllerBase
     /// </summary>
     [OpenApiOperation("Replace current download failure configuration.",
         "Updates or replaces the current download failure settings for the generic thermal simulator.")]
-    [SwaggerResponse(HttpStatusCode.NoContent, Description = "On success, return nothing")]
-    [SwaggerResponse(HttpStatusCode.BadRequest, Description = "Incorrect input values")]
-    [SwaggerResponse(HttpStatusCode.InternalServerError,
+    [SwaggerResponse(HttpStatusCode.NoContent, null, Description = "On success, return nothing")]
+    [SwaggerResponse(HttpStatusCode.BadRequest, null, Description = "Incorrect input values")]
+    [SwaggerResponse(HttpStatusCode.InternalServerError, null,
         Description = "Internal error, if you got this try restarting simulator")]
     [HttpPut]
     [Route("api/v1/genericthermal/failure/download", Name = "Download Failure Settings")]

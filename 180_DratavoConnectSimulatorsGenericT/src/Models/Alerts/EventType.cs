@@ -8,5 +8,8 @@ public enum EventType
     NOTIFICATION_ALERT,
     ERROR_ALERT,
     NOTIFICATION,
-    ERROR
+    ERROR,
+    INFO,
+    INFORMATION,
+    WARNING
 }

@@ -2,7 +2,6 @@ using System.Text.Json.Nodes;
 using Dratavo.Connect.Simulators.Common;
 using Dratavo.Connect.Simulators.Common.BluetoothDevice;
 using Dratavo.Connect.Simulators.Common.GenericSim;
-using Dratavo.Connect.Simulators.Common.GenericSim.ResponseModels;
 using Dratavo.Connect.Simulators.GenericThermal.Models.Webhook;
 using System.Text.Json.Serialization;
 
@@ -26,7 +25,7 @@ namespace Dratavo.Connect.Simulators.GenericThermal.Models.Webhook
         /// SubscriberId is always null here. The device must not be null, because deviceId and
         /// Model are read from it.
         /// </summary>
-        public WebhookQueuebleMessage(string responseStatus, Operation operation, BluetoothDevice device, JsonNode payload, string errorMsg)
+        public WebhookQueuebleMessage(string responseStatus, Operation operation, Simulators.Common.BluetoothDevice.BluetoothDevice device, JsonNode payload, string errorMsg = null)
         {
             SubscriberId = null;
             DeviceId = device.deviceId;

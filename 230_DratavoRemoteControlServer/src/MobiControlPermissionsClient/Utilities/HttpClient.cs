@@ -299,7 +299,7 @@ namespace Dratavo.RemoteControl.Server.MobiControlPermissionsClient.Utilities
         {
             // Arguments: no known types, no graph size limit, extension data ignored, and type
             // information always emitted. Every object therefore carries a "__type" hint.
-            var serializer = new DataContractJsonSerializer(instance.GetType(), new Type[0], int.MaxValue, true, null, true);
+            var serializer = new DataContractJsonSerializer(instance.GetType(), new DataContractJsonSerializerSettings { KnownTypes = new Type[0], MaxItemsInObjectGraph = int.MaxValue, IgnoreExtensionDataObject = true, EmitTypeInformation = System.Runtime.Serialization.EmitTypeInformation.Always });
 
             using (var ms = new MemoryStream())
             {

@@ -18,6 +18,8 @@ namespace System.Runtime.CompilerServices
   )]
     internal sealed partial class NullableAttribute : Attribute
     {
+        public readonly byte[] NullableFlags;
+
         /// <summary>
         /// A single flag applies to the whole annotated type.
         /// </summary>
@@ -42,6 +44,8 @@ namespace System.Runtime.CompilerServices
     Inherited = false)]
     internal sealed partial class NullableContextAttribute : Attribute
     {
+        public readonly byte Flag;
+
         public NullableContextAttribute(byte flag)
         {
             Flag = flag;
