@@ -1,7 +1,7 @@
 namespace Dratavo.Connect.ManagementServer.WebEntities {
     using Newtonsoft.Json;
     using Dratavo.Connect.ManagementServer.DataStructures;
-    using Dratavo.Connect.SystemContext;
+    using ManagementServerEntities = Dratavo.Connect.ManagementServer.DataStructures.ManagementServerEntities;
     using System;
     using System.Text.Json.Serialization;
 

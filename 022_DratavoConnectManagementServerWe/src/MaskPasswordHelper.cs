@@ -197,9 +197,9 @@ namespace Dratavo.Connect.ManagementServer.WebEntities
                 actionConfigId_inputs[action.ActionConfigurationId ?? System.Guid.Empty] = action;
 
             foreach (var actionconfiviews in actionConfigId_inputs)
-            foreach (var input in actionconfiviews.Value.Inputs)
-                if (input.Value.SecretPresent != null)
-                    input.Value.SecretPresent = true;
+            foreach (var actionInput in actionconfiviews.Value.Inputs)
+                if (actionInput.Value.SecretPresent != null)
+                    actionInput.Value.SecretPresent = true;
 
             actions.Clear();
             foreach (var actionConfigId_input in actionConfigId_inputs)

@@ -1,5 +1,7 @@
 using Dratavo.Connect.ManagementServer.DataStructures.Common;
 using Dratavo.Connect.ManagementServer.WebEntities.Pagination;
+using Newtonsoft.Json;
+using JsonPropertyNameAttribute = System.Text.Json.Serialization.JsonPropertyNameAttribute;
 
 namespace Dratavo.Connect.ManagementServer.WebEntities
 {

@@ -1,4 +1,6 @@
 using Dratavo.Connect.ManagementServer.DataStructures.Permissions;
+using Newtonsoft.Json;
+using JsonPropertyNameAttribute = System.Text.Json.Serialization.JsonPropertyNameAttribute;
 
 namespace Dratavo.Connect.ManagementServer.WebEntities
 {

@@ -1,4 +1,6 @@
 using Dratavo.Connect.ManagementServer.WebEntities.Canvas;
+using Newtonsoft.Json;
+using JsonPropertyNameAttribute = System.Text.Json.Serialization.JsonPropertyNameAttribute;
 
 namespace Dratavo.Connect.ManagementServer.WebEntities
 {

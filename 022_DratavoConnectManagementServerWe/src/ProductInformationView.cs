@@ -1,5 +1,7 @@
 using System;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
+using Newtonsoft.Json;
+using JsonPropertyNameAttribute = System.Text.Json.Serialization.JsonPropertyNameAttribute;
 
 namespace Dratavo.Connect.ManagementServer.WebEntities
 {

@@ -1,6 +1,8 @@
 using Dratavo.Connect.ManagementServer.WebEntities.DeviceViews;
 using Dratavo.Connect.ProtocolDefinitions.Models.Actions;
 using Dratavo.Connect.ProtocolDefinitions.Models.Profile;
+using Newtonsoft.Json;
+using JsonPropertyNameAttribute = System.Text.Json.Serialization.JsonPropertyNameAttribute;
 
 #nullable enable
 

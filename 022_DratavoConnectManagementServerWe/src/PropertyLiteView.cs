@@ -1,5 +1,7 @@
 using Dratavo.Connect.Common;
 using Dratavo.Connect.ProtocolDefinitions.Models.State;
+using Newtonsoft.Json;
+using JsonPropertyNameAttribute = System.Text.Json.Serialization.JsonPropertyNameAttribute;
 
 #nullable enable
 

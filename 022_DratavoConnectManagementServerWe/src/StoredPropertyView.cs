@@ -4,9 +4,7 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using Dratavo.Connect.Common;
 using Dratavo.Connect.Common.Definitions.DataTypes;
-using Dratavo.Connect.ManagementServer.DataStructures.DataAccess.OData;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
-using Dratavo.Connect.ProtocolDefinitions.Models.Definitions;
 using Dratavo.Connect.ProtocolDefinitions.Models.Profile;
 
 /// <summary>
@@ -68,7 +66,7 @@ public class StoredPropertyView
             }
 
             // A definition with no type, or no type block, falls back to String.
-            Type = property.Type?.Type ?? PropertyType.String;
+            Type = property.Type?.Type ?? PropertyType.@string;
             DefaultValue = property.Type?.DefaultValue;
             // Readonly is set only here, inside the property branch, and is not derived from the
             // stored property.

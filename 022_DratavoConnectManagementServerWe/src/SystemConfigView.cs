@@ -4,75 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-/// <summary>
-/// Purposes are stored by number, so existing values must keep their numbers when members are
-/// added.
-/// </summary>
-public enum ConfigEncryptionKeyPurposes
-{
-    /// <summary>
-    /// Key used to encrypt/decrypt profile user settings values.
-    /// </summary>
-    ProfileUserSettings = 0
-}
-
-/// <summary>
-/// Numbers are part of stored and sent data; snapshot entries are expected only when a new database
-/// is created.
-/// </summary>
-public enum ConfigDatabasePurposes
-{
-    /// <summary>
-    /// Management Server application database
-    /// </summary>
-    ManagementServer = 0,
-
-    /// <summary>
-    /// Database snapshot for initial creation of the management server database - only if configuration creates a new db. Can be null.
-    /// </summary>
-    ManagementServerSnapshot = 1,
-
-    /// <summary>
-    /// Database containing Notifications Service data. Can be null if management server and notifications
-    /// service share the same database.
-    /// </summary>
-    NotificationsService = 2,
-
-    /// <summary>
-    /// Database snapshot for initial creation of the notification service database - only if configuration creates a new db. Can be null.
-    /// </summary>
-    NotificationsSnapshot = 3,
-}
-
-/// <summary>
-/// Both purposes carry a self-signed certificate with its private key.
-/// </summary>
-public enum ConfigCertificatePurposes
-{
-    /// <summary>
-    /// Encodes self-signed 256-bit EC device client authentication certificate with private key
-    /// to be issued to devices when authenticating with SDS. Does not support X.509 for this.
-    /// </summary>
-    ManagementServerClient = 0,
-
-    /// <summary>
-    /// Encodes self-signed 256-bit EC management server authentication certificate with private
-    /// key to authenticate with SDS when putting/polling files.
-    /// </summary>
-    ManagementServerApp = 1
-}
-
-/// <summary>
-/// Numeric values identify formats in stored configuration and must not be renumbered.
-/// </summary>
-public enum ConfigCertificateFormats
-{
-#pragma warning disable SA1602 // Enumeration items should be documented
-    PemEncodedCrt = 0,
-    PemEncodedKey = 1,
-    Windows = 2,
-#pragma warning restore SA1602 // Enumeration items should be documented
-}
+// The Config*Purposes and ConfigCertificateFormats enums live in their own files (ConfigEncryptionKeyPurposes.cs ...),
+// as in the IoT twin; the copies repeated here had other members and numbers.
 
 /// <summary>
 /// Full system configuration: cluster, keys, databases and certificates.

@@ -22,6 +22,17 @@ namespace Dratavo.Connect.SemanticEngine.Parser
         Certificate_key = 1 << 3,
         Wifi_Client_PKCS12 = 1 << 4,
         Ethernet_Client_PKCS12 = 1 << 5,
+        Generic_Client = 1 << 6,
+        Mqtt_Client = 1 << 7,
+        Mqtt_Server_Root = 1 << 8,
+        Connect_FileStore_Client = 1 << 9,
+        Connect_FileStore_Server_Root = 1 << 10,
+        Connect_FileStore_Server_Root_PushFile = 1 << 11,
+        Connect_Root = 1 << 12,
+        Registry_Service_Root = 1 << 13,
+        Http_Server = 1 << 14,
+        Logs_Purpose = 1 << 15,
+        Certificate = 1 << 16,
     }
 
     /// <summary>
@@ -34,6 +45,13 @@ namespace Dratavo.Connect.SemanticEngine.Parser
     {
         Unknown = 0,
         DeployCertificateDeviceAction = 1 << 0,
+        RequestCheckIn = 1 << 1,
+        DownloadFile = 1 << 2,
+        DeployPackage = 1 << 3,
+        ProduceDataFile = 1 << 4,
+        ApplyConfiguration = 1 << 5,
+        GenerateCertificate = 1 << 6,
+        ProduceInstallableDataFile = 1 << 7,
     }
 
     /// <summary>
@@ -48,6 +66,14 @@ namespace Dratavo.Connect.SemanticEngine.Parser
         AlertMessage,
         AlertDescription,
         AlertTimeStamp,
+        Fqdn,
+        IPv4,
+        IPv6,
+        MacAddress,
+        SerialNumber,
+        HardwareModel,
+        Manufacturer,
+        FirmwareVersion,
     }
 
     /// <summary>

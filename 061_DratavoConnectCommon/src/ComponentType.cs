@@ -44,5 +44,8 @@ public enum ComponentType
     // Component kinds of protocol adapters that serve connection points, pushes and webhooks
     AgentConnectionPoints,
     PushNotifications,
-    WebHook
+    WebHook,
+
+    SemanticConnect,
+    SemanticParserEngine
 }

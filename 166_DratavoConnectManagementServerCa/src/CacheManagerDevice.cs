@@ -10,7 +10,6 @@ using System.Diagnostics.CodeAnalysis;
 using Dratavo.Connect.ProtocolDefinitions.Models.State;
 using Microsoft.Data.SqlClient;
 using Dratavo.Connect.ManagementServer.DataStructures;
-using Dratavo.Connect.ManagementServer.DataStructures.ApiEntities;
 using Dratavo.Connect.Common.ResourceManagement;
 using System.Collections.Concurrent;
 
@@ -72,7 +71,7 @@ public class CacheManagerDevice : OrchestratorDrivenCachesManager<int>, ICacheMa
     /// Raised after an update with every property whose value changed. Each item carries the
     /// device, the property name, the new value and the user that caused it.
     /// </summary>
-    public event Action<IReadOnlyList<(int deviceId, string key, string value, int? userId)>>? OnDevicePropertyDirtyChanged;
+    public event Action<IReadOnlyList<(int deviceId, string propName, string newValue, int? userId)>>? OnDevicePropertyDirtyChanged;
 
     public CacheManagerDevice(ITelemetryService telemetryService, IResourceTracker resourceTracker, IDeviceInternalInfoCache deviceInternalInfoCache)
     {
@@ -374,7 +373,7 @@ JOIN @TableParam u ON u.Id = D.Id";
             Approved = false,
             Deleted = false,
             Description = string.Empty,
-            DeviceTypeId = template.DeviceType?.Id!.Value,
+            DeviceTypeId = template.DeviceType?.Id,
             Name = template.Name,
             LastUpdate = null,
             ProtocolAdapterId = template.ProtocolAdapter?.Id,
@@ -1227,7 +1226,7 @@ JOIN @TableParam u ON u.Id = D.Id";
     ///                      For all other intents and purpose, no changes are made to state properties.
     /// </param>
     /// <returns>the names of the properties whose value changed</returns>
-    public HashSet<string> UpdateDeviceState(int deviceId, Dictionary<string, string> properties, SyntheticDTO synthetics, int? userId)
+    public HashSet<string> UpdateDeviceState(int deviceId, Dictionary<string, string> properties, SyntheticDTO synthetics = null, int? userId = null)
     {
         // The notification list is only allocated when there are subscribers.
         List<(int, string, string, int?)>? notifyArg = null;

@@ -421,7 +421,7 @@ public class CachedDevice : IDevice, IComparable<IDevice>
     /// control id can change without adding an entry. Each field is read and written under its own
     /// lock, so the update as a whole is not atomic against other threads.
     /// </summary>
-    internal (bool ok, Dictionary<string, string> changedSyntheticProps) ApplySynthetics(SyntheticDTO synthetics)
+    internal (bool hasChanged, Dictionary<string, string> newSynthProps) ApplySynthetics(SyntheticDTO synthetics)
     {
         var current = new Dictionary<string, string>();
         var changed = false;

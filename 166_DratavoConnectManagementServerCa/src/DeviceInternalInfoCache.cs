@@ -10,6 +10,7 @@ using System.Data;
 using System.Reflection;
 using System.Text;
 using Telemetry;
+using Dratavo.Connect.Telemetry;
 
 /// <summary>
 /// Implements thread-safe access and modification of the DB table DeviceToApiDeviceIds

@@ -68,15 +68,15 @@ internal abstract class DoubleBufferedCacheCollection<TCollection, TItem> : IOrc
         }
     }
 
-    public async Task FlushBackBufferAsync(Action<IEnumerable<TItem>>? flushedItemsCollector, Func<IEnumerable<TItem>, Task> flusher, ICacheSyncScheduler? scheduler)
+    public async Task FlushBackBufferAsync(Action<IEnumerable<TItem>>? resultHandler = null, Func<IEnumerable<TItem>, Task> dbWriteAsyncFn = null, ICacheSyncScheduler? cacheSyncScheduler = null)
     {
         try
         {
             if (BackBuffer != null)
             {
                 // The collector receives the whole back buffer before any batch is written.
-                flushedItemsCollector?.Invoke(BackBuffer);
-                await FlushBackBufferAsync(flusher, scheduler);
+                resultHandler?.Invoke(BackBuffer);
+                await FlushBackBufferAsync(dbWriteAsyncFn, cacheSyncScheduler);
                 // BackBuffer is cleared only after every batch succeeds. On an exception it stays
                 // set, so the next call submits all of its items again, including batches already
                 // written.

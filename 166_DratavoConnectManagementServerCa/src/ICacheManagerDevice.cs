@@ -166,8 +166,8 @@ namespace Dratavo.Connect.ManagementServer.Cache
         HashSet<string> UpdateDeviceState(
             int deviceId, 
             Dictionary<string, string> properties, 
-            SyntheticDTO synthetics,
-            int? userId);
+            SyntheticDTO synthetics = null,
+            int? userId = null);
 
         /// <summary>
         /// Gets a list of strings mapping PropIds (the index of the list) to PropName (the item at the index) for looking up missing properties through SQL.

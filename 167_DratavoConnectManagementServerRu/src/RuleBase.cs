@@ -14,7 +14,7 @@ namespace Dratavo.Connect.ManagementServer.Rules.Engine2
         public bool isTransitionRule;
         public string name = null!;
         public List<int> eventDeviceTypeIds = new();
-        public RuleEntities.RuleType type;
+        public DataStructures.RuleEntities.RuleType type;
         public string? eventId;
         public RelevantEntities? relevantEntities;
         public List<string>? collectedDeviceProperties;

@@ -27,7 +27,7 @@ public class DeviceCertificateAssociationView
         // existing view. A null deployment time is passed through as null, not replaced with a
         // default.
         DeploymentDateTime = deviceToCertificate.DeploymentDateTime;
-        DeploymentStatus = deviceToCertificate.DeploymentStatus;
+        DeploymentStatus = (DeploymentStatusView)deviceToCertificate.DeploymentStatus;
         AssociationDateTime = deviceToCertificate.AssociationDateTime;
         // Device must be loaded with the link record (for example, included in the query). If it
         // is null, reading Name here throws a NullReferenceException and the view is never built.

@@ -26,7 +26,7 @@ namespace Dratavo.Connect.ManagementServer.WebEntities.Cluster
       foreach (var r in AllReasons)
       {
         // None is skipped because HasFlag of a zero value is always true.
-        if (r != ComponentClustersDisabledReason.None && reasons.HasFlag(r))
+        if (r != ComponentClustersDisabledReason.AllOk && reasons.HasFlag(r))
         {
           switch (r)
           {
@@ -38,7 +38,7 @@ namespace Dratavo.Connect.ManagementServer.WebEntities.Cluster
               disabledReasonsCodes.Add(ErrorCode.MsClusterDisabledReasonDatabaseNotAccessible);
               break;
 
-            case ComponentClustersDisabledReason.CertificateMismatch:
+            case ComponentClustersDisabledReason.CertificatesMismatch:
               disabledReasonsCodes.Add(ErrorCode.MsClusterDisabledReasonCertificateMismatch);
               break;
 

@@ -8,5 +8,5 @@ using Dratavo.Connect.Common.Definitions.FileStoreModels;
 /// </summary>
 public class FirmwareItemsQuery : ItemsQuery
 {
-  public FileRemovalFilter ExpiryFilter { get; set; } = FileRemovalFilter.NotRemoved;
+  public FileRemovalFilter ExpiryFilter { get; set; } = FileRemovalFilter.OnlyActive;
 }

@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using Dratavo.Connect.ManagementServer.DataStructures;
 using Dratavo.Connect.ManagementServer.DataStructures.Settings;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
 using System;

@@ -1,3 +1,6 @@
+using Newtonsoft.Json;
+using JsonPropertyNameAttribute = System.Text.Json.Serialization.JsonPropertyNameAttribute;
+
 namespace Dratavo.Connect.ManagementServer.WebEntities.RuleEntities;
 
 /// <summary>

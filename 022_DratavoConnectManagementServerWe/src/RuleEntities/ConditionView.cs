@@ -1,6 +1,8 @@
 namespace Dratavo.Connect.ManagementServer.WebEntities.RuleEntities;
 
 using Dratavo.Connect.Common.Definitions.DataTypes;
+using Newtonsoft.Json;
+using JsonPropertyNameAttribute = System.Text.Json.Serialization.JsonPropertyNameAttribute;
 
 /// <summary>
 /// One condition in a rule, targeting devices, device types, or device types inside device groups.

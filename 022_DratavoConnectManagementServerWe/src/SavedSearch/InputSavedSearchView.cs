@@ -1,6 +1,8 @@
 namespace Dratavo.Connect.ManagementServer.WebEntities.SavedSearch;
 
 using Dratavo.Connect.ManagementServer.DataStructures.SavedSearches;
+using Newtonsoft.Json;
+using JsonPropertyNameAttribute = System.Text.Json.Serialization.JsonPropertyNameAttribute;
 
 /// <summary>
 /// Body for creating a saved search; the Id is assigned by the server and returned in

@@ -1,6 +1,8 @@
 namespace Dratavo.Connect.ManagementServer.WebEntities.SavedSearch;
 
 using Dratavo.Connect.ManagementServer.DataStructures.SavedSearches;
+using Newtonsoft.Json;
+using JsonPropertyNameAttribute = System.Text.Json.Serialization.JsonPropertyNameAttribute;
 
 /// <summary>
 /// The JSON key "searchType" differs from the property name SavedSearchType, matching the input

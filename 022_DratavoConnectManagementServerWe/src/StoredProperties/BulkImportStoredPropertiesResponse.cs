@@ -1,6 +1,10 @@
 namespace Dratavo.Connect.ManagementServer.WebEntities.StoredProperties;
 
 using Dratavo.Connect.Common.Definitions.DataTypes;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using JsonStringEnumConverter = System.Text.Json.Serialization.JsonStringEnumConverter;
+using JsonPropertyNameAttribute = System.Text.Json.Serialization.JsonPropertyNameAttribute;
 
 /// <summary>
 /// Closed generic subclass, giving the response a concrete, non-generic type name for each failed

@@ -1,3 +1,8 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using JsonStringEnumConverter = System.Text.Json.Serialization.JsonStringEnumConverter;
+using JsonPropertyNameAttribute = System.Text.Json.Serialization.JsonPropertyNameAttribute;
+
 namespace Dratavo.Connect.ManagementServer.WebEntities.StoredProperties;
 
 /// <summary>

@@ -1,10 +1,36 @@
 namespace Dratavo.Connect.ManagementServer.DataStructures.RuleEntities
 {
     /// <summary>
-    /// Rule row of dbo.Rules, the target of EmailTemplate.Rule (declared nowhere else). Its one
-    /// caller here only names the type; members come with the parts that read them.
+    /// Rule row of dbo.Rules (columns as in TblRules).
     /// </summary>
     public class Rule
     {
+        public int Id { get; set; }
+
+        public string? Name { get; set; }
+
+        public string? Description { get; set; }
+
+        public string? RuleJson { get; set; }
+
+        public RuleType RuleType { get; set; }
+
+        public DateTimeOffset CreationDate { get; set; }
+
+        public int CreatedBy { get; set; }
+
+        public DateTimeOffset? LastFired { get; set; }
+
+        public bool? LastTransitionEval { get; set; }
+
+        public string? LastEvaluationPassedDeviceIds { get; set; }
+
+        public bool IsActive { get; set; } = true;
+
+        public string? TransitionStateJson { get; set; }
+
+        public int ModifiedBy { get; set; }
+
+        public DateTimeOffset ModifiedDate { get; set; }
     }
 }

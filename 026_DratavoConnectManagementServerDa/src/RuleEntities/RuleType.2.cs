@@ -17,6 +17,8 @@ namespace Dratavo.Connect.ManagementServer.DataStructures.RuleEntities
 
         Configuration,
 
-        Compliance
+        Compliance,
+
+        UnmanageDevice
     }
 }

@@ -7,6 +7,7 @@ namespace Dratavo.Connect.ManagementServer.DataStructures.Settings
     {
         FQDN = 1,
         IPAddress = 2,
-        None = 3
+        None = 3,
+        IpRange = 4
     }
 }

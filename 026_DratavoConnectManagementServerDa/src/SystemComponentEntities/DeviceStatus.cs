@@ -7,6 +7,10 @@ namespace Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntitie
     {
         Green = 1,
         Yellow = 2,
-        Red = 3
+        Red = 3,
+        OK = 4,
+        Pending = 5,
+        EnrollmentFailed = 6,
+        CertificateExpired = 7
     }
 }

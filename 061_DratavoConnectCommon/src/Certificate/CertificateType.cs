@@ -7,5 +7,6 @@ public enum CertificateType
 {
 	root,
 	client,
-	server
+	server,
+	ForTransfer
 }

@@ -58,6 +58,8 @@ namespace Dratavo.Connect.Common.ResourceManagement
         [CommonMetricInfo(nameof(GoogleCloudPubSubWorkload))]
         GoogleCloudPubSubWorkload,
         [CommonMetricInfo(nameof(GoogleCloudPubSubWorkers))]
-        GoogleCloudPubSubWorkers
+        GoogleCloudPubSubWorkers,
+        [CommonMetricInfo(nameof(Cache))]
+        Cache
     }
 }

@@ -10,7 +10,7 @@ namespace Dratavo.Connect.ManagementServer.Cache.Orchestration;
 /// Registers its caches with the orchestrator as one owner under Name. Locking and switching act on
 /// every cache in Caches.
 /// </summary>
-public abstract class OrchestratorDrivenCachesManager<TItem>
+public abstract class OrchestratorDrivenCachesManager<TItem> : IOrchestratorDrivenCachesManager<TItem>
 {
     private static readonly ILogger Log = Serilog.Log.ForContext(MethodBase.GetCurrentMethod().DeclaringType);
 

@@ -38,7 +38,7 @@ namespace Dratavo.Connect.ManagementServer.WebEntities.Certificates.Converters
                 // unlisted value falls out of the switch and ends in the throw below.
                 switch ((CAType)authorityTypeElement.GetInt32())
                 {
-                    case CAType.GenericSCEP:
+                    case CAType.Generic_SCEP:
                         {
                             // The caller's options are not passed on, so the concrete type is read
                             // with default serializer settings; this also keeps the call from
@@ -85,7 +85,7 @@ namespace Dratavo.Connect.ManagementServer.WebEntities.Certificates.Converters
             // An unrecognized authority type writes "_discriminator" as JSON null.
             string typeName = value.AuthorityType switch
             {
-                CAType.GenericSCEP => nameof(GenericSCEPTemplateView),
+                CAType.Generic_SCEP => nameof(GenericSCEPTemplateView),
                 CAType.ADCS => nameof(AdcsTemplateView),
                 CAType.EJBCA => nameof(EjbcaTemplateView),
                 _ => null

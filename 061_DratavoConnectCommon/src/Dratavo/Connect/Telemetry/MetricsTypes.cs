@@ -29,5 +29,9 @@ public enum MetricsTypes
     /// Period incremental long type 
     /// This type is may be used only from native telemetry implementation because it requires writing unsigned long to an output buffer
     /// </summary>
-    PeriodIncrementalDelta = 1 << 3
+    PeriodIncrementalDelta = 1 << 3,
+
+    Counter = 1 << 4,
+
+    StopWatch = 1 << 5
 }
