@@ -5,7 +5,8 @@ namespace Dratavo.HelpDesk.Service.History.RestApi
     using Framework.Configuration.Database.Interface;
     using Framework.Configuration.Providers;
     using log4net;
-    using Microsoft.Practices.Unity;
+    using Unity;
+    using Unity.Injection;
     using Database.Interface;
     using Framework.Core.Configuration;
     using Framework.Core;

@@ -3,7 +3,8 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Security.Claims;
 using System.Threading;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Injection;
 using Dratavo.HelpDesk.Framework.Core;
 using Dratavo.HelpDesk.Framework.Messaging;
 using Dratavo.HelpDesk.Framework.SelfHost;

@@ -9,7 +9,8 @@ namespace Dratavo.HelpDesk.Service.Snapshot.RestApi
 
     using log4net;
 
-    using Microsoft.Practices.Unity;
+    using Unity;
+    using Unity.Injection;
 
     using Dratavo.HelpDesk.Framework.Client.Connection;
     using Dratavo.HelpDesk.Framework.Client.MobiControl;

@@ -1,7 +1,8 @@
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using log4net;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Injection;
 using Dratavo.HelpDesk.Framework.Core;
 using Dratavo.HelpDesk.Framework.Core.Configuration;
 using Dratavo.HelpDesk.Framework.Messaging;

@@ -6,6 +6,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Dratavo.HelpDesk.Service.Contracts.Properties;
 using Dratavo.HelpDesk.Framework.Security.Models;
+using Dratavo.HelpDesk.Framework.Client.Models;
 
 namespace Dratavo.HelpDesk.Service.Contracts.Account
 {
@@ -31,7 +32,7 @@ namespace Dratavo.HelpDesk.Service.Contracts.Account
         public string ConnectionName { get; set; }
 
         [DataMember(Name = "accessUrl"), Required]
-        [UrlDataType(null, true, true, ErrorMessageResourceName = "Error_InvalidUrl",
+        [UrlDataType(null, true, ErrorMessageResourceName = "Error_InvalidUrl",
             ErrorMessageResourceType = typeof(Resources))]
         public string AccessUrl { get; set; }
 

@@ -3,7 +3,7 @@ using Dratavo.HelpDesk.Framework.Client.Connection;
 
 namespace Dratavo.HelpDesk.Service.Contracts.Sabha
 {
-    public interface ISabhaService : IBasicConnection
+    public interface ISabhaService : IBasicConnection, System.IDisposable
     {
         /// <summary>
         /// Returns the client credentials, including the secret, while GetConfigAsync returns only

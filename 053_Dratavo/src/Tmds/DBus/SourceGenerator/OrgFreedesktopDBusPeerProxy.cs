@@ -6,13 +6,13 @@ namespace Tmds.DBus.SourceGenerator;
 internal class OrgFreedesktopDBusPeerProxy
 {
     private const string Interface = "org.freedesktop.DBus.Peer";
-    private readonly Connection _connection;
+    private readonly DBusConnection _connection;
     private readonly string _destination;
     /// <summary>
     /// The path may be null. It is passed to the header as given.
     /// </summary>
     private readonly string? _path;
-    public OrgFreedesktopDBusPeerProxy(Connection connection, string destination, string? path)
+    public OrgFreedesktopDBusPeerProxy(DBusConnection connection, string destination, string? path)
     {
         _connection = connection; _destination = destination; _path = path;
     }

@@ -8,10 +8,10 @@ namespace Tmds.DBus.SourceGenerator;
 internal class OrgFreedesktopDBusPropertiesProxy
 {
     private const string Interface = "org.freedesktop.DBus.Properties";
-    private readonly Connection _connection;
+    private readonly DBusConnection _connection;
     private readonly string _destination;
     private readonly string? _path;
-    public OrgFreedesktopDBusPropertiesProxy(Connection connection, string destination, string? path)
+    public OrgFreedesktopDBusPropertiesProxy(DBusConnection connection, string destination, string? path)
     {
         _connection = connection; _destination = destination; _path = path;
     }

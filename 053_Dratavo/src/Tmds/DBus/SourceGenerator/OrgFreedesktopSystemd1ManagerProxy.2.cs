@@ -1148,7 +1148,7 @@ partial class OrgFreedesktopSystemd1ManagerProxy
         /// delivered or decoded.
         /// </summary>
         public ValueTask<IDisposable> WatchPropertiesChangedAsync(Action<Exception?, PropertyChanges<OrgFreedesktopSystemd1ManagerProperties>> handler, bool emitOnCapturedContext = true, ObserverFlags flags = ObserverFlags.None)
-            => SignalHelper.WatchPropertiesChangedAsync(_connection, _destination, _path, Interface, ReadPropertiesChangedMessage, handler, emitOnCapturedContext, flags);
+            => SignalHelper.WatchPropertiesChangedAsync(_connection, _destination, _path, Interface, __Handler_PropertiesChanged, handler, emitOnCapturedContext, flags);
 
         /// <summary>
         /// Returns the object path of the unit loaded under the given name. A failed lookup

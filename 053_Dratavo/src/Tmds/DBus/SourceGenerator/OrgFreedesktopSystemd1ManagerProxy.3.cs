@@ -104,17 +104,17 @@ namespace Tmds.DBus.SourceGenerator
         /// The four ListUnits variants return the same ten-field tuple through one reader,
         /// ReadMessage_arssssssousoz. If that tuple changes, all four methods must change together.
         /// </summary>
-        public Task<(string, string, string, string, string, string, ObjectPath, uint, string, ObjectPath)[]> ListUnitsAsync()
+        public Task<(string, string, string, string, string, string, ObjectPath, (uint, string, ObjectPath))[]> ListUnitsAsync()
             => _connection.CallMethodAsync(CreateListUnitsMessage(), (Message m, object? s) => ReaderExtensions.ReadMessage_arssssssousoz(m, s), (object?)null);
         /// <summary>
         /// The states array is sent unchanged. ListUnitsByPatterns likewise sends states first and
         /// patterns second.
         /// </summary>
-        public Task<(string, string, string, string, string, string, ObjectPath, uint, string, ObjectPath)[]> ListUnitsFilteredAsync(string[] states)
+        public Task<(string, string, string, string, string, string, ObjectPath, (uint, string, ObjectPath))[]> ListUnitsFilteredAsync(string[] states)
             => _connection.CallMethodAsync(CreateListUnitsFilteredMessage(states), (Message m, object? s) => ReaderExtensions.ReadMessage_arssssssousoz(m, s), (object?)null);
-        public Task<(string, string, string, string, string, string, ObjectPath, uint, string, ObjectPath)[]> ListUnitsByPatternsAsync(string[] states, string[] patterns)
+        public Task<(string, string, string, string, string, string, ObjectPath, (uint, string, ObjectPath))[]> ListUnitsByPatternsAsync(string[] states, string[] patterns)
             => _connection.CallMethodAsync(CreateListUnitsByPatternsMessage(states, patterns), (Message m, object? s) => ReaderExtensions.ReadMessage_arssssssousoz(m, s), (object?)null);
-        public Task<(string, string, string, string, string, string, ObjectPath, uint, string, ObjectPath)[]> ListUnitsByNamesAsync(string[] names)
+        public Task<(string, string, string, string, string, string, ObjectPath, (uint, string, ObjectPath))[]> ListUnitsByNamesAsync(string[] names)
             => _connection.CallMethodAsync(CreateListUnitsByNamesMessage(names), (Message m, object? s) => ReaderExtensions.ReadMessage_arssssssousoz(m, s), (object?)null);
         public Task<(uint, string, string, string, ObjectPath, ObjectPath)[]> ListJobsAsync()
             => _connection.CallMethodAsync(CreateListJobsMessage(), (Message m, object? s) => ReaderExtensions.ReadMessage_arusssooz(m, s), (object?)null);

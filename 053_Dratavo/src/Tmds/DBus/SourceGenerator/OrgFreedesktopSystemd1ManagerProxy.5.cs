@@ -11,7 +11,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
     /// member of the manager interface. The body is always signature "ss": first this proxy's
     /// interface name, then the property name.
     /// </summary>
-    private MessageBuffer __CreateMessage_Get_DefaultLimitCORESoft()
+    private MessageBuffer CreateGetDefaultLimitCORESoftMessage()
     {
         // The using declaration disposes the writer when the method returns. CreateMessage has
         // already produced the buffer by then, so the returned message outlives the writer.
@@ -32,7 +32,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
         return __writer.CreateMessage();
     }
 
-    private MessageBuffer __CreateMessage_Get_DefaultLimitRSS()
+    private MessageBuffer CreateGetDefaultLimitRSSMessage()
     {
         using var __writer = _connection.GetMessageWriter();
         __writer.WriteMethodCallHeader(
@@ -46,7 +46,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
         return __writer.CreateMessage();
     }
 
-    private MessageBuffer __CreateMessage_Get_DefaultLimitRSSSoft()
+    private MessageBuffer CreateGetDefaultLimitRSSSoftMessage()
     {
         using var __writer = _connection.GetMessageWriter();
         __writer.WriteMethodCallHeader(
@@ -60,7 +60,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
         return __writer.CreateMessage();
     }
 
-    private MessageBuffer __CreateMessage_Get_DefaultLimitNOFILE()
+    private MessageBuffer CreateGetDefaultLimitNOFILEMessage()
     {
         using var __writer = _connection.GetMessageWriter();
         __writer.WriteMethodCallHeader(
@@ -74,7 +74,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
         return __writer.CreateMessage();
     }
 
-    private MessageBuffer __CreateMessage_Get_DefaultLimitNOFILESoft()
+    private MessageBuffer CreateGetDefaultLimitNOFILESoftMessage()
     {
         using var __writer = _connection.GetMessageWriter();
         __writer.WriteMethodCallHeader(
@@ -88,7 +88,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
         return __writer.CreateMessage();
     }
 
-    private MessageBuffer __CreateMessage_Get_DefaultLimitAS()
+    private MessageBuffer CreateGetDefaultLimitASMessage()
     {
         using var __writer = _connection.GetMessageWriter();
         __writer.WriteMethodCallHeader(
@@ -102,7 +102,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
         return __writer.CreateMessage();
     }
 
-    private MessageBuffer __CreateMessage_Get_DefaultLimitASSoft()
+    private MessageBuffer CreateGetDefaultLimitASSoftMessage()
     {
         using var __writer = _connection.GetMessageWriter();
         __writer.WriteMethodCallHeader(
@@ -116,7 +116,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
         return __writer.CreateMessage();
     }
 
-    private MessageBuffer __CreateMessage_Get_DefaultLimitNPROC()
+    private MessageBuffer CreateGetDefaultLimitNPROCMessage()
     {
         using var __writer = _connection.GetMessageWriter();
         __writer.WriteMethodCallHeader(
@@ -130,7 +130,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
         return __writer.CreateMessage();
     }
 
-    private MessageBuffer __CreateMessage_Get_DefaultLimitNPROCSoft()
+    private MessageBuffer CreateGetDefaultLimitNPROCSoftMessage()
     {
         using var __writer = _connection.GetMessageWriter();
         __writer.WriteMethodCallHeader(
@@ -144,7 +144,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
         return __writer.CreateMessage();
     }
 
-    private MessageBuffer __CreateMessage_Get_DefaultLimitMEMLOCK()
+    private MessageBuffer CreateGetDefaultLimitMEMLOCKMessage()
     {
         using var __writer = _connection.GetMessageWriter();
         __writer.WriteMethodCallHeader(
@@ -158,7 +158,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
         return __writer.CreateMessage();
     }
 
-    private MessageBuffer __CreateMessage_Get_DefaultLimitMEMLOCKSoft()
+    private MessageBuffer CreateGetDefaultLimitMEMLOCKSoftMessage()
     {
         using var __writer = _connection.GetMessageWriter();
         __writer.WriteMethodCallHeader(
@@ -172,7 +172,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
         return __writer.CreateMessage();
     }
 
-    private MessageBuffer __CreateMessage_Get_DefaultLimitLOCKS()
+    private MessageBuffer CreateGetDefaultLimitLOCKSMessage()
     {
         using var __writer = _connection.GetMessageWriter();
         __writer.WriteMethodCallHeader(
@@ -186,7 +186,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
         return __writer.CreateMessage();
     }
 
-    private MessageBuffer __CreateMessage_Get_DefaultLimitLOCKSSoft()
+    private MessageBuffer CreateGetDefaultLimitLOCKSSoftMessage()
     {
         using var __writer = _connection.GetMessageWriter();
         __writer.WriteMethodCallHeader(
@@ -200,7 +200,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
         return __writer.CreateMessage();
     }
 
-    private MessageBuffer __CreateMessage_Get_DefaultLimitSIGPENDING()
+    private MessageBuffer CreateGetDefaultLimitSIGPENDINGMessage()
     {
         using var __writer = _connection.GetMessageWriter();
         __writer.WriteMethodCallHeader(
@@ -214,7 +214,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
         return __writer.CreateMessage();
     }
 
-    private MessageBuffer __CreateMessage_Get_DefaultLimitSIGPENDINGSoft()
+    private MessageBuffer CreateGetDefaultLimitSIGPENDINGSoftMessage()
     {
         using var __writer = _connection.GetMessageWriter();
         __writer.WriteMethodCallHeader(
@@ -228,7 +228,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
         return __writer.CreateMessage();
     }
 
-    private MessageBuffer __CreateMessage_Get_DefaultLimitMSGQUEUE()
+    private MessageBuffer CreateGetDefaultLimitMSGQUEUEMessage()
     {
         using var __writer = _connection.GetMessageWriter();
         __writer.WriteMethodCallHeader(
@@ -242,7 +242,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
         return __writer.CreateMessage();
     }
 
-    private MessageBuffer __CreateMessage_Get_DefaultLimitMSGQUEUESoft()
+    private MessageBuffer CreateGetDefaultLimitMSGQUEUESoftMessage()
     {
         using var __writer = _connection.GetMessageWriter();
         __writer.WriteMethodCallHeader(
@@ -256,7 +256,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
         return __writer.CreateMessage();
     }
 
-    private MessageBuffer __CreateMessage_Get_DefaultLimitNICE()
+    private MessageBuffer CreateGetDefaultLimitNICEMessage()
     {
         using var __writer = _connection.GetMessageWriter();
         __writer.WriteMethodCallHeader(
@@ -270,7 +270,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
         return __writer.CreateMessage();
     }
 
-    private MessageBuffer __CreateMessage_Get_DefaultLimitNICESoft()
+    private MessageBuffer CreateGetDefaultLimitNICESoftMessage()
     {
         using var __writer = _connection.GetMessageWriter();
         __writer.WriteMethodCallHeader(
@@ -284,7 +284,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
         return __writer.CreateMessage();
     }
 
-    private MessageBuffer __CreateMessage_Get_DefaultLimitRTPRIO()
+    private MessageBuffer CreateGetDefaultLimitRTPRIOMessage()
     {
         using var __writer = _connection.GetMessageWriter();
         __writer.WriteMethodCallHeader(
@@ -298,7 +298,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
         return __writer.CreateMessage();
     }
 
-    private MessageBuffer __CreateMessage_Get_DefaultLimitRTPRIOSoft()
+    private MessageBuffer CreateGetDefaultLimitRTPRIOSoftMessage()
     {
         using var __writer = _connection.GetMessageWriter();
         __writer.WriteMethodCallHeader(
@@ -312,7 +312,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
         return __writer.CreateMessage();
     }
 
-    private MessageBuffer __CreateMessage_Get_DefaultLimitRTTIME()
+    private MessageBuffer CreateGetDefaultLimitRTTIMEMessage()
     {
         using var __writer = _connection.GetMessageWriter();
         __writer.WriteMethodCallHeader(
@@ -326,7 +326,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
         return __writer.CreateMessage();
     }
 
-    private MessageBuffer __CreateMessage_Get_DefaultLimitRTTIMESoft()
+    private MessageBuffer CreateGetDefaultLimitRTTIMESoftMessage()
     {
         using var __writer = _connection.GetMessageWriter();
         __writer.WriteMethodCallHeader(
@@ -344,7 +344,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
     /// Same "ss" Get shape as the limit getters. Only the property name differs, so the reply's
     /// value type depends on how the service declares this property.
     /// </summary>
-    private MessageBuffer __CreateMessage_Get_DefaultTasksMax()
+    private MessageBuffer CreateGetDefaultTasksMaxMessage()
     {
         using var __writer = _connection.GetMessageWriter();
         __writer.WriteMethodCallHeader(
@@ -358,7 +358,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
         return __writer.CreateMessage();
     }
 
-    private MessageBuffer __CreateMessage_Get_TimerSlackNSec()
+    private MessageBuffer CreateGetTimerSlackNSecMessage()
     {
         using var __writer = _connection.GetMessageWriter();
         __writer.WriteMethodCallHeader(
@@ -372,7 +372,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
         return __writer.CreateMessage();
     }
 
-    private MessageBuffer __CreateMessage_Get_DefaultOOMPolicy()
+    private MessageBuffer CreateGetDefaultOOMPolicyMessage()
     {
         using var __writer = _connection.GetMessageWriter();
         __writer.WriteMethodCallHeader(
@@ -386,7 +386,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
         return __writer.CreateMessage();
     }
 
-    private MessageBuffer __CreateMessage_Get_CtrlAltDelBurstAction()
+    private MessageBuffer CreateGetCtrlAltDelBurstActionMessage()
     {
         using var __writer = _connection.GetMessageWriter();
         __writer.WriteMethodCallHeader(
@@ -797,4 +797,28 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
         __writer.Dispose();
         return __message;
     }
+
+    // The proxy's callers (OrgFreedesktopSystemd1ManagerProxy.2.cs, .3.cs) pass plain arguments; these
+    // pack them into the Args structs that the builders above take.
+    private MessageBuffer CreateGetUnitMessage(string name) { var args = new GetUnitArgs { proxy = this, name = name }; return __CreateMessage_GetUnit(ref args); }
+    private MessageBuffer CreateGetUnitByPIDMessage(uint pid) { var args = new GetUnitByPIDArgs { proxy = this, pid = pid }; return __CreateMessage_GetUnitByPID(ref args); }
+    private MessageBuffer CreateGetUnitByInvocationIDMessage(byte[] invocationId) { var args = new GetUnitByInvocationIDArgs { proxy = this, invocationId = invocationId }; return __CreateMessage_GetUnitByInvocationID(ref args); }
+    private MessageBuffer CreateGetUnitByControlGroupMessage(string cgroup) { var args = new GetUnitByControlGroupArgs { proxy = this, cgroup = cgroup }; return __CreateMessage_GetUnitByControlGroup(ref args); }
+    private MessageBuffer CreateLoadUnitMessage(string name) { var args = new LoadUnitArgs { proxy = this, name = name }; return __CreateMessage_LoadUnit(ref args); }
+    private MessageBuffer CreateStartUnitMessage(string name, string mode) { var args = new StartUnitArgs { proxy = this, name = name, mode = mode }; return __CreateMessage_StartUnit(ref args); }
+    private MessageBuffer CreateStartUnitReplaceMessage(string oldUnit, string newUnit, string mode) { var args = new StartUnitReplaceArgs { proxy = this, oldUnit = oldUnit, newUnit = newUnit, mode = mode }; return __CreateMessage_StartUnitReplace(ref args); }
+    private MessageBuffer CreateStopUnitMessage(string name, string mode) { var args = new StopUnitArgs { proxy = this, name = name, mode = mode }; return __CreateMessage_StopUnit(ref args); }
+    private MessageBuffer CreateReloadUnitMessage(string name, string mode) { var args = new ReloadUnitArgs { proxy = this, name = name, mode = mode }; return __CreateMessage_ReloadUnit(ref args); }
+    private MessageBuffer CreateRestartUnitMessage(string name, string mode) { var args = new RestartUnitArgs { proxy = this, name = name, mode = mode }; return __CreateMessage_RestartUnit(ref args); }
+    private MessageBuffer CreateTryRestartUnitMessage(string name, string mode) { var args = new TryRestartUnitArgs { proxy = this, name = name, mode = mode }; return __CreateMessage_TryRestartUnit(ref args); }
+    private MessageBuffer CreateReloadOrRestartUnitMessage(string name, string mode) { var args = new ReloadOrRestartUnitArgs { proxy = this, name = name, mode = mode }; return __CreateMessage_ReloadOrRestartUnit(ref args); }
+    private MessageBuffer CreateReloadOrTryRestartUnitMessage(string name, string mode) { var args = new ReloadOrTryRestartUnitArgs { proxy = this, name = name, mode = mode }; return __CreateMessage_ReloadOrTryRestartUnit(ref args); }
+    private MessageBuffer CreateEnqueueUnitJobMessage(string name, string jobType, string jobMode) { var args = new EnqueueUnitJobArgs { proxy = this, name = name, jobType = jobType, jobMode = jobMode }; return __CreateMessage_EnqueueUnitJob(ref args); }
+    private MessageBuffer CreateKillUnitMessage(string name, string whom, int signal) { var args = new KillUnitArgs { proxy = this, name = name, whom = whom, signal = signal }; return __CreateMessage_KillUnit(ref args); }
+    private MessageBuffer CreateCleanUnitMessage(string name, string[] mask) { var args = new CleanUnitArgs { proxy = this, name = name, mask = mask }; return __CreateMessage_CleanUnit(ref args); }
+    private MessageBuffer CreateFreezeUnitMessage(string name) { var args = new FreezeUnitArgs { proxy = this, name = name }; return __CreateMessage_FreezeUnit(ref args); }
+    private MessageBuffer CreateThawUnitMessage(string name) { var args = new ThawUnitArgs { proxy = this, name = name }; return __CreateMessage_ThawUnit(ref args); }
+    private MessageBuffer CreateResetFailedUnitMessage(string name) { var args = new ResetFailedUnitArgs { proxy = this, name = name }; return __CreateMessage_ResetFailedUnit(ref args); }
+    private MessageBuffer CreateSetUnitPropertiesMessage(string name, bool runtime, (string Key, VariantValue Value)[] properties) { var args = new SetUnitPropertiesArgs { proxy = this, name = name, runtime = runtime, properties = properties }; return __CreateMessage_SetUnitProperties(ref args); }
+    private MessageBuffer CreateBindMountUnitMessage(string name, string source, string destination, bool readOnly, bool mkdir) { var args = new BindMountUnitArgs { proxy = this, name = name, source = source, destination = destination, readOnly = readOnly, mkdir = mkdir }; return __CreateMessage_BindMountUnit(ref args); }
 }

@@ -72,7 +72,7 @@ namespace Tmds.DBus.SourceGenerator
         /// name/variant pairs. The aux entries each pair a name with their own name/variant list,
         /// so this call nests the same pair layout one level deeper.
         /// </summary>
-        private MessageBuffer CreateStartTransientUnitMessage(string name, string mode, (string, object)[] properties, (string, (string, object)[])[] aux)
+        private MessageBuffer CreateStartTransientUnitMessage(string name, string mode, (string, VariantValue)[] properties, (string, (string, VariantValue)[])[] aux)
         {
             var _writer = _connection.GetMessageWriter();
             _writer.WriteMethodCallHeader(

@@ -614,6 +614,19 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
         public bool force;
     }
 
+    [StructLayout(LayoutKind.Auto)]
+    private struct bv { public string mode; public bool runtime; public bool force; }
+    [StructLayout(LayoutKind.Auto)]
+    private struct bw { public string[] files; public string target; public string type; public bool runtime; public bool force; }
+    [StructLayout(LayoutKind.Auto)]
+    private struct bx { public string name; public bool runtime; }
+    [StructLayout(LayoutKind.Auto)]
+    private struct bz { public byte number; }
+    [StructLayout(LayoutKind.Auto)]
+    private struct ca { public string name; }
+    [StructLayout(LayoutKind.Auto)]
+    private struct cb { public uint uid; }
+
     /// <summary>
     /// Builds the PresetAllUnitFiles call. Only the message is built here; sending it and reading
     /// any reply happen elsewhere.

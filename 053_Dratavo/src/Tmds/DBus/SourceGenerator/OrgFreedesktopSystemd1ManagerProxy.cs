@@ -9,7 +9,7 @@ namespace Tmds.DBus.SourceGenerator
         /// property read and write to another interface on the same object.
         /// </summary>
         const string Interface = "org.freedesktop.systemd1.Manager";
-        readonly Connection _connection;
+        readonly DBusConnection _connection;
         /// <summary>
         /// The destination is the bus name and the path is the object path. Both are fixed at
         /// construction and reused for every message, so one instance always addresses one object.
@@ -21,7 +21,7 @@ namespace Tmds.DBus.SourceGenerator
         /// lifetime and must keep it open while calls are pending. No argument is checked, so a bad
         /// destination or path only shows up when a call fails.
         /// </summary>
-        public OrgFreedesktopSystemd1ManagerProxy(Connection connection, string destination, string path)
+        public OrgFreedesktopSystemd1ManagerProxy(DBusConnection connection, string destination, string path)
         {
             _connection = connection;
             _destination = destination;

@@ -14,7 +14,7 @@ namespace Tmds.DBus.SourceGenerator
         /// every Properties Get/GetAll call, so changing it affects both kinds of call.
         /// </summary>
         private const string Interface = "org.freedesktop.systemd1.Unit";
-        private readonly Connection _connection;
+        private readonly DBusConnection _connection;
         private readonly string _destination;
         private readonly string _path;
         /// <summary>
@@ -22,7 +22,7 @@ namespace Tmds.DBus.SourceGenerator
         /// property-change watch. Nothing here checks them; a wrong value only shows up when the
         /// bus rejects a call.
         /// </summary>
-        public OrgFreedesktopSystemd1UnitProxy(Connection connection, string destination, string path)
+        public OrgFreedesktopSystemd1UnitProxy(DBusConnection connection, string destination, string path)
         {
             _connection = connection;
             _destination = destination;

@@ -147,7 +147,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
     /// one variant holding the new value. Set returns no value: success is an empty reply and
     /// failure is an error reply.
     /// </summary>
-    private MessageBuffer CreateSetLogLevelMessage(ref SetLogLevelArgArgs arguments)
+    private MessageBuffer CreateSetLogLevelMessage(string value)
     {
         MessageWriter writer = _connection.GetMessageWriter();
         writer.WriteMethodCallHeader(
@@ -164,7 +164,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
         // match the property's declared type. Writing any other type still builds a valid message,
         // but the call fails when it runs. Nothing here checks arguments.value, so whatever it
         // holds is written as the value.
-        writer.WriteVariant_s(arguments.value);
+        writer.WriteVariant_s(value);
         var message = writer.CreateMessage();
         writer.Dispose();
         return message;
@@ -191,7 +191,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
     /// This is the Set counterpart of CreateGetLogTargetMessage. Both builders must use the same
     /// property name.
     /// </summary>
-    private MessageBuffer CreateSetLogTargetMessage(ref SetLogTargetArgArgs arguments)
+    private MessageBuffer CreateSetLogTargetMessage(string value)
     {
         MessageWriter writer = _connection.GetMessageWriter();
         writer.WriteMethodCallHeader(
@@ -205,7 +205,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
         writer.WriteString("LogTarget");
         // The value is a string variant, as for LogLevel. This code does not restrict which
         // strings may be sent.
-        writer.WriteVariant_s(arguments.value);
+        writer.WriteVariant_s(value);
         var message = writer.CreateMessage();
         writer.Dispose();
         return message;
@@ -446,7 +446,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
     /// <summary>
     /// Builds a Set for RuntimeWatchdogUSec with a uint64 value.
     /// </summary>
-    private MessageBuffer CreateSetRuntimeWatchdogUSecMessage(ref SetRuntimeWatchdogUSecArgArgs arguments)
+    private MessageBuffer CreateSetRuntimeWatchdogUSecMessage(ulong value)
     {
         MessageWriter writer = _connection.GetMessageWriter();
         writer.WriteMethodCallHeader(
@@ -461,7 +461,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
         // Type code 't' writes an unsigned 64-bit integer. The value is sent exactly as given,
         // with no unit conversion or range check on this side. Any limit on the value is enforced
         // by the manager, which answers with an error reply.
-        writer.WriteVariant_t(arguments.value);
+        writer.WriteVariant_t(value);
         var message = writer.CreateMessage();
         writer.Dispose();
         return message;
@@ -488,7 +488,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
     /// Same layout as the RuntimeWatchdogUSec setter; only the property name differs. Keep the
     /// variant type at 't' so it still matches the property.
     /// </summary>
-    private MessageBuffer CreateSetRebootWatchdogUSecMessage(ref SetRebootWatchdogUSecArgArgs arguments)
+    private MessageBuffer CreateSetRebootWatchdogUSecMessage(ulong value)
     {
         MessageWriter writer = _connection.GetMessageWriter();
         writer.WriteMethodCallHeader(
@@ -501,7 +501,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
         writer.WriteString(Interface);
         writer.WriteString("RebootWatchdogUSec");
         // The uint64 is passed through unchanged. A zero or a very large value is sent as is.
-        writer.WriteVariant_t(arguments.value);
+        writer.WriteVariant_t(value);
         var message = writer.CreateMessage();
         writer.Dispose();
         return message;
@@ -528,7 +528,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
     /// Same layout as the other watchdog setters. The property name must match
     /// CreateGetKExecWatchdogUSecMessage exactly.
     /// </summary>
-    private MessageBuffer CreateSetKExecWatchdogUSecMessage(ref SetKExecWatchdogUSecArgArgs arguments)
+    private MessageBuffer CreateSetKExecWatchdogUSecMessage(ulong value)
     {
         MessageWriter writer = _connection.GetMessageWriter();
         writer.WriteMethodCallHeader(
@@ -542,7 +542,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
         writer.WriteString("KExecWatchdogUSec");
         // A 't' variant again. Writing the value with a narrower integer type would change the
         // type code and fail the Set.
-        writer.WriteVariant_t(arguments.value);
+        writer.WriteVariant_t(value);
         var message = writer.CreateMessage();
         writer.Dispose();
         return message;
@@ -568,7 +568,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
     /// <summary>
     /// The setter for ServiceWatchdogs takes a boolean, unlike the watchdog timers above.
     /// </summary>
-    private MessageBuffer CreateSetServiceWatchdogsMessage(ref SetServiceWatchdogsArgArgs arguments)
+    private MessageBuffer CreateSetServiceWatchdogsMessage(bool value)
     {
         MessageWriter writer = _connection.GetMessageWriter();
         writer.WriteMethodCallHeader(
@@ -582,7 +582,7 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
         writer.WriteString("ServiceWatchdogs");
         // Type code 'b' writes a D-Bus boolean, which goes on the wire as a 32-bit value that is
         // either 0 or 1.
-        writer.WriteVariant_b(arguments.value);
+        writer.WriteVariant_b(value);
         var message = writer.CreateMessage();
         writer.Dispose();
         return message;

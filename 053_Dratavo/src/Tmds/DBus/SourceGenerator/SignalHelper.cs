@@ -7,7 +7,7 @@ namespace Tmds.DBus.SourceGenerator;
 internal static class SignalHelper
 {
     public static ValueTask<IDisposable> WatchSignalAsync(
-        Connection connection,
+        DBusConnection connection,
         MatchRule rule,
         Action<Exception> handler,
         bool emitOnCapturedContext = true,
@@ -24,7 +24,7 @@ internal static class SignalHelper
     }
 
     public static ValueTask<IDisposable> WatchSignalAsync<T>(
-        Connection connection,
+        DBusConnection connection,
         MatchRule rule,
         MessageValueReader<T> reader,
         Action<Exception, T> handler,
@@ -39,7 +39,7 @@ internal static class SignalHelper
     }
 
     public static ValueTask<IDisposable> WatchPropertiesChangedAsync<T>(
-        Connection connection,
+        DBusConnection connection,
         string destination,
         string path,
         string @interface,

@@ -1094,7 +1094,7 @@ namespace Dratavo.Connect.Common.Dbus
                 destination: Destination,
                 path: Path,
                 @interface: "org.freedesktop.DBus.Properties",
-                method: "Get",
+                member: "Get",
                 signature: "ss",
                 flags: MessageFlags.None);
             // The owning interface must be this class's interface name, or the bus looks the
@@ -1119,7 +1119,7 @@ namespace Dratavo.Connect.Common.Dbus
                 destination: Destination,
                 path: Path,
                 @interface: "org.freedesktop.DBus.Properties",
-                method: "GetAll",
+                member: "GetAll",
                 signature: "s",
                 flags: MessageFlags.None);
             // The single argument matches the one-character "s" signature. Adding more writes here
@@ -1139,7 +1139,7 @@ namespace Dratavo.Connect.Common.Dbus
                 destination: Destination,
                 path: Path,
                 @interface: DBusInterfaceName,
-                method: "BindMount",
+                member: "BindMount",
                 signature: "ssbb",
                 flags: MessageFlags.None);
             // The source path is written before the destination. Swapping these two writes still
@@ -1164,7 +1164,7 @@ namespace Dratavo.Connect.Common.Dbus
                 destination: Destination,
                 path: Path,
                 @interface: DBusInterfaceName,
-                method: "MountImage",
+                member: "MountImage",
                 signature: "ssbba(ss)",
                 flags: MessageFlags.None);
             writer.WriteString(source);
@@ -1189,7 +1189,7 @@ namespace Dratavo.Connect.Common.Dbus
                 destination: Destination,
                 path: Path,
                 @interface: DBusInterfaceName,
-                method: "GetProcesses",
+                member: "GetProcesses",
                 signature: null,
                 flags: MessageFlags.None);
             return writer.CreateMessage();
@@ -1206,7 +1206,7 @@ namespace Dratavo.Connect.Common.Dbus
                 destination: Destination,
                 path: Path,
                 @interface: DBusInterfaceName,
-                method: "AttachProcesses",
+                member: "AttachProcesses",
                 signature: "sau",
                 flags: MessageFlags.None);
             writer.WriteString(subcgroup);

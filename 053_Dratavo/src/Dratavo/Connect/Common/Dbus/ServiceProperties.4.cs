@@ -285,7 +285,7 @@ internal sealed partial class ServiceProperties : IChangedServiceProperties, INu
     /// </summary>
     public static ServiceProperties CreateUninitialized()
     {
-        return new ServiceProperties(isInitialized: false);
+        return new ServiceProperties(m: false);
     }
 
     private bool HasFlag(byte[] flags, ServiceProperty property)

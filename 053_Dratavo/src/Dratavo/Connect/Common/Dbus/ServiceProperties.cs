@@ -1,3 +1,4 @@
+using System;
 using Tmds.DBus.Protocol;
 
 namespace Dratavo.Connect.Common.Dbus;

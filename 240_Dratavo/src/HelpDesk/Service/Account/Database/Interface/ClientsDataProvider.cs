@@ -1,4 +1,3 @@
-using Dratavo.HelpDesk.Service.Common;
 using System;
 using System.Collections.Generic;
 using System.Data;

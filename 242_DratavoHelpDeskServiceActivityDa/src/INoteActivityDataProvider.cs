@@ -1,0 +1,7 @@
+namespace Dratavo.HelpDesk.Service.Activity.Database.Interface
+{
+    public interface INoteActivityDataProvider
+        : IActivityTypeDataProvider
+    {
+    }
+}
