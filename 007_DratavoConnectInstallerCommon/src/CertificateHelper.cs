@@ -135,13 +135,13 @@ public partial class CertificateHelper
         // Apart from the DB-reuse case above, only LoadFromFile is handled here. Every other mode
         // fails.
         if (validationRequest.Mode != ServerCertificateMode.LoadFromFile)
-            return CertificateValidationResult.Failure(CertificateValidationError.ModeNotSupported);
+            return CertificateValidationResult.Failure(CertificateValidationError.IncorrectCertificateImportMode);
 
         if (String.IsNullOrEmpty(validationRequest.FilePath))
-            return CertificateValidationResult.Failure(CertificateValidationError.FilePathBlank);
+            return CertificateValidationResult.Failure(CertificateValidationError.FilePathNotSpecified);
 
         if (!File.Exists(validationRequest.FilePath))
-            return CertificateValidationResult.Failure(CertificateValidationError.FilePathNotFound);
+            return CertificateValidationResult.Failure(CertificateValidationError.FileNotFound);
 
         var createCertObjectResult = CertificateValidator.CreateCertificateObject(() => new X509Certificate2(
             validationRequest.FilePath,
@@ -209,7 +209,7 @@ public partial class CertificateHelper
         StoreName storeName)
     {
         if (CheckStoreForValidCertByHash(validationRequest.CertHash, storeName, out var certificate) == null)
-            return CertificateValidationResult.Failure(CertificateValidationError.FailedToFindInStore);
+            return CertificateValidationResult.Failure(CertificateValidationError.ThumbprintNotFoundInStore);
 
         return CertificateValidator.ValidateX509CertificateObject(certificate, validationRequest);
     }
@@ -218,10 +218,10 @@ public partial class CertificateHelper
     {
         // Only the target path and password are checked here. No certificate is inspected.
         if (!FileSystem.IsFilePathValid(validationRequest.FilePath))
-            return CertificateValidationResult.Failure(CertificateValidationError.FilePathNotValid);
+            return CertificateValidationResult.Failure(CertificateValidationError.ExportInvalidFilePath);
 
         if (String.IsNullOrWhiteSpace(validationRequest.Password))
-            return CertificateValidationResult.Failure(CertificateValidationError.ExportPasswordIsBlank);
+            return CertificateValidationResult.Failure(CertificateValidationError.ExportPasswordIsMissing);
 
         return CertificateValidationResult.Success();
     }
@@ -235,9 +235,9 @@ public partial class CertificateHelper
     {
         var (certificateBytes, pass) = SQLHelperSync.FetchActiveCertificateContent(connectionString,
             false,
-            ComponentType.Management,
-            CertificateType.Server,
-            Protocol.FilestoreTokenEncryption,
+            ComponentType.ManagementServer,
+            CertificateType.server,
+            Protocol.FsApiToken,
             dbDataProtector);
         X509Certificate2 certificate = null;
 
@@ -255,7 +255,7 @@ public partial class CertificateHelper
     {
         var (certificateBytes, pass) = SQLHelperSync.FetchActiveFsCertificateContent(connectionString,
             Enum.GetName(certificateType),
-            nameof(Protocol.FilestoreTokenEncryption),
+            nameof(Protocol.FsApiToken),
             dbDataProtector);
         X509Certificate2 certificate = null;
 
@@ -274,7 +274,7 @@ public partial class CertificateHelper
         // where GenerateRoot passes includeKey.
         var cert = certificateUtilities.GenerateCACertificate(name, FsApiTokenCertFriendlyName, numYearsRootValid,
             certificatePass, true, 4096);
-        return (cert.cert, certificatePass);
+        return (cert.Certificate, certificatePass);
     }
 
     #endregion
@@ -294,6 +294,34 @@ public partial class CertificateHelper
         {
             var store = new X509Store(storeName, StoreLocation.LocalMachine);
             CleanStore(store, servicesToRemove, deleteConnectRoot, thumbprintsToKeep);
+        }
+    }
+
+    /// <summary>
+    /// Removes the certificates this helper made for the given services (friendly name
+    /// "friendlyName - service") and, if asked, the Connect root; thumbprints to keep stay.
+    /// </summary>
+    private void CleanStore(X509Store store, string[] servicesToRemove, bool deleteConnectRoot, string[] thumbprintsToKeep)
+    {
+        store.Open(OpenFlags.ReadWrite);
+        try
+        {
+            foreach (var cert in store.Certificates)
+            {
+                if (thumbprintsToKeep.Contains(cert.Thumbprint, StringComparer.OrdinalIgnoreCase))
+                    continue;
+                var isConnectRoot = cert.FriendlyName == certFriendlyName;
+                var isServiceCert = servicesToRemove.Any(s => cert.FriendlyName == certFriendlyName + " - " + s);
+                if ((deleteConnectRoot && isConnectRoot) || isServiceCert)
+                {
+                    Log.Debug("Removing certificate {Thumbprint} ({FriendlyName}) from {Store}", cert.Thumbprint, cert.FriendlyName, store.Name);
+                    store.Remove(cert);
+                }
+            }
+        }
+        finally
+        {
+            store.Close();
         }
     }
 
@@ -324,13 +352,13 @@ public partial class CertificateHelper
         {
             var customErrorMessages = new Dictionary<CertificateValidationError, string>
             {
-                { CertificateValidationError.FilePathBlank, "Certificate import file cannot be blank" },
-                { CertificateValidationError.FilePathNotFound, "Certificate import file not found :: " + certpath + "." },
+                { CertificateValidationError.FilePathNotSpecified, "Certificate import file cannot be blank" },
+                { CertificateValidationError.FileNotFound, "Certificate import file not found :: " + certpath + "." },
                 {
-                    CertificateValidationError.NoPrivateKey,
+                    CertificateValidationError.PrivateKeyMissing,
                     "The certificate does not have a private key and cannot be used to generate more certificates."
                 },
-                { CertificateValidationError.CertificateModifiedOrUnsafe, "The certificate verification failed. Please see log file for more detail." }
+                { CertificateValidationError.UnknownException, "The certificate verification failed. Please see log file for more detail." }
             };
             // Errors with no entry in the table above get a generic message.
             throw new Exception(customErrorMessages.ContainsKey(validationResult.Error)
@@ -389,10 +417,10 @@ public partial class CertificateHelper
         {
             var customErrorMessages = new Dictionary<CertificateValidationError, string>
             {
-                { CertificateValidationError.FilePathBlank, "Certificate import file cannot be blank" },
-                { CertificateValidationError.FilePathNotFound, "Certificate import file not found" },
-                { CertificateValidationError.LoadingFailed, "The certificate could not be opened. {0}." },
-                { CertificateValidationError.InvalidPassword, "The certificate could not be opened. {0}." }
+                { CertificateValidationError.FilePathNotSpecified, "Certificate import file cannot be blank" },
+                { CertificateValidationError.FileNotFound, "Certificate import file not found" },
+                { CertificateValidationError.CryptographicException, "The certificate could not be opened. {0}." },
+                { CertificateValidationError.CryptographicException, "The certificate could not be opened. {0}." }
             };
 
             var message = customErrorMessages.ContainsKey(validationResult.Error)
@@ -464,8 +492,8 @@ public partial class CertificateHelper
         // certificate is generated. Those methods read these fields.
         var ret = certificateUtilities.GenerateCACertificate(rootName, certFriendlyName, numYearsRootValid,
             password, includeKey, 4096);
-        rootCertificate = ret.cert;
-        rootKey = ret.privateKeyExported;
+        rootCertificate = ret.Certificate;
+        rootKey = ret.CertificateKey;
     }
 
     public void AddRootCertToRootStore()
@@ -568,6 +596,25 @@ public partial class CertificateHelper
         // password it is exportable. A null password is passed as empty.
         var flags = string.IsNullOrEmpty(pass) ? X509KeyStorageFlags.DefaultKeySet : X509KeyStorageFlags.Exportable;
         return new X509Certificate2(Convert.FromBase64String(base64Cert), pass ?? "", flags);
+    }
+
+    /// <summary>
+    /// The root for a protocol adapter's broker settings: a PEM at exportedRootFilename, holding the
+    /// private key (protected by clearPassword) when exportPem is set, else the public certificate
+    /// only; exportP12 adds a .p12 and exportCrl an empty .crl signed by the root beside it.
+    /// </summary>
+    public void ExportRootPem(string exportedRootFilename, string clearPassword, bool exportCrl, bool exportP12, bool exportPem)
+    {
+        PemHelper.ExportCert(rootCertificate, exportedRootFilename, clearPassword, includePrivateKey: exportPem);
+        if (exportP12)
+            ExportCertPfx(rootCertificate, Path.ChangeExtension(exportedRootFilename, ".p12"), clearPassword);
+        if (exportCrl)
+        {
+            var signer = rootCertificate.HasPrivateKey ? rootCertificate : rootCertificate.CopyWithPrivateKey(RSA.Create(rootKey));
+            var crl = new CertificateRevocationListBuilder().Build(signer, System.Numerics.BigInteger.One,
+                DateTimeOffset.UtcNow.AddYears(numYearsRootValid), HashAlgorithmName.SHA256);
+            File.WriteAllText(Path.ChangeExtension(exportedRootFilename, ".crl"), PemEncoding.WriteString("X509 CRL", crl));
+        }
     }
 
     public void ExportRoot(string exportedRootFilename, string password, bool includePrivateKey = true,
@@ -810,11 +857,11 @@ public partial class CertificateHelper
             // Everything below needs the connect root. Without it the method returns an empty list
             // and gives no partial result.
             var connectRootCert = dbCertificates.FirstOrDefault(x =>
-                x.Protocol == Protocol.ConnectRoot && x.CertificateType == CertificateType.Root);
+                x.Protocol == Protocol.Ssl && x.CertificateType == CertificateType.root);
             var httpsCert = dbCertificates.FirstOrDefault(x =>
-                x.Protocol == Protocol.Https && x.CertificateType == CertificateType.Server);
+                x.Protocol == Protocol.Http && x.CertificateType == CertificateType.server);
             var httpsRootCert = dbCertificates.FirstOrDefault(x =>
-                x.Protocol == Protocol.Https && x.CertificateType == CertificateType.Root);
+                x.Protocol == Protocol.Http && x.CertificateType == CertificateType.root);
 
             if (connectRootCert is null)
             {
@@ -827,14 +874,14 @@ public partial class CertificateHelper
             if (httpsCert != null)
                 httpsCert.CertificateSource =
                     String.Equals(httpsCert.RootThumbprint, connectRootCert.Thumbprint, StringComparison.OrdinalIgnoreCase)
-                        ? CertificateSource.Database
-                        : CertificateSource.DbAndTrustStore;
+                        ? CertificateSource.Generated
+                        : CertificateSource.TrustStore;
 
             if (httpsRootCert != null)
                 httpsRootCert.CertificateSource =
                     String.Equals(httpsRootCert.Thumbprint, connectRootCert.Thumbprint, StringComparison.OrdinalIgnoreCase)
-                        ? CertificateSource.Database
-                        : CertificateSource.DbAndTrustStore;
+                        ? CertificateSource.Generated
+                        : CertificateSource.TrustStore;
 
             var trustStoreCertificates = await GetTrustStoreConnectCertificatesAsync(connStr, component);
             var trustStoreThumbprints = trustStoreCertificates.Select(x => x.Thumbprint);
@@ -864,7 +911,7 @@ public partial class CertificateHelper
         ComponentType component)
     {
         var (useTrustStoreKey, httpThumbprintKey, rootThumbprintKey) =
-            component == ComponentType.Management
+            component == ComponentType.ManagementServer
                 ? ("useHttpCertificateFromTrustStore", "httpCertificateThumbprint", null)
                 : ("UseCertificateFromTrustStore", "HttpCertificateThumbprint", "HttpRootCertificateThumbprint");
 
@@ -894,10 +941,10 @@ public partial class CertificateHelper
         {
             certificates.Add(new CertificateInstallerDto
             {
-                CertificateType = CertificateType.Server,
+                CertificateType = CertificateType.server,
                 Thumbprint = httpThumbprint,
                 Component = component,
-                Protocol = Protocol.Https,
+                Protocol = Protocol.Http,
                 CertificateSource = CertificateSource.TrustStore
             });
         }
@@ -909,10 +956,10 @@ public partial class CertificateHelper
         {
             certificates.Add(new CertificateInstallerDto
             {
-                CertificateType = CertificateType.Root,
+                CertificateType = CertificateType.root,
                 Thumbprint = rootThumbprint,
                 Component = component,
-                Protocol = Protocol.Https,
+                Protocol = Protocol.Http,
                 CertificateSource = CertificateSource.TrustStore
             });
         }
@@ -926,7 +973,7 @@ public partial class CertificateHelper
     {
         // Key lengths are filled only for the Management Service. Other services return their DTOs
         // unchanged.
-        if (serviceName != ServiceNamesEnum.ManagementService)
+        if (serviceName != ServiceNamesEnum.SOTICONNECTMS)
             return;
         
         var withoutKeyLength = certificates.Where(c => !c.KeyLengthBits.HasValue).ToList();
@@ -938,7 +985,7 @@ public partial class CertificateHelper
         
         foreach (var dto in withoutKeyLength)
         {
-            var isRoot = dto.CertificateType == CertificateType.Root;
+            var isRoot = dto.CertificateType == CertificateType.root;
             var isFromTrustStore = dto.CertificateSource == CertificateSource.TrustStore;
             X509Certificate2? cert;
 
@@ -965,7 +1012,7 @@ public partial class CertificateHelper
     }
 
     public static (string subjectCN, List<string> alternateNames) BuildCertSubjectNames(ServiceNamesEnum serviceEnum,
-        Dictionary<string, string> configDict, string clusterHostName)
+        Dictionary<string, string> configDict, string clusterHostName = null)
     {
         // By default the subject is the enum name with no alternate names. A service not listed
         // below keeps that.
@@ -973,17 +1020,16 @@ public partial class CertificateHelper
         var alternateNames = new List<string>();
         switch (serviceEnum)
         {
-            case ServiceNamesEnum.LicenseService:
+            case ServiceNamesEnum.SOTICONNECTFSS:
                 // The key must be present, or the dictionary lookup throws.
                 subjectCN = configDict["HostName"];
                 alternateNames.Add(subjectCN);
                 break;
-            case ServiceNamesEnum.ManagementService:
-            case ServiceNamesEnum.LicenseServer:
+            case ServiceNamesEnum.SOTICONNECTMS:
                 subjectCN = clusterHostName;
                 alternateNames.Add(subjectCN);
                 break;
-            case ServiceNamesEnum.ProxyAgentService:
+            case ServiceNamesEnum.SOTICONNECTPAREST:
                 // A URL that doesn't parse as absolute keeps the enum name as subject.
                 if (Uri.TryCreate(configDict["whr_url"], UriKind.Absolute, out var whrUri))
                 {
@@ -992,8 +1038,8 @@ public partial class CertificateHelper
                 }
 
                 break;
-            case ServiceNamesEnum.LoggingService:
-            case ServiceNamesEnum.DataCollectionService:
+            case ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL:
+            case ServiceNamesEnum.SOTICONNECTSIMMQTT:
                 // Address and port are joined as one URI. The empty-host check keeps the enum name
                 // when the string parses without a host.
                 if (Uri.TryCreate(configDict["ServerAddress"] + ":" + configDict["Port"], UriKind.Absolute,
@@ -1017,20 +1063,20 @@ public partial class CertificateHelper
         // Every service other than the Management Service reads the LicenseServer component with
         // the file-store data protector. Only the Management Service root uses the ConnectRoot
         // protocol; every other lookup uses Https.
-        var component = serviceName == ServiceNamesEnum.ManagementService
-            ? ComponentType.Management
-            : ComponentType.LicenseServer;
-        var certificateType = isRoot ? CertificateType.Root : CertificateType.Server;
-        var protocol = serviceName == ServiceNamesEnum.ManagementService && isRoot
-            ? Protocol.ConnectRoot
-            : Protocol.Https;
+        var component = serviceName == ServiceNamesEnum.SOTICONNECTMS
+            ? ComponentType.ManagementServer
+            : ComponentType.FileStoreService;
+        var certificateType = isRoot ? CertificateType.root : CertificateType.server;
+        var protocol = serviceName == ServiceNamesEnum.SOTICONNECTMS && isRoot
+            ? Protocol.Ssl
+            : Protocol.Http;
 
-        var dataProtector = serviceName == ServiceNamesEnum.ManagementService
+        var dataProtector = serviceName == ServiceNamesEnum.SOTICONNECTMS
             ? encryptor.DatabaseDataProtector
             : encryptor.DatabaseFsDataProtector;
         // The second argument is true only for LicenseService.
         var (certificateBytes, pass) = await SQLHelper.FetchActiveCertificateContentAsync(connectionString,
-            serviceName == ServiceNamesEnum.LicenseService, component, certificateType, protocol, dataProtector);
+            serviceName == ServiceNamesEnum.SOTICONNECTMS, component, certificateType, protocol, dataProtector);
 
         // The certificate is loaded exportable with a persisted key, so it can be re-exported or
         // bound later.
@@ -1172,7 +1218,7 @@ public partial class CertificateHelper
             // The guard skips this branch when no certificate object was produced. That happens in
             // Skip mode and in pre-installed mode with binding, and then neither trust-store key
             // is written for the Management Service.
-            case ServiceNamesEnum.ManagementService when httpCertificate != null: // Management Service
+            case ServiceNamesEnum.SOTICONNECTMS when httpCertificate != null: // Management Service
                 if (certConf.Mode == ServerCertificateMode.UsePreInstalled)
                 {
                     // bool.ToString() writes "True"/"False".
@@ -1192,13 +1238,13 @@ public partial class CertificateHelper
                     pass = pass ?? Guid.NewGuid().ToString();
 
                     AddComponentCertificate(serviceEnum, "http-cert.pfx", httpCertificate,
-                        pass, Protocol.Https, CertificateType.Server, default, null,
+                        pass, Protocol.Http, CertificateType.server, default, null,
                         mode is ServerCertificateMode.LoadFromFile
                             or ServerCertificateMode.LoadFromFileUseExistingInDb);
                 }
 
                 break;
-            case ServiceNamesEnum.LicenseService: // License Service
+            case ServiceNamesEnum.SOTICONNECTMS: // License Service
             {
                 if (certConf.IsCustomRoot)
                 {
@@ -1213,7 +1259,7 @@ public partial class CertificateHelper
                         configDict["UseCertificateFromTrustStore"] = false.ToString();
                         configDict["HttpRootCertificateThumbprint"] = string.Empty;
                         AddComponentCertificate(serviceEnum, "http-root-cert.pfx", httpCertificate,
-                            pass, Protocol.Https, CertificateType.Root);
+                            pass, Protocol.Http, CertificateType.root);
                     }
                 }
                 else
@@ -1231,7 +1277,7 @@ public partial class CertificateHelper
                         pass = pass ?? Guid.NewGuid().ToString();
 
                         AddComponentCertificate(serviceEnum, "http-cert.pfx", httpCertificate,
-                            pass, Protocol.Https, CertificateType.Server);
+                            pass, Protocol.Http, CertificateType.server);
                     }
                 }
 
@@ -1249,24 +1295,24 @@ public partial class CertificateHelper
 
         var componentCert =
             GenerateComponentCert(componentName, instanceFqdn, alternateNames);
-        AddComponentCertificate(ServiceNamesEnum.ManagementService, "cert.pfx", componentCert, componentPasswordClear,
-            Protocol.Dratavo, CertificateType.Server, default, componentId);
+        AddComponentCertificate(ServiceNamesEnum.SOTICONNECTMS, "cert.pfx", componentCert, componentPasswordClear,
+            Protocol.Ssl, CertificateType.server, default, componentId);
 
         var clusterSrvComponentName = componentName + "CLUSTERSERVER";
         var clusterServerCert = GenerateComponentCert(clusterSrvComponentName,
             instanceFqdn, alternateNames);
 
-        AddComponentCertificate(ServiceNamesEnum.ManagementService, "cluster-servercert.pfx", clusterServerCert,
+        AddComponentCertificate(ServiceNamesEnum.SOTICONNECTMS, "cluster-servercert.pfx", clusterServerCert,
             componentPasswordClear,
-            Protocol.Cluster, CertificateType.Server, default, componentId);
+            Protocol.MsCluster, CertificateType.server, default, componentId);
 
         var clusterClientComponentName = componentName + "CLUSTERCLIENT";
         var clusterClientCert = GenerateComponentCert(clusterClientComponentName,
             instanceFqdn, alternateNames);
 
-        AddComponentCertificate(ServiceNamesEnum.ManagementService, "cluster-clientcert.pfx",
+        AddComponentCertificate(ServiceNamesEnum.SOTICONNECTMS, "cluster-clientcert.pfx",
             clusterClientCert, componentPasswordClear,
-            Protocol.Cluster, CertificateType.Client, ComponentType.Management, componentId);
+            Protocol.MsCluster, CertificateType.client, ComponentType.ManagementServer, componentId);
     }
 
     public void GenerateComponentCertsForLs(string subjectCN, List<string> alternateNames,
@@ -1284,8 +1330,8 @@ public partial class CertificateHelper
         }
         else
         {
-            AddComponentCertificate(ServiceNamesEnum.LicenseServer, "http-cert.pfx", licenseServerCert,
-                componentPasswordClear, Protocol.Https, CertificateType.Server);
+            AddComponentCertificate(ServiceNamesEnum.SOTICONNECTMS, "http-cert.pfx", licenseServerCert,
+                componentPasswordClear, Protocol.Http, CertificateType.server);
         }
     }
 
@@ -1299,8 +1345,8 @@ public partial class CertificateHelper
         ExportComponentCert(whrServerCert, whrServerCertPath,
                             componentPasswordClear);
 
-        AddComponentCertificate(ServiceNamesEnum.ProxyAgentService, "whrCert.pfx", whrServerCert,
-                                componentPasswordClear, Protocol.Https, CertificateType.Server);
+        AddComponentCertificate(ServiceNamesEnum.SOTICONNECTMS, "whrCert.pfx", whrServerCert,
+                                componentPasswordClear, Protocol.Http, CertificateType.server);
     }
 
     public void GenerateAndExportComponentCertsForPa(string serviceName, string subjectCN,

@@ -110,13 +110,13 @@ namespace Dratavo.Connect.Installer.Common
         /// </summary>
         public static Dictionary<string, ServiceNamesEnum> DbServiceMap = new()
         {
-            {  Main, ServiceNamesEnum.DratavoConnectManagementServer },
-            {  Historical, ServiceNamesEnum.DratavoConnectManagementServer },
-            {  LoggingService, ServiceNamesEnum.DratavoConnectLoggingService },
-            {  Dtd, ServiceNamesEnum.DratavoConnectManagementServer },
-            {  FileStoreService, ServiceNamesEnum.DratavoConnectFileStoreService },
-            {  Audit, ServiceNamesEnum.DratavoConnectManagementServer },
-            {  Installer, ServiceNamesEnum.DratavoConnectManagementServer }
+            {  Main, ServiceNamesEnum.SOTICONNECTMS },
+            {  Historical, ServiceNamesEnum.SOTICONNECTMS },
+            {  LoggingService, ServiceNamesEnum.SOTICONNECTLS },
+            {  Dtd, ServiceNamesEnum.SOTICONNECTMS },
+            {  FileStoreService, ServiceNamesEnum.SOTICONNECTFSS },
+            {  Audit, ServiceNamesEnum.SOTICONNECTMS },
+            {  Installer, ServiceNamesEnum.SOTICONNECTMS }
         };
 
         /// <summary>
@@ -128,9 +128,9 @@ namespace Dratavo.Connect.Installer.Common
         /// </summary>
         public static Dictionary<ServiceNamesEnum, string> ServicePrimaryDbMap = new()
         {
-            { ServiceNamesEnum.DratavoConnectManagementServer, Main },
-            { ServiceNamesEnum.DratavoConnectLoggingService, LoggingService },
-            { ServiceNamesEnum.DratavoConnectFileStoreService, FileStoreService },
+            { ServiceNamesEnum.SOTICONNECTMS, Main },
+            { ServiceNamesEnum.SOTICONNECTLS, LoggingService },
+            { ServiceNamesEnum.SOTICONNECTFSS, FileStoreService },
         };
     }
 }

@@ -99,19 +99,19 @@ namespace Dratavo.Connect.Installer.Common
             PasswordRequirementCode? failedRequirement = null;
             if (password.Length < securityConfig.MinimumLength)
             {
-                failedRequirement = PasswordRequirementCode.MinimumLength;
+                failedRequirement = PasswordRequirementCode.HaveMinimumLength;
             }
 
             // char.IsLower and char.IsUpper count only cased letters, so digits and symbols
             // satisfy neither rule.
             if (securityConfig.LowercaseRequired && !password.Any(char.IsLower))
             {
-                failedRequirement = PasswordRequirementCode.LowercaseRequired;
+                failedRequirement = PasswordRequirementCode.HaveLowercaseLetter;
             }
 
             if (securityConfig.UppercaseRequired && !password.Any(char.IsUpper))
             {
-                failedRequirement = PasswordRequirementCode.UppercaseRequired;
+                failedRequirement = PasswordRequirementCode.HaveUppercaseLetter;
             }
 
             return (failedRequirement, securityConfig);
@@ -174,7 +174,7 @@ namespace Dratavo.Connect.Installer.Common
 
         public static void UseEncryptionKeysFromInstalledFs(InstallerConfigs configs, InstallerEncryptor installerEncryptor)
         {
-            string encryptionCertFilePath = Paths.GetCertificateFilePath(configs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTFS]?.AppSettingsDestinationPath, "encryption-certificate.pfx");
+            string encryptionCertFilePath = Paths.GetCertificateFilePath(configs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTFSS]?.AppSettingsDestinationPath, "encryption-certificate.pfx");
             UseEncryptionKeysFromCustomPathFs(configs, installerEncryptor, encryptionCertFilePath);
         }
 
@@ -197,7 +197,7 @@ namespace Dratavo.Connect.Installer.Common
         /// </summary>
         public static void UseEncryptionKeysFromInstalledFsNoDbAccess(InstallerConfigs configs, InstallerEncryptor installerEncryptor, string kekSecured, string dekSecured)
         {
-            string encryptionCertKeyFilePath = Paths.GetCertificateFilePath(configs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTFS]?.AppSettingsDestinationPath, "encryption-certificate.pfx");
+            string encryptionCertKeyFilePath = Paths.GetCertificateFilePath(configs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTFSS]?.AppSettingsDestinationPath, "encryption-certificate.pfx");
             BaseDataProtector dataProtector = new NgAESDataProtector("encrypt config values and decrypt FS files", kekSecured, encryptionCertKeyFilePath, Log.Wrap());
             byte[] encPasswordBytes = dataProtector.Decrypt(Convert.FromBase64String(dekSecured));
             installerEncryptor.InitializeDatabaseFsDataProtector(dekSecured, encPasswordBytes);
@@ -231,7 +231,7 @@ namespace Dratavo.Connect.Installer.Common
 
         public static bool TryGetProtocolAdapterServiceName(string paTypeStr, out ServiceNamesEnum serviceName)
         {
-            // Maps a type such as "http" to SOTICONNECTPAHTTP. The match ignores case, and a null
+            // Maps a type such as "mqtt" to SOTICONNECTPAMQTT. The match ignores case, and a null
             // paTypeStr throws.
             return Enum.TryParse("SOTICONNECTPA" + paTypeStr.ToUpperInvariant(), true, out serviceName);
         }
@@ -249,11 +249,11 @@ namespace Dratavo.Connect.Installer.Common
             // rejected before any file is touched.
             switch (serviceName)
             {
-                case ServiceNamesEnum.SOTICONNECTPAHTTP:
-                case ServiceNamesEnum.SOTICONNECTPAAPPLE:
-                case ServiceNamesEnum.SOTICONNECTPAANDROID:
-                case ServiceNamesEnum.SOTICONNECTPAM2M:
-                case ServiceNamesEnum.SOTICONNECTPASENSOR:
+                case ServiceNamesEnum.SOTICONNECTPAREST:
+                case ServiceNamesEnum.SOTICONNECTPASNMP:
+                case ServiceNamesEnum.SOTICONNECTPAONVIF:
+                case ServiceNamesEnum.SOTICONNECTPAMQTT:
+                case ServiceNamesEnum.SOTICONNECTPAMQTTRPC:
                     break;
                 default:
                     errorCode = InstallerErrorCode.UnknownProtocolAdapterType;
@@ -363,9 +363,9 @@ namespace Dratavo.Connect.Installer.Common
         public static EnumTenantIdRequired GetTenantIdRequired(InstallerConfigs configs)
         {
             // The indexer throws if the SOTICONNECTPAAPPLE entry is missing.
-            if (!configs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTPAAPPLE].Install)
+            if (!configs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTPAMQTT].Install)
                 return EnumTenantIdRequired.UNKNOWN;
-            if (configs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTPAAPPLE].ConfigOverrides.TryGetValue("useConnectTenantId", out string useTenantIdChk)
+            if (configs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTPAMQTT].ConfigOverrides.TryGetValue("useConnectTenantId", out string useTenantIdChk)
                 && useTenantIdChk == "true")
             {
                 return EnumTenantIdRequired.REQUIRED;

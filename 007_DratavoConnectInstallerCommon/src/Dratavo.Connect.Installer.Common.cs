@@ -12,7 +12,6 @@ using Dratavo.Connect.Common.Definitions.FileStoreModels;
 using Dratavo.Connect.Common.Encryption;
 using Dratavo.Connect.Common.HostAccess;
 using Dratavo.Connect.Common.Installer;
-using Dratavo.Connect.Common.Installer.UpgradeToProductOperations;
 using Dratavo.Connect.Common.Json;
 using Dratavo.Connect.Common.LocalSettings;
 using Dratavo.Connect.Common.Logging;
@@ -77,9 +76,9 @@ namespace Dratavo.Connect.Installer.Common
                 HashSet<ServiceNamesEnum> servicesToKeep = previouslyInstalledComponents.Except(t).ToHashSet();
                 // An AdminUtility selected for update but not yet present is added so it is
                 // installed together with the kept services.
-                if (servicesToUpdateConfigs.ContainsKey(ServiceNamesEnum.AdminUtility) && !AdminUtilityHelper.IsAdminUtilityInstalled(configurations, serviceInstaller))
+                if (servicesToUpdateConfigs.ContainsKey(ServiceNamesEnum.SOTICONNECTADMINUTILITY) && !AdminUtilityHelper.IsAdminUtilityInstalled(configurations, serviceInstaller))
                 {
-                    servicesToKeep.Add(ServiceNamesEnum.AdminUtility);
+                    servicesToKeep.Add(ServiceNamesEnum.SOTICONNECTADMINUTILITY);
                 }
                 try
                 {
@@ -224,15 +223,15 @@ namespace Dratavo.Connect.Installer.Common
             foreach (var (serviceName, settingKeys) in new Dictionary<ServiceNamesEnum, string[]>
             {
                 {
-                    ServiceNamesEnum.ManagementServer,
+                    ServiceNamesEnum.SOTICONNECTMS,
                     MsAppConfigConstants.MigratedFromJsonFileToDb
                 },
                 {
-                    ServiceNamesEnum.FileStore,
+                    ServiceNamesEnum.SOTICONNECTFSS,
                     FileStoreCommonConstants.MigratedFromJsonFileToDb
                 },
                 {
-                    ServiceNamesEnum.LoggingService,
+                    ServiceNamesEnum.SOTICONNECTLS,
                     LsCommonConstants.MigratedFromJsonFileToDb
                 }
             })
@@ -265,7 +264,7 @@ namespace Dratavo.Connect.Installer.Common
                 // the shared application configs.
                 switch (serviceName)
                 {
-                    case ServiceNamesEnum.LoggingService:
+                    case ServiceNamesEnum.SOTICONNECTLS:
                         SQLHelperSync.AddOrUpdateLoggingServiceSettings(dbConnectionString, settingsToMigrate);
                         break;
                     default:
@@ -468,7 +467,7 @@ namespace Dratavo.Connect.Installer.Common
             // off for this flow.
             foreach (KeyValuePair<ServiceNamesEnum, ServiceConfig> serviceConfig in configurations.ServiceConfigs)
             {
-                serviceConfig.Value.Install = serviceConfig.Key == ServiceNamesEnum.ManagementServer;
+                serviceConfig.Value.Install = serviceConfig.Key == ServiceNamesEnum.SOTICONNECTMS;
             }
             if (configurations.SQLChangeConnInfoIsLocalInstanceOnly)
             {
@@ -487,7 +486,7 @@ namespace Dratavo.Connect.Installer.Common
             try
             {
                 VerifyExistingVersionMatchesInstallerVersion();
-                string appSettingsDestinationPath = configurations.ServiceConfigs[ServiceNamesEnum.ManagementServer].AppSettingsDestinationPath;
+                string appSettingsDestinationPath = configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].AppSettingsDestinationPath;
                 string text = AppConfigHelper.ExtractSettingFromConfigFile(Paths.GetPathForAppConfig(appSettingsDestinationPath), "encryptionKeySecured");
                 string signingCertificateFullPath = Paths.GetCertificateFilePath(appSettingsDestinationPath, "encryption-certificate.pfx");
                 // The new SQL password is encrypted with the existing key and encryption

@@ -55,6 +55,11 @@ namespace Dratavo.Connect.Installer.Common
         /// Restores DRATAVO Connect Management Server and/or Global Settings Database from a backup.
         /// </summary>
         RestoreBackup,
+
+        /// <summary>
+        /// Updates all Data Transfer Definitions (the member InstallMode.2.cs adds; appended so the other values keep their numbers).
+        /// </summary>
+        RepairDtd,
     }
 
     /// <summary>

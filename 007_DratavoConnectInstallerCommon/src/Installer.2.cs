@@ -5,12 +5,10 @@ using System.Threading.Tasks;
 using BlushingPenguin.JsonPath;
 using Newtonsoft.Json;
 using Serilog;
-using Dratavo.Connect.Installer.Common.NetCore;
 using Dratavo.Connect.Installer.Common.UserInteraction;
 using Dratavo.Connect.Installer.Common.Actions;
 using Dratavo.Connect.Common;
 using Dratavo.Connect.Installer.Common.Services.Cloning;
-using Dratavo.Connect.Common.Resources;
 using Dratavo.Connect.Common.Installer;
 using Dratavo.Connect.Common.HostAccess;
 using Dratavo.Connect.Common.LocalSettings;
@@ -60,7 +58,7 @@ namespace Dratavo.Connect.Installer.Common
             // the on-premise connector is not selected) or when any installed SOTICONNECT service
             // is not on the removal list. This flag decides whether shared folders are kept.
             var anotherComponentRemainsInstalled = (AdminUtilityHelper.IsAdminUtilityInstalled(configurations, serviceInstaller) &&
-                !configurations.ServiceConfigs[ServiceNamesEnum.OnPremiseConnector].Install) ||
+                !configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTADMINUTILITY].Install) ||
                     installedServices.Any(x => !servicesToRemoveNames.Contains(x.ServiceName));
 
             // Stop the services from serviceNames and Update the progressbar
@@ -204,10 +202,10 @@ namespace Dratavo.Connect.Installer.Common
                     {
                         // With CloneSkipLogs set, log files from the backup are not copied.
                         // Existing files are overwritten either way.
-                        var filter = configurations.CloneSkipLogs ? ClonePackage.PredicateIgnoreLogs : null;
+                        var filter = configurations.CloneSkipLogs ? (Func<string, bool>)ClonePackage.PredicateIgnoreLogs : null;
 
                         FileSystem.CopyDirectoryContents(backupProgramDataPath, Paths.GetPathConnect(),
-                            overwrite: true, filter);
+                            recursive: true, filter);
                     });
 
 

@@ -1,61 +1,19 @@
-using CoreWCF.Channels;
-using CoreWCF.Configuration;
-using CoreWCF.Description;
 using Microsoft.Extensions.DependencyInjection;
 using Serilog;
 using Dratavo.Connect.Common;
-using Dratavo.Connect.Common.Address.DataStructures;
-using Dratavo.Connect.Common.Client;
-using Dratavo.Connect.Common.Configuration;
-using Dratavo.Connect.Common.Configuration.Configurators.Database;
-using Dratavo.Connect.Common.Cryptography;
-using Dratavo.Connect.Common.Cryptography.Certificates;
 using Dratavo.Connect.Common.Dbus;
 using Dratavo.Connect.Common.Definitions;
-using Dratavo.Connect.Common.DTOHelpers;
-using Dratavo.Connect.Common.ErrorManagement;
-using Dratavo.Connect.Common.Helper;
 using Dratavo.Connect.Common.HostAccess;
-using Dratavo.Connect.Common.HostAccess.Host;
 using Dratavo.Connect.Common.Installer;
-using Dratavo.Connect.Common.LanguagePackages;
 using Dratavo.Connect.Common.LocalSettings;
-using Dratavo.Connect.Common.Networking;
-using Dratavo.Connect.Common.Networking.Certificates;
-using Dratavo.Connect.Common.WebService;
-using Dratavo.Connect.Common.Windows;
 using Dratavo.Connect.Installer.Common.Configuration;
 using Dratavo.Connect.Installer.Common.Services;
 using Dratavo.Connect.Installer.Common.Services.Clusterization;
-using Dratavo.Connect.Installer.Common.Services.Dto;
-using Dratavo.Connect.Installer.Common.TeamUsersOnboarding;
 using Dratavo.Connect.LoggingService;
-using Dratavo.Connect.LoggingService.Client.Db;
-using Dratavo.Connect.LoggingService.Models.DTO;
-using Dratavo.Connect.LoggingService.Services.ApiKeys;
-using Dratavo.Connect.LoggingService.Services.BackgroundJobs;
-using Dratavo.Connect.LoggingService.Services.DeviceTrustSettings;
-using Dratavo.Connect.ManagementServer.Api.Features.Onboarding;
-using Dratavo.Connect.ManagementServer.Api.WebService;
-using Dratavo.Connect.ManagementServer.Api.WebService.Cluster;
-using Dratavo.Connect.ManagementServer.Api.WebService.Contract;
-using Dratavo.Connect.ManagementServer.Client;
-using Dratavo.Connect.ManagementServer.Client.WebService;
 using Dratavo.Connect.ManagementServer.DataStructures;
 using Dratavo.Connect.ManagementServer.WebEntities;
 using Dratavo.Connect.ManagementServer.WebEntities.Cluster;
-using Dratavo.Connect.ManagementServer.WebEntities.Device;
-using Dratavo.Connect.ManagementServer.WebEntities.Device.Agents;
-using Dratavo.Connect.ManagementServer.WebEntities.Device.Registration;
-using Dratavo.Connect.ManagementServer.WebEntities.License;
-using Dratavo.Connect.ManagementServer.WebEntities.Ssl;
-using Dratavo.Connect.ManagementServer.WebEntities.User;
-using Dratavo.Connect.Notification;
 using Dratavo.Connect.ProtocolDefinitions.Models;
-using Dratavo.Connect.ProtocolDefinitions.Models.Commands.Admin;
-using Dratavo.Connect.ProtocolDefinitions.Models.Commands.Admin.AdminProvisioning;
-using Dratavo.Connect.ProtocolDefinitions.Models.Commands.Admin.Settings;
-using Dratavo.Connect.ProtocolDefinitions.Models.Device;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -77,11 +35,7 @@ using System.Xml.Linq;
 using System.Xml.XPath;
 using Polly;
 using Polly.Retry;
-using HostConfiguration = Dratavo.Connect.Common.HostAccess.Host.HostConfiguration;
-using IFileSystem = Dratavo.Connect.Common.HostAccess.Host.IFileSystem;
 using JsonConvert = Newtonsoft.Json.JsonConvert;
-using LongRunningScriptHostConfiguration = Dratavo.Connect.Common.HostAccess.Host.LongRunningScriptHostConfiguration;
-using TenantValidationResult = Dratavo.Connect.ManagementServer.WebEntities.Cluster.TenantValidationResult;
 
 namespace Dratavo.Connect.Installer.Common
 {
@@ -121,7 +75,7 @@ namespace Dratavo.Connect.Installer.Common
                 };
 
                 var clusterService =
-                    await InitClusterizationService(configurations.ServiceConfigs[ServiceNamesEnum.ManagementServices],
+                    await InitClusterizationService(configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS],
                             clusterSrcDto)
                         .ConfigureAwait(false);
 
@@ -410,7 +364,7 @@ namespace Dratavo.Connect.Installer.Common
             if (processesStillRunning)
             {
                 var stillRunning = string.Join(", ", processes!.Where(p => !p.HasExited).Select(p => p.ProcessName));
-                throw new TimeoutException("Process(es) did not exit within 1 minute after uninstall: " + stillRunning);
+                throw new System.TimeoutException("Process(es) did not exit within 1 minute after uninstall: " + stillRunning);
             }
 
             Log.Debug("All service processes have exited.");
@@ -647,7 +601,7 @@ namespace Dratavo.Connect.Installer.Common
         {
             // This applies only to an uninstall that includes the Files Store service. In every
             // other case nothing is deleted and nothing is kept.
-            if (configurations.SetupMethod != InstallMode.Uninstall || !configurations.ServiceConfigs[ServiceNamesEnum.FilesStore].Install)
+            if (configurations.SetupMethod != InstallMode.Uninstall || !configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTFSS].Install)
                 return Array.Empty<string>();
 
             try
@@ -887,8 +841,8 @@ namespace Dratavo.Connect.Installer.Common
                         subDirPaths.RemoveWhere(x => x.Equals(fullDir) || x.StartsWith(fullDir + "."));
 
                         // Special Case for DB-possible components
-                        if (service == ServiceNamesEnum.ManagementServices ||
-                            service == ServiceNamesEnum.FilesStore)
+                        if (service == ServiceNamesEnum.SOTICONNECTMS ||
+                            service == ServiceNamesEnum.SOTICONNECTFSS)
                         {
                             subDirPaths.RemoveWhere(x => x.EndsWith(".Database"));
                         }
@@ -940,7 +894,7 @@ namespace Dratavo.Connect.Installer.Common
                 .Where(x => !string.IsNullOrWhiteSpace(x.AppSettingsDestinationPath))
                 .Select(x => Path.Combine(programDataPath, x.AppSettingsDestinationPath)).ToList();
 
-            var enumOptions = new EnumerationOptions
+            var enumOptions = new System.IO.EnumerationOptions
             {
                 IgnoreInaccessible = true,
             };

@@ -5,25 +5,17 @@ using Dratavo.Connect.Common.Encryption;
 using Dratavo.Connect.Common.Exceptions;
 using Dratavo.Connect.Common.Installer;
 using Dratavo.Connect.Common.Logging;
-using Dratavo.Connect.Common.Networking;
-using Dratavo.Connect.Common.Windows;
-using Dratavo.Connect.Common.Windows.Processes;
-using Dratavo.Connect.Common.Windows.ServiceManagement;
 using Dratavo.Connect.Installer.Common.Services;
 using Dratavo.Connect.Installer.Common.Services.FileStore;
 using Dratavo.Connect.Installer.Common.UserInteraction;
 using Dratavo.Connect.LoggingService.Models;
-using Dratavo.Connect.ManagementServer.Client;
 using Dratavo.Connect.ManagementServer.WebEntities;
-using Dratavo.Connect.ManagementServer.WebEntities.QueryParameters.Filters;
 using Dratavo.Connect.ProtocolDefinitions.Models;
 using System.Diagnostics;
 using System.Security.Claims;
 using System.Security.Cryptography.X509Certificates;
 using System.Text.Json;
 using static Serilog.Debugging.SelfLog;
-using static Dratavo.Connect.Common.Definitions.ProductInterfaceUrls;
-using static Dratavo.Connect.Common.LocalSettings.ConfigKeys;
 using static Dratavo.Connect.Installer.Common.CertificateHelper;
 using static Dratavo.Connect.Installer.Common.InstallerExtras;
 
@@ -81,36 +73,36 @@ namespace Dratavo.Connect.Installer.Common
                 }
             }
      
-            if (availableServices.Contains(ServiceNamesEnum.Microsoft_ManagementServer_V2))
+            if (availableServices.Contains(ServiceNamesEnum.SOTICONNECTMS))
             {
-                portsListenedByComponentByComponentNameOnTcp[ServiceNamesEnum.Microsoft_ManagementServer_V2.ToString()].Add(MsHttpsDefaultPort);
+                portsListenedByComponentByComponentNameOnTcp[ServiceNamesEnum.SOTICONNECTMS.ToString()].Add(MsHttpsDefaultPort);
             }
-            if (availableServices.Contains(ServiceNamesEnum.Microsoft_Monitoring_FileStoreService))
+            if (availableServices.Contains(ServiceNamesEnum.SOTICONNECTFSS))
             {
-                var fsConfigUpdate = configurations.ServiceConfigs[ServiceNamesEnum.Microsoft_Monitoring_FileStoreService];
+                var fsConfigUpdate = configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTFSS];
                 // TryGetValue leaves the string null when the key is absent. TryParse then fails
                 // and no port is added.
                 fsConfigUpdate.ConfigInDbOverrides.TryGetValue("PortHttps", out string portHttps);
                 if (int.TryParse(portHttps, out int portHttpsInt))
                 {
-                    portsListenedByComponentByComponentNameOnTcp[ServiceNamesEnum.Microsoft_Monitoring_FileStoreService.ToString()].Add(portHttpsInt);
+                    portsListenedByComponentByComponentNameOnTcp[ServiceNamesEnum.SOTICONNECTFSS.ToString()].Add(portHttpsInt);
                 }
 
                 fsConfigUpdate.ConfigInDbOverrides.TryGetValue("PortHttp", out string portHttp);
                 if (int.TryParse(portHttp, out int portHttpInt))
                 {
-                    portsListenedByComponentByComponentNameOnTcp[ServiceNamesEnum.Microsoft_Monitoring_FileStoreService.ToString()].Add(portHttpInt);
+                    portsListenedByComponentByComponentNameOnTcp[ServiceNamesEnum.SOTICONNECTFSS.ToString()].Add(portHttpInt);
                 }
             }
             // The SNMP trap port is the only one opened for UDP. If it does not parse, no UDP rule
             // is added for the service.
-            if (availableServices.Contains(ServiceNamesEnum.Microsoft_Monitoring_SnmpTrapService) && int.TryParse(configurations.ServiceConfigs[ServiceNamesEnum.Microsoft_Monitoring_SnmpTrapService].SnmpTrapPort, out int snmpTrapPort))
+            if (availableServices.Contains(ServiceNamesEnum.SOTICONNECTPASNMP) && int.TryParse(configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTPASNMP].SnmpTrapPort, out int snmpTrapPort))
             {
-                portsListenedByComponentByComponentNameOnUdp[ServiceNamesEnum.Microsoft_Monitoring_SnmpTrapService.ToString()].Add(snmpTrapPort);
+                portsListenedByComponentByComponentNameOnUdp[ServiceNamesEnum.SOTICONNECTPASNMP.ToString()].Add(snmpTrapPort);
             }
-            if (availableServices.Contains(ServiceNamesEnum.GenericThermalSimulator))
+            if (availableServices.Contains(ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL))
             {
-                var gtsConfig = configurations.ServiceConfigs[ServiceNamesEnum.GenericThermalSimulator];
+                var gtsConfig = configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL];
                 gtsConfig.ConfigOverrides.TryGetValue("Port", out string gtsPortStr);
                 // A missing or unparsable port falls back to the default. The stored override is
                 // corrected only when the key already exists; a missing key is not added.
@@ -122,11 +114,11 @@ namespace Dratavo.Connect.Installer.Common
                         gtsConfig.ConfigOverrides["Port"] = GenericThermalSimulatorDefaultPort.ToString();
                     }
                 }
-                portsListenedByComponentByComponentNameOnTcp[ServiceNamesEnum.GenericThermalSimulator.ToString()].Add(gtsPort);
+                portsListenedByComponentByComponentNameOnTcp[ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL.ToString()].Add(gtsPort);
             }
-            if (availableServices.Contains(ServiceNamesEnum.MQTTSimulator))
+            if (availableServices.Contains(ServiceNamesEnum.SOTICONNECTSIMMQTT))
             {
-                var MQTTConfig = configurations.ServiceConfigs[ServiceNamesEnum.MQTTSimulator];
+                var MQTTConfig = configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTSIMMQTT];
                 MQTTConfig.ConfigOverrides.TryGetValue("Port", out string mqttPortStr);
                 // Same fallback as the thermal simulator: an unparsable existing "Port" is
                 // rewritten to the default, and an absent one stays absent.
@@ -138,17 +130,17 @@ namespace Dratavo.Connect.Installer.Common
                         MQTTConfig.ConfigOverrides["Port"] = MQTTSimulatorDefaultPort.ToString();
                     }
                 }
-                portsListenedByComponentByComponentNameOnTcp[ServiceNamesEnum.MQTTSimulator.ToString()].Add(mqttPort);
+                portsListenedByComponentByComponentNameOnTcp[ServiceNamesEnum.SOTICONNECTSIMMQTT.ToString()].Add(mqttPort);
             }
 
-            if (availableServices.Contains(ServiceNamesEnum.Microsoft_DeviceService))
+            if (availableServices.Contains(ServiceNamesEnum.SOTICONNECTMS))
             {
-                configurations.ServiceConfigs[ServiceNamesEnum.Microsoft_DeviceService].ConfigOverrides.TryGetValue("whr_url", out string whrUrlConfigIfAny);
+                configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].ConfigOverrides.TryGetValue("whr_url", out string whrUrlConfigIfAny);
                 if (Uri.TryCreate(whrUrlConfigIfAny ?? string.Empty, UriKind.Absolute, out Uri bindInfoUri))
                 {
                     int port = bindInfoUri.IsDefaultPort ? 5551 : bindInfoUri.Port;
 
-                    portsListenedByComponentByComponentNameOnTcp[ServiceNamesEnum.Microsoft_DeviceService.ToString()].Add(port);
+                    portsListenedByComponentByComponentNameOnTcp[ServiceNamesEnum.SOTICONNECTMS.ToString()].Add(port);
                 }
             }
 
@@ -186,7 +178,7 @@ namespace Dratavo.Connect.Installer.Common
 
             // Admin trust certificates are removed only when the cleanup flag is set and the
             // management server is among the selected services.
-            bool removeExistingAdminTrustCerts = configurations.RootCertificateTrustStoreCleanUp && selectedServiceNames.Contains(ServiceNamesEnum.Microsoft_ManagementServer_V2.ToString());
+            bool removeExistingAdminTrustCerts = configurations.RootCertificateTrustStoreCleanUp && selectedServiceNames.Contains(ServiceNamesEnum.SOTICONNECTMS.ToString());
 
             // Stays empty on uninstall, so no certificate hash is spared from deletion.
             string[] certificateHashesToKeepOnlyIfPresent = [];
@@ -239,13 +231,13 @@ namespace Dratavo.Connect.Installer.Common
                 return;
             }
 
-            if (serviceConfigKey == ServiceNamesEnum.Microsoft_Monitoring_FileStoreService)
+            if (serviceConfigKey == ServiceNamesEnum.SOTICONNECTFSS)
             {
                 return; // do not create encryption certificates for File Stores anymore
             }
 
             // In case of DB change scenario, do not do this override for Management Server, as it needs access to the Secondary update f from the primary
-            if (isFailoverCase && serviceConfigKey == ServiceNamesEnum.Microsoft_ManagementServer_V2)
+            if (isFailoverCase && serviceConfigKey == ServiceNamesEnum.SOTICONNECTMS)
             {
                 return;
             }
@@ -270,7 +262,7 @@ namespace Dratavo.Connect.Installer.Common
                 userInteractor.RunLogicInteractWithUserIfRequired("Export component certificate",
                                                                   () => certificateHelper.ExportComponentCert(encryptionCert, encryptionCertFilePath, encryptionCertPass, false, false));
 
-                if (serviceConfigKey == ServiceNamesEnum.Microsoft_ManagementServer_V2)
+                if (serviceConfigKey == ServiceNamesEnum.SOTICONNECTMS)
                 {
                     // Only the management server passes its new encryption and data keys to the
                     // installer encryptor.
@@ -292,7 +284,7 @@ namespace Dratavo.Connect.Installer.Common
 
         private void SetupFileStoreCertificateEncryption(bool isFreshInstall)
         {
-            var fsConfig = configurations.ServiceConfigs[ServiceNamesEnum.Microsoft_Monitoring_FileStoreService];
+            var fsConfig = configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTFSS];
 
             // With the file store not selected, its shared keys may still be needed by a
             // management server install.
@@ -361,7 +353,7 @@ namespace Dratavo.Connect.Installer.Common
         private void CreateFileStoreEncryptorForMsInstallation()
         {
             // Needed for the case when MS 2.4 is installed and FS is not, which does not have fsEncryptor created anywhere
-            if (!previouslyInstalledComponents.Contains(ServiceNamesEnum.Microsoft_Monitoring_FileStoreService) || !configurations.ServiceConfigs[ServiceNamesEnum.Microsoft_ManagementServer_V2].Install)
+            if (!previouslyInstalledComponents.Contains(ServiceNamesEnum.SOTICONNECTFSS) || !configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install)
             {
                 return;
             }
@@ -370,7 +362,7 @@ namespace Dratavo.Connect.Installer.Common
             // installed before.
             var (fsKekCert, fsKekPass, fsKekSecured) = DownloadOrGenerateFsEncryptionSharedInfo(true);
 
-            var fsConfig = configurations.ServiceConfigs[ServiceNamesEnum.Microsoft_Monitoring_FileStoreService];
+            var fsConfig = configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTFSS];
             var certificateFilePath = CreateLocalCopyFsKekEncryptionCert(fsKekCert, fsKekPass, ComponentCertEncryptionFileName, fsConfig.AppSettingsDestinationPath);
             var encryptor = new NgAESDataProtector("encrypt config values and decrypt FS files", fsKekSecured, certificateFilePath, log: Log.Wrap());
 
@@ -396,7 +388,7 @@ namespace Dratavo.Connect.Installer.Common
             {
                 if (fsDbExists)
                 {
-                    (string fsDbConnectionString, _, _) = GetConnectionStringFromConfig(configurations, "DratavoConnectFileStoreService");
+                    (string fsDbConnectionString, _) = GetConnectionStringFromConfig(configurations, "DratavoConnectFileStoreService");
                     var fsKekSecured = SQLHelperSync.FetchSecuredDataEncryptionKey(fsDbConnectionString, "FS_KEK");
 
                     if (!string.IsNullOrEmpty(fsKekSecured))
@@ -420,7 +412,7 @@ namespace Dratavo.Connect.Installer.Common
             // Sharing a new FS's KEK calculated at the very beginning
             if (fsKekCert == null)
             {
-                (fsKekCert, fsKekPass) = certificateHelper.GenerateEncryptionCertForComponent(ServiceNamesEnum.Microsoft_ManagementServer_V2.ToString(), out string newFsKekSecured, out _, out _, out _);
+                (fsKekCert, fsKekPass) = certificateHelper.GenerateEncryptionCertForComponent(ServiceNamesEnum.SOTICONNECTMS.ToString(), out string newFsKekSecured, out _, out _, out _);
                 // A new certificate is created under the management server's name. With
                 // checkIfExists set, an already defined certificate is presumably not replaced.
                 certificateHelper.DefineFileStoreKekInfo(fsKekCert, fsKekPass, newFsKekSecured, checkIfExists: true);
@@ -462,7 +454,7 @@ namespace Dratavo.Connect.Installer.Common
         private void SetValuesInAppConfigs()
         {
             // Set the File store database name
-            var fileStoreConfig = configurations.ServiceConfigs[ServiceNamesEnum.Microsoft_Monitoring_FileStoreService];
+            var fileStoreConfig = configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTFSS];
             if (fileStoreConfig.Install)
             {
                 fileStoreConfig.ConfigOverrides["dbName"] = "DratavoConnectFileStoreService";
@@ -471,13 +463,13 @@ namespace Dratavo.Connect.Installer.Common
             // Make sure the component ID is configured
             foreach (var serviceKey in new ServiceNamesEnum[]
             {
-                ServiceNamesEnum.Microsoft_ManagementServerHelper,
-                ServiceNamesEnum.Microsoft_Monitoring_FileStoreService,
-                ServiceNamesEnum.Microsoft_DeviceService,
-                ServiceNamesEnum.Microsoft_SimulationDataProvider,
-                ServiceNamesEnum.Microsoft_Protocol_HTTPS,
-                ServiceNamesEnum.Microsoft_Monitoring_SnmpTrapService,
-                ServiceNamesEnum.Connect_Installer
+                ServiceNamesEnum.SOTICONNECTMS,
+                ServiceNamesEnum.SOTICONNECTFSS,
+                ServiceNamesEnum.SOTICONNECTMS,
+                ServiceNamesEnum.SOTICONNECTSIMMQTT,
+                ServiceNamesEnum.SOTICONNECTPAREST,
+                ServiceNamesEnum.SOTICONNECTPASNMP,
+                ServiceNamesEnum.SOTICONNECTMS
             })
             {
                 // An existing component id is never overwritten, so reinstalls keep their
@@ -490,7 +482,7 @@ namespace Dratavo.Connect.Installer.Common
 
             // Update web root value (point to the new directory)
             // Update tenant_id from install vars (only if component intalled & tenantID defined + cluster/singleTenant flags do not request an empty tenantId)
-            var msconfig = configurations.ServiceConfigs[ServiceNamesEnum.Microsoft_ManagementServer_V2];
+            var msconfig = configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS];
             if (msconfig.Install)
             {
                 msconfig.ConfigOverrides["webServerRoot"] = Dratavo.Connect.Common.LocalSettings.Paths.BuildPathWebServerRoot(configurations.InstallDir);
@@ -499,15 +491,15 @@ namespace Dratavo.Connect.Installer.Common
                 // goes only to broker services that are being installed.
                 if (!string.IsNullOrEmpty(configurations.TenantId) && GetTenantIdRequired(configurations) != EnumTenantIdRequired.NOTREQUIRED)
                 {
-                    if (configurations.ServiceConfigs.TryGetValue(ServiceNamesEnum.Connect_Broker_Service, out var brokerServiceConfig) && brokerServiceConfig.Install)
+                    if (configurations.ServiceConfigs.TryGetValue(ServiceNamesEnum.SOTICONNECTMS, out var brokerServiceConfig) && brokerServiceConfig.Install)
                         brokerServiceConfig.ConfigOverrides["tenant_id"] = configurations.TenantId;
-                    if (configurations.ServiceConfigs.TryGetValue(ServiceNamesEnum.Connect_Broker_Server, out var brokerServerConfig) && brokerServerConfig.Install)
+                    if (configurations.ServiceConfigs.TryGetValue(ServiceNamesEnum.SOTICONNECTMS, out var brokerServerConfig) && brokerServerConfig.Install)
                         brokerServerConfig.ConfigOverrides["tenant_id"] = configurations.TenantId;
                 }
             }
 
             // Update database_host_address from install vars
-            var msconfigHelper = configurations.ServiceConfigs[ServiceNamesEnum.Microsoft_ManagementServerHelper];
+            var msconfigHelper = configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS];
             if (msconfigHelper.Install)
             {
                 // The host address goes to the database-stored settings, not the file-based ones.
@@ -524,10 +516,10 @@ namespace Dratavo.Connect.Installer.Common
             // Services not being installed are skipped inside the called method.
             foreach (var serviceConfToEncrypt in new ServiceNamesEnum[]
             {
-                ServiceNamesEnum.Microsoft_ManagementServer_V2,
-                ServiceNamesEnum.Microsoft_ManagementServerHelper,
-                ServiceNamesEnum.Microsoft_Monitoring_FileStoreService,
-                ServiceNamesEnum.Connect_CertBasedAccess
+                ServiceNamesEnum.SOTICONNECTMS,
+                ServiceNamesEnum.SOTICONNECTMS,
+                ServiceNamesEnum.SOTICONNECTFSS,
+                ServiceNamesEnum.SOTICONNECTMS
             }
             )
             {
@@ -535,9 +527,9 @@ namespace Dratavo.Connect.Installer.Common
                                                                 new Dictionary<string, string>() { ["dbPasswordSecured"] = configurations.SQLPassword });
             }
 
-            if (configurations.ServiceConfigs.TryGetValue(ServiceNamesEnum.MQTTSimulator, out var mqttSimConfig) && mqttSimConfig.Install)
+            if (configurations.ServiceConfigs.TryGetValue(ServiceNamesEnum.SOTICONNECTSIMMQTT, out var mqttSimConfig) && mqttSimConfig.Install)
             {
-                EncryptSensitiveConfigForServiceInServiceConfigs(ServiceNamesEnum.MQTTSimulator,
+                EncryptSensitiveConfigForServiceInServiceConfigs(ServiceNamesEnum.SOTICONNECTSIMMQTT,
                     new Dictionary<string, string>
                     {
                         ["mqttServer.mqttPasswordSecured"] = mqttSimConfig.ConfigOverrides.GetValueOrDefault("mqttServer.mqttPasswordSecured", string.Empty),
@@ -546,10 +538,10 @@ namespace Dratavo.Connect.Installer.Common
                     });
             }
 
-            if (configurations.ServiceConfigs.TryGetValue(ServiceNamesEnum.GenericThermalSimulator, out var genericThermalSimConfig) && genericThermalSimConfig.Install)
+            if (configurations.ServiceConfigs.TryGetValue(ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL, out var genericThermalSimConfig) && genericThermalSimConfig.Install)
             {
                 var configOverrides = genericThermalSimConfig.ConfigOverrides;
-                EncryptSensitiveConfigForServiceInServiceConfigs(ServiceNamesEnum.GenericThermalSimulator,
+                EncryptSensitiveConfigForServiceInServiceConfigs(ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL,
                     new Dictionary<string, string>
                     {
                         ["PasswordSecured"] = configOverrides.GetValueOrDefault("PasswordSecured", string.Empty)

@@ -10,7 +10,6 @@ using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.DependencyInjection;
 using Serilog;
 using Dratavo.Connect.Common;
-using Dratavo.Connect.Common.Architecture;
 using Dratavo.Connect.Common.Certificate;
 using Dratavo.Connect.Common.Certificate.Validation;
 using Dratavo.Connect.Common.Definitions;
@@ -21,24 +20,10 @@ using Dratavo.Connect.Common.HostAccess;
 using Dratavo.Connect.Common.Installer;
 using Dratavo.Connect.Common.Json;
 using Dratavo.Connect.Common.LocalSettings;
-using Dratavo.Connect.Common.LocalSettings.ServiceConfig;
 using Dratavo.Connect.Common.Logging;
-using Dratavo.Connect.Common.Protocol.Api;
-using Dratavo.Connect.Common.Protocol.Definitions;
 using Dratavo.Connect.Common.Settings;
 using Dratavo.Connect.Installer.Common.Configuration;
-using Dratavo.Connect.Installer.Common.Dependencies;
-using Dratavo.Connect.Installer.Common.Dependencies.Models;
-using Dratavo.Connect.Installer.Common.Encryption;
-using Dratavo.Connect.Installer.Common.Exceptions;
-using Dratavo.Connect.Installer.Common.LocalSettings.ServiceConfig;
-using Dratavo.Connect.Installer.Common.Models;
-using Dratavo.Connect.Installer.Common.RestoreBackup;
 using Dratavo.Connect.Installer.Common.UserInteraction;
-using Dratavo.Connect.ManagementServer.Client.Configuration;
-using Dratavo.Connect.ManagementServer.DataStructures.CustomerName;
-using Dratavo.Connect.ManagementServer.WebEntities.Scripts;
-using Dratavo.Connect.Protocols.Common;
 
 namespace Dratavo.Connect.Installer.Common;
 
@@ -100,14 +85,9 @@ public partial class Installer
         // this set is checked.
         var servicesThatDoNotUseCertificates = new HashSet<ServiceNamesEnum>
         {
-            ServiceNamesEnum.FsApiServer,
-            ServiceNamesEnum.EmailClient,
-            ServiceNamesEnum.MsalAgent,
-            ServiceNamesEnum.MsalPsh,
-            ServiceNamesEnum.MgmtWebProject,
-            ServiceNamesEnum.Timeline,
-            ServiceNamesEnum.DbProject,
-            ServiceNamesEnum.SmartDeploy,
+            ServiceNamesEnum.SOTICONNECTFSS,
+            ServiceNamesEnum.SOTICONNECTMS,
+            ServiceNamesEnum.SOTICONNECTDATABASE,
         };
         foreach (var serviceConf in configurations.ServiceConfigs)
         {
@@ -120,9 +100,9 @@ public partial class Installer
             // are built from the database overrides. All other services use the file overrides.
             var configOverrides = serviceConf.Key switch
             {
-                ServiceNamesEnum.ManagementServer => serviceConf.Value.ConfigInDbOverrides,
-                ServiceNamesEnum.NgFileStore => serviceConf.Value.ConfigInDbOverrides,
-                ServiceNamesEnum.FsApiServer => serviceConf.Value.ConfigInDbOverrides,
+                ServiceNamesEnum.SOTICONNECTMS => serviceConf.Value.ConfigInDbOverrides,
+                ServiceNamesEnum.SOTICONNECTFSS => serviceConf.Value.ConfigInDbOverrides,
+                ServiceNamesEnum.SOTICONNECTFSS => serviceConf.Value.ConfigInDbOverrides,
                 _ => serviceConf.Value.ConfigOverrides,
             };
 
@@ -132,7 +112,7 @@ public partial class Installer
             // During a failover install or update, Management Server skips the imported
             // certificates unless the failover is treated as a migration. Every other service
             // always gets them.
-            if (serviceConf.Key is not ServiceNamesEnum.ManagementServer || !IsFailoverInstallOrUpdate(configurations.SetupMethod) || configurations.FailoverConfigInstallAsMigration)
+            if (serviceConf.Key is not ServiceNamesEnum.SOTICONNECTMS || !IsFailoverInstallOrUpdate(configurations.SetupMethod) || configurations.FailoverConfigInstallAsMigration)
             {
                 foreach (var certImportAndBindInfo in serviceConf.Value.CertificatesToImport)
                 {
@@ -157,7 +137,7 @@ public partial class Installer
             NgAESDataProtector serviceAppConfigDataProtector;
             // FsApiServer uses the installer's database data protector. Other services use a
             // protector backed by their own encryption certificate in the settings destination.
-            if (serviceConf.Key == ServiceNamesEnum.FsApiServer)
+            if (serviceConf.Key == ServiceNamesEnum.SOTICONNECTFSS)
             {
                 serviceAppConfigDataProtector = installerEncryptor.DatabaseFsDataProtector;
             }
@@ -174,7 +154,7 @@ public partial class Installer
             }
 
             // Only NgFileStore uses the layered certificate file names.
-            var useLayeredCertificatePfx = serviceConf.Key == ServiceNamesEnum.NgFileStore;
+            var useLayeredCertificatePfx = serviceConf.Key == ServiceNamesEnum.SOTICONNECTFSS;
             var certFileName = GetCertFileName("cert.pfx", useLayeredCertificatePfx);
             var cacertFileName = GetCertFileName("cacert.pem", useLayeredCertificatePfx);
 
@@ -200,7 +180,7 @@ public partial class Installer
             // These three services receive the root in their database through their own data
             // protector and get no file-name overrides. ExportRootToDb also receives the service
             // key.
-            if (new[] { ServiceNamesEnum.ManagementServer, ServiceNamesEnum.FsApiServer, ServiceNamesEnum.NgFileStore }.Contains(serviceConf.Key))
+            if (new[] { ServiceNamesEnum.SOTICONNECTMS, ServiceNamesEnum.SOTICONNECTFSS, ServiceNamesEnum.SOTICONNECTFSS }.Contains(serviceConf.Key))
             {
                 userInteractor.RunLogicInteractWithUserIfRequired("Export Root certificate", () =>
                 {
@@ -211,12 +191,6 @@ public partial class Installer
             {
                 switch (serviceConf.Key)
                 {
-                    // These services only need the certificate file name and its secured password.
-                    // No root CA file is exported for them.
-                    case ServiceNamesEnum.ConnectAgent or ServiceNamesEnum.AssetDeliveryService:
-                        serviceConf.Value.ConfigOverrides[CertUppercaseSettingKey] = certFileName;
-                        serviceConf.Value.ConfigOverrides[CertPasswordSecuredKey] = componentPasswordSecured;
-                        break;
                     default:
                     {
                         // CaCertPasswordSecured is only written when a version below 2025.0.0 is
@@ -272,7 +246,7 @@ public partial class Installer
         var passwordClear = string.Empty;
         // Indexing throws KeyNotFoundException if ServiceConfigs has no ManagementServer or
         // FsApiServer entry.
-        var mServiceConfig = configurations.ServiceConfigs[ServiceNamesEnum.ManagementServer];
+        var mServiceConfig = configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS];
         string mDatabaseConnectionString = null;
         if (mServiceConfig.Install)
         {
@@ -292,13 +266,13 @@ public partial class Installer
                 // so the client part gets replaced as well.
                 generatedNewCertificate = true;
                 (fsiiCert, fsiiPassword) = certificateHelper.GenerateFsTokenCertificate();
-                certificateHelper.AddComponentCertificate(ServiceNamesEnum.ManagementServer,
+                certificateHelper.AddComponentCertificate(ServiceNamesEnum.SOTICONNECTMS,
                     "fs-api-token-server.pfx",
                     fsiiCert,
                     fsiiPassword,
-                    protocol: Protocol.Fs,
-                    certificateType: CertificateType.Token,
-                    componentType: ComponentType.FileStoreServer);
+                    protocol: Protocol.FsApiToken,
+                    certificateType: CertificateType.server,
+                    componentType: ComponentType.FileStoreService);
             }
 
             // The client certificate holds only the public part of the server token certificate
@@ -312,11 +286,11 @@ public partial class Installer
             }
         }
 
-        var fssConfig = configurations.ServiceConfigs[ServiceNamesEnum.FsApiServer];
+        var fssConfig = configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTFSS];
         // FS also gets the client certificate when MS is being reinstalled over an FS that is
         // already installed. This keeps FS in step with a client certificate that may have just
         // been replaced.
-        var isFileStoreExtensionAlreadyInstalled = mServiceConfig.Install && previouslyInstalledComponents.Contains(ServiceNamesEnum.FsApiServer);
+        var isFileStoreExtensionAlreadyInstalled = mServiceConfig.Install && previouslyInstalledComponents.Contains(ServiceNamesEnum.SOTICONNECTFSS);
         if (fssConfig.Install || isFileStoreExtensionAlreadyInstalled)
         {
             // When MS is not being installed, the string is resolved here. The client certificate
@@ -329,13 +303,13 @@ public partial class Installer
                 throw new Exception("Failed to load File Store client API token encryption certificate from the Management Service database (please make sure Management Service is already installed)");
             }
 
-            certificateHelper.AddComponentCertificate(ServiceNamesEnum.FsApiServer,
+            certificateHelper.AddComponentCertificate(ServiceNamesEnum.SOTICONNECTFSS,
                 "fs-api-token-client.pfx",
                 fsc,
                 passwordClear,
-                protocol: Protocol.Fs,
-                certificateType: CertificateType.Encryption,
-                componentType: ComponentType.FileStoreServer
+                protocol: Protocol.FsApiToken,
+                certificateType: CertificateType.server,
+                componentType: ComponentType.FileStoreService
             );
         }
     }
@@ -346,7 +320,7 @@ public partial class Installer
     private void ConfigureMsJwtTokenCertificate()
     {
         // A missing or uninstalled Management Server leaves the token certificate untouched.
-        if (!configurations.ServiceConfigs.TryGetValue(ServiceNamesEnum.ManagementServer, out var serviceConfig) || !serviceConfig.Install)
+        if (!configurations.ServiceConfigs.TryGetValue(ServiceNamesEnum.SOTICONNECTMS, out var serviceConfig) || !serviceConfig.Install)
         {
             return;
         }
@@ -356,8 +330,8 @@ public partial class Installer
         var (connectionString, _) = InstallerExtras.GetConnectionStringFromConfig(configurations);
 
         var type = ComponentType.ManagementServer;
-        const CertificateType certificateType = CertificateType.Token;
-        const Protocol protocol = Protocol.Ms;
+        const CertificateType certificateType = CertificateType.server;
+        const Protocol protocol = Protocol.MsApiToken;
         var (msTokenCertContent, msTokenPasswordSecured) = SQLHelperSync.FetchActiveCertificateContent(
             connectionString,
             false,
@@ -398,7 +372,7 @@ public partial class Installer
             }
         }
 
-        certificateHelper.AddComponentCertificate(ServiceNamesEnum.ManagementServer, "ms-api-token.pfx",
+        certificateHelper.AddComponentCertificate(ServiceNamesEnum.SOTICONNECTMS, "ms-api-token.pfx",
             msTokenCertificate, password, protocol, certificateType);
         Log.Information("Generated new MS Token Cert {CertThumbprint}", msTokenCertificate.Thumbprint);
     }
@@ -413,7 +387,7 @@ public partial class Installer
             var (connectionString, _) = InstallerExtras.GetConnectionStringFromConfig(configurations);
             // Running the async fetch on the thread pool and then blocking avoids deadlocking on
             // any captured synchronization context.
-            var (certificate, certificatePassword) = Task.Run(() => CertificateHelper.GetExistingCertificateFileFromDbAsync(ServiceNamesEnum.ManagementServer, connectionString, true, installerEncryptor))
+            var (certificate, certificatePassword) = Task.Run(() => CertificateHelper.GetExistingCertificateFileFromDbAsync(ServiceNamesEnum.SOTICONNECTMS, connectionString, true, installerEncryptor))
                 .ConfigureAwait(false).GetAwaiter().GetResult();
 
             // A root taken from the database is imported without validation.
@@ -435,7 +409,7 @@ public partial class Installer
 
     private void SetMessageQueueTaskCountsForMqttPa()
     {
-        if (configurations.ServiceConfigs.TryGetValue(ServiceNamesEnum.MqttPluginAdapterV2, out var serviceConfig) && serviceConfig.Install)
+        if (configurations.ServiceConfigs.TryGetValue(ServiceNamesEnum.SOTICONNECTPAMQTT, out var serviceConfig) && serviceConfig.Install)
         {
             var procCount = Environment.ProcessorCount; //logical
             // Uses eight processing tasks per logical processor. For example, 4 processors give
@@ -565,21 +539,17 @@ public partial class Installer
             {
                 switch (serviceNamesEnum)
                 {
-                    case ServiceNamesEnum.MsApiServer:
-                        PerformMoveOfCertificatesFolder(ComponentType.MgmtRemote, serviceConfig); //Old Path is MgmtRemote
-                        PerformMoveOfCertificatesFolder(ComponentType.MgmtLocal, serviceConfig, true);
-                        PerformMoveAndDeleteOfAppConfigFolder(ComponentType.MgmtRemote, serviceConfig);
+                    case ServiceNamesEnum.SOTICONNECTMS:
+                        PerformMoveOfCertificatesFolder(ComponentType.ManagementServer, serviceConfig); //Old Path is MgmtRemote
+                        PerformMoveOfCertificatesFolder(ComponentType.ManagementServer, serviceConfig, true);
+                        PerformMoveAndDeleteOfAppConfigFolder(ComponentType.ManagementServer, serviceConfig);
                         break;
-                    case ServiceNamesEnum.MqttPluginAdapterV2:
-                        PerformMoveOfCertificatesFolder(ComponentType.MqttPlugin, serviceConfig);
-                        PerformMoveAndDeleteOfAppConfigFolder(ComponentType.MqttPlugin, serviceConfig);
+                    case ServiceNamesEnum.SOTICONNECTPAMQTT:
+                        PerformMoveOfCertificatesFolder(ComponentType.MqttPA, serviceConfig);
+                        PerformMoveAndDeleteOfAppConfigFolder(ComponentType.MqttPA, serviceConfig);
                         break;
-                    case ServiceNamesEnum.PpApiServer:
-                        PerformMoveOfCertificatesFolder(ComponentType.PrintStore, serviceConfig);
-                        PerformMoveAndDeleteOfAppConfigFolder(ComponentType.PrintStore, serviceConfig);
-                        break;
-                    case ServiceNamesEnum.NgFileStore:
-                        PerformMoveOfCertificatesFolder(ComponentType.FileStore, serviceConfig, true);
+                    case ServiceNamesEnum.SOTICONNECTFSS:
+                        PerformMoveOfCertificatesFolder(ComponentType.FileStoreService, serviceConfig, true);
                         break;
                 }
             }
@@ -791,7 +761,7 @@ public partial class Installer
 
     private void UpdateDBProjectConfigForTemporaryRollbackLocation(string rollbackTempFolder)
     {
-        var dbProjectConfig = configurations.ServiceConfigs[ServiceNamesEnum.DbProject];
+        var dbProjectConfig = configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTDATABASE];
         if (dbProjectConfig.Install)
         {
             var dbProjectAppSettingsSourcePath = Path.Combine(rollbackTempFolder, dbProjectConfig.AppSettingsCopyPath);
@@ -800,10 +770,10 @@ public partial class Installer
             var encryptionCertPath = Path.Combine(Path.GetDirectoryName(dbProjectAppSettingsSourcePath), ComponentCertEncryptionFileName);
 
             //Setup encryption cert, encrypt sensitive dbpassword, and update the AppSettings file with the new config overrides
-            SetupComponentEncryptionCertificateForComponent(dbProjectConfig, ServiceNamesEnum.DbProject, newSetup: true, certFilePath: encryptionCertPath);
+            SetupComponentEncryptionCertificateForComponent(dbProjectConfig, ServiceNamesEnum.SOTICONNECTDATABASE, newSetup: true, certFilePath: encryptionCertPath);
             // The SQL password is encrypted with that certificate before the overrides are written
             // into the temporary file.
-            EncryptSensitiveConfigForServiceInServiceConfigs(ServiceNamesEnum.DbProject, new Dictionary<string, string>
+            EncryptSensitiveConfigForServiceInServiceConfigs(ServiceNamesEnum.SOTICONNECTDATABASE, new Dictionary<string, string>
             {
                 { "dbPasswordSecured", configurations.SQLPassword }
             });

@@ -1,25 +1,12 @@
 using Serilog;
 using Dratavo.Connect.Common;
-using Dratavo.Connect.Common.DataStructures.Extensions;
 using Dratavo.Connect.Common.Exceptions;
 using Dratavo.Connect.Common.Extensions;
 using Dratavo.Connect.Common.Installer;
 using Dratavo.Connect.Common.Logging;
-using Dratavo.Connect.Common.LogUtils;
-using Dratavo.Connect.Common.LogUtils.File;
-using Dratavo.Connect.Common.PurgeUtils;
-using Dratavo.Connect.Common.Requests;
-using Dratavo.Connect.Common.Security.Encryption;
-using Dratavo.Connect.Common.Security.Encryption.Certificate;
-using Dratavo.Connect.Common.Security.Encryption.RSAEncryption;
-using Dratavo.Connect.Common.Utils;
-using Dratavo.Connect.Common.Utils.Os;
-using Dratavo.Connect.ComponentId;
 using Dratavo.Connect.Installer.Common.Configuration;
-using Dratavo.Connect.Installer.Common.LogUtils;
 using Dratavo.Connect.Installer.Common.Services.FileStore;
 using Dratavo.Connect.Installer.Common.UserInteraction;
-using Dratavo.Connect.Logging.Services.Logger;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -28,9 +15,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Text.Json.Nodes;
 using BlushingPenguin.JsonPath;
-using Dratavo.Connect.Common.DotnetInstaller;
 using ProductVersion = Dratavo.Connect.Common.ProductVersion;
-using Dratavo.Connect.Common.Windows.WindowsRootServices;
 using Dratavo.Connect.Installer.Common.Services.Clusterization;
 
 namespace Dratavo.Connect.Installer.Common;
@@ -46,10 +31,10 @@ public partial class Installer
                                                                        svc => svc.PathName);
 
         // Huge hack to add logging service as there is no way to get the path of the logging service from the service.
-        var loggingServiceConfig = configurations.ServiceConfigs[ServiceNamesEnum.LoggingService];
+        var loggingServiceConfig = configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTLS];
         // Add throws if a logging service entry was already returned, so this assumes the logging
         // service is never among the described services.
-        serviceDescriptionsDict.Add(ServiceNamesEnum.LoggingService, Path.Combine(configurations.InstallDir, loggingServiceConfig.RelativePath));
+        serviceDescriptionsDict.Add(ServiceNamesEnum.SOTICONNECTLS, Path.Combine(configurations.InstallDir, loggingServiceConfig.RelativePath));
 
         foreach (var (key, value) in configurations.ServiceConfigs)
         {
@@ -100,10 +85,10 @@ public partial class Installer
                 configPath = path.Replace("\"", "");
             }
 
-            if (serviceKey == ServiceNamesEnum.FileStoreService)
+            if (serviceKey == ServiceNamesEnum.SOTICONNECTFSS)
             {
                 var fileStoreHelper = new FileStoreMigrationDetector(configurations);
-                var detectFileStoreMigration = fileStoreHelper.DetectFileStoreMigration(productVersion);
+                var detectFileStoreMigration = fileStoreHelper.DetectFileStoreMigration(productVersion, isFreshInstall: false);
                 // A 23-to-24 file store migration still reads its settings from the path the
                 // service was registered with, not the ProgramData copy chosen above.
                 if (detectFileStoreMigration.FileStoreInstallationCaseId == FileStoreInstallationCaseId.MigrationFrom23To24)
@@ -130,7 +115,7 @@ public partial class Installer
                 {
                     serviceConfig.ConfigOverrides[ComponentIdSettingKey] = componentId;
                 }
-                else if (serviceKey is ServiceNamesEnum.DeviceTypeDefinitionService or ServiceNamesEnum.ManagementServerWeb or ServiceNamesEnum.CIIntegration or ServiceNamesEnum.HealthCheckModule)
+                else if (serviceKey is ServiceNamesEnum.SOTICONNECTMS or ServiceNamesEnum.SOTICONNECTMS or ServiceNamesEnum.SOTICONNECTMS or ServiceNamesEnum.SOTICONNECTMS)
                 {
                     //installation is done through executable (not installsil), example: /S /PARAMS=$IPath
 
@@ -149,14 +134,14 @@ public partial class Installer
 
                 // Only a true value is carried over; false or absent leaves the override unset so
                 // the new default applies.
-                if (serviceKey == ServiceNamesEnum.ManagementServerWeb
+                if (serviceKey == ServiceNamesEnum.SOTICONNECTMS
                     && AppConfigHelper.ExtractSettingFromConfigFile<bool>(configPath, "useConnectTenantId"))
                 {
                     serviceConfig.ConfigOverrides["useConnectTenantId"] = "true";
                 }
 
                 //On UpdateFailover, previous installed encryption key is incorrect
-                if (serviceKey is not ServiceNamesEnum.ManagementService || configurations.MsUpdateScenario != MsUpdateScenario.ClusterFailoverMsUpdate)
+                if (serviceKey is not ServiceNamesEnum.SOTICONNECTMS || configurations.MsUpdateScenario != MsUpdateScenario.ClusterFailoverMsUpdate)
                 {
                     serviceConfig.RSAKeySecured = encryptionKey;
                 }
@@ -164,7 +149,7 @@ public partial class Installer
 
             // Runs after RSAKeySecured is settled, since encryption is initialised from that key,
             // the DEK in the database and the certificate file.
-            if (serviceKey is ServiceNamesEnum.ManagementService)
+            if (serviceKey is ServiceNamesEnum.SOTICONNECTMS)
                 InitializeMsEncryptionByExistedKeys(serviceConfig);
 
             if (string.IsNullOrWhiteSpace(serviceConfig.RSAKeySecured))
@@ -261,17 +246,17 @@ public partial class Installer
                 var installResult = serviceInstaller.Create(svs.ServiceName, svs.DisplayName ?? svs.ServiceName, svs.ServiceName, fullPath, isRunAutomaticallyOnStartup,
                                                              configs.ServiceUserConfig);
 
-                Log.Debug("   Success: {ResultSuccess} - {ResultOutput}", installResult.ResultSuccess, installResult.ResultOutput);
+                Log.Debug("   Success: {ResultSuccess} - {ResultOutput}", installResult.success, installResult.failedResult);
 
                 // Create leaves the service in automatic start mode, so a demand-start request
                 // needs a second call; failure there aborts the install.
-                if (installResult.ResultSuccess && !isRunAutomaticallyOnStartup) // Strange thing: service is created in 'automatic' start mode, so change it to a 'demand' start mode in case the desired mode is 'demand'
+                if (installResult.success && !isRunAutomaticallyOnStartup) // Strange thing: service is created in 'automatic' start mode, so change it to a 'demand' start mode in case the desired mode is 'demand'
                 {
                     Log.Warning("Change start up service mode to 'demand'...");
                     var setManualModeResult = serviceInstaller.SetManualStartMode(svs.ServiceName);
-                    Log.Debug("Change start up service mode results - Success: {Success} - {Output}", setManualModeResult.ResultSuccess, setManualModeResult.ResultOutput);
+                    Log.Debug("Change start up service mode results - Success: {Success} - {Output}", setManualModeResult.success, setManualModeResult.failedResult);
 
-                    if (!setManualModeResult.ResultSuccess)
+                    if (!setManualModeResult.success)
                     {
                         throw new Exception("Impossible to set a 'demand' start up mode for Service " + svs.ServiceName);
                     }
@@ -279,7 +264,7 @@ public partial class Installer
 
                 // A failed recovery-action call is only logged, unlike the start-mode change.
                 var setRecoveryActionsResult = serviceInstaller.SetRecoveryActions(svs.ServiceName);
-                Log.Debug("Set Recovery Actions - Success: {Success} - {Output}", setRecoveryActionsResult.ResultSuccess, setRecoveryActionsResult.ResultOutput);
+                Log.Debug("Set Recovery Actions - Success: {Success} - {Output}", setRecoveryActionsResult.success, setRecoveryActionsResult.failedResult);
             }
             catch (Exception ex)
             {
@@ -422,7 +407,7 @@ public partial class Installer
         // Conflict checks run only on fresh installs that include the Management Service.
         var servicesToBeCreated = configurations.ServiceConfigs.Where(x => x.Value.Install).Select(x => x.Key).ToList();
 
-        if (!servicesToBeCreated.Contains(ServiceNamesEnum.ManagementService))
+        if (!servicesToBeCreated.Contains(ServiceNamesEnum.SOTICONNECTMS))
         {
             return;
         }
@@ -430,7 +415,7 @@ public partial class Installer
         // The file store database is looked at even when its service is not selected, if forced
         // deletion is on.
         var requiredDBs = dbInstallStates
-                         .Where(x => servicesToBeCreated.Contains(x.OwnerService) || (configurations.ForceDeleteDbOnInstall && x.OwnerService == ServiceNamesEnum.FileStoreService))
+                         .Where(x => servicesToBeCreated.Contains(x.OwnerService) || (configurations.ForceDeleteDbOnInstall && x.OwnerService == ServiceNamesEnum.SOTICONNECTFSS))
                          .Select(x => x.Name)
                          .ToArray();
 
@@ -477,8 +462,8 @@ public partial class Installer
 
     private bool ExecuteSQLDBMigrations(string installDir = null, bool useLocalDbConfigFile = false)
     {
-        bool execMs = configurations.ServiceConfigs[ServiceNamesEnum.ManagementService].Install;
-        bool execFs = configurations.ServiceConfigs[ServiceNamesEnum.FileStoreService].Install;
+        bool execMs = configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install;
+        bool execFs = configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTFSS].Install;
         bool executeInDebugMode = configurations.IsLoggingServiceStartInDebugMode;
 
         if (!execMs && !execFs)
@@ -618,7 +603,7 @@ public partial class Installer
     {
         fsStoredFilesLocation = null;
         removeFsStoredFiles = false;
-        var fsServiceConfig = configs.ServiceConfigs[ServiceNamesEnum.FileStoreService];
+        var fsServiceConfig = configs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTFSS];
         // Despite its name, installMode is true only for an uninstall.
         var installMode = configs.SetupMethod == InstallMode.Uninstall;
 
@@ -707,7 +692,7 @@ public partial class Installer
 
     private void SetDBProperties()
     {
-        if (configurations.ServiceConfigs[ServiceNamesEnum.ManagementService].Install)
+        if (configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install)
         {
             SQLHelperSync.SetDBProperties(InstallerExtras.GetConnectionStringFromConfig(configurations, "DratavoConnectManagementServer").Item1, "DratavoConnectManagementServer");
             SQLHelperSync.SetDBProperties(InstallerExtras.GetConnectionStringFromConfig(configurations, "DratavoConnectDeviceTypeDefinition").Item1, "DratavoConnectDeviceTypeDefinition");
@@ -719,7 +704,7 @@ public partial class Installer
     /// </summary>
     private void InitializeMsEncryptionByExistedKeys(ServiceConfig msConfig)
     {
-        if (configurations.ServiceConfigs[ServiceNamesEnum.ManagementService].Install)
+        if (configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install)
         {
             var secureDataEncryptionKeyFromDb = SQLHelperSync.FetchSecuredDataEncryptionKey(InstallerExtras.GetConnectionStringFromConfig(configurations, "DratavoConnectManagementServer").Item1,
                                                                       "MS_DEK");
@@ -739,7 +724,7 @@ public partial class Installer
     {
         // A failover installation leaves the existing Management Service DEK in the database
         // untouched.
-        if (configurations.ServiceConfigs[ServiceNamesEnum.ManagementService].Install && !IsFailoverInstallation())
+        if (configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install && !IsFailoverInstallation())
         {
             Log.Debug("Adding data encryption key to db");
             var secureDataEncryptionKeyToInsert = installerEncryptor.MsDekSecured;
@@ -748,7 +733,7 @@ public partial class Installer
                                              "MS_DEK", secureDataEncryptionKeyToInsert);
         }
 
-        if (configurations.ServiceConfigs[ServiceNamesEnum.FileStoreService].Install)
+        if (configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTFSS].Install)
         {
             Log.Debug("Adding FS data encryption key to db");
             var fsDataEncryptionKeyToInsert = installerEncryptor.FileStoreDekSecured;

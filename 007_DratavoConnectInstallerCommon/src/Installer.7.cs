@@ -7,7 +7,6 @@ using System.ServiceProcess;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Dratavo.Connect.Common;
-using Dratavo.Connect.Common.Authentication;
 using Dratavo.Connect.Common.Definitions;
 using Dratavo.Connect.Common.Dbus;
 using Dratavo.Connect.Common.Encryption;
@@ -15,17 +14,10 @@ using Dratavo.Connect.Common.HostAccess;
 using Dratavo.Connect.Common.Installer;
 using Dratavo.Connect.Common.LocalSettings;
 using Dratavo.Connect.Common.Logging;
-using Dratavo.Connect.Common.Outbox;
-using Dratavo.Connect.Common.Outbox.Messages;
-using Dratavo.Connect.Common.Validators;
 using Dratavo.Connect.Installer.Common.Actions;
 using Dratavo.Connect.Installer.Common.Services;
 using Dratavo.Connect.Installer.Common.Services.Clusterization;
 using Dratavo.Connect.Installer.Common.Services.Failover;
-using Dratavo.Connect.Installer.Common.Services.Http;
-using Dratavo.Connect.Installer.Common.Services.InstallerWebEncryption;
-using Dratavo.Connect.Installer.Common.Validators;
-using Dratavo.Connect.ManagementServer.Client;
 using Dratavo.Connect.ManagementServer.WebEntities;
 using Dratavo.Connect.ProtocolDefinitions.Models;
 using Serilog;
@@ -38,7 +30,7 @@ namespace Dratavo.Connect.Installer.Common
         #region Add initial user and certificates to DB
         private void AddInitialUser()
         {
-            if (configurations.ServiceConfigs[ServiceNamesEnum.ManagementServer].Install)
+            if (configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install)
             {
                 string initialUserUsername = configurations.InitialUserUsername;
                 Log.Debug("Adding initial user: {Username}", initialUserUsername);
@@ -69,20 +61,20 @@ namespace Dratavo.Connect.Installer.Common
                         configurations.InitialClientSecret = installerEncryptor.EncryptDatabaseData(configurations.InitialClientSecret);
                     }
                     SQLHelperSync.AddApiClient(connectionString, "from installer", configurations.InitialClientId,
-                        configurations.InitialClientSecret, generateNewClientId: false);
+                        configurations.InitialClientSecret, isEditable: false);
                 }
             }
         }
 
         private void UpdateExistingCertificateData()
         {
-            if (configurations.ServiceConfigs[ServiceNamesEnum.ManagementServer].Install)
+            if (configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install)
             {
                 SQLHelperSync.UpdateEmptyCertificateDataFromInstaller(
-                    InstallerExtras.GetConnectionStringFromConfig(configurations, "DratavoConnectManagementServer").connectionString,
-                    Enum.GetName(typeof(CertificateType), CertificateType.ROOT),
+                    InstallerExtras.GetConnectionStringFromConfig(configurations, "DratavoConnectManagementServer").Item1,
+                    Enum.GetName(typeof(CertificateType), CertificateType.root),
                     Enum.GetName(typeof(ComponentType), ComponentType.ManagementServer),
-                    Enum.GetName(typeof(Protocol), Protocol.H2),
+                    Enum.GetName(typeof(Protocol), Protocol.Http),
                     installerEncryptor.DatabaseDataProtector);
             }
         }
@@ -95,8 +87,8 @@ namespace Dratavo.Connect.Installer.Common
             {
                 certificateFileName = "root.pfx";
             }
-            var rootCertificate = certificateHelper.GetRootCertificate().Cert;
-            if (configurations.ServiceConfigs[ServiceNamesEnum.ManagementServer].Install)
+            var rootCertificate = certificateHelper.GetRootCertificate().Item1;
+            if (configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install)
             {
                 Log.Debug("Adding root certificate to db");
 
@@ -149,7 +141,7 @@ namespace Dratavo.Connect.Installer.Common
                 await AddMsComponentCertsToDbAsync(configurations, installerEncryptor, certificateHelper, saveCertActionDelegate);
             }
 
-            if (configurations.ServiceConfigs[ServiceNamesEnum.FileStoreService].Install)
+            if (configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTFSS].Install)
             {
                 (string connectionString, string _) = InstallerExtras.GetConnectionStringFromConfig(configurations, "DratavoConnectFileStoreService");
                 // The file store database receives only the public part of the root, saved with an
@@ -157,9 +149,9 @@ namespace Dratavo.Connect.Installer.Common
                 var rootCertRecord = certificateHelper.ExportPublicPart(rootCertificate);
                 await saveCertActionDelegate.SaveCertificateFromInstallerAsync(connectionString,
                     rootCertRecord,
-                    Enum.GetName(typeof(CertificateType), CertificateType.ROOT), certificateFileName, string.Empty,
-                    Enum.GetName(typeof(CertificateType), CertificateType.ROOT),
-                    Enum.GetName(typeof(Protocol), Protocol.H2),
+                    Enum.GetName(typeof(CertificateType), CertificateType.root), certificateFileName, string.Empty,
+                    Enum.GetName(typeof(CertificateType), CertificateType.root),
+                    Enum.GetName(typeof(Protocol), Protocol.Http),
                     rootCertificate.Thumbprint,
                     installerEncryptor.DatabaseFsDataProtector);
 
@@ -177,7 +169,7 @@ namespace Dratavo.Connect.Installer.Common
                 // the file store entry in the management server database.
                 await SQLHelper.DeactivatePreviousHttpCertificateAsync(connectionString);
                 await SQLHelper.DeactivatePreviousHttpCertificateAsync(
-                    InstallerExtras.GetConnectionStringFromConfig(configurations, "DratavoConnectManagementServer").connectionString,
+                    InstallerExtras.GetConnectionStringFromConfig(configurations, "DratavoConnectManagementServer").Item1,
                     ComponentType.FileStoreService);
             }
 
@@ -201,10 +193,10 @@ namespace Dratavo.Connect.Installer.Common
             CertificateHelper certificateHelper, SaveCertificateFromInstallerActionBase saveCertActionDelegate)
         {
             var connStr = InstallerExtras.GetConnectionStringFromConfig(installerConfigs, "DratavoConnectManagementServer")
-                .connectionString;
-            var rootCert = certificateHelper.GetRootCertificate().Cert;
+                .Item1;
+            var rootCert = certificateHelper.GetRootCertificate().Item1;
 
-            foreach (var componentCert in certificateHelper.ComponentCertificates[ServiceNamesEnum.ManagementServer])
+            foreach (var componentCert in certificateHelper.ComponentCertificates[ServiceNamesEnum.SOTICONNECTMS])
             {
                 (string componentRootThumbprint, string componentLinkedRootThumbprint) = DetermineRootThumbprint(componentCert, rootCert.Thumbprint);
                 Log.Debug("Adding MS component certificate to db: {ComponentCertName}", componentCert.Name);
@@ -232,14 +224,14 @@ namespace Dratavo.Connect.Installer.Common
             InstallerConfigs installerConfigs, InstallerEncryptor installerEncryptor,
             CertificateHelper certificateHelper, SaveCertificateFromInstallerActionBase saveCertActionDelegate)
         {
-            if (certificateHelper.ComponentCertificates.TryGetValue(ServiceNamesEnum.FileStoreService, out var fsComponentCertificates))
+            if (certificateHelper.ComponentCertificates.TryGetValue(ServiceNamesEnum.SOTICONNECTFSS, out var fsComponentCertificates))
             {
-                var rootCert = certificateHelper.GetRootCertificate().Cert;
-                var fsConnectionString = InstallerExtras.GetConnectionStringFromConfig(installerConfigs, "DratavoConnectFileStoreService").connectionString;
+                var rootCert = certificateHelper.GetRootCertificate().Item1;
+                var fsConnectionString = InstallerExtras.GetConnectionStringFromConfig(installerConfigs, "DratavoConnectFileStoreService").Item1;
 
                 // Determine the system root thumbprint for Fs cluster certificates
                 var fsRootCertThumbprint = fsComponentCertificates.FirstOrDefault(x =>
-                    x.CertificateType == CertificateType.ROOT)?.Cert.Thumbprint ?? rootCert.Thumbprint ?? string.Empty;
+                    x.CertificateType == CertificateType.root)?.Cert.Thumbprint ?? rootCert.Thumbprint ?? string.Empty;
 
                 foreach (var fsComponentCert in fsComponentCertificates)
                 {
@@ -266,12 +258,12 @@ namespace Dratavo.Connect.Installer.Common
             CertificateHelper certificateHelper, SaveCertificateFromInstallerActionBase saveCertActionDelegate)
         {
             // Only handle the client certificate
-            if (certificateHelper.ComponentCertificates.TryGetValue(ServiceNamesEnum.LoggingService,
+            if (certificateHelper.ComponentCertificates.TryGetValue(ServiceNamesEnum.SOTICONNECTLS,
                     out var lsComponentCertificates))
             {
                 // there should only be one client cert
                 var lsComponentCert = lsComponentCertificates.FirstOrDefault(x =>
-                    x.CertificateType == CertificateType.PFX);
+                    x.CertificateType == CertificateType.server);
 
                 if (lsComponentCert == null)
                 {
@@ -280,9 +272,9 @@ namespace Dratavo.Connect.Installer.Common
 
                 var lsConnectionString =
                     InstallerExtras.GetConnectionStringFromConfig(installerConfigs,
-                        "DratavoConnectLoggingService").connectionString;
+                        "DratavoConnectLoggingService").Item1;
 
-                var rootCert = certificateHelper.GetRootCertificate().Cert;
+                var rootCert = certificateHelper.GetRootCertificate().Item1;
 
                 Log.Debug("Adding Ls certificates to db: {Name}", lsComponentCert.Name);
                 var certDescription =
@@ -314,7 +306,7 @@ namespace Dratavo.Connect.Installer.Common
             // SMB certificates record their own thumbprint as the root, whatever the system root
             // is. External certificates record no root of their own and are instead linked to the
             // system root. Every other certificate is recorded under the system root.
-            if (componentCert.Protocol == Protocol.Smb)
+            if (componentCert.Protocol == Protocol.Websocket)
             {
                 return (componentCert.Cert.Thumbprint, null);
             }
@@ -337,7 +329,7 @@ namespace Dratavo.Connect.Installer.Common
             string newProductVersion = productVersion;
             // newProductVersion is read before this check, so the file store branch uses the same
             // version even when MS is not installed.
-            if (configurations.ServiceConfigs[ServiceNamesEnum.ManagementServer].Install)
+            if (configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install)
             {
                 string productHash = productGitHash;
                 string clusterHostname = configurations.ClusterHostName;
@@ -346,7 +338,7 @@ namespace Dratavo.Connect.Installer.Common
 
                 string componentId = MsClusterizationHelpers.GetMsComponentId(configurations, false);
                 string instanceHostName = configurations.InstanceHostName;
-                int clusterPort = MsClusterizationHelpers.GetMsClusterPort(configurations.ServiceConfigs[ServiceNamesEnum.ManagementServer]);
+                int clusterPort = MsClusterizationHelpers.GetMsClusterPort(configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS]);
 
                 Log.Debug("Updating instance info in db, componentId: {ComponentId} host: {Host} port: {Port} version: {NewVersion} ", componentId, instanceHostName,clusterPort ,newProductVersion);
 
@@ -364,11 +356,11 @@ namespace Dratavo.Connect.Installer.Common
                 SQLHelperSync.UpdateMsProductInformationVersionIfRequired(connectionString, newProductVersion, productHash, clusterHostname);
             }
 
-            if (configurations.ServiceConfigs[ServiceNamesEnum.FileStoreService].Install)
+            if (configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTFSS].Install)
             {
                 Log.Debug("Updating File Store Product Version in db, new version: {NewVersion} ", newProductVersion);
                 SQLHelperSync.UpdateFsProductInformationVersionIfRequired(
-                    InstallerExtras.GetConnectionStringFromConfig(configurations, "DratavoConnectFileStoreService").connectionString,
+                    InstallerExtras.GetConnectionStringFromConfig(configurations, "DratavoConnectFileStoreService").Item1,
                     newProductVersion);
             }
         }
@@ -496,7 +488,7 @@ namespace Dratavo.Connect.Installer.Common
 
         private void AddOrFetchFrontEndClientID()
         {
-            if (configurations.ServiceConfigs[ServiceNamesEnum.ManagementServer].Install)
+            if (configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install)
             {
                 (string connectionString, string _) =
                     InstallerExtras.GetConnectionStringFromConfig(configurations, "DratavoConnectManagementServer");
@@ -504,7 +496,7 @@ namespace Dratavo.Connect.Installer.Common
                 // existing client id is returned and written to the file.
                 string clientId = Guid.NewGuid().ToString();
                 clientId = SQLHelperSync.AddOrFetchApiClient(connectionString, "Front End", clientId,
-                    null, generateNewClientId: false, configurations.InitialFeLoginTimeoutInMin);
+                    null, isEditable: false, configurations.InitialFeLoginTimeoutInMin);
 
                 string clientIdFilePath = Path.Combine(configurations.InstallDir, configurations.FrontEndClientIdRelativePath);
                 // Built by concatenation with no escaping. This produces valid JSON as long as
@@ -625,7 +617,7 @@ namespace Dratavo.Connect.Installer.Common
                 throw new Exception("Failover configuration is empty");
             // Any status other than Succeed aborts the process before any configuration is
             // applied.
-            if (validationResult.ResultStatus != FailoverConfigValidationResult.ValidationResultStatus.Succeed)
+            if (validationResult.ResultStatus != ConfigValidationStatuses.Valid)
                 throw new Exception("Failover configuration is not valid: " +  validationResult.FailDetails);
             
             await ApplyConfigForFailoverInstanceAsync(sysConfig).ConfigureAwait(false);

@@ -6,20 +6,13 @@ using Serilog;
 using Dratavo.Connect.Common;
 using Dratavo.Connect.Common.Certificate;
 using Dratavo.Connect.Common.Clusterization;
-using Dratavo.Connect.Common.Definitions.Communication;
-using Dratavo.Connect.Common.Definitions.Misc;
-using Dratavo.Connect.Common.Definitions.PA.Connection;
-using Dratavo.Connect.Common.Definitions.SQL;
 using Dratavo.Connect.Common.Extensions;
 using Dratavo.Connect.Common.Installer;
 using Dratavo.Connect.Common.Settings;
-using Dratavo.Connect.Common.Windows;
 using Dratavo.Connect.Installer.Common.Services;
 using Dratavo.Connect.Installer.Common.Services.Clusterization;
-using Dratavo.Connect.ManagementServer.Client.Extensions;
 using Dratavo.Connect.ManagementServer.WebEntities;
 using Dratavo.Connect.ProtocolDefinitions.Models;
-using Dratavo.Connect.ProtocolDefinitions.Models.Events;
 
 namespace Dratavo.Connect.Installer.Common;
 
@@ -38,11 +31,11 @@ public partial class Installer
 
         // Importing the active server's root certificate keeps the standby in the same trust chain
         // as the active instance.
-        var (rootCert, rootCertPassword) = InstallerHelper.ValidateAndGetCert(configuration, ConfigCertificatePurposes.Root);
+        var (rootCert, rootCertPassword) = InstallerHelper.ValidateAndGetCert(configuration, ConfigCertificatePurposes.MsCa);
         configurations.ImportedRootCertificatePfx = rootCert;
         configurations.RootCertificatePassword = rootCertPassword;
         configurations.RootCertMode = RootCertificateMode.ImportExisting;
-        var serviceConfig = configurations.ServiceConfigs[ServiceNamesEnum.ManagementServer];
+        var serviceConfig = configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS];
         CertificateImportAndBindInfo httpsCertificateToImport;
         try
         {
@@ -57,7 +50,7 @@ public partial class Installer
         }
         if (httpsCertificateToImport.Mode == ServerCertificateMode.RequestFromActiveMs)
         {
-            var existingHttpsCert = configuration.Certificates.FirstOrDefault(x => x.Purpose == ConfigCertificatePurposes.Https);
+            var existingHttpsCert = configuration.Certificates.FirstOrDefault(x => x.Purpose == ConfigCertificatePurposes.MsHttps);
             //If the certificate is already in Windows Certificate Store of our server, we just directly bind it. No need to import.
             if (existingHttpsCert?.LoadedFromStore == true)
             {
@@ -74,7 +67,7 @@ public partial class Installer
             {
                 // The HTTPS certificate is validated against the root certificate taken from the
                 // same configuration above.
-                var (httpsCert, httpsCertPassword) = InstallerHelper.ValidateAndGetCert(configuration, ConfigCertificatePurposes.Https, rootCert);
+                var (httpsCert, httpsCertPassword) = InstallerHelper.ValidateAndGetCert(configuration, ConfigCertificatePurposes.MsHttps, rootCert);
                 httpsCertificateToImport.Mode = ServerCertificateMode.UsePreLoaded;
                 httpsCertificateToImport.PreLoadedCertificate = httpsCert;
                 httpsCertificateToImport.Password = httpsCertPassword;
@@ -87,10 +80,10 @@ public partial class Installer
             throw new Exception("Database configurations collection is empty");
         }
 
-        var primaryDatabase = configuration.Databases.FirstOrDefault(x => x.Purpose == ConfigDatabasePurposes.PrimaryConnection);
+        var primaryDatabase = configuration.Databases.FirstOrDefault(x => x.Purpose == ConfigDatabasePurposes.Ms);
         if (primaryDatabase == null)
         {
-            throw new Exception($"Database configuration with purpose = {ConfigDatabasePurposes.PrimaryConnection} is not present");
+            throw new Exception($"Database configuration with purpose = {ConfigDatabasePurposes.Ms} is not present");
         }
 
         configurations.SQLUsername = primaryDatabase.UserId;
@@ -102,15 +95,15 @@ public partial class Installer
         {
             throw new Exception("Encryption keys collection is empty");
         }
-        var primaryDatabaseKek = configuration.EncryptionKeys.FirstOrDefault(x => x.Purpose == ConfigEncryptionKeyPurposes.PrimaryConnection);
+        var primaryDatabaseKek = configuration.EncryptionKeys.FirstOrDefault(x => x.Purpose == ConfigEncryptionKeyPurposes.MsEncryptionKey);
         if (primaryDatabaseKek == null || string.IsNullOrEmpty(primaryDatabaseKek.Key))
         {
             // The message names the database purpose constant, although the lookup uses the
             // encryption key purpose.
-            throw new Exception($"Encryption key with purpose = {ConfigDatabasePurposes.PrimaryConnection} is not present");
+            throw new Exception($"Encryption key with purpose = {ConfigDatabasePurposes.Ms} is not present");
         }
       
-        var encCert = configuration.Certificates.FirstOrDefault(x => x.Purpose == ConfigCertificatePurposes.Encryption)?.Value;
+        var encCert = configuration.Certificates.FirstOrDefault(x => x.Purpose == ConfigCertificatePurposes.MsEncryption)?.Value;
         // The encryption certificate is required here, while its absence is only checked after the
         // database and key settings above have already been copied into configurations.
         if (string.IsNullOrEmpty(encCert))
@@ -263,7 +256,7 @@ public partial class Installer
                         $"{kvp.Key} failed its cluster compatibility validation ({customValidationResult.ErrorInfo ?? ""})");
                 }
 
-                if (kvp.Key == ServiceNamesEnum.ProtocolAdapterConsole)
+                if (kvp.Key == ServiceNamesEnum.SOTICONNECTPAREST)
                 {
                     // For the console, the target is refreshed with the server's current PA info,
                     // replacing any entry chosen during name resolution.
@@ -285,7 +278,7 @@ public partial class Installer
                 config.ConfigOverrides[ComponentIdSettingKey] = componentId = Guid.NewGuid().ToString();
             }
 
-            if (kvp.Key == ServiceNamesEnum.ProtocolAdapterConsole && config.CreatingProtocolAdapterClusterFromStandalonePa)
+            if (kvp.Key == ServiceNamesEnum.SOTICONNECTPAREST && config.CreatingProtocolAdapterClusterFromStandalonePa)
             {
                 Log.Information("Sending new Webhook Receiver settings to standalone protocol adapter with ID {ConfigProtocolAdapterClusterId}", config.ProtocolAdapterClusterId);
 
@@ -317,13 +310,13 @@ public partial class Installer
 
         switch (serviceId)
         {
-            case ServiceNamesEnum.MqttMessageAdapter:
+            case ServiceNamesEnum.SOTICONNECTPAMQTT:
                 clusterizationStrategy = new MqttClusterizationCustomization();
                 break;
-            case ServiceNamesEnum.MqttRpcAdapter:
+            case ServiceNamesEnum.SOTICONNECTPAMQTTRPC:
                 clusterizationStrategy = new MqttRpcClusterizationCustomization();
                 break;
-            case ServiceNamesEnum.ProtocolAdapterConsole:
+            case ServiceNamesEnum.SOTICONNECTPAREST:
                 clusterizationStrategy = new RestClusterizationCustomization(service);
                 break;
         }
@@ -357,7 +350,7 @@ public partial class Installer
     {
         // Manual failover installs and runs without the Management Server skip the automatic join.
         if (configurations.ManualMsFailoverInstall
-            || !configurations.ServiceConfigs.TryGetValue(ServiceNamesEnum.ManagementServer, out var config)
+            || !configurations.ServiceConfigs.TryGetValue(ServiceNamesEnum.SOTICONNECTMS, out var config)
             || !config.Install)
         {
             return;
@@ -417,7 +410,7 @@ public partial class Installer
 
     private async Task DisableMsFailoverInstancesIfNeededAsync()
     {
-        if (!configurations.ServiceConfigs[ServiceNamesEnum.ManagementServer].Install)
+        if (!configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install)
         {
             return;
         }
@@ -433,7 +426,7 @@ public partial class Installer
 
         var componentId = MsClusterizationHelpers.GetMsComponentId(configurations, false);
         var hostName = configurations.InstanceHostName;
-        var port = MsClusterizationHelpers.GetMsClusterPort(configurations.ServiceConfigs[ServiceNamesEnum.ManagementServer]);
+        var port = MsClusterizationHelpers.GetMsClusterPort(configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS]);
 
         // This instance's cluster record is updated with the new version before the failover
         // instances are disabled.
@@ -443,7 +436,7 @@ public partial class Installer
 
     private async Task RollbackClusterMaintenanceModeIfRequiredAsync()
     {
-        if (!configurations.ServiceConfigs[ServiceNamesEnum.ManagementServer].Install)
+        if (!configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install)
         {
             return;
         }
@@ -478,11 +471,11 @@ public partial class Installer
         // settings belong to the active instance.
         if (IsFailoverInstallation())
         {
-            servicesToConfig = [ServiceNamesEnum.FileStore];
+            servicesToConfig = [ServiceNamesEnum.SOTICONNECTFSS];
         }
         else
         {
-            servicesToConfig = [ServiceNamesEnum.ManagementServer, ServiceNamesEnum.FileStore, ServiceNamesEnum.LoggingService];
+            servicesToConfig = [ServiceNamesEnum.SOTICONNECTMS, ServiceNamesEnum.SOTICONNECTFSS, ServiceNamesEnum.SOTICONNECTLS];
         }
 
         foreach (var service in servicesToConfig)
@@ -494,7 +487,7 @@ public partial class Installer
 
                 // This mutates the overrides, and Add throws if tenantId is already present, for
                 // example on a second call.
-                if (service == ServiceNamesEnum.ManagementServer && configurations.StoreTenantIdInDb)
+                if (service == ServiceNamesEnum.SOTICONNECTMS && configurations.StoreTenantIdInDb)
                 {
                     config.ConfigInDbOverrides.Add("tenantId", configurations.TenantId);
                 }
@@ -502,7 +495,7 @@ public partial class Installer
                 var primaryDbForServiceKey = ConnectDbs.ServicePrimaryDbMap[service];
                 var primaryDbConnectionString = InstallerExtras.GetConnectionStringFromConfig(configurations, primaryDbForServiceKey).Item1;
 
-                if (service == ServiceNamesEnum.LoggingService)
+                if (service == ServiceNamesEnum.SOTICONNECTLS)
                 {
                     // The logging service host address is always overwritten with the cluster host
                     // name.
@@ -516,7 +509,7 @@ public partial class Installer
             }
         }
 
-        var isFileStoreAlreadyInstalled = previouslyInstalledComponents.Contains(ServiceNamesEnum.FileStore);
+        var isFileStoreAlreadyInstalled = previouslyInstalledComponents.Contains(ServiceNamesEnum.SOTICONNECTFSS);
 
         CopyFileStoreNetworkConfigToManagementServer(configurations, isFileStoreAlreadyInstalled);
         SaveFileStoreInstanceInformationInDb(configurations, certificateHelper, version);
@@ -527,8 +520,8 @@ public partial class Installer
         Dictionary<string, string> fsConfigs;
         // This reflects only the Management Server install flag, and the File Store flag is
         // checked separately.
-        var isMsOrFsBeingInstalled = installerConfigs.ServiceConfigs[ServiceNamesEnum.ManagementServer].Install;
-        var fsServiceConfig = installerConfigs.ServiceConfigs[ServiceNamesEnum.FileStore];
+        var isMsOrFsBeingInstalled = installerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install;
+        var fsServiceConfig = installerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTFSS];
         var isFsBeingInstalled = fsServiceConfig.Install;
         if (!isMsOrFsBeingInstalled && !isFsBeingInstalled)
         {
@@ -589,7 +582,7 @@ public partial class Installer
             return;
         }
 
-        var fsServiceConfig = installerConfigs.ServiceConfigs[ServiceNamesEnum.FileStore];
+        var fsServiceConfig = installerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTFSS];
         if (!fsServiceConfig.Install || fsServiceConfig.ConfigInDbOverrides.Count == 0)
         {
             return;
@@ -600,8 +593,8 @@ public partial class Installer
         {
             ComponentId = fsServiceConfig.ConfigOverrides[ComponentIdSettingKey],
             Host = fsServiceConfig.ConfigInDbOverrides["HostName"],
-            RootCertificateThumbprint = GetCertificateThumbprint(installerConfigs, certificateHelper, ServiceNamesEnum.FileStore, "HttpRootCertificateThumbprint", CertificateType.Root),
-            HttpsCertificateThumbprint = GetCertificateThumbprint(installerConfigs, certificateHelper, ServiceNamesEnum.FileStore, "HttpCertificateThumbprint", CertificateType.Https),
+            RootCertificateThumbprint = GetCertificateThumbprint(installerConfigs, certificateHelper, ServiceNamesEnum.SOTICONNECTFSS, "HttpRootCertificateThumbprint", CertificateType.root),
+            HttpsCertificateThumbprint = GetCertificateThumbprint(installerConfigs, certificateHelper, ServiceNamesEnum.SOTICONNECTFSS, "HttpCertificateThumbprint", CertificateType.server),
             RemainingConfigUpdatesCount = 0,
             InstanceFqdn = !string.IsNullOrEmpty(installerConfigs.InstanceHostName) ? installerConfigs.InstanceHostName : installerConfigs.ClusterHostName,
             InstanceHttpsPort = int.Parse(fsServiceConfig.ConfigInDbOverrides["PortHttps"]),

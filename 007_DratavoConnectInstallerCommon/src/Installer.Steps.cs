@@ -4,9 +4,6 @@ using Dratavo.Connect.Common.DeviceTypeDefinition;
 using Dratavo.Connect.Common.Extensions;
 using Dratavo.Connect.Common.HostAccess;
 using Dratavo.Connect.Common.Installer;
-using Dratavo.Connect.Common.Utilities;
-using Dratavo.Connect.Installer.Common.Actions.ApplicationConfigs;
-using Dratavo.Connect.Installer.Common.Certificates;
 using Dratavo.Connect.Installer.Common.Configuration;
 using Dratavo.Connect.Installer.Common.CustomMigrationsManagement;
 using Dratavo.Connect.Installer.Common.Services;
@@ -30,18 +27,18 @@ namespace Dratavo.Connect.Installer.Common
         //CLustering related:
         public static readonly HashSet<ServiceNamesEnum> PAsList = new HashSet<ServiceNamesEnum>()
         {
-            ServiceNamesEnum.PaRest,
-            ServiceNamesEnum.PaMqtt,
-            ServiceNamesEnum.PaMqttRpc,
-            ServiceNamesEnum.PaSnmp,
-            ServiceNamesEnum.PaOnvif,
+            ServiceNamesEnum.SOTICONNECTPAREST,
+            ServiceNamesEnum.SOTICONNECTPAMQTT,
+            ServiceNamesEnum.SOTICONNECTPAMQTTRPC,
+            ServiceNamesEnum.SOTICONNECTPASNMP,
+            ServiceNamesEnum.SOTICONNECTPAONVIF,
         };
-        public static readonly HashSet<ServiceNamesEnum> DeprecatedComponents = new HashSet<ServiceNamesEnum>() { ServiceNamesEnum.AnalyticsService, };
+        public static readonly HashSet<ServiceNamesEnum> DeprecatedComponents = new HashSet<ServiceNamesEnum>() { };
         private static readonly string[] DeprecatedComponentsNames = DeprecatedComponents.Select(x => x.ToString()).ToArray();
 
         private async Task UploadDtdPackageToDatabaseAsync(string installDirPath = null)
         {
-            if (!configurations.ServiceConfigs.TryGetValue(ServiceNamesEnum.ManagementServer, out var config) || !config.Install)
+            if (!configurations.ServiceConfigs.TryGetValue(ServiceNamesEnum.SOTICONNECTMS, out var config) || !config.Install)
             {
                 return;
             }
@@ -68,7 +65,7 @@ namespace Dratavo.Connect.Installer.Common
                 string zipFile = DtdPackageUtilities.CreateDtdZip(sourceDtdPath, tempFolder);
                 var bytes = File.ReadAllBytes(zipFile);
 
-                string connectionString = InstallerExtras.GetConnectionStringFromConfig(configurations, "DratavoConnectDeviceTypeDefinition").connectionString;
+                string connectionString = InstallerExtras.GetConnectionStringFromConfig(configurations, "DratavoConnectDeviceTypeDefinition").Item1;
                 StatusUpdate($"Uploading Device Type Definitions to database. This operation can take up to four minutes...", NotificationTypeId.Information);
                 SQLHelperSync.ReplaceLatestDtdZipInDb(connectionString, bytes, importAt, descriptor.Version);
             }
@@ -97,7 +94,7 @@ namespace Dratavo.Connect.Installer.Common
 
         private async Task ApplyMsCustomMigrationsIfRequiredAsync(ApplyingMode applyingMode)
         {
-            if (configurations.ServiceConfigs[ServiceNamesEnum.ManagementServer].Install)
+            if (configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install)
             {
                 var (sqlConnectionString, _) = InstallerExtras.GetConnectionStringFromConfig(configurations, "DratavoConnectManagementServer");
                 await customMigrationsManager.ApplyAsync(sqlConnectionString, "DratavoConnectManagementServer", applyingMode);
@@ -106,7 +103,7 @@ namespace Dratavo.Connect.Installer.Common
 
         private async Task ApplyPerformanceProfileIfRequiredAsync()
         {
-            if (configurations.ServiceConfigs[ServiceNamesEnum.ManagementServer].Install)
+            if (configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install)
             {
                 var (sqlConnectionString, _) = InstallerExtras.GetConnectionStringFromConfig(configurations, "DratavoConnectManagementServer");
                 var performanceProfileAction = actionFactory.GetPerformanceProfileAction(null);    // Using current dir
@@ -118,7 +115,7 @@ namespace Dratavo.Connect.Installer.Common
 
         private async Task AddLatestPortableInstallerToDbAsync()
         {
-            bool install = configurations.ServiceConfigs[ServiceNamesEnum.ManagementServer].Install
+            bool install = configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install
                 && (configurations.SetupMethod == InstallMode.Install || configurations.SetupMethod == InstallMode.UpdateVersion);
             if (!install)
             {
@@ -181,7 +178,7 @@ namespace Dratavo.Connect.Installer.Common
 
         private async Task DownloadDtdPackageFromDatabaseAsync()
         {
-            if(!configurations.ServiceConfigs.TryGetValue(ServiceNamesEnum.ManagementServer, out var config) || !config.Install)
+            if(!configurations.ServiceConfigs.TryGetValue(ServiceNamesEnum.SOTICONNECTMS, out var config) || !config.Install)
             {
                 return;
             }
@@ -250,16 +247,16 @@ namespace Dratavo.Connect.Installer.Common
         /// </summary>
         private void DecryptAndVerifyRootCertificateForMsFailoverInstance()
         {
-            if (configurations.ServiceConfigs[ServiceNamesEnum.ManagementServer].Install &&
+            if (configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install &&
                configurations.MsUpdateScenario == MsUpdateScenario.ClusterFailoverMsUpdate)
             {
-                var sqlConnectionString = InstallerExtras.GetConnectionStringFromConfig(configurations, "DratavoConnectManagementServer").connectionString;
+                var sqlConnectionString = InstallerExtras.GetConnectionStringFromConfig(configurations, "DratavoConnectManagementServer").Item1;
                 var (rootFileContent, rootPassword) = SQLHelperSync.FetchActiveCertificateContent(
-                    connectionString: sqlConnectionString,
-                    useTransaction: false,
-                    componentType: ComponentType.ManagementServer,
-                    certificateType: Dratavo.Connect.Common.Certificate.CertificateType.SaaSRoot,
-                    protocol: Dratavo.Connect.Common.Certificate.Protocol.TLSPrivate,
+                    connStr: sqlConnectionString,
+                    isFsDb: false,
+                    component: ComponentType.ManagementServer,
+                    certificateType: Dratavo.Connect.Common.Certificate.CertificateType.root,
+                    protocol: Dratavo.Connect.Common.Certificate.Protocol.Ssl,
                     installerEncryptor.DatabaseDataProtector);
 
                 if (rootFileContent is null)
@@ -292,7 +289,7 @@ namespace Dratavo.Connect.Installer.Common
 
         private async Task MoveLoggingServiceLogLevelIntoDbAsync()
         {
-            if (!configurations.ServiceConfigs[ServiceNamesEnum.LoggingService].Install)
+            if (!configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTLS].Install)
             {
                 return;
             }
@@ -320,7 +317,7 @@ namespace Dratavo.Connect.Installer.Common
                 var level = rawLevel.Trim('"');
                 if (!string.IsNullOrWhiteSpace(level))
                 {
-                    var lsConnectionString = InstallerExtras.GetConnectionStringFromConfig(configurations, "DratavoConnectLoggingService").connectionString;
+                    var lsConnectionString = InstallerExtras.GetConnectionStringFromConfig(configurations, "DratavoConnectLoggingService").Item1;
                     await SQLHelper.SetLoggingServiceLogLevelAsync(lsConnectionString, level).ConfigureAwait(false);
                     Log.Information("Set log level \"{Level}\" in LS database.", level);
                 }
@@ -344,7 +341,7 @@ namespace Dratavo.Connect.Installer.Common
 
         private async Task RunFileStoreMigrationAsync()
         {
-            var fsConfig = configurations.ServiceConfigs[ServiceNamesEnum.FileStore];
+            var fsConfig = configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTFSS];
             // Both conditions are needed: the FileStore must be installed and the migration object
             // must report that work is pending.
             if (!fsConfig.Install || !fileStoreMigration.PerformMigration)
@@ -354,7 +351,7 @@ namespace Dratavo.Connect.Installer.Common
             }
             StatusUpdate("FileStore Data Migration Started...", NotificationTypeId.Information);
 
-            var fsConnectionString = InstallerExtras.GetConnectionStringFromConfig(configurations, "DratavoConnectFileStoreService").connectionString;
+            var fsConnectionString = InstallerExtras.GetConnectionStringFromConfig(configurations, "DratavoConnectFileStoreService").Item1;
             // This indexer throws if FileStoreRootSettingKey is missing from ConfigInDbOverrides.
             // The root setting must be filled in before this step runs.
             await fileStoreMigration.MigrateAsync(fsConnectionString, fsConfig.ConfigInDbOverrides[FileStoreRootSettingKey]);
@@ -434,12 +431,12 @@ namespace Dratavo.Connect.Installer.Common
 
         private async Task ConfigurePartitionsForLoggingServiceDbIfRequiredAsync()
         {
-            if (!configurations.ServiceConfigs[ServiceNamesEnum.LoggingService].Install)
+            if (!configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTLS].Install)
             {
                 return;
             }
 
-            var connectionString = InstallerExtras.GetConnectionStringFromConfig(configurations, "DratavoConnectLoggingService").connectionString;
+            var connectionString = InstallerExtras.GetConnectionStringFromConfig(configurations, "DratavoConnectLoggingService").Item1;
             var connectLoggingServiceLogsTable = new Dratavo.Connect.Common.Archival.TruncationTableInfo(ConnectLoggingServiceLogsTableName);
 
             //if Logs table is not configured, first archive and truncate the whole Logs table
@@ -456,7 +453,7 @@ namespace Dratavo.Connect.Installer.Common
                 {
                     StatusUpdate("Archiving logs before database update (it could take significant amount of time). Exporting all logs to a file...", NotificationTypeId.Information);
                     var stopWatch = System.Diagnostics.Stopwatch.StartNew();
-                    await Dratavo.Connect.Common.Databases.SqlSlidingWindowHelper.ArchiveTableAsync(connectionString, connectLoggingServiceLogsTable, archiverFolderPath)
+                    await Dratavo.Connect.Common.Databases.SqlSlidingWindowHelper.ArchiveTableAsync(connectionString, connectLoggingServiceLogsTable, archiverFolderPath, CancellationToken.None)
                         .ConfigureAwait(false);
                     Log.Debug("Export of all logs to a file is completed in {StopWatchElapsedMilliseconds} ms", stopWatch.ElapsedMilliseconds);
                 }
@@ -531,7 +528,7 @@ namespace Dratavo.Connect.Installer.Common
                 {
                     // FileStore takes its key from the clone manifest instead of its own settings,
                     // and skips the file check applied to other services.
-                    if (service == ServiceNamesEnum.FileStore)
+                    if (service == ServiceNamesEnum.SOTICONNECTFSS)
                     {
                         serviceConf.ConfigOverrides[EncryptionKeySettingKey] = context.Manifest.EncryptionInfo.FsKekSecured;
                         serviceConf.ConfigOverrides[EncryptionCertificateSettingKey] = ComponentCertEncryptionFileName;
@@ -554,7 +551,7 @@ namespace Dratavo.Connect.Installer.Common
 
                     // The Management Server additionally loads its keys into installerEncryptor,
                     // which the later database-protected steps depend on.
-                    if (service == ServiceNamesEnum.ManagementServer)
+                    if (service == ServiceNamesEnum.SOTICONNECTMS)
                     {
                         InstallerExtras.UseEncryptionKeysFromInstalledMs(configurations, installerEncryptor);
                     }
@@ -569,11 +566,11 @@ namespace Dratavo.Connect.Installer.Common
         private async Task LogoutAllUsersAsync()
         {
             if (configurations.SetupMethod == InstallMode.UpdateVersion &&
-                configurations.ServiceConfigs.TryGetValue(ServiceNamesEnum.ManagementServer, out var serviceConfig) && serviceConfig.Install)
+                configurations.ServiceConfigs.TryGetValue(ServiceNamesEnum.SOTICONNECTMS, out var serviceConfig) && serviceConfig.Install)
             {
                 try
                 {
-                    string connectionString = InstallerExtras.GetConnectionStringFromConfig(configurations, "DratavoConnectManagementServer").connectionString;
+                    string connectionString = InstallerExtras.GetConnectionStringFromConfig(configurations, "DratavoConnectManagementServer").Item1;
                     await SQLHelper.ClearApiRefreshTokensAsync(connectionString);
                 }
                 catch (System.Exception e)

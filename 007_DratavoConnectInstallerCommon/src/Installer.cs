@@ -1,18 +1,13 @@
 using Serilog;
 using Dratavo.Connect.Common;
-using Dratavo.Connect.Common.Context;
 using Dratavo.Connect.Common.Installer;
 using Dratavo.Connect.Installer.Common.Actions;
 using Dratavo.Connect.Installer.Common.Configuration;
 using Dratavo.Connect.Installer.Common.CustomMigrationsManagement;
-using Dratavo.Connect.Installer.Common.Database;
 using Dratavo.Connect.Installer.Common.Services;
 using Dratavo.Connect.Installer.Common.Services.Cloning;
 using Dratavo.Connect.Installer.Common.Services.Clusterization;
-using Dratavo.Connect.Installer.Common.Services.DatabaseMigrations;
-using Dratavo.Connect.Installer.Common.Services.FailoverCluster;
 using Dratavo.Connect.Installer.Common.Services.FileStore;
-using Dratavo.Connect.Installer.Common.Services.SchemaMigrations;
 using Dratavo.Connect.Installer.Common.UserInteraction;
 
 using BaseInstaller = Dratavo.Connect.Common.Installer;
@@ -114,32 +109,32 @@ public partial class Installer
     private InstallerEncryptor installerEncryptor;
     private readonly List<SqlDatabaseInstallState> dbInstallStates = [];
 
-    private readonly HashSet<BaseInstaller.ServiceNamesEnum> servicesThatUseAnEncryptionKey = new HashSet<BaseInstaller.ServiceNamesEnum>
+    private readonly HashSet<ServiceNamesEnum> servicesThatUseAnEncryptionKey = new HashSet<ServiceNamesEnum>
         {
-            BaseInstaller.ServiceNamesEnum.MSBackEnd,
-            BaseInstaller.ServiceNamesEnum.AUTH,
-            BaseInstaller.ServiceNamesEnum.ManagementServicePortalBackend,
-            BaseInstaller.ServiceNamesEnum.OrganizationService,
-            BaseInstaller.ServiceNamesEnum.OrganizationUser,
-            BaseInstaller.ServiceNamesEnum.OrganizationDevice,
-            BaseInstaller.ServiceNamesEnum.MQTTPa,
-            BaseInstaller.ServiceNamesEnum.LowLevelMqttPa,
-            BaseInstaller.ServiceNamesEnum.SOTICONNECTSIM8,
-            BaseInstaller.ServiceNamesEnum.FileStore,
-            BaseInstaller.ServiceNamesEnum.LoggingManagement,
-            BaseInstaller.ServiceNamesEnum.LoggingService,
-            BaseInstaller.ServiceNamesEnum.GenericThermalSimulator,
-            BaseInstaller.ServiceNamesEnum.MQTTSimulator,
-            BaseInstaller.ServiceNamesEnum.SOTICONNECT_DATABASE,
+            ServiceNamesEnum.SOTICONNECTMS,
+            ServiceNamesEnum.SOTICONNECTMS,
+            ServiceNamesEnum.SOTICONNECTMS,
+            ServiceNamesEnum.SOTICONNECTMS,
+            ServiceNamesEnum.SOTICONNECTMS,
+            ServiceNamesEnum.SOTICONNECTMS,
+            ServiceNamesEnum.SOTICONNECTPAMQTT,
+            ServiceNamesEnum.SOTICONNECTPAMQTT,
+            ServiceNamesEnum.SOTICONNECTSIMMQTT,
+            ServiceNamesEnum.SOTICONNECTFSS,
+            ServiceNamesEnum.SOTICONNECTLS,
+            ServiceNamesEnum.SOTICONNECTLS,
+            ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL,
+            ServiceNamesEnum.SOTICONNECTSIMMQTT,
+            ServiceNamesEnum.SOTICONNECTDATABASE,
         };
 
-    private readonly HashSet<BaseInstaller.ServiceNamesEnum> mqttSimulatorServices = new HashSet<BaseInstaller.ServiceNamesEnum>
+    private readonly HashSet<ServiceNamesEnum> mqttSimulatorServices = new HashSet<ServiceNamesEnum>
         {
-            BaseInstaller.ServiceNamesEnum.SOTICONNECTSIM8,
-            BaseInstaller.ServiceNamesEnum.FileStore,
-            BaseInstaller.ServiceNamesEnum.GenericThermalSimulator,
-            BaseInstaller.ServiceNamesEnum.MQTTSimulator,
-            BaseInstaller.ServiceNamesEnum.LoggingService
+            ServiceNamesEnum.SOTICONNECTSIMMQTT,
+            ServiceNamesEnum.SOTICONNECTFSS,
+            ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL,
+            ServiceNamesEnum.SOTICONNECTSIMMQTT,
+            ServiceNamesEnum.SOTICONNECTLS
         };
 
     private const string FileStoreRootSettingKey = "RootFolderName";
@@ -147,12 +142,12 @@ public partial class Installer
     /// <summary>
     /// Maps the service AppSettings.json files to a retained info to the ProgramData folder within the service directory
     /// </summary>
-    private readonly Dictionary<BaseInstaller.ServiceNamesEnum, ComponentConfigurationRetainedInfo> AppSettingsRetainedData =
+    private readonly Dictionary<ServiceNamesEnum, ComponentConfigurationRetainedInfo> AppSettingsRetainedData =
             new Dictionary<ServiceNamesEnum, ComponentConfigurationRetainedInfo>()
             {
-                { ServiceNamesEnum.FileStore, new ComponentConfigurationRetainedInfo(true) },
-                { ServiceNamesEnum.LoggingManagement, new ComponentConfigurationRetainedInfo(true) },
-                { ServiceNamesEnum.LoggingService, new ComponentConfigurationRetainedInfo(true) },
+                { ServiceNamesEnum.SOTICONNECTFSS, new ComponentConfigurationRetainedInfo(true) },
+                // LoggingManagement and LoggingService of the first commit are both the logging service now; one entry (a repeated key throws).
+                { ServiceNamesEnum.SOTICONNECTLS, new ComponentConfigurationRetainedInfo(true) },
             };
 
     private BaseFirewallService firewallService;
@@ -161,7 +156,7 @@ public partial class Installer
     private readonly string productVersion;
     private readonly string productGitHash;
     private bool isRollbackActivated = false;
-    private readonly List<BaseInstaller.ServiceNamesEnum> previouslyInstalledComponents;
+    private readonly List<ServiceNamesEnum> previouslyInstalledComponents;
     private Lazy<CloneService> cloneService;
     private ClonePackage? clonePackage;
     private Services.FileStore.FileStoreMigration fileStoreMigration = new();
@@ -256,12 +251,12 @@ public partial class Installer
     {
         //This is to ensure that the following are pre-configured before install starts
         //install database as service will have the proper credentials.
-        var serviceIdxToUpdate = new[] { BaseInstaller.ServiceNamesEnum.MSBackEnd, BaseInstaller.ServiceNamesEnum.AUTH, BaseInstaller.ServiceNamesEnum.ManagementServicePortalBackend, BaseInstaller.ServiceNamesEnum.SOTICONNECT_DATABASE };
+        var serviceIdxToUpdate = new[] { ServiceNamesEnum.SOTICONNECTMS, ServiceNamesEnum.SOTICONNECTMS, ServiceNamesEnum.SOTICONNECTMS, ServiceNamesEnum.SOTICONNECTDATABASE };
 
         var serviceConfig = new ServiceConfig();
         // The database entry must exist before the loop below, which indexes it along with the
         // other services.
-        configurations.ServiceConfigs.Add(BaseInstaller.ServiceNamesEnum.SOTICONNECT_DATABASE, serviceConfig);
+        configurations.ServiceConfigs.Add(ServiceNamesEnum.SOTICONNECTDATABASE, serviceConfig);
         serviceConfig.ServiceName = "SOTICONNECTDATABASE";
         serviceConfig.InstallAsService = false;
         serviceConfig.CopyToProgramData = true;
@@ -271,8 +266,8 @@ public partial class Installer
         serviceConfig.AppSettingsCopyPath = Path.Combine(Path.GetDirectoryName(configurations.DatabaseExeRelativePath)!, "dbappsettings.json");
         serviceConfig.AppSettingsDestinationPath = "ManagementServer.Database";
 
-        var tenantsConfig = configurations.ServiceConfigs[BaseInstaller.ServiceNamesEnum.MSBackEnd];
-        var portalsConfig = configurations.ServiceConfigs[BaseInstaller.ServiceNamesEnum.ManagementServicePortalBackend];
+        var tenantsConfig = configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS];
+        var portalsConfig = configurations.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS];
 
         // The database component is installed only with MSBackEnd or the portal backend; its
         // logging target comes from MSBackEnd when that is selected, otherwise from the portal.
@@ -308,7 +303,7 @@ public partial class Installer
     {
         // Clustered update detection only applies when MSBackEnd is selected; otherwise there is
         // no MS update.
-        if (configurations.ServiceConfigs.TryGetValue(BaseInstaller.ServiceNamesEnum.MSBackEnd, out ServiceConfig serviceConfig)
+        if (configurations.ServiceConfigs.TryGetValue(ServiceNamesEnum.SOTICONNECTMS, out ServiceConfig serviceConfig)
             && serviceConfig.Install
             )
         {
@@ -519,11 +514,11 @@ public partial class Installer
         // This sequence is lazy and is re-evaluated against the current Install flags each time it
         // is enumerated (extract, firewall, service install), so every flag change must happen
         // above this line.
-        IEnumerable<BaseInstaller.ServiceNamesEnum> servicesPresentAfterInstallation = configurations.ServiceConfigs.Where(x => x.Value.Install).Select(x => x.Key);
+        IEnumerable<ServiceNamesEnum> servicesPresentAfterInstallation = configurations.ServiceConfigs.Where(x => x.Value.Install).Select(x => x.Key);
 
         // No rollback config and no previously installed components: a failing failover install
         // leaves extracted files in place.
-        ExtractProgramFiles(configurations.InstallDir, servicesPresentAfterInstallation, null, true, Array.Empty<BaseInstaller.ServiceNamesEnum>(), "_BACKUP");
+        ExtractProgramFiles(configurations.InstallDir, servicesPresentAfterInstallation, null, true, Array.Empty<ServiceNamesEnum>(), "_BACKUP");
         // A failover instance takes the DTD package from the shared database instead of uploading
         // its own.
         await DownloadDtdPackageFromDatabaseAsync().ConfigureAwait(false);

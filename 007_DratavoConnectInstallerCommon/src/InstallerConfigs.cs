@@ -14,6 +14,7 @@ using System.Data;
 using System.Security.Cryptography.X509Certificates;
 using Services.Clusterization;
 using Actions;
+using LocalSettings = Dratavo.Connect.Common.LocalSettings;
 
 /// <summary>
 /// Holds every setting for one installer run. Most values come from InstallerConfig.xml via
@@ -744,7 +745,7 @@ public class InstallerConfigs
 
         if (key == "msWebAccessURL")
         {
-            if (serviceConfig.ServiceName == ServiceNamesEnum.ManagementServer.ToString())
+            if (serviceConfig.ServiceName == ServiceNamesEnum.SOTICONNECTMS.ToString())
             {
                 if (Uri.TryCreate(value, UriKind.Absolute, out var uri))
                 {
@@ -772,8 +773,8 @@ public class InstallerConfigs
     /// <returns></returns>
     public bool IsSqlServerConnectionNeeded()
     {
-        var isMsOrDbServiceToInstall =  ServiceConfigs[ServiceNamesEnum.ManagementServer].Install ||
-                            ServiceConfigs[ServiceNamesEnum.Database].Install;
+        var isMsOrDbServiceToInstall =  ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install ||
+                            ServiceConfigs[ServiceNamesEnum.SOTICONNECTDATABASE].Install;
         // Uninstall needs SQL only when the database is to be deleted. Modes not listed never need
         // it.
         var isSqlNeccesarySetupMethod = SetupMethod switch
@@ -796,7 +797,7 @@ public class InstallerConfigs
     /// </summary>
     public bool IsSqlServerConnectionNeededAny()
     {
-        if (ServiceConfigs[ServiceNamesEnum.ManagementServer].Install && SetupMethod == InstallMode.ChangeDbConnStr)
+        if (ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install && SetupMethod == InstallMode.ChangeDbConnStr)
         {
             return true;
         }

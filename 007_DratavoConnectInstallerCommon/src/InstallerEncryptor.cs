@@ -70,16 +70,16 @@ namespace Dratavo.Connect.Installer.Common
         {
             MsKekSecured = kekSecured;
             MsKeyProtector = new NgAESDataProtector(
-                protectorName: "key protector",
-                encryptionKeyBytes: kekBytes,
-                logger: Log.Wrap());
+                purpose: "key protector",
+                entropy: kekBytes,
+                log: Log.Wrap());
 
             MsDekSecured = dekSecured;
 
             DatabaseDataProtector = new NgAESDataProtector(
-                protectorName: "data protector",
-                encryptionKeyBytes: dekBytes,
-                logger: Log.Wrap());
+                purpose: "data protector",
+                entropy: dekBytes,
+                log: Log.Wrap());
 
             // This runs last because it needs the key protector assigned above.
             InitializeDatabaseInstallerDataProtector();
@@ -89,10 +89,10 @@ namespace Dratavo.Connect.Installer.Common
         {
             MsKekSecured = kekSecured;
             MsKeyProtector = new NgAESDataProtector(
-                protectorName: "keys protector",
-                encryptedKeyBase64: kekSecured,
-                certificatePath: encryptionCertFilePath,
-                logger: Log.Wrap());
+                purpose: "keys protector",
+                rsaSecuredEncryptionKey: kekSecured,
+                componentEncryptionCertPath: encryptionCertFilePath,
+                log: Log.Wrap());
 
             MsDekSecured = dekSecured;
             var dekEncrypted = Convert.FromBase64String(dekSecured);
@@ -101,9 +101,9 @@ namespace Dratavo.Connect.Installer.Common
             var dekBytes = MsKeyProtector.Decrypt(dekEncrypted);
 
             DatabaseDataProtector = new NgAESDataProtector(
-            protectorName: "data protector",
-            encryptionKeyBytes: dekBytes,
-            logger: Log.Wrap());
+            purpose: "data protector",
+            entropy: dekBytes,
+            log: Log.Wrap());
 
             // This runs last because it needs the key protector assigned above.
             InitializeDatabaseInstallerDataProtector();
@@ -115,9 +115,9 @@ namespace Dratavo.Connect.Installer.Common
             // The unwrapped file-store key bytes are kept alongside the wrapped form.
             FileStoreDekBytes = fileStoreDekBytes;
             DatabaseFsDataProtector = new NgAESDataProtector(
-                protectorName: "secure app config",
-                encryptionKeyBytes: fileStoreDekBytes,
-                logger: Log.Wrap());
+                purpose: "secure app config",
+                entropy: fileStoreDekBytes,
+                log: Log.Wrap());
             return DatabaseFsDataProtector;
         }
 
@@ -129,9 +129,9 @@ namespace Dratavo.Connect.Installer.Common
             var encryptionKeyBytes = EncryptionHelper.CreateEncryptionKeyBytes();
 
             DatabaseInstallerDataProtector = new NgAESDataProtector(
-                protectorName: "secure data encryption key",
-                encryptionKeyBytes: encryptionKeyBytes,
-                logger: Log.Wrap());
+                purpose: "secure data encryption key",
+                entropy: encryptionKeyBytes,
+                log: Log.Wrap());
 
             // The new installer key is wrapped by the key protector, so MsKeyProtector must be set
             // before this method runs. Otherwise MsKeyProtector is null and this call throws.

@@ -15,12 +15,10 @@ using Dratavo.Connect.Common.Installer;
 using Dratavo.Connect.Common.LocalSettings;
 using Dratavo.Connect.Common.Logging;
 using Dratavo.Connect.Common.RegularExpressions;
-using Dratavo.Connect.Common.Windows.Installer;
 using Dratavo.Connect.Installer.Common.Configuration;
-using Dratavo.Connect.Installer.Common.Enum;
 using Dratavo.Connect.LoggingService.Models;
 using Dratavo.Connect.ManagementServer.WebEntities;
-using static Dratavo.Connect.Common.Helpers.AdminUtility.AdminUtilityHelper;
+using static Dratavo.Connect.Installer.Common.AdminUtilityHelper;
 
 namespace Dratavo.Connect.Installer.Common;
 
@@ -38,7 +36,7 @@ public static class InstallerHelper
     <ServiceNamesEnum, List<string>>
     {
         {
-            ServiceNamesEnum.ManagementServer, new List<string>
+            ServiceNamesEnum.SOTICONNECTMS, new List<string>
 
             {
                     "ClientSettingsProvider.ServiceUri",
@@ -47,10 +45,10 @@ public static class InstallerHelper
 
         },
             {
-            ServiceNamesEnum.LoggingService, LsCommonConstants.MigratedFromJsonFileToDb.ToList()
+            ServiceNamesEnum.SOTICONNECTLS, LsCommonConstants.MigratedFromJsonFileToDb.ToList()
             },
             {
-            ServiceNamesEnum.FileStoreService, Dratavo.Connect.Common.Definitions.FileStoreModels.FileStoreCommonConstants.MigratedFromJsonFileToDb.ToList()
+            ServiceNamesEnum.SOTICONNECTFSS, Dratavo.Connect.Common.Definitions.FileStoreModels.FileStoreCommonConstants.MigratedFromJsonFileToDb.ToList()
             }
     };
 
@@ -127,7 +125,7 @@ public static class InstallerHelper
     public static (X509Certificate2, string) ValidateAndGetCert(
         ConfigSystemView configuration,
         ConfigCertificatePurposes purpose,
-        X509Certificate2? rootCert
+        X509Certificate2? rootCert = null
     )
     {
         var cert = configuration.Certificates.FirstOrDefault(x => x.Purpose == purpose);
@@ -199,7 +197,7 @@ public static class InstallerHelper
     /// Returns the install root of the first SOTICONNECT service, or null when there is none.
     /// Leading quote characters from quoted service paths are stripped.
     /// </summary>
-    public static string GetCurrentInstallationPath(IServiceInstaller serviceInstaller)
+    public static string GetCurrentInstallationPath(this IServiceInstaller serviceInstaller)
     {
         var existingServiceInfo = serviceInstaller.GetServiceInfo("SOTICONNECT").FirstOrDefault();
         if (existingServiceInfo == null)
@@ -246,8 +244,8 @@ public static class InstallerHelper
         }
 
         // The admin utility is detected by its own check, not from the service list.
-        if (IsAdminUtilityInstalled(installerConfigs, serviceInstaller))
-            result.Add(ServiceNamesEnum.IoTNetAdmin);
+        if (AdminUtilityHelper.IsAdminUtilityInstalled(installerConfigs, serviceInstaller))
+            result.Add(ServiceNamesEnum.SOTICONNECTADMINUTILITY);
 
         return result;
     }
@@ -476,22 +474,16 @@ public static class InstallerHelper
     }
 
     /// <summary>
-    /// Unmapped component types throw ArgumentException. Two component types map to Agent.
+    /// Unmapped component types throw ArgumentException.
     /// </summary>
     public static ServiceNamesEnum MapComponentTypeToServiceName(this ComponentType componentType)
     {
         return componentType switch
         {
-            ComponentType.ManagementServer => ServiceNamesEnum.ManagementServer,
-            ComponentType.Agent => ServiceNamesEnum.Agent,
-            ComponentType.LoggingService => ServiceNamesEnum.LoggingService,
-            ComponentType.LandingPage => ServiceNamesEnum.LandingPage,
-            ComponentType.FileStoreService => ServiceNamesEnum.FileStoreService,
-            ComponentType.NotificationService => ServiceNamesEnum.NotificationService,
-            ComponentType.WebhookReceiver => ServiceNamesEnum.WebhookReceiver,
-            ComponentType.PackageCache => ServiceNamesEnum.PackageCacheService,
-            ComponentType.AgentSideLoadService => ServiceNamesEnum.Agent, // this component is installed with the Agent component
-            ComponentType.AgentUpdater => ServiceNamesEnum.AgentUpdater,
+            ComponentType.ManagementServer => ServiceNamesEnum.SOTICONNECTMS,
+            ComponentType.LoggingService => ServiceNamesEnum.SOTICONNECTLS,
+            ComponentType.FileStoreService => ServiceNamesEnum.SOTICONNECTFSS,
+            ComponentType.WebhookReceiver => ServiceNamesEnum.SOTICONNECTMS,
             _ => throw new ArgumentException("cannot map component type"),
         };
     }

@@ -14,7 +14,7 @@ public class InstallerStatus
     /// <summary>
     /// Replaces both fields together, so passing a null message clears the previous one.
     /// </summary>
-    public void UpdateProperties(EnumInstallationStatus enumInstallationStatus, string? message)
+    public void UpdateProperties(EnumInstallationStatus enumInstallationStatus, string? message = null)
     {
         EnumInstallationStatus = enumInstallationStatus;
 

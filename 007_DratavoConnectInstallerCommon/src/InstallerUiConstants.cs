@@ -82,17 +82,17 @@ namespace Dratavo.Connect.Installer.Common
         /// </summary>
         public static Dictionary<CertificateValidationError, (string messageKey, string captionKey)> CertValidationErrorMap = new()
         {
-            [CertificateValidationError.NotFoundInputFile] = ("Certificate_ImportFileNameBlank_Error", "Certificate_FileNotFound_Title"),
+            [CertificateValidationError.FileNotFound] = ("Certificate_ImportFileNameBlank_Error", "Certificate_FileNotFound_Title"),
             [CertificateValidationError.FileNotFound] = ("Certificate_ImportFileNotFound_Error", "Certificate_FileNotFound_Title"),
-            [CertificateValidationError.InvalidPrivateKey] = ("Certificate2_InvalidPrivateKey_Error", "Certificate_InvalidPrivateKey_Title"),
-            [CertificateValidationError.NocertificatePrivateKey] = ("Certificate_PrivateKeyNotProtected", "Certificate_VerificationFailed_Title"),
-            [CertificateValidationError.VerificationFailed] = ("Certificate_VerificationFailed_Error", "Certificate_VerificationFailed_Title"),
-            [CertificateValidationError.FileOpeningFailure] = ("Certificate2_FileOpen_Error", "Certificate_InvalidPrivateKey_Title"),
-            [CertificateValidationError.InvalidCertThumbprint] = ("Certificate2_InvalidCertificate_Error", "Certificate_InvalidPrivateKey_Title"),
-            [CertificateValidationError.CertificateExpired] = ("Certificate_HasExpired", "Certificate_VerificationFailed_Title"),
-            [CertificateValidationError.CertificateNotYetValid] = ("Certificate_NotYetValid", "Certificate_VerificationFailed_Title"),
-            [CertificateValidationError.LacksCaSigningConstraint] = ("Certificate_LacksCaSigningConstraint", "Certificate_VerificationFailed_Title"),
-            [CertificateValidationError.NotFoundThumbprint] = ("Certificate2_FileOpen_Error", "Certificate_NotFoundThumbprint_Error"),
+            [CertificateValidationError.PrivateKeyNotPasswordProtected] = ("Certificate2_InvalidPrivateKey_Error", "Certificate_InvalidPrivateKey_Title"),
+            [CertificateValidationError.PrivateKeyMissing] = ("Certificate_PrivateKeyNotProtected", "Certificate_VerificationFailed_Title"),
+            [CertificateValidationError.CantVerifyX509CertificateChain] = ("Certificate_VerificationFailed_Error", "Certificate_VerificationFailed_Title"),
+            [CertificateValidationError.CryptographicException] = ("Certificate2_FileOpen_Error", "Certificate_InvalidPrivateKey_Title"),
+            [CertificateValidationError.ThumbprintNotFoundInStore] = ("Certificate2_InvalidCertificate_Error", "Certificate_InvalidPrivateKey_Title"),
+            [CertificateValidationError.Expired] = ("Certificate_HasExpired", "Certificate_VerificationFailed_Title"),
+            [CertificateValidationError.NotYetValid] = ("Certificate_NotYetValid", "Certificate_VerificationFailed_Title"),
+            [CertificateValidationError.LacksBasicConstraintForCertificateSigning] = ("Certificate_LacksCaSigningConstraint", "Certificate_VerificationFailed_Title"),
+            [CertificateValidationError.ThumbprintNotFoundInStore] = ("Certificate2_FileOpen_Error", "Certificate_NotFoundThumbprint_Error"),
         };
 
         /// <summary>
@@ -100,17 +100,17 @@ namespace Dratavo.Connect.Installer.Common
         /// </summary>
         public static Dictionary<CertificateValidationError, string> FsCertValidationErrorMap = new()
         {
-            [CertificateValidationError.NotFoundInputFile] = $"Fs_certificates_FileNameBlank",
+            [CertificateValidationError.FileNotFound] = $"Fs_certificates_FileNameBlank",
             [CertificateValidationError.FileNotFound] = $"Fs_certificates_FileNotFound",
-            [CertificateValidationError.InvalidPrivateKey] = "Certificate2_InvalidPrivateKey_Error",
-            [CertificateValidationError.NocertificatePrivateKey] = "Certificate_PrivateKeyNotProtected",
-            [CertificateValidationError.VerificationFailed] = $"Fs_certificates_VerificationFailed",
-            [CertificateValidationError.FileOpeningFailure] = $"Fs_certificates_FileOpenError",
-            [CertificateValidationError.InvalidCertThumbprint] = "Certificate2_InvalidCertificate_Error",
-            [CertificateValidationError.CertificateExpired] = "Certificate_HasExpired",
-            [CertificateValidationError.CertificateNotYetValid] = "Certificate_NotYetValid",
-            [CertificateValidationError.LacksCaSigningConstraint] = "Certificate_LacksCaSigningConstraint",
-            [CertificateValidationError.NotFoundThumbprint] = "Fs_certificates_NotFoundThumbprint_Error",
+            [CertificateValidationError.PrivateKeyNotPasswordProtected] = "Certificate2_InvalidPrivateKey_Error",
+            [CertificateValidationError.PrivateKeyMissing] = "Certificate_PrivateKeyNotProtected",
+            [CertificateValidationError.CantVerifyX509CertificateChain] = $"Fs_certificates_VerificationFailed",
+            [CertificateValidationError.CryptographicException] = $"Fs_certificates_FileOpenError",
+            [CertificateValidationError.ThumbprintNotFoundInStore] = "Certificate2_InvalidCertificate_Error",
+            [CertificateValidationError.Expired] = "Certificate_HasExpired",
+            [CertificateValidationError.NotYetValid] = "Certificate_NotYetValid",
+            [CertificateValidationError.LacksBasicConstraintForCertificateSigning] = "Certificate_LacksCaSigningConstraint",
+            [CertificateValidationError.ThumbprintNotFoundInStore] = "Fs_certificates_NotFoundThumbprint_Error",
         };
 
         /// <summary>
@@ -118,7 +118,7 @@ namespace Dratavo.Connect.Installer.Common
         /// </summary>
         public static readonly Dictionary<CertificateValidationWarning, (string messageKey, string captionKey, string tooltipKey)> CertValidationWarningMap = new()
         {
-            [CertificateValidationWarning.LowPublicKeylength] = ("CertificateWarning_KeyLength_Text", "CertificateWarning_KeyLength_Caption", "CertificateWarningTooltip_KeyLength")
+            [CertificateValidationWarning.KeyStrengthInsufficient] = ("CertificateWarning_KeyLength_Text", "CertificateWarning_KeyLength_Caption", "CertificateWarningTooltip_KeyLength")
         };
 
         /// <summary>

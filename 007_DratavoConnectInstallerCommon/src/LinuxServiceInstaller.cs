@@ -1,3 +1,4 @@
+using Dratavo.Connect.Common.HostAccess;
 using Serilog;
 using Dratavo.Connect.Common;
 using Dratavo.Connect.Common.Dbus;

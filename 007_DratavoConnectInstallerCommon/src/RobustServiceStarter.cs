@@ -1,3 +1,5 @@
+using System.ComponentModel;
+using System.Diagnostics;
 namespace Dratavo.Connect.Installer.Common;
 
 [SupportedOSPlatform("Windows")]

@@ -80,7 +80,7 @@ public class SQLHelperSync
     /// The table name comes from nameof, so renaming ApiClients on the interface also updates this
     /// test argument.
     /// </summary>
-    [TestSqlCall(["$connStrMainDb", nameof(IReadContextETable.ApiClients)])]
+    [TestSqlCall(["$connStrMainDb", "ApiClients"])]
     public static DBTableStats GetTableSizeGb(string connectionString, string tablename) =>
         RunSync(() => SQLHelper.GetTableSizeGbAsync(connectionString, tablename));
 
@@ -126,7 +126,7 @@ public class SQLHelperSync
     /// <summary>
     /// The trailing empty string is the test value for numericPkPropertyName.
     /// </summary>
-    [TestSqlCall(["$connStrHistoricalDb", "file", nameof(HistoryDbTableNames.StateHistory), ""])]
+    [TestSqlCall(["$connStrHistoricalDb", "file", "StateHistory", ""])]
     public static void ArchiveFullDatabaseBeforeMigrationalDrop(string connectionString, string fileName, string tableName, string numericPkPropertyName) =>
         RunSync(() => SQLHelper.ArchiveFullDatabaseBeforeMigrationalDropAsync(connectionString, fileName, tableName, numericPkPropertyName));
 

@@ -1,3 +1,6 @@
+using System.Configuration;
+using Dratavo.Connect.Common.Extensions;
+using Dratavo.Connect.Common.Logging;
 using Dratavo.Connect.Common.Databases;
 
 namespace Dratavo.Connect.Installer.Common;
@@ -28,10 +31,10 @@ public static class SpaceCheckHelper
         result.RequiredAppFilesSpaceMb = defaultSizeMb;
 
         bool installingManagementServer =
-            configs.ServiceConfigs[ServiceNamesEnum.MGMTSERVERSERVICE].Install ||
-            configs.ServiceConfigs[ServiceNamesEnum.INSTMANAGERSERVICE].Install;
+            configs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install ||
+            configs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install;
 
-        bool installingExternalIntegrations = configs.ServiceConfigs[ServiceNamesEnum.MGMTSERVERSERVICE].Install;
+        bool installingExternalIntegrations = configs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install;
 
         // Without the management server or instance manager, the DB is never checked and this
         // stays false.
@@ -43,7 +46,7 @@ public static class SpaceCheckHelper
         var existingDbSizesTotal = 0;
 
         // New installation - if local DB option, need extra space for DB
-        if (configs.SetupMethod == InstallMode.NewInstall)
+        if (configs.SetupMethod == InstallMode.Install)
         {
             if (installingManagementServer)
             {
@@ -159,7 +162,7 @@ public static class SpaceCheckHelper
         existingDbSizesTotal = sizesMB.Values.Sum();
 
         // round db sizes up to the nearest hundred mb
-        existingDbSizesTotal = existingDbSizesTotal.RoundUpToNearest(100);
+        existingDbSizesTotal = NumericExtensions.RoundUpToNearest(existingDbSizesTotal, 100);
 
         (string DriveName, double AvailableSpaceMb) spaceInfo =
             SQLHelperSync.GetFreeDiskSpace(cs.connectionString, "DratavoConnect%");

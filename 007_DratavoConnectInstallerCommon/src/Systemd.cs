@@ -1,3 +1,5 @@
+using Dratavo.Connect.Common.HostAccess;
+using Dratavo.Connect.Common.Logging;
 using System.Buffers;
 using System.Text;
 using System.Text.RegularExpressions;

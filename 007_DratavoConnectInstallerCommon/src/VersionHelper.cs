@@ -1,3 +1,4 @@
+using Log = Serilog.Log;
 using Serilog;
 using Dratavo.Connect.Common;
 using Dratavo.Connect.Common.HostAccess;

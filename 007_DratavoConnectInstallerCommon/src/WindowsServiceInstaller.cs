@@ -18,22 +18,22 @@ public class WindowsServiceInstaller : IServiceInstaller
     /// The userConfig argument is not passed on, so the service is created with whatever account
     /// SC.Create uses by default.
     /// </summary>
-    public (bool Success, string FailMessage) Create(string serviceName, string displayName, string serviceDescription, string path, bool isRunAutomaticallyOnStartup, ServiceUserConfig userConfig)
+    public (bool success, string failedResult) Create(string serviceName, string displayName, string serviceDescription, string path, bool isRunAutomaticallyOnStartup, ServiceUserConfig userConfig)
     {
         return SC.Create(serviceName, displayName, serviceDescription, path, isRunAutomaticallyOnStartup);
     }
 
-    public (bool Success, string FailMessage) SetRecoveryActions(string serviceName)
+    public (bool success, string failedResult) SetRecoveryActions(string serviceName)
     {
         return SC.SetRecoveryActions(serviceName);
     }
 
-    public (bool Success, string FailMessage) SetManualStartMode(string serviceName)
+    public (bool success, string failedResult) SetManualStartMode(string serviceName)
     {
         return SC.SetManualStartMode(serviceName);
     }
 
-    public (bool Success, string FailMessage) Delete(string serviceName)
+    public (bool success, string failedResult) Delete(string serviceName)
     {
         return SC.Delete(serviceName);
     }

@@ -5,6 +5,14 @@ namespace Dratavo.Connect.Common;
 /// </summary>
 public static class Constants
 {
+    /// <summary>
+    /// Key sizes in bytes.
+    /// </summary>
+    public static class Sizes
+    {
+        public const int AES256 = 32;
+    }
+
     public const string PlaceholderActionId = "none#none";
 
     public const string UnavailableActionName = "Unavailable";

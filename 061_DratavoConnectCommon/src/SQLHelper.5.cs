@@ -537,6 +537,30 @@ namespace Dratavo.Connect.Common
             }
         }
 
+        /// <summary>
+        /// Whether the MS database's ConnectCertificates table has the KeyLengthBits column yet.
+        /// </summary>
+        public static async Task<bool> KeyLengthColumnExistsAsync(string connectionString)
+        {
+            using var connection = new SqlConnection(connectionString);
+            await connection.OpenAsync();
+            return await ColumnExistsAsync(connection, "ConnectCertificates", "KeyLengthBits", "dbo");
+        }
+
+        /// <summary>
+        /// Stores the key length and key algorithm of one ConnectCertificates row.
+        /// </summary>
+        public static async Task UpdateCertificateKeyLengthBitsAsync(string connectionString, int certificateId, int keyLengthBits, CertificateKeyAlgorithm keyAlgorithm)
+        {
+            using var connection = new SqlConnection(connectionString);
+            await connection.OpenAsync();
+            using var cmd = new SqlCommand("UPDATE [ConnectCertificates] SET [KeyLengthBits] = @keyLengthBits, [KeyAlgorithm] = @keyAlgorithm WHERE [Id] = @id", connection);
+            cmd.Parameters.AddWithValue("@keyLengthBits", keyLengthBits);
+            cmd.Parameters.AddWithValue("@keyAlgorithm", (int)keyAlgorithm);
+            cmd.Parameters.AddWithValue("@id", certificateId);
+            await cmd.ExecuteNonQueryAsync();
+        }
+
         private static async Task<bool> ColumnExistsAsync(SqlConnection connection, string table, string column, string schema)
         {
             const string query = @"SELECT COUNT(*) FROM INFORMATION_SCHEMA.COLUMNS
@@ -586,6 +610,107 @@ EXEC sp_configure;";
                 result[reader.GetString("name")] = (int)reader["config_value"];
             }
             return result;
+        }
+
+        /// <summary>
+        /// Applies server options read by QuerySqlServerGlobalPropertiesAsync (e.g. on restore from a
+        /// backup); an option the server refuses is logged and skipped. Null does nothing.
+        /// </summary>
+        public static async Task SetSqlServerGlobalPropertiesAsync(string connectionString, Dictionary<string, int>? properties)
+        {
+            if (properties == null)
+            {
+                return;
+            }
+
+            await using var connection = new SqlConnection(connectionString);
+            await connection.OpenAsync();
+            await using (var cmd = new SqlCommand("EXEC sp_configure 'show advanced options', 1; RECONFIGURE;", connection))
+            {
+                await cmd.ExecuteNonQueryAsync();
+            }
+
+            foreach (var (name, value) in properties)
+            {
+                try
+                {
+                    await using var cmd = new SqlCommand("EXEC sp_configure @configname = @name, @configvalue = @value; RECONFIGURE WITH OVERRIDE;", connection);
+                    cmd.Parameters.AddWithValue("@name", name);
+                    cmd.Parameters.AddWithValue("@value", value);
+                    await cmd.ExecuteNonQueryAsync();
+                }
+                catch (SqlException e)
+                {
+                    Log.Warning("Failed to set SQL Server option {Name} to {Value}: {Message}", name, value, e.Message);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The server's product version (e.g. 16.0.1000.6) and edition; null when the server returns no row.
+        /// </summary>
+        public static async Task<(string sqlVersion, string sqlEdition)?> QuerySqlServerInfoAsync(string connectionString)
+        {
+            const string query = "SELECT CAST(SERVERPROPERTY('ProductVersion') AS nvarchar(128)), CAST(SERVERPROPERTY('Edition') AS nvarchar(128))";
+            await using var connection = new SqlConnection(connectionString);
+            await using var cmd = new SqlCommand(query, connection);
+            await connection.OpenAsync();
+            await using var reader = await cmd.ExecuteReaderAsync();
+            if (!await reader.ReadAsync())
+            {
+                return null;
+            }
+            return (reader.GetString(0), reader.GetString(1));
+        }
+
+        /// <summary>
+        /// Each SQL or Windows login with the server roles it is a member of.
+        /// </summary>
+        public static async Task<Dictionary<string, List<string>>> QuerySqlLoginsRolesAsync(string connectionString)
+        {
+            const string query = @"SELECT l.name, r.name FROM sys.server_principals l
+JOIN sys.server_role_members m ON m.member_principal_id = l.principal_id
+JOIN sys.server_principals r ON r.principal_id = m.role_principal_id
+WHERE l.type IN ('S', 'U', 'G')";
+            await using var connection = new SqlConnection(connectionString);
+            await using var cmd = new SqlCommand(query, connection);
+            await connection.OpenAsync();
+            await using var reader = await cmd.ExecuteReaderAsync();
+            var result = new Dictionary<string, List<string>>();
+            while (await reader.ReadAsync())
+            {
+                var login = reader.GetString(0);
+                if (!result.TryGetValue(login, out var roles))
+                {
+                    result[login] = roles = new List<string>();
+                }
+                roles.Add(reader.GetString(1));
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Whether the Windows login of this connection is sysadmin, its login name, and the Windows
+        /// groups its token carries (through which a role may have been meant to come).
+        /// </summary>
+        public static async Task<(bool hasSysAdminRole, string userInfoName, List<string> nested)> DoesCurrentWindowsUserHasSysAdminRoleAsync(string connectionString)
+        {
+            const string query = @"SELECT IS_SRVROLEMEMBER('sysadmin'), SUSER_SNAME();
+SELECT name FROM sys.login_token WHERE type = 'WINDOWS GROUP';";
+            await using var connection = new SqlConnection(connectionString);
+            await using var cmd = new SqlCommand(query, connection);
+            await connection.OpenAsync();
+            await using var reader = await cmd.ExecuteReaderAsync();
+            await reader.ReadAsync();
+            var hasSysAdminRole = !reader.IsDBNull(0) && reader.GetInt32(0) == 1;
+            var userName = reader.IsDBNull(1) ? null : reader.GetString(1);
+            var groups = new List<string>();
+            await reader.NextResultAsync();
+            while (await reader.ReadAsync())
+            {
+                groups.Add(reader.GetString(0));
+            }
+            return (hasSysAdminRole, userName, groups);
         }
     }
 }

@@ -7,17 +7,17 @@ namespace Dratavo.Connect.Installer.Common.Actions
         public override void CheckConfigOverridesBeforeRestore(InstallerConfigs installerConfigs)
         {
             //move "loggingServiceAddress" 
-            //from ServiceConfigs[ServiceNamesEnum.LoggingService].ConfigInDbOverrides
-            //to ServiceConfigs[ServiceNamesEnum.LoggingService].ConfigOverrides
-            if (installerConfigs.ServiceConfigs.TryGetValue(ServiceNamesEnum.LoggingService, out var loggingServiceConfig) && loggingServiceConfig.Install)
+            //from ServiceConfigs[ServiceNamesEnum.SOTICONNECTLS].ConfigInDbOverrides
+            //to ServiceConfigs[ServiceNamesEnum.SOTICONNECTLS].ConfigOverrides
+            if (installerConfigs.ServiceConfigs.TryGetValue(ServiceNamesEnum.SOTICONNECTLS, out var loggingServiceConfig) && loggingServiceConfig.Install)
             {
                 MoveConfigOverrideIfNeeded("loggingServiceAddress", loggingServiceConfig.ConfigInDbOverrides, loggingServiceConfig.ConfigOverrides);
             }
 
             //move "hostaddress"
-            //from ServiceConfigs[ServiceNamesEnum.LogShippingService].ConfigInDbOverrides
-            //to ServiceConfigs[ServiceNamesEnum.LogShippingService].ConfigOverrides
-            if (installerConfigs.ServiceConfigs.TryGetValue(ServiceNamesEnum.LogShippingService, out var logShippingServiceConfig) && logShippingServiceConfig.Install)
+            //from ServiceConfigs[ServiceNamesEnum.SOTICONNECTLS].ConfigInDbOverrides
+            //to ServiceConfigs[ServiceNamesEnum.SOTICONNECTLS].ConfigOverrides
+            if (installerConfigs.ServiceConfigs.TryGetValue(ServiceNamesEnum.SOTICONNECTLS, out var logShippingServiceConfig) && logShippingServiceConfig.Install)
             {
                 // Both the address and the listen port of the log shipping service move to
                 // ConfigOverrides.

@@ -16,7 +16,7 @@ namespace Dratavo.Connect.Installer.Common.Actions
             var caCertPathRelative = Path.Combine(certFolderPath, "cacert.pem");
             var caCertPathResolved = container.ResolvePath(caCertPathRelative);
             // Writes the root as PEM along with its CRL, protected by the clear password.
-            certHelper.ExportRoot(caCertPathResolved, clearPassword, exportCrl: true, exportP12: false, exportPem: true);
+            certHelper.ExportRootPem(caCertPathResolved, clearPassword, exportCrl: true, exportP12: false, exportPem: true);
             // Only the encrypted form of the password is stored in the overrides.
             serviceConfig.ConfigOverrides["caCertPasswordSecured"] = encryptedPassword;
             // The relative path is stored, not the resolved one, so the setting is independent of

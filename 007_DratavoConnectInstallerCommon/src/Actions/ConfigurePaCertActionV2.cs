@@ -17,7 +17,7 @@ namespace Dratavo.Connect.Installer.Common.Actions
             var caCertPathResolved = container.ResolvePath(caCertPathRelative);
             // No password is passed and the CRL, P12 and PEM flags are all off, so no password
             // entry is written.
-            certHelper.ExportRoot(caCertPathResolved, clearPassword: null, exportCrl: false, exportP12: false, exportPem: false);
+            certHelper.ExportRootPem(caCertPathResolved, clearPassword: null, exportCrl: false, exportP12: false, exportPem: false);
             // Stores the relative path; the resolved one is used only for the export.
             serviceConfig.ConfigOverrides["cacert"] = caCertPathRelative;
         }

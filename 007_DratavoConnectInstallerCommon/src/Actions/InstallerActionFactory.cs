@@ -39,17 +39,8 @@ public class InstallerActionFactory
             return new SaveCertificateFromInstallerActionV1();
         }
 
-        if (version < VersionOrder.V2025_0_2)
-        {
-            return new SaveCertificateFromInstallerActionV2();
-        }
-
-        if (version < VersionOrder.V2026_1_0)
-        {
-            return new SaveCertificateFromInstallerActionV3();
-        }
-
-        return new SaveCertificateFromInstallerActionV4();
+        // V3 (2025.0.2) and V4 (2026.1) are declared nowhere; later schemas keep V2's insert.
+        return new SaveCertificateFromInstallerActionV2();
     }
 
     public CheckConfigOverridesActionBase GetCheckConfigOverridesBeforeRestoreAction(ProductVersion? version = null)

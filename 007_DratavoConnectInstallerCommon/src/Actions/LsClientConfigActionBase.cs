@@ -1,7 +1,5 @@
 using Dratavo.Connect.Common;
 using Dratavo.Connect.Common.HostAccess;
-using Dratavo.Connect.Common.Paths;
-using Dratavo.Connect.Common.Primitives;
 
 namespace Dratavo.Connect.Installer.Common.Actions
 {

@@ -4,7 +4,6 @@ using Dratavo.Connect.Common.Cloning;
 using Dratavo.Connect.Common.HostAccess;
 using Dratavo.Connect.Common.LocalSettings;
 using Dratavo.Connect.Common.Logging;
-using Dratavo.Connect.Common.Paths;
 
 namespace Dratavo.Connect.Installer.Common.Actions
 {

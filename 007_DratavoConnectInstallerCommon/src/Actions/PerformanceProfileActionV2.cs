@@ -1,5 +1,4 @@
 using Dratavo.Connect.Installer.Common.Configuration;
-using BaseConfiguration = Dratavo.Connect.Installer.Common.Configuration.Configuration;
 using System.Data;
 using Serilog;
 using Microsoft.Data.SqlClient;

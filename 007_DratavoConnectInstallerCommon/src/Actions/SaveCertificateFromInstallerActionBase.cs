@@ -43,7 +43,7 @@ public abstract class SaveCertificateFromInstallerActionBase
       {
         // This overwrites any key details the caller set in extraArgs with values read from the
         // certificate.
-        extraArgs.KeyLengthBits = certificate.GetKeyLength(out var keyAlgorithm);
+        extraArgs.KeyLengthBits = CertificateValidator.GetKeyLength(certificate, out var keyAlgorithm);
         extraArgs.KeyAlgorithm = keyAlgorithm;
         await InsertCertificateLongAsync(sqlConnection, sqlTransaction, certificate.Thumbprint, certificate.NotAfter, certificateType, fileName, pass, certificateBytes, label, protocol, rootThumbprint, databaseDataProtector, extraArgs);
       }

@@ -93,7 +93,7 @@ namespace Dratavo.Connect.Installer.Common.Actions
             // A missing ConnectedTo is written as the name of ComponentType.None rather than NULL,
             // because the deactivation filter compares ComponentConnectedTo with "=" and would
             // never match NULL.
-            cmd.Parameters["@componentConnectedTo"].Value = extraArgs.ConnectedTo ?? ComponentType.None.ToString();
+            cmd.Parameters["@componentConnectedTo"].Value = extraArgs.ConnectedTo ?? ComponentType.Unknown.ToString();
 
             cmd.Parameters.Add("@content", SqlDbType.Binary);
             // The content is stored encrypted, so readers must decrypt it with the same protector

@@ -9,7 +9,6 @@ using Dratavo.Connect.Common.Certificate;
 using Dratavo.Connect.Common.Installer;
 using Dratavo.Connect.Common.Json;
 using Dratavo.Connect.Common.Logging;
-using Dratavo.Connect.Common.Windows.Configuration;
 using Dratavo.Connect.Installer.Common.Services;
 using Dratavo.Connect.Installer.Common.Services.Clusterization;
 using LocalSettings = Dratavo.Connect.Common.LocalSettings;
@@ -21,6 +20,13 @@ namespace Dratavo.Connect.Installer.Common.Configuration
     /// </summary>
     public static class InstallerConfigsExtensions
     {
+        /// <summary>
+        /// The SQL connection string to a database from the installer's SQL settings, and its form
+        /// with the password hidden.
+        /// </summary>
+        public static (string connStr, string connStrSafe) GetConnectionStringFromConfig(this InstallerConfigs configs, string databaseName) =>
+            InstallerExtras.GetConnectionStringFromConfig(configs, databaseName);
+
         private static readonly ILogger Log = new LazyLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
         /// <summary>
@@ -77,27 +83,27 @@ namespace Dratavo.Connect.Installer.Common.Configuration
             InstallerEncryptor installerEncryptor)
         {
             var connStr = InstallerExtras.GetConnectionStringFromConfig(
-                configs, "DratavoConnectManagementServer").connStr;
+                configs, "DratavoConnectManagementServer").Item1;
 
             // The cluster host name is queried even when MS is not selected for install, because
             // the connection string still comes from the configs.
-            configs.ClusterHostName = await connStr.QueryProductInformationFqdnAsync();
+            configs.ClusterHostName = await SQLHelper.QueryProductInformationFqdnAsync(connStr);
 
-            if (configs.ServiceConfigs.TryGetValue(ServiceNamesEnum.MS, out var conf) && conf.Install)
+            if (configs.ServiceConfigs.TryGetValue(ServiceNamesEnum.SOTICONNECTMS, out var conf) && conf.Install)
             {
                 InstallerExtras.UseEncryptionKeysFromInstalledMs(configs, installerEncryptor);
 
                 var msComponentId = MsClusterizationHelpers.GetMsComponentId(configs);
-                configs.InstanceHostName = await connStr.GetHostNameForComponentAsync(msComponentId);
+                configs.InstanceHostName = await SQLHelper.GetHostNameForComponentAsync(connStr, msComponentId);
 
                 // read settings from DB
                 conf.ConfigInDbOverrides["ms_listenTo_cluster_port"] =
-                    await connStr.GetApplicationConfigFromDbAsync("ms_listenTo_cluster_port");
+                    await SQLHelper.GetApplicationConfigFromDbAsync(connStr, "ms_listenTo_cluster_port");
 
                 // we do not rely on the whole list of existing certs, since
                 // we use existing ms server cert to re-create it again + ms root is always preset
                 var (cert, pwd) = await CertificateHelper.GetExistingCertificateFileFromDbAsync(
-                    ServiceNamesEnum.MS, connStr, true, installerEncryptor);
+                    ServiceNamesEnum.SOTICONNECTMS, connStr, true, installerEncryptor);
                 // The MS root is always switched to importing the existing certificate, whatever
                 // was chosen before, so the installed root is reused rather than regenerated.
                 configs.RootCertMode = RootCertificateMode.ImportExisting;
@@ -112,8 +118,8 @@ namespace Dratavo.Connect.Installer.Common.Configuration
                 existingInstallation.ComponentCertificates[ComponentType.MS] = msCertificates;
 
                 var msServerCert = msCertificates.FirstOrDefault(
-                    x => x.Protocol == Protocol.Https &&
-                         x.CertificateType == CertificateType.Server);
+                    x => x.Protocol == Protocol.Http &&
+                         x.CertificateType == CertificateType.server);
 
                 if (msServerCert != null)
                     PrefillCertInfo(conf.CertificatesToImport.FirstOrDefault(), msServerCert);
@@ -124,12 +130,12 @@ namespace Dratavo.Connect.Installer.Common.Configuration
             ExistingInstallation existingInstallation, InstallerEncryptor installerEncryptor)
         {
             // pre-triage FS
-            if (configs.ServiceConfigs.TryGetValue(ServiceNamesEnum.FS, out var conf) && conf.Install)
+            if (configs.ServiceConfigs.TryGetValue(ServiceNamesEnum.SOTICONNECTFSS, out var conf) && conf.Install)
             {
                 InstallerExtras.UseEncryptionKeysFromInstalledFs(configs, installerEncryptor);
 
                 var connStr = InstallerExtras.GetConnectionStringFromConfig(
-                    configs, "DratavoConnectFileStoreService").connStr;
+                    configs, "DratavoConnectFileStoreService").Item1;
 
                 var appsettingsPath =
                     LocalSettings.Paths.GetPathForAppConfigJson(conf.AppSettingsDestinationPath);
@@ -140,7 +146,7 @@ namespace Dratavo.Connect.Installer.Common.Configuration
                         appsettingsPath, "componentId");
 
                 // parameters from DB
-                var dbResults = await connStr.GetApplicationConfigsFromDbAsync(new[]
+                var dbResults = await SQLHelper.GetApplicationConfigsFromDbAsync(connStr, new[]
                 {
                     "HostName",
                     "PortHttps",
@@ -169,14 +175,14 @@ namespace Dratavo.Connect.Installer.Common.Configuration
                 existingInstallation.ComponentCertificates[ComponentType.FS] = fsCertificates;
 
                 var fsRootCert = fsCertificates.FirstOrDefault(
-                    x => x.Protocol == Protocol.Https &&
-                         x.CertificateType == CertificateType.Root);
+                    x => x.Protocol == Protocol.Http &&
+                         x.CertificateType == CertificateType.root);
                 if (fsRootCert != null)
                     PrefillCertInfo(conf.CertificatesToImport.FirstOrDefault(x => x.IsCustomRoot) , fsRootCert);
 
                 var fsServerCert = fsCertificates.FirstOrDefault(
-                    x => x.Protocol == Protocol.Https &&
-                         x.CertificateType == CertificateType.Server);
+                    x => x.Protocol == Protocol.Http &&
+                         x.CertificateType == CertificateType.server);
                 // also operate on fs server cert, if exists
                 if (fsServerCert != null && conf.CertificatesToImport.Count > 1)
                     PrefillCertInfo(conf.CertificatesToImport.FirstOrDefault(x => !x.IsCustomRoot), fsServerCert);
@@ -190,8 +196,7 @@ namespace Dratavo.Connect.Installer.Common.Configuration
             // Other certificate sources leave certInfo unchanged.
             switch (certFromDb.CertificateSource)
             {
-                case CertificateSource.CertificateFile:
-                case CertificateSource.PemCertificateFile:
+                case CertificateSource.File:
                     certInfo.Mode = ServerCertificateMode.LoadFromFileUseExistingInDb;
                     certInfo.FilePath = certFromDb.FileName;
                     // The stored password is not read back. The placeholder marks that the file
@@ -200,7 +205,7 @@ namespace Dratavo.Connect.Installer.Common.Configuration
                     certInfo.Password = "PASSWORD PLACEHOLDER";
                     certInfo.CertHash = null;
                     break;
-                case CertificateSource.CertificateStoreHash:
+                case CertificateSource.TrustStore:
                     certInfo.Mode = ServerCertificateMode.UsePreInstalled;
                     // Store certificates are matched by thumbprint. FilePath and Password are left
                     // as they were.

@@ -422,7 +422,7 @@ namespace Dratavo.Connect.Installer.Common.Services
         /// </summary>
         private async Task ReEncryptLsCertAsync(string appSettingsPath, BaseDataProtector configProtector, string newServer, string newSqlUsername, string newSqlPassword, bool newIntergatedSec, FileContainer container)
         {
-            int versionFrom = VersionHelper.GetExistingVersion(container);
+            ProductVersion versionFrom = VersionHelper.GetExistingVersion(container);
             if (versionFrom < VersionOrder.V2024_1_0)
             {
                 return; // re-encryption is not required for upgrade from version in question
@@ -446,7 +446,7 @@ namespace Dratavo.Connect.Installer.Common.Services
             var newConnStr = SQLHelper.BuildSQLConnectionStringLegacy(newIntergatedSec, newServer, dbName, newSqlUsername, newSqlPassword);
             // The certificate is read over the new connection, so the new server and credentials
             // must already reach the same database.
-            List<CertificateInstallerDto> activeLsCerts = await SQLHelper.GetActiveConnectCertificatesFromDbAsync(newConnStr.connString, ComponentType.ConnectServer);
+            List<CertificateInstallerDto> activeLsCerts = await SQLHelper.GetActiveConnectCertificatesFromDbAsync(newConnStr.Item1, ComponentType.ManagementServer);
             // Only the first active certificate is handled.
             CertificateInstallerDto? activeCert = activeLsCerts.FirstOrDefault();
             if (activeCert == null)
@@ -456,7 +456,7 @@ namespace Dratavo.Connect.Installer.Common.Services
             var newLsProtector = LsConnectionStringDataProtector.GetDataProtector(newServer, dbName, newSqlUsername, newSqlPassword, newIntergatedSec);
             // If the new protector can already decrypt the certificate, it is left untouched, so
             // repeated runs skip the work.
-            bool reEncryptionRequired = await DoesLsCertNeedsReEncryptionAsync(newLsProtector, newConnStr.connString, activeCert);
+            bool reEncryptionRequired = await DoesLsCertNeedsReEncryptionAsync(newLsProtector, newConnStr.Item1, activeCert);
             if (!reEncryptionRequired)
             {
                 Log.Information("LS cert re-encryption is not needed");
@@ -464,7 +464,7 @@ namespace Dratavo.Connect.Installer.Common.Services
             }
 
             (byte[] certContent, string certPass) = await SQLHelper.FetchActiveCertificateContentAsync(
-                newConnStr.connString,
+                newConnStr.Item1,
                 true,
                 null,
                 activeCert.CertificateType,
@@ -482,7 +482,7 @@ namespace Dratavo.Connect.Installer.Common.Services
             var finalCert = new X509Certificate2(certContent, certPass, X509KeyStorageFlags.Exportable);
 
             // The text between the component name and the protocol has two spaces.
-            var componentTypeName = $"{Enum.GetName(typeof(ComponentType), ComponentType.ConnectServer)}" +
+            var componentTypeName = $"{Enum.GetName(typeof(ComponentType), ComponentType.ManagementServer)}" +
                 $"  {activeCert.Protocol}" +
                 $" {activeCert.CertificateType}";
             var saveAction = InstallerActionFactory.GetSaveCertificateFromInstallerAction();
@@ -490,7 +490,7 @@ namespace Dratavo.Connect.Installer.Common.Services
             // Saved with the new protector, so the service can read the certificate after
             // restarting with the new settings.
             await saveAction.SaveCertificateFromInstallerAsync(
-                            newConnStr.connString,
+                            newConnStr.Item1,
                             finalCert,
                             Enum.GetName(typeof(CertificateType), activeCert.CertificateType),
                             activeCert.FileName,

@@ -1,4 +1,3 @@
-using Dratavo.Connect.Installer.Common.Services.Installation;
 
 namespace Dratavo.Connect.Installer.Common.Services;
 

@@ -19,7 +19,7 @@ public partial class LinuxFirewallService : BaseFirewallService
     {
         try
         {
-            (int code, string _) = ShellExecute.ProcessAndReport("iptables", "--version", errorOutput: false, expectedReturnValue: CommandNotFoundErrorCode);
+            (int code, string _) = ShellExecute.ProcessAndReport("iptables", "--version", toleratedExitCode: CommandNotFoundErrorCode);
             if (code != 0)
             {
                 Log.Warning("'iptables' table is not available, skipping firewall configuration");
@@ -59,7 +59,7 @@ public partial class LinuxFirewallService : BaseFirewallService
             // multiport takes a comma list, e.g. ports {80, 443} give "--dports 80,443"; iptables
             // accepts at most 15 ports here.
             string arguments = $"-A INPUT -p {protocol} -m multiport --dports {ports} -m comment --comment {comment} -j {url}";
-            (int code, string error) = ShellExecute.ProcessAndReport("iptables", arguments, errorOutput: false, expectedReturnValue: CommandNotFoundErrorCode);
+            (int code, string error) = ShellExecute.ProcessAndReport("iptables", arguments, toleratedExitCode: CommandNotFoundErrorCode);
             if (code != 0)
             {
                 throw new Exception(error);
@@ -84,7 +84,7 @@ public partial class LinuxFirewallService : BaseFirewallService
             // column (the number) is passed to -D. The exit code is ignored, so a missing rule is
             // no error.
             string arguments = "-c \"iptables -D INPUT $(iptables -L INPUT --line-numbers | grep '" + SanitizeRuleName(ruleName) + "' | awk '{print $1}')\"";
-            ShellExecute.ProcessAndReport("/bin/bash", arguments, errorOutput: false, expectedReturnValue: 1);
+            ShellExecute.ProcessAndReport("/bin/bash", arguments, toleratedExitCode: 1);
         }
         catch (Exception ex)
         {
@@ -103,7 +103,7 @@ public partial class LinuxFirewallService : BaseFirewallService
             return new List<FirewallRuleInfo>();
         }
 
-        (int code, string details) = ShellExecute.ProcessAndReport("iptables", "-L INPUT -n", errorOutput: false);
+        (int code, string details) = ShellExecute.ProcessAndReport("iptables", "-L INPUT -n");
         if (code != 0)
         {
             return new List<FirewallRuleInfo>();

@@ -9,9 +9,7 @@ using Dratavo.Connect.Common.HostAccess;
 using Dratavo.Connect.Common.Installer;
 using Dratavo.Connect.Common.Logging;
 using Dratavo.Connect.Common.LocalSettings;
-using Dratavo.Connect.Common.Windows;
 using Dratavo.Connect.Installer.Common.Configuration;
-using Dratavo.Connect.Installer.Common.Models;
 using Dratavo.Connect.Installer.Common.Services.Clusterization;
 
 namespace Dratavo.Connect.Installer.Common.Services
@@ -75,7 +73,7 @@ namespace Dratavo.Connect.Installer.Common.Services
             {
                 // Both services must exist before anything is changed. If either is missing, the
                 // method throws and nothing has been written yet.
-                var serviceDescriptions = await WatchdogService.GetServiceDescriptionsAsync(new()
+                var serviceDescriptions = await WatchdogService.GetServiceDescriptionsAsync(new List<string>()
                 {
                     "SOTICONNECTMS",
                     "SOTICONNECTLS"
@@ -93,7 +91,7 @@ namespace Dratavo.Connect.Installer.Common.Services
 
 			var productVerStr = existingVer.ToString();
 
-			var msServiceConf = installerConfigs.ServiceConfigs[ServiceNamesEnum.ManagementService];
+			var msServiceConf = installerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS];
             var msConfigDict = msServiceConf.ConfigInDbOverrides;
 
             // The component id read here keys both the role detection and the instance row updated
@@ -106,7 +104,7 @@ namespace Dratavo.Connect.Installer.Common.Services
 
             var (lsConnStr, _) = InstallerExtras.GetConnectionStringFromConfig(installerConfigs, "DratavoConnectLoggingService");
 
-            var lsConf = installerConfigs.ServiceConfigs[ServiceNamesEnum.LoggingService];
+            var lsConf = installerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTLS];
 
             var lsAppSettingsPath = container.ResolvePath(Paths.GetPathForAppConfigJson(lsConf.AppSettingsDestinationPath));
 
@@ -117,12 +115,12 @@ namespace Dratavo.Connect.Installer.Common.Services
             // active or standalone instance renews the shared HTTPS certificate, the LS
             // certificates and the LS database settings. A standby instance only renews its own
             // component certificate.
-            var msIsActiveOrStandalone = isRestoringFirstMs || installerConfigs.MsUpdateScenario is MsUpdateScenario.UpdateActive or MsUpdateScenario.Standalone;
+            var msIsActiveOrStandalone = isRestoringFirstMs || installerConfigs.MsUpdateScenario is MsUpdateScenario.ClusterActiveMsUpdate or MsUpdateScenario.StandaloneMsUpdate;
 
             // The root must be imported before any certificate below is generated from it.
             CertificateHelper.ImportRoot(installerConfigs.ImportedRootCertificatePfx, installerConfigs.RootCertificatePassword);
 
-            var (newCertSubjectName, newCertSubjectNames) = CertificateHelper.BuildCertSubjectNames(ServiceNamesEnum.ManagementService, msConfigDict, newClusterFqdn);
+            var (newCertSubjectName, newCertSubjectNames) = CertificateHelper.BuildCertSubjectNames(ServiceNamesEnum.SOTICONNECTMS, msConfigDict, newClusterFqdn);
 
             // Generate a new cert depending on Cluster or Standalone mode
             if (msIsActiveOrStandalone)
@@ -131,7 +129,7 @@ namespace Dratavo.Connect.Installer.Common.Services
                 CertificateHelper.GenerateCertsFromImportAndBindInfo(
 					installerConfigs,
                     installerEncryptor,
-                    ServiceNamesEnum.ManagementService,
+                    ServiceNamesEnum.SOTICONNECTMS,
                     newCertSubjectName,
                     newCertSubjectNames,
                     newHttpInfo,
@@ -194,7 +192,7 @@ namespace Dratavo.Connect.Installer.Common.Services
             {
                 // The old HTTP certificate is deactivated before the new ones are added, so that
                 // exactly the newly saved certificate stays active.
-                await SQLHelper.DeactivatePreviousHttpCertificateAsync(connStr, Dratavo.Connect.Common.ComponentType.ManagementService);
+                await SQLHelper.DeactivatePreviousHttpCertificateAsync(connStr, Dratavo.Connect.Common.ComponentType.ManagementServer);
             }
 			var saveCertActionDelegate = InstallerActionFactory.GetSaveCertificateFromInstallerAction();
 
@@ -285,7 +283,7 @@ namespace Dratavo.Connect.Installer.Common.Services
             ServiceDescription paService = null;
             if (startService)
             {
-                var serviceDescriptions = await WatchdogService.GetServiceDescriptionsAsync(new()
+                var serviceDescriptions = await WatchdogService.GetServiceDescriptionsAsync(new List<string>()
                 {
                     serviceName.ToString()
                 });
@@ -305,7 +303,7 @@ namespace Dratavo.Connect.Installer.Common.Services
                 
                 InstallerExtras.RenameProtocolAdapter(installerConfigs, serviceName, newName, false, out var result);
                 
-                if (result != InstallerErrorCode.Success)
+                if (result != InstallerErrorCode.None)
                     throw new Exception("Failed to rename Protocol Adapter. No changes has been made.");
             }
 
@@ -373,7 +371,7 @@ namespace Dratavo.Connect.Installer.Common.Services
         {
             container ??= PassthroughFileContainer.Instance;
 
-            var serviceConf = installerConfigs.ServiceConfigs[ServiceNamesEnum.RestProtocolAdapter];            
+            var serviceConf = installerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTPAREST];            
             serviceConf.ConfigOverrides["whr_url"] = whrUrl;
 
             var appSettingsPath = serviceConf.AppSettingsDestinationPath;
@@ -392,7 +390,7 @@ namespace Dratavo.Connect.Installer.Common.Services
 			var whrCertDbPath = container.ResolvePath(whrCertName);
 
 			// Subject names are built without a cluster FQDN, only from the adapter's overrides.
-			var (newCertSubjectName, newCertSubjectNames) = CertificateHelper.BuildCertSubjectNames(ServiceNamesEnum.RestProtocolAdapter, serviceConf.ConfigOverrides, null);
+			var (newCertSubjectName, newCertSubjectNames) = CertificateHelper.BuildCertSubjectNames(ServiceNamesEnum.SOTICONNECTPAREST, serviceConf.ConfigOverrides, null);
 
             CertificateHelper.ImportRoot(installerConfigs.ImportedRootCertificatePfx, installerConfigs.RootCertificatePassword);
             CertificateHelper.GenerateWhrCertForRestPa(newCertSubjectName, newCertSubjectNames, certPassword, whrCertDbPath);
@@ -434,7 +432,7 @@ namespace Dratavo.Connect.Installer.Common.Services
             if (startService)
             {
                 // Get services only if we need to manage them
-                var serviceDescriptions = await WatchdogService.GetServiceDescriptionsAsync(new()
+                var serviceDescriptions = await WatchdogService.GetServiceDescriptionsAsync(new List<string>()
                 {
                     "SOTICONNECTFSS"
                 });
@@ -445,7 +443,7 @@ namespace Dratavo.Connect.Installer.Common.Services
 			var version = VersionHelper.GetExistingVersion(container);
             var (connStr, _) = InstallerExtras.GetConnectionStringFromConfig(installerConfigs, "DratavoConnectFileStoreService");
 
-			var serviceConf = installerConfigs.ServiceConfigs[ServiceNamesEnum.FileStoreService];
+			var serviceConf = installerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTFSS];
 			var configDict = serviceConf.ConfigInDbOverrides;
 
             // HostName must match the cluster FQDN that MS uses, or the certificate subject and
@@ -462,11 +460,11 @@ namespace Dratavo.Connect.Installer.Common.Services
             CertificateHelper.ImportRoot(installerConfigs.ImportedRootCertificatePfx, installerConfigs.RootCertificatePassword);
                                
             setStatus?.Invoke("Configuring HTTPS server certificate...");
-            var (newCertSubjectName, newCertSubjectNames) = CertificateHelper.BuildCertSubjectNames(ServiceNamesEnum.FileStoreService, configDict, newClusterFqdn);
+            var (newCertSubjectName, newCertSubjectNames) = CertificateHelper.BuildCertSubjectNames(ServiceNamesEnum.SOTICONNECTFSS, configDict, newClusterFqdn);
             CertificateHelper.GenerateCertsFromImportAndBindInfo(
                 installerConfigs,
                 installerEncryptor,
-                ServiceNamesEnum.FileStoreService,
+                ServiceNamesEnum.SOTICONNECTFSS,
                 newCertSubjectName,
                 newCertSubjectNames,
                 newRootHttpInfo,
@@ -475,7 +473,7 @@ namespace Dratavo.Connect.Installer.Common.Services
             CertificateHelper.GenerateCertsFromImportAndBindInfo(
                 installerConfigs,
                 installerEncryptor,
-                ServiceNamesEnum.FileStoreService,
+                ServiceNamesEnum.SOTICONNECTFSS,
                 newCertSubjectName,
                 newCertSubjectNames,
                 newHttpInfo,
@@ -524,14 +522,14 @@ namespace Dratavo.Connect.Installer.Common.Services
                 }
 
                 // On FSS change, restart MS so the content sync worker picks up the new FSS endpoint
-                if (installerConfigs.ServiceConfigs[ServiceNamesEnum.ManagementService].Install)
+                if (installerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install)
                 {
                     var productVerStr = VersionHelper.GetExistingVersion(container).ToString();
                     installerConfigs.MsUpdateScenario = MsClusterizationHelpers
                         .DetectMsUpdateScenario(installerConfigs, connStr, productVerStr, componentId: null);
 
                     await MsClusterizationHelpers.DefineClusterMaintenanceTimeIfRequiredAsync(installerConfigs);
-                    await RestartAsync(ServiceNamesEnum.ManagementService, installerConfigs, setStatus);
+                    await RestartAsync(ServiceNamesEnum.SOTICONNECTMS, installerConfigs, setStatus);
                 }
             }
 		}
@@ -549,7 +547,7 @@ namespace Dratavo.Connect.Installer.Common.Services
 
 			Log.Debug("Restarting {ServiceName} service...", serviceName);
 
-			var serviceDescriptions = await WatchdogService.GetServiceDescriptionsAsync(new() { serviceName });
+			var serviceDescriptions = await WatchdogService.GetServiceDescriptionsAsync(new List<string>() { serviceName });
 			if (!serviceDescriptions.TryGetValue(serviceName, out var serviceDescription))
 			{
 				Log.Debug("Service {ServiceName} not found. Nothing to restart", serviceName);
@@ -586,7 +584,7 @@ namespace Dratavo.Connect.Installer.Common.Services
             if (startService)
             {
 				// Get services only if we need to manage them
-				var serviceDescriptions = await WatchdogService.GetServiceDescriptionsAsync(new()
+				var serviceDescriptions = await WatchdogService.GetServiceDescriptionsAsync(new List<string>()
 				{
 					serviceName
 				});
@@ -594,7 +592,7 @@ namespace Dratavo.Connect.Installer.Common.Services
 					throw new InvalidOperationException($"Simulator {serviceName} is not installed");
             }
 
-			var appSettingsPath = installerConfigs.ServiceConfigs[ServiceNamesEnum.GenThermalSimulator].AppSettingsDestinationPath;
+			var appSettingsPath = installerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL].AppSettingsDestinationPath;
             var appSettingsConfigPath = container.ResolvePath(Paths.GetPathForAppConfigJson(appSettingsPath));
 
 			if (startService)
@@ -702,7 +700,7 @@ namespace Dratavo.Connect.Installer.Common.Services
         {
             var (connStr, _) = InstallerExtras.GetConnectionStringFromConfig(installerConfigs, "DratavoConnectManagementServer");
 
-            var serviceDescriptions = await WatchdogService.GetServiceDescriptionsAsync(new()
+            var serviceDescriptions = await WatchdogService.GetServiceDescriptionsAsync(new List<string>()
             {
                 "SOTICONNECTMS"
             });
@@ -747,7 +745,7 @@ namespace Dratavo.Connect.Installer.Common.Services
             ServiceDescription service = null;
             if (startService)
             {
-                var serviceDescriptions = await WatchdogService.GetServiceDescriptionsAsync(new()
+                var serviceDescriptions = await WatchdogService.GetServiceDescriptionsAsync(new List<string>()
                 {
                     serviceName
                 });
@@ -755,7 +753,7 @@ namespace Dratavo.Connect.Installer.Common.Services
                     throw new InvalidOperationException($"Simulator {serviceName} is not installed");
             }
 
-            var serviceConf = installerConfigs.ServiceConfigs[ServiceNamesEnum.MqttSimulator];
+            var serviceConf = installerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTSIMMQTT];
             var appSettingsPath = serviceConf.AppSettingsDestinationPath;
             var appSettingsConfigPath = container.ResolvePath(Paths.GetPathForAppConfigJson(appSettingsPath));
 

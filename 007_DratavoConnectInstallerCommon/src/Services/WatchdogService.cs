@@ -188,39 +188,4 @@ namespace Dratavo.Connect.Installer.Common.Services
 
         private static readonly Serilog.ILogger Log = Serilog.Log.ForContext(MethodBase.GetCurrentMethod()!.DeclaringType!);
     }
-
-    public interface IWatchdogService
-    {
-        delegate void ServiceEventArgs(ServiceDescription serviceDescription);
-        
-        /// <summary>
-        /// Returns all windows services which match the given query.
-        /// </summary>
-        /// <returns>All services matching the query.</returns>
-        Task<List<ServiceDescription>> RegisterServicesAsync(List<string> serviceNamePatterns);
-
-        /// <summary>
-        /// Subscribe to events for service start and stop events - for the given service names.
-        /// </summary>
-        /// <param name="serviceNames"></param>
-        void InitServiceEventListener(IEnumerable<string> serviceNames);
-
-        Task StartServiceEventListenerAsync();
-        Task StopServiceEventListenerAsync();
-
-        /// <summary>
-        /// Attempt to start or stop the service with specified name.
-        /// </summary>
-        Task<ServiceOperationResult> ToggleServiceStateAsync(string serviceName);
-
-        /// <summary>
-        /// Attempts to immediately fetch a service' data
-        /// </summary>
-        Dictionary<string, ServiceDescription> GetServiceDescriptions(ICollection<string> query);
-        Task<Dictionary<string, ServiceDescription>> GetServiceDescriptionsAsync(ICollection<string> query);
-
-        Task<Dictionary<string, ServiceDescription>> GetConnectServicesAsync();
-        Task<Dictionary<string, ServiceDescription>> GetConnectPaServicesAsync();
-        event ServiceEventArgs? ServiceEvent;
-    }
 }

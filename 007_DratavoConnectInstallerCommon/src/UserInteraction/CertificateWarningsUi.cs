@@ -26,7 +26,7 @@ public static class CertificateWarningsUi
         caption = "Security warning";
 
 
-        if (validationResult.Warning == CertificateValidationWarning.KeyLength)
+        if (validationResult.Warning == CertificateValidationWarning.KeyStrengthInsufficient)
         {
             var (textToFormat, captionToTranslate, _) = InstallerUiConstants.CertValidationWarningMap[validationResult.Warning];
             // The translated template takes {0} as the actual key length and {1} as the expected
@@ -53,7 +53,7 @@ public static class CertificateWarningsUi
 
         textFormatted = "We detected issues with the provided certificate.";
 
-        if (validationResult.Warning == CertificateValidationWarning.KeyLength)
+        if (validationResult.Warning == CertificateValidationWarning.KeyStrengthInsufficient)
         {
             var (_, _, stringToTranslate) = InstallerUiConstants.CertValidationWarningMap[validationResult.Warning];
             textFormatted = string.Format(translate(stringToTranslate), validationResult.KeyLength, validationResult.ExpectedKeyLength);

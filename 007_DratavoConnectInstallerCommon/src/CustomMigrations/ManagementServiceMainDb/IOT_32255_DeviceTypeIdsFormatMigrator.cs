@@ -47,11 +47,6 @@ namespace Dratavo.Connect.Installer.Common.CustomMigrations.ManagementServiceMai
 
         public async Task ApplyAsync(MigrationContext context)
         {
-            if (context.ApplyingMode == MigratorApplyingMode.Uninstall)
-            {
-                return;
-            }
-
             await using var connection = new SqlConnection(context.ConnectionString);
             await connection.OpenAsync();
 

@@ -26,9 +26,6 @@ internal class IOT_32463_RuleCompatibilityMigrator : IMigration
 
     public async Task ApplyAsync(MigrationContext context)
     {
-        // In validation mode nothing is read or written.
-        if (context.ApplyingMode == ApplyingMode.Validation) return;
-
         await using var connection = new SqlConnection(context.ConnectionString);
         await connection.OpenAsync();
 
@@ -200,8 +197,8 @@ internal class IOT_32463_RuleCompatibilityMigrator : IMigration
 
         // Only these three rule types are read. All other rules stay untouched.
         var actionRuleType = (int)RuleType.Action;
-        var actionInputRuleType = (int)RuleType.ActionOnInput;
-        var enrollmentSchedulerRuleType = (int)RuleType.EnrollmentScheduler;
+        var actionInputRuleType = (int)RuleType.Action;
+        var enrollmentSchedulerRuleType = (int)RuleType.Enrollment;
 
         command.CommandText = $"""
                                SELECT [Id], [RuleType], [RuleJson] 
@@ -381,8 +378,8 @@ internal class IOT_32463_RuleCompatibilityMigrator : IMigration
         // Any other rule type is returned unchanged and never written.
         return ruleType switch
         {
-            RuleType.Action or RuleType.ActionOnInput => RepairActionRule(ruleJson, deviceTypeActionIds, actionConfigurations),
-            RuleType.EnrollmentScheduler => RepairEnrollmentRule(ruleJson, deviceTypeActionIds, actionConfigurations),
+            RuleType.Action or RuleType.Action => RepairActionRule(ruleJson, deviceTypeActionIds, actionConfigurations),
+            RuleType.Enrollment => RepairEnrollmentRule(ruleJson, deviceTypeActionIds, actionConfigurations),
             _ => (false, false, ruleJson)
         };
     }

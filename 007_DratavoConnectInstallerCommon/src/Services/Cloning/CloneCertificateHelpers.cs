@@ -78,7 +78,7 @@ internal static class CloneCertificateHelpers
         {
             case ComponentType.MS:
                 // ICF/Zone sync cert - check TrustStore first (always available for MS)
-                if (info.CertificateType == CertificateType.Sync && info.Protocol == Protocol.WCF)
+                if (info.CertificateType == CertificateType.server && info.Protocol == Protocol.Http)
                 {
                     var thumbprintFromTrustStore = await FetchThumbprintFromTrustStoreAsync(
                         connStr,
@@ -101,11 +101,11 @@ internal static class CloneCertificateHelpers
                 // Only WCF Sync and Root certificates have FS trust-store config keys. An empty
                 // key skips the trust-store lookup and goes straight to the database.
                 configKeyThumbprint = string.Empty;
-                if (info.CertificateType == CertificateType.Sync && info.Protocol == Protocol.WCF)
+                if (info.CertificateType == CertificateType.server && info.Protocol == Protocol.Http)
                 {
                     configKeyThumbprint = "HttpCertificateThumbprint";
                 }
-                else if (info.CertificateType == CertificateType.Root && info.Protocol == Protocol.WCF)
+                else if (info.CertificateType == CertificateType.root && info.Protocol == Protocol.Http)
                 {
                     configKeyThumbprint = "HttpRootCertificateThumbprint";
                 }

@@ -1,3 +1,4 @@
+using Dratavo.Connect.Installer.Common.Configuration;
 using Serilog;
 using Dratavo.Connect.Common;
 using Dratavo.Connect.Common.Databases;
@@ -5,7 +6,6 @@ using Dratavo.Connect.Common.Extensions;
 using Dratavo.Connect.Common.HostAccess;
 using Dratavo.Connect.Common.LocalSettings;
 using Dratavo.Connect.Common.Logging;
-using Dratavo.Connect.Common.Windows.HostAccess;
 
 namespace Dratavo.Connect.Installer.Common.Services.Cloning;
 

@@ -1,6 +1,5 @@
 using Dratavo.Connect.Common;
 using Dratavo.Connect.Common.Cloning;
-using Dratavo.Connect.Common.Windows.HostAccess;
 using Dratavo.Connect.Installer.Common.Actions;
 using Convert = System.Convert;
 

@@ -15,6 +15,7 @@ using Dratavo.Connect.Common.Json;
 using Dratavo.Connect.Installer.Common.Actions;
 using Dratavo.Connect.Installer.Common.Services.Cloning.Strategy;
 using ILogger = Serilog.ILogger;
+using LocalSettings = Dratavo.Connect.Common.LocalSettings;
 
 namespace Dratavo.Connect.Installer.Common.Services.Cloning;
 
@@ -45,13 +46,13 @@ public class ClonePackage : IDisposable
         };
 
         var connStrBuilder = InstallerExtras.GetConnectionStringFromConfig(installerConfigs, "master");
-        Context.MasterConnStr = connStrBuilder.connString;
+        Context.MasterConnStr = connStrBuilder.Item1;
         connStrBuilder = InstallerExtras.GetConnectionStringFromConfig(installerConfigs, "DratavoConnectManagementServer");
-        Context.MsConnStr = connStrBuilder.connString;
+        Context.MsConnStr = connStrBuilder.Item1;
         connStrBuilder = InstallerExtras.GetConnectionStringFromConfig(installerConfigs, "DratavoConnectFileStoreService");
-        Context.FsConnStr = connStrBuilder.connString;
+        Context.FsConnStr = connStrBuilder.Item1;
         connStrBuilder = InstallerExtras.GetConnectionStringFromConfig(installerConfigs, "DratavoConnectLoggingService");
-        Context.LsConnStr = connStrBuilder.connString;
+        Context.LsConnStr = connStrBuilder.Item1;
     }
 
     public ClonePackage(Stream decryptedStream,
@@ -199,7 +200,7 @@ public class ClonePackage : IDisposable
         StatusUpdate("Determine Database availability...", NotificationTypeId.Information);
         try
         {
-            var databases = (await SQLHelper.ListDatabasesAsync(Context.MasterConnStr!)).Where(x => x.dbName.StartsWith("DratavoConnect"));
+            var databases = (await SQLHelper.ListDatabasesAsync(Context.MasterConnStr!)).Where(x => x.dbname.StartsWith("DratavoConnect"));
 
             // The list is cleared first so that repeated calls do not add duplicate entries.
             Context.Manifest.Databases.Clear();
@@ -208,14 +209,14 @@ public class ClonePackage : IDisposable
                 Context.Manifest.Databases.Add(new DatabaseInfo
                 {
                     State = db.state,
-                    DbName = db.dbName,
-                    Optional = !ConnectDbs.RequiredForCloning.Contains(db.dbName)
+                    DbName = db.dbname,
+                    Optional = !ConnectDbs.RequiredForCloning.Contains(db.dbname)
                 });
             }
 
-            Context.MsDbAvailable = databases.Any(x => x.dbName == "DratavoConnectManagementServer" && x.state == "ONLINE");
-            Context.FsDbAvailable = databases.Any(x => x.dbName == "DratavoConnectFileStoreService" && x.state == "ONLINE");
-            Context.LsDbAvailable = databases.Any(x => x.dbName == "DratavoConnectLoggingService" && x.state == "ONLINE");
+            Context.MsDbAvailable = databases.Any(x => x.dbname == "DratavoConnectManagementServer" && x.state == "ONLINE");
+            Context.FsDbAvailable = databases.Any(x => x.dbname == "DratavoConnectFileStoreService" && x.state == "ONLINE");
+            Context.LsDbAvailable = databases.Any(x => x.dbname == "DratavoConnectLoggingService" && x.state == "ONLINE");
         }
         catch (Exception ex)
         {
@@ -250,8 +251,8 @@ public class ClonePackage : IDisposable
         {
             Log.Debug("{ServiceServiceName} is installed at {ServicePathName}", info.ServiceName, info.PathName);
         }
-        Context.MsInstalled = Context.InstalledServices.Any(x => x.ServiceName == ServiceNamesEnum.DratavoConnectManagementServer.ToString());
-        Context.FsInstalled = Context.InstalledServices.Any(x => x.ServiceName == ServiceNamesEnum.DratavoFileStore.ToString());
+        Context.MsInstalled = Context.InstalledServices.Any(x => x.ServiceName == ServiceNamesEnum.SOTICONNECTMS.ToString());
+        Context.FsInstalled = Context.InstalledServices.Any(x => x.ServiceName == ServiceNamesEnum.SOTICONNECTFSS.ToString());
     }
 
     private async Task AssembleManifestInfoAsync()
@@ -296,7 +297,7 @@ public class ClonePackage : IDisposable
 
         // A null filter copies every file, logs included.
         var filter = InstallerConfigs.CloneSkipLogs
-            ? PredicateIgnoreLogs
+            ? (Func<string, bool>)PredicateIgnoreLogs
             : null;
         FileSystem.CopyDirectoryContents(connectDir, dest, true, filter);
     }
@@ -415,8 +416,8 @@ public class ClonePackage : IDisposable
             try
             {
                 var connStr = InstallerExtras.GetConnectionStringFromConfig(InstallerConfigs, db.DbName);
-                db.DbSizeMb = await SQLHelper.GetDBSizeMBAsync(connStr.connString);
-                var info = await SQLHelper.GetDatabasePropertiesAsync(connStr.connString, db.DbName);
+                db.DbSizeMb = await SQLHelper.GetDBSizeMBAsync(connStr.Item1);
+                var info = await SQLHelper.GetDatabasePropertiesAsync(connStr.Item1, db.DbName);
                 if (info == null)
                 {
                     Log.Warning("No properties found for db {DbDbName}", db.DbName);

@@ -13,9 +13,6 @@ using Dratavo.Connect.Common.HostAccess;
 using Dratavo.Connect.Common.Installer;
 using Dratavo.Connect.Common.Logging;
 using Dratavo.Connect.Common.LocalSettings;
-using Dratavo.Connect.Common.Models;
-using Dratavo.Connect.Common.Network;
-using Dratavo.Connect.Common.SysHelpers;
 using Dratavo.Connect.Installer.Common.Actions;
 using Dratavo.Connect.Installer.Common.Configuration;
 using Dratavo.Connect.Installer.Common.Services.Clusterization;
@@ -253,7 +250,7 @@ namespace Dratavo.Connect.Installer.Common.Services.Cloning
                         await UtilityService.ConfigurePaCertsAsync(installerConfigs, paServiceName, container);
 
                         // Only the REST adapter has the extra whr_url setting.
-                        if (paServiceName == ServiceNamesEnum.SOTICONNECTPA_REST)
+                        if (paServiceName == ServiceNamesEnum.SOTICONNECTPAREST)
                         {
                             await UtilityService.ConfigureRestPaWhrAsync(installerConfigs, paConf.ConfigOverrides["whr_url"], container);
                         }
@@ -343,7 +340,7 @@ namespace Dratavo.Connect.Installer.Common.Services.Cloning
                     var destinationComponentPath = Path.Combine(destinationBasePath, path);
                     context.StatusUpdate("Restoring Program Files to " + destinationComponentPath + ", this can take a few minutes...");
 
-                    FileSystem.MoveDirectoryContentsUnsafe(sourceComponentPath, destinationComponentPath);
+                    FileSystem.MoveDirectoryContentsUnsafe(sourceComponentPath, destinationComponentPath, true);
                 }
             }
         }
@@ -578,7 +575,7 @@ namespace Dratavo.Connect.Installer.Common.Services.Cloning
                             {
                                 // Files are moved back into the temp folder rather than deleted,
                                 // so the extracted backup stays whole.
-                                FileSystem.MoveDirectoryContentsUnsafe(restoredProgFilesPath, context.GetTempPathProgramFiles());
+                                FileSystem.MoveDirectoryContentsUnsafe(restoredProgFilesPath, context.GetTempPathProgramFiles(), true);
                             }
                             catch (Exception ex)
                             {

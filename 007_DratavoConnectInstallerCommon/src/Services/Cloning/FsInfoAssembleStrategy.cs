@@ -24,7 +24,7 @@ internal class FsInfoAssembleStrategy : BaseInfoAssemblyStrategy
         if (Context.FsDbAvailable)
         {
             // Up to 3 retries, spaced by Context.RetryInterval.
-            var fsInfos = await Retry.DoAsync(() => SQLHelper.QueryFsInstancesInfoAsync(Context.FsConnStr, Context.CommonProductVersion), Context.RetryInterval, retryCount: 3);
+            var fsInfos = await Retry.DoAsync(() => SQLHelper.QueryFsInstancesInfoAsync(Context.FsConnStr, Context.CommonProductVersion), Context.RetryInterval, maxAttemptCount: 3);
             AddOrUpdateManifest(fsInfos, (fromManifest, fromDb) =>
             {
                 fromManifest.ComponentId = fromDb.ComponentId;
@@ -45,13 +45,13 @@ internal class FsInfoAssembleStrategy : BaseInfoAssemblyStrategy
             await PopulateFileStoreRootFolderAsync();
 
             // Pull FBMS https cert info from DB
-            await CloneCertificateHelpers.AssembleCertAsync(Context, CertificateType.Root, Protocol.None, ComponentType.FileStore, Context.FsConnStr);
-            await CloneCertificateHelpers.AssembleCertAsync(Context, CertificateType.Root, Protocol.Https, ComponentType.FileStore, Context.FsConnStr);
-            await CloneCertificateHelpers.AssembleCertAsync(Context, CertificateType.Cert, Protocol.Https, ComponentType.FileStore, Context.FsConnStr);
+            await CloneCertificateHelpers.AssembleCertAsync(Context, CertificateType.root, Protocol.Ssl, ComponentType.FileStoreService, Context.FsConnStr);
+            await CloneCertificateHelpers.AssembleCertAsync(Context, CertificateType.root, Protocol.Http, ComponentType.FileStoreService, Context.FsConnStr);
+            await CloneCertificateHelpers.AssembleCertAsync(Context, CertificateType.server, Protocol.Http, ComponentType.FileStoreService, Context.FsConnStr);
         }
 
         // Step 2. Read exists windows service info
-        var windowsService = Context.InstalledServices.FirstOrDefault(x => x.ServiceName == ServiceNamesEnum.FBMS.ToString());
+        var windowsService = Context.InstalledServices.FirstOrDefault(x => x.ServiceName == ServiceNamesEnum.SOTICONNECTFSS.ToString());
         // Without a local FBMS service, certificates are not exported and no component is tied to
         // this machine.
         if (windowsService == null)
@@ -63,11 +63,11 @@ internal class FsInfoAssembleStrategy : BaseInfoAssemblyStrategy
         // Step 3. Exporting certificates that is needed for DAL + FBMS
         var dataProtector = Context.InstallerEncryptor.DatabaseFsDataProtector ?? throw new InvalidOperationException("FS data encryptor is not initialized");
         // Throws before export when the FS data protector has not been set up.
-        await CloneCertificateHelpers.DecryptAndExportCertsToBackupAsync(Context, ComponentType.FileStore, dataProtector);
+        await CloneCertificateHelpers.DecryptAndExportCertsToBackupAsync(Context, ComponentType.FileStoreService, dataProtector);
 
         // Step 4. A component ID should be available from the appsettings.json file 'componentId' 
         // Continue to create the manifest item for FS
-        var sconfig = Context.InstallerConfigs.ServiceConfigs[ServiceNamesEnum.FBMS];
+        var sconfig = Context.InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTFSS];
         // Without a componentId, the service cannot be linked to a manifest component, so it is
         // skipped.
         if (!InstallerExtras.TryGetComponentId(sconfig.AppSettingsDestinationPath, out var componentId))
@@ -84,7 +84,7 @@ internal class FsInfoAssembleStrategy : BaseInfoAssemblyStrategy
         var result = await Retry.DoAsync(() => SQLHelper.GetApplicationConfigsFromDbAsync(Context.FsConnStr,
                                                                                           ["PortHttp", "PortHttps"]),
                                                                                           Context.RetryInterval,
-                                                                                          retryCount: 3);
+                                                                                          maxAttemptCount: 3);
 
         // Update all FS components in Manifest with the HTTP port from FBMS
         int httpPort;
@@ -118,7 +118,7 @@ internal class FsInfoAssembleStrategy : BaseInfoAssemblyStrategy
 
     private async Task PopulateProductVersionAsync()
     {
-        var productVersionStr = await Retry.DoAsync(() => SQLHelper.QueryProductInformationVersionAsync(Context.FsConnStr), Context.RetryInterval, retryCount: 3);
+        var productVersionStr = await Retry.DoAsync(() => SQLHelper.QueryProductInformationVersionAsync(Context.FsConnStr), Context.RetryInterval, maxAttemptCount: 3);
         var productVersion = new ProductVersion(productVersionStr);
         foreach (var fsInfo in Manifest.ConnectComponents.OfType<FsComponentInfo>())
         {
@@ -129,7 +129,7 @@ internal class FsInfoAssembleStrategy : BaseInfoAssemblyStrategy
     private async Task PopulateFileStoreRootFolderAsync()
     {
         // Populate FileStoreRootPath, try to get from AppsSetting/DB first, then if we cant find what should be the default value
-        var filePath = await Retry.DoAsync(() => SQLHelper.GetApplicationConfigFromDbAsync(Context.FsConnStr, "RootFolderName"), Context.RetryInterval, retryCount: 3);
+        var filePath = await Retry.DoAsync(() => SQLHelper.GetApplicationConfigFromDbAsync(Context.FsConnStr, "RootFolderName"), Context.RetryInterval, maxAttemptCount: 3);
 
         // A null value from the database falls back to the default file store path; an empty
         // string is kept.

@@ -1,3 +1,4 @@
+using Dratavo.Connect.Common.Logging;
 using System;
 using System.IO;
 using System.Linq;
@@ -32,9 +33,9 @@ public static class InstallerConfigsCloneExtension
 
         // Try to rebuild our MS Root in our installer configs
         var msRootCertInfo = manifest.Certificates.FirstOrDefault(
-            x => x.Protocol == Protocol.None &&
-                 x.CertificateType == CertificateType.Root &&
-                 x.ComponentType == ComponentType.Management);
+            x => x.Protocol == Protocol.Ssl &&
+                 x.CertificateType == CertificateType.root &&
+                 x.ComponentType == ComponentType.ManagementServer);
         // Called before the null check, so the thumbprint may be null here; the result is only
         // used after confirming the cert info exists and both files are present.
         var (frootFilePath, rootFilePasswordFilePath) = clone.GetTempPathForCert(msRootCertInfo?.Thumbprint);
@@ -124,9 +125,9 @@ public static class InstallerConfigsCloneExtension
                 // the backup.
                 serviceConfig.CertificatesToImport.Clear();
                 var httpsManagementCert = manifest.Certificates.FirstOrDefault(
-                    x => x.Protocol == Protocol.Https &&
-                         x.CertificateType == CertificateType.Cert &&
-                         x.ComponentType == ComponentType.Management);
+                    x => x.Protocol == Protocol.Http &&
+                         x.CertificateType == CertificateType.server &&
+                         x.ComponentType == ComponentType.ManagementServer);
                 if (httpsManagementCert == null)
                 {
                     // Throws instead of warning, so the whole load fails when the management HTTPS
@@ -174,13 +175,13 @@ public static class InstallerConfigsCloneExtension
 
                 serviceConfig.CertificatesToImport.Clear();
                 var httpsFsCert = manifest.Certificates.FirstOrDefault(
-                    x => x.Protocol == Protocol.Https &&
-                         x.CertificateType == CertificateType.Root &&
-                         x.ComponentType == ComponentType.FileStore);
+                    x => x.Protocol == Protocol.Http &&
+                         x.CertificateType == CertificateType.root &&
+                         x.ComponentType == ComponentType.FileStoreService);
                 var httpsFsCertChainRootCert = manifest.Certificates.FirstOrDefault(
-                    x => x.Protocol == Protocol.Https &&
-                         x.CertificateType == CertificateType.Cert &&
-                         x.ComponentType == ComponentType.FileStore);
+                    x => x.Protocol == Protocol.Http &&
+                         x.CertificateType == CertificateType.server &&
+                         x.ComponentType == ComponentType.FileStoreService);
                 // Both FileStore HTTPS entries, Root and Cert, are required; either one missing
                 // aborts the load.
                 if (httpsFsCert == null || httpsFsCertChainRootCert == null)
@@ -222,7 +223,7 @@ public static class InstallerConfigsCloneExtension
     private static CertificateImportAndBindInfo CreateCertificateImportBindInfo(CloneContext context, ManifestCertificateInfo infoFromBackup)
     {
         // Only the FileStore Root certificate counts as a custom root.
-        var isCustomRoot = infoFromBackup.ComponentType == ComponentType.FileStore && infoFromBackup.CertificateType == CertificateType.Root;
+        var isCustomRoot = infoFromBackup.ComponentType == ComponentType.FileStoreService && infoFromBackup.CertificateType == CertificateType.root;
         var certAndBindInfo = new CertificateImportAndBindInfo
         {
             IsCustomRoot = isCustomRoot,

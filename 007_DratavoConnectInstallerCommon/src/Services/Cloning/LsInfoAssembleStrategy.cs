@@ -3,6 +3,7 @@ using Dratavo.Connect.Common.Cloning;
 using Dratavo.Connect.Common.Installer;
 using Dratavo.Connect.Common.Json;
 using Dratavo.Connect.Common.Logging;
+using LocalSettings = Dratavo.Connect.Common.LocalSettings;
 
 namespace Dratavo.Connect.Installer.Common.Services.Cloning;
 
@@ -31,14 +32,14 @@ internal class LsInfoAssembleStrategy : BaseInfoAssemblyStrategy
 
         // Everything below needs the locally installed service; DB values above are still kept
         // when it is absent.
-        var lsWindowsService = Context.InstalledServices.FirstOrDefault(x => x.ServiceName == ServiceNamesEnum.LoggingService.ToString());
+        var lsWindowsService = Context.InstalledServices.FirstOrDefault(x => x.ServiceName == ServiceNamesEnum.SOTICONNECTLS.ToString());
         if (lsWindowsService == null)
         {
             // LS not installed
             return;
         }
 
-        var lsAppSettingsPath = Context.InstallerConfigs.ServiceConfigs[ServiceNamesEnum.LoggingService].AppSettingsDestinationPath;
+        var lsAppSettingsPath = Context.InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTLS].AppSettingsDestinationPath;
         if (!InstallerExtras.TryGetComponentId(lsAppSettingsPath, out var lsComponentId))
         {
             // Only warned, not fatal: the component is still populated with whatever component id

@@ -4,7 +4,7 @@ using Dratavo.Connect.Common.Cloning;
 using Dratavo.Connect.Common.Installer;
 using Dratavo.Connect.Common.Json;
 using Dratavo.Connect.Common.Logging;
-using Dratavo.Connect.Installer.Common.Helpers;
+using LocalSettings = Dratavo.Connect.Common.LocalSettings;
 
 namespace Dratavo.Connect.Installer.Common.Services.Cloning;
 
@@ -43,11 +43,11 @@ internal class MsInfoAssembleStrategy : BaseInfoAssemblyStrategy
             await AssemblePortsAsync();
             await AssembleClusterFqdnAsync();
 
-            await CloneCertificateHelpers.AssembleCertAsync(Context, CertificateType.TLS, Protocol.ClriteSecure, ComponentType.ManagementService, Context.MsConnStr);
-            await CloneCertificateHelpers.AssembleCertAsync(Context, CertificateType.ClusterCommunication, Protocol.ClusterCom, ComponentType.ManagementService, Context.MsConnStr);
+            await CloneCertificateHelpers.AssembleCertAsync(Context, CertificateType.server, Protocol.Ssl, ComponentType.ManagementServer, Context.MsConnStr);
+            await CloneCertificateHelpers.AssembleCertAsync(Context, CertificateType.client, Protocol.MsCluster, ComponentType.ManagementServer, Context.MsConnStr);
         }
 
-        var windowsService = Context.InstalledServices.FirstOrDefault(x => x.ServiceName == ServiceNamesEnum.ManagementService.ToString());
+        var windowsService = Context.InstalledServices.FirstOrDefault(x => x.ServiceName == ServiceNamesEnum.SOTICONNECTMS.ToString());
         if (windowsService == null)
         {
             // MS not installed
@@ -58,9 +58,9 @@ internal class MsInfoAssembleStrategy : BaseInfoAssemblyStrategy
         // below needs it.
         var msEncryptor = Context.InstallerEncryptor.DatabaseDataProtector
             ?? throw new System.InvalidOperationException("MS data encryptor is not initialized");
-        await CloneCertificateHelpers.DecryptAndExportCertsToBackupAsync(Context, ComponentType.ManagementService, msEncryptor);
+        await CloneCertificateHelpers.DecryptAndExportCertsToBackupAsync(Context, ComponentType.ManagementServer, msEncryptor);
 
-        var msAppSettingsPath = Context.InstallerConfigs.ServiceConfigs[ServiceNamesEnum.ManagementService].AppSettingsDestinationPath;
+        var msAppSettingsPath = Context.InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].AppSettingsDestinationPath;
 
         // Without a component id the appsettings-based values and the service details are skipped
         // entirely.

@@ -33,7 +33,7 @@ internal class PaInfoAssemblyStrategy : BaseInfoAssemblyStrategy
         }
 
         // Only services whose names match a known protocol adapter are considered.
-        HashSet<string> acceptedServices = [.. Installer.Installer.PAsList.Select(x => x.ToString())];
+        HashSet<string> acceptedServices = [.. Installer.PAsList.Select(x => x.ToString())];
         var installedPAs = Context.InstalledServices.Where(x => acceptedServices.Contains(x.ServiceName)).ToList();
         foreach (var windowsService in installedPAs)
         {

@@ -1,3 +1,4 @@
+using Log = Serilog.Log;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
@@ -14,9 +15,9 @@ using Dratavo.Connect.Common.Encryption;
 using Dratavo.Connect.Common.HostAccess;
 using Dratavo.Connect.Common.LocalSettings;
 using Dratavo.Connect.Common.Logging;
-using Dratavo.Connect.ManagementServer.Client;
 using Dratavo.Connect.ManagementServer.WebEntities;
 using Dratavo.Connect.ManagementServer.WebEntities.Cluster;
+using Dratavo.Connect.ManagementServer.Client;
 
 namespace Dratavo.Connect.Installer.Common.Services.Clusterization;
 
@@ -212,19 +213,19 @@ public class ClusterizationService : MsApiBasedServiceBase
 
             // Keeps standard-purpose adapters of the requested type that are either standalone or
             // already a cluster; any other cluster role is excluded.
-            IEnumerable<ProtocolAdapterView> incorrectPAs = allPAs.Where(x => (x.ClusterRole == ProtocolAdapterClusterRole.Standalone
+            IEnumerable<ProtocolAdapterView> incorrectPAs = allPAs.Where(x => (x.ClusterRole == ProtocolAdapterClusterRole.NotClustered
                                                                                     || x.ClusterRole == ProtocolAdapterClusterRole.Cluster)
                                                                                 && x.ComponentType == componentType
-                                                                                && x.Purpose == ProtocolAdapterPurpose.Standard);
+                                                                                && x.Purpose == ProtocolAdapterPurpose.DeviceManagement);
 
             // HTTP adapters also need a webhook receiver address and must be live: standalone ones
             // Running, cluster ones Online.
-            if (componentType == ComponentType.Http)
+            if (componentType == ComponentType.RestPA)
             {
                 incorrectPAs = incorrectPAs.Where(x => !string.IsNullOrWhiteSpace(x.WebhookReceiverAddress))
-                                           .Where(x => x.ClusterRole == ProtocolAdapterClusterRole.Standalone
-                                               ? x.Status == ProtocolStatus.Running
-                                               : x.ClusterState == ProtocolAdapterClusterState.Online);
+                                           .Where(x => x.ClusterRole == ProtocolAdapterClusterRole.NotClustered
+                                               ? x.Status == ProtocolStatus.Connected
+                                               : x.ClusterState == ProtocolAdapterClusterState.Available);
             }
 
             // Materialised once so the deferred filters run a single time.
@@ -303,7 +304,7 @@ public class ClusterizationService : MsApiBasedServiceBase
     /// <returns> Operation result where the result value is the script (that should be saved somewhere) to apply PA settings</returns>
     public ClusterizationOperationResult<string?> CheckPaCompatibilityWithCluster(string validationData,
                                                                                   EmbeddedResourceManager embeddedResources,
-                                                                                  string exeRelativePath, bool runWithDebugger)
+                                                                                  string exeRelativePath, bool runWithDebugger = false)
     {
         var inputFilePath = Paths.GetTempFilePath();
         var resultFilePath = Paths.GetTempFilePath();

@@ -8,7 +8,7 @@ namespace Dratavo.Connect.Installer.Common.Services.Clusterization;
 
 public class MqttClusterizationCustomization : IComponentClusterizationCustomization
 {
-    public ComponentType ComponentType => ComponentType.MqttClient;
+    public ComponentType ComponentType => ComponentType.MqttPA;
 
     /// <summary>
     /// Deserializes the validation result

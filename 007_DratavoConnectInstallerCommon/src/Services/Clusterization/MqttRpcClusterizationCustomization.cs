@@ -8,7 +8,7 @@ namespace Dratavo.Connect.Installer.Common.Services.Clusterization;
 
 public class MqttRpcClusterizationCustomization : IComponentClusterizationCustomization
 {
-    public ComponentType ComponentType => ComponentType.MqttRpcClient;
+    public ComponentType ComponentType => ComponentType.MqttRpcPA;
 
     /// <summary>
     /// Deserializes the validation result

@@ -1,3 +1,4 @@
+using Dratavo.Connect.Installer.Common.Configuration;
 using Serilog;
 using Dratavo.Connect.Common;
 using Dratavo.Connect.Common.Installer;
@@ -22,7 +23,7 @@ namespace Dratavo.Connect.Installer.Common.Services.Clusterization
 
             // Only an install that includes the management service can need an MS update scenario;
             // otherwise NoMsUpdate is kept.
-            if (installerConfigs.ServiceConfigs[ServiceNamesEnum.ManagementService].Install)
+            if (installerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install)
             {
                 componentId ??= GetMsComponentId(installerConfigs);
 
@@ -58,9 +59,9 @@ namespace Dratavo.Connect.Installer.Common.Services.Clusterization
         /// </summary>
         public static string? GetMsComponentId(InstallerConfigs installerConfigs, bool forceAccess = false)
         {
-            if (installerConfigs.ServiceConfigs[ServiceNamesEnum.ManagementService].Install || forceAccess)
+            if (installerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install || forceAccess)
             {
-                var componentIdStore = new ComponentIdStore(installerConfigs.ServiceConfigs[ServiceNamesEnum.ManagementService].AppSettingsDestinationPath, Log.Wrap(), null);
+                var componentIdStore = new ComponentIdStore(installerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].AppSettingsDestinationPath, Log.Wrap(), null);
                 return componentIdStore.GetComponentId();
             }
 
@@ -86,7 +87,7 @@ namespace Dratavo.Connect.Installer.Common.Services.Clusterization
         /// </summary>
         public static async Task DefineClusterMaintenanceTimeIfRequiredAsync(InstallerConfigs installerConfigs)
         {
-            if (installerConfigs.ServiceConfigs[ServiceNamesEnum.ManagementService].Install == false)
+            if (installerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install == false)
             {
                 return;
             }
@@ -100,7 +101,7 @@ namespace Dratavo.Connect.Installer.Common.Services.Clusterization
             var connectionStrings = installerConfigs.GetConnectionStringFromConfig("DratavoConnectManagementServer");
             // Older schemas lack the cluster table, in which case only a warning is logged and no
             // maintenance time is set.
-            var isClusterAvailable = await connectionStrings.ConnectionString.IsTablePresentInSchemaAsync("ClusterManagementServers")
+            var isClusterAvailable = await SQLHelper.IsTablePresentInSchemaAsync(connectionStrings.connStr, "ClusterManagementServers")
                                                             .ConfigureAwait(false);
 
             var componentId = GetMsComponentId(installerConfigs);

@@ -17,7 +17,7 @@ namespace Dratavo.Connect.Installer.Common.Services.Clusterization
             ClusterizationService = clusterizationService;
         }
 
-        public ComponentType ComponentType => ComponentType.RestProxy;
+        public ComponentType ComponentType => ComponentType.RestPA;
 
         private ClusterizationService ClusterizationService { get; }
 

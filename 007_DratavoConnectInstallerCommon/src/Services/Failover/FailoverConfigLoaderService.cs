@@ -1,6 +1,6 @@
 using Serilog;
-using Dratavo.Connect.ManagementServer.Client;
 using Dratavo.Connect.ManagementServer.WebEntities;
+using Dratavo.Connect.ManagementServer.Client;
 
 namespace Dratavo.Connect.Installer.Common.Services.Failover;
 
@@ -51,7 +51,7 @@ public class FailoverConfigLoaderService : MsApiBasedServiceBase
                 resultStatus = ConfigValidationStatuses.VersionMismatch;
             }
 
-            var masterDb = configInformation?.SystemConfiguration?.Databases?.FirstOrDefault(x => x.Purpose == ConfigDatabasePurposes.Connect);
+            var masterDb = configInformation?.SystemConfiguration?.Databases?.FirstOrDefault(x => x.Purpose == ConfigDatabasePurposes.Ms);
                
             // master db config is unexpectedly absent in config received from server
             if (masterDb == null)
@@ -61,14 +61,14 @@ public class FailoverConfigLoaderService : MsApiBasedServiceBase
             }
             else
             {
-                var connectionService = new ConnectionStringService();
+                var connectionService = new ConnectionStringService(null, null); // the connection test uses neither service
                 var userPasswordTestResult = await connectionService.TestBasicConnectionAsync(
                     masterDb.ServerHost,
                     masterDb.UseWindowsIntegratedSecurity,
                     masterDb.UserId,
                     masterDb.UserPassword, false, x => x);
 
-                if (userPasswordTestResult.Status != SqlTestStatuses.Success)
+                if (userPasswordTestResult.Status != SqlTestStatus.SUCCESS)
                 {
                     failDetails = "Could not establish the connection to the Connect database";
                     resultStatus = ConfigValidationStatuses.DbConnectionFailed;

@@ -26,7 +26,7 @@ internal class FileStoreDbMigration
         // An empty list returns before any connection is opened.
         if (!files.Any()) return;
         // For example, 250 files give 3 batches: rows 0–99, 100–199 and 200–249.
-        var numberOfBatches = files.Count.DivideRoundUp(batchSize);
+        var numberOfBatches = Extensions.DivideRoundUp(files.Count, batchSize);
         using var connection = new SqlConnection(connectionString);
         connection.Open();
         var alreadyContainsFilesMetadata = await AlreadyContainsFilesMetadataAsync(connection);

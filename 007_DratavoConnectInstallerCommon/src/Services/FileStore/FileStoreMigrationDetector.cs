@@ -15,11 +15,11 @@ public class FileStoreMigrationDetector
     {
         var fileStoreDbName = "DratavoConnectFileStoreService";
 
-        var dbExists = SQLHelperSync.DatabaseExists(InstallerExtras.GetConnectionStringFromConfig(configurations, "master").connectionString, fileStoreDbName);
+        var dbExists = SQLHelperSync.DatabaseExists(InstallerExtras.GetConnectionStringFromConfig(configurations, "master").Item1, fileStoreDbName);
 
         var fileStoreVersionToInstall = (new ProductVersion(productVersionToInstall));
 
-        var connectionString = InstallerExtras.GetConnectionStringFromConfig(configurations, fileStoreDbName).connectionString;
+        var connectionString = InstallerExtras.GetConnectionStringFromConfig(configurations, fileStoreDbName).Item1;
 
         ProductVersion
             fileStoreDbProductVersion = null; // version which is maintained inside the file store database

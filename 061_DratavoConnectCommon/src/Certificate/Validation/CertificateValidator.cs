@@ -1,3 +1,6 @@
+using System;
+using System.Linq;
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 
 namespace Dratavo.Connect.Common.Certificate.Validation;
@@ -54,5 +57,71 @@ public static class CertificateValidator
         return actualPrivateKeyLength < expectedPrivateKeyLength
             ? CertificateValidationWarning.KeyStrengthInsufficient
             : CertificateValidationWarning.None;
+    }
+
+    /// <summary>
+    /// For a certificate already stored in the DB: the key length the request carries for it.
+    /// </summary>
+    public static CertificateValidationWarning CheckForWarnings(ICertificateValidationRequest request)
+    {
+        var expected = ToExpectedKeyLength(request.KeyAlgorithm);
+        return request.CertificateKeyLengthForExistingCertificate < expected
+            ? CertificateValidationWarning.KeyStrengthInsufficient
+            : CertificateValidationWarning.None;
+    }
+
+    /// <summary>
+    /// Loads a certificate; a wrong password or broken file gives a CryptographicException failure.
+    /// </summary>
+    public static CertificateValidationResult CreateCertificateObject(Func<X509Certificate2> create)
+    {
+        try
+        {
+            return CertificateValidationResult.Success(create());
+        }
+        catch (CryptographicException)
+        {
+            return CertificateValidationResult.Failure(CertificateValidationError.CryptographicException);
+        }
+        catch (Exception)
+        {
+            return CertificateValidationResult.Failure(CertificateValidationError.UnknownException);
+        }
+    }
+
+    /// <summary>
+    /// Checks validity dates, the remaining lifetime, the private key, the CA constraint of a custom
+    /// root and the chain to RootToValidateAgainst; on success reports the key-strength warning.
+    /// </summary>
+    public static CertificateValidationResult ValidateX509CertificateObject(X509Certificate2 certificate, ICertificateValidationRequest request)
+    {
+        var now = DateTime.Now;
+        if (certificate.NotBefore > now)
+            return CertificateValidationResult.Failure(CertificateValidationError.NotYetValid);
+        if (certificate.NotAfter < now)
+            return CertificateValidationResult.Failure(CertificateValidationError.Expired);
+        if (request.MinAllowedRestOfExpirationTime.HasValue && certificate.NotAfter - now < request.MinAllowedRestOfExpirationTime.Value)
+            return CertificateValidationResult.Failure(CertificateValidationError.ExpiresLessThanAllowedAge);
+        if (request.MustHavePrivateKey && !certificate.HasPrivateKey)
+            return CertificateValidationResult.Failure(CertificateValidationError.PrivateKeyMissing);
+        if (request.MustHavePrivateKey && !request.SkipPasswordValidation && string.IsNullOrEmpty(request.Password))
+            return CertificateValidationResult.Failure(CertificateValidationError.PrivateKeyNotPasswordProtected);
+
+        if (request.IsCustomRoot &&
+            !certificate.Extensions.OfType<X509BasicConstraintsExtension>().Any(x => x.CertificateAuthority))
+            return CertificateValidationResult.Failure(CertificateValidationError.LacksBasicConstraintForCertificateSigning);
+
+        if (!request.SkipChainValidation && request.RootToValidateAgainst != null)
+        {
+            using var chain = new X509Chain();
+            chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+            chain.ChainPolicy.TrustMode = X509ChainTrustMode.CustomRootTrust;
+            chain.ChainPolicy.CustomTrustStore.Add(request.RootToValidateAgainst);
+            if (!chain.Build(certificate))
+                return CertificateValidationResult.Failure(CertificateValidationError.CantVerifyX509CertificateChain);
+        }
+
+        var warning = CheckForWarnings(certificate, out var keyLength, out var expectedKeyLength);
+        return CertificateValidationResult.Success(certificate, warning, keyLength, expectedKeyLength);
     }
 }

@@ -1,8 +1,8 @@
 using System.Reflection;
 using Serilog;
-using Dratavo.IoT.Common.Extensions;
+using Dratavo.Connect.Common.Extensions;
 
-namespace Dratavo.IoT.Installer.Common
+namespace Dratavo.Connect.Installer.Common
 {
     public class EmbeddedResourceManager
     {
@@ -13,7 +13,7 @@ namespace Dratavo.IoT.Installer.Common
         /// </summary>
         private const int SIZEOFEMPTYPAYLOAD = 22; // 22 bytes = empty zip file per the zip standard
 
-        private const string ResourcePayloadPrefix = "Dratavo.IoT.Installer.Resources";
+        private const string ResourcePayloadPrefix = "Dratavo.Connect.Installer.Resources";
         private const string ResourceSearchGlob = ResourcePayloadPrefix + ".*.dll";
 
         public const string MainResourcePayload = ResourcePayloadPrefix + ".Main";
@@ -135,7 +135,7 @@ namespace Dratavo.IoT.Installer.Common
         /// <param name="version"></param>
         public void Debug_OverrideEmbeddedVersion(string version)
         {
-            var versionInfo = new Dratavo.IoT.Common.ProductVersion(version);
+            var versionInfo = new Dratavo.Connect.Common.ProductVersion(version);
             BuildInfo.VersionNumber = versionInfo.ToStringMajorMaintenanceMinor();
             BuildInfo.BuildNumber = versionInfo.ToStringBuild();
         }

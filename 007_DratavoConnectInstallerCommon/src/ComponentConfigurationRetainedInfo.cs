@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.Installer.Common
+namespace Dratavo.Connect.Installer.Common
 {
     /// <summary>
     /// Says which configuration properties survive an upgrade: either all of them or only the named
@@ -6,7 +6,7 @@ namespace Dratavo.IoT.Installer.Common
     /// </summary>
     public class ComponentConfigurationRetainedInfo
     {
-        public ComponentConfigurationRetainedInfo(bool copyAllProperties, HashSet<string> propertiesToKeep)
+        public ComponentConfigurationRetainedInfo(bool copyAllProperties, HashSet<string> propertiesToKeep = null)
         {
             CopyAllProperties = copyAllProperties;
             PropertiesToKeep = propertiesToKeep;

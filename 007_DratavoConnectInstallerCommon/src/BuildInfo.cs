@@ -1,6 +1,6 @@
-using Dratavo.IoT.Common.Extensions;
+using Dratavo.Connect.Common.Extensions;
 
-namespace Dratavo.IoT.Installer.Common
+namespace Dratavo.Connect.Installer.Common
 {
     public class BuildInfo
     {

@@ -1,6 +1,6 @@
 using System.Security.Cryptography.X509Certificates;
 
-namespace Dratavo.IoT.Installer.Common
+namespace Dratavo.Connect.Installer.Common
 {
     /// <summary>
     /// Settings for importing a server certificate and binding it to a port.

@@ -2,7 +2,7 @@ using System;
 using System.Security.Cryptography;
 using System.Text;
 
-namespace Dratavo.IoT.Protocols.Utilities.PACommon
+namespace Dratavo.Connect.Installer.Common
 {
     public static class ConnectInstanceIdHelper
     {
@@ -30,6 +30,14 @@ namespace Dratavo.IoT.Protocols.Utilities.PACommon
             }
 
             return sb.ToString();
+        }
+
+        /// <summary>
+        /// A new id for a fresh installation, from a random GUID.
+        /// </summary>
+        public static string CreateConnectInstanceIdFromGuid()
+        {
+            return CreateConnectInstanceId(Guid.NewGuid().ToString());
         }
 
         public static string CreateConnectInstanceIdFromAccessUrlAndPort(string serverAccessUrl, int protocolAdapterPort)

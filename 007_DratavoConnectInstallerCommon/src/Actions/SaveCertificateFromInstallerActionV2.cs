@@ -2,10 +2,10 @@ using System;
 using System.Data;
 using System.Threading.Tasks;
 using Microsoft.Data.SqlClient;
-using Dratavo.IoT.Common;
-using Dratavo.IoT.Common.Encryption;
+using Dratavo.Connect.Common;
+using Dratavo.Connect.Common.Encryption;
 
-namespace Dratavo.IoT.Installer.Common.Actions
+namespace Dratavo.Connect.Installer.Common.Actions
 {
     /// <summary>
     /// Long-form save for the schema that adds LinkedRootCertificateThumbprint as the last column
@@ -92,7 +92,7 @@ namespace Dratavo.IoT.Installer.Common.Actions
                 cmd.Parameters["@readyToSwitch"].Value = false;
 
                 cmd.Parameters.Add("@componentConnectedTo", SqlDbType.NVarChar);
-                cmd.Parameters["@componentConnectedTo"].Value = extraArgs.ConnectedTo ?? ComponentType.Local.ToString();
+                cmd.Parameters["@componentConnectedTo"].Value = extraArgs.ConnectedTo ?? "Local";
 
                 cmd.Parameters.Add("@content", SqlDbType.Binary);
                 cmd.Parameters["@content"].Value = databaseDataProtector.Encrypt(certificateBytes);

@@ -1,6 +1,6 @@
 using System.Security.Cryptography.X509Certificates;
 
-namespace Dratavo.IoT.Installer.Common.Configuration
+namespace Dratavo.Connect.Common.Certificate.Validation
 {
     /// <summary>
     /// Result of a certificate validation.
@@ -24,6 +24,18 @@ namespace Dratavo.IoT.Installer.Common.Configuration
         public X509Certificate2 X509Certificate2 { get; set; }
 
         /// <summary>
+        /// A warning the user may accept (a weak key); None when there is nothing to report.
+        /// </summary>
+        public CertificateValidationWarning Warning { get; set; }
+
+        /// <summary>
+        /// The certificate's key length in bits (null when unknown) and the length Connect expects.
+        /// </summary>
+        public int? KeyLength { get; set; }
+
+        public int ExpectedKeyLength { get; set; }
+
+        /// <summary>
         /// Error keeps its default value of NoError on success. The certificate may be null when
         /// none was supplied.
         /// </summary>
@@ -34,6 +46,15 @@ namespace Dratavo.IoT.Installer.Common.Configuration
                 IsSuccess = true,
                 X509Certificate2 = X509Certificate2
             };
+        }
+
+        public static CertificateValidationResult Success(X509Certificate2 X509Certificate2, CertificateValidationWarning warning, int? keyLength, int expectedKeyLength)
+        {
+            var result = Success(X509Certificate2);
+            result.Warning = warning;
+            result.KeyLength = keyLength;
+            result.ExpectedKeyLength = expectedKeyLength;
+            return result;
         }
 
         /// <summary>

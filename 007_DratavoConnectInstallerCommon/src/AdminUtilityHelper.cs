@@ -1,11 +1,11 @@
 using System.IO;
 using System.ServiceProcess;
 using Serilog;
-using Dratavo.IoT.Common.Installer;
-using Dratavo.IoT.Common.LocalSettings;
-using Dratavo.IoT.Common.Logging;
+using Dratavo.Connect.Common.Installer;
+using Dratavo.Connect.Common.LocalSettings;
+using Dratavo.Connect.Common.Logging;
 
-namespace Dratavo.IoT.Installer.Common
+namespace Dratavo.Connect.Installer.Common
 {
     /// <summary>
     /// Static helper class for checking whether the Admin Utility is installed,
@@ -15,11 +15,11 @@ namespace Dratavo.IoT.Installer.Common
     {
         private static readonly ILogger Log = new LazyLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         
-        public static bool IsAdminUtilityInstalled(InstallerConfigs configs)
+        public static bool IsAdminUtilityInstalled(InstallerConfigs configs, IServiceInstaller serviceInstaller)
         {
             // When the installer configs have no Admin Utility entry, the utility counts as not
             // installed, even if its folder exists.
-            if (!configs.ServiceConfigs.TryGetValue(ServiceNamesEnum.AdminUtility,out var adminUtilityServiceConfig))
+            if (!configs.ServiceConfigs.TryGetValue(ServiceNamesEnum.SOTICONNECTADMINUTILITY,out var adminUtilityServiceConfig))
             {
                 return false;
             }
@@ -27,7 +27,7 @@ namespace Dratavo.IoT.Installer.Common
             string path;
             // The existing installation path is checked before the configured install directory,
             // so an install elsewhere is still detected during an upgrade.
-            var previousInstallationPath = InstallerHelper.GetCurrentInstallationPath();
+            var previousInstallationPath = InstallerHelper.GetCurrentInstallationPath(serviceInstaller);
             
             if (!string.IsNullOrEmpty(previousInstallationPath))
             {
