@@ -34,6 +34,7 @@ using SqExpress.DbMetadata.Extensions;
 using SqExpress.SqlExport;
 using SqExpress.SqlExport.Internal;
 using SqExpress.StatementSyntax;
+using Rule = Dratavo.Connect.ManagementServer.DataStructures.RuleEntities.Rule;
 using DataFromDevice = Dratavo.Connect.ManagementServer.DataStructures.DeviceFiles.DataFromDevice;
 
 namespace Dratavo.Connect.ManagementServer.Database

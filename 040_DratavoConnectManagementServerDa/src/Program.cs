@@ -349,7 +349,8 @@ public class Program
     private static void LogProcessRunningUserInfo()
     {
         Log.Information("The user who is running the database process is: {UserName}", Environment.UserName);
-        var runningSecurityUserName = WindowsIdentity.GetCurrent().Name;
+        // WindowsIdentity exists only on Windows; elsewhere the process user name is the security user.
+        var runningSecurityUserName = OperatingSystem.IsWindows() ? WindowsIdentity.GetCurrent().Name : Environment.UserName;
         Log.Information("The security user who is running the database process is: {UserName} ", runningSecurityUserName);
     }
 

@@ -4,8 +4,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace Dratavo.Connect.ManagementServer.Database.Migrations
 {
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20230803153422_IOT-17702")]
     public partial class IOT17702:Migration
     {
     }

@@ -5,8 +5,6 @@ using Microsoft.EntityFrameworkCore.Migrations.Operations;
 
 namespace Dratavo.Connect.ManagementServer.Database.Migrations
 {
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20230829162823_IOT-18027")]
     public partial class IOT18027 : Migration
     {
         /// <summary>

@@ -6,8 +6,6 @@ using Microsoft.EntityFrameworkCore.Infrastructure;
 namespace Dratavo.Connect.ManagementServer.Database.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20231127184311_IOT-18296-ldap2")]
     public partial class IOT18296ldap2 : Migration
     {
         /// <inheritdoc />

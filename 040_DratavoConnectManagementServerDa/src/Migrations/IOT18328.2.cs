@@ -1,7 +1,5 @@
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
-using Dratavo.Connect.ManagementServer.WebEntities.DtdSupport.DataStructures;
-using Dratavo.Connect.ManagementServer.WebEntities.Tables;
 
 namespace Dratavo.Connect.ManagementServer.Database.Migrations
 {

@@ -9,7 +9,7 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations
 {
     [DbContext(typeof(ApplicationDbContext))]
     [Migration("20231004141731_IOT-18328")]
-    public class IOT18328 : Migration
+    public partial class IOT18328 : Migration
     {
         protected override void Up(MigrationBuilder migrationBuilder)
         {

@@ -1,6 +1,5 @@
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
-using Dratavo.Connect.ManagementServer.Database.Contexts;
 
 #nullable disable
 

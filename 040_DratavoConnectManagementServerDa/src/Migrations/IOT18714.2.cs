@@ -5,7 +5,6 @@ using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.EntityFrameworkCore.Migrations;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using System.Text.Json;
-using Dratavo.Connect.ManagementServer.Database.DbFactory.DatabaseFactory;
 using Dratavo.Connect.ManagementServer.WebEntities;
 
 #nullable disable

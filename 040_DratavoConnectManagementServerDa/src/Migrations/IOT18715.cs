@@ -8,7 +8,7 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations
 {
     [DbContext(typeof(ApplicationDbContext))]
     [Migration("20240408220722_IOT-18715")]
-    public class IOT18715 : Migration
+    public partial class IOT18715 : Migration
     {
         protected override void Up(MigrationBuilder migrationBuilder)
         {

@@ -7,8 +7,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace Dratavo.Connect.ManagementServer.Database.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20240524004534_IOT-18716")]
     public partial class IOT18716 : Migration
     {
         /// <inheritdoc />

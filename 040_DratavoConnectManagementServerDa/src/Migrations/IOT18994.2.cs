@@ -1,7 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
-using Dratavo.Connect.ManagementServer.Database.Converter.ValueConverter;
 using Dratavo.Connect.ManagementServer.DataStructures;
 
 #nullable disable

@@ -13,7 +13,7 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations
 	/// </summary>
 	[DbContext(typeof(ApplicationDbContext))] 
 	[Migration("20231218185115_IOT-18994")]
-	public class IOT18994 : Migration
+	public partial class IOT18994 : Migration
 	{
 		protected override void Up(MigrationBuilder migrationBuilder)
 		{

@@ -4,8 +4,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace Dratavo.Connect.ManagementServer.Database.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20240215193106_IOT-19304")]
     public partial class IOT19304 : Migration
     {
     }

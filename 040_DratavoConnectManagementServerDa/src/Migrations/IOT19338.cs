@@ -8,7 +8,7 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations
     /// <inheritdoc />
     [DbContext(typeof(ApplicationDbContext))]
     [Migration("20240214212702_IOT-19338")]
-    public class IOT19338 : Microsoft.EntityFrameworkCore.Migrations.Migration
+    public partial class IOT19338 : Microsoft.EntityFrameworkCore.Migrations.Migration
     {
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)

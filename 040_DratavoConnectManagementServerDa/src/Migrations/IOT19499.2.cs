@@ -6,8 +6,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace Dratavo.Connect.ManagementServer.Database.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20240415134326_IOT-19499")]
     public partial class IOT19499 : Migration
     {
     }

@@ -6,10 +6,7 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 
-using static Dratavo.Connect.ManagementServer.Database.Middleware.MigrationBuilderExtentions;
 
-[DbContext(typeof(ApplicationDbContext))]
-[Migration("20240402174233_IOT-19636")]
 public partial class IOT19636 : Microsoft.EntityFrameworkCore.Migrations.Migration
 {
 }

@@ -8,8 +8,6 @@ using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 
 namespace Dratavo.Connect.ManagementServer.Database.Migrations
 {
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20240416184720_IOT-19907")]
     public partial class IOT19907 : Migration
     {
     }

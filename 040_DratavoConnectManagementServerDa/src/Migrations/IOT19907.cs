@@ -11,7 +11,7 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations;
 /// <inheritdoc />
 [DbContext(typeof(ApplicationDbContext))]
 [Migration("20240416184720_IOT-19907")]
-public class IOT19907 : Migration
+public partial class IOT19907 : Migration
 {
     /// <inheritdoc />
     protected override void Up(MigrationBuilder migrationBuilder)

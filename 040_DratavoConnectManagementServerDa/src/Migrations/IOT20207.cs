@@ -6,7 +6,7 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations;
 /// <inheritdoc />
 [DbContext(typeof(ApplicationDbContext))]
 [Migration("20240429140829_IOT-20207")]
-public class IOT20207 : Migration
+public partial class IOT20207 : Migration
 {
 	/// <inheritdoc />
 	protected override void Up(MigrationBuilder migrationBuilder)

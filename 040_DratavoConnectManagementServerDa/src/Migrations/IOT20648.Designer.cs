@@ -5,9 +5,6 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
-using Dratavo.Connect.ManagementServer.Database.Model.Core;
-using Dratavo.Connect.ManagementServer.Database.Model.DataRestrictions;
-using Dratavo.Connect.ManagementServer.Database.Model.Policy;
 
 #nullable disable
 

@@ -8,7 +8,7 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations
 {
     [DbContext(typeof(ApplicationDbContext))]
     [Migration("20240530183542_IOT-20648")]
-    public class IOT20648 : Migration
+    public partial class IOT20648 : Migration
     {
         protected override void Up(MigrationBuilder migrationBuilder)
         {

@@ -7,8 +7,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace Dratavo.Connect.ManagementServer.Database.Migrations;
 
-[DbContext(typeof(ApplicationDbContext))]
-[Migration("20240920145901_IOT-20797")]
 public partial class IOT20797 : Migration
 {
     /// <summary>

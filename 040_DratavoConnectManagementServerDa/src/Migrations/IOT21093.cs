@@ -4,13 +4,8 @@ using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Metadata.Conventions;
 using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.EntityFrameworkCore.Migrations;
-using Dratavo.Connect.ManagementServer.DataStructures.Database;
 using Dratavo.Connect.ManagementServer.Database;
-using Dratavo.Connect.Common.Definitions.Configuration;
-using Dratavo.Connect.ManagementServer.DataStructures.Database.Communication;
-using Dratavo.Connect.ManagementServer.DataStructures.Database.Communication.Platform;
 using Dratavo.Connect.ManagementServer.DataStructures.Permissions;
-using Dratavo.Connect.ManagementServer.DataStructures.Database.Communication.Constants;
 using Microsoft.Extensions.Configuration;
 
 #nullable disable
@@ -23,7 +18,7 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations;
 /// </summary>
 [DbContext(typeof(ApplicationDbContext))]
 [Migration("20241216165151_IOT-21093")]
-public class IOT21093 : Migration
+public partial class IOT21093 : Migration
 {
     protected override void Up(MigrationBuilder migrationBuilder)
     {

@@ -5,9 +5,7 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace Dratavo.Connect.ManagementServer.Database.Migrations
 {
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20240822180314_IOT-21264")]
-    public class IOT21264 : Migration
+    public partial class IOT21264 : Migration
     {
         /// <summary>
         /// The copy must run before the removal, or the expiry period would be deleted before it

@@ -7,8 +7,6 @@ using Dratavo.Connect.ManagementServer.Database;
 namespace Dratavo.Connect.ManagementServer.Database.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20241001162034_IOT-21409-cleanup2")]
     public partial class IOT21409cleanup2 : Migration
     {
     }

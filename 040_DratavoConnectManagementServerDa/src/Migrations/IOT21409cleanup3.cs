@@ -4,8 +4,6 @@ using System;
 
 namespace Dratavo.Connect.ManagementServer.Database.Migrations
 {
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20241003195723_IOT-21409-cleanup3")]
     public partial class IOT21409cleanup3 : Migration
     {
         private const string sqlQuery =

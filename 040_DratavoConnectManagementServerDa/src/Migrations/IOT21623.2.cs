@@ -10,8 +10,6 @@ using Dratavo.Connect.ManagementServer.DataStructures;
 
 namespace Dratavo.Connect.ManagementServer.Database.Migrations {
     /// <inheritdoc />
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20240910193633_IOT-21623")]
     public partial class IOT21623 : Migration {
     }
 }

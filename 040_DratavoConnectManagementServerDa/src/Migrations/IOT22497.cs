@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 using Serilog;
 using Dratavo.Connect.Common;
@@ -15,7 +16,7 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations;
 
 [DbContext(typeof(ApplicationDbContext))]
 [Migration("20250408134549_IOT-22497")]
-public class IOT22497 : Migration
+public partial class IOT22497 : Migration
 {
     private static readonly ILogger Log = Serilog.Log.ForContext<IOT22497>();
     /// <summary>

@@ -7,8 +7,6 @@ using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 
 namespace Dratavo.Connect.ManagementServer.Database.Migrations
 {
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20241024173121_IOT-22504-set-recovery-model")]
     public partial class IOT22504setrecoverymodel : Migration
     {
         protected override void Up(MigrationBuilder migrationBuilder)

@@ -5,9 +5,7 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace Dratavo.Connect.ManagementServer.Database.Migrations
 {
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20250122140258_IOT-23077")]
-    public class IOT23077 : Migration
+    public partial class IOT23077 : Migration
     {
         protected override void Up(MigrationBuilder migrationBuilder)
         {

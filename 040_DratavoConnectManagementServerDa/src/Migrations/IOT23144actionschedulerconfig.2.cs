@@ -10,8 +10,6 @@ using Dratavo.Connect.ManagementServer.Database;
 
 namespace Dratavo.Connect.ManagementServer.Database.Migrations;
 
-[DbContext(typeof(ApplicationDbContext))]
-[Migration("20250224195523_IOT-23144-action-scheduler-config")]
 public partial class IOT23144actionschedulerconfig : Migration {
     public IOT23144actionschedulerconfig() {
     }

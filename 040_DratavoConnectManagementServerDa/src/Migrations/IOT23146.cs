@@ -3,8 +3,6 @@ using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 using Microsoft.EntityFrameworkCore.Storage.Json;
 using Dratavo.Connect.ManagementServer.Database;
-using Dratavo.Connect.ManagementServer.DataStructures.Jobs;
-using Dratavo.Connect.ManagementServer.DataStructures.Miscellaneous;
 
 #nullable disable
 

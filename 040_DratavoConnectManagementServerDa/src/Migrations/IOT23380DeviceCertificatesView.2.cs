@@ -7,8 +7,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace Dratavo.Connect.ManagementServer.Database.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20250211234843_IOT-23380-DeviceCertificatesView")]
     public partial class IOT23380DeviceCertificatesView : Migration
     {
     }

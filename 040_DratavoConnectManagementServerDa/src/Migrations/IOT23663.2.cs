@@ -6,8 +6,6 @@ using Dratavo.Connect.ManagementServer.Database;
 
 namespace Dratavo.Connect.ManagementServer.Database.Migrations;
 
-[DbContext(typeof(ApplicationDbContext))]
-[Migration("20250328184609_IOT-23663")]
 public partial class IOT23663 : Migration
 {
 }

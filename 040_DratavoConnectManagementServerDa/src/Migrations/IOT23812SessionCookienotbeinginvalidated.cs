@@ -12,7 +12,7 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations
     /// <inheritdoc />
     [DbContext(typeof(ApplicationDbContext))]
     [Migration("20250314142543_IOT-23812-Session-Cookie-not-being-invalidated")]
-    public class IOT23812SessionCookienotbeinginvalidated : Migration
+    public partial class IOT23812SessionCookienotbeinginvalidated : Migration
     {
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)

@@ -8,7 +8,7 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations;
 
 [DbContext(typeof(ApplicationDbContext))]
 [Migration("20240214000000_IOT-24037-hotfix")]
-public class IOT24037Hotfix : Migration
+public partial class IOT24037Hotfix : Migration
 {
     /// <summary>
     /// Uses the global Serilog logger, so messages go wherever the host configured it.

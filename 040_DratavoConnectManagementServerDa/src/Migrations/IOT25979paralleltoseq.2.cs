@@ -6,8 +6,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace Dratavo.Connect.ManagementServer.Database.Migrations;
 
 /// <inheritdoc/>
-[DbContext(typeof(ApplicationDbContext))]
-[Migration("20250718175622_IOT-25979-parallel-to-seq")]
 public partial class IOT25979paralleltoseq : Migration
 {
 }

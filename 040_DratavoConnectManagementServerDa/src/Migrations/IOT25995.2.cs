@@ -5,8 +5,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace Dratavo.Connect.ManagementServer.Database.Migrations;
 
 /// <inheritdoc />
-[DbContext(typeof(ApplicationDbContext))]
-[Migration("20250704175231_IOT-25995")]
 public partial class IOT25995 : Migration
 {
 }

@@ -8,8 +8,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace Dratavo.Connect.ManagementServer.Database.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20260519135012_IOT-26758-cert-retry")]
     public partial class IOT26758certretry : Migration
     {
         /// <inheritdoc />

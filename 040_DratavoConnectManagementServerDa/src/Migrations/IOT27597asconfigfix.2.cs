@@ -8,8 +8,6 @@ using Dratavo.Connect.ManagementServer.Database;
 namespace Dratavo.Connect.ManagementServer.Database.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20250916200342_IOT-27597-as-config-fix")]
     public partial class IOT27597asconfigfix : Migration
     {
     }

@@ -6,8 +6,6 @@ using Microsoft.EntityFrameworkCore.Metadata;
 
 namespace Dratavo.Connect.ManagementServer.Database.Migrations
 {
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20251010131748_IOT-27743")]
     public partial class IOT27743 : Migration
     {
 

@@ -6,7 +6,5 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace Dratavo.Connect.ManagementServer.Database.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20251208210033_IOT-27831-net-10")]
     public partial class IOT27831net10 : Migration { }
 }

@@ -8,8 +8,6 @@ using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 namespace Dratavo.Connect.ManagementServer.Database.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20251217163803_IOT-29171")]
     public partial class IOT29171 : Migration
     {
     }

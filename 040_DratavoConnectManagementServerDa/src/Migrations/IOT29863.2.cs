@@ -8,8 +8,6 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations
     using Microsoft.EntityFrameworkCore.Migrations;
 
     /// <inheritdoc />
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20260219150940_IOT-29863")]
     public partial class IOT29863 : Migration
     {
     }

@@ -5,8 +5,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace Dratavo.Connect.ManagementServer.Database.Migrations
 {
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20260728181857_IOT-32207-device-properties-name-index")]
     public partial class IOT32207devicepropertiesnameindex : Migration
     {
     }

@@ -6,8 +6,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace Dratavo.Connect.ManagementServer.Database.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20251217143856_IOT-7788AddKeyAlgorithmColumn")]
     public partial class IOT7788AddKeyAlgorithmColumn : Migration
     {
 

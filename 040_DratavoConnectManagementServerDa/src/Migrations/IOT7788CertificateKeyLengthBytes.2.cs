@@ -7,8 +7,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace Dratavo.Connect.ManagementServer.Database.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20251202130318_IOT-7788-CertificateKeyLengthBytes")]
     public partial class IOT7788CertificateKeyLengthBytes : Migration
     {
     }

@@ -11,9 +11,7 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations
     /// migrations history. Renaming the identifier makes databases that already applied it run it
     /// again.
     /// </summary>
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20230705185534_InitialMigration2")]
-    public class InitialMigration2 : Migration
+    public partial class InitialMigration2 : Migration
     {
         /// <summary>
         /// Up only runs the raw script. No Down is defined, so reverting this migration does not

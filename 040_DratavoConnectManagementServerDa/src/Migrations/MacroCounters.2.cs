@@ -7,8 +7,6 @@ using Dratavo.Connect.ManagementServer.Database;
 
 namespace Dratavo.Connect.ManagementServer.Database.Migrations
 {
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20230814192052_MacroCounters")]
     public partial class MacroCounters : Migration
     {
     }

@@ -4,8 +4,6 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations
     using Microsoft.EntityFrameworkCore.Migrations;
 
 
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20250925183552_IOT-27771-new-recources-config")]
     public partial class IOT27771newrecourcesconfig : Migration
     {
         /// <summary>

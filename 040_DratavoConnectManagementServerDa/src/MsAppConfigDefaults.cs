@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Dratavo.IoT.ManagementServer.Database
+namespace Dratavo.Connect.ManagementServer.Database
 {
     /// <summary>
     /// Default values for Dratavo Connect Micro Management Server MsAppConfig settings

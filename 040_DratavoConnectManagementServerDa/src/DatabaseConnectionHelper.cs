@@ -3,16 +3,16 @@ using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Storage;
 using Microsoft.Data.SqlClient;
 using Serilog;
-using Dratavo.IoT.Common;
-using Dratavo.IoT.Common.Logging;
-using Dratavo.IoT.ManagementServer.Database.DeviceTypeDefinition;
+using Dratavo.Connect.Common;
+using Dratavo.Connect.Common.Logging;
+using Dratavo.Connect.ManagementServer.Database.DeviceTypeDefinition;
 using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 
-namespace Dratavo.IoT.ManagementServer.Database
+namespace Dratavo.Connect.ManagementServer.Database
 {
     /// <summary>
     /// Startup checks that databases are reachable, plus helpers for reaching the SQL Server

@@ -2,13 +2,12 @@ using System;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using Dratavo.IoT.ManagementServer.DataStructures.ProductionEntities;
-using Dratavo.IoT.ManagementServer.DataStructures.SystemComponentEntities;
+using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Serilog;
 
-namespace Dratavo.IoT.ManagementServer.Database
+namespace Dratavo.Connect.ManagementServer.Database
 {
     /// <summary>
     /// EF Core helpers shared by all contexts; the delete helpers run as single SQL statements

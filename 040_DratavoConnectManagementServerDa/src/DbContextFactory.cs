@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.ManagementServer.Database
+namespace Dratavo.Connect.ManagementServer.Database
 {
     /// <summary>
     /// The parameterless constructor reloads the whole Config from disk each time a factory is

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Dratavo.IoT.Common.DtdMigrations
+namespace Dratavo.Connect.Common.DtdMigrations
 {
     /// <summary>
     /// Lookup tables of outdated identifiers. Keys are old ids in the form "Definition#member" and

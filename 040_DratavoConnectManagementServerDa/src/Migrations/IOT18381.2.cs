@@ -3,11 +3,9 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 #nullable disable
 
-namespace Dratavo.IoT.ManagementServer.Database.Migrations
+namespace Dratavo.Connect.ManagementServer.Database.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20231127143402_IOT-18381")]
     public partial class IOT18381 : Migration
     {
         /// <inheritdoc />

@@ -1,6 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
-namespace Dratavo.IoT.ManagementServer.DataStructures.ActivityTracking
+namespace Dratavo.Connect.ManagementServer.DataStructures.ActivityTracking
 {
     /// <summary>
     /// Maps action rows. Each action belongs to one activity and shares that activity's CreatedAt

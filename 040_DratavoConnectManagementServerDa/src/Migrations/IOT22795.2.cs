@@ -2,15 +2,13 @@ using System;
 using Microsoft.EntityFrameworkCore.Migrations;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore;
-using Dratavo.IoT.ManagementServer.Database;
+using Dratavo.Connect.ManagementServer.Database;
 
 #nullable disable
 
-namespace Dratavo.IoT.ManagementServer.Database.Migrations
+namespace Dratavo.Connect.ManagementServer.Database.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20250206160119_IOT-22795")]
     public partial class IOT22795 : Migration
     {
         /// <inheritdoc />

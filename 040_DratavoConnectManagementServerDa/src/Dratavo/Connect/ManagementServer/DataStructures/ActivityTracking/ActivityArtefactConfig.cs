@@ -1,6 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
-namespace Dratavo.IoT.ManagementServer.DataStructures.ActivityTracking
+namespace Dratavo.Connect.ManagementServer.DataStructures.ActivityTracking
 {
     /// <summary>
     /// Maps artefact rows. An artefact is keyed under its activity and may also point to an action,

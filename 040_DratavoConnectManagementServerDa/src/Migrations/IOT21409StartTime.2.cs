@@ -4,13 +4,11 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 #nullable disable
 
-namespace Dratavo.IoT.ManagementServer.Database.Migrations
+namespace Dratavo.Connect.ManagementServer.Database.Migrations
 {
     /// <summary>
     /// Makes StartTime nullable on ActivityActions and recreates the TrackingStateUpdates table type
     /// </summary>
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20241020234332_IOT-21409-StartTime")]
     public partial class IOT21409StartTime : Migration
     {
         /// <summary>

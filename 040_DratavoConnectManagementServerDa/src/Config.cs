@@ -1,11 +1,11 @@
 using System;
-using Dratavo.IoT.Common;
-using Dratavo.IoT.Common.LocalSettings;
+using Dratavo.Connect.Common;
+using Dratavo.Connect.Common.LocalSettings;
 using Microsoft.Extensions.Configuration;
-using Dratavo.IoT.ManagementServer.DataStructures.Settings;
-using Encryption = Dratavo.IoT.Common.Encryption;
+using Dratavo.Connect.ManagementServer.DataStructures.Settings;
+using Encryption = Dratavo.Connect.Common.Encryption;
 
-namespace Dratavo.IoT.ManagementServer.Database
+namespace Dratavo.Connect.ManagementServer.Database
 {
     /// <summary>
     /// Static holder for database settings; every member stays null, false or zero until ReadAll
@@ -271,7 +271,7 @@ namespace Dratavo.IoT.ManagementServer.Database
                     ManagementServerDbName,
                     databaseUserId,
                     password,
-                    commandTimeout: DbCommandTimeoutSeconds)
+                    commandTimeoutSeconds: DbCommandTimeoutSeconds)
                 .Item1;
 
             // Points at the server's master database so the other databases can be created and
@@ -282,7 +282,7 @@ namespace Dratavo.IoT.ManagementServer.Database
                     "master",
                     databaseUserId,
                     password,
-                    commandTimeout: DbCommandTimeoutSeconds)
+                    commandTimeoutSeconds: DbCommandTimeoutSeconds)
                 .Item1;
 
             //Connection string for historical db
@@ -292,7 +292,7 @@ namespace Dratavo.IoT.ManagementServer.Database
                     ManagementServerHistoricalDbName,
                     databaseUserId,
                     password,
-                    commandTimeout: DbCommandTimeoutSeconds)
+                    commandTimeoutSeconds: DbCommandTimeoutSeconds)
                 .Item1;
 
             //Connection string for logging service DB
@@ -302,7 +302,7 @@ namespace Dratavo.IoT.ManagementServer.Database
                     LoggingServiceDbName,
                     databaseUserId,
                     password,
-                    commandTimeout: DbCommandTimeoutSeconds)
+                    commandTimeoutSeconds: DbCommandTimeoutSeconds)
                 .Item1;
 
             //Connection string for file store service DB
@@ -312,7 +312,7 @@ namespace Dratavo.IoT.ManagementServer.Database
                     FileStoreServiceDbName,
                     databaseUserId,
                     password,
-                    commandTimeout: DbCommandTimeoutSeconds)
+                    commandTimeoutSeconds: DbCommandTimeoutSeconds)
                 .Item1;
 
             DtdDbConnection = SQLHelper.BuildSQLConnectionString(
@@ -321,7 +321,7 @@ namespace Dratavo.IoT.ManagementServer.Database
                     DtdDbName,
                     databaseUserId,
                     password,
-                    commandTimeout: DbCommandTimeoutSeconds)
+                    commandTimeoutSeconds: DbCommandTimeoutSeconds)
                 .Item1;
 
             InstallerDbConnection = SQLHelper.BuildSQLConnectionString(
@@ -330,7 +330,7 @@ namespace Dratavo.IoT.ManagementServer.Database
                     InstallerDbName,
                     databaseUserId,
                     password,
-                    commandTimeout: DbCommandTimeoutSeconds)
+                    commandTimeoutSeconds: DbCommandTimeoutSeconds)
                 .Item1;
 
             AuditDbConnection = SQLHelper.BuildSQLConnectionString(
@@ -339,7 +339,7 @@ namespace Dratavo.IoT.ManagementServer.Database
                     AuditDbName,
                     databaseUserId,
                     password,
-                    commandTimeout: DbCommandTimeoutSeconds)
+                    commandTimeoutSeconds: DbCommandTimeoutSeconds)
                 .Item1;
         }
     }

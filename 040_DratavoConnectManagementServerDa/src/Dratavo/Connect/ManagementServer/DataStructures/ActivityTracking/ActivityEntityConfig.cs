@@ -1,6 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
-namespace Dratavo.IoT.ManagementServer.DataStructures.ActivityTracking
+namespace Dratavo.Connect.ManagementServer.DataStructures.ActivityTracking
 {
     /// <summary>
     /// Maps activity rows, the root of the tracking tree. Child tables reuse the root's Id and
