@@ -76,11 +76,11 @@ public abstract class BaseBulkImportHandler<TSettings>() where TSettings : Setti
             FileHasHeader = bytesToCheck[1] == HeaderChar;
 
             // configure the CSV reader
-            var config = new CsvConfiguration(System.Globalization.CultureInfo.InvariantCulture)
+            var config = new Configuration(System.Globalization.CultureInfo.InvariantCulture)
             {
                 TrimOptions = TrimOptions.Trim,
                 Delimiter = CsvFieldDelimiter,
-                PrepareHeaderForMatch = args => args.Header.TrimStart(HeaderChar).ToLower(),
+                PrepareHeaderForMatch = (header, _) => header.TrimStart(HeaderChar).ToLower(),
             };
 
             using var stream = new MemoryStream(fileBytes);
@@ -106,7 +106,7 @@ public abstract class BaseBulkImportHandler<TSettings>() where TSettings : Setti
                 var setting = CreateSettings();
                 // Captured before population so warnings name the parser row, which counts the
                 // header row too.
-                var rowNumber = csvReader.Context.Reader!.Parser.Row;
+                var rowNumber = csvReader.Context.Row;
 
                 // Populate Address, Username and Password properties
                 if (FileHasHeader)

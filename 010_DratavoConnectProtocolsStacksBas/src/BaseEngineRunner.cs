@@ -93,7 +93,7 @@ public abstract class BaseEngineRunner : IHostedService
         // Listener and registration are set before Init and Start so no message or connection loss
         // is missed.
         TEConnection.AddListener(MessageHandler); // Listener for received messages or lost connections
-        MessageHandler.AddConnection(TEConnection, ConnectionType.Management);
+        MessageHandler.AddConnection(TEConnection, ConnectionType.TransactionEngine);
 
         // The print connection is optional; when TryCreatePsConnection returns false PSConnection
         // stays null and the later calls skip it.
@@ -101,7 +101,7 @@ public abstract class BaseEngineRunner : IHostedService
         {
             PSConnection = psConnection;
             PSConnection!.AddListener(MessageHandler); // Listener for received messages or lost connections
-            MessageHandler.AddConnection(PSConnection, ConnectionType.Print);
+            MessageHandler.AddConnection(PSConnection, ConnectionType.PrintServer);
         }
     }
 

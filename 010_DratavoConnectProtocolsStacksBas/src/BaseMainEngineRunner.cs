@@ -82,7 +82,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Base
         protected override IConnection CreateTEConnection()
         {
             var serverOption = new ServerConnectionOptions(MainEngineParameters.ServersCollection, MainEngineParameters.PaType, MainEngineParameters.CertificatePath,
-                MainEngineParameters.CaCertificatePath, MainEngineParameters.CertificatePassword, MainEngineParameters.ComponentId, ComponentType.PA_2, StateObject.PaComponentType, ConnectionType.Integrated, StateObject);
+                MainEngineParameters.CaCertificatePath, MainEngineParameters.CertificatePassword, MainEngineParameters.ComponentId, ComponentType.ManagementServer, StateObject.PaComponentType, ConnectionType.TransactionEngine, StateObject);
 
             return new TransactionEngineConnectionNG(serverOption);
         }
@@ -91,14 +91,14 @@ namespace Dratavo.Connect.Protocols.Stacks.Base
         {
             // The print server connection is created only for Managed adapters with the
             // DirectPrint feature on; otherwise no connection is returned.
-            if (!StateObject.DirectPrintFeatureEnabled || StateObject.PaPurpose != ProtocolAdapterPurpose.Managed)
+            if (!StateObject.DirectPrintFeatureEnabled || StateObject.PaPurpose != ProtocolAdapterPurpose.DirectPrint)
             {
                 connection = null;
                 return false;
             }
 
             var serverOption = new ServerConnectionOptions(MainEngineParameters.PrintServersCollection, MainEngineParameters.PaType, MainEngineParameters.CertificatePath,
-                MainEngineParameters.CaCertificatePath, MainEngineParameters.CertificatePassword, MainEngineParameters.ComponentId, ComponentType.POUCH, StateObject.PaComponentType, ConnectionType.PrintServer, StateObject);
+                MainEngineParameters.CaCertificatePath, MainEngineParameters.CertificatePassword, MainEngineParameters.ComponentId, ComponentType.PrintServer, StateObject.PaComponentType, ConnectionType.PrintServer, StateObject);
 
             connection = new PrintServerConnection(serverOption);
             return true;
@@ -116,7 +116,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Base
         {
             // Parsing ignores case. A missing or unknown value falls back to Standard, which
             // disables the print server connection.
-            StateObject.PaPurpose = System.Enum.TryParse(MainEngineParameters.PaPurpose, true, out ProtocolAdapterPurpose paPurpose) ? paPurpose : ProtocolAdapterPurpose.Standard;
+            StateObject.PaPurpose = System.Enum.TryParse(MainEngineParameters.PaPurpose, true, out ProtocolAdapterPurpose paPurpose) ? paPurpose : ProtocolAdapterPurpose.DeviceManagement;
             Log.Info($"This PA purpose is {StateObject.PaPurpose}");
         }
     }

@@ -10,6 +10,7 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using Dratavo.Connect.Common;
 using Dratavo.Connect.Common.Certificate;
+using Dratavo.Connect.Common.Compression;
 using Dratavo.Connect.Common.Definitions;
 using Dratavo.Connect.Common.Definitions.DataTypes;
 using Dratavo.Connect.Common.Definitions.FileStoreModels;
@@ -27,6 +28,7 @@ using Dratavo.Connect.Protocols.Stacks.Base.Statistics;
 using Dratavo.Connect.Protocols.Utilities.PACommon;
 using Dratavo.Connect.Protocols.Utilities.PACommon.Connections;
 using Dratavo.Connect.Protocols.Utilities.PACommon.PayloadParser;
+using PayloadParser = Dratavo.Connect.Protocols.Utilities.PACommon.PayloadParser;
 
 namespace Dratavo.Connect.Protocols.Stacks.Base
 {
@@ -302,7 +304,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Base
         {
             // In the PrintProxy purpose, transaction id 0 is not tracked for expiry; in every
             // other purpose, id 0 is tracked like any other id.
-            if (msg.TransactionId != 0 || this.StateObject.PaPurpose != ProtocolAdapterPurpose.PrintProxy) 
+            if (msg.TransactionId != 0 || this.StateObject.PaPurpose != ProtocolAdapterPurpose.DirectPrint) 
             {
                 this.MessageExpirationHandler.Add(msg.TransactionId, new MessageExpirationInfo(msg.UnixTransactionExpiryTime, msg.Connection));
             }
@@ -347,7 +349,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Base
             var teConnection = (TransactionEngineConnectionNG)this.TEConnection;
             var success = SyncServerListMessageProcessingHelper.ProcessMsListMessage(msg.Resource, msg.TransactionId, teConnection.UpdateConnectionsCollection);
             var message = success ? "Success" : "Error";
-            var type = success ? PAToMSMessageType.Response : PAToMSMessageType.Error;
+            var type = success ? PAToMSMessageType.SuccessResponse : PAToMSMessageType.ErrorResponse;
             return new InputNG(message, type)
             {
                 TransactionId = msg.TransactionId
@@ -356,7 +358,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Base
 
         private async Task<InputNG> ProcessPrintServerListMessageAsync(InputNG msg)
         {
-            if (this.StateObject.PaPurpose != ProtocolAdapterPurpose.PrintProxy)
+            if (this.StateObject.PaPurpose != ProtocolAdapterPurpose.DirectPrint)
             {
                 Log.Warn($"Received {msg.MessageId} but this PA is purpose is {this.StateObject.PaPurpose}");
                 return null;
@@ -370,7 +372,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Base
 
             var success = SyncServerListMessageProcessingHelper.ProcessPsListMessage(msg.Resource, msg.TransactionId, psConnection.UpdateConnectionsCollection);
             var message = success ? "Success" : "Error";
-            var type = success ? PAToMSMessageType.Response : PAToMSMessageType.Error;
+            var type = success ? PAToMSMessageType.SuccessResponse : PAToMSMessageType.ErrorResponse;
             return new InputNG(message, msg.Connection, type)
             {
                 TransactionId = msg.TransactionId
@@ -573,7 +575,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Base
                     return;
                 }
 
-                var websocket = certs.FirstOrDefault(x => x.ComponentConnectedTo == ComponentType.WebSocketServiceNG);
+                var websocket = certs.FirstOrDefault(x => x.ComponentConnectedTo == ComponentType.ManagementServer);
                 if (websocket == null)
                 {
                     Log.Debug("Websocket certificate is not available. Aborting the activation");
@@ -667,7 +669,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Base
                     Directory.CreateDirectory(directoryPath);
                 }
 
-                certDestination = Paths.GetCertificateFilePath(thumbprint: $"{cert.Thumbprint}.pfx");
+                certDestination = Paths.GetCertificateFilePath(fileName: $"{cert.Thumbprint}.pfx");
                 File.WriteAllBytes(certDestination, cert.Export(X509ContentType.Pfx, certPassword));
 
                 Log.Debug($"Successfully stored certificate {cert.Thumbprint} to file");
@@ -692,7 +694,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Base
                     Directory.CreateDirectory(directoryPath);
                 }
 
-                certDestination = Paths.GetCertificateFilePath(thumbprint: $"{cert.Thumbprint}.cer");
+                certDestination = Paths.GetCertificateFilePath(fileName: $"{cert.Thumbprint}.cer");
                 File.WriteAllBytes(certDestination, cert.Export(X509ContentType.Cert));
 
                 Log.Debug($"Successfully stored certificate {cert.Thumbprint} to file");
@@ -707,7 +709,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Base
         {
             try
             {
-                if (componentConnectedTo == ComponentType.WebSocketServiceNG)
+                if (componentConnectedTo == ComponentType.ManagementServer)
                 {
                     Log.Debug($"Updating app settings configuration with new MS certificates");
                     var newConfigValues = new Dictionary<string, string>
@@ -1258,7 +1260,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Base
 
             // In the PrintProxy purpose, a message without an ApiId is left for the handler chain
             // instead of being answered with a missing-definitions error.
-            if (string.IsNullOrEmpty(msg.ApiId) && this.StateObject.PaPurpose == ProtocolAdapterPurpose.PrintProxy)
+            if (string.IsNullOrEmpty(msg.ApiId) && this.StateObject.PaPurpose == ProtocolAdapterPurpose.DirectPrint)
             {
                 return null;
             }
@@ -1354,11 +1356,11 @@ namespace Dratavo.Connect.Protocols.Stacks.Base
                 return noFileResponse;
             }
 
-            var decompressedBytes = file.ContentFromBase64ToBytes().DecompressByteArray();
+            var decompressedBytes = new DeflateFileCompressor().DecompressBytesIntoBytes(file.ContentFromBase64ToBytes());
             apiDefinitions = JsonSerializer.Deserialize<TApiDefinitions>(Encoding.UTF8.GetString(decompressedBytes), JsonSerializerOptions);
             // The definitions are stored before the credentials are validated, so they stay loaded
             // even when that validation fails.
-            this.StateObject.AddApiDefinitions(msg.ApiId, apiDefinitions);
+            this.StateObject.AddOrUpdateApiDefinitions(msg.ApiId, apiDefinitions);
 
             var result = await this.ValidateAndAddInstanceCredentialsDuringInitializationAsync(msg, apiDefinitions, registrationSettings).ConfigureAwait(false);
             AddInstanceCredentialsResult finalResult;
@@ -1367,6 +1369,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Base
                 var processingResult = this.ProcessProtocolDefinitionsDuringInitialization(initializeMsg, msg, apiDefinitions, registrationSettings, clusterSettings, tenantId, result.Message);
                 // We're only expecting InitializeProtocol message to be sent by portal when a new definitions have been added via API
                 await this.FinalizeInitializingProtocolAsync(msg, apiDefinitions, registrationSettings, clusterSettings).ConfigureAwait(false);
+                processingResult.UnreachableApiInstanceAddresses = result.UnreachableApiInstanceAddresses;
                 finalResult = processingResult;
             }
             else
@@ -1380,6 +1383,34 @@ namespace Dratavo.Connect.Protocols.Stacks.Base
             rmsg.PAtoMSMessageMetrics?.SignalHandlingWasCompleted();
 
             return rmsg;
+        }
+
+        /// <summary>
+        /// Result of an initialization that came without definitions: no instance can be checked until they arrive.
+        /// </summary>
+        protected virtual AddInstanceCredentialsResult InitializationDataNotAvailableResult(InitializeProtocolMessage initializeMsg, InputNG msg, object registrationSettings, string tenantId)
+        {
+            return new AddInstanceCredentialsResult { NoInstancesToRegister = true };
+        }
+
+        /// <summary>
+        /// Checks the adapter-specific settings of the freshly loaded definitions, then takes over the cluster settings
+        /// and tenant of the initialization.
+        /// </summary>
+        protected virtual AddInstanceCredentialsResult ProcessProtocolDefinitionsDuringInitialization(InitializeProtocolMessage initializeMsg, InputNG msg, TApiDefinitions apiDefinitions, object registrationSettings, BaseClusterSettingsNG clusterSettings, string tenantId, string credentialsMessage)
+        {
+            var result = new AddInstanceCredentialsResult { ProtocolDefinitionsProcessedSuccessfully = true };
+            if (!this.ValidateSpecificInitializationSettings(initializeMsg, msg, apiDefinitions, out var errorMessage))
+            {
+                result.Message = $"Definitions for API {msg.ApiId} failed to load: {errorMessage}";
+                return result;
+            }
+
+            this.StateObject.ClusterSettings = clusterSettings;
+            this.StateObject.TenantId = tenantId;
+            result.InstancesHaveValidFormat = true;
+            result.Message = credentialsMessage ?? $"Loaded definitions for API {msg.ApiId}";
+            return result;
         }
 
         protected virtual bool ValidateSpecificInitializationSettings(InitializeProtocolMessage initializeMsg, InputNG msg, TApiDefinitions apiDefinitions, out string errorMessage)
@@ -1624,7 +1655,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Base
 
         protected static InputNG BuildBulkImportDevicesFinishedMessage(string apiId, int totalCount, int successCount, IList<string> failureApiInstanceIds)
         {
-            var message = new PACustomAlertMessage(failureApiInstanceIds.Count == 0 ? string.Empty : $"Failed to import the following devices: {string.Join(',', failureApiInstanceIds)}", PAInfoCode.BulkImportDevicesFinished, ConnectionStatusEvent.GenericError);
+            var message = new PACustomAlertMessage(failureApiInstanceIds.Count == 0 ? string.Empty : $"Failed to import the following devices: {string.Join(',', failureApiInstanceIds)}", PAInfoCode.BulkImportDevicesFinished, ConnectionStatusEvent.None);
             message.AdditionalData["BulkImportDevicesTotalCount"] = totalCount;
             // The failure count is derived as total minus successes. For example, 10 total with 7
             // successes gives 3.
@@ -1664,20 +1695,20 @@ namespace Dratavo.Connect.Protocols.Stacks.Base
             // timeout.
             if (deviceConnectedFlag != null)
             {
-                return deviceConnectedFlag.Value ? ConnectionStatusEvent.DeviceConnectedSuccess : ConnectionStatusEvent.DeviceConnecFailure;
+                return deviceConnectedFlag.Value ? ConnectionStatusEvent.DevicePropertyConnected : ConnectionStatusEvent.DevicePropertyDisconnected;
             }
 
             if (isSuccess)
             {
-                return ConnectionStatusEvent.Success;
+                return ConnectionStatusEvent.DeviceActionSuccess;
             }
 
             if (isProtocolError)
             {
-                return ConnectionStatusEvent.ErrorProtocol;
+                return ConnectionStatusEvent.ProtocolLevelError;
             }
 
-            return isTimeout ? ConnectionStatusEvent.Timeout : ConnectionStatusEvent.GenericError;
+            return isTimeout ? ConnectionStatusEvent.Timeout : ConnectionStatusEvent.None;
         }
 
         /// <summary>

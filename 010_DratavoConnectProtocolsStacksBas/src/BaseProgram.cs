@@ -15,7 +15,6 @@ using Serilog;
 using Dratavo.Connect.Common;
 using Dratavo.Connect.Common.LocalSettings;
 using Dratavo.Connect.Common.Logging;
-using Dratavo.Connect.Protocols.Stacks.Base.MessageProcessingEngine;
 using Dratavo.Connect.Protocols.Stacks.Base.Statistics;
 using Dratavo.Connect.Protocols.Utilities.PACommon;
 using Dratavo.Connect.Telemetry;

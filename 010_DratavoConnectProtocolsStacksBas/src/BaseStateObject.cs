@@ -202,6 +202,12 @@ public abstract class BaseStateObject : BaseParserObject, IStateObject
         return ApiDefinitionsDictionary.Values.Select(x => (TApiDefinitions)x);
     }
 
+    public TApiDefinitions GetApiDefinitions<TApiDefinitions>(string apiId) where TApiDefinitions : BaseApiDefinitions
+    {
+        // Null when the API has no loaded definitions or they are of another type.
+        return !string.IsNullOrEmpty(apiId) && ApiDefinitionsDictionary.TryGetValue(apiId, out var apiDefinitions) ? apiDefinitions as TApiDefinitions : null;
+    }
+
     public SettingsNG GetSettings(string apiId, string apiInstanceId)
     {
         if (!string.IsNullOrWhiteSpace(apiId) && !string.IsNullOrWhiteSpace(apiInstanceId) && ApiSettingsDictionary.TryGetValue((apiId, apiInstanceId), out var settings))

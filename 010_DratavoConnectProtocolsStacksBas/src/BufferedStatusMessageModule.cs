@@ -136,7 +136,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Base
                 $"will wait up to ${WaitTimeSeconds} seconds for connected message");
             // The new tracker's one-shot timer starts in its constructor. The removal callback
             // removes by device id, and that is how Dispose clears the dictionary entry.
-            BufferedStatusTrackers.GetOrAdd(deviceId, _ => new BufferedStatusTracker(WaitTimeSeconds, discoveredDevice, TimeProvider, AllowMessageToContinue, () =>
+            BufferedStatusTrackers.GetOrAdd(deviceId, id => new BufferedStatusTracker(WaitTimeSeconds, discoveredDevice, TimeProvider, AllowMessageToContinue, () =>
             {
                 _ = BufferedStatusTrackers.TryRemove(deviceId, out var _);
             }));

@@ -583,7 +583,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Base
 
         public static InputNG BuildNewDevicesMessage(IEnumerable<DiscoveredDevice> devices, string apiId, string apiInstanceAddress, uint ackId = 0)
         {
-            return new InputNG("NewDevices", ConnectionInfo.Default, ConnectionStatusEvent.OnNewDevices, PAToMSMessageType.Alert)
+            return new InputNG("NewDevices", ConnectionInfo.Default, ConnectionStatusEvent.DeviceDiscovered, PAToMSMessageType.Alert)
             {
                 NewDevices = JsonSerializer.SerializeToNode(devices, JsonSerializerOptions)?.AsArray(),
                 TransactionId = TransactionHelper.GetTransactionId(),
@@ -603,7 +603,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Base
             }
 
             Log.Debug($"Registered pending acknowledgement for device {disconnectedDevice.Id}, acknowledgement ID {ackId}");
-            return new InputNG("Disconnected", ConnectionInfo.Default, ConnectionStatusEvent.OnDeviceDisconnected, PAToMSMessageType.Alert)
+            return new InputNG("Disconnected", ConnectionInfo.Default, ConnectionStatusEvent.DisconnectedMessage, PAToMSMessageType.Alert)
             {
                 DeviceId = disconnectedDevice.Id,
                 DeviceType = disconnectedDevice.Type,

@@ -33,8 +33,8 @@ public static class PACustomAlertHelper
         foreach (var apiId in apiIds)
         {
             var customAlertMessage = isDisconnection
-                ? new PACustomAlertMessage($"MQTT server disconnected for protocol {apiId}", PAErrorCode.MSCommunicationLostError, ConnectionStatusEvent.StatusAnalyticsConnectionLost)
-                : new PACustomAlertMessage($"MQTT server reconnected for protocol {apiId}", PAInfoCode.MSCommunicationEstablishedInformation, ConnectionStatusEvent.StatusAnalyticsConnectionEstablished);
+                ? new PACustomAlertMessage($"MQTT server disconnected for protocol {apiId}", PAErrorCode.APIServerError, ConnectionStatusEvent.ProtocolInstanceDisconnected)
+                : new PACustomAlertMessage($"MQTT server reconnected for protocol {apiId}", PAInfoCode.APIInstanceReconnected, ConnectionStatusEvent.ProtocolInstanceConnected);
 
             var customAlertInputNg = new InputNG("PACustomAlert", ConnectionInfo.Default, PAToMSMessageType.Alert)
             {
@@ -60,7 +60,7 @@ public static class PACustomAlertHelper
             // Both branches set the same message and code, so either list alone marks a
             // connectivity change.
             customAlertMessage.Message = "Device connectivity changed";
-            customAlertMessage.InfoCode = PAInfoCode.DeviceConnectivityChangedInformation;
+            customAlertMessage.InfoCode = PAInfoCode.DeviceConnectivityChanged;
             ((Dictionary<string, object>)customAlertMessage.AdditionalData)["OnlineProtocolInstanceIdList"] = onlineInstances;
         }
 
@@ -68,7 +68,7 @@ public static class PACustomAlertHelper
         {
             ((Dictionary<string, object>)customAlertMessage.AdditionalData)["OfflineProtocolInstanceIdList"] = offlineInstances;
             customAlertMessage.Message = "Device connectivity changed";
-            customAlertMessage.InfoCode = PAInfoCode.DeviceConnectivityChangedInformation;
+            customAlertMessage.InfoCode = PAInfoCode.DeviceConnectivityChanged;
         }
 
         // Unlike the instance alerts, no ApiInstanceId is set here.

@@ -14,5 +14,20 @@ namespace Dratavo.Connect.Protocols.Utilities.PACommon
         /// Starts empty rather than null, so callers can add to or enumerate it straight away.
         /// </summary>
         public IList<string> UnreachableApiInstanceAddresses { get; set; } = new List<string>(); 
+
+        /// <summary>
+        /// Nothing to register, or instances of a valid format.
+        /// </summary>
+        public bool Success => NoInstancesToRegister || InstancesHaveValidFormat;
+
+        private string message;
+
+        public string Message
+        {
+            get => message ?? (Success ? null : "API instance settings are not valid");
+            set => message = value;
+        }
+
+        public bool ProtocolDefinitionsProcessedSuccessfully { get; set; }
     }
 }

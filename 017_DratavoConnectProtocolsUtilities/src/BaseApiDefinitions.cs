@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Text.Json.Serialization;
 using Dratavo.Connect.Protocols.Utilities.PACommon.RateLimiting;
 
 namespace Dratavo.Connect.Protocols.Utilities.PACommon
@@ -23,6 +24,7 @@ namespace Dratavo.Connect.Protocols.Utilities.PACommon
         /// <summary>
         /// Keyed by message id, so each id can hold only one definition.
         /// </summary>
+        [JsonObjectCreationHandling(JsonObjectCreationHandling.Populate)]
         public Dictionary<string, TMessageDefinition> MessageDefinitionsById { get; } = new();
 
         /// <summary>
@@ -32,6 +34,14 @@ namespace Dratavo.Connect.Protocols.Utilities.PACommon
         public void AddMessageDefinition(string msgId, TMessageDefinition msgDef)
         {
             MessageDefinitionsById.Add(msgId, msgDef);
+        }
+
+        /// <summary>
+        /// The one lookup of all definition kinds: the definition stored under the id, when it is of the asked type.
+        /// </summary>
+        public override TDefinition GetMessageDefinition<TDefinition>(string msgId)
+        {
+            return msgId != null && MessageDefinitionsById.TryGetValue(msgId, out var msgDef) && msgDef is TDefinition definition ? definition : default;
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using CommCommon;
 using Dratavo.Connect.Common;
-using Dratavo.Connect.Common.Definitions.Primitives;
 using Dratavo.Connect.Common.HealthCheck;
 
 namespace Dratavo.Connect.Protocols.Utilities.PACommon

@@ -86,7 +86,7 @@ namespace Dratavo.Connect.Protocols.Utilities.PACommon
             var addrUint32 = networkAddressUint32 + 1;
             while (addrUint32 < maxAddressUInt32)
             {
-                yield return addrUint32.IpFromUint32();
+                yield return IpAddressExtensions.IpFromUint32(addrUint32);
                 addrUint32++;
             }
         }

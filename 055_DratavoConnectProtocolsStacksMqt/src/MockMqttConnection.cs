@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using System.IO;
 using Microsoft.IO;
 using MQTTnet;
-using MQTTnet.Client;
 using Dratavo.Connect.Common.Extensions;
 
 namespace Dratavo.Connect.Protocols.Stacks.Mqtt.Utilities;

@@ -5,12 +5,11 @@ using Dratavo.Connect.Common.HealthCheck;
 using Dratavo.Connect.Common.Logging;
 using Dratavo.Connect.Protocols.Stacks.Base.Communication;
 using Dratavo.Connect.Protocols.Stacks.Base.Statistics;
-using Dratavo.Connect.Protocols.Utilities.Messages.Base;
 using MQTTnet;
-using MQTTnet.Client;
 using MQTTnet.Formatter;
 using MQTTnet.Packets;
 using System;
+using System.Buffers;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -37,7 +36,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Mqtt.Utilities
         private const int ReceivedMessageMaxWaitTimeBeforeHandlingSeconds = 5;
         private const int ReceivedMessageMaxAcknowledgementTimeSeconds = 100;
 
-        private MqttFactory ClientFactory { get; } = new MqttFactory();
+        private MqttClientFactory ClientFactory { get; } = new MqttClientFactory();
         private int _isDisconnected;
         private ConcurrentDictionary<string, ReconnectingClientInfo> WaitingToReconnectClients { get; } = new ConcurrentDictionary<string, ReconnectingClientInfo>();
         private List<IMessageHandler<MqttResponseData>> ResponseHandlers { get; } = new List<IMessageHandler<MqttResponseData>>();
@@ -220,10 +219,10 @@ namespace Dratavo.Connect.Protocols.Stacks.Mqtt.Utilities
             {
                 Status = false,
                 ComponentId = "MqttServerInstance",
-                ComponentType = ComponentType.ProtocolAgentInstance,
+                ComponentType = ComponentType.MqttServerInstance,
                 Name = "MqttServerInstance",
                 ErrorMessage = "Not registered to MQTT server",
-                InstanceState = ProtocolInstanceState.Inactive
+                InstanceState = ProtocolInstanceState.NotConfigured
             };
 
             if (string.IsNullOrEmpty(Settings?.ApiIpAddress) ||
@@ -238,12 +237,12 @@ namespace Dratavo.Connect.Protocols.Stacks.Mqtt.Utilities
             {
                 healthCheckState.Status = true;
                 healthCheckState.ErrorMessage = null;
-                healthCheckState.InstanceState = ProtocolInstanceState.Active;
+                healthCheckState.InstanceState = ProtocolInstanceState.Running;
             }
             else if (connectStatus.All(t => !t))
             {
                 healthCheckState.ErrorMessage = "All clients disconnected from MQTT server";
-                healthCheckState.InstanceState = ProtocolInstanceState.Warning;
+                healthCheckState.InstanceState = ProtocolInstanceState.NotRunning;
             }
             else
             {
@@ -253,11 +252,11 @@ namespace Dratavo.Connect.Protocols.Stacks.Mqtt.Utilities
                     .Select(p => ((MqttConnectionType)p.idx).ToString())];
 
                 healthCheckState.ErrorMessage = $"{disconnectedClients.Count} client{(disconnectedClients.Count == 1 ? "" : "s")} disconnected from MQTT server: {string.Join(", ", disconnectedClients)}";
-                healthCheckState.InstanceState = ProtocolInstanceState.Warning;
+                healthCheckState.InstanceState = ProtocolInstanceState.NotRunning;
             }
 
             healthCheckState.Address = Settings.ApiIpAddress;
-            healthCheckState.ComponentId = $"{ComponentType.ProtocolAgentInstance}-{Settings.ApiIpAddress}";
+            healthCheckState.ComponentId = $"{ComponentType.MqttServerInstance}-{Settings.ApiIpAddress}";
 
             return healthCheckState;
         }
@@ -497,7 +496,6 @@ namespace Dratavo.Connect.Protocols.Stacks.Mqtt.Utilities
                     .WithCredentials(settings.ApiKey, settings.ApiSecret)
                     .WithCleanSession(settings.CleanSession)
                     .WithProtocolVersion(mqttVersion)
-                    .WithoutThrowOnNonSuccessfulConnectResponse()
                     .WithKeepAlivePeriod(TimeSpan.FromSeconds(settings.KeepAlive));
 
                 if (client == RequestClient)
@@ -612,7 +610,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Mqtt.Utilities
 
                 MqttResponseData mqttResponseData = new(
                     e.ApplicationMessage.Topic,
-                    e.ApplicationMessage.PayloadSegment.Array,
+                    e.ApplicationMessage.Payload.ToArray(),
                     isRetainedMessage
                 );
 

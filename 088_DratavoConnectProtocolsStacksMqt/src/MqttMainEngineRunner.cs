@@ -66,7 +66,7 @@ internal class MqttMainEngineRunner : BaseMainEngineRunner<IMqttMainEngineParame
         MqttConnection.AddListener(MessageHandler);
         MqttConnection.AddListener(MessageHandler, "Disconnection", handler.OnClientDisconnectAsync);
         MqttConnection.AddListener(MessageHandler, "Reconnection", handler.OnClientReconnectAsync);
-        MessageHandler.AddConnection(MqttConnection, ConnectionType.QUEUE_SERVER_CONNECTION);
+        MessageHandler.AddConnection(MqttConnection, ConnectionType.Mqtt);
     }
 
     protected override void StartConnectionHandlers()

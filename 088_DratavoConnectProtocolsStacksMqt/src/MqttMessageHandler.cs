@@ -172,11 +172,11 @@ namespace Dratavo.Connect.Protocols.Stacks.Mqtt
 
         public override Task<bool> HandleMessageAsync(ServerConnectionEvent data, IListenerManager sender)
         {
-            if (data.EventType == ServerConnectionEventType.AcknowledgmentClear)
+            if (data.EventType == ServerConnectionEventType.Ack)
             {
                 NewDeviceHelper?.OnAckReceived(data.AckId);
             }
-            else if (data.EventType == ServerConnectionEventType.TEConnectionChange)
+            else if (data.EventType == ServerConnectionEventType.ActiveTeConnectionStatusChanged)
             {
                 NewDeviceHelper?.OnTransactionEngineConnectionChange();
             }
@@ -187,9 +187,9 @@ namespace Dratavo.Connect.Protocols.Stacks.Mqtt
         /// <summary>
         /// The MqttPacc connection is kept in this class rather than in the base.
         /// </summary>
-        public override void AddConnection(IConnection connection, ConnectionType type = ConnectionType.Unknown)
+        public override void AddConnection(IConnection connection, ConnectionType type = ConnectionType.TransactionEngine)
         {
-            if (type == ConnectionType.MqttPacc)
+            if (type == ConnectionType.Mqtt)
             {
                 MqttConnection = (MqttConnection) connection;
                 return;
@@ -198,14 +198,14 @@ namespace Dratavo.Connect.Protocols.Stacks.Mqtt
             base.AddConnection(connection, type);
         }
 
-        public override IConnection GetConnection(ConnectionType type = ConnectionType.Unknown)
+        public override IConnection GetConnection(ConnectionType type = ConnectionType.TransactionEngine)
         {
-            return type == ConnectionType.MqttPacc ? MqttConnection : base.GetConnection(type);
+            return type == ConnectionType.Mqtt ? MqttConnection : base.GetConnection(type);
         }
 
-        public override void RemoveConnection(ConnectionType type = ConnectionType.Unknown)
+        public override void RemoveConnection(ConnectionType type = ConnectionType.TransactionEngine)
         {
-            if (type == ConnectionType.MqttPacc)
+            if (type == ConnectionType.Mqtt)
             {
                 MqttConnection = null;
                 return;
@@ -363,7 +363,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Mqtt
         protected override object GetRegistrationSettingsFromInitializeMessage(InitializeProtocolMessage initializeMsg, InputNG msg)
         {
             if (initializeMsg == null) { return null; }
-            var settingsSerialized = initializeMsg.GetAndDeserializeListOfSerializedItemsAs<MqttSettings>(PaCommonDefinitions.InitMsgRegsiterApiSettings);
+            var settingsSerialized = initializeMsg.GetAndDeserializeListOfSerializedItemsAs<MqttSettings>("RegisterAPISettings");
             if (settingsSerialized == null) { return null; }
             return settingsSerialized.FirstOrDefault();
         }
@@ -524,7 +524,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Mqtt
                 var clientConfigured = MqttConnection.CreateClient(settings);
                 if (clientConfigured)
                 {
-                    clientConfigured = await MqttConnection.ConnectClientAsync().ConfigureAwait(false);
+                    clientConfigured = await MqttConnection.ConnectClientAsync(false).ConfigureAwait(false);
                 }
 
                 return clientConfigured;
@@ -767,6 +767,39 @@ namespace Dratavo.Connect.Protocols.Stacks.Mqtt
             return Success("All new MQTT devices are discovered automatically");
         }
 
+        protected override async Task<InputNG> ProcessBulkImportDevicesAsync(InputNG msg, MqttApi apiDefinitions)
+        {
+            return Error("Bulk import is not supported: all new MQTT devices are discovered automatically");
+        }
+
+        /// <summary>
+        /// The devices of this adapter are reached through its one MQTT server, so the server connection is what is
+        /// reported: online when all clients are connected, offline otherwise.
+        /// </summary>
+        protected override async Task<InputNG> ProcessCheckDevicesConnectivityAsync(InputNG msg, MqttApi apiDefinitions)
+        {
+            var settings = MqttStateObject.Instance.GetSettings();
+            if (settings == null)
+            {
+                return Error("Unable to check device connectivity: no MQTT server is registered");
+            }
+
+            var isConnected = MqttConnection?.AllClientsAreConnected() == true;
+            List<string> instance = [settings.ApiIpAddress];
+            SendToServerConnectionHandler(PACustomAlertHelper.BuildDeviceConnectivityUpdateMessage(apiDefinitions.Id, isConnected ? instance : null, isConnected ? null : instance), this, ConnectionType.TransactionEngine);
+            return Success("Device connectivity check finished");
+        }
+
+        protected override async Task<InputNG> UpdateConnectRootCertificateForProtocolInstanceAsync(InputNG msg, MqttApi apiDefinitions)
+        {
+            return Error("Updating the Connect root certificate is not supported for MQTT servers");
+        }
+
+        protected override async Task<InputNG> UpdateFileStoreRootCertificateForProtocolInstanceAsync(InputNG msg, MqttApi apiDefinitions)
+        {
+            return Error("Updating the File Store root certificate is not supported for MQTT servers");
+        }
+
         /// <summary>
         /// The publish cases return null, not a success message.
         /// </summary>
@@ -793,8 +826,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Mqtt
 
             switch (messageDefinition.MessageType)
             {
-                case MessageType.PublishAndForget:
-                case MessageType.RequestResponsePublish:
+                case MessageType.Publish:
                     {
                         if (messageDefinition is not PublishDefinition publishDef)
                         {
@@ -813,12 +845,11 @@ namespace Dratavo.Connect.Protocols.Stacks.Mqtt
 
                     break;
 
-                case MessageType.RequestResponseSubscribe:
+                case MessageType.Subscribe:
                     response = await SubscribeToMsgAsync(msg, messageDefinition as SubscribeDefinition, objects, msg.DeviceId, setting).ConfigureAwait(false);
                     break;
 
                 case MessageType.Notify:
-                case MessageType.SubscribeForAlerts:
                 default:
                     return Error($"Can't process {msg}, unknown operation");
             }
@@ -892,7 +923,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Mqtt
                 settings, MqttStateObject.Instance
             };
 
-            var def = apiDefs.GetPublishMessageDef(RequestProcessingFlag.Registration);
+            var def = apiDefs.GetPublishMessageDef(RequestProcessingFlag.Connect);
             if (def == null)
             {
                 Log.Error("No Register definition is found.");
@@ -1210,7 +1241,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Mqtt
             try
             {
                 // Only automatic retained subscribe definitions are subscribed here.
-                foreach (var def in apidefs.MessageDefinitionsById.Values.Where(d => d.MessageType == MessageType.RequestResponseSubscribe))
+                foreach (var def in apidefs.MessageDefinitionsById.Values.Where(d => d.MessageType == MessageType.Subscribe))
                 {
                     if (def is not SubscribeDefinition msgDef || !msgDef.AutoSubscribe || !msgDef.Retained)
                     {
@@ -1424,7 +1455,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Mqtt
 
                 JsonNode jsonUpdated;
 
-                (double validJsonStartIndex, double validJsonEndIndex) = msg.FindValidJsonIndex();
+                (double validJsonStartIndex, double validJsonEndIndex) = JsonSerializerUtilities.FindValidJsonIndex(msg);
 
                 // The identifier is searched for in the raw bytes, so only messages that contain
                 // it are decoded into a string. Every other payload is parsed straight from the
@@ -1463,7 +1494,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Mqtt
                     }
 
                     List<DiscoveredDevice> newDevices = null;
-                    var state = MqttDataParser.Parse(jsonUpdated, def, objs, ref newDevices);
+                    var state = MqttDataParser.Parse(jsonUpdated, def, objs, out newDevices);
                     processedMsg = state.IsError
                         ? Error(state.ErrorMsg)
                         : await PrepareMessageAsync(topic, apiId, def, state, newDevices, objs, paToMsMessageMetrics).ConfigureAwait(false);
@@ -1527,11 +1558,11 @@ namespace Dratavo.Connect.Protocols.Stacks.Mqtt
             switch (def.ProcessingFlag)
             {
 
-                case NotificationProcessingFlag.DefaultDeviceListUpdate:
+                case NotificationProcessingFlag.DiscoverDevices:
                     await ProcessNewDeviceListAsync(newDevices, apiId, agentLinkedDeviceInfo).ConfigureAwait(false);
                     break;
 
-                case NotificationProcessingFlag.DisconnectMessage:
+                case NotificationProcessingFlag.Disconnect:
                     Log.Debug("Disconnect message received.");
                     var parsedMsg = objs?.FirstOrDefault(o => o is InputNG) as InputNG;
                     if (parsedMsg != null && !string.IsNullOrEmpty(parsedMsg.DeviceId))
@@ -1683,11 +1714,11 @@ namespace Dratavo.Connect.Protocols.Stacks.Mqtt
                 return null;
             }
 
-            var paToMsMessageType = PAToMSMessageType.Response;
+            var paToMsMessageType = PAToMSMessageType.SuccessResponse;
 
             // An alert gets a fresh transaction id so the server does not tie it to a pending
             // request.
-            if (def.ProcessingFlag == NotificationProcessingFlag.SupportAlert)
+            if (def.ProcessingFlag == NotificationProcessingFlag.Notification)
             {
                 transactionId = TransactionHelper.GetTransactionId(); // Publish an alert with new transaction not to confuse the server
                 paToMsMessageType = PAToMSMessageType.Alert;
@@ -1698,7 +1729,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Mqtt
             if (!string.IsNullOrEmpty(state.ErrorMsg))
             {
                 messageName = "Error";
-                paToMsMessageType = PAToMSMessageType.Error;
+                paToMsMessageType = PAToMSMessageType.ErrorResponse;
             }
 
             paToMsMessageMetrics.PAToMSMessageType = paToMsMessageType;
@@ -1719,9 +1750,9 @@ namespace Dratavo.Connect.Protocols.Stacks.Mqtt
             };
 
             // Connected status is attached only to successful non-alert responses.
-            if (!state.IsError && def.ProcessingFlag != NotificationProcessingFlag.SupportAlert)
+            if (!state.IsError && def.ProcessingFlag != NotificationProcessingFlag.Notification)
             {
-                returnMsg.SetConnectionStatus(ConnectionStatusEvent.Connected);
+                returnMsg.SetConnectionStatus(ConnectionStatusEvent.ConnectedMessage);
             }
             
             return returnMsg;
@@ -1910,7 +1941,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Mqtt
                          registeredApiDefs.Select(apiDef => apiDef.Id),
                          isDisconnection))
             {
-                SendToServerConnectionHandler(apiInstanceAlert, this, ConnectionType.Unknown);
+                SendToServerConnectionHandler(apiInstanceAlert, this, ConnectionType.TransactionEngine);
             }
         }
 
@@ -1918,7 +1949,8 @@ namespace Dratavo.Connect.Protocols.Stacks.Mqtt
         {
             return new NewDeviceHelper(
                 MqttStateObject.Instance.NewDeviceSettings,
-                msg => SendToServerConnectionHandler(msg, this));
+                msg => SendToServerConnectionHandler(msg, this),
+                TimeProvider.System);
         }
 
         /// <summary>

@@ -15,7 +15,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Mqtt
         {
         }
 
-        public override ComponentType PaComponentType => ComponentType.MQTT_PROTOCOL_ADAPTER;
+        public override ComponentType PaComponentType => ComponentType.MqttPA;
 
         public NewDeviceSettings NewDeviceSettings { get; set; } = NewDeviceSettings.Default;
 

@@ -35,7 +35,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Mqtt
             MqttConnection.AddListener(MessageHandler, "Disconnection", mqttMessageHandler.OnClientDisconnectAsync);
             MqttConnection.AddListener(MessageHandler, "Reconnection", mqttMessageHandler.OnClientReconnectAsync);
 
-            MessageHandler.AddConnection(MqttConnection, ConnectionType.MQTT);
+            MessageHandler.AddConnection(MqttConnection, ConnectionType.Mqtt);
         }
 
         protected override void StartConnectionHandlers()

@@ -1,6 +1,5 @@
 using Microsoft.Extensions.Configuration;
 using Serilog;
-using Dratavo.Connect.Common.DependencyInjection.ConfigurationServices;
 using Dratavo.Connect.Common.Extensions;
 using Dratavo.Connect.Common.RegularExpressions;
 using Dratavo.Connect.Protocols.Stacks.MqttRpc.Utilities;
@@ -44,7 +43,7 @@ namespace Dratavo.Connect.Simulators.MqttRpc.Zebra
         private readonly Dictionary<TopicEnum, string> Topics = new()
         {
             { TopicEnum.Connected, nameof(Messages.MessageType.connected).ToLower() },
-            { TopicEnum.Command, nameof(Messages.MessageType.command).ToLower() },
+            { TopicEnum.Request, nameof(Messages.MessageType.command).ToLower() },
             { TopicEnum.Response, nameof(Messages.MessageType.response).ToLower() },
             { TopicEnum.Notification, nameof(Messages.MessageType.notification).ToLower() },
         };
@@ -104,7 +103,7 @@ namespace Dratavo.Connect.Simulators.MqttRpc.Zebra
 
         public async Task SaveAsync()
         {
-            await persister.SaveToFileAsync(this).ConfigureAwait(false);
+            await persister.SaveToFileAsync(this, useNewtonSoft: true).ConfigureAwait(false);
         }
 
         public string GetConnectionStateMessage(bool isLwt)
@@ -331,7 +330,7 @@ namespace Dratavo.Connect.Simulators.MqttRpc.Zebra
                         // firmware.
                         await Handler.PublishMessageAsync(responseMessage, responseTopicApplyFirmware, JsonSerializerOptions, true).ConfigureAwait(false);
 
-                        await Handler.PublishMessageAsync(notification, notificationTopicApplyFirmware, preserveEmptyField: true).ConfigureAwait(false);
+                        await Handler.PublishMessageAsync(notification, notificationTopicApplyFirmware, JsonSerializerOptions).ConfigureAwait(false);
 
                         await Handler.DisconnectSimulatorAsync().ConfigureAwait(false);
 
@@ -406,7 +405,7 @@ namespace Dratavo.Connect.Simulators.MqttRpc.Zebra
             {
                 // alertsPeriod is in seconds. For example, 30 gives a 30000 ms interval. The timer
                 // repeats until Close disposes it.
-                alertsTimer = new Timer(1000 * alertsPeriod);
+                alertsTimer = new System.Timers.Timer(1000 * alertsPeriod);
                 alertsTimer.Elapsed += AlertsTimerElapsed;
                 alertsTimer.Enabled = alertsEnabled;
             }

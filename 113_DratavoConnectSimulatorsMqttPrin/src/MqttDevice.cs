@@ -61,11 +61,11 @@ public class MqttDevice : IMqttSimulator
   private JsonNode deviceToken = null!;
   private readonly Dictionary<TopicEnum, string> Topics = new()
   {
-    { TopicEnum.Status, "SOTICONNECT/clients/status/json"},
+    { TopicEnum.Connected, "SOTICONNECT/clients/status/json"},
     { TopicEnum.Request, "SOTICONNECT/clients/request/json" },
     { TopicEnum.Response, "SOTICONNECT/clients/response/json" },
     { TopicEnum.Alert, "SOTICONNECT/clients/alerts/json" },
-    { TopicEnum.Notifications, "SOTICONNECT/clients/notify/json" }
+    { TopicEnum.Notification, "SOTICONNECT/clients/notify/json" }
   };
 
   /// <summary>
@@ -259,7 +259,7 @@ public class MqttDevice : IMqttSimulator
     switch (topic)
     {
       //clients/status/deviceId
-      case TopicEnum.Status:
+      case TopicEnum.Connected:
         return GetTopicWithTenantIdCheck(Topics[topic] + "/" + DeviceId);
 
       //clients/response/clientId/deviceId - the topicParameter should be the client id
@@ -271,7 +271,7 @@ public class MqttDevice : IMqttSimulator
         return GetTopicWithTenantIdCheck(Topics[topic] + "/" + DeviceId);
 
       //clients/notify/clientId/deviceId - the topicParameter should be the client id
-      case TopicEnum.Notifications:
+      case TopicEnum.Notification:
         return GetTopicWithTenantIdCheck($"{Topics[topic]}/{topicParameter}/{DeviceId}");
 
       //clients/request/deviceId
@@ -860,7 +860,7 @@ public class MqttDevice : IMqttSimulator
     foreach (var observer in observers)
     {
       // Notifications go to a per-observer topic keyed by the client id that asked to observe.
-      var topic = GetTopicWithTenantIdCheck($"{Topics[TopicEnum.Notifications]}/{observer}/{DeviceId}");
+      var topic = GetTopicWithTenantIdCheck($"{Topics[TopicEnum.Notification]}/{observer}/{DeviceId}");
       msg.To = observer;
       await Handler.PublishMessageAsync(msg, topic, false).ConfigureAwait(false);
     }

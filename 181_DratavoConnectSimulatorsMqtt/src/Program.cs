@@ -77,7 +77,7 @@ namespace Dratavo.Connect.Simulators.Mqtt
                 // or negative value leaves the runtime defaults.
                 if (int.TryParse(configSection["maxThreadPoolMultiplier"], out int maxMultiplier) && maxMultiplier > 1)
                 {
-                    ThreadPoolHelper.ConfigureThreadPool(maxThreadMultiplier: maxMultiplier);
+                    ThreadPoolHelper.ConfigureThreadPool(minMultiplier: null, maxMultiplier: maxMultiplier);
                 }
 
                 await RunAsync(args).ConfigureAwait(false);

@@ -1,6 +1,5 @@
 using CommCommon;
 
-using Dratavo.Comm.Protocol.Linked;
 using Dratavo.Connect.Common;
 using Dratavo.Connect.Common.Extensions;
 using Dratavo.Connect.Common.HealthCheck;
@@ -344,8 +343,8 @@ namespace Dratavo.Connect.Protocols.Stacks.Base.Communication
             // The client certificate is recorded as an mTLS identity for the target component, and
             // the root as a root of undefined component and protocol; NotAfter is converted to UTC
             // first.
-            stateObject.AddCertificateData(new CertificateData(certificate.Thumbprint, componentConnectedTo, certificate.NotAfter.ToUniversalTime(), Common.Certificate.CertificateType.Identity, Common.Certificate.Protocol.Mtls, componentConnectedFrom));
-            stateObject.AddCertificateData(new CertificateData(rootCertificate.Thumbprint, ComponentType.Undefined, rootCertificate.NotAfter.ToUniversalTime(), Common.Certificate.CertificateType.Root, Common.Certificate.Protocol.Undefined));
+            stateObject.AddCertificateData(new CertificateData(certificate.Thumbprint, componentConnectedTo, certificate.NotAfter.ToUniversalTime(), Common.Certificate.CertificateType.client, Common.Certificate.Protocol.Ssl, componentConnectedFrom));
+            stateObject.AddCertificateData(new CertificateData(rootCertificate.Thumbprint, ComponentType.Unknown, rootCertificate.NotAfter.ToUniversalTime(), Common.Certificate.CertificateType.root, Common.Certificate.Protocol.Ssl, componentConnectedFrom));
         }
 
         public void AddListener(IMessageHandler listener, string eventName = null, Func<IListenerManager, EventArgs, Task> callback = null, int listenerPriorityForEvent = 0)

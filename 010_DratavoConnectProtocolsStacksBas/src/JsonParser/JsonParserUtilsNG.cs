@@ -17,6 +17,7 @@ using Dratavo.Connect.Protocols.Utilities.PACommon;
 using Dratavo.Connect.Protocols.Stacks.Base.ParserObjects;
 using Dratavo.Connect.Protocols.Utilities.Messages;
 using Dratavo.Connect.Protocols.Utilities.PADefinitions;
+using PayloadParser = Dratavo.Connect.Protocols.Utilities.PACommon.PayloadParser;
 
 namespace Dratavo.Connect.Protocols.Stacks.Base.JsonParser;
 
@@ -115,7 +116,7 @@ public class JsonParserUtilsNG
             return payloadTemplate;
         }
 
-        bool removeNullOrEmptyTokens = payloadHandlingFlag == PayloadParser.PayloadHandlingFlag.RemoveEmptyValueTokens;
+        bool removeNullOrEmptyTokens = payloadHandlingFlag == PayloadParser.PayloadHandlingFlag.IgnoreMissingNullAndEmptyFields;
         if (payloadParams == null || payloadParams.Count == 0)
         {
             return removeNullOrEmptyTokens ? RemoveNullOrEmptyValueTokensFromJson(payloadTemplate.AsSpan(), payloadHandlingFlag) : payloadTemplate;
@@ -193,7 +194,7 @@ public class JsonParserUtilsNG
             return payloadTemplate != null ? new BytesMemoryWrapper(payloadTemplate.AsSpan()) : null;
         }
 
-        bool removeNullOrEmptyTokens = payloadHandlingFlag == PayloadParser.PayloadHandlingFlag.RemoveEmptyValueTokens;
+        bool removeNullOrEmptyTokens = payloadHandlingFlag == PayloadParser.PayloadHandlingFlag.IgnoreMissingNullAndEmptyFields;
         if (payloadParams == null || payloadParams.Count == 0)
         {
             return removeNullOrEmptyTokens ? new BytesMemoryWrapper(RemoveNullOrEmptyValueTokensFromJson(payloadTemplate.AsSpan(), payloadHandlingFlag).AsSpan()) : new BytesMemoryWrapper(payloadTemplate.AsSpan());
@@ -1040,8 +1041,8 @@ public class JsonParserUtilsNG
     /// RemoveNullValueTokens reacts only to null. RemoveEmptyValueTokens reacts to null or empty.
     /// </summary>
     private static bool ShouldReplaceNullOrEmptyValueTokens(string paramValue, PayloadParser.PayloadHandlingFlag payloadHandlingFlag) =>
-                payloadHandlingFlag == PayloadParser.PayloadHandlingFlag.RemoveNullValueTokens && paramValue == null
-                || payloadHandlingFlag == PayloadParser.PayloadHandlingFlag.RemoveEmptyValueTokens && string.IsNullOrEmpty(paramValue);
+                payloadHandlingFlag == PayloadParser.PayloadHandlingFlag.IgnoreMissingFields && paramValue == null
+                || payloadHandlingFlag == PayloadParser.PayloadHandlingFlag.IgnoreMissingNullAndEmptyFields && string.IsNullOrEmpty(paramValue);
 
     private static string RemoveNullOrEmptyValueTokensFromJson(ReadOnlySpan<char> json, PayloadParser.PayloadHandlingFlag payloadHandlingFlag)
     {
@@ -1052,7 +1053,7 @@ public class JsonParserUtilsNG
             using var payloadMemoryWrapper = new BytesMemoryWrapper(json); // This function is meant to run before truncation
             JsonNode tokenToCheck = JsonNode.Parse(payloadMemoryWrapper.DataSegment)!;
             (from jve in tokenToCheck.GetAllValues()
-             where jve.Value.IsNull() || (payloadHandlingFlag == PayloadParser.PayloadHandlingFlag.RemoveEmptyValueTokens && string.IsNullOrEmpty(jve.ToString()))
+             where jve.Value.IsNull() || (payloadHandlingFlag == PayloadParser.PayloadHandlingFlag.IgnoreMissingNullAndEmptyFields && string.IsNullOrEmpty(jve.ToString()))
              orderby jve.ArrayIndex descending
              select jve).ToList().ForEach(jve =>
              {

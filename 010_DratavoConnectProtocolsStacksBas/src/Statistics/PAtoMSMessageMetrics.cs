@@ -60,6 +60,11 @@ public class PAtoMSMessageMetrics
     }
 
     /// <summary>
+    /// Stops the processing timer when handling of the message is over, so the time until it is sent is not counted.
+    /// </summary>
+    public void SignalHandlingWasCompleted() => MessageProcessingTimeStopwatch?.Stop();
+
+    /// <summary>
     /// Transfer the stopwatch to another PAtoMSMessageMetrics object.
     /// Used for multipart response.
     /// </summary>

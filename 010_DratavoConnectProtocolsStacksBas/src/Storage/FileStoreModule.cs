@@ -62,13 +62,11 @@ public class FileStoreModule
         // LRU cache capped at cacheSizeLimit (1 GiB by default) that also evicts when free system
         // memory drops below minFreeSystemMemoryInBytes (800 MB by default).
         FileCache = new FileCache(
-            enabled: true,
-            fileCacheMaxSizeInBytes: cacheSizeLimit,
+            enableFileCaching: true,
+            sizeLimitInBytes: cacheSizeLimit,
             minSmallFilesCacheSizeInBytes: minSmallFilesCacheSizeInBytes,
             minFreeSystemMemoryInBytes: minFreeSystemMemoryInBytes,
-            evictionPolicy: FileCacheEvictionPolicy.LeastRecentlyUsed,
-            evictionFrequencySecs: 3,
-            enableMemoryPressureBasedEviction: true);
+            evictionPolicy: FileCacheEvictionPolicy.LeastRecentlyUsed);
     }
 
     /// <summary>

@@ -11,6 +11,7 @@ namespace Dratavo.Connect.Protocols.Utilities.PACommon.Connections
         Mqtt,
         Onvif,
         Tcp,
-        PrintServer
+        PrintServer,
+        None
     }
 }

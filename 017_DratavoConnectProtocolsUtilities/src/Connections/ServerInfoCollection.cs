@@ -3,16 +3,6 @@ using Dratavo.Connect.Common.Logging;
 
 namespace Dratavo.Connect.Protocols.Utilities.PACommon.Connections;
 
-public interface IServerInfoCollection
-{
-    string FriendlyName { get; }
-
-    IEnumerable<ServerInfo> Endpoints { get; }
-
-    event Action<ServerInfo> BossChanged;
-    event Action<IEnumerable<ServerInfo>, IEnumerable<ServerInfo>> ServersListUpdated;
-}
-
 public class ServerInfoCollection : IServerInfoCollection
 {
     private static readonly ILogWrapper Log = GlobalLogManager.CreateLogWrapper(MethodBase.GetCurrentMethod()!.DeclaringType);

@@ -1,6 +1,3 @@
-using Dratavo.Connect.Common.Binary;
-using Dratavo.Connect.Protocols.Stacks.Mqtt.Utilities.MessageTags;
-using Dratavo.Connect.Protocols.Utilities.Definitions.ConfigurationDefinitions;
 
 namespace Dratavo.Connect.Protocols.Stacks.Mqtt.Utilities.Definitions
 {

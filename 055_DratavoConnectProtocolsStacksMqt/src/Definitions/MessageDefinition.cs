@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
+using System.Text.Json.Serialization;
 
 namespace Dratavo.Connect.Protocols.Stacks.Mqtt.Utilities.Definitions
 {
@@ -12,6 +13,11 @@ namespace Dratavo.Connect.Protocols.Stacks.Mqtt.Utilities.Definitions
     [KnownType(typeof(SubscribeDefinition))]
     [KnownType(typeof(ObserveDefinition))]
     [KnownType(typeof(CancelObserveDefinition))]
+    [JsonDerivedType(typeof(PublishDefinition), nameof(MessageType.Publish))]
+    [JsonDerivedType(typeof(NotifyDefinition), nameof(MessageType.Notify))]
+    [JsonDerivedType(typeof(SubscribeDefinition), nameof(MessageType.Subscribe))]
+    [JsonDerivedType(typeof(ObserveDefinition), nameof(MessageType.Observe))]
+    [JsonDerivedType(typeof(CancelObserveDefinition), nameof(MessageType.CancelObserve))]
     public abstract class MessageDefinition
     {
         /// <summary>

@@ -1,7 +1,4 @@
-using Dratavo.Connect.Common.Binary;
 using Dratavo.Connect.Protocols.Stacks.Mqtt.Utilities.Definitions;
-using Dratavo.Connect.Protocols.Stacks.Mqtt.Utilities.MessageTags;
-using Dratavo.Connect.Protocols.Utilities.Definitions.ConfigurationDefinitions;
 using System.Text.Json.Serialization;
 
 namespace Dratavo.Connect.Protocols.Stacks.Mqtt.Utilities.Definitions

@@ -1,6 +1,4 @@
-using Dratavo.Connect.Common.Tuples;
 using Dratavo.Connect.Protocols.Stacks.Mqtt.Utilities.Definitions;
-using Dratavo.Connect.Protocols.Stacks.Mqtt.Utilities.MessageTags;
 
 
 namespace Dratavo.Connect.Protocols.Stacks.Mqtt.Utilities.Definitions

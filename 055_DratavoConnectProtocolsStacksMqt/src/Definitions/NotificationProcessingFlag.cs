@@ -1,5 +1,4 @@
 using Dratavo.Connect.Protocols.Stacks.Mqtt.Utilities.Definitions;
-using Dratavo.Connect.Protocols.Stacks.Mqtt.Utilities.MessageTags;
 using System.Linq;
 
 

@@ -21,7 +21,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Mqtt.Utilities.Definitions
         /// <summary>
         /// Represents a flag indicating whether the payload handling should be simple or JSON-based.
         /// </summary>
-        public PayloadHandlingFlag PayloadHandlingFlag { get; set; } = PayloadHandlingFlag.Json;
+        public PayloadHandlingFlag PayloadHandlingFlag { get; set; } = PayloadHandlingFlag.Strict;
         public string LinkedSuccessSubscribeDefinition { get; set; }
         public string LinkedErrorSubscribeDefinition { get; set; }
         /// <summary>

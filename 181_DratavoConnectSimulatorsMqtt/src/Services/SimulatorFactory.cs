@@ -135,9 +135,9 @@ public class SimulatorFactory(IConfigEncryptionUtility encryptionUtility)
                         // saved state.
                         mqttDevice.TenantId = settings.MqttSettings.TenantId;
                         var mqttHandler = new MQTTHandler(mqttDevice, mqttConfiguration,
-                            mqttDevice.GetTopic(),
-                            mqttDevice.GetTopic(),
-                            mqttDevice.GetTopic(TopicEnum.Subscribe),
+                            mqttDevice.GetTopic(TopicEnum.Connected),
+                            mqttDevice.GetTopic(TopicEnum.Connected),
+                            mqttDevice.GetTopic(TopicEnum.Request),
                             reconnectLock, settings.MqttSettings.MqttStrictValidation);
 
                         mqttDevice.Initialize(mqttConfiguration, mqttHandler);
@@ -181,9 +181,9 @@ public class SimulatorFactory(IConfigEncryptionUtility encryptionUtility)
                         // Printer and RFID devices keep the value as it is.
                         sim.TenantId = string.IsNullOrEmpty(settings.MqttSettings.TenantId) ? "zebra" : settings.MqttSettings.TenantId;
                         var mqttHandler = new MQTTHandler(sim, mqttConfiguration,
-                            sim.GetTopic(),
-                            sim.GetTopic(),
-                            sim.GetTopic(TopicEnum.Subscribe),
+                            sim.GetTopic(TopicEnum.Connected),
+                            sim.GetTopic(TopicEnum.Connected),
+                            sim.GetTopic(TopicEnum.Request),
                             reconnectLock, settings.MqttSettings.MqttStrictValidation);
 
                         sim.Initialize(mqttConfiguration, mqttHandler);
@@ -223,9 +223,9 @@ public class SimulatorFactory(IConfigEncryptionUtility encryptionUtility)
                     {
                         sim.TenantId = string.IsNullOrEmpty(settings.MqttSettings.TenantId) ? "zebra" : settings.MqttSettings.TenantId;
                         var mqttHandler = new MQTTHandler(sim, mqttConfiguration,
-                            sim.GetTopic(),
-                            sim.GetTopic(),
-                            sim.GetTopic(TopicEnum.Subscribe),
+                            sim.GetTopic(TopicEnum.Connected),
+                            sim.GetTopic(TopicEnum.Connected),
+                            sim.GetTopic(TopicEnum.Request),
                             reconnectLock, settings.MqttSettings.MqttStrictValidation);
                         sim.Initialize(mqttConfiguration, mqttHandler);
                         if (!settings.RealisticAlertConfig.RealisticAlertMode)
@@ -266,9 +266,9 @@ public class SimulatorFactory(IConfigEncryptionUtility encryptionUtility)
                     {
                         sim.TenantId = settings.MqttSettings.TenantId;
                         var mqttHandler = new MQTTHandler(sim, mqttConfiguration,
-                            sim.GetTopic(),
-                            sim.GetTopic(),
-                            sim.GetTopic(TopicEnum.Subscribe),
+                            sim.GetTopic(TopicEnum.Connected),
+                            sim.GetTopic(TopicEnum.Connected),
+                            sim.GetTopic(TopicEnum.Request),
                             reconnectLock, settings.MqttSettings.MqttStrictValidation);
 
                         sim.Initialize(mqttConfiguration, mqttHandler);
@@ -306,9 +306,9 @@ public class SimulatorFactory(IConfigEncryptionUtility encryptionUtility)
                     {
                         sim.TenantId = settings.MqttSettings.TenantId;
                         var mqttHandler = new MQTTHandler(sim, mqttConfiguration,
-                            sim.GetTopic(),
-                            sim.GetTopic(),
-                            sim.GetTopic(TopicEnum.Subscribe),
+                            sim.GetTopic(TopicEnum.Connected),
+                            sim.GetTopic(TopicEnum.Connected),
+                            sim.GetTopic(TopicEnum.Request),
                             reconnectLock, settings.MqttSettings.MqttStrictValidation);
 
                         sim.Initialize(mqttConfiguration, mqttHandler);
@@ -533,7 +533,7 @@ public class SimulatorFactory(IConfigEncryptionUtility encryptionUtility)
         // ConcurrentBag does not keep file order, so when more saved devices exist than requested,
         // the Take in the callers keeps an arbitrary subset of them.
         var sims = new ConcurrentBag<T>();
-        var dir = Path.Combine(LocalSettings.Paths.GetSimulatorsStatePath(), name);
+        var dir = Path.Combine(Dratavo.Connect.Common.LocalSettings.Paths.GetSimulatorsStatePath(), name);
         try
         {
             var options = GetParallelOptions();

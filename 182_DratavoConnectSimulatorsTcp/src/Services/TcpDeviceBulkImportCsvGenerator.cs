@@ -2,6 +2,8 @@ using System.Globalization;
 using System.Text;
 using CsvHelper;
 using CsvHelper.Configuration;
+// CsvHelper as served in this tree (12.2.2) names the settings class Configuration.
+using CsvConfiguration = CsvHelper.Configuration.Configuration;
 using Dratavo.Connect.Common.Extensions;
 
 namespace Dratavo.Connect.Simulators.Tcp.Services
@@ -18,15 +20,14 @@ namespace Dratavo.Connect.Simulators.Tcp.Services
         {
             var ms = new MemoryStream();
             // When no domain can be extracted, addresses become just ":port".
-            var domain = simulatorFqdn.GetDomain() ?? string.Empty;
+            var domain = MyUrlHelper.GetDomain(simulatorFqdn) ?? string.Empty;
 
             // leaveOpen keeps the MemoryStream usable after the writer is disposed, and the
             // encoding writes a UTF-8 byte order mark.
             await using var writer = new StreamWriter(ms, new UTF8Encoding(encoderShouldEmitUTF8Identifier: true), bufferSize: 16384, leaveOpen: true);
-            await using (var csv = new CsvWriter(writer, new CsvConfiguration(CultureInfo.InvariantCulture)
+            using (var csv = new CsvWriter(writer, new CsvConfiguration(CultureInfo.InvariantCulture)
             {
                 HasHeaderRecord = true,
-                NewLine = Environment.NewLine,
             }))
             {
                 // The header row is written by hand in address, useTls order to match the fields

@@ -37,10 +37,10 @@ namespace Dratavo.Connect.Simulators.Zebra.RFID
                 .DeclaringType);
 
             private readonly Dictionary<TopicEnum, string> Topics = new Dictionary<TopicEnum, string>() {
-                { TopicEnum.StateDesired , "SOTICONNECT/clients/rfid"},
-                { TopicEnum.ActionRequest , "SOTICONNECT/clients/cmnd"},
-                { TopicEnum.ActionResponse , "SOTICONNECT/clients/resp" },
-                { TopicEnum.Alerts , "SOTICONNECT/clients/event" }
+                { TopicEnum.Connected , "SOTICONNECT/clients/rfid"},
+                { TopicEnum.Request , "SOTICONNECT/clients/cmnd"},
+                { TopicEnum.Response , "SOTICONNECT/clients/resp" },
+                { TopicEnum.Alert , "SOTICONNECT/clients/event" }
             };
 
 
@@ -205,11 +205,12 @@ namespace Dratavo.Connect.Simulators.Zebra.RFID
                         }).ConfigureAwait(false);
                         return;
                     }
+                    ResponseMessage res;
                     switch (msg.Command)
                     {
                         case "get_config":
                             Response responseError = new Response() { Code = 0, Description = "success" };
-                            var res = new ResponseMessage()
+                            res = new ResponseMessage()
                             {
                                 Command = "get_config",
                                 RequestId = msg.RequestId,
@@ -364,8 +365,8 @@ namespace Dratavo.Connect.Simulators.Zebra.RFID
             }
             private async Task BuildAndSendResponse(ResponseMessage responseMessage)
             {
-                var topic = GetTopic(TopicEnum.ActionResponse);
-                await Handler.PublishMessageAsync(message: responseMessage, topic: topic, false).ConfigureAwait(false);
+                var topic = GetTopic(TopicEnum.Response);
+                await Handler.PublishMessageAsync(msg: responseMessage, topic: topic, false).ConfigureAwait(false);
             }
 
             /// <summary>
@@ -583,7 +584,7 @@ namespace Dratavo.Connect.Simulators.Zebra.RFID
                     // If the payload has no essid, the current active profile's ESSID is used.
                     // That ESSID is normally already in wifiProfiles, so the request is then
                     // rejected with code 17.
-                    newWifiConfig.WifiInterfacedetails.AccessPoint.Essid = accessPointElements.GetValue("essid", State.WifiConfig.WifiInterfacedetails.AccessPoint.Essid);
+                    newWifiConfig.WifiInterfacedetails.AccessPoint.Essid = JsonHelper.GetValue(accessPointElements, "essid", State.WifiConfig.WifiInterfacedetails.AccessPoint.Essid);
 
                     // Duplicates are rejected before anything is built, so CREATE never overwrites
                     // an existing profile. Code 17 means the SSID already exists.
@@ -601,17 +602,17 @@ namespace Dratavo.Connect.Simulators.Zebra.RFID
                     {
                         var interfaceDetailsObject = JsonSerializer.Deserialize<JsonElement>(wifiInterfaceJson.ToJsonString());
 
-                        newWifiConfig.WifiInterfacedetails.AccessPoint.Essid = accessPointElements.GetValue("essid", State.WifiConfig.WifiInterfacedetails.AccessPoint.Essid);
+                        newWifiConfig.WifiInterfacedetails.AccessPoint.Essid = JsonHelper.GetValue(accessPointElements, "essid", State.WifiConfig.WifiInterfacedetails.AccessPoint.Essid);
                         // Any field missing from accessPoint takes its value from the current
                         // active profile, not from a blank default.
-                        newWifiConfig.WifiInterfacedetails.AccessPoint.AutoConn = accessPointElements.GetValue("autoConn", State.WifiConfig.WifiInterfacedetails.AccessPoint.AutoConn);
-                        newWifiConfig.WifiInterfacedetails.AccessPoint.EnableSecurity = accessPointElements.GetValue("enableSecurity", State.WifiConfig.WifiInterfacedetails.AccessPoint.EnableSecurity);
+                        newWifiConfig.WifiInterfacedetails.AccessPoint.AutoConn = JsonHelper.GetValue(accessPointElements, "autoConn", State.WifiConfig.WifiInterfacedetails.AccessPoint.AutoConn);
+                        newWifiConfig.WifiInterfacedetails.AccessPoint.EnableSecurity = JsonHelper.GetValue(accessPointElements, "enableSecurity", State.WifiConfig.WifiInterfacedetails.AccessPoint.EnableSecurity);
 
-                        var security = accessPointElements.GetValue("security", default(JsonElement));
+                        var security = JsonHelper.GetValue(accessPointElements, "security", default(JsonElement));
                         if (security.ValueKind == JsonValueKind.Object)
                         {
-                            newWifiConfig.WifiInterfacedetails.AccessPoint.SecurityType = security.GetValue("securityType", State.WifiConfig.WifiInterfacedetails.AccessPoint.SecurityType);
-                            var securityDetailsElement = security.GetValue("securityDetails", default(JsonElement));
+                            newWifiConfig.WifiInterfacedetails.AccessPoint.SecurityType = JsonHelper.GetValue(security, "securityType", State.WifiConfig.WifiInterfacedetails.AccessPoint.SecurityType);
+                            var securityDetailsElement = JsonHelper.GetValue(security, "securityDetails", default(JsonElement));
                             if (securityDetailsElement.ValueKind == JsonValueKind.Object && security.ValueKind == JsonValueKind.Object)
                             {
                                 // securityDetails replaces the whole object rather than merging
@@ -779,15 +780,15 @@ namespace Dratavo.Connect.Simulators.Zebra.RFID
 
                 // Each field present in accessPoint overwrites the active WifiConfig in place.
                 // Missing fields keep their current values.
-                State.WifiConfig.WifiInterfacedetails.AccessPoint.Essid = accessPointElements.GetValue("essid", State.WifiConfig.WifiInterfacedetails.AccessPoint.Essid);
-                State.WifiConfig.WifiInterfacedetails.AccessPoint.AutoConn = accessPointElements.GetValue("autoConn", State.WifiConfig.WifiInterfacedetails.AccessPoint.AutoConn);
-                State.WifiConfig.WifiInterfacedetails.AccessPoint.EnableSecurity = accessPointElements.GetValue("enableSecurity", State.WifiConfig.WifiInterfacedetails.AccessPoint.EnableSecurity);
+                State.WifiConfig.WifiInterfacedetails.AccessPoint.Essid = JsonHelper.GetValue(accessPointElements, "essid", State.WifiConfig.WifiInterfacedetails.AccessPoint.Essid);
+                State.WifiConfig.WifiInterfacedetails.AccessPoint.AutoConn = JsonHelper.GetValue(accessPointElements, "autoConn", State.WifiConfig.WifiInterfacedetails.AccessPoint.AutoConn);
+                State.WifiConfig.WifiInterfacedetails.AccessPoint.EnableSecurity = JsonHelper.GetValue(accessPointElements, "enableSecurity", State.WifiConfig.WifiInterfacedetails.AccessPoint.EnableSecurity);
 
-                var security = accessPointElements.GetValue("security", default(JsonElement));
+                var security = JsonHelper.GetValue(accessPointElements, "security", default(JsonElement));
                 if (security.ValueKind == JsonValueKind.Object)
                 {
-                    State.WifiConfig.WifiInterfacedetails.AccessPoint.SecurityType = security.GetValue("securityType", State.WifiConfig.WifiInterfacedetails.AccessPoint.SecurityType);
-                    var securityDetailsElement = security.GetValue("securityDetails", default(JsonElement));
+                    State.WifiConfig.WifiInterfacedetails.AccessPoint.SecurityType = JsonHelper.GetValue(security, "securityType", State.WifiConfig.WifiInterfacedetails.AccessPoint.SecurityType);
+                    var securityDetailsElement = JsonHelper.GetValue(security, "securityDetails", default(JsonElement));
                     if (securityDetailsElement.ValueKind == JsonValueKind.Object)
                     {
                         State.WifiConfig.WifiInterfacedetails.SecurityDetails = JsonSerializer.Deserialize<SecurityDetails>(securityDetailsElement.GetRawText());
@@ -998,9 +999,9 @@ namespace Dratavo.Connect.Simulators.Zebra.RFID
                     Type = typeAlert.Type,
                 };
 
-                var topic = GetTopic(TopicEnum.Alerts);
+                var topic = GetTopic(TopicEnum.Alert);
 
-                await Handler.PublishMessageAsync(message: alertMessage, topic: topic, false).ConfigureAwait(false);
+                await Handler.PublishMessageAsync(msg: alertMessage, topic: topic, false).ConfigureAwait(false);
             }
 
             /// <summary>
@@ -1124,9 +1125,9 @@ namespace Dratavo.Connect.Simulators.Zebra.RFID
 
             private void DeserializeAndUpdateState(JsonObject currentState)
             {
-                if (State.ReaderVersion.DetailedVersions.IotcVersion == "V.1.1")
+                if (State.ReaderVersion.DetailedVersions.IotcVersion == "V1.1")
                 {
-                    // Only the exact version string "V.1.1" is read back as StateRFIDV1; any other
+                    // Only the exact version string "V1.1" is read back as StateRFIDV1; any other
                     // version, including null, is read as StateRFIDV2. Because the whole State
                     // object is replaced, references to the old State or its sub-objects held
                     // elsewhere stop tracking later changes.

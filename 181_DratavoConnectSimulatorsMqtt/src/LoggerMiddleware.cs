@@ -2,7 +2,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Http.Extensions;
 using System.Diagnostics;
 
-namespace Dratavo.IoT.Simulators.Common.HttpServerHelpers
+namespace Dratavo.Connect.Simulators.Mqtt
 {
     /// <summary>
     /// Logs each request on the way in and out with its elapsed time, and can hold requests back to

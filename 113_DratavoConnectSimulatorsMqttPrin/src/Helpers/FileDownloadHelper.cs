@@ -3,11 +3,11 @@ using System.Net.Http.Headers;
 using System.Net.Security;
 using System.Reflection;
 
-namespace Dratavo.IoT.Simulators.Common;
+namespace Dratavo.Connect.Simulators.Common;
 
 using Serilog;
-using Dratavo.IoT.Common;
-using Dratavo.IoT.Common.Extensions;
+using Dratavo.Connect.Common;
+using Dratavo.Connect.Common.Extensions;
 
 /// <summary>
 /// Downloads files and certificates for simulated devices, optionally writing them to a temp file,
@@ -191,7 +191,7 @@ public class FileDownloadHelper
             {
                 // The file is only opened when writing to disk; otherwise fileStream stays null
                 // and the body is read and dropped.
-                tempFile = LocalSettings.Paths.GetTempFilePath();
+                tempFile = Dratavo.Connect.Common.LocalSettings.Paths.GetTempFilePath();
                 fileStream = File.Open(tempFile, FileMode.Create);
             }
 

@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.Protocols.Utilities.PADefinitions
+namespace Dratavo.Connect.Protocols.Utilities.PADefinitions
 {
     using System;
     using System.IO;

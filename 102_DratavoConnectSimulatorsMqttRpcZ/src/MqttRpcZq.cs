@@ -1,33 +1,34 @@
 using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
-using Dratavo.IoT.Common;
-using Dratavo.IoT.Common.Extensions;
-using Dratavo.IoT.Simulators.Common;
-using Dratavo.IoT.Simulators.MqttRpc.Zebra.Model;
-using State = Dratavo.IoT.Simulators.MqttRpc.Zebra.Model.State;
+using Dratavo.Connect.Common;
+using Dratavo.Connect.Common.Extensions;
+using Dratavo.Connect.Simulators.Common;
+using Dratavo.Connect.Simulators.MqttRpc.Zebra.Model;
+using State = Dratavo.Connect.Simulators.MqttRpc.Zebra.Model.State;
 
-namespace Dratavo.IoT.Simulators.MqttRpc.Zebra
+namespace Dratavo.Connect.Simulators.MqttRpc.Zebra
 {
     /// <summary>
-    /// Simulated printer of the ZD model; its state is a StateZd, persisted under its device id and
+    /// Simulated printer of the ZQ model; its state is a StateZq, persisted under its device id and
     /// NAME.
     /// </summary>
-    public class MqttRpcZD : MqttRpcDevice
+    public class MqttRpcZQ : MqttRpcDevice
     {
         [Newtonsoft.Json.JsonIgnore]
-        public const string NAME = "MqttZebraSimulatorZD";
+        public const string NAME = "MqttZebraSimulatorZQ";
 
         /// <summary>
         /// Hides the base State with a typed view; the cast throws if the base holds a state of
         /// another model.
         /// </summary>
         [JsonPropertyName("State")]
-        public new StateZd State { get => (StateZd)base.State; set => base.State = value; }
+        public new StateZq State { get => (StateZq)base.State; set => base.State = value; }
+
         /// <summary>
         /// A new device gets a fresh id and default state; the persister must be built after
         /// DeviceId is set, since it is keyed by it.
         /// </summary>
-        public MqttRpcZD()
+        public MqttRpcZQ()
         {
             DeviceId = Guid.NewGuid().ToString();
             State = new();
@@ -39,7 +40,7 @@ namespace Dratavo.IoT.Simulators.MqttRpc.Zebra
         /// not created here.
         /// </summary>
         [JsonConstructor]
-        public MqttRpcZD(string deviceId)
+        public MqttRpcZQ(string deviceId)
         {
             DeviceId = deviceId;
             persister = new(deviceId, NAME);
@@ -49,19 +50,19 @@ namespace Dratavo.IoT.Simulators.MqttRpc.Zebra
         /// Defaults every setting but takes the IP address from the host running the simulator.
         /// </summary>
         public override State GenerateState() =>
-            new StateZd()
+           new StateZq()
             {
                 interface_network_active_ip_addr = SettingsHelper.NetworkManager.GetIpAddress()
             };
 
         /// <summary>
         /// Answers a request for chosen settings: only the keys of requestedProps matter, their
-        /// values are ignored. Unknown keys are skipped silently, so an empty request gives an
-        /// empty object. Every value is returned as a string, e.g. a bool true becomes "true".
+        /// values are ignored. Unknown keys are skipped, and every value found is returned as a
+        /// string, e.g. a bool true becomes "true".
         /// </summary>
         internal override JsonObject GetDeviceState(JsonNode requestedProps)
         {
-            var json = JsonNode.Parse(MessageSerializer<StateZd>.SerializeToJson(State))!;
+            var json = JsonNode.Parse(MessageSerializer<StateZq>.SerializeToJson(State))!;
             var props = requestedProps.AsObject().Select(prop => prop.Key).ToList();
             var response = new JsonObject();
             foreach (var key in props)
@@ -75,11 +76,11 @@ namespace Dratavo.IoT.Simulators.MqttRpc.Zebra
         }
 
         /// <summary>
-        /// Always applies the change as a StateZd, whatever T the caller passes.
+        /// Always applies the change as a StateZq, whatever T the caller passes.
         /// </summary>
         internal override async Task<bool> ChangeDeviceSettingsAsync<T>(JsonNode newState)
         {
-            return await base.ChangeDeviceSettingsAsync<StateZd>(newState).ConfigureAwait(false);
+            return await base.ChangeDeviceSettingsAsync<StateZq>(newState).ConfigureAwait(false);
         }
     }
 }

@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.Protocols.Utilities.PADefinitions
+namespace Dratavo.Connect.Protocols.Utilities.PADefinitions
 {
     /// <summary>
     /// Plain holder of device template values with no checks on any of them.

@@ -7,13 +7,15 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using Serilog;
-using Dratavo.IoT.Simulators.Common.HttpServerHelpers;
-using Dratavo.IoT.Simulators.Mqtt.Services;
-using Dratavo.IoT.Telemetry;
+using Dratavo.Connect.Simulators.Common;
+using Dratavo.Connect.Simulators.Mqtt.Config;
+using Dratavo.Connect.Simulators.Mqtt.Services;
+using Dratavo.Connect.Simulators.Tcp.Services;
+using Dratavo.Connect.Telemetry;
 using System.Reflection;
 using System.Text.Json;
 
-namespace Dratavo.IoT.Simulators.Mqtt
+namespace Dratavo.Connect.Simulators.Mqtt
 {
     /// <summary>
     /// Wires the simulator's test web API: controllers with JSON options, one shared device
@@ -45,12 +47,24 @@ namespace Dratavo.IoT.Simulators.Mqtt
 			// One instance serves every request, so the simulators and error settings it holds are
 			// shared by all callers.
 			services.AddSingleton<IDeviceService, DeviceService>();
+			// The TCP printers: DeviceService is also the state store the TCP message processor
+			// answers device.* queries from; the bus carries what the TCP servers receive.
+			services.AddSingleton<IDeviceStateStore>(sp => (DeviceService)sp.GetRequiredService<IDeviceService>());
+			services.AddSingleton<InboundTcpDeviceMessageBus>();
+			services.AddSingleton<TcpMessageHandler>();
+			services.AddSingleton<TcpDeviceMessageProcessor>();
+			services.AddSingleton<TcpDeviceBulkImportCsvGenerator>();
+			services.AddSingleton<TcpSimulatorMetricsState>();
+			services.Configure<AppSettings>(Configuration.GetSection("AppSettings"));
 
-            // Enable Telemetry
-            if (Program.Settings.TelemetrySettings.TelemetryEnabled)
+            // Enable Telemetry. DeviceService and Program take their hubs from ITelemetryService, so the
+            // hubs are registered (and the service given) even when nothing is exported.
+			services.AddSingleton<ITelemetryService>(MetricsStaticService.Instance);
+			services.AddTelemetry(Program.Settings.TelemetrySettings, hubs =>
 			{
-				services.AddTelemetry(Program.Settings.TelemetrySettings);
-			}
+				hubs.RegisterTelemetryHub<TcpDevicesTeleHub>();
+				hubs.RegisterTelemetryHub<EventTeleHub>();
+			});
 
 			// Register the Swagger Generator Service
 			services.AddOpenApiDocument(options =>
@@ -79,8 +93,8 @@ namespace Dratavo.IoT.Simulators.Mqtt
 				options.HttpsPort = Program.Settings.HttpPort;
 			});
 
-			services.AddAuthentication("BasicAuthentication")
-			.AddScheme<Microsoft.AspNetCore.Authentication.AuthenticationSchemeOptions, Common.HttpServerHelpers.BasicAuthenticationHandler>("BasicAuthentication", null);
+			// No Basic authentication here: no route of this host asks for it and its settings hold
+			// no user.
 
 			services.AddLogging(c =>
 			{

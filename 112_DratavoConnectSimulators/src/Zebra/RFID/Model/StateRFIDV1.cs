@@ -1,9 +1,9 @@
-namespace Dratavo.IoT.Simulators.Zebra.RFID.Model
+namespace Dratavo.Connect.Simulators.Zebra.RFID.Model
 {
     /// <summary>
     /// Adds nothing to State; gives RFID devices their own state type.
     /// </summary>
-    public class StateRFID : State
+    public class StateRFIDV1 : State
     {
     }
 }

@@ -1,0 +1,15 @@
+using JetBrains.Annotations;
+
+namespace Dratavo.Connect.Common.Clusterization;
+
+/// <summary>
+/// Adds the MQTT tenant-prefix setting to the shared validation result.
+/// </summary>
+[PublicAPI]
+public class MqttProtocolAdapterValidationResult : ProtocolAdapterValidationResult
+{
+    /// <summary>
+    ///     Indicates whether the topics should be prefixed by the TenantId, which is by default: dratavo/ or watchdog-test/
+    /// </summary>
+    public bool UseTenantIdPrefix { get; set; }
+}
