@@ -8,6 +8,11 @@ namespace Dratavo.HelpDesk.Framework.Core
     [Serializable]
     public class InvalidInputException : Exception
     {
+        public InvalidInputException()
+            : base("The input is not valid.")
+        {
+        }
+
         public InvalidInputException(string message)
             : base(message)
         {

@@ -17,6 +17,7 @@ namespace Dratavo.HelpDesk.Framework.Messaging
 			Id = Guid.NewGuid();
 			Name = name;
 			TypedContent = content;
+			TimeStamp = DateTime.UtcNow;
 		}
 
 		/// <summary>
@@ -31,6 +32,7 @@ namespace Dratavo.HelpDesk.Framework.Messaging
 
 			Id = message.Id;
 			Name = message.Name;
+			TimeStamp = message.TimeStamp;
 			TypedContent = message.Content is null ? default(T) : message.Content.ToObject<T>();
 		}
 
@@ -41,6 +43,8 @@ namespace Dratavo.HelpDesk.Framework.Messaging
 		public object Content => TypedContent;
 
 		public T TypedContent { get; private set; }
+
+		public DateTime TimeStamp { get; private set; }
 	}
 
 	/// <summary>
@@ -62,6 +66,7 @@ namespace Dratavo.HelpDesk.Framework.Messaging
 
 			Id = message.Id;
 			Name = message.Name;
+			TimeStamp = message.TimeStamp;
 			Content = message.Content is null ? null : JToken.FromObject(message.Content);
 		}
 
@@ -73,6 +78,9 @@ namespace Dratavo.HelpDesk.Framework.Messaging
 
 		[DataMember]
 		public JToken Content { get; set; }
+
+		[DataMember]
+		public DateTime TimeStamp { get; set; }
 	}
 
 	/// <summary>

@@ -59,7 +59,8 @@ namespace Dratavo.HelpDesk.Service.History.RestApi
             // so both read the one database.
             container.RegisterType<IHistoryDataProvider, HistoryDataProvider>(new InjectionConstructor(dataCnxString));
             
-            container.RegisterType<Framework.Configuration.Providers.IConfigurationProvider, DefaultConfigurationProvider>(new InjectionFactory(c => new DefaultConfigurationProvider(new SettingsDataProvider(dataCnxString))));
+            // Unity 5 takes a factory without a mapped type.
+            container.RegisterFactory<Framework.Configuration.Providers.IConfigurationProvider>(c => new DefaultConfigurationProvider(new SettingsDataProvider(dataCnxString)));
 
             container.RegisterType<Controllers.HistoryController>();
 

@@ -12,6 +12,11 @@ namespace Dratavo.HelpDesk.Framework.Messaging
         string Name { get; }
 
         object Content { get; }
+
+        /// <summary>
+        /// When the message was created (UTC).
+        /// </summary>
+        DateTime TimeStamp { get; }
     }
 
     /// <summary>

@@ -20,14 +20,25 @@ namespace Dratavo.HelpDesk.Framework.RestApi.Security
             ClaimValue = claimValue;
         }
 
+        /// <summary>
+        /// Any one of the values is enough.
+        /// </summary>
+        public ClaimAuthorizeAttribute(string claimType, string[] claimValues)
+            : this(claimType, claimValues == null ? null : string.Join(",", claimValues))
+        {
+            ClaimValues = claimValues;
+        }
+
         public string ClaimType { get; private set; }
+
+        public string[] ClaimValues { get; private set; }
 
         public string ClaimValue { get; private set; }
 
         protected override bool IsAuthorized(HttpActionContext actionContext)
         {
             var principal = actionContext.ControllerContext.RequestContext.Principal as ClaimsPrincipal;
-            return base.IsAuthorized(actionContext) && principal != null && principal.HasClaim(ClaimType, ClaimValue);
+            return base.IsAuthorized(actionContext) && principal != null && (ClaimValues == null ? principal.HasClaim(ClaimType, ClaimValue) : Array.Exists(ClaimValues, value => principal.HasClaim(ClaimType, value)));
         }
 
         protected override void HandleUnauthorizedRequest(HttpActionContext actionContext)

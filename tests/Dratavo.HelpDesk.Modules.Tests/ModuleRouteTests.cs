@@ -1,0 +1,43 @@
+using System.Net;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace Dratavo.HelpDesk.Modules.Tests
+{
+    public class ModuleRouteTests : IClassFixture<ModuleHost>
+    {
+        private readonly ModuleHost _host;
+
+        public ModuleRouteTests(ModuleHost host)
+        {
+            _host = host;
+        }
+
+        [Fact]
+        public async Task WatcherRoutesAnswerUpToTheDatabase()
+        {
+            string watcher = _host.BaseUri("watcher");
+            using (var anonymous = _host.Client(null))
+                Assert.Equal(HttpStatusCode.Unauthorized, (await anonymous.GetAsync(watcher + "1")).StatusCode);
+            using (var user = _host.Client(new { unique_name = "user" }))
+            {
+                var response = await user.GetAsync(watcher + "1");
+                Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
+                Assert.Contains("The Service claim is required.", await response.Content.ReadAsStringAsync());
+            }
+            using var service = _host.Client(new { Service = "Watcher" });
+            Assert.Equal(HttpStatusCode.BadRequest, (await service.GetAsync(watcher + "?elementId=&elementType=ticket")).StatusCode);
+            // Past the checks the watcher is read from SQL Server, which this machine does not run.
+            Assert.Equal(HttpStatusCode.InternalServerError, (await service.GetAsync(watcher + "1")).StatusCode);
+        }
+
+        [Fact]
+        public async Task HistoryAnswersWithItsLicenceRefusal()
+        {
+            using var service = _host.Client(new { Service = "Account" });
+            var response = await service.GetAsync(_host.BaseUri("history"));
+            Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
+            Assert.Contains("License is Inactive", await response.Content.ReadAsStringAsync());
+        }
+    }
+}
