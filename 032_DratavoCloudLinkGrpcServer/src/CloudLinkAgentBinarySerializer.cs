@@ -38,7 +38,7 @@ namespace Dratavo.CloudLink.GrpcServer
             // A message counts as started by the agent only when Filter is non-empty and
             // DeliveryType is exactly the name of RequestDeliveryType.Immediate. A missing
             // attribute counts as not agent-initiated.
-            var isRequestInitiatedFromCla = !string.IsNullOrEmpty(filter) && requestDeliveryType == RequestDeliveryType.Immediate.ToString();
+            var isRequestInitiatedFromCla = !string.IsNullOrEmpty(filter) && requestDeliveryType == RequestDeliveryType.Broadcast.ToString();
             
             return DeserializeRequest(type, data, isRequestInitiatedFromCla);
         }
@@ -57,7 +57,7 @@ namespace Dratavo.CloudLink.GrpcServer
 
             GetAttributeValues(out var requestDeliveryType, out var filter, protoMessageAttributes);
 
-            var isRequestInitiatedFromCla = !string.IsNullOrEmpty(filter) && requestDeliveryType == RequestDeliveryType.Immediate.ToString();
+            var isRequestInitiatedFromCla = !string.IsNullOrEmpty(filter) && requestDeliveryType == RequestDeliveryType.Broadcast.ToString();
             
             return SerializeRequest(obj, cryptographyCertificates, isRequestInitiatedFromCla);
         }

@@ -1,3 +1,4 @@
+using Dratavo.CloudLinkAgent.NetCore.Setup;
 using Dasync.Collections;
 using Google.Protobuf;
 using Grpc.Core;
@@ -242,7 +243,7 @@ namespace Dratavo.CloudLink.Server
                     // Only a request that reached this node as anycast is passed on, as a
                     // broadcast, to the other nodes; a request that arrived as broadcast is not
                     // passed on again, which keeps it from looping between nodes.
-                    if (deliveryType == RequestDeliveryType.Anycast.ToString())
+                    if (deliveryType == RequestDeliveryType.AnyNode.ToString())
                     {
                         if (transportRequestObject.Action.Equals(RemoteAction.GetName<ICertificateRotationManager, CertificateExchangeRequest, CertificateExchangeResponse>(x => x.ExchangeClientCertificates), StringComparison.OrdinalIgnoreCase))
                         {
@@ -274,7 +275,7 @@ namespace Dratavo.CloudLink.Server
                 var resultMessage = new ProtoMessage();
                 request.Attributes.TryGetValue("MessageId ", out var messageId);
 
-                resultMessage.Attributes.Add("DeliveryResult", DeliveryResult.Failure.ToString());
+                resultMessage.Attributes.Add("DeliveryResult", DeliveryResult.RecipientsError.ToString());
                 resultMessage.Attributes.Add("InResponseTo", messageId);
                 resultMessage.Attributes.Add("MessageType", MessageType.Response.ToString());
                 resultMessage.Attributes.Add("NodeId", _cloudLinkAgentNodeIdSupplier.Invoke());
@@ -395,7 +396,7 @@ namespace Dratavo.CloudLink.Server
             // broker can keep the broadcast from coming back to this node.
             broadCastRequest.Attributes.Add("Filter", _cloudLinkAgentNodeIdSupplier.Invoke());
             broadCastRequest.Attributes.Add("MessageId ", Guid.NewGuid().ToString("N"));
-            broadCastRequest.Attributes.Add("MessageType", MessageType.Tell.ToString());
+            broadCastRequest.Attributes.Add("MessageType", MessageType.Request.ToString());
             broadCastRequest.Attributes.Add("DeliveryType", RequestDeliveryType.Broadcast.ToString());
             broadCastRequest.Attributes.Add("NodeId", _cloudLinkAgentNodeIdSupplier.Invoke());
             broadCastRequest.Attributes.Add("From", _cloudLinkAgentNodeIdSupplier.Invoke());

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Google.Protobuf;
 using Dratavo.CloudLink.Abstractions.Data;
 using Dratavo.CloudLink.Abstractions.Transport;
-using Dratavo.CloudLink.Protobuf;
 using Dratavo.NetCore.X509.Abstractions;
 
 namespace Dratavo.CloudLink.Server
@@ -74,7 +73,7 @@ namespace Dratavo.CloudLink.Server
             // exact key; on a miss, messageId becomes null.
             requestMessage.Attributes.TryGetValue("MessageId ", out messageId);
 
-            responseMessage.Attributes.Add("DeliveryResult", DeliveryResult.Success.ToString());
+            responseMessage.Attributes.Add("DeliveryResult", DeliveryResult.Delivered.ToString());
             responseMessage.Attributes.Add("InResponseTo", messageId);
             responseMessage.Attributes.Add("MessageType", MessageType.Response.ToString());
             // The payload is serialized after the attributes above are set, because the serializer

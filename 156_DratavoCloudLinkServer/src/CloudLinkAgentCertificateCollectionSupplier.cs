@@ -1,3 +1,4 @@
+using Dratavo.CloudLinkAgent.NetCore.Setup;
 using Dratavo.CloudLink.Server.CertificateManagement;
 using System.Collections.Generic;
 

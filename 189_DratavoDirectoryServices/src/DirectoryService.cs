@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Microsoft.Practices.Unity;
+using Unity;
 using Dratavo.Diagnostics;
 using Dratavo.DirectoryServices.Model;
 using Dratavo.DirectoryServices.Model.Schemas;

@@ -24,5 +24,6 @@ namespace Dratavo.CloudLinkAgent.NetCore.Setup
         public string AgentEncryptionCertificatePassword { get; set; }
         public string ClientSigningCertificate { get; set; }
         public string ClientEncryptionCertificate { get; set; }
+        public System.Collections.Generic.Dictionary<string, CloudLinkAgentConfigurationCertificates> Certificates { get; set; } = new System.Collections.Generic.Dictionary<string, CloudLinkAgentConfigurationCertificates>();
     }
 }

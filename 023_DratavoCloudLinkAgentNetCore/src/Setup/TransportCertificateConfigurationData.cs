@@ -7,6 +7,7 @@ namespace Dratavo.CloudLinkAgent.NetCore.Setup
     public sealed class TransportCertificateConfigurationData
     {
         public string PrivateCertificateBase64 { get; set; }
+        public string PublicCertificateBase64 { get; set; }
         public string Password { get; set; }
     }
 }

@@ -1,3 +1,4 @@
+using Dratavo.CloudLinkAgent.NetCore.Setup;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
@@ -9,7 +10,6 @@ using Dratavo.CloudLink.Abstractions.Data;
 using Dratavo.CloudLink.Abstractions.LegacyContracts;
 using Dratavo.CloudLink.Abstractions.LegacyContracts.CertificateManagement.Requests;
 using Dratavo.CloudLink.Abstractions.LegacyContracts.CertificateManagement.Responses;
-using Dratavo.CloudLink.Server.Remote;
 
 namespace Dratavo.CloudLink.Server.CertificateManagement
 {

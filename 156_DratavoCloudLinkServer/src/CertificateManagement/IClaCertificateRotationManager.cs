@@ -1,3 +1,4 @@
+using Dratavo.CloudLinkAgent.NetCore.Setup;
 using Dratavo.CloudLink.Abstractions;
 using System.Collections.Generic;
 using System.Security.Cryptography.X509Certificates;

@@ -79,7 +79,7 @@ public class LdapSearchGetAuthenticSsoUser : LdapSearchAuthenticSsoUser
 
             if (base.SsoAuthenticateResult.Count is > 1)
             {
-                if (inputUserAccountInfo.AccountType is AccountNameType.SamAccountName && !string.IsNullOrWhiteSpace(inputUserAccountInfo.DomainName))
+                if (inputUserAccountInfo.AccountType is DirectoryServiceContext.EUserAccountType.Domain && !string.IsNullOrWhiteSpace(inputUserAccountInfo.DomainName))
                 {
                     ldapSsoAuthenticatedUser = base.SsoAuthenticateResult.SingleOrDefault(o => !string.IsNullOrWhiteSpace(o.DomainName) && string.Compare(inputUserAccountInfo.DomainName, o.DomainName, StringComparison.OrdinalIgnoreCase) == 0);
                 }

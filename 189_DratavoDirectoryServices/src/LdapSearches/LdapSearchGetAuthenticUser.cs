@@ -51,7 +51,7 @@ namespace Dratavo.DirectoryServices.LdapSearches
                 UserPrincipal userPrincipal;
                 if (base.SearchResult.Count > 1)
                 {
-                    if (inputUserAccountInfo.AccountType == DirectoryServiceContext.UserAccountType.User &&
+                    if (inputUserAccountInfo.AccountType == DirectoryServiceContext.EUserAccountType.Domain &&
                         !string.IsNullOrWhiteSpace(inputUserAccountInfo.DomainName))
                     {
                         userPrincipal =

@@ -58,7 +58,7 @@ namespace Dratavo.DirectoryServices.Model
                 }
                 // Any authentication type other than None needs a credential, or construction
                 // fails.
-                if (authenticationType != AuthenticationType.None && userCredential == null)
+                if (authenticationType != AuthenticationType.Anonymous && userCredential == null)
                 {
                     var message = string.Format(CultureInfo.InvariantCulture, "User credentials must be specified for authentication type '{0}'.", authenticationType);
                     throw new ArgumentNullException(nameof(userCredential), message);

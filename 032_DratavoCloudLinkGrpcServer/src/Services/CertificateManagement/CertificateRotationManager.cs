@@ -5,6 +5,7 @@ using Dratavo.CloudLink.Abstractions;
 using Dratavo.CloudLink.Abstractions.CertificateManagement;
 using Dratavo.CloudLink.Abstractions.Data;
 using Dratavo.CloudLink.Server.CertificateManagement;
+using Dratavo.CloudLinkAgent.NetCore.Setup;
 using Dratavo.CloudLinkAgent.NetCore;
 using Dratavo.NetCore.X509.Abstractions;
 

@@ -9,7 +9,7 @@ using Dratavo.CloudLink.Server.CertificateManagement;
 using Dratavo.CloudLinkAgent.NetCore.AppConfig;
 using Dratavo.CloudLinkAgent.NetCore.Setup;
 using Dratavo.NetCore.X509.Abstractions;
-using CloudLinkAgentConfigurationCertificates = Dratavo.CloudLink.Server.CertificateManagement.CloudLinkAgentConfigurationCertificates;
+using CloudLinkAgentConfigurationCertificates = Dratavo.CloudLinkAgent.NetCore.Setup.CloudLinkAgentConfigurationCertificates;
 
 namespace Dratavo.CloudLink.GrpcServer.Services.CertificateManagement
 {

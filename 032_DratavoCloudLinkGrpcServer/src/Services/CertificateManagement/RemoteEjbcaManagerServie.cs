@@ -13,6 +13,8 @@ using Dratavo.DirectoryServices;
 using System.Security.Cryptography.X509Certificates;
 using Abstraction = Dratavo.CloudLink.Abstractions.Abstractions;
 using Dratavo.CloudLink.Abstractions.Abstractions.LegacyContracts.CertificateManagement.Requests;
+using Dratavo.CloudLink.Abstractions;
+using CreateEjbCaEstCertificationAuthorityManagerRequest = Dratavo.CloudLink.Abstractions.LegacyContracts.CertificateManagement.Requests.CreateEjbCaEstCertificationAuthorityManagerRequest;
 
 namespace Dratavo.CloudLink.GrpcServer.Services.CertificateManagement
 {
@@ -84,7 +86,7 @@ namespace Dratavo.CloudLink.GrpcServer.Services.CertificateManagement
                         new CertificationAuthority
                         {
                             Name = request.Configuration.Alias,
-                            CertificationAuthorityType = CertificationAuthorityType.Est,
+                            CertificationAuthorityType = CertificationAuthorityType.EJBCA,
                             EstConfiguration = request.Configuration.ToEntity()
                         },
                         certificates);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using Dratavo.CertificateManagement.Model;
-using Dratavo.Cryptography.X509;
 using Dratavo.Utilities.Extensions;
 
 namespace Dratavo.CertificateManagement.Implementation.AdcsRequestBuilders

@@ -4,7 +4,6 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using Microsoft.Extensions.Logging;
 using Dratavo.CertificateManagement.Implementation.Interop;
-using Dratavo.CertificateManagement.Implementation.Logging;
 using Dratavo.CertificateManagement.Model;
 using Dratavo.Cryptography;
 using Dratavo.Cryptography.CertEnrol;
@@ -62,7 +61,7 @@ internal class AdcsRequestBuilderCertEnroll : AdcsRequestBuilder
             // The enrollment is bound to the supplied key in user context.
             x509Enrollment.InitializeFromPrivateKey(X509CertificateEnrollmentContext.ContextUser, privateKey, string.Empty);
 
-            var x509ExtensionKeyUsage = ComObjectFactory.CreateComObject(ComGuids.X509ExtensionKeyUsageGuid);
+            dynamic x509ExtensionKeyUsage = ComObjectFactory.CreateComObject(ComGuids.X509ExtensionKeyUsageGuid);
             x509ExtensionKeyUsage.InitializeEncode(certificateTemplate.CertificateUsage);
             x509Enrollment.X509Extensions.Add(x509ExtensionKeyUsage);
 

@@ -1,6 +1,6 @@
 using System.Security.Cryptography.X509Certificates;
 
-namespace Dratavo.CloudLink.Server.CertificateManagement
+namespace Dratavo.CloudLinkAgent.NetCore.Setup
 {
     /// <summary>
     /// Certificate set for one agent; only the agent certificates carry passwords, so the client
