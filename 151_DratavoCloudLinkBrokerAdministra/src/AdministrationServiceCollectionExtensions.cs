@@ -43,7 +43,7 @@ internal static class AdministrationServiceCollectionExtensions
         return services
             .AddSingleton(database)
             .AddSingleton(sp => store.GetCollection<InstallLog>())
-            .AddSingleton(sp => store.GetCollection<MobiControl.Persistence.Abstractions.CloudLinkBroker>());
+            .AddSingleton(sp => store.GetCollection<Dratavo.TelnoNex.Persistence.Abstractions.CloudLinkBroker>());
     }
 
     /// <summary>

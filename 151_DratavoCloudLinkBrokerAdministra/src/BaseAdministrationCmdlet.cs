@@ -80,7 +80,7 @@ public abstract class BaseAdministrationCmdlet : PowerShellCmdlet
         Validation(builder);
 
         (Result result, string? message) = builder.Validate();
-        if (result == Result.Success)
+        if (result == Result.Succeeded)
         {
             // The operation runs only when every validator succeeded.
             result = OperationImplementation();
@@ -140,7 +140,7 @@ public abstract class BaseAdministrationCmdlet : PowerShellCmdlet
         // Any result other than these three values is returned without output.
         switch (result)
         {
-            case Result.Success:
+            case Result.Succeeded:
                 this.Succeeded();
                 break;
             case Result.Failed:

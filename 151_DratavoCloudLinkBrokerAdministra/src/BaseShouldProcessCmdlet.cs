@@ -43,7 +43,7 @@ public abstract class BaseShouldProcessCmdlet : BaseAdministrationCmdlet
         // A declined confirmation yields Cancelled with no message, so nothing is printed and
         // later validators are skipped.
         builder.Add(() => ShouldProcess(_shouldProcessMessage)
-            ? Tuple.Create(Result.Success, (string?)null)
+            ? Tuple.Create(Result.Succeeded, (string?)null)
             : Tuple.Create(Result.Cancelled, (string?)null)
         );
         

@@ -38,7 +38,7 @@ public abstract class BaseVoidCmdlet : BaseAdministrationCmdlet
         // Exceptions thrown by the implementation propagate; success is reported only when it
         // returns normally.
         VoidOperationImplementation();
-        return Result.Success;
+        return Result.Succeeded;
     }
 
     /// <inheritdoc />

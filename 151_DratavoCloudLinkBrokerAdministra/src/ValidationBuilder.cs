@@ -39,13 +39,13 @@ public sealed class ValidationBuilder : IValidationBuilder
         foreach (Func<Tuple<Result, string?>> validator in _validators)
         {
             Tuple<Result, string?> result = validator();
-            if (result.Item1 != Result.Success)
+            if (result.Item1 != Result.Succeeded)
             {
                 return result;
             }
         }
 
         // An empty builder succeeds.
-        return Tuple.Create(Result.Success, (string?)null);
+        return Tuple.Create(Result.Succeeded, (string?)null);
     }
 }

@@ -37,7 +37,7 @@ internal static class ValidationExtensions
     ///     The <see cref="IValidationBuilder" /> instance.
     /// </returns>
     public static IValidationBuilder Add(this IValidationBuilder builder, Func<bool> successCondition, Func<string> message) =>
-        builder.Add(() => successCondition() ? Result.Success : Result.Failed, message);
+        builder.Add(() => successCondition() ? Result.Succeeded : Result.Failed, message);
     
     /// <summary>
     ///     The method to append a new check to the current one.
@@ -60,7 +60,7 @@ internal static class ValidationExtensions
             Result result = validator();
 
             // The message is built only on failure, so it can read state that is valid only then.
-            return result != Result.Success
+            return result != Result.Succeeded
                 ? Tuple.Create(result, message())
                 : Tuple.Create<Result, string?>(result, null);
         });

@@ -22,7 +22,7 @@ namespace Dratavo.CloudLink.Broker.Authorization
                     var configuration = context.Configuration.GetSection("AuthorizationConfiguration").Get<AuthorizationConfiguration>();
                     // Resolves ConfigurationExtensions from a provider built early, before
                     // registration is finished.
-                    var extensions = services.BuildServiceProvider().GetService<ConfigurationExtensions>();
+                    var extensions = services.BuildServiceProvider().GetService<Abstractions.ConfigurationExtensions>();
                     var certificate = extensions!.ToX509Certificate(configuration!.TokenSignatureValidationCertificate);
 
                     // Only Authority is copied into the options; other fields keep their defaults

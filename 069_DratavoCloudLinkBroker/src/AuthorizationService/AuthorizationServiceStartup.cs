@@ -29,7 +29,7 @@ namespace Dratavo.CloudLink.Broker.AuthorizationService
                     var idBuilder = services.AddIdentityServer();
                     // Builds an early provider so ConfigurationExtensions can turn configured
                     // values into certificates and decrypt the connection string.
-                    var configExtension = services.BuildServiceProvider().GetService<ConfigurationExtensions>();
+                    var configExtension = services.BuildServiceProvider().GetService<Abstractions.ConfigurationExtensions>();
 
                     // The audience is used both as the single scope name and as the API resource
                     // name, so clients ask for the audience as their scope.

@@ -2,7 +2,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Dratavo.CloudLink.Broker.Abstractions;
-using Dratavo.CloudLink.Protobuf;
 using Dratavo.Data.SqlClient;
 using Dratavo.TelnoNex.Persistence;
 using Dratavo.TelnoNex.Persistence.CloudLink;
@@ -55,7 +54,7 @@ namespace Dratavo.CloudLink.Broker.EndpointHandler
                 JsonModificationUtils.ModifyJsonFile(appsettingPath, builder =>
                 {
                     builder.UpdateValueWithPath(
-                     new System.UriBuilder(scheme, host, port, mobiControlEndpoints.Where(x => x.Key == UrlTypes.Config).First().Value).Uri.ToString(),
+                     new System.UriBuilder(scheme, host, port, mobiControlEndpoints.Where(x => x.Key == UrlTypes.Configuration).First().Value).Uri.ToString(),
                     $"{nameof(OrchestrationConfiguration)}:{nameof(OrchestrationConfiguration.ConfigurationEndpoint)}");
                 });
             }

@@ -27,7 +27,7 @@ internal static class OrchestrationStartup
                                                     DecryptionUtility.DecryptText(
                                                         context.Configuration.GetSection("DatabaseConfiguration")
                                                             .Get<DatabaseConfiguration>()!.ConnectionString.Value,
-                                                        null)));
+                                                        context.Configuration.GetSection("Aws").Get<CloudParameterStoreConfiguration>())));
 
                                                 OrchestrationConfiguration orchestrationConfiguration = context.Configuration
                                                                                                                .GetSection("OrchestrationConfiguration")

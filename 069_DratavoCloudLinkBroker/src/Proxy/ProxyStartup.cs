@@ -18,9 +18,9 @@ namespace Dratavo.CloudLink.Broker.Proxy
 
             _ = builder.WithServices((context, services) =>
             {
-                Environment.SetEnvironmentVariable(key: "GRPC_DNS_RESOLVER", value: "native");
+                Environment.SetEnvironmentVariable(variable: "GRPC_DNS_RESOLVER", value: "native");
                 var service = services.BuildServiceProvider()
-                    .GetService<ConfigurationExtensions>();
+                    .GetService<Abstractions.ConfigurationExtensions>();
                 Abstractions.ProxyConfiguration configuration = context.Configuration.GetSection(key: "ProxyConfiguration").Get<Abstractions.ProxyConfiguration>();
                 int maxStreamLength = string.IsNullOrEmpty(context.Configuration[key: "MaxStreamSize"]) ? 4 : Convert.ToInt32(context.Configuration[key: "MaxStreamSize"]);
 

@@ -63,7 +63,7 @@ namespace Dratavo.CloudLink.Broker.Service
                 select t.Trim(), StringComparer.InvariantCultureIgnoreCase);
 
             var host = new WebHostBuilder()
-                .ConfigureServices((ctx, s) => { s.AddCloudConfiguration(ctx); })
+                .ConfigureServices((ctx, s) => { s.AddCloudConfiguration(ctx); s.AddRouting(); })
                 .ConfigureAppConfiguration((context, config) =>
                 {
                     // Module configuration sources are added before appsettings.json, so values in

@@ -61,10 +61,10 @@ public sealed class GetCloudLinkBrokers : BaseVoidCmdlet, IAppSettingsHolder
     protected sealed override void VoidOperationImplementation()
     {
         // All brokers are loaded into memory at once.
-        var brokers = GetService<IEntityCollection<MobiControl.Persistence.Abstractions.CloudLinkBroker>>().All().ToList();
+        var brokers = GetService<IEntityCollection<Dratavo.TelnoNex.Persistence.Abstractions.CloudLinkBroker>>().All().ToList();
         if (brokers.Any())
         {
-            foreach (IEntity<string, MobiControl.Persistence.Abstractions.CloudLinkBroker> broker in brokers)
+            foreach (IEntity<string, Dratavo.TelnoNex.Persistence.Abstractions.CloudLinkBroker> broker in brokers)
             {
                 // The blank line separates brokers in console output.
                 WriteObject(string.Empty);

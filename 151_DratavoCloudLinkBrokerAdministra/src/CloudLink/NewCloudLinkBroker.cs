@@ -84,7 +84,7 @@ public sealed class NewCloudLinkBroker : BaseDatabaseAuditableCmdlet
         if (collection.SingleOrDefault(Name) != null)
         {
             WriteObject($"Broker '{Name}' already exists.");
-            return Result.Failure;
+            return Result.Failed;
         }
 
         // A fresh client id, secret and salt are generated for every new broker; nothing here
@@ -96,6 +96,6 @@ public sealed class NewCloudLinkBroker : BaseDatabaseAuditableCmdlet
         collection.Create(new CloudLinkBroker(Name, AgentEndpoint, ClientEndpoint, AuthorizationEndpoint, ConfigurationEndpoint, CertificatesEndpoint, DiscoveryEndpoint, clientId, clientSecret, cloudLinkSalt, AgentScope, ClientScope));
 
         // Success means only that Create returned; its result is not checked here.
-        return Result.Success;
+        return Result.Succeeded;
     }
 }

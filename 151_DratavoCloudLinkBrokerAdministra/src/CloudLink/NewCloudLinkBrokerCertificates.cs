@@ -80,6 +80,6 @@ public sealed class NewCloudLinkBrokerCertificates : BaseShouldProcessCmdlet, IA
             UpdateCertContainer(builder, X509ContentType.Pfx, new[] { "AuthorizationServiceConfiguration", "TokenSigningCertificate" });
         });
 
-        return Result.Success;
+        return Result.Succeeded;
     }
 }

@@ -37,11 +37,11 @@ public sealed class RemoveCloudLinkBroker : BaseDatabaseAuditableCmdlet
         if (registedBroker != null)
         {
             // A false result from Delete is returned as failure, with no message written.
-            return entityCollection.Delete(registedBroker.Name) is false ? Result.Failure : Result.Success;
+            return entityCollection.Delete(registedBroker.Name) is false ? Result.Failed : Result.Succeeded;
         }
 
         // A missing broker counts as failure, so scripts can tell that nothing was removed.
         WriteObject($"Broker '{Name}' does not exist.");
-        return Result.Failure;
+        return Result.Failed;
     }
 }

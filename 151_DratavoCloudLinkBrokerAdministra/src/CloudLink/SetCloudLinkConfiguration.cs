@@ -51,12 +51,12 @@ public sealed class SetCloudLinkConfiguration : BaseShouldProcessCmdlet, IAppSet
         if (!Configuration.Properties.TryGetValue(Key, out var configurationProperty))
         {
             WriteObject($"The Cloud Link configuration key '{Key}' is not supported.");
-            return Result.Failure;
+            return Result.Failed;
         }
 
         // The matched property object, not the raw key, is passed on, so the writer sees the key's
         // defined target.
         AppSettingsWriter.Write(AppSettingsFilePath, configurationProperty, Value);
-        return Result.Success;
+        return Result.Succeeded;
     }
 }

@@ -46,7 +46,7 @@ public sealed class TestBrokerHostnameConnection : BaseShouldProcessCmdlet
             if (portNumber == 0)
             {
                 WriteObject("No port available for testing");
-                return Result.Failure;
+                return Result.Failed;
             }
 
             // The listener must already be running before connecting, otherwise the connect
@@ -56,12 +56,12 @@ public sealed class TestBrokerHostnameConnection : BaseShouldProcessCmdlet
             // listener is local.
             client.Connect(BrokerHost, portNumber);
 
-            return Result.Success;
+            return Result.Succeeded;
         }
         catch (Exception e)
         {
             WriteObject($"Broker connection failed. Error: {e.Message}");
-            return Result.Failure;
+            return Result.Failed;
         }
     }
 

@@ -46,7 +46,7 @@ public sealed class TestCloudLinkCertificate : BaseShouldProcessCmdlet
             if (certificates.Count == 0)
             {
                 WriteObject("Error: Certificate not found or installed in incorrect certificate store. (StoreName: My, StoreLocation: Local Machine)");
-                return Result.Failure;
+                return Result.Failed;
             }
 
             // Among candidates with server-auth usage and a private key, the one with the latest
@@ -62,7 +62,7 @@ public sealed class TestCloudLinkCertificate : BaseShouldProcessCmdlet
             if (certificate == null)
             {
                 WriteObject("Error: Found certificate did not pass validation. Possible reasons for failure are: No private key, extended key usage without server auth.");
-                return Result.Failure;
+                return Result.Failed;
             }
 
             // Only the chosen latest-expiring certificate is checked, so older expired copies do
@@ -70,33 +70,33 @@ public sealed class TestCloudLinkCertificate : BaseShouldProcessCmdlet
             if (certificate.NotAfter < DateTime.Now)
             {
                 WriteObject("Error: Found certificate is expired.");
-                return Result.Failure;
+                return Result.Failed;
             }
 
             if (certificate.Version < 3)
             {
                 WriteObject("Error: Found certificate is not version 3.");
-                return Result.Failure;
+                return Result.Failed;
             }
 
             // The friendly name is matched case-insensitively, for example "sha1RSA".
             if (certificate.SignatureAlgorithm.FriendlyName.ToLower().Contains("sha1"))
             {
                 WriteObject("Error: Found certificate uses SHA-1 which has been deprecated.");
-                return Result.Failure;
+                return Result.Failed;
             }
 
-            return Result.Success;
+            return Result.Succeeded;
         }
         catch (CryptographicException e)
         {
             WriteObject($"Failed to read certificate. {e}");
-            return Result.Failure;
+            return Result.Failed;
         }
         catch (Exception ex)
         {
             WriteObject(ex.ToString());
-            return Result.Failure;
+            return Result.Failed;
         }
     }
 

@@ -41,7 +41,7 @@ public sealed class TestCloudLinkConnectionString : BaseShouldProcessCmdlet
                 reader.Read();
                 
                 WriteObject("SQL Connection succeeded.");
-                return Result.Success;
+                return Result.Succeeded;
             }
             catch (Exception e)
             {
@@ -50,7 +50,7 @@ public sealed class TestCloudLinkConnectionString : BaseShouldProcessCmdlet
                 WriteObject($"SQL Connection failed. Error: {e.Message}");
             }
 
-            return Result.Failure;
+            return Result.Failed;
         }
     }
 }

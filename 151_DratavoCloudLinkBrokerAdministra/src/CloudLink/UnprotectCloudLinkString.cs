@@ -8,7 +8,7 @@ using Dratavo.NetStandard.PowerShell;
 namespace Dratavo.CloudLink.Broker.Administration.CloudLink;
 
 /// <summary>Decrypts a cloud link string.</summary>
-[Cmdlet(VerbsData.Unprotect, "CloudLinkString", SupportsShouldProcess = true)]
+[Cmdlet(VerbsSecurity.Unprotect, "CloudLinkString", SupportsShouldProcess = true)]
 public sealed class UnprotectCloudLinkString : BaseShouldProcessCmdlet
 {
     public UnprotectCloudLinkString()
@@ -36,12 +36,12 @@ public sealed class UnprotectCloudLinkString : BaseShouldProcessCmdlet
         // A failure here writes no message; only the result shows that the envelope held no value.
         if (envelope?.Value == null)
         {
-            return Result.Failure;
+            return Result.Failed;
         }
 
         var cryptoProvider = CryptoProviderFactory.CreateDefaultCryptoProvider();
         // The plain text is written to the pipeline, so it appears in the console output.
         WriteObject(cryptoProvider.DecryptText(envelope.Value));
-        return Result.Success;
+        return Result.Succeeded;
     }
 }

@@ -56,7 +56,7 @@ namespace Dratavo.CloudLink.Broker.Administration.CloudLink
                 // exception leaves the loop.
                 transaction.Complete();
             }
-            return Result.Ok;
+            return Result.Succeeded;
         }
 
         private static IEnumerable<string> GetAgentNames(IDatabase database)

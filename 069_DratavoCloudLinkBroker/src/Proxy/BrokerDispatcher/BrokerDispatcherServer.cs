@@ -1,5 +1,6 @@
 using System.Collections.Concurrent;
 using System.Threading.Channels;
+using Channel = System.Threading.Channels.Channel;
 using Google.Protobuf;
 using Grpc.Core;
 using Microsoft.Extensions.Logging;
@@ -8,8 +9,6 @@ using Dratavo.CloudLink.Abstractions;
 using Dratavo.CloudLink.Abstractions.Data;
 using Dratavo.CloudLink.Broker.Abstractions;
 using Dratavo.CloudLink.Broker.BroadcastHandler;
-using Dratavo.CloudLink.Broker.Protos;
-using Dratavo.CloudLink.Protobuf;
 using Dratavo.NetStandard;
 
 namespace Dratavo.CloudLink.Broker.Proxy.BrokerDispatcher;
@@ -190,7 +189,7 @@ public class BrokerDispatcherServer : IBrokerDispatcherServer
                     // Hand over the received response to its client
                     assignedClient.ReceiveResponse(messageResponse);
                 }
-                else if (!string.IsNullOrEmpty(messageRequestId) || messageResponseType != MessageType.Signal.ToString() || deliveryType != RequestDeliveryType.AnyToAnyAcknowledged.ToString())
+                else if (!string.IsNullOrEmpty(messageRequestId) || messageResponseType != MessageType.Request.ToString() || deliveryType != RequestDeliveryType.Broadcast.ToString())
                 {
                     _logger.LogWarning(
                 "Could not dispatch message. Client for request message id {MessageRequestId} not found.",

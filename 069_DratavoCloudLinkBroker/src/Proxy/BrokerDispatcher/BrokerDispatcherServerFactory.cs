@@ -3,7 +3,6 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Dratavo.CloudLink.Broker.Abstractions;
 using Dratavo.CloudLink.Broker.BroadcastHandler;
-using Dratavo.CloudLink.Protobuf;
 
 namespace Dratavo.CloudLink.Broker.Proxy.BrokerDispatcher;
 
