@@ -2,7 +2,6 @@ using System.Reflection;
 using System.Runtime;
 using System.Runtime.InteropServices;
 
-using CoreWCF.Configuration;
 
 using Microsoft.Extensions.DependencyInjection;
 
@@ -275,7 +274,7 @@ namespace Dratavo.Connect.SilentInstaller
                 rootCertFile: installerConfigs.RootCertificateFilePath,
                 rootCertPassword: installerConfigs.RootCertificatePassword);
 
-            var certificateServiceConfig = installerConfigs.ServiceConfigs[ServiceNamesEnum.CertificateService];
+            var certificateServiceConfig = installerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTFSS];
 
             if (certificateServiceConfig.Install)
             {
@@ -285,7 +284,7 @@ namespace Dratavo.Connect.SilentInstaller
             // HTTP certificate files are checked for every service except the certificate service,
             // whose imports are checked above only when it is being installed.
             SilentCertificatesValidation.ValidateServerHttpCertificateFiles(installerConfigs.ServiceConfigs
-                 .Where(kvp => kvp.Key != ServiceNamesEnum.CertificateService)
+                 .Where(kvp => kvp.Key != ServiceNamesEnum.SOTICONNECTFSS)
                  .Select(x => x.Value)
                  .ToList());
         }
@@ -331,7 +330,7 @@ namespace Dratavo.Connect.SilentInstaller
             // Config params configuration- override any parameter in management service configuration file, specified by a json path.
             // Example: update json parameter 'aaaaa':{{'bbbbb':{{'ccccc':xxxxx}}}}
             // -msConfigOverride-aaaaa.bbbbb.ccccc=xxxxx
-            ApplyOverrideValue("-msConfigOverride-", val => SetComponentConfigOverride(ServiceNamesEnum.ManagementService, val));
+            ApplyOverrideValue("-msConfigOverride-", val => SetComponentConfigOverride(ServiceNamesEnum.SOTICONNECTMS, val));
 
             // Example: -updateSingleComponent=ManagementService
             ApplyOverrideValue("-updateSingleComponent=", val => SetSingleComponentUpdate(val));
@@ -451,7 +450,7 @@ namespace Dratavo.Connect.SilentInstaller
 
         private static void ValidateInitialUserPassword(ServiceProvider services)
         {
-            if (!installerConfigs.ServiceConfigs[ServiceNamesEnum.ManagementService].Install)
+            if (!installerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install)
             {
                 return; // no need to check if ManagementService is not installed
             }
@@ -467,7 +466,7 @@ namespace Dratavo.Connect.SilentInstaller
 
             // On Install an existing management service keeps its users, so the password is not
             // needed; on Restore it is always validated.
-            if (installerConfigs.SetupMethod == InstallMode.Install && alreadyInstalledRequestedComponents.Contains(ServiceNamesEnum.ManagementService))
+            if (installerConfigs.SetupMethod == InstallMode.Install && alreadyInstalledRequestedComponents.Contains(ServiceNamesEnum.SOTICONNECTMS))
             {
                 return; // no need to check if we install and the ManagementService already exists
             }
