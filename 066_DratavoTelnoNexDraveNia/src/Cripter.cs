@@ -211,6 +211,26 @@ namespace Dratavo.TelnoNex.DraveNia
             return ret;
         }
 
+        private static readonly byte[] DecriptionPublicKeyRsa =
+        {
+            0x00 // placeholder: RSA public key blob
+        };
+
+        /// <summary>
+        /// RSA counterpart of VerifyStringSignature (added for the Connect licence client, which tries it
+        /// first): the base32 signature is checked over the UTF-8 bytes of source with the embedded RSA
+        /// public blob, SHA-256 and PKCS#1 padding. A key blob that does not import throws.
+        /// </summary>
+        public static bool VerifyStringSignatureRsa(string source, string signature)
+        {
+            var sig = Decode(signature);
+            using (var rsa = new RSACryptoServiceProvider())
+            {
+                rsa.ImportCspBlob(DecriptionPublicKeyRsa);
+                return rsa.VerifyData(Encoding.UTF8.GetBytes(source), sig, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            }
+        }
+
         /// <summary>
         /// Signs with the RSA key kept in the named CSP container. Verification must open the same
         /// container name to get the same key.

@@ -3,6 +3,8 @@ using System.CodeDom.Compiler;
 using System.Diagnostics;
 using System.Runtime.Serialization;
 using System.ServiceModel;
+using Dratavo.TelnoNex.DraveNia;
+using Dratavo.TelnoNex.DraveNia.ActivationService;
 
 namespace Dratavo.Connect.RalroFen.ActivationService {
     [GeneratedCodeAttribute("Microsoft.Tools.ServiceModel.Svcutil", "2.1.0")]

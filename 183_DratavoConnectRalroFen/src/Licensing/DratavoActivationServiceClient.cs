@@ -9,6 +9,7 @@ using Serilog;
 using Dratavo.Connect.RalroFen.ActivationService;
 using Dratavo.TelnoNex.DraveNia;
 using LicenseData = Dratavo.TelnoNex.DraveNia.ActivationService.LicenseData;
+using McInstallationData = Dratavo.Connect.RalroFen.ActivationService.McInstallationData;
 
 namespace Dratavo.Connect.RalroFen.Licensing
 {

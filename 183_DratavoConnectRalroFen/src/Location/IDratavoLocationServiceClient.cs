@@ -1,6 +1,6 @@
 using System.Net;
 
-namespace Dratavo.IoT.RalroFen.Location;
+namespace Dratavo.Connect.RalroFen.Location;
 
 public interface IDratavoLocationServiceClient
 {

@@ -1,9 +1,9 @@
-namespace Dratavo.IoT.RalroFen.Notifications;
+namespace Dratavo.Connect.RalroFen.Notifications;
 
 using System;
 using System.Threading.Tasks;
 
-using Dratavo.IoT.RalroFen.Notifications.Model;
+using Dratavo.Connect.RalroFen.Notifications.Model;
 using Dratavo.NotificationService.Api.Contracts;
 using Dratavo.NotificationService.Client;
 using Dratavo.NotificationService.Client.Implementation;

@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.RalroFen.SMSClient;
+namespace Dratavo.Connect.RalroFen.SMSClient;
 
 using System;
 using System.Reflection;
@@ -25,7 +25,7 @@ public class ConnectSmsMessagingServiceClient : IConnectSmsMessagingServiceClien
     }
 
     /// <inheritdoc />
-    public async Task<(bool Success, string StatusMessage)> SendSmsMessageAsync(string installationId,
+    public async Task<(bool isSucessfull, string message)> SendSmsMessageAsync(string installationId,
         string registrationCode, string productVersion, string recipientPhoneNumber, string messageBody)
     {
         // The request is built before the try block, so any exception thrown while building it

@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.RalroFen.Notifications.Model;
+namespace Dratavo.Connect.RalroFen.Notifications.Model;
 
 using System;
 using System.Net.Http.Headers;

@@ -1,7 +1,7 @@
 using System.ServiceModel;
-using ActivationService = Dratavo.IoT.RalroFen.ActivationService;
+using ActivationService = Dratavo.Connect.RalroFen.ActivationService;
 
-namespace Dratavo.IoT.RalroFen.Licensing;
+namespace Dratavo.Connect.RalroFen.Licensing;
 
 public interface IDratavoActivationServiceClient
 {
@@ -12,22 +12,4 @@ public interface IDratavoActivationServiceClient
     Task<LicenseInformation> GetLicenseInformationAsync(string registrationCode, string installationId, string productVersion);
     Task<LicenseInformation> RegisterLicenseAsync(string registrationCode, string installationId, string productVersion);
     bool TryParseLicenseFile(string licenseFileData, out LicenseInformation licenseInformation);
-}
-
-/// <summary>
-/// Members and their order match the service's LicenseState (0, 1, 2), so keep the two enums
-/// aligned.
-/// </summary>
-public enum LicenseStatus
-{
-    Valid,
-    Blocked,
-    Expired
-}
-
-public enum LicenseType
-{
-    NONE,
-    TRIAL,
-    SUBSCRIPTION
 }

@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.RalroFen.Location;
+namespace Dratavo.Connect.RalroFen.Location;
 
 using System;
 using System.Globalization;
@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 
 using Serilog;
 
-using Dratavo.IoT.RalroFen.Location.LocationService;
+using LocationService;
 
 /// <inheritdoc />
 public class DratavoLocationServiceClient : IDratavoLocationServiceClient
