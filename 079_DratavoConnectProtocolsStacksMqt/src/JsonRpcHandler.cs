@@ -14,7 +14,6 @@ using Dratavo.Connect.Protocols.Stacks.Base.Communication;
 using Dratavo.Connect.Protocols.Stacks.Base.Statistics;
 using Dratavo.Connect.Protocols.Stacks.Mqtt.Utilities;
 using Dratavo.Connect.Protocols.Stacks.Mqtt.Utilities.Definitions;
-using Dratavo.Connect.Protocols.Stacks.Mqtt.Utilities.Definitions.Data.Responses;
 using Dratavo.Connect.Protocols.Stacks.MqttRpc.Utilities;
 using Dratavo.Connect.Protocols.Utilities.PACommon.Connections;
 
@@ -26,6 +25,8 @@ public class JsonRpcHandler : IMessageHandler<MqttResponseData>
 {
 	private static readonly JsonSerializerOptions NormalActionJsonSerializerOptions = new JsonSerializerOptions
 	{
+		// Devices answer with JSON-RPC's lower-case "code"/"message" error members (the error type names them "Code"/"Message").
+		PropertyNameCaseInsensitive = true,
 		DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull,
 		NumberHandling = JsonNumberHandling.AllowReadingFromString | JsonNumberHandling.WriteAsString
 	};
@@ -49,10 +50,10 @@ public class JsonRpcHandler : IMessageHandler<MqttResponseData>
 	public async Task<(JsonRpcResponse Response, MqttRpcErrorType Error)> PublishAndWaitAsync(string topic, JsonRpcRequest payload, TimeSpan timeout,
 		string deviceIdForAlertRegistration, byte qos)
 	{
-		if (!MqttConnection.IsClientConnected(MqttConnectionType.Pa))
+		if (!MqttConnection.IsClientConnected(MqttConnectionType.Request))
 		{
 			Log.Warn($"Unable to send request to {topic}: Client is not connected");
-			return (null, MqttRpcErrorType.ConnectionIssue);
+			return (null, MqttRpcErrorType.ClientDisconnected);
 		}
 
 		using var timeoutToken = new CancellationTokenSource(timeout);
@@ -62,7 +63,7 @@ public class JsonRpcHandler : IMessageHandler<MqttResponseData>
 
 			// A null response here comes only from alert registrations, which return without
 			// waiting, so they are reported as PayloadError rather than Success.
-			return response != null ? (response, MqttRpcErrorType.Success) : (null, MqttRpcErrorType.PayloadError);
+			return response != null ? (response, MqttRpcErrorType.None) : (null, MqttRpcErrorType.GenericFailure);
 		}
 		catch (OperationCanceledException)
 		{
@@ -260,7 +261,7 @@ public class JsonRpcHandler : IMessageHandler<MqttResponseData>
 	/// Only the Mqtt connection type is accepted. Others are logged and ignored, leaving the
 	/// current connection as it was.
 	/// </summary>
-	public void AddConnection(IConnection connection, ConnectionType type = ConnectionType.Master)
+	public void AddConnection(IConnection connection, ConnectionType type = ConnectionType.TransactionEngine)
 	{
 		switch (type)
 		{
@@ -271,7 +272,7 @@ public class JsonRpcHandler : IMessageHandler<MqttResponseData>
 		}
 	}
 
-	public IConnection GetConnection(ConnectionType type = ConnectionType.Master)
+	public IConnection GetConnection(ConnectionType type = ConnectionType.TransactionEngine)
 	{
 		switch (type)
 		{
@@ -283,7 +284,7 @@ public class JsonRpcHandler : IMessageHandler<MqttResponseData>
 		return null;
 	}
 
-	public void RemoveConnection(ConnectionType type = ConnectionType.Master)
+	public void RemoveConnection(ConnectionType type = ConnectionType.TransactionEngine)
 	{
 		switch (type)
 		{

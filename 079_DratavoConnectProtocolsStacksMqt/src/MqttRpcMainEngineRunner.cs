@@ -58,8 +58,8 @@ namespace Dratavo.Connect.Protocols.Stacks.MqttRpc
             MqttConnection.AddListener(MessageHandler, "Disconnection", mqttRpcMessageHandler.OnClientDisconnectAsync);
             MqttConnection.AddListener(MessageHandler, "Reconnection", mqttRpcMessageHandler.OnClientReconnectAsync);
 
-            MessageHandler.AddConnection(MqttConnection, ConnectionType.IoTBroker);
-            JsonRpcHandler.AddConnection(MqttConnection, ConnectionType.IoTBroker);
+            MessageHandler.AddConnection(MqttConnection, ConnectionType.Mqtt);
+            JsonRpcHandler.AddConnection(MqttConnection, ConnectionType.Mqtt);
         }
 
         /// <summary>

@@ -337,13 +337,13 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
     /// <inheritdoc/>
     public override Task<bool> HandleMessageAsync(ServerConnectionEvent data, IListenerManager sender)
     {
-        if (data.EventType is ServerConnectionEventType.EventConfirmationMessageReceived)
+        if (data.EventType is ServerConnectionEventType.Ack)
         {
             // Server acknowledgements and engine connection changes are passed to the new device
             // helper, which uses them to pace the reporting of new devices.
             NewDeviceHelper?.OnAckReceived(data.AckId);
         }
-        else if (data.EventType is ServerConnectionEventType.TransactionEngineConnectionLoss or ServerConnectionEventType.TransactionEngineConnectionEstablished)
+        else if (data.EventType is ServerConnectionEventType.ActiveTeConnectionStatusChanged)
         {
             NewDeviceHelper?.OnTransactionEngineConnectionChange();
         }
@@ -352,11 +352,11 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
     }
 
     /// <inheritdoc/>
-    public override void AddConnection(IConnection connection, ConnectionType type = ConnectionType.Control)
+    public override void AddConnection(IConnection connection, ConnectionType type = ConnectionType.TransactionEngine)
     {
         // Only ConnectionType.Mqtt takes this branch. It is stored locally and not passed to the
         // base class.
-        if (type is not (ConnectionType.Control or ConnectionType.Heartbeat) and ConnectionType.Mqtt)
+        if (type is not (ConnectionType.TransactionEngine or ConnectionType.None) and ConnectionType.Mqtt)
         {
             MqttConnection = (MqttConnection)connection;
             return;
@@ -365,16 +365,16 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
     }
 
     /// <inheritdoc/>
-    public override IConnection? GetConnection(ConnectionType type = ConnectionType.Control)
+    public override IConnection? GetConnection(ConnectionType type = ConnectionType.TransactionEngine)
     {
         return type == ConnectionType.Mqtt ? MqttConnection! : base.GetConnection(type);
     }
 
     /// <inheritdoc/>
-    public override void RemoveConnection(ConnectionType type = ConnectionType.Control)
+    public override void RemoveConnection(ConnectionType type = ConnectionType.TransactionEngine)
     {
         // This mirrors AddConnection: only the Mqtt connection is held here.
-        if (type is not (ConnectionType.Control or ConnectionType.Heartbeat) and ConnectionType.Mqtt)
+        if (type is not (ConnectionType.TransactionEngine or ConnectionType.None) and ConnectionType.Mqtt)
         {
             MqttConnection = null;
             return;
@@ -429,10 +429,10 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
             // presence subscription. Leaving SecondaryServer drops it and forgets all devices.
             switch (previousRole)
             {
-                case ClusterPaRole.ActiveSecondaryServer:
+                case ClusterPaRole.Worker:
                     await SubscribeToAllRetainedMessagesAsync().ConfigureAwait(false);
                     break;
-                case ClusterPaRole.SecondaryServer:
+                case ClusterPaRole.Boss:
                     await UnsubscribeFromAllRetainedMessagesAsync().ConfigureAwait(false);
                     Devices.Clear();
                     break;
@@ -534,7 +534,7 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
         }
 
         result.InstancesHaveValidFormat = true;
-        if (!await MqttConnection.ConnectClientAsync().ConfigureAwait(false))
+        if (!await MqttConnection.ConnectClientAsync(true).ConfigureAwait(false))
         {
             // An unreachable broker does not fail initialization. Its address is reported as
             // unreachable and reconnection is left to the connection.
@@ -636,6 +636,42 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
         return await Task.FromResult(Success("All new MQTT devices are discovered automatically"));
     }
 
+    /// <inheritdoc />
+    protected override async Task<InputNG> ProcessBulkImportDevicesAsync(InputNG msg, MqttRpcApi apiDefinitions)
+    {
+        return await Task.FromResult(Error("Bulk import is not supported: all new MQTT devices are discovered automatically"));
+    }
+
+    /// <summary>
+    /// The devices are reached through the one registered MQTT server, so its connection is what is reported:
+    /// online when all clients are connected, offline otherwise.
+    /// </summary>
+    protected override async Task<InputNG> ProcessCheckDevicesConnectivityAsync(InputNG msg, MqttRpcApi apiDefinitions)
+    {
+        var settings = MqttRpcStateObject.Instance.GetSettings();
+        if (settings is null)
+        {
+            return Error("Unable to check device connectivity: no MQTT server is registered");
+        }
+
+        var isConnected = MqttConnection?.AllClientsAreConnected() == true;
+        List<string> instance = [settings.ApiIpAddress];
+        SendToServerConnectionHandler(PACustomAlertHelper.BuildDeviceConnectivityUpdateMessage(apiDefinitions.Id, isConnected ? instance : null, isConnected ? null : instance), this, ConnectionType.TransactionEngine);
+        return await Task.FromResult(Success("Device connectivity check finished"));
+    }
+
+    /// <inheritdoc />
+    protected override async Task<InputNG> UpdateConnectRootCertificateForProtocolInstanceAsync(InputNG msg, MqttRpcApi apiDefinitions)
+    {
+        return await Task.FromResult(Error("Updating the Connect root certificate is not supported for MQTT-RPC servers"));
+    }
+
+    /// <inheritdoc />
+    protected override async Task<InputNG> UpdateFileStoreRootCertificateForProtocolInstanceAsync(InputNG msg, MqttRpcApi apiDefinitions)
+    {
+        return await Task.FromResult(Error("Updating the File Store root certificate is not supported for MQTT-RPC servers"));
+    }
+
     #endregion
 
     #region Alert Management
@@ -709,7 +745,7 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
 
         // For file download, firmware install and certificate install custom flows,
         // activate a state machine and a device specific topic to receive information from the agent.
-        if (msgDefs.RequestFlow != RequestProcessingFlow.None)
+        if (msgDefs.RequestFlow != RequestProcessingFlow.Default)
         {
             // The command runs on its own task and null is returned, so the incoming message queue
             // is not blocked. The result is sent later through SendDeviceActionResponseAsync.
@@ -782,7 +818,7 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
                 {
                     // An empty payload means the template could not be filled, so the command is
                     // not sent.
-                    if (payloadBytes == null || payloadBytes.DataSegment.IsEmpty)
+                    if (payloadBytes == null || payloadBytes.DataSegment.Count == 0)
                     {
                         return Error($"Can't produce a payload for message {msg.MessageId}", false);
                     }
@@ -828,7 +864,7 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
             Log.Error(
                 $"Exception when executing RPC method {request.Method} from message {msg.MessageId}; with trid {msg.TransactionId} failed",
                 e);
-            publishResult = MqttRpcErrorType.Other;
+            publishResult = MqttRpcErrorType.GenericFailure;
         }
 
         requestTimeSw.Stop();
@@ -847,16 +883,16 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
         patoMSMessageMetrics.SignalResponseOrAlertMessageProcessingStart();
 
         InputNG result;
-        if (response is null || publishResult != MqttRpcErrorType.Success)
+        if (response is null || publishResult != MqttRpcErrorType.None)
         {
             result = publishResult switch
             {
                 MqttRpcErrorType.Timeout => Error(
                     $"Action with trid {msg.TransactionId} timed out while waiting for message.",
                     ConnectionStatusEvent.Timeout),
-                MqttRpcErrorType.Reconnecting => Error(
+                MqttRpcErrorType.ClientDisconnected => Error(
                     $"Action with trid {msg.TransactionId} failed. PA is not connected to the MQTT broker.",
-                    ConnectionStatusEvent.NoInternetConnection),
+                    ConnectionStatusEvent.ProtocolInstanceDisconnected),
                 _ => Error(
                     $"Rpc method {request.Method} from message {msg.MessageId}; with trid {msg.TransactionId} failed")
             };
@@ -908,7 +944,7 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
 
         switch (msgDefs.ResponseFlow)
         {
-            case ResponseProcessingFlow.ReturnResultInMessage:
+            case ResponseProcessingFlow.RpcInfo:
                 // For this flow a missing result counts as a failure, not as an empty success.
                 if (response.Result is null)
                 {
@@ -917,16 +953,16 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
 
                 connectMsg.Resource = response.Result;
                 break;
-            case ResponseProcessingFlow.ReturnFixedMessage:
+            case ResponseProcessingFlow.RpcCommand:
                 connectMsg.Resource = $"Action {msg.MessageId} success";
                 break;
-            case ResponseProcessingFlow.ReturnedInNotification:
+            case ResponseProcessingFlow.LongRunningCommand:
                 connectMsg.Resource = $"Action {msg.MessageId} started...";
                 break;
             default:
                 return Error($"Action {msg.MessageId} failed. No processing info found", true);
         }
-        connectMsg.SetConnectionStatus(ConnectionStatusEvent.ModeOperationSuccessful);
+        connectMsg.SetConnectionStatus(ConnectionStatusEvent.DeviceActionSuccess);
         return connectMsg;
     }
 
@@ -1007,13 +1043,13 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
                 // leaves just the upper-cased name.
                 filename = drive + filename?.ToUpperInvariant();
                 break;
-            case RequestProcessingFlow.FirmwareInstall:
+            case RequestProcessingFlow.FirmwareUpdate:
                 isFirmware = true;
                 (url, size, hash) = GetDataFromFileStoreObject(resource["firmware"]);
 
                 transitions = MqttRpcCommandsStateMachine.FirmwareUpdateTransitions;
                 break;
-            case RequestProcessingFlow.CertificateInstall:
+            case RequestProcessingFlow.CertificateUpdate:
                 var rootCertificateData = GetCertificateDataFromResource(resource, CaCertJsonKey);
                 var clientCertificateData = GetCertificateDataFromResource(resource, CertJsonKey);
                 var clientKeyData = GetCertificateDataFromResource(resource, CertKeyJsonKey);
@@ -1036,7 +1072,7 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
                 }
 
                 break;
-            case RequestProcessingFlow.MqttSettingsInstall:
+            case RequestProcessingFlow.MqttSettings:
                 rootCertificateData = GetCertificateDataFromResource(resource, CaCertJsonKey);
                 clientCertificateData = GetCertificateDataFromResource(resource, CertJsonKey);
                 clientKeyData = GetCertificateDataFromResource(resource, CertKeyJsonKey);
@@ -1193,7 +1229,7 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
         {
             RpcMethodId = "file-download",
             ConnectMessageId = "Success",
-            ResponseFlow = ResponseProcessingFlow.ReturnedInNotification,
+            ResponseFlow = ResponseProcessingFlow.LongRunningCommand,
             ErrorCodeMapper = MqttRpcApi.FileAndFirmwareErrorCodeMapper
         };
 
@@ -1246,9 +1282,9 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
         {
             RpcMethodId = "settings",
             ConnectMessageId = "Success",
-            ResponseFlow = ResponseProcessingFlow.ReturnResultInMessage,
+            ResponseFlow = ResponseProcessingFlow.RpcInfo,
             ErrorCodeMapper = MqttRpcApi.RpcErrorCodeMapper,
-            PayloadHandlingFlag = PayloadHandlingFlag.UseOnlyPayloadTemplate,
+            PayloadHandlingFlag = PayloadHandlingFlag.Strict,
             PayloadTemplate = resource is not null ? resource.ToString() : null
         };
 
@@ -1469,7 +1505,7 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
                     alertToSend = fileDownloadAlert;
                 }
 
-                state.MoveNext(isSuccess ? Command.CommandSucceeded : Command.CommandFailed);
+                state.MoveNext(isSuccess ? Command.Success : Command.Error);
                 break;
             }
             case State.DownloadMqttRootCert:
@@ -1537,7 +1573,7 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
 
                 if (!isNextStateHandled)
                 {
-                    state.MoveNext(isSuccess ? Command.CommandSucceeded : Command.CommandFailed);
+                    state.MoveNext(isSuccess ? Command.Success : Command.Error);
                 }
                 break;
             }
@@ -1567,7 +1603,7 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
                         new PAtoMSMessageMetrics { PAToMSMessageType = PAToMSMessageType.Alert }));
                 }
 
-                state.MoveNext(isSuccess ? Command.CommandSucceeded : Command.CommandFailed);
+                state.MoveNext(isSuccess ? Command.Success : Command.Error);
                 break;
             }
             case State.DownloadRootCert:
@@ -1579,7 +1615,7 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
                     alertToSend = fileDownloadAlert;
                 }
 
-                state.MoveNext(isSuccess ? Command.CommandSucceeded : Command.CommandFailed);
+                state.MoveNext(isSuccess ? Command.Success : Command.Error);
                 // A success alert is sent only when this transition reached Exit. Otherwise the
                 // next state's action runs below.
                 if (isSuccess && state.CurrentState == State.Exit)
@@ -1618,7 +1654,7 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
                         new PAtoMSMessageMetrics { PAToMSMessageType = PAToMSMessageType.Alert }));
                 }
 
-                state.MoveNext(isSuccess ? Command.CommandSucceeded : Command.CommandFailed);
+                state.MoveNext(isSuccess ? Command.Success : Command.Error);
                 if (isSuccess && state.CurrentState == State.Exit)
                 {
                     alertToSend = new MqttRpcAlert
@@ -1651,7 +1687,7 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
                 }
                 else if (MqttRpcStateObject.Instance.ClusterSettings == null ||
                          MqttRpcStateObject.Instance.ClusterSettings.ClusterRole !=
-                         ClusterPaRole.ActiveSecondaryServer)
+                         ClusterPaRole.Worker)
                 {
                     // If rebooting to install new firmware, hold off telling core the command succeeded until
                     // the device has rebooted into the new firmware
@@ -1659,7 +1695,7 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
                 }
 
                 // On an active secondary server, do not wait for the reboot to report the command as successful
-                state.MoveNext(isSuccess ? Command.CommandSucceeded : Command.CommandFailed);
+                state.MoveNext(isSuccess ? Command.Success : Command.Error);
                 break;
             }
             case State.ApplyMqttSettings:
@@ -1685,7 +1721,7 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
                     };
                 }
 
-                state.MoveNext(isSuccess ? Command.CommandSucceeded : Command.CommandFailed);
+                state.MoveNext(isSuccess ? Command.Success : Command.Error);
                 break;
             }
             default:
@@ -1892,8 +1928,8 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
                 {
                     RpcMethodId = "file-apply_firmware",
                     ConnectMessageId = "Success",
-                    RequestFlow = RequestProcessingFlow.FirmwareInstall,
-                    ResponseFlow = ResponseProcessingFlow.ReturnedInNotification,
+                    RequestFlow = RequestProcessingFlow.FirmwareUpdate,
+                    ResponseFlow = ResponseProcessingFlow.LongRunningCommand,
                     ErrorCodeMapper = MqttRpcApi.FileAndFirmwareErrorCodeMapper,
                 };
 
@@ -1953,7 +1989,7 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
                 {
                     RpcMethodId = "settings",
                     ConnectMessageId = "Success",
-                    ResponseFlow = ResponseProcessingFlow.ReturnResultInMessage,
+                    ResponseFlow = ResponseProcessingFlow.RpcInfo,
                     ErrorCodeMapper = MqttRpcApi.RpcErrorCodeMapper,
                     PayloadTemplate = CreateAlertRegistrationPayload(connId),
                 };
@@ -2045,7 +2081,7 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
 
         foreach (var alert in customAlerts)
         {
-            SendToServerConnectionHandler(alert, this, ConnectionType.Control);
+            SendToServerConnectionHandler(alert, this, ConnectionType.TransactionEngine);
         }
     }
 
@@ -2098,7 +2134,7 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
     {
         // Without a cluster, or as a secondary server, this instance monitors the devices itself.
         if (MqttRpcStateObject.Instance.ClusterSettings is null ||
-            MqttRpcStateObject.Instance.ClusterSettings.ClusterRole == ClusterPaRole.SecondaryServer)
+            MqttRpcStateObject.Instance.ClusterSettings.ClusterRole == ClusterPaRole.Boss)
         {
             await SubscribeToAllPresenceAndNotificationTopicsAsync(apiDefs, settings).ConfigureAwait(false);
         }
@@ -2124,10 +2160,10 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
 
         var qos = (byte)1;
         var presenceSubscribeTask = SubscribeAsync(PrependTopicWithTenantId(apiDefs.ZebraPresenceTopic, tenantId),
-            qos, MqttConnectionType.Notification);
+            qos, MqttConnectionType.Retained);
         var rpcNotificationSubscribeTask =
             SubscribeAsync(PrependTopicWithTenantId(apiDefs.RpcNotifcationTopic, tenantId), qos,
-                MqttConnectionType.Control);
+                MqttConnectionType.Alert);
 
         await Task.WhenAll(presenceSubscribeTask, rpcNotificationSubscribeTask).ConfigureAwait(false);
     }
@@ -2158,7 +2194,7 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
 
         // Only subscribe to retained presence messages
         var retainedPresenceTopic = PrependTopicWithTenantId(apiDefs.ZebraPresenceTopic, tenantId);
-        await SubscribeAsync(retainedPresenceTopic, 1, MqttConnectionType.Notification).ConfigureAwait(false);
+        await SubscribeAsync(retainedPresenceTopic, 1, MqttConnectionType.Retained).ConfigureAwait(false);
         Log.Info("Finished subscribing to retained message topic");
     }
 
@@ -2189,7 +2225,7 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
 
         // Only subscribe to non retained message
         var nonRetainedTopic = PrependTopicWithTenantId(apiDefs.RpcNotifcationTopic, tenantId);
-        await SubscribeAsync(nonRetainedTopic, 1, MqttConnectionType.Control).ConfigureAwait(false);
+        await SubscribeAsync(nonRetainedTopic, 1, MqttConnectionType.Alert).ConfigureAwait(false);
         Log.Info("Finished subscribing to device alert topic");
     }
 
@@ -2312,7 +2348,7 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
 
         // Only unsubscribe from non retained message
         var nonRetainedTopic = PrependTopicWithTenantId(apiDefs.RpcNotifcationTopic, tenantId);
-        await UnsubscribeAsync(nonRetainedTopic, MqttConnectionType.Control).ConfigureAwait(false);
+        await UnsubscribeAsync(nonRetainedTopic, MqttConnectionType.Alert).ConfigureAwait(false);
 
         Log.Info("Finished unsubscribing from device alert topic");
     }
@@ -2336,7 +2372,7 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
 
         // Only unsubscribe from retained presence messages
         var retainedPresenceTopic = PrependTopicWithTenantId(apiDefs.ZebraPresenceTopic, tenantId);
-        await UnsubscribeAsync(retainedPresenceTopic, MqttConnectionType.Notification)
+        await UnsubscribeAsync(retainedPresenceTopic, MqttConnectionType.Retained)
             .ConfigureAwait(false);
 
         Log.Info("Finished unsubscribing from retained message topic");
@@ -2806,7 +2842,7 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
                 // Create missing Device Context if not in a cluster OR if in a cluster and assigned as a SecondaryServer
                 if (MqttRpcStateObject.Instance.ClusterSettings is null ||
                     MqttRpcStateObject.Instance.ClusterSettings is
-                        { ClusterRole: not ClusterPaRole.ActiveSecondaryServer })
+                        { ClusterRole: not ClusterPaRole.Worker })
                 {
                     // Don't add the device context if we're on a ActiveSecondaryServer to preserve native PA behaviour,
                     // since device context is only used for file downloads or state machines

@@ -21,7 +21,7 @@ namespace Dratavo.Connect.Protocols.Stacks.MqttRpc
         protected override Microsoft.Extensions.Configuration.IConfigurationRoot LoadAppSettingsConfiguration(Microsoft.Extensions.Hosting.IHostBuilder hostBuilder)
         {
             // User configuration is loaded on top of the JSON app settings.
-            return LoadAppSettingsConfigurationJson(hostBuilder, includeUserConfig: true);
+            return LoadAppSettingsConfigurationJson(hostBuilder, loadFromProgramData: true);
         }
 
         protected override IMqttRpcMainEngineParameters ParseAndValidateAppSettingsConfiguration(Microsoft.Extensions.Configuration.IConfigurationRoot configurationFromFile)

@@ -10,7 +10,7 @@ namespace Dratavo.Connect.Protocols.Stacks.MqttRpc
     /// </summary>
     public class MqttRpcStateObject : BaseStateObject<MqttRpcApi, MqttRpcSettings, MqttRpcClusterSettings>
     {
-        public override ComponentType PaComponentType => ComponentType.JsonRpcPA;
+        public override ComponentType PaComponentType => ComponentType.MqttRpcPA;
 
         public NewDeviceSettings NewDeviceSettings { get; set; } = NewDeviceSettings.Default;
         public double ClusterPaWeight { get; set; } = 1.0;

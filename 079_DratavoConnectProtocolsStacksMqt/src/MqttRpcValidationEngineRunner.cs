@@ -38,7 +38,7 @@ namespace Dratavo.Connect.Protocols.Stacks.MqttRpc
             messageHandler.SetJsonRpcHandler(JsonRpcHandler);
 
             // Weak TLS certificates are accepted on this connection.
-            MqttConnection = new MqttConnection(allowWeakTlsCertificate: true);
+            MqttConnection = new MqttConnection(false);
             MqttConnection.AddListener(JsonRpcHandler);
             MqttConnection.AddListener(MessageHandler); //listening to the generic message and connection/disconnection events which are received by the connection
             // Disconnect and reconnect events go to dedicated callbacks in addition to the general
@@ -46,8 +46,8 @@ namespace Dratavo.Connect.Protocols.Stacks.MqttRpc
             MqttConnection.AddListener(MessageHandler, "Disconnection", messageHandler.OnClientDisconnectAsync);
             MqttConnection.AddListener(MessageHandler, "Reconnection", messageHandler.OnClientReconnectAsync);
 
-            MessageHandler.AddConnection(MqttConnection, ConnectionType.Server);
-            JsonRpcHandler.AddConnection(MqttConnection, ConnectionType.Server);
+            MessageHandler.AddConnection(MqttConnection, ConnectionType.Mqtt);
+            JsonRpcHandler.AddConnection(MqttConnection, ConnectionType.Mqtt);
         }
 
         protected override void StartConnectionHandlers()
