@@ -52,14 +52,14 @@ internal class SnmpMainEngineRunner : BaseMainEngineRunner<ISnmpMainEngineParame
         base.CreateConnectionHandlers();
 
         SnmpTrapHandler = new SnmpTrapHandler();
-        SnmpTrapHandler.AddConnection(TEConnection, ConnectionType.Incoming);
+        SnmpTrapHandler.AddConnection(TEConnection, ConnectionType.TransactionEngine);
 
         SnmpConnection = new SnmpConnection();
         SnmpConnection.AddListener(SnmpTrapHandler);
 
         // The SNMP connection is registered with both the message handler and the trap handler.
         // The trap handler is also its listener.
-        MessageHandler.AddConnection(SnmpConnection);
+        MessageHandler.AddConnection(SnmpConnection, ConnectionType.Snmp);
         SnmpTrapHandler.AddConnection(SnmpConnection);
     }
 

@@ -1,9 +1,7 @@
 using BlushingPenguin.JsonPath;
-using Dratavo.Connect.Common.Configs;
 using Dratavo.Connect.Common.Definitions;
 using Dratavo.Connect.Common.HealthCheck;
 using Dratavo.Connect.Common.Logging;
-using Dratavo.Connect.Common.ResourceMetrics;
 using Dratavo.Connect.Protocols.Stacks.Base;
 using Dratavo.Connect.Protocols.Stacks.Base.Communication;
 using Dratavo.Connect.Protocols.Stacks.Base.ParserObjects;
@@ -148,6 +146,33 @@ namespace Dratavo.Connect.Protocols.Stacks.Snmp
         protected override async Task<ConcurrentDictionary<string, HealthCheckState>> FinalizeBuildingHealthCheckStateAsync(ConcurrentDictionary<string, HealthCheckState> state)
         {
             return await Task.FromResult(state);
+        }
+
+        protected override BaseClusterSettingsNG GetClusterSettingsFromClusterRoleChangeMessage(InputNG msg)
+        {
+            // SNMP PA does not use cluster settings
+            return null;
+        }
+
+        protected override async Task<bool> TryChangeClusterRoleAsync(BaseClusterSettingsNG newClusterSettings, ClusterPaRole previousRole)
+        {
+            Log.Warn("Cluster roles are not supported by the SNMP PA");
+            return false;
+        }
+
+        protected override async Task<InputNG> ProcessAssignedDeviceChangeAsync(ClusterAssignedDeviceInfoMessage assignedDeviceInfo)
+        {
+            return Error("Assigning devices is not supported: the SNMP PA does not run in a cluster");
+        }
+
+        protected override async Task<InputNG> UpdateConnectRootCertificateForProtocolInstanceAsync(InputNG msg, SnmpApi apiDefinitions)
+        {
+            return Error("Updating the Connect root certificate is not supported for SNMP agents");
+        }
+
+        protected override async Task<InputNG> UpdateFileStoreRootCertificateForProtocolInstanceAsync(InputNG msg, SnmpApi apiDefinitions)
+        {
+            return Error("Updating the File Store root certificate is not supported for SNMP agents");
         }
 
         protected override object GetRegistrationSettingsFromInitializeMessage(InitializeProtocolMessage initializeMsg, InputNG msg)
@@ -298,7 +323,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Snmp
 
         private void PushNewDeviceAlert(InputNG msg, DiscoveredDevice newDevice)
         {
-            var newDevicesMsg = new InputNG("NewDevices", ConnectionInfo.Default, ConnectionStatusEvent.Connected)
+            var newDevicesMsg = new InputNG("NewDevices", ConnectionInfo.Default, ConnectionStatusEvent.ConnectedMessage)
             {
                 NewDevices = JsonSerializer.SerializeToNode(new[] { newDevice }, JsonSerializerOptions)?.AsArray(),
                 TransactionId = TransactionHelper.GetTransactionId(),
@@ -430,7 +455,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Snmp
                 case RequestProcessingFlag.Set:
                     IList<Lextm.SharpSnmpLib.Variable> oids = SnmpPayloadParser.PopulatePayloadVariables(msgDef, [settings, SnmpStateObject.Instance]);
                     var success = await SnmpConnection.SetAsync(msgDef, settings, oids, deviceId).ConfigureAwait(false);
-                    if (success == null)
+                    if (success?.Variables == null)
                     {
                         Log.Warn($"Failed to complete set command for subscribe service message {subscribeServiceMessage}");
                         return false;
@@ -852,7 +877,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Snmp
                 Log.Info($"Completed bulk importing {allSnmpSettings.Count} device(s). Number of devices discovered: {successCount}");
 
                 var bulkImportCompleteMsg = BuildBulkImportDevicesFinishedMessage(apiDefinitions.Id, processedCount, successCount, failureApiInstanceIds);
-                SendToServerConnectionHandler(bulkImportCompleteMsg, this, ConnectionType.Server);
+                SendToServerConnectionHandler(bulkImportCompleteMsg, this, ConnectionType.TransactionEngine);
             }
             catch (Exception ex)
             {
@@ -1031,7 +1056,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Snmp
             InputNG newDeviceInput = null;
             if (dResultFromOldSnmpSettings != null)
             {
-                newDeviceInput = new InputNG("NewDevices", ConnectionInfo.Default, ConnectionStatusEvent.Connected)
+                newDeviceInput = new InputNG("NewDevices", ConnectionInfo.Default, ConnectionStatusEvent.ConnectedMessage)
                 {
                     NewDevices = JsonSerializer.SerializeToNode(new[] { dResultFromOldSnmpSettings }, JsonSerializerOptions)?.AsArray(),
                     TransactionId = TransactionHelper.GetTransactionId(),
@@ -1357,7 +1382,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Snmp
         {
             DownloadCertificateInputMessage certInputMsg = msg.Resource?.Deserialize<DownloadCertificateInputMessage>(options: null);
             bool isCaCert = false;
-            if (certInputMsg == null || !certInputMsg.HasCertificates(ref isCaCert))
+            if (certInputMsg == null || !certInputMsg.HasCertificates(out isCaCert))
             {
                 return Error("Input does not contain any certificate", false);
             }
@@ -1455,14 +1480,14 @@ namespace Dratavo.Connect.Protocols.Stacks.Snmp
         }
 
         /// <summary>
-        /// The TEToApi connection is stored here as the SnmpConnection. All other connection types
+        /// The Snmp connection is stored here as the SnmpConnection. All other connection types
         /// are handled by the base class.
         /// </summary>
-        public override void AddConnection(IConnection connection, ConnectionType type = ConnectionType.Server)
+        public override void AddConnection(IConnection connection, ConnectionType type = ConnectionType.TransactionEngine)
         {
             switch (type)
             {
-                case ConnectionType.TEToApi:
+                case ConnectionType.Snmp:
                     SnmpConnection = (SnmpConnection)connection;
                     break;
 
@@ -1472,22 +1497,22 @@ namespace Dratavo.Connect.Protocols.Stacks.Snmp
             }
         }
 
-        public override IConnection GetConnection(ConnectionType type = ConnectionType.Server)
+        public override IConnection GetConnection(ConnectionType type = ConnectionType.TransactionEngine)
         {
             switch (type)
             {
-                case ConnectionType.TEToApi:
+                case ConnectionType.Snmp:
                     return SnmpConnection;
                 default:
                     return base.GetConnection(type);
             }
         }
 
-        public override void RemoveConnection(ConnectionType type = ConnectionType.Server)
+        public override void RemoveConnection(ConnectionType type = ConnectionType.TransactionEngine)
         {
             switch (type)
             {
-                case ConnectionType.TEToApi:
+                case ConnectionType.Snmp:
                     SnmpConnection = null;
                     break;
 
@@ -1507,23 +1532,23 @@ namespace Dratavo.Connect.Protocols.Stacks.Snmp
 
             if (deviceConnectedFlag != null)
             {
-                status = deviceConnectedFlag == true ? ConnectionStatusEvent.DeviceConnected : ConnectionStatusEvent.DeviceDisconnected;
+                status = deviceConnectedFlag == true ? ConnectionStatusEvent.DevicePropertyConnected : ConnectionStatusEvent.DevicePropertyDisconnected;
             }
             else
             {
                 if (isSuccess)
                 {
-                    status = ConnectionStatusEvent.Succeeded;
+                    status = ConnectionStatusEvent.DeviceActionSuccess;
                 }
                 else
                 {
                     if (isProtocolError)
                     {
-                        status = ConnectionStatusEvent.ProtocolError;
+                        status = ConnectionStatusEvent.ProtocolLevelError;
                     }
                     else
                     {
-                        status = isTimeout ? ConnectionStatusEvent.Timeout : ConnectionStatusEvent.Disconnected;
+                        status = isTimeout ? ConnectionStatusEvent.Timeout : ConnectionStatusEvent.DisconnectedMessage;
                     }
                 }
             }

@@ -7,21 +7,21 @@ namespace Dratavo.Connect.Protocols.Stacks.Snmp.Utilities
     public static class SnmpTypeMapping
     {
         /// <summary>
+        /// The keys are the xsd names of the definitions' PropertyType (160); it has no enumeration type.
         /// Several platform types share one SNMP type, so this map is not reversible: Date, Short
         /// and Time all become Integer32, and Enumeration and DateTime become OctetString.
         /// </summary>
         private static Dictionary<PropertyType, SnmpType> TypeMapDtdToSnmp = new()
         {
-            {PropertyType.String, SnmpType.OctetString},
-            {PropertyType.Integer, SnmpType.Integer32},
-            {PropertyType.Date, SnmpType.Integer32},
-            {PropertyType.Short, SnmpType.Integer32},
-            {PropertyType.Float, SnmpType.Unsigned32},
-            {PropertyType.Time, SnmpType.Integer32},
-            {PropertyType.Enumeration, SnmpType.OctetString},
-            {PropertyType.DateTime, SnmpType.OctetString},
-            {PropertyType.Long, SnmpType.Counter64},
-            {PropertyType.IpAddress, SnmpType.IPAddress}
+            {PropertyType.@string, SnmpType.OctetString},
+            {PropertyType.integer, SnmpType.Integer32},
+            {PropertyType.date, SnmpType.Integer32},
+            {PropertyType.@short, SnmpType.Integer32},
+            {PropertyType.@float, SnmpType.Unsigned32},
+            {PropertyType.time, SnmpType.Integer32},
+            {PropertyType.datetime, SnmpType.OctetString},
+            {PropertyType.@long, SnmpType.Counter64},
+            {PropertyType.ipv4, SnmpType.IPAddress}
         };
 
         /// <summary>
@@ -30,13 +30,13 @@ namespace Dratavo.Connect.Protocols.Stacks.Snmp.Utilities
         /// </summary>
         private static Dictionary<SnmpType, PropertyType> TypeMapSnmpToDtd = new()
         {
-            {SnmpType.Integer32, PropertyType.Integer},
-            {SnmpType.Counter32, PropertyType.Integer},
-            {SnmpType.Unsigned32, PropertyType.Float},
-            {SnmpType.Gauge32, PropertyType.Float},
-            {SnmpType.Counter64, PropertyType.Double},
-            {SnmpType.OctetString, PropertyType.String},
-            {SnmpType.IPAddress, PropertyType.IpAddress}
+            {SnmpType.Integer32, PropertyType.integer},
+            {SnmpType.Counter32, PropertyType.integer},
+            {SnmpType.Unsigned32, PropertyType.@float},
+            {SnmpType.Gauge32, PropertyType.@float},
+            {SnmpType.Counter64, PropertyType.@double},
+            {SnmpType.OctetString, PropertyType.@string},
+            {SnmpType.IPAddress, PropertyType.ipv4}
         };
 
         /// <summary>
@@ -47,10 +47,10 @@ namespace Dratavo.Connect.Protocols.Stacks.Snmp.Utilities
             TypeMapDtdToSnmp.TryGetValue(type, out var snmpType) ? snmpType : SnmpType.Unknown;
 
         /// <summary>
-        /// Unmapped SNMP types fall back to PropertyType.Dynamic rather than failing.
+        /// Unmapped SNMP types fall back to PropertyType.@null (the definitions have no dynamic type) rather than failing.
         /// </summary>
         public static PropertyType GetDtdType(SnmpType type) =>
-            TypeMapSnmpToDtd.TryGetValue(type, out var dtdType) ? dtdType : PropertyType.Dynamic;
+            TypeMapSnmpToDtd.TryGetValue(type, out var dtdType) ? dtdType : PropertyType.@null;
 
         public static ISnmpData? CreateFromDtdType(PropertyType dtdType, object? value) => CreateFromSnmpType(GetSnmpType(dtdType), value);
 

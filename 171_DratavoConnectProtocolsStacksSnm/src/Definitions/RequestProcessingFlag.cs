@@ -7,6 +7,8 @@ namespace Dratavo.Connect.Protocols.Stacks.Snmp.Utilities.Definitions
     public enum RequestProcessingFlag
     {
         DiscoverDevices,
+        // The message handler (008) names the discovery flag Discover.
+        Discover = DiscoverDevices,
         Set,
         Get,
         Trap,

@@ -1,7 +1,7 @@
 using Lextm.SharpSnmpLib;
 using System.Net;
 
-namespace Dratavo.IoT.Protocols.Stacks.Snmp.Utilities.SnmpEngine
+namespace Dratavo.Connect.Protocols.Stacks.Snmp.Utilities.SnmpEngine
 {
     /// <summary>
     /// Plain data carrier for one accepted trap. Sender and CommunityString are filled in after the

@@ -3,9 +3,9 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading.Channels;
-using Dratavo.IoT.Common.Logging;
+using Dratavo.Connect.Common.Logging;
 
-namespace Dratavo.IoT.Protocols.Stacks.Snmp.Utilities.SnmpEngine
+namespace Dratavo.Connect.Protocols.Stacks.Snmp.Utilities.SnmpEngine
 {
     /// <summary>
     /// Owns one bound UDP socket. Start binds it, StartListeningAsync loops on receive, and Stop

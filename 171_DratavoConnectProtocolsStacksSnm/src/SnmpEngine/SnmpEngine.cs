@@ -5,9 +5,9 @@ using System.Threading.Channels;
 using Lextm.SharpSnmpLib;
 using Lextm.SharpSnmpLib.Messaging;
 using Lextm.SharpSnmpLib.Security;
-using Dratavo.IoT.Common.Logging;
+using Dratavo.Connect.Common.Logging;
 
-namespace Dratavo.IoT.Protocols.Stacks.Snmp.Utilities.SnmpEngine
+namespace Dratavo.Connect.Protocols.Stacks.Snmp.Utilities.SnmpEngine
 {
     /// <summary>
     /// Receives raw datagrams from per-port listeners through one channel and parses them on a pool
