@@ -47,5 +47,8 @@ public enum ComponentType
     WebHook,
 
     SemanticConnect,
-    SemanticParserEngine
+    SemanticParserEngine,
+
+    // A protocol adapter as a whole (the default kind of ProtocolAdapters rows).
+    ProtocolAdapter
 }

@@ -3,7 +3,9 @@ namespace Dratavo.Connect.Common
     public enum ProtocolAdapterPurpose
     {
         DeviceManagement,
-        DirectPrint
+        DirectPrint,
+        // Name of the column default in the protocol-adapter mapping.
+        DeviceCommunication = DeviceManagement
     }
 
     /// <summary>

@@ -1,5 +1,5 @@
 // Stands in for SqExpress (not served): ORDER BY items, SELECT TOP, MERGE of data rows (upsert), and
-// ISqDatabase / SqDatabase running the exported T-SQL over an ADO.NET connection.
+// (ISqDatabase / SqDatabase are in Database.cs).
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
@@ -26,78 +26,6 @@ namespace SqExpress
 
         public static MergeDataBuilder<TTable, TItem> MergeDataInto<TTable, TItem>(TTable table, IEnumerable<TItem> data) where TTable : TableBase
             => new MergeDataBuilder<TTable, TItem>(table, data);
-    }
-
-    /// <summary>Runs statements on one database connection.</summary>
-    public interface ISqDatabase : IDisposable
-    {
-        /// <summary>Runs a query and calls the handler for every row of its result.</summary>
-        Task Query(Expr query, Action<ISqDataRecordReader> handler);
-
-        /// <summary>Runs a statement that returns no rows.</summary>
-        Task Exec(Expr statement);
-    }
-
-    /// <summary>
-    /// An ISqDatabase over an ADO.NET connection: the connection is opened on first use, the command
-    /// comes from the factory, and the connection is disposed with it when asked to.
-    /// </summary>
-    public sealed class SqDatabase<TConnection> : ISqDatabase where TConnection : DbConnection
-    {
-        private readonly TConnection connection;
-        private readonly Func<TConnection, string, DbCommand> commandFactory;
-        private readonly TSqlExporter exporter;
-        private readonly bool disposeConnection;
-
-        public SqDatabase(TConnection connection, Func<TConnection, string, DbCommand> commandFactory, TSqlExporter exporter, bool disposeConnection)
-        {
-            this.connection = connection;
-            this.commandFactory = commandFactory;
-            this.exporter = exporter;
-            this.disposeConnection = disposeConnection;
-        }
-
-        public async Task Query(Expr query, Action<ISqDataRecordReader> handler)
-        {
-            using var command = await CreateCommandAsync(query).ConfigureAwait(false);
-            using var reader = await command.ExecuteReaderAsync().ConfigureAwait(false);
-            var record = new DataAccess.SqDataRecordReader(reader);
-            while (await reader.ReadAsync().ConfigureAwait(false))
-            {
-                handler(record);
-            }
-        }
-
-        public async Task Exec(Expr statement)
-        {
-            using var command = await CreateCommandAsync(statement).ConfigureAwait(false);
-            await command.ExecuteNonQueryAsync().ConfigureAwait(false);
-        }
-
-        private async Task<DbCommand> CreateCommandAsync(Expr expr)
-        {
-            if (connection.State != System.Data.ConnectionState.Open)
-            {
-                await connection.OpenAsync().ConfigureAwait(false);
-            }
-            return commandFactory(connection, exporter.ToSql(expr));
-        }
-
-        public void Dispose()
-        {
-            if (disposeConnection)
-            {
-                connection.Dispose();
-            }
-        }
-    }
-
-    public static class SqDatabaseExtensions
-    {
-        public static Task Query(this SelectBuilder select, ISqDatabase database, Action<ISqDataRecordReader> handler)
-            => database.Query(select.Done(), handler);
-
-        public static Task Exec(this Expr statement, ISqDatabase database) => database.Exec(statement);
     }
 }
 
@@ -204,7 +132,7 @@ namespace SqExpress.QueryBuilders.Merge
     }
 
     internal sealed class ExprMergeData(TableBase table, IReadOnlyList<TableColumn> keys, IReadOnlyList<IReadOnlyList<object>> rows,
-        List<(TableColumn Column, object Value)> updateValues, List<(TableColumn Column, object Value)> insertValues) : Expr
+        List<(TableColumn Column, object Value)> updateValues, List<(TableColumn Column, object Value)> insertValues) : Expr, IExprExec
     {
         internal override void Write(SqlWriter writer)
         {

@@ -117,7 +117,7 @@ namespace SqExpress.QueryBuilders.Select
         public ExprQuerySpecification Done() => new ExprQuerySpecification(columns, from, where) { Top = Top };
     }
 
-    public sealed class ExprQuerySpecification : Expr
+    public sealed class ExprQuerySpecification : Expr, IExprQuery
     {
         internal ExprQuerySpecification(IReadOnlyList<ExprColumn> columns, TableBase from, ExprBoolean where)
         {
@@ -224,7 +224,7 @@ namespace SqExpress.QueryBuilders
         }
     }
 
-    internal sealed class ExprInsertData(TableBase table, IReadOnlyList<TableColumn> columns, IReadOnlyList<IReadOnlyList<object>> rows) : Expr
+    internal sealed class ExprInsertData(TableBase table, IReadOnlyList<TableColumn> columns, IReadOnlyList<IReadOnlyList<object>> rows) : Expr, IExprExec
     {
         internal override void Write(SqlWriter writer)
         {
@@ -259,7 +259,7 @@ namespace SqExpress.QueryBuilders
     }
 
     /// <summary>UPDATE t SET ... FROM t JOIN (VALUES ...) src(keys, columns) ON t.key = src.key.</summary>
-    internal sealed class ExprUpdateData(TableBase table, IReadOnlyList<TableColumn> keys, IReadOnlyList<TableColumn> columns, IReadOnlyList<IReadOnlyList<object>> rows) : Expr
+    internal sealed class ExprUpdateData(TableBase table, IReadOnlyList<TableColumn> keys, IReadOnlyList<TableColumn> columns, IReadOnlyList<IReadOnlyList<object>> rows) : Expr, IExprExec
     {
         internal override void Write(SqlWriter writer)
         {

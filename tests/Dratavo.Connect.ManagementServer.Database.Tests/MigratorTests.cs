@@ -42,7 +42,7 @@ public class MigratorTests
     {
         var (exitCode, log) = Run("-localconfig -dtdt");
 
-        Assert.Equal(300, exitCode);
+        Assert.Equal(300 & 0xFF, exitCode); // exit code 300; Linux keeps its low 8 bits (44)
         Assert.Contains("Migrating Dtd...", log);
         Assert.DoesNotContain("Initialize DB EF Context...", log);
         Assert.DoesNotContain("File Store Service DB", log);
@@ -69,11 +69,18 @@ public class MigratorTests
 
     private static (int ExitCode, string Log) Run(string arguments, bool withCertificate = true)
     {
+        // -localconfig reads dbappsettings.json beside the program (AppContext.BaseDirectory), so the
+        // program runs from a copy of its output folder with the test's settings.
         var dir = Directory.CreateTempSubdirectory("migrator").FullName;
-        File.Copy(Path.Combine(MigratorFolder(), "serilog.json"), Path.Combine(dir, "serilog.json"));
+        foreach (var file in Directory.GetFiles(MigratorFolder(), "*", SearchOption.AllDirectories))
+        {
+            var target = Path.Combine(dir, Path.GetRelativePath(MigratorFolder(), file));
+            Directory.CreateDirectory(Path.GetDirectoryName(target)!);
+            File.Copy(file, target);
+        }
         WriteSettings(dir, withCertificate);
 
-        var start = new ProcessStartInfo("dotnet", $"\"{Path.Combine(MigratorFolder(), "Dratavo.Connect.ManagementServer.Database.Migrator.dll")}\" {arguments}")
+        var start = new ProcessStartInfo("dotnet", $"\"{Path.Combine(dir, "Dratavo.Connect.ManagementServer.Database.Migrator.dll")}\" {arguments}")
         {
             WorkingDirectory = dir,
             RedirectStandardOutput = true,

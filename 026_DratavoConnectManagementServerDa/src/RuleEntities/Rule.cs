@@ -32,5 +32,11 @@ namespace Dratavo.Connect.ManagementServer.DataStructures.RuleEntities
         public int ModifiedBy { get; set; }
 
         public DateTimeOffset ModifiedDate { get; set; }
+
+        public virtual Permissions.SecurityUser? CreatedByUser { get; set; }
+
+        public virtual Permissions.SecurityUser? ModifiedByUser { get; set; }
+
+        public virtual RuleTypeEnumDetails? RuleTypeEnumDetails { get; set; }
     }
 }

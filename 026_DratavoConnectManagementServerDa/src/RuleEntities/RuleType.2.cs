@@ -7,6 +7,9 @@ namespace Dratavo.Connect.ManagementServer.DataStructures.RuleEntities
     {
         Custom = 0,
 
+        // Value 1: action rules saved while their actions were still being set up (read by migration IOT-19071).
+        ActionInProgress = 1,
+
         Action = 2,
 
         DataCollection,

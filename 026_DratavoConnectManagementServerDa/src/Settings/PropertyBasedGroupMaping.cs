@@ -54,6 +54,8 @@ namespace Dratavo.Connect.ManagementServer.DataStructures.Settings
         public string? AutoNameTemplate { get; set; }
 
         public virtual ICollection<GroupMappingsCustomAttribute> GroupMappingsCustomAttributes { get; set; } = new List<GroupMappingsCustomAttribute>();
+
+        public virtual ICollection<DeviceTypeInGroupMapping> DeviceTypesInGroupMapping { get; set; } = new List<DeviceTypeInGroupMapping>();
     }
 
     /// <summary>
@@ -72,5 +74,7 @@ namespace Dratavo.Connect.ManagementServer.DataStructures.Settings
         public int? StoredPropertyId { get; set; }
 
         public virtual StoredProperty? StoredProperty { get; set; }
+
+        public virtual PropertyBasedGroupMaping? PropertyBasedGroupMapping { get; set; }
     }
 }

@@ -7,5 +7,7 @@ namespace Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntitie
     {
         NotAvailable = 0,
         HTMLRemoteControl = 1,
+        // The name the device-type mapping and the server use for "no remote control".
+        None = NotAvailable,
     }
 }

@@ -36,7 +36,8 @@ namespace Dratavo.Connect.ManagementServer.Database.DataStructureConfigs
             builder.Property(e => e.Thumbprint).HasMaxLength(256);
 
             // New certificates start with RenewalStatus 1 when the insert leaves the column out.
-            builder.Property(e => e.RenewalStatus)
+            // Shadow property: the Certificate entity (part 022) has no RenewalStatus member, the column does.
+            builder.Property<RenewalStatus>("RenewalStatus")
                 .HasDefaultValueSql("((1))");
 
             builder.Property(e => e.DeleteOnDeploy)

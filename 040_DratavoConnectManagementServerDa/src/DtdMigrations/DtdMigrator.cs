@@ -11,7 +11,7 @@ namespace Dratavo.Connect.ManagementServer.Database.DtdMigrations
         /// Runs property, action and action-argument migrations on one context. Each step is
         /// skipped once an earlier one has failed, because of the short-circuit on success.
         /// </summary>
-        public bool MigrateDtd(bool timeoutEnabled)
+        public bool MigrateDtd(bool enableTimeout)
         {
             var success = true;
             try
@@ -22,7 +22,7 @@ namespace Dratavo.Connect.ManagementServer.Database.DtdMigrations
                 if (DtdMigrationProperties.Properties.Count > 0)
                 {
                     var propertiesMigration = new DtdPropertiesMigrator();
-                    success = success && propertiesMigration.EditProperties(context, DtdMigrationProperties.Properties, timeoutEnabled);
+                    success = success && propertiesMigration.EditProperties(context, DtdMigrationProperties.Properties, enableTimeout);
                 }
                 if (DtdMigrationProperties.Actions.Count > 0)
                 {

@@ -27,7 +27,8 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations
             var row = dbContext.Settings.FirstOrDefault(x => x.Name == nameof(EmailServerConfig));
             if( row == null ) return;
             var storedEmailServerConfig = JsonSerializer.Deserialize<EmailServerConfig>(row.Json);
-            if( storedEmailServerConfig.AuthenticationType == Email.EmailAuthenticationType.Modern )
+            // Modern (OAuth) authentication is the member named Office365 (value 2) in the email library.
+            if( storedEmailServerConfig.AuthenticationType == Email.EmailAuthenticationType.Office365 )
             {
                 storedEmailServerConfig.EnableSsl = true;
             }

@@ -24,14 +24,17 @@ namespace Dratavo.Connect.Common.Clusterization
         ProductVersionMismatch = 1,
         DatabaseNotAccessible = 2,
         CertificatesMismatch = 4,
-        ComponentsMismatch = 8
+        ComponentsMismatch = 8,
+        UpdatedManually = 16
     }
     
     public enum ProtocolAdapterClusterRole
     {
         NotClustered, 
         Cluster,
-        ClusterMember
+        ClusterMember,
+        // Name of the column default (not clustered) in the protocol-adapter mapping.
+        None = NotClustered
     }
 
     public enum ProtocolAdapterClusterState
@@ -39,7 +42,9 @@ namespace Dratavo.Connect.Common.Clusterization
         NotRunning,
         NotInitialized,
         Available,
-        OnHold
+        OnHold,
+        // Name of the column default (up and serving) in the protocol-adapter mapping.
+        Running = Available
     }
     
     

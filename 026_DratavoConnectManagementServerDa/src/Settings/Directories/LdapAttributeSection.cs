@@ -8,6 +8,8 @@ namespace Dratavo.Connect.ManagementServer.DataStructures.Settings.Directories
         Undefined = 0,
         General = 1,
         Group = 2,
-        User = 3
+        User = 3,
+        // The column default of LdapConfigurationAttributes (0 in the table descriptor) under the name the EF mapping uses.
+        CustomAttributes = Undefined
     }
 }

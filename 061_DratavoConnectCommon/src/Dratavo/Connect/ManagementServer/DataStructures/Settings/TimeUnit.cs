@@ -7,5 +7,6 @@ public enum TimeUnit
 {
     Days,
     Weeks,
-    Months
+    Months,
+    Year
 }

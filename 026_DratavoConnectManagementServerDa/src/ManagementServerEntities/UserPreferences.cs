@@ -1,6 +1,6 @@
-using Dratavo.IoT.ManagementServer.DataStructures.Permissions;
+using Dratavo.Connect.ManagementServer.DataStructures.Permissions;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.ManagementServerEntities
+namespace Dratavo.Connect.ManagementServer.DataStructures.ManagementServerEntities
 {
     /// <summary>
     /// One named preference value stored per row for a user.

@@ -1,8 +1,8 @@
 using System;
 
-using Dratavo.IoT.Common.Definitions.ParsingUtilities;
+using Dratavo.Connect.Common.Definitions.ParsingUtilities;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.DeviceFiles
+namespace Dratavo.Connect.ManagementServer.DataStructures.DeviceFiles
 {
     /// <summary>
     /// File uploaded from a device, optionally tied to a user or rule.

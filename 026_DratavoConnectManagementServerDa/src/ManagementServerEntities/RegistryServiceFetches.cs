@@ -1,8 +1,8 @@
 using System;
 
-using Dratavo.IoT.ManagementServer.DataStructures.RuleEntities;
+using Dratavo.Connect.ManagementServer.DataStructures.RuleEntities;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.ManagementServerEntities
+namespace Dratavo.Connect.ManagementServer.DataStructures.ManagementServerEntities
 {
     /// <summary>
     /// Records when network info was last fetched for a rule.

@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.ManagementServer.DataStructures.Settings;
+namespace Dratavo.Connect.ManagementServer.DataStructures.Settings;
 
 /// <summary>
 /// Database row for a named feature switch, keyed by Id.

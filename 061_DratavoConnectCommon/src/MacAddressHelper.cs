@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.Common;
+namespace Dratavo.Connect.Common;
 
 /// <summary>
 /// Contains methods for formatting a MAC address in various string representations.

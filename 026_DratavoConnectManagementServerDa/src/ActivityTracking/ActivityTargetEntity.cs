@@ -1,6 +1,6 @@
-using Dratavo.IoT.ManagementServer.DataStructures.RuleEntities;
+using Dratavo.Connect.ManagementServer.DataStructures.RuleEntities;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.ActivityTracking;
+namespace Dratavo.Connect.ManagementServer.DataStructures.ActivityTracking;
 
 /// <summary>
 /// Target of an activity, holding running totals of its executions and artefacts that are raised in

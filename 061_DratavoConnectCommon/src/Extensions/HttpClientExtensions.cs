@@ -3,7 +3,7 @@ using System.Security.Authentication;
 using System.Security.Cryptography;
 using System.Text;
 
-namespace Dratavo.IoT.Common.Extensions
+namespace Dratavo.Connect.Common.Extensions
 {
     public static class HttpClientExtensions
     {

@@ -8,7 +8,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using Serilog;
 
-namespace Dratavo.IoT.Common
+namespace Dratavo.Connect.Common
 {
     /// <summary>
     /// OAuth token response, with a local expiry worked out when it arrives.

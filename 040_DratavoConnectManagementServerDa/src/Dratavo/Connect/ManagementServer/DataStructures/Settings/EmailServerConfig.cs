@@ -1,8 +1,8 @@
 using System.Text.Json.Serialization;
-using Dratavo.IoT.Email;
-using Dratavo.IoT.ManagementServer.DataStructures.Common;
+using Dratavo.Connect.Email;
+using Dratavo.Connect.ManagementServer.DataStructures.Common;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.Settings;
+namespace Dratavo.Connect.ManagementServer.DataStructures.Settings;
 
 /// <summary>
 /// Password and ClientSecret are the sensitive fields. ClearSensitiveData nulls both of them, for

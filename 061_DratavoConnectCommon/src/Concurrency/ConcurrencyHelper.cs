@@ -1,7 +1,9 @@
+using System.Reflection;
 using Serilog;
-using Dratavo.IoT.Common.Logging;
+using JetBrains.Annotations;
+using Dratavo.Connect.Common.Logging;
 
-namespace Dratavo.IoT.Common.Concurrency;
+namespace Dratavo.Connect.Common.Concurrency;
 
 [PublicAPI]
 public static class ConcurrencyHelper

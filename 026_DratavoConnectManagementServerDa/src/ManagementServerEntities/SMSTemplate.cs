@@ -1,6 +1,6 @@
-using Dratavo.IoT.ManagementServer.DataStructures.RuleEntities;
+using Dratavo.Connect.ManagementServer.DataStructures.RuleEntities;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.ManagementServerEntities
+namespace Dratavo.Connect.ManagementServer.DataStructures.ManagementServerEntities
 {
     /// <summary>
     /// SMS notification attached to a rule; RuleId may be null.

@@ -1,6 +1,6 @@
 using System.Xml.Linq;
 
-namespace Dratavo.IoT.Common.Extensions;
+namespace Dratavo.Connect.Common.Extensions;
 
 public static class XmlExtensions
 {
