@@ -23,8 +23,8 @@ namespace Dratavo.Connect.Protocols.Stacks.Onvif
 		/// </summary>
 		public static string GetFullMessageContents(IList<BaseParserObject> objects, Dictionary<string, string> envelopeParams, string envelopeTemplate)
 		{
-			// PayloadHandlingFlag.None passes the filled envelope template on as it is.
-			return JsonParserUtilsNG.GetPayload(objects, envelopeParams, envelopeTemplate, PayloadHandlingFlag.None);
+			// PayloadHandlingFlag.Strict (the enum has no None) passes the filled envelope template on as it is.
+			return JsonParserUtilsNG.GetPayload(objects, envelopeParams, envelopeTemplate, PayloadHandlingFlag.Strict);
 		}
 	}
 }

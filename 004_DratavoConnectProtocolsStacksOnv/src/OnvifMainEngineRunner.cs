@@ -49,7 +49,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Onvif
 			OnvifConnection = new OnvifConnection(HttpClientFactory);
 			// Registered under the ONVIF type so the message handler can route requests to this
 			// connection.
-			MessageHandler.AddConnection(OnvifConnection, ConnectionType.ONVIF);
+			MessageHandler.AddConnection(OnvifConnection, ConnectionType.Onvif);
 		}
 
 		protected override void StartConnectionHandlers()

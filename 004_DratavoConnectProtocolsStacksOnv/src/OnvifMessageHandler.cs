@@ -11,22 +11,15 @@ using System.Xml.Linq;
 using System.Xml.Serialization;
 using BlushingPenguin.JsonPath;
 using Newtonsoft.Json;
-using Dratavo.Connect.Common.Configuration;
-using Dratavo.Connect.Common.Date;
 using Dratavo.Connect.Common.Definitions;
 using Dratavo.Connect.Common.Definitions.DataTypes;
-using Dratavo.Connect.Common.Definitions.Extensions;
 using Dratavo.Connect.Common.Extensions;
 using Dratavo.Connect.Common.HealthCheck;
-using Dratavo.Connect.Common.JsonConverters;
 using Dratavo.Connect.Common.Logging;
 using Dratavo.Connect.Protocols.Stacks.Base;
 using Dratavo.Connect.Protocols.Stacks.Base.Communication;
-using Dratavo.Connect.Protocols.Stacks.Base.FileStore;
 using Dratavo.Connect.Protocols.Stacks.Base.ParserObjects;
-using Dratavo.Connect.Protocols.Stacks.Onvif.Exceptions;
 using Dratavo.Connect.Protocols.Stacks.Onvif.Utilities;
-using Dratavo.Connect.Protocols.Stacks.Onvif.Utilities.Configuration;
 using Dratavo.Connect.Protocols.Stacks.Onvif.Utilities.Definitions;
 using Dratavo.Connect.Protocols.Utilities.Messages;
 using Dratavo.Connect.Protocols.Utilities.NetworkLocator.Bonjour;
@@ -89,7 +82,7 @@ internal class OnvifMessageHandler : BaseMessageHandler<OnvifApi, OnvifMessage>
             OnFwUpdateCompleted = OnFirmwareUpdateCompleted,
             OnGetFwVersionStringAsync = GetDeviceFwVersionStringAsync
         };
-        OnvifFirmwareUpdateChecker.Start(checkDeviceIntervalInSec: OnvifStateObject.Instance.FirmwareUpdateVersionCheckIntervalInSeconds, waitBeforeCheckMs: OnvifStateObject.Instance.FirmwareUpdateTimeWaitBeforeCheckMs);
+        OnvifFirmwareUpdateChecker.Start(OnvifStateObject.Instance.FirmwareUpdateVersionCheckIntervalInSeconds, OnvifStateObject.Instance.FirmwareUpdateVersionCheckTimeoutInSeconds);
 
         BulkImportHandler = new OnvifBulkImportHandler();
     }
@@ -547,13 +540,13 @@ internal class OnvifMessageHandler : BaseMessageHandler<OnvifApi, OnvifMessage>
         var settings = OnvifStateObject.Instance.GetSettings(msg.ApiId, msg.ApiInstanceId);
         if (settings is null)
         {
-            return Error($"Failed to get settings for API {msg.ApiId} and API instance {msg.ApiInstanceId}", fatalError: true);
+            return Error($"Failed to get settings for API {msg.ApiId} and API instance {msg.ApiInstanceId}", logError: true);
         }
 
         var discoverDeviceResponse = await DiscoverDeviceInternalAsync(msg, apiDefinitions, settings).ConfigureAwait(false);
         if (discoverDeviceResponse is null || !discoverDeviceResponse.Success)
         {
-            return Error("Failed to validate protocol instance registration", fatalError: true);
+            return Error("Failed to validate protocol instance registration", logError: true);
         }
 
         var batch = NewDeviceBatchesByApiInstanceId.GetOrAdd(msg.ApiInstanceId, _ => []);
@@ -594,14 +587,14 @@ internal class OnvifMessageHandler : BaseMessageHandler<OnvifApi, OnvifMessage>
         string[] passwords = msg.GetValue<string>("OnvifPasswords").Split(",", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
         if (usernames.Length != passwords.Length)
         {
-            return Error("Number of usernames and passwords must match", fatalError: true);
+            return Error("Number of usernames and passwords must match", logError: true);
         }
 
         Log.Debug("Getting message definition for SearchNewDevices");
         var messageDefinition = apiDefinitions.GetMessageDefinition(RequestProcessingFlag.InitialInfo);
         if (messageDefinition is null)
         {
-            return Error($"Failed to find {RequestProcessingFlag.InitialInfo} message definition", fatalError: true);
+            return Error($"Failed to find {RequestProcessingFlag.InitialInfo} message definition", logError: true);
         }
 
         // The search runs in the background, so this call returns before any device is found. The
@@ -817,7 +810,7 @@ internal class OnvifMessageHandler : BaseMessageHandler<OnvifApi, OnvifMessage>
 
     private static InputNG BuildNewDevicesMessage(string apiId, string apiInstanceId, IEnumerable<DiscoveredDevice> devices)
     {
-        return new InputNG("NewDevices", ConnectionInfo.Default, ConnectionStatusEvent.Connected)
+        return new InputNG("NewDevices", ConnectionInfo.Default, ConnectionStatusEvent.ConnectedMessage)
         {
             NewDevices = System.Text.Json.JsonSerializer.SerializeToNode(devices, JsonSerializerOptions)?.AsArray(),
             TransactionId = TransactionHelper.GetTransactionId(),
@@ -836,20 +829,20 @@ internal class OnvifMessageHandler : BaseMessageHandler<OnvifApi, OnvifMessage>
             var messageDefinition = apiDefinitions.GetMessageDefinition(RequestProcessingFlag.InitialInfo);
             if (messageDefinition is null)
             {
-                return Error($"Failed to find {RequestProcessingFlag.InitialInfo} message definition for API {apiDefinitions.Id}", fatalError: true);
+                return Error($"Failed to find {RequestProcessingFlag.InitialInfo} message definition for API {apiDefinitions.Id}", logError: true);
             }
 
             var resource = msg.Resource;
             var fileDef = resource?.SelectToken("InputFile")?.Deserialize<FileType>();
             if (!BulkImportHandler.TryGetSettingsFromCsvFile(fileDef, out onvifSettings, out var errorMsg))
             {
-                return Error("Invalid input file: " + errorMsg, fatalError: true);
+                return Error("Invalid input file: " + errorMsg, logError: true);
             }
 
             // Check if another import is running synchronously
             if (BulkImportDevicesSemaphore.CurrentCount == 0)
             {
-                return Error("Unable to start bulk import: an import is already in progress", fatalError: false);
+                return Error("Unable to start bulk import: an import is already in progress", logError: false);
             }
 
             _ = Task.Run(async () => await RegisterAndDiscoverDevicesInBatchAsync(msg, apiDefinitions, onvifSettings).ConfigureAwait(false));
@@ -1028,7 +1021,7 @@ internal class OnvifMessageHandler : BaseMessageHandler<OnvifApi, OnvifMessage>
         var settings = OnvifStateObject.Instance.GetSettings(msg.ApiId, msg.ApiInstanceId);
         if (settings is null)
         {
-            return Error($"Failed to get settings for API {msg.ApiId} and API instance {msg.ApiInstanceId}", fatalError: true);
+            return Error($"Failed to get settings for API {msg.ApiId} and API instance {msg.ApiInstanceId}", logError: true);
         }
 
         if (messageDefinition.RequestProcessing == RequestProcessingFlag.UpdateFirmware)
@@ -1056,7 +1049,7 @@ internal class OnvifMessageHandler : BaseMessageHandler<OnvifApi, OnvifMessage>
             var deviceTimeDelta = await GetOrUpdateCurrentDeviceSystemDateAndTimeDeltaAsync(apiDefinitions, settings).ConfigureAwait(false);
             if (deviceTimeDelta is null)
             {
-                return Error("Failed to get device system date and time", fatalError: false);
+                return Error("Failed to get device system date and time", logError: false);
             }
 
             var numRequestsProcessed = 0;
@@ -1444,7 +1437,7 @@ internal class OnvifMessageHandler : BaseMessageHandler<OnvifApi, OnvifMessage>
     {
         switch (type)
         {
-            case ConnectionType.Device:
+            case ConnectionType.Onvif:
                 OnvifConnection = (OnvifConnection)connection;
                 break;
 
@@ -1456,7 +1449,7 @@ internal class OnvifMessageHandler : BaseMessageHandler<OnvifApi, OnvifMessage>
 
     public override IConnection GetConnection(ConnectionType type = ConnectionType.None)
     {
-        if (type == ConnectionType.Device)
+        if (type == ConnectionType.Onvif)
         {
             return OnvifConnection;
         }
@@ -1467,7 +1460,7 @@ internal class OnvifMessageHandler : BaseMessageHandler<OnvifApi, OnvifMessage>
     {
         switch (type)
         {
-            case ConnectionType.Device:
+            case ConnectionType.Onvif:
                 OnvifConnection = null;
                 break;
 
@@ -1533,22 +1526,22 @@ internal class OnvifMessageHandler : BaseMessageHandler<OnvifApi, OnvifMessage>
         // errors are reported ahead of timeouts.
         if (deviceConnectedFlag.HasValue)
         {
-            return deviceConnectedFlag.Value ? ConnectionStatusEvent.ConnectSuccess : ConnectionStatusEvent.ConnectFailed;
+            return deviceConnectedFlag.Value ? ConnectionStatusEvent.DevicePropertyConnected : ConnectionStatusEvent.DevicePropertyDisconnected;
         }
         if (isSuccess)
         {
-            return ConnectionStatusEvent.RequestSuccess;
+            return ConnectionStatusEvent.DeviceActionSuccess;
         }
         if (isProtocolError)
         {
-            return ConnectionStatusEvent.RequestProtocolError;
+            return ConnectionStatusEvent.ProtocolLevelError;
         }
         if (isTimeout)
         {
-            return ConnectionStatusEvent.RequestTimedOut;
+            return ConnectionStatusEvent.Timeout;
         }
 
-        return ConnectionStatusEvent.RequestFailed;
+        return ConnectionStatusEvent.None;
     }
 
     private static T XmlDeserialize<T>(XNode node)

@@ -3,6 +3,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Dratavo.Connect.Common.Certificate;
 using Dratavo.Connect.Protocols.Stacks.Base;
+using Dratavo.Connect.Protocols.Utilities.PACommon;
 
 namespace Dratavo.Connect.Protocols.Stacks.Onvif;
 
@@ -21,6 +22,12 @@ class OnvifProgram : BaseProgram<IOnvifMainEngineParameters, OnvifMainEngineRunn
 	protected override IOnvifMainEngineParameters ParseAndValidateAppSettingsConfiguration(IConfigurationRoot configurationFromFile)
 	{
 		return new BaseConfigurationInitializer<OnvifConfiguration>(configurationFromFile).InitializeAndGetConfig();
+	}
+
+	/// <inheritdoc />
+	protected override BaseEngineRunner CreateValidationEngineRunner(IValidationParameters validationParameters)
+	{
+		return new OnvifValidationEngineRunner(validationParameters);
 	}
 
 	/// <inheritdoc />

@@ -17,7 +17,7 @@ public class OnvifStateObject : BaseStateObject<OnvifApi, OnvifSettings, BaseClu
 	{
 	}
 
-	public override ComponentType PaComponentType => ComponentType.Onvif;
+	public override ComponentType PaComponentType => ComponentType.OnvifPA;
 
 	public int FirmwareUpdateVersionCheckIntervalInSeconds { get; set; }
 	public int FirmwareUpdateVersionCheckTimeoutInSeconds { get; set; }

@@ -11,6 +11,12 @@ namespace Dratavo.Connect.Protocols.Stacks.Onvif.Utilities
         SearchNewDevices,
         PullPointCreate,
         PullMessages,
-        UpdateFirmware
+        UpdateFirmware,
+
+        // The names the ONVIF message handler looks definitions up by (a later revision of the same kinds).
+        InitialInfo = Discover,
+        DeviceTime = SystemDateAndTime,
+        AlertInfo = PullPointCreate,
+        AlertPull = PullMessages
     }
 }

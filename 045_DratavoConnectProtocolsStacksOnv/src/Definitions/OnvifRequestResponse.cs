@@ -18,9 +18,9 @@ namespace Dratavo.Connect.Protocols.Stacks.Onvif.Utilities.Definitions
         public Dictionary<string, string> EnvelopeParams { get; set; }
         public string ContentType { get; set; }
         /// <summary>
-        /// Defaults to PayloadHandlingFlag1 when a definition leaves it unset.
+        /// Defaults to Strict (the enum has no PayloadHandlingFlag1) when a definition leaves it unset.
         /// </summary>
-        public PayloadHandlingFlag PayloadHandlingFlag { get; set; } = PayloadHandlingFlag.PayloadHandlingFlag1;
+        public PayloadHandlingFlag PayloadHandlingFlag { get; set; } = PayloadHandlingFlag.Strict;
         /// <summary>
         /// Defaults to true, so a request is authenticated unless a definition opts out.
         /// </summary>

@@ -1,7 +1,10 @@
 using System.Net.NetworkInformation;
 using System.Numerics;
-using Dratavo.IoT.NetStandardCommon.Logging;
-using Dratavo.IoT.NetStandardCommon.NetworkInventory;
+using Dratavo.Connect.Common.Logging;
+using Dratavo.Connect.Common.NetworkInventory;
+using Dratavo.Connect.Protocols.Utilities.NetworkLocator.Ping;
+using Dratavo.Connect.Protocols.Utilities.NetworkLocator.Transport;
+using System.Xml.Linq;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -15,9 +18,8 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using Dratavo.IoT.NGCommon;
 
-namespace Dratavo.IoT.Protocols.Stacks.Rest.NetworkLocator
+namespace Dratavo.Connect.Protocols.Utilities.NetworkLocator
 {
     /// <summary>
     /// Finds devices on the local network in three ways: label printers by UDP broadcast, light
@@ -93,6 +95,50 @@ namespace Dratavo.IoT.Protocols.Stacks.Rest.NetworkLocator
 
         #endregion
 
+        #region Locate Hikvision and Zebra devices
+
+        /// <summary>
+        /// Hikvision SADP discovery: an XML inquiry probe multicast to 239.255.255.250:37020; each
+        /// ProbeMatch reply gives the device's IPv4Address.
+        /// </summary>
+        public static async Task<List<string>> LocateHikvisionDevicesAsync(int timeoutSeconds)
+        {
+            Log.Info("Search for Hikvision devices");
+            var multicaster = new UdpMulticaster("Hikvision SADP", "239.255.255.250", 37020);
+            var responses = await multicaster.SendMulticastAsync(timeoutSeconds, SadpProbe()).ConfigureAwait(false);
+            var addresses = new HashSet<string>();
+            foreach (var response in responses)
+            {
+                try
+                {
+                    var reply = XDocument.Parse(Encoding.UTF8.GetString(response.Buffer));
+                    var ip = reply.Descendants().FirstOrDefault(e => e.Name.LocalName == "IPv4Address")?.Value;
+                    addresses.Add(ValidateIPv4(ip) ? ip : response.RemoteEndPoint.Address.ToString());
+                }
+                catch (Exception e)
+                {
+                    Log.Debug($"Ignoring SADP reply from {response.RemoteEndPoint}: {e.Message}");
+                }
+            }
+
+            return addresses.ToList();
+        }
+
+        private static async IAsyncEnumerable<byte[]> SadpProbe()
+        {
+            yield return Encoding.UTF8.GetBytes($"<?xml version=\"1.0\" encoding=\"utf-8\"?><Probe><Uuid>{Guid.NewGuid().ToString().ToUpper()}</Uuid><Types>inquiry</Types></Probe>");
+        }
+
+        /// <summary>
+        /// Zebra printers in the ranges (or the gateway's /24) answering the Zebra UDP discovery, as ip:9100.
+        /// </summary>
+        public static Task<List<string>> LocateZebraTcpDevicesAsync(string ipRanges, int timeoutMs)
+        {
+            return ZebraUdpScanner.DiscoverAsync(ipRanges, timeoutMs);
+        }
+
+        #endregion
+
         #region Locate Hue Phillips Bridges
 
         /// <summary>
@@ -154,7 +200,7 @@ namespace Dratavo.IoT.Protocols.Stacks.Rest.NetworkLocator
         /// 5. Compares tags from input with devices manufactures ("input tag" will be contained in "manufacturer name")
         /// 6. Returns resultIpAddresses.
         /// </summary>
-        public static List<string> LocateNamedDevices(string macsStr, string tagsStr, int timeout = 5000)
+        public static List<string> LocateNamedDevices(string macsStr, string tagsStr, bool usePInvokeForArp, int timeout = 5000)
         {
             var macs = CreateMacsHashSet(macsStr);
             var tags = CreateTagsHashSet(tagsStr);
@@ -164,14 +210,14 @@ namespace Dratavo.IoT.Protocols.Stacks.Rest.NetworkLocator
             var gatewayIp = GetGatewayAddress();
             var ipElements = gatewayIp.Split('.');
 
-            var networkScanner = new NetworkScanner();
-            for (var i = 1; i < 255; ++i)
-            {
-                // Each ping runs on its own thread with a tenth of the total timeout, e.g. 500 ms
-                // for the default 5000. The fixed sleep below is the only wait for the replies.
-                networkScanner.Ping($"{ipElements[0]}.{ipElements[1]}.{ipElements[2]}.{i}", timeout / 10);
-            }
-            Thread.Sleep(timeout);
+            var hosts = Enumerable.Range(1, 254).Select(i => $"{ipElements[0]}.{ipElements[1]}.{ipElements[2]}.{i}").ToList();
+            // Each ping gets a tenth of the total timeout, e.g. 500 ms for the default 5000; the ARP
+            // lookup of every answering host gives its MAC address and vendor.
+            var networkScanner = new ConcurrentPingNetworkScanner(hosts, timeout / 10, hosts.Count, usePInvokeForArp);
+            var networkInfo = networkScanner.RunScanAsync().GetAwaiter().GetResult()
+                .Where(r => !string.IsNullOrEmpty(r.MacAddress))
+                .GroupBy(r => r.MacAddress.ToLower())
+                .ToDictionary(g => g.Key, g => g.First());
 
             var resultIpAddresses = new HashSet<string>();
             if (macs != null)
@@ -181,7 +227,7 @@ namespace Dratavo.IoT.Protocols.Stacks.Rest.NetworkLocator
                 {
                     // Lookup only works when the ARP output spells the address in the same form as
                     // the normalised input: lower-case and dash-separated.
-                    if (networkScanner.NetworkInfo.TryGetValue(macAddress, out var networkData))
+                    if (networkInfo.TryGetValue(macAddress, out var networkData))
                     {
                         resultIpAddresses.Add(networkData.Ip);
                     }
@@ -191,7 +237,7 @@ namespace Dratavo.IoT.Protocols.Stacks.Rest.NetworkLocator
             if (tags != null)
             {
                 // locate using manufacturers (tags)
-                foreach (var networkData in networkScanner.NetworkInfo)
+                foreach (var networkData in networkInfo)
                 {
                     if (string.IsNullOrWhiteSpace(networkData.Value.Manufacturer))
                     {
@@ -273,11 +319,11 @@ namespace Dratavo.IoT.Protocols.Stacks.Rest.NetworkLocator
 
         public static NetworkScannerProcessor StartLocateNetworkDevicesProcess(string searchId, string inputRange,
             int timeoutMSec, int pingTimeoutMSec, int parallelSearchCount,
-            Func<ConcurrentDictionary<string, NetworkScanResult>, Task> onFinished)
+            Func<ConcurrentDictionary<string, NetworkScanResult>, Task> onFinished, bool usePInvokeForArp)
         {
             var networkScanner = new NetworkScannerProcessor(searchId);
             var gatewayIp = GetGatewayAddress();
-            networkScanner.StartScanning(inputRange, timeoutMSec, pingTimeoutMSec, parallelSearchCount, gatewayIp, onFinished);
+            networkScanner.StartScanning(inputRange, timeoutMSec, pingTimeoutMSec, parallelSearchCount, gatewayIp, onFinished, usePInvokeForArp);
 
             return networkScanner;
         }
@@ -286,7 +332,7 @@ namespace Dratavo.IoT.Protocols.Stacks.Rest.NetworkLocator
         /// When several interfaces are up, the last one that has an IPv4 gateway wins; null is
         /// returned if none does.
         /// </summary>
-        private static string GetGatewayAddress()
+        public static string GetGatewayAddress()
         {
             string candidate = null;
             foreach (var networkInterface in NetworkInterface.GetAllNetworkInterfaces())

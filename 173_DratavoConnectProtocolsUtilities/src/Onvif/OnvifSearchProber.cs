@@ -17,12 +17,12 @@ using System.Xml.Serialization;
 
 using Serilog;
 
-using Dratavo.IoT.Common.Logging;
-using Dratavo.IoT.Protocols.Utilities.NetworkLocator;
-using Dratavo.IoT.Protocols.Utilities.NetworkLocator.Onvif.Models;
-using Dratavo.IoT.Protocols.Utilities.NetworkLocator.Transport;
+using Dratavo.Connect.Common.Logging;
+using Dratavo.Connect.Protocols.Utilities.NetworkLocator;
+using Dratavo.Connect.Protocols.Utilities.NetworkLocator.Onvif.Models;
+using Dratavo.Connect.Protocols.Utilities.NetworkLocator.Transport;
 
-namespace Dratavo.IoT.Protocols.Utilities.NetworkLocator.Onvif
+namespace Dratavo.Connect.Protocols.Utilities.NetworkLocator.Onvif
 {
     public static class OnvifSearchProber
     {

@@ -1,6 +1,6 @@
 using System.Xml.Serialization;
 
-namespace Dratavo.IoT.Protocols.Stacks.Rest.NetworkLocator.Onvif.Models
+namespace Dratavo.Connect.Protocols.Utilities.NetworkLocator.Onvif.Models
 {
     /// <summary>
     /// Mirrors a SOAP 1.2 ProbeMatches reply. The element names and namespaces must match the reply

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 
-namespace Dratavo.IoT.Protocols.Utilities.NetworkLocator.Onvif.Models
+namespace Dratavo.Connect.Protocols.Utilities.NetworkLocator.Onvif.Models
 {
     /// <summary>
     /// Equality compares Model, Name, Address, MacAddress and Serial. Types, XAddresses and
