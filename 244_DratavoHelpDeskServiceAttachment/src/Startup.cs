@@ -10,7 +10,6 @@ using Dratavo.HelpDesk.Framework.Configuration.Providers;
 using Dratavo.HelpDesk.Framework.Core;
 using Dratavo.HelpDesk.Framework.Core.Configuration;
 using Dratavo.HelpDesk.Framework.Messaging;
-using Dratavo.HelpDesk.Framework.RestApi.Filters;
 using Dratavo.HelpDesk.Framework.RestApi.Models;
 using Dratavo.HelpDesk.Framework.SelfHost;
 using Dratavo.HelpDesk.Service.Attachment.RestApi.Providers;
@@ -67,8 +66,8 @@ namespace Dratavo.HelpDesk.Service.Attachment.RestApi
 
             // The factory captures the connection string read above, so settings come from the
             // attachment database.
-            container.RegisterType<IConfigurationProvider, DefaultConfigurationProvider>(
-                new InjectionFactory(c => new DefaultConfigurationProvider(new SettingsDataProvider(connectionString))));
+            container.RegisterFactory<IConfigurationProvider>(
+                c => new DefaultConfigurationProvider(new SettingsDataProvider(connectionString)));
            // The config is resolved through the factory on each resolve, so every consumer reads
            // it from the configuration provider.
            container.RegisterType<AttachmentServiceConfig>(new InjectionFactory(

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Net;
 using System.Threading.Tasks;
 using Xunit;
@@ -38,6 +40,35 @@ namespace Dratavo.HelpDesk.Modules.Tests
             var response = await service.GetAsync(_host.BaseUri("history"));
             Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
             Assert.Contains("License is Inactive", await response.Content.ReadAsStringAsync());
+        }
+
+        [Fact]
+        public async Task AttachmentModuleStopsAtItsSettingsDatabase()
+        {
+            // The attachment settings (folders, link lifetime) are stored in SQL Server and read while the module starts.
+            Assert.Contains("Service attachment failed to start.", _host.Output);
+            Assert.Contains("SqlException", _host.Output);
+            using var service = _host.Client(new { Service = "Attachment" });
+            // The module is not served, so none of its routes answers.
+            Assert.False((await service.GetAsync(_host.BaseUri("attachment") + "config")).IsSuccessStatusCode);
+        }
+
+        [Fact]
+        public void AttachmentIsDownloadedByItsLinkUntilTheLinkExpires()
+        {
+            string directory = Path.Combine(Path.GetTempPath(), "helpdesk-attachments-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                string output = ModuleHost.Drive("attachment", directory);
+                // On Linux the upload stops at the Windows file ACL it is given, and the stored file is removed again.
+                Assert.Contains("upload refused, files left 0", output);
+                Assert.Contains("downloaded log.txt ticket log", output);
+                Assert.Contains("expired True", output);
+            }
+            finally
+            {
+                try { Directory.Delete(directory, true); } catch { }
+            }
         }
     }
 }
