@@ -1,5 +1,6 @@
 using System.Reflection;
 using System.Text;
+using Google.Api.Gax;
 using Google.Api.Gax.Grpc;
 using Google.Api.Gax.ResourceNames;
 using Google.Apis.Auth.OAuth2;
@@ -76,7 +77,7 @@ public class GoogleCloudPubSubModule : IGoogleCloudPubSubModule
         try
         {
             // A null message throws here and comes back as a failed Result.
-            var messageBytes = Encoding.UTF8.GetBytes(message);
+            var messageBytes = System.Text.Encoding.UTF8.GetBytes(message);
 
             result = await PublishAsync(eventType, messageBytes)
                 .ConfigureAwait(false);
@@ -270,7 +271,9 @@ public class GoogleCloudPubSubModule : IGoogleCloudPubSubModule
 
             var publishClientTask = new PublisherServiceApiClientBuilder
             {
-                Credential = googleCredential
+                Credential = googleCredential,
+                // PUBSUB_EMULATOR_HOST, when set, sends the calls to that emulator (plain text, no credential).
+                EmulatorDetection = EmulatorDetection.EmulatorOrProduction
             }.BuildAsync()!;
 
             var publishClient = (await publishClientTask.ConfigureAwait(false))!;

@@ -134,7 +134,7 @@ public class MobiControlClient : IMobiControlClient
                     inventoryDevice.DeviceName = device.DeviceName;
                     inventoryDevice.Model = device.Model;
                     inventoryDevice.Manufacturer = device.Manufacturer;
-                    inventoryDevice.ManagedIn = InventoryDeviceMangedIn.MobiControl;
+                    inventoryDevice.ManagedIn = InventoryDeviceMangedIn.DratavoMobicontrol;
                 }
             }
         }
@@ -152,7 +152,7 @@ public class MobiControlClient : IMobiControlClient
         var uriBuilder = new UriBuilder(baseUri);
         // The existing base path is kept and the search path appended, so a server hosted under a
         // sub-path still resolves.
-        uriBuilder.Path = uriBuilder.Path + "/api/devices/search";
+        uriBuilder.Path = uriBuilder.Path.TrimEnd('/') + "/api/devices/search";
         uriBuilder.Query = $"filter={searchString}";
 
         return uriBuilder.Uri;
