@@ -54,7 +54,7 @@ namespace Dratavo.Connect.Installer.Common
             List<string> list = (from x in servicesToUpdateConfigs
                                  where x.Value.InstallAsService
                                  select x.Value.ServiceName).ToList();
-            ServiceDescription[] installedServices = serviceInstaller.GetServiceInfo("SOTICONNECT");
+            List<ServiceDescription> installedServices = serviceInstaller.GetServiceInfo("SOTICONNECT");
             List<ServiceDescription> servicesToUpdateServiceDescriptions = installedServices.Where((ServiceDescription service) => servicesToUpdateNames.Contains(service.ServiceName)).ToList();
             // Only names that are both selected and present among installed services count as
             // installed; the check below compares them against services marked to run as a
@@ -69,7 +69,7 @@ namespace Dratavo.Connect.Installer.Common
             }
             if (!configurations.IsPortableInstall)
             {
-                List<ServiceDescription> serviceInfo = serviceInstaller.GetServiceInfo("SOTICONNECTSIM").Where((ServiceDescription s) => configurations.ExternalInstallUtilOperations.Contains(s.ServiceName)).ToList();
+                List<ServiceDescription> serviceInfo = serviceInstaller.GetServiceInfo("SOTICONNECTSIM").Where((ServiceDescription s) => servicesToUpdateNames.Contains(s.ServiceName)).ToList();
                 IEnumerable<ServiceNamesEnum> t = serviceInfo.Select((ServiceDescription s) => Enum.Parse<ServiceNamesEnum>(s.ServiceName));
                 // Previously installed components minus the simulator services handled by the
                 // external install util; this set is what gets reinstalled after the update.
@@ -88,30 +88,16 @@ namespace Dratavo.Connect.Installer.Common
                     userInteractor.RunLogicInteractWithUserIfRequired("Stop services", delegate
                     {
                         Log.Debug("Stopping service");
-                        serviceInstaller.Stop();
-                        foreach (ServiceNamesEnum item2 in InstallerHelper.GetPossibleExistingEnables())
-                        {
-                            ServiceConfig serviceConfig = InstallerHelper.GetServiceConfigByServiceIdentifier(item2, configurations.ServiceConfigs);
-                            string[]? array = ProcessHelper.GetServiceInfo(serviceConfig.ServiceName)?.Select((ServiceDescription x) => x.ServiceName).ToArray();
-                            if (array != null)
-                            {
-                                foreach (string serviceName in array)
-                                {
-                                    // Each matching service gets at most 3000 ms to stop; the loop
-                                    // covers every service found under the configuration's service
-                                    // name.
-                                    ProcessHelper.StopService(serviceName, 3000);
-                                }
-                            }
-                        }
+                        StopAllServices(DeprecatedComponentsNames);
+                        ForceKillMisbehavingServices(null, DeprecatedComponentsNames);
                     });
                     // The reinstall list must be set before its step is added and before the
                     // uninstall below, because rollback reinstalls exactly this set at the old
                     // version.
                     rollback.InstalledServicesInfo = previouslyInstalledComponents;
                     rollback.AddStep(RollbackSteps.InstallServicesBack);
-                    UninstallServices_ExternalInstallUtil(serviceInstaller, servicesToUpdateServiceDescriptions, StatusUpdate, cleanUp: false);
-                    UninstallServices_ExternalInstallUtil(serviceInstaller, serviceInfo, StatusUpdate, cleanUp: false);
+                    UninstallServices_ExternalInstallUtil(serviceInstaller, servicesToUpdateServiceDescriptions, StatusUpdate);
+                    UninstallServices_ExternalInstallUtil(serviceInstaller, serviceInfo, StatusUpdate);
                     // A cluster failover instance shares the database with the cluster, so it
                     // neither backs up nor migrates it and only pulls the DTD package that another
                     // instance uploaded.
@@ -127,7 +113,7 @@ namespace Dratavo.Connect.Installer.Common
                         rollback.AddStep(RollbackSteps.CleanTmpFolder);
                         userInteractor.RunLogicInteractWithUserIfRequired("Extract binaries into temporary folder", delegate
                          {
-                             CopyBinariesTo(rollback.TempFolder, _execPath, ExtractionType.All);
+                             InstallerHelper.ExtractFilesTo(rollback.TempFolder, configurations.EmbeddedResources, Log);
                          });
                         VerifyAppSettingsCopyPathsInTempProgramFiles(rollback.TempFolder);
                         UpdateDBProjectConfigForTemporaryRollbackLocation(rollback.TempFolder);
@@ -168,8 +154,7 @@ namespace Dratavo.Connect.Installer.Common
                     };
                     userInteractor.RunLogicInteractWithUserIfRequired("Extract binaries", delegate
                     {
-                        CopyBinariesTo(_installDir, _execPath, ExtractionType.All, servicesToKeepOnPreCleanup);
-                        CleanOldFilesTo(_installDir);
+                        ExtractProgramFiles(configurations.InstallDir, servicesToKeep, rollback, true, servicesToKeepOnPreCleanup);
                     });
                 }
                 catch (Exception ex)
@@ -188,7 +173,7 @@ namespace Dratavo.Connect.Installer.Common
                 await AddCertificatesToDbAsync();
                 AddOrFetchFrontEndClientID();
                 await LogoutAllUsersAsync();
-                InstallSelectedServices_ExternalInstallUtil(configurations, serviceInstaller, servicesToKeep, overrideConfigs: true, StatusUpdate);
+                InstallSelectedServices_ExternalInstallUtil(configurations, serviceInstaller, servicesToKeep, true, StatusUpdate);
                 DeleteSimulatorProgramData();
                 InstallerHelper.EnsureCorrectUnixFilePermission(configurations.InstallDir, configurations.ServiceUserConfig);
                 userInteractor.RunLogicInteractWithUserIfRequired("Start services", delegate
@@ -210,6 +195,16 @@ namespace Dratavo.Connect.Installer.Common
             {
                 await HandleInstallExceptionAsync(ex2, rollback).ConfigureAwait(continueOnCapturedContext: false);
             }
+        }
+
+        private async Task HandleInstallExceptionAsync(Exception ex, RollbackConfig rollback)
+        {
+            rollback.Exception = ex;
+            Log.Error(ex, "Update failed");
+            installerStatus.UpdateProperties(EnumInstallationStatus.Rollback, ex.Message);
+            await RollbackClusterMaintenanceModeIfRequiredAsync().ConfigureAwait(false);
+            PerformRollback(rollback);
+            StatusUpdate("Rollback complete", NotificationTypeId.Information);
         }
 
         private void MigrateAppSettingsFromJsonFileToDb()
@@ -278,8 +273,8 @@ namespace Dratavo.Connect.Installer.Common
         private async Task ExecuteCommonCodeForUpdateFlow(IEnumerable<ServiceNamesEnum> availableServices)
         {
             UpdateFireWall(availableServices);
-            SetupComponentEncryptionCertificates(copyExistingRoot: false, configurations.MsUpdateScenario == MsUpdateScenario.ClusterFailoverMsUpdate);
-            SetupFileStoreCertificateEncryption(isRollback: false);
+            SetupComponentEncryptionCertificates(false, configurations.MsUpdateScenario == MsUpdateScenario.ClusterFailoverMsUpdate);
+            SetupFileStoreCertificateEncryption(false);
             ConfigureSharedCertificates();
             // A failed FileStore migration is reverted and swallowed, so the update still goes on;
             // the cleanup after it runs in both cases.
@@ -367,7 +362,7 @@ namespace Dratavo.Connect.Installer.Common
                             StartInstalledServices();
                             break;
                         case RollbackSteps.InstallServicesBack:
-                            InstallSelectedServices_ExternalInstallUtil(configurations, serviceInstaller, rollback.InstalledServicesInfo, overrideConfigs: true, StatusUpdate, rollback.ServiceInstallVersion);
+                            InstallSelectedServices_ExternalInstallUtil(configurations, serviceInstaller, rollback.InstalledServicesInfo, true, StatusUpdate, rollback.ServiceInstallVersion);
                             break;
                     }
                 }

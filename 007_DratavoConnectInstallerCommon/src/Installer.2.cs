@@ -319,7 +319,7 @@ namespace Dratavo.Connect.Installer.Common
             ExtractPaProgramFiles(configurations.InstallDir, oldParentFolderPath, rollback, "_BACKUP");
 
             await ExecuteCommonCodeForUpdateFlow(servicesToUpdateConfigs.Keys);
-            InstallSelectedServices_ExternalInstallUtil(configurations, serviceInstaller, servicesToUpdateConfigs.Keys, isUpdating: true, StatusUpdate);
+            InstallSelectedServices_ExternalInstallUtil(configurations, serviceInstaller, servicesToUpdateConfigs.Keys, true, StatusUpdate);
 
             // Storing product information locally is different for PA as not like older pa's who keeps this in Appsettings.json 
             // for Connect PA we have a new seprate json file for this, so need to handle it here.

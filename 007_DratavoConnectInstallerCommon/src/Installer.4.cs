@@ -397,7 +397,7 @@ namespace Dratavo.Connect.Installer.Common
                         fsKekCert = FetchCertFromAppConfigs(fsDbConnectionString, "CacheConfigSerialized", fsKekPass);
                         // The certificate read from the database is defined without an existence
                         // check, so it takes precedence.
-                        certificateHelper.DefineFileStoreKekInfo(fsKekCert, fsKekPass, fsKekSecured, checkIfExists: false);
+                        certificateHelper.DefineFileStoreKekInfo(fsKekCert, fsKekPass, fsKekSecured, false);
                     }
                 }
             }
@@ -415,7 +415,7 @@ namespace Dratavo.Connect.Installer.Common
                 (fsKekCert, fsKekPass) = certificateHelper.GenerateEncryptionCertForComponent(ServiceNamesEnum.SOTICONNECTMS.ToString(), out string newFsKekSecured, out _, out _, out _);
                 // A new certificate is created under the management server's name. With
                 // checkIfExists set, an already defined certificate is presumably not replaced.
-                certificateHelper.DefineFileStoreKekInfo(fsKekCert, fsKekPass, newFsKekSecured, checkIfExists: true);
+                certificateHelper.DefineFileStoreKekInfo(fsKekCert, fsKekPass, newFsKekSecured, true);
             }
 
             (fsKekCert, fsKekPass, string fsKekSecuredDecrypted) = certificateHelper.GetCurrentFileStoreKekInfo(out _);
@@ -438,7 +438,7 @@ namespace Dratavo.Connect.Installer.Common
             {
                 // The export does not include the private key and leaves the certificate in the
                 // store. Any failure is wrapped with the target path.
-                certificateHelper.ExportComponentCert(sharedCert, certificateFilePath, sharedCertPass, exportCertWithPrivateKeyFlag: false, deleteCertFromStore: false);
+                certificateHelper.ExportComponentCert(sharedCert, certificateFilePath, sharedCertPass, false, false);
             }
             catch (Exception ex)
             {

@@ -102,7 +102,6 @@ public partial class Installer
             {
                 ServiceNamesEnum.SOTICONNECTMS => serviceConf.Value.ConfigInDbOverrides,
                 ServiceNamesEnum.SOTICONNECTFSS => serviceConf.Value.ConfigInDbOverrides,
-                ServiceNamesEnum.SOTICONNECTFSS => serviceConf.Value.ConfigInDbOverrides,
                 _ => serviceConf.Value.ConfigOverrides,
             };
 
@@ -134,7 +133,7 @@ public partial class Installer
                 throw new InvalidOperationException($"Service {serviceConf.Key} must use an encryption key");
             }
 
-            NgAESDataProtector serviceAppConfigDataProtector;
+            BaseDataProtector serviceAppConfigDataProtector;
             // FsApiServer uses the installer's database data protector. Other services use a
             // protector backed by their own encryption certificate in the settings destination.
             if (serviceConf.Key == ServiceNamesEnum.SOTICONNECTFSS)
@@ -153,10 +152,11 @@ public partial class Installer
                 throw new Exception($"{serviceConf.Key} does not use Certificate Encryption");
             }
 
-            // Only NgFileStore uses the layered certificate file names.
-            var useLayeredCertificatePfx = serviceConf.Key == ServiceNamesEnum.SOTICONNECTFSS;
-            var certFileName = GetCertFileName("cert.pfx", useLayeredCertificatePfx);
-            var cacertFileName = GetCertFileName("cacert.pem", useLayeredCertificatePfx);
+            // The file store, the only service with layered certificate file names, takes no
+            // component certificate here (it is skipped above).
+            var certFileName = "cert.pfx";
+            var cacertFileName = "cacert.pem";
+            var certificateDirectory = Paths.GetCertificateDirectoryPath(serviceConf.Value.AppSettingsDestinationPath);
 
             // A new random GUID becomes each service's certificate password, so a rerun replaces
             // the stored password too.
@@ -172,9 +172,8 @@ public partial class Installer
 
             userInteractor.RunLogicInteractWithUserIfRequired("Generate Component Certificate", () =>
             {
-                certificateHelper.GenerateAndAddComponentCertificate(serviceConf.Key, subjectCN, alternateNames, configurations, installerEncryptor,
-                    serviceConf.Value.ComponentType, serviceConf.Value.CurrentCertificateValidityInMonths,
-                    certForTls: serviceConf.Value.CertForTls);
+                certificateHelper.GenerateAndExportComponentCertsForPa(serviceConf.Value.ServiceName, subjectCN, alternateNames, componentPasswordClear,
+                    Path.Combine(certificateDirectory, certFileName));
             });
 
             // These three services receive the root in their database through their own data
@@ -184,7 +183,7 @@ public partial class Installer
             {
                 userInteractor.RunLogicInteractWithUserIfRequired("Export Root certificate", () =>
                 {
-                    certificateHelper.ExportRootToDb(serviceConf.Key, serviceAppConfigDataProtector, rootPasswordClear, true);
+                    certificateHelper.AddComponentCertificate(serviceConf.Key, cacertFileName, certificateHelper.GetRootCertificate().Item1, rootPasswordClear, Protocol.Ssl, CertificateType.root);
                 });
             }
             else
@@ -201,11 +200,10 @@ public partial class Installer
                             userInteractor.RunLogicInteractWithUserIfRequired("Export Root certificate", () =>
                             {
                                 certificateHelper.ExportRoot(
-                                    Path.Combine(configurations.OutputFilePath, cacertFileName),
+                                    Path.Combine(certificateDirectory, cacertFileName),
                                     rootPasswordClear,
-                                    isPemFormatted: true,
-                                    exportRootKeyToo: false,
-                                    serviceConf.Value.UsesChromiumCertVerifier
+                                    includePrivateKey: false,
+                                    includePEMFormat: true
                                 );
                             });
 
@@ -216,11 +214,10 @@ public partial class Installer
                             userInteractor.RunLogicInteractWithUserIfRequired("Export Root certificate", () =>
                             {
                                 certificateHelper.ExportRoot(
-                                    Path.Combine(configurations.OutputFilePath, cacertFileName),
+                                    Path.Combine(certificateDirectory, cacertFileName),
                                     rootPasswordClear,
-                                    isPemFormatted: true,
-                                    exportRootKeyToo: false,
-                                    serviceConf.Value.UsesChromiumCertVerifier
+                                    includePrivateKey: false,
+                                    includePEMFormat: true
                                 );
                             });
                         }
@@ -252,7 +249,7 @@ public partial class Installer
         {
             // This connection string is kept so the FS section below does not have to resolve it a
             // second time.
-            mDatabaseConnectionString = InstallerExtras.GetConnectionStringFromConfig(configurations).ConnectionString;
+            mDatabaseConnectionString = InstallerExtras.GetConnectionStringFromConfig(configurations, ConnectDbs.Main).Item1;
             var generatedNewCertificate = false;
 
             // Always fetch FS API Token Certificate from new connection string (MS DB) if MS is being overwritten.
@@ -271,8 +268,8 @@ public partial class Installer
                     fsiiCert,
                     fsiiPassword,
                     protocol: Protocol.FsApiToken,
-                    certificateType: CertificateType.server,
-                    componentType: ComponentType.FileStoreService);
+                    type: CertificateType.server,
+                    connectedTo: ComponentType.FileStoreService);
             }
 
             // The client certificate holds only the public part of the server token certificate
@@ -282,7 +279,7 @@ public partial class Installer
             if (clientFsTokenCert == null || generatedNewCertificate)
             {
                 clientFsTokenCert = certificateHelper.ExportPublicPart(fsiiCert);
-                StoreCertInAppConfigs(clientFsTokenCert, mDatabaseConnectionString, "fileStoreClientApiTokenCert", false);
+                StoreCertInAppConfigs(clientFsTokenCert, mDatabaseConnectionString, "fileStoreClientApiTokenCert", false, passwordClear);
             }
         }
 
@@ -295,7 +292,7 @@ public partial class Installer
         {
             // When MS is not being installed, the string is resolved here. The client certificate
             // must already be in that database, or this step throws.
-            mDatabaseConnectionString ??= InstallerExtras.GetConnectionStringFromConfig(configurations).ConnectionString;
+            mDatabaseConnectionString ??= InstallerExtras.GetConnectionStringFromConfig(configurations, ConnectDbs.Main).Item1;
 
             var fsc = FetchCertFromAppConfigs(mDatabaseConnectionString, "fileStoreClientApiTokenCert", passwordClear);
             if (fsc == null)
@@ -308,8 +305,8 @@ public partial class Installer
                 fsc,
                 passwordClear,
                 protocol: Protocol.FsApiToken,
-                certificateType: CertificateType.server,
-                componentType: ComponentType.FileStoreService
+                type: CertificateType.server,
+                connectedTo: ComponentType.FileStoreService
             );
         }
     }
@@ -327,7 +324,7 @@ public partial class Installer
 
 
         // This is the connection string what MS will use - not the one we used to run this installer
-        var (connectionString, _) = InstallerExtras.GetConnectionStringFromConfig(configurations);
+        var (connectionString, _) = InstallerExtras.GetConnectionStringFromConfig(configurations, ConnectDbs.Main);
 
         var type = ComponentType.ManagementServer;
         const CertificateType certificateType = CertificateType.server;
@@ -384,7 +381,7 @@ public partial class Installer
     {
         if (useExistingInDb)
         {
-            var (connectionString, _) = InstallerExtras.GetConnectionStringFromConfig(configurations);
+            var (connectionString, _) = InstallerExtras.GetConnectionStringFromConfig(configurations, ConnectDbs.Main);
             // Running the async fetch on the thread pool and then blocking avoids deadlocking on
             // any captured synchronization context.
             var (certificate, certificatePassword) = Task.Run(() => CertificateHelper.GetExistingCertificateFileFromDbAsync(ServiceNamesEnum.SOTICONNECTMS, connectionString, true, installerEncryptor))
@@ -770,7 +767,7 @@ public partial class Installer
             var encryptionCertPath = Path.Combine(Path.GetDirectoryName(dbProjectAppSettingsSourcePath), ComponentCertEncryptionFileName);
 
             //Setup encryption cert, encrypt sensitive dbpassword, and update the AppSettings file with the new config overrides
-            SetupComponentEncryptionCertificateForComponent(dbProjectConfig, ServiceNamesEnum.SOTICONNECTDATABASE, newSetup: true, certFilePath: encryptionCertPath);
+            SetupComponentEncryptionCertificateForComponent(dbProjectConfig, ServiceNamesEnum.SOTICONNECTDATABASE, true, false, encryptionCertPath);
             // The SQL password is encrypted with that certificate before the overrides are written
             // into the temporary file.
             EncryptSensitiveConfigForServiceInServiceConfigs(ServiceNamesEnum.SOTICONNECTDATABASE, new Dictionary<string, string>

@@ -48,7 +48,8 @@ public partial class Installer
         // Lazy, so the clone service is built only on first use and only in modes that need it.
         this.cloneService = new Lazy<CloneService>(() =>
         {
-            return new CloneService(this.actionFactory, watchdogService: this.watchdogService, serviceInstaller: serviceInstaller, firewallService: this.firewallService);
+            return new CloneService(this.actionFactory, new UtilityService(this.watchdogService, this.certificateHelper, this.actionFactory),
+                new ConnectionStringService(this.watchdogService, this.actionFactory), watchdogService: this.watchdogService, serviceInstaller: serviceInstaller, firewallService: this.firewallService);
         });
         this.clonePackage = clonePackage;
         if (this.clonePackage != null)
@@ -392,8 +393,8 @@ public partial class Installer
 
             UpdateFireWall(servicesToInstall);
 
-            SetupComponentEncryptionCertificates(isNewInstallation: true, isOverwrite: false);
-            SetupFileStoreCertificateEncryption(isNewInstallation: true);
+            SetupComponentEncryptionCertificates(true, false);
+            SetupFileStoreCertificateEncryption(true);
 
             //Not a configurable value and don't want to modify non-configurable app settings directly
             //Is here because we have UseFullHostNamesInAuthTokens in UpdateServiceConfigs,
@@ -442,8 +443,8 @@ public partial class Installer
             InstallSelectedServices_ExternalInstallUtil(configurations,
                 this.serviceInstaller,
                 servicesToInstall,
-                updateWatchdog: true,
-                updateStatus: this.StatusUpdate);
+                true,
+                this.StatusUpdate);
 
             InstallerHelper.EnsureCorrectUnixFilePermission(configurations.InstallDir, configurations.ServiceUserConfig);
 
@@ -466,7 +467,7 @@ public partial class Installer
             }
             else
             {
-                PerformFreshInstallRollback(restore: true);
+                PerformFreshInstallRollback(true);
             }
 
             StatusUpdate("Rollback complete", NotificationTypeId.Information);
@@ -525,8 +526,8 @@ public partial class Installer
 
         UpdateFireWall(servicesPresentAfterInstallation);
 
-        SetupComponentEncryptionCertificates(isNewInstallation: true, isOverwrite: true);
-        SetupFileStoreCertificateEncryption(isNewInstallation: true);
+        SetupComponentEncryptionCertificates(true, true);
+        SetupFileStoreCertificateEncryption(true);
 
         SetValuesInAppConfigs();
         SetSensitiveConfigInServiceConfigs();
@@ -552,8 +553,8 @@ public partial class Installer
         InstallSelectedServices_ExternalInstallUtil(configurations,
             serviceInstaller,
             servicesPresentAfterInstallation,
-            updateWatchdog: !configurations.ManualMsFailoverInstall,
-            updateStatus: StatusUpdate);
+            !configurations.ManualMsFailoverInstall,
+            StatusUpdate);
         // The FQDN is updated only after the services are installed.
         UpdateMsFqdnOnFailoverInstallation();
         await ConfigureMsFailoverInstanceIfRequiredAsync().ConfigureAwait(false);
@@ -577,7 +578,7 @@ public partial class Installer
         VerifyExistingVersionMatchesInstallerVersion();
 
         StopAllServices(DeprecatedComponentsNames);
-        SetupFileStoreCertificateEncryption(isNewInstallation: false);
+        SetupFileStoreCertificateEncryption(false);
         SetValuesInAppConfigs();
         SetSensitiveConfigInServiceConfigs();
         // Old certificates and bindings are removed first so ConfigureCertificatesAndPorts

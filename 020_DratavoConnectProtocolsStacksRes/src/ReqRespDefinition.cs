@@ -44,7 +44,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.Utilities
         public Dictionary<string, string> PayloadParams { get; set; }
         public Dictionary<string, string> ETLParams { get; set; }
         public HashSet<string> EventIdFilter { get; set; }
-        public PayloadHandlingFlag PayloadHandlingFlag { get; set; } = PayloadHandlingFlag.Body;
+        public PayloadHandlingFlag PayloadHandlingFlag { get; set; } = PayloadHandlingFlag.IgnoreMissingFields;
         public bool IsBatchable { get; set; }
 
         public string DeviceTypeFormatter { get; set; }

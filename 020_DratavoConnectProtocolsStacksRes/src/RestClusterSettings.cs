@@ -17,7 +17,7 @@ public class RestClusterSettings : BaseClusterSettingsNG
     /// <summary>
     /// Passes the given component to the base settings in the Manager role.
     /// </summary>
-    public RestClusterSettings(string clusterPaComponentId) : base(clusterPaComponentId, ClusterPaRole.Manager)
+    public RestClusterSettings(string clusterPaComponentId) : base(clusterPaComponentId, ClusterPaRole.Boss)
     {
     }
 }

@@ -95,21 +95,21 @@ namespace Dratavo.Connect.SilentInstaller
 
             switch (installerConfigs.SetupMethod)
             {
-                case InstallMode.Backup:
-                case InstallMode.BackupCredentials:
+                case InstallMode.CreateBackup:
+                case InstallMode.UpdateBackup:
                     clonePackage = await services.GetService<CloneConfigurationValidation>()!.ValidateForBackupAsync(installerConfigs);
                     break;
 
-                case InstallMode.Restore:
+                case InstallMode.RestoreBackup:
                     clonePackage = await services.GetService<CloneConfigurationValidation>()!.ValidateForRestoreAsync(installerConfigs);
                     break;
             }
 
             // Every question asked during installation is answered Yes, since a silent run has no
             // one to answer prompts.
-            var userInteractor = new UserInteractor((type, message) => UserInteractionResult.Yes); // Auto-confirm "yes" for the backup confirmation
+            var userInteractor = new UserInteractor((type, message) => UserInteractionResult.GoAhead); // Auto-confirm "yes" for the backup confirmation
 
-            await new Installer(installerConfigs, installerEncryptor, services, userInteractor, clonePackage).GoAsync().ConfigureAwait(false);
+            await new Dratavo.Connect.Installer.Common.Installer(installerConfigs, installerEncryptor, services, userInteractor, clonePackage).GoAsync().ConfigureAwait(false);
 
             return 0;
         }
@@ -121,7 +121,7 @@ namespace Dratavo.Connect.SilentInstaller
                 var componentName = GetCommandLineOverrideValue(arg, "-updateSingleComponent=");
                 if (componentName != null)
                 {
-                    string backupLogFilePath = Path.Combine(LocalSettings.Paths.GetPathLog(), $"PortableInstaller_{componentName}.log");
+                    string backupLogFilePath = Path.Combine(Dratavo.Connect.Common.LocalSettings.Paths.GetPathLog(), $"PortableInstaller_{componentName}.log");
 
                     try
                     {
@@ -271,8 +271,8 @@ namespace Dratavo.Connect.SilentInstaller
         {
             SilentCertificatesValidation.ValidateRootCertificate(
                 rootCertMode: installerConfigs.RootCertMode,
-                rootCertFile: installerConfigs.RootCertificateFilePath,
-                rootCertPassword: installerConfigs.RootCertificatePassword);
+                rootCertificateFilePath: installerConfigs.RootCertificateFilePath,
+                rootCertificatePassword: installerConfigs.RootCertificatePassword);
 
             var certificateServiceConfig = installerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTFSS];
 
@@ -356,9 +356,9 @@ namespace Dratavo.Connect.SilentInstaller
         {
             try
             {
-                installerConfigs.SetupMethod = InstallMode.SilentUpdate;
+                installerConfigs.SetupMethod = InstallMode.UpdateVersion;
                 installerConfigs.IsPortableInstall = true;
-                installerConfigs.RootCertMode = RootCertificateMode.UseFromComponentConfigFile;
+                installerConfigs.RootCertMode = RootCertificateMode.UseExistingInDb;
                 // Case-insensitive parse, so "managementservice" matches ManagementService.
                 var serviceName = (ServiceNamesEnum)Enum.Parse(typeof(ServiceNamesEnum), component, true);
                 installerConfigs.SingleUpdateComponentName = serviceName;
@@ -457,7 +457,7 @@ namespace Dratavo.Connect.SilentInstaller
 
             // The initial user password only matters when the service is newly created, which
             // happens on Install or Restore; updates, uninstall and backup skip this check.
-            if (installerConfigs.SetupMethod != InstallMode.Install && installerConfigs.SetupMethod != InstallMode.Restore)
+            if (installerConfigs.SetupMethod != InstallMode.Install && installerConfigs.SetupMethod != InstallMode.RestoreBackup)
             {
                 return; // no need to check if we don't run an Install or Restore
             }
@@ -497,7 +497,7 @@ namespace Dratavo.Connect.SilentInstaller
                         if (argIndex >= args.Length - 2)
                         {
                             Log.Error("Option -newadmin is provided but missing parameter for username or password. Correct syntax is -newadmin <username> <password>.");
-                            errorCode = InstallerErrorCode.CommandLineArgumentError;
+                            errorCode = InstallerErrorCode.MissingCommandLineArguments;
                             return true;
                         }
 
@@ -507,7 +507,7 @@ namespace Dratavo.Connect.SilentInstaller
                         if (username.Contains(' '))
                         {
                             Log.Error("Username cannot contain space character.");
-                            errorCode = InstallerErrorCode.AdminUserNameContainsSpace;
+                            errorCode = InstallerErrorCode.InvalidUsername;
                             return true;
                         }
 
@@ -521,7 +521,7 @@ namespace Dratavo.Connect.SilentInstaller
                         if (argIndex >= args.Length - 2)
                         {
                             Log.Error("Option -newapiclient is provided but missing parameter for clientId or clientSecret. Correct syntax is -newapiclient <clientId> <clientSecret>.");
-                            errorCode = InstallerErrorCode.CommandLineArgumentError;
+                            errorCode = InstallerErrorCode.MissingCommandLineArguments;
                             return true;
                         }
 
@@ -533,14 +533,14 @@ namespace Dratavo.Connect.SilentInstaller
                         if (string.IsNullOrWhiteSpace(clientId) || clientId.Length > ClientIdSecretMaxLength)
                         {
                             Log.Error("ClientId cannot be longer than 100 characters or contain space character.");
-                            errorCode = InstallerErrorCode.ApiClientIdParameterWrongFormat;
+                            errorCode = InstallerErrorCode.InvalidClientId;
                             return true;
                         }
 
                         if (string.IsNullOrWhiteSpace(clientSecret) || clientSecret.Length > ClientIdSecretMaxLength)
                         {
                             Log.Error("ClientSecret cannot be longer than 100 characters or contain space character.");
-                            errorCode = InstallerErrorCode.ApiClientSecretParameterWrongFormat;
+                            errorCode = InstallerErrorCode.InvalidClientSecret;
                             return true;
                         }
 
@@ -556,7 +556,7 @@ namespace Dratavo.Connect.SilentInstaller
                         catch (Exception ex)
                         {
                             Log.Error(ex, "Failed to get encryption keys from existing ManagementServer installation. Make sure the ManagementServer is installed in this computer.");
-                            errorCode = InstallerErrorCode.ApiClientUnableToAccessMsKeys;
+                            errorCode = InstallerErrorCode.FailToRetrieveExistingMsEncryptionKeys;
                             return true;
                         }
 
@@ -569,7 +569,7 @@ namespace Dratavo.Connect.SilentInstaller
                         if (argIndex >= args.Length - 2)
                         {
                             Log.Error("Option -renamepa is provided but missing parameter for paType or newName. Correct syntax is -renamepa <paType> <newName>.");
-                            errorCode = InstallerErrorCode.CommandLineArgumentError;
+                            errorCode = InstallerErrorCode.MissingCommandLineArguments;
                             return true;
                         }
 
@@ -582,13 +582,13 @@ namespace Dratavo.Connect.SilentInstaller
                         if (string.IsNullOrWhiteSpace(newName))
                         {
                             Log.Error("New protocol adapter name is not provided");
-                            errorCode = InstallerErrorCode.CommandLineArgumentError;
+                            errorCode = InstallerErrorCode.MissingCommandLineArguments;
                             return true;
                         }
 
                         if (!InstallerExtras.TryGetProtocolAdapterServiceName(paType, out var paServiceName))
                         {
-                            errorCode = InstallerErrorCode.RenamePARequestedForNonSupportedPAType;
+                            errorCode = InstallerErrorCode.UnknownProtocolAdapterType;
                             return true;
                         }
 

@@ -25,13 +25,13 @@ internal class SilentCertificatesValidation
         Log.Information("Validating Connect root certificate");
 
         //Import mode
-        if (rootCertMode == RootCertificateMode.Import)
+        if (rootCertMode == RootCertificateMode.ImportExisting)
         {
             Log.Information("Import mode identified. Checking the file");
 
             CertificateValidationRequest request = new()
             {
-                Mode = ServerCertificateMode.ImportViaFile,
+                Mode = ServerCertificateMode.LoadFromFile,
                 FilePath = rootCertificateFilePath,
                 Password = rootCertificatePassword,
                 StorageFlags = X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet,
@@ -53,7 +53,7 @@ internal class SilentCertificatesValidation
         }
 
         //Export mode
-        if (rootCertMode == RootCertificateMode.Export)
+        if (rootCertMode == RootCertificateMode.GenerateNewAndExport)
         {
             Log.Information("Export mode identified. Checking export file's configuration");
             // Export checks only the target file path and password; no certificate exists to load
@@ -88,7 +88,7 @@ internal class SilentCertificatesValidation
         // certificates have no file to inspect.
         List<ServiceConfig> selectedComponents =
             components
-            .Where(x => x.CertificatesToImport.Any(cert => cert.Mode == ServerCertificateMode.ImportViaFile))
+            .Where(x => x.CertificatesToImport.Any(cert => cert.Mode == ServerCertificateMode.LoadFromFile))
             .ToList();
 
         if (!selectedComponents.Any())
@@ -102,7 +102,7 @@ internal class SilentCertificatesValidation
             Log.Information("Validating server http certificate for {ComponentServiceName}", component.ServiceName);
             // Only the first ImportViaFile entry per component is validated; any further file
             // entries are not checked here.
-            CertificateImportAndBindInfo certInfo = component.CertificatesToImport.First(x => x.Mode == ServerCertificateMode.ImportViaFile);
+            CertificateImportAndBindInfo certInfo = component.CertificatesToImport.First(x => x.Mode == ServerCertificateMode.LoadFromFile);
             CertificateValidationRequest request = new()
             {
                 Mode = certInfo.Mode,
@@ -148,9 +148,9 @@ internal class SilentCertificatesValidation
         // first.
         List<ServerCertificateMode[]> ValidModePairs =
         [
-            [ServerCertificateMode.Generate, ServerCertificateMode.Skip], // mode Skip can only be used with Root certificate
-            [ServerCertificateMode.ImportViaFile, ServerCertificateMode.GenerateWithCustomRoot],
-            [ServerCertificateMode.ImportViaFile, ServerCertificateMode.ImportViaFile]
+            [ServerCertificateMode.UseRootCert, ServerCertificateMode.Skip], // mode Skip can only be used with Root certificate
+            [ServerCertificateMode.LoadFromFile, ServerCertificateMode.UseCustomRootCert],
+            [ServerCertificateMode.LoadFromFile, ServerCertificateMode.LoadFromFile]
         ];
 
         Log.Information("Detecting FS certificates setup");
@@ -171,7 +171,7 @@ internal class SilentCertificatesValidation
         }
 
         Log.Information("FS certificates setup detected");
-        bool validateFromFile = certModePairUsedForFs.Contains(ServerCertificateMode.ImportViaFile);
+        bool validateFromFile = certModePairUsedForFs.Contains(ServerCertificateMode.LoadFromFile);
         if (!validateFromFile)
         {
             Log.Information("FS certificates do not come from file. No further validation needed");
@@ -181,7 +181,7 @@ internal class SilentCertificatesValidation
         // One ImportViaFile means the pair is ImportViaFile with GenerateWithCustomRoot, so only
         // the root comes from a file. Two means both the root and the http certificate come from
         // files.
-        if (certModePairUsedForFs.Count(x => x == ServerCertificateMode.ImportViaFile) == 1)
+        if (certModePairUsedForFs.Count(x => x == ServerCertificateMode.LoadFromFile) == 1)
         {
             ValidateCustomRootCertificateFileHttpCertificateGenerated(certificates);
         }
@@ -195,7 +195,7 @@ internal class SilentCertificatesValidation
     {
         Log.Information("Single certificate file identified. It must be root certificate");
 
-        CertificateImportAndBindInfo selectedCert = certificates.First(x => x.Mode == ServerCertificateMode.ImportViaFile);
+        CertificateImportAndBindInfo selectedCert = certificates.First(x => x.Mode == ServerCertificateMode.LoadFromFile);
         if (!selectedCert.IsCustomRoot)
         {
             Exception ex = new("Root certificate not specified in the configuration");
@@ -223,7 +223,7 @@ internal class SilentCertificatesValidation
 
         // Reached only after the ImportViaFile entry is confirmed as the root. The remaining entry
         // must be non-root; it is only checked to exist, not validated, since it is generated.
-        CertificateImportAndBindInfo? normalCertInfo = certificates.FirstOrDefault(x => (x.Mode != ServerCertificateMode.ImportViaFile) && !x.IsCustomRoot);
+        CertificateImportAndBindInfo? normalCertInfo = certificates.FirstOrDefault(x => (x.Mode != ServerCertificateMode.LoadFromFile) && !x.IsCustomRoot);
         if (normalCertInfo == null)
         {
             Exception ex = new("Server http certificate not specified in the configuration");

@@ -21,14 +21,14 @@ internal static class SilentInstallerServiceExtensions
         services.AddSingleton<CloneConfigurationValidation>();
         // Every prompt is answered Confirmed, so steps that would ask the user go ahead without
         // stopping.
-        services.AddSingleton<IUserInteractorClient>(x => new UserInteractor((_, _) => UserInteractionResult.Confirmed)); //No user interaction on Silent
+        services.AddSingleton<IUserInteractorClient>(x => new UserInteractor((_, _) => UserInteractionResult.GoAhead)); //No user interaction on Silent
 
         // All these services are registered as singletons, so one instance is shared for the whole
-        // run.
-        services.AddSingleton<BaseFirewallService, WindowsFirewallService>();
-        services.AddSingleton<IServiceInstaller, WindowsServiceInstaller>();
+        // run. Firewall, service installer and identity take their Linux forms off Windows.
+        services.AddSingleton<BaseFirewallService>(_ => OperatingSystem.IsWindows() ? new WindowsFirewallService() : new LinuxFirewallService());
+        services.AddSingleton<IServiceInstaller>(_ => OperatingSystem.IsWindows() ? new WindowsServiceInstaller() : new LinuxServiceInstaller());
         services.AddSingleton<IWatchdogService, WatchdogWindowsService>();
-        services.AddSingleton<ICurrentIdentityService, CurrentWindowsIdentityService>();
+        services.AddSingleton<ICurrentIdentityService>(_ => OperatingSystem.IsWindows() ? new CurrentWindowsIdentityService() : new CurrentLinuxUserIdentityService());
 
         return services;
     }

@@ -12,6 +12,9 @@ namespace Dratavo.Connect.Protocols.Utilities.PACommon.Connections
         Onvif,
         Tcp,
         PrintServer,
-        None
+        None,
+        // Transports a REST API definition names (RestAPI.ConnectionType): STOMP over a web socket, or polled (pull) APIs.
+        WebSocket,
+        Pull
     }
 }

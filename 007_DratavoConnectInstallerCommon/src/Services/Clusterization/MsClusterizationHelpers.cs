@@ -108,7 +108,7 @@ namespace Dratavo.Connect.Installer.Common.Services.Clusterization
             if (isClusterAvailable)
             {
                 // Reserves MaintenanceModePeriodSec, i.e. 300 seconds, for this component.
-                await connectionStrings.ConnectionString.DefineMaintenanceTimeAsync(componentId!, ClusterizationService.MaintenanceModePeriodSec)
+                await SQLHelper.DefineMaintenanceTimeAsync(connectionStrings.connStr, componentId!, ClusterizationService.MaintenanceModePeriodSec)
                                        .ConfigureAwait(false);
             }
             else

@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.Protocols.Stacks.Rest.Utilities;
+namespace Dratavo.Connect.Protocols.Stacks.Rest.Utilities;
 
 /// <summary>
 /// Structure contains data of command message with actual result from async request

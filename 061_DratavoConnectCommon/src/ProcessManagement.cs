@@ -1,11 +1,11 @@
 using System.Diagnostics;
 using System.Runtime.InteropServices;
-using Dratavo.IoT.Common.Logging;
+using Dratavo.Connect.Common.Logging;
 using Polly;
 using Serilog;
-using Dratavo.IoT.Common.Extensions;
+using Dratavo.Connect.Common.Extensions;
 
-namespace Dratavo.IoT.Common;
+namespace Dratavo.Connect.Common;
 
 public class ProcessManagement
 {

@@ -5,15 +5,16 @@ using System.IO.Compression;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace Dratavo.IoT.Common.Extensions;
+namespace Dratavo.Connect.Common.Extensions;
 
 public static class ZipArchiveExtensions
 {
 	/// <summary>
 	/// Entries are extracted one by one instead of through the framework helper, so existing files
-	/// are either kept or replaced per the overwrite flag rather than failing.
+	/// are either kept or replaced per the overwrite flag rather than failing. With
+	/// removePrefixFromEntryNames the prefix folder is not recreated in the destination.
 	/// </summary>
-	public static void ExtractToDirectoryWithExistingFiles(this ZipArchive archive, string destinationDirectoryName, bool overwrite, string? prefix = null)
+	public static void ExtractToDirectoryWithExistingFiles(this ZipArchive archive, string destinationDirectoryName, bool removePrefixFromEntryNames, string? prefix = null, bool overwrite = true)
 	{
 		var fullDestDirPath = Directory.CreateDirectory(destinationDirectoryName).FullName;
 
@@ -22,15 +23,15 @@ public static class ZipArchiveExtensions
 			// The prefix is compared against the entry's full path, ignoring case, so it selects a
 			// folder inside the archive.
 			if (prefix is null || file.FullName.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
-				file.Copy(fullDestDirPath, overwrite);
+				file.Copy(fullDestDirPath, overwrite, removePrefixFromEntryNames && prefix is not null ? prefix.Length : 0);
 		}
 	}
 
-	private static void Copy(this ZipArchiveEntry file, string destinationDirectoryFullPath, bool overwrite)
+	private static void Copy(this ZipArchiveEntry file, string destinationDirectoryFullPath, bool overwrite, int skippedNameLength = 0)
 	{
 		// GetFullPath resolves any ".." segments in the entry name before the containment check
 		// below.
-		var destinationPath = Path.GetFullPath(Path.Combine(destinationDirectoryFullPath, file.FullName));
+		var destinationPath = Path.GetFullPath(Path.Combine(destinationDirectoryFullPath, file.FullName.Substring(skippedNameLength)));
 
 		if (CheckIsEntryDirectory(file))
 			return;
@@ -115,7 +116,7 @@ public static class ZipArchiveExtensions
 	/// from the archive headers, and rewinds the stream so the caller can read it again; the stream
 	/// must be seekable.
 	/// </summary>
-	public static long GetUncompressedSizeAsync(Stream stream)
+	public static long GetUncompressedSizeAsync(this Stream stream)
 	{
 		ArgumentNullException.ThrowIfNull(stream);
 
