@@ -6,7 +6,8 @@ using Dratavo.HelpDesk.Service.Activity.Database.Interface;
 using Dratavo.HelpDesk.Service.Ticket.Database.Interface;
 using Dratavo.HelpDesk.Service.UserInfo.Database.Interface;
 using Dratavo.HelpDesk.Service.UserInfo.RestApi.Controllers;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Injection;
 using Log4NetLogManager = log4net.LogManager;
 using Dratavo.HelpDesk.Framework.Client.MobiControl;
 using Dratavo.HelpDesk.Service.Contracts.Account;
@@ -52,7 +53,7 @@ namespace Dratavo.HelpDesk.Utility.DatabaseMigration
             // connection string check below.
             if (args.Length < 1)
             {
-                throw new InvalidOperationException(Properties.Resources.InvalidArguments);
+                throw new InvalidOperationException(string.Format(CultureInfo.CurrentCulture, Properties.Resources.InvalidArguments, "none given"));
             }
 
             string connectionString = string.Empty;
@@ -110,7 +111,7 @@ namespace Dratavo.HelpDesk.Utility.DatabaseMigration
             // ParseConnectionString instead.
             if (string.IsNullOrEmpty(connectionString))
             {
-                throw new InvalidOperationException(Properties.Resources.ConnectonStringMissing);
+                throw new InvalidOperationException(string.Format(CultureInfo.CurrentCulture, Properties.Resources.ConnectonStringMissing, "-c|--conn"));
             }
 
             _connectionStringBuilder = ParseConnectionString(connectionString);
@@ -180,8 +181,9 @@ namespace Dratavo.HelpDesk.Utility.DatabaseMigration
             // resolved. This console tool never sets them.
             container.RegisterType<ClaimsIdentity>(new InjectionFactory(c => Thread.CurrentPrincipal.Identity));
             container.RegisterType<MCSession>(new InjectionFactory(c => new MCSession { SessionId = "fake session id", AuthToken = "fake auth token" }));
-            container.RegisterType<IMcPublicService, McPublicServiceClient>(new InjectionFactory(c => new McPublicServiceClient(new RestApiConfigSection())));
-            container.RegisterType<IMcPrivateService, McPrivateServiceClient>(new InjectionFactory(c => new McPrivateServiceClient(new RestApiConfigSection())));
+            // Unity 5 refuses a type mapping together with a factory, so the factory alone builds the client.
+            container.RegisterType<IMcPublicService>(new InjectionFactory(c => new McPublicServiceClient(new RestApiConfigSection())));
+            container.RegisterType<IMcPrivateService>(new InjectionFactory(c => new McPrivateServiceClient(new RestApiConfigSection())));
 
             // The TimeSpan constructor arguments are days, hours, minutes and seconds, so this is
             // 5000 seconds, about 83 minutes.
@@ -250,17 +252,17 @@ namespace Dratavo.HelpDesk.Utility.DatabaseMigration
             catch (KeyNotFoundException ex)
             {
                 Log.Error("Invalid key name within connection string.", ex);
-                throw new InvalidOperationException(Properties.Resources.InvalidConnectionString);
+                throw new InvalidOperationException(string.Format(CultureInfo.CurrentCulture, Properties.Resources.InvalidConnectionString, "-c"));
             }
             catch (FormatException ex)
             {
                 Log.Error("Invalid value within the connection string.", ex);
-                throw new InvalidOperationException(Properties.Resources.InvalidConnectionString);
+                throw new InvalidOperationException(string.Format(CultureInfo.CurrentCulture, Properties.Resources.InvalidConnectionString, "-c"));
             }
             catch (ArgumentException argException)
             {
                 Log.Error("The connection string is invalid.", argException);
-                throw new InvalidOperationException(Properties.Resources.InvalidConnectionString);
+                throw new InvalidOperationException(string.Format(CultureInfo.CurrentCulture, Properties.Resources.InvalidConnectionString, "-c"));
             }
         }
         #endregion

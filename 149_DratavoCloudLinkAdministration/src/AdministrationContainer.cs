@@ -1,4 +1,6 @@
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Injection;
+using Unity.Lifetime;
 using Dratavo.CloudLink.Common;
 using Dratavo.CloudLink.Common.Trace;
 
@@ -24,7 +26,7 @@ namespace Dratavo.CloudLink.Administration
                 .RegisterType<IAppTracerSupplier, AdministrationTraceSupplier>(new ContainerControlledLifetimeManager())
                 .RegisterType<Common.Config.IEncryptSectionHandler, Common.Config.EncryptSectionHandler>(new ContainerControlledLifetimeManager())
                 .RegisterType<IClientConfigurationFactory, ClientConfigurationFactory>(new ContainerControlledLifetimeManager())
-                .RegisterType<Common.Config.IAppConfig>(new ContainerControlledLifetimeManager(), new InjectionFactory(f => Common.Config.AppConfigFactory.FromFile(f.Resolve<IConfigurationSupplier>().GetCloudLinkConfigFilePath())))
+                .RegisterType<Common.Config.IAppConfig>(new ContainerControlledLifetimeManager(), new InjectionFactory(f => (Common.Config.IAppConfig)Common.Config.AppConfigFactory.FromFile(f.Resolve<IConfigurationSupplier>().GetCloudLinkConfigFilePath())))
                 .RegisterType<Common.Config.IAppConfigReader>(new ContainerControlledLifetimeManager(), new InjectionFactory(f => f.Resolve<Common.Config.IAppConfig>()))
                 .RegisterType<IAdministrationFacade, AdministrationFacade>()
                 .RegisterType<ClientSectionHandler>()

@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Dratavo.CloudLink.Common;
 using Dratavo.CloudLink.Common.Config;
+using Dratavo.CloudLinkAgent.NetCore.AppConfig;
 using System;
 using System.IO;
 

@@ -21,7 +21,7 @@ namespace Dratavo.CloudLink.PowerShell
             // A fresh id per run lets the start and outcome lines of one invocation be paired in
             // the log.
             _id = Guid.NewGuid().ToString("D");
-            _identity = WindowsIdentity.GetCurrent();
+            _identity = OperatingSystem.IsWindows() ? WindowsIdentity.GetCurrent() : null;
 
             // Audited before base processing so the start is logged even if later steps fail.
             Audit(StartingVerb);
@@ -49,7 +49,7 @@ namespace Dratavo.CloudLink.PowerShell
 
         private void Audit(string verb)
         {
-            Context.GetAuditTracer().Info($"{verb} [{_id}] ({_identity.Name}) {CommandLineLogEntry}");
+            Context.GetAuditTracer().Info($"{verb} [{_id}] ({_identity?.Name ?? Environment.UserName}) {CommandLineLogEntry}");
         }
     }
 }

@@ -35,7 +35,7 @@ namespace Dratavo.CloudLink.PowerShell
 
         private static IAdministrationContext CreateContext()
         {
-            if (_environmentType == EnvironmentType.UnitTest)
+            if (_environmentType == EnvironmentType.Tests)
             {
                 // In unit-test mode the default context is null, so tests must install a provider
                 // before any cmdlet touches Context.

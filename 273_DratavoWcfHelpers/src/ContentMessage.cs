@@ -1,6 +1,6 @@
 using System;
 using System.Net;
-using CoreWCF.Channels;
+using System.ServiceModel.Channels;
 using Dratavo.WcfHelpers.Internal;
 
 namespace Dratavo.WcfHelpers
@@ -49,7 +49,7 @@ namespace Dratavo.WcfHelpers
             }
             catch
             {
-                message?.Dispose();
+                ((System.IDisposable)message)?.Dispose();
                 throw;
             }
         }

@@ -1,5 +1,5 @@
 using System.Net;
-using CoreWCF.Channels;
+using System.ServiceModel.Channels;
 
 namespace Dratavo.WcfHelpers
 {
@@ -28,7 +28,7 @@ namespace Dratavo.WcfHelpers
             }
             catch
             {
-                message?.Dispose();
+                ((System.IDisposable)message)?.Dispose();
                 throw;
             }
         }

@@ -1,5 +1,5 @@
-using CoreWCF.Description;
-using CoreWCF.Dispatcher;
+using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
 using System;
 
 namespace Dratavo.WcfHelpers
@@ -17,11 +17,11 @@ namespace Dratavo.WcfHelpers
             _errorHandler = errorHandler;
         }
 
-        public void AddBindingParameters(CoreWCF.Description.ServiceDescription serviceDescription, CoreWCF.ServiceHostBase serviceHostBase, System.Collections.ObjectModel.Collection<ServiceEndpoint> endpoints, CoreWCF.Channels.BindingParameterCollection bindingParameters)
+        public void AddBindingParameters(System.ServiceModel.Description.ServiceDescription serviceDescription, System.ServiceModel.ServiceHostBase serviceHostBase, System.Collections.ObjectModel.Collection<ServiceEndpoint> endpoints, System.ServiceModel.Channels.BindingParameterCollection bindingParameters)
         {
         }
 
-        public void ApplyDispatchBehavior(ServiceDescription serviceDescription, CoreWCF.ServiceHostBase serviceHostBase)
+        public void ApplyDispatchBehavior(ServiceDescription serviceDescription, System.ServiceModel.ServiceHostBase serviceHostBase)
         {
             if (serviceHostBase == null)
             {
@@ -35,7 +35,7 @@ namespace Dratavo.WcfHelpers
             }
         }
 
-        public void Validate(ServiceDescription serviceDescription, CoreWCF.ServiceHostBase serviceHostBase)
+        public void Validate(ServiceDescription serviceDescription, System.ServiceModel.ServiceHostBase serviceHostBase)
         {
         }
     }

@@ -1,5 +1,5 @@
-using CoreWCF.Description;
-using CoreWCF.Dispatcher;
+using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
 using System;
 
 namespace Dratavo.WcfHelpers
@@ -10,14 +10,14 @@ namespace Dratavo.WcfHelpers
     /// </summary>
     public class FactoryInstanceContractBehavior : IContractBehavior
     {
-        Func<Type, CoreWCF.Channels.Message, object> _getInstance;
+        Func<Type, System.ServiceModel.Channels.Message, object> _getInstance;
         Action<object> _releaseInstance;
 
         /// <summary>
         /// getInstance is required; releaseInstance may be null, in which case released instances
         /// are simply dropped.
         /// </summary>
-        public FactoryInstanceContractBehavior(Func<Type, CoreWCF.Channels.Message, object> getInstance, Action<object> releaseInstance)
+        public FactoryInstanceContractBehavior(Func<Type, System.ServiceModel.Channels.Message, object> getInstance, Action<object> releaseInstance)
         {
             if (getInstance == null)
             {
@@ -27,7 +27,7 @@ namespace Dratavo.WcfHelpers
             _releaseInstance = releaseInstance;
         }
 
-        public void AddBindingParameters(ContractDescription contractDescription, ServiceEndpoint endpoint, CoreWCF.Channels.BindingParameterCollection bindingParameters)
+        public void AddBindingParameters(ContractDescription contractDescription, ServiceEndpoint endpoint, System.ServiceModel.Channels.BindingParameterCollection bindingParameters)
         {
         }
 

@@ -1,16 +1,16 @@
-using CoreWCF;
-using CoreWCF.Channels;
-using CoreWCF.Dispatcher;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+using System.ServiceModel.Dispatcher;
 using System;
 
 namespace Dratavo.WcfHelpers
 {
     public class FactoryInstanceProvider : IInstanceProvider
     {
-        Func<Type, CoreWCF.Channels.Message, object> _getInstance;
+        Func<Type, System.ServiceModel.Channels.Message, object> _getInstance;
         Action<object> _releaseInstance;
 
-        public FactoryInstanceProvider(Func<Type, CoreWCF.Channels.Message, object> getInstance, Action<object> releaseInstance)
+        public FactoryInstanceProvider(Func<Type, System.ServiceModel.Channels.Message, object> getInstance, Action<object> releaseInstance)
         {
             if (getInstance == null)
             {
@@ -26,7 +26,7 @@ namespace Dratavo.WcfHelpers
             return GetInstance(instanceContext, null /* message */);
         }
 
-        public object GetInstance(InstanceContext instanceContext, CoreWCF.Channels.Message message)
+        public object GetInstance(InstanceContext instanceContext, System.ServiceModel.Channels.Message message)
         {
             if (instanceContext == null)
             {

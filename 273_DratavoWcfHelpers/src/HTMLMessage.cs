@@ -1,6 +1,6 @@
 using System.Net;
 using System.Text;
-using CoreWCF.Channels;
+using System.ServiceModel.Channels;
 
 namespace Dratavo.WcfHelpers
 {
@@ -36,7 +36,7 @@ namespace Dratavo.WcfHelpers
             }
             catch
             {
-                message?.Dispose();
+                ((System.IDisposable)message)?.Dispose();
                 throw;
             }
         }

@@ -48,7 +48,7 @@ namespace Dratavo.HelpDesk.Utility.DatabaseMigration.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to DatabaseMigration.exe /o old_connection_string /n new_connection_string /u new_db_username /p new_db_password.
+        ///   Looks up a localized string similar to Dratavo.HelpDesk.Utility.DatabaseMigration.exe -c|--conn connection_string [-s|--singleDb y] [-p|--prefix catalog_prefix] [-h|-?|--help]....
         /// </summary>
         internal static string CommandSyntax {
             get {

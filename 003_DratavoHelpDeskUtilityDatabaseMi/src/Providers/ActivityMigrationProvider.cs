@@ -65,7 +65,7 @@ namespace Dratavo.HelpDesk.Utility.DatabaseMigration.Providers
 
             // Columns start as "every column excluded"; each cleared bit marks a column to write.
             // If no bit is cleared the update is skipped.
-            ActivityDataColumns updatedColumns = ~ActivityDataColumns.Nothing;
+            ActivityDataColumns updatedColumns = ~ActivityDataColumns.None;
 
             UserInfoModel user = null;
             InboundEmailActivityData inboundEmailActivity = null;
@@ -105,7 +105,7 @@ namespace Dratavo.HelpDesk.Utility.DatabaseMigration.Providers
                 }
             }
 
-            if (!updatedColumns.Equals(~ActivityDataColumns.Nothing))
+            if (!updatedColumns.Equals(~ActivityDataColumns.None))
             {
                 try
                 {
@@ -141,7 +141,7 @@ namespace Dratavo.HelpDesk.Utility.DatabaseMigration.Providers
             updatedActivity.ActivityId = activityData.ActivityId;
 
             // Same exclusion mask pattern: only the Sender column is written, set to null.
-            InboundEmailActivityDataColumns updatedColumns = ~InboundEmailActivityDataColumns.Nothing;
+            InboundEmailActivityDataColumns updatedColumns = ~InboundEmailActivityDataColumns.None;
 
             if (!activityData.Sender.IsNullOrEmpty())
             {
@@ -149,7 +149,7 @@ namespace Dratavo.HelpDesk.Utility.DatabaseMigration.Providers
                 updatedColumns &= ~InboundEmailActivityDataColumns.Sender;
             }
 
-            if (!updatedColumns.Equals(~InboundEmailActivityDataColumns.Nothing))
+            if (!updatedColumns.Equals(~InboundEmailActivityDataColumns.None))
             {
                 try
                 {
@@ -172,7 +172,7 @@ namespace Dratavo.HelpDesk.Utility.DatabaseMigration.Providers
             ActivityEmailAddressData updatedActivity = new ActivityEmailAddressData();
             updatedActivity.ActivityEmailAddressId = activityData.ActivityEmailAddressId;
 
-            ActivityEmailAddressDataColumns updatedColumns = ~ActivityEmailAddressDataColumns.Nothing;
+            ActivityEmailAddressDataColumns updatedColumns = ~ActivityEmailAddressDataColumns.None;
 
             if (!activityData.EmailAddress.IsNullOrEmpty())
             {
@@ -191,7 +191,7 @@ namespace Dratavo.HelpDesk.Utility.DatabaseMigration.Providers
                 }
             }
 
-            if (!updatedColumns.Equals(~ActivityEmailAddressDataColumns.Nothing))
+            if (!updatedColumns.Equals(~ActivityEmailAddressDataColumns.None))
             {
                 try
                 {

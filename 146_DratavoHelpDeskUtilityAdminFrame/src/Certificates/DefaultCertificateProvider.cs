@@ -16,7 +16,7 @@ namespace Dratavo.HelpDesk.Utility.Admin.Framework.Certificates
     using Dratavo.HelpDesk.Framework.Core;
     using Microsoft.Win32;
     using Properties;
-    using Dratavo.Cryptography;
+    using Dratavo.RemoteControl.Cryptography;
     using UserControls;
 
     #endregion

@@ -9,7 +9,6 @@ namespace Dratavo.HelpDesk.Utility.Admin.Framework.Tests
     using Dratavo.HelpDesk.Framework.Client;
     using Dratavo.HelpDesk.Framework.Client.Connection;
     using Dratavo.HelpDesk.Framework.Client.Models;
-    using Dratavo.HelpDesk.Framework.Messaging.Responses;
     using Dratavo.HelpDesk.Framework.Security.Models;
     using Dratavo.HelpDesk.Framework.SelfHost.Configuration;
     using Dratavo.HelpDesk.Utility.Admin.Framework.Config;

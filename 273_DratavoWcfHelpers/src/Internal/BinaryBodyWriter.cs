@@ -1,4 +1,4 @@
-using CoreWCF.Channels;
+using System.ServiceModel.Channels;
 using System;
 using System.Xml;
 
