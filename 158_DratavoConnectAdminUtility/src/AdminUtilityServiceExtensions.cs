@@ -62,8 +62,8 @@ public static class AdminUtilityServiceExtensions
             services.AddTransient(_ => new CertificateHelper(
                     "Dratavo Connect Infrastructure",
                     "DratavoConnectRoot",
-                    certificateValidityYears: 2,
-                    rootCertificateValidityYears: 10));
+                    numYearsValid: 2,
+                    numYearsRootValid: 10));
             
             return services;
         }

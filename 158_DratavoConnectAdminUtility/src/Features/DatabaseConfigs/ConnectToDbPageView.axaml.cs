@@ -5,18 +5,10 @@ using Avalonia.Markup.Xaml;
 
 namespace Dratavo.Connect.AdminUtility.Features.DatabaseConfigs;
 
-public class ConnectToDbPageView : UserControl
+public partial class ConnectToDbPageView : UserControl
 {
     public ConnectToDbPageView()
     {
         InitializeComponent();
-    }
-
-    [GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.1.0.0")]
-    [ExcludeFromCodeCoverage]
-    public void InitializeComponent(bool loadXaml = true)
-    {
-        if (loadXaml)
-            AvaloniaXamlLoader.Load(this);
     }
 }

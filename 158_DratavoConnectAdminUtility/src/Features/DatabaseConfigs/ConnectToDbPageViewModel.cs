@@ -101,8 +101,8 @@ public partial class ConnectToDbPageViewModel : PageViewModelBase
             await InstallerConfigsProvider.ReloadConfigsAsync(DatabaseConnectionViewModel.TestResult, serviceDescriptions.Values);
             // The link is shown only when the configs actually came from the database and the
             // cluster host name forms a valid address.
-            if(InstallerConfigsProvider.IsLoadedFromDb &&   ConnectUrlHelper.TryConstructConnectUri(
-                   InstallerConfigsProvider.Configs.ClusterHostName, out var uri))
+            if(InstallerConfigsProvider.IsLoadedFromDb &&   Uri.TryCreate(ConnectUrlHelper.FqdnToConnectUrlString(
+                   InstallerConfigsProvider.Configs.ClusterHostName), UriKind.Absolute, out var uri))
                 _bottomPanelState.ShowBottomLink(uri);
         }
     }

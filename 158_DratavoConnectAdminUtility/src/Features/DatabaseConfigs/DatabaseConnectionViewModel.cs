@@ -5,8 +5,6 @@ using CommunityToolkit.Mvvm.Input;
 using FluentAvalonia.UI.Controls;
 using MsBox.Avalonia.Dto;
 using Serilog;
-using Dratavo.Connect.AdminUtility.Controls;
-using Dratavo.Connect.AdminUtility.Controls.FataDialog;
 using Dratavo.Connect.AdminUtility.Dialog;
 using Dratavo.Connect.Installer.Common.Services;
 using Dratavo.Connect.AdminUtility.Resources;
@@ -99,13 +97,13 @@ public partial class DatabaseConnectionViewModel : ViewModelBase
 
         SetBusy();
         TestMessage = null;
-        var result = await ConnectionStringService.TestBasicConnectionAsync(Server, IsIntegratedSecurity, SqlUsername, SqlPassword, forAdd: false,
-            resourceManager: Resources.Resources.ResourceManager.GetString);
+        var result = await ConnectionStringService.TestBasicConnectionAsync(Server, IsIntegratedSecurity, SqlUsername, SqlPassword, requiresSqlServerLocally: false,
+            translate: Resources.Resources.ResourceManager.GetString);
         TestResult = result;
-        TestSuccess = result.Status == SqlTestStatus.Success;
+        TestSuccess = result.Status == SqlTestStatus.SUCCESS;
         // On success a translated text is shown instead of the service message; on failure the
         // service message is shown.
-        TestMessage = result.Status == SqlTestStatus.Success
+        TestMessage = result.Status == SqlTestStatus.SUCCESS
             ? App.Translation("Common_ConnectSuccess")
             : result.Message;
         SetBusy(false);

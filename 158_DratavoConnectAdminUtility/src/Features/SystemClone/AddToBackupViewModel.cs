@@ -89,7 +89,7 @@ public partial class AddToBackupViewModel : PageViewModelBase, ITabViewModel
             : BackupLocation;
 
         var path = await App.MainWindow.StorageProvider.OpenFilePickerAsync(
-            title: App.Translation("Backup_ChooseFolder_Title"),
+            browseTitle: App.Translation("Backup_ChooseFolder_Title"),
             filters: [ AdminUtilityConstants.BackupExtensionFilter, FilePickerFileTypes.All ],
             backupFullPath);
 
@@ -189,7 +189,7 @@ public partial class AddToBackupViewModel : PageViewModelBase, ITabViewModel
         }
 
         var configs = InstallerConfigsProvider.Configs;
-        configs.SetupMethod = InstallMode.PatchBackup;
+        configs.SetupMethod = InstallMode.UpdateBackup;
         configs.CloneArchiveDescription = Description;
         configs.CloneSkipLogs = SkipLogs;
 

@@ -5,7 +5,7 @@ using Dratavo.Connect.AdminUtility.ViewModels;
 using Dratavo.Connect.Common;
 using Dratavo.Connect.Common.Logging;
 using Dratavo.Connect.Installer.Common;
-using Dratavo.Connect.Installer.Common.Installer;
+using Dratavo.Connect.Installer.Common.Configuration;
 using Dratavo.Connect.Installer.Common.Services;
 using Dratavo.Connect.Installer.Common.Services.Cloning;
 using System.Collections.ObjectModel;
@@ -48,8 +48,8 @@ public partial class CloneStepsViewModel : ViewModelBase, Dialog.IDialogContentV
     /// </summary>
     public string Subtitle => InstallerConfigsProvider.Configs.SetupMethod switch
     {
-        InstallMode.SystemCloneBackup or InstallMode.SystemCloneUpdate => App.Translation("CloneProgress_CreateSubtitle"),
-        InstallMode.SystemCloneRestore => App.Translation("CloneProgress_RestoreSubtitle"),
+        InstallMode.CreateBackup or InstallMode.UpdateBackup => App.Translation("CloneProgress_CreateSubtitle"),
+        InstallMode.RestoreBackup => App.Translation("CloneProgress_RestoreSubtitle"),
         _ => throw new ArgumentOutOfRangeException()
     };
 
@@ -88,18 +88,18 @@ public partial class CloneStepsViewModel : ViewModelBase, Dialog.IDialogContentV
         var components = new List<string>();
         switch (InstallerConfigsProvider.Configs.SetupMethod)
         {
-            case InstallMode.SystemCloneBackup:
+            case InstallMode.CreateBackup:
                 components.Add("Database backups");
                 components.AddRange(Services.Select(x => x.DisplayName));
                 break;
-            case InstallMode.SystemCloneUpdate:
+            case InstallMode.UpdateBackup:
                 // Update and restore need a package; backup mode ignores the argument and leaves
                 // ClonePackage unchanged.
                 ArgumentNullException.ThrowIfNull(clonePackage);
                 ClonePackage = clonePackage;
                 components.AddRange(Services.Select(x => x.DisplayName));
                 break;
-            case InstallMode.SystemCloneRestore:
+            case InstallMode.RestoreBackup:
                 ArgumentNullException.ThrowIfNull(clonePackage);
                 ClonePackage = clonePackage;
                 var context = clonePackage.Context;
@@ -131,15 +131,15 @@ public partial class CloneStepsViewModel : ViewModelBase, Dialog.IDialogContentV
 
         switch (InstallerConfigsProvider.Configs.SetupMethod)
         {
-            case InstallMode.SystemCloneBackup:
+            case InstallMode.CreateBackup:
                 // Each worker catches every exception itself and resets IsLoading in finally, so
                 // discarding the task loses no error.
                 _ = Task.Run((async () => await CreateBackupAsync()));
                 break;
-            case InstallMode.SystemCloneUpdate:
+            case InstallMode.UpdateBackup:
                 _ = Task.Run((async () => await AppendBackupAsync()));
                 break;
-            case InstallMode.SystemCloneRestore:
+            case InstallMode.RestoreBackup:
                 _ = Task.Run((async () => await RestoreBackupAsync()));
                 break;
             default:
@@ -187,7 +187,7 @@ public partial class CloneStepsViewModel : ViewModelBase, Dialog.IDialogContentV
             if (!ProcessManagement.TryCloseWindowsAdminUtils(3))
             {
                 var errMsg = string.Format(App.Translation("Warning_FailedToCloseWindowsAdminUtilities"), string.Empty);
-                throw new InstallerBaseException(InstallerErrorCode.FAILED_TO_STOP_PROCESS, errMsg);
+                throw new InstallerBaseException(InstallerErrorCode.FailedToCloseWindowsAdminUtils, errMsg);
             }
 
             Log.Debug("Setting maintenance time if needed");
@@ -248,7 +248,7 @@ public partial class CloneStepsViewModel : ViewModelBase, Dialog.IDialogContentV
             var errMsgForAppFiles = App.Translation("Warning_NotEnoughDiskSpace",
                        directoryForAppFiles, spaceCheckResult.RequiredAppFilesSpaceAsString,
                        spaceCheckResult.AvailableAppFilesSpaceAsString, spaceCheckResult.DriveNameAppFiles);
-            throw new InstallerBaseException(InstallerErrorCode.NOT_ENOUGH_DISK_SPACE_ON_INSTALLER,
+            throw new InstallerBaseException(InstallerErrorCode.NotEnoughDiskSpace,
                     errMsgForAppFiles);
         }
 
@@ -259,7 +259,7 @@ public partial class CloneStepsViewModel : ViewModelBase, Dialog.IDialogContentV
             var errMsgForDb = App.Translation("Warning_NotEnoughDiskSpace", directoryForDb,
                     spaceCheckResult.RequiredDbSpaceAsString, spaceCheckResult.AvailableDbSpaceAsString,
                     spaceCheckResult.DriveNameDb);
-            throw new InstallerBaseException(InstallerErrorCode.NOT_ENOUGH_DISK_SPACE_ON_INSTALLER,
+            throw new InstallerBaseException(InstallerErrorCode.NotEnoughDiskSpace,
                     errMsgForDb);
         }
     }
@@ -275,7 +275,7 @@ public partial class CloneStepsViewModel : ViewModelBase, Dialog.IDialogContentV
             if (!ProcessManagement.TryCloseWindowsAdminUtils(3))
             {
                 var errMsg = string.Format(App.Translation("Warning_FailedToCloseWindowsAdminUtilities"), string.Empty);
-                throw new InstallerBaseException(InstallerErrorCode.FAILED_TO_STOP_PROCESS, errMsg);
+                throw new InstallerBaseException(InstallerErrorCode.FailedToCloseWindowsAdminUtils, errMsg);
             }
 
             //Stopping services
@@ -320,7 +320,7 @@ public partial class CloneStepsViewModel : ViewModelBase, Dialog.IDialogContentV
             if (!ProcessManagement.TryCloseWindowsAdminUtils(3))
             {
                 var errMsg = string.Format(App.Translation("Warning_FailedToCloseWindowsAdminUtilities"), string.Empty);
-                throw new InstallerBaseException(InstallerErrorCode.FAILED_TO_STOP_PROCESS, errMsg);
+                throw new InstallerBaseException(InstallerErrorCode.FailedToCloseWindowsAdminUtils, errMsg);
             }
 
             _cts.Token.ThrowIfCancellationRequested();

@@ -243,7 +243,7 @@ public partial class RestoreBackupViewModel : PageViewModelBase, ITabViewModel
             // Options are written and the setup method is set before validation, because
             // validation reads them from these configs.
             RestoreOptionInputViewModel.SaveToInstallerConfigs(installerConfigs);
-            installerConfigs.SetupMethod = InstallMode.RestoreSystemClone;
+            installerConfigs.SetupMethod = InstallMode.RestoreBackup;
 
             await CloneConfigurationValidation.ValidateForRestoreAsync(installerConfigs, ClonePackage!);
         }

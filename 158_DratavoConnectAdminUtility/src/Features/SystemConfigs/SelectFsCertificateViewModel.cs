@@ -89,24 +89,24 @@ namespace Dratavo.Connect.AdminUtility.Features.SystemConfigs
             // ValidateAndSaveAsync then changes neither info object.
             switch (httpCertInfo.Mode)
             {
-                case ServerCertificateMode.ImportAndBindHttps:
+                case ServerCertificateMode.UseRootCert:
                     IsSelectGenerate = true;
                     break;
-                case ServerCertificateMode.ImportRootCaInDb:
+                case ServerCertificateMode.UseCustomRootCert:
                     IsSelectImportRoot = true;
                     RootPath = RootCertInfo.FilePath!;
                     RootPass = RootCertInfo.Password!;
                     break;
-                case ServerCertificateMode.ImportRootCaInDbAndBindFsWithImportedCertIfApplicable:
-                case ServerCertificateMode.BindFsWithCertInDb:
+                case ServerCertificateMode.LoadFromFile:
+                case ServerCertificateMode.LoadFromFileUseExistingInDb:
                     IsSelectImportRootAndHttps = true;
                     RootPath = RootCertInfo.FilePath!;
                     RootPass = RootCertInfo.Password!;
                     CertPath = HttpCertInfo.FilePath!;
                     CertPass = HttpCertInfo.Password!;
-                    UseExistingInDb = httpCertInfo.Mode == ServerCertificateMode.BindFsWithCertInDb;
+                    UseExistingInDb = httpCertInfo.Mode == ServerCertificateMode.LoadFromFileUseExistingInDb;
                     break;
-                case ServerCertificateMode.BindFsWithCertInDbByHashAndCustomRootCaByHash:
+                case ServerCertificateMode.UsePreInstalled:
                     IsSelectHash = true;
                     RootHash = RootCertInfo.CertHash!;
                     Hash = HttpCertInfo.CertHash!;
@@ -132,8 +132,8 @@ namespace Dratavo.Connect.AdminUtility.Features.SystemConfigs
             {
                 // Generating needs no input files, so only the modes are set and no certificate is
                 // validated.
-                RootCertInfo.Mode = ServerCertificateMode.ImportMainRootCaInDb;
-                HttpCertInfo.Mode = ServerCertificateMode.ImportAndBindHttps;
+                RootCertInfo.Mode = ServerCertificateMode.Root;
+                HttpCertInfo.Mode = ServerCertificateMode.UseRootCert;
             }
             else if (IsSelectImportRoot)
             {
@@ -141,7 +141,7 @@ namespace Dratavo.Connect.AdminUtility.Features.SystemConfigs
                 // at least the minimum remaining validity.
                 var root = new CertificateValidationRequest
                 {
-                    Mode = ServerCertificateMode.ImportRootCaInDbAndBindFsWithImportedCertIfApplicable,
+                    Mode = ServerCertificateMode.LoadFromFile,
                     FilePath = RootPath,
                     Password = RootPass,
                     IsCustomRoot = true,
@@ -159,7 +159,7 @@ namespace Dratavo.Connect.AdminUtility.Features.SystemConfigs
 
                 var certInfo = new CertificateImportAndBindInfo
                 {
-                    Mode = ServerCertificateMode.ImportRootCaInDb,
+                    Mode = ServerCertificateMode.UseCustomRootCert,
                     FilePath = RootPath,
                     Password = RootPass,
                     IsCustomRoot = false,
@@ -168,19 +168,19 @@ namespace Dratavo.Connect.AdminUtility.Features.SystemConfigs
 
                 // In this option HttpCertInfo gets ImportRootCaInDb, the mode the constructor
                 // reads to reselect it. RootCertInfo gets the validated mode.
-                HttpCertInfo.Mode = ServerCertificateMode.ImportRootCaInDb;
+                HttpCertInfo.Mode = ServerCertificateMode.UseCustomRootCert;
                 HttpCertInfo.FilePath = certInfo.FilePath;
                 HttpCertInfo.Password = certInfo.Password;
 
-                RootCertInfo.Mode = ServerCertificateMode.ImportRootCaInDbAndBindFsWithImportedCertIfApplicable;
+                RootCertInfo.Mode = ServerCertificateMode.LoadFromFile;
                 RootCertInfo.FilePath = root.FilePath;
                 RootCertInfo.Password = root.Password;
             }
             else if (IsSelectImportRootAndHttps)
             {
                 var mode = UseExistingInDb
-                    ? ServerCertificateMode.BindFsWithCertInDb
-                    : ServerCertificateMode.ImportRootCaInDbAndBindFsWithImportedCertIfApplicable;
+                    ? ServerCertificateMode.LoadFromFileUseExistingInDb
+                    : ServerCertificateMode.LoadFromFile;
 
                 var root = new CertificateValidationRequest
                 {
@@ -229,7 +229,7 @@ namespace Dratavo.Connect.AdminUtility.Features.SystemConfigs
             {
                 var root = new CertificateValidationRequest
                 {
-                    Mode = ServerCertificateMode.BindFsWithCertInDbByHashAndCustomRootCaByHash,
+                    Mode = ServerCertificateMode.UsePreInstalled,
                     CertHash = RootHash,
                     IsCustomRoot = true,
                     SkipBinding = true,
@@ -247,7 +247,7 @@ namespace Dratavo.Connect.AdminUtility.Features.SystemConfigs
 
                 var http = new CertificateValidationRequest
                 {
-                    Mode = ServerCertificateMode.BindFsWithCertInDbByHashAndCustomRootCaByHash,
+                    Mode = ServerCertificateMode.UsePreInstalled,
                     CertHash = Hash,
                     IsCustomRoot = false,
                     SkipBinding = true,

@@ -80,20 +80,20 @@ public partial class SelectMsCertificateViewModel : ViewModelBase, IDialogConten
         // Modes not listed here leave all three options unselected.
         switch (httpCertInfo.Mode)
         {
-            case ServerCertificateMode.Generate:
+            case ServerCertificateMode.UseRootCert:
                 IsSelectGenerate = true;
                 break;
-            case ServerCertificateMode.Import:
-            case ServerCertificateMode.ImportedHardware:
+            case ServerCertificateMode.LoadFromFile:
+            case ServerCertificateMode.LoadFromFileUseExistingInDb:
                 IsSelectImport = true;
                 CertPath = HttpCertInfo.FilePath;
                 CertPass = HttpCertInfo.Password;
-                if(httpCertInfo.Mode == ServerCertificateMode.Import)
+                if(httpCertInfo.Mode == ServerCertificateMode.LoadFromFile)
                     UseExistingInDb = false;
                 else
                     UseExistingInDb = true;
                 break;
-            case ServerCertificateMode.BypassCheck:
+            case ServerCertificateMode.UsePreInstalled:
                 IsSelectHash = true;
                 Hash = HttpCertInfo.CertHash;
                 break;
@@ -116,13 +116,13 @@ public partial class SelectMsCertificateViewModel : ViewModelBase, IDialogConten
         // Generate runs no validation, so validationResult stays null for the warning check below.
         if (IsSelectGenerate)
         {
-            HttpCertInfo.Mode = ServerCertificateMode.Generate;
+            HttpCertInfo.Mode = ServerCertificateMode.UseRootCert;
         }
         else if (IsSelectImport)
         {
             // UseExistingInDb chooses between ImportedHardware and Import; it is true only when
             // the dialog opened in ImportedHardware mode, and picking a new file resets it.
-            ServerCertificateMode mode = UseExistingInDb ? ServerCertificateMode.ImportedHardware : ServerCertificateMode.Import;
+            ServerCertificateMode mode = UseExistingInDb ? ServerCertificateMode.LoadFromFileUseExistingInDb : ServerCertificateMode.LoadFromFile;
             HttpCertInfo.Mode = mode;
             CertificateValidationRequest certValidationInfo = new CertificateValidationRequest() 
             {
@@ -148,7 +148,7 @@ public partial class SelectMsCertificateViewModel : ViewModelBase, IDialogConten
         {
             CertificateValidationRequest validationInfo = new()
             {
-                Mode = ServerCertificateMode.BypassCheck,
+                Mode = ServerCertificateMode.UsePreInstalled,
                 CertHash = Hash,
                 IsCustomRoot = false,
                 SkipBinding = true,

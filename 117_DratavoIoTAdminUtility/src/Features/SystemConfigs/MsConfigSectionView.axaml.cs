@@ -1,8 +1,0 @@
-namespace Dratavo.IoT.AdminUtility.Features.SystemConfigs;
-
-using Avalonia.Controls;
-
-public partial class MsConfigSectionView : UserControl
-{
-    public MsConfigSectionView() => InitializeComponent();
-}

@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace Dratavo.Connect.AdminUtility.UserControls;
+
+public partial class SidebarPanel : UserControl
+{
+    public SidebarPanel()
+    {
+        InitializeComponent();
+    }
+}
