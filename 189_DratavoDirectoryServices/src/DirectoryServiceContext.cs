@@ -578,7 +578,11 @@ public abstract class DirectoryServiceContext : IDirectoryServiceContext, IDispo
             switch (ConnectionInfo.EncryptionType)
             {
                 case EncryptionType.None:
-                    result.SessionOptions.Sealing = true;
+                    // Sealing is a wldap32 option; OpenLDAP's libldap (off Windows) refuses it.
+                    if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                    {
+                        result.SessionOptions.Sealing = true;
+                    }
                     break;
                 case EncryptionType.Ssl:
                     result.SessionOptions.SecureSocketLayer = true;
