@@ -125,26 +125,55 @@ public class Program : IHostedService
     {
         Log.Information("Start hosted service");
 
+        App = await BuildAppAsync(InitialConfiguration, Args).ConfigureAwait(false);
+
+        try
+        {
+            using (var scope = App.Services.CreateScope())
+            {
+                // Jobs are scheduled before the web application starts; a failure here aborts
+                // the whole start.
+                await InitializeJobsAsync(scope.ServiceProvider).ConfigureAwait(false);
+            }
+        }
+        catch (Exception ex)
+        {
+            Log.Fatal(ex, "Failed to initialize services");
+            throw;
+        }
+
+        // Not awaited on purpose: StartAsync must return so the outer host can finish
+        // starting, while the web application keeps running until StopAsync.
+        App.RunAsync();
+        Log.Information("Hosted service is started");
+    }
+
+    /// <summary>
+    /// Builds the web application (services, Kestrel, pipeline) from the merged configuration; a
+    /// given database service takes the place of the SQL Server one made from the connection string.
+    /// </summary>
+    public static async Task<WebApplication> BuildAppAsync(IConfigurationRoot configuration, string[] args, ILogDatabaseService logDatabaseService = null)
+    {
         try
         {
             // Read again from the merged configuration rather than reused from Main, because the
             // hosted service instance cannot see Main's locals.
-            var (dataProtector, connectionStringComponents) = ReadSensitiveDataFromConfig(InitialConfiguration);
-            var loggingServiceOptions = InitialConfiguration.GetSection("AppSettings").Get<LoggingServiceOptions>()!;
+            var (dataProtector, connectionStringComponents) = ReadSensitiveDataFromConfig(configuration);
+            var loggingServiceOptions = configuration.GetSection("AppSettings").Get<LoggingServiceOptions>()!;
             Log.Information("Starting Logging Service on URL: {UrlHttps}", loggingServiceOptions.UrlHttps);
             var options = new WebApplicationOptions
             {
                 ContentRootPath = AppContext.BaseDirectory,
-                Args = Args,
+                Args = args,
             };
 
             var builder = WebApplication.CreateBuilder(options);
-            builder.Configuration.AddConfiguration(InitialConfiguration);
+            builder.Configuration.AddConfiguration(configuration);
             builder.WebHost.UseUrls(loggingServiceOptions.UrlHttps);
 
             var certificateStorage = new CertificateInMemoryStorage();
 
-            var logDatabaseService = new AdoLogDatabaseService(connectionStringComponents.ConnectionString);
+            logDatabaseService ??= new AdoLogDatabaseService(connectionStringComponents.ConnectionString);
             var dbDataProtector = LsConnectionStringDataProtector.GetDataProtector(
                 connectionStringComponents.DataSource,
                 connectionStringComponents.InitialCatalog,
@@ -239,49 +268,31 @@ public class Program : IHostedService
             builder.Services.AddSwaggerDocument();
 
             builder.Services.Configure<FormOptions>(x => x.MultipartBodyLengthLimit = 2147483648L);
-            builder.Services.ConfigureConnectForwardedHeader(InitialConfiguration);
-            builder.Services.ConfigureConnectRateLimiters(InitialConfiguration, ApiRateLimitHelper.ExistingRateLimitationPolicies);
+            builder.Services.ConfigureConnectForwardedHeader(configuration);
+            builder.Services.ConfigureConnectRateLimiters(configuration, ApiRateLimitHelper.ExistingRateLimitationPolicies);
             
-            App = builder.Build();
-            App.UseConnectForwardedHeader(InitialConfiguration);
+            var app = builder.Build();
+            app.UseConnectForwardedHeader(configuration);
             var rewriteOptions = new RewriteOptions()
                 .Add(new SupportLeadingDoubleSlash());
-            App.UseRewriter(rewriteOptions);
-            App.UseRouting();
+            app.UseRewriter(rewriteOptions);
+            app.UseRouting();
             // Order matters: the logger and exception handler run before rate limiting and the
             // endpoints, so rejected and failing requests pass through both.
-            App.UseMiddleware<LoggerMiddleware>();
-            App.UseConnectExceptionHandler();
-            App.UseConnectRateLimiters(InitialConfiguration);
-            App.UseOpenApi();
-            App.UseSwaggerUi();
-            App.UseEndpoints(endpoints =>
+            app.UseMiddleware<LoggerMiddleware>();
+            app.UseConnectExceptionHandler();
+            app.UseConnectRateLimiters(configuration);
+            app.UseOpenApi();
+            app.UseSwaggerUi();
+            app.UseEndpoints(endpoints =>
             {
                 endpoints.MapControllers();
             });
 
             // Called only once the web application has actually started listening.
-            App.Lifetime.ApplicationStarted.Register(StartupSuccessful.OutputFlag);
+            app.Lifetime.ApplicationStarted.Register(StartupSuccessful.OutputFlag);
 
-            try
-            {
-                using (var scope = App.Services.CreateScope())
-                {
-                    // Jobs are scheduled before the web application starts; a failure here aborts
-                    // the whole start.
-                    await InitializeJobsAsync(scope.ServiceProvider).ConfigureAwait(false);
-                }
-            }
-            catch (Exception ex)
-            {
-                Log.Fatal(ex, "Failed to initialize services");
-                throw;
-            }
-
-            // Not awaited on purpose: StartAsync must return so the outer host can finish
-            // starting, while the web application keeps running until StopAsync.
-            App.RunAsync();
-            Log.Information("Hosted service is started");
+            return app;
         }
         catch (Exception ex)
         {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using Dratavo.Connect.Common.Certificate;
@@ -57,7 +58,7 @@ internal sealed class TestLogDatabase : ILogDatabaseService
     public Task<string> GetActiveServerCertificateThumbprintAsync() => Task.FromResult(ActiveCertificate?.Thumbprint);
 
     public Task<LogQueryResult> FindLogsAsync(DateTimeOffset? start, DateTimeOffset? end, string[] levels, string componentId, string[] deviceIds, string searchText, int skip, int take, LogQuerySorting sortField, bool sortAsc) => throw new NotSupportedException();
-    public Task<Dictionary<string, long>> CountLogsByLevelAsync(DateTimeOffset? start, DateTimeOffset? end, string componentId, string[] deviceIds, string searchText) => throw new NotSupportedException();
+    public Task<Dictionary<string, long>> CountLogsByLevelAsync(DateTimeOffset? start, DateTimeOffset? end, string componentId, string[] deviceIds, string searchText) => Task.FromResult(InsertedLogs.GroupBy(l => l.Level).ToDictionary(g => g.Key, g => g.LongCount()));
     public Task<List<string>> ReIndexAsync(DatabaseReindexingConfig config) => throw new NotSupportedException();
     public Task<byte[]> ZipLogsAsync(DateTimeOffset? start, DateTimeOffset? end, string[] levels, string componentId, string[] deviceIds, string searchText) => throw new NotSupportedException();
     public Task ValidateDatabaseSchemaAsync() => Task.CompletedTask;
