@@ -1,6 +1,7 @@
 using CloudLinkAdminUtility.Data;
 using CloudLinkAdminUtility.Utils;
 using CloudLinkAdminUtility.ViewModels;
+using CloudLinkAdminUtility.Views;
 using Newtonsoft.Json;
 using Dratavo.CloudLinkAgent.NetCore.Setup;
 using System;

@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using CloudLinkAdminUtility.ViewModels;
+using CloudLinkAdminUtility.Views;
 
 #nullable disable
 namespace CloudLinkAdminUtility.Controls;

@@ -5,6 +5,7 @@ using System.Reflection;
 
 using Dratavo.CloudLink.Abstractions.LegacyContracts.Configuration;
 using Dratavo.CloudLink.Common.Config;
+using Dratavo.CloudLink.Services.Configuration;
 using Dratavo.CloudLinkAgent.NetCore.AppConfig;
 using Dratavo.Utilities.Extensions;
 
@@ -136,6 +137,20 @@ namespace CloudLinkAdminUtility.Data
 				{
 					// Null when there is no "outbound" section or it has another type.
 					return (Configuration.GetSection("outbound") as BrokerConfigurationSection)?.Brokers;
+				}
+
+				return null;
+			}
+		}
+
+		public TransportConfigurationSection TransportConfigurationSection
+		{
+			get
+			{
+				if (Configuration != null && Configuration.HasFile)
+				{
+					// The agent reads its transport settings from the same "transport" section.
+					return Configuration.GetSection("transport") as TransportConfigurationSection;
 				}
 
 				return null;

@@ -5,6 +5,7 @@ using System.IO;
 using System.ServiceProcess;
 using System.Threading.Tasks;
 using System.Windows;
+using CloudLinkAdminUtility.Views;
 
 #endregion
 

@@ -9,7 +9,6 @@ using Newtonsoft.Json;
 using Dratavo.CloudLinkAgent.NetCore.Setup;
 using Dratavo.Cryptography;
 using Dratavo.Cryptography.Encryption;
-using Dratavo.CloudLink.Common.Logging;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -26,9 +25,7 @@ using System.Text;
 using System.Threading;
 using System.Windows;
 using Dratavo.Utilities.Extensions;
-using Dratavo.CloudLink.Common.Utils;
-using Dratavo.Net;
-using Dratavo.Net.Tls;
+using Dratavo.RemoteControl.Cryptography;
 using System.Numerics;
 
 namespace CloudLinkAdminUtility.ViewModels
@@ -279,9 +276,9 @@ namespace CloudLinkAdminUtility.ViewModels
                 // Any scheme beginning with "http" also matches "https". Those schemes get
                 // Certificate or Anonymous, and all other schemes get the Windows variants. A null
                 // UseCertificateAuthentication counts as false.
-                MainModel.Instance.AgentHostSection.ClientCredentialType = MainModel.Instance.AgentHostSection.Scheme.StartsWith(Uri.UriSchemeHttp) ?
+                MainModel.Instance.AgentHostSection.ClientCredentialType = (int)(MainModel.Instance.AgentHostSection.Scheme.StartsWith(Uri.UriSchemeHttp) ?
                                                                             (SecurityPanelViewModel.UseCertificateAuthentication.GetValueOrDefault() ? ClientCredentialType.Certificate : ClientCredentialType.Anonymous) :
-                                                                            (SecurityPanelViewModel.UseCertificateAuthentication.GetValueOrDefault() ? ClientCredentialType.WindowsAndCertificate : ClientCredentialType.Windows);
+                                                                            (SecurityPanelViewModel.UseCertificateAuthentication.GetValueOrDefault() ? ClientCredentialType.WindowsAndCertificate : ClientCredentialType.Windows));
                 // Trusted hosts and outbound connections are replaced wholesale, not merged.
                 MainModel.Instance.ServiceConfigurationSection.AccessibleHosts.Clear();
                 foreach (HostInfo trustedHost in SecurityPanelViewModel.TrustedHosts)

@@ -7,6 +7,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Windows;
 using Microsoft.Win32;
 using CloudLinkAdminUtility.Data;
+using CloudLinkAdminUtility.Views;
 
 #endregion
 

@@ -282,7 +282,7 @@ namespace Dratavo.Connect.Installer
 		/// </summary>
 		protected void FetchAndApplyFileStoreSettingsFromDbIfRequired(string connString)
 		{
-			ServiceConfig fsConfig = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.FileStore];
+			ServiceConfig fsConfig = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTFSS];
 			if (fsConfig.Install)
 			{
 				Dictionary<string, string> fsSettingValues = FetchFileStoreSettingsFromDb(connString);
@@ -324,13 +324,13 @@ namespace Dratavo.Connect.Installer
 		protected void FetchAndApplyFileStoreInstanceFqdn(string connString)
 		{
 			// Installing the Management Service is treated as a fresh install.
-			bool isFreshInstall = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.ManagementService].Install;
+			bool isFreshInstall = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install;
 			if (isFreshInstall)
 			{
 				return; // FS instance does not exist yet, no need to look up FQDN
 			}
 
-			ServiceConfig fsConfig = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.FileStore];
+			ServiceConfig fsConfig = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTFSS];
 			if (!fsConfig.Install)
 			{
 				return; // FS is not being re-installed, no need to look up FQDN
@@ -359,7 +359,7 @@ namespace Dratavo.Connect.Installer
 		/// on worker threads. Try Again maps to Retry, and any other outcome maps to Cancel.
 		/// </summary>
 		protected UserInteractionResult GetUserInteraction(UserInteractionType interactionType, string message) =>
-		interactionType == UserInteractionType.Decision
+		interactionType == UserInteractionType.RecoverableIssue
 			? Invoke(() =>
 			{
 				const string additionalExplanationPart = "\r\n\r\nDo you want to abort and rollback if possible or try again?";
@@ -376,12 +376,12 @@ namespace Dratavo.Connect.Installer
 					                                   SizeToContent = true
 				}) == TaskDialogButton.TryAgain
 				       ? UserInteractionResult.Retry
-				       : UserInteractionResult.Cancel;
+				       : UserInteractionResult.NotInitialized;
 			})
 			// For non-interactive interactions, return value is not used, but invoking provided callback is required
 			// for workflow design
 			// Current assumption is that non-interactive handlers are used only for success handling
-			: UserInteractionResult.Cancel;
+			: UserInteractionResult.NotInitialized;
 
 		/// <summary>Creates Installer instance</summary>
 		/// <remarks>Should not be called too early to ensure all initialization from UI is completed first</remarks>

@@ -44,20 +44,20 @@ internal static class Navigation
             case InstallMode.Install:
                 Next_Install(current);
                 break;
-            case InstallMode.UnInstall:
+            case InstallMode.Uninstall:
                 Next_UnInstall(current);
                 break;
-            case InstallMode.Update:
-            case InstallMode.Repair:
+            case InstallMode.UpdateVersion:
+            case InstallMode.UpdateConfig:
                 Next_Update(current);
                 break;
             case InstallMode.FailoverInstall:
                 Next_FailoverInstall(current);
                 break;
-            case InstallMode.FailoverConfigUpdate:
+            case InstallMode.FailoverSynchronize:
                 Next_FailoverConfigUpdate(current);
                 break;
-            case InstallMode.ChangeDbConnString:
+            case InstallMode.ChangeDbConnStr:
                 Next_ChangeDbConnString(current);
                 break;
             case InstallMode.RepairDtd:
@@ -170,49 +170,49 @@ internal static class Navigation
                 }
                 else
                 {
-                    if (YES(ServiceNamesEnum.ManagementService))
+                    if (YES(ServiceNamesEnum.SOTICONNECTMS))
                     {
                         breadCrumbs.Push(ManagementServiceConfig.Instance);
                     }
-                    else if (YES(ServiceNamesEnum.FileStore))
+                    else if (YES(ServiceNamesEnum.SOTICONNECTFSS))
                     {
                         // A typical install with FileStore but no ManagementService goes straight
                         // to the database screen.
                         breadCrumbs.Push(Screens.DBSQL.Instance);
                     }
-                    else if (YES(ServiceNamesEnum.ProxyAgentRest))
+                    else if (YES(ServiceNamesEnum.SOTICONNECTPAREST))
                     {
                         breadCrumbs.Push(ConfigurePARest.Instance);
                     }
-                    else if (YES(ServiceNamesEnum.ProxyAgentMqtt))
+                    else if (YES(ServiceNamesEnum.SOTICONNECTPAMQTT))
                     {
                         breadCrumbs.Push(ConfigurePAMqtt.Instance);
                     }
-                    else if (YES(ServiceNamesEnum.ProxyAgentMqttRpc))
+                    else if (YES(ServiceNamesEnum.SOTICONNECTPAMQTTRPC))
                     {
                         breadCrumbs.Push(ConfigurePAMqttRpc.Instance);
                     }
-                    else if (YES(ServiceNamesEnum.ProxyAgentSnmp))
+                    else if (YES(ServiceNamesEnum.SOTICONNECTPASNMP))
                     {
                         breadCrumbs.Push(ConfigurePASnmp.Instance);
                     }
-                    else if (YES(ServiceNamesEnum.ProxyAgentOnvif))
+                    else if (YES(ServiceNamesEnum.SOTICONNECTPAONVIF))
                     {
                         breadCrumbs.Push(ConfigurePAOnvif.Instance);
                     }
-                    else if (YES(ServiceNamesEnum.MqttDeviceSimulator))
+                    else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTT))
                     {
                         breadCrumbs.Push(ConfigureMqttSim.Instance);
                     }
-                    else if (YES(ServiceNamesEnum.NetworkDeviceSimulator))
+                    else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTTSENS))
                     {
                         breadCrumbs.Push(ConfigureMqttSensorSim.Instance);
                     }
-                    else if (YES(ServiceNamesEnum.GenericThermalSimulator))
+                    else if (YES(ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL))
                     {
                         breadCrumbs.Push(ConfigureGenericThermalSim.Instance);
                     }
-                    else if (YES(ServiceNamesEnum.InitWizard))
+                    else if (YES(ServiceNamesEnum.SOTICONNECTADMINUTILITY))
                     {
                         breadCrumbs.Push(InstallPath.Instance);
                     }
@@ -227,19 +227,19 @@ internal static class Navigation
             // needs Certificates, then InstallPath. InitWizard and Database alone go straight to
             // the path.
             case SelectComponents:
-                if (YES(ServiceNamesEnum.ManagementService))
+                if (YES(ServiceNamesEnum.SOTICONNECTMS))
                 {
                     breadCrumbs.Push(ManagementServiceConfig.Instance);
                 }
-                else if (YES(ServiceNamesEnum.FileStore,
-                          ServiceNamesEnum.ProxyAgentRest,
-                          ServiceNamesEnum.ProxyAgentMqtt,
-                          ServiceNamesEnum.ProxyAgentMqttRpc,
-                          ServiceNamesEnum.ProxyAgentSnmp,
-                          ServiceNamesEnum.ProxyAgentOnvif,
-                          ServiceNamesEnum.MqttDeviceSimulator,
-                          ServiceNamesEnum.NetworkDeviceSimulator,
-                          ServiceNamesEnum.GenericThermalSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTFSS,
+                          ServiceNamesEnum.SOTICONNECTPAREST,
+                          ServiceNamesEnum.SOTICONNECTPAMQTT,
+                          ServiceNamesEnum.SOTICONNECTPAMQTTRPC,
+                          ServiceNamesEnum.SOTICONNECTPASNMP,
+                          ServiceNamesEnum.SOTICONNECTPAONVIF,
+                          ServiceNamesEnum.SOTICONNECTSIMMQTT,
+                          ServiceNamesEnum.SOTICONNECTSIMMQTTSENS,
+                          ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL))
                 {
                     breadCrumbs.Push(Certificates.Instance);
                 }
@@ -261,43 +261,43 @@ internal static class Navigation
                 // Database adds the second certificate screen. Without it, each component screen
                 // is tried in a fixed order. FileStore goes to DBSQL here, not to
                 // FileStoreServiceConfig, because its database settings are needed first.
-                if (YES(ServiceNamesEnum.Database))
+                if (YES(ServiceNamesEnum.SOTICONNECTDATABASE))
                 {
                     breadCrumbs.Push(Certificates2.Instance);
                 }
-                else if (YES(ServiceNamesEnum.FileStore))
+                else if (YES(ServiceNamesEnum.SOTICONNECTFSS))
                 {
                     breadCrumbs.Push(Screens.DBSQL.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentRest))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAREST))
                 {
                     breadCrumbs.Push(ConfigurePARest.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentMqtt))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAMQTT))
                 {
                     breadCrumbs.Push(ConfigurePAMqtt.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentMqttRpc))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAMQTTRPC))
                 {
                     breadCrumbs.Push(ConfigurePAMqttRpc.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentSnmp))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPASNMP))
                 {
                     breadCrumbs.Push(ConfigurePASnmp.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentOnvif))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAONVIF))
                 {
                     breadCrumbs.Push(ConfigurePAOnvif.Instance);
                 }
-                else if (YES(ServiceNamesEnum.MqttDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTT))
                 {
                     breadCrumbs.Push(ConfigureMqttSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.NetworkDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTTSENS))
                 {
                     breadCrumbs.Push(ConfigureMqttSensorSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.GenericThermalSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL))
                 {
                     breadCrumbs.Push(ConfigureGenericThermalSim.Instance);
                 }
@@ -309,39 +309,39 @@ internal static class Navigation
                 break;
             // Past Certificates2, FileStore now goes to its own configuration screen.
             case Certificates2:
-                if (YES(ServiceNamesEnum.FileStore))
+                if (YES(ServiceNamesEnum.SOTICONNECTFSS))
                 {
                     breadCrumbs.Push(FileStoreServiceConfig.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentRest))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAREST))
                 {
                     breadCrumbs.Push(ConfigurePARest.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentMqtt))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAMQTT))
                 {
                     breadCrumbs.Push(ConfigurePAMqtt.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentMqttRpc))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAMQTTRPC))
                 {
                     breadCrumbs.Push(ConfigurePAMqttRpc.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentSnmp))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPASNMP))
                 {
                     breadCrumbs.Push(ConfigurePASnmp.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentOnvif))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAONVIF))
                 {
                     breadCrumbs.Push(ConfigurePAOnvif.Instance);
                 }
-                else if (YES(ServiceNamesEnum.MqttDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTT))
                 {
                     breadCrumbs.Push(ConfigureMqttSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.NetworkDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTTSENS))
                 {
                     breadCrumbs.Push(ConfigureMqttSensorSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.GenericThermalSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL))
                 {
                     breadCrumbs.Push(ConfigureGenericThermalSim.Instance);
                 }
@@ -355,7 +355,7 @@ internal static class Navigation
             // here, with the warning shown only when ShouldWarnUser asks for it.
             case InstallPath:
             {
-                if (YES(ServiceNamesEnum.Database))
+                if (YES(ServiceNamesEnum.SOTICONNECTDATABASE))
                 {
                     breadCrumbs.Push(Screens.DBSQL.Instance);
                 }
@@ -380,11 +380,11 @@ internal static class Navigation
             // configuration screen.
             case Screens.DBSQL:
             {
-                if (YES(ServiceNamesEnum.ManagementService))
+                if (YES(ServiceNamesEnum.SOTICONNECTMS))
                 {
                     breadCrumbs.Push(InitialUser.Instance);
                 }
-                else if (YES(ServiceNamesEnum.FileStore))
+                else if (YES(ServiceNamesEnum.SOTICONNECTFSS))
                 {
                     breadCrumbs.Push(FileStoreServiceConfig.Instance);
                 }
@@ -443,35 +443,35 @@ internal static class Navigation
                 // three simulators, then InstallPath. Each screen only checks components later in
                 // the chain, so none is visited twice. Keep the order the same everywhere when
                 // adding a component.
-                if (YES(ServiceNamesEnum.ProxyAgentRest))
+                if (YES(ServiceNamesEnum.SOTICONNECTPAREST))
                 {
                     breadCrumbs.Push(ConfigurePARest.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentMqtt))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAMQTT))
                 {
                     breadCrumbs.Push(ConfigurePAMqtt.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentMqttRpc))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAMQTTRPC))
                 {
                     breadCrumbs.Push(ConfigurePAMqttRpc.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentSnmp))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPASNMP))
                 {
                     breadCrumbs.Push(ConfigurePASnmp.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentOnvif))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAONVIF))
                 {
                     breadCrumbs.Push(ConfigurePAOnvif.Instance);
                 }
-                else if (YES(ServiceNamesEnum.MqttDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTT))
                 {
                     breadCrumbs.Push(ConfigureMqttSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.NetworkDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTTSENS))
                 {
                     breadCrumbs.Push(ConfigureMqttSensorSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.GenericThermalSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL))
                 {
                     breadCrumbs.Push(ConfigureGenericThermalSim.Instance);
                 }
@@ -485,35 +485,35 @@ internal static class Navigation
                 // A Rest agent joined to a cluster gets two extra screens. After them the chain
                 // carries on with Mqtt. Without cluster membership the cluster screens are
                 // skipped.
-                if (INCLUDEINTOCLUSTER(ServiceNamesEnum.ProxyAgentRest))
+                if (INCLUDEINTOCLUSTER(ServiceNamesEnum.SOTICONNECTPAREST))
                 {
                     breadCrumbs.Push(ConfigurePARestClusterSelectPA.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentMqtt))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAMQTT))
                 {
                     breadCrumbs.Push(ConfigurePAMqtt.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentMqttRpc))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAMQTTRPC))
                 {
                     breadCrumbs.Push(ConfigurePAMqttRpc.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentSnmp))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPASNMP))
                 {
                     breadCrumbs.Push(ConfigurePASnmp.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentOnvif))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAONVIF))
                 {
                     breadCrumbs.Push(ConfigurePAOnvif.Instance);
                 }
-                else if (YES(ServiceNamesEnum.MqttDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTT))
                 {
                     breadCrumbs.Push(ConfigureMqttSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.NetworkDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTTSENS))
                 {
                     breadCrumbs.Push(ConfigureMqttSensorSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.GenericThermalSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL))
                 {
                     breadCrumbs.Push(ConfigureGenericThermalSim.Instance);
                 }
@@ -529,31 +529,31 @@ internal static class Navigation
                 breadCrumbs.Push(ConfigurePARestClusterFinal.Instance);
                 break;
             case ConfigurePARestClusterFinal:
-                if (YES(ServiceNamesEnum.ProxyAgentMqtt))
+                if (YES(ServiceNamesEnum.SOTICONNECTPAMQTT))
                 {
                     breadCrumbs.Push(ConfigurePAMqtt.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentMqttRpc))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAMQTTRPC))
                 {
                     breadCrumbs.Push(ConfigurePAMqttRpc.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentSnmp))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPASNMP))
                 {
                     breadCrumbs.Push(ConfigurePASnmp.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentOnvif))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAONVIF))
                 {
                     breadCrumbs.Push(ConfigurePAOnvif.Instance);
                 }
-                else if (YES(ServiceNamesEnum.MqttDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTT))
                 {
                     breadCrumbs.Push(ConfigureMqttSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.NetworkDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTTSENS))
                 {
                     breadCrumbs.Push(ConfigureMqttSensorSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.GenericThermalSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL))
                 {
                     breadCrumbs.Push(ConfigureGenericThermalSim.Instance);
                 }
@@ -566,31 +566,31 @@ internal static class Navigation
             case ConfigurePAMqtt:
                 // The cluster check comes first. A Mqtt agent in a cluster always sees the
                 // selection screen before MqttRpc.
-                if (INCLUDEINTOCLUSTER(ServiceNamesEnum.ProxyAgentMqtt))
+                if (INCLUDEINTOCLUSTER(ServiceNamesEnum.SOTICONNECTPAMQTT))
                 {
                     breadCrumbs.Push(ConfigurePAMqttClusterSelectPA.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentMqttRpc))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAMQTTRPC))
                 {
                     breadCrumbs.Push(ConfigurePAMqttRpc.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentSnmp))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPASNMP))
                 {
                     breadCrumbs.Push(ConfigurePASnmp.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentOnvif))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAONVIF))
                 {
                     breadCrumbs.Push(ConfigurePAOnvif.Instance);
                 }
-                else if (YES(ServiceNamesEnum.MqttDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTT))
                 {
                     breadCrumbs.Push(ConfigureMqttSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.NetworkDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTTSENS))
                 {
                     breadCrumbs.Push(ConfigureMqttSensorSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.GenericThermalSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL))
                 {
                     breadCrumbs.Push(ConfigureGenericThermalSim.Instance);
                 }
@@ -601,27 +601,27 @@ internal static class Navigation
 
                 break;
             case ConfigurePAMqttClusterSelectPA:
-                if (YES(ServiceNamesEnum.ProxyAgentMqttRpc))
+                if (YES(ServiceNamesEnum.SOTICONNECTPAMQTTRPC))
                 {
                     breadCrumbs.Push(ConfigurePAMqttRpc.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentSnmp))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPASNMP))
                 {
                     breadCrumbs.Push(ConfigurePASnmp.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentOnvif))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAONVIF))
                 {
                     breadCrumbs.Push(ConfigurePAOnvif.Instance);
                 }
-                else if (YES(ServiceNamesEnum.MqttDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTT))
                 {
                     breadCrumbs.Push(ConfigureMqttSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.NetworkDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTTSENS))
                 {
                     breadCrumbs.Push(ConfigureMqttSensorSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.GenericThermalSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL))
                 {
                     breadCrumbs.Push(ConfigureGenericThermalSim.Instance);
                 }
@@ -634,27 +634,27 @@ internal static class Navigation
             case ConfigurePAMqttRpc:
                 // This is the last cluster-capable agent in the chain. Snmp and Onvif have no
                 // cluster screens.
-                if (INCLUDEINTOCLUSTER(ServiceNamesEnum.ProxyAgentMqttRpc))
+                if (INCLUDEINTOCLUSTER(ServiceNamesEnum.SOTICONNECTPAMQTTRPC))
                 {
                     breadCrumbs.Push(ConfigurePAMqttRpcClusterSelectPA.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentSnmp))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPASNMP))
                 {
                     breadCrumbs.Push(ConfigurePASnmp.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentOnvif))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAONVIF))
                 {
                     breadCrumbs.Push(ConfigurePAOnvif.Instance);
                 }
-                else if (YES(ServiceNamesEnum.MqttDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTT))
                 {
                     breadCrumbs.Push(ConfigureMqttSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.NetworkDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTTSENS))
                 {
                     breadCrumbs.Push(ConfigureMqttSensorSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.GenericThermalSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL))
                 {
                     breadCrumbs.Push(ConfigureGenericThermalSim.Instance);
                 }
@@ -665,23 +665,23 @@ internal static class Navigation
 
                 break;
             case ConfigurePAMqttRpcClusterSelectPA:
-                if (YES(ServiceNamesEnum.ProxyAgentSnmp))
+                if (YES(ServiceNamesEnum.SOTICONNECTPASNMP))
                 {
                     breadCrumbs.Push(ConfigurePASnmp.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentOnvif))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAONVIF))
                 {
                     breadCrumbs.Push(ConfigurePAOnvif.Instance);
                 }
-                else if (YES(ServiceNamesEnum.MqttDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTT))
                 {
                     breadCrumbs.Push(ConfigureMqttSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.NetworkDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTTSENS))
                 {
                     breadCrumbs.Push(ConfigureMqttSensorSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.GenericThermalSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL))
                 {
                     breadCrumbs.Push(ConfigureGenericThermalSim.Instance);
                 }
@@ -692,19 +692,19 @@ internal static class Navigation
 
                 break;
             case ConfigurePASnmp:
-                if (YES(ServiceNamesEnum.ProxyAgentOnvif))
+                if (YES(ServiceNamesEnum.SOTICONNECTPAONVIF))
                 {
                     breadCrumbs.Push(ConfigurePAOnvif.Instance);
                 }
-                else if (YES(ServiceNamesEnum.MqttDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTT))
                 {
                     breadCrumbs.Push(ConfigureMqttSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.NetworkDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTTSENS))
                 {
                     breadCrumbs.Push(ConfigureMqttSensorSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.GenericThermalSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL))
                 {
                     breadCrumbs.Push(ConfigureGenericThermalSim.Instance);
                 }
@@ -715,15 +715,15 @@ internal static class Navigation
 
                 break;
             case ConfigurePAOnvif:
-                if (YES(ServiceNamesEnum.MqttDeviceSimulator))
+                if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTT))
                 {
                     breadCrumbs.Push(ConfigureMqttSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.NetworkDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTTSENS))
                 {
                     breadCrumbs.Push(ConfigureMqttSensorSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.GenericThermalSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL))
                 {
                     breadCrumbs.Push(ConfigureGenericThermalSim.Instance);
                 }
@@ -734,11 +734,11 @@ internal static class Navigation
 
                 break;
             case ConfigureMqttSim:
-                if (YES(ServiceNamesEnum.NetworkDeviceSimulator))
+                if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTTSENS))
                 {
                     breadCrumbs.Push(ConfigureMqttSensorSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.GenericThermalSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL))
                 {
                     breadCrumbs.Push(ConfigureGenericThermalSim.Instance);
                 }
@@ -749,7 +749,7 @@ internal static class Navigation
 
                 break;
             case ConfigureMqttSensorSim:
-                if (YES(ServiceNamesEnum.GenericThermalSimulator))
+                if (YES(ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL))
                 {
                     breadCrumbs.Push(ConfigureGenericThermalSim.Instance);
                 }
@@ -783,8 +783,8 @@ internal static class Navigation
                 breadCrumbs.Push(SelectComponents.Instance);
                 break;
             case SelectComponents:
-                if (YES(ServiceNamesEnum.Database,
-                        ServiceNamesEnum.FileStore))
+                if (YES(ServiceNamesEnum.SOTICONNECTDATABASE,
+                        ServiceNamesEnum.SOTICONNECTFSS))
                 {
                     breadCrumbs.Push(Screens.DBSQL.Instance);
                 }
@@ -797,8 +797,8 @@ internal static class Navigation
             case Screens.DBSQL:
                 // Cleanup options are offered for ManagementService, or for FileStore only when
                 // CanDoFsCleanup allows it. Otherwise the wizard ends.
-                if (YES(ServiceNamesEnum.ManagementService) ||
-                    (YES(ServiceNamesEnum.FileStore) && BaseInstallForm.CanDoFsCleanup))
+                if (YES(ServiceNamesEnum.SOTICONNECTMS) ||
+                    (YES(ServiceNamesEnum.SOTICONNECTFSS) && BaseInstallForm.CanDoFsCleanup))
                 {
                     breadCrumbs.Push(ConfigureCleanupOptions.Instance);
                 }
@@ -831,12 +831,12 @@ internal static class Navigation
             case SelectComponents:
                 // Database or FileStore go through DBSQL first. A selection of InitWizard alone
                 // needs no certificates and goes straight to the path.
-                if (YES(ServiceNamesEnum.Database,
-                        ServiceNamesEnum.FileStore))
+                if (YES(ServiceNamesEnum.SOTICONNECTDATABASE,
+                        ServiceNamesEnum.SOTICONNECTFSS))
                 {
                     breadCrumbs.Push(Screens.DBSQL.Instance);
                 }
-                else if (ONLY(ServiceNamesEnum.InitWizard))
+                else if (ONLY(ServiceNamesEnum.SOTICONNECTADMINUTILITY))
                 {
                     breadCrumbs.Push(InstallPath.Instance);
                 }
@@ -855,39 +855,39 @@ internal static class Navigation
                     {
                         breadCrumbs.Push(Certificates2.Instance);
                     }
-                    else if (YES(ServiceNamesEnum.FileStore))
+                    else if (YES(ServiceNamesEnum.SOTICONNECTFSS))
                     {
                         breadCrumbs.Push(FileStoreServiceConfig.Instance);
                     }
-                    else if (YES(ServiceNamesEnum.ProxyAgentRest))
+                    else if (YES(ServiceNamesEnum.SOTICONNECTPAREST))
                     {
                         breadCrumbs.Push(ConfigurePARest.Instance);
                     }
-                    else if (YES(ServiceNamesEnum.ProxyAgentMqtt))
+                    else if (YES(ServiceNamesEnum.SOTICONNECTPAMQTT))
                     {
                         breadCrumbs.Push(ConfigurePAMqtt.Instance);
                     }
-                    else if (YES(ServiceNamesEnum.ProxyAgentMqttRpc))
+                    else if (YES(ServiceNamesEnum.SOTICONNECTPAMQTTRPC))
                     {
                         breadCrumbs.Push(ConfigurePAMqttRpc.Instance);
                     }
-                    else if (YES(ServiceNamesEnum.ProxyAgentSnmp))
+                    else if (YES(ServiceNamesEnum.SOTICONNECTPASNMP))
                     {
                         breadCrumbs.Push(ConfigurePASnmp.Instance);
                     }
-                    else if (YES(ServiceNamesEnum.ProxyAgentOnvif))
+                    else if (YES(ServiceNamesEnum.SOTICONNECTPAONVIF))
                     {
                         breadCrumbs.Push(ConfigurePAOnvif.Instance);
                     }
-                    else if (YES(ServiceNamesEnum.MqttDeviceSimulator))
+                    else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTT))
                     {
                         breadCrumbs.Push(ConfigureMqttSim.Instance);
                     }
-                    else if (YES(ServiceNamesEnum.NetworkDeviceSimulator))
+                    else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTTSENS))
                     {
                         breadCrumbs.Push(ConfigureMqttSensorSim.Instance);
                     }
-                    else if (YES(ServiceNamesEnum.GenericThermalSimulator))
+                    else if (YES(ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL))
                     {
                         breadCrumbs.Push(ConfigureGenericThermalSim.Instance);
                     }
@@ -913,43 +913,43 @@ internal static class Navigation
                 {
                     breadCrumbs.Push(CloudLinkCertificate.Instance);
                 }
-                else if (YES(ServiceNamesEnum.Database))
+                else if (YES(ServiceNamesEnum.SOTICONNECTDATABASE))
                 {
                     breadCrumbs.Push(Certificates2.Instance);
                 }
-                else if (YES(ServiceNamesEnum.FileStore))
+                else if (YES(ServiceNamesEnum.SOTICONNECTFSS))
                 {
                     breadCrumbs.Push(FileStoreServiceConfig.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentRest))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAREST))
                 {
                     breadCrumbs.Push(ConfigurePARest.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentMqtt))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAMQTT))
                 {
                     breadCrumbs.Push(ConfigurePAMqtt.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentMqttRpc))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAMQTTRPC))
                 {
                     breadCrumbs.Push(ConfigurePAMqttRpc.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentSnmp))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPASNMP))
                 {
                     breadCrumbs.Push(ConfigurePASnmp.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentOnvif))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAONVIF))
                 {
                     breadCrumbs.Push(ConfigurePAOnvif.Instance);
                 }
-                else if (YES(ServiceNamesEnum.MqttDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTT))
                 {
                     breadCrumbs.Push(ConfigureMqttSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.NetworkDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTTSENS))
                 {
                     breadCrumbs.Push(ConfigureMqttSensorSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.GenericThermalSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL))
                 {
                     breadCrumbs.Push(ConfigureGenericThermalSim.Instance);
                 }
@@ -960,43 +960,43 @@ internal static class Navigation
 
                 break;
             case CloudLinkCertificate:
-                if (YES(ServiceNamesEnum.Database))
+                if (YES(ServiceNamesEnum.SOTICONNECTDATABASE))
                 {
                     breadCrumbs.Push(Certificates2.Instance);
                 }
-                else if (YES(ServiceNamesEnum.FileStore))
+                else if (YES(ServiceNamesEnum.SOTICONNECTFSS))
                 {
                     breadCrumbs.Push(FileStoreServiceConfig.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentRest))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAREST))
                 {
                     breadCrumbs.Push(ConfigurePARest.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentMqtt))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAMQTT))
                 {
                     breadCrumbs.Push(ConfigurePAMqtt.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentMqttRpc))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAMQTTRPC))
                 {
                     breadCrumbs.Push(ConfigurePAMqttRpc.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentSnmp))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPASNMP))
                 {
                     breadCrumbs.Push(ConfigurePASnmp.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentOnvif))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAONVIF))
                 {
                     breadCrumbs.Push(ConfigurePAOnvif.Instance);
                 }
-                else if (YES(ServiceNamesEnum.MqttDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTT))
                 {
                     breadCrumbs.Push(ConfigureMqttSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.NetworkDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTTSENS))
                 {
                     breadCrumbs.Push(ConfigureMqttSensorSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.GenericThermalSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL))
                 {
                     breadCrumbs.Push(ConfigureGenericThermalSim.Instance);
                 }
@@ -1007,39 +1007,39 @@ internal static class Navigation
 
                 break;
             case Certificates2:
-                if (YES(ServiceNamesEnum.FileStore))
+                if (YES(ServiceNamesEnum.SOTICONNECTFSS))
                 {
                     breadCrumbs.Push(FileStoreServiceConfig.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentRest))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAREST))
                 {
                     breadCrumbs.Push(ConfigurePARest.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentMqtt))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAMQTT))
                 {
                     breadCrumbs.Push(ConfigurePAMqtt.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentMqttRpc))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAMQTTRPC))
                 {
                     breadCrumbs.Push(ConfigurePAMqttRpc.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentSnmp))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPASNMP))
                 {
                     breadCrumbs.Push(ConfigurePASnmp.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentOnvif))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAONVIF))
                 {
                     breadCrumbs.Push(ConfigurePAOnvif.Instance);
                 }
-                else if (YES(ServiceNamesEnum.MqttDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTT))
                 {
                     breadCrumbs.Push(ConfigureMqttSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.NetworkDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTTSENS))
                 {
                     breadCrumbs.Push(ConfigureMqttSensorSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.GenericThermalSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL))
                 {
                     breadCrumbs.Push(ConfigureGenericThermalSim.Instance);
                 }
@@ -1054,35 +1054,35 @@ internal static class Navigation
                 breadCrumbs.Push(CertificatesFsHttp.Instance);
                 break;
             case CertificatesFsHttp:
-                if (YES(ServiceNamesEnum.ProxyAgentRest))
+                if (YES(ServiceNamesEnum.SOTICONNECTPAREST))
                 {
                     breadCrumbs.Push(ConfigurePARest.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentMqtt))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAMQTT))
                 {
                     breadCrumbs.Push(ConfigurePAMqtt.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentMqttRpc))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAMQTTRPC))
                 {
                     breadCrumbs.Push(ConfigurePAMqttRpc.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentSnmp))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPASNMP))
                 {
                     breadCrumbs.Push(ConfigurePASnmp.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentOnvif))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAONVIF))
                 {
                     breadCrumbs.Push(ConfigurePAOnvif.Instance);
                 }
-                else if (YES(ServiceNamesEnum.MqttDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTT))
                 {
                     breadCrumbs.Push(ConfigureMqttSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.NetworkDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTTSENS))
                 {
                     breadCrumbs.Push(ConfigureMqttSensorSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.GenericThermalSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL))
                 {
                     breadCrumbs.Push(ConfigureGenericThermalSim.Instance);
                 }
@@ -1094,31 +1094,31 @@ internal static class Navigation
                 break;
             // No cluster branch here, unlike install, so Rest moves straight on to Mqtt.
             case ConfigurePARest:
-                if (YES(ServiceNamesEnum.ProxyAgentMqtt))
+                if (YES(ServiceNamesEnum.SOTICONNECTPAMQTT))
                 {
                     breadCrumbs.Push(ConfigurePAMqtt.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentMqttRpc))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAMQTTRPC))
                 {
                     breadCrumbs.Push(ConfigurePAMqttRpc.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentSnmp))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPASNMP))
                 {
                     breadCrumbs.Push(ConfigurePASnmp.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentOnvif))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAONVIF))
                 {
                     breadCrumbs.Push(ConfigurePAOnvif.Instance);
                 }
-                else if (YES(ServiceNamesEnum.MqttDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTT))
                 {
                     breadCrumbs.Push(ConfigureMqttSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.NetworkDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTTSENS))
                 {
                     breadCrumbs.Push(ConfigureMqttSensorSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.GenericThermalSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL))
                 {
                     breadCrumbs.Push(ConfigureGenericThermalSim.Instance);
                 }
@@ -1129,27 +1129,27 @@ internal static class Navigation
 
                 break;
             case ConfigurePAMqtt:
-                if (YES(ServiceNamesEnum.ProxyAgentMqttRpc))
+                if (YES(ServiceNamesEnum.SOTICONNECTPAMQTTRPC))
                 {
                     breadCrumbs.Push(ConfigurePAMqttRpc.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentSnmp))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPASNMP))
                 {
                     breadCrumbs.Push(ConfigurePASnmp.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentOnvif))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAONVIF))
                 {
                     breadCrumbs.Push(ConfigurePAOnvif.Instance);
                 }
-                else if (YES(ServiceNamesEnum.MqttDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTT))
                 {
                     breadCrumbs.Push(ConfigureMqttSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.NetworkDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTTSENS))
                 {
                     breadCrumbs.Push(ConfigureMqttSensorSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.GenericThermalSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL))
                 {
                     breadCrumbs.Push(ConfigureGenericThermalSim.Instance);
                 }
@@ -1160,23 +1160,23 @@ internal static class Navigation
 
                 break;
             case ConfigurePAMqttRpc:
-                if (YES(ServiceNamesEnum.ProxyAgentSnmp))
+                if (YES(ServiceNamesEnum.SOTICONNECTPASNMP))
                 {
                     breadCrumbs.Push(ConfigurePASnmp.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentOnvif))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAONVIF))
                 {
                     breadCrumbs.Push(ConfigurePAOnvif.Instance);
                 }
-                else if (YES(ServiceNamesEnum.MqttDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTT))
                 {
                     breadCrumbs.Push(ConfigureMqttSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.NetworkDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTTSENS))
                 {
                     breadCrumbs.Push(ConfigureMqttSensorSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.GenericThermalSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL))
                 {
                     breadCrumbs.Push(ConfigureGenericThermalSim.Instance);
                 }
@@ -1187,19 +1187,19 @@ internal static class Navigation
 
                 break;
             case ConfigurePASnmp:
-                if (YES(ServiceNamesEnum.ProxyAgentOnvif))
+                if (YES(ServiceNamesEnum.SOTICONNECTPAONVIF))
                 {
                     breadCrumbs.Push(ConfigurePAOnvif.Instance);
                 }
-                else if (YES(ServiceNamesEnum.MqttDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTT))
                 {
                     breadCrumbs.Push(ConfigureMqttSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.NetworkDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTTSENS))
                 {
                     breadCrumbs.Push(ConfigureMqttSensorSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.GenericThermalSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL))
                 {
                     breadCrumbs.Push(ConfigureGenericThermalSim.Instance);
                 }
@@ -1210,15 +1210,15 @@ internal static class Navigation
 
                 break;
             case ConfigurePAOnvif:
-                if (YES(ServiceNamesEnum.MqttDeviceSimulator))
+                if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTT))
                 {
                     breadCrumbs.Push(ConfigureMqttSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.NetworkDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTTSENS))
                 {
                     breadCrumbs.Push(ConfigureMqttSensorSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.GenericThermalSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL))
                 {
                     breadCrumbs.Push(ConfigureGenericThermalSim.Instance);
                 }
@@ -1229,11 +1229,11 @@ internal static class Navigation
 
                 break;
             case ConfigureMqttSim:
-                if (YES(ServiceNamesEnum.NetworkDeviceSimulator))
+                if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTTSENS))
                 {
                     breadCrumbs.Push(ConfigureMqttSensorSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.GenericThermalSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL))
                 {
                     breadCrumbs.Push(ConfigureGenericThermalSim.Instance);
                 }
@@ -1244,7 +1244,7 @@ internal static class Navigation
 
                 break;
             case ConfigureMqttSensorSim:
-                if (YES(ServiceNamesEnum.GenericThermalSimulator))
+                if (YES(ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL))
                 {
                     breadCrumbs.Push(ConfigureGenericThermalSim.Instance);
                 }
@@ -1280,7 +1280,7 @@ internal static class Navigation
                 // For ManagementService, a failover update first configures the failover instance.
                 // Both paths reach ManagementServiceConfig. Without ManagementService,
                 // Certificates comes next.
-                if (YES(ServiceNamesEnum.ManagementService))
+                if (YES(ServiceNamesEnum.SOTICONNECTMS))
                 {
                     if (UPDATE_MS_FAILOVER_INSTANCE())
                     {
@@ -1339,39 +1339,39 @@ internal static class Navigation
                 {
                     breadCrumbs.Push(Certificates2.Instance);
                 }
-                else if (YES(ServiceNamesEnum.FileStore))
+                else if (YES(ServiceNamesEnum.SOTICONNECTFSS))
                 {
                     breadCrumbs.Push(FileStoreServiceConfig.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentRest))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAREST))
                 {
                     breadCrumbs.Push(ConfigurePARest.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentMqtt))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAMQTT))
                 {
                     breadCrumbs.Push(ConfigurePAMqtt.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentMqttRpc))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAMQTTRPC))
                 {
                     breadCrumbs.Push(ConfigurePAMqttRpc.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentSnmp))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPASNMP))
                 {
                     breadCrumbs.Push(ConfigurePASnmp.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentOnvif))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAONVIF))
                 {
                     breadCrumbs.Push(ConfigurePAOnvif.Instance);
                 }
-                else if (YES(ServiceNamesEnum.MqttDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTT))
                 {
                     breadCrumbs.Push(ConfigureMqttSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.NetworkDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTTSENS))
                 {
                     breadCrumbs.Push(ConfigureMqttSensorSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.GenericThermalSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL))
                 {
                     breadCrumbs.Push(ConfigureGenericThermalSim.Instance);
                 }
@@ -1382,39 +1382,39 @@ internal static class Navigation
 
                 break;
             case Certificates2:
-                if (YES(ServiceNamesEnum.FileStore))
+                if (YES(ServiceNamesEnum.SOTICONNECTFSS))
                 {
                     breadCrumbs.Push(FileStoreServiceConfig.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentRest))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAREST))
                 {
                     breadCrumbs.Push(ConfigurePARest.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentMqtt))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAMQTT))
                 {
                     breadCrumbs.Push(ConfigurePAMqtt.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentMqttRpc))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAMQTTRPC))
                 {
                     breadCrumbs.Push(ConfigurePAMqttRpc.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentSnmp))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPASNMP))
                 {
                     breadCrumbs.Push(ConfigurePASnmp.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentOnvif))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAONVIF))
                 {
                     breadCrumbs.Push(ConfigurePAOnvif.Instance);
                 }
-                else if (YES(ServiceNamesEnum.MqttDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTT))
                 {
                     breadCrumbs.Push(ConfigureMqttSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.NetworkDeviceSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMMQTTSENS))
                 {
                     breadCrumbs.Push(ConfigureMqttSensorSim.Instance);
                 }
-                else if (YES(ServiceNamesEnum.GenericThermalSimulator))
+                else if (YES(ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL))
                 {
                     breadCrumbs.Push(ConfigureGenericThermalSim.Instance);
                 }
@@ -1579,27 +1579,27 @@ internal static class Navigation
             case SelectCloneComponents:
                 // Restoring SQL backups needs database settings even when neither Database nor
                 // FileStore is selected.
-                if (RESTORE_SQL_BACKUPS() || YES(ServiceNamesEnum.Database, ServiceNamesEnum.FileStore))
+                if (RESTORE_SQL_BACKUPS() || YES(ServiceNamesEnum.SOTICONNECTDATABASE, ServiceNamesEnum.SOTICONNECTFSS))
                 {
                     breadCrumbs.Push(Screens.DBSQL.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentRest))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAREST))
                 {
                     breadCrumbs.Push(ConfigurePARest.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentMqtt))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAMQTT))
                 {
                     breadCrumbs.Push(ConfigurePAMqtt.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentMqttRpc))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAMQTTRPC))
                 {
                     breadCrumbs.Push(ConfigurePAMqttRpc.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentSnmp))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPASNMP))
                 {
                     breadCrumbs.Push(ConfigurePASnmp.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentOnvif))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAONVIF))
                 {
                     breadCrumbs.Push(ConfigurePAOnvif.Instance);
                 }
@@ -1610,11 +1610,11 @@ internal static class Navigation
 
                 break;
             case Screens.DBSQL:
-                if (YES(ServiceNamesEnum.ManagementService))
+                if (YES(ServiceNamesEnum.SOTICONNECTMS))
                 {
                     breadCrumbs.Push(ManagementServiceConfig.Instance);
                 }
-                else if (YES(ServiceNamesEnum.FileStore))
+                else if (YES(ServiceNamesEnum.SOTICONNECTFSS))
                 {
                     breadCrumbs.Push(FileStoreServiceConfig.Instance);
                 }
@@ -1630,7 +1630,7 @@ internal static class Navigation
                 breadCrumbs.Push(Certificates2.Instance);
                 break;
             case Certificates2:
-                if (YES(ServiceNamesEnum.FileStore))
+                if (YES(ServiceNamesEnum.SOTICONNECTFSS))
                 {
                     breadCrumbs.Push(FileStoreServiceConfig.Instance);
                 }
@@ -1638,23 +1638,23 @@ internal static class Navigation
                 {
                     breadCrumbs.Push(InitialUser.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentRest))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAREST))
                 {
                     breadCrumbs.Push(ConfigurePARest.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentMqtt))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAMQTT))
                 {
                     breadCrumbs.Push(ConfigurePAMqtt.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentMqttRpc))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAMQTTRPC))
                 {
                     breadCrumbs.Push(ConfigurePAMqttRpc.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentSnmp))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPASNMP))
                 {
                     breadCrumbs.Push(ConfigurePASnmp.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentOnvif))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAONVIF))
                 {
                     breadCrumbs.Push(ConfigurePAOnvif.Instance);
                 }
@@ -1672,23 +1672,23 @@ internal static class Navigation
                 {
                     breadCrumbs.Push(InitialUser.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentRest))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAREST))
                 {
                     breadCrumbs.Push(ConfigurePARest.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentMqtt))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAMQTT))
                 {
                     breadCrumbs.Push(ConfigurePAMqtt.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentMqttRpc))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAMQTTRPC))
                 {
                     breadCrumbs.Push(ConfigurePAMqttRpc.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentSnmp))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPASNMP))
                 {
                     breadCrumbs.Push(ConfigurePASnmp.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentOnvif))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAONVIF))
                 {
                     breadCrumbs.Push(ConfigurePAOnvif.Instance);
                 }
@@ -1699,23 +1699,23 @@ internal static class Navigation
 
                 break;
             case InitialUser:
-                if (YES(ServiceNamesEnum.ProxyAgentRest))
+                if (YES(ServiceNamesEnum.SOTICONNECTPAREST))
                 {
                     breadCrumbs.Push(ConfigurePARest.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentMqtt))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAMQTT))
                 {
                     breadCrumbs.Push(ConfigurePAMqtt.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentMqttRpc))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAMQTTRPC))
                 {
                     breadCrumbs.Push(ConfigurePAMqttRpc.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentSnmp))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPASNMP))
                 {
                     breadCrumbs.Push(ConfigurePASnmp.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentOnvif))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAONVIF))
                 {
                     breadCrumbs.Push(ConfigurePAOnvif.Instance);
                 }
@@ -1726,19 +1726,19 @@ internal static class Navigation
 
                 break;
             case ConfigurePARest:
-                if (YES(ServiceNamesEnum.ProxyAgentMqtt))
+                if (YES(ServiceNamesEnum.SOTICONNECTPAMQTT))
                 {
                     breadCrumbs.Push(ConfigurePAMqtt.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentMqttRpc))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAMQTTRPC))
                 {
                     breadCrumbs.Push(ConfigurePAMqttRpc.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentSnmp))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPASNMP))
                 {
                     breadCrumbs.Push(ConfigurePASnmp.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentOnvif))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAONVIF))
                 {
                     breadCrumbs.Push(ConfigurePAOnvif.Instance);
                 }
@@ -1749,15 +1749,15 @@ internal static class Navigation
 
                 break;
             case ConfigurePAMqtt:
-                if (YES(ServiceNamesEnum.ProxyAgentMqttRpc))
+                if (YES(ServiceNamesEnum.SOTICONNECTPAMQTTRPC))
                 {
                     breadCrumbs.Push(ConfigurePAMqttRpc.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentSnmp))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPASNMP))
                 {
                     breadCrumbs.Push(ConfigurePASnmp.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentOnvif))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAONVIF))
                 {
                     breadCrumbs.Push(ConfigurePAOnvif.Instance);
                 }
@@ -1768,11 +1768,11 @@ internal static class Navigation
 
                 break;
             case ConfigurePAMqttRpc:
-                if (YES(ServiceNamesEnum.ProxyAgentSnmp))
+                if (YES(ServiceNamesEnum.SOTICONNECTPASNMP))
                 {
                     breadCrumbs.Push(ConfigurePASnmp.Instance);
                 }
-                else if (YES(ServiceNamesEnum.ProxyAgentOnvif))
+                else if (YES(ServiceNamesEnum.SOTICONNECTPAONVIF))
                 {
                     breadCrumbs.Push(ConfigurePAOnvif.Instance);
                 }
@@ -1783,7 +1783,7 @@ internal static class Navigation
 
                 break;
             case ConfigurePASnmp:
-                if (YES(ServiceNamesEnum.ProxyAgentOnvif))
+                if (YES(ServiceNamesEnum.SOTICONNECTPAONVIF))
                 {
                     breadCrumbs.Push(ConfigurePAOnvif.Instance);
                 }
@@ -1880,7 +1880,7 @@ internal static class Navigation
     private static bool UPDATE_MS_FAILOVER_INSTANCE()
     {
         return BaseInstallForm.InstallerConfigs.SetupMethod.IsUpdate() &&
-               BaseInstallForm.InstallerConfigs.MsUpdateScenario == MsUpdateScenario.UpdateFailoverInstance;
+               BaseInstallForm.InstallerConfigs.MsUpdateScenario == MsUpdateScenario.ClusterFailoverMsUpdate;
     }
 
     private static bool UPDATE_CONNSTR_FOR_LOCAL_MS_ONLY()

@@ -96,7 +96,7 @@ namespace Dratavo.Connect.Installer.Screens
             sb.AppendLine($"The following components {(completed ? "are" : "will be")} backed up:");
 
             // Database backups are listed only in Clone mode, ahead of the services.
-            if (InstallerConfigs.SetupMethod == InstallMode.Clone)
+            if (InstallerConfigs.SetupMethod == InstallMode.CreateBackup)
             {
                 sb.AppendLine("      Database Backups");
             }
@@ -140,7 +140,7 @@ namespace Dratavo.Connect.Installer.Screens
                 var successMessage = "";
                 // Any other status still shows the path, password and warnings below it. Only the
                 // success text stays empty.
-                if (installerStatus.EnumInstallationStatus == EnumInstallationStatus.Completed)
+                if (installerStatus.EnumInstallationStatus == EnumInstallationStatus.Success)
                 {
                     successMessage = string.Format(Resources.BackupFinal_Success);
                 }
@@ -222,10 +222,10 @@ namespace Dratavo.Connect.Installer.Screens
         {
             switch (updateType)
             {
-                case NotificationTypeId.RollbackSuccess:
+                case NotificationTypeId.RollbackStarted:
                     MessageBox.Show(string.Format(Resources.Final_OnRollback_Message, Environment.NewLine, update));
                     break;
-                case NotificationTypeId.RollbackFailure:
+                case NotificationTypeId.RollbackFailed:
                     MessageBox.Show(string.Format(Resources.Final_OnRollbackFail_Message, Environment.NewLine, update));
                     break;
                 default:

@@ -81,9 +81,9 @@ namespace Dratavo.Connect.Installer.Screens
             get
             {
                 var iConfigs = InstallerConfigs;
-                var isMS = iConfigs.ServiceConfigs[ServiceNamesEnum.ManagementServer].Install;
-                var reInstallingMSOnUpdate = isMS && iConfigs.SetupMethod == InstallMode.UPDATE;
-                var isRemotePAUpdate = iConfigs.SetupMethod == InstallMode.ADDITIONALSERVICE_UPDATE;
+                var isMS = iConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install;
+                var reInstallingMSOnUpdate = isMS && iConfigs.SetupMethod == InstallMode.UpdateVersion;
+                var isRemotePAUpdate = iConfigs.SetupMethod == InstallMode.UpdateVersion;
 
                 if (instance is null)
                 {
@@ -151,7 +151,7 @@ namespace Dratavo.Connect.Installer.Screens
 
                 // Prefilling needs the management server database, so it only runs when that
                 // service is part of the install.
-                if (iConfigs.ServiceConfigs[ServiceNamesEnum.ManagementServer].Install)
+                if (iConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install)
                 {
                     await PrepopulateFromDbAsync();
                 }
@@ -168,7 +168,7 @@ namespace Dratavo.Connect.Installer.Screens
 
         private async Task PrepopulateFromDbAsync()
         {
-            var msConnectionString = ConnectDbs.ServicePrimaryDbMap[ServiceNamesEnum.ManagementServer];
+            var msConnectionString = ConnectDbs.ServicePrimaryDbMap[ServiceNamesEnum.SOTICONNECTMS];
 
             // This must run before the database reads below, which decrypt with
             // InstallerEncryptor.
@@ -179,13 +179,13 @@ namespace Dratavo.Connect.Installer.Screens
             // CloudLink detection runs even when no root certificate is found afterwards.
             await ConfigureUiForCloudLinkAsync(connectionString);
 
-            var componentType = ComponentType.WebApp;
+            var componentType = ComponentType.ManagementServer;
 
             // The first Internal Identity certificate of the WebApp component is taken as the
             // system root.
             var connectCertificate =
                 (await CertificateHelper.GetConnectCertificatesForComponentAsync(connectionString, componentType, InstallerEncryptor))
-                .FirstOrDefault(x => x.Protocol == Common.Certificate.Protocol.Internal && x.CertificateType == CertificateType.Identity);
+                .FirstOrDefault(x => x.Protocol == Dratavo.Connect.Common.Certificate.Protocol.Ssl && x.CertificateType == CertificateType.root);
 
             if (connectCertificate is null)
             {
@@ -227,7 +227,7 @@ namespace Dratavo.Connect.Installer.Screens
                 return;
             }
 
-            MsApiTokenCert = await SQLHelper.FetchActiveCertificateContentAsync(connectionString, false, ComponentType.WebApp, CertificateType.WebApi, Common.Certificate.Protocol.JWTBearer, BaseInstallForm.InstallerEncryptor.DatabaseDataProtector);
+            MsApiTokenCert = await SQLHelper.FetchActiveCertificateContentAsync(connectionString, false, ComponentType.ManagementServer, CertificateType.server, Dratavo.Connect.Common.Certificate.Protocol.MsApiToken, BaseInstallForm.InstallerEncryptor.DatabaseDataProtector);
             UsingCloudLink = true;
         }
 
@@ -359,8 +359,8 @@ namespace Dratavo.Connect.Installer.Screens
                 // recorded in the database, instead of plain Import.
                 if (RootCertificateUseExistingDbFileForImport)
                 {
-                    configs.RootCertMode = RootCertificateMode.SaveExisting;
-                    request.Mode = ServerCertificateMode.CSR;
+                    configs.RootCertMode = RootCertificateMode.UseExistingInDb;
+                    request.Mode = ServerCertificateMode.LoadFromFileUseExistingInDb;
 
                     if (existingConnectRoot is not null)
                     {
@@ -370,8 +370,8 @@ namespace Dratavo.Connect.Installer.Screens
                 }
                 else
                 {
-                    configs.RootCertMode = RootCertificateMode.Import;
-                    request.Mode = ServerCertificateMode.Import;
+                    configs.RootCertMode = RootCertificateMode.ImportExisting;
+                    request.Mode = ServerCertificateMode.LoadFromFile;
                 }
 
                 certificateValidationResult = CertificateHelper.ValidateCertificateFile(request);
@@ -412,7 +412,7 @@ namespace Dratavo.Connect.Installer.Screens
                     return false;
                 }
 
-                configs.RootCertMode = RootCertificateMode.Export;
+                configs.RootCertMode = RootCertificateMode.GenerateNewAndExport;
 
                 var request = new CertificateValidationRequest
                 {
@@ -442,7 +442,7 @@ namespace Dratavo.Connect.Installer.Screens
             }
             else
             {
-                configs.RootCertMode = RootCertificateMode.Generate;
+                configs.RootCertMode = RootCertificateMode.GenerateNew;
 
                 if (UsingCloudLink)
                 {
@@ -469,19 +469,19 @@ namespace Dratavo.Connect.Installer.Screens
             string importFileMessage = string.Format(Resources.Certificate_ImportFileNotFound_Error, filePath);
             var errorMap = new Dictionary<CertificateValidationError, (string, string)>
             {
-                { CertificateValidationError.FileNameEmpty, (Resources.Certificate_ImportFileNameBlank_Error, Resources.Certificate_FileNotFound_Title) },
+                { CertificateValidationError.FilePathNotSpecified, (Resources.Certificate_ImportFileNameBlank_Error, Resources.Certificate_FileNotFound_Title) },
                 { CertificateValidationError.FileNotFound, (importFileMessage, Resources.Certificate_FileNotFound_Title) },
-                { CertificateValidationError.FilePrivateKeyNotFound, (Resources.Certificate_InvalidPrivateKey_Error, Resources.Certificate_InvalidPrivateKey_Title) },
-                { CertificateValidationError.FilePrivateKeyNotProtected, (Resources.Certificate_PrivateKeyNotProtected, Resources.Certificate_VerificationFailed_Title) },
-                { CertificateValidationError.FileDoesNotBelongToCA, (Resources.Certificate_VerificationFailed_Error, Resources.Certificate_VerificationFailed_Title) },
-                { CertificateValidationError.CertificateExpired, (Resources.Certificate_HasExpired, Resources.Certificate_VerificationFailed_Title) },
-                { CertificateValidationError.CertificateExpiresTooSoon, (Resources.Certificate_WillExpireTooSoon, Resources.Certificate_VerificationFailed_Title) },
-                { CertificateValidationError.CertificateNotYetValid, (Resources.Certificate_NotYetValid, Resources.Certificate_VerificationFailed_Title) },
-                { CertificateValidationError.CertificateLacksCaSigningConstraint, (Resources.Certificate_LacksCaSigningConstraint, Resources.Certificate_VerificationFailed_Title) },
-                { CertificateValidationError.CertificateCannotBeOpened, ("The certificate could not be opened.", Resources.Certificate_InvalidCertificate) },
-                { CertificateValidationError.CertificateNotFound, ("The file does not appear to be a valid certificate.", Resources.Certificate_InvalidCertificate) },
-                { CertificateValidationError.ExportLocationInvalid, ("Certificate export location is not a valid file path.", "Invalid Path") },
-                { CertificateValidationError.PasswordMissing, ("A password is required for certificate export.", "Password Required") },
+                { CertificateValidationError.PrivateKeyMissing, (Resources.Certificate_InvalidPrivateKey_Error, Resources.Certificate_InvalidPrivateKey_Title) },
+                { CertificateValidationError.PrivateKeyNotPasswordProtected, (Resources.Certificate_PrivateKeyNotProtected, Resources.Certificate_VerificationFailed_Title) },
+                { CertificateValidationError.CantVerifyX509CertificateChain, (Resources.Certificate_VerificationFailed_Error, Resources.Certificate_VerificationFailed_Title) },
+                { CertificateValidationError.Expired, (Resources.Certificate_HasExpired, Resources.Certificate_VerificationFailed_Title) },
+                { CertificateValidationError.ExpiresLessThanAllowedAge, (Resources.Certificate_WillExpireTooSoon, Resources.Certificate_VerificationFailed_Title) },
+                { CertificateValidationError.NotYetValid, (Resources.Certificate_NotYetValid, Resources.Certificate_VerificationFailed_Title) },
+                { CertificateValidationError.LacksBasicConstraintForCertificateSigning, (Resources.Certificate_LacksCaSigningConstraint, Resources.Certificate_VerificationFailed_Title) },
+                { CertificateValidationError.CryptographicException, ("The certificate could not be opened.", Resources.Certificate_InvalidCertificate) },
+                { CertificateValidationError.UnknownException, ("The file does not appear to be a valid certificate.", Resources.Certificate_InvalidCertificate) },
+                { CertificateValidationError.ExportInvalidFilePath, ("Certificate export location is not a valid file path.", "Invalid Path") },
+                { CertificateValidationError.ExportPasswordIsMissing, ("A password is required for certificate export.", "Password Required") },
             };
 
             if (errorMap.ContainsKey(error))

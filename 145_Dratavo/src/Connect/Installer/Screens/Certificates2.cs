@@ -72,7 +72,7 @@ namespace Dratavo.Connect.Installer.Screens
                 }
 
                 // Prefill form based on installation configs
-                if (InstallerConfigs.SetupMethod == InstallMode.Unattended)
+                if (InstallerConfigs.SetupMethod == InstallMode.UpdateVersion)
                 {
                     // Runs on every access in unattended mode, so the configured values replace
                     // whatever the form shows at that point.
@@ -117,7 +117,7 @@ namespace Dratavo.Connect.Installer.Screens
                 // Only the first record with this protocol and certificate type is used; any
                 // others are ignored.
                 CertificateInstallerDto mSHttpDbValue = (await CertificateHelper.GetConnectCertificatesForComponentAsync(connectionString, ComponentType.ManagementServer, InstallerEncryptor))
-                    .FirstOrDefault(x => x.Protocol == Protocol.HttpsPfx2 && x.CertificateType == CertificateType.AuthenticationSigning);
+                    .FirstOrDefault(x => x.Protocol == Protocol.Http && x.CertificateType == CertificateType.server);
 
                 if(mSHttpDbValue == null)
                 {
@@ -151,7 +151,7 @@ namespace Dratavo.Connect.Installer.Screens
                         this.existingManagementServiceHttp = mSHttpDbValue;
                     }
                 }
-                else if (mSHttpDbValue.CertificateSource == CertificateSource.Store)
+                else if (mSHttpDbValue.CertificateSource == CertificateSource.TrustStore)
                 {
                     rbCaHash.Checked = true;
                     UpdateWidgetsEnabled();
@@ -258,12 +258,12 @@ namespace Dratavo.Connect.Installer.Screens
             CertificateValidationResult managementServiceCertResult = null;
             // First() throws if no certificate is configured for import. The entry is changed in
             // place, so later steps read these values from the shared config.
-            CertificateImportAndBindInfo mgmtCertConfig = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.Internal]
+            CertificateImportAndBindInfo mgmtCertConfig = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS]
                 .CertificatesToImport.First();
 
             if (rbCaStep1.Checked)
             {
-                mgmtCertConfig.Mode = ServerCertificateMode.UseThisIsStepCa;
+                mgmtCertConfig.Mode = ServerCertificateMode.UseRootCert;
             }
             else if (rbCaLoadFromFile.Checked)
             {
@@ -282,8 +282,8 @@ namespace Dratavo.Connect.Installer.Screens
                 {
                     // Reuse mode validates the stored file, using the key length and algorithm
                     // recorded in the database when that record is present.
-                    mgmtCertConfig.Mode = ServerCertificateMode.Existing;
-                    validationConfig.Mode = ServerCertificateMode.Existing;
+                    mgmtCertConfig.Mode = ServerCertificateMode.UsePreInstalled;
+                    validationConfig.Mode = ServerCertificateMode.UsePreInstalled;
 
                     // If we have keylength, let's say how long it is.
                     if (this.existingManagementServiceHttp is not null)
@@ -294,8 +294,8 @@ namespace Dratavo.Connect.Installer.Screens
                 }
                 else
                 {
-                    mgmtCertConfig.Mode = ServerCertificateMode.FromPfx;
-                    validationConfig.Mode = ServerCertificateMode.FromPfx;
+                    mgmtCertConfig.Mode = ServerCertificateMode.LoadFromFile;
+                    validationConfig.Mode = ServerCertificateMode.LoadFromFile;
                 }
 
                 managementServiceCertResult = CertificateHelper.ValidateCertificateFile(validationConfig);
@@ -322,7 +322,7 @@ namespace Dratavo.Connect.Installer.Screens
                 // Check hash matches some certificate
                 var validationConfig = new CertificateValidationRequest
                 {
-                    Mode = ServerCertificateMode.FromFileHash,
+                    Mode = ServerCertificateMode.LoadFromFileUseExistingInDb,
                     CertHash = txtCaHash.Text,
                     IsCustomRoot = false,
                     SkipBinding = true,
@@ -423,22 +423,22 @@ namespace Dratavo.Connect.Installer.Screens
         {
             // The indexer throws if the list is empty. Modes not handled by the switch leave the
             // form as it is.
-            CertificateImportAndBindInfo certificateToImport = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.Internal].CertificatesToImport[0];
+            CertificateImportAndBindInfo certificateToImport = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].CertificatesToImport[0];
 
             // Pre-populate form with contents from the certificate to import
             switch (certificateToImport.Mode)
             {
-                case ServerCertificateMode.GenerateFromStepCa:
+                case ServerCertificateMode.UseRootCert:
                     rbCaStep1.Checked = true;
                     break;
-                case ServerCertificateMode.FromPfx:
+                case ServerCertificateMode.LoadFromFile:
                     // Checking the radio resets reuse mode first, so the password shown here is
                     // the configured one, not the placeholder.
                     rbCaLoadFromFile.Checked = true;
                     txtCertLocation.Text = certificateToImport.FilePath;
                     txtPassword.Text = certificateToImport.Password;
                     break;
-                case ServerCertificateMode.FromFileHash:
+                case ServerCertificateMode.LoadFromFileUseExistingInDb:
                     rbCaHash.Checked = true;
                     txtCaHash.Text = certificateToImport.CertHash;
                     break;

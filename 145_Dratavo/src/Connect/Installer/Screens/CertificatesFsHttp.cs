@@ -91,7 +91,7 @@ namespace Dratavo.Connect.Installer.Screens
                     instance = new CertificatesFsHttp();
                 }
 
-                if (InstallerConfigs.SetupMethod == InstallMode.Update)
+                if (InstallerConfigs.SetupMethod == InstallMode.UpdateVersion)
                 {
                     instance.PrefillFromConfig();
                 }
@@ -152,9 +152,9 @@ namespace Dratavo.Connect.Installer.Screens
 
                 // Only HTTPS entries are considered. If there are duplicates, the first Root and
                 // the first ManagementHttps entry are used.
-                var httpsCertConfigs = existing.Where(x => x.Protocol == Protocol.Https);
-                var rootCert = httpsCertConfigs.FirstOrDefault(x => x.CertificateType == CertificateType.Root);
-                var httpsCert = httpsCertConfigs.FirstOrDefault(x => x.CertificateType == CertificateType.ManagementHttps);
+                var httpsCertConfigs = existing.Where(x => x.Protocol == Protocol.Http);
+                var rootCert = httpsCertConfigs.FirstOrDefault(x => x.CertificateType == CertificateType.root);
+                var httpsCert = httpsCertConfigs.FirstOrDefault(x => x.CertificateType == CertificateType.server);
 
                 // Without a root entry nothing is prefilled, even if an HTTPS entry exists.
                 if (rootCert == null)
@@ -203,7 +203,7 @@ namespace Dratavo.Connect.Installer.Screens
                         this.existingHttpRoot = rootCert;
                     }
                 }
-                else if (rootCert.CertificateSource == CertificateSource.Store)
+                else if (rootCert.CertificateSource == CertificateSource.TrustStore)
                 {
                     // Store certificates are identified by thumbprint alone, so no reuse flag or
                     // placeholder password is needed.
@@ -268,7 +268,7 @@ namespace Dratavo.Connect.Installer.Screens
         /// </summary>
         private bool ValidateAndSaveChoices()
         {
-            var certsToImport = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.FileStoreService].CertificatesToImport;
+            var certsToImport = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTFSS].CertificatesToImport;
 
             // Typing a new password drops reuse for that certificate only. Root and HTTPS are
             // decided independently, and the stored key details are no longer passed for it.
@@ -301,7 +301,7 @@ namespace Dratavo.Connect.Installer.Screens
                 // minimum remaining validity.
                 var rootCertValidationRequest = new CertificateValidationRequest
                 {
-                    Mode = ServerCertificateMode.LoadCaCertExistingFileGenerateHttps,
+                    Mode = ServerCertificateMode.UseCustomRootCert,
                     FilePath = txtRootLocation.Text,
                     Password = txtRootPassword.Text,
                     IsCustomRoot = true,
@@ -325,7 +325,7 @@ namespace Dratavo.Connect.Installer.Screens
                 // which PrefillFromConfig relies on.
                 CertificateImportAndBindInfo requestedHttpCertAction = new()
                 {
-                    Mode = ServerCertificateMode.GenerateCaCertificate,
+                    Mode = ServerCertificateMode.Root,
                     FilePath = txtRootLocation.Text,
                     Password = txtRootPassword.Text,
                     IsCustomRoot = false,
@@ -341,7 +341,7 @@ namespace Dratavo.Connect.Installer.Screens
                 // must have one.
                 var rootCertValidationRequest = new CertificateValidationRequest
                 {
-                    Mode = RootCertificateUseExistingDbFileForImport ? ServerCertificateMode.UseAlreadyImportedCertificates : ServerCertificateMode.LoadCaCertExistingFileGenerateHttps,
+                    Mode = RootCertificateUseExistingDbFileForImport ? ServerCertificateMode.LoadFromFileUseExistingInDb : ServerCertificateMode.UseCustomRootCert,
                     FilePath = txtCustomRootLocation.Text,
                     Password = txtCustomRootPassword.Text,
                     IsCustomRoot = true,
@@ -371,7 +371,7 @@ namespace Dratavo.Connect.Installer.Screens
 
                 var requestedHttpCertAction = new CertificateValidationRequest
                 {
-                    Mode = HttpCertificateUseExistingDbFileForImport ? ServerCertificateMode.UseAlreadyImportedCertificates : ServerCertificateMode.LoadCaCertExistingFileGenerateHttps,
+                    Mode = HttpCertificateUseExistingDbFileForImport ? ServerCertificateMode.LoadFromFileUseExistingInDb : ServerCertificateMode.UseCustomRootCert,
                     FilePath = txtHttpCertLocation.Text,
                     Password = txtHttpCertPassword.Text,
                     IsCustomRoot = false,
@@ -410,7 +410,7 @@ namespace Dratavo.Connect.Installer.Screens
 
                 var rootCertValidationRequest = new CertificateValidationRequest
                 {
-                    Mode = ServerCertificateMode.LoadExistingCertificateForHttps,
+                    Mode = ServerCertificateMode.LoadFromFile,
                     CertHash = txtHttpRootCertThumbprint.Text,
                     IsCustomRoot = true,
                     SkipBinding = true,
@@ -432,7 +432,7 @@ namespace Dratavo.Connect.Installer.Screens
 
                 var httpsCertValidationRequest = new CertificateValidationRequest
                 {
-                    Mode = ServerCertificateMode.LoadExistingCertificateForHttps,
+                    Mode = ServerCertificateMode.LoadFromFile,
                     CertHash = txtHttpCertThumbprint.Text,
                     IsCustomRoot = false,
                     SkipBinding = true,
@@ -458,7 +458,7 @@ namespace Dratavo.Connect.Installer.Screens
 
                 CertificateImportAndBindInfo requestedRootCertAction = new()
                 {
-                    Mode = ServerCertificateMode.UseFsCertificate,
+                    Mode = ServerCertificateMode.UsePreLoaded,
                     IsCustomRoot = true
                 };
 
@@ -466,7 +466,7 @@ namespace Dratavo.Connect.Installer.Screens
 
                 CertificateImportAndBindInfo requestedHttpCertAction = new()
                 {
-                    Mode = ServerCertificateMode.GenerateCustomHttpsCertificate
+                    Mode = ServerCertificateMode.UseRootCert
                 };
                 certsToImport.Add(requestedHttpCertAction);
             }
@@ -591,8 +591,8 @@ namespace Dratavo.Connect.Installer.Screens
         /// </summary>
         private void PrefillFromConfig()
         {
-            var cert1 = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.FileStoreService].CertificatesToImport.FirstOrDefault(x => x.IsCustomRoot);
-            var cert2 = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.FileStoreService].CertificatesToImport.FirstOrDefault(x => !x.IsCustomRoot);
+            var cert1 = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTFSS].CertificatesToImport.FirstOrDefault(x => x.IsCustomRoot);
+            var cert2 = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTFSS].CertificatesToImport.FirstOrDefault(x => !x.IsCustomRoot);
 
             if (cert1 == null || cert2 == null)
             {

@@ -74,13 +74,13 @@ namespace Dratavo.Connect.Installer.Screens
             instance.msPanel.Visible = false;
             instance.fsPanel.Visible = false;
 
-            if (InstallerConfigs.ServiceConfigs.TryGetValue(ServiceNamesEnum.ManagementServer, out ServiceConfig? config) && config.Install)
+            if (InstallerConfigs.ServiceConfigs.TryGetValue(ServiceNamesEnum.SOTICONNECTMS, out ServiceConfig? config) && config.Install)
             {
                 instance.msPanel.Visible = true;
                 // The stored choice overrides the designer default, which is checked.
                 instance.cbCleanTrustStore.Checked = InstallerConfigs.RootCertificateTrustStoreCleanUp;
             }
-            if (InstallerConfigs.ServiceConfigs.TryGetValue(ServiceNamesEnum.FileStoreServer, out config) && config.Install)
+            if (InstallerConfigs.ServiceConfigs.TryGetValue(ServiceNamesEnum.SOTICONNECTFSS, out config) && config.Install)
             {
                 instance.fsPanel.Visible = true;
                 // When this is false, the box is forced unchecked and disabled. Since the panel is

@@ -76,7 +76,7 @@ namespace Dratavo.Connect.Installer.Screens
                     };
                 }
 
-                if (InstallerConfigs.SetupMethod == InstallMode.CLONE_BACKUP)
+                if (InstallerConfigs.SetupMethod == InstallMode.CreateBackup)
                 {
                     instance.lblTitle.Text = "Configure backup option";
                     instance.lblPath.Text = "Save the backup to";
@@ -91,7 +91,7 @@ namespace Dratavo.Connect.Installer.Screens
                 {
                     // CLONE_EXTRACT uses the restore layout (password and existing file) but keeps
                     // the backup title.
-                    instance.lblTitle.Text = InstallerConfigs.SetupMethod == InstallMode.CLONE_EXTRACT
+                    instance.lblTitle.Text = InstallerConfigs.SetupMethod == InstallMode.UpdateBackup
                         ? "Configure backup option"
                         : "Configure restore option";
                     instance.lblPath.Text = "Path to existing backup";
@@ -118,7 +118,7 @@ namespace Dratavo.Connect.Installer.Screens
                 return false;
             }
 
-            if (InstallerConfigs.SetupMethod == InstallMode.CLONE_BACKUP)
+            if (InstallerConfigs.SetupMethod == InstallMode.CreateBackup)
             {
                 //https://learn.microsoft.com/en-us/dotnet/api/system.io.path.getinvalidpathchars?redirectedfrom=MSDN&view=net-6.0
                 var invalidPathChars = Path.GetInvalidPathChars();
@@ -215,7 +215,7 @@ namespace Dratavo.Connect.Installer.Screens
         {
             // The progress label is shown only when an existing archive is opened, because that is
             // the slow path.
-            if (InstallerConfigs.SetupMethod != InstallMode.CLONE_BACKUP)
+            if (InstallerConfigs.SetupMethod != InstallMode.CreateBackup)
             {
                 lblInProgress.Visible = true;
             }
@@ -227,7 +227,7 @@ namespace Dratavo.Connect.Installer.Screens
             btnBack.Enabled = true;
             btnNext.Enabled = true;
             UseWaitCursor = false;
-            if (InstallerConfigs.SetupMethod != InstallMode.CLONE_BACKUP)
+            if (InstallerConfigs.SetupMethod != InstallMode.CreateBackup)
             {
                 lblInProgress.Visible = false;
             }
@@ -261,7 +261,7 @@ namespace Dratavo.Connect.Installer.Screens
         private void btnChangeSavePath_Click(object sender, EventArgs e)
         {
             // Backup needs a target folder, while the other modes need an existing archive file.
-            if (InstallerConfigs.SetupMethod == InstallMode.CLONE_BACKUP)
+            if (InstallerConfigs.SetupMethod == InstallMode.CreateBackup)
             {
                 var fdb = new FolderBrowserDialog();
                 {

@@ -3,7 +3,6 @@ using Dratavo.Connect.Installer.Common;
 using Dratavo.Connect.Installer.Common.Services;
 using Dratavo.Connect.Installer.Common.Services.Failover;
 using Dratavo.Connect.Common;
-using Dratavo.Connect.Common.Contracts.Enums;
 using Dratavo.Connect.Common.Installer;
 using Dratavo.Connect.Installer.Properties;
 using Dratavo.Connect.ManagementServer.WebEntities;
@@ -228,21 +227,21 @@ namespace Dratavo.Connect.Installer.Screens
             // Any status not listed leaves the label empty and black.
             switch (configValidationResult.ValidationResult.ResultStatus)
             {
-                case ConfigValidationStatuses.Success:
+                case ConfigValidationStatuses.Valid:
                     text = Resources.Failover_ConnectSuccess;
                     textColor = Color.Black;
                     break;
-                case ConfigValidationStatuses.InstanceConnectionFailed:
+                case ConfigValidationStatuses.FailedToRequestConfig:
                     text = Resources.Failover_ConnectFailed;
                     textColor = ColorError;
                     break;
-                case ConfigValidationStatuses.VersionsMismatch:
+                case ConfigValidationStatuses.VersionMismatch:
                     // The remote version may be missing at any level; "-" is shown in its place.
                     var version = configValidationResult?.ValidationResult?.ConfigInformation?.ProductInformation?.ProductVersion;
                     text = string.Format(Resources.Failover_VersionMismatch, configValidationResult?.ExpectedVersion ?? "-", version ?? "-");
                     textColor = ColorError;
                     break;
-                case ConfigValidationStatuses.InstanceConnectionSuccess_DbConnectionFailed:
+                case ConfigValidationStatuses.DbConnectionFailed:
                     text = Resources.Failover_InstanceConnectionSuccess_DbConnectionFailed;
                     textColor = ColorError;
                     break;
@@ -257,7 +256,7 @@ namespace Dratavo.Connect.Installer.Screens
             // when the check failed. Settings are stored and the wizard advances only on Success.
             UpdateUIAfterRequest(configValidationResult);
 
-            if (configValidationResult.ValidationResult.ResultStatus == ConfigValidationStatuses.Success)
+            if (configValidationResult.ValidationResult.ResultStatus == ConfigValidationStatuses.Valid)
             {
                 // The cluster host name comes from the active instance's configuration, not from
                 // the typed host, and may be null. The typed host is kept separately below.
@@ -287,7 +286,7 @@ namespace Dratavo.Connect.Installer.Screens
                 {
                     if (connectInfo != null)
                     {
-                        var connectRoot = InstallerHelper.ValidateAndGetCert(connectInfo, ConfigCertificatePurposes.ConnectRoot).Item1;
+                        var connectRoot = InstallerHelper.ValidateAndGetCert(connectInfo, ConfigCertificatePurposes.MsCa).Item1;
                         InstallerConfigs.ImportedRootCertificatePfx = connectRoot;
                     }
                 }
@@ -298,12 +297,12 @@ namespace Dratavo.Connect.Installer.Screens
 
                 // This assumes the management service has at least one certificate entry; the
                 // first one is always switched to Create mode.
-                InstallerConfigs.ServiceConfigs[ServiceNamesEnum.ManagementService].CertificatesToImport[0].Mode = ServerCertificateMode.Create;
+                InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].CertificatesToImport[0].Mode = ServerCertificateMode.RequestFromActiveMs;
                 // The HTTP certificate counts as provided only when the active instance reports a
                 // failover certificate. If that certificate came from a store, it must also be
                 // found by thumbprint in the local personal store; otherwise the user is warned
                 // and the flag is set.
-                var failoverCert = connectInfo?.Certificates?.FirstOrDefault(x => x.Purpose == ConfigCertificatePurposes.Failover);
+                var failoverCert = connectInfo?.Certificates?.FirstOrDefault(x => x.Purpose == ConfigCertificatePurposes.MsHttps);
                 if (failoverCert != null)
                 {
                     FailoverHttpCertIsNotProvided = false;

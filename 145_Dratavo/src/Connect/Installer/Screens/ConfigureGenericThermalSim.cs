@@ -61,7 +61,7 @@ public class ConfigureGenericThermalSim : BaseInstallForm
         get
         {
             instance ??= new ConfigureGenericThermalSim();
-            if (InstallerConfigs.ServiceConfigs[ServiceNamesEnum.ConnectManagementServer].Install &&
+            if (InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install &&
                 string.IsNullOrWhiteSpace(instance.txtServer.Text))
             {
                 instance.txtServer.Text = InstallerConfigs.InstanceHostName;
@@ -71,7 +71,7 @@ public class ConfigureGenericThermalSim : BaseInstallForm
             {
                 // Reuses a port already stored in this service's overrides before falling back to
                 // 5682.
-                if (InstallerConfigs.ServiceConfigs.TryGetValue(ServiceNamesEnum.WifiHotspotRoamingSimulatorHttp, out var window) &&
+                if (InstallerConfigs.ServiceConfigs.TryGetValue(ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL, out var window) &&
                     window.ConfigOverrides.TryGetValue("Port", out var port))
                 {
                     instance.txtPort.Text = port;
@@ -91,7 +91,7 @@ public class ConfigureGenericThermalSim : BaseInstallForm
         var installerConfigs = InstallerConfigs;
         // Pre-filling from the settings file happens only on an update that installs this service.
         if (!installerConfigs.SetupMethod.IsUpdate() ||
-            !installerConfigs.ServiceConfigs[ServiceNamesEnum.WifiHotspotRoamingSimulatorHttp].Install)
+            !installerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL].Install)
         {
             return;
         }
@@ -99,7 +99,7 @@ public class ConfigureGenericThermalSim : BaseInstallForm
         try
         {
             Cursor = Cursors.WaitCursor;
-            var jsonPath = Paths.GetPathForAppConfigJson(installerConfigs.ServiceConfigs[ServiceNamesEnum.WifiHotspotRoamingSimulatorHttp].AppSettingsDestinationPath);
+            var jsonPath = Paths.GetPathForAppConfigJson(installerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL].AppSettingsDestinationPath);
             PrefillFromAppConfig(jsonPath);
         }
         catch (Exception ex)
@@ -186,10 +186,10 @@ public class ConfigureGenericThermalSim : BaseInstallForm
 
         // Overrides are written only after every check has passed; a rejected entry leaves the
         // earlier overrides unchanged.
-        InstallerConfigs.ServiceConfigs[ServiceNamesEnum.WifiHotspotRoamingSimulatorHttp].ConfigOverrides["ServerAddress"] = "https://" + txtServer.Text;
-        InstallerConfigs.ServiceConfigs[ServiceNamesEnum.WifiHotspotRoamingSimulatorHttp].ConfigOverrides["Port"] = txtPort.Text;
-        InstallerConfigs.ServiceConfigs[ServiceNamesEnum.WifiHotspotRoamingSimulatorHttp].ConfigOverrides["UserName"] = txtHttpUsername.Text;
-        InstallerConfigs.ServiceConfigs[ServiceNamesEnum.WifiHotspotRoamingSimulatorHttp].ConfigOverrides["PasswordSecured"] = txtHttpPassword.Text;
+        InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL].ConfigOverrides["ServerAddress"] = "https://" + txtServer.Text;
+        InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL].ConfigOverrides["Port"] = txtPort.Text;
+        InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL].ConfigOverrides["UserName"] = txtHttpUsername.Text;
+        InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTSIMGENTHERMAL].ConfigOverrides["PasswordSecured"] = txtHttpPassword.Text;
 
         return true;
     }

@@ -4,8 +4,6 @@ using Dratavo.Connect.Common.Json;
 using Dratavo.Connect.Common.Logging;
 using Dratavo.Connect.Common.LocalSettings;
 using Dratavo.Connect.Installer.Common;
-using Dratavo.Connect.Installer.Common.Installer;
-using Dratavo.Connect.Installer.Installer;
 using System;
 using System.Collections.Generic;
 
@@ -39,14 +37,14 @@ public partial class ConfigureMqttSensorSim : BaseInstallForm
             instance ??= new();
             // When MS_2_0 is being installed, defaults come from the MQTTSERVER overrides, falling
             // back to the instance host name and port 8883.
-            if (InstallerConfigs!.ServiceConfigs[ServiceNamesEnum.MS_2_0].Install)
+            if (InstallerConfigs!.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install)
             {
                 if (string.IsNullOrWhiteSpace(instance!.txtConnectServer!.Text))
                 {
                     // check to see if the config already contains server so that on upgrade, we don't have to enter it again
-                    if (InstallerConfigs.ServiceConfigs[ServiceNamesEnum.MQTTSERVER].ConfigOverrides.ContainsKey(ServerAddressConfigName))
+                    if (InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTSIMMQTTSENS].ConfigOverrides.ContainsKey(ServerAddressConfigName))
                     {
-                        instance.txtConnectServer.Text = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.MQTTSERVER].ConfigOverrides[ServerAddressConfigName];
+                        instance.txtConnectServer.Text = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTSIMMQTTSENS].ConfigOverrides[ServerAddressConfigName];
                     }
                     else instance.txtConnectServer.Text = InstallerConfigs.InstanceHostName;
                 }
@@ -54,9 +52,9 @@ public partial class ConfigureMqttSensorSim : BaseInstallForm
                 if (string.IsNullOrWhiteSpace(instance.txtConnectPort!.Text))
                 {
                     // check to see if the config already contains port so that on upgrade, we don't have to enter it again
-                    if (InstallerConfigs.ServiceConfigs[ServiceNamesEnum.MQTTSERVER].ConfigOverrides.ContainsKey(PortConfigName))
+                    if (InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTSIMMQTTSENS].ConfigOverrides.ContainsKey(PortConfigName))
                     {
-                        instance.txtConnectPort.Text = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.MQTTSERVER].ConfigOverrides[PortConfigName];
+                        instance.txtConnectPort.Text = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTSIMMQTTSENS].ConfigOverrides[PortConfigName];
                     }
                     else instance.txtConnectPort.Text = 8883.ToString();
                 }
@@ -64,14 +62,14 @@ public partial class ConfigureMqttSensorSim : BaseInstallForm
 
             // The tenant id is locked only when a tenant id is already known and MS_2_0 is being
             // installed.
-            instance.txtInstanceId!.ReadOnly = !string.IsNullOrEmpty(InstallerConfigs.TenantId) && InstallerConfigs.ServiceConfigs[ServiceNamesEnum.MS_2_0].Install;
+            instance.txtInstanceId!.ReadOnly = !string.IsNullOrEmpty(InstallerConfigs.TenantId) && InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install;
 
             var tenantIdRequired = InstallerExtras.GetTenantIdRequired(InstallerConfigs);
-            if (tenantIdRequired != InstallerExtras.EnumTenantIdRequired.NotValid)
+            if (tenantIdRequired != InstallerExtras.EnumTenantIdRequired.NOTREQUIRED)
             {
-                if (InstallerConfigs.ServiceConfigs[ServiceNamesEnum.MS_2_0].Install && string.IsNullOrWhiteSpace(instance.txtInstanceId!.Text))
+                if (InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install && string.IsNullOrWhiteSpace(instance.txtInstanceId!.Text))
                 {
-                    var configOverrides = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.MQTTSERVER].ConfigOverrides;
+                    var configOverrides = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTSIMMQTTSENS].ConfigOverrides;
                     // Tries "mqttServer.tenantId" first, then "mqttServer.tenant_id". It uses
                     // InstallerConfigs.TenantId when neither key exists or the value found is
                     // blank.
@@ -87,7 +85,7 @@ public partial class ConfigureMqttSensorSim : BaseInstallForm
                     instance.txtInstanceId.Visible = true;
                     instance.label1!.Visible = true;
                 }
-                else if (!InstallerConfigs.ServiceConfigs[ServiceNamesEnum.MS_2_0].Install)
+                else if (!InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install)
                 {
                     // Without MS_2_0, any tenant id left from an earlier pass is cleared. The Load
                     // handler may refill it from the existing app config.
@@ -111,7 +109,7 @@ public partial class ConfigureMqttSensorSim : BaseInstallForm
         var config = InstallerConfigs;
         // Load fires after the getter's first pass. So on an update without MS_2_0, values from
         // the installed app config replace whatever the getter filled in.
-        if (!config.SetupMethod.IsUpdate() || config.ServiceConfigs[ServiceNamesEnum.MS_2_0].Install)
+        if (!config.SetupMethod.IsUpdate() || config.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install)
         {
             return;
         }
@@ -122,7 +120,7 @@ public partial class ConfigureMqttSensorSim : BaseInstallForm
 
             // This sits inside the try so that a failure to resolve the path is only logged, and
             // the page still opens with the fields it already has.
-            var jsonPath = Paths.GetPathForAppConfigJson(config.ServiceConfigs[ServiceNamesEnum.MQTTSENSORSIM].AppSettingsDestinationPath!);
+            var jsonPath = Paths.GetPathForAppConfigJson(config.ServiceConfigs[ServiceNamesEnum.SOTICONNECTSIMMQTTSENS].AppSettingsDestinationPath!);
 
             PrefillFromAppConfig(jsonPath);
         }
@@ -168,13 +166,13 @@ public partial class ConfigureMqttSensorSim : BaseInstallForm
         // The tenant id rules are checked first, then the server, then the port. The first failure
         // shows its message and stops, and nothing is saved unless every check passes. The port is
         // only checked for being non-blank.
-        if (tenantIdRequired == InstallerExtras.EnumTenantIdRequired.Required && string.IsNullOrWhiteSpace(txtInstanceId!.Text))
+        if (tenantIdRequired == InstallerExtras.EnumTenantIdRequired.REQUIRED && string.IsNullOrWhiteSpace(txtInstanceId!.Text))
         {
             MessageBox.Show(Properties.Resources.ConfigureMqttSim_EmptyTenantId);
             return false;
         }
 
-        if (tenantIdRequired == InstallerExtras.EnumTenantIdRequired.NotValid && !string.IsNullOrWhiteSpace(txtInstanceId!.Text))
+        if (tenantIdRequired == InstallerExtras.EnumTenantIdRequired.NOTREQUIRED && !string.IsNullOrWhiteSpace(txtInstanceId!.Text))
         {
             MessageBox.Show(Properties.Resources.ConfigureMqttSim_NonEmptyTenantId);
             return false;
@@ -194,7 +192,7 @@ public partial class ConfigureMqttSensorSim : BaseInstallForm
 
         // The values are written to the MQTTSENSORSIM overrides under the same key names that
         // PrefillFromAppConfig reads back. The tenant id is stored even when it is empty.
-        var configOverrides = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.MQTTSENSORSIM].ConfigOverrides;
+        var configOverrides = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTSIMMQTTSENS].ConfigOverrides;
 
         configOverrides[TenantIdConfigName] = txtInstanceId.Text;
         configOverrides[ServerAddressConfigName] = txtConnectServer.Text;

@@ -45,7 +45,7 @@ namespace Dratavo.Connect.Installer.Screens
                 }
                 // On a fresh install that includes the management REST API, the simulator address
                 // defaults to this machine's host name.
-                if (!InstallerConfigs.SetupMethod.IsUpdate() && InstallerConfigs.ServiceConfigs[ServiceNamesEnum.DratavoConnectManagementRestApi].Install && string.IsNullOrWhiteSpace(instance.txtServer.Text))
+                if (!InstallerConfigs.SetupMethod.IsUpdate() && InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install && string.IsNullOrWhiteSpace(instance.txtServer.Text))
                 {
                     instance.txtServer.Text = InstallerConfigs.InstanceHostName;
                 }
@@ -53,34 +53,34 @@ namespace Dratavo.Connect.Installer.Screens
                 if (string.IsNullOrWhiteSpace(instance.txtPort.Text))
                 {
                     // An existing Port override wins; otherwise the port defaults to 5683.
-                    var simHasPortOverride = InstallerConfigs.ServiceConfigs.TryGetValue(ServiceNamesEnum.DratavoGenericThermalMqttSimulator, out var simConfig) && simConfig.ConfigOverrides.TryGetValue("Port", out var w) ?
+                    var simHasPortOverride = InstallerConfigs.ServiceConfigs.TryGetValue(ServiceNamesEnum.SOTICONNECTSIMMQTT, out var simConfig) && simConfig.ConfigOverrides.TryGetValue("Port", out var w) ?
                         w : 5683.ToString();
                     instance.txtPort.Text = simHasPortOverride;
                 }
 
                 // The tenant is locked when it is already known and the REST API is being
                 // installed with it.
-                instance.txtInstanceId.ReadOnly = !string.IsNullOrEmpty(InstallerConfigs.TenantId) && InstallerConfigs.ServiceConfigs[ServiceNamesEnum.DratavoConnectManagementRestApi].Install;
+                instance.txtInstanceId.ReadOnly = !string.IsNullOrEmpty(InstallerConfigs.TenantId) && InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install;
                 switch (InstallerExtras.GetTenantIdRequired(InstallerConfigs))
                 {
-                    case InstallerExtras.EnumTenantIdRequired.No:
+                    case InstallerExtras.EnumTenantIdRequired.NOTREQUIRED:
                         instance.txtInstanceId.Text = "";
                         instance.txtInstanceId.Visible = false;
                         instance.lblTenantId.Visible = false;
                         break;
-                    case InstallerExtras.EnumTenantIdRequired.Maybe:
-                    case InstallerExtras.EnumTenantIdRequired.Yes:
+                    case InstallerExtras.EnumTenantIdRequired.UNKNOWN:
+                    case InstallerExtras.EnumTenantIdRequired.REQUIRED:
                     default:
                         // The tenant is filled from the installer only when the box is blank.
                         // Without the REST API the box is cleared; otherwise it is left as typed.
-                        if (InstallerConfigs.ServiceConfigs[ServiceNamesEnum.DratavoConnectManagementRestApi].Install && string.IsNullOrWhiteSpace(instance.txtInstanceId.Text))
+                        if (InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install && string.IsNullOrWhiteSpace(instance.txtInstanceId.Text))
                         {
                             var instanceIds = InstallerConfigs.TenantId;
                             instance.txtInstanceId.Text = instanceIds;
                             instance.txtInstanceId.Visible = true;
                             instance.lblTenantId.Visible = true;
                         }
-                        else if (!InstallerConfigs.ServiceConfigs[ServiceNamesEnum.DratavoConnectManagementRestApi].Install)
+                        else if (!InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install)
                         {
                             instance.txtInstanceId.Text = "";
                         }
@@ -97,12 +97,12 @@ namespace Dratavo.Connect.Installer.Screens
             var installerConfigs = BaseInstallForm.InstallerConfigs;
             // Prefilling applies only to updates where the simulator is installed; a fresh install
             // keeps the Instance defaults.
-            if (!installerConfigs.SetupMethod.IsUpdate() || !installerConfigs.ServiceConfigs[ServiceNamesEnum.DratavoGenericThermalMqttSimulator].Install) return;
+            if (!installerConfigs.SetupMethod.IsUpdate() || !installerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTSIMMQTT].Install) return;
 
             try
             {
                 Cursor = Cursors.WaitCursor;
-                var jsonPath = Paths.GetPathForAppConfigJson(installerConfigs.ServiceConfigs[ServiceNamesEnum.DratavoGenericThermalMqttSimulator].AppSettingsDestinationPath);
+                var jsonPath = Paths.GetPathForAppConfigJson(installerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTSIMMQTT].AppSettingsDestinationPath);
                 PrefillFromAppConfig(jsonPath);
             }
             catch (Exception ex)
@@ -175,12 +175,12 @@ namespace Dratavo.Connect.Installer.Screens
         {
             var requirement = InstallerExtras.GetTenantIdRequired(InstallerConfigs);
             // Yes needs a tenant and No forbids one; Maybe accepts either.
-            if (requirement == InstallerExtras.EnumTenantIdRequired.Yes && string.IsNullOrWhiteSpace(txtInstanceId.Text))
+            if (requirement == InstallerExtras.EnumTenantIdRequired.REQUIRED && string.IsNullOrWhiteSpace(txtInstanceId.Text))
             {
                 MessageBox.Show(Resources.ConfigureMqttSim_EmptyTenantId);
                 return false;
             }
-            if (requirement == InstallerExtras.EnumTenantIdRequired.No && !string.IsNullOrWhiteSpace(txtInstanceId.Text))
+            if (requirement == InstallerExtras.EnumTenantIdRequired.NOTREQUIRED && !string.IsNullOrWhiteSpace(txtInstanceId.Text))
             {
                 MessageBox.Show(Resources.ConfigureMqttSim_NonEmptyTenantId);
                 return false;
@@ -231,7 +231,7 @@ namespace Dratavo.Connect.Installer.Screens
                 return false;
             }
 
-            var selections = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.DratavoGenericThermalMqttSimulator].ConfigOverrides;
+            var selections = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTSIMMQTT].ConfigOverrides;
             // The scheme is added back here, so that the prefill's Uri.Host can strip it again on
             // the next update.
             selections["ServerAddress"] = "https://" + txtServer.Text;

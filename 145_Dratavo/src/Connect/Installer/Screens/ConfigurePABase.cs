@@ -14,7 +14,7 @@ using Dratavo.Connect.Installer.Common;
 using Dratavo.Connect.Installer.Common.Services.Clusterization;
 using Dratavo.Connect.Installer.Properties;
 using Dratavo.Connect.Installer.TestResult;
-using ThreadSafeGUI = Dratavo.Connect.Installer.Common.ThreadSafeGUI;
+using ThreadSafeGUI = Dratavo.Connect.Installer.ThreadSafeGUI;
 
 namespace Dratavo.Connect.Installer.Screens
 {
@@ -36,13 +36,13 @@ namespace Dratavo.Connect.Installer.Screens
         /// </summary>
         protected static bool? IsClusterFeatureVisible = null;
 
-        protected virtual ServiceNamesEnum ServiceName => ServiceNamesEnum.SOTICONNECTPA;
+        protected virtual ServiceNamesEnum ServiceName { get; }
         /// <summary>
         /// Strips the base service name, so the base page yields an empty string.
         /// </summary>
         protected virtual string FriendlyPaName => ServiceName.ToString()!.Replace("SOTICONNECTPA", "");
 
-        protected virtual CertificateSubjectName CertificateSubjectName => CertificateSubjectName.DratavoConnect_ProtocolAdapter;
+        protected virtual CertificateSubjectName CertificateSubjectName { get; }
         protected virtual bool IsClusterable => false;
         protected virtual IComponentClusterizationCustomization ClusterizationCustomization => ClusterCustomization.DRATAVOConnectPa;
 
@@ -66,8 +66,8 @@ namespace Dratavo.Connect.Installer.Screens
             labelTitle.Text = string.Format(Resources.ConfigurePABase_Title, FriendlyPaName);
             labelSubtitle.Text = string.Format(Resources.ConfigurePABase_Subtitle, FriendlyPaName);
 
-            txtMSport.Text = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.DRATAVOConnectMS].ConfigInDbOverrides["ms_listenTo_pa_port"];
-            txtLSport.Text = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.DRATAVOConnectLSRest].ConfigInDbOverrides["ls_listen_port"];
+            txtMSport.Text = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].ConfigInDbOverrides["ms_listenTo_pa_port"];
+            txtLSport.Text = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTLS].ConfigInDbOverrides["ls_listen_port"];
             txtClientId.Text = InstallerConfigs.ClusterConfigMsApiClientId;
             txtClientSecret.Text = InstallerConfigs.ClusterConfigMsApiClientSecret;
             txtUserName.Text = InstallerConfigs.ClusterConfigMsApiUserName;
@@ -75,9 +75,9 @@ namespace Dratavo.Connect.Installer.Screens
             txtPaName.Text = InstallerConfigs.ServiceConfigs[ServiceName].ConfigOverrides["oneTimeInitSettings.overridePaName"];
             // With the MS installed in the same run, the MS address defaults to this host, or to
             // BossMsHostName in BossMode, and the LS address defaults to the cluster host name.
-            if(InstallerConfigs.ServiceConfigs[ServiceNamesEnum.DRATAVOConnectMS].Install)
+            if(InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install)
             {
-                txtMSip.Text = InstallerConfigs.SetupMethod == InstallMode.BossMode ? BossMsHostName : InstallerConfigs.InstanceHostName;
+                txtMSip.Text = InstallerConfigs.SetupMethod == InstallMode.FailoverInstall ? BossMsHostName : InstallerConfigs.InstanceHostName;
                 txtLSip.Text = InstallerConfigs.ClusterHostName;
             }
         }
@@ -100,7 +100,7 @@ namespace Dratavo.Connect.Installer.Screens
                 var jsonPath = Dratavo.Connect.Common.LocalSettings.Paths.GetPathForAppConfigJson(config.ServiceConfigs[ServiceName].AppSettingsDestinationPath);
                 // When the MS is installed in the same run, only the PA name is pre-filled, from
                 // the MS database, and the app config is not read.
-                if (InstallerConfigs.ServiceConfigs[ServiceNamesEnum.DRATAVOConnectMS].Install)
+                if (InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install)
                 {
                     await TryPrefillPaNameFromMsDbAsync(jsonPath);
                     return;
@@ -169,13 +169,13 @@ namespace Dratavo.Connect.Installer.Screens
 
         protected static void RefreshInstance(ConfigurePABase instance)
         {
-            var msIsInstalling = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.DRATAVOConnectMS].Install;
+            var msIsInstalling = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install;
             // && binds tighter than ||, so the choice shows for a clusterable page either in
             // InstanceMode without the MS installing here, or in BossMode regardless of the MS.
             var isClusterChoiceVisible = instance.IsClusterable
                                          && (!msIsInstalling
-                                             && InstallerConfigs.SetupMethod == InstallMode.InstanceMode
-                                             || InstallerConfigs.SetupMethod == InstallMode.BossMode);
+                                             && InstallerConfigs.SetupMethod == InstallMode.Install
+                                             || InstallerConfigs.SetupMethod == InstallMode.FailoverInstall);
 
             // When visibility flips after an earlier call, the selection resets to standalone so a
             // hidden cluster choice is not kept. On the first call the shared value is null, so no
@@ -422,7 +422,7 @@ namespace Dratavo.Connect.Installer.Screens
                 panelMsWhenClustered.Visible = false;
                 btnTestAsCluster.Visible = false;
 
-                var serviceConfig = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.DRATAVOConnectMS];
+                var serviceConfig = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS];
                 // The standalone test button is shown only when the MS is not being installed in
                 // this run.
                 btnTestAsStandalone.Visible = !serviceConfig.Install;

@@ -11,7 +11,6 @@ using Dratavo.Connect.Common.Certificate;
 using Dratavo.Connect.Common.Clusterization;
 using Dratavo.Connect.Common.Installer;
 using Dratavo.Connect.Installer.Common.Services.Clusterization;
-using Dratavo.Connect.Installer.Common.Settings;
 using Dratavo.Connect.Installer.Properties;
 
 namespace Dratavo.Connect.Installer.Screens

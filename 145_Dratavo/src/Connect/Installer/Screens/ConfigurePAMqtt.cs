@@ -17,7 +17,7 @@ namespace Dratavo.Connect.Installer.Screens
 		/// ServiceConfigs entry.
 		/// </summary>
 		protected override ServiceNamesEnum ServiceName => ServiceNamesEnum.SOTICONNECTPAMQTT;
-		protected override CertificateSubjectName CertificateSubjectName => CertificateSubjectName.CONNECT3_ConnectPAMqtt;
+		protected override CertificateSubjectName CertificateSubjectName => CertificateSubjectName.SOTICONNECTPAMqtt;
 
 		/// <summary>
 		/// Marks this adapter as one that can join a cluster.

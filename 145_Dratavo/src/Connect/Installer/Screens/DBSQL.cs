@@ -30,11 +30,11 @@ namespace Dratavo.Connect.Installer.Screens
 
         private readonly string[] connectDBsThatCanBeMissing =
         [
-            ConnectDbs.DratavoConnectDeviceTypeDefinition,
-            ConnectDbs.DratavoConnectFileStoreService,
-            ConnectDbs.DratavoConnectDeviceStateHistory,
-            ConnectDbs.DratavoConnectAuditLoggingHistory,
-            ConnectDbs.DratavoConnectInstaller
+            ConnectDbs.Dtd,
+            ConnectDbs.FileStoreService,
+            ConnectDbs.Historical,
+            ConnectDbs.Audit,
+            ConnectDbs.Installer
         ];
 
         #region Constructor
@@ -93,16 +93,16 @@ namespace Dratavo.Connect.Installer.Screens
 
             switch (InstallerConfigs.SetupMethod)
             {
-                case InstallMode.UNINSTALL:
+                case InstallMode.Uninstall:
                     this.cbDeleteSQLData.Visible = true;
                     break;
-                case InstallMode.INSTALL_UPGRADE:
-                case InstallMode.MAINTENANCE:
+                case InstallMode.UpdateVersion:
+                case InstallMode.UpdateConfig:
                     this.cbBackupHistSQLData.Visible = true;
                     this.cbBackupLogSQLData.Visible = true;
                     this.PrefillFromCurrentInstallation();
                     break;
-                case InstallMode.BACKUP:
+                case InstallMode.CreateBackup:
                     instance.title.Text = Resources.DBSQL_TitleForBackup;
                     this.PrefillFromCurrentInstallation();
                     break;
@@ -118,7 +118,7 @@ namespace Dratavo.Connect.Installer.Screens
             FailoverPreUpdateCheckResult msFailoverPreUpdateCheckResult = null;
             // The failover check needs a working connection, so it is skipped after an error and
             // its result stays null.
-            if (sqlTestResult.Status != SqlTestStatus.Error)
+            if (sqlTestResult.Status != SqlTestStatus.ERROR)
             {
                 msFailoverPreUpdateCheckResult = this.CheckMsFailoverUpdateScenario();
             }
@@ -132,7 +132,7 @@ namespace Dratavo.Connect.Installer.Screens
             this.UpdateUiWithTestResultsServerName(serverNameOk);
 
             // Runs after the general result is shown, so a DB conflict message replaces it.
-            if (sqlTestResult.Status != SqlTestStatus.Error && this.NeedToCheckExistingDBs(out var checkAllDbs))
+            if (sqlTestResult.Status != SqlTestStatus.ERROR && this.NeedToCheckExistingDBs(out var checkAllDbs))
             {
                 this.CheckForExistingDbs(sqlTestResult, checkAllDbs);
             }
@@ -153,27 +153,27 @@ namespace Dratavo.Connect.Installer.Screens
                 }
             );
 
-            if (result.Status == SqlTestStatus.Error)
+            if (result.Status == SqlTestStatus.ERROR)
             {
                 return result;
             }
 
             // A backup clones an existing installation, so the management server DB must already
             // be on the server.
-            if (InstallerConfigs.SetupMethod == InstallMode.BACKUP && !result.CheckDbPresent(ConnectDbs.DratavoConnectManagementServer))
+            if (InstallerConfigs.SetupMethod == InstallMode.CreateBackup && !result.CheckDbPresent(ConnectDbs.Main))
             {
                 result.Message = Resources.DBSQL_MsDbRequiredForCloneButMissing;
-                result.Status = SqlTestStatus.Error;
+                result.Status = SqlTestStatus.ERROR;
             }
 
             // A restore that does not bring its own SQL backups reuses the DBs on the server, so
             // both the management server DB and the file store DB must exist.
-            if (InstallerConfigs.SetupMethod == InstallMode.RESTORE && !ClonePackage.Context.IsRestoringSqlBackups(InstallerConfigs.SelectedInstanceToRestore))
+            if (InstallerConfigs.SetupMethod == InstallMode.RestoreBackup && !ClonePackage.Context.IsRestoringSqlBackups(InstallerConfigs.SelectedInstanceToRestore))
             {
-                if (!result.CheckDbPresent(ConnectDbs.DratavoConnectManagementServer) || !result.CheckDbPresent(ConnectDbs.DratavoConnectFileStoreService))
+                if (!result.CheckDbPresent(ConnectDbs.Main) || !result.CheckDbPresent(ConnectDbs.FileStoreService))
                 {
                     result.Message = Resources.DBSQL_MsDbRequiredForCloneButMissing;
-                    result.Status = SqlTestStatus.Error;
+                    result.Status = SqlTestStatus.ERROR;
                 }
             }
 
@@ -182,10 +182,10 @@ namespace Dratavo.Connect.Installer.Screens
             if (!this.CheckManagementServicePresentIfRequired(result))
             {
                 result.Message = Resources.DBSQL_MsDbRequierdForFsButMissing;
-                result.Status = SqlTestStatus.Error;
+                result.Status = SqlTestStatus.ERROR;
             }
 
-            if (InstallerConfigs.SetupMethod == InstallMode.RESTORE && ClonePackage.Context.IsRestoringSqlBackups(InstallerConfigs.SelectedInstanceToRestore))
+            if (InstallerConfigs.SetupMethod == InstallMode.RestoreBackup && ClonePackage.Context.IsRestoringSqlBackups(InstallerConfigs.SelectedInstanceToRestore))
             {
                 var backupSqlInfo = ClonePackage.Context.Manifest.SqlInfo;
                 Log.Information("SQL Server used in backup version={SqlVersion} edition={SqlEdition}", backupSqlInfo.SqlVersion, backupSqlInfo.SqlEdition);
@@ -199,12 +199,12 @@ namespace Dratavo.Connect.Installer.Screens
                 // unchanged.
                 if (cmp < 0)
                 {
-                    result.Status = SqlTestStatus.Error;
+                    result.Status = SqlTestStatus.ERROR;
                     result.Message = string.Format(Resources.DBSQL_DbBackupIncompatible, backupSqlInfo.SqlVersion, restoreSqlVersion);
                 }
                 else if (cmp > 0)
                 {
-                    result.Status = SqlTestStatus.Warning;
+                    result.Status = SqlTestStatus.WARNING;
                     result.Message = string.Format(Resources.DBSQL_DbBackupMaybeIncompatible, backupSqlInfo.SqlVersion, restoreSqlVersion);
                 }
             }
@@ -213,7 +213,7 @@ namespace Dratavo.Connect.Installer.Screens
             // is never replaced by the missing-DB list. A DB in connectDBsThatCanBeMissing is only
             // logged, because the installation creates it. Any other absent DB turns the result
             // into a warning that lists its name.
-            if (result.Status == SqlTestStatus.Success && InstallerConfigs.SetupMethod.IsUpdate())
+            if (result.Status == SqlTestStatus.SUCCESS && InstallerConfigs.SetupMethod.IsUpdate())
             {
                 var presentOnServer = result.ExistingDbs.Select(x => x.name).ToArray();
                 var missingDbConnectDbs = new List<string>();
@@ -237,7 +237,7 @@ namespace Dratavo.Connect.Installer.Screens
                 {
                     var missingMessage = string.Format(CultureInfo.CurrentCulture, Resources.DBSQL_MissingDBs);
                     missingDbConnectDbs.ForEach(x => missingMessage += Environment.NewLine + x);
-                    result.Status = SqlTestStatus.Warning;
+                    result.Status = SqlTestStatus.WARNING;
                     result.Message = missingMessage;
                 }
             }
@@ -259,31 +259,31 @@ namespace Dratavo.Connect.Installer.Screens
 
         private FailoverPreUpdateCheckResult CheckMsFailoverUpdateScenario()
         {
-            var msConfig = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.ManagementServer];
+            var msConfig = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS];
             // Not an update, or no management server to install: the check passes with NONE and
             // keeps the configured host names, so it never blocks that path.
             if (!InstallerConfigs.SetupMethod.IsUpdate() || !msConfig.Install)
             {
-                return new FailoverPreUpdateCheckResult(true, MsUpdateScenario.NONE, InstallerConfigs.ClusterHostName, InstallerConfigs.InstanceHostName);
+                return new FailoverPreUpdateCheckResult(true, MsUpdateScenario.NoMsUpdate, InstallerConfigs.ClusterHostName, InstallerConfigs.InstanceHostName);
             }
 
             if (string.IsNullOrEmpty(this.txtSqlServer.Text))
             {
-                return new FailoverPreUpdateCheckResult(false, MsUpdateScenario.ERROR, InstallerConfigs.ClusterHostName, InstallerConfigs.InstanceHostName);
+                return new FailoverPreUpdateCheckResult(false, MsUpdateScenario.Invalid, InstallerConfigs.ClusterHostName, InstallerConfigs.InstanceHostName);
             }
 
             if (this.rbSQLAuth.Checked && (string.IsNullOrEmpty(this.txtSqlUsername.Text) || string.IsNullOrEmpty(this.txtSqlPassword.Text)))
             {
-                return new FailoverPreUpdateCheckResult(false, MsUpdateScenario.ERROR, InstallerConfigs.ClusterHostName, InstallerConfigs.InstanceHostName);
+                return new FailoverPreUpdateCheckResult(false, MsUpdateScenario.Invalid, InstallerConfigs.ClusterHostName, InstallerConfigs.InstanceHostName);
             }
 
             var connectionString = this.BuildMsConnectionStringFromInputs();
 
             // Check that we can determine the update scenario from the incoming Installer Configuration
             var scenario = MsClusterizationHelpers.DetectMsUpdateScenario(InstallerConfigs, connectionString, InstallerVersion);
-            if (scenario == MsUpdateScenario.ERROR)
+            if (scenario == MsUpdateScenario.Invalid)
             {
-                return new FailoverPreUpdateCheckResult(false, MsUpdateScenario.ERROR, InstallerConfigs.ClusterHostName, InstallerConfigs.InstanceHostName);
+                return new FailoverPreUpdateCheckResult(false, MsUpdateScenario.Invalid, InstallerConfigs.ClusterHostName, InstallerConfigs.InstanceHostName);
             }
 
             // Check we have or can retrieve cluster name
@@ -306,7 +306,7 @@ namespace Dratavo.Connect.Installer.Screens
             var sqlUsername = this.txtSqlUsername.Text;
             var sqlPassword = this.txtSqlPassword.Text;
 
-            return SQLHelper.BuildSQLConnectionStringLegacy(isIntegratedSecurity, sqlServerName, ConnectDbs.DratavoConnectManagementServer, sqlUsername, sqlPassword).Item1;
+            return SQLHelper.BuildSQLConnectionStringLegacy(isIntegratedSecurity, sqlServerName, ConnectDbs.Main, sqlUsername, sqlPassword).Item1;
         }
 
         private (string ClusterFqdn, string InstanceFqdn) GetMsFqdnInfo(string connectionString, bool forceAccess = false)
@@ -344,16 +344,16 @@ namespace Dratavo.Connect.Installer.Screens
 
         private bool CheckManagementServicePresentIfRequired(SqlTestResult testResult)
         {
-            var fileStore = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.FileStore];
-            var mgmtServer = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.ManagementServer];
+            var fileStore = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTFSS];
+            var mgmtServer = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS];
 
-            var installFresh = InstallerConfigs.SetupMethod == InstallMode.INSTALL || InstallerConfigs.SetupMethod.IsUpdate();
+            var installFresh = InstallerConfigs.SetupMethod == InstallMode.Install || InstallerConfigs.SetupMethod.IsUpdate();
 
             // Returns false only in one case: an install or update that installs the file store
             // without the management server, on a server that lacks the management server DB. For
             // example, a file-store-only install against an empty server fails here, while the
             // same install with the management server selected passes.
-            return !(installFresh && fileStore.Install) || mgmtServer.Install || testResult.CheckDbPresent(ConnectDbs.DratavoConnectManagementServer);
+            return !(installFresh && fileStore.Install) || mgmtServer.Install || testResult.CheckDbPresent(ConnectDbs.Main);
         }
 
         private void PreloadConfigFromDb()
@@ -375,7 +375,7 @@ namespace Dratavo.Connect.Installer.Screens
 
             // Priority order: connection error, then failed failover check, then success, then
             // warning. The text from the test result is appended in every case.
-            if (sqlTestResult.Status == SqlTestStatus.Error)
+            if (sqlTestResult.Status == SqlTestStatus.ERROR)
             {
                 message = Resources.Common_ConnectFailed;
                 textColor = ColorError;
@@ -385,7 +385,7 @@ namespace Dratavo.Connect.Installer.Screens
                 message = Resources.DBSQL_InvalidFailoverUpdateScenario;
                 textColor = ColorError;
             }
-            else if (sqlTestResult.Status == SqlTestStatus.Success)
+            else if (sqlTestResult.Status == SqlTestStatus.SUCCESS)
             {
                 message = Resources.Common_ConnectSuccess;
                 textColor = ColorSuccess;
@@ -544,7 +544,7 @@ namespace Dratavo.Connect.Installer.Screens
             InstallerConfigs.SQLDeleteOnUninstall = false;
 
             var setupMethod = InstallerConfigs.SetupMethod;
-            if (setupMethod == InstallMode.UNINSTALL)
+            if (setupMethod == InstallMode.Uninstall)
             {
                 InstallerConfigs.SQLDeleteOnUninstall = this.cbDeleteSQLData.Checked;
                 // Keeping the DBs on uninstall needs explicit confirmation. Confirming also turns
@@ -664,7 +664,7 @@ namespace Dratavo.Connect.Installer.Screens
             {
                 // When the configuration does not need SQL Server, a backup, or a restore from SQL
                 // backups, still does.
-                isSqlServerConnectionNeeded = InstallerConfigs.SetupMethod == InstallMode.BACKUP || InstallerConfigs.SetupMethod == InstallMode.RESTORE && ClonePackage.Context.IsRestoringSqlBackups(InstallerConfigs.SelectedInstanceToRestore);
+                isSqlServerConnectionNeeded = InstallerConfigs.SetupMethod == InstallMode.CreateBackup || InstallerConfigs.SetupMethod == InstallMode.RestoreBackup && ClonePackage.Context.IsRestoringSqlBackups(InstallerConfigs.SelectedInstanceToRestore);
             }
 
             if (isSqlServerConnectionNeeded)
@@ -673,7 +673,7 @@ namespace Dratavo.Connect.Installer.Screens
 
                 // Say we don't know return result (DB connection is invalid anyway).
                 FailoverPreUpdateCheckResult msFailoverPreUpdateCheckResult = null;
-                if (sqlTestResult.Status != SqlTestStatus.Error)
+                if (sqlTestResult.Status != SqlTestStatus.ERROR)
                 {
                     // Runs before the failover scenario is detected, so anything it applies to
                     // InstallerConfigs is already there when DetectMsUpdateScenario reads the
@@ -681,7 +681,7 @@ namespace Dratavo.Connect.Installer.Screens
                     this.PreloadConfigFromDb();
                     msFailoverPreUpdateCheckResult = this.CheckMsFailoverUpdateScenario();
 
-                    if (sqlTestResult.CheckDbPresent(ConnectDbs.DratavoConnectManagementServer))
+                    if (sqlTestResult.CheckDbPresent(ConnectDbs.Main))
                     {
                         // Only reached when the test did not fail, so the failover result set just
                         // above is never null here.
@@ -706,8 +706,8 @@ namespace Dratavo.Connect.Installer.Screens
                 // by Test or by an earlier Next that fell through to the UI update below, before a
                 // second Next accepts it.
                 if ((serverNameOk && msFailoverPreUpdateCheckResult != null && msFailoverPreUpdateCheckResult.Success &&
-                     sqlTestResult.Status == SqlTestStatus.Success)
-                    || (sqlTestResult.Status == SqlTestStatus.Warning && sqlTestHadWarning))
+                     sqlTestResult.Status == SqlTestStatus.SUCCESS)
+                    || (sqlTestResult.Status == SqlTestStatus.WARNING && sqlTestHadWarning))
 
                 {
                     // save connection info
@@ -725,7 +725,7 @@ namespace Dratavo.Connect.Installer.Screens
                         // Host names are overwritten only for a real failover scenario, and are
                         // trimmed because they come from the DB. With NONE, the host names already
                         // in the configuration are kept.
-                        if (msFailoverPreUpdateCheckResult.Scenario != MsUpdateScenario.NONE)
+                        if (msFailoverPreUpdateCheckResult.Scenario != MsUpdateScenario.NoMsUpdate)
                         {
                             // This value is required for MS and FS installers and used for Failover
                             InstallerConfigs.ClusterHostName = msFailoverPreUpdateCheckResult.Fqdn?.Trim();
@@ -735,14 +735,14 @@ namespace Dratavo.Connect.Installer.Screens
 
                     // For a restore of the management server, the cluster host name read from the
                     // restored DB replaces any value set above.
-                    if (InstallerConfigs.SetupMethod == InstallMode.RESTORE
+                    if (InstallerConfigs.SetupMethod == InstallMode.RestoreBackup
                         && ClonePackage.Context.IsRestoringMs(InstallerConfigs.SelectedInstanceToRestore)
-                        && sqlTestResult.CheckDbPresent(ConnectDbs.DratavoConnectManagementServer))
+                        && sqlTestResult.CheckDbPresent(ConnectDbs.Main))
                     {
                         var msConnectionString = SQLHelper.BuildSQLConnectionStringLegacy(
                             sqlTestResult.IsIntegratedSecurity,
                             sqlTestResult.Server,
-                            ConnectDbs.DratavoConnectManagementServer,
+                            ConnectDbs.Main,
                             sqlTestResult.Username,
                             sqlTestResult.Password);
 
@@ -779,7 +779,7 @@ namespace Dratavo.Connect.Installer.Screens
         {
             // Runs only when no failover update scenario was found, and never during a restore. In
             // those cases the host names come from the failover check or from the restored DB.
-            if (scenario != MsUpdateScenario.NONE || InstallerConfigs.SetupMethod == InstallMode.RESTORE)
+            if (scenario != MsUpdateScenario.NoMsUpdate || InstallerConfigs.SetupMethod == InstallMode.RestoreBackup)
             {
                 return;
             }
@@ -811,12 +811,12 @@ namespace Dratavo.Connect.Installer.Screens
 
         private bool IsUninstallingLastFs(SqlTestResult sqlTestResult)
         {
-            if (InstallerConfigs.SetupMethod != InstallMode.UNINSTALL)
+            if (InstallerConfigs.SetupMethod != InstallMode.Uninstall)
             {
                 return false;
             }
 
-            if (!InstallerConfigs.ServiceConfigs[ServiceNamesEnum.FileStore].Install)
+            if (!InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTFSS].Install)
             {
                 return false;
             }
@@ -830,7 +830,7 @@ namespace Dratavo.Connect.Installer.Screens
             var (connectionString, _) = SQLHelper.BuildSQLConnectionStringLegacy(
                 sqlTestResult.IsIntegratedSecurity,
                 sqlTestResult.Server,
-                ConnectDbs.DratavoConnectFileStoreService,
+                ConnectDbs.FileStoreService,
                 sqlTestResult.Username,
                 sqlTestResult.Password);
 
@@ -876,7 +876,7 @@ namespace Dratavo.Connect.Installer.Screens
             // in the special case where the ONLY present Connect DB (if any) is the DratavoConnectFileStoreService,
             // and that we want to install it:
             // exit the function and let main installer decide what to do with it later
-            if (dbsConflicting.SequenceEqual([ConnectDbs.DratavoConnectFileStoreService]))
+            if (dbsConflicting.SequenceEqual([ConnectDbs.FileStoreService]))
             {
                 return true;
             }
@@ -884,7 +884,7 @@ namespace Dratavo.Connect.Installer.Screens
             // we have more than just a filestore -> we stop the install process and display warning
             if (!this.cbDeleteExistingSQLDataOnInstall.Checked)
             {
-                this.UpdateUiWithTestResultsDbsExist(dbsConflicting.Contains(ConnectDbs.DratavoConnectFileStoreService));
+                this.UpdateUiWithTestResultsDbsExist(dbsConflicting.Contains(ConnectDbs.FileStoreService));
                 Log.Information("Can't proceed with installation as one of the DBs already exists and user chose to not erase the data");
                 return false;
             }
@@ -947,10 +947,10 @@ namespace Dratavo.Connect.Installer.Screens
 
         private bool NeedToCheckExistingDBs(out bool checkAllDbs)
         {
-            var createMS = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.ManagementServer].Install;
+            var createMS = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install;
 
-            var doFreshInstall = InstallerConfigs.SetupMethod == InstallMode.INSTALL && createMS;
-            var doRestore = InstallerConfigs.SetupMethod == InstallMode.RESTORE && ClonePackage.Context.IsRestoringSqlBackups(InstallerConfigs.SelectedInstanceToRestore);
+            var doFreshInstall = InstallerConfigs.SetupMethod == InstallMode.Install && createMS;
+            var doRestore = InstallerConfigs.SetupMethod == InstallMode.RestoreBackup && ClonePackage.Context.IsRestoringSqlBackups(InstallerConfigs.SelectedInstanceToRestore);
 
             // Only a restore brings back every DB. A fresh install with the management server
             // checks just the DBs of the selected services.
@@ -962,13 +962,13 @@ namespace Dratavo.Connect.Installer.Screens
         {
             // Settings from an installed management server take precedence over those of the file
             // store. With neither installed, nothing is prefilled.
-            if (PreviouslyInstalledComponents.Contains(ServiceNamesEnum.ManagementServer.ToString()))
+            if (PreviouslyInstalledComponents.Contains(ServiceNamesEnum.SOTICONNECTMS.ToString()))
             {
-                this.PrefillFromComponent(ServiceNamesEnum.ManagementServer, "dbServerName", "useWindowsIntegratedSecurity", "dbUserId");
+                this.PrefillFromComponent(ServiceNamesEnum.SOTICONNECTMS, "dbServerName", "useWindowsIntegratedSecurity", "dbUserId");
             }
-            else if (PreviouslyInstalledComponents.Contains(ServiceNamesEnum.FileStore.ToString()))
+            else if (PreviouslyInstalledComponents.Contains(ServiceNamesEnum.SOTICONNECTFSS.ToString()))
             {
-                this.PrefillFromComponent(ServiceNamesEnum.FileStore, "dbServerName", "useWindowsIntegratedSecurity", "dbUserId");
+                this.PrefillFromComponent(ServiceNamesEnum.SOTICONNECTFSS, "dbServerName", "useWindowsIntegratedSecurity", "dbUserId");
             }
         }
 
@@ -999,10 +999,10 @@ namespace Dratavo.Connect.Installer.Screens
 
         private bool RequiresSqlServerInstalledLocally()
         {
-            var backup = InstallerConfigs.SetupMethod == InstallMode.BACKUP;
+            var backup = InstallerConfigs.SetupMethod == InstallMode.CreateBackup;
             // Context is null-checked here because this also runs from the Test button, before any
             // restore package may be loaded.
-            var restoreFromDump = InstallerConfigs.SetupMethod == InstallMode.RESTORE && ClonePackage.Context != null && ClonePackage.Context.IsRestoringSqlBackups(InstallerConfigs.SelectedInstanceToRestore);
+            var restoreFromDump = InstallerConfigs.SetupMethod == InstallMode.RestoreBackup && ClonePackage.Context != null && ClonePackage.Context.IsRestoringSqlBackups(InstallerConfigs.SelectedInstanceToRestore);
             var requiresSqlServerInstalledLocally = backup || restoreFromDump;
             return requiresSqlServerInstalledLocally;
         }

@@ -82,16 +82,16 @@ namespace Dratavo.Connect.Installer.Screens
             var installMode = InstallerConfigs.SetupMethod;
 
             // Setup with components already present means adding to an existing install.
-            if (installMode == InstallMode.Setup && PreviouslyInstalledComponents.Any())
+            if (installMode == InstallMode.Install && PreviouslyInstalledComponents.Any())
             {
                 instance.lblDescription.Text = Properties.Resources.SelectComponents_AppendDescription;
             }
-            else if (installMode == InstallMode.Upgrade)
+            else if (installMode == InstallMode.UpdateVersion)
             {
                 instance.lblDescription.Text = Properties.Resources.SelectComponents_UpdateVersionDescription;
                 DetermineWarningMessage();
             }
-            else if (installMode == InstallMode.Reconfigure)
+            else if (installMode == InstallMode.UpdateConfig)
             {
                 instance.lblDescription.Text = Properties.Resources.SelectComponents_UpdateConfigDescription;
             }
@@ -99,11 +99,11 @@ namespace Dratavo.Connect.Installer.Screens
             {
                 instance.lblDescription.Text = Properties.Resources.SelectComponents_UninstallDescription;
             }
-            else if (installMode == InstallMode.Backup)
+            else if (installMode == InstallMode.CreateBackup)
             {
                 instance.lblDescription.Text = Properties.Resources.SelectComponents_BackupDescription;
             }
-            else if (installMode == InstallMode.AppendBackup)
+            else if (installMode == InstallMode.UpdateBackup)
             {
                 instance.lblDescription.Text = Properties.Resources.SelectComponents_AppendBackupDescription;
             }
@@ -118,7 +118,7 @@ namespace Dratavo.Connect.Installer.Screens
             switch (InstallerConfigs.SetupMethod)
             {
                 //fresh install
-                case InstallMode.Setup:
+                case InstallMode.Install:
                     if (PreviouslyInstalledComponents.Any())
                     {
                         // Already-installed components are checked and locked so they cannot be
@@ -136,7 +136,7 @@ namespace Dratavo.Connect.Installer.Screens
                     ConfigureDeprecatedCheckboxes();
                     break;
                 // reconfigure
-                case InstallMode.Reconfigure:
+                case InstallMode.UpdateConfig:
                     CheckBoxes(PreviouslyInstalledComponents);
                     DisableCheckBoxes(PreviouslyInstalledComponents, false, true);
                     // This passes forcefullyUncheck, not keepEnabled. Deprecated boxes are
@@ -144,7 +144,7 @@ namespace Dratavo.Connect.Installer.Screens
                     ConfigureDeprecatedCheckboxes(true);
                     break;
                 // update
-                case InstallMode.Upgrade:
+                case InstallMode.UpdateVersion:
                     CheckBoxes(PreviouslyInstalledComponents);
                     // Installed and uninstalled are both disabled, so every mapped box starts
                     // disabled. The next two calls re-enable installed simulators and, if it was
@@ -166,14 +166,14 @@ namespace Dratavo.Connect.Installer.Screens
                     ConfigureDeprecatedCheckboxes(keepEnabled: true);
                     break;
                 //Install Failover
-                case InstallMode.Failover:
+                case InstallMode.FailoverInstall:
                     // The admin utility is checked but left out of the disable list, so it stays
                     // optional while MS and LS are locked on.
                     CheckBoxes(FailoverInstallationDefaultComponents.Append(nameof(ServiceNamesEnum.SOTICONNECTADMINUTILITY)).ToList());
                     DisableCheckBoxes(FailoverInstallationDefaultComponents, true);
                     ConfigureDeprecatedCheckboxes();
                     break;
-                case InstallMode.Backup:
+                case InstallMode.CreateBackup:
                     // Simulators are never checked for backup. Because every box is then disabled
                     // and unchecked ones are hidden, only installed non-simulator components
                     // remain visible.
@@ -184,7 +184,7 @@ namespace Dratavo.Connect.Installer.Screens
                     instance.cbAdminUtility.Visible = false;
                     instance.cbAdminUtility.Checked = false;
                     break;
-                case InstallMode.AppendBackup:
+                case InstallMode.UpdateBackup:
                     CheckBoxes(PreviouslyInstalledComponents.Where(x => !x.StartsWith("SOTICONNECTSIM")).ToList());
                     DisableCheckBoxes(PreviouslyInstalledComponents, true, true);
                     instance.HideUncheckedCheckboxes();
@@ -217,7 +217,7 @@ namespace Dratavo.Connect.Installer.Screens
                 { ServiceNamesEnum.SOTICONNECTFSS, form.cbFSS },
                 { ServiceNamesEnum.SOTICONNECTSIMHUE, form.cbSimHue },
                 { ServiceNamesEnum.SOTICONNECTSIMMQTT, form.cbSimMqtt },
-                { ServiceNamesEnum.SOTICONNECTSIMMQTTSENSOR, form.cbSimMqttSensor },
+                { ServiceNamesEnum.SOTICONNECTSIMMQTTSENS, form.cbSimMqttSensor },
                 { ServiceNamesEnum.SOTICONNECTPAMQTT, form.cbPAMqtt },
                 { ServiceNamesEnum.SOTICONNECTPAMQTTRPC, form.cbPAMqttRpc },
                 { ServiceNamesEnum.SOTICONNECTPAREST, form.cbPARest },
@@ -416,7 +416,7 @@ namespace Dratavo.Connect.Installer.Screens
         {
             // Backup may continue with nothing checked. cbSqlDb is not in groupAll, so it never
             // counts here and is not saved by this loop.
-            if (groupAll.FindAll(x => x.Checked).Count == 0 && InstallerConfigs.SetupMethod != InstallMode.Backup)
+            if (groupAll.FindAll(x => x.Checked).Count == 0 && InstallerConfigs.SetupMethod != InstallMode.CreateBackup)
             {
                 MessageBox.Show(Properties.Resources.SelectComponents_SelectOne);
                 return false;
@@ -431,7 +431,7 @@ namespace Dratavo.Connect.Installer.Screens
                     // When adding to an existing install, components already installed stay
                     // checked but are saved as not to install, so only the newly chosen ones are
                     // installed.
-                    if (InstallerConfigs.SetupMethod == InstallMode.Setup && PreviouslyInstalledComponents.Any())
+                    if (InstallerConfigs.SetupMethod == InstallMode.Install && PreviouslyInstalledComponents.Any())
                     {
                         state = state && !PreviouslyInstalledComponents.Contains(servicekvp.Key.ToString());
                     }
@@ -522,8 +522,8 @@ namespace Dratavo.Connect.Installer.Screens
         {
             // The label is made visible only when one of these three simulators is installed.
             // Nothing here hides it again.
-            if (PreviouslyInstalledComponents.Contains(ServiceNamesEnum.SOTICONNECTSIMMQTTPRINTER.ToString()) ||
-            PreviouslyInstalledComponents.Contains(ServiceNamesEnum.SOTICONNECTSIMMQTTRPC.ToString()) ||
+            if (PreviouslyInstalledComponents.Contains(ServiceNamesEnum.SOTICONNECTSIMMQTTPRINT.ToString()) ||
+            PreviouslyInstalledComponents.Contains(ServiceNamesEnum.SOTICONNECTSIMMQTTRPCZEBRA.ToString()) ||
             PreviouslyInstalledComponents.Contains(ServiceNamesEnum.SOTICONNECTSIMMQTTRFID.ToString()))
             {
                 instance.warningMessage.Visible = true;

@@ -205,17 +205,17 @@ namespace Dratavo.Connect.Installer.Screens
             else if (rbFailoverInstall.Checked)
                 InstallerConfigs.SetupMethod = InstallMode.FailoverInstall;
             else if (rbFailoverUpdateConfig.Checked)
-                InstallerConfigs.SetupMethod = InstallMode.FailoverUpdateConfig;
+                InstallerConfigs.SetupMethod = InstallMode.FailoverSynchronize;
             else if (rbChangeDbConnStr.Checked)
-                InstallerConfigs.SetupMethod = InstallMode.UpdateConnStr;
+                InstallerConfigs.SetupMethod = InstallMode.ChangeDbConnStr;
             else if (repairDtdBtn.Checked)
-                InstallerConfigs.SetupMethod = InstallMode.RepairDtdMigrationTags;
+                InstallerConfigs.SetupMethod = InstallMode.RepairDtd;
             else if (rbBackupMain.Checked)
-                InstallerConfigs.SetupMethod = InstallMode.BackupSCM;
+                InstallerConfigs.SetupMethod = InstallMode.CreateBackup;
             else if (rbBackupOther.Checked)
-                InstallerConfigs.SetupMethod = InstallMode.BackupNotifier;
+                InstallerConfigs.SetupMethod = InstallMode.UpdateBackup;
             else if (rbRestore.Checked)
-                InstallerConfigs.SetupMethod = InstallMode.Restore;
+                InstallerConfigs.SetupMethod = InstallMode.RestoreBackup;
 
             Log.Debug("Chosen Setup Method: {InstallerConfigsSetupMethod}", InstallerConfigs.SetupMethod);
             return true;

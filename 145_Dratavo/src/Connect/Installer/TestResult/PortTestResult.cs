@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Serilog;
 
 using Dratavo.Comm.Protocol;
+using Message = Dratavo.Comm.Protocol.Message;
 using Dratavo.Connect.Common.Certificate;
 using Dratavo.Connect.Installer.Properties;
 
@@ -45,19 +46,19 @@ internal class PortTestResult
 				subjectName.ToString());
 			switch (subjectName)
 			{
-				case CertificateSubjectName.CommonNameRest:
+				case CertificateSubjectName.SOTICONNECTPARest:
 					BaseInstallForm.InstallerConfigs.PARestTempCertPFX = cert;
 					break;
-				case CertificateSubjectName.CommonNameMqtt:
+				case CertificateSubjectName.SOTICONNECTPAMqtt:
 					BaseInstallForm.InstallerConfigs.PAMqttTempCertPFX = cert;
 					break;
-				case CertificateSubjectName.CommonNameMqttRpc:
+				case CertificateSubjectName.SOTICONNECTPAMqttRpc:
 					BaseInstallForm.InstallerConfigs.PAMqttRpcTempCertPFX = cert;
 					break;
-				case CertificateSubjectName.CommonNameSnmp:
+				case CertificateSubjectName.SOTICONNECTPASnmp:
 					BaseInstallForm.InstallerConfigs.PASnmpTempCertPFX = cert;
 					break;
-				case CertificateSubjectName.CommonNameOnvif:
+				case CertificateSubjectName.SOTICONNECTPAOnvif:
 					BaseInstallForm.InstallerConfigs.PAOnvifTempCertPFX = cert;
 					break;
 				default:

@@ -18,7 +18,7 @@ public static class UserInteractorFab
 
 		var interactionToRegister = new Dictionary<KnownInteractionCases, IUserInteractionCase>
 		{
-			{ KnownInteractionCases.DbRelatedExceptionCapture, new DbRelatedExceptionInteraction(interactor) }
+			{ KnownInteractionCases.DbRelatedException, new DbRelatedExceptionInteraction(interactor) }
 		};
 
 		foreach (var pair in interactionToRegister)

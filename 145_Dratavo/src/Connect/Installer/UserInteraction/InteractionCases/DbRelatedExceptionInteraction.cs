@@ -12,14 +12,14 @@ internal class DbRelatedExceptionInteraction : InteractionBase
 	{
 	}
 
-	public override KnownInteractionCases InteractionCaseId => KnownInteractionCases.DbRelatedExceptionCapture;
+	public override KnownInteractionCases InteractionCaseId => KnownInteractionCases.DbRelatedException;
 
 	/// <summary>
 	/// Always a Decision, so the user is offered Try Again or Abort. Only the exception message is
 	/// shown; operationName and retryCount are not.
 	/// </summary>
-	protected override (UserInteractionType interactionType, string message) BuildMessageForException(
+	protected override (UserInteractionType interactionType, string interactionInfoMessage) BuildMessageForException(
 		string operationName, int retryCount,
 		Exception exception) =>
-		(UserInteractionType.Decision, Resources.DBSQL_OperationFailed + ":" + Environment.NewLine + exception.Message);
+		(UserInteractionType.RecoverableIssue, Resources.DBSQL_OperationFailed + ":" + Environment.NewLine + exception.Message);
 }

@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.Installer {
+namespace Dratavo.Connect.Installer {
 
     /// <summary>
     /// Member order fixes the underlying values: BACK is 0, OTHER is 3.

@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.Installer.Common {
+namespace Dratavo.Connect.Installer.Common {
     public class MsConnectionUserInput
     {
         public string Ip { get; set; }

@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.Installer.Screens
+namespace Dratavo.Connect.Installer.Screens
 {
     partial class ConfigurePAClusterFinalBase
     {
@@ -51,7 +51,7 @@ namespace Dratavo.IoT.Installer.Screens
         /// </summary>
         private void InitializeComponent()
         {
-            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Dratavo.IoT.Installer.Screens.ConfigurePAClusterFinalBase));
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Dratavo.Connect.Installer.Screens.ConfigurePAClusterFinalBase));
             this.lblConfigure = new System.Windows.Forms.Label();
             this.lblTitle = new System.Windows.Forms.Label();
             this.btnViewLog = new System.Windows.Forms.Button();
@@ -198,7 +198,7 @@ namespace Dratavo.IoT.Installer.Screens
             // 
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
             this.BackColor = System.Drawing.SystemColors.ButtonHighlight;
-            this.BackgroundImage = global::Dratavo.IoT.Installer.Properties.Resources.installer_background;
+            this.BackgroundImage = global::Dratavo.Connect.Installer.Properties.Resources.installer_background;
             resources.ApplyResources(this, "$this");
             this.Controls.Add(this.flowLayoutPanelMain);
             this.Controls.Add(this.btnViewLog);

@@ -2,9 +2,9 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using Serilog;
-using Dratavo.IoT.Common;
+using Dratavo.Connect.Common;
 
-namespace Dratavo.IoT.Installer.Screens;
+namespace Dratavo.Connect.Installer.Screens;
 
 public class DBSQLTestUser : BaseInstallForm
 {
@@ -30,8 +30,8 @@ public class DBSQLTestUser : BaseInstallForm
     {
         this.InitializeComponent();
 
-        StyleButton(btnBack, Dratavo.IoT.Installer.ButtonTypeEnum.NEXT);
-        StyleButton(btnTest, Dratavo.IoT.Installer.ButtonTypeEnum.OTHER);
+        StyleButton(btnBack, Dratavo.Connect.Installer.ButtonTypeEnum.NEXT);
+        StyleButton(btnTest, Dratavo.Connect.Installer.ButtonTypeEnum.OTHER);
         lblTestResult.Text = "";
     }
 

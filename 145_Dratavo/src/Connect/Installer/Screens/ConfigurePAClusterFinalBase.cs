@@ -1,7 +1,7 @@
 using Serilog;
-using Dratavo.IoT.Common.Installer; using Dratavo.IoT.Installer.Properties;
+using Dratavo.Connect.Common.Installer; using Dratavo.Connect.Installer.Properties;
 
-namespace Dratavo.IoT.Installer.Screens;
+namespace Dratavo.Connect.Installer.Screens;
 
 public partial class ConfigurePAClusterFinalBase : BaseInstallForm
 {

@@ -3,10 +3,10 @@ using System.Windows.Forms;
 
 using Serilog;
 using System.Globalization;
-using Dratavo.IoT.Installer.Common;
-using Dratavo.IoT.Installer.Properties;
+using Dratavo.Connect.Installer.Common;
+using Dratavo.Connect.Installer.Properties;
 
-namespace Dratavo.IoT.Installer.Screens
+namespace Dratavo.Connect.Installer.Screens
 {
     public class Warning : BaseInstallForm
     {
@@ -41,7 +41,7 @@ namespace Dratavo.IoT.Installer.Screens
         /// </summary>
         private bool CheckIfSufficientSpaceAvailable()
         {
-            if (!Dratavo.IoT.Installer.Common.Installer.CheckIfSufficientSpaceAvailable(InstallerConfigs, out var availableSpaceStr, out string installSpaceStr, out var driveInfo))
+            if (!Dratavo.Connect.Installer.Common.Installer.CheckIfSufficientSpaceAvailable(InstallerConfigs, out var availableSpaceStr, out string installSpaceStr, out var driveInfo))
             {
                 var statusMsg = string.Format(
                     CultureInfo.CurrentCulture,

@@ -1,6 +1,6 @@
 using System.Drawing;
 using System.Windows.Forms;
-namespace Dratavo.IoT.Installer.Screens
+namespace Dratavo.Connect.Installer.Screens
 {
     partial class FileStoreServiceConfig
     {

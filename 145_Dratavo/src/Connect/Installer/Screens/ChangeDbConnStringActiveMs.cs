@@ -1,12 +1,12 @@
 #nullable enable
 
-using Dratavo.IoT.Installer.Common.Services.Clusterization;
-using Dratavo.IoT.ManagementServer.WebEntities.Cluster;
+using Dratavo.Connect.Installer.Common.Services.Clusterization;
+using Dratavo.Connect.ManagementServer.WebEntities.Cluster;
 using System.ComponentModel;
-using Dratavo.IoT.Installer.Properties;
+using Dratavo.Connect.Installer.Properties;
 using System.Threading.Tasks;
 
-namespace Dratavo.IoT.Installer.Screens
+namespace Dratavo.Connect.Installer.Screens
 {
     /// <summary>
     /// Screen that checks the configured database connection against every server instance in the

@@ -1,17 +1,16 @@
 using Serilog;
-using Dratavo.IoT.Common;
-using Dratavo.IoT.Common.Installer;
-using Dratavo.IoT.Common.InstallerHelper;
-using Dratavo.IoT.Common.LocalSettings;
-using Dratavo.IoT.Common.Settings;
-using Dratavo.IoT.Installer.Common;
-using Dratavo.IoT.Installer.Properties;
+using Dratavo.Connect.Common;
+using Dratavo.Connect.Common.Installer;
+using Dratavo.Connect.Common.LocalSettings;
+using Dratavo.Connect.Common.Settings;
+using Dratavo.Connect.Installer.Common;
+using Dratavo.Connect.Installer.Properties;
 using System;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-namespace Dratavo.IoT.Installer.Screens
+namespace Dratavo.Connect.Installer.Screens
 {
     public partial class FileStoreServiceConfig : BaseInstallForm
     {
@@ -36,15 +35,15 @@ namespace Dratavo.IoT.Installer.Screens
                     instance = new FileStoreServiceConfig();
                     instance.lblWarning.Text = "";
                     instance.lblWarning.ForeColor = ColorError;
-                    instance.txtContentPath.Text = Path.Combine(Dratavo.IoT.Common.LocalSettings.Paths.GetPathConnect(), "FileStore");
+                    instance.txtContentPath.Text = Path.Combine(Dratavo.Connect.Common.LocalSettings.Paths.GetPathConnect(), "FileStore");
                     // Only the log service port is seeded here; the cluster host name overrides
                     // the log address only when it is non-empty.
-                    instance.txtLSport.Text = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.LogService].ConfigInDbOverrides["ls_listen_port"];
+                    instance.txtLSport.Text = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTLS].ConfigInDbOverrides["ls_listen_port"];
                     if (!string.IsNullOrEmpty(InstallerConfigs.ClusterHostName))
                         instance.txtLSip.Text = InstallerConfigs.ClusterHostName;
                 }
 
-                var serviceConfig = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.FileStore];
+                var serviceConfig = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTFSS];
 
                 if (FsHostNamesFoundInMsDb)
                 {
@@ -60,7 +59,7 @@ namespace Dratavo.IoT.Installer.Screens
                 else
                 {
                     // Pulling settings in for upgrade
-                    if (InstallerConfigs.SetupMethod == InstallMode.Upgrade && serviceConfig.ConfigInDbOverrides.TryGetValue("RootFolderName", out var rootFolderName))
+                    if (InstallerConfigs.SetupMethod == InstallMode.UpdateVersion && serviceConfig.ConfigInDbOverrides.TryGetValue("RootFolderName", out var rootFolderName))
                     {
                         instance.txtContentPath.Text = rootFolderName;
                     }
@@ -106,7 +105,7 @@ namespace Dratavo.IoT.Installer.Screens
 
         private bool ValidateAndSaveChoices()
         {
-            var serviceConfig = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.FileStore];
+            var serviceConfig = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTFSS];
 
             if (!NotBlank(txtLSip, txtLSport, txtFSip, txtFSport, txtFSportNotSecured, txtContentPath, txtFsInstanceFqdn))
             {
@@ -115,7 +114,7 @@ namespace Dratavo.IoT.Installer.Screens
             }
 
             // Convert out mapped drive letters before ensure directory existence
-            var check = Pathing.GetUNCPath(Dratavo.IoT.Common.LocalSettings.Paths.AddConnectRootIfMisssing(txtContentPath.Text));
+            var check = Pathing.GetUNCPath(Dratavo.Connect.Common.LocalSettings.Paths.AddConnectRootIfMisssing(txtContentPath.Text));
             txtContentPath.Text = check;
             // Any failure to create the folder stops the page; no setting is written until the
             // folder exists.
@@ -176,12 +175,12 @@ namespace Dratavo.IoT.Installer.Screens
             {
                 Description = Resources.Fs_ChooseRootFolder_Title,
                 ShowNewFolderButton = true,
-                SelectedPath = Dratavo.IoT.Common.LocalSettings.Paths.AddConnectRootIfMisssing(txtContentPath.Text)
+                SelectedPath = Dratavo.Connect.Common.LocalSettings.Paths.AddConnectRootIfMisssing(txtContentPath.Text)
             };
 
             if (folderBrowserDialog.ShowDialog() == DialogResult.OK)
             {
-                var check = Pathing.GetUNCPath(Dratavo.IoT.Common.LocalSettings.Paths.AddConnectRootIfMisssing(folderBrowserDialog.SelectedPath));
+                var check = Pathing.GetUNCPath(Dratavo.Connect.Common.LocalSettings.Paths.AddConnectRootIfMisssing(folderBrowserDialog.SelectedPath));
                 txtContentPath.Text = check;
             }
         }
@@ -259,6 +258,6 @@ namespace Dratavo.IoT.Installer.Screens
             return null;
         }
         private static bool IsMsInstalled()
-            => InstallerConfigs.ServiceConfigs[ServiceNamesEnum.ManagementService].Install;
+            => InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install;
     }
 }

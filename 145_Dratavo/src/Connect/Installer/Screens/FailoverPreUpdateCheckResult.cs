@@ -1,6 +1,6 @@
-using Dratavo.IoT.Installer.Common.Services.Clusterization;
+using Dratavo.Connect.Installer.Common.Services.Clusterization;
 
-namespace Dratavo.IoT.Installer.Screens;
+namespace Dratavo.Connect.Installer.Screens;
 
 internal class FailoverPreUpdateCheckResult
 {

@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using Serilog;
-using Dratavo.IoT.Common.Installer;
-using Dratavo.IoT.Installer.Properties;
-namespace Dratavo.IoT.Installer.Screens
+using Dratavo.Connect.Common.Installer;
+using Dratavo.Connect.Installer.Properties;
+namespace Dratavo.Connect.Installer.Screens
 {
     public class TypicalOrCustom : BaseInstallForm
     {
@@ -62,7 +62,7 @@ namespace Dratavo.IoT.Installer.Screens
             foreach (var srvName in Enum.GetValues<ServiceNamesEnum>())
             {
                 var srvNameFull = srvName.ToString();
-                if(srvNameFull.StartsWith("SOTICONNECTSIM") || srvName == ServiceNamesEnum.SOTICONNECTMONITORING)
+                if(srvNameFull.StartsWith("SOTICONNECTSIM"))
                 {
                     exclusionsTypicalInstall.Add(srvNameFull);
                 }

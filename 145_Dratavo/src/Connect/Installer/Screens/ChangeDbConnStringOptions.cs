@@ -3,7 +3,7 @@
 using System.ComponentModel;
 using Serilog;
 
-namespace Dratavo.IoT.Installer.Screens
+namespace Dratavo.Connect.Installer.Screens
 {
     /// <summary>
     /// Screen choosing whether the connection change targets only the local offline server or the
