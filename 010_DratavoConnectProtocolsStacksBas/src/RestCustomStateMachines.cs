@@ -56,7 +56,9 @@ public static class RestCustomStateMachines
         DeletingExisting,
         UploadingNew,
         ExitSuccess,
-        ExitFailed
+        ExitFailed,
+        // A terminal state the REST adapter's deploy orchestrator reports as success.
+        Completed
     }
 
     /// <summary>
@@ -71,6 +73,8 @@ public static class RestCustomStateMachines
         { new(EpsonCertificateState.FetchingCurrentList, EpsonCertificateCommand.Error), EpsonCertificateState.ExitFailed },
         { new(EpsonCertificateState.DeletingExisting, EpsonCertificateCommand.Success), EpsonCertificateState.UploadingNew },
         { new(EpsonCertificateState.DeletingExisting, EpsonCertificateCommand.Error), EpsonCertificateState.ExitFailed },
+        // Nothing had to be deleted, so the new certificate was uploaded in this step.
+        { new(EpsonCertificateState.DeletingExisting, EpsonCertificateCommand.HaveFreeCapacity), EpsonCertificateState.ExitSuccess },
         { new(EpsonCertificateState.UploadingNew, EpsonCertificateCommand.Success), EpsonCertificateState.ExitSuccess },
         { new(EpsonCertificateState.UploadingNew, EpsonCertificateCommand.Error), EpsonCertificateState.ExitFailed }
     };

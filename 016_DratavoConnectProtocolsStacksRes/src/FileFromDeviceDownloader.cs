@@ -122,7 +122,7 @@ public class FileFromDeviceDownloader
                 var fileName = DateTime.UtcNow.ToString("yyyyMMddHHmmssfff") + DefaultFileExtension;
                 var mediaType = response.Content.Headers.ContentType?.MediaType ?? string.Empty;
                 // 14 is CSV
-                var isText = msgDefs.RequestProcessing == RequestProcessingFlag.FileCSV;
+                var isText = msgDefs.RequestProcessing == RequestProcessingFlag.DownloadTextResponse;
                 var chunks = StreamDataInChunksAsync(response, isText, fileName, mediaType, purpose);
 
                 return new ChunkedResult() { Response = response, Chunks = chunks, Message = "Started file download", IsError = false };
@@ -248,7 +248,7 @@ public class FileFromDeviceDownloader
         AuthorizationType authType, CancellationToken cancellationToken)
     {
         using var requestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
-        if (authType == AuthorizationType.DigestAuth)
+        if (authType == AuthorizationType.Digest)
         {
             return await client.SendWithDigestAuthAsync(settings.ApiKey, settings.ApiSecret, requestMessage, cancellationToken);
         }

@@ -92,9 +92,9 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
         {
             HttpResponseMessage response = null;
 
-            if (msgDefs.RequestProcessing == RequestProcessingFlag.None ||
+            if (msgDefs.RequestProcessing == RequestProcessingFlag.Regular ||
                 msgDefs.RequestProcessing == RequestProcessingFlag.ResetDevice ||
-                msgDefs.RequestProcessing == RequestProcessingFlag.Restart)
+                msgDefs.RequestProcessing == RequestProcessingFlag.Reboot)
             {
                 if (!await CheckDeviceCredentialsAsync(apidefs, settings))
                 {
@@ -117,7 +117,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
                     response = await SendHttpClientRequestAsync(msgDefs, apidefs.AuthorizationType, settings, objList, existingPayloadStream);
                 }
 
-                if (msgDefs.RequestType == RequestType.HttpWebRequest)
+                if (msgDefs.RequestType == RequestType.WebRequest)
                 {
                     response = await SendWebRequestRequestAsync(msgDefs, objList);
                 }
@@ -360,7 +360,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
 
                     try
                     {
-                        if (authType is AuthorizationType.DigestAuthorization)
+                        if (authType is AuthorizationType.Digest)
                         {
                             response = await Client.SendWithDigestAuthAsync(restSettings.ApiKey, restSettings.ApiSecret, requestMessage, cts.Token);
                         }
@@ -417,11 +417,11 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
         {
             switch (apidefs.AuthorizationType)
             {
-                case AuthorizationType.None:
+                case AuthorizationType.NoSecurity:
                     return true;
 
-                case AuthorizationType.BasicAuthorization:
-                case AuthorizationType.DigestAuthorization:
+                case AuthorizationType.Basic:
+                case AuthorizationType.Digest:
                     if (!string.IsNullOrEmpty(settings?.ApiKey) && !string.IsNullOrEmpty(settings.ApiSecret))
                     {
                         return true;
@@ -429,7 +429,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
 
                     break;
 
-                case AuthorizationType.BearerToken:
+                case AuthorizationType.Token:
                     if (!string.IsNullOrEmpty(settings?.Token))
                     {
                         return true;
@@ -469,7 +469,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
             {
                 if (settings.Token == null)
                 {
-                    return await GetAuthorizationTokenAsync(apidefs, settings, RequestProcessingFlag.GetToken);
+                    return await GetAuthorizationTokenAsync(apidefs, settings, RequestProcessingFlag.Token);
                 }
 
                 var timeRemaining = (settings.ExpirationTime - DateTimeOffset.UtcNow).TotalSeconds;
@@ -478,7 +478,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
                     return settings.Token;
                 }
 
-                return await GetAuthorizationTokenAsync(apidefs, settings, RequestProcessingFlag.RefreshToken);
+                return await GetAuthorizationTokenAsync(apidefs, settings, RequestProcessingFlag.TokenRefresh);
             }
             finally
             {
@@ -583,7 +583,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
                     };
                 }
 
-                if (msgDefs.InputType == InputType.Json && payloadBuilder.HasNoPayload)
+                if (msgDefs.InputType == InputType.Mandatory && payloadBuilder.HasNoPayload)
                 {
                     Log.Error("No payload found");
                     return new HttpResponseMessage(HttpStatusCode.BadRequest)

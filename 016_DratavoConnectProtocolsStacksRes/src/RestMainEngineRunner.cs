@@ -82,7 +82,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
         {
             // Only a model adapter uses the language converter, so it is initialised before the
             // base run starts the handlers that may depend on it.
-            if (RestStateObject.Instance.PaPurpose == ProtocolAdapterPurpose.ModelAdapter)
+            if (RestStateObject.Instance.PaPurpose == ProtocolAdapterPurpose.DirectPrint)
             {
                 await RestStateObject.Instance.LanguageConverterService.InitAsync();
             }
@@ -105,15 +105,15 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
 
             RestHttpConnection = new RestHttpConnection();
             RestHttpConnection.AddListener(this.MessageHandler);
-            RestMessageHandler.AddConnection(RestHttpConnection, ConnectionType.HTTP);
-            RestMessageHandler.AddConnection(TEConnection, ConnectionType.TE);
+            RestMessageHandler.AddConnection(RestHttpConnection, ConnectionType.Http);
+            RestMessageHandler.AddConnection(TEConnection, ConnectionType.TransactionEngine);
 
             CustomCertificateDeployActions customCertificateDeployActions = new CustomCertificateDeployActions();
             CustomCertificateDeployOrchestrator = new CustomCertificateDeployOrchestrator(customCertificateDeployActions);
-            CustomCertificateDeployOrchestrator.AddConnection(RestHttpConnection, ConnectionType.HTTP);
+            CustomCertificateDeployOrchestrator.AddConnection(RestHttpConnection, ConnectionType.Http);
 
             WhrHandler = new WebhookReceiverHandler();
-            WhrHandler.AddConnection(TEConnection, ConnectionType.TE);
+            WhrHandler.AddConnection(TEConnection, ConnectionType.TransactionEngine);
             WhrHandler.AddCertificateDeployOrchestartor(CustomCertificateDeployOrchestrator);
 
             RestMessageHandler.SetWebhookReceiverHandler(WhrHandler);
@@ -126,28 +126,28 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
             TcpConnection = new TcpConnection.TcpConnection();
             TcpMessageHandler = new TcpMessageHandler();
             TcpConnection.AddListener(TcpMessageHandler);
-            TcpMessageHandler.AddConnection(TcpConnection, ConnectionType.TCP);
-            TcpMessageHandler.AddConnection(TEConnection, ConnectionType.TE);
+            TcpMessageHandler.AddConnection(TcpConnection, ConnectionType.Tcp);
+            TcpMessageHandler.AddConnection(TEConnection, ConnectionType.TransactionEngine);
 
             UserManagementActions userManagementActions = new UserManagementActions();
             UserManagementOrchestrator = new UserManagementOrchestrator(userManagementActions);
-            UserManagementOrchestrator.AddConnection(RestHttpConnection, ConnectionType.HTTP);
+            UserManagementOrchestrator.AddConnection(RestHttpConnection, ConnectionType.Http);
             ((UserManagementHandler)MessageHandler).AddUserManagementOrchestrator(UserManagementOrchestrator);
-            ((UserManagementHandler)MessageHandler).AddConnection(RestHttpConnection, ConnectionType.HTTP);
+            ((UserManagementHandler)MessageHandler).AddConnection(RestHttpConnection, ConnectionType.Http);
             ((UserManagementHandler)MessageHandler).SetNextHandler(RestMessageHandler);
 
             // TcpMessageHandler is the last link unless the model adapter branch below appends the
             // print handler.
             RestMessageHandler.SetNextHandler(TcpMessageHandler);
 
-            if (RestStateObject.Instance.PaPurpose == ProtocolAdapterPurpose.ModelAdapter)
+            if (RestStateObject.Instance.PaPurpose == ProtocolAdapterPurpose.DirectPrint)
             {
                 PrintMessageHandler = new Print.PrintMessageHandler();
                 // The print handler listens on the same TCP connection as TcpMessageHandler, so
                 // both receive its messages.
                 TcpConnection.AddListener(PrintMessageHandler);
-                PrintMessageHandler.AddConnection(PSConnection, ConnectionType.PS);
-                PrintMessageHandler.AddConnection(TcpConnection, ConnectionType.TCP);
+                PrintMessageHandler.AddConnection(PSConnection, ConnectionType.PrintServer);
+                PrintMessageHandler.AddConnection(TcpConnection, ConnectionType.Tcp);
                 TcpMessageHandler.SetNextHandler(PrintMessageHandler);
             }
         }

@@ -10,7 +10,6 @@ using Dratavo.Connect.Common.Logging;
 using Dratavo.Connect.Common.JsonXmlUtilities;
 using Dratavo.Connect.Common.NetworkInventory;
 using Dratavo.Connect.Protocols.Stacks.Base;
-using Dratavo.Connect.Protocols.Stacks.Base.Amendments;
 using Dratavo.Connect.Protocols.Stacks.Base.Communication;
 using Dratavo.Connect.Protocols.Stacks.Rest.Utilities;
 using Dratavo.Connect.Protocols.Stacks.Rest.Webhook;
@@ -19,8 +18,6 @@ using Dratavo.Connect.Protocols.Utilities.Messages;
 using Dratavo.Connect.Protocols.Utilities.NetworkLocator;
 using Dratavo.Connect.Protocols.Utilities.PACommon;
 using Dratavo.Connect.Protocols.Utilities.PACommon.Connections;
-using Dratavo.Connect.Protocols.Utilities.PACommon.Data;
-using Dratavo.Connect.Protocols.Utilities.Settings;
 using Dratavo.Connect.Protocols.Utilities.PACommon.PayloadParser;
 
 namespace Dratavo.Connect.Protocols.Stacks.Rest;
@@ -139,14 +136,14 @@ public partial class RestMessageHandler : BaseMessageHandler<RestAPI, ReqRespDef
     #region Certificate Refreshing
     protected override bool IsValidCertificateDestinationComponent(ComponentType certComponent)
     {
-        return certComponent == ComponentType.API || certComponent == ComponentType.WEBHOOK_RECEIVER;
+        return certComponent == ComponentType.RestProtocolInstance || certComponent == ComponentType.WebhookReceiver;
     }
 
     protected override void FinalizeCertificateActivationAndUpdateAppSettings(X509Certificate2 cert, string certDestination, string certPassword, X509Certificate2 rootCert, string rootCertDestination, ComponentType componentConnectedTo, ComponentType componentConnectedFrom)
     {
         // Webhook receiver certificates only replace the HTTP service certificate; the base
         // handling and the Connect CA cache update below are skipped for them.
-        if (componentConnectedFrom == ComponentType.WEBHOOK_RECEIVER)
+        if (componentConnectedFrom == ComponentType.WebhookReceiver)
         {
             UpdateWebhookReceiverHttpCert(cert, certPassword);
             return;
@@ -243,7 +240,7 @@ public partial class RestMessageHandler : BaseMessageHandler<RestAPI, ReqRespDef
 
         // The connection is marked up only after discovery succeeds and before the subscriptions
         // run.
-        msg.SetConnectionStatus(ConnectionStatusEvent.CONNECTION_UP);
+        msg.SetConnectionStatus(ConnectionStatusEvent.ProtocolInstanceConnected);
 
         await FinalizeValidatingRegistrationAsync(apiDefinitions, discoverDefinition, registrationSettings).ConfigureAwait(false);
 

@@ -18,6 +18,7 @@ using Dratavo.Connect.Protocols.Stacks.Rest.Webhook;
 using Dratavo.Connect.Protocols.Utilities.Messages;
 using Dratavo.Connect.Protocols.Utilities.PACommon;
 using Dratavo.Connect.Protocols.Utilities.PACommon.Connections;
+using Dratavo.Connect.Protocols.Utilities.PACommon.PayloadParser;
 
 namespace Dratavo.Connect.Protocols.Stacks.Rest;
 
@@ -91,7 +92,7 @@ public partial class RestMessageHandler : BaseMessageHandler<RestAPI, ReqRespDef
                 return null;
             }
 
-            PayloadParser.ResponseState responseState = RestDataParser.Parse(tdata.Result, msgDefs, objList, out _);
+            ResponseState responseState = RestDataParser.Parse(tdata.Result, msgDefs, objList, out _);
             if (responseState.IsError)
             {
                 Log.Error($"Error response {responseState.ErrorMsg} for a service message {msgDefs.Name}");
@@ -159,7 +160,7 @@ public partial class RestMessageHandler : BaseMessageHandler<RestAPI, ReqRespDef
 
         bool atLeastOneDeviceDiscovered = false;
         var scheduleMessages =
-            apiDefinitions.MessageDefinitionsById.Values.Where(d => d.RequestProcessing == RequestProcessingFlag.Discover);
+            apiDefinitions.MessageDefinitionsById.Values.Where(d => d.RequestProcessing == RequestProcessingFlag.DiscoverDevices);
         foreach (ReqRespDefinition messageDefinition in scheduleMessages)
         {
             // The non-short-circuit | ensures every Discover definition is processed even after
@@ -324,7 +325,7 @@ public partial class RestMessageHandler : BaseMessageHandler<RestAPI, ReqRespDef
     {
         // this action will not have an API Instance ID; we have no way of identifying the instance that actually received the request;
         // so the best we can do is search using all instances
-        return await ProcessSearchNewDevicesInternalAsync(msg, apiDefinitions, RequestProcessingFlag.Search | RequestProcessingFlag.SearchNewDevices);
+        return await ProcessSearchNewDevicesInternalAsync(msg, apiDefinitions, RequestProcessingFlag.SearchNewDevices | RequestProcessingFlag.SearchNewDevices);
     }
 
     protected async Task<InputNG> ProcessSearchNewDevicesInternalAsync(InputNG msg, RestAPI apiDefinitions, RequestProcessingFlag messageFlag)
@@ -333,7 +334,7 @@ public partial class RestMessageHandler : BaseMessageHandler<RestAPI, ReqRespDef
         if (messageDefinition is null)
         {
             // no message definition found, return early with success and run a new device detection routine in the background
-            _ = Task.Run(() => TryFindAndRegisterNewDeviceApiInstancesForSearchAsync(msg, apiDefinitions).ConfigureAwait(false));
+            _ = Task.Run(() => PerformApiSearchAsync(msg, apiDefinitions).ConfigureAwait(false));
             return Success("Search for new devices started...");
         }
 

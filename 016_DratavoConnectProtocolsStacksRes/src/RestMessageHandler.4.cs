@@ -11,24 +11,19 @@ using Dratavo.Connect.Common;
 using Dratavo.Connect.Common.Definitions;
 using Dratavo.Connect.Common.Definitions.DataTypes;
 using Dratavo.Connect.Common.Logging;
-using Dratavo.Connect.Protocols.PrintServer;
 using Dratavo.Connect.Protocols.Stacks.Base;
 using Dratavo.Connect.Protocols.Stacks.Base.Communication;
 using Dratavo.Connect.Protocols.Stacks.Base.ParserObjects;
 using Dratavo.Connect.Protocols.Stacks.Rest.BulkImportHandlers;
-using Dratavo.Connect.Protocols.Stacks.Rest.NetworkScan;
 using Dratavo.Connect.Protocols.Stacks.Rest.Print;
 using Dratavo.Connect.Protocols.Stacks.Rest.Utilities;
 using Dratavo.Connect.Protocols.Stacks.Rest.Webhook;
-using Dratavo.Connect.Protocols.Utilities.ConfigurationFeatures;
 using Dratavo.Connect.Protocols.Utilities.Messages;
-using Dratavo.Connect.Protocols.Stacks.Rest.ApiDefinitionLoader;
 using Dratavo.Connect.Protocols.Utilities.NetworkLocator;
 using Dratavo.Connect.Protocols.Utilities.PACommon;
 using Dratavo.Connect.Protocols.Utilities.PACommon.Connections;
 using Dratavo.Connect.Protocols.Utilities.PACommon.PayloadParser;
 using Dratavo.PrintServer.Common.LanguageConverter;
-using ConnectDevice = Dratavo.Connect.Common.Messages.Device;
 
 namespace Dratavo.Connect.Protocols.Stacks.Rest
 {
@@ -80,7 +75,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
                 if (!await ValidateRegistrationAsync(msg, apiDefs, settings).ConfigureAwait(false))
                 {
                     var errorMessage = new PACustomAlertMessage("Registration failed for an API instance at " + settings.ApiIpAddress,
-                        PAErrorCode.Generic_Failure, ConnectionStatusEvent.Other);
+                        PAErrorCode.RegistrationFailed, ConnectionStatusEvent.None);
 
                     var customAlertMsg = new InputNG("PACustomAlert", ConnectionInfo.Default)
                     {
@@ -214,7 +209,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
 
         protected override async Task<InputNG?> UpdateConnectRootCertificateForProtocolInstanceAsync(InputNG msg, RestAPI apiDefinitions)
         {
-            ReqRespDefinition? messageDefinition = apiDefinitions.GetMessageDef(RequestProcessingFlag.UpdateConnectRootCertificateFile);
+            ReqRespDefinition? messageDefinition = apiDefinitions.GetMessageDef(RequestProcessingFlag.UpdateConnectRootCertificate);
             if (messageDefinition == null)
             {
                 return Error("Cannot find message for updating connect root certificate");
@@ -257,7 +252,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
 
         protected override async Task<InputNG?> UpdateFileStoreRootCertificateForProtocolInstanceAsync(InputNG msg, RestAPI apiDefinitions)
         {
-            ReqRespDefinition? messageDefinition = apiDefinitions.GetMessageDef(RequestProcessingFlag.UpdateFilestoreRootCertificateFile);
+            ReqRespDefinition? messageDefinition = apiDefinitions.GetMessageDef(RequestProcessingFlag.UpdateFileStoreRootCertificate);
             if (messageDefinition == null)
             {
                 return Error("Cannot find message for updating filestore root certificate");
@@ -309,7 +304,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
                 return Error("Unknown message " + msg.MessageId);
             }
 
-            if (messageDefinition.RequestProcessing == RequestProcessingFlag.NoActionAvailable)
+            if (messageDefinition.RequestProcessing == RequestProcessingFlag.NotSupported)
             {
                 return Error($"Action {msg.MessageId} is not supported by device {msg.DeviceId} of type {msg.DeviceType}");
             }
@@ -320,25 +315,25 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
                 return Error($"Protocol stack is not initialized: for instance {msg.ApiInstanceId} of API {msg.ApiId}");
             }
 
-            if (messageDefinition.RequestProcessing == RequestProcessingFlag.PushFirmwareUpdate)
+            if (messageDefinition.RequestProcessing == RequestProcessingFlag.DownloadFirmwareFileFromFilestoreAndPushToDevice)
             {
                 _ = Task.Run(async () => await ProcessPushFirmwareUpdateAsync(msg, settings, apiDefinitions, messageDefinition));
                 return null;
             }
 
-            if (messageDefinition.RequestProcessing == RequestProcessingFlag.CustomDeployCertificate)
+            if (messageDefinition.RequestProcessing == RequestProcessingFlag.CustomCertificateDeploy)
             {
                 _ = Task.Run(async () => await ProcessCustomDeployCertificateAsync(msg, settings, messageDefinition));
                 return null;
             }
 
-            if (messageDefinition.RequestProcessing is RequestProcessingFlag.GetTextResponse or RequestProcessingFlag.GetChunkedBinaryResponse)
+            if (messageDefinition.RequestProcessing is RequestProcessingFlag.DownloadTextResponse or RequestProcessingFlag.DownloadBinaryResponse)
             {
                 _ = Task.Run(async () => await ProcessDeviceActionRequestAndHandleTextOrBinaryResponseAsync(msg, settings, apiDefinitions, messageDefinition));
                 return null;
             }
 
-            if (messageDefinition.RequestProcessing == RequestProcessingFlag.PushFileFromFilestore)
+            if (messageDefinition.RequestProcessing == RequestProcessingFlag.DownloadFileFromFilestoreAndPushToDevice)
             {
                 _ = Task.Run(async () => await ProcessDeviceActionPushFileFromFilestoreAsync(msg, settings, apiDefinitions, messageDefinition));
                 return null;

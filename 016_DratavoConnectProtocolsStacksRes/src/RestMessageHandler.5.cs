@@ -7,7 +7,6 @@ using Dratavo.Connect.Common.JsonXmlUtilities;
 using Dratavo.Connect.Common.Logging;
 using Dratavo.Connect.Protocols.Stacks.Base;
 using Dratavo.Connect.Protocols.Stacks.Base.Communication;
-using Dratavo.Connect.Protocols.Stacks.Base.Managers;
 using Dratavo.Connect.Protocols.Stacks.Base.ParserObjects;
 using static Dratavo.Connect.Protocols.Stacks.Base.RestCustomStateMachines;
 using Dratavo.Connect.Protocols.Stacks.Base.Statistics;
@@ -47,7 +46,7 @@ public partial class RestMessageHandler : BaseMessageHandler<RestAPI, ReqRespDef
    /// Registers every instance in the batch, then discovers devices on the newly registered ones.
    /// Returns the number of discovered instances and the addresses that failed either step.
    /// </summary>
-   private async Task<(int, IEnumerable<string>)> RegisterAndDiscoverBatch(IEnumerable<RestSettings> batch, RestAPI apiDefinitions,
+   private async Task<(int SuccessCount, IEnumerable<string> FailureApiInstanceIDs)> RegisterAndDiscoverBatch(IEnumerable<RestSettings> batch, RestAPI apiDefinitions,
       InputNG msg)
    {
       var successCount = 0;
@@ -119,7 +118,7 @@ public partial class RestMessageHandler : BaseMessageHandler<RestAPI, ReqRespDef
          if (apiDefinitions.RateLimitingOptions != null)
          {
             rateLimitLease = await RestStateObject.Instance.RateLimitingModule.
-               AcquireLeaseAsync(msg.ApiId, msg.ApiInstanceId).ConfigureAwait(false);
+               AcquireLeaseAsync(msg.ApiId, msg.ApiInstanceId, 1).ConfigureAwait(false);
             if (rateLimitLease == null || !rateLimitLease.IsAcquired)
             {
                // A null or unacquired lease is rejected before any HTTP call is made.
@@ -228,14 +227,14 @@ public partial class RestMessageHandler : BaseMessageHandler<RestAPI, ReqRespDef
          {
             if (parserResult.IsDeviceDisconnected == true)
             {
-               connectionStatusEvent = ConnectionStatusEvent.Disconnected;
+               connectionStatusEvent = ConnectionStatusEvent.DisconnectedMessage;
                // The disconnect notice is sent before any error or success result, so it goes out
                // even when the parse also failed.
                SendDisconnectedMessage(msg, parserResult.Result, connectionStatusEvent);
             }
             else
             {
-               connectionStatusEvent = ConnectionStatusEvent.Reconnected;
+               connectionStatusEvent = ConnectionStatusEvent.ConnectedMessage;
             }
          }
 
@@ -262,7 +261,7 @@ public partial class RestMessageHandler : BaseMessageHandler<RestAPI, ReqRespDef
                return null; // no response
             case RequestProcessingFlag.DeviceAction:
             case RequestProcessingFlag.DeviceDataTunnel:
-            case RequestProcessingFlag.None:
+            case RequestProcessingFlag.Regular:
                rmsgForSuccess = BuildSuccessMessage(rmsgForSuccess, apiDefinitions, messageDefinition, parserResult, connectionStatusEvent);
                return rmsgForSuccess;
             case RequestProcessingFlag.DownloadFileFromDevice:
@@ -314,7 +313,7 @@ public partial class RestMessageHandler : BaseMessageHandler<RestAPI, ReqRespDef
    /// its string form. Otherwise the JSON node is sent as it is.
    /// </summary>
    private InputNG BuildSuccessMessage(InputNG rmsgForSuccess, RestAPI apiDefinitions, ReqRespDefinition messageDefinition,
-      PayloadParser.ResponseState state, ConnectionStatusEvent connectionStatusEvent)
+      ResponseState state, ConnectionStatusEvent connectionStatusEvent)
    {
       connectionStatusEvent = CalculateSuccessConnectionStatusEvent(apiDefinitions.ApiType, connectionStatusEvent);
       rmsgForSuccess.Resource = messageDefinition.SuccessResponseMessageId == "Success"
@@ -402,7 +401,7 @@ public partial class RestMessageHandler : BaseMessageHandler<RestAPI, ReqRespDef
          }
 
          sm = new StateMachine<EpsonCertificateState, EpsonCertificateCommand, JsonNode>(
-            EpsonCertificateReplaceTransitions, lr, EpsonCertificateState.Start);
+            EpsonCertificateReplaceTransitions, lr, EpsonCertificateState.FetchingCurrentList);
          sm.SetData(msg.Resource);
          if (!CustomCertificateDeployOrchestrator.TrySetStateMachine(msg.DeviceId, sm))
          {

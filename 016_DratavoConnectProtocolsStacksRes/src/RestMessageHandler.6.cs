@@ -27,7 +27,7 @@ using Dratavo.Connect.Protocols.Utilities.PACommon;
 using Dratavo.Connect.Protocols.Utilities.PACommon.Connections;
 using Dratavo.Connect.Protocols.Utilities.PACommon.PayloadParser;
 using Dratavo.Connect.Protocols.Utilities.Messages;
-using Dratavo.Connect.Protocols.Stacks.Base.RestCustomStateMachines;
+using static Dratavo.Connect.Protocols.Stacks.Base.RestCustomStateMachines;
 using Dratavo.Connect.Protocols.Stacks.Rest.Certificates;
 using Dratavo.Connect.Protocols.Stacks.Rest.Certificates.CustomCertificateDeployModels;
 using Dratavo.Connect.Protocols.Stacks.Rest.StateMachines;
@@ -45,7 +45,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
 
 			if (!firmwareUpdateState)
 			{
-				var resp = Error("Another firmware update for this device is in progress.", addStatusCode: false);
+				var resp = Error("Another firmware update for this device is in progress.");
 				await SendDeviceActionResponseAsync(resp, msg);
 				return;
 			}
@@ -65,7 +65,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
 
 				async Task start()
 				{
-					var firmwareStateMachine = new StateMachine<FirmwareState, FirmwareCommand, InputNG>(FirmwareUpdateTransitions, messageDefinition.Response.LongRunningResponse, FirmwareState.DownloadFile);
+					var firmwareStateMachine = new StateMachine<FirmwareState, FirmwareCommand, InputNG>(FirmwareUpdateTransitions, messageDefinition.Response.LongRunningResponse, FirmwareState.Ready);
 
 					// If the state machine cannot be attached to the pending entry, nothing runs
 					// and the device stays in the pending set.
@@ -100,7 +100,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
 		{
 			// Moves the machine out of its initial DownloadFile state before the handler loop
 			// starts.
-			st.MoveNext(FirmwareCommand.StartProcessing);
+			st.MoveNext(FirmwareCommand.Start);
 
 			// Shared parser inputs for every request issued during this run.
 			var objList = new List<BaseParserObject> { msg, settings };
@@ -141,7 +141,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
 			{
 				switch (st.CurrentState)
 				{
-					case FirmwareState.UploadFile:
+					case FirmwareState.DownloadFirmware:
 					{
 						var (fileUrl, fileName) = ValidateFileStoreInput(msg, "File");
 
@@ -155,9 +155,9 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
 						HandleAsynchronousExecutionResult(fwUpdateResult, msgDef);
 						return true;
 					}
-					case FirmwareState.RebootDevice:
+					case FirmwareState.ApplyFirmware:
 					{
-						if (!apiDef.TryGetMessageDef(RequestProcessingFlag.PushFirmwareUpdateReboot, out var rebootDef))
+						if (!apiDef.TryGetMessageDef(RequestProcessingFlag.Reboot, out var rebootDef))
 						{
 							throw new Exception("Failed to apply firmware because reboot definition not found");
 						}
@@ -166,7 +166,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
 						HandleAsynchronousExecutionResult(rebootResult, rebootDef);
 						return true;
 					}
-					case FirmwareState.WaitForDelay:
+					case FirmwareState.WaitFirmwareEvent:
 					{
 						var delay = RestStateObject.Instance.FirmwareUpdateSettings.UpdateDelayCheckSeconds;
 						Log.Debug($"Waiting {delay}s before checking firmware...");
@@ -180,7 +180,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
 
 						return false;
 					}
-					case FirmwareState.Finish:
+					case FirmwareState.Exit:
 					{
 						// Data can be null when no result was recorded; in that case nothing is
 						// sent. The pending entry is not removed here.
@@ -208,6 +208,18 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
 
 				SendResponseToServerConnectionHandler(result, msg, this);
 				return false;
+			}
+		}
+
+		/// <summary>
+		/// The device reports the outcome of an asynchronous request later, in an alert; a request that
+		/// already failed here ends the run through the caller's exception handling.
+		/// </summary>
+		private static void HandleAsynchronousExecutionResult(TResult result, ReqRespDefinition msgDef)
+		{
+			if (result == null || result.IsError)
+			{
+				throw new Exception($"Request '{msgDef.Name}' failed: {result?.Result}");
 			}
 		}
 
@@ -290,11 +302,11 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
 
 		public override Task<bool> HandleMessageAsync(ServerConnectionEvent data, IListenerManager sender)
 		{
-			if (data.EventType == ServerConnectionEventType.AckReceived)
+			if (data.EventType == ServerConnectionEventType.Ack)
 			{
 				RestStateObject.Instance.NewDeviceHelper?.OnAckReceived(data.AckId);
 			}
-			else if (data.EventType == ServerConnectionEventType.ConnectionChanged)
+			else if (data.EventType == ServerConnectionEventType.ActiveTeConnectionStatusChanged)
 			{
 				RestStateObject.Instance.NewDeviceHelper?.OnTransactionEngineConnectionChange();
 				// When the server connection changes, running downloads from devices are
@@ -366,7 +378,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
 			}
 		}
 
-		public override void AddConnection(IConnection connection, ConnectionType type = ConnectionType.Default)
+		public override void AddConnection(IConnection connection, ConnectionType type = ConnectionType.TransactionEngine)
 		{
 			if (type == ConnectionType.Http)
 			{
@@ -384,7 +396,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
 			CustomCertificateDeployOrchestrator.OnCompleted += OnCertDeployCompleted;
 		}
 
-		public override IConnection GetConnection(ConnectionType type = ConnectionType.Default)
+		public override IConnection GetConnection(ConnectionType type = ConnectionType.TransactionEngine)
 		{
 			if (type == ConnectionType.Http)
 			{
@@ -394,7 +406,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
 			return base.GetConnection(type);
 		}
 
-		public override void RemoveConnection(ConnectionType type = ConnectionType.Default)
+		public override void RemoveConnection(ConnectionType type = ConnectionType.TransactionEngine)
 		{
 			if (type == ConnectionType.Http)
 			{

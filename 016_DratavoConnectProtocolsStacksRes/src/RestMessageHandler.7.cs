@@ -1,18 +1,13 @@
-using Dratavo.Connect.Common.CommCommon;
 using Dratavo.Connect.Common.Definitions;
+using Dratavo.Connect.Common.Definitions.DataTypes;
 using Dratavo.Connect.Common.Definitions.FileStoreModels;
-using Dratavo.Connect.Common.FileStore;
-using Dratavo.Connect.Common.JsonXMLUtilities;
 using Dratavo.Connect.Common.Logging;
-using Dratavo.Connect.Common.Utils;
 using Dratavo.Connect.Protocols.Stacks.Base;
 using Dratavo.Connect.Protocols.Stacks.Base.Communication;
-using Dratavo.Connect.Protocols.Stacks.Base.CustomValidations;
 using Dratavo.Connect.Protocols.Stacks.Base.ParserObjects;
-using Dratavo.Connect.Protocols.Stacks.Base.RestCustomStateMachines;
+using static Dratavo.Connect.Protocols.Stacks.Base.RestCustomStateMachines;
 using Dratavo.Connect.Protocols.Stacks.Base.Statistics;
 using Dratavo.Connect.Protocols.Stacks.Rest.Certificates;
-using Dratavo.Connect.Protocols.Stacks.Rest.Controllers;
 using Dratavo.Connect.Protocols.Stacks.Rest.Utilities;
 using Dratavo.Connect.Protocols.Stacks.Rest.Webhook;
 using Dratavo.Connect.Protocols.Utilities.Messages;
@@ -25,8 +20,7 @@ using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
-using static Dratavo.Connect.Common.CommCommon.DratavoUtilities;
-using static Dratavo.Connect.Protocols.Stacks.Rest.Certificates.CustomCertificateDeployModels;
+using Dratavo.Connect.Protocols.Stacks.Rest.Certificates.CustomCertificateDeployModels;
 
 namespace Dratavo.Connect.Protocols.Stacks.Rest
 {
@@ -78,7 +72,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
 
         private ConnectionStatusEvent CalculateSuccessConnectionStatusEvent(ApiType apiType, ConnectionStatusEvent currentConnectionStatusEvent)
         {
-            var connectionStatusEvent = ConnectionStatusEvent.Unknown;
+            var connectionStatusEvent = ConnectionStatusEvent.None;
             if (apiType == ApiType.Report)
             {
                 // The InitialSubscriptionSent state is kept as it is, so a success during the
@@ -96,7 +90,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
 
         public async Task<InputNG> SendPicDevicesSearchMessageAsync(InputNG input, RestAPI apiDefinition)
         {
-            var discoveryFlag = RequestProcessingFlag.SearchNew;
+            var discoveryFlag = RequestProcessingFlag.SearchNewDevices;
             return await ProcessSearchNewDevicesInternalAsync(input, apiDefinition, discoveryFlag);
         }
 
@@ -239,7 +233,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
         }
         private ConnectionStatusEvent CalculateConnectionStatusEventForTextOrBinaryReqest(FileFromDeviceDownloader.ChunkedResult result)
         {
-            var cse = ConnectionStatusEvent.Unknown;
+            var cse = ConnectionStatusEvent.None;
             if (result.IsError)
             {
                 // The timeout status depends on an exact match with the downloader's message text.
@@ -296,7 +290,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
                         DeviceType = info.DeviceType,
                         PAtoMSMessageMetrics = new PAtoMSMessageMetrics
                         {
-                            PAToMSMessageType = PAToMSMessageType.Control
+                            PAToMSMessageType = PAToMSMessageType.SuccessResponse
                         }
                     };
                     fileResult.Resource = JsonSerializer.SerializeToNode<DataFileType>(chunk);
@@ -314,7 +308,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
                     DeviceType = info.DeviceType,
                     PAtoMSMessageMetrics = new PAtoMSMessageMetrics
                     {
-                        PAToMSMessageType = PAToMSMessageType.Control
+                        PAToMSMessageType = PAToMSMessageType.SuccessResponse
                     }
                 };
                 Log.Debug($"Successfully downloaded file for device {info.DeviceId}");
@@ -335,7 +329,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
                     DeviceType = info.DeviceType,
                     PAtoMSMessageMetrics = new PAtoMSMessageMetrics
                     {
-                        PAToMSMessageType = PAToMSMessageType.Control
+                        PAToMSMessageType = PAToMSMessageType.SuccessResponse
                     }
                 };
                 alertMsg.Resource = fileFromDeviceDownloader.BuildAlertBody(msgDefinition.Response!.LongRunningResponse.FailureId, ex.Message);
@@ -378,7 +372,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
                 TransactionId = TransactionHelper.GetTransactionId(),
                 PAtoMSMessageMetrics = new PAtoMSMessageMetrics
                 {
-                    PAToMSMessageType = PAToMSMessageType.Control
+                    PAToMSMessageType = PAToMSMessageType.SuccessResponse
                 },
                 Resource = JsonSerializer.SerializeToNode<NotificationMsg>(new NotificationMsg()
                 {
@@ -443,7 +437,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
                 Resource = resource,
                 PAtoMSMessageMetrics = new PAtoMSMessageMetrics
                 {
-                    PAToMSMessageType = PAToMSMessageType.Control
+                    PAToMSMessageType = PAToMSMessageType.SuccessResponse
                 },
                 ErrorMessage = text
             };
@@ -459,7 +453,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
             string apiInstanceId)
         {
             var apiDef = RestStateObject.Instance.GetApiDefinitions<RestAPI>(apiId);
-            if (!apiDef.TryGetMessageDef(RequestProcessingFlag.Discover, out var discoverDef))
+            if (!apiDef.TryGetMessageDef(RequestProcessingFlag.DiscoverDevices, out var discoverDef))
             {
                 throw new Exception("Dicover definition not found for " + apiId);
             }
@@ -486,13 +480,13 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
 
                 // The state machine is advanced before identifiers are assigned to the alert, so
                 // the alert handed to MoveNext is the same object that is completed just below.
-                info.StateMachine.MoveNext(FirmwareCommand.Rediscover, resultAlert);
+                info.StateMachine.MoveNext(FirmwareCommand.Success, resultAlert);
             }
             else
             {
                 resultAlert = ResultAlert(info.MsgDef.Response!.LongRunningResponse!,
                     false, "Timeout waiting for device to reboot");
-                info.StateMachine.MoveNext(FirmwareCommand.Failed, resultAlert);
+                info.StateMachine.MoveNext(FirmwareCommand.Error, resultAlert);
             }
 
             info.AssignMissingPropertiesToAlertMessage(resultAlert);
@@ -503,7 +497,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
             _ = Task.Run(async () => await HandleStateTransitionAsync(info.StateMachine, apiDef, info.MsgDef, (RestSettings)info.Settings, InputNG.Dummy, []));
         }
 
-        private async Task SendErrAsync(string text, InputNG msg, ConnectionStatusEvent cse = ConnectionStatusEvent.Unknown)
+        private async Task SendErrAsync(string text, InputNG msg, ConnectionStatusEvent cse = ConnectionStatusEvent.None)
         {
             var msgResp = Error(text, cse);
             msgResp.OperationId = msg.OperationId;
@@ -525,27 +519,6 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
             internal bool IsTransportTimeout { get; set; }
         }
 
-        private record struct RestBulkActionValidationResult
-        {
-            public bool Success { get; set; }
-            public RestAPI? ApiDefinitions { get; set; }
-            public ReqRespDefinition? MessageDefinition { get; set; }
-            public RestSettings? Settings { get; set; }
-            public string? ErrorMessage { get; set; }
-
-            public RestBulkActionValidationResult(
-                bool Success,
-                RestAPI? ApiDefinitions = null,
-                ReqRespDefinition? MessageDefinition = null,
-                RestSettings? Settings = null,
-                string? ErrorMessage = null)
-            {
-                this.Success = Success;
-                this.ApiDefinitions = ApiDefinitions;
-                this.MessageDefinition = MessageDefinition;
-                this.Settings = Settings;
-                this.ErrorMessage = ErrorMessage;
-            }
-        }
+        // RestBulkActionValidationResult is declared in RestMessageHandler.8.cs (the positional record the callers deconstruct).
     }
 }

@@ -181,13 +181,13 @@ public partial class RestMessageHandler : BaseMessageHandler<RestAPI, ReqRespDef
             {
                 // The alert goes to the server connection so it learns that the search finished
                 // without results, instead of getting no response at all.
-                var customAlertMsg = new InputNG(PMConstants.InputMessageTypes.PACustomAlert, ConnectionInfo.Default)
+                var customAlertMsg = new InputNG("PACustomAlert", ConnectionInfo.Default)
                 {
                     TransactionId = TransactionHelper.GetTransactionId(),
                     ApiId = msg.ApiId,
-                    Resource = JsonSerializer.SerializeToNode(new PACustomAlertMessage($"No new API instances found for protocol {msg.ApiId}", PAErrorCode.General, ConnectionStatusEvent.None), JsonSerializerOptions)
+                    Resource = JsonSerializer.SerializeToNode(new PACustomAlertMessage($"No new API instances found for protocol {msg.ApiId}", PAErrorCode.NoNewApiFound, ConnectionStatusEvent.None), JsonSerializerOptions)
                 };
-                SendResponseToServerConnectionHandler(customAlertMsg, msg, this, ConnectionType.Pm);
+                SendResponseToServerConnectionHandler(customAlertMsg, msg, this, ConnectionType.TransactionEngine);
                 Log.Info($"No new API instances found for a protocol {msg.ApiId}");
             }
         }

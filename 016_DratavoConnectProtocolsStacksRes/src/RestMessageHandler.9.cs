@@ -10,11 +10,8 @@ using Dratavo.Connect.Protocols.Stacks.Base.Communication;
 using Dratavo.Connect.Protocols.Stacks.Base.ParserObjects;
 using Dratavo.Connect.Protocols.Stacks.Rest.Utilities;
 using Dratavo.Connect.Protocols.Stacks.Rest.Webhook;
-using Dratavo.Connect.Protocols.Stacks.Rest.Webhook.Utilities;
-using Dratavo.Connect.Protocols.Utilities.Extensions;
 using Dratavo.Connect.Protocols.Utilities.PACommon;
-using Dratavo.Connect.Protocols.Utilities.Parsers;
-using Dratavo.Connect.Protocols.Utilities.RequestLifeCycle;
+using Dratavo.Connect.Protocols.Utilities.PACommon.Connections;
 using WebhookReceiverSubscriberInfo = Dratavo.Connect.Protocols.Stacks.Rest.Webhook.WhrSubscriberInfo;
 
 namespace Dratavo.Connect.Protocols.Stacks.Rest
@@ -25,7 +22,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
     public partial class RestMessageHandler : BaseMessageHandler<RestAPI, ReqRespDefinition>, IMessageHandler<Utilities.WebhookAsyncResponseData>, IMessageHandler<Webhook.PresenceRegistrationMsg>, IPicMessagesSender
     {
         /// <inheritdoc />
-        public override async Task<AddInstanceCredentialsResult> HandleRegisterInputAsync(IReadOnlyList<SettingsNG> registrationSettings, InputNG msg, RestAPI apiDefinitions)
+        protected override async Task<AddInstanceCredentialsResult> ValidateAndAddInstanceCredentialsDuringInitializationAsync(InputNG msg, RestAPI apiDefinitions, object registrationSettings)
         {
             // Starts with every flag false and an empty unreachable list; each flag is set only by
             // the branches below.
@@ -58,7 +55,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
                     // Discover is preferred and DiscoverAll is the fallback. The bool is not
                     // checked, so if neither exists subDef is its default and reading
                     // ServiceMessageDefinitionName depends on that value.
-                    var preferredRequestProcessingFlag = apiDefinitions.TryGetMessageDef(RequestProcessingFlag.Discover, out var subDef)
+                    var preferredRequestProcessingFlag = apiDefinitions.TryGetMessageDef(RequestProcessingFlag.DiscoverDevices, out var subDef)
                                                         || apiDefinitions.TryGetMessageDef(RequestProcessingFlag.DiscoverAll, out subDef);
 
                     //Update webhook subscription to match with new API instance
@@ -138,7 +135,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
         }
         
         /// <inheritdoc />
-        public override async Task<bool> ValidateRegistration(SettingsNG registrationSettings, InputNG msg, RestAPI apiDefinitions)
+        protected override async Task<bool> ValidateRegistrationAsync(InputNG msg, RestAPI apiDefinitions, SettingsNG registrationSettings)
         {
             var result = false;
             // Same split as in HandleRegisterInputAsync: the chained request when the message
@@ -159,7 +156,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
                 var restRegistrationSettings = (RestSettings)registrationSettings;
                 // Discover by id is tried first, then DiscoverAll; if neither exists the result
                 // stays false.
-                if (apiDefinitions.TryGetMessageDef(RequestProcessingFlag.Discover, out var discoverByIdDef))
+                if (apiDefinitions.TryGetMessageDef(RequestProcessingFlag.DiscoverDevices, out var discoverByIdDef))
                 {
                     result = await ValidateRegistrationWithRegisterDefinitionAsync(msg, apiDefinitions, discoverByIdDef, restRegistrationSettings);
                 }
@@ -172,11 +169,55 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
                 {
                     Log.Error(
                         $"Unable to process registration at {registrationSettings.ApiIpAddress}: " +
-                        $"{RequestProcessingFlag.Discover} and {RequestProcessingFlag.DiscoverAll} definitions were both not found");
+                        $"{RequestProcessingFlag.DiscoverDevices} and {RequestProcessingFlag.DiscoverAll} definitions were both not found");
                 }
             }
 
             return result;
+        }
+            protected override BaseClusterSettingsNG GetClusterSettingsFromClusterRoleChangeMessage(InputNG msg)
+        {
+            return SettingsParsingUtilities.ParseClusterSettings<RestClusterSettings>(msg);
+        }
+
+        /// <summary>
+        /// Every REST adapter of a cluster serves the same API instances and webhooks whatever its role, and the base
+        /// has already stored the new role, so there is nothing to switch over.
+        /// </summary>
+        protected override Task<bool> TryChangeClusterRoleAsync(BaseClusterSettingsNG newClusterSettings, ClusterPaRole previousRole)
+        {
+            Log.Info($"Cluster role changed from {previousRole} to {newClusterSettings?.ClusterRole}");
+            return Task.FromResult(true);
+        }
+
+        /// <summary>
+        /// Opens a TCP connection to each registered API instance of the API (its port, else 443 with TLS and 80
+        /// without) and reports the reachable and unreachable addresses to the server.
+        /// </summary>
+        protected override async Task<InputNG> ProcessCheckDevicesConnectivityAsync(InputNG msg, RestAPI apiDefinitions)
+        {
+            var settingsList = RestStateObject.Instance.GetAllSettingsForApi(apiDefinitions.Id);
+            var results = await Task.WhenAll(settingsList.Select(async settings =>
+            {
+                try
+                {
+                    var uri = new Uri(settings.ApiIpAddress.Contains("://") ? settings.ApiIpAddress : (settings.UseTls ? "https://" : "http://") + settings.ApiIpAddress);
+                    using var client = new System.Net.Sockets.TcpClient();
+                    using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(5));
+                    await client.ConnectAsync(uri.Host, uri.Port, timeout.Token).ConfigureAwait(false);
+                    return (settings.ApiIpAddress, IsConnected: true);
+                }
+                catch (Exception e)
+                {
+                    Log.Debug($"API instance {settings.ApiIpAddress} is not reachable: {e.Message}");
+                    return (settings.ApiIpAddress, IsConnected: false);
+                }
+            })).ConfigureAwait(false);
+
+            var updateMsg = PACustomAlertHelper.BuildDeviceConnectivityUpdateMessage(apiDefinitions.Id,
+                results.Where(r => r.IsConnected).Select(r => r.ApiIpAddress).ToList(), results.Where(r => !r.IsConnected).Select(r => r.ApiIpAddress).ToList());
+            SendToServerConnectionHandler(updateMsg, this, ConnectionType.TransactionEngine);
+            return Success("Device connectivity check finished");
         }
     }
 }

@@ -16,22 +16,14 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Server.Kestrel.Core;
 using Dratavo.Connect.Common;
-using Dratavo.Connect.Common.Definitions.Entities.Device;
 using Dratavo.Connect.Common.HealthCheck;
-using Dratavo.Connect.Common.JsonXmlUtilities.Wrappers;
 using Dratavo.Connect.Common.Logging;
 using Dratavo.Connect.Common.TasksTools;
-using Dratavo.Connect.Common.Utilities;
-using Dratavo.Connect.Common.Utilities.Attributes;
 using Dratavo.Connect.Protocols.Stacks.Base;
 using Dratavo.Connect.Protocols.Stacks.Base.Communication;
-using Dratavo.Connect.Protocols.Stacks.Base.Exceptions;
 using Dratavo.Connect.Protocols.Stacks.Base.JsonParser;
-using Dratavo.Connect.Protocols.Stacks.Base.Parameters;
 using Dratavo.Connect.Protocols.Stacks.Base.ParserObjects;
-using Dratavo.Connect.Protocols.Stacks.Base.Paths;
 using Dratavo.Connect.Protocols.Stacks.Base.Statistics;
-using Dratavo.Connect.Protocols.Stacks.Base.Times;
 using Dratavo.Connect.Protocols.Stacks.Rest.StateMachines;
 using Dratavo.Connect.Protocols.Stacks.Rest.Utilities;
 using Dratavo.Connect.Protocols.Stacks.Rest.Webhook;
@@ -300,19 +292,19 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
             // rejected before any lookup.
             if (requestIds.Count != deviceIds.Count)
             {
-                return new RestBulkActionValidationResult(Valid: false, null, null, null, FailureMessage: $"Number of request IDs and device IDs do not match ({requestIds.Count} requests, {deviceIds.Count} devices)");
+                return new RestBulkActionValidationResult(Success: false, null, null, null, ErrorMessage: $"Number of request IDs and device IDs do not match ({requestIds.Count} requests, {deviceIds.Count} devices)");
             }
 
             var apiDefinitions = RestStateObject.Instance.GetApiDefinitions(apiId);
             if (apiDefinitions == null)
             {
-                return new RestBulkActionValidationResult(Valid: false, null, null, null, FailureMessage: $"Failed to find API definitions for API ID {apiId}");
+                return new RestBulkActionValidationResult(Success: false, null, null, null, ErrorMessage: $"Failed to find API definitions for API ID {apiId}");
             }
 
             var messageDefinition = apiDefinitions.GetMessageDefinition(messageId);
             if (messageDefinition == null)
             {
-                return new RestBulkActionValidationResult(Valid: false, null, null, null, FailureMessage: $"Failed to find message definition for message ID {messageId}");
+                return new RestBulkActionValidationResult(Success: false, null, null, null, ErrorMessage: $"Failed to find message definition for message ID {messageId}");
             }
 
             // Settings are looked up per API instance, so one API id with several instances can
@@ -320,10 +312,10 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
             var settings = RestStateObject.Instance.GetSettings(apiId, apiInstanceId);
             if (settings == null)
             {
-                return new RestBulkActionValidationResult(Valid: false, null, null, null, FailureMessage: $"Failed to find registration settings for API ID {apiId} and API instance ID {apiInstanceId}");
+                return new RestBulkActionValidationResult(Success: false, null, null, null, ErrorMessage: $"Failed to find registration settings for API ID {apiId} and API instance ID {apiInstanceId}");
             }
 
-            return new RestBulkActionValidationResult(Valid: true, apiDefinitions, messageDefinition, settings, FailureMessage: null);
+            return new RestBulkActionValidationResult(Success: true, apiDefinitions, messageDefinition, settings, ErrorMessage: null);
         }
 
         /// <summary>
@@ -477,11 +469,11 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
             {
                 // The key is the component type plus the configured address. Setting it replaces
                 // any earlier entry for the same receiver.
-                var stateKey = $"{ComponentType.SuotaCrs}-{RestStateObject.Instance.WhrAddress}";
+                var stateKey = $"{ComponentType.WebhookReceiver}-{RestStateObject.Instance.WhrAddress}";
                 var stateValue = new HealthCheckState
                 {
                     Status = false,
-                    ComponentType = ComponentType.SuotaCrs,
+                    ComponentType = ComponentType.WebhookReceiver,
                     ComponentId = RestStateObject.Instance.ComponentId,
                     Name = null,
                     ErrorMessage = "Not available",

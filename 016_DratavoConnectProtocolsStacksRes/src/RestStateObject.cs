@@ -4,25 +4,17 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text.Json.Serialization;
 using CommCommon;
 using Dratavo.Connect.Common;
-using Dratavo.Connect.Common.Analytics;
 using Dratavo.Connect.Common.Certificate;
-using Dratavo.Connect.Common.Hashing;
 using Dratavo.Connect.Common.HealthCheck;
-using Dratavo.Connect.Common.HttpClient;
 using Dratavo.Connect.Common.Logging;
 using Dratavo.Connect.Protocols.Stacks.Base;
 using Dratavo.Connect.Protocols.Stacks.Rest.Configurations;
-using Dratavo.Connect.Protocols.Stacks.Rest.Configurations.ConfigurationJobs;
 using Dratavo.Connect.Protocols.Stacks.Rest.Utilities;
 using Dratavo.Connect.Protocols.Stacks.Rest.Webhook;
 using Dratavo.Connect.Protocols.Utilities.PACommon;
-using Dratavo.Connect.Protocols.Utilities.PACommon.Configurations;
-using Dratavo.Connect.Protocols.Utilities.PACommon.Configurations.ConfigurationJobs;
-using Dratavo.Connect.Protocols.Utilities.PACommon.Scheduling;
 using Dratavo.Connect.Protocols.Utilities.NetworkLocator;
 using Dratavo.PrintServer.Common.LanguageConverter;
 using ComponentType = Dratavo.Connect.Common.ComponentType;
-using Dratavo.Connect.Protocols.Utilities.Messages.WebhookNotificationMessages;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -94,7 +86,7 @@ public class RestStateObject : BaseStateObject<RestAPI, RestSettings, RestCluste
         protocolAdapterInfoMessage.WebhookReceiverAddress = WhrAddress;
     }
 
-    public override ComponentType PaComponentType => ComponentType.REST;
+    public override ComponentType PaComponentType => ComponentType.RestPA;
 
 
     #region Discovery

@@ -34,12 +34,12 @@ internal class RestValidationEngineRunner:BaseValidationEngineRunner<IValidation
         // can flow both ways.
         RestHttpConnection = new RestHttpConnection();
         RestHttpConnection.AddListener(MessageHandler);
-        MessageHandler.AddConnection(RestHttpConnection, ConnectionType.HTTP);
+        MessageHandler.AddConnection(RestHttpConnection, ConnectionType.Http);
 
         WhrHandler = new WebhookReceiverHandler();
         // The webhook receiver handler is given TEConnection as its INTERNAL connection, which is
         // expected to be set by the base call above.
-        WhrHandler.AddConnection(TEConnection, ConnectionType.INTERNAL);
+        WhrHandler.AddConnection(TEConnection, ConnectionType.TransactionEngine);
 
         // Cast throws if CreateMessageHandler is overridden to return something other than a
         // RestMessageHandler.

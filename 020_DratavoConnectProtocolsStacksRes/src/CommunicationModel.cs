@@ -16,7 +16,10 @@ public enum AuthorizationType
     OAth2ResOwnerCred,
     Oath2ClientCred,
     Token,
-    Digest
+    Digest,
+    CookieRetrival,
+    CookieRetriveWithXMLRequestBody,
+    CookieRetriveWithXMLRequestBodyNCC
 }
 /// <summary>
 /// Rest API type. Rest device protocol supports several instance types.
@@ -35,5 +38,9 @@ public enum ApiType
     /// <summary>
     /// API which operates as external webserver and uses public endpoints.
     /// </summary>
-    Device
+    Device,
+    /// <summary>
+    /// API which reports its data to the webhook receiver through subscriptions.
+    /// </summary>
+    Report
 }

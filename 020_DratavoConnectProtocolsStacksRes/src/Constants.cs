@@ -42,7 +42,19 @@ public enum RequestProcessingFlag
     PushFileDirectConnection,
     PushCommandDirectConnection,
     GetValueDirectConnection,
-    UserManagement
+    UserManagement,
+    DiscoverAll,
+    ResetDevice,
+    DownloadFileFromDevice,
+    SubscribeForDeviceEvents,
+    DeviceAction,
+    DeviceDataTunnel,
+    DeviceActionCustomPolicyCertificateDeploy,
+    AndroidPolicyDeployment,
+    DeployAppAndRouteApps,
+    CreateDeployGroupAndDeployAppViaApkUrl,
+    DeployAppAndCreatePrestageGroup,
+    DeployAppAndCreateConnectorConfiguration
 }
 
 /// <summary>
@@ -64,6 +76,9 @@ public enum ResponseStatusType
     /// code.
     /// </summary>
     HTTPCode,
-    ApplicationCode
+    ApplicationCode,
+    // The status is read from a description in the body; only the response data counts, with no status.
+    Description,
+    OnlyResponseData
 }
 #endregion

@@ -111,5 +111,23 @@ namespace Dratavo.Connect.Common.Definitions
     /// The device is connected but its state could not be determined.
     /// </summary>
     ConnectedUnknown = 19,
+
+    // REST adapter: the API server failed (internal) or could not be reached in time (external).
+    DisconnectedInternal = 20,
+
+    DisconnectedExternal = 21,
+
+    // REST adapter: the state of the API's subscriptions and data pushes/pulls.
+    InitialSubscriptionSent = 22,
+
+    LastRestSubscriptionRequestSuccess = 23,
+
+    LastRestPushDataSuccess = 24,
+
+    LastRestPullDataSuccess = 25,
+
+    LastRestPullDataError = 26,
+
+    LastRestPullDataTimedOut = 27,
   }
 }

@@ -81,7 +81,7 @@ public class GenericTcpPrinterBulkImportHandler : RestBulkImportHandler
         string manufacturer = reader.GetField<string>(Headers[ManufacturerIndex]);
         string model = reader.GetField<string>(Headers[ModelLanguage]);
         // Rows whose language comes out as PrinterLanguage.Unknown are skipped during validation.
-        PrinterLanguage printLanguage = reader.GetField<string>(Headers[PrintLanguageIndex]).CreateSafely();
+        PrinterLanguage printLanguage = PrinterLanguageExtensions.CreateSafely(reader.GetField<string>(Headers[PrintLanguageIndex]));
 
         printer.ApiIpAddress = address;
         printer.Port = port;

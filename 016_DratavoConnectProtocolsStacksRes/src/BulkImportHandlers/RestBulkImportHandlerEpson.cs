@@ -22,7 +22,7 @@ public sealed class RestBulkImportHandlerEpson : RestBulkImportHandler
     protected override bool ConfigureSettings(CsvReader reader, RestSettings settings)
     {
         string serialNumber = null;
-        if (reader.HeaderRecord is not null)
+        if (reader.Context.HeaderRecord is not null)
         {
             // If the serial column is absent, TryGetField leaves serialNumber null. The row is
             // then rejected below instead of throwing.

@@ -27,7 +27,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.Print
             {
                 // printRequest may be null when deserialization failed, so the job id is read
                 // conditionally.
-                SendPrintResponseToPS(msg, printRequest?.JobId, null, PrintResultCode.Fail, errorMsg);
+                SendPrintResponseToPS(msg, printRequest?.JobId, null, PrintResultCode.Error, errorMsg);
                 return;
             }
 
@@ -36,7 +36,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.Print
             {
                 foreach (var device in printRequest.Printer.Devices)
                 {
-                    SendPrintResponseToPS(msg, printRequest.JobId, device.DeviceId, PrintResultCode.Fail, convertedError.ErrorMessage);
+                    SendPrintResponseToPS(msg, printRequest.JobId, device.DeviceId, PrintResultCode.Error, convertedError.ErrorMessage);
                 }
                 return;
             }
@@ -79,17 +79,17 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.Print
                 }
                 if (printRequest.Job.NumberOfCopies < 1)
                 {
-                    errorMsg = $"Invalid argument {nameof(PrintJob.NumberOfCopies)}: must be greater than zero";
+                    errorMsg = $"Invalid argument {nameof(PrintJobInfo.NumberOfCopies)}: must be greater than zero";
                     return false;
                 }
                 if (!Enum.TryParse<PrinterLanguage>(printRequest.Printer.PrinterLanguage, out _))
                 {
-                    errorMsg = $"Invalid argument {nameof(Printer.PrinterLanguage)}";
+                    errorMsg = $"Invalid argument {nameof(PrintersInfo.PrinterLanguage)}";
                     return false;
                 }
                 if (printRequest.Printer.Devices.Count < 1)
                 {
-                    errorMsg = $"Invalid argument {nameof(Printer.Devices)}: must not be empty";
+                    errorMsg = $"Invalid argument {nameof(PrintersInfo.Devices)}: must not be empty";
                     return false;
                 }
                 foreach (var printerDevice in printRequest.Printer.Devices)
@@ -234,7 +234,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.Print
                 // The callback sends a Pending response once the TCP connection opens, before the
                 // final Success or Fail alert.
                 var result = await TcpConnection.ExecuteRequestAsync(ipEndpoint, settings, labelPayload, false, cts.Token,
-                    () => SendPrintResponseToPS(msg, printRequest.JobId, device.DeviceId, PrintResultCode.Pending, $"TCP Connection to {device} is opened"));
+                    () => SendPrintResponseToPS(msg, printRequest.JobId, device.DeviceId, PrintResultCode.PrinterConnected, $"TCP Connection to {device} is opened"));
 
                 if (result.IsError)
                 {
@@ -249,7 +249,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.Print
             catch (Exception ex)
             {
                 Log.Error($"Failed to send label to printer {device}", ex);
-                SendPrintResultAlertToPS(msg, printRequest.JobId, device.DeviceId, PrintResultCode.Fail, ex.Message);
+                SendPrintResultAlertToPS(msg, printRequest.JobId, device.DeviceId, PrintResultCode.Error, ex.Message);
             }
         }
 

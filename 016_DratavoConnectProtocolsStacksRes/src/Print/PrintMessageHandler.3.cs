@@ -8,6 +8,7 @@ using Dratavo.Connect.Protocols.Stacks.Base.JsonParser;
 using Dratavo.Connect.Protocols.Stacks.Base.ParserObjects;
 using Dratavo.Connect.Protocols.Stacks.Rest.Utilities;
 using Dratavo.Connect.Protocols.Utilities.PACommon;
+using static Dratavo.Connect.Protocols.Stacks.Base.BaseMessageHandler<Dratavo.Connect.Protocols.Stacks.Rest.Utilities.RestAPI, Dratavo.Connect.Protocols.Stacks.Rest.Utilities.ReqRespDefinition>;
 
 namespace Dratavo.Connect.Protocols.Stacks.Rest.Print
 {
@@ -43,7 +44,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.Print
                 msg, settings
             };
             var payload = global::Dratavo.Connect.Protocols.Stacks.Rest.TcpConnection.TcpConnection.ConvertPayloadToByteArray(
-                JsonParserUtilsNG.GetPayload(parserInputs, printerDef.PayloadParams, printerDef.PayloadTemplate, printerDef.PayloadHandlingFlag));
+                JsonParserUtilsNG.GetPayload(parserInputs, printerDef.PayloadParams, printerDef.PayloadTemplate, printerDef.PayloadHandlingFlag), false);
 
             var responseTimeout = RestStateObject.Instance.CalculateTransactionTransportTimeout(msg.UnixTransactionExpiryTime);
             using var cts = new CancellationTokenSource(responseTimeout);

@@ -7,6 +7,7 @@ using Dratavo.Connect.Protocols.Stacks.Base;
 using Dratavo.Connect.Protocols.Stacks.Base.Communication;
 using Dratavo.Connect.Protocols.Stacks.Base.ParserObjects;
 using Dratavo.Connect.Protocols.Utilities.PACommon.Connections;
+using static Dratavo.Connect.Protocols.Stacks.Base.BaseMessageHandler<Dratavo.Connect.Protocols.Stacks.Rest.Utilities.RestAPI, Dratavo.Connect.Protocols.Stacks.Rest.Utilities.ReqRespDefinition>;
 
 namespace Dratavo.Connect.Protocols.Stacks.Rest.Print
 {
@@ -20,7 +21,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.Print
 
         private IConnection<InputNG> PSConnection { get; set; }
 
-        private static bool IsPrintPa => RestStateObject.Instance.PaPurpose == ProtocolAdapterPurpose.Print;
+        private static bool IsPrintPa => RestStateObject.Instance.PaPurpose == ProtocolAdapterPurpose.DirectPrint;
 
         /// <summary>
         /// Carries one incoming request plus a per-request counter so every response and alert it

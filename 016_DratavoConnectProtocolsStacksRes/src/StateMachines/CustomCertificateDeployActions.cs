@@ -3,7 +3,7 @@ using Dratavo.Connect.Common.Logging;
 using Dratavo.Connect.Protocols.Stacks.Base;
 using Dratavo.Connect.Protocols.Stacks.Base.Communication;
 using Dratavo.Connect.Protocols.Stacks.Base.ParserObjects;
-using Dratavo.Connect.Protocols.Stacks.Base.RestCustomStateMachines;
+using static Dratavo.Connect.Protocols.Stacks.Base.RestCustomStateMachines;
 using Dratavo.Connect.Protocols.Stacks.Rest.Certificates.CustomCertificateDeployModels;
 using Dratavo.Connect.Protocols.Stacks.Rest.Utilities;
 using Dratavo.Connect.Protocols.Utilities.PACommon;
@@ -65,7 +65,7 @@ public class CustomCertificateDeployActions : ICustomCertificateDeployActions
             Log.Debug($"State 1: Fetching list of certificates. device={info?.DeviceId}, current opid={info?.CurrentOperationId}, original opid={info?.OriginalTransactionOperationId}");
 
             var (getResult, getReqResp, getPayloads) =
-                await ExecuteApiAsync(RequestProcessingFlag.Get, info);
+                await ExecuteApiAsync(RequestProcessingFlag.GetCertificates, info);
 
             var parseState = RestDataParser.Parse(getResult.Result, getReqResp, getPayloads, out _);
 
@@ -73,19 +73,19 @@ public class CustomCertificateDeployActions : ICustomCertificateDeployActions
             {
                 TrySetError(info, "Failed to obtain certificate list.");
                 Log.Error($"State 1: Failed to obtain certificate list. device={info?.DeviceId}, current opid={info?.CurrentOperationId}, original opid={info?.OriginalTransactionOperationId}");
-                return (EpsonCertificateCommand.InvalidState, default);
+                return (EpsonCertificateCommand.Error, default);
             }
 
             // The recursive descent returns the first OperationID found anywhere in the parsed
             // result. The id is null when the response carries none.
             var nextOperationId = parseState.Result?.SelectToken("$..OperationID")?.ToString();
-            return (EpsonCertificateCommand.DoNothing, nextOperationId);
+            return (EpsonCertificateCommand.RemoveExisting, nextOperationId);
         }
         catch (Exception exception)
         {
             TrySetError(info, "Fetching list of certificates failed due to unexpected error");
             Log.Error($"State 1: Failed due to unexpected exception. device={info?.DeviceId}, current opid={info?.CurrentOperationId}, original opid={info?.OriginalTransactionOperationId}", exception);
-            return (EpsonCertificateCommand.InvalidState, default);
+            return (EpsonCertificateCommand.Error, default);
         }
     }
 
@@ -106,7 +106,7 @@ public class CustomCertificateDeployActions : ICustomCertificateDeployActions
             {
                 TrySetError(info, "Agent did not return 'Certificates' array.");
                 Log.Error($"State 2: Agent did not return certificates array. device={info?.DeviceId}, current opid={info?.CurrentOperationId}, original opid={info?.OriginalTransactionOperationId}");
-                return (EpsonCertificateCommand.InvalidState, default);
+                return (EpsonCertificateCommand.Error, default);
             }
 
             // Groups the installed certificates by type and purpose and keeps only the group that
@@ -128,7 +128,7 @@ public class CustomCertificateDeployActions : ICustomCertificateDeployActions
                 var message = $"Capacity is not defined for device='{info.DeviceType}', purpose='{info.CertificatePurpose}', type='{info.CertificateType}'.";
                 TrySetError(info, message);
                 Log.Error($"State 2: {message}");
-                return (EpsonCertificateCommand.InvalidState, default);
+                return (EpsonCertificateCommand.Error, default);
             }
 
             Log.Debug($"State 2: matching count={matchingCount} (threshold={capacity}). device={info?.DeviceId}, current opid={info?.CurrentOperationId}, original opid={info?.OriginalTransactionOperationId}");
@@ -163,20 +163,20 @@ public class CustomCertificateDeployActions : ICustomCertificateDeployActions
                 };
 
                 var (deleteResult, deleteReqResp, deletePayloads) =
-                    await ExecuteApiAsync(RequestProcessingFlag.Delete, info, requestBody);
+                    await ExecuteApiAsync(RequestProcessingFlag.DeleteCertificate, info, requestBody);
 
                 var deleteParse = RestDataParser.Parse(deleteResult.Result, deleteReqResp, deletePayloads, out _);
                 if (deleteParse.IsError)
                 {
                     TrySetError(info, $"Failed to remove certificate at {bufferCount}.");
                     Log.Error($"State 2: Failed because agent responded with an error. device={info?.DeviceId}, current opid={info?.CurrentOperationId}, original opid={info?.OriginalTransactionOperationId}");
-                    return (EpsonCertificateCommand.InvalidState, default);
+                    return (EpsonCertificateCommand.Error, default);
                 }
 
                 var deleteOperationId = deleteParse.Result?.SelectToken("$..OperationID")?.ToString();
                 // Only the delete is sent in this step. The Delete command tells the caller that
                 // the upload is still pending.
-                return (EpsonCertificateCommand.Delete, deleteOperationId);
+                return (EpsonCertificateCommand.Success, deleteOperationId);
             }
 
             // Below capacity there is nothing to delete, so the new certificate is uploaded
@@ -185,24 +185,24 @@ public class CustomCertificateDeployActions : ICustomCertificateDeployActions
 
             var uploadData = info?.StateMachine.Data;
             var (postResult, postReqResp, postPayloads) =
-                await ExecuteApiAsync(RequestProcessingFlag.Post, info, uploadData);
+                await ExecuteApiAsync(RequestProcessingFlag.CustomCertificateDeploy, info, uploadData);
 
             var postParse = RestDataParser.Parse(postResult.Result, postReqResp, postPayloads, out _);
             if (postParse.IsError)
             {
                 TrySetError(info, "Failed to upload a new certificate.");
                 Log.Error($"State 2: Failed to upload a new certificate. device={info?.DeviceId}, current opid={info?.CurrentOperationId}, original opid={info?.OriginalTransactionOperationId}");
-                return (EpsonCertificateCommand.InvalidState, default);
+                return (EpsonCertificateCommand.Error, default);
             }
 
             var postOperationId = postParse.Result?.SelectToken("$..OperationID")?.ToString();
-            return (EpsonCertificateCommand.Add, postOperationId);
+            return (EpsonCertificateCommand.HaveFreeCapacity, postOperationId);
         }
         catch (Exception exception)
         {
             TrySetError(info, "Deleting existing certificate / uploading failed due to unexpected error");
             Log.Error($"State 2: failed due to unexpected exception. device={info?.DeviceId}, current opid={info?.CurrentOperationId}, original opid={info?.OriginalTransactionOperationId}", exception);
-            return (EpsonCertificateCommand.InvalidState, default);
+            return (EpsonCertificateCommand.Error, default);
         }
     }
 
@@ -218,33 +218,33 @@ public class CustomCertificateDeployActions : ICustomCertificateDeployActions
             // when it uploads directly.
             var uploadData = info?.StateMachine.Data;
             var (postResult, postReqResp, postPayloads) =
-                await ExecuteApiAsync(RequestProcessingFlag.Post, info, uploadData);
+                await ExecuteApiAsync(RequestProcessingFlag.CustomCertificateDeploy, info, uploadData);
 
             var parseState = RestDataParser.Parse(postResult.Result, postReqResp, postPayloads, out _);
             if (parseState.IsError)
             {
                 TrySetError(info, "Failed to upload a new certificate.");
                 Log.Error($"State 3: failed to upload a new certificate. device={info?.DeviceId}, current opid={info?.CurrentOperationId}, original opid={info?.OriginalTransactionOperationId}");
-                return (EpsonCertificateCommand.InvalidState, default);
+                return (EpsonCertificateCommand.Error, default);
             }
 
             var nextOperationId = parseState.Result?.SelectToken("$..OperationID")?.ToString();
             // Complete marks the end of the deploy sequence when the upload succeeds.
-            return (EpsonCertificateCommand.Complete, nextOperationId);
+            return (EpsonCertificateCommand.Success, nextOperationId);
         }
         catch (Exception exception)
         {
             TrySetError(info, "Failed to upload a new certificate due to unexpected error");
             Log.Error($"State 3: Failed due to unexpected exception. device={info?.DeviceId}, current opid={info?.CurrentOperationId}, original opid={info?.OriginalTransactionOperationId}", exception);
-            return (EpsonCertificateCommand.InvalidState, default);
+            return (EpsonCertificateCommand.Error, default);
         }
     }
 
-    public void AddConnection(IConnection connection, ConnectionType type = ConnectionType.UNKNOWN)
+    public void AddConnection(IConnection connection, ConnectionType type = ConnectionType.None)
     {
         // Only HTTP connections are kept. Any other connection type is ignored, and HttpConnection
         // stays as it was.
-        if (type != ConnectionType.UNKNOWN && type == ConnectionType.HTTP)
+        if (type != ConnectionType.None && type == ConnectionType.Http)
         {
             HttpConnection = (RestHttpConnection)connection;
         }
@@ -295,10 +295,10 @@ public class CustomCertificateDeployActions : ICustomCertificateDeployActions
 
         var response = await HttpConnection.ExecuteRequestAsync(
             restApiDef,
-            info.Settings,
+            (RestSettings)info.Settings,
             messageDefinition,
             deviceObjects,
-            cancellationTokenSource: null);
+            existingPayloadStream: null);
 
         return (response, messageDefinition, deviceObjects);
     }

@@ -2,8 +2,9 @@ using System.Text.Json.Nodes;
 using BlushingPenguin.JsonPath;
 using Microsoft.Extensions.Caching.Memory;
 using Dratavo.Connect.Common.Logging;
+using Dratavo.Connect.Protocols.Stacks.Base;
 using Dratavo.Connect.Protocols.Stacks.Base.ParserObjects;
-using Dratavo.Connect.Protocols.Stacks.Base.RestCustomStateMachines;
+using static Dratavo.Connect.Protocols.Stacks.Base.RestCustomStateMachines;
 using Dratavo.Connect.Protocols.Stacks.Rest.Certificates.CustomCertificateDeployModels;
 
 namespace Dratavo.Connect.Protocols.Stacks.Rest.StateMachines
@@ -146,18 +147,18 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.StateMachines
             {
                 switch (sm.CurrentState)
                 {
-                    case EpsonCertificateState.Init:
+                    case EpsonCertificateState.FetchingCurrentList:
                         (nextOp, newOperationId) = await _actions.FetchCurrentListAsync(info, input);
                         break;
                     case EpsonCertificateState.DeletingExisting:
                         (nextOp, newOperationId) = await _actions.DeleteExistingIfFullAsync(info, input);
                         break;
 
-                    case EpsonCertificateState.Uploading:
+                    case EpsonCertificateState.UploadingNew:
                         (nextOp, newOperationId) = await _actions.UploadNewAsync(info, input);
                         break;
 
-                    case EpsonCertificateState.Confirming:
+                    case EpsonCertificateState.ExitSuccess:
                         // Reaching Confirming ends the deployment as a success. nextOp stays Error
                         // here, so the check below still calls CompleteAndNotify, but that second
                         // call does nothing because the completion flag is already set.
@@ -225,7 +226,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.StateMachines
             return true;
         }
 
-        public void AddConnection(Base.Communication.IConnection connection, Utilities.PACommon.Connections.ConnectionType type)
+        public void AddConnection(Base.Communication.IConnection connection, Dratavo.Connect.Protocols.Utilities.PACommon.Connections.ConnectionType type)
         {
             _actions.AddConnection(connection, type);
         }

@@ -1,6 +1,6 @@
 using System.Text.Json.Nodes;
 
-using Dratavo.Connect.Protocols.Stacks.Base.RestCustomStateMachines;
+using static Dratavo.Connect.Protocols.Stacks.Base.RestCustomStateMachines;
 
 namespace Dratavo.Connect.Protocols.Stacks.Rest.StateMachines;
 

@@ -1,7 +1,7 @@
 using System.Text.Json.Nodes;
 
 using Dratavo.Connect.Protocols.Stacks.Base.Communication;
-using Dratavo.Connect.Protocols.Stacks.Base.RestCustomStateMachines;
+using static Dratavo.Connect.Protocols.Stacks.Base.RestCustomStateMachines;
 using Dratavo.Connect.Protocols.Stacks.Rest.Certificates.CustomCertificateDeployModels;
 using Dratavo.Connect.Protocols.Utilities.PACommon.Connections;
 
@@ -15,19 +15,19 @@ public interface ICustomCertificateDeployActions
     /// <summary>
     /// Reads the certificates installed on the device; the command returned chooses the next step.
     /// </summary>
-    Task<(EpsonCertificateCommand Command, string? Message)> FetchCurrentListAsync(PendingCertificateDeployInfo info, JsonNode input);
+    Task<(EpsonCertificateCommand nextCommand, string? nextOperationId)> FetchCurrentListAsync(PendingCertificateDeployInfo info, JsonNode input);
     /// <summary>
     /// Removes an installed certificate only when the device's certificate storage is full, which
     /// makes room for the upload.
     /// </summary>
-    Task<(EpsonCertificateCommand Command, string? Message)> DeleteExistingIfFullAsync(PendingCertificateDeployInfo info, JsonNode input);
+    Task<(EpsonCertificateCommand nextCommand, string? nextOperationId)> DeleteExistingIfFullAsync(PendingCertificateDeployInfo info, JsonNode input);
     /// <summary>
     /// Sends the new certificate to the device after any deletion needed to make room.
     /// </summary>
-    Task<(EpsonCertificateCommand Command, string? Message)> UploadNewAsync(PendingCertificateDeployInfo info, JsonNode input);
+    Task<(EpsonCertificateCommand nextCommand, string? nextOperationId)> UploadNewAsync(PendingCertificateDeployInfo info, JsonNode input);
 
     /// <summary>
     /// Supplies the connection the actions use to reach the device; outgoing is the default.
     /// </summary>
-    void AddConnection(IConnection connection, ConnectionType type = ConnectionType.ConnectionOut);
+    void AddConnection(IConnection connection, ConnectionType type = ConnectionType.None);
 }

@@ -26,6 +26,7 @@ using Dratavo.Connect.Protocols.Stacks.Rest.Utilities;
 using Dratavo.Connect.Protocols.Utilities.Messages;
 using Dratavo.Connect.Protocols.Utilities.PACommon;
 using Dratavo.Connect.Protocols.Utilities.PACommon.Connections;
+using static Dratavo.Connect.Protocols.Stacks.Base.BaseMessageHandler<Dratavo.Connect.Protocols.Stacks.Rest.Utilities.RestAPI, Dratavo.Connect.Protocols.Stacks.Rest.Utilities.ReqRespDefinition>;
 
 namespace Dratavo.Connect.Protocols.Stacks.Rest.TcpConnection
 {
@@ -223,8 +224,8 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.TcpConnection
                     payload,
                     readResponse,
                     transportCts.Token,
-                    message: null,
-                    requestOptions: new TcpRequestOptions { IsFileTransfer = fileTransfer });
+                    onConnectedCallback: null,
+                    options: new TcpRequestOptions { IsFileTransfer = fileTransfer });
 
                 sw.Stop();
                 Log.Debug($"TCP request completed. ElapsedMs={sw.ElapsedMilliseconds}, " +
@@ -244,7 +245,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.TcpConnection
                 // Any definition with a processing flag other than None gets its raw reply wrapped
                 // as a JSON string before parsing, so the parser always receives an object with a
                 // single "latest-response" property. A null result stays null.
-                if(msgDef.RequestProcessing != RequestProcessingFlag.None)
+                if(msgDef.RequestProcessing != RequestProcessingFlag.Regular)
                     response.Result = WrapLatestResponse(response.Result);
 
                 var resultInput = await HandleDeviceActionResponseAsync(response, msg, settings, msgDef, readResponse);
@@ -578,7 +579,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.TcpConnection
                 FwUpdateChecker?.StartPollingDeviceFwVersion(
                     msg.DeviceId,
                     targetVersion,
-                    fwVersionSubstring: null,
+                    currentVersion: null,
                     deadline,
                     FirmwareSettings.TcpUpdateCheckBackoffFactor,
                     FirmwareSettings.TcpUpdateCheckIntervalSeconds);
@@ -599,7 +600,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.TcpConnection
         {
             try
             {
-                var payload = TcpConnection.ConvertPayloadToByteArray(FirmwareVersionQuery);
+                var payload = TcpConnection.ConvertPayloadToByteArray(FirmwareVersionQuery, false);
                 var response = await TcpConnection.ExecuteRequestAsync(
                     ipEndPoint,
                     settings,
@@ -857,7 +858,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.TcpConnection
 
             try
             {
-                var discoverDef = apidefinitions.GetMessageDef(RequestProcessingFlag.Discover);
+                var discoverDef = apidefinitions.GetMessageDef(RequestProcessingFlag.DiscoverDevices);
                 if (discoverDef is null)
                 {
                     Log.Error($"Couldn't find discover message definition for {apidefinitions.Id}. {ctx}");
@@ -870,7 +871,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.TcpConnection
                 byte[] requestBuffer =
                     TcpConnection.ConvertPayloadToByteArray(
                         JsonParserUtilsNG.GetPayload(parserInputs, discoverDef.PayloadParams, discoverDef.PayloadTemplate,
-                            discoverDef.PayloadHandlingFlag));
+                            discoverDef.PayloadHandlingFlag), false);
 
                 using var transportCts = new CancellationTokenSource(RestStateObject.Instance.CalculateTransactionTransportTimeout(msg.UnixTransactionExpiryTime));
 
@@ -953,7 +954,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.TcpConnection
                     return Error("Message definition missing LongRunningResponse.", msg.OperationId, false);
                 }
 
-                var connectionStatusEventStatus = ConnectionStatusEvent.Undefined;
+                var connectionStatusEventStatus = ConnectionStatusEvent.None;
 
                 //Resposne is expected
                 if (readResponse)
@@ -970,7 +971,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.TcpConnection
                 // Check if device reply is Unauthorized
                 if (response.Result == "Unauthorized")
                 {
-                    connectionStatusEventStatus = ConnectionStatusEvent.ConnectionFailed;
+                    connectionStatusEventStatus = ConnectionStatusEvent.DisconnectedInternal;
                     Log.Info($"Unauthorized. {logContext}");
                         
                     return ResultOperationIdAlert(messageDefinition?.Response?.LongRunningResponse, success: false,
@@ -983,7 +984,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.TcpConnection
                     // API server issues
                     if (response.IsServerError)
                     {
-                        connectionStatusEventStatus = ConnectionStatusEvent.ConnectionFailed;
+                        connectionStatusEventStatus = ConnectionStatusEvent.DisconnectedInternal;
                         Log.Info($"API Server Error. {logContext}");
 
                         return ResultOperationIdAlert(messageDefinition?.Response?.LongRunningResponse, success: false,
@@ -993,7 +994,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.TcpConnection
                     // Timeout. MS portal not contactable
                     if (response.IsTransportTimeout)
                     {
-                        connectionStatusEventStatus = ConnectionStatusEvent.PA2MSConnectionFailed;
+                        connectionStatusEventStatus = ConnectionStatusEvent.DisconnectedExternal;
                         Log.Info($"Action timeout. {logContext}");
 
                         return ResultOperationIdAlert(messageDefinition?.Response?.LongRunningResponse, success: false,
@@ -1011,15 +1012,15 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.TcpConnection
                 var parseResult = RestDataParser.Parse(response.Result, messageDefinition, parserInputs, out _);
                 if (!parseResult.IsError)
                 {
-                    connectionStatusEventStatus = ConnectionStatusEvent.Ok;
+                    connectionStatusEventStatus = ConnectionStatusEvent.DeviceActionSuccess;
                     Log.Info($"Action executed successfully. {logContext}");
                    
                     // A successful parse still fails the operation if the definition's processing
                     // flag is not in this list.
                     switch (messageDefinition.RequestProcessing)
                     {
-                        case RequestProcessingFlag.None:
-                        case RequestProcessingFlag.Discover:
+                        case RequestProcessingFlag.Regular:
+                        case RequestProcessingFlag.DiscoverDevices:
                         case RequestProcessingFlag.DownloadFirmwareFileFromFilestoreAndPushToDevice:
                         case RequestProcessingFlag.PushFileDirectConnection:
                         case RequestProcessingFlag.PushCommandDirectConnection:
@@ -1038,9 +1039,9 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.TcpConnection
 
                 // Error when parsing the result
                 if (response.IsServerError)
-                    connectionStatusEventStatus = ConnectionStatusEvent.ConnectionFailed;
+                    connectionStatusEventStatus = ConnectionStatusEvent.DisconnectedInternal;
                 else if (response.IsTransportTimeout)
-                    connectionStatusEventStatus = ConnectionStatusEvent.PA2MSConnectionFailed;
+                    connectionStatusEventStatus = ConnectionStatusEvent.DisconnectedExternal;
 
                 Log.Info($"Error: {parseResult.ErrorMsg}. {logContext}");
 
@@ -1134,7 +1135,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.TcpConnection
             Log.Debug($"AddConnection: type={type}.");
             switch (type)
             {
-                case ConnectionType.MessageService:
+                case ConnectionType.TransactionEngine:
                     // The cast throws if the connection is not of the expected type for this
                     // connection kind.
                     TEConnection = (IConnection<InputNG>)connection;
@@ -1155,11 +1156,11 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.TcpConnection
         /// </summary>
         /// <param name="type">The type of connection to retrieve.</param>
         /// <returns>The connection instance, or null if not found.</returns>
-        public IConnection GetConnection(ConnectionType type = ConnectionType.MessageService)
+        public IConnection GetConnection(ConnectionType type = ConnectionType.TransactionEngine)
         {
             switch (type)
             {
-                case ConnectionType.MessageService:
+                case ConnectionType.TransactionEngine:
                     return TEConnection;
                 case ConnectionType.Tcp:
                     return TcpConnection;
@@ -1173,11 +1174,11 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.TcpConnection
         /// Removes a connection from the message handler by type.
         /// </summary>
         /// <param name="type">The type of connection to remove.</param>
-        public void RemoveConnection(ConnectionType type = ConnectionType.MessageService)
+        public void RemoveConnection(ConnectionType type = ConnectionType.TransactionEngine)
         {
             switch (type)
             {
-                case ConnectionType.MessageService:
+                case ConnectionType.TransactionEngine:
                     TEConnection = null;
                     Log.Debug("RemoveConnection: TEConnection cleared.");
                     break;
@@ -1246,7 +1247,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.TcpConnection
         /// <param name="resource"></param>
         /// <returns>Alert message carrying the operation result</returns>
         private static InputNG ResultOperationIdAlert(CustomLongRunningResponse responseDef, bool success, string text,
-            InputNG msg, ConnectionStatusEvent connectionStatusEvent = ConnectionStatusEvent.Undefined,
+            InputNG msg, ConnectionStatusEvent connectionStatusEvent = ConnectionStatusEvent.None,
             JsonNode resource = null) =>
             new InputNG(
                 responseDef.AlertResultMessageId,
@@ -1261,7 +1262,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.TcpConnection
                 TransactionId = TransactionHelper.GetTransactionId(),
                 Resource = resource,
                 PAtoMSMessageMetrics = new()
-                { PAToMSMessageType = PAToMSMessageType.LongRunningOperationAlert },
+                { PAToMSMessageType = PAToMSMessageType.Alert },
                 ErrorMessage = text,
                 ConnectionStatusEvent = connectionStatusEvent
             };
@@ -1303,7 +1304,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.TcpConnection
                 Log.Error($"ProcessDeviceActionAsync called with null message. {ctx}");
                 // With no message there is no operation id, so the error is not tied to any
                 // operation.
-                return Error("Internal error: Empty request message.", concreteError: false);
+                return Error("Internal error: Empty request message.");
             }
             if (string.IsNullOrWhiteSpace(msg.ApiId))
             {
@@ -1472,7 +1473,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.TcpConnection
                 return Error($"Unknown message {msg.MessageId}", msg.OperationId);
             }
 
-            if (msgDef.RequestProcessing == RequestProcessingFlag.UnSupported)
+            if (msgDef.RequestProcessing == RequestProcessingFlag.NotSupported)
             {
                 Log.Error($"Action not supported by device. {ctx}");
                 return Error(
@@ -1528,7 +1529,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.TcpConnection
                         ipEndPoint,
                         msgDef);
 
-                case RequestProcessingFlag.None:
+                case RequestProcessingFlag.Regular:
                     Log.Debug($"Processing Regular. {ctx}");
                     return await ProcessDeviceActionRequestAndHandleResponseAsync(
                         msg,

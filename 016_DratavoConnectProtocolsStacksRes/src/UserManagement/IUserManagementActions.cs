@@ -1,5 +1,5 @@
 using Dratavo.Connect.Protocols.Stacks.Base.Communication;
-using Dratavo.Connect.Protocols.Stacks.Base.RestCustomStateMachines;
+using static Dratavo.Connect.Protocols.Stacks.Base.RestCustomStateMachines;
 using Dratavo.Connect.Protocols.Utilities.PACommon.Connections;
 
 namespace Dratavo.Connect.Protocols.Stacks.Rest.UserManagement;
@@ -9,7 +9,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.UserManagement;
 /// </summary>
 public interface IUserManagementActions
 {
-    void AddConnection(IConnection connection, ConnectionType type = ConnectionType.ConnectionOut);
+    void AddConnection(IConnection connection, ConnectionType type = ConnectionType.None);
 
     /// <summary>
     /// Reads the existing user accounts before any write, so the write step can be chosen.

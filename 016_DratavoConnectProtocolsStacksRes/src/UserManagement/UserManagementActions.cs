@@ -6,7 +6,7 @@ using Dratavo.Connect.Common.Extensions;
 using Dratavo.Connect.Common.Logging;
 using Dratavo.Connect.Protocols.Stacks.Base.Communication;
 using Dratavo.Connect.Protocols.Stacks.Base.ParserObjects;
-using Dratavo.Connect.Protocols.Stacks.Base.RestCustomStateMachines;
+using static Dratavo.Connect.Protocols.Stacks.Base.RestCustomStateMachines;
 using Dratavo.Connect.Protocols.Stacks.Rest.Utilities;
 using Dratavo.Connect.Protocols.Utilities.PACommon;
 using Dratavo.Connect.Protocols.Utilities.PACommon.Connections;
@@ -32,12 +32,12 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.UserManagement
         /// <summary>HTTP connection for SendTo operations.</summary>
         private RestHttpConnection? HttpConnection { get; set; }
 
-        public void AddConnection(IConnection connection, ConnectionType type = ConnectionType.Undefined)
+        public void AddConnection(IConnection connection, ConnectionType type = ConnectionType.None)
         {
             // Only a SendTo connection is kept; other connection types are ignored. Every request
             // below dereferences HttpConnection, so this must have run with a SendTo connection
             // before any state method is called.
-            if (type is ConnectionType.SendTo)
+            if (type is ConnectionType.Http)
             {
                 HttpConnection = (RestHttpConnection)connection;
             }
@@ -61,7 +61,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.UserManagement
                 if (getListDef is null)
                 {
                     TrySetError(info, "GetUserPermissions definition not found in PA definitions");
-                    return UserManagementCommand.UserManagementError;
+                    return UserManagementCommand.Error;
                 }
 
                 List<BaseParserObject> listParserObjects = [info.Settings];
@@ -72,7 +72,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.UserManagement
                 if (result is null || result.IsError || string.IsNullOrWhiteSpace(result.Result))
                 {
                     TrySetError(info, $"Failed to retrieve user list: {result?.Result}");
-                    return UserManagementCommand.UserManagementError;
+                    return UserManagementCommand.Error;
                 }
 
                 // The userName match ignores case, so "Admin" finds "admin". If several User
@@ -84,24 +84,24 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.UserManagement
                     info.ResolvedUserId = userId;
                     // This is also returned for a DeleteUser request; what matters for delete is
                     // that ResolvedUserId is now set for the delete step.
-                    return UserManagementCommand.ModifyUser;
+                    return UserManagementCommand.UserExists;
                 }
 
                 // User not found -- for Delete that is an error
                 if (info.MessageId == "DeleteUser")
                 {
                     TrySetError(info, $"User '{info.Request.UserName}' not found on device");
-                    return UserManagementCommand.UserManagementError;
+                    return UserManagementCommand.Error;
                 }
 
                 Log.Debug($"State 1: User '{info.Request.UserName}' not found, will add. device={info.DeviceId}");
-                return UserManagementCommand.AddUser;
+                return UserManagementCommand.UserNotExists;
             }
             catch (Exception ex)
             {
                 Log.Error($"State 1: Unexpected exception fetching user list. device={info.DeviceId}", ex);
                 TrySetError(info, $"Failed to fetch user list: {ex.Message}");
-                return UserManagementCommand.UserManagementError;
+                return UserManagementCommand.Error;
             }
         }
 
@@ -117,9 +117,9 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.UserManagement
             // routes to the error command.
             return info.MessageId switch
             {
-                "AddOrModifyUser" => UserManagementCommand.FetchCurrentList,
-                "DeleteUser" => UserManagementCommand.UserManagementSuccess,
-                _ => UserManagementCommand.UserManagementError
+                "AddOrModifyUser" => UserManagementCommand.AddorModifyUser,
+                "DeleteUser" => UserManagementCommand.Success,
+                _ => UserManagementCommand.Error
             };
         }
 
@@ -137,7 +137,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.UserManagement
                 if (!string.IsNullOrWhiteSpace(request.ConfirmNewPassword) && !string.Equals(request.NewPassword, request.ConfirmNewPassword, StringComparison.Ordinal))
                 {
                     TrySetError(info, $"New Password and Confirm New Password do not match");
-                    return UserManagementCommand.UserManagementError;
+                    return UserManagementCommand.Error;
                 }
 
                 Log.Debug($"State 3a: Modifying user '{request.UserName}' (ID={info.ResolvedUserId}). device={info.DeviceId}");
@@ -164,16 +164,16 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.UserManagement
                 if (parsed.IsError)
                 {
                     TrySetError(info, parsed.ErrorMsg ?? $"Failed to modify user");
-                    return UserManagementCommand.UserManagementError;
+                    return UserManagementCommand.Error;
                 }
 
-                return UserManagementCommand.UserManagementSuccess;
+                return UserManagementCommand.Success;
             }
             catch (Exception ex)
             {
                 Log.Error($"State 3a: Unexpected exception updating user. device={info.DeviceId}", ex);
                 TrySetError(info, $"Failed to update user: {ex.Message}");
-                return UserManagementCommand.UserManagementError;
+                return UserManagementCommand.Error;
             }
         }
 
@@ -191,13 +191,13 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.UserManagement
                 if (string.IsNullOrWhiteSpace(request.NewPassword))
                 {
                     TrySetError(info, $"Password is required when adding a new user");
-                    return UserManagementCommand.UserManagementError;
+                    return UserManagementCommand.Error;
                 }
 
                 if (!string.IsNullOrWhiteSpace(request.ConfirmNewPassword) && !string.Equals(request.NewPassword, request.ConfirmNewPassword, StringComparison.Ordinal))
                 {
                     TrySetError(info, $"New Password and Confirm New Password do not match");
-                    return UserManagementCommand.UserManagementError;
+                    return UserManagementCommand.Error;
                 }
 
                 Log.Debug($"State 3b: Adding new user '{request.UserName}'. device={info.DeviceId}");
@@ -217,19 +217,19 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.UserManagement
                 if (parsed.IsError)
                 {
                     TrySetError(info, parsed.ErrorMsg ?? "Failed to add user");
-                    return UserManagementCommand.UserManagementError;
+                    return UserManagementCommand.Error;
                 }
 
                 // The device returns the new user ID in the response; parse it if available
                 info.ResolvedUserId = ParseIdFromResponse(result?.Result);
 
-                return UserManagementCommand.UserManagementSuccess;
+                return UserManagementCommand.Success;
             }
             catch (Exception ex)
             {
                 Log.Error($"State 3b: Unexpected exception adding user. device={info.DeviceId}", ex);
                 TrySetError(info, $"Failed to add user: {ex.Message}");
-                return UserManagementCommand.UserManagementError;
+                return UserManagementCommand.Error;
             }
         }
 
@@ -255,16 +255,16 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.UserManagement
                 if (parsed.IsError)
                 {
                     TrySetError(info, parsed.ErrorMsg ?? "Failed to delete user");
-                    return UserManagementCommand.UserManagementError;
+                    return UserManagementCommand.Error;
                 }
 
-                return UserManagementCommand.UserManagementSuccess;
+                return UserManagementCommand.Success;
             }
             catch (Exception ex)
             {
                 Log.Error($"State 3c: Unexpected exception deleting user. device={info.DeviceId}", ex);
                 TrySetError(info, $"Failed to delete user: {ex.Message}");
-                return UserManagementCommand.UserManagementError;
+                return UserManagementCommand.Error;
             }
         }
 
@@ -283,7 +283,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.UserManagement
                 if (string.IsNullOrWhiteSpace(info.ResolvedUserId))
                 {
                     TrySetError(info, $"Cannot set permissions: user ID was not resolved for '{info.Request.UserName}'");
-                    return UserManagementCommand.UserManagementError;
+                    return UserManagementCommand.Error;
                 }
 
                 // Only "Operator", in any casing, selects the operator API. Every other level,
@@ -305,7 +305,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.UserManagement
                 if (permDef is null)
                 {
                     TrySetError(info, $"{apiName} definition not found in PA definitions");
-                    return UserManagementCommand.UserManagementError;
+                    return UserManagementCommand.Error;
                 }
 
                 List<BaseParserObject> permParserObjects = [info.OriginalMessage, info.Settings];
@@ -316,16 +316,16 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.UserManagement
                 if (state.IsError)
                 {
                     TrySetError(info, state.ErrorMsg ?? "Failed to set user permissions");
-                    return UserManagementCommand.UserManagementError;
+                    return UserManagementCommand.Error;
                 }
 
-                return UserManagementCommand.UserManagementSuccess;
+                return UserManagementCommand.Success;
             }
             catch (Exception ex)
             {
                 Log.Error($"State 4: Unexpected exception setting user permissions. device={info.DeviceId}", ex);
                 TrySetError(info, $"Failed to set user permissions: {ex.Message}");
-                return UserManagementCommand.UserManagementError;
+                return UserManagementCommand.Error;
             }
         }
 

@@ -11,6 +11,7 @@ using Dratavo.Connect.Protocols.Stacks.Base.Communication;
 using Dratavo.Connect.Protocols.Stacks.Base.ParserObjects;
 using Dratavo.Connect.Protocols.Stacks.Rest.Utilities;
 using Dratavo.Connect.Protocols.Utilities.PACommon.Connections;
+using static Dratavo.Connect.Protocols.Stacks.Base.BaseMessageHandler<Dratavo.Connect.Protocols.Stacks.Rest.Utilities.RestAPI, Dratavo.Connect.Protocols.Stacks.Rest.Utilities.ReqRespDefinition>;
 
 namespace Dratavo.Connect.Protocols.Stacks.Rest.UserManagement
 {
@@ -56,11 +57,11 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.UserManagement
             Log.Debug($"{nameof(UserManagementHandler)}.Close");
         }
 
-        public void AddConnection(IConnection connection, ConnectionType type = ConnectionType.TE)
+        public void AddConnection(IConnection connection, ConnectionType type = ConnectionType.TransactionEngine)
         {
             switch (type)
             {
-                case ConnectionType.TE:
+                case ConnectionType.TransactionEngine:
                     // This is a hard cast. A connection registered as TE that is not
                     // IConnection<InputNG> throws InvalidCastException here rather than being
                     // ignored.
@@ -79,11 +80,11 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.UserManagement
             }
         }
 
-        public IConnection GetConnection(ConnectionType type = ConnectionType.TE)
+        public IConnection GetConnection(ConnectionType type = ConnectionType.TransactionEngine)
         {
             switch (type)
             {
-                case ConnectionType.TE:
+                case ConnectionType.TransactionEngine:
                     return TEConnection;
                 case ConnectionType.Http:
                     return HttpConnection;
@@ -93,11 +94,11 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.UserManagement
             }
         }
 
-        public void RemoveConnection(ConnectionType type = ConnectionType.TE)
+        public void RemoveConnection(ConnectionType type = ConnectionType.TransactionEngine)
         {
             switch (type)
             {
-                case ConnectionType.TE:
+                case ConnectionType.TransactionEngine:
                     TEConnection = null;
                     Log.Debug($"{nameof(UserManagementHandler)}: TEConnection cleared.");
                     break;

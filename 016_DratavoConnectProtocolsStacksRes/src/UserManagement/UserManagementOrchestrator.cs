@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using Dratavo.Connect.Common.Logging;
 using Dratavo.Connect.Protocols.Stacks.Base;
 using Dratavo.Connect.Protocols.Stacks.Base.Communication;
-using Dratavo.Connect.Protocols.Stacks.Base.RestCustomStateMachines;
+using static Dratavo.Connect.Protocols.Stacks.Base.RestCustomStateMachines;
 using Dratavo.Connect.Protocols.Utilities.PACommon.Connections;
 using static Dratavo.Connect.Protocols.Stacks.Base.RestCustomStateMachines.UserManagementCommand;
 using static Dratavo.Connect.Protocols.Stacks.Base.RestCustomStateMachines.UserManagementState;
@@ -27,10 +27,10 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.UserManagement
 
         public async Task<(bool Success, string Message)> RunAsync(PendingUserManagementInfo info)
         {
-            var currentState = UserManagementState.Initial;
+            var currentState = UserManagementState.Ready;
             // The first transition comes from StartUserManagement and does not count against the
             // loop limit.
-            currentState = Advance(currentState, StartUserManagement, info);
+            currentState = Advance(currentState, UserManagementCommand.Start, info);
 
             int transitionCount = 0;
             // The cap of 10 iterations stops a transition cycle from running forever. Reaching
@@ -39,12 +39,12 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.UserManagement
             {
                 transitionCount++;
 
-                if (currentState == Success)
+                if (currentState == ExitSuccess)
                 {
                     return (true, "User management operation completed successfully.");
                 }
 
-                if (currentState == Error)
+                if (currentState == ExitFailed)
                 {
                     // A message set by an action or by Advance takes precedence over the generic
                     // failure text.
@@ -58,12 +58,12 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.UserManagement
                     // the next state. Note that VerifyResult runs the permission update.
                     command = currentState switch
                     {
-                        FetchCurrentList  => await actions.FetchCurrentListAsync(info).ConfigureAwait(false),
+                        FetchingCurrentList => await actions.FetchCurrentListAsync(info).ConfigureAwait(false),
                         SelectWriteOperation => actions.SelectWriteOperation(info),
-                        ExecuteUpdate     => await actions.UpdateUserAsync(info).ConfigureAwait(false),
-                        ExecuteAdd        => await actions.AddUserAsync(info).ConfigureAwait(false),
-                        ExecuteDelete     => await actions.DeleteUserAsync(info).ConfigureAwait(false),
-                        VerifyResult      => await actions.SetUserPermissionsAsync(info).ConfigureAwait(false),
+                        UpdatingUser      => await actions.UpdateUserAsync(info).ConfigureAwait(false),
+                        AddingUser        => await actions.AddUserAsync(info).ConfigureAwait(false),
+                        DeleteUser        => await actions.DeleteUserAsync(info).ConfigureAwait(false),
+                        SettingUserPermissions => await actions.SetUserPermissionsAsync(info).ConfigureAwait(false),
                         _ => throw new NotImplementedException($"No handler for state {currentState}")
                     };
                 }
@@ -96,14 +96,14 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.UserManagement
                 {
                     info.ErrorMessage = $"Invalid state transition from '{current}' with command '{command}'.";
                 }
-                return Error;
+                return ExitFailed;
             }
 
             Log.Debug($"Transition: {current} --{command}--> {next}. device={info.DeviceId}");
             return next;
         }
 
-        public void AddConnection(IConnection connection, ConnectionType type = ConnectionType.TE)
+        public void AddConnection(IConnection connection, ConnectionType type = ConnectionType.TransactionEngine)
         {
             actions.AddConnection(connection, type);
         }

@@ -11,6 +11,7 @@ using Dratavo.Connect.Common.Extensions;
 using Dratavo.Connect.Common.HealthCheck;
 using Dratavo.Connect.Common.Json;
 using Dratavo.Connect.Common.Logging;
+using Dratavo.Connect.Protocols.Stacks.Base;
 using Dratavo.Connect.Protocols.Stacks.Base.Communication;
 using Dratavo.Connect.Protocols.Stacks.Base.ParserObjects;
 using Dratavo.Connect.Protocols.Stacks.Base.Statistics;
@@ -72,17 +73,17 @@ public class WebhookReceiverHandler : IMessageHandler<AdapterMessage>
         Log.Debug("Dispose");
     }
 
-    public void AddConnection(IConnection connection, ConnectionType type = ConnectionType.Invalid)
+    public void AddConnection(IConnection connection, ConnectionType type = ConnectionType.None)
     {
         TEConnection = (IConnection<InputNG>)connection;
     }
 
-    public IConnection GetConnection(ConnectionType type = ConnectionType.Invalid)
+    public IConnection GetConnection(ConnectionType type = ConnectionType.None)
     {
         return TEConnection;
     }
 
-    public void RemoveConnection(ConnectionType type = ConnectionType.Invalid)
+    public void RemoveConnection(ConnectionType type = ConnectionType.None)
     {
         TEConnection = null;
     }
@@ -120,11 +121,11 @@ public class WebhookReceiverHandler : IMessageHandler<AdapterMessage>
             if (httpCertificate is not null)
             {
                 var cert = httpCertificate.MapToCertificateData(
-                    ComponentType.RestApiCollection,
-                    CertificateType.Server,
+                    ComponentType.RestProtocolInstance,
+                    CertificateType.server,
                     Common.Certificate.Protocol.Http,
                     callbackUri.Port,
-                    isLob: false);
+                    isFromTrustStore: false);
 
                 Health.CertificateList.Add(cert);
             }
@@ -183,12 +184,12 @@ public class WebhookReceiverHandler : IMessageHandler<AdapterMessage>
 
             Log.Debug($"Processing message {msg.MessageId}");
 
-            var metrics = new PAtoMSMessageMetrics() { PAToMSMessageType = PAToMSMessageType.Notification };
+            var metrics = new PAtoMSMessageMetrics() { PAToMSMessageType = PAToMSMessageType.Alert };
             metrics.SignalResponseOrAlertMessageProcessingStart();
 
             switch (msg.MessageId)
             {
-                case AdapterMessage.IDs.NOTIFY:
+                case AdapterMessage.NOTIFYMSG:
                     if (msg.Notification == null)
                     {
                         Log.Error($"Empty data object in Notify message {msg.MessageId}");
@@ -292,7 +293,7 @@ public class WebhookReceiverHandler : IMessageHandler<AdapterMessage>
                     }
 
                     break;
-                case AdapterMessage.IDs.ERROR:
+                case AdapterMessage.ERRORMSG:
                     Log.Error($"Error message from Webhook Receiver {msg.Message}.");
                     break;
                 default:
@@ -544,8 +545,8 @@ public class WebhookReceiverHandler : IMessageHandler<AdapterMessage>
         // Determine if we have identified a WHR message
         foreach (var serializerOption in apiDefs.SortedWhrConverterSerializerOptions)
         {
-            var options = serializerOption.SerializeOptions;
-            var whrMsgDefinition = serializerOption.WhrMsgDefinition;
+            var options = serializerOption.Options;
+            var whrMsgDefinition = serializerOption.def;
 
             try
             {
@@ -695,7 +696,7 @@ public class WebhookReceiverHandler : IMessageHandler<AdapterMessage>
         // JSON Path or Value has not been populated by Periph Config
         if (string.IsNullOrEmpty(msg.ConnectionStatusPath) || string.IsNullOrEmpty(msg.ConnectionStatusValue) || (msg.OperationResource == null))
         {
-            return ConnectionStatusEvent.Unknown;
+            return ConnectionStatusEvent.ConnectedUnknown;
         }
 
         // Extract all token matches relative to msg.OperationResource
@@ -714,12 +715,12 @@ public class WebhookReceiverHandler : IMessageHandler<AdapterMessage>
         // Could not find value based on supplied Path
         if (string.IsNullOrEmpty(extractedComparison))
         {
-            return ConnectionStatusEvent.Unknown;
+            return ConnectionStatusEvent.ConnectedUnknown;
         }
 
         // Compare extracted value with the "connected key"
         return msg.ConnectionStatusValue != extractedComparison
-            ? ConnectionStatusEvent.Disconnected
-            : ConnectionStatusEvent.Connected;
+            ? ConnectionStatusEvent.DisconnectedMessage
+            : ConnectionStatusEvent.ConnectedMessage;
     }
 }

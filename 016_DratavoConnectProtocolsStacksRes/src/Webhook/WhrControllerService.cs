@@ -194,7 +194,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.Webhook
                         Log.Debug($"Payload: {msg.AgentRegistration.ToStringSafe()}");
                     }
 
-                    if (!apiDefs.TryGetMessageDef(RequestProcessingFlag.Discover, out var discoverDef))
+                    if (!apiDefs.TryGetMessageDef(RequestProcessingFlag.DiscoverDevices, out var discoverDef))
                     {
                         Log.Error($"Failed to register api instance after receiving presence info: Discover Message definition not found");
                         return HttpStatusCode.ServiceUnavailable;

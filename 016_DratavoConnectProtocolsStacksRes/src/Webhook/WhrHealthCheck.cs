@@ -38,8 +38,8 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.Webhook
 
         public async Task PerformWHRHealthCheckAsync(RestStateObject paState, string callbackUrl, ConcurrentDictionary<string, HealthCheckState> state)
         {
-            var whrId = $"{ComponentType.Whr}-{paState.ComponentId}";
-            var whrHealth = new HealthCheckState { Status = false, ComponentType = ComponentType.Whr, ComponentId = RestStateObject.Instance.ComponentId, Name = null, ErrorMessage = "Not available", Address = paState.WhrAddress };
+            var whrId = $"{ComponentType.WebhookReceiver}-{paState.ComponentId}";
+            var whrHealth = new HealthCheckState { Status = false, ComponentType = ComponentType.WebhookReceiver, ComponentId = RestStateObject.Instance.ComponentId, Name = null, ErrorMessage = "Not available", Address = paState.WhrAddress };
 
             if (string.IsNullOrWhiteSpace(callbackUrl) || string.IsNullOrWhiteSpace(paState.WhrAddress))
             {

@@ -20,6 +20,9 @@ public class DataFileType : CompoundType
     [JsonPropertyName("contentType")]
     public string? ContentType { get; set; }
 
+    [JsonPropertyName("contentPurpose")]
+    public FileStoreModels.FileStoreFilePurpose? ContentPurpose { get; set; }
+
     public override string ToString()
     {
         return $"{nameof(DataFileType)} ContentType:{ContentType} ContentLength:{ContentLength} ContentName:{ContentName}";

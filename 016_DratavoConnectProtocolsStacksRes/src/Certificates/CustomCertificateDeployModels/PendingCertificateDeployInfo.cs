@@ -5,7 +5,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.Certificates.CustomCertificateDe
 
 using Base.ParserObjects;
 using Base;
-using Base.RestCustomStateMachines;
+using static Base.RestCustomStateMachines;
 
 /// <summary>
 /// Model containing information about one set of server certificate deploy

@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.Common.TasksTools
+namespace Dratavo.Connect.Common.TasksTools
 {
     /// <summary>
     /// Builds a new real tracker on every call.

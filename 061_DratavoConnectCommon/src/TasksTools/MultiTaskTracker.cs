@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace Dratavo.IoT.Common.TasksTools
+namespace Dratavo.Connect.Common.TasksTools
 {
     /// <summary>
     /// The counter begins at 1 for the producer itself, so completion can fire only after
