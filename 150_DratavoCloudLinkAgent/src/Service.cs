@@ -9,20 +9,20 @@ using System.ServiceModel.Description;
 using System.ServiceProcess;
 using System.IO;
 
-using Microsoft.Practices.Unity;
-using Microsoft.Practices.Unity.Configuration;
+using Unity;
 
 using Dratavo.CloudLink.Agent.Properties;
 using Dratavo.CloudLink.Contracts;
 using Dratavo.CloudLink.Services;
 using Dratavo.CloudLink.Services.Api.Utils;
 using Dratavo.CloudLink.Contracts.Configuration;
+using Dratavo.CloudLink.Abstractions.LegacyContracts.Configuration;
 using Dratavo.CloudLink.Services.Configuration;
 using Dratavo.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using Dratavo.CloudLink.Services.Api;
 using System.Globalization;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System.Web.Http.Dependencies;
 
 namespace Dratavo.CloudLink.Agent
@@ -78,7 +78,7 @@ namespace Dratavo.CloudLink.Agent
 
                 // ServiceBase.Run only works under the service control manager, so a console run
                 // calls OnStart and OnStop directly.
-                if (Environment.UserInteractive)
+                if (Environment.UserInteractive || Environment.OSVersion.Platform == PlatformID.Unix)
                 {
                     service.OnStart(arguments);
                     Console.WriteLine(Resources.PressEnterToTerminate);
@@ -105,7 +105,7 @@ namespace Dratavo.CloudLink.Agent
 
                 // If we are being run interactively (probably from the command line), then write 
                 // the error to the console.
-                if (Environment.UserInteractive)
+                if (Environment.UserInteractive || Environment.OSVersion.Platform == PlatformID.Unix)
                 {
                     // Prints the outermost exception first, then each inner one.
                     while (exception != null)

@@ -8,6 +8,7 @@ namespace Dratavo.CloudLink.Services
     using System.ServiceModel.Channels;
     using System.ServiceModel.Dispatcher;
     using Dratavo.CloudLink.Contracts;
+    using Dratavo.CloudLink.Abstractions.LegacyContracts;
     using Dratavo.Diagnostics;
 
     #endregion
@@ -22,7 +23,7 @@ namespace Dratavo.CloudLink.Services
 
         public ErrorHandler()
         {
-            _trace = Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<IProgramTrace>();
+            _trace = CommonServiceLocator.ServiceLocator.Current.GetInstance<IProgramTrace>();
         }
 
         #region Implementation of IErrorHandler

@@ -3,6 +3,7 @@ namespace Dratavo.CloudLink.Services
     #region Usings
 
     using Dratavo.CloudLink.Contracts;
+    using Dratavo.CloudLink.Abstractions.LegacyContracts;
 
     #endregion
 

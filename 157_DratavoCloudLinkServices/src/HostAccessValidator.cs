@@ -6,7 +6,9 @@ namespace Dratavo.CloudLink.Services
     using System.Collections.Generic;
     using System.Linq;
     using Dratavo.CloudLink.Contracts;
+    using Dratavo.CloudLink.Abstractions.LegacyContracts;
     using Dratavo.CloudLink.Contracts.Configuration;
+    using Dratavo.CloudLink.Abstractions.LegacyContracts.Configuration;
 
     #endregion
 
@@ -24,7 +26,7 @@ namespace Dratavo.CloudLink.Services
         public HostAccessValidator()
         {
             _accessibleHosts =
-                Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<IServiceConfigurationSection>()
+                CommonServiceLocator.ServiceLocator.Current.GetInstance<IServiceConfigurationSection>()
                     .AccessibleHosts;
         }
 

@@ -10,6 +10,7 @@ namespace Dratavo.CloudLink.Services
     using System.ServiceModel.Dispatcher;
     using System.ServiceModel.Web;
     using Dratavo.CloudLink.Contracts.Configuration;
+    using Dratavo.CloudLink.Abstractions.LegacyContracts.Configuration;
     using Dratavo.Diagnostics;
     using Dratavo.WcfHelpers;
 
@@ -70,7 +71,7 @@ namespace Dratavo.CloudLink.Services
             var endpointUri = GetEndpointUri(configuration);
             service.AddServiceEndpoint(configuration.ContractType, binding, endpointUri);
 
-            var trace = Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<IProgramTrace>();
+            var trace = CommonServiceLocator.ServiceLocator.Current.GetInstance<IProgramTrace>();
             trace.Write(TraceLevel.Information, "CloudLink",
                         string.Format(CultureInfo.CurrentCulture, "Configured service of type {0} at address {1}.",
                                       configuration.ContractType.Name, endpointUri.AbsoluteUri));
@@ -111,7 +112,7 @@ namespace Dratavo.CloudLink.Services
                 }
             }
 
-            var trace = Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<IProgramTrace>();
+            var trace = CommonServiceLocator.ServiceLocator.Current.GetInstance<IProgramTrace>();
             trace.Write(TraceLevel.Information, "CloudLink",
                         string.Format(CultureInfo.CurrentCulture,
                                       "Configured service endpoint of type {0} at address {1}.",
@@ -233,7 +234,7 @@ namespace Dratavo.CloudLink.Services
             }
             catch (System.Security.Cryptography.CryptographicException exc)
             {
-                var trace = Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<IProgramTrace>();
+                var trace = CommonServiceLocator.ServiceLocator.Current.GetInstance<IProgramTrace>();
                 trace.Write(TraceLevel.Error, "CloudLink",
                             string.Format(CultureInfo.CurrentCulture,
                                           "Unable to find certificate with thumbprint {0}. Exception {1}",
@@ -274,7 +275,7 @@ namespace Dratavo.CloudLink.Services
             try
             {
                 var errorHandler =
-                    Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<IErrorHandler>();
+                    CommonServiceLocator.ServiceLocator.Current.GetInstance<IErrorHandler>();
                 if (errorHandler != null)
                 {
                     service.Description.Behaviors.Add(new ErrorHandlingServiceBehavior(errorHandler));
@@ -288,7 +289,7 @@ namespace Dratavo.CloudLink.Services
                     }
                 }
             }
-            catch (Microsoft.Practices.ServiceLocation.ActivationException)
+            catch (CommonServiceLocator.ActivationException)
             {
                 // Do nothing.
             }

@@ -8,7 +8,7 @@ using Dratavo.Utilities;
 
 namespace Dratavo.DirectoryServices
 {
-    public sealed class LdapService : ILdapService
+    public sealed class LdapService : ILdapService, IDirectoryService
     {
         private readonly ILogger _trace;
 

@@ -7,7 +7,7 @@ namespace Microsoft.Owin.Hosting
     using System.Threading.Tasks;
     using Microsoft.Owin.Builder;
 
-    public static class WebApp
+    public static partial class WebApp
     {
         /// <summary>
         /// Starts serving <paramref name="url"/> (an HttpListener prefix such as http://+:8443/system/); dispose the

@@ -12,6 +12,11 @@ namespace Microsoft.Owin.Security.OAuth
         public string AuthenticationType { get; set; } = "Bearer";
 
         public ISecureDataFormat<AuthenticationTicket> AccessTokenFormat { get; set; }
+
+        /// <summary>
+        /// When set, turns the token into a ticket instead of <see cref="AccessTokenFormat"/>.
+        /// </summary>
+        public Microsoft.Owin.Security.Infrastructure.IAuthenticationTokenProvider AccessTokenProvider { get; set; }
     }
 
     public class OAuthBearerAuthenticationMiddleware : OwinMiddleware
@@ -26,22 +31,49 @@ namespace Microsoft.Owin.Security.OAuth
             _options = options ?? throw new ArgumentNullException(nameof(options));
         }
 
-        public override Task Invoke(IOwinContext context)
+        public override async Task Invoke(IOwinContext context)
         {
             string[] values;
             if (context.Request.Headers.TryGetValue("Authorization", out values) && values.Length > 0
                 && values[0].StartsWith(Scheme, StringComparison.OrdinalIgnoreCase))
             {
-                var ticket = _options.AccessTokenFormat.Unprotect(values[0].Substring(Scheme.Length).Trim());
+                string token = values[0].Substring(Scheme.Length).Trim();
+                AuthenticationTicket ticket;
+                if (_options.AccessTokenProvider != null)
+                {
+                    // A token the provider refuses (it throws) leaves the request anonymous.
+                    var receiveContext = new Microsoft.Owin.Security.Infrastructure.AuthenticationTokenReceiveContext(context, token);
+                    try
+                    {
+                        await _options.AccessTokenProvider.ReceiveAsync(receiveContext).ConfigureAwait(false);
+                    }
+                    catch (Exception)
+                    {
+                    }
+
+                    ticket = receiveContext.Ticket;
+                }
+                else
+                {
+                    ticket = _options.AccessTokenFormat.Unprotect(token);
+                }
+
                 if (ticket != null && ticket.Identity != null
                     && (!ticket.Properties.ExpiresUtc.HasValue || ticket.Properties.ExpiresUtc.Value > DateTimeOffset.UtcNow))
                 {
                     context.Request.User = new ClaimsPrincipal(ticket.Identity);
+                    // Host authentication (Web API's HostAuthenticationFilter) asks for the identity by this type.
+                    context.Environment[AuthenticatedIdentityKeyPrefix + _options.AuthenticationType] = ticket.Identity;
                 }
             }
 
-            return Next.Invoke(context);
+            await Next.Invoke(context).ConfigureAwait(false);
         }
+
+        /// <summary>
+        /// Environment key prefix under which the identity of each authentication type is kept.
+        /// </summary>
+        public const string AuthenticatedIdentityKeyPrefix = "security.Identity.";
     }
 }
 

@@ -16,6 +16,8 @@ namespace Microsoft.Owin
         IOwinRequest Request { get; }
 
         IOwinResponse Response { get; }
+
+        Microsoft.Owin.Security.IAuthenticationManager Authentication { get; }
     }
 
     public interface IOwinRequest
@@ -34,7 +36,7 @@ namespace Microsoft.Owin
 
         IDictionary<string, string[]> Headers { get; }
 
-        Stream Body { get; }
+        Stream Body { get; set; }
 
         CancellationToken CallCancelled { get; }
 
@@ -67,6 +69,8 @@ namespace Microsoft.Owin
 
         public IOwinResponse Response => this;
 
+        public Microsoft.Owin.Security.IAuthenticationManager Authentication => new Microsoft.Owin.Security.AuthenticationManager(this);
+
         string IOwinRequest.Method => Get<string>("owin.RequestMethod");
 
         string IOwinRequest.Scheme => Get<string>("owin.RequestScheme");
@@ -91,7 +95,11 @@ namespace Microsoft.Owin
 
         IDictionary<string, string[]> IOwinRequest.Headers => Get<IDictionary<string, string[]>>("owin.RequestHeaders");
 
-        Stream IOwinRequest.Body => Get<Stream>("owin.RequestBody");
+        Stream IOwinRequest.Body
+        {
+            get { return Get<Stream>("owin.RequestBody"); }
+            set { Environment["owin.RequestBody"] = value; }
+        }
 
         CancellationToken IOwinRequest.CallCancelled => Environment.TryGetValue("owin.CallCancelled", out var value) ? (CancellationToken)value : CancellationToken.None;
 

@@ -8,7 +8,6 @@ using System.Web.Http.Filters;
 using System.Web.Http.Tracing;
 using Dratavo.CloudLink.Common.Config;
 using Microsoft.Owin;
-using Microsoft.Owin.Extensions;
 using Microsoft.Owin.Hosting;
 using Microsoft.Owin.Logging;
 using Newtonsoft.Json;
@@ -95,7 +94,7 @@ namespace Dratavo.CloudLink.Services.Api
         {
             // The tracer is looked up by the concrete ProgramTrace type and then cast to the
             // interface, so a registration made only under IProgramTrace is not found here.
-            IProgramTrace programTrace = (IProgramTrace)_dependencyResolver.BeginScope().GetService(typeof(ProgramTrace));
+            IProgramTrace programTrace = (IProgramTrace)_dependencyResolver.BeginScope().GetService(typeof(TracerProgramTrace));
 
             var httpConfiguration = new HttpConfiguration
             {

@@ -12,7 +12,7 @@ namespace Dratavo.CloudLink.Services.CertificateManagement
     using CertificateTemplate = Contracts.CertificateManagement.CertificateTemplate;
     using Dratavo.CertificateManagement;
     using AutoMapper;
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
 
     /// <summary>
     /// Implements the <see cref="IRemoteAdcsManagerService"/> contract.

@@ -4,6 +4,7 @@ namespace Dratavo.CloudLink.Services.Configuration
     using System.Configuration;
     using System.Linq;
     using Contracts.Configuration;
+    using Abstractions.LegacyContracts.Configuration;
 
     /// <summary>
     /// This section is also a service element itself. Its own values act as defaults that

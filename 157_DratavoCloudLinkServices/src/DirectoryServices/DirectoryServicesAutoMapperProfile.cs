@@ -5,8 +5,8 @@ namespace Dratavo.CloudLink.Services.DirectoryServices
     using AutoMapper;
     using System.Collections.Generic;
     using Dratavo.CloudLink.Common;
-    using Dratavo.CloudLink.Contracts.DirectoryServices;
-    using Schemas = Dratavo.CloudLink.Contracts.DirectoryServices.Schemas;
+    using Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices;
+    using Schemas = Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices.Schemas;
 
     #endregion
 

@@ -3,17 +3,19 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Dratavo.CloudLink.Common;
-using Dratavo.CloudLink.Contracts;
+using Dratavo.CloudLink.Abstractions.LegacyContracts;
 using Dratavo.CloudLink.Contracts.DirectoryServices;
-using Dratavo.CloudLink.Contracts.DirectoryServices.Requests;
-using Dratavo.CloudLink.Contracts.DirectoryServices.Responses;
+using Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices;
+using Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices.Requests;
+using Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices.Responses;
+using Dratavo.CloudLink.Services.DirectoryServices.Deprecated;
 using Dratavo.DirectoryServices;
 using Dratavo.DirectoryServices.Model;
 using Dratavo.Utilities;
-using GroupPrincipal = Dratavo.CloudLink.Contracts.DirectoryServices.GroupPrincipal;
-using UserPrincipal = Dratavo.CloudLink.Contracts.DirectoryServices.UserPrincipal;
+using GroupPrincipal = Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices.GroupPrincipal;
+using UserPrincipal = Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices.UserPrincipal;
 
 namespace Dratavo.CloudLink.Services.DirectoryServices
 {
@@ -94,7 +96,7 @@ namespace Dratavo.CloudLink.Services.DirectoryServices
                 // Passwords arrive as unreadable strings and are converted with
                 // FromUnreadableString only at the point of use. Per the method's summary, a
                 // failed sign-in surfaces as an exception, not as a null principal.
-                return new UserPrincipalResponse { UserPrincipal = context.Authenticate(request.UserName, request.Password.FromUnreadableString()).ToContract() };
+                return new UserPrincipalResponse { UserPrincipal = context.Authenticate(request.UserName, TextUtils.FromUnreadableString(request.Password)).ToContract() };
             }
         }
 
@@ -110,7 +112,7 @@ namespace Dratavo.CloudLink.Services.DirectoryServices
 
             using (var context = GetContext(request.Id))
             {
-                PrincipalAttributeCollection principalAttributes = context.AuthenticateSsoUser(request.UserName, request.Password.FromUnreadableString());
+                Dratavo.DirectoryServices.Model.PrincipalAttributeCollection principalAttributes = context.AuthenticateSsoUser(request.UserName, TextUtils.FromUnreadableString(request.Password));
                 return new SsoUserAuthenticationResponse
                 {
                     PrincipalAttributeCollection = principalAttributes
@@ -133,7 +135,7 @@ namespace Dratavo.CloudLink.Services.DirectoryServices
             {
                 // Both the old and new passwords are converted just before the call, and nothing
                 // is kept after it.
-                context.ChangePassword(request.UserName, request.OldPassword.FromUnreadableString(), request.NewPassword.FromUnreadableString());
+                context.ChangePassword(request.UserName, TextUtils.FromUnreadableString(request.OldPassword), TextUtils.FromUnreadableString(request.NewPassword));
             }
         }
 
@@ -447,7 +449,7 @@ namespace Dratavo.CloudLink.Services.DirectoryServices
         }
 
         [SuppressMessage("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity", Justification = "To be reviewed")]
-        static Int32 GetKey(Dratavo.CloudLink.Contracts.DirectoryServices.LdapConnectionInfo ldapConnectionInfo)
+        static Int32 GetKey(Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices.LdapConnectionInfo ldapConnectionInfo)
         {
             // The contract is converted to the entity first so the key is computed from the same
             // values that CreateContext stores and later connects with.

@@ -4,7 +4,7 @@ namespace Dratavo.CloudLink.Services.Extensions
 
     using System;
     using System.Security.Cryptography.X509Certificates;
-    using Dratavo.CloudLink.Contracts.SecurityTokens;
+    using Dratavo.CloudLink.Abstractions.LegacyContracts.SecurityTokens;
 
     #endregion
 
@@ -20,7 +20,7 @@ namespace Dratavo.CloudLink.Services.Extensions
                    {
                        CloudLinkId = entity.CloudLinkId,
                        IssuerAddress = entity.IssuerAddress,
-                       SecurityTokenServiceType = entity.SecurityTokenServiceType,
+                       SecurityTokenServiceType = (SecurityTokenServiceType)entity.SecurityTokenServiceType,
                        TargetAddress = entity.TargetAddress,
                        EnterpriseRootCertificateData = entity.EnterpriseRootCertificate != null
                                                            ? Convert.ToBase64String(entity.EnterpriseRootCertificate.GetRawCertData())
@@ -38,7 +38,7 @@ namespace Dratavo.CloudLink.Services.Extensions
                    {
                        CloudLinkId = contract.CloudLinkId,
                        IssuerAddress = contract.IssuerAddress,
-                       SecurityTokenServiceType = contract.SecurityTokenServiceType,
+                       SecurityTokenServiceType = (Dratavo.SecurityTokens.Model.SecurityTokenServiceType)contract.SecurityTokenServiceType,
                        TargetAddress = contract.TargetAddress,
                        EnterpriseRootCertificate = !string.IsNullOrEmpty(contract.EnterpriseRootCertificateData)
                                                        ? new X509Certificate2(Convert.FromBase64String(contract.EnterpriseRootCertificateData))

@@ -6,9 +6,11 @@ namespace Dratavo.CloudLink.Services.SecurityTokens
     using System.Collections.Generic;
     using System.Runtime.Caching;
     using Dratavo.CloudLink.Contracts;
+    using Dratavo.CloudLink.Abstractions.LegacyContracts;
     using Dratavo.CloudLink.Contracts.SecurityTokens;
-    using Dratavo.CloudLink.Contracts.SecurityTokens.Requests;
-    using Dratavo.CloudLink.Contracts.SecurityTokens.Responses;
+    using Dratavo.CloudLink.Abstractions.LegacyContracts.SecurityTokens;
+    using Dratavo.CloudLink.Abstractions.LegacyContracts.SecurityTokens.Requests;
+    using Dratavo.CloudLink.Abstractions.LegacyContracts.SecurityTokens.Responses;
     using Dratavo.CloudLink.Services.Extensions;
     using Dratavo.SecurityTokens;
 
@@ -32,9 +34,9 @@ namespace Dratavo.CloudLink.Services.SecurityTokens
         {
             ClientCache = new MemoryCache("SecurityTokenServiceContextCache");
             ConnectionMap = new Dictionary<int, Guid>();
-            ClientFactory = Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<ISecurityTokenServiceClientFactory>();
+            ClientFactory = CommonServiceLocator.ServiceLocator.Current.GetInstance<ISecurityTokenServiceClientFactory>();
             HostAccessValidator =
-                Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<IHostAccessValidator>();
+                CommonServiceLocator.ServiceLocator.Current.GetInstance<IHostAccessValidator>();
 
         }
 

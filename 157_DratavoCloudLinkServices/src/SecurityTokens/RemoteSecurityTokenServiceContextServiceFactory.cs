@@ -7,7 +7,9 @@ namespace Dratavo.CloudLink.Services.SecurityTokens
     using System.Globalization;
     using System.ServiceModel;
     using Dratavo.CloudLink.Contracts;
+    using Dratavo.CloudLink.Abstractions.LegacyContracts;
     using Dratavo.CloudLink.Contracts.Configuration;
+    using Dratavo.CloudLink.Abstractions.LegacyContracts.Configuration;
     using Dratavo.CloudLink.Contracts.SecurityTokens;
 
     #endregion

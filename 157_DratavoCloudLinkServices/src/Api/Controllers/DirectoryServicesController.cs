@@ -8,10 +8,11 @@ namespace Dratavo.CloudLink.Services.Api.Controllers
     using System.Security.Claims;
     using System.Threading;
     using System.Web.Http;
-    using Contracts.DirectoryServices;
+    using Abstractions.LegacyContracts.DirectoryServices;
     using Dratavo.CloudLink.Services.Api.OAuth;
     using Dratavo.CloudLink.Services.Api.Services;
     using Dratavo.CloudLink.Services.DirectoryServices;
+    using Dratavo.CloudLink.Services.DirectoryServices.Deprecated;
     using Dratavo.DirectoryServices;
 
     /// <summary>
@@ -45,7 +46,7 @@ namespace Dratavo.CloudLink.Services.Api.Controllers
         [HttpPost]
         [Route("")]
         [Authorize(Roles = "service")]
-        public Contracts.DirectoryServices.Responses.DirectoryResponse AddDirectory([FromBody]LdapConnectionInfo ldapConnectionInfo)
+        public Abstractions.LegacyContracts.DirectoryServices.Responses.DirectoryResponse AddDirectory([FromBody]LdapConnectionInfo ldapConnectionInfo)
         {
             if (ldapConnectionInfo == null)
             {
@@ -55,7 +56,7 @@ namespace Dratavo.CloudLink.Services.Api.Controllers
             // The repository returns the key that callers later pass as directoryIdentifier in the
             // lookup routes.
             var identifier = _ldapConnectionInfoRepository.Add(ldapConnectionInfo);
-            return new Contracts.DirectoryServices.Responses.DirectoryResponse()
+            return new Abstractions.LegacyContracts.DirectoryServices.Responses.DirectoryResponse()
             {
                 Token = identifier
             };

@@ -1,9 +1,10 @@
 using Microsoft.Owin.Security.OAuth;
 using Dratavo.CloudLink.Common;
 using Dratavo.CloudLink.Common.Config;
-using Dratavo.CloudLink.Contracts.DirectoryServices;
+using Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices;
 using Dratavo.CloudLink.Services.Api.Services;
 using Dratavo.CloudLink.Services.DirectoryServices;
+using Dratavo.CloudLink.Services.DirectoryServices.Deprecated;
 using Dratavo.DirectoryServices;
 using Dratavo.DirectoryServices.Model;
 using System;

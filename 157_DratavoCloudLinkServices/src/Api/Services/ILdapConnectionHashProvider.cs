@@ -1,4 +1,4 @@
-using Dratavo.CloudLink.Contracts.DirectoryServices;
+using Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices;
 
 namespace Dratavo.CloudLink.Services.Api.Services
 {

@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 using Dratavo.CloudLink.Services.Api.Services.Implementation;
 
 namespace Dratavo.CloudLink.Services.Api.Services

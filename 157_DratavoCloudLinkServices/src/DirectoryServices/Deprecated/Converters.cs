@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using AutoMapper;
 using Dratavo.CloudLink.Common;
-using contract = Dratavo.CloudLink.Contracts.DirectoryServices;
+using contract = Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices;
 using model = Dratavo.DirectoryServices.Model;
 using Dratavo.DirectoryServices.Model.Schemas;
 
@@ -26,21 +26,23 @@ namespace Dratavo.CloudLink.Services.DirectoryServices.Deprecated
             {
                 return null;
             }
-            // The operation timeout is always left unset here, because the contract has no field
-            // for it.
+            // The CloudLink id and the Azure application are always left unset here, because the
+            // contract has no field for them.
             return new model.LdapConnectionInfo(
                 contract.Server,
                 contract.Port,
-                contract.EncryptionType,
+                (model.EncryptionType)contract.EncryptionType,
                 contract.AcceptUntrustedCertificate,
-                contract.AuthenticationType,
+                (model.AuthenticationType)contract.AuthenticationType,
                 contract.UserCredential.ToEntity(),
                 contract.RootContainer,
-                contract.ProviderType,
+                (model.ContextProviderType)contract.ProviderType,
                 contract.Schema.ToEntity(),
-                operationTimeout: null,
+                cloudLinkId: null,
                 followReferrals: contract.FollowReferrals,
-                followStaticReferrals: contract.FollowStaticReferrals);
+                followStaticReferrals: contract.FollowStaticReferrals,
+                azureApplicationId: null,
+                azureGraphApiAddress: null);
         }
 
         /// <summary>
@@ -68,7 +70,7 @@ namespace Dratavo.CloudLink.Services.DirectoryServices.Deprecated
             {
                 return null;
             }
-            return new model.UserCredential(contract.Name, contract.Password.FromUnreadableString());
+            return new model.UserCredential(contract.Name, TextUtils.FromUnreadableString(contract.Password));
         }
 
         /// <summary>
@@ -156,33 +158,23 @@ namespace Dratavo.CloudLink.Services.DirectoryServices.Deprecated
             {
                 return null;
             }
-            var passwordExpiryDate = contract.PasswordExpiryDate;
-            // A Local or Unspecified value is relabelled as UTC without shifting its clock time,
-            // so 09:00 local becomes 09:00 UTC, not a converted time.
-            if (passwordExpiryDate.HasValue && passwordExpiryDate.Value.Kind != DateTimeKind.Utc)
-            {
-                passwordExpiryDate = DateTime.SpecifyKind(passwordExpiryDate.Value, DateTimeKind.Utc);
-            }
+            // The contract user carries only the members common to all principals, so the
+            // user-only values (UPN, password expiry, names, phone, domain) stay unset.
             var userPrincipal = new model.UserPrincipal(
                 contract.Sid,
                 contract.DistinguishedName,
                 contract.AccountName,
                 contract.DisplayName,
                 contract.EmailAddress,
-                contract.UserPrincipalName,
-                passwordExpiryDate,
-                contract.FirstName,
-                contract.MiddleName,
-                contract.LastName,
-                contract.PhoneNumber,
-                contract.DomainName,
+                null,
+                null,
+                null,
+                null,
+                null,
+                null,
+                null,
                 contract.PrimaryGroupId,
-                contract.Guid)
-            {
-                CustomProperty1 = contract.CustomProperty1,
-                CustomProperty2 = contract.CustomProperty2,
-                CustomProperty3 = contract.CustomProperty3
-            };
+                contract.Guid);
             // Keys are added one by one, so a key already present in the entity's collection makes
             // Add throw.
             if (contract.CustomAttributes != null)
@@ -217,10 +209,10 @@ namespace Dratavo.CloudLink.Services.DirectoryServices.Deprecated
         }
 
         /// <summary>
-        /// Converts from entity to contract <see cref="T:Dratavo.CloudLink.Contracts.DirectoryServices.PrincipalAttributeCollection" />.
+        /// Converts from entity to contract <see cref="T:Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices.PrincipalAttributeCollection" />.
         /// </summary>
         /// <param name="entity">The entity.</param>
-        /// <returns>The <see cref="T:Dratavo.CloudLink.Contracts.DirectoryServices.PrincipalAttributeCollection" /> structure.</returns>
+        /// <returns>The <see cref="T:Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices.PrincipalAttributeCollection" /> structure.</returns>
         public static contract.PrincipalAttributeCollection ToContract(this model.PrincipalAttributeCollection entity)
         {
             return Mapper.Map<model.PrincipalAttributeCollection, contract.PrincipalAttributeCollection>(entity);

@@ -1,6 +1,6 @@
 using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json;
-using Dratavo.CloudLink.Contracts.DirectoryServices;
+using Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices;
 using System;
 using System.Security.Cryptography;
 using System.Text;
