@@ -230,6 +230,10 @@ public partial class Installer
                 case InstallMode.RestoreBackup:
                     await PerformRestoreAsync();
                     break;
+                case InstallMode.RepairDtd:
+                    // Uploads the installed Device Type Definitions to the database again.
+                    await UploadDtdPackageToDatabaseAsync().ConfigureAwait(false);
+                    break;
                 // Unknown modes do nothing and return the untouched status.
                 default:
                     break;

@@ -8,5 +8,6 @@ public enum ConfigDatabasePurposes
     Ms = 1,
     Historical = 2,
     LoggingForMs = 3,
-    LoggingForLs = 4
+    LoggingForLs = 4,
+    FileStore = 5
 }

@@ -47,6 +47,24 @@ namespace Dratavo.Connect.Installer.Properties {
             }
         }
         
+        internal static string ConfigureGenericThermalSim_UserOrPassRequired {
+            get {
+                return ResourceManager.GetString("ConfigureGenericThermalSim_UserOrPassRequired", resourceCulture);
+            }
+        }
+        
+        internal static string Failover_InstanceConnectionSuccess_DbConnectionFailed {
+            get {
+                return ResourceManager.GetString("Failover_InstanceConnectionSuccess_DbConnectionFailed", resourceCulture);
+            }
+        }
+        
+        internal static string PerformanceProfile_RecommendationMessage {
+            get {
+                return ResourceManager.GetString("PerformanceProfile_RecommendationMessage", resourceCulture);
+            }
+        }
+        
         internal static string BackupFinal_InProgress_Title {
             get {
                 return ResourceManager.GetString("BackupFinal_InProgress_Title", resourceCulture);

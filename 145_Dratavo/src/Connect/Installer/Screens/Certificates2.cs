@@ -112,7 +112,7 @@ namespace Dratavo.Connect.Installer.Screens
                 string connectionString = InstallerConfigs.GetConnectionStringFromConfig("DratavoConnectManagementServer").Item1;
                 // The encryptor must hold the installed server's keys before the query below,
                 // which uses it to read the stored certificate values.
-                InstallerConfigs.UseEncryptionKeysFromInstalledMs(InstallerEncryptor);
+                InstallerExtras.UseEncryptionKeysFromInstalledMs(InstallerConfigs, InstallerEncryptor);
 
                 // Only the first record with this protocol and certificate type is used; any
                 // others are ignored.
@@ -370,7 +370,7 @@ namespace Dratavo.Connect.Installer.Screens
             // Errors missing from the map fall back to a generic invalid-certificate message.
             if (InstallerUiConstants.CertValidationErrorMap.TryGetValue(error, out var messages))
             {
-                MessageBox.Show(Resources.ResourceManager.GetString(messages.Description), Resources.ResourceManager.GetString(messages.Title));
+                MessageBox.Show(Resources.ResourceManager.GetString(messages.messageKey), Resources.ResourceManager.GetString(messages.captionKey));
             }
             else
             {

@@ -138,7 +138,7 @@ namespace Dratavo.Connect.Installer.Screens
                 var fsConnectionString = InstallerConfigs.GetConnectionStringFromConfig("DratavoConnectFileStoreService").Item1;
                 // Switches the shared encryptor to the installed service's keys before it is
                 // passed in to read the stored certificates.
-                InstallerConfigs.UseEncryptionKeysFromInstalledFs(BaseInstallForm.InstallerEncryptor);
+                InstallerExtras.UseEncryptionKeysFromInstalledFs(InstallerConfigs, BaseInstallForm.InstallerEncryptor);
 
                 var existing = await CertificateHelper.GetConnectCertificatesForComponentAsync(
                     fsConnectionString,

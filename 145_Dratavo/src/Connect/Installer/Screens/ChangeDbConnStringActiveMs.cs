@@ -46,9 +46,9 @@ namespace Dratavo.Connect.Installer.Screens
         private ChangeDbConnStringActiveMs()
         {
             InitializeComponent();
-            _ = StyleButton(btnBack, ButtonTypeEnum.BACK);
-            _ = StyleButton(btnCancel, ButtonTypeEnum.CANCEL);
-            _ = StyleButton(btnNext, ButtonTypeEnum.NEXT);
+            StyleButton(btnBack, ButtonTypeEnum.BACK);
+            StyleButton(btnCancel, ButtonTypeEnum.CANCEL);
+            StyleButton(btnNext, ButtonTypeEnum.NEXT);
         }
 
         internal static ChangeDbConnStringActiveMs Instance
@@ -166,7 +166,7 @@ namespace Dratavo.Connect.Installer.Screens
 
             try
             {
-                result = await ClusterizationService.TryChangeSqlServerConnectionInformationAsync(connectionInfo).ConfigureAwait(false);
+                result = await ClusterizationService.Value.TryChangeSqlServerConnectionInformationAsync(connectionInfo).ConfigureAwait(false);
             }
             catch (Exception ex)
             {

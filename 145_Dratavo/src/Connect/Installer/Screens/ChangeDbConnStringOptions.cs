@@ -27,9 +27,9 @@ namespace Dratavo.Connect.Installer.Screens
         private ChangeDbConnStringOptions()
         {
             InitializeComponent();
-            _ = StyleButton(btnBack, ButtonTypeEnum.BACK);
-            _ = StyleButton(btnCancel, ButtonTypeEnum.CANCEL);
-            _ = StyleButton(btnNext, ButtonTypeEnum.NEXT);
+            StyleButton(btnBack, ButtonTypeEnum.BACK);
+            StyleButton(btnCancel, ButtonTypeEnum.CANCEL);
+            StyleButton(btnNext, ButtonTypeEnum.NEXT);
         }
 
         /// <summary>

@@ -127,7 +127,7 @@ namespace Dratavo.Connect.Installer.Screens
                         "DratavoConnectFileStoreService",
                         config.SQLUsername,
                         config.SQLPassword,
-                        null).connectionString,
+                        null).sqlconnectionstring,
                     "RootFolderName");
             }
             catch

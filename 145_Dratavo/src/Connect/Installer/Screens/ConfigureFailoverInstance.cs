@@ -329,7 +329,7 @@ namespace Dratavo.Connect.Installer.Screens
                 {
                     // Only the connection string is used from the returned tuple; the database
                     // name is fixed rather than taken from the remote configuration.
-                    var (FileStoreConnectionString, _, _, _, _, _) = SQLHelper.BuildSQLConnectionStringLegacy(dbConfigFileStoreBase.UseWindowsIntegratedSecurity,
+                    var (FileStoreConnectionString, _) = SQLHelper.BuildSQLConnectionStringLegacy(dbConfigFileStoreBase.UseWindowsIntegratedSecurity,
                         dbConfigFileStoreBase.ServerHost,
                         "DratavoConnectFileStoreService",
                         dbConfigFileStoreBase.UserId,

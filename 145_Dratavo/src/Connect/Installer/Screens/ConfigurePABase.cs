@@ -44,7 +44,7 @@ namespace Dratavo.Connect.Installer.Screens
 
         protected virtual CertificateSubjectName CertificateSubjectName { get; }
         protected virtual bool IsClusterable => false;
-        protected virtual IComponentClusterizationCustomization ClusterizationCustomization => ClusterCustomization.DRATAVOConnectPa;
+        protected virtual IComponentClusterizationCustomization ClusterizationCustomization => null;
 
         protected ConfigurePABase()
         {

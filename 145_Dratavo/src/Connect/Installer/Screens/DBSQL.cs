@@ -215,7 +215,7 @@ namespace Dratavo.Connect.Installer.Screens
             // into a warning that lists its name.
             if (result.Status == SqlTestStatus.SUCCESS && InstallerConfigs.SetupMethod.IsUpdate())
             {
-                var presentOnServer = result.ExistingDbs.Select(x => x.name).ToArray();
+                var presentOnServer = result.ExistingDbs.Select(x => x.dbName).ToArray();
                 var missingDbConnectDbs = new List<string>();
                 foreach (var requiredDb in ConnectDbs.All)
                 {
@@ -822,7 +822,7 @@ namespace Dratavo.Connect.Installer.Screens
             }
 
             // Without the file store DB there is nothing to count, so no cleanup is offered.
-            if (!sqlTestResult.ExistingDbs.Any(x => x.name == "DratavoConnectFileStoreService"))
+            if (!sqlTestResult.ExistingDbs.Any(x => x.dbName == "DratavoConnectFileStoreService"))
             {
                 return false;
             }
@@ -865,7 +865,7 @@ namespace Dratavo.Connect.Installer.Screens
                 return false;
             }
             // we need to check if the db is there (results will be non-empty)
-            var dbsExist = sqlTestResult.ExistingDbs.Select(x => x.name);
+            var dbsExist = sqlTestResult.ExistingDbs.Select(x => x.dbName);
             var dbsConflicting = dbsMayExist.Intersect(dbsExist).ToList();
 
             if (dbsConflicting.Count == 0) //there aren't any

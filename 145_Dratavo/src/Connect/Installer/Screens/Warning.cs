@@ -41,8 +41,13 @@ namespace Dratavo.Connect.Installer.Screens
         /// </summary>
         private bool CheckIfSufficientSpaceAvailable()
         {
-            if (!Dratavo.Connect.Installer.Common.Installer.CheckIfSufficientSpaceAvailable(InstallerConfigs, out var availableSpaceStr, out string installSpaceStr, out var driveInfo))
+            var spaceCheck = SpaceCheckHelper.CheckIfSufficientSpaceAvailable(InstallerConfigs);
+            if (!spaceCheck.HasEnoughSpace)
             {
+                // The first shortfall is reported: app files drive first, then the database drive.
+                var (availableSpaceStr, installSpaceStr) = spaceCheck.EnoughSpaceForAppFiles
+                    ? (spaceCheck.AvailableDbSpaceAsString, spaceCheck.RequiredDbSpaceAsString)
+                    : (spaceCheck.AvailableAppFilesSpaceAsString, spaceCheck.RequiredAppFilesSpaceAsString);
                 var statusMsg = string.Format(
                     CultureInfo.CurrentCulture,
                     Resources.Warning_Not_Enough_Disk_Space,

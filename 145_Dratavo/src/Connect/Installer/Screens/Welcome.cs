@@ -141,7 +141,7 @@ namespace Dratavo.Connect.Installer.Screens
                         // Shown only when a forced target is set and differs from this installer's
                         // version cut to major.minor.maintenance. This replaces the message set
                         // above.
-                        if (forceTargetMaintenanceVersion is not null && forceTargetMaintenanceVersion != installerVersion.CloneKeepMajorMinorMaintenance())
+                        if (forceTargetMaintenanceVersion is not null && forceTargetMaintenanceVersion != installerVersion.CloneKeepMajorMaintenanceMinor())
                         {
                             lblStatusDetail.Text = string.Format(Resources.Welcome_Update_VersionSkippedWarning, installedVersion, installerVersion, forceTargetMaintenanceVersion.ToStringTrimZeros());
                         }

@@ -4,11 +4,10 @@ using System.Reflection;
 using System.ServiceProcess;
 using System.Security;
 using System.Text;
-using Dratavo.IoT.Installer.Common;
-using Logger = log4net.ILog;
-using LogManager = log4net.LogManager;
+using Serilog;
+using Dratavo.Connect.Installer.Common;
 
-namespace Dratavo.IoT.Installer;
+namespace Dratavo.Connect.Installer;
 
 /// <summary>
 /// Tests Windows sign-in to the database by running the helper tool, either as a named account or
@@ -16,12 +15,19 @@ namespace Dratavo.IoT.Installer;
 /// </summary>
 internal class SQLWinAuthTest
 {
-	private const string EXTERNAL_TEST_EXE = "Dratavo.IoT.SQLTest.exe";
+	private const string EXTERNAL_TEST_EXE = "Dratavo.Connect.SQLTest.exe";
 	private const int ERROR_CODE_BAD_USER_PASS = 1326;
 	private const string ServiceName = "SOTICONNECTINS";
 	private const int MaxWaitServiceMs = 30000;
 
-	private static readonly Logger Log = LogManager.GetLogger("Installer - SQLWinAuthTest");
+	private static readonly ILogger Log = Serilog.Log.ForContext(typeof(SQLWinAuthTest));
+
+	/// <summary>
+	/// Local System is tested through a short-lived service, any other account by running the
+	/// helper tool as that user.
+	/// </summary>
+	public static (bool success, string message) Test(string connString, bool asLocalSystem, string asUser, string asPassword) =>
+		asLocalSystem ? InstallTestServiceAsLocalSystem(connString) : RunTestAppAs(asUser, asPassword, connString);
 
 	public static (bool success, string message) RunTestAppAs(string asUser, string asPassword, string connString)
 	{
@@ -38,12 +44,12 @@ internal class SQLWinAuthTest
 			else
 			{
 				var m = $"'{asUser}' could not be parsed into domain and user";
-				Log.Info(m);
+				Log.Information(m);
 				return (false, m);
 			}
 
-			Log.Info($"Testing windows auth connection to DB with user '{asUser}' from domain '{domain}' ...");
-			Log.Info($"  and argument '{connString}'");
+			Log.Information($"Testing windows auth connection to DB with user '{asUser}' from domain '{domain}' ...");
+			Log.Information($"  and argument '{connString}'");
 
 			// configure the process start info
 			var processInfo = new ProcessStartInfo
@@ -67,7 +73,7 @@ internal class SQLWinAuthTest
 			};
 			process.OutputDataReceived += (_, e) =>
 			{
-				if (!string.IsNullOrEmpty(e.Data)) Log.Info("Output: " + e.Data);
+				if (!string.IsNullOrEmpty(e.Data)) Log.Information("Output: " + e.Data);
 			};
 			process.ErrorDataReceived += (_, e) =>
 			{
@@ -85,7 +91,7 @@ internal class SQLWinAuthTest
 			process.WaitForExit();
 
 			var code = process.ExitCode;
-			Log.Info($"Process exited with code: {code}");
+			Log.Information($"Process exited with code: {code}");
 
 			// The helper reports success with exit code 1, not 0; every other code is a failure.
 			if (code == 1) return (true, "");
@@ -134,7 +140,7 @@ internal class SQLWinAuthTest
 			{
 				codeReturned = Convert.ToInt32(File.ReadAllText(resultFile));
 				var logs = File.ReadAllText(logsFile);
-				Log.Info($"result from service in {sw.ElapsedMilliseconds}ms: {logs}");
+				Log.Information($"result from service in {sw.ElapsedMilliseconds}ms: {logs}");
 				foundFile = true;
 				break;
 			}
