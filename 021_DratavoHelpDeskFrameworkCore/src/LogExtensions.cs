@@ -24,6 +24,16 @@ namespace Dratavo.HelpDesk.Framework.Core
             Write(log, Level.Verbose, message, exception);
         }
 
+        public static void Verbose(this ILoggerWrapper log, string message)
+        {
+            Write(log, Level.Verbose, message, null);
+        }
+
+        public static bool IsVerboseEnabled(this ILoggerWrapper log)
+        {
+            return log != null && log.Logger.IsEnabledFor(Level.Verbose);
+        }
+
         private static void Write(ILoggerWrapper log, Level level, string message, Exception exception)
         {
             // The declaring type lets log4net report the caller, not this class, as the location.

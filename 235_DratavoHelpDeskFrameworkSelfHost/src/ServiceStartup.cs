@@ -21,6 +21,7 @@ namespace Dratavo.HelpDesk.Framework.SelfHost
     using Dratavo.HelpDesk.Framework.Core.Configuration;
     using Dratavo.HelpDesk.Framework.Messaging;
     using Dratavo.HelpDesk.Framework.Messaging.Configuration;
+    using Dratavo.HelpDesk.Framework.Security.Clients;
     using Dratavo.HelpDesk.Framework.Security.Formats;
     using Dratavo.HelpDesk.Framework.Security.Models;
     using Dratavo.HelpDesk.Framework.SelfHost.Configuration;
@@ -58,6 +59,11 @@ namespace Dratavo.HelpDesk.Framework.SelfHost
         public virtual bool UseDependencyResolver => false;
 
         public virtual bool HasPublicApi => true;
+
+        /// <summary>
+        /// The client interfaces of other services the service calls.
+        /// </summary>
+        public virtual IEnumerable<Type> RestApiTypes => Enumerable.Empty<Type>();
 
         public string Name => ConfigSectionName;
 
@@ -155,6 +161,7 @@ namespace Dratavo.HelpDesk.Framework.SelfHost
         {
             container.RegisterInstance<IServiceHost>(this);
             container.RegisterType<OAuthConfigSection>(new InjectionFactory(c => c.Resolve<IConfigurationManager>().GetSection<OAuthConfigSection>("oAuthConfig")));
+            container.RegisterType<ITokenGenerator>(new InjectionFactory(c => new TokenGenerator(c.Resolve<OAuthConfigSection>().ValraNixClient, c.Resolve<OAuthConfigSection>().ValraNixProvider.TemporaryTokenExpireTimeInSeconds)));
 
             // The service's messages are signed for the HelpDesk client; recipients come from the "messaging" section.
             container.RegisterType<RestMessenger>(

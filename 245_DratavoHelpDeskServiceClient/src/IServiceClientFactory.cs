@@ -20,5 +20,10 @@ namespace Dratavo.HelpDesk.Service.Client
         /// <param name="clientType">Type of client.</param>
         /// <returns>Instance of client.</returns>
         IBasicConnection CreateServiceClient(System.Type clientType);
+
+        /// <summary>
+        /// Creates a client of every service known to the factory.
+        /// </summary>
+        System.Collections.Generic.ICollection<IBasicConnection> CreateAllServiceClient();
     }
 }

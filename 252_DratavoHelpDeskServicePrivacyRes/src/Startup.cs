@@ -8,6 +8,11 @@ using Unity.Injection;
 using Dratavo.HelpDesk.Framework.Core;
 using Dratavo.HelpDesk.Framework.Messaging;
 using Dratavo.HelpDesk.Framework.SelfHost;
+using Dratavo.HelpDesk.Framework.Core.Configuration;
+using Dratavo.HelpDesk.Framework.Security.Models;
+using Dratavo.HelpDesk.Service.Client;
+using Dratavo.HelpDesk.Service.Contracts.Ticket;
+using Dratavo.HelpDesk.Service.Contracts.UserInfo;
 using Dratavo.HelpDesk.Service.Privacy.RestApi.Providers;
 using log4net;
 using IRestMessenger = Dratavo.HelpDesk.Framework.Messaging.IRestMessenger;
@@ -52,6 +57,11 @@ namespace Dratavo.HelpDesk.Service.Privacy.RestApi
 
             // Both provider interfaces map to PrivacyProvider, so code asking for the framework's
             // basic privacy provider gets this implementation.
+            // The services the privacy operations reach, at their "restApis" entries (or the clients' defaults).
+            var restApis = container.Resolve<IConfigurationManager>().GetSection<RestApiConfigCollection>("restApis");
+            container.RegisterType<ITicketService>(new InjectionFactory(c => new TicketServiceClient(restApis?.GetConfig("ticketRestApi"))));
+            container.RegisterType<IUserInfoService>(new InjectionFactory(c => new UserInfoServiceClient(restApis?.GetConfig("userInfoRestApi"))));
+            container.RegisterType<IServiceClientFactory, ServiceClientFactory>(new InjectionConstructor(container));
             container.RegisterType<IPrivacyProvider, PrivacyProvider>();
             container.RegisterType<Framework.RestApi.Providers.IBasicPrivacyProvider, PrivacyProvider>();
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Net.Http;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -40,6 +41,36 @@ namespace Dratavo.HelpDesk.Modules.Tests
             var response = await service.GetAsync(_host.BaseUri("history"));
             Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
             Assert.Contains("License is Inactive", await response.Content.ReadAsStringAsync());
+        }
+
+        [Fact]
+        public async Task PrivacyRoutesAnswerUpToTheirLicenceCheck()
+        {
+            string purge = _host.BaseUri("privacy") + "purgeticket/T1";
+            using (var anonymous = _host.Client(null))
+                Assert.Equal(HttpStatusCode.Unauthorized, (await anonymous.PostAsync(_host.BaseUri("privacy") + "anonymizeUser/7", null)).StatusCode);
+            using (var user = _host.Client(new { unique_name = "user" }))
+                Assert.Equal(HttpStatusCode.Forbidden, (await user.PostAsync(purge, null)).StatusCode);
+            // A system admin passes the claim check; the module keeps no licence details, which read as Inactive.
+            using var admin = _host.Client(new { unique_name = "admin", SystemAdmin = "true" });
+            var response = await admin.PostAsync(_host.BaseUri("privacy") + "anonymizeUser/7", null);
+            Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
+            Assert.Contains("License is Inactive", await response.Content.ReadAsStringAsync());
+        }
+
+        [Fact]
+        public async Task TicketActivitiesAnswerWithTheLicenceRefusal()
+        {
+            string activities = _host.BaseUri("ticket") + "T1/activities";
+            using (var anonymous = _host.Client(null))
+                Assert.Equal(HttpStatusCode.Unauthorized, (await anonymous.GetAsync(activities)).StatusCode);
+            // No licence is stored for the module, which its licence check reads as Inactive: reads and writes are refused.
+            using var user = _host.Client(new { unique_name = "user", UserId = "3" });
+            foreach (var response in new[] { await user.GetAsync(activities), await user.PostAsync(activities, new StringContent("{\"activityType\":\"note\"}")) })
+            {
+                Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
+                Assert.Contains("License is Inactive", await response.Content.ReadAsStringAsync());
+            }
         }
 
         [Fact]

@@ -31,7 +31,7 @@ namespace Dratavo.HelpDesk.Framework.Configuration.Providers
             UserInfoPublicId = userInfoPublicId;
         }
 
-        protected int? GroupId { get; }
+        public int? GroupId { get; }
 
         protected Guid? UserInfoPublicId { get; }
 

@@ -32,9 +32,19 @@ namespace Dratavo.HelpDesk.Framework.RestApi.Controllers
         }
 
         /// <summary>
-        /// Removes what this service holds of a ticket; a service that holds nothing of tickets has nothing to purge.
+        /// Replaces a user in what this service holds; a service that holds no users has nothing to replace.
         /// </summary>
         [NonAction]
+        public virtual Task<ResultModel> ReplaceUser(int fromUserId, int toUserId)
+        {
+            return Task.FromResult(new ResultModel { Success = true });
+        }
+
+        /// <summary>
+        /// Removes what this service holds of a ticket; a service that holds nothing of tickets has nothing to purge.
+        /// Not marked NonAction: an override is served at its own route (the attribute would be inherited by it), and
+        /// without a route attribute the method is not served.
+        /// </summary>
         public virtual Task<ResultModel> PurgeTicket(string ticketId)
         {
             return Task.FromResult(new ResultModel { Success = true });

@@ -19,6 +19,10 @@ namespace Dratavo.HelpDesk.Framework.Client.Connection
     {
         private const string HealthCheckEndPoint = "HealthCheck";
 
+        private const string ReplaceUserEndPoint = "ReplaceUser";
+
+        private const string PurgeTicketEndPoint = "PurgeTicket";
+
         private static readonly ILog Log = LogManager.GetLogger(typeof(BasicConnection));
 
         /// <summary>
@@ -80,6 +84,30 @@ namespace Dratavo.HelpDesk.Framework.Client.Connection
             return result;
         }
 
+        /// <summary>
+        /// Asks the service to replace the user; a failed request throws <see cref="Security.RestRequestException"/>.
+        /// </summary>
+        public virtual async Task<ResultModel> ReplaceUser(int fromUserId, int toUserId)
+        {
+            using (var response = await Connection.HttpPostAsync(ReplaceUserEndPoint, null, null, fromUserId.ToString(), toUserId.ToString()))
+            {
+                EnsureSuccessStatusCode(response);
+                return await response.Content.ReadAsAsync<ResultModel>();
+            }
+        }
+
+        /// <summary>
+        /// Asks the service to purge the ticket; a failed request throws <see cref="Security.RestRequestException"/>.
+        /// </summary>
+        public virtual async Task<ResultModel> PurgeTicket(string ticketId)
+        {
+            using (var response = await Connection.HttpPostAsync(PurgeTicketEndPoint, null, null, Uri.EscapeDataString(ticketId)))
+            {
+                EnsureSuccessStatusCode(response);
+                return await response.Content.ReadAsAsync<ResultModel>();
+            }
+        }
+
         public void Dispose()
         {
             Dispose(true);
@@ -108,7 +136,7 @@ namespace Dratavo.HelpDesk.Framework.Client.Connection
                 CertificatePath = string.IsNullOrEmpty(config?.CertificatePath) ? defaults.CertificatePath : config.CertificatePath,
                 CertificateSerialNumber = string.IsNullOrEmpty(config?.CertificateSerialNumber) ? defaults.CertificateSerialNumber : config.CertificateSerialNumber,
                 IsUntrustedCertificate = config != null ? config.IsUntrustedCertificate : defaults.IsUntrustedCertificate,
-                ApiEndPoints = (defaults.ApiEndPoints ?? Enumerable.Empty<IEndPointConfig>())
+                ApiEndPoints = (defaults.ApiEndPoints ?? Enumerable.Empty<IEndPointConfig>()).Concat(PrivacyEndPoints)
                     .Where(endPoint => !configuredEndPoints.Any(configured => string.Equals(configured.Name, endPoint.Name, StringComparison.OrdinalIgnoreCase)))
                     .Concat(configuredEndPoints)
                     .ToList()
@@ -116,6 +144,15 @@ namespace Dratavo.HelpDesk.Framework.Client.Connection
 
             Connection = new RestApiConnection(settings);
         }
+
+        /// <summary>
+        /// The privacy routes every HelpDesk service answers.
+        /// </summary>
+        private static IEnumerable<IEndPointConfig> PrivacyEndPoints => new List<IEndPointConfig>
+        {
+            new EndPointConfigElement { Name = ReplaceUserEndPoint, Path = "replaceUser/{0}/{1}" },
+            new EndPointConfigElement { Name = PurgeTicketEndPoint, Path = "purgeticket/{0}" }
+        };
 
         /// <summary>
         /// Adds the parameter unless its value is null.

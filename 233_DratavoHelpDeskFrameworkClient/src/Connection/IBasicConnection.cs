@@ -17,5 +17,15 @@ namespace Dratavo.HelpDesk.Framework.Client.Connection
         bool IsLocalService { get; }
 
         Task<HealthCheckResult> HealthCheck(params string[] parameters);
+
+        /// <summary>
+        /// Replaces one user by another in what the service holds (privacy: anonymizing a user).
+        /// </summary>
+        Task<ResultModel> ReplaceUser(int fromUserId, int toUserId);
+
+        /// <summary>
+        /// Removes what the service holds of a ticket.
+        /// </summary>
+        Task<ResultModel> PurgeTicket(string ticketId);
     }
 }

@@ -8,14 +8,13 @@ namespace Dratavo.HelpDesk.Framework.Client.Models
     /// <summary>
     /// Search filters on the properties of <typeparamref name="T"/>: the accepted values by property name.
     /// </summary>
-    public class FilterCollection<T> : Dictionary<string, IEnumerable<string>>
+    public class FilterCollection<T> : FilterCollection
     {
         public FilterCollection()
-            : base(StringComparer.OrdinalIgnoreCase)
         {
         }
 
-        public FilterCollection(IDictionary<string, IEnumerable<string>> filters) : base(filters, StringComparer.OrdinalIgnoreCase)
+        public FilterCollection(IDictionary<string, IEnumerable<string>> filters) : base(filters)
         {
         }
 

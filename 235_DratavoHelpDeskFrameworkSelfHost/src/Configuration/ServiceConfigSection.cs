@@ -31,6 +31,27 @@ namespace Dratavo.HelpDesk.Framework.SelfHost.Configuration
         }
 
         /// <summary>
+        /// The paths (comma separated) at which the service's routes are requested; by default the path of the
+        /// base URI.
+        /// </summary>
+        [ConfigurationProperty("endPoint")]
+        public string EndPoint
+        {
+            get
+            {
+                var endPoint = (string)this["endPoint"];
+                if (!string.IsNullOrEmpty(endPoint) || string.IsNullOrEmpty(BaseUri))
+                {
+                    return endPoint ?? string.Empty;
+                }
+
+                var hostStart = BaseUri.IndexOf("://", System.StringComparison.Ordinal);
+                var pathStart = BaseUri.IndexOf('/', hostStart < 0 ? 0 : hostStart + 3);
+                return pathStart < 0 ? "/" : BaseUri.Substring(pathStart);
+            }
+        }
+
+        /// <summary>
         /// Whether the service may be stopped and started through the service manager.
         /// </summary>
         [ConfigurationProperty("supportsServiceManagement", DefaultValue = true)]

@@ -1,6 +1,8 @@
 namespace Dratavo.HelpDesk.Service.Contracts.Search
 {
+    using System;
     using System.Collections.Generic;
+    using System.Linq;
     using System.ComponentModel;
     using System.Reflection;
 
@@ -25,5 +27,22 @@ namespace Dratavo.HelpDesk.Service.Contracts.Search
     /// </summary>
     public class SortOrderCollection<T> : List<SortOrder<T>>
     {
+        /// <summary>
+        /// The items ordered by the sort keys, the first key first.
+        /// </summary>
+        public IEnumerable<T> Sort(IEnumerable<T> items)
+        {
+            IOrderedEnumerable<T> sorted = null;
+            foreach (var key in this)
+            {
+                var property = key.Property;
+                Func<T, object> value = item => property.GetValue(item, null);
+                sorted = key.Direction == ListSortDirection.Descending
+                    ? (sorted == null ? items.OrderByDescending(value) : sorted.ThenByDescending(value))
+                    : (sorted == null ? items.OrderBy(value) : sorted.ThenBy(value));
+            }
+
+            return sorted ?? items;
+        }
     }
 }

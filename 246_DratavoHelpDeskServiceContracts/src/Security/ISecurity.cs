@@ -9,7 +9,12 @@ namespace Dratavo.HelpDesk.Framework.Security
         Create,
         Edit,
         Delete,
-        Contribute
+        Contribute,
+        None,
+        Read,
+        Update,
+        Attachment,
+        UpdateActivity
     }
 
     /// <summary>

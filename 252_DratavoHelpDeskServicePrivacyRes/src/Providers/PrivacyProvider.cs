@@ -8,6 +8,7 @@ using Dratavo.HelpDesk.Framework.Client.Models;
 using Dratavo.HelpDesk.Framework.Core;
 using Dratavo.HelpDesk.Framework.Security;
 using Dratavo.HelpDesk.Framework.Security.Clients;
+using Dratavo.HelpDesk.Service.Client;
 using Dratavo.HelpDesk.Service.Contracts.Activity;
 using Dratavo.HelpDesk.Service.Contracts.Mock;
 using Dratavo.HelpDesk.Service.Contracts.Privacy;

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web.Http;
+using System.Web.Http.ModelBinding;
 using log4net;
 using Dratavo.HelpDesk.Framework.Client.Models;
 using Dratavo.HelpDesk.Framework.Core;

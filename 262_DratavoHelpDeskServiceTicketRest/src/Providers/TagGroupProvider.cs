@@ -81,7 +81,7 @@ namespace Dratavo.HelpDesk.Service.Ticket.RestApi.Providers
                     TagGroupId = tagGroupId,
                     Title = title
                 };
-                TagGroupDataProvider.Update(tagGroupData);
+                TagGroupDataProvider.Update(tagGroupData, TagGroupDataColumns.None);
                 // Reloads by title inside the scope so the returned model carries the stored
                 // values.
                 tagGroupData = TagGroupDataProvider.GetByTitle(title, true);

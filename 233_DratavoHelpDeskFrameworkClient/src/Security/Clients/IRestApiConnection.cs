@@ -28,6 +28,11 @@ namespace Dratavo.HelpDesk.Framework.Security.Clients
 
         Uri BuildRequestUri(string endPointName, IDictionary<string, object> parms = null, params string[] args);
 
+        /// <summary>
+        /// Sends the request (its URI relative to the base URI) with the connection's token and default headers.
+        /// </summary>
+        Task<HttpResponseMessage> SendAsync(HttpRequestMessage request);
+
         Task<HttpResponseMessage> HttpGetAsync(string endPointName, IDictionary<string, object> parms = null, params string[] args);
 
         Task<HttpResponseMessage> HttpDeleteAsync(string endPointName, IDictionary<string, object> parms = null, params string[] args);

@@ -137,6 +137,16 @@ namespace Dratavo.HelpDesk.Framework.Security.Clients
             ApiClient.HttpClient.Dispose();
         }
 
+        public Task<HttpResponseMessage> SendAsync(HttpRequestMessage request)
+        {
+            foreach (var header in DefaultHeadersDictionary)
+            {
+                request.Headers.TryAddWithoutValidation(header.Key, header.Value);
+            }
+
+            return ApiClient.HttpClient.SendAsync(request);
+        }
+
         private async Task<HttpResponseMessage> SendAsync(HttpMethod method, string endPointName, HttpContent content, IDictionary<string, object> parms, string[] args)
         {
             var request = new HttpRequestMessage(method, BuildRequestUri(endPointName, parms, args)) { Content = content };

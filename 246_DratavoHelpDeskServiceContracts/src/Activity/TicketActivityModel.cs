@@ -1,0 +1,14 @@
+namespace Dratavo.HelpDesk.Service.Contracts.Activity
+{
+    using System.Runtime.Serialization;
+
+    /// <summary>
+    /// The activity stream of a ticket.
+    /// </summary>
+    [DataContract]
+    public class TicketActivityModel : ActivityModel
+    {
+        [DataMember(Name = "ticketId")]
+        public string TicketId { get; set; }
+    }
+}

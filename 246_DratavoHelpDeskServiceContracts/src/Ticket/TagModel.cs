@@ -1,0 +1,20 @@
+namespace Dratavo.HelpDesk.Service.Contracts.Ticket
+{
+    using System.Runtime.Serialization;
+
+    /// <summary>
+    /// A tag that can be associated with tickets.
+    /// </summary>
+    [DataContract]
+    public class TagModel
+    {
+        [DataMember(Name = "tagId")]
+        public int? TagId { get; set; }
+
+        [DataMember(Name = "title")]
+        public string Title { get; set; }
+
+        [DataMember(Name = "tagGroupId")]
+        public int? TagGroupId { get; set; }
+    }
+}
