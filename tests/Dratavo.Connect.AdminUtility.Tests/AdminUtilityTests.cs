@@ -79,6 +79,22 @@ public class AdminUtilityTests
     }
 
     [Fact]
+    public async Task CreateBackup_WithMissingFields_StopsAtValidation()
+    {
+        using var services = BuildServices();
+        var vm = services.GetRequiredService<CreateNewBackupViewModel>();
+        var configs = services.GetRequiredService<InstallerConfigsProvider>().Configs;
+        var mode = configs.SetupMethod;
+
+        await vm.CreateBackupCommand.ExecuteAsync(null);
+
+        // Neither the folder nor the database login is given, so nothing reaches the installer configs.
+        Assert.True(vm.HasErrors);
+        Assert.True(vm.DatabaseConnectionViewModel.HasErrors);
+        Assert.Equal(mode, configs.SetupMethod);
+    }
+
+    [Fact]
     public async Task WatchdogPage_ListsServicesParsedFromSystemctl()
     {
         using var fake = new FakeSystemctl(

@@ -114,4 +114,40 @@ public partial class CreateNewBackupViewModel : PageViewModelBase, ITabViewModel
         if (!string.IsNullOrEmpty(selectedPath))
             BackupLocation = selectedPath;
     }
+
+    /// <summary>
+    /// Blocks a second backup from starting while one is still running.
+    /// </summary>
+    [RelayCommand(AllowConcurrentExecutions = false)]
+    public async Task CreateBackupAsync()
+    {
+        DatabaseConnectionViewModel.ValidateAllProperties();
+        ValidateAllProperties();
+        if (HasErrors || DatabaseConnectionViewModel.HasErrors)
+        {
+            return;
+        }
+
+        try
+        {
+            // The target folder, the options and the database login go into the shared configs,
+            // which the validation and the clone steps read again.
+            var configs = InstallerConfigsProvider.Configs;
+            configs.ConfigureForCreateBackup(BackupLocation, Description, SkipLogs,
+                DatabaseConnectionViewModel.Server, DatabaseConnectionViewModel.SqlUsername,
+                DatabaseConnectionViewModel.SqlPassword, DatabaseConnectionViewModel.IsIntegratedSecurity);
+            await CloneConfigurationValidation.ValidateForBackupAsync(configs);
+        }
+        catch (Exception ex)
+        {
+            Log.Error(ex, "Failed to create backup");
+            await DialogService.ShowErrorMessageBoxAsync(App.Translation("Backup_FailedToProceed"), ex);
+            return;
+        }
+
+        var dialogContent = new CloneStepsViewModel(WatchdogService, InstallerConfigsProvider, CloneService);
+        dialogContent.Title = App.Translation("Clone_CreateBackupTitle");
+        await dialogContent.InitAsync();
+        await DialogService.ShowContentDialogAsync(dialogContent.Title, dialogContent);
+    }
 }

@@ -11,6 +11,7 @@ using Dratavo.Connect.Common.Logging;
 using System.Reflection;
 using Dratavo.Connect.AdminUtility.ViewModels;
 using Dratavo.Connect.Common.Installer;
+using Dratavo.Connect.Installer.Common.UserInteraction;
 using System.Linq;
 
 namespace Dratavo.Connect.AdminUtility.Features.SystemConfigs;
@@ -45,6 +46,16 @@ public partial class MsConfigInputViewModel : ViewModelBase
     [ObservableProperty]
     private ServerCertificateMode? selectedCertMode;
 
+    /// <summary>
+    /// Tooltip of the warning icon beside the HTTPS certificate; empty when the certificate chosen
+    /// in the dialog raised no warning.
+    /// </summary>
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(ShowCertificateWarning))]
+    private string? _certificateWarning;
+
+    public bool ShowCertificateWarning => !string.IsNullOrEmpty(CertificateWarning);
+
     public MsConfigInputViewModel(DialogService dialogService)
     {
         DialogService = dialogService;
@@ -72,6 +83,8 @@ public partial class MsConfigInputViewModel : ViewModelBase
         // Re-read after the dialog closes because the dialog may have changed HttpCert.Mode; this
         // refreshes the label bound to SelectedCertMode.
         SelectedCertMode = HttpCert.Mode;
+        CertificateWarningsUi.TryGetTooltipMessage(App.Translation, out var warning, vm.ValidationResult);
+        CertificateWarning = warning;
     }
 
     public void Prefill(InstallerConfigs configs)

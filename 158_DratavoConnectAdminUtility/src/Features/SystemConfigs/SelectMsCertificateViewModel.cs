@@ -70,6 +70,11 @@ public partial class SelectMsCertificateViewModel : ViewModelBase, IDialogConten
     public X509Certificate2? RootCert { get; }
     public CertificateImportAndBindInfo HttpCertInfo { get; }
 
+    /// <summary>
+    /// Result of the last successful check of the chosen certificate; null for a generated one.
+    /// </summary>
+    public CertificateValidationResult? ValidationResult { get; private set; }
+
     private DialogService DialogService { get; }
 
     public SelectMsCertificateViewModel(DialogService dialogService, X509Certificate2? rootCert, CertificateImportAndBindInfo httpCertInfo)
@@ -165,6 +170,7 @@ public partial class SelectMsCertificateViewModel : ViewModelBase, IDialogConten
             HttpCertInfo.Mode = validationInfo.Mode;           
             HttpCertInfo.CertHash = validationInfo.CertHash;
         }
+        ValidationResult = validationResult;
         // Warnings are checked only after validation succeeded; declining the confirmation returns
         // false.
         if (CertificateWarningsUi.TryGetWarningMessage(App.Translation, out var title, out var description, validationResult))
