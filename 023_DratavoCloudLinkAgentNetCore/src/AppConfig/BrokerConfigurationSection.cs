@@ -34,6 +34,8 @@ namespace Dratavo.CloudLinkAgent.NetCore.AppConfig
 
         public void Remove(string name) => BaseRemove(name);
 
+        public void Clear() => BaseClear();
+
         protected override ConfigurationElement CreateNewElement() => new BrokerConfigurationElement();
 
         protected override object GetElementKey(ConfigurationElement element) => ((BrokerConfigurationElement)element).Name;
@@ -44,6 +46,16 @@ namespace Dratavo.CloudLinkAgent.NetCore.AppConfig
     /// </summary>
     public sealed class BrokerConfigurationElement : ConfigurationElement, INamed
     {
+        public BrokerConfigurationElement()
+        {
+        }
+
+        public BrokerConfigurationElement(string name, string value)
+        {
+            Name = name;
+            Value = value;
+        }
+
         [ConfigurationProperty("name", IsKey = true, IsRequired = true)]
         public string Name
         {

@@ -25,6 +25,17 @@ namespace Dratavo.NetStandard.Utils
                 : null;
         }
 
+        /// <summary>
+        /// Base64 of <paramref name="bits"/> random bits from the system CSPRNG (128 gives a 16-byte AES key).
+        /// </summary>
+        public static string GetRandomBase64Text(int bits)
+        {
+            if (bits <= 0 || bits % 8 != 0) throw new ArgumentOutOfRangeException(nameof(bits));
+            var bytes = new byte[bits / 8];
+            using (var random = System.Security.Cryptography.RandomNumberGenerator.Create()) random.GetBytes(bytes);
+            return Convert.ToBase64String(bytes);
+        }
+
         private static string NullIfBlank(string text) => string.IsNullOrWhiteSpace(text) ? null : text.Trim();
     }
 }
