@@ -24,7 +24,6 @@ using Dratavo.Connect.ManagementServer.Services.Encryption;
 using Dratavo.Connect.ManagementServer.Services.ClusterOrchestration;
 using Dratavo.Connect.ManagementServer.Services.FileStore;
 using Dratavo.Connect.ManagementServer.Utilities;
-using Dratavo.Connect.Transaction.Communication.Shared.Specifications;
 using Microsoft.AspNetCore.Http.Features;
 
 namespace Dratavo.Connect.ManagementServer

@@ -11,7 +11,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Dratavo.Connect.Common;
 using Dratavo.Connect.Common.LocalSettings;
 using Dratavo.Connect.Common.Logging;
-using Dratavo.Connect.ManagementServer.ConfigurationProviders;
 using Dratavo.Connect.ManagementServer.Utilities;
 using Dratavo.Connect.Pdf;
 using ILogger = Serilog.ILogger;

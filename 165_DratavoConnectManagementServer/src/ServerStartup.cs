@@ -42,7 +42,6 @@ using Dratavo.Connect.Common.ResourceManagement;
 using Dratavo.Connect.Common.Timers;
 using Dratavo.Connect.Email;
 using Dratavo.Connect.GoogleCloud;
-using Dratavo.Connect.GoogleCloud.GoogleCloudPubSubModule;
 using Dratavo.Connect.LoggingService.Client.Network;
 using Dratavo.Connect.LoggingService.Utilities.Telemetry;
 using Dratavo.Connect.ManagementServer.Cache;

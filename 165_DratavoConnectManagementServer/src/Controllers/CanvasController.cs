@@ -16,7 +16,6 @@ using Dratavo.Connect.Common;
 using Dratavo.Connect.ManagementServer.DataStructures.Permissions;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
 using Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions;
-using Dratavo.Connect.ManagementServer.Extensions.DatabaseContext;
 using Dratavo.Connect.ManagementServer.Filters;
 using Dratavo.Connect.ManagementServer.Services;
 using Dratavo.Connect.ManagementServer.Services.Canvases;

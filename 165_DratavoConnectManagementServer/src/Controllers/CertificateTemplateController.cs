@@ -10,7 +10,6 @@ using Dratavo.Connect.Common.Definitions.FileStoreModels;
 using Dratavo.Connect.ManagementServer.DataStructures.CertificateEntities;
 using Dratavo.Connect.ManagementServer.DataStructures.Permissions;
 using Dratavo.Connect.ManagementServer.Filters;
-using Dratavo.Connect.ManagementServer.Mappers;
 using Dratavo.Connect.ManagementServer.Services.Certificate;
 using Dratavo.Connect.ManagementServer.Services.Certificate.Renewal;
 using Dratavo.Connect.ManagementServer.Utilities.Pagination;
@@ -32,7 +31,7 @@ public class CertificateTemplateController (ICertificateTemplateService certific
     private ICertificateActionFiringService CertificateActionFiringService { get; } = certificateActionFiringService;
     private IDeviceCertificateRenewalService DeviceCertificateRenewalService { get; } = deviceCertificateRenewalService;
 
-    [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+    [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
     [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Certificate template name or subject name is empty or CA template Id is invalid")]
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
     [Route("api/cert-template")]
@@ -150,7 +149,7 @@ public class CertificateTemplateController (ICertificateTemplateService certific
         return Ok();
     }
 
-    [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+    [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
     [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Certificate template id is not found in db ")]
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
     [Route("api/cert-template")]
@@ -186,7 +185,7 @@ public class CertificateTemplateController (ICertificateTemplateService certific
         return ControllerResponseHelper.CreateResponse(Request, HttpStatusCode.OK, response);
     }
 
-    [SwaggerResponse(HttpStatusCode.OK, Description = "On success, return OK")]
+    [SwaggerResponse(HttpStatusCode.OK, null, Description = "On success, return OK")]
     [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Certificate id is not found in db ")]
     [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Certificate is not supported for renew")]
     [SwaggerResponse(HttpStatusCode.Forbidden, typeof(ErrorView), Description = "User does not have sufficient device action permissions to generate device certificates")]
@@ -220,7 +219,7 @@ public class CertificateTemplateController (ICertificateTemplateService certific
         return response;
     }
 
-    [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+    [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
     [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid certificate id")]
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
     [Route("api/cert-template/delete-device-certificate")]

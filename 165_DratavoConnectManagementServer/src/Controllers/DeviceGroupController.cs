@@ -141,7 +141,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="groupId">The ID of the device group to be updated</param>
         /// <param name="deviceGroup">The new device group</param>
         /// <returns>Thrown exception or 200 result</returns>
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+        [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid group id.")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/groups/{groupId:int}"), HttpPut]
@@ -177,7 +177,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <param name="groupId">Id of the device group to delete</param>
         /// <returns>The result of the operation</returns>
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+        [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Group id is being used by an automatic group mapping.")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid group id.")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -196,7 +196,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <param name="groupId">Id of the device group to delete(includes group and its descendants)</param>
         /// <returns>The result of the operation</returns>
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+        [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Group or one of its subgroups is being used by an automatic group mapping.")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid group id.")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -251,7 +251,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="groupId">The group id</param>
         /// <param name="inputAction">The input action to fire</param>
         /// <returns>The result of firing the specified action</returns>
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+        [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.Forbidden, typeof(ErrorView), Description = "User does not have permission to execute the device action.")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid group id.")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Null input action or invalid action.")]
@@ -271,7 +271,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <param name="groupId">The group id</param>
         /// <returns>The result of the operation</returns>
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+        [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Null or invalid device ids or devices referenced in rules.")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid group id.")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -288,7 +288,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <param name="groupId">The group id</param>
         /// <returns>The result of the operation</returns>
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+        [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid group id.")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/groups/{groupId:int}/remove-all-devices"), HttpDelete]
@@ -305,7 +305,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="fromGroupId">The source group id</param>
         /// <param name="toGroupId">The target group id</param>
         /// <returns><see cref="Ok"/></returns>
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+        [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid group id.")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Target group already contains the device or source and target are the same.")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -323,7 +323,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="fromGroupId">The source group Id</param>
         /// <param name="toGroupId">The target group Id</param>
         /// <returns><see cref="Ok"/></returns>
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+        [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid group id.")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Target group already contains the device or source and target are the same.")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]

@@ -25,22 +25,18 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 
     using Dratavo.Connect.Common.Extensions;
     using Dratavo.Connect.ManagementServer.DataStructures;
-    using Dratavo.Connect.ManagementServer.DataStructures.Device;
     using Dratavo.Connect.ManagementServer.DataStructures.ManagementServerEntities;
     using Dratavo.Connect.ManagementServer.DataStructures.Permissions;
     using Dratavo.Connect.ManagementServer.DataStructures.Settings;
     using Dratavo.Connect.ManagementServer.Database;
-    using Dratavo.Connect.ManagementServer.Definitions;
     using Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions;
     using Dratavo.Connect.ManagementServer.Filters;
-    using Dratavo.Connect.ManagementServer.Serializers;
     using Dratavo.Connect.ManagementServer.Services;
     using Dratavo.Connect.ManagementServer.Services.Actions;
     using Dratavo.Connect.ManagementServer.Services.Database;
     using Dratavo.Connect.ManagementServer.Services.DeviceViews;
     using Dratavo.Connect.ManagementServer.Services.DevicesRemoteControl;
     using Dratavo.Connect.ManagementServer.Services.DocGeneration;
-    using Dratavo.Connect.ManagementServer.Settings;
     using Dratavo.Connect.ManagementServer.Utilities;
     using Dratavo.Connect.ManagementServer.WebEntities;
     using Dratavo.Connect.ManagementServer.WebEntities.DeviceViews;

@@ -57,7 +57,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="ldapConnectionId"></param>
         /// <returns></returns>
         [ConnectAuthorize(PermissionTypes.UserManagement, FunctionPermissions.DeleteOnly)]
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+        [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid LDAP Connection id")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid argument was supplied")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
@@ -191,7 +191,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="connectionUserImportForm"></param>
         /// <returns></returns>
         [ConnectAuthorize(PermissionTypes.UserManagement, FunctionPermissions.WriteOnly)]
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+        [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid LDAP Connection Id")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
         [Route("api/directories/{ldapConnectionId:int}/users/importForm")]
@@ -223,7 +223,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="connectionUserImportForm"></param>
         /// <returns></returns>
         [ConnectAuthorize(PermissionTypes.UserManagement, FunctionPermissions.WriteOnly)]
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+        [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "There is no current connection")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
         [Route("api/directories/current/users/importForm")]
@@ -249,7 +249,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="userImportForm"></param>
         /// <returns></returns>
         [ConnectAuthorize(PermissionTypes.UserManagement, FunctionPermissions.WriteOnly)]
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+        [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid LDAP Connection Id")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
         [Route("api/directories/users/importForm")]
@@ -316,7 +316,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="groupImportForm"></param>
         /// <returns></returns>
         [ConnectAuthorize(PermissionTypes.UserManagement, FunctionPermissions.WriteOnly)]
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Returns OK on success")]
+        [SwaggerResponse(HttpStatusCode.OK, null, Description = "Returns OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid LDAP Connection Id")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
         [Route("api/directories/{ldapConnectionId:int}/groups/importForm")]
@@ -350,7 +350,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="groupImportForm"></param>
         /// <returns></returns>
         [ConnectAuthorize(PermissionTypes.UserManagement, FunctionPermissions.WriteOnly)]
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Returns OK on success")]
+        [SwaggerResponse(HttpStatusCode.OK, null, Description = "Returns OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "There is no current connection")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
         [Route("api/directories/current/groups/importForm")]
@@ -381,7 +381,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// own connection id, group SIDs and role ids.
         /// </summary>
         [ConnectAuthorize(PermissionTypes.UserManagement, FunctionPermissions.WriteOnly)]
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+        [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid LDAP Connection Id")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
         [Route("api/directories/groups/importForm")]

@@ -1,7 +1,5 @@
-using Dratavo.Connect.ManagementServer.Database.DbEntities;
 using Dratavo.Connect.ManagementServer.DataStructures.Permissions;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
-using Dratavo.Connect.ManagementServer.Extensions;
 using Dratavo.Connect.ManagementServer.Filters;
 using Dratavo.Connect.ManagementServer.Services.Licensing;
 using Dratavo.Connect.ManagementServer.WebEntities;
@@ -35,7 +33,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         private ILicenseService LicenseService { get; }
 
         [SwaggerResponse(System.Net.HttpStatusCode.Created, typeof(LicenseView), Description = "On success, return created License")]
-        [SwaggerResponse(status: System.Net.HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
+        [SwaggerResponse(System.Net.HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/license")]
         [HttpPost]
         [AllowAnonymous]
@@ -47,9 +45,9 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         }
 
         [SwaggerResponse(System.Net.HttpStatusCode.OK, null, Description = "Return OK on success")]
-        [SwaggerResponse(status: System.Net.HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid license id.")]
-        [SwaggerResponse(status: System.Net.HttpStatusCode.PaymentRequired, typeof(ErrorView), Description = "License is blocked, expired, or doesn't exist according to DRATAVO services.")]
-        [SwaggerResponse(status: System.Net.HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
+        [SwaggerResponse(System.Net.HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid license id.")]
+        [SwaggerResponse(System.Net.HttpStatusCode.PaymentRequired, typeof(ErrorView), Description = "License is blocked, expired, or doesn't exist according to DRATAVO services.")]
+        [SwaggerResponse(System.Net.HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/licenses/enable/{id:int}")]
         [HttpPut]
         [DbContextTransactionFilter]
@@ -61,7 +59,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         }
 
         [SwaggerResponse(System.Net.HttpStatusCode.OK, typeof(IEnumerable<LicenseView>), Description = "On success, return list of Licenses")]
-        [SwaggerResponse(status: System.Net.HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
+        [SwaggerResponse(System.Net.HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [ConnectAuthorize(PermissionTypes.License, FunctionPermissions.Read)]
         [Route("api/licenses/")]
         [HttpGet]
@@ -80,8 +78,8 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         }
 
         [SwaggerResponse(System.Net.HttpStatusCode.OK, typeof(LicenseView), Description = "On success, return currently enabled license")]
-        [SwaggerResponse(status: System.Net.HttpStatusCode.NotFound, typeof(ErrorView), Description = "No enabled license exists.")]
-        [SwaggerResponse(status: System.Net.HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
+        [SwaggerResponse(System.Net.HttpStatusCode.NotFound, typeof(ErrorView), Description = "No enabled license exists.")]
+        [SwaggerResponse(System.Net.HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/license/enabled")]
         [Route("api/v1/license/enabled")]
         [HttpGet]
@@ -94,8 +92,8 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         }
 
         [SwaggerResponse(System.Net.HttpStatusCode.OK, typeof(ProductInformationView), Description = "On success, return currently enabled license")]
-        [SwaggerResponse(status: System.Net.HttpStatusCode.NotFound, typeof(ErrorView), Description = "No enabled license exists.")]
-        [SwaggerResponse(status: System.Net.HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
+        [SwaggerResponse(System.Net.HttpStatusCode.NotFound, typeof(ErrorView), Description = "No enabled license exists.")]
+        [SwaggerResponse(System.Net.HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/license/product-information")]
         [HttpGet]
         [AllowAnonymous]
@@ -106,8 +104,8 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         }
 
         [SwaggerResponse(System.Net.HttpStatusCode.OK, null, Description = "Return OK on success")]
-        [SwaggerResponse(status: System.Net.HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid license id.")]
-        [SwaggerResponse(status: System.Net.HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
+        [SwaggerResponse(System.Net.HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid license id.")]
+        [SwaggerResponse(System.Net.HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/license/{id:int}")]
         [HttpDelete]
         [DbContextTransactionFilter]
@@ -119,7 +117,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         }
 
         [SwaggerResponse(System.Net.HttpStatusCode.Created, typeof(LicenseView), Description = "On success, return created License")]
-        [SwaggerResponse(status: System.Net.HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
+        [SwaggerResponse(System.Net.HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [HttpPost]
         [AllowAnonymous]
         [Route("api/license/upload")]
@@ -130,9 +128,9 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         }
 
         [SwaggerResponse(System.Net.HttpStatusCode.OK, null, Description = "Return OK on success")]
-        [SwaggerResponse(status: System.Net.HttpStatusCode.NotFound, typeof(ErrorView), Description = "No product information exists.")]
-        [SwaggerResponse(status: System.Net.HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid request parameters.")]
-        [SwaggerResponse(status: System.Net.HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
+        [SwaggerResponse(System.Net.HttpStatusCode.NotFound, typeof(ErrorView), Description = "No product information exists.")]
+        [SwaggerResponse(System.Net.HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid request parameters.")]
+        [SwaggerResponse(System.Net.HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/license/accept-eula")]
         [AllowAnonymous]
         [HttpPut]
@@ -143,9 +141,9 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         }
 
         [SwaggerResponse(System.Net.HttpStatusCode.OK, typeof(string), Description = "On success, return currently enabled EULA (trial or regular)")]
-        [SwaggerResponse(status: System.Net.HttpStatusCode.PaymentRequired, typeof(string), Description = "No enabled license found.")]
-        [SwaggerResponse(status: System.Net.HttpStatusCode.NotFound, typeof(ErrorView), Description = "No EULA exists.")]
-        [SwaggerResponse(status: System.Net.HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
+        [SwaggerResponse(System.Net.HttpStatusCode.PaymentRequired, typeof(string), Description = "No enabled license found.")]
+        [SwaggerResponse(System.Net.HttpStatusCode.NotFound, typeof(ErrorView), Description = "No EULA exists.")]
+        [SwaggerResponse(System.Net.HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/license/eula")]
         [AllowAnonymous]
         [HttpGet]
@@ -156,8 +154,8 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         }
 
         [SwaggerResponse(System.Net.HttpStatusCode.OK, typeof(bool), Description = "On success, return OK")]
-        [SwaggerResponse(status: System.Net.HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid product information.")]
-        [SwaggerResponse(status: System.Net.HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
+        [SwaggerResponse(System.Net.HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid product information.")]
+        [SwaggerResponse(System.Net.HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/license/eula/state")]
         [AllowAnonymous]
         [HttpGet]
@@ -167,7 +165,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         }
 
         [SwaggerResponse(System.Net.HttpStatusCode.OK, typeof(string), Description = "On success, return OK")]
-        [SwaggerResponse(status: System.Net.HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Service call failed.")]
+        [SwaggerResponse(System.Net.HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Service call failed.")]
         [Route("api/license/location-key")]
         [AllowAnonymous]
         [HttpGet]
@@ -178,7 +176,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         }
 
         [SwaggerResponse(System.Net.HttpStatusCode.OK, typeof(DratavoProductInformationView), Description = "On success, return ProductInformationForIdentityView")]
-        [SwaggerResponse(status: System.Net.HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
+        [SwaggerResponse(System.Net.HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/license/dratavo-product")]
         [HttpGet]
         [ConnectAuthorize]

@@ -27,8 +27,8 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [ConnectAuthorize(PermissionTypes.Alerts, FunctionPermissions.Read)]
         [Route("api/logs")]
         [SwaggerResponse(HttpStatusCode.OK, typeof(List<SerializableLogEntryView>), Description = "On success, return Log entries")]
-        [SwaggerResponse(status: System.Net.HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid query parameters.")]
-        [SwaggerResponse(status: System.Net.HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
+        [SwaggerResponse(System.Net.HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid query parameters.")]
+        [SwaggerResponse(System.Net.HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [HttpPost]
         public async Task<IActionResult> QueryLogs([FromBody] LogQueryView logQuery,
             [FromQuery] int skip = 0, [FromQuery] int take = 1000, [FromQuery] string sortField = null, [FromQuery] bool sortAsc = true)
@@ -39,7 +39,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [ConnectAuthorize(PermissionTypes.Alerts, FunctionPermissions.Read)]
         [Route("api/logs/download")]
         [SwaggerResponse(HttpStatusCode.OK, typeof(HttpResponseMessage), Description = "On success, return zipped logs")]
-        [SwaggerResponse(status: System.Net.HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
+        [SwaggerResponse(System.Net.HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [HttpPost]
         public async Task<IActionResult> DownloadLogsZipAsync([FromBody] LogQueryView logQuery)
         {

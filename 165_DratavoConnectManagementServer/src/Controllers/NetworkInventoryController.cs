@@ -305,7 +305,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             return response;
         }
 
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+        [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
         [Route("api/network-inventory/reports/{id}/devices/seen")]
         [HttpPut]
@@ -318,7 +318,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             return Ok();
         }
 
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+        [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
         [Route("api/network-inventory/reports/{reportId}/devices")]
         [HttpDelete]
@@ -468,7 +468,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             return response;
         }
 
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+        [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
         [Route("api/network-inventory/devices")]
         [HttpPut]
@@ -485,7 +485,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             return Ok();
         }
 
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+        [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
         [Route("api/network-inventory/devices")]
         [HttpDelete]

@@ -6,7 +6,6 @@ using Dratavo.Connect.ManagementServer.DataStructures.Permissions;
 
 using Dratavo.Connect.ManagementServer.Filters;
 using Dratavo.Connect.ManagementServer.Services;
-using Dratavo.Connect.ManagementServer.Utilities.UserContext;
 using Dratavo.Connect.ManagementServer.WebEntities;
 
 namespace Dratavo.Connect.ManagementServer.Controllers
@@ -128,7 +127,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <returns>IActionResult</returns>
         [Route("api/notes/{noteId:int}/device")]
         [ConnectAuthorize(PermissionTypes.MANAGEMENT_AND_MONITORING, FunctionPermissions.Delete)]
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+        [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [HttpDelete]
         [DbContextTransactionFilter]
@@ -148,7 +147,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <returns>IActionResult</returns>
         [Route("api/notes/{noteId:int}/group")]
         [ConnectAuthorize(PermissionTypes.DEVICE_GROUP_AND_GROUP_QUERIES, FunctionPermissions.Delete)]
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+        [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [HttpDelete]
         [DbContextTransactionFilter]

@@ -5,7 +5,6 @@ using NSwag.Annotations;
 
 using Dratavo.Connect.ManagementServer.Filters;
 using Dratavo.Connect.ManagementServer.Services;
-using Dratavo.Connect.ManagementServer.Utilities.UserContext;
 using Dratavo.Connect.ManagementServer.WebEntities;
 using Dratavo.Connect.ManagementServer.WebEntities.NotificationServiceViews;
 
@@ -34,7 +33,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <returns>
         ///   <see cref="IActionResult"/>
         /// </returns>
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+        [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [SwaggerResponse(HttpStatusCode.Unauthorized, typeof(ErrorView), Description = "Unauthorized error.")]
         [Route("api/notification/{notificationId}")]

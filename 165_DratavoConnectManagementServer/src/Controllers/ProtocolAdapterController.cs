@@ -130,7 +130,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 		}
 
 		[ConnectAuthorize(PermissionTypes.Device, FunctionPermissions.Update)]
-		[SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+		[SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
 		[SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid protocol adapter id.")]
 		[SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid name.")]
 		[SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -146,7 +146,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 		}
 
 		[ConnectAuthorize(PermissionTypes.Device, FunctionPermissions.Delete)]
-		[SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+		[SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
 		[SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "One of protocol adapter id is invalid")]
 		[SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "One of the protocol adapter is connected and annot be deleted")]
 		[SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system error")]
@@ -161,7 +161,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 		}
 
 		[ConnectAuthorize(PermissionTypes.Device, FunctionPermissions.Update)]
-		[SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+		[SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
 		[SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid protocol instance id.")]
 		[SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid name.")]
 		[SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -207,7 +207,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 		}
 
 		[ConnectAuthorize(PermissionTypes.Device, FunctionPermissions.Update)]
-		[SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+		[SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
 		[SwaggerResponse(HttpStatusCode.Accepted, typeof(Dictionary<string, string>), Description = "On additional oauth workflow, return Accepted")]
 		[SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid input ids.")]
 		[SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid input parameters.")]
@@ -240,7 +240,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 		}
 
 		[ConnectAuthorize(PermissionTypes.Device, FunctionPermissions.Update)]
-		[SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+		[SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
 		[SwaggerResponse(HttpStatusCode.Accepted, typeof(Dictionary<string, string>), Description = "On additional oauth workflow, return Accepted")]
 		[SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid input ids.")]
 		[SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid input parameters.")]
@@ -276,7 +276,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 		}
 
 		[ConnectAuthorize(PermissionTypes.Device, FunctionPermissions.Update)]
-		[SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+		[SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
 		[SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid input ids.")]
 		[SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid input parameters.")]
 		[SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]

@@ -123,7 +123,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
     /// completes.
     /// </summary>
     [ConnectAuthorize(PermissionTypes.Permanent, FunctionPermissions.InstrumentControl)]
-    [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+    [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
     [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid protocol id.")]
     [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid input parameters.")]
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]

@@ -157,7 +157,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         }
 
         [ConnectAuthorize(PermissionTypes.Data, FunctionPermissions.Modify)]
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+        [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid query parameters.")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/reports/report-info")]
@@ -170,7 +170,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         }
 
         [ConnectAuthorize(PermissionTypes.Data, FunctionPermissions.Delete)]
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+        [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid report id.")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [DbContextTransactionFilter]
@@ -324,7 +324,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         }
 
         [ConnectAuthorize(PermissionTypes.Data, FunctionPermissions.Write)]
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+        [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid report ids.")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid parameters.")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -338,7 +338,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         }
 
         [ConnectAuthorize(PermissionTypes.Data, FunctionPermissions.Modify)]
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+        [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid report ids.")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid update parameters.")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -352,7 +352,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         }
 
         [ConnectAuthorize(PermissionTypes.Data, FunctionPermissions.Delete)]
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+        [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid report ids.")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/reports/report-schedule/{reportId:int}")]

@@ -1,14 +1,10 @@
 using Microsoft.AspNetCore.Mvc;
 using NSwag.Annotations;
 using Dratavo.Connect.ManagementServer.Database;
-using Dratavo.Connect.ManagementServer.DataStructures.Database;
-using Dratavo.Connect.ManagementServer.DataStructures.Database.Definitions;
 using Dratavo.Connect.ManagementServer.DataStructures.Permissions;
-using Dratavo.Connect.ManagementServer.Exceptions;
 using Dratavo.Connect.ManagementServer.Filters;
 using Dratavo.Connect.ManagementServer.Services;
 using Dratavo.Connect.ManagementServer.WebEntities;
-using Dratavo.Connect.ManagementServer.WebEntities.ConnectionEntities;
 using Dratavo.Connect.ManagementServer.WebEntities.UserEntities;
 using Dratavo.Connect.TransactionEngine.Communication;
 using System.Net;

@@ -260,7 +260,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         #region Creating A New Rule
 
         [ConnectAuthorize(new[] { PermissionTypes.RulesCustomRule, PermissionTypes.RulesDeviceActionRule }, FunctionPermissions.Create)]
-        [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.OK, Description = "Return OK on success")]
+        [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.OK, null, Description = "Return OK on success")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.Forbidden, typeof(ErrorView), Description = "User does not have permission to execute one of the rule's device actions, or the user does not have permission to update the rule type.")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid rule syntax.")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -285,7 +285,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         }
 
         [ConnectAuthorize(PermissionTypes.RulesIndividualAutomationRule, FunctionPermissions.Create)]
-        [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.OK, Description = "Return OK on success")]
+        [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.OK, null, Description = "Return OK on success")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.Forbidden, typeof(ErrorView), Description = "User does not have permission to execute one of the rule's device actions, or the user does not have permission to update the rule type.")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid rule syntax.")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -309,7 +309,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 
         [ConnectAuthorize(PermissionTypes.RulesEnrollmentRule, FunctionPermissions.Create)]
         [ConnectAuthorize(PermissionTypes.RulesEnableAutoEnrollment, FunctionPermissions.Create)]
-        [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.OK, Description = "Return OK on success")]
+        [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.OK, null, Description = "Return OK on success")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.Forbidden, typeof(ErrorView), Description = "User does not have permission to execute one of the rule's device actions, or the user does not have permission to update the rule type.")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid rule syntax.")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -363,7 +363,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// Updates an existing rule.
         /// The user must have permission to update the source rule type, the destination rule type, and permission to execute all device actions in the new rule.
         /// </summary>
-        [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.OK, Description = "Return OK on success")]
+        [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.OK, null, Description = "Return OK on success")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.Forbidden, typeof(ErrorView), Description = "User does not have permission to execute one of the rule's device actions, or user does not have permissions to update either the source or destination rule type.")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid rule id.")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid rule syntax.")]
@@ -385,7 +385,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <summary>
         /// Renames an existing rule.
         /// </summary>
-        [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.OK, Description = "Return OK on success")]
+        [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.OK, null, Description = "Return OK on success")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.Forbidden, typeof(ErrorView), Description = "User does not have permission to update the given rule type")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid rule id.")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -407,7 +407,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         [ConnectAuthorize(new[] { PermissionTypes.RulesCustomRule, PermissionTypes.RulesDeviceActionRule, PermissionTypes.RulesComplianceRule, PermissionTypes.RulesEnrollmentRule, PermissionTypes.RulesIndividualAutomationRule }, FunctionPermissions.Administer)]
         [Route("api/rules")]
-        [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.OK, Description = "Return OK on success")]
+        [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.OK, null, Description = "Return OK on success")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.Forbidden, typeof(ErrorView), Description = "User does not have permission to update the given rule type")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [HttpDelete]
@@ -430,7 +430,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         [ConnectAuthorize(new[] { PermissionTypes.RulesCustomRule, PermissionTypes.RulesDeviceActionRule, PermissionTypes.RulesComplianceRule, PermissionTypes.RulesEnrollmentRule, PermissionTypes.RulesIndividualAutomationRule }, FunctionPermissions.Update)]
         [Route("api/rules/suspend/{ruleId:int}")]
-        [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.OK, Description = "Return OK on success")]
+        [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.OK, null, Description = "Return OK on success")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.Forbidden, typeof(ErrorView), Description = "User does not have permission to update the given rule type")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.NotFound, typeof(ErrorView), Description = "Rule does not exist")]
@@ -449,7 +449,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         [ConnectAuthorize(new[] { PermissionTypes.RulesCustomRule, PermissionTypes.RulesDeviceActionRule, PermissionTypes.RulesComplianceRule, PermissionTypes.RulesEnrollmentRule, PermissionTypes.RulesIndividualAutomationRule }, FunctionPermissions.Update)]
         [Route("api/rules/activate/{ruleId:int}")]
-        [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.OK, Description = "Return OK on success")]
+        [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.OK, null, Description = "Return OK on success")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.Forbidden, typeof(ErrorView), Description = "User does not have permission to update the given rule type")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.NotFound, typeof(ErrorView), Description = "Rule does not exist")]

@@ -14,7 +14,6 @@ using Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions;
 using Dratavo.Connect.ManagementServer.Filters;
 using Dratavo.Connect.ManagementServer.Services;
 using Dratavo.Connect.ManagementServer.Services.Database;
-using Dratavo.Connect.ManagementServer.Services.ObjVerification;
 using System.Net;
 using System.Reflection;
 using System.Security.Cryptography.X509Certificates;

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using NSwag.Annotations;
-using Dratavo.Connect.ManagementServer.ControllerBase;
 using Dratavo.Connect.ManagementServer.DataStructures.Permissions;
 using Dratavo.Connect.ManagementServer.DataStructures.Settings;
 using Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions;

@@ -46,12 +46,12 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <param name="storedPropertyView"></param>
         /// <returns></returns>
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+        [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest,
-            Description = "Invalid storedPropertyView",
+            null, Description = "Invalid storedPropertyView",
             Type = typeof(ErrorView))]
         [SwaggerResponse(HttpStatusCode.InternalServerError,
-            Description = "Internal system errors.",
+            null, Description = "Internal system errors.",
             Type = typeof(ErrorView))]
         [Route("api/stored-property/add-stored-property"), HttpPost]
         [ConnectAuthorize(PermissionTypes.CustomAttributes, FunctionPermissions.Create)]
@@ -70,15 +70,15 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="storedPropertyView"></param>
         /// <param name="id"></param>
         /// <returns></returns>
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+        [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound,
-            Description = "Invalid device type or stored property Id",
+            null, Description = "Invalid device type or stored property Id",
             Type = typeof(ErrorView))]
         [SwaggerResponse(HttpStatusCode.BadRequest,
-            Description = "Invalid storedPropertyView",
+            null, Description = "Invalid storedPropertyView",
             Type = typeof(ErrorView))]
         [SwaggerResponse(HttpStatusCode.InternalServerError,
-            Description = "Internal system errors.",
+            null, Description = "Internal system errors.",
             Type = typeof(ErrorView))]
         [Route("api/stored-property/update-stored-property"), HttpPut]
         [ConnectAuthorize(PermissionTypes.CustomAttributes, FunctionPermissions.Update)]
@@ -95,12 +95,12 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <param name="ids"></param>
         /// <returns></returns>
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success")]
+        [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest,
-            Description = "Invalid stored property Id",
+            null, Description = "Invalid stored property Id",
             Type = typeof(ErrorView))]
         [SwaggerResponse(HttpStatusCode.InternalServerError,
-            Description = "Internal system errors.",
+            null, Description = "Internal system errors.",
             Type = typeof(ErrorView))]
         [Route("api/stored-property/delete-stored-property"), HttpDelete]
         [ConnectAuthorize(PermissionTypes.CustomAttributes, FunctionPermissions.Delete)]
@@ -125,9 +125,9 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="returnIntersection">If True along with 'returnInherited', return all common properties between specified device types <see cref="deviceTypeIdList"/>.</param>
         /// <returns></returns>
         [ConnectAuthorize(PermissionTypes.CustomAttributes, FunctionPermissions.Read)]
-        [SwaggerResponse(HttpStatusCode.OK, Description = "On success, return list of stored properties", Type = typeof(IEnumerable<StoredPropertyView>))]
+        [SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<StoredPropertyView>), Description = "On success, return list of stored properties")]
         [SwaggerResponse(HttpStatusCode.InternalServerError,
-            Description = "Internal system errors.",
+            null, Description = "Internal system errors.",
             Type = typeof(ErrorView))]
         [Route("api/stored-property/display-stored-property"), HttpGet]
         public async Task<IActionResult> GetAllStoredPropertiesAsync([FromQuery] StoredPropertyTypeEnum type = StoredPropertyTypeEnum.All,
@@ -161,10 +161,10 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="sortAsc"></param>
         /// <returns></returns>
         [ConnectAuthorize(PermissionTypes.CustomAttributes, FunctionPermissions.Read)]
-        [SwaggerResponse(HttpStatusCode.OK, Description = "On success, returns the CSV file", Type = typeof(HttpResponseMessage))]
-        [SwaggerResponse(HttpStatusCode.BadRequest, Description = "Incorrect Search Filter", Type = typeof(string))]
+        [SwaggerResponse(HttpStatusCode.OK, typeof(HttpResponseMessage), Description = "On success, returns the CSV file")]
+        [SwaggerResponse(HttpStatusCode.BadRequest, typeof(string), Description = "Incorrect Search Filter")]
         [SwaggerResponse(HttpStatusCode.InternalServerError,
-            Description = "Internal system errors.",
+            null, Description = "Internal system errors.",
             Type = typeof(ErrorView))]
         [Route("api/stored-property/export-device-type"), HttpGet]
         public async Task<IActionResult> ExportStoredPropertiesDeviceType([FromQuery] string sortProperty = null,
@@ -197,10 +197,10 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="sortAsc"></param>
         /// <returns></returns>
         [ConnectAuthorize(PermissionTypes.CustomAttributes, FunctionPermissions.Read)]
-        [SwaggerResponse(HttpStatusCode.OK, Description = "On success, returns the CSV file", Type = typeof(HttpResponseMessage))]
-        [SwaggerResponse(HttpStatusCode.BadRequest, Description = "Incorrect Search Filter", Type = typeof(string))]
+        [SwaggerResponse(HttpStatusCode.OK, typeof(HttpResponseMessage), Description = "On success, returns the CSV file")]
+        [SwaggerResponse(HttpStatusCode.BadRequest, typeof(string), Description = "Incorrect Search Filter")]
         [SwaggerResponse(HttpStatusCode.InternalServerError,
-            Description = "Internal system errors.",
+            null, Description = "Internal system errors.",
             Type = typeof(ErrorView))]
         [Route("api/stored-property/export-group"), HttpGet]
         public async Task<IActionResult> ExportStoredPropertiesGroup([FromQuery] string sortProperty = null,
@@ -232,11 +232,11 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <returns></returns>
         [ConnectAuthorize(PermissionTypes.CustomAttributes, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.NotFound,
-            Description = "Invalid stored property id",
+            null, Description = "Invalid stored property id",
             Type = typeof(ErrorView))]
-        [SwaggerResponse(HttpStatusCode.OK, Description = "On success, return a EntityDependencyView", Type = typeof(EntityDependencyView))]
+        [SwaggerResponse(HttpStatusCode.OK, typeof(EntityDependencyView), Description = "On success, return a EntityDependencyView")]
         [SwaggerResponse(HttpStatusCode.InternalServerError,
-            Description = "Internal system errors.",
+            null, Description = "Internal system errors.",
             Type = typeof(ErrorView))]
         [Route("api/stored-property/get-all-dependencies"), HttpPost]
         public async Task<IActionResult> GetAllRulesActionConfigurationsDeviceByStoredPropertyIdsAsync([FromBody] List<int> ids, [FromQuery] bool isDelete = false)
@@ -252,9 +252,9 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <returns></returns>
         [ConnectAuthorize(PermissionTypes.CustomAttributes, FunctionPermissions.Read)]
-        [SwaggerResponse(HttpStatusCode.OK, Description = "On success, return a EntityDependencyView", Type = typeof(List<PropertyDependencyView>))]
+        [SwaggerResponse(HttpStatusCode.OK, typeof(List<PropertyDependencyView>), Description = "On success, return a EntityDependencyView")]
         [SwaggerResponse(HttpStatusCode.InternalServerError,
-            Description = "Internal system errors.",
+            null, Description = "Internal system errors.",
             Type = typeof(ErrorView))]
         [Route("api/stored-property/dependent-properties"), HttpGet]
         public IActionResult GetDependentProperties()
@@ -269,12 +269,12 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="deviceTypeIds"></param>
         /// <returns></returns>
         [ConnectAuthorize(PermissionTypes.CustomAttributes, FunctionPermissions.Read)]
-        [SwaggerResponse(HttpStatusCode.OK, Description = "On success, return a number of remaining calculated properties.", Type = typeof(int))]
+        [SwaggerResponse(HttpStatusCode.OK, typeof(int), Description = "On success, return a number of remaining calculated properties.")]
         [SwaggerResponse(HttpStatusCode.BadRequest,
-            Description = "List of device types is empty",
+            null, Description = "List of device types is empty",
             Type = typeof(ErrorView))]
         [SwaggerResponse(HttpStatusCode.InternalServerError,
-            Description = "Internal system errors.",
+            null, Description = "Internal system errors.",
             Type = typeof(ErrorView))]
         [Route("api/stored-property/remaining-number-of-calculated-properties"), HttpGet]
         public IActionResult GetRemainingNumberOfCalculatedProperties([FromQuery] int[] deviceTypeIds)
@@ -294,12 +294,12 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="file"></param>
         /// <param name="cancellationToken"></param>
         /// <returns></returns>
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success", Type = typeof(BulkImportStoredPropertiesResponseOfFailedImportPropertyValuesRow))]
+        [SwaggerResponse(HttpStatusCode.OK, typeof(BulkImportStoredPropertiesResponseOfFailedImportPropertyValuesRow), Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest,
-            Description = "Invalid file with stored property values",
+            null, Description = "Invalid file with stored property values",
             Type = typeof(ErrorView))]
         [SwaggerResponse(HttpStatusCode.InternalServerError,
-            Description = "Internal system errors.",
+            null, Description = "Internal system errors.",
             Type = typeof(ErrorView))]
         [Route("api/stored-property/bulk-import-values"), HttpPost]
         [ConnectAuthorize(PermissionTypes.ChangeGroupMembership, FunctionPermissions.Update)]
@@ -332,12 +332,12 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <param name="file"></param>
         /// <returns></returns>
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success", Type = typeof(BulkImportStoredPropertiesResponseOfFailedImportGroupLevelPropertyValuesRow))]
+        [SwaggerResponse(HttpStatusCode.OK, typeof(BulkImportStoredPropertiesResponseOfFailedImportGroupLevelPropertyValuesRow), Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest,
-            Description = "Invalid file with stored property values",
+            null, Description = "Invalid file with stored property values",
             Type = typeof(ErrorView))]
         [SwaggerResponse(HttpStatusCode.InternalServerError,
-            Description = "Internal system errors.",
+            null, Description = "Internal system errors.",
             Type = typeof(ErrorView))]
         [Route("api/stored-property/bulk-import-group-values"), HttpPost]
         [ConnectAuthorize(PermissionTypes.ManageGroups, FunctionPermissions.Update)]
@@ -372,12 +372,12 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="file"></param>
         /// <param name="deleteAll"></param>
         /// <returns></returns>
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success", Type = typeof(BulkImportStoredPropertiesResponseOfFailedImportPropertyDefinitionsTypeLevelRow))]
+        [SwaggerResponse(HttpStatusCode.OK, typeof(BulkImportStoredPropertiesResponseOfFailedImportPropertyDefinitionsTypeLevelRow), Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest,
-            Description = "Invalid file with stored property definitions",
+            null, Description = "Invalid file with stored property definitions",
             Type = typeof(ErrorView))]
         [SwaggerResponse(HttpStatusCode.InternalServerError,
-            Description = "Internal system errors.",
+            null, Description = "Internal system errors.",
             Type = typeof(ErrorView))]
         [Route("api/stored-property/bulk-import-definitions-device-type"), HttpPost]
         [ConnectAuthorize(PermissionTypes.CustomAttributes, FunctionPermissions.Update)]
@@ -413,12 +413,12 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="file"></param>
         /// <param name="deleteAll"></param>
         /// <returns></returns>
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success", Type = typeof(BulkImportStoredPropertiesResponseOfFailedImportPropertyDefinitionsGroupLevelRow))]
+        [SwaggerResponse(HttpStatusCode.OK, typeof(BulkImportStoredPropertiesResponseOfFailedImportPropertyDefinitionsGroupLevelRow), Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest,
-            Description = "Invalid file with stored property definitions",
+            null, Description = "Invalid file with stored property definitions",
             Type = typeof(ErrorView))]
         [SwaggerResponse(HttpStatusCode.InternalServerError,
-            Description = "Internal system errors.",
+            null, Description = "Internal system errors.",
             Type = typeof(ErrorView))]
         [Route("api/stored-property/bulk-import-definitions-device-group"), HttpPost]
         [ConnectAuthorize(PermissionTypes.CustomAttributes, FunctionPermissions.Update)]
@@ -453,11 +453,11 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <param name="values">The values to upsert.</param>
         /// <returns></returns>
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success", Type = typeof(void))]
+        [SwaggerResponse(HttpStatusCode.OK, typeof(void), Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest,
-            Description = "Invalid values",
+            null, Description = "Invalid values",
             Type = typeof(ErrorView))]
-        [SwaggerResponse(HttpStatusCode.InternalServerError, Description = "Internal system errors.", Type = typeof(ErrorView))]
+        [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/stored-property/device-group-values"), HttpPost]
         [ConnectAuthorize(PermissionTypes.ChangeGroupMembership, FunctionPermissions.Update)]
         public async Task<IActionResult> UpsertDeviceGroupValuesAsync([FromBody] IReadOnlyList<StoredPropertyDeviceGroupValueView> values)
@@ -472,11 +472,11 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <param name="ids">List of entities to delete.</param>
         /// <returns>Response containing deleted entities and failed entities not deleted.</returns>
-        [SwaggerResponse(HttpStatusCode.OK, Description = "Return OK on success", Type = typeof(IReadOnlyList<StoredPropertyDeviceGroupValueDetailsView>))]
+        [SwaggerResponse(HttpStatusCode.OK, typeof(IReadOnlyList<StoredPropertyDeviceGroupValueDetailsView>), Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest,
-            Description = "Invalid values",
+            null, Description = "Invalid values",
             Type = typeof(ErrorView))]
-        [SwaggerResponse(HttpStatusCode.InternalServerError, Description = "Internal system errors.", Type = typeof(ErrorView))]
+        [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/stored-property/device-group-values"), HttpDelete]
         [ConnectAuthorize(PermissionTypes.ChangeGroupMembership, FunctionPermissions.Update)]
         public async Task<IActionResult> DeleteDeviceGroupValuesAsync([FromBody] IReadOnlyList<StoredPropertyDeviceGroupView> ids)

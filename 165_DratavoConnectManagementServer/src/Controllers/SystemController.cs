@@ -42,7 +42,6 @@ using Dratavo.Connect.ManagementServer.WebEntities;
 using Dratavo.Connect.ManagementServer.WebEntities.Settings;
 using Dratavo.Connect.ManagementServer.WebEntities.UserEntities;
 using Dratavo.Connect.Protocols.Utilities.PACommon;
-using Dratavo.Identity.Authentication.Exception;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

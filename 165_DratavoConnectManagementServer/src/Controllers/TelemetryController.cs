@@ -5,8 +5,6 @@ using Dratavo.Connect.ManagementServer.Services.Tenants;
 using Dratavo.Connect.Telemetry.DataStructures;
 using NSwag.Annotations;
 using Serilog;
-using Dratavo.Connect.ManagementServer.Definitions;
-using Dratavo.Connect.ManagementServer.Security.Authentication;
 using Dratavo.Connect.ManagementServer.WebEntities;
 
 namespace Dratavo.Connect.ManagementServer.Controllers;

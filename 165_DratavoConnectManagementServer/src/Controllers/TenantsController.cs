@@ -1,11 +1,7 @@
 using System.Net;
 using Microsoft.AspNetCore.Mvc;
 using Serilog;
-using Dratavo.Connect.ManagementServer.Authentication.AuthenticationServiceBase;
-using Dratavo.Connect.ManagementServer.DataStructures.Definitions;
-using Dratavo.Connect.ManagementServer.Extensions;
 using Dratavo.Connect.ManagementServer.Filters;
-using Dratavo.Connect.ManagementServer.Security.Authentication;
 using Dratavo.Connect.ManagementServer.Services.Tenants;
 using Dratavo.Connect.ManagementServer.Utilities;
 using Dratavo.Connect.ManagementServer.WebEntities;

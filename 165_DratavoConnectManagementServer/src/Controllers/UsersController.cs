@@ -14,7 +14,6 @@ using Dratavo.Connect.ManagementServer.DataStructures.Permissions;
 using Dratavo.Connect.ManagementServer.Filters;
 using Dratavo.Connect.ManagementServer.Services;
 using Dratavo.Connect.ManagementServer.WebEntities;
-using Dratavo.Connect.ManagementServer.WebEntities.Constants;
 using Dratavo.Connect.ManagementServer.WebEntities.UserEntities;
 
 namespace Dratavo.Connect.ManagementServer.Controllers;

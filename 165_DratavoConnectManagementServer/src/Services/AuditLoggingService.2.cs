@@ -1,4 +1,3 @@
-using Keys = Dratavo.Connect.ManagementServer.DataStructures.AuditLogging.Constants.AuditLoggingExclusiveFieldKeys;
 using Dratavo.Connect.ManagementServer.DataStructures;
 using Dratavo.Connect.ManagementServer.DataStructures.AuditLogging;
 using Dratavo.Connect.ManagementServer.DataStructures.ManagementServerEntities;

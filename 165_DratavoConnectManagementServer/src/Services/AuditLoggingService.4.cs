@@ -4,7 +4,6 @@ using Dratavo.Connect.ManagementServer.DataStructures.CertificateEntities;
 using Dratavo.Connect.ManagementServer.DataStructures.ManagementServerEntities;
 using Dratavo.Connect.ManagementServer.DataStructures.SavedSearches;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
-using Dratavo.Connect.ManagementServer.Extensions;
 using Dratavo.Connect.ManagementServer.WebEntities;
 using Dratavo.Connect.TransactionEngine.Communication;
 

@@ -4,8 +4,6 @@ using Dratavo.Connect.ManagementServer.DataStructures.Configurations;
 using Dratavo.Connect.ManagementServer.DataStructures.ManagementServerEntities;
 using Dratavo.Connect.ManagementServer.DataStructures.Permissions;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
-using Action = Dratavo.Connect.Common.Definitions.FileStoreModels.Action;
-using Audit = Dratavo.Connect.Common.Definitions.FileStoreModels.Audit;
 
 namespace Dratavo.Connect.ManagementServer.Services
 {

@@ -10,15 +10,10 @@ using System.Text.Json;
 using Dratavo.Connect.Common;
 using Dratavo.Connect.Common.Extensions;
 using Dratavo.Connect.ManagementServer.DataStructures.AuditLogging;
-using Dratavo.Connect.ManagementServer.DataStructures.AuditLogging.Mappings;
 using Dratavo.Connect.ManagementServer.DataStructures.Common;
-using Dratavo.Connect.ManagementServer.DataStructures.Common.Authentication;
-using Dratavo.Connect.ManagementServer.DataStructures.Devices;
 using Dratavo.Connect.ManagementServer.DataStructures.Permissions;
 using Dratavo.Connect.ManagementServer.DataStructures.RuleEntities;
 using Dratavo.Connect.ManagementServer.DataStructures.Settings.Directories;
-using Dratavo.Connect.ManagementServer.Services.ContextUser;
-using Dratavo.Connect.ManagementServer.WebEntities.Audits;
 using Dratavo.Connect.ManagementServer.WebEntities.DeviceFirmware;
 
 namespace Dratavo.Connect.ManagementServer.Services;

@@ -442,7 +442,7 @@ public partial class AuditLoggingService : IAuditLoggingService
         }
     }
 
-    public void DevicePerformAction(ProtocolDefinitions.Models.Actions.Action action, IEnumerable<IDevice> devices, IDictionary<int, Dictionary<string, string>> oldDevicePropertyValues)
+    public void DevicePerformAction(Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action action, IEnumerable<IDevice> devices, IDictionary<int, Dictionary<string, string>> oldDevicePropertyValues)
     {
         if (!ShouldLog())
         {
@@ -486,7 +486,7 @@ public partial class AuditLoggingService : IAuditLoggingService
     public void DeviceUpdateProperties(
         int deviceId,
         string deviceName,
-        ProtocolDefinitions.Models.Actions.Action action,
+        Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action action,
         IDictionary<string, string> newValues,
         IDictionary<string, string> oldValues,
         int? userId = null)

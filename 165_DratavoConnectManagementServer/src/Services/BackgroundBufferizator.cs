@@ -5,18 +5,6 @@ using System.Collections.Concurrent;
 
 namespace Dratavo.Connect.ManagementServer.Services;
 
-public interface IBackgroundBufferizator
-{
-    /// <summary>
-    /// Getter of determined background buffer thread. When function is triggered first time, the new thread is starting. 
-    /// The function returns the same object when is called again.
-    /// </summary>
-    /// <param name="pageSize">Count of items to process in one items page.</param>
-    /// <typeparam name="T">Type of item added to the buffer</typeparam>
-    /// <returns>Buffer of determined type. Contains a callback for processing of buffered items.</returns>
-    IBackgroundBuffer<T> GetBackgroundBuffer<T>(Func<IReadOnlyList<T>, Func<ApplicationDbContext>, CancellationToken, Task> processorCallback, int pageSize = 1000);
-}
-
 /// <summary>
 /// Provider for background buffer activating.
 /// </summary>

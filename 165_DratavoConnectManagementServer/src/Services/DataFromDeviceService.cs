@@ -8,7 +8,6 @@ using Dratavo.Connect.ManagementServer.DataStructures;
 using Dratavo.Connect.ManagementServer.DataStructures.DeviceFiles;
 using Dratavo.Connect.ManagementServer.DataStructures.Permissions;
 using Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions;
-using Dratavo.Connect.ManagementServer.Resources;
 using Dratavo.Connect.ManagementServer.Services.Communication;
 using Dratavo.Connect.ManagementServer.Services.Database;
 using Dratavo.Connect.ManagementServer.Services.FileStore;

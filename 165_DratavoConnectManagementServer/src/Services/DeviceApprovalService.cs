@@ -4,7 +4,6 @@ using Dratavo.Connect.ManagementServer.Cache;
 using Dratavo.Connect.ManagementServer.DataStructures.Settings;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
 using Dratavo.Connect.ManagementServer.Database;
-using Dratavo.Connect.ManagementServer.Definitions;
 using Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions;
 using Dratavo.Connect.ManagementServer.Rules.Engine2;
 using Dratavo.Connect.ManagementServer.Services.Actions;

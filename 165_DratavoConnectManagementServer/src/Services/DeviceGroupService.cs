@@ -3,7 +3,6 @@ namespace Dratavo.Connect.ManagementServer.Services
     using Dratavo.Connect.Common.Extensions;
     using Dratavo.Connect.ManagementServer.Cache;
     using Dratavo.Connect.ManagementServer.Database;
-    using Dratavo.Connect.ManagementServer.Database.Helpers;
     using Dratavo.Connect.ManagementServer.DataStructures.ManagementServerEntities;
     using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
     using Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions;

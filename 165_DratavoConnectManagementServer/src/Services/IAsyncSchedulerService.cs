@@ -1,9 +1,7 @@
 using System;
 using System.Threading.Tasks;
 
-using Dratavo.Connect.Protocols.Stacks.Base.ServerCommon.Base.Configurations;
 using Dratavo.Connect.ManagementServer.Utilities;
-using JobType = Dratavo.Connect.ManagementServer.DataStructures.Settings.AsyncJob;
 
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;

@@ -11,13 +11,9 @@ using Quartz;
 
 using Dratavo.Connect.ManagementServer.DataStructures.AuditLogging;
 using Dratavo.Connect.ManagementServer.DataStructures.Permissions;
-using Dratavo.Connect.ManagementServer.DataStructures.Reports.AuditLog;
 using Dratavo.Connect.ManagementServer.DataStructures.Settings;
-using Dratavo.Connect.ManagementServer.Exceptions.Rest;
 using Dratavo.Connect.ManagementServer.Services.FileStore;
 using Dratavo.Connect.ManagementServer.Utilities;
-using Dratavo.Connect.ManagementServer.WebEntities.Reports;
-using Dratavo.Connect.SemanticEngine.Models.Actions;
 using Dratavo.Connect.TransactionEngine.Communication;
 
 namespace Dratavo.Connect.ManagementServer.Services;

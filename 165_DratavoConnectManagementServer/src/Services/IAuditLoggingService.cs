@@ -15,7 +15,6 @@ using Dratavo.Connect.ManagementServer.DataStructures.Reports;
 using Dratavo.Connect.ManagementServer.Services.GroupMappings;
 using Dratavo.Connect.ManagementServer.Utilities.Pagination;
 using Dratavo.Connect.ManagementServer.WebEntities;
-using Dratavo.Connect.ManagementServer.WebEntities.ApiCommands;
 using Dratavo.Connect.ManagementServer.WebEntities.AuditLogging;
 using Dratavo.Connect.ManagementServer.WebEntities.DeviceFirmware;
 using Dratavo.Connect.Common.Logging;

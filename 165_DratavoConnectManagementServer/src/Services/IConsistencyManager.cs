@@ -7,7 +7,6 @@ using Dratavo.Connect.ManagementServer.DataStructures.ManagementServerEntities;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
 using Dratavo.Connect.ManagementServer.WebEntities.Settings;
 using Dratavo.Connect.Protocols.Utilities.PACommon;
-using Dratavo.Connect.ProtocolDefinitions.Models.Message;
 
 namespace Dratavo.Connect.ManagementServer.Services;
 

@@ -7,9 +7,7 @@ using GroupMappings;
 using Dratavo.Connect.ManagementServer.Utilities.Pagination;
 using WebEntities;
 using DataStructures.SystemComponentEntities;
-using Dratavo.Connect.Common.DeviceType;
 using Dratavo.Connect.ManagementServer.Services.Certificate;
-using Dratavo.Connect.ProtocolDefinitions.Models.Command;
 using Dratavo.Connect.ProtocolDefinitions.Models.State;
 
 public interface IDeviceGroupService

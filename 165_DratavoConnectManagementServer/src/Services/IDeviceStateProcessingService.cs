@@ -1,6 +1,6 @@
 namespace Dratavo.Connect.ManagementServer.Services;
 
-using ProtocolDefinitions.Models.State;
+using Dratavo.Connect.ProtocolDefinitions.Models.State;
 using WebEntities;
 
 public interface IDeviceStateProcessingService

@@ -7,7 +7,6 @@ using Dratavo.Connect.Common.DeviceTypeDefinition;
 using Utilities.Pagination;
 using WebEntities;
 using WebEntities.DeviceViews;
-using ProfileRepresentation = Dratavo.Connect.Common.DeviceType.ProfileRepresentation;
 using ClientMacroDto =
 Dratavo.Connect.ManagementServer.Services.Environments.EnvironmentDevices.EnvironmentDevicesMacrosConfig.Macro;
 

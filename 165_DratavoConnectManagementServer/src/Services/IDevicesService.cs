@@ -7,7 +7,7 @@ using DataStructures.Permissions;
 using Environments.RuleActions;
 using Utilities.Pagination;
 using WebEntities;
-using ProtocolDefinitions.Models.State;
+using Dratavo.Connect.ProtocolDefinitions.Models.State;
 using WebEntities.DeviceViews;
 using Dratavo.Connect.Common.Databases;
 

@@ -194,7 +194,7 @@ public interface IProtocolAdaptersService
 
     #region COMMANDS_INTERNAL_ONLY
 
-    IEnumerable<ActionFormView> GetProtocolActionForms(IEnumerable<ProtocolDefinitions.Models.Actions.Action> actions);
+    IEnumerable<ActionFormView> GetProtocolActionForms(IEnumerable<Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action> actions);
 
     /// <summary>
     /// Actions that cannot run from the UI are left out unless the flag is set.

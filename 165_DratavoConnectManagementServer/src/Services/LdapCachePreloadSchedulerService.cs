@@ -3,7 +3,6 @@ using Quartz;
 using Quartz.Impl;
 using Quartz.Spi;
 using Serilog;
-using Dratavo.Connect.ManagementServer.Core.Constants;
 using Dratavo.Connect.ManagementServer.SchedulerJobs;
 using Dratavo.Connect.ManagementServer.Services.Ldap;
 

@@ -52,7 +52,7 @@ public class MessageParser : IMessageParser
 		return null;
 	}
 	/// <inheritdoc />
-	public List<ProtocolDefinitions.Models.Actions.Action> GetProfileActions(string deviceProfile)
+	public List<Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action> GetProfileActions(string deviceProfile)
 	{
 		// A null or empty profile is rejected before parsing. Any parse failure is wrapped with
 		// the profile deserialization error code.
@@ -73,7 +73,7 @@ public class MessageParser : IMessageParser
 		}
 	}
 	/// <inheritdoc/>
-	public IncomingTransactionEngineMessage CreateManualProtocolActionMessage(ProtocolDefinitions.Models.Actions.Action action, string internalProtocolAdapterId, int? userId, string internalProtocolId, string protocolInstanceId)
+	public IncomingTransactionEngineMessage CreateManualProtocolActionMessage(Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action action, string internalProtocolAdapterId, int? userId, string internalProtocolId, string protocolInstanceId)
 	{
 		uint requestId = RequestIdHelper.GetNextRequestId();
 		IncomingTransactionEngineMessage message = CreateProtocolActionMessage(action, internalProtocolAdapterId, requestId,
@@ -86,7 +86,7 @@ public class MessageParser : IMessageParser
 		return message;
 	}
 	/// <inheritdoc />
-	public async Task<IReadOnlyList<IncomingTransactionEngineMessage>> CreateDeviceActionMessagesAsync(ProtocolDefinitions.Models.Actions.Action action, IEnumerable<IDevice> devices, DeviceType deviceType, int protocolAdapterId)
+	public async Task<IReadOnlyList<IncomingTransactionEngineMessage>> CreateDeviceActionMessagesAsync(Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action action, IEnumerable<IDevice> devices, DeviceType deviceType, int protocolAdapterId)
 	{
 		// One request id is reserved per device before any message is built. The ids are reserved
 		// even when the macro branch later splits the devices into separate messages.
@@ -127,7 +127,7 @@ public class MessageParser : IMessageParser
 		});
 	}
 	/// <inheritdoc />
-	public async Task<IReadOnlyList<IncomingTransactionEngineMessage>> CreateDeviceActionMessagesAsync(ProtocolDefinitions.Models.Actions.Action action, IEnumerable<DeviceConnectionInfo> deviceInfos, string deviceTypeInternalId, string protocolInternalId, string protocolAdapterInternalId, string protocolInstanceInternalId)
+	public async Task<IReadOnlyList<IncomingTransactionEngineMessage>> CreateDeviceActionMessagesAsync(Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action action, IEnumerable<DeviceConnectionInfo> deviceInfos, string deviceTypeInternalId, string protocolInternalId, string protocolAdapterInternalId, string protocolInstanceInternalId)
 	{
 		List<uint> requestIds = RequestIdHelper.GetNextMultipleRequestIds(deviceInfos.Count()).ToList();
 		return await CreateDeviceActionMessageAsync(action, deviceTypeInternalId, deviceInfos, requestIds,
@@ -138,7 +138,7 @@ public class MessageParser : IMessageParser
 				Address = protocolInstanceInternalId
 			});
 	}
-	private IncomingTransactionEngineMessage CreateProtocolActionMessage(ProtocolDefinitions.Models.Actions.Action action, string internalProtocolAdapterId, uint requestId,
+	private IncomingTransactionEngineMessage CreateProtocolActionMessage(Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action action, string internalProtocolAdapterId, uint requestId,
 		string internalProtocolId, string protocolInstanceId = null)
 	{
 		var invocation = new ProtocolActionInvocation
@@ -161,7 +161,7 @@ public class MessageParser : IMessageParser
 	/// request id. Without macros, it builds a single message for all devices.
 	/// </summary>
 	private async Task<IReadOnlyList<IncomingTransactionEngineMessage>> CreateDeviceActionMessageAsync<T>(
-		ProtocolDefinitions.Models.Actions.Action action, string internalDeviceProfileId, IEnumerable<T> deviceInfos, List<uint> requestIds,
+		Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action action, string internalDeviceProfileId, IEnumerable<T> deviceInfos, List<uint> requestIds,
 		string internalProtocolId, string protocolAdapterInternalId, Func<T, DeviceShortInfo> deviceInfoParcer)
 	{
 		// Lazy projection: the parser runs again each time devices is enumerated, both inside the
@@ -178,7 +178,7 @@ public class MessageParser : IMessageParser
 			// devices there are ids for three entries only, so yielding more pairs than devices
 			// would run past the end of requestIds.
 			int requestIdIndex = 0;
-			await foreach ((ProtocolDefinitions.Models.Actions.Action tempAction, DeviceShortInfo deviceInfo) in macrosActionDevicesCollection.GetActionDeviceEnumerableAsync())
+			await foreach ((Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action tempAction, DeviceShortInfo deviceInfo) in macrosActionDevicesCollection.GetActionDeviceEnumerableAsync())
 			{
 				var info = new DeviceIdentificationInfo
 				{

@@ -10,7 +10,6 @@ using Dratavo.Connect.ManagementServer.Services.Communication;
 using Dratavo.Connect.ManagementServer.Services.Database;
 using Dratavo.Connect.ManagementServer.Services.Profiles;
 using Dratavo.Connect.ManagementServer.DataStructures.Common;
-using Dratavo.Connect.ManagementServer.DataStructures.Enums;
 using Dratavo.Connect.ManagementServer.DataStructures.ManagementServerEntities;
 using Dratavo.Connect.ManagementServer.Utilities.Pagination;
 using Dratavo.Connect.ManagementServer.WebEntities;
@@ -19,7 +18,6 @@ using Dratavo.Connect.ProtocolDefinitions.Models;
 using Dratavo.Connect.TransactionEngine.Communication;
 using Dratavo.Connect.SemanticEngine.Parser;
 using Dratavo.Connect.ManagementServer.DataStructures.Settings;
-using Dratavo.Connect.ManagementServer.Services.Settings;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
 
 namespace Dratavo.Connect.ManagementServer.Services;

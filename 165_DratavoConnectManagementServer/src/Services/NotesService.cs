@@ -7,7 +7,6 @@ using Dratavo.Connect.ManagementServer.DataStructures.ManagementServerEntities;
 using Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions;
 using Dratavo.Connect.ManagementServer.Services.Database;
 using Dratavo.Connect.ManagementServer.Utilities.Pagination;
-using Dratavo.Connect.ManagementServer.Utilities.Routines;
 using Dratavo.Connect.ManagementServer.WebEntities;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
 using Dratavo.Connect.ManagementServer.Database;

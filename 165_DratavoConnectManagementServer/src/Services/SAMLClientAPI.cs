@@ -3,7 +3,6 @@ using System.Security.Cryptography.X509Certificates;
 using Microsoft.Extensions.Primitives;
 using Serilog;
 using Dratavo.Connect.Common;
-using Dratavo.Identity.Authentication.Contracts;
 using Dratavo.Connect.ManagementServer.DataStructures.ManagementServerEntities;
 
 

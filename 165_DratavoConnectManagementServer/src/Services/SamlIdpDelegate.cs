@@ -8,13 +8,6 @@ using Microsoft.Extensions.Primitives;
 using Serilog;
 using Dratavo.Connect.ManagementServer.DataStructures.ManagementServerEntities;
 using Dratavo.Connect.ManagementServer.DataStructures.Permissions;
-using Dratavo.Identity.Authentication.Binding;
-using Dratavo.Identity.Authentication.Contracts;
-using Dratavo.Identity.Authentication.Enums;
-using Dratavo.Identity.Authentication.Model;
-using Dratavo.Identity.Authentication.Protocol;
-using Dratavo.Identity.Authentication.Saml2;
-using Dratavo.Identity.Authentication.Utils;
 using Microsoft.IdentityModel.Tokens;
 
 namespace Dratavo.Connect.ManagementServer.Services

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Dratavo.Connect.ManagementServer.WebEntities;
-using Dratavo.Connect.ManagementServer.WebEntities.Common;
 
 namespace Dratavo.Connect.ManagementServer.DataStructures.Permissions;
 

@@ -1,4 +1,3 @@
-using Dratavo.Connect.ManagementServer.Interfaces.Repositories;
 using Dratavo.Connect.ManagementServer.Services.ResourceManagement;
 
 namespace Dratavo.Connect.ManagementServer.Services.ActionScheduling

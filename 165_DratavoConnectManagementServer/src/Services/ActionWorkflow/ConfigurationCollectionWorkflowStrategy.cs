@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Serilog;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
-using Dratavo.Connect.ManagementServer.Extensions;
 using Dratavo.Connect.ManagementServer.Services.Communication;
 using System.Collections.Generic;
 using Dratavo.Connect.ManagementServer.DataStructures.ActivityTracking;

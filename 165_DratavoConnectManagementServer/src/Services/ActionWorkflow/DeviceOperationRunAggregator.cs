@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Dratavo.Connect.Common;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
-using Dratavo.Connect.ManagementServer.DataStructures.Utils;
 using Dratavo.Connect.ManagementServer.Services.Actions;
 using Dratavo.Connect.ManagementServer.Services.Actions.ActionTracking;
 using Dratavo.Connect.TransactionEngine.Communication;

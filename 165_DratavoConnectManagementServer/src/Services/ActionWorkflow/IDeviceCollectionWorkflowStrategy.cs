@@ -1,10 +1,8 @@
 using Dratavo.Connect.ManagementServer.Database;
 using Dratavo.Connect.ManagementServer.DataStructures.ActivityTracking;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
-using Dratavo.Connect.ManagementServer.DataStructures.Actions;
 using Dratavo.Connect.ManagementServer.Services.Actions;
 using Dratavo.Connect.ManagementServer.Services.ActivityTracking;
-using Dratavo.Connect.ManagementServer.Services.ScheduledEvents;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -1,4 +1,3 @@
-using Dratavo.Connect.ManagementServer.DataStructures.Actions;
 using Dratavo.Connect.ManagementServer.Rules.Engine2;
 using Dratavo.Connect.ProtocolDefinitions.Models.Actions;
 using System.Diagnostics.CodeAnalysis;

@@ -1,6 +1,5 @@
 using Serilog;
 using System;
-using Dratavo.Connect.Common.Definitions.Extensions;
 using Dratavo.Connect.ManagementServer.DataStructures.ActivityTracking;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
 using Dratavo.Connect.ManagementServer.Services.ActivityTracking;

@@ -6,7 +6,7 @@ using Dratavo.Connect.ManagementServer.Rules.Engine2;
 namespace Dratavo.Connect.ManagementServer.Services.ActionWorkflow;
 
 public record WorkflowSubroutine(
-    ProtocolDefinitions.Models.Actions.Action Action,
+    Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action Action,
     string ActionDisplayName,
     IReadOnlyList<IWorkflowOperation> Operations,
     ActionFlow Flow,
@@ -47,7 +47,7 @@ public record WorkflowSubroutine(
     /// <summary>
     /// Returns a changed copy; Operations, Flow and SequentialIndex stay as they are.
     /// </summary>
-    public IWorkflowOperation WithAction(ProtocolDefinitions.Models.Actions.Action action)
+    public IWorkflowOperation WithAction(Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action action)
     {
         return this with { Action = action };
     }

@@ -10,7 +10,6 @@ using Dratavo.Connect.Common.Logging;
 using Dratavo.Connect.ManagementServer.Cache;
 using Dratavo.Connect.ManagementServer.Database;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
-using Dratavo.Connect.ManagementServer.Rules.Engine2.Inputs;
 using Dratavo.Connect.ManagementServer.Rules.Engine2.Outputs;
 using Dratavo.Connect.ManagementServer.Services.Actions.ActionTracking;
 using Dratavo.Connect.ManagementServer.Services.ActionWorkflow;
@@ -27,8 +26,6 @@ using Dratavo.Connect.ManagementServer.Services.Profiles;
 using Dratavo.Connect.ManagementServer.Services.Rules;
 using Dratavo.Connect.ManagementServer.Services.SemanticEngine;
 using Dratavo.Connect.ManagementServer.Utilities;
-using Dratavo.Connect.ManagementServer.WebEntities.ApiRequests;
-using Dratavo.Connect.ManagementServer.WebEntities.ApiResponses.Images;
 using Dratavo.Connect.ProtocolDefinitions.Models.Actions;
 using Dratavo.Connect.ProtocolDefinitions.Models.State;
 using Dratavo.Connect.SemanticEngine.Models.Data;
@@ -106,7 +103,7 @@ public class DeviceActionFiringService(
     }
 
     public async Task SendDeviceActionToPAAsync(
-        ProtocolDefinitions.Models.Actions.Action action,
+        Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action action,
         ActionResultCallback callback,
         IEnumerable<int> deviceIds,
         RuleRunCtxOptional ruleCtx,
@@ -356,7 +353,7 @@ public class DeviceActionFiringService(
         return disconnectedDevices;
     }
 
-    private ActionTrackingInfo GetTrackingInfo(RuleRunCtxOptional ruleCtx, bool collectData, bool installableDataCollection, ProtocolDefinitions.Models.Actions.Action action, bool isFingerprintAction)
+    private ActionTrackingInfo GetTrackingInfo(RuleRunCtxOptional ruleCtx, bool collectData, bool installableDataCollection, Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action action, bool isFingerprintAction)
     {
         // Fingerprint actions carry only the fingerprinting flag and the chain id. No rule or user
         // tracking applies to them, so no engine tracking and no user notification follow.
@@ -1084,7 +1081,7 @@ public class DeviceActionFiringService(
         devices.Add(device);
     }
 
-    private async Task HandleErrorAsync(ActionResultCallback callback, ProtocolDefinitions.Models.Actions.Action action, List<IDevice> devices,
+    private async Task HandleErrorAsync(ActionResultCallback callback, Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action action, List<IDevice> devices,
         IDeviceIdTracker idTracker, ErrorKey errorKey, int? userId, DateTimeOffset timestamp)
     {
         // The error is logged once per failure key, not once per device.

@@ -1,5 +1,4 @@
 using Dratavo.Connect.Common.ProcessingPriorities;
-using Dratavo.Connect.ManagementServer.DataStructures.Actions;
 using Dratavo.Connect.ProtocolDefinitions.Models.Actions;
 using Dratavo.Connect.SemanticEngine.Models.Operations;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Dratavo.Connect.ManagementServer.DataStructures.LicensingDevice;
 using Dratavo.Connect.ManagementServer.Services.ActionWorkflow;
 using Dratavo.Connect.ManagementServer.Services.DeviceConnectionStatus;
 using Dratavo.Connect.ProtocolDefinitions.Models.Actions;

@@ -8,7 +8,6 @@ using Dratavo.Connect.ManagementServer.Services.ActionScheduling;
 using Dratavo.Connect.ManagementServer.Services.Database.ActivityTracking;
 using Dratavo.Connect.ManagementServer.Services.ResourceManagement;
 using Dratavo.Connect.Telemetry;
-using Dratavo.Connect.Telemetry.OpenTelemetry;
 
 namespace Dratavo.Connect.ManagementServer.Services.ActivityTracking;
 

@@ -13,7 +13,6 @@ using Dratavo.Connect.ManagementServer.DataStructures.CertificateEntities;
 using Dratavo.Connect.ManagementServer.DataStructures.Permissions;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
 using Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions;
-using Dratavo.Connect.ManagementServer.Logging;
 using Dratavo.Connect.ManagementServer.Services.Database;
 using Dratavo.Connect.ManagementServer.Services.Database.Helpers;
 using Dratavo.Connect.ManagementServer.Services.Encryption;

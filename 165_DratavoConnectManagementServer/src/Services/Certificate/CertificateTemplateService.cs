@@ -8,7 +8,6 @@ using Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions;
 using Dratavo.Connect.ManagementServer.Services.Configuration;
 using Dratavo.Connect.ManagementServer.Services.Database;
 using Dratavo.Connect.ManagementServer.Services.DeviceTypes;
-using Dratavo.Connect.ManagementServer.Services.Enrollment.Certificates;
 using Dratavo.Connect.ManagementServer.Services.Macros;
 using Dratavo.Connect.ManagementServer.Services.Profiles;
 using Dratavo.Connect.ManagementServer.Services.Rules;

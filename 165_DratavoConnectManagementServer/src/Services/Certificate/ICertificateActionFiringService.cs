@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using Dratavo.Connect.ManagementServer.Database;
 using Dratavo.Connect.ManagementServer.DataStructures.CertificateEntities;
-using Dratavo.Connect.ManagementServer.DataStructures.SignalREntities;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
 using Dratavo.Connect.ManagementServer.Services.Actions;
 using Dratavo.Connect.ProtocolDefinitions.Models.Actions;

@@ -16,7 +16,6 @@ using Dratavo.Connect.ManagementServer.WebEntities;
 using Dratavo.Connect.ManagementServer.WebEntities.ChartEntities;
 using Dratavo.Connect.ManagementServer.WebEntities.DeviceViews;
 using Dratavo.Connect.ProtocolDefinitions.Models.Profile;
-using Dratavo.Connect.SemanticEngine.Services;
 
 using SqExpress;
 using SqExpress.Syntax.Functions.Known;

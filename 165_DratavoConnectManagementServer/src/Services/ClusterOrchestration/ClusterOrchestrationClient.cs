@@ -1,5 +1,4 @@
 using Dratavo.Connect.Common.Certificate;
-using static Dratavo.Connect.Protocols.Utilities.PACommon.CommCommon;
 using System.Collections.Concurrent;
 using System.Reflection;
 using static Dratavo.Connect.Common.Extensions.SemaphoreSlimExtensions;

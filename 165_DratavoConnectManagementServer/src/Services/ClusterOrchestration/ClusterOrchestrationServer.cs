@@ -1,7 +1,6 @@
 using static Dratavo.Connect.Common.Extensions.SemaphoreSlimExtensions;
 using Dratavo.Connect.Common.Certificate;
 using System.Collections.Concurrent;
-using static Dratavo.Connect.Protocols.Utilities.PACommon.CommCommon;
 using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
 

@@ -1,14 +1,10 @@
 using System.Reflection;
 using Serilog;
 using Dratavo.Connect.Common;
-using Dratavo.Connect.Common.AppSettings.Base;
-using Dratavo.Connect.Common.AppSettings.Models;
 using Dratavo.Connect.Common.Certificate;
 using Dratavo.Connect.Common.Clusterization;
-using Dratavo.Connect.Common.Definitions.AppSettings;
 using Dratavo.Connect.Common.Extensions;
 using Dratavo.Connect.Common.HealthCheck;
-using Dratavo.Connect.Common.Log;
 using Dratavo.Connect.ManagementServer.DataStructures;
 using Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions;
 using Dratavo.Connect.ManagementServer.WebEntities;

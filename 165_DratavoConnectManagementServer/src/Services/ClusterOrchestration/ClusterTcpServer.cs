@@ -1,4 +1,3 @@
-using CommCommon = Dratavo.Connect.Protocols.Utilities.PACommon.Communication;
 using Serilog;
 using Dratavo.Comm.Protocol;
 using System.Net.Security;

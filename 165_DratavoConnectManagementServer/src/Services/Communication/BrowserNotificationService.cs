@@ -8,7 +8,6 @@ using Dratavo.Connect.ManagementServer.Cache;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
 using Dratavo.Connect.ManagementServer.Services.Database;
 using Dratavo.Connect.ManagementServer.WebEntities;
-using Dratavo.Connect.SemanticEngine.Models.ActionConfigurations;
 using Dratavo.Connect.TransactionEngine.Communication;
 using Serilog;
 

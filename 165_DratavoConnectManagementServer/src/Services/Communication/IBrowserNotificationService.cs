@@ -1,7 +1,6 @@
 using Dratavo.Connect.Common;
 using Dratavo.Connect.Common.Definitions;
 using Dratavo.Connect.ManagementServer.Services.Database;
-using Dratavo.Connect.ManagementServer.DataStructures.SettingsComponents;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
 using Dratavo.Connect.ManagementServer.WebEntities;
 using Dratavo.Connect.TransactionEngine.Communication;

@@ -1,9 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
-using Dratavo.Comm.DataTypes;
 using Dratavo.Connect.Common;
 using Dratavo.Connect.Common.Definitions;
 using Dratavo.Connect.Common.HealthCheck;
-using Dratavo.Connect.Common.SecureBlackBox;
 using Dratavo.Connect.ManagementServer.Database;
 using Dratavo.Connect.ManagementServer.DataStructures;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;

@@ -2,18 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
-using Dratavo.Connect.Common.AgentActionMessage;
 using Dratavo.Connect.Common.Definitions;
 using Dratavo.Connect.ManagementServer.Database;
 using Dratavo.Connect.ManagementServer.DataStructures;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
 using Dratavo.Connect.ManagementServer.Services.ClusterOrchestration;
-using Dratavo.Connect.ManagementServer.Services.Devices;
 using Dratavo.Connect.ManagementServer.WebEntities.Settings;
 using Dratavo.Connect.TransactionEngine.Communication;
 using BrowserNotificationType = Dratavo.Connect.ManagementServer.WebEntities.BrowserNotificationType;
-using MobileOperatingSystem = Dratavo.Connect.Common.Definitions.MobileOperatingSystem;
-using MOS = Dratavo.Connect.ProtocolDefinitions.Models.TransactionDefinition.MOS;
 
 namespace Dratavo.Connect.ManagementServer.Services.Communication
 {

@@ -5,7 +5,6 @@ using Dratavo.Connect.Common;
 using Dratavo.Connect.Common.Definitions.DataTypes;
 using Dratavo.Connect.Common.Json;
 using Dratavo.Connect.Common.ProcessingPriorities;
-using Dratavo.Connect.ManagementServer.Constants;
 using Dratavo.Connect.ManagementServer.Database;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
 using Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions;

@@ -23,7 +23,6 @@ using Dratavo.Connect.ManagementServer.Services.FileStore;
 using Dratavo.Connect.ManagementServer.Services.ProtocolAdapters;
 using Dratavo.Connect.ManagementServer.Services.ProtocolDefinitions;
 using Dratavo.Connect.ManagementServer.Services.ClusterOrchestration;
-using Dratavo.Connect.ManagementServer.Services.Settings;
 using Dratavo.Connect.ManagementServer.Utilities;
 using Dratavo.Connect.ManagementServer.WebEntities;
 using Dratavo.Connect.ManagementServer.WebEntities.Settings;

@@ -47,7 +47,7 @@ public interface IActionConfigurationService
     
     Task<(int totalCount, Dictionary<int, string> items)> GetActionConfigurationsByGroupIdsAsync(ApplicationDbContext context, List<int> groupIds, int? take = null);
 
-    List<ProtocolDefinitions.Models.Actions.Action> GetActionsFromConfigurationWithValidation(ApplicationDbContext context, IReadOnlyList<int> deviceTypeIds, ProtocolDefinitions.Models.Actions.Action applyConfiguration, IList<int> parentConfigurationIds = null);
+    List<Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action> GetActionsFromConfigurationWithValidation(ApplicationDbContext context, IReadOnlyList<int> deviceTypeIds, Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action applyConfiguration, IList<int> parentConfigurationIds = null);
     
     /// <summary>
     /// Builds the operation tree for one configuration; parentIndex positions it under an enclosing

@@ -5,7 +5,6 @@ using Dratavo.Connect.ManagementServer.Database;
 using Dratavo.Connect.ManagementServer.DataStructures;
 using Dratavo.Connect.ManagementServer.DataStructures.Configurations;
 using Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions;
-using Dratavo.Connect.ManagementServer.Utilities.Filtering;
 using Dratavo.Connect.ManagementServer.Utilities.Pagination;
 using Dratavo.Connect.ManagementServer.WebEntities;
 

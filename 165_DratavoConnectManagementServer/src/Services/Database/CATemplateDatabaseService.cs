@@ -1,4 +1,3 @@
-using EntityFrameworkCore.Extensions;
 using Microsoft.EntityFrameworkCore;
 using Serilog;
 using Dratavo.Connect.Common.Extensions;

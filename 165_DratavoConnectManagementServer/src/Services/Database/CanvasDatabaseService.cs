@@ -5,7 +5,6 @@ using Dratavo.Connect.Common.Extensions;
 using Dratavo.Connect.ManagementServer.Database;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
 using Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions;
-using Dratavo.Connect.ManagementServer.Services.DatabaseService.Interfaces;
 using Dratavo.Connect.ManagementServer.Utilities.Pagination;
 using Dratavo.Connect.ManagementServer.WebEntities;
 using Dratavo.Connect.ManagementServer.WebEntities.Canvas;

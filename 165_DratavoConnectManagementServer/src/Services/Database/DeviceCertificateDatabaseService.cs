@@ -7,7 +7,6 @@ using Dratavo.Connect.Common.Extensions;
 using Dratavo.Connect.ManagementServer.Database;
 using Dratavo.Connect.ManagementServer.DataStructures.CertificateEntities;
 using Dratavo.Connect.ManagementServer.DataStructures.ManagementServerEntities;
-using Dratavo.Connect.ManagementServer.DataStructures.PolicyEntities;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
 using Dratavo.Connect.ManagementServer.Services.Certificate;
 using Dratavo.Connect.ManagementServer.Services.Database.Helpers;

@@ -6,7 +6,6 @@ using Dratavo.Connect.Common;
 using Dratavo.Connect.ManagementServer.DataStructures.ManagementServerEntities;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
 using Dratavo.Connect.ManagementServer.Database;
-using Dratavo.Connect.ManagementServer.Database.Enums;
 using Dratavo.Connect.ManagementServer.Services.Database.Helpers;
 using Dratavo.Connect.ManagementServer.Utilities.Pagination;
 using System.Linq.Expressions;

@@ -10,7 +10,6 @@ using Microsoft.EntityFrameworkCore;
 using Serilog;
 using Dratavo.Connect.Common.Definitions.DataTypes;
 using Dratavo.Connect.Common.Extensions;
-using Dratavo.Connect.Common.Services.Storage;
 using Dratavo.Connect.ProtocolDefinitions.Models.Actions;
 using Dratavo.Connect.ProtocolDefinitions.Models.Profile;
 using Dratavo.Connect.ManagementServer.DataStructures.ManagementServerEntities;
@@ -20,7 +19,6 @@ using Dratavo.Connect.ManagementServer.Database.DeviceTypeDefinition;
 using Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions;
 using Dratavo.Connect.ManagementServer.Services.Database.Helpers;
 using Dratavo.Connect.ManagementServer.Services.Database.QueryBuilders;
-using Dratavo.Connect.ManagementServer.Utilities.Common;
 using Dratavo.Connect.ManagementServer.Utilities.Pagination;
 using Dratavo.Connect.ManagementServer.WebEntities;
 

@@ -26,9 +26,7 @@ using Dratavo.Connect.ManagementServer.WebEntities;
 using System.Text.Json;
 using SqExpress.Syntax.Type;
 using Dratavo.Connect.Common.Json;
-using Dratavo.Connect.ProtocolDefinitions.Models.NameValueMetaData;
 using Dratavo.Connect.ManagementServer.DataStructures.ManagementServerEntities;
-using Dratavo.Connect.ManagementServer.DataStructures.ManagementServerEntities.Enums.Base;
 using Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions;
 
 namespace Dratavo.Connect.ManagementServer.Services.Database

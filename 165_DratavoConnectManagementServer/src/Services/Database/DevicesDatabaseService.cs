@@ -17,7 +17,6 @@ using Dratavo.Connect.ManagementServer.Database;
 using Dratavo.Connect.ManagementServer.DataStructures;
 using Dratavo.Connect.ManagementServer.DataStructures.HistoricalData;
 using Dratavo.Connect.ManagementServer.DataStructures.ManagementServerEntities;
-using Dratavo.Connect.ManagementServer.DataStructures.ManagementServerEntities.Enums.Base;
 using Dratavo.Connect.ManagementServer.DataStructures.SqTables;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
 using Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions;
@@ -27,8 +26,6 @@ using Dratavo.Connect.ManagementServer.Services.DeviceTypes;
 using Dratavo.Connect.ManagementServer.Utilities.Pagination;
 using Dratavo.Connect.ManagementServer.WebEntities;
 using Dratavo.Connect.ProtocolDefinitions.Models;
-using Dratavo.Connect.ProtocolDefinitions.Models.NameValueMetaData;
-using Dratavo.Connect.ProtocolDefinitions.Models.NearLatestProperties;
 using Dratavo.Connect.ProtocolDefinitions.Models.State;
 using Dratavo.Connect.SemanticEngine.Parser;
 

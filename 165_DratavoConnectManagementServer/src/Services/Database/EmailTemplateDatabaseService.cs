@@ -1,6 +1,4 @@
 using System.Linq.Expressions;
-using Dratavo.Connect.DataStructures.SemanticEngine;
-using Dratavo.Connect.Database;
 using Dratavo.Connect.ManagementServer.Database;
 using Dratavo.Connect.ManagementServer.DataStructures.ManagementServerEntities;
 

@@ -11,7 +11,6 @@ using SqExpress.Syntax.Select;
 
 using Dratavo.Connect.Common;
 using Dratavo.Connect.ManagementServer.Database;
-using Dratavo.Connect.ManagementServer.DataStructures.FunctionPermissionsEntities;
 using Dratavo.Connect.ManagementServer.DataStructures.HistoricalData;
 using Dratavo.Connect.ManagementServer.DataStructures.ManagementServerEntities;
 using Dratavo.Connect.ManagementServer.DataStructures.Permissions;

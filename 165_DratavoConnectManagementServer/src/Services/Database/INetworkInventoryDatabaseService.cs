@@ -1,4 +1,3 @@
-using Dratavo.Connect.Common.Definitions.IndexColumnFilteringQueries;
 using Dratavo.Connect.ManagementServer.Database;
 using Dratavo.Connect.ManagementServer.Services.Database.QueryBuilders;
 using Dratavo.Connect.ManagementServer.DataStructures.Common;

@@ -3,7 +3,6 @@ using Microsoft.EntityFrameworkCore;
 using Dratavo.Connect.Common;
 using Dratavo.Connect.ManagementServer.Database.Installer;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
-using Dratavo.Connect.Common.SecurityComponent;
 using Dratavo.Connect.ManagementServer.Database;
 
 namespace Dratavo.Connect.ManagementServer.Services.Database

@@ -1,7 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Dratavo.Connect.ManagementServer.Database;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
-using Dratavo.Connect.ManagementServer.Database.Extensions;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;

@@ -1,13 +1,10 @@
 using Microsoft.EntityFrameworkCore;
 using Serilog;
-using Dratavo.Connect.ManagementServer.Configuration;
 using Dratavo.Connect.ManagementServer.Database;
-using Dratavo.Connect.ManagementServer.Database.Extensions;
 using Dratavo.Connect.ManagementServer.DataStructures;
 using Dratavo.Connect.ManagementServer.DataStructures.ManagementServerEntities;
 using Dratavo.Connect.ManagementServer.DataStructures.RuleEntities;
 using Dratavo.Connect.ManagementServer.DataStructures.Views;
-using Dratavo.Connect.ManagementServer.Extensions;
 using Dratavo.Connect.ManagementServer.Services.Database.QueryBuilders;
 using Dratavo.Connect.ManagementServer.WebEntities;
 using System;

@@ -12,7 +12,6 @@ using Dratavo.Connect.Common;
 using Dratavo.Connect.Common.Extensions;
 using Dratavo.Connect.ManagementServer.Database;
 using Dratavo.Connect.ManagementServer.DataStructures.Reports;
-using Dratavo.Connect.ManagementServer.Utilities.Logging;
 using Dratavo.Connect.ManagementServer.Utilities.Pagination;
 using Dratavo.Connect.ManagementServer.WebEntities.ReportEntities;
 

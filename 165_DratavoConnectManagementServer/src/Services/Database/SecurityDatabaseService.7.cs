@@ -8,8 +8,6 @@ using Serilog;
 using Dratavo.Connect.ManagementServer.Database;
 using Dratavo.Connect.ManagementServer.DataStructures;
 using Dratavo.Connect.ManagementServer.DataStructures.Permissions;
-using Dratavo.Connect.ManagementServer.WebEntities.Permissions;
-using Dratavo.Connect.ManagementServer.WebEntities.Security;
 
 namespace Dratavo.Connect.ManagementServer.Services.Database;
 

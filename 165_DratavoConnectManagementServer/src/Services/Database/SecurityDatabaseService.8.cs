@@ -1,21 +1,13 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.UnitOfWork;
 using Microsoft.Extensions.Logging;
-using Dratavo.Connect.Common.Utilities.Extensions;
 using Dratavo.Connect.ManagementServer.Database;
 using Dratavo.Connect.ManagementServer.DataStructures.Permissions;
-using Dratavo.Connect.ManagementServer.DataStructures.Permissions.Models;
-using Dratavo.Connect.ManagementServer.DataStructures.Web.Permissions;
-using Dratavo.Connect.ManagementServer.DataStructures.Web.Permissions.Security.Response;
-using Dratavo.Connect.ManagementServer.DataStructures.Web.Security.Response;
-using Dratavo.Connect.ManagementServer.Services.Models.Events;
-using Dratavo.Connect.ManagementServer.Updates;
 using Dratavo.Connect.ManagementServer.Utilities.Pagination;
 using System.Collections.Concurrent;
 using System.Data;
 using System.Linq.Expressions;
 
-using SR = Dratavo.Connect.ManagementServer.Utilities.Strings.Resources;
 
 
 namespace Dratavo.Connect.ManagementServer.Services.Database;

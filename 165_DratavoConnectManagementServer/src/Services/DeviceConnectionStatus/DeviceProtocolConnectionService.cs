@@ -5,7 +5,6 @@ using Dratavo.Connect.Common.Definitions;
 using Dratavo.Connect.ManagementServer.Cache;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
 using Dratavo.Connect.ManagementServer.Rules.Engine2;
-using Dratavo.Connect.ManagementServer.Services.DeviceFingerprinting;
 using Dratavo.Connect.ManagementServer.Services.DeviceTypes;
 using Dratavo.Connect.ManagementServer.Services.ProtocolDefinitions;
 using Dratavo.Connect.ManagementServer.Services.Rules;

@@ -12,9 +12,6 @@ using Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions;
 using Dratavo.Connect.ManagementServer.Services.DeviceTypes;
 using Dratavo.Connect.ManagementServer.Services.UnitConversion;
 using Dratavo.Connect.ManagementServer.WebEntities;
-using Dratavo.Connect.ManagementServer.WebEntities.Common;
-using Dratavo.Connect.ManagementServer.WebEntities.Device;
-using Dratavo.Connect.ManagementServer.WebEntities.FileUpload;
 using Dratavo.Connect.ProtocolDefinitions.Models.Profile;
 using Dratavo.Utilities.Extensions;
 

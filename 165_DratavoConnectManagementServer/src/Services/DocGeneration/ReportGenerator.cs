@@ -9,7 +9,6 @@ using Dratavo.Connect.ManagementServer.Services.DocGeneration;
 using Dratavo.Connect.ManagementServer.Services.UnitConversion;
 using Dratavo.Connect.ManagementServer.WebEntities;
 using Dratavo.Connect.ManagementServer.WebEntities.AuditLogging;
-using Dratavo.Connect.ManagementServer.WebEntities.PropertyDefEntities.PropertyDefView;
 using Dratavo.Connect.ManagementServer.WebEntities.UserEntities;
 using Dratavo.Connect.Pdf;
 using System;

@@ -1,7 +1,6 @@
 using Dratavo.Connect.Common;
 using Dratavo.Connect.Common.Json;
 using Dratavo.Connect.ManagementServer.Cache;
-using Dratavo.Connect.ManagementServer.Common;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
 using Dratavo.Connect.ManagementServer.Services.Actions;
 using Dratavo.Connect.ManagementServer.Services.Actions.ActionTracking;

@@ -1,18 +1,13 @@
 using Dratavo.Connect.Common.DataStructures;
-using Dratavo.Connect.ManagementServer.DataStructures.GroupMapping;
 using Dratavo.Connect.ManagementServer.DataStructures.Settings;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
 using Dratavo.Connect.ManagementServer.Services.DeviceTypes;
-using Dratavo.Connect.ManagementServer.Services.Groups;
 using Dratavo.Connect.ManagementServer.Services.Macros;
 using Dratavo.Connect.ManagementServer.Services.Properties;
 using Dratavo.Connect.ManagementServer.Services.Helpers;
 using Dratavo.Connect.ManagementServer.WebEntities;
-using Dratavo.Connect.ManagementServer.WebEntities.Models;
 
 using Dratavo.Connect.ManagementServer.DataStructures;
-using Dratavo.Connect.ManagementServer.DataStructures.Secure.AuditLogs;
-using Dratavo.Connect.ManagementServer.Services.Secure.AuditLog;
 
 namespace Dratavo.Connect.ManagementServer.Services.GroupMappings;
 

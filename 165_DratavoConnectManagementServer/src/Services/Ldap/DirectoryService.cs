@@ -8,7 +8,6 @@ using Dratavo.Connect.ManagementServer.DataStructures.Settings.Directories;
 using Serilog;
 using Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions;
 using Dratavo.Connect.ManagementServer.WebEntities;
-using Dratavo.Services;
 using Dratavo.Utilities;
 
 namespace Dratavo.Connect.ManagementServer.Services.Ldap

@@ -5,7 +5,6 @@ using Dratavo.Connect.ManagementServer.WebEntities.Directories;
 using UnauthorizedException = Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions.UnauthorizedAccessException;
 using Dratavo.Connect.ManagementServer.Database;
 using Dratavo.Connect.ManagementServer.DataStructures.Settings.Directories;
-using Dratavo.Connect.Common.Logging.Implementation;
 using Dratavo.Connect.ManagementServer.DataStructures.Permissions;
 using UserPrincipal = Dratavo.Connect.Directories.Models.UserPrincipal;
 using GroupPrincipal = Dratavo.Connect.Directories.Models.GroupPrincipal;

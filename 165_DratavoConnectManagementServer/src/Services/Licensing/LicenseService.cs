@@ -11,7 +11,6 @@ using Dratavo.Connect.ManagementServer.Utilities.Pagination;
 using Dratavo.Connect.ManagementServer.WebEntities;
 using Dratavo.Connect.RalroFen.Licensing;
 using Dratavo.Connect.RalroFen.Location;
-using Dratavo.Connect.RalroFen.Resource;
 using System;
 using System.Linq;
 using System.Net;

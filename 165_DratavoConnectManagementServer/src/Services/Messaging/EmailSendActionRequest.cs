@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Dratavo.Connect.Common.Processing;
 using Dratavo.Connect.ManagementServer.Services.ActionScheduling;
 using Dratavo.Connect.ManagementServer.Services.Actions;
 

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 
-using Dratavo.Connect.Common.Processing;
 using Dratavo.Connect.Common.RateLimiting;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
 using Dratavo.Connect.ManagementServer.Services.ActionScheduling.Messaging;

@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 
 using Dratavo.Connect.Common.Json;
 using Dratavo.Connect.Common.RateLimiting;
-using Dratavo.Connect.Common.Validation;
 using Dratavo.Connect.ManagementServer.Database;
 using Dratavo.Connect.ManagementServer.DataStructures.ManagementServerEntities;
 using Dratavo.Connect.ManagementServer.DataStructures.Settings;

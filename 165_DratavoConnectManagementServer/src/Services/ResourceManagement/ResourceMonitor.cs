@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using Microsoft.Extensions.Options;
 using Dratavo.Connect.Common.ResourceManagement;
-using Dratavo.Connect.ManagementServer.Contracts;
 using Dratavo.Connect.Telemetry;
 using Dratavo.Connect.TransactionEngine.Communication;
 

@@ -5,8 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Dratavo.Connect.ManagementServer.Database;
-using Dratavo.Connect.ManagementServer.DataStructures.Actions;
-using Dratavo.Connect.ManagementServer.DataStructures.Rules;
 using Dratavo.Connect.ManagementServer.DataStructures.RuleEntities;
 using Dratavo.Connect.ManagementServer.Rules.Engine2;
 using Dratavo.Connect.ManagementServer.Rules.Engine2.Outputs;
@@ -15,7 +13,6 @@ using Dratavo.Connect.ManagementServer.Services.ActionWorkflow;
 using Dratavo.Connect.ManagementServer.Services.Configuration;
 using Dratavo.Connect.ManagementServer.WebEntities;
 using Dratavo.Connect.ManagementServer.WebEntities.RuleEntities;
-using Profile = Dratavo.Connect.ManagementServer.DataStructures.RuleEntities.Profile;
 
 namespace Dratavo.Connect.ManagementServer.Services.Rules
 {

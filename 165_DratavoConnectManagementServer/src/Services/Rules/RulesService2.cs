@@ -21,7 +21,6 @@ using Dratavo.Connect.ManagementServer.Rules.Engine2.Outputs;
 using Dratavo.Connect.ManagementServer.Rules.Engine2.Persistence;
 using Dratavo.Connect.ManagementServer.Rules.Engine2.Utility;
 using Dratavo.Connect.ManagementServer.Database;
-using Dratavo.Connect.ManagementServer.Database.Json;
 using Dratavo.Connect.ManagementServer.DataStructures.Permissions;
 using Dratavo.Connect.ManagementServer.DataStructures.RuleEntities;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;

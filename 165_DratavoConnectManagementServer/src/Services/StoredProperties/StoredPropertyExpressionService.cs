@@ -19,7 +19,6 @@ using Dratavo.Connect.ManagementServer.Services.Expressions;
 using Dratavo.Connect.ManagementServer.Services.GroupMappings;
 using Dratavo.Connect.ManagementServer.Services.Macros;
 using Dratavo.Connect.ManagementServer.Services.Rules;
-using Dratavo.Connect.ManagementServer.Rules.Conditions;
 using Dratavo.Connect.ManagementServer.Rules.Engine2;
 using Dratavo.Connect.ManagementServer.WebEntities;
 

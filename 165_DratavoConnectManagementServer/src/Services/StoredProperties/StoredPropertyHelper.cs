@@ -3,7 +3,6 @@ using Dratavo.Connect.Common;
 using Dratavo.Connect.Common.Definitions.DataTypes;
 using Dratavo.Connect.Common.Logging;
 using Dratavo.Connect.ManagementServer.DataStructures.Settings;
-using Dratavo.Connect.ManagementServer.OData;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;

@@ -13,7 +13,7 @@ namespace Dratavo.Connect.ManagementServer.Utilities.Api;
 
 public static class ApiVersioningExtensions
 {
-    public static IServiceCollection AddVersioning(this IServiceCollection services) =>
+    public static IServiceCollection ConfigureApiVersioning(this IServiceCollection services) =>
         services.AddApiVersioning(options =>
             {
                 options.ReportApiVersions = true;

@@ -2,7 +2,6 @@ using Serilog;
 
 using Dratavo.Connect.Common.Diagnostics;
 using Dratavo.Connect.Common.ProcessingPriorities;
-using Dratavo.Connect.ManagementServer.Definitions;
 using Dratavo.Connect.ManagementServer.Services.Actions.ActionTracking;
 using Dratavo.Connect.ManagementServer.Services.ResourceManagement;
 using Dratavo.Connect.Telemetry;

@@ -5,7 +5,6 @@ namespace Dratavo.Connect.ManagementServer.Services.ActionScheduling.Messaging
     using System.Reflection;
     using System.Threading.Tasks;
     using Dratavo.Connect.Common.ResourceManagement;
-    using Dratavo.Connect.Common.Tools.ExtensionMethods;
     using Dratavo.Connect.ManagementServer.Services.Actions.ActionTracking;
     using Dratavo.Connect.ManagementServer.Services.Messaging;
     using Dratavo.Connect.ManagementServer.Services.ResourceManagement;

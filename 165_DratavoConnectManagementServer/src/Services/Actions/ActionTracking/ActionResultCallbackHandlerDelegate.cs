@@ -1,7 +1,5 @@
 using Dratavo.Connect.ManagementServer.DataStructures.ActivityTracking;
 using Dratavo.Connect.ManagementServer.Services.LogicDistribution;
-using Dratavo.Connect.ManagementServer.WebEntities.External.CustomActionResponse;
-using Dratavo.Connect.ProtocolDefinitions.Models.SensorData.Google.PubSub;
 using System.Threading.Tasks;
 
 namespace Dratavo.Connect.ManagementServer.Services.Actions.ActionTracking;

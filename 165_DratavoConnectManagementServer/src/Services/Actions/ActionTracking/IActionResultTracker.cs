@@ -1,5 +1,4 @@
 using Dratavo.Connect.ProtocolDefinitions.Models.Actions;
-using Dratavo.Connect.ProtocolDefinitions.Models.ResponseWorkflow;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

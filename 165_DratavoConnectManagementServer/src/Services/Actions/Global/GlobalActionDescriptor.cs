@@ -1,4 +1,3 @@
-using Dratavo.Connect.ManagementServer.BusinessServices.Actions.Global;
 using Dratavo.Connect.ManagementServer.DataStructures.RuleEntities;
 using Dratavo.Connect.ManagementServer.Services.Actions.ActionTracking;
 using Dratavo.Connect.ManagementServer.Services.LogicDistribution;

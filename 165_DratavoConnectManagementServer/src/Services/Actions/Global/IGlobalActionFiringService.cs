@@ -4,7 +4,6 @@ using Dratavo.Connect.ManagementServer.Services.Actions.ActionTracking;
 using Dratavo.Connect.ManagementServer.WebEntities;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Dratavo.Connect.ManagementServer.DataStructures.Actions;
 using Dratavo.Connect.ManagementServer.Services.ActionWorkflow;
 using Dratavo.Connect.ManagementServer.Rules.Engine2;
 
@@ -16,11 +15,11 @@ namespace Dratavo.Connect.ManagementServer.Services.Actions.Global
     public interface IGlobalActionFiringService
     {
         void Init();
-        Task ExecuteGlobalAction(IEnumerable<IDevice> devices, ProtocolDefinitions.Models.Actions.Action action, ActionResultCallback callback, RuleRunCtxOptional ruleCtx, bool? collectData = null);
+        Task ExecuteGlobalAction(IEnumerable<IDevice> devices, Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action action, ActionResultCallback callback, RuleRunCtxOptional ruleCtx, bool? collectData = null);
         /// <summary>
         /// The cached variant takes device ids instead of loaded devices.
         /// </summary>
-        Task ExecuteGlobalActionCached(List<int> deviceIds, ProtocolDefinitions.Models.Actions.Action action, ActionResultCallback callback, RuleRunCtxOptional ruleCtx, bool? collectData = null);
+        Task ExecuteGlobalActionCached(List<int> deviceIds, Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action action, ActionResultCallback callback, RuleRunCtxOptional ruleCtx, bool? collectData = null);
 
     }
 }

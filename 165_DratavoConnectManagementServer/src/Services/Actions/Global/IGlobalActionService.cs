@@ -33,7 +33,7 @@ public interface IGlobalActionService
     bool IsGlobalAction(string actionId);
     IReadOnlyList<RuleType> GetExclusionRuleTypes(string actionId);
     bool AllowedAsUserAction(string actionId);
-    List<Action> GetGlobalActionsWithDefaultOrCurrentDeviceValues(ProtocolDefinitions.Models.State.StateLite state, IDevice device);
+    List<Action> GetGlobalActionsWithDefaultOrCurrentDeviceValues(Dratavo.Connect.ProtocolDefinitions.Models.State.StateLite state, IDevice device);
     /// <summary>
     /// Returns false when the action id is not a global action.
     /// </summary>

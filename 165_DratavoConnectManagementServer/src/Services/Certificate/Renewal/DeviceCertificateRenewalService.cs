@@ -11,11 +11,9 @@ using Dratavo.Connect.ManagementServer.Services.Actions.Global;
 using Dratavo.Connect.ManagementServer.Services.ActionWorkflow;
 using Dratavo.Connect.ManagementServer.Services.AuditLogging;
 using Dratavo.Connect.ManagementServer.Services.Communication;
-using Dratavo.Connect.ManagementServer.Services.Database.DataFiltering;
 using Dratavo.Connect.ManagementServer.Services.Database.Helpers;
 using Dratavo.Connect.ManagementServer.Services.LogicDistribution;
 using Dratavo.Connect.ManagementServer.Services.UiNotifications;
-using SystemException = Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions.SystemException;
 
 namespace Dratavo.Connect.ManagementServer.Services.Certificate.Renewal
 {

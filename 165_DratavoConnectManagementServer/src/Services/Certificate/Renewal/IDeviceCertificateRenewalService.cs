@@ -5,20 +5,12 @@ using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Dratavo.Connect.Common;
 using Dratavo.Connect.ManagementServer.Database;
-using Dratavo.Connect.ManagementServer.DataStructures.CommunicationComponents;
-using Dratavo.Connect.ManagementServer.DataStructures.SecurityComponents;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
 using Dratavo.Connect.ManagementServer.Services.Actions;
-using Dratavo.Connect.ManagementServer.Services.CertificateManagement;
 using Dratavo.Connect.ManagementServer.Services.Communication;
 using Dratavo.Connect.ManagementServer.Services.Database;
-using Dratavo.Connect.ManagementServer.Services.PropertyStorage;
 using Dratavo.Connect.ManagementServer.WebEntities;
-using Dratavo.Connect.ManagementServer.WebEntities.DeviceCertificateRenewal;
-using Dratavo.Connect.ProtocolDefinitions.Models.Constants;
 using Dratavo.Connect.TransactionEngine.Communication;
-using static Dratavo.Connect.ManagementServer.Services.Certificate.Renewal.AutoDeviceCertificateRenewalService;
-using static Dratavo.Connect.ManagementServer.Services.Certificate.Renewal.ManualDeviceCertificateRenewalService;
 
 namespace Dratavo.Connect.ManagementServer.Services.Certificate.Renewal
 {

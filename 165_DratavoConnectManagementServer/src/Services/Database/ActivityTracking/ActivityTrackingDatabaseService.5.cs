@@ -1,14 +1,8 @@
 using Dratavo.Connect.ManagementServer.Database;
 using Dratavo.Connect.ManagementServer.DataStructures.ActivityTracking;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
-using Dratavo.Connect.ManagementServer.ProtocolService.Constants;
-using Dratavo.Connect.ManagementServer.DataStructures.ActivityTracking.DataAccess;
-using Dratavo.Connect.ManagementServer.Services.Protocols.ActionHandlers.Base;
 using Dratavo.Connect.ManagementServer.Utilities.Pagination;
 using Dratavo.Connect.ManagementServer.WebEntities;
-using ActivityView = Dratavo.Connect.ManagementServer.WebEntities.ActivityTracking.Activity;
-using ActivityActionView = Dratavo.Connect.ManagementServer.WebEntities.ActivityTracking.ActivityAction;
-using ActivityActionListView = Dratavo.Connect.ManagementServer.WebEntities.ActivityTracking.ActivityActionList;
 
 namespace Dratavo.Connect.ManagementServer.Services.Database.ActivityTracking;
 

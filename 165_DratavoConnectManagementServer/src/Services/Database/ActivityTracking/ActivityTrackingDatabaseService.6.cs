@@ -2,7 +2,6 @@ using System.Linq;
 using Dratavo.Connect.ManagementServer.Database;
 using Dratavo.Connect.ManagementServer.DataStructures.ActivityTracking;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
-using Dratavo.Connect.ManagementServer.Repositories.Database;
 using Dratavo.Connect.ManagementServer.Utilities.Pagination;
 using Dratavo.Connect.ManagementServer.WebEntities;
 

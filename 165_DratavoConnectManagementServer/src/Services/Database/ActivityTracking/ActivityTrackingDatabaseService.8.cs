@@ -1,5 +1,4 @@
 using Microsoft.EntityFrameworkCore;
-using Dratavo.Connect.Logging;
 using Dratavo.Connect.ManagementServer.Database;
 using Dratavo.Connect.ManagementServer.DataStructures.ActivityTracking;
 using Dratavo.Connect.ManagementServer.DataStructures.Common;

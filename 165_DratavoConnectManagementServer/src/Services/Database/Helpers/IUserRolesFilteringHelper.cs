@@ -5,7 +5,6 @@ using Dratavo.Connect.ManagementServer.Database;
 using Dratavo.Connect.ManagementServer.DataStructures.ManagementServerEntities;
 using Dratavo.Connect.ManagementServer.DataStructures.Permissions;
 using Dratavo.Connect.ManagementServer.DataStructures.RuleEntities;
-using Dratavo.Connect.ManagementServer.DataStructures.Security;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
 using Dratavo.Connect.ProtocolDefinitions.Models.Actions;
 

@@ -1,15 +1,12 @@
 using System.Reflection;
 using Dratavo.Connect.Common;
 using Dratavo.Connect.Common.Definitions;
-using Dratavo.Connect.Common.DratavoCommonDataStructures.Definitions;
 using Dratavo.Connect.ManagementServer.Database;
-using Dratavo.Connect.ManagementServer.DataStructures.CommunicationMessages;
 using Dratavo.Connect.ManagementServer.DataStructures.ManagementServerEntities;
 using Dratavo.Connect.ManagementServer.DataStructures.Permissions;
 using Dratavo.Connect.ManagementServer.DataStructures.RuleEntities;
 using Dratavo.Connect.ManagementServer.DataStructures.SqTables;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
-using Dratavo.Connect.ManagementServer.Services.Database.DataAccess;
 using Dratavo.Connect.ManagementServer.Services.Database.QueryBuilders;
 using Dratavo.Connect.ManagementServer.Services.OAuthHelpers;
 using Dratavo.Connect.ProtocolDefinitions.Models.Actions;
@@ -680,10 +677,10 @@ public class UserRolesFilteringHelper : IUserRolesFilteringHelper
     /// <summary>
     /// Returns how many actions were removed. The list is changed in place.
     /// </summary>
-    public int FilterNonAllowedActionsInPlace(List<ProtocolDefinitions.Models.Actions.Action> actions, IReadOnlyDictionary<PermissionTypes, FunctionPermissions> contextPermissions)
+    public int FilterNonAllowedActionsInPlace(List<Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action> actions, IReadOnlyDictionary<PermissionTypes, FunctionPermissions> contextPermissions)
         => actions.RemoveAll(a => !IsActionCallPermitted(a, contextPermissions));
     
-    public bool IsActionCallPermitted(ProtocolDefinitions.Models.Actions.Action action, IReadOnlyDictionary<PermissionTypes, FunctionPermissions> contextPermissions)
+    public bool IsActionCallPermitted(Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action action, IReadOnlyDictionary<PermissionTypes, FunctionPermissions> contextPermissions)
     {
         // A null permission set denies every action.
         if (contextPermissions is null)

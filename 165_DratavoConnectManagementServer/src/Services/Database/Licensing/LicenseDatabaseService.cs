@@ -1,5 +1,4 @@
 using Dratavo.Connect.ManagementServer.Database;
-using Dratavo.Connect.ManagementServer.DataStructures.Constant;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
 using Dratavo.Connect.ManagementServer.Utilities.Pagination;
 using System;

@@ -13,16 +13,11 @@ using Dratavo.Connect.Common.Definitions.DataTypes;
 using Dratavo.Connect.ManagementServer.DataStructures.SqModels;
 using Dratavo.Connect.ManagementServer.DataStructures.SqTables;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
-using Dratavo.Connect.ManagementServer.ErrorHandling.ErrorCodes;
 using Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions;
 using Dratavo.Connect.ManagementServer.WebEntities;
-using Dratavo.Connect.Protocols.Khronos;
 using SqExpress.Syntax.Functions;
 using SqExpress.Syntax.Functions.Known;
 using SqExpress.Syntax.Type;
-using Dratavo.Connect.Common.EffectiveConfigurationEntities;
-using Dratavo.Connect.Database;
-using Dratavo.Connect.Protocols.Stacks.OnDeviceComponent;
 
 namespace Dratavo.Connect.ManagementServer.Services.Database.QueryBuilders
 {

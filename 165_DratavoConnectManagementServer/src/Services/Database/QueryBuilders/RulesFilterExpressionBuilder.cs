@@ -1,5 +1,4 @@
 using Dratavo.Connect.ManagementServer.Services.Database.QueryBuilders;
-using Dratavo.Connect.ManagementServer.UtilityServices.QueryBuilders;
 using Dratavo.Connect.ManagementServer.WebEntities;
 using SqExpress;
 using SqExpress.Syntax;
