@@ -152,13 +152,12 @@ namespace Dratavo.CloudLink.Services
 
             if (configuration.Scheme.Equals("net.tcp", StringComparison.OrdinalIgnoreCase))
             {
-                return new NetTcpBinding(SecurityMode.Transport)
+                var netTcpBinding = new NetTcpBinding(SecurityMode.Transport)
                 {
                     OpenTimeout =
                         TimeSpan.FromSeconds(configuration.OpenTimeoutInSeconds > 0
                                                  ? configuration.OpenTimeoutInSeconds
                                                  : DefaultOpenTimeoutInSeconds),
-                    ReliableSession = {Enabled = true},
                     ReceiveTimeout = configuration.ReceiveTimeoutInSeconds == 0 ? MaxReceiveTimeout :  TimeSpan.FromSeconds(configuration.ReceiveTimeoutInSeconds),
                     MaxReceivedMessageSize = 4194304,
                     SendTimeout =
@@ -176,6 +175,10 @@ namespace Dratavo.CloudLink.Services
                         }
                     }
                 };
+                // Mono's NetTcpBinding has no reliable session (ReliableSession is null there).
+                if (netTcpBinding.ReliableSession != null)
+                    netTcpBinding.ReliableSession.Enabled = true;
+                return netTcpBinding;
             }
             else
             {

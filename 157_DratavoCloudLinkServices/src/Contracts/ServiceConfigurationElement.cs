@@ -10,9 +10,10 @@ namespace Dratavo.CloudLink.Contracts.Configuration
 
     /// <summary>
     /// One hosted WCF service of the "agent.host" section: where it listens and which contract, instance or factory type
-    /// serves it.
+    /// serves it. A ConfigurationSection, because the "agent.host" section itself (ServiceConfigurationSection) derives
+    /// from it and carries the defaults of its entries.
     /// </summary>
-    public class ServiceConfigurationElement : ConfigurationElement, IServiceConfiguration
+    public class ServiceConfigurationElement : ConfigurationSection, IServiceConfiguration
     {
         [ConfigurationProperty("name", IsKey = true)]
         public string Name { get => (string)this["name"]; set => this["name"] = value; }
