@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Text.Json;
+using System.Text.Json.Serialization;
 using Serilog;
 using Dratavo.Connect.Common.Json;
 using Dratavo.Connect.Protocols.Utilities.PACommon;
@@ -15,7 +16,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.Utilities
     /// <summary>
     /// Describes one REST API and its message and webhook definitions.
     /// </summary>
-    public class RestAPI : BaseApiDefinitions<ReqRespDefinition>
+    public class RestAPI : BaseApiDefinitions<ReqRespDefinition>, IJsonOnDeserialized
     {
         public string Id { get; set; }
         public string Description { get; set; }
@@ -34,6 +35,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.Utilities
 
         public string DefinitionsContentType { get; set; } = "application/json";
         public List<(JsonSerializerOptions Options, WhrMsgDefinition def)> SortedWhrConverterSerializerOptions { get; private set; }
+        [JsonObjectCreationHandling(JsonObjectCreationHandling.Populate)]
         public Dictionary<string, WhrMsgDefinition> WhrDefinitionsById { get; } = new Dictionary<string, WhrMsgDefinition>();
 
 
@@ -115,6 +117,8 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.Utilities
                 Log.Error(ex, "Failed to initialize converters for {S}, {Description1}", Id, Description);
             }
         }
+        // System.Text.Json calls this hook (it does not honour [OnDeserialized]).
+        void IJsonOnDeserialized.OnDeserialized() => OnDeserialized(default);
         private static readonly ILogger Log = Serilog.Log.ForContext(MethodBase.GetCurrentMethod().DeclaringType);
         private static readonly JsonSerializerOptions JsonSerializerOptions = JsonSerializerUtilities.DefaultOptions;
     }

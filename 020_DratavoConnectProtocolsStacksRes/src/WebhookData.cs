@@ -57,6 +57,7 @@ public class WhrValueInterpreter
     /// Parameterless constructor kept private, presumably for serializers that need one; code
     /// should use the public constructor or the factory methods.
     /// </summary>
+    [System.Text.Json.Serialization.JsonConstructor]
     private WhrValueInterpreter()
     { }
 

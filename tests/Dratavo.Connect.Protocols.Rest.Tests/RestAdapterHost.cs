@@ -56,6 +56,9 @@ internal sealed class RestAdapterHost : IDisposable
         var rootPath = Path.Combine(certificates, "cacert.cer");
         File.WriteAllBytes(clientPath, certs.Client.Export(X509ContentType.Pfx, CertificatePassword));
         File.WriteAllBytes(rootPath, certs.Root.Export(X509ContentType.Cert));
+        // Kestrel serves only a certificate made for server authentication.
+        var webhookReceiverPath = Path.Combine(certificates, "whr.pfx");
+        File.WriteAllBytes(webhookReceiverPath, certs.Server.Export(X509ContentType.Pfx, CertificatePassword));
 
         var settings = new JsonObject
         {
@@ -70,11 +73,13 @@ internal sealed class RestAdapterHost : IDisposable
                 ["certPasswordSecured"] = new NgAESDataProtector("decrypt app settings", aesKey).Encrypt(CertificatePassword),
                 ["encryptionKeySecured"] = encryptionKeySecured,
                 ["encryptionCertificateFileName"] = "encryption.pfx",
-                // The webhook receiver (Kestrel, HTTPS) on a free port of this machine, with the adapter's own certificate.
+                // The webhook receiver (Kestrel, HTTPS; it listens on port 5551 whatever address it advertises).
                 ["whr_url"] = $"https://127.0.0.1:{FreePort()}",
-                ["whrCert"] = clientPath,
+                ["whrCert"] = webhookReceiverPath,
                 ["whrCertPasswordSecured"] = new NgAESDataProtector("decrypt app settings", aesKey).Encrypt(CertificatePassword),
                 ["numberOfConcurrentConnections"] = 10,
+                // The receiver's rate-limiting policy (Common) without restrictions.
+                ["apiRateLimit"] = JsonNode.Parse("""{"LimitersChains":{"Common":{"Limiters":[{"TypeId":"NoRestrictions"}]}}}"""),
                 ["telemetrySettings"] = new JsonObject { ["ComponentName"] = "protocols.rest" }
             },
             ["Serilog"] = new JsonObject

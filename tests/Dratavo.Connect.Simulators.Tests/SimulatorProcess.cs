@@ -15,11 +15,14 @@ public sealed class SimulatorProcess : IDisposable
     private readonly StringBuilder output = new();
     private readonly TaskCompletionSource started = new(TaskCreationOptions.RunContinuationsAsynchronously);
     private readonly Dictionary<string, byte[]> replaced = new();
+    private readonly FileStream settingsLock;
 
     public static readonly string ConnectDataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "DRATAVO", "Connect");
 
     public SimulatorProcess(string partFolder, string assemblyName, IDictionary<string, byte[]> files)
     {
+        // The simulator reads one settings file per machine: test processes that start the same simulator wait here.
+        settingsLock = AcquireLock(Path.Combine(Path.GetTempPath(), assemblyName + ".test.lock"));
         foreach (var (path, content) in files)
         {
             if (File.Exists(path)) replaced[path] = File.ReadAllBytes(path);
@@ -75,6 +78,16 @@ public sealed class SimulatorProcess : IDisposable
         {
             process.Dispose();
             foreach (var (path, content) in replaced) File.WriteAllBytes(path, content);
+            settingsLock.Dispose();
+        }
+    }
+
+    private static FileStream AcquireLock(string path)
+    {
+        for (var deadline = DateTime.UtcNow.AddMinutes(10); ; Thread.Sleep(200))
+        {
+            try { return new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None); }
+            catch (IOException) when (DateTime.UtcNow < deadline) { }
         }
     }
 
