@@ -101,7 +101,7 @@ public class SnmpAdapterTests : IDisposable
         using var _ = transactionEngine;
         using var __ = adapter;
 
-        var alert = transactionEngine.AlertNamed("PrinterAlert");
+        var alert = transactionEngine.Received("PrinterAlert").Task;
         // Alert id 3 is not among the template's alert ids, so only the second trap gives an alert.
         agent.SendTrap(trapPort, SnmpDefinitions.AlertEnterprise, new Variable(new ObjectIdentifier("1.3.6.1.4.1.10642.1.1"), new Integer32(3)),
             new Variable(new ObjectIdentifier("1.3.6.1.4.1.10642.1.2"), new OctetString("Paper low")));
