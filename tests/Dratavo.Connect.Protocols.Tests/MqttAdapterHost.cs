@@ -13,15 +13,15 @@ using Dratavo.Connect.Common.Encryption;
 namespace Dratavo.Connect.Protocols.Tests;
 
 /// <summary>
-/// The MQTT adapter as its service runs it: its settings and certificates in its Connect data folder
-/// (Paths: CommonApplicationData/DRATAVO/Connect/Protocols.Stacks.Mqtt) and the program started as its own process.
+/// The MQTT adapter (or the MQTT-RPC one: AdapterUnderTest) as its service runs it: its settings and certificates in its
+/// Connect data folder (Paths: CommonApplicationData/DRATAVO/Connect/Protocols.Stacks.X) and the program started as its own process.
 /// </summary>
 internal sealed class MqttAdapterHost : IDisposable
 {
-    public const string ComponentId = "mqtt-pa-test";
+    public const string ComponentId = AdapterUnderTest.Name + "-pa-test";
     private const string CertificatePassword = "pa-client-password";
 
-    public static readonly string Home = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "DRATAVO", "Connect", "Protocols.Stacks.Mqtt");
+    public static readonly string Home = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "DRATAVO", "Connect", "Protocols.Stacks." + AdapterUnderTest.Stack);
 
     private readonly Process process;
     private readonly ConcurrentQueue<string> output = new();
@@ -62,7 +62,7 @@ internal sealed class MqttAdapterHost : IDisposable
             ["AppSettings"] = new JsonObject
             {
                 ["componentId"] = ComponentId,
-                ["pa_type"] = "MQTT",
+                ["pa_type"] = AdapterUnderTest.PaType,
                 ["pa_connectTo_ms_ip"] = "127.0.0.1",
                 ["pa_connectTo_ms_port"] = transactionEnginePort.ToString(),
                 ["cert"] = clientPath,
@@ -70,7 +70,7 @@ internal sealed class MqttAdapterHost : IDisposable
                 ["certPasswordSecured"] = new NgAESDataProtector("decrypt app settings", aesKey).Encrypt(CertificatePassword),
                 ["encryptionKeySecured"] = encryptionKeySecured,
                 ["encryptionCertificateFileName"] = "encryption.pfx",
-                ["telemetrySettings"] = new JsonObject { ["ComponentName"] = "protocols.mqtt" },
+                ["telemetrySettings"] = new JsonObject { ["ComponentName"] = "protocols." + AdapterUnderTest.Name },
                 ["newDeviceSettings"] = new JsonObject { ["MaxNumDevicesPerInterval"] = 300 },
                 ["bufferedStatusMessageConfig"] = new JsonObject { ["WaitTimeSeconds"] = 300 }
             },
@@ -96,7 +96,7 @@ internal sealed class MqttAdapterHost : IDisposable
     /// </summary>
     public static MqttAdapterHost Start(params string[] args)
     {
-        var dll = Path.Combine(AppContext.BaseDirectory, "Dratavo.Connect.Protocols.Stacks.Mqtt.dll");
+        var dll = Path.Combine(AppContext.BaseDirectory, "Dratavo.Connect.Protocols.Stacks." + AdapterUnderTest.Stack + ".dll");
         var startInfo = new ProcessStartInfo("dotnet")
         {
             RedirectStandardOutput = true,
