@@ -24,7 +24,8 @@ namespace Dratavo.CloudLink.Agent.Tests
         private static async Task<(WebApplication, Uri, List<string>)> StartEjbcaAsync()
         {
             var paths = new List<string>();
-            var builder = WebApplication.CreateBuilder();
+            // An empty content root: the broker (referenced for the agent test) copies its appsettings.json beside the tests.
+            var builder = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = System.IO.Directory.CreateTempSubdirectory().FullName });
             builder.Logging.ClearProviders();
             builder.WebHost.ConfigureKestrel(k => k.Listen(IPAddress.Loopback, 0));
             var app = builder.Build();
