@@ -42,7 +42,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <param name="actionConfigurationView">Action Configuration</param>
         /// <return>200: on success</return>
-        [HttpPost, Route("api/configuration/add-action-configuration"), ConnectAuthorize(PermissionTypes.ActionConfigure, FunctionPermissions.Create)]
+        [HttpPost, Route("api/configuration/add-action-configuration"), ConnectAuthorize(PermissionTypes.ConfigModify, FunctionPermissions.Create)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.Forbidden, typeof(WebEntities.ErrorView), Description = "User does not have permission to execute one of the action configuration's device actions.")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(WebEntities.ErrorView), Description = "Invalid device type or actionInput")]
@@ -62,7 +62,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// Updates an action configuration
         /// </summary>
         /// <param name="actionConfigurationView">Action Configuration</param>
-        [HttpPost, Route("api/configuration/update-action-configuration"), ConnectAuthorize(PermissionTypes.ActionConfigure, FunctionPermissions.Edit)]
+        [HttpPost, Route("api/configuration/update-action-configuration"), ConnectAuthorize(PermissionTypes.ConfigModify, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.Forbidden, typeof(WebEntities.ErrorView), Description = "User does not have permission to execute one of the action configuration's device actions.")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(WebEntities.ErrorView), Description = "Invalid device type or actionInput")]
@@ -84,7 +84,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// Deletes the specified Action Configurations.
         /// </summary>
         /// <param name="actionConfigurationIds">List of configuration IDs</param>
-        [HttpDelete, Route("api/configuration/delete-action-configuration"), ConnectAuthorize(PermissionTypes.ActionConfigure, FunctionPermissions.Delete)]
+        [HttpDelete, Route("api/configuration/delete-action-configuration"), ConnectAuthorize(PermissionTypes.ConfigModify, FunctionPermissions.Delete)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(WebEntities.ErrorView), Description = "Invalid action configuration ids or some action configuration has linked configuration")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(WebEntities.ErrorView), Description = "Internal system errors.")]
@@ -110,7 +110,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="skip">Number of skipped items</param>
         /// <param name="take">Number of taken items from the response</param>
         /// <response code="200">On success, return list of action configurations</response>
-        [HttpGet, Route("api/configuration/display-action-configurations"), ConnectAuthorize(PermissionTypes.ActionConfigure, FunctionPermissions.View)]
+        [HttpGet, Route("api/configuration/display-action-configurations"), ConnectAuthorize(PermissionTypes.ConfigModify, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<ActionConfigurationView>), Description = "On success, return list of action configurations")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(WebEntities.ErrorView), Description = "Internal system errors.")]
         public async Task<IActionResult> GetAllActionConfigurationsAsync([FromQuery] string sortProperty = null, [FromQuery] bool sortAsc = true, [FromQuery] int skip = 0, [FromQuery] int take = 100)
@@ -130,7 +130,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// Gets action configurations by ids.
         /// </summary>
         /// <param name="actionConfigurationIds">List of action configuration Ids</param>
-        [HttpGet, Route("api/configuration/display-action-configuration-by-ids"), ConnectAuthorize(PermissionTypes.ActionConfigure, FunctionPermissions.View, PermissionTypes.Devices, FunctionPermissions.View)]
+        [HttpGet, Route("api/configuration/display-action-configuration-by-ids"), ConnectAuthorize(PermissionTypes.ConfigModify, FunctionPermissions.Read, PermissionTypes.Devices, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<ActionConfigurationView>), Description = "On success, return a list of action configurations")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(WebEntities.ErrorView), Description = "Invalid action configuration id")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(WebEntities.ErrorView), Description = "Internal system errors.")]
@@ -150,7 +150,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <param name="deviceTypeIds">List of action configuration DeviceTypeIds</param>
         /// <param name="configurationId">When the configuration ID is included, all action configurations included in this configuration is returned. Even action configs that match the device type IDs.</param>
-        [HttpGet, Route("api/configuration/display-action-configuration-by-devicetype-id"), ConnectAuthorize(PermissionTypes.ActionConfigure, FunctionPermissions.View, PermissionTypes.Devices, FunctionPermissions.View)]
+        [HttpGet, Route("api/configuration/display-action-configuration-by-devicetype-id"), ConnectAuthorize(PermissionTypes.ConfigModify, FunctionPermissions.Read, PermissionTypes.Devices, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<ActionConfigurationView>), Description = "On success, returns a list of action configurations")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(WebEntities.ErrorView), Description = "Invalid device type id")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(WebEntities.ErrorView), Description = "Internal system errors.")]
@@ -172,7 +172,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <param name="deviceIds">List of action configuration DeviceIds</param>
         /// <param name="skipReadOnly">Skip read only device type.</param>
-        [HttpPost, Route("api/configuration/display-action-configuration-by-device-id"), ConnectAuthorize(PermissionTypes.ActionConfigure, FunctionPermissions.View, PermissionTypes.Devices, FunctionPermissions.View)]
+        [HttpPost, Route("api/configuration/display-action-configuration-by-device-id"), ConnectAuthorize(PermissionTypes.ConfigModify, FunctionPermissions.Read, PermissionTypes.Devices, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<ActionConfigurationView>), Description = "On success, returns a list of action configurations")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(WebEntities.ErrorView), Description = "Invalid device id")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(WebEntities.ErrorView), Description = "Internal system errors.")]

@@ -55,7 +55,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </ol>
         /// If you specify the filter in JSON, you can optionally include the page parameters in the JSON payload instead of using query string parameters.
         /// </remarks>
-        [ConnectAuthorize(new[] { PermissionTypes.TrackingActivityCreate, PermissionTypes.TrackingActivityRead, PermissionTypes.TrackingActivityUpdate, PermissionTypes.TrackingActivityDelete, PermissionTypes.TrackingActivityStatus }, FunctionPermissions.Any)]
+        [ConnectAuthorize(new[] { PermissionTypes.DeviceActionNormal, PermissionTypes.DeviceActionProducesDataFile, PermissionTypes.DeviceActionApplyConfiguration, PermissionTypes.DeviceActionDownloadFile, PermissionTypes.DeviceActionCheckIn }, FunctionPermissions.Read)]
         [Route("api/tracking/activities/initiators")]
         [SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<TrackableItemsView>), Description = "On success, return list of ...")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -99,7 +99,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </ol>
         /// If you specify the filter in JSON, you can optionally include the page parameters in the JSON payload instead of using query string parameters.
         /// </remarks>
-        [ConnectAuthorize(new[] { PermissionTypes.TrackingActivityCreate, PermissionTypes.TrackingActivityRead, PermissionTypes.TrackingActivityUpdate, PermissionTypes.TrackingActivityDelete, PermissionTypes.TrackingActivityStatus }, FunctionPermissions.Any)]
+        [ConnectAuthorize(new[] { PermissionTypes.DeviceActionNormal, PermissionTypes.DeviceActionProducesDataFile, PermissionTypes.DeviceActionApplyConfiguration, PermissionTypes.DeviceActionDownloadFile, PermissionTypes.DeviceActionCheckIn }, FunctionPermissions.Read)]
         [Route("api/tracking/activities")]
         [SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<TrackableItemsView>), Description = "On success, return list of ...")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -134,7 +134,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </ol>
         /// If you specify the filter in JSON, you can optionally include the page parameters in the JSON payload instead of using query string parameters.
         /// </remarks>
-        [ConnectAuthorize(new[] { PermissionTypes.TrackingActivityCreate, PermissionTypes.TrackingActivityRead, PermissionTypes.TrackingActivityUpdate, PermissionTypes.TrackingActivityDelete, PermissionTypes.TrackingActivityStatus }, FunctionPermissions.Any)]
+        [ConnectAuthorize(new[] { PermissionTypes.DeviceActionNormal, PermissionTypes.DeviceActionProducesDataFile, PermissionTypes.DeviceActionApplyConfiguration, PermissionTypes.DeviceActionDownloadFile, PermissionTypes.DeviceActionCheckIn }, FunctionPermissions.Read)]
         [Route("api/tracking/activities/actions")]
         [SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<TrackableItemsView>), Description = "On success, return list of ...")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -166,7 +166,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </ol>
         /// If you specify the filter in JSON, you can optionally include the page parameters in the JSON payload instead of using query string parameters.
         /// </remarks>
-        [ConnectAuthorize(new[] { PermissionTypes.TrackingActivityCreate, PermissionTypes.TrackingActivityRead, PermissionTypes.TrackingActivityUpdate, PermissionTypes.TrackingActivityDelete, PermissionTypes.TrackingActivityStatus }, FunctionPermissions.Any)]
+        [ConnectAuthorize(new[] { PermissionTypes.DeviceActionNormal, PermissionTypes.DeviceActionProducesDataFile, PermissionTypes.DeviceActionApplyConfiguration, PermissionTypes.DeviceActionDownloadFile, PermissionTypes.DeviceActionCheckIn }, FunctionPermissions.Read)]
         [Route("api/tracking/activities/targets")]
         [SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<TrackableItemsView>), Description = "On success, return list of ...")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -198,7 +198,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </ol>
         /// If you specify the filter in JSON, you can optionally include the page parameters in the JSON payload instead of using query string parameters.
         /// </remarks>
-        [ConnectAuthorize(new[] { PermissionTypes.TrackingActivityCreate, PermissionTypes.TrackingActivityRead, PermissionTypes.TrackingActivityUpdate, PermissionTypes.TrackingActivityDelete, PermissionTypes.TrackingActivityStatus }, FunctionPermissions.Any)]
+        [ConnectAuthorize(new[] { PermissionTypes.DeviceActionNormal, PermissionTypes.DeviceActionProducesDataFile, PermissionTypes.DeviceActionApplyConfiguration, PermissionTypes.DeviceActionDownloadFile, PermissionTypes.DeviceActionCheckIn }, FunctionPermissions.Read)]
         [Route("api/tracking/activities/executions")]
         [SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<TrackableItemsView>), Description = "On success, return list of ...")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -229,7 +229,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </ol>
         /// If you specify the filter in JSON, you can optionally include the page parameters in the JSON payload instead of using query string parameters.
         /// </remarks>
-        [ConnectAuthorize(new[] { PermissionTypes.TrackingActivityCreate, PermissionTypes.TrackingActivityRead, PermissionTypes.TrackingActivityUpdate, PermissionTypes.TrackingActivityDelete, PermissionTypes.TrackingActivityStatus }, FunctionPermissions.Any)]
+        [ConnectAuthorize(new[] { PermissionTypes.DeviceActionNormal, PermissionTypes.DeviceActionProducesDataFile, PermissionTypes.DeviceActionApplyConfiguration, PermissionTypes.DeviceActionDownloadFile, PermissionTypes.DeviceActionCheckIn }, FunctionPermissions.Read)]
         [Route("api/tracking/activities/artefacts")]
         [SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<TrackableItemsView>), Description = "On success, return list of ...")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]

@@ -57,7 +57,7 @@ public class ApiClientController : BaseApiController
     /// On success HttpStatusCode.OK with list of external api client view.
     /// </returns>
     /// <exception cref="PermissionDeniedException"></exception>
-    [ConnectAuthorize(PermissionTypes.ApiClient, FunctionPermissions.ReadOnly)]
+    [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Read)]
     [SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<ApiClientView>), Description = "On success, return list external API clients")]
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
     [Route("api/api-client")]
@@ -89,7 +89,7 @@ public class ApiClientController : BaseApiController
     /// <exception cref="InvalidArgumentException">apiClientId</exception>
     /// <exception cref="EntityNotFoundException">ApiClient id: {apiClientId} was not found.</exception>
     /// <exception cref="PermissionDeniedException"></exception>
-    [ConnectAuthorize(PermissionTypes.ApiClient, FunctionPermissions.Delete)]
+    [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Delete)]
     [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
     [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid api client id.")]
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -117,7 +117,7 @@ public class ApiClientController : BaseApiController
     /// <exception cref="InvalidArgumentException">apiClientView</exception>
     /// <exception cref="EntityAlreadyExistsException">ApiClient name already exists.</exception>
     /// <exception cref="PermissionDeniedException"></exception>
-    [ConnectAuthorize(PermissionTypes.ApiClient, FunctionPermissions.Create)]
+    [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Create)]
     [SwaggerResponse(HttpStatusCode.Created, typeof(ApiClientView), Description = "On success, return ApiClientView")]
     [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid api client view.")]
     [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid api client id.")]
@@ -157,7 +157,7 @@ public class ApiClientController : BaseApiController
     /// <exception cref="InvalidArgumentException">apiClientView</exception>
     /// <exception cref="EntityAlreadyExistsException">ApiClient name already exists.</exception>
     /// <exception cref="PermissionDeniedException"></exception>
-    [ConnectAuthorize(PermissionTypes.ApiClient, FunctionPermissions.FullControl)]
+    [ConnectAuthorize(PermissionTypes.UserSecurity, (FunctionPermissions.Create | FunctionPermissions.Read | FunctionPermissions.Update | FunctionPermissions.Delete))]
     [SwaggerResponse(HttpStatusCode.OK, typeof(ApiClientView), Description = "On success, return updated api client")]
     [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid api client view.")]
     [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid api client id.")]
@@ -189,7 +189,7 @@ public class ApiClientController : BaseApiController
     /// <exception cref="InvalidArgumentException">apiClientId</exception>
     /// <exception cref="EntityNotFoundException">ApiClient id: {apiClientId} was not found.</exception>
     /// <exception cref="PermissionDeniedException"></exception>
-    [ConnectAuthorize(PermissionTypes.ApiClient, FunctionPermissions.FullControl)]
+    [ConnectAuthorize(PermissionTypes.UserSecurity, (FunctionPermissions.Create | FunctionPermissions.Read | FunctionPermissions.Update | FunctionPermissions.Delete))]
     [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
     [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid api client id.")]
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -211,7 +211,7 @@ public class ApiClientController : BaseApiController
     /// <exception cref="InvalidArgumentException">apiClientId</exception>
     /// <exception cref="EntityNotFoundException">ApiClient id: {apiClientId} was not found.</exception>
     /// <exception cref="PermissionDeniedException"></exception>
-    [ConnectAuthorize(PermissionTypes.ApiClient, FunctionPermissions.FullControl)]
+    [ConnectAuthorize(PermissionTypes.UserSecurity, (FunctionPermissions.Create | FunctionPermissions.Read | FunctionPermissions.Update | FunctionPermissions.Delete))]
     [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
     [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid api client id.")]
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]

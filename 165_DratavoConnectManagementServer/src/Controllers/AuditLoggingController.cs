@@ -68,7 +68,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
     /// </returns>
     /// <exception cref="InvalidArgumentException">paginateOptions</exception>
     /// <exception cref="PermissionDeniedException"></exception>
-    [ConnectAuthorize(PermissionTypes.Logging, FunctionPermissions.ReadOnly)]
+    [ConnectAuthorize(PermissionTypes.SystemLogs, FunctionPermissions.Read)]
     [SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<AuditLogEventView>), Description = "On success, return list of audit events")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid sort or paginate parameters")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -115,7 +115,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
     /// <returns>On success return file with requested document type.</returns>
     /// <exception cref="InvalidArgumentException">paginateOptions</exception>
     /// <exception cref="PermissionDeniedException"></exception>
-    [ConnectAuthorize(PermissionTypes.Logging, FunctionPermissions.ReadOnly)]
+    [ConnectAuthorize(PermissionTypes.SystemLogs, FunctionPermissions.Read)]
     [SwaggerResponse(HttpStatusCode.OK, typeof(IActionResult), Description = "On success, return download pdf or csv file")]
     [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid sort or paginate parameters")]
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]

@@ -40,7 +40,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/ca-template/create-template")]
         [HttpPost]
-        [ConnectAuthorize(PermissionTypes.CACertificate, FunctionPermissions.Add)]
+        [ConnectAuthorize(PermissionTypes.CATemplatesModify, FunctionPermissions.Create)]
         public async Task<IActionResult> CreateCATemplateAsync([FromBody] CATemplateView caTemplateView)
         {
             var currentUserId = TokenUser.UserId;
@@ -56,7 +56,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/ca-template/update-template")]
         [HttpPut]
-        [ConnectAuthorize(PermissionTypes.CACertificate, FunctionPermissions.Update)]
+        [ConnectAuthorize(PermissionTypes.CATemplatesModify, FunctionPermissions.Update)]
         public async Task<IActionResult> UpdateCATemplateAsync([FromBody] CATemplateView caTemplateView, [FromQuery] int caTemplateId)
         {
             var currentUserId = TokenUser.UserId;
@@ -72,7 +72,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/ca-template/delete-template")]
         [HttpDelete]
-        [ConnectAuthorize(PermissionTypes.CACertificate, FunctionPermissions.Delete)]
+        [ConnectAuthorize(PermissionTypes.CATemplatesModify, FunctionPermissions.Delete)]
         public async Task<IActionResult> DeleteCATemplatesAsync([FromBody] int[] caTemplateIds)
         {
             await CATemplateService.DeleteCATemplatesAsync(DatabaseContext, caTemplateIds);
@@ -86,7 +86,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/ca-template/fetch-all-templates")]
         [HttpGet]
-        [ConnectAuthorize(PermissionTypes.CACertificate, FunctionPermissions.View)]
+        [ConnectAuthorize(PermissionTypes.CATemplatesModify, FunctionPermissions.Read)]
         public IActionResult GetCertificateAuthorityTemplates([FromQuery] string sortProperty = null, [FromQuery] bool sortAsc = true, [FromQuery] int skip = 0, [FromQuery] int take = 100)
         {
             var caTemplates = CATemplateService.GetCertificateAuthorityTemplates(DatabaseContext, sortProperty, sortAsc, skip, take);
@@ -108,7 +108,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/ca-template/fetch-template-by-id")]
         [HttpGet]
-        [ConnectAuthorize(PermissionTypes.CACertificate, FunctionPermissions.View)]
+        [ConnectAuthorize(PermissionTypes.CATemplatesModify, FunctionPermissions.Read)]
         public async Task<IActionResult> GetCATemplateByIdAsync([FromQuery] int caTemplateId)
         {
             var caTemplate = await CATemplateService.GetCATemplateByIdAsync(DatabaseContext, caTemplateId);
@@ -131,7 +131,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/ca-template/test-connect")]
         [HttpPost]
-        [ConnectAuthorize(PermissionTypes.CACertificate, FunctionPermissions.Add)]
+        [ConnectAuthorize(PermissionTypes.CATemplatesModify, FunctionPermissions.Create)]
         public async Task<IActionResult> TestConnection([FromBody] CATemplateView caTemplateView)
         {
             var currentUserId = TokenUser.UserId;
@@ -147,7 +147,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/ca-template/test-connect-by-id")]
         [HttpPost]
-        [ConnectAuthorize(PermissionTypes.CACertificate, FunctionPermissions.Add)]
+        [ConnectAuthorize(PermissionTypes.CATemplatesModify, FunctionPermissions.Create)]
         public async Task<IActionResult> TestConnectionByCaTemplateId([FromQuery] int caTemplateId)
         {
             // This test works on a stored template by id, so unlike the body-based test it needs

@@ -68,7 +68,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="canvasType"> The type of canvas either 'visualboard' or 'dashboard' </param>
         /// <response code="201">On success, return canvas</response>
         /// <response code="500">Internal system errors.</response>
-        [ConnectAuthorize(PermissionTypes.Canvas, FunctionPermissions.CreateCanvas)]
+        [ConnectAuthorize(PermissionTypes.VisualizationEditing, FunctionPermissions.Create)]
         [SwaggerResponse(HttpStatusCode.Created, typeof(CanvasView), Description = "On success, return canvas")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid argument was supplied via canvas object")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -101,7 +101,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="canvasType"> The type of canvas either 'visualboard' or 'dashboard' </param>
         /// <response code="200">Return OK on success</response>
         /// <response code="500">Internal system errors.</response>
-        [ConnectAuthorize(PermissionTypes.Canvas, FunctionPermissions.DeleteCanvas)]
+        [ConnectAuthorize(PermissionTypes.VisualizationEditing, FunctionPermissions.Delete)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/canvas/{canvasType}/{canvasId:int}")]
@@ -125,7 +125,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <response code="200">On success, return updated Canvas</response>
         /// <response code="404">Invalid Canvas id.</response>
         /// <response code="500">Internal system errors.</response>
-        [ConnectAuthorize(PermissionTypes.Canvas, FunctionPermissions.EditCanvas)]
+        [ConnectAuthorize(PermissionTypes.VisualizationEditing, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(CanvasView), Description = "On success, return updated Canvas")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid Canvas id.")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid argument was supplied via canvas object")]
@@ -215,7 +215,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.Created, typeof(CanvasView), Description = "On success, return canvas")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid argument was supplied via canvas object or invalid file imported")]
         [HttpPost]
-        [ConnectAuthorize(PermissionTypes.Canvas, FunctionPermissions.CreateCanvas)]
+        [ConnectAuthorize(PermissionTypes.VisualizationEditing, FunctionPermissions.Create)]
         public async Task<IActionResult> ImportPackage([FromForm] CanvasUploadPackageView canvasUpload)
         {
             // The uploaded file stream is disposed when the method returns, after both unzipping
@@ -278,7 +278,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <response code="201">On success, return canvas</response>
         /// <response code="400">Invalid argument was supplied via canvas object or invalid file imported</response>
         /// <response code="500">Internal system errors.</response>
-        [ConnectAuthorize(PermissionTypes.Canvas, FunctionPermissions.CreateCanvas)]
+        [ConnectAuthorize(PermissionTypes.VisualizationEditing, FunctionPermissions.Create)]
         [SwaggerResponse(HttpStatusCode.Created, typeof(CanvasView), Description = "On success, return canvas")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid argument was supplied via canvas object or invalid file imported")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]

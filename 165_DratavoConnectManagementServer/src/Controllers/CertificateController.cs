@@ -43,7 +43,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/certificate/generate-component-certificates")]
         [HttpPost]
-        [ConnectAuthorize(PermissionTypes.Certificate, FunctionPermissions.Update)]
+        [ConnectAuthorize(PermissionTypes.DeviceCertificates, FunctionPermissions.Update)]
         public async Task<IActionResult> GenerateComponentCertificatesFromRootAsync([FromBody] CertificateInfoView certificateInfoView)
         {
             var currentUserId = TokenUser.UserId;
@@ -69,7 +69,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/certificate/fetch-component-certificates")]
         [HttpPost]
-        [ConnectAuthorize(PermissionTypes.Certificate, FunctionPermissions.Update)]
+        [ConnectAuthorize(PermissionTypes.DeviceCertificates, FunctionPermissions.Update)]
         public IActionResult FetchComponentCertificatesStatusFromRoot([FromBody] string rootCertificateThumbprint, [FromQuery] bool? isActive = null)
         {
             var response = CertificateService.FetchComponentCertificatesStatusFromRoot(DatabaseContext, rootCertificateThumbprint, isActive);
@@ -97,7 +97,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/certificate/deploy-certificate")]
         [HttpPost]
-        [ConnectAuthorize(PermissionTypes.Certificate, FunctionPermissions.Update)]
+        [ConnectAuthorize(PermissionTypes.DeviceCertificates, FunctionPermissions.Update)]
         public async Task<IActionResult> DeployCertificatesFromRootAsync([FromBody] ConnectCertificateDeployRequest deployRequest)
         {
             var currentUserId = TokenUser.UserId;
@@ -122,7 +122,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]       
         [Route("api/certificate/activate-certificate")]
         [HttpPost]
-        [ConnectAuthorize(PermissionTypes.Certificate, FunctionPermissions.Update)]
+        [ConnectAuthorize(PermissionTypes.DeviceCertificates, FunctionPermissions.Update)]
         public async Task<IActionResult> ActivateCertificatesFromRootAsync([FromBody] string rootCertificateThumbprint, bool cancelSwitchOverOnIncompleteActivation, int mSWaitPeriodInMilliSeconds, bool overrideWaitTimer = false)
         {
             var currentUserId = TokenUser.UserId;
@@ -147,7 +147,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/certificate/delete-certificate")]
         [HttpDelete]
-        [ConnectAuthorize(PermissionTypes.Certificate, FunctionPermissions.Delete)]
+        [ConnectAuthorize(PermissionTypes.DeviceCertificates, FunctionPermissions.Delete)]
         public async Task<IActionResult> DeleteRootCertificatesAsync([FromBody] int[] certIds)
         {
             // Called without a user id, unlike the other guarded actions, so this check does not
@@ -170,7 +170,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/certificate/validate-deploy-request")]
         [HttpPost]
-        [ConnectAuthorize(PermissionTypes.Certificate, FunctionPermissions.Update)]
+        [ConnectAuthorize(PermissionTypes.DeviceCertificates, FunctionPermissions.Update)]
         public async Task<IActionResult> ValidateDeploymentRequestAsync([FromBody] ConnectCertificateDeployRequest deployRequest)
         {
             // Validation takes no action guard, so it can run while another certificate action is

@@ -36,7 +36,7 @@ public class CertificateTemplateController (ICertificateTemplateService certific
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
     [Route("api/cert-template")]
     [HttpPost]
-    [ConnectAuthorize(PermissionTypes.CertificateTemplate, FunctionPermissions.Create)]
+    [ConnectAuthorize(PermissionTypes.CATemplatesModify, FunctionPermissions.Create)]
     public async Task<IActionResult> CreateCertificateTemplateAsync ([FromBody] CertificateTemplateView certTemplateView) {
         // The caller's user id is passed down so the service can record who created the template;
         // it is taken from the token, never from the request body.
@@ -51,7 +51,7 @@ public class CertificateTemplateController (ICertificateTemplateService certific
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
     [Route("api/cert-template")]
     [HttpGet]
-    [ConnectAuthorize(PermissionTypes.CertificateTemplate, FunctionPermissions.Read, PermissionTypes.Certificate, FunctionPermissions.Access)]
+    [ConnectAuthorize(PermissionTypes.CATemplatesModify, FunctionPermissions.Read, PermissionTypes.DeviceCertificates, FunctionPermissions.Read)]
     public IActionResult GetCertificateTemplates ([FromQuery] string? sortProperty = null, [FromQuery] bool sortAsc = true, [FromQuery] int skip = 0, [FromQuery] int take = 100) {
         // Paging happens in the service: skip and take default to 0 and 100, so a client that
         // omits them gets at most the first 100 templates. A null sortProperty leaves the ordering
@@ -71,7 +71,7 @@ public class CertificateTemplateController (ICertificateTemplateService certific
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
     [Route("api/cert-template/get-cert-template-by-ids")]
     [HttpGet]
-    [ConnectAuthorize(PermissionTypes.CertificateTemplate, FunctionPermissions.Read, PermissionTypes.Certificate, FunctionPermissions.Access)]
+    [ConnectAuthorize(PermissionTypes.CATemplatesModify, FunctionPermissions.Read, PermissionTypes.DeviceCertificates, FunctionPermissions.Read)]
     public async Task<IActionResult> GetCertificateTemplateByIds ([FromQuery] int[] certTemplateIds) {
         // An empty or absent certTemplateIds query binds to an empty array, not null; what that
         // returns is decided by the service.
@@ -85,7 +85,7 @@ public class CertificateTemplateController (ICertificateTemplateService certific
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
     [Route("api/cert-template/get-cert-template-by-deviceType")]
     [HttpGet]
-    [ConnectAuthorize(PermissionTypes.CertificateTemplate, FunctionPermissions.Read, PermissionTypes.Certificate, FunctionPermissions.Access)]
+    [ConnectAuthorize(PermissionTypes.CATemplatesModify, FunctionPermissions.Read, PermissionTypes.DeviceCertificates, FunctionPermissions.Read)]
     public async Task<IActionResult> GetCertificateTemplateForDeviceTypesAsync ([FromQuery] int[] deviceTypeIds) {
         IEnumerable<CertificateTemplateView> certificateTemplates = await CertificateTemplateService.GetCertificateTemplatesForDeviceTypesAsync(DatabaseContext, deviceTypeIds);
 
@@ -97,7 +97,7 @@ public class CertificateTemplateController (ICertificateTemplateService certific
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
     [Route("api/cert-template/get-cert-template-by-device")]
     [HttpGet]
-    [ConnectAuthorize(PermissionTypes.CertificateTemplate, FunctionPermissions.Read, PermissionTypes.Certificate, FunctionPermissions.Access)]
+    [ConnectAuthorize(PermissionTypes.CATemplatesModify, FunctionPermissions.Read, PermissionTypes.DeviceCertificates, FunctionPermissions.Read)]
     public async Task<IActionResult> GetCertificateTemplateForDevicesAsync ([FromQuery] int[] deviceIds) {
         IEnumerable<CertificateTemplateView> certificateTemplates = await CertificateTemplateService.GetCertificateTemplatesForDevicesAsync(DatabaseContext, deviceIds);
 
@@ -109,7 +109,7 @@ public class CertificateTemplateController (ICertificateTemplateService certific
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
     [Route("api/cert-template/get-cert-categories-by-deviceTypes")]
     [HttpGet]
-    [ConnectAuthorize(PermissionTypes.CertificateTemplate, FunctionPermissions.Read, PermissionTypes.Certificate, FunctionPermissions.Access)]
+    [ConnectAuthorize(PermissionTypes.CATemplatesModify, FunctionPermissions.Read, PermissionTypes.DeviceCertificates, FunctionPermissions.Read)]
     public async Task<IActionResult> GetCertificateCategoriesForDeviceTypesAsync ([FromQuery] int[] deviceTypeIds) {
         // This lookup takes no DatabaseContext and is not awaited, unlike the per-device variant
         // below, so categories for device types are resolved without a database query here. The
@@ -124,7 +124,7 @@ public class CertificateTemplateController (ICertificateTemplateService certific
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
     [Route("api/cert-template/get-cert-categories-by-devices")]
     [HttpGet]
-    [ConnectAuthorize(PermissionTypes.CertificateTemplate, FunctionPermissions.Read, PermissionTypes.Certificate, FunctionPermissions.Access)]
+    [ConnectAuthorize(PermissionTypes.CATemplatesModify, FunctionPermissions.Read, PermissionTypes.DeviceCertificates, FunctionPermissions.Read)]
     public async Task<IActionResult> GetCertificateCategoriesForDevicesAsync ([FromQuery] int[] deviceIds) {
         // Categories for individual devices need the database, presumably to resolve each device
         // to its type; the call is still synchronous.
@@ -138,7 +138,7 @@ public class CertificateTemplateController (ICertificateTemplateService certific
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
     [Route("api/cert-template/{certTemplateId:int}")]
     [HttpPut]
-    [ConnectAuthorize(PermissionTypes.CertificateTemplate, FunctionPermissions.Update)]
+    [ConnectAuthorize(PermissionTypes.CATemplatesModify, FunctionPermissions.Update)]
     public async Task<IActionResult> UpdateCertificateTemplateAsync ([FromRoute(Name = "certTemplateId")] int certTemplateId, [FromBody] CertificateTemplateView certTemplateView) {
         // The id comes from the route; the service receives it separately from the body, so any id
         // inside certTemplateView is not what selects the template to update.
@@ -154,7 +154,7 @@ public class CertificateTemplateController (ICertificateTemplateService certific
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
     [Route("api/cert-template")]
     [HttpDelete]
-    [ConnectAuthorize(PermissionTypes.CertificateTemplate, FunctionPermissions.Delete)]
+    [ConnectAuthorize(PermissionTypes.CATemplatesModify, FunctionPermissions.Delete)]
     public async Task<IActionResult> DeleteCertificateTemplatesAsync ([FromBody] int[] certTemplateIds) {
         int loggedInUserId = TokenUser.UserId;
 
@@ -171,7 +171,7 @@ public class CertificateTemplateController (ICertificateTemplateService certific
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
     [Route("api/cert-template/{certTemplateId:int}/generate-certificate")]
     [HttpPost]
-    [ConnectAuthorize(PermissionTypes.Device, FunctionPermissions.Read, PermissionTypes.Certificate, FunctionPermissions.Access)]
+    [ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Read, PermissionTypes.DeviceCertificates, FunctionPermissions.Read)]
     public async Task<IActionResult> GenerateCertificateFromTemplateAsync ([FromRoute(Name = "certTemplateId")] int certTemplateId, [FromQuery] int deviceId) {
         // Generation is gated on device read plus certificate access rather than a template
         // permission; finer device action checks happen in the firing service and surface as
@@ -192,7 +192,7 @@ public class CertificateTemplateController (ICertificateTemplateService certific
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
     [Route("api/cert-template/renew-and-deploy-certificate/{certId:int}")]
     [HttpPost]
-    [ConnectAuthorize(PermissionTypes.Certificate, FunctionPermissions.Update)]
+    [ConnectAuthorize(PermissionTypes.DeviceCertificates, FunctionPermissions.Update)]
     public async Task<IActionResult> RenewAndDeployCertificateAsync ([FromRoute(Name = "certId")] int certId, [FromQuery] bool deploy) {
         int loggedInUserId = TokenUser.UserId;
         // The single route id is wrapped in a one-element list because the renewal service works
@@ -201,7 +201,7 @@ public class CertificateTemplateController (ICertificateTemplateService certific
         return Ok();
     }
 
-    [ConnectAuthorize(PermissionTypes.Device, FunctionPermissions.Read, PermissionTypes.Certificate, FunctionPermissions.Access)]
+    [ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Read, PermissionTypes.DeviceCertificates, FunctionPermissions.Read)]
     [SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<CertificateView>), Description = "On success, return list of device certificates")]
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
     [Route("api/cert-template/display-device-certificates")]
@@ -224,7 +224,7 @@ public class CertificateTemplateController (ICertificateTemplateService certific
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
     [Route("api/cert-template/delete-device-certificate")]
     [HttpDelete]
-    [ConnectAuthorize(PermissionTypes.Device, FunctionPermissions.Delete)]
+    [ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Delete)]
     public async Task<IActionResult> DeleteDeviceCertificatesAsync ([FromBody] int[] certificateIds) {
         // Only the Device delete permission is required here, not a certificate or template
         // permission.
@@ -236,7 +236,7 @@ public class CertificateTemplateController (ICertificateTemplateService certific
     [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Certificate template id is not found in db ")]
     [Route("api/cert-template/get-dependency")]
     [HttpPost]
-    [ConnectAuthorize(PermissionTypes.CertificateTemplate, FunctionPermissions.Read)]
+    [ConnectAuthorize(PermissionTypes.CATemplatesModify, FunctionPermissions.Read)]
     public async Task<IActionResult> GetDependentRulesConfigurations ([FromBody] int[] certTemplateIds) {
 
         // POST is used instead of GET so the id array can travel in the body; this only reads

@@ -45,7 +45,7 @@ public class CloudLinkAgentController : BaseApiController
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
     [Route("api/CloudLinkAgent")]
     [HttpPut]
-    [ConnectAuthorize(PermissionTypes.CLOUD_LINK_AGENT_CONFIGURATION, FunctionPermissions.EDIT)]
+    [ConnectAuthorize(PermissionTypes.CloudLinkAgent, FunctionPermissions.Update)]
     public async Task<IActionResult> ConfigureCloudLinkAgent([FromBody] CloudLinkAgentConfigureRequest configRequest)
     {
         // The agent is identified only by the client id inside the caller's token, never by a
@@ -75,7 +75,7 @@ public class CloudLinkAgentController : BaseApiController
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
     [Route("api/CloudLinkAgent/metadata")]
     [HttpGet]
-    [ConnectAuthorize(PermissionTypes.CLOUD_LINK_AGENT_CONFIGURATION, FunctionPermissions.VIEW)]
+    [ConnectAuthorize(PermissionTypes.CloudLinkAgent, FunctionPermissions.Read)]
     public async Task<IActionResult> GetClaMetadata()
     {
         // Same client id rule as for configuration: the token alone selects the agent, and a
@@ -99,7 +99,7 @@ public class CloudLinkAgentController : BaseApiController
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
     [Route("api/CloudLinkAgent")]
     [HttpPost]
-    [ConnectAuthorize(PermissionTypes.CLOUD_LINK_AGENTS, FunctionPermissions.ADD)]
+    [ConnectAuthorize(PermissionTypes.CloudLinkAgent, FunctionPermissions.Create)]
     public async Task<IActionResult> CreateCloudLinkAgent([FromBody] CloudLinkAgentAddView addView)
     {
         // Only the name is taken from the request body; the id and any credentials of the new
@@ -119,7 +119,7 @@ public class CloudLinkAgentController : BaseApiController
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
     [Route("api/CloudLinkAgent")]
     [HttpGet]
-    [ConnectAuthorize(PermissionTypes.CLOUD_LINK_AGENTS, FunctionPermissions.VIEW, PermissionTypes.SITES, FunctionPermissions.EDIT)]
+    [ConnectAuthorize(PermissionTypes.CloudLinkAgent, FunctionPermissions.Read, PermissionTypes.GlobalSettings, FunctionPermissions.Update)]
     public async Task<IActionResult> GetCloudLinkAgents([FromQuery] ItemsPaginateOpt itemsQuery)
     {
         // Paging and filtering come entirely from the query string and are applied by the service;
@@ -146,7 +146,7 @@ public class CloudLinkAgentController : BaseApiController
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
     [Route("api/CloudLinkAgent/{id:int}")]
     [HttpDelete]
-    [ConnectAuthorize(PermissionTypes.CLOUD_LINK_AGENTS, FunctionPermissions.DELETE)]
+    [ConnectAuthorize(PermissionTypes.CloudLinkAgent, FunctionPermissions.Delete)]
     public async Task<IActionResult> DeleteCloudLinkAgent([FromRoute(Name = "id")] int id)
     {
         // An id that matches no agent is reported by the service; on success no body is returned,
@@ -159,7 +159,7 @@ public class CloudLinkAgentController : BaseApiController
     /// <summary>
     /// Get dependencies of a cloud link agent.
     /// </summary>
-    [ConnectAuthorize(PermissionTypes.CLOUD_LINK_AGENTS, FunctionPermissions.VIEW)]
+    [ConnectAuthorize(PermissionTypes.CloudLinkAgent, FunctionPermissions.Read)]
     [SwaggerResponse(HttpStatusCode.OK, typeof(CloudLinkAgentDependencyView), Description = "On success, return OK")]
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
     [Route("api/CloudLinkAgent/{id:int}/dependencies")]
@@ -182,7 +182,7 @@ public class CloudLinkAgentController : BaseApiController
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
     [Route("api/CloudLinkAgent/{id:int}")]
     [HttpGet]
-    [ConnectAuthorize(PermissionTypes.CLOUD_LINK_AGENTS, FunctionPermissions.VIEW)]
+    [ConnectAuthorize(PermissionTypes.CloudLinkAgent, FunctionPermissions.Read)]
     public async Task<IActionResult> GetCloudLinkAgentById([FromRoute(Name = "id")] int id)
     {
         var agent = await CloudLinkService.GetCloudLinkAgentByIdAsync(DatabaseContext, id).ConfigureAwait(false);
@@ -199,7 +199,7 @@ public class CloudLinkAgentController : BaseApiController
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
     [Route("api/CloudLinkAgent/{id:int}/renew")]
     [HttpPut]
-    [ConnectAuthorize(PermissionTypes.CLOUD_LINK_AGENTS, FunctionPermissions.EDIT)]
+    [ConnectAuthorize(PermissionTypes.CloudLinkAgent, FunctionPermissions.Update)]
     public async Task<IActionResult> RenewCloudLinkAgentCredentials([FromRoute(Name = "id")] int id)
     {
         // The updated agent returned by the service is sent back as is, so any newly issued
@@ -218,7 +218,7 @@ public class CloudLinkAgentController : BaseApiController
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
     [Route("api/CloudLinkAgent/token-cert")]
     [HttpGet]
-    [ConnectAuthorize(PermissionTypes.CLOUD_LINK_AGENTS, FunctionPermissions.VIEW)]
+    [ConnectAuthorize(PermissionTypes.CloudLinkAgent, FunctionPermissions.Read)]
     public IActionResult GetTokenCertificate()
     {
         // The public certificate of the token signing key is returned so that agents can verify
@@ -239,7 +239,7 @@ public class CloudLinkAgentController : BaseApiController
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
     [Route("api/CloudLinkAgent/broker")]
     [HttpGet]
-    [ConnectAuthorize(PermissionTypes.CLOUD_LINK_AGENTS, FunctionPermissions.VIEW)]
+    [ConnectAuthorize(PermissionTypes.CloudLinkAgent, FunctionPermissions.Read)]
     public IActionResult GetBrokerAddress()
     {
         // The address is read without the request's database context, while setting it below uses
@@ -260,7 +260,7 @@ public class CloudLinkAgentController : BaseApiController
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
     [Route("api/CloudLinkAgent/broker")]
     [HttpPost]
-    [ConnectAuthorize(PermissionTypes.CLOUD_LINK_AGENTS, FunctionPermissions.EDIT)]
+    [ConnectAuthorize(PermissionTypes.CloudLinkAgent, FunctionPermissions.Update)]
     public async Task<IActionResult> SetBrokerAddress([FromBody] CloudLinkBrokerView brokerView)
     {
         // Only the address property of the body is used; whether an empty or malformed address is

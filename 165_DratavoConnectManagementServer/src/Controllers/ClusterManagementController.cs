@@ -40,7 +40,7 @@ public class ClusterManagementController : BaseApiController
     /// <summary>
     /// Enable a cluster maintenance mode for certain period.
     /// </summary>
-    [ConnectAuthorize(PermissionTypes.CLUSTER_MANAGEMENT, FunctionPermissions.ADD)]
+    [ConnectAuthorize(PermissionTypes.Administration, FunctionPermissions.Create)]
     [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
     [Route("api/cluster-management-services/maintenance")]
@@ -58,7 +58,7 @@ public class ClusterManagementController : BaseApiController
     /// <summary>
     /// Add new ManagementService instance into cluster.
     /// </summary>
-    [ConnectAuthorize(PermissionTypes.CLUSTER_MANAGEMENT, FunctionPermissions.ADD)]
+    [ConnectAuthorize(PermissionTypes.Administration, FunctionPermissions.Create)]
     [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
     [Route("api/cluster-management-services")]
@@ -90,7 +90,7 @@ public class ClusterManagementController : BaseApiController
     /// <summary>
     /// Manually set a preferred from failover instance.
     /// </summary>
-    [ConnectAuthorize(PermissionTypes.CLUSTER_MANAGEMENT, FunctionPermissions.EDIT)]
+    [ConnectAuthorize(PermissionTypes.Administration, FunctionPermissions.Update)]
     [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
     [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid component id.")]
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -112,7 +112,7 @@ public class ClusterManagementController : BaseApiController
     /// Delete management service instance from cluster.
     /// It is allowed to delete only stopped management service instance.
     /// </summary>
-    [ConnectAuthorize(PermissionTypes.CLUSTER_MANAGEMENT, FunctionPermissions.DELETE)]
+    [ConnectAuthorize(PermissionTypes.Administration, FunctionPermissions.Delete)]
     [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
     [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid component id")]
     [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Management server instance is active. Cannot delete")]
@@ -131,7 +131,7 @@ public class ClusterManagementController : BaseApiController
     /// <summary>
     /// Update SQL server connection info and connection string.
     /// </summary>
-    [ConnectAuthorize(PermissionTypes.CLUSTER_MANAGEMENT, FunctionPermissions.EDIT)]
+    [ConnectAuthorize(PermissionTypes.Administration, FunctionPermissions.Update)]
     [SwaggerResponse(HttpStatusCode.OK, typeof(SqlServerConnectionUpdateResult), Description = "On success, return OK")]
     [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid component id.")]
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -148,7 +148,7 @@ public class ClusterManagementController : BaseApiController
     /// <summary>
     /// Reboot the API of the current management server.
     /// </summary>
-    [ConnectAuthorize(PermissionTypes.CLUSTER_MANAGEMENT, FunctionPermissions.EDIT)]
+    [ConnectAuthorize(PermissionTypes.Administration, FunctionPermissions.Update)]
     [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
     [Route("api/cluster-management-services/current/reboot-api")]

@@ -40,7 +40,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<FirmwareFileView>), Description = "On success, return the uploaded firmware")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Incorrect input")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
-        [ConnectAuthorize(PermissionTypes.DevicesAccess, FunctionPermissions.ExecutePermission)]
+        [ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Update)]
         [Route("api/device-firmware/upload")]
         [HttpPost]
         public async Task<IActionResult> UploadFirmware([FromForm] FirmwareFileUploadView uploadView)
@@ -59,7 +59,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Incorrect input")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Not found")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
-        [ConnectAuthorize(PermissionTypes.DevicesAccess, FunctionPermissions.ExecutePermission)]
+        [ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Update)]
         [Route("api/device-firmware/{id:int}")]
         [HttpPost]
         public async Task<IActionResult> EditFirmwareMetadata([FromRoute] int id, [FromBody] FirmwareMetadataUpdateView updateView)
@@ -76,7 +76,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<FirmwareFileView>), Description = "On success, return firmwares")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Incorrect input")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
-        [ConnectAuthorize(PermissionTypes.DevicesAccess, FunctionPermissions.ReadPermission)]
+        [ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Read)]
         [Route("api/device-firmwares")]
         [HttpGet]
         public async Task<IActionResult> GetFirmwareViews([FromQuery] FirmwareItemsQuery itemsQuery)
@@ -99,7 +99,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Incorrect input")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Not found")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
-        [ConnectAuthorize(PermissionTypes.DevicesAccess, FunctionPermissions.ReadPermission)]
+        [ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Read)]
         [Route("api/device-firmwares/find-by-token")]
         [HttpGet]
         public async Task<IActionResult> FindFirmwareViewByToken([FromQuery] string token)
@@ -117,7 +117,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Incorrect input")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Not found")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
-        [ConnectAuthorize(PermissionTypes.DevicesAccess, FunctionPermissions.ReadPermission)]
+        [ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Read)]
         [Route("api/device-firmwares/type/{deviceTypeId:int}")]
         [HttpGet]
         public async Task<IActionResult> GetFirmwareViewForDeviceType([FromRoute] int deviceTypeId)
@@ -135,7 +135,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Incorrect input")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Not found")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
-        [ConnectAuthorize(PermissionTypes.DevicesAccess, FunctionPermissions.ReadPermission)]
+        [ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Read)]
         [Route("api/device-firmwares/check-device/{deviceId:int}")]
         [HttpGet]
         public async Task<IActionResult> GetNewerFirmwaresForDevice([FromRoute] int deviceId)

@@ -147,7 +147,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [Route("api/groups/{groupId:int}"), HttpPut]
         [DbContextTransactionFilter]
         [ConnectAuthorize]
-        [ConnectAuthorize(PermissionTypes.Groups, FunctionPermissions.Edit)]
+        [ConnectAuthorize(PermissionTypes.Groups, FunctionPermissions.Update)]
         public IActionResult UpdateGroup([FromRoute(Name = "groupId")] int groupId, [FromBody] DeviceGroupView deviceGroup)
         {
             DeviceGroupService.UpdateDeviceGroup(DatabaseContext, groupId, deviceGroup);
@@ -363,7 +363,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [HttpGet]
         [Route("api/groups/{groupId:int}/usage")]
-        [ConnectAuthorize(PermissionTypes.Groups, FunctionPermissions.View, PermissionTypes.Devices, FunctionPermissions.View)]
+        [ConnectAuthorize(PermissionTypes.Groups, FunctionPermissions.Read, PermissionTypes.Devices, FunctionPermissions.Read)]
         public async Task<IActionResult> GetGroupUsage([FromRoute(Name = "groupId")] int groupId)
         {
             var result = await DeviceGroupService.GetDeviceGroupUsage(DatabaseContext, groupId, GroupMappingsService);

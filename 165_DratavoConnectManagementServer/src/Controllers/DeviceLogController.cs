@@ -46,7 +46,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/device-logs/device/{deviceId:int}")]
         [HttpGet]
-        [ConnectAuthorize(PermissionTypes.ManagementServer, FunctionPermissions.Read)]
+        [ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Read)]
         public async Task<IActionResult> GetDeviceLogsAsync([FromRoute(Name = "deviceId")] int deviceId, [FromQuery] string query = null, [FromQuery] string sortProperty = null,
                                                             [FromQuery] bool sortAsc = true, [FromQuery] int skip = 0, [FromQuery] int take = 100, [FromQuery] DateTimeOffset? from = null,
                                                             [FromQuery] DateTimeOffset? to = null)
@@ -75,7 +75,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/device-logs/{deviceLogId:int}")]
         [HttpDelete]
-        [ConnectAuthorize(PermissionTypes.ManagementServer, FunctionPermissions.Delete)]
+        [ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Delete)]
         public async Task<IActionResult> DeleteDeviceLogAsync([FromRoute(Name = "deviceLogId")] int deviceLogId)
         {
             // The response is OK with an empty body once the service call returns. Any not-found
@@ -95,7 +95,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/device-logs/device/{deviceId:int}")]
         [HttpDelete]
-        [ConnectAuthorize(PermissionTypes.ManagementServer, FunctionPermissions.Delete)]
+        [ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Delete)]
         public async Task<IActionResult> DeleteDeviceLogsByDeviceIdAsync([FromRoute(Name = "deviceId")] int deviceId, [FromQuery] DateTimeOffset? dateTimeBoundary = null)
         {
             // A missing dateTimeBoundary reaches the service as null, and the service decides
@@ -113,7 +113,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/device-logs/email")]
         [HttpPost]
-        [ConnectAuthorize(PermissionTypes.ManagementServer, FunctionPermissions.Read)]
+        [ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Read)]
         public async Task<IActionResult> EmailDeviceLogs([FromBody] EmailDataFromDeviceView emailDataFromDeviceView)
         {
             // E-mailing only requires Read permission, the same as listing logs. The body view is

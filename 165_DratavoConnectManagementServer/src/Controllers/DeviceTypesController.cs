@@ -102,7 +102,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <param name="ids">List of device type ids</param>
         /// <param name="forValidate">Boolean to check whether to activate/deactivate directly or just for validation</param>
-        [ConnectAuthorize(PermissionTypes.ConnectCentral, FunctionPermissions.Update)]
+        [ConnectAuthorize(PermissionTypes.DeviceTypeDefinition, FunctionPermissions.Update)]
         [Route("api/device-types/activate")]
         [SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<DeviceTypeView>), Description = "On success, return list of device types")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid device type id.")]
@@ -122,7 +122,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <param name="ids">List of device type ids</param>
         /// <param name="forValidate">Boolean to check whether to activate/deactivate directly or just for validation</param>
-        [ConnectAuthorize(PermissionTypes.ConnectCentral, FunctionPermissions.Update)]
+        [ConnectAuthorize(PermissionTypes.DeviceTypeDefinition, FunctionPermissions.Update)]
         [Route("api/device-types/deactivate")]
         [SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<DeviceTypeView>), Description = "On success, return list of device types")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid device type id.")]
@@ -487,7 +487,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Semantic model files are invalid")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Protocol definition files are invalid")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
-        [ConnectAuthorize(PermissionTypes.ServerManagement, FunctionPermissions.Update)]
+        [ConnectAuthorize(PermissionTypes.DeviceTypeDefinition, FunctionPermissions.Update)]
         public async Task<IActionResult> CompareDeviceTypeZipFileAsync()
         {
             // A new id is made for every upload. It names this comparison so a later install or
@@ -522,7 +522,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "ProtocolDefinitions folder is not present in uploaded zip")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Semantic model files are invalid")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
-        [ConnectAuthorize(PermissionTypes.ServerManagement, FunctionPermissions.Update)]
+        [ConnectAuthorize(PermissionTypes.DeviceTypeDefinition, FunctionPermissions.Update)]
         public async Task<IActionResult> InstallDeviceTypeZipFileAsync([FromRoute(Name = "sessionId")] string sessionId)
         {
             // The session id from the compare step picks which uploaded package to install. The
@@ -541,7 +541,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "If a given sessionId folder does not exist")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "If a given sessionId is in the process of installation")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
-        [ConnectAuthorize(PermissionTypes.ServerManagement, FunctionPermissions.Update)]
+        [ConnectAuthorize(PermissionTypes.DeviceTypeDefinition, FunctionPermissions.Update)]
         public IActionResult CancelInstallDeviceTypeZipFileAsync([FromRoute(Name = "sessionId")] string sessionId)
         {
             // Cancelling runs synchronously despite the Async suffix on the action name. Errors
@@ -559,7 +559,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<string>), Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "If a given device type does not exist")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
-        [ConnectAuthorize(PermissionTypes.Enrollments, FunctionPermissions.Update)]
+        [ConnectAuthorize(PermissionTypes.DeviceTypeDefinition, FunctionPermissions.Update)]
         public IActionResult GetSupportedModels([FromBody]IEnumerable<int> deviceTypeIds)
         {
             // The service gets the ids exactly as bound from the body and returns the list of

@@ -30,7 +30,7 @@ public class DevicesRemoteControlController : BaseApiController
     /// </remarks>
     /// <param name="deviceId"> Device's unique Id. </param>
     [Route("api/device-remote-control/{deviceId:int}/")]
-    [ConnectAuthorize(PermissionTypes.DevicePermissions, FunctionPermissions.Edit)]
+    [ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Update)]
     public void GetDeviceRemoteControlAccess([FromRoute(Name = "deviceId")] int deviceId)
     {
         // The error is logged first, so the missed interception is recorded even if the exception

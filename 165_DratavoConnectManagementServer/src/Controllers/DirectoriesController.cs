@@ -35,7 +35,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <param name="updateDirectoryRequest"></param>
         /// <returns></returns>
-        [ConnectAuthorize(PermissionTypes.UserManagement, FunctionPermissions.WriteOnly)]
+        [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Create)]
         [SwaggerResponse(HttpStatusCode.Created, typeof(LdapConnectionView), Description = "On success, returns created LDAP Connection")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid argument was supplied")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
@@ -56,7 +56,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <param name="ldapConnectionId"></param>
         /// <returns></returns>
-        [ConnectAuthorize(PermissionTypes.UserManagement, FunctionPermissions.DeleteOnly)]
+        [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Delete)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid LDAP Connection id")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid argument was supplied")]
@@ -78,7 +78,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="ldapConnectionId"></param>
         /// <param name="updateDirectoryRequest"></param>
         /// <returns></returns>
-        [ConnectAuthorize(PermissionTypes.UserManagement, FunctionPermissions.ModifyOnly)]
+        [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(LdapConnectionView), Description = "On success, returns updated LDAP Connection")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid LDAP Connection id")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid argument was supplied")]
@@ -101,7 +101,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <param name="ldapConnectionId"></param>
         /// <returns></returns>
-        [ConnectAuthorize(PermissionTypes.UserManagement, FunctionPermissions.ReadOnly)]
+        [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(LdapConnectionView), Description = "On success, returns LDAP Connection")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid LdapConnection Id")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -121,7 +121,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// Action method for to get current LDAP connection.
         /// </summary>
         /// <returns></returns>
-        [ConnectAuthorize(PermissionTypes.UserManagement, FunctionPermissions.ReadOnly)]
+        [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(LdapConnectionView), Description = "On success, returns LDAP Connection")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "There is no current connection")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
@@ -143,7 +143,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="ldapConnectionId"></param>
         /// <param name="expression"></param>
         /// <returns></returns>
-        [ConnectAuthorize(PermissionTypes.UserManagement, FunctionPermissions.ReadOnly)]
+        [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(List<LdapUserPrincipalView>), Description = "On success, returns Ldap users")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid LDAP Connection Id")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
@@ -167,7 +167,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <param name="expression"></param>
         /// <returns></returns>
-        [ConnectAuthorize(PermissionTypes.UserManagement, FunctionPermissions.ReadOnly)]
+        [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(List<LdapUserPrincipalView>), Description = "On success, returns Ldap users")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "There is no current connection")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
@@ -190,7 +190,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="ldapConnectionId"></param>
         /// <param name="connectionUserImportForm"></param>
         /// <returns></returns>
-        [ConnectAuthorize(PermissionTypes.UserManagement, FunctionPermissions.WriteOnly)]
+        [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Create)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid LDAP Connection Id")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
@@ -222,7 +222,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <param name="connectionUserImportForm"></param>
         /// <returns></returns>
-        [ConnectAuthorize(PermissionTypes.UserManagement, FunctionPermissions.WriteOnly)]
+        [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Create)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "There is no current connection")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
@@ -248,7 +248,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <param name="userImportForm"></param>
         /// <returns></returns>
-        [ConnectAuthorize(PermissionTypes.UserManagement, FunctionPermissions.WriteOnly)]
+        [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Create)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid LDAP Connection Id")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
@@ -271,7 +271,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="ldapConnectionId"></param>
         /// <param name="expression"></param>
         /// <returns></returns>
-        [ConnectAuthorize(PermissionTypes.UserManagement, FunctionPermissions.ReadOnly)]
+        [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(List<LdapGroupPrincipalView>), Description = "On success, returns Ldap groups")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid LDAP Connection Id")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
@@ -294,7 +294,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <param name="expression"></param>
         /// <returns></returns>
-        [ConnectAuthorize(PermissionTypes.UserManagement, FunctionPermissions.ReadOnly)]
+        [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(List<LdapGroupPrincipalView>), Description = "On success, returns Ldap groups")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "There is no current connection")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
@@ -315,7 +315,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="ldapConnectionId"></param>
         /// <param name="groupImportForm"></param>
         /// <returns></returns>
-        [ConnectAuthorize(PermissionTypes.UserManagement, FunctionPermissions.WriteOnly)]
+        [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Create)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Returns OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid LDAP Connection Id")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
@@ -349,7 +349,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <param name="groupImportForm"></param>
         /// <returns></returns>
-        [ConnectAuthorize(PermissionTypes.UserManagement, FunctionPermissions.WriteOnly)]
+        [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Create)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Returns OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "There is no current connection")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
@@ -380,7 +380,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// Imports groups from several connections at once; each LdapGroupsImportView carries its
         /// own connection id, group SIDs and role ids.
         /// </summary>
-        [ConnectAuthorize(PermissionTypes.UserManagement, FunctionPermissions.WriteOnly)]
+        [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Create)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid LDAP Connection Id")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
@@ -399,8 +399,8 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// Action method for to get LDAP connection list.
         /// </summary>
         /// <returns></returns>
-        [ConnectAuthorize(PermissionTypes.UserManagement, FunctionPermissions.ReadOnly,
-            PermissionTypes.SettingsManagement, FunctionPermissions.ReadOnly)]
+        [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Read,
+            PermissionTypes.GlobalSettings, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(List<LdapConnectionView>), Description = "On success, returns LDAP Connection list")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
         [Route("api/directories")]
@@ -420,7 +420,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// Action method for to get LdapProvider's default schemas.
         /// </summary>
         /// <returns></returns>
-        [ConnectAuthorize(PermissionTypes.UserManagement, FunctionPermissions.ReadOnly)]
+        [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(Dictionary<DirectoriesProviderType, LdapSchemaDefaultView>), Description = "On success, return LdapProvider's default schemas")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/directories/default-schemas")]

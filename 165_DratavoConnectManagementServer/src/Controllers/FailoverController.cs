@@ -40,7 +40,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <summary>
         /// Gets the MS system configuration, appSettings.
         /// </summary>
-        [ConnectAuthorize(PermissionTypes.DeviceAdvancedSetting, FunctionPermissions.Read)]
+        [ConnectAuthorize(PermissionTypes.Administration, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(ConfigSystemView), Description = "On success, system configuration")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/failover/systemConfig")]
@@ -55,7 +55,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <summary>
         /// Gets the MS encryption config keys.
         /// </summary>
-        [ConnectAuthorize(PermissionTypes.DeviceAdvancedSetting, FunctionPermissions.Read)]
+        [ConnectAuthorize(PermissionTypes.Administration, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(ConfigEncryptionKeyView), Description = "On success, ecryption keys")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/failover/systemConfig/encryptionKeys")]
@@ -71,7 +71,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <summary>
         /// Gets the MS databases configuration.
         /// </summary>
-        [ConnectAuthorize(PermissionTypes.DeviceAdvancedSetting, FunctionPermissions.Read)]
+        [ConnectAuthorize(PermissionTypes.Administration, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(ConfigDatabaseView), Description = "On success, databases configuration")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/failover/systemConfig/databases")]
@@ -86,7 +86,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <summary>
         /// Gets the MS certificates configuration.
         /// </summary>
-        [ConnectAuthorize(PermissionTypes.DeviceAdvancedSetting, FunctionPermissions.Read)]
+        [ConnectAuthorize(PermissionTypes.Administration, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(ConfigCertificateView), Description = "On success, certificates")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/failover/systemConfig/certificates")]

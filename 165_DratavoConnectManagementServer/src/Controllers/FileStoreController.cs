@@ -64,7 +64,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <summary>
         /// Forward api call to file store. Method uploads new certificate in the file store.
         /// </summary>
-        [ConnectAuthorize(PermissionTypes.Firmware, FunctionPermissions.Create)]
+        [ConnectAuthorize(PermissionTypes.FileModify, FunctionPermissions.Create)]
         [Route("api/filestore/certificate/save-certificate")]
         [HttpPost]
         public async Task<IActionResult> UpdateServerCertificate()
@@ -122,8 +122,8 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView))]
         [SwaggerResponse(HttpStatusCode.UnprocessableEntity, typeof(ErrorView))]
         [ConnectAuthorize(
-            PermissionTypes.Firmware, FunctionPermissions.Read,
-            PermissionTypes.SystemManagement, FunctionPermissions.Update)]
+            PermissionTypes.FileModify, FunctionPermissions.Read,
+            PermissionTypes.Administration, FunctionPermissions.Update)]
         [Route("api/filestore/files/info")]
         [HttpGet]
         public async Task<IActionResult> GetFileStoreViewList(
@@ -167,7 +167,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView))]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView))]
         [SwaggerResponse(HttpStatusCode.UnprocessableEntity, typeof(ErrorView))]
-               [ConnectAuthorize(PermissionTypes.Firmware, FunctionPermissions.Update)]
+               [ConnectAuthorize(PermissionTypes.FileModify, FunctionPermissions.Update)]
         [Route("api/filestore/files/info")]
         [HttpPut]
         public async Task<IActionResult> UpdateFileInfo([FromBody] FileMetadataUpdateRequest updateRequest)
@@ -195,7 +195,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView))]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView))]
         [SwaggerResponse(HttpStatusCode.UnprocessableEntity, typeof(ErrorView))]
-        [ConnectAuthorize(PermissionTypes.Firmware, FunctionPermissions.Delete)]
+        [ConnectAuthorize(PermissionTypes.FileModify, FunctionPermissions.Delete)]
         [Route("api/filestore/files/{token}")]
         [HttpDelete]
         public async Task<IActionResult> DeleteFile([FromRoute(Name = "token")] string token)        
@@ -227,7 +227,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView))]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView))]
         [SwaggerResponse(HttpStatusCode.UnprocessableEntity, typeof(ErrorView))]
-        [ConnectAuthorize(PermissionTypes.Firmware, FunctionPermissions.Delete)]
+        [ConnectAuthorize(PermissionTypes.FileModify, FunctionPermissions.Delete)]
         [Route("api/filestore/files/delete-multiple")]
         [HttpPost]
         public async Task<IActionResult> DeleteMultiple([FromBody] string[] fileTokens)
@@ -256,7 +256,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView))]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView))]
         [SwaggerResponse(HttpStatusCode.UnprocessableEntity, typeof(ErrorView))]
-        [ConnectAuthorize(PermissionTypes.Firmware, FunctionPermissions.Update)]
+        [ConnectAuthorize(PermissionTypes.FileModify, FunctionPermissions.Update)]
         [Route("api/filestore/upload")]
         [HttpPost]
         public async Task<IActionResult> UploadFileAsync(
@@ -298,7 +298,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView))]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView))]
         [SwaggerResponse(HttpStatusCode.UnprocessableEntity, typeof(ErrorView))]
-        [ConnectAuthorize(PermissionTypes.Firmware, FunctionPermissions.Update)]
+        [ConnectAuthorize(PermissionTypes.FileModify, FunctionPermissions.Update)]
         [Route("api/filestore/insert/{token}")]
         [HttpPost]
         public async Task<IActionResult> InsertIntoFileAsync([FromRoute] string token, [FromQuery] long? contentOffset = null)
@@ -332,7 +332,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         [SwaggerResponse(HttpStatusCode.OK, typeof(EntityDependencyView))]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView))]
-        [ConnectAuthorize(PermissionTypes.Firmware, FunctionPermissions.Delete)]
+        [ConnectAuthorize(PermissionTypes.FileModify, FunctionPermissions.Delete)]
         [Route("api/filestore/files/get-all-dependencies")]
         [HttpPost]
         public async Task<IActionResult> GetAllDependenciesOfFilesAsync([FromBody] string[] fileTokens, [FromQuery] int take = 5)

@@ -38,7 +38,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <param name="inputGroupMappingView">Input group mapping view details.</param>
         /// <returns></returns>
-        [ConnectAuthorize(PermissionTypes.WORKFLOW_DEVICE_GROUPING, FunctionPermissions.CREATE)]
+        [ConnectAuthorize(PermissionTypes.AutomaticGroupMapping, FunctionPermissions.Create)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid device type or group")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid GroupMappingView")]
@@ -64,7 +64,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="inputGroupMappingViews">Input group mapping view details.</param>
         /// <param name="deleteAll">Whether to first delete all the existing GMs. If this value is false, then by default any existing GM with the same condition expression will be updated.</param>
         /// <returns></returns>
-        [ConnectAuthorize(PermissionTypes.WORKFLOW_DEVICE_GROUPING, FunctionPermissions.CREATE)]
+        [ConnectAuthorize(PermissionTypes.AutomaticGroupMapping, FunctionPermissions.Create)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid device type or group")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid GroupMappingView")]
@@ -97,7 +97,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="sortOnCustomAttributes">Sort on custom attributes (using search) if value is true.</param>
         /// <returns>Retrieve response either OK or error message</returns>
         /// <param name="searchFilter">Filter used to match a specific set of devices.</param>
-        [ConnectAuthorize(PermissionTypes.WORKFLOW_DEVICE_GROUPING, FunctionPermissions.READ)]
+        [ConnectAuthorize(PermissionTypes.AutomaticGroupMapping, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<GroupMappingView>),
                             Description = "On success, return list group mappings")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -135,7 +135,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="groupMappingId">Id of the group mapping.</param>
         /// <param name="inputGroupMappingView">Input group mapping view details.</param>
         /// <returns></returns>
-        [ConnectAuthorize(PermissionTypes.WORKFLOW_DEVICE_GROUPING, FunctionPermissions.UPDATE)]
+        [ConnectAuthorize(PermissionTypes.AutomaticGroupMapping, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid device type or group")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid GroupMappingView or Invalid group mapping Id")]
@@ -160,7 +160,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <param name="groupMappingIds">Ids of group mappings.</param>
         /// <returns></returns>
-        [ConnectAuthorize(PermissionTypes.WORKFLOW_DEVICE_GROUPING, FunctionPermissions.DELETE)]
+        [ConnectAuthorize(PermissionTypes.AutomaticGroupMapping, FunctionPermissions.Delete)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid group mapping Id")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -183,7 +183,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <param name="groupMappingIds">Ids of group mappings.</param>
         /// <returns></returns>
-        [ConnectAuthorize(PermissionTypes.WORKFLOW_DEVICE_GROUPING, FunctionPermissions.UPDATE)]
+        [ConnectAuthorize(PermissionTypes.AutomaticGroupMapping, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid group mapping Id")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -206,7 +206,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <param name="groupMappingIds">Ids of group mappings.</param>
         /// <returns></returns>
-        [ConnectAuthorize(PermissionTypes.WORKFLOW_DEVICE_GROUPING, FunctionPermissions.UPDATE)]
+        [ConnectAuthorize(PermissionTypes.AutomaticGroupMapping, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid group mapping Id")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -227,7 +227,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// Retrieves the highest index valued from the specified nameSubstring ( Substring to search for in each Group Mapping's name).
         /// </summary>
         /// <param name="nameSubstring">nameSubstring - Substring to search for in each Group Mapping's name</param>
-        [ConnectAuthorize(PermissionTypes.WORKFLOW_DEVICE_GROUPING, FunctionPermissions.READ)]
+        [ConnectAuthorize(PermissionTypes.AutomaticGroupMapping, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(int), Description = "On success, returns highest index")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Null group mapping name")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -254,7 +254,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <returns>Retrieve response either OK or error message</returns>
         /// <param name="searchFilter">Filter used to match a specific set of devices.</param>
         /// <param name="id">Retrieves only a subset of group mappings by ID</param>
-        [ConnectAuthorize(PermissionTypes.WORKFLOW_DEVICE_GROUPING, FunctionPermissions.READ)]
+        [ConnectAuthorize(PermissionTypes.AutomaticGroupMapping, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(int), Description = "On success, returns \"text/csv\" response")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(string), Description = "Incorrect Search Filter")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]

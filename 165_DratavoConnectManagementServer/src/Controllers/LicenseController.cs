@@ -60,7 +60,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 
         [SwaggerResponse(System.Net.HttpStatusCode.OK, typeof(IEnumerable<LicenseView>), Description = "On success, return list of Licenses")]
         [SwaggerResponse(System.Net.HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
-        [ConnectAuthorize(PermissionTypes.License, FunctionPermissions.Read)]
+        [ConnectAuthorize(PermissionTypes.Administration, FunctionPermissions.Read)]
         [Route("api/licenses/")]
         [HttpGet]
         public IActionResult GetLicenses(

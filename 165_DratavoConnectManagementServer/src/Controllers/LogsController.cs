@@ -24,7 +24,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 
         private ILogService LogService { get; }
 
-        [ConnectAuthorize(PermissionTypes.Alerts, FunctionPermissions.Read)]
+        [ConnectAuthorize(PermissionTypes.SystemLogs, FunctionPermissions.Read)]
         [Route("api/logs")]
         [SwaggerResponse(HttpStatusCode.OK, typeof(List<SerializableLogEntryView>), Description = "On success, return Log entries")]
         [SwaggerResponse(System.Net.HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid query parameters.")]
@@ -36,7 +36,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             return await LogService.PushLogEntriesToResponseAsync(HttpContext.Response, DatabaseContext, logQuery, skip, take, sortField, sortAsc);
         }
 
-        [ConnectAuthorize(PermissionTypes.Alerts, FunctionPermissions.Read)]
+        [ConnectAuthorize(PermissionTypes.SystemLogs, FunctionPermissions.Read)]
         [Route("api/logs/download")]
         [SwaggerResponse(HttpStatusCode.OK, typeof(HttpResponseMessage), Description = "On success, return zipped logs")]
         [SwaggerResponse(System.Net.HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]

@@ -48,7 +48,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
         [Route("api/network-inventory/reports")]
         [HttpGet]
-        [ConnectAuthorize(PermissionTypes.CORP_INVENTORY, FunctionPermissions.Getter)]
+        [ConnectAuthorize(PermissionTypes.NetworkInventory, FunctionPermissions.Read)]
         public async Task<IActionResult> GetReportsAsync([FromQuery] string? query = null,
             [FromQuery] string? sortProperty = null, [FromQuery] bool sortAsc = true,
             [FromQuery] int skip = 0, [FromQuery] int take = 100)
@@ -81,7 +81,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
         [Route("api/network-inventory/reports")]
         [HttpPost]
-        [ConnectAuthorize(PermissionTypes.CORP_INVENTORY, FunctionPermissions.Adder)]
+        [ConnectAuthorize(PermissionTypes.NetworkInventory, FunctionPermissions.Create)]
         public async Task<IActionResult> AddReportAsync([FromBody] NetworkInventoryReportView editViewModel)
         {
             if (!NetworkInventoryService.IsFeatureToggleEnabledForNetworkInventory(DatabaseContext))
@@ -100,7 +100,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
         [Route("api/network-inventory/reports/{id}")]
         [HttpGet]
-        [ConnectAuthorize(PermissionTypes.CORP_INVENTORY, FunctionPermissions.Getter)]
+        [ConnectAuthorize(PermissionTypes.NetworkInventory, FunctionPermissions.Read)]
         public async Task<IActionResult> GetReportAsync([FromRoute(Name = "id")] int id)
         {
             if (!NetworkInventoryService.IsFeatureToggleEnabledForNetworkInventory(DatabaseContext))
@@ -122,7 +122,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
         [Route("api/network-inventory/reports/{id}")]
         [HttpPut]
-        [ConnectAuthorize(PermissionTypes.CORP_INVENTORY, FunctionPermissions.Changer)]
+        [ConnectAuthorize(PermissionTypes.NetworkInventory, FunctionPermissions.Update)]
         public async Task<IActionResult> UpdateReportAsync([FromRoute(Name = "id")] int id, [FromBody] NetworkInventoryReportView editViewModel)
         {
             if (!NetworkInventoryService.IsFeatureToggleEnabledForNetworkInventory(DatabaseContext))
@@ -142,7 +142,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
         [Route("api/network-inventory/reports/{id}")]
         [HttpDelete]
-        [ConnectAuthorize(PermissionTypes.CORP_INVENTORY, FunctionPermissions.Remover)]
+        [ConnectAuthorize(PermissionTypes.NetworkInventory, FunctionPermissions.Delete)]
         public async Task<IActionResult> DeleteReportAsync([FromRoute(Name = "id")] int id)
         {
             if (!NetworkInventoryService.IsFeatureToggleEnabledForNetworkInventory(DatabaseContext))
@@ -160,7 +160,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
         [Route("api/network-inventory/reports/{id}/summary/doc")]
         [HttpPost]
-        [ConnectAuthorize(PermissionTypes.CORP_INVENTORY, FunctionPermissions.Getter)]
+        [ConnectAuthorize(PermissionTypes.NetworkInventory, FunctionPermissions.Read)]
         public async Task<IActionResult> ExportReportSummaryAsync([FromRoute(Name = "id")] int id, [FromBody] List<NetworkInventoryExportColumnView> exportConfig,
             [FromQuery] string? query = null, [FromQuery] string? sortProperty = null,
             [FromQuery] bool sortAsc = true, [FromQuery] DocType docType = DocType.Csv)
@@ -213,7 +213,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
         [Route("api/network-inventory/reports/{id}/summary")]
         [HttpGet]
-        [ConnectAuthorize(PermissionTypes.CORP_INVENTORY, FunctionPermissions.Getter)]
+        [ConnectAuthorize(PermissionTypes.NetworkInventory, FunctionPermissions.Read)]
         public async Task<IActionResult> GetReportSummaryAsync([FromRoute(Name = "id")] int id, [FromQuery] string? query = null,
             [FromQuery] string? sortProperty = null, [FromQuery] bool sortAsc = true,
             [FromQuery] int skip = 0, [FromQuery] int take = 100)
@@ -246,7 +246,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
         [Route("api/network-inventory/reports/{id}/devices/doc")]
         [HttpPost]
-        [ConnectAuthorize(PermissionTypes.CORP_INVENTORY, FunctionPermissions.Getter)]
+        [ConnectAuthorize(PermissionTypes.NetworkInventory, FunctionPermissions.Read)]
         public async Task<IActionResult> ExportReportDevicesAsync([FromRoute(Name = "id")] int id, [FromBody] List<NetworkInventoryExportColumnView> exportConfig,
             [FromQuery] string? query = null, [FromQuery] string? sortProperty = null,
             [FromQuery] bool sortAsc = true, [FromQuery] DocType docType = DocType.Csv)
@@ -286,7 +286,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
         [Route("api/network-inventory/reports/{id}/devices")]
         [HttpGet]
-        [ConnectAuthorize(PermissionTypes.CORP_INVENTORY, FunctionPermissions.Getter)]
+        [ConnectAuthorize(PermissionTypes.NetworkInventory, FunctionPermissions.Read)]
         public async Task<IActionResult> GetReportDevicesAsync([FromRoute(Name = "id")] int id, [FromQuery] string? query = null,
             [FromQuery] string? sortProperty = null, [FromQuery] bool sortAsc = true,
             [FromQuery] int skip = 0, [FromQuery] int take = 100)
@@ -309,7 +309,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
         [Route("api/network-inventory/reports/{id}/devices/seen")]
         [HttpPut]
-        [ConnectAuthorize(PermissionTypes.CORP_INVENTORY, FunctionPermissions.Getter)]
+        [ConnectAuthorize(PermissionTypes.NetworkInventory, FunctionPermissions.Read)]
         public async Task<IActionResult> MarkReportDevicesAsSeen([FromRoute(Name = "id")] int id, [FromBody] int[] deviceIds)
         {
             // The device ids come from the body, and the change is limited to the report in the
@@ -322,7 +322,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
         [Route("api/network-inventory/reports/{reportId}/devices")]
         [HttpDelete]
-        [ConnectAuthorize(PermissionTypes.CORP_INVENTORY, FunctionPermissions.Remover)]
+        [ConnectAuthorize(PermissionTypes.NetworkInventory, FunctionPermissions.Delete)]
         public async Task<IActionResult> DeleteReportDevicesAsync([FromRoute(Name = "reportId")] int reportId, [FromQuery] int[] deviceIds)
         {
             if (!NetworkInventoryService.IsFeatureToggleEnabledForNetworkInventory(DatabaseContext))
@@ -341,7 +341,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
         [Route("api/network-inventory/summary/doc")]
         [HttpPost]
-        [ConnectAuthorize(PermissionTypes.CORP_INVENTORY, FunctionPermissions.Getter)]
+        [ConnectAuthorize(PermissionTypes.NetworkInventory, FunctionPermissions.Read)]
         public async Task<IActionResult> ExportSummaryAsync([FromBody] List<NetworkInventoryExportColumnView> exportConfig,
             [FromQuery] string? query = null, [FromQuery] string? sortProperty = null,
             [FromQuery] bool sortAsc = true, [FromQuery] DocType docType = DocType.Csv)
@@ -381,7 +381,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
         [Route("api/network-inventory/summary")]
         [HttpGet]
-        [ConnectAuthorize(PermissionTypes.CORP_INVENTORY, FunctionPermissions.Getter)]
+        [ConnectAuthorize(PermissionTypes.NetworkInventory, FunctionPermissions.Read)]
         public async Task<IActionResult> GetSummaryAsync([FromQuery] string? query = null,
             [FromQuery] string? sortProperty = null, [FromQuery] bool sortAsc = true,
             [FromQuery] int skip = 0, [FromQuery] int take = 100)
@@ -413,7 +413,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
         [Route("api/network-inventory/devices/doc")]
         [HttpPost]
-        [ConnectAuthorize(PermissionTypes.CORP_INVENTORY, FunctionPermissions.Getter)]
+        [ConnectAuthorize(PermissionTypes.NetworkInventory, FunctionPermissions.Read)]
         public async Task<IActionResult> ExportDevicesAsync([FromBody] List<NetworkInventoryExportColumnView> exportConfig,
             [FromQuery] string? query = null, [FromQuery] string? sortProperty = null,
             [FromQuery] bool sortAsc = true, [FromQuery] DocType docType = DocType.Csv)
@@ -450,7 +450,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
         [Route("api/network-inventory/devices")]
         [HttpGet]
-        [ConnectAuthorize(PermissionTypes.CORP_INVENTORY, FunctionPermissions.Getter)]
+        [ConnectAuthorize(PermissionTypes.NetworkInventory, FunctionPermissions.Read)]
         public async Task<IActionResult> GetDevicesAsync([FromQuery] string? query = null,
             [FromQuery] string? sortProperty = null, [FromQuery] bool sortAsc = true,
             [FromQuery] int skip = 0, [FromQuery] int take = 100)
@@ -472,7 +472,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
         [Route("api/network-inventory/devices")]
         [HttpPut]
-        [ConnectAuthorize(PermissionTypes.CORP_INVENTORY, FunctionPermissions.Changer)]
+        [ConnectAuthorize(PermissionTypes.NetworkInventory, FunctionPermissions.Update)]
         public async Task<IActionResult> UpdateDevicesAsync([FromBody] IEnumerable<NetworkInventoryDeviceView> viewEditModels)
         {
             if (!NetworkInventoryService.IsFeatureToggleEnabledForNetworkInventory(DatabaseContext))
@@ -489,7 +489,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
         [Route("api/network-inventory/devices")]
         [HttpDelete]
-        [ConnectAuthorize(PermissionTypes.CORP_INVENTORY, FunctionPermissions.Remover)]
+        [ConnectAuthorize(PermissionTypes.NetworkInventory, FunctionPermissions.Delete)]
         public async Task<IActionResult> DelteDevicesAsync([FromQuery] int[] deviceIds)
         {
             if (!NetworkInventoryService.IsFeatureToggleEnabledForNetworkInventory(DatabaseContext))
@@ -508,7 +508,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors")]
         [Route("api/network-inventory/reports/{id}/start-search")]
         [HttpPost]
-        [ConnectAuthorize(PermissionTypes.CORP_INVENTORY, FunctionPermissions.Adder)]
+        [ConnectAuthorize(PermissionTypes.NetworkInventory, FunctionPermissions.Create)]
         public async Task<IActionResult> StartSearchAsync([FromRoute(Name = "id")] int id)
         {
             if (!NetworkInventoryService.IsFeatureToggleEnabledForNetworkInventory(DatabaseContext))

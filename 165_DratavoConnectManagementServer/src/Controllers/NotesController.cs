@@ -42,7 +42,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <returns>
         /// IActionResult.
         /// </returns>
-        [ConnectAuthorize(PermissionTypes.MANAGEMENT_AND_MONITORING, FunctionPermissions.View)]
+        [ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<DeviceNoteView>), Description = "On success, return list of devices notes")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/notes/device/{deviceId:int}")]
@@ -74,7 +74,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="take">the number to take </param>
         /// <returns>IActionResult</returns>
         [Route("api/notes/group/{groupId:int}")]
-        [ConnectAuthorize(PermissionTypes.MANAGEMENT_AND_MONITORING, FunctionPermissions.View, PermissionTypes.DEVICE_GROUP_AND_GROUP_QUERIES, FunctionPermissions.View)]
+        [ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Read, PermissionTypes.Groups, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<GroupNoteView>), Description = "On success, return list of group notes")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [HttpGet]
@@ -103,7 +103,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="take">the number to take </param>
         /// <returns>IActionResult</returns>
         [Route("api/notes/group/{groupId:int}/member")]
-        [ConnectAuthorize(PermissionTypes.MANAGEMENT_AND_MONITORING, FunctionPermissions.View, PermissionTypes.DEVICE_GROUP_AND_GROUP_QUERIES, FunctionPermissions.View)]
+        [ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Read, PermissionTypes.Groups, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<DeviceNoteView>), Description = "On success, return device notes")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [HttpGet]
@@ -126,7 +126,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="noteId">The note identifier.</param>
         /// <returns>IActionResult</returns>
         [Route("api/notes/{noteId:int}/device")]
-        [ConnectAuthorize(PermissionTypes.MANAGEMENT_AND_MONITORING, FunctionPermissions.Delete)]
+        [ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Delete)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [HttpDelete]
@@ -146,7 +146,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="noteId">The note identifier.</param>
         /// <returns>IActionResult</returns>
         [Route("api/notes/{noteId:int}/group")]
-        [ConnectAuthorize(PermissionTypes.DEVICE_GROUP_AND_GROUP_QUERIES, FunctionPermissions.Delete)]
+        [ConnectAuthorize(PermissionTypes.Groups, FunctionPermissions.Delete)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [HttpDelete]
@@ -167,7 +167,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="note">The note.</param>
         /// <returns>IActionResult</returns>
         [Route("api/notes/device/{deviceId:int}")]
-        [ConnectAuthorize(PermissionTypes.MANAGEMENT_AND_MONITORING, FunctionPermissions.Delete)]
+        [ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Delete)]
         [SwaggerResponse(HttpStatusCode.Created, typeof(DeviceNoteView), Description = "On success, return device note")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid device id.")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -193,7 +193,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="groupNote">The note.</param>
         /// <returns>IActionResult</returns>
         [Route("api/notes/group/{groupId:int}")]
-        [ConnectAuthorize(PermissionTypes.DEVICE_GROUP_AND_GROUP_QUERIES, FunctionPermissions.Delete)]
+        [ConnectAuthorize(PermissionTypes.Groups, FunctionPermissions.Delete)]
         [SwaggerResponse(HttpStatusCode.Created, typeof(GroupNoteView), Description = "On success, return group note")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid device group id.")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -216,7 +216,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="noteView">The note view.</param>
         /// <returns>IActionResult</returns>
         [Route("api/notes/{deviceNoteId:int}/device")]
-        [ConnectAuthorize(PermissionTypes.MANAGEMENT_AND_MONITORING, FunctionPermissions.Delete)]
+        [ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Delete)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(DeviceNoteView), Description = "On success, return updated device note")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid device note id.")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -238,7 +238,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="noteView">The note view.</param>
         /// <returns>IActionResult</returns>
         [Route("api/notes/{groupNoteId:int}/group")]
-        [ConnectAuthorize(PermissionTypes.DEVICE_GROUP_AND_GROUP_QUERIES, FunctionPermissions.Delete)]
+        [ConnectAuthorize(PermissionTypes.Groups, FunctionPermissions.Delete)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(GroupNoteView), Description = "On success, return updated device group note")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid device group note id.")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]

@@ -35,7 +35,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 		/// Reading the full adapter list takes both the Device and the DeviceAssignment read
 		/// permissions given here.
 		/// </summary>
-		[ConnectAuthorize(PermissionTypes.Device, FunctionPermissions.Read, PermissionTypes.DeviceAssignment, FunctionPermissions.Read)]
+		[ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Read, PermissionTypes.Protocols, FunctionPermissions.Read)]
 		[SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<ProtocolAdapterView>), Description = "On success, return list of protocol adapters")]
 		[SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
 		[Route("api/protocol-adapters")]
@@ -49,7 +49,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 			return ProtocolAdaptersService.GetAllProtocolAdapters();
 		}
 
-		[ConnectAuthorize(PermissionTypes.Device, FunctionPermissions.Read, PermissionTypes.DeviceAssignment, FunctionPermissions.Read)]
+		[ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Read, PermissionTypes.Protocols, FunctionPermissions.Read)]
 		[SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<ProtocolAdapterClusterStructureView>), Description = "On success, return list of protocol adapters")]
 		[SwaggerResponse(HttpStatusCode.BadRequest, typeof(IEnumerable<ProtocolAdapterClusterStructureView>), Description = "Invalid item query")]
 		[SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -66,7 +66,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 			return response;
 		}
 
-		[ConnectAuthorize(PermissionTypes.Device, FunctionPermissions.Read)]
+		[ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Read)]
 		[SwaggerResponse(HttpStatusCode.OK, typeof(ProtocolAdapterView), Description = "On success, return protocol adapter")]
 		[SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid protocol adapter id.")]
 		[SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -77,7 +77,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 			return ProtocolAdaptersService.GetProtocolAdapterViewById(id);
 		}
 
-		[ConnectAuthorize(PermissionTypes.Device, FunctionPermissions.Add)]
+		[ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Create)]
 		[SwaggerResponse(HttpStatusCode.OK, typeof(ProtocolAdapterView), Description = "On success, return a clster Protocol Adapter")]
 		[SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
 		[Route("api/protocol-adapters/cluster")]
@@ -89,7 +89,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 			return await ProtocolAdaptersService.BuildClusterFromProtocolAdapterAsync(DatabaseContext, buildInfo.ProtocolAdapterSourceId).ConfigureAwait(false);
 		}
 
-		[ConnectAuthorize(PermissionTypes.Device, FunctionPermissions.Update)]
+		[ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Update)]
 		[SwaggerResponse(HttpStatusCode.OK, typeof(ProtocolAdapterView), Description = "On success, return new clster member")]
 		[SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid protocol adapter id.")]
 		[SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -105,7 +105,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 			return await ProtocolAdaptersService.AddClusterMemberAsync(DatabaseContext, id, memberInfo.InternalId).ConfigureAwait(false);
 		}
 
-		[ConnectAuthorize(PermissionTypes.Device, FunctionPermissions.Read)]
+		[ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Read)]
 		[SwaggerResponse(HttpStatusCode.OK, typeof(string), Description = "On success, return validation data serializad to string")]
 		[SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid protocol adapter id.")]
 		[SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -118,7 +118,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 			return await ProtocolAdaptersService.GetClusterValidationSerializedDataAsync(DatabaseContext, id).ConfigureAwait(false);
 		}
 
-		[ConnectAuthorize(PermissionTypes.Device, FunctionPermissions.Read)]
+		[ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Read)]
 		[SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<ProtocolView>), Description = "On success, return list of protocols")]
 		[SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid protocol adapter id.")]
 		[SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -129,7 +129,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 			return ProtocolAdaptersService.GetProtocolsViewsForProtocolAdapterId(id);
 		}
 
-		[ConnectAuthorize(PermissionTypes.Device, FunctionPermissions.Update)]
+		[ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Update)]
 		[SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
 		[SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid protocol adapter id.")]
 		[SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid name.")]
@@ -145,7 +145,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 			return Ok();
 		}
 
-		[ConnectAuthorize(PermissionTypes.Device, FunctionPermissions.Delete)]
+		[ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Delete)]
 		[SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
 		[SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "One of protocol adapter id is invalid")]
 		[SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "One of the protocol adapter is connected and annot be deleted")]
@@ -160,7 +160,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 			return Ok();
 		}
 
-		[ConnectAuthorize(PermissionTypes.Device, FunctionPermissions.Update)]
+		[ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Update)]
 		[SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
 		[SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid protocol instance id.")]
 		[SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid name.")]
@@ -176,7 +176,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 			return Ok();
 		}
 
-		[ConnectAuthorize(PermissionTypes.Device, FunctionPermissions.Read)]
+		[ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Read)]
 		[SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<ProtocolInstanceView>), Description = "On success, return list of Protocol Instances")]
 		[SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid protocol id.")]
 		[SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -192,7 +192,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 			return response;
 		}
 
-		[ConnectAuthorize(PermissionTypes.Device, FunctionPermissions.Read)]
+		[ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Read)]
 		[SwaggerResponse(HttpStatusCode.OK, typeof(Dictionary<string, HashSet<string>>), Description = "On success, return collection of unreachable protocol instance addresses, grouped by protocol ID")]
 		[SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid protocol adapter ID")]
 		[Route("api/protocol-adapters/{id:int}/instances/unreachable")]
@@ -206,7 +206,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 			return Ok(unreachableAddressesPerProtocol);
 		}
 
-		[ConnectAuthorize(PermissionTypes.Device, FunctionPermissions.Update)]
+		[ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Update)]
 		[SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
 		[SwaggerResponse(HttpStatusCode.Accepted, typeof(Dictionary<string, string>), Description = "On additional oauth workflow, return Accepted")]
 		[SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid input ids.")]
@@ -239,7 +239,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 			return Ok();
 		}
 
-		[ConnectAuthorize(PermissionTypes.Device, FunctionPermissions.Update)]
+		[ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Update)]
 		[SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
 		[SwaggerResponse(HttpStatusCode.Accepted, typeof(Dictionary<string, string>), Description = "On additional oauth workflow, return Accepted")]
 		[SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid input ids.")]
@@ -263,7 +263,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 			return Ok();
 		}
 
-		[ConnectAuthorize(PermissionTypes.Device, FunctionPermissions.Read)]
+		[ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Read)]
 		[SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<ActionFormView>), Description = "On success, return list of ActionFormView")]
 		[SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
 		[Route("api/protocol-adapters/actions")]
@@ -275,7 +275,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 			return ControllerResponseHelper.CreateResponse(Request, HttpStatusCode.OK, result);
 		}
 
-		[ConnectAuthorize(PermissionTypes.Device, FunctionPermissions.Update)]
+		[ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Update)]
 		[SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
 		[SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid input ids.")]
 		[SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid input parameters.")]

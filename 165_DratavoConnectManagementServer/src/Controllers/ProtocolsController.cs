@@ -24,7 +24,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
     /// Kept for existing clients on both the unversioned and v1 routes; new callers should combine
     /// GetProtocols and GetProtocolInstances.
     /// </summary>
-    [ConnectAuthorize(PermissionTypes.Permanent, FunctionPermissions.Instrument)]
+    [ConnectAuthorize(PermissionTypes.Protocols, FunctionPermissions.Read)]
     [SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<WebEntities.ProtocolEntities.ProtocolInfoView>),
       Description = "On success, return list of protocolInfo")]
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -41,7 +41,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
     /// <summary>
     ///   Returns a list of all available protocol actions
     /// </summary>
-    [ConnectAuthorize(PermissionTypes.Permanent, FunctionPermissions.Instrument)]
+    [ConnectAuthorize(PermissionTypes.Protocols, FunctionPermissions.Read)]
     [SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<ProtocolActionsView>),
       Description = "On success, return list of actions by protocol")]
     [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "No protocols found.")]
@@ -58,7 +58,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
     /// <summary>
     ///   Returns a list of actions for a specified protocol
     /// </summary>
-    [ConnectAuthorize(PermissionTypes.Permanent, FunctionPermissions.Instrument)]
+    [ConnectAuthorize(PermissionTypes.Protocols, FunctionPermissions.Read)]
     [SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<ActionFormView>),
       Description = "On success, return list of action")]
     [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid protocol id.")]
@@ -76,7 +76,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
     /// <summary>
     ///   Returns a list of protocols and its adapters
     /// </summary>
-    [ConnectAuthorize(PermissionTypes.Permanent, FunctionPermissions.Instrument)]
+    [ConnectAuthorize(PermissionTypes.Protocols, FunctionPermissions.Read)]
     [SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<WebEntities.ProtocolEntities.ProtocolAndAdapterInfoView>),
       Description = "On success, return list of protocols")]
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -93,7 +93,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
     /// Returns one page of configured instances for a protocol, selected by the paging fields of
     /// the query.
     /// </summary>
-    [ConnectAuthorize(PermissionTypes.Permanent, FunctionPermissions.Instrument)]
+    [ConnectAuthorize(PermissionTypes.Protocols, FunctionPermissions.Read)]
     [SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<WebEntities.ProtocolEntities.ProtocolInstanceView>),
       Description = "On success, return list of Protocol Instances")]
     [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid protocol id.")]
@@ -122,7 +122,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
     /// Runs an action on a protocol instance and returns an empty OK once the service call
     /// completes.
     /// </summary>
-    [ConnectAuthorize(PermissionTypes.Permanent, FunctionPermissions.InstrumentControl)]
+    [ConnectAuthorize(PermissionTypes.Protocols, FunctionPermissions.Create)]
     [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
     [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid protocol id.")]
     [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid input parameters.")]

@@ -87,7 +87,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 
         #region Api Methods
 
-        [ConnectAuthorize(PermissionTypes.Data, FunctionPermissions.Read)]
+        [ConnectAuthorize(PermissionTypes.Reports, FunctionPermissions.Read)]
         [Route("api/reports/historical-data")]
         [Route("api/v1/reports/historical-data")]
         [SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<HistoricalDataEntryView>), Description = "On success, return historical data entries")]
@@ -115,7 +115,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             return response;
         }
 
-        [ConnectAuthorize(PermissionTypes.Data, FunctionPermissions.Read)]
+        [ConnectAuthorize(PermissionTypes.Reports, FunctionPermissions.Read)]
         [Route("api/reports/property-history")]
         [SwaggerResponse(HttpStatusCode.OK, typeof(PropertyHistoryView), Description = "On success, return historical data entries")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid parameters.")]
@@ -141,7 +141,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             return Ok(result);
         }
 
-        [ConnectAuthorize(PermissionTypes.Data, FunctionPermissions.Write)]
+        [ConnectAuthorize(PermissionTypes.Reports, FunctionPermissions.Create)]
         [SwaggerResponse(HttpStatusCode.Created, typeof(SavedReportQueryView), Description = "On success, return addedReport")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid query parameters.")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -156,7 +156,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             return Created($"{"api/reports/report-info/"}{addedReport.ReportId}", addedReport);
         }
 
-        [ConnectAuthorize(PermissionTypes.Data, FunctionPermissions.Modify)]
+        [ConnectAuthorize(PermissionTypes.Reports, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid query parameters.")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -169,7 +169,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             return Ok();
         }
 
-        [ConnectAuthorize(PermissionTypes.Data, FunctionPermissions.Delete)]
+        [ConnectAuthorize(PermissionTypes.Reports, FunctionPermissions.Delete)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid report id.")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -184,7 +184,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             return Ok();
         }
 
-        [ConnectAuthorize(PermissionTypes.Data, FunctionPermissions.Read)]
+        [ConnectAuthorize(PermissionTypes.Reports, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<SavedReportQueryView>), Description = "On success, return OK")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/reports/report-info")]
@@ -203,7 +203,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             return response;
         }
 
-        [ConnectAuthorize(PermissionTypes.Data, FunctionPermissions.Read)]
+        [ConnectAuthorize(PermissionTypes.Reports, FunctionPermissions.Read)]
         [Route("api/reports/historical-data/doc")]
         [Route("api/v1/reports/historical-data/doc")]
         [SwaggerResponse(HttpStatusCode.OK, typeof(HttpResponseMessage), Description = "On success, return download pdf file")]
@@ -323,7 +323,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             }
         }
 
-        [ConnectAuthorize(PermissionTypes.Data, FunctionPermissions.Write)]
+        [ConnectAuthorize(PermissionTypes.Reports, FunctionPermissions.Create)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid report ids.")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid parameters.")]
@@ -337,7 +337,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             return Ok();
         }
 
-        [ConnectAuthorize(PermissionTypes.Data, FunctionPermissions.Modify)]
+        [ConnectAuthorize(PermissionTypes.Reports, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid report ids.")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid update parameters.")]
@@ -351,7 +351,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             return Ok();
         }
 
-        [ConnectAuthorize(PermissionTypes.Data, FunctionPermissions.Delete)]
+        [ConnectAuthorize(PermissionTypes.Reports, FunctionPermissions.Delete)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid report ids.")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -364,7 +364,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             return Ok();
         }
 
-        [ConnectAuthorize(PermissionTypes.Data, FunctionPermissions.Read)]
+        [ConnectAuthorize(PermissionTypes.Reports, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<ReportScheduleView>), Description = "On success, return OK")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/reports/report-schedules")]
@@ -375,7 +375,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             return Ok(reportSchedules);
         }
 
-        [ConnectAuthorize(PermissionTypes.Data, FunctionPermissions.Read)]
+        [ConnectAuthorize(PermissionTypes.Reports, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(ReportScheduleView), Description = "On success, return OK")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid report id.")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]

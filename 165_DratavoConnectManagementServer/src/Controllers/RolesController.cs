@@ -48,7 +48,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         ///     returned
         /// </param>
         /// <returns>UsersRoleInfoView</returns>
-        [ConnectAuthorize(PermissionTypes.Users, FunctionPermissions.GET)]
+        [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(UsersRoleInfoView), Description = "On success, return list of user roles")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/roles")]
@@ -66,7 +66,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         ///     Create a new role <br />
         /// </summary>
         /// <returns>UserRoleView</returns>
-        [ConnectAuthorize(PermissionTypes.Users, FunctionPermissions.POST)]
+        [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Create)]
         [SwaggerResponse(HttpStatusCode.Created, typeof(UserRoleView), Description = "On success, return the new role")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Role exist error")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -90,7 +90,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="roleId">Role id</param>
         /// <param name="rolePermissions">Role permissions</param>
         /// <returns>UserRoleView</returns>
-        [ConnectAuthorize(PermissionTypes.Users, FunctionPermissions.PUT)]
+        [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(UserRoleView), Description = "On success, return OK")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid role")]
         [SwaggerResponse(HttpStatusCode.Forbidden, typeof(ErrorView), Description = "Role updating by this user is forbidden")]
@@ -114,7 +114,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <param name="roleId">Role id</param>
         /// <returns>Ok</returns>
-        [ConnectAuthorize(PermissionTypes.Users, FunctionPermissions.PUT)]
+        [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid role")]
         [SwaggerResponse(HttpStatusCode.Forbidden, typeof(ErrorView), Description = "Role deletion by this user is forbidden")]
@@ -137,7 +137,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="roleId">Role id</param>
         /// <param name="name">Role name</param>
         /// <returns>Ok</returns>
-        [ConnectAuthorize(PermissionTypes.Users, FunctionPermissions.PUT)]
+        [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid role")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]

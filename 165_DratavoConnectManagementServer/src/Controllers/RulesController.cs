@@ -35,7 +35,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <summary>
         /// Gets all rules. Only includes those rules of types that the authenticated user has permissions to view. e.g. if they only have permission to view enrollment rules, then these will be the only rules included.
         /// </summary>
-        [ConnectAuthorize(new[] { PermissionTypes.RulesCustomRule, PermissionTypes.RulesDeviceActionRule, PermissionTypes.RulesComplianceRule, PermissionTypes.RulesEnrollmentRule, PermissionTypes.RulesIndividualAutomationRule }, FunctionPermissions.Read)]
+        [ConnectAuthorize(new[] { PermissionTypes.DataCollectionRules, PermissionTypes.ActionRules, PermissionTypes.ComplianceRules, PermissionTypes.EnrollmentRules, PermissionTypes.AutomationRules }, FunctionPermissions.Read)]
         [Route("api/rules")]
         [SwaggerResponse(System.Net.HttpStatusCode.OK, typeof(IEnumerable<RuleView>), Description = "On success, return list of rules")]
         [SwaggerResponse(System.Net.HttpStatusCode.Forbidden, typeof(ErrorView), Description = "User does not have permission to read any rule types")]
@@ -94,7 +94,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <summary>
         /// Get a single rule wrapper containing a single concrete rule by rule id.
         /// </summary>
-        [ConnectAuthorize(new[] { PermissionTypes.RulesCustomRule, PermissionTypes.RulesDeviceActionRule, PermissionTypes.RulesComplianceRule, PermissionTypes.RulesEnrollmentRule, PermissionTypes.RulesIndividualAutomationRule }, FunctionPermissions.Read)]
+        [ConnectAuthorize(new[] { PermissionTypes.DataCollectionRules, PermissionTypes.ActionRules, PermissionTypes.ComplianceRules, PermissionTypes.EnrollmentRules, PermissionTypes.AutomationRules }, FunctionPermissions.Read)]
         [Route("api/rules/{ruleId:int}")]
         [SwaggerResponse(System.Net.HttpStatusCode.OK, typeof(InputRuleWrapperView), Description = "On success, return rule wrapper containing one of the concrete rules")]
         [SwaggerResponse(System.Net.HttpStatusCode.Forbidden, typeof(ErrorView), Description = "User does not have permission to read the rule type for the rule with the given ID")]
@@ -125,7 +125,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <summary>
         /// Get rules associated with a device.
         /// </summary>
-        [ConnectAuthorize(new[] { PermissionTypes.RulesCustomRule, PermissionTypes.RulesDeviceActionRule, PermissionTypes.RulesComplianceRule, PermissionTypes.RulesEnrollmentRule, PermissionTypes.RulesIndividualAutomationRule }, FunctionPermissions.Read)]
+        [ConnectAuthorize(new[] { PermissionTypes.DataCollectionRules, PermissionTypes.ActionRules, PermissionTypes.ComplianceRules, PermissionTypes.EnrollmentRules, PermissionTypes.AutomationRules }, FunctionPermissions.Read)]
         [Route("api/rules/devices")]
         [SwaggerResponse(System.Net.HttpStatusCode.OK, typeof(IEnumerable<RuleView>), Description = "On success, return list of rules")]
         [SwaggerResponse(System.Net.HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Null device id")]
@@ -147,7 +147,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <summary>
         /// Get rules associated with a device.
         /// </summary>
-        [ConnectAuthorize(new[] { PermissionTypes.RulesCustomRule, PermissionTypes.RulesDeviceActionRule, PermissionTypes.RulesComplianceRule, PermissionTypes.RulesEnrollmentRule, PermissionTypes.RulesIndividualAutomationRule }, FunctionPermissions.Read)]
+        [ConnectAuthorize(new[] { PermissionTypes.DataCollectionRules, PermissionTypes.ActionRules, PermissionTypes.ComplianceRules, PermissionTypes.EnrollmentRules, PermissionTypes.AutomationRules }, FunctionPermissions.Read)]
         [Route("api/rules/device/{deviceId:int}")]
         [SwaggerResponse(System.Net.HttpStatusCode.OK, typeof(IEnumerable<RuleView>), Description = "On success, return list of rules")]
         [SwaggerResponse(System.Net.HttpStatusCode.Forbidden, typeof(ErrorView), Description = "User does not have permission to read any rule types")]
@@ -173,7 +173,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <summary>
         /// Get rules associated with a device group.
         /// </summary>
-        [ConnectAuthorize(new[] { PermissionTypes.RulesCustomRule, PermissionTypes.RulesDeviceActionRule, PermissionTypes.RulesComplianceRule, PermissionTypes.RulesEnrollmentRule, PermissionTypes.RulesIndividualAutomationRule }, FunctionPermissions.Read)]
+        [ConnectAuthorize(new[] { PermissionTypes.DataCollectionRules, PermissionTypes.ActionRules, PermissionTypes.ComplianceRules, PermissionTypes.EnrollmentRules, PermissionTypes.AutomationRules }, FunctionPermissions.Read)]
         [Route("api/rules/group/{groupId:int}")]
         [SwaggerResponse(System.Net.HttpStatusCode.OK, typeof(IEnumerable<RuleView>), Description = "On success, return list of rule view")]
         [SwaggerResponse(System.Net.HttpStatusCode.Forbidden, typeof(ErrorView), Description = "User does not have permission to read any rule types")]
@@ -195,7 +195,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <summary>
         /// Get rules associated with a device and rule type.
         /// </summary>
-        [ConnectAuthorize(new[] { PermissionTypes.RulesCustomRule, PermissionTypes.RulesDeviceActionRule, PermissionTypes.RulesComplianceRule, PermissionTypes.RulesEnrollmentRule, PermissionTypes.RulesIndividualAutomationRule }, FunctionPermissions.Read)]
+        [ConnectAuthorize(new[] { PermissionTypes.DataCollectionRules, PermissionTypes.ActionRules, PermissionTypes.ComplianceRules, PermissionTypes.EnrollmentRules, PermissionTypes.AutomationRules }, FunctionPermissions.Read)]
         [Route("api/rules/device/{deviceId:int}/type/{ruleType:int}")]
         [SwaggerResponse(System.Net.HttpStatusCode.OK, typeof(IEnumerable<RuleView>), Description = "On success, return OK")]
         [SwaggerResponse(System.Net.HttpStatusCode.Forbidden, typeof(ErrorView), Description = "User does not have permission to read the given rule type")]
@@ -218,7 +218,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <summary>
         /// Get device rules associated with a device group.
         /// </summary>
-        [ConnectAuthorize(new[] { PermissionTypes.RulesCustomRule, PermissionTypes.RulesDeviceActionRule, PermissionTypes.RulesComplianceRule, PermissionTypes.RulesEnrollmentRule, PermissionTypes.RulesIndividualAutomationRule }, FunctionPermissions.Read)]
+        [ConnectAuthorize(new[] { PermissionTypes.DataCollectionRules, PermissionTypes.ActionRules, PermissionTypes.ComplianceRules, PermissionTypes.EnrollmentRules, PermissionTypes.AutomationRules }, FunctionPermissions.Read)]
         [Route("api/rules/group/{groupId:int}/device-rules")]
         [SwaggerResponse(System.Net.HttpStatusCode.OK, typeof(IEnumerable<RuleView>), Description = "On success, return list of rules.")]
         [SwaggerResponse(System.Net.HttpStatusCode.Forbidden, typeof(ErrorView), Description = "User does not have permission to read any rule types")]
@@ -231,7 +231,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             return Ok(deviceRules);
         }
 
-        [ConnectAuthorize(new[] { PermissionTypes.RulesCustomRule, PermissionTypes.RulesDeviceActionRule, PermissionTypes.RulesComplianceRule, PermissionTypes.RulesEnrollmentRule, PermissionTypes.RulesIndividualAutomationRule }, FunctionPermissions.Read)]
+        [ConnectAuthorize(new[] { PermissionTypes.DataCollectionRules, PermissionTypes.ActionRules, PermissionTypes.ComplianceRules, PermissionTypes.EnrollmentRules, PermissionTypes.AutomationRules }, FunctionPermissions.Read)]
         [Route("api/rules/query")]
         [SwaggerResponse(System.Net.HttpStatusCode.OK, typeof(IEnumerable<RuleView>), Description = "On success, return list of rules")]
         [SwaggerResponse(System.Net.HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Null ids")]
@@ -259,7 +259,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 
         #region Creating A New Rule
 
-        [ConnectAuthorize(new[] { PermissionTypes.RulesCustomRule, PermissionTypes.RulesDeviceActionRule }, FunctionPermissions.Create)]
+        [ConnectAuthorize(new[] { PermissionTypes.DataCollectionRules, PermissionTypes.ActionRules }, FunctionPermissions.Create)]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.OK, null, Description = "Return OK on success")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.Forbidden, typeof(ErrorView), Description = "User does not have permission to execute one of the rule's device actions, or the user does not have permission to update the rule type.")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid rule syntax.")]
@@ -284,7 +284,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             }
         }
 
-        [ConnectAuthorize(PermissionTypes.RulesIndividualAutomationRule, FunctionPermissions.Create)]
+        [ConnectAuthorize(PermissionTypes.AutomationRules, FunctionPermissions.Create)]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.OK, null, Description = "Return OK on success")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.Forbidden, typeof(ErrorView), Description = "User does not have permission to execute one of the rule's device actions, or the user does not have permission to update the rule type.")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid rule syntax.")]
@@ -307,8 +307,8 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             }
         }
 
-        [ConnectAuthorize(PermissionTypes.RulesEnrollmentRule, FunctionPermissions.Create)]
-        [ConnectAuthorize(PermissionTypes.RulesEnableAutoEnrollment, FunctionPermissions.Create)]
+        [ConnectAuthorize(PermissionTypes.EnrollmentRules, FunctionPermissions.Create)]
+        [ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Create)]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.OK, null, Description = "Return OK on success")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.Forbidden, typeof(ErrorView), Description = "User does not have permission to execute one of the rule's device actions, or the user does not have permission to update the rule type.")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid rule syntax.")]
@@ -330,8 +330,8 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             return Ok();
         }
 
-        [ConnectAuthorize(PermissionTypes.RulesComplianceRule, FunctionPermissions.Create)]
-        [ConnectAuthorize(PermissionTypes.RulesEnableAutoEnrollment, FunctionPermissions.Create)]
+        [ConnectAuthorize(PermissionTypes.ComplianceRules, FunctionPermissions.Create)]
+        [ConnectAuthorize(PermissionTypes.Devices, FunctionPermissions.Create)]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.OK, typeof(int), Description = "Return OK on success")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.Forbidden, typeof(ErrorView), Description = "User does not have permission to execute one of the rule's device actions, or the user does not have permission to update the rule type.")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid rule syntax.")]
@@ -371,7 +371,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [Route("api/rules/{ruleId:int}")]
         [HttpPut]
         [DbContextTransactionFilter]
-        [ConnectAuthorize(new[] { PermissionTypes.RulesCustomRule, PermissionTypes.RulesDeviceActionRule, PermissionTypes.RulesComplianceRule, PermissionTypes.RulesEnrollmentRule, PermissionTypes.RulesIndividualAutomationRule }, FunctionPermissions.Update)]
+        [ConnectAuthorize(new[] { PermissionTypes.DataCollectionRules, PermissionTypes.ActionRules, PermissionTypes.ComplianceRules, PermissionTypes.EnrollmentRules, PermissionTypes.AutomationRules }, FunctionPermissions.Update)]
         public async Task<IActionResult> UpdateRule([FromRoute] int ruleId, [FromBody] InputRuleWrapperView inputRule)
         {
             var rule = await RulesService.UpdateRuleAsync(DatabaseContext, ruleId, inputRule, TokenUser).ConfigureAwait(false);
@@ -392,7 +392,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [Route("api/rules/rename/{ruleId:int}")]
         [HttpPut]
         [DbContextTransactionFilter]
-        [ConnectAuthorize(new[] { PermissionTypes.RulesCustomRule, PermissionTypes.RulesDeviceActionRule, PermissionTypes.RulesComplianceRule, PermissionTypes.RulesEnrollmentRule, PermissionTypes.RulesIndividualAutomationRule }, FunctionPermissions.Update)]
+        [ConnectAuthorize(new[] { PermissionTypes.DataCollectionRules, PermissionTypes.ActionRules, PermissionTypes.ComplianceRules, PermissionTypes.EnrollmentRules, PermissionTypes.AutomationRules }, FunctionPermissions.Update)]
         public async Task<IActionResult> RenameRule(
             [FromRoute(Name = "ruleId")]int ruleId,
             [FromQuery(Name = "ruleName")]string ruleName,
@@ -405,7 +405,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <summary>
         /// Deletes the specified rules. The user must have permission to administer the rule type for each of the rules in the collection.
         /// </summary>
-        [ConnectAuthorize(new[] { PermissionTypes.RulesCustomRule, PermissionTypes.RulesDeviceActionRule, PermissionTypes.RulesComplianceRule, PermissionTypes.RulesEnrollmentRule, PermissionTypes.RulesIndividualAutomationRule }, FunctionPermissions.Administer)]
+        [ConnectAuthorize(new[] { PermissionTypes.DataCollectionRules, PermissionTypes.ActionRules, PermissionTypes.ComplianceRules, PermissionTypes.EnrollmentRules, PermissionTypes.AutomationRules }, FunctionPermissions.Delete)]
         [Route("api/rules")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.OK, null, Description = "Return OK on success")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.Forbidden, typeof(ErrorView), Description = "User does not have permission to update the given rule type")]
@@ -428,7 +428,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <summary>
         /// Suspends the given rule.
         /// </summary>
-        [ConnectAuthorize(new[] { PermissionTypes.RulesCustomRule, PermissionTypes.RulesDeviceActionRule, PermissionTypes.RulesComplianceRule, PermissionTypes.RulesEnrollmentRule, PermissionTypes.RulesIndividualAutomationRule }, FunctionPermissions.Update)]
+        [ConnectAuthorize(new[] { PermissionTypes.DataCollectionRules, PermissionTypes.ActionRules, PermissionTypes.ComplianceRules, PermissionTypes.EnrollmentRules, PermissionTypes.AutomationRules }, FunctionPermissions.Update)]
         [Route("api/rules/suspend/{ruleId:int}")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.OK, null, Description = "Return OK on success")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.Forbidden, typeof(ErrorView), Description = "User does not have permission to update the given rule type")]
@@ -447,7 +447,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <summary>
         /// Activates the given rule.
         /// </summary>
-        [ConnectAuthorize(new[] { PermissionTypes.RulesCustomRule, PermissionTypes.RulesDeviceActionRule, PermissionTypes.RulesComplianceRule, PermissionTypes.RulesEnrollmentRule, PermissionTypes.RulesIndividualAutomationRule }, FunctionPermissions.Update)]
+        [ConnectAuthorize(new[] { PermissionTypes.DataCollectionRules, PermissionTypes.ActionRules, PermissionTypes.ComplianceRules, PermissionTypes.EnrollmentRules, PermissionTypes.AutomationRules }, FunctionPermissions.Update)]
         [Route("api/rules/activate/{ruleId:int}")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.OK, null, Description = "Return OK on success")]
         [NSwag.Annotations.SwaggerResponse(System.Net.HttpStatusCode.Forbidden, typeof(ErrorView), Description = "User does not have permission to update the given rule type")]

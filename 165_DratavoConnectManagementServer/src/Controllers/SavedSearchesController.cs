@@ -60,7 +60,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/saved-search")]
         [HttpGet]
-        [ConnectAuthorize(PermissionTypes.NGSavedSearch, FunctionPermissions.Read)]
+        [ConnectAuthorize(PermissionTypes.SavedSearches, FunctionPermissions.Read)]
         public async Task<IActionResult> GetSavedSearchesAsync([FromQuery] SavedSearchType searchType, [FromQuery] int take = 100)
         {
             // The take value goes to the service unchanged; a caller who omits it gets 100, and
@@ -87,7 +87,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/saved-search")]
         [HttpPost]
-        [ConnectAuthorize(PermissionTypes.NGSavedSearch, FunctionPermissions.Add)]
+        [ConnectAuthorize(PermissionTypes.SavedSearches, FunctionPermissions.Create)]
         public async Task<IActionResult> CreateSavedSearchAsync([FromBody] InputSavedSearchView savedSearchView)
         {
             // The body goes to the service as bound, and no id is returned to the caller, so a
@@ -113,7 +113,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/saved-search/{Id:int}")]
         [HttpDelete]
-        [ConnectAuthorize(PermissionTypes.NGSavedSearch, FunctionPermissions.Delete)]
+        [ConnectAuthorize(PermissionTypes.SavedSearches, FunctionPermissions.Delete)]
         public async Task<IActionResult> DeleteSavedSearchAsync([FromRoute(Name = "Id")] int searchId)
         {
             // Only the route's integer id reaches the service; the route constraint {Id:int} means
@@ -141,7 +141,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/saved-search/{Id:int}")]
         [HttpPut]
-        [ConnectAuthorize(PermissionTypes.NGSavedSearch, FunctionPermissions.Edit)]
+        [ConnectAuthorize(PermissionTypes.SavedSearches, FunctionPermissions.Update)]
         public async Task<IActionResult> UpdateSavedSearchAsync([FromRoute(Name = "Id")] int searchId, [FromBody] InputSavedSearchView savedSearchView)
         {
             // The route id is passed separately from the body, so the id that is updated is the

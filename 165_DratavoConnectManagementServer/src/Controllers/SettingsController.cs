@@ -39,7 +39,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <returns>Returns the Database configuration.</returns>
         /// <exception cref="FailedServiceCallException">If the service call failed, or if a general server error occurs.</exception>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.View)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(DatabaseConfigView), Description = "On success, return config")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/settings/database")]
@@ -70,7 +70,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <returns>Returns the logging configuration.</returns>
         /// <exception cref="FailedServiceCallException">If the service call failed, or if a general server error occurs.</exception>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.View)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(LoggingConfigView), Description = "On success, return config")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Null or invalid input parameters")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -86,7 +86,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// Retrieve configuration data for syslog
         /// </summary>
         /// <returns>Returns syslog configuration.</returns>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.View)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(SyslogConfigView), Description = "On success, return config")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Null or invalid input parameters")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -120,7 +120,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="emailServerConfigView">The EmailServerConfigView object containing the email server configuration values.</param>
         /// <returns>Returns 200 (OK) on success.</returns>
         /// <exception cref="FailedServiceCallException">If the service call failed, or if a general server error occurs.</exception>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.Edit)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Config not found")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -139,7 +139,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="googleCloudPubSubConfigView">The GoogleCloudPubSubConfigView object containing the configuration.</param>
         /// <returns>Returns 200 (OK) on success.</returns>
         /// <exception cref="FailedServiceCallException">If the service call failed, or if a general server error occurs.</exception>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.Edit)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid config")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -157,7 +157,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="googleCloudPubSubConfigView">The GoogleCloudPubSubConfigView object containing the configuration.</param>
         /// <returns>Returns nothing on success and an Http BadRequest response if Test Failed.</returns>
         /// <exception cref="FailedServiceCallException">If the service call failed, or if a general server error occurs.</exception>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.Edit)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Credentials are invalid")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -175,7 +175,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="smsConfigView">The SMSConfigView object containing the SMS configuration values.</param>
         /// <returns>Returns 200 (OK) on success.</returns>
         /// <exception cref="FailedServiceCallException">If the service call failed, or if a general server error occurs.</exception>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.Edit)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Null SMSConfigView or Invalid email id in SmsConfigView")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -194,7 +194,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="text"></param>
         /// <returns>Returns 200 (OK) on success.</returns>
         /// <exception cref="FailedServiceCallException">If the service call failed, or if a general server error occurs.</exception>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.View)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "SMS is disabled.")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -220,7 +220,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="xsightConfigView">The XsightConfigView object containing the Xsight configuration values.</param>
         /// <returns>Returns 200 (OK) on success.</returns>
         /// <exception cref="FailedServiceCallException">If the service call failed, or if a general server error occurs.</exception>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.Edit)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Config not found")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -237,7 +237,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <param name="loggingConfig">The loggingConfig object containing the information to be updated.</param>
         /// <returns>Returns 200 (OK) on success.</returns>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.Edit)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Null or invalid input parameters")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -254,7 +254,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <param name="syslogConfig"> Containing the syslog configuration</param>
         /// <returns>Returns 200 (OK) on success.</returns>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.Edit)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Null or invalid input parameters")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -272,7 +272,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="syslogConfigView"></param>
         /// <returns>Returns 200 (OK) on success.</returns>
         /// <exception cref="FailedServiceCallException">If the service call failed, or if a general server error occurs.</exception>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.Create)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Create)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.OK, typeof(SyslogConfigView), Description = "On success, return config")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Null or invalid input parameters")]
@@ -291,7 +291,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="mobiControlConfig">The MobiControlConfigView object containing the MobiControl configuration values.</param>
         /// <returns>Returns 200 (OK) on success.</returns>
         /// <exception cref="FailedServiceCallException">If the service call failed, or if a general server error occurs.</exception>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.Edit)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Config not found")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -309,7 +309,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="snapConfig">The SnapConfigView object containing the SNAP configuration values.</param>
         /// <returns>Returns 200 (OK) on success.</returns>
         /// <exception cref="FailedServiceCallException">If the service call failed, or if a general server error occurs.</exception>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.Edit)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/settings/snap")]
@@ -326,7 +326,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="measurementSystemConfig">The MeasurementSystemConfigView object containing the measurement system configuration values.</param>
         /// <returns>Returns 200 (OK) on success.</returns>
         /// <exception cref="FailedServiceCallException">If the service call failed, or if a general server error occurs.</exception>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.Edit)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/settings/measurement-system")]
@@ -343,7 +343,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="transactionTimeoutConfig">The TransactionTimeoutConfigView object containing the transaction timeout configuration values.</param>
         /// <returns>Returns 200 (OK) on success.</returns>
         /// <exception cref="FailedServiceCallException">If the service call failed, or if a general server error occurs.</exception>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.Edit)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid input parameters")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -361,7 +361,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="transactionTimeoutConfig">The TransactionTimeoutConfigView object containing the metatransaction timeout configuration values.</param>
         /// <returns>Returns 200 (OK) on success.</returns>
         /// <exception cref="FailedServiceCallException">If the service call failed, or if a general server error occurs.</exception>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.Edit)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid input parameters")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -378,7 +378,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <returns>Returns the transaction timeout configuration</returns>
         /// <exception cref="FailedServiceCallException">If the service call failed, or if a general server error occurs.</exception>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.View)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(TransactionTimeoutConfigView), Description = "On success, return config")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Config not found")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -394,7 +394,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <returns>Returns the metatransaction timeout configuration.</returns>
         /// <exception cref="FailedServiceCallException">If the service call failed, or if a general server error occurs.</exception>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.View)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(TransactionTimeoutConfigView), Description = "On success, return config")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Config not found")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -411,7 +411,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="connectionPingIntervalConfig">The ConnectionPingIntervalConfigView object containing the connection ping interval configuration values.</param>
         /// <returns>Returns 200 (OK) on success.</returns>
         /// <exception cref="FailedServiceCallException">If the service call failed, or if a general server error occurs.</exception>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.Edit)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid input parameters")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -428,7 +428,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <returns>Returns the connection ping interval configuration</returns>
         /// <exception cref="FailedServiceCallException">If the service call failed, or if a general server error occurs.</exception>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.View)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.OK, typeof(ConnectionPingIntervalConfigView), Description = "On success, return config")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -445,7 +445,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="defaultRoleConfig">DefaultRoleConfigView with defaultRoleConfig.</param>
         /// <returns>Returns 200 (OK) on success.</returns>
         /// <exception cref="FailedServiceCallException">If the service call failed, or if a general server error occurs.</exception>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.Edit)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid input parameters")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -479,7 +479,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="uniqueGroupNamesConfig">UniqueGroupNamesConfigView with uniqueGroupNamesConfig.</param>
         /// <returns>Returns 200 (OK) on success.</returns>
         /// <exception cref="FailedServiceCallException">If the service call failed, or if a general server error occurs.</exception>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.Edit)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid input parameters")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -496,7 +496,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <returns>Returns the current default role id.</returns>
         /// <exception cref="FailedServiceCallException">If the service call failed, or if a general server error occurs.</exception>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.View)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(DefaultRoleConfigView), Description = "On success, return role id")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Config not found")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -513,7 +513,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="feLoginTimeoutConfigView">The FeLoginTimeoutConfigView object containing the FE timeout configuration values.</param>
         /// <returns>Returns 200 (OK) on success.</returns>
         /// <exception cref="FailedServiceCallException">If the service call failed, or if a general server error occurs.</exception>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.Edit)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid input parameters")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -530,7 +530,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <returns>Returns the database truncation configuration.</returns>
         /// <exception cref="FailedServiceCallException">If the service call failed, or if a general server error occurs.</exception>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.View)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(DatabaseTruncationConfigView), Description = "On success, return config")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Config not found")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Null or invalid input parameters")]
@@ -550,7 +550,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="skipSystemLogs">Indicates whether deletion of system logs to be skipped</param>
         /// <returns>Returns OK on success.</returns>
         /// <exception cref="FailedServiceCallException">If the service call failed, or if a general server error occurs.</exception>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.Edit)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Null input parameters")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -567,7 +567,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <returns>Returns the external permission cache lifetime configuration.</returns>
         /// <exception cref="FailedServiceCallException">If the service call failed, or if a general server error occurs.</exception>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.View)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(ExternalPermissionCacheLifetimeConfigView), Description = "On success, return config")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Config not found")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -585,7 +585,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="config">The config.</param>
         /// <returns>Returns OK on success.</returns>
         /// <exception cref="FailedServiceCallException">If the service call failed, or if a general server error occurs.</exception>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.Edit)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Null input parameters")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -620,7 +620,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="config">The config.</param>
         /// <returns>Returns OK on success.</returns>
         /// <exception cref="FailedServiceCallException">If the service call failed, or if a general server error occurs.</exception>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.Edit)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Null input parameters")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -652,7 +652,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="config">The config.</param>
         /// <returns>Returns OK on success.</returns>
         /// <exception cref="FailedServiceCallException">If the service call failed, or if a general server error occurs.</exception>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.Edit)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Null input parameters")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Config not found")]
@@ -672,7 +672,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="certFileDeleted">Flag to check if certificate file is deleted</param>
         /// <returns>Returns OK on success.</returns>
         /// <exception cref="FailedServiceCallException">If the service call failed, or if a general server error occurs.</exception>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.Edit)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Null or invalid input parameters")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -689,7 +689,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <returns>Returns OK on success.</returns>
         /// <exception cref="FailedServiceCallException">If the service call failed, or if a general server error occurs.</exception>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.Edit)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Certificate not found")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -738,7 +738,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="licenseNotificationConfigView">The LicenseNotificationConfigView object containing the notification configuration values.</param>
         /// <returns>Returns 200 (OK) on success.</returns>
         /// <exception cref="FailedServiceCallException">If the service call failed, or if a general server error occurs.</exception>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.Edit)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Null LicenseNotificationConfigView or invalid threshold count or invalid licenseNotificationTypeEnum")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Config not found")]
@@ -773,7 +773,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="globalProxyConfigView">The GlobalProxyConfigView object containing the global-proxy configuration values.</param>
         /// <returns>Returns 200 (OK) on success.</returns>
         /// <exception cref="FailedServiceCallException">If the service call failed, or if a general server error occurs.</exception>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.Edit)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Null or invalid input parameters")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Config not found")]
@@ -826,7 +826,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// values.</param>
         /// <returns>Returns 200 (OK) on success.</returns>
         /// <exception cref="FailedServiceCallException">If the service call failed, or if a general server error occurs.</exception>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.Edit)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Null or invalid input parameters")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Config not found")]
@@ -845,7 +845,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="testSlackConfigView">testSlackConfigView object with url and slackConfigView.</param>
         /// <returns>Returns 200 (OK) on success.</returns>
         /// <exception cref="FailedServiceCallException">If any validation fails</exception>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.View)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Null or invalid input parameters")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Config not found")]
@@ -864,7 +864,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="auditLogConfigView">The AuditLogConfigView object containing the configuration values.</param>
         /// <returns>Returns 200 (OK) on success.</returns>
         /// <exception cref="FailedServiceCallException">If the service call failed, or if a general server error occurs.</exception>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.Edit)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Null or invalid input parameters")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Config not found")]
@@ -883,7 +883,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="accessControlPolicyConfigView">Includes settings for Audit log Page</param>
         /// <returns>Returns 200 (OK) on success.</returns>
         /// <exception cref="FailedServiceCallException">If the service call failed, or if a general server error occurs.</exception>
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.Edit)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Null or invalid input parameters")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Config not found")]
@@ -903,7 +903,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <returns>Returns 200 (OK) on success.</returns>
         /// <exception cref="FailedServiceCallException">General Failure.</exception>
         [FeatureGate("DirectPrint")]
-        [ConnectAuthorize(PermissionTypes.SystemSetting, FunctionPermissions.Edit)]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Null or invalid input parameters")]
         [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Config not found")]

@@ -302,7 +302,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             null, Description = "Internal system errors.",
             Type = typeof(ErrorView))]
         [Route("api/stored-property/bulk-import-values"), HttpPost]
-        [ConnectAuthorize(PermissionTypes.ChangeGroupMembership, FunctionPermissions.Update)]
+        [ConnectAuthorize(PermissionTypes.Groups, FunctionPermissions.Update)]
         public async Task<IActionResult> BulkImportStoredPropertyDeviceTypeLevelValuesAsync(IFormFile file, CancellationToken cancellationToken)
         {
             // A file that fails validation still returns 200, with Success false and the reason in
@@ -340,8 +340,8 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             null, Description = "Internal system errors.",
             Type = typeof(ErrorView))]
         [Route("api/stored-property/bulk-import-group-values"), HttpPost]
-        [ConnectAuthorize(PermissionTypes.ManageGroups, FunctionPermissions.Update)]
-        [ConnectAuthorize(PermissionTypes.ChangeGroupMembership, FunctionPermissions.Update)]
+        [ConnectAuthorize(PermissionTypes.Groups, FunctionPermissions.Update)]
+        [ConnectAuthorize(PermissionTypes.Groups, FunctionPermissions.Update)]
         public async Task<IActionResult> BulkImportStoredPropertyGroupLevelValuesAsync(IFormFile file, CancellationToken cancellationToken)
         {
             // Invalid files produce a 200 with Success false, matching the device-type value
@@ -459,7 +459,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             Type = typeof(ErrorView))]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/stored-property/device-group-values"), HttpPost]
-        [ConnectAuthorize(PermissionTypes.ChangeGroupMembership, FunctionPermissions.Update)]
+        [ConnectAuthorize(PermissionTypes.Groups, FunctionPermissions.Update)]
         public async Task<IActionResult> UpsertDeviceGroupValuesAsync([FromBody] IReadOnlyList<StoredPropertyDeviceGroupValueView> values)
         {
             // The third argument is passed as false to the upsert.
@@ -478,7 +478,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             Type = typeof(ErrorView))]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/stored-property/device-group-values"), HttpDelete]
-        [ConnectAuthorize(PermissionTypes.ChangeGroupMembership, FunctionPermissions.Update)]
+        [ConnectAuthorize(PermissionTypes.Groups, FunctionPermissions.Update)]
         public async Task<IActionResult> DeleteDeviceGroupValuesAsync([FromBody] IReadOnlyList<StoredPropertyDeviceGroupView> ids)
         {
             // Delete runs first; the values returned afterwards come from the service cache for

@@ -157,10 +157,10 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [PublicApiMethod("cloud team")]
         [HttpGet]
         [ConnectAuthorize(
-            PermissionTypes.KeepAliveToken,
-            FunctionPermissions.View,
+            PermissionTypes.SystemHealth,
+            FunctionPermissions.Read,
             PermissionTypes.CertificateManagement,
-            FunctionPermissions.View)]
+            FunctionPermissions.Read)]
         public async Task<IEnumerable<HealthStatusView>> GetHealthCheckAsync()
         {
             var healthStatus = await ClusterOrchestrationService.GetHealthStatusAsync();
@@ -178,10 +178,10 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [PublicApiMethod("cloud team")]
         [HttpGet]
         [ConnectAuthorize(
-            PermissionTypes.KeepAliveToken,
-            FunctionPermissions.View,
+            PermissionTypes.SystemHealth,
+            FunctionPermissions.Read,
             PermissionTypes.CertificateManagement,
-            FunctionPermissions.View)]
+            FunctionPermissions.Read)]
         public async Task<IEnumerable<HealthStatusViewV2>> GetHealthCheckV2Async()
         {
             var healthStatus = await ClusterOrchestrationService.GetHealthStatusAsync();
@@ -199,10 +199,10 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [PublicApiMethod]
         [HttpGet]
         [ConnectAuthorize(
-            PermissionTypes.KeepAliveToken,
-            FunctionPermissions.View,
+            PermissionTypes.SystemHealth,
+            FunctionPermissions.Read,
             PermissionTypes.CertificateManagement,
-            FunctionPermissions.View)]
+            FunctionPermissions.Read)]
         public async Task<IEnumerable<HealthStatusViewV3>> GetHealthCheckV3Async()
         {
             var healthStatus = await ClusterOrchestrationService.GetHealthStatusAsync();
@@ -218,10 +218,10 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [Microsoft.AspNetCore.Mvc.Route("api/system/health-check")]
         [HttpPut]
         [ConnectAuthorize(
-            PermissionTypes.KeepAliveToken,
-            FunctionPermissions.View,
+            PermissionTypes.SystemHealth,
+            FunctionPermissions.Read,
             PermissionTypes.CertificateManagement,
-            FunctionPermissions.View)]
+            FunctionPermissions.Read)]
         public async Task<IActionResult> RunHealthCheckAsync()
         {
             await ClusterOrchestrationService.RunHealthCheckAsync();
@@ -620,8 +620,8 @@ namespace Dratavo.Connect.ManagementServer.Controllers
                 if (!LicenseDatabaseService.GetProductInformation(DatabaseContext).EulaAccepted)
                 {
                     Log.Error("EULA not accepted. Blocking IDPLogin API call.");
-                    FunctionPermissions eulaAdminPermission = permissionAccessMap[PermissionTypes.IdentityIntegration];
-                    if (eulaAdminPermission.HasFlag(FunctionPermissions.Create) || eulaAdminPermission.HasFlag(FunctionPermissions.Modify))
+                    FunctionPermissions eulaAdminPermission = permissionAccessMap[PermissionTypes.UserSecurity];
+                    if (eulaAdminPermission.HasFlag(FunctionPermissions.Create) || eulaAdminPermission.HasFlag(FunctionPermissions.Update))
                     {
                         Log.Debug("Redirecting admin to accept EULA");
                         string tmpDomainName = new Uri(UriHelper.GetDisplayUrl(Request)).GetLeftPart(UriPartial.Authority);
@@ -981,7 +981,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// Registers and saves new SAML settings as disabled.
         /// </summary>
         /// <returns></returns>
-        [ConnectAuthorize(PermissionTypes.IdentityIntegration, FunctionPermissions.Modify, PermissionTypes.ConnectUserManagement, FunctionPermissions.Modify)]
+        [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Update, PermissionTypes.UserSecurity, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "If the settings are invalid or the name is not unique")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -997,7 +997,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// Registers the Identity Server settings and saves them.
         /// </summary>
         /// <returns></returns>
-        [ConnectAuthorize(PermissionTypes.IdentityIntegration, FunctionPermissions.Modify)]
+        [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(string), Description = "Identity Settings")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Microsoft.AspNetCore.Mvc.Route("api/identitysettings")]
@@ -1012,7 +1012,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// Updates the details of saml settings.
         /// </summary>
         /// <returns></returns>
-        [ConnectAuthorize(PermissionTypes.IdentityIntegration, FunctionPermissions.Modify, PermissionTypes.ConnectUserManagement, FunctionPermissions.Modify)]
+        [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Update, PermissionTypes.UserSecurity, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid SAML settings Id")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -1029,7 +1029,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// Delete the details of saml settings and its corresponding certificates.
         /// </summary>
         /// <returns></returns>
-        [ConnectAuthorize(PermissionTypes.IdentityIntegration, FunctionPermissions.Delete, PermissionTypes.ConnectUserManagement, FunctionPermissions.Modify)]
+        [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Delete, PermissionTypes.UserSecurity, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid SAML settings Id")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -1047,7 +1047,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <param name="samlSettingsView"></param>
         /// <returns></returns>
-        [ConnectAuthorize(PermissionTypes.IdentityIntegration, FunctionPermissions.Modify, PermissionTypes.ConnectUserManagement, FunctionPermissions.Modify)]
+        [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Update, PermissionTypes.UserSecurity, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(SAMLSettingsView), Description = "Return the SAML settings view")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid SAML metadata URL")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -1064,7 +1064,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// </summary>
         /// <param name="samlSettingsView"></param>
         /// <returns></returns>
-        [ConnectAuthorize(PermissionTypes.IdentityIntegration, FunctionPermissions.Modify, PermissionTypes.ConnectUserManagement, FunctionPermissions.Modify)]
+        [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Update, PermissionTypes.UserSecurity, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(SAMLSettingsView), Description = "Return the SAML settings view")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid SAML metadata file")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -1524,7 +1524,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// Gets list of root certificates.
         /// </summary>
         /// <returns></returns>
-        [ConnectAuthorize(PermissionTypes.CertificateManagement, FunctionPermissions.View)]
+        [ConnectAuthorize(PermissionTypes.CertificateManagement, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<CertificateInfoView>),
             Description = "On success, return list of root certificates")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView),
@@ -1550,7 +1550,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// Creates and gets certificate for import on 3rd party machine.
         /// </summary>
         /// <returns></returns>
-        [ConnectAuthorize(PermissionTypes.CertificateManagement, FunctionPermissions.Modify)]
+        [ConnectAuthorize(PermissionTypes.CertificateManagement, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(HttpResponseMessage),
             Description = "On success, return certificate file")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView),
@@ -1606,7 +1606,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// Gets platform components with 3rd party certificates.
         /// </summary>
         /// <returns></returns>
-        [ConnectAuthorize(PermissionTypes.CertificateManagement, FunctionPermissions.View)]
+        [ConnectAuthorize(PermissionTypes.CertificateManagement, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(string[]),
             Description = "On success, return the list of components with 3rd party certificates")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView),
@@ -1631,7 +1631,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// Gets platform components with 3rd party certificates.
         /// </summary>
         /// <returns></returns>
-        [ConnectAuthorize(PermissionTypes.CertificateManagement, FunctionPermissions.View)]
+        [ConnectAuthorize(PermissionTypes.CertificateManagement, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(ComponentWithExternalCertificatesView),
             Description = "On success, return the list of components and corresponding third party certificates")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView),
@@ -1654,7 +1654,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// Gets if the system certificate update is running.
         /// </summary>
         /// <returns></returns>
-        [ConnectAuthorize(PermissionTypes.CertificateManagement, FunctionPermissions.View)]
+        [ConnectAuthorize(PermissionTypes.CertificateManagement, FunctionPermissions.Read)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(bool),
             Description = "On success, return flag indicating if system certificate update is running")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView),
@@ -1677,7 +1677,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// as a rule, clients do not expect actual deploy to success.
         /// </remarks>
         /// <returns></returns>
-        [ConnectAuthorize(PermissionTypes.CertificateManagement, FunctionPermissions.Modify)]
+        [ConnectAuthorize(PermissionTypes.CertificateManagement, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(CertificateItemValidationResult),
             Description = "On success, return ConnectCertificateDeployValidationResult")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView),
@@ -1702,7 +1702,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// as a rule, clients do not expect actual deploy to success.
         /// </remarks>
         /// <returns></returns>
-        [ConnectAuthorize(PermissionTypes.CertificateManagement, FunctionPermissions.Modify)]
+        [ConnectAuthorize(PermissionTypes.CertificateManagement, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(CertificateItemValidationResult),
             Description = "On success, return ConnectCertificateDeployValidationResult")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView),
@@ -1794,7 +1794,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// Store API call for the Connect UI to map SAML IDP group to Connect roles
         /// </summary>
         /// <returns></returns>
-        [ConnectAuthorize(PermissionTypes.IdentityIntegration, FunctionPermissions.Modify)]
+        [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, typeof(HttpResponseMessage), Description = "On success, return OK")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView),
             Description = "Invalid group")]
@@ -1932,7 +1932,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [Microsoft.AspNetCore.Mvc.Route("api/system/logging-service/address")]
         [SwaggerResponse(HttpStatusCode.OK, typeof(string), Description = "On success, returns current LS address")]
         [HttpGet]
-        [ConnectAuthorize(PermissionTypes.IdentityIntegration, FunctionPermissions.View)]
+        [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Read)]
         public async Task<IActionResult> GetLoggingServiceAddressAsync()
         {
             string lsAddress = MSParameterInfo.LoggingServiceAddress;

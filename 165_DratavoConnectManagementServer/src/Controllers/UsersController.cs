@@ -56,7 +56,7 @@ public class UsersController : BaseApiController
     /// <remarks>
     /// Permission required: <b>Manage Account / View</b>
     /// </remarks>
-    [ConnectAuthorize(PermissionTypes.ManageAccount, FunctionPermissions.View)]
+    [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Read)]
     [SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<UserView>), Description = "On success, return OK")]
     [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid query parameters.")]
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -106,7 +106,7 @@ public class UsersController : BaseApiController
     /// <remarks>
     /// Permission required: <b>Manage Account / Add</b>
     /// </remarks>
-    [ConnectAuthorize(PermissionTypes.ManageAccount, FunctionPermissions.Add)]
+    [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Create)]
     [SwaggerResponse(HttpStatusCode.Created, typeof(UserView), Description = "On success, return User View")]
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
     [HttpPost]
@@ -128,7 +128,7 @@ public class UsersController : BaseApiController
     /// <remarks>
     /// Permission required: <b>Manage Account / Edit</b>
     /// </remarks>
-    [ConnectAuthorize(PermissionTypes.ManageAccount, FunctionPermissions.Edit)]
+    [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Update)]
     [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
     [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid user id.")]
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -152,7 +152,7 @@ public class UsersController : BaseApiController
     /// <remarks>
     /// Permission required: <b>Manage Account / Edit</b>
     /// </remarks>
-    [ConnectAuthorize(PermissionTypes.ManageAccount, FunctionPermissions.Edit)]
+    [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Update)]
     [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
     [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid user id.")]
     [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid user info.")]
@@ -174,7 +174,7 @@ public class UsersController : BaseApiController
     /// <remarks>
     /// Permission required: <b>Manage Account / Edit</b>
     /// </remarks>
-    [ConnectAuthorize(PermissionTypes.ManageAccount, FunctionPermissions.Edit)]
+    [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Update)]
     [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
     [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid user id.")]
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -193,7 +193,7 @@ public class UsersController : BaseApiController
     /// Set the given user password without login.
     /// </summary>
     /// <param name="userView">the <see cref="UserView"/> object.</param>
-    [ConnectAuthorize(PermissionTypes.ManageAccount, FunctionPermissions.Edit)]
+    [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Update)]
     [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
     [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid user id.")]
     [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid password.")]
@@ -347,7 +347,7 @@ public class UsersController : BaseApiController
     /// Get User Data As CSV.
     /// </summary>
     /// <param name="userId">The <see cref="UserView"/> id.</param>
-    [ConnectAuthorize(PermissionTypes.ManageAccount, FunctionPermissions.View)]
+    [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Read)]
     [SwaggerResponse(HttpStatusCode.OK, typeof(HttpResponseMessage), Description = "On success, return download csv file")]
     [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid user id.")]
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
@@ -370,7 +370,7 @@ public class UsersController : BaseApiController
     /// Assigns admin role to the user for the given idp reference id.
     /// </summary>
     /// <param name="idpUserRefId">The user reference id provided by identity provider.</param>
-    [ConnectAuthorize(PermissionTypes.ManageIdentity, FunctionPermissions.Edit)]
+    [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Update)]
     [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
     [Route(ApiConstants.ApiRoute + "/" + ApiConstants.ApiUsersRoute + "/" + ApiConstants.ApiIdentityAdminRoute)]
@@ -394,7 +394,7 @@ public class UsersController : BaseApiController
     [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
     [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Bad request.")]
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
-    [ConnectAuthorize(PermissionTypes.ManageAccount, FunctionPermissions.Edit)]
+    [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Update)]
     [Route(ApiConstants.ApiRoute + "/" + ApiConstants.ApiUsersRoute + "/" + ApiConstants.ApiUpdateRoles)]
     [HttpPost]
     public async Task<IActionResult> UpdateRoles([FromBody] UpdateRolesView updateRolesView)
@@ -420,7 +420,7 @@ public class UsersController : BaseApiController
     /// <remarks>
     /// Permission required: <b>Manage Account / View</b>
     /// </remarks>
-    [ConnectAuthorize(PermissionTypes.ManageAccount, FunctionPermissions.View)]
+    [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Read)]
     [SwaggerResponse(HttpStatusCode.OK, typeof(IEnumerable<UserGroupView>), Description = "On success, return paginated groups")]
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
     [Route(ApiConstants.ApiRoute + "/" + ApiConstants.ApiUsersRoute + "/" + ApiConstants.ApiGroupsRoute)]
@@ -456,7 +456,7 @@ public class UsersController : BaseApiController
     [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
     [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid source or group already exist")]
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
-    [ConnectAuthorize(PermissionTypes.ManageAccount, FunctionPermissions.Add)]
+    [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Create)]
     [Route(ApiConstants.ApiRoute + "/" + ApiConstants.ApiUsersRoute + "/" + ApiConstants.ApiGroupsRoute)]
     [HttpPost]
     public async Task<IActionResult> CreateGroup([FromBody] UserGroupInputView input)
@@ -478,7 +478,7 @@ public class UsersController : BaseApiController
     [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
     [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Invalid source or group does not exist")]
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
-    [ConnectAuthorize(PermissionTypes.ManageAccount, FunctionPermissions.Edit)]
+    [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Update)]
     [Route(ApiConstants.ApiRoute + "/" + ApiConstants.ApiUsersRoute + "/" + ApiConstants.ApiGroupsRoute)]
     [HttpPut]
     public async Task<IActionResult> UpdateGroup([FromBody] UserGroupUpdateView input)
@@ -498,7 +498,7 @@ public class UsersController : BaseApiController
     [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
     [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "One of the groups is not supported for deletion")]
     [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
-    [ConnectAuthorize(PermissionTypes.ManageAccount, FunctionPermissions.Delete)]
+    [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Delete)]
     [Route(ApiConstants.ApiRoute + "/" + ApiConstants.ApiUsersRoute + "/" + ApiConstants.ApiGroupsRoute)]
     [HttpDelete]
     public async Task<IActionResult> DeleteGroups([FromBody] int[] groupIds)
@@ -516,7 +516,7 @@ public class UsersController : BaseApiController
     /// <remarks>
     /// Permission required: <b>Manage Account / Edit</b>
     /// </remarks>
-    [ConnectAuthorize(PermissionTypes.ManageAccount, FunctionPermissions.Edit)]
+    [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Update)]
     [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
     [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Missing user id parameter")]
     [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid user id.")]
@@ -539,7 +539,7 @@ public class UsersController : BaseApiController
     /// <remarks>
     /// Permission required: <b>Manage Account / Edit</b>
     /// </remarks>
-    [ConnectAuthorize(PermissionTypes.ManageAccount, FunctionPermissions.Edit)]
+    [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Update)]
     [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
     [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Missing user id parameter")]
     [SwaggerResponse(HttpStatusCode.NotFound, typeof(ErrorView), Description = "Invalid user id.")]

@@ -204,7 +204,7 @@ namespace Dratavo.Connect.ManagementServer.OwinMiddleware
 		{
 			// A null dictionary or a missing entry means no permission. Any level above None is
 			// enough.
-			return userPermissions != null && userPermissions.TryGetValue(DataStructures.Permissions.PermissionTypes.RemoteControl, out var permission) && permission > DataStructures.Permissions.FunctionPermissions.None;
+			return userPermissions != null && userPermissions.TryGetValue(DataStructures.Permissions.PermissionTypes.Devices, out var permission) && permission > DataStructures.Permissions.FunctionPermissions.None;
 		}
 	}
 }

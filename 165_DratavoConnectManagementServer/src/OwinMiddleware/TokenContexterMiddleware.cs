@@ -207,7 +207,7 @@ internal class TokenContexterMiddleware
                 tokenUser.Permissions = permissions.AsReadOnly();
                 tokenUser.AccessToAllActionsInAllGroups = gotAccessToAllfromPerms;
                 tokenUser.AccessToAllTypesInAllGroups = gotAccessToAllTypesfromPerms;
-                if (!tokenUser.Permissions.CheckPermission(PermissionTypes.DevicePage_Device_DataAccess_AllGroupsAccess))
+                if (!tokenUser.Permissions.CheckPermission(PermissionTypes.AccessToAllDeviceGroups))
                 {
                     tokenUser.RootDeviceTypeIds = SecurityDatabaseService.GetRootDeviceTypesByRoleIds(dbContext, tokenUser.SecurityRoleIds);
                     if (tokenUser.RootDeviceTypeIds.Count < 1)

@@ -42,7 +42,7 @@ public class ActionInputFileUpdater : IActionInputFileUpdater
     /// <summary>
     /// Checks if all Inputs with the File or 'FileStore' type are available.
     /// </summary>
-    public async Task<(ErrorCode? Code, string Details)> UpdateFileRelatedActionInputsCheckAvailabilityAsync(
+    public async Task<(ErrorCode? Error, string ErrorMessage)> UpdateFileRelatedActionInputsCheckAvailabilityAsync(
         Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action action)
     {
         if (action?.Inputs == null)

@@ -22,6 +22,7 @@ using Dratavo.Connect.ProtocolDefinitions.Models.Actions;
 using Dratavo.Connect.ProtocolDefinitions.Models.State;
 using Action = Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action;
 using UnauthorizedAccessException = Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions.UnauthorizedAccessException;
+using ArgSemanticType = Dratavo.Connect.SemanticEngine.Parser.ArgSemanticType;
 
 namespace Dratavo.Connect.ManagementServer.Services;
 

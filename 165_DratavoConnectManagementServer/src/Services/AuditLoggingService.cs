@@ -184,7 +184,7 @@ public partial class AuditLoggingService : IAuditLoggingService
         {
             // Group and device list permissions are skipped; group changes are logged through
             // SecurityRoleDeviceGroupsUpdated.
-            if (permission.Key is PermissionTypes.DeviceGroupList or PermissionTypes.DeviceList)
+            if (permission.Key is PermissionTypes.AccessToAllDeviceGroups or PermissionTypes.AccessToAllDeviceTypes)
             {
                 continue;
             }

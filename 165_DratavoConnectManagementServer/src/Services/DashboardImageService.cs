@@ -138,7 +138,7 @@ namespace Dratavo.Connect.ManagementServer.Services
         /// <summary>
         /// Get image content of a dashboard widget.
         /// </summary>
-        public async Task<(byte[] Content, string ContentType)> GetByIdAsync(ApplicationDbContext databaseContext, string contentId)
+        public async Task<(byte[], string)> GetByIdAsync(ApplicationDbContext databaseContext, string contentId)
         {
             ValidateContentId(contentId);
 

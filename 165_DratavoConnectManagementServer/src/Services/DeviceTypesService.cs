@@ -46,6 +46,7 @@ using SemanticEngineFactory = Dratavo.Connect.SemanticEngine.SemanticEngineFacto
 using TransactionDefinition = Dratavo.Connect.ProtocolDefinitions.Parser.Transaction;
 using Action = Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action;
 using System.Data.Common;
+using ProtocolDefinition = Dratavo.Connect.ManagementServer.Protocols.ProtocolDefinition;
 
 namespace Dratavo.Connect.ManagementServer.Services
 {

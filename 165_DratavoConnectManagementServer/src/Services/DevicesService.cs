@@ -476,7 +476,7 @@ namespace Dratavo.Connect.ManagementServer.Services
 
             bool IsDeviceReadable(int dId) =>
                 devicePermDictionary.TryGetValue(dId, out var permissionValues) &&
-                permissionValues.TryGetValue(PermissionTypes.DeviceGroup, out var permission) &&
+                permissionValues.TryGetValue(PermissionTypes.Devices, out var permission) &&
                 permission.CanRead();
 
             // When filterOutInaccessibleDevices is false, a device with no permission entry throws
@@ -509,10 +509,10 @@ namespace Dratavo.Connect.ManagementServer.Services
                         deviceProtocolInstance[device.ProtocolInstanceId],
                         deviceProtocolDefinition[device.ProtocolId],
                         null,
-                        GetDeviceFunctionalPermissions(device.Id, PermissionTypes.DeviceGroup),
-                        GetDeviceFunctionalPermissions(device.Id, PermissionTypes.DeviceCredentials),
-                        GetDeviceFunctionalPermissions(device.Id, PermissionTypes.DeviceAction),
-                        GetDeviceFunctionalPermissions(device.Id, PermissionTypes.Device)
+                        GetDeviceFunctionalPermissions(device.Id, PermissionTypes.Devices),
+                        GetDeviceFunctionalPermissions(device.Id, PermissionTypes.ConfigModify),
+                        GetDeviceFunctionalPermissions(device.Id, PermissionTypes.DeviceActionCertificateGenerateDeployOrRenew),
+                        GetDeviceFunctionalPermissions(device.Id, PermissionTypes.Devices)
                     )
                     let state = evaluateHideCondition && deviceStatePropIds == null
                         ? CacheManager.GetCacheManagerDevice().GetStateWithHideApplied(device.Id)
@@ -567,7 +567,7 @@ namespace Dratavo.Connect.ManagementServer.Services
 
             bool IsDeviceReadable(int dId) =>
                 devicePermDictionary.TryGetValue(dId, out var permissionValues) &&
-                permissionValues.TryGetValue(PermissionTypes.DeviceGroup, out var permission) &&
+                permissionValues.TryGetValue(PermissionTypes.Devices, out var permission) &&
                 permission.CanRead();
             foreach (var device in devices.Items)
             {
@@ -586,10 +586,10 @@ namespace Dratavo.Connect.ManagementServer.Services
                             deviceProtocolInstance[device.ProtocolInstanceId],
                             deviceProtocolDefinition[device.ProtocolId],
                             null,
-                            GetDeviceFunctionalPermissions(device.Id, PermissionTypes.DeviceGroup),
-                            GetDeviceFunctionalPermissions(device.Id, PermissionTypes.DeviceCredentials),
-                            GetDeviceFunctionalPermissions(device.Id, PermissionTypes.DeviceAction),
-                            GetDeviceFunctionalPermissions(device.Id, PermissionTypes.Device)
+                            GetDeviceFunctionalPermissions(device.Id, PermissionTypes.Devices),
+                            GetDeviceFunctionalPermissions(device.Id, PermissionTypes.ConfigModify),
+                            GetDeviceFunctionalPermissions(device.Id, PermissionTypes.DeviceActionCertificateGenerateDeployOrRenew),
+                            GetDeviceFunctionalPermissions(device.Id, PermissionTypes.Devices)
                         );
                     
                     if (!IsDeviceReadable(dId))
@@ -688,7 +688,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             => CacheManager.GetCacheManagerDevice().GetDeviceStateCopy(deviceId);
 
         /// <inheritdoc />
-        public async ValueTask<(PaginatedItems<UnapprovedDeviceView>, int totalCount)> GetUnApprovedDevices(
+        public async ValueTask<(PaginatedItems<UnapprovedDeviceView> Devices, int CountWithChildGroups)> GetUnApprovedDevices(
             ApplicationDbContext context, string query, string sortProperty, bool sortAsc, int skip, int take)
         {
             // The page count comes from the paged query. The second count is computed separately
@@ -707,7 +707,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             return (devicesPage, totalCount);
         }
 
-        public async ValueTask<(PaginatedItems<UnapprovedDeviceView>, int totalCount)> GetDeletedDevices(
+        public async ValueTask<(PaginatedItems<UnapprovedDeviceView> Devices, int CountWithChildGroups)> GetDeletedDevices(
             ApplicationDbContext context, string query, string sortProperty, bool sortAsc, int skip, int take)
         {
             var devices =
@@ -809,7 +809,7 @@ namespace Dratavo.Connect.ManagementServer.Services
                     certifiedDevice?.Image));
         }
 
-        public (byte[] data, string type, int carouselCount) GetDeviceCarouselImage(ApplicationDbContext context,
+        public (byte[], string, int) GetDeviceCarouselImage(ApplicationDbContext context,
             int deviceId, int index)
         {
             var certifiedDevice = LookupCertifiedDeviceView(context, deviceId);

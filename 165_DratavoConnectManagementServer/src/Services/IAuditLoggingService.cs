@@ -22,6 +22,7 @@ using Dratavo.Connect.ProtocolDefinitions.Models.Actions;
 using Dratavo.Connect.TransactionEngine.Communication;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Action = Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action;
 
 
 namespace Dratavo.Connect.ManagementServer.Services;

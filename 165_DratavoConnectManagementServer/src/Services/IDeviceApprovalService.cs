@@ -33,7 +33,7 @@ public interface IDeviceApprovalService
     /// </summary>
     /// <param name="context">Database object; will be used for save changes.</param>
     /// <param name="devices">A list of device identifiers which should be approved.</param>
-    public Task<(IDictionary<int, bool> assignedStages, bool hasSideEffects)> ApproveDevicesForEnrollmentRule(
+    public Task<(IDictionary<int, bool> approvalResults, bool deviceLimitReached)> ApproveDevicesForEnrollmentRule(
         ApplicationDbContext context,
         IEnumerable<IDevice> devices);
 }

@@ -28,7 +28,7 @@ public interface IDeviceGroupService
 
     DeviceGroupDetailedView GetDetailedDeviceGroupById(ApplicationDbContext dbContext, int groupId);
 
-    (PaginatedItems<DeviceGroupView>, bool hasMoreLevel2Groups) GetDeviceGroups(
+    (PaginatedItems<DeviceGroupView> DeviceGroupViews, bool FilteredByUserPermissions) GetDeviceGroups(
         ApplicationDbContext dbContext,
         string query,
         string sortProperty,

@@ -1,5 +1,6 @@
 using Dratavo.Connect.ManagementServer.DataStructures.Permissions;
 using Dratavo.Connect.ManagementServer.Utilities;
+using ExecutionContext = Dratavo.Connect.ManagementServer.Utilities.ExecutionContext;
 
 namespace Dratavo.Connect.ManagementServer.Services;
 

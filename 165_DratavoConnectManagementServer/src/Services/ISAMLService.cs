@@ -12,7 +12,7 @@ public interface ISAMLService
     /// <summary>
     /// Raised with the settings id and its new enabled state.
     /// </summary>
-    event EventHandler<(int samlSettingsId, bool enabled)> OnSamlIdentityProviderUpdated;
+    event EventHandler<(int samlSettingsId, bool isEnabled)> OnSamlIdentityProviderUpdated;
 
     Task<SAMLSettingsView> GetSamlSettingsAsync(ApplicationDbContext context, int samlSettingsId);
 

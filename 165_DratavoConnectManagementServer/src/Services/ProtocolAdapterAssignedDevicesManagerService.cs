@@ -158,7 +158,7 @@ public class ProtocolAdapterAssignedDevicesManagerService : IProtocolAdapterAssi
         }
     }
 
-    public async Task<(bool WasAssignedCorrectly, int ProtocolAdapterId)> TryGetProtocolAdapterAssignedToDeviceAsync(int clusterProtocolAdapterId, ComponentType clusterProtocolAdapterComponentType, string apiId, string apiInstanceAddress, string deviceInternalId, bool tryAssignDeviceIfNotCurrentlyAssigned = true)
+    public async Task<(bool deviceConfigured, int protocolAdapterId)> TryGetProtocolAdapterAssignedToDeviceAsync(int clusterProtocolAdapterId, ComponentType clusterProtocolAdapterComponentType, string apiId, string apiInstanceAddress, string deviceInternalId, bool tryAssignDeviceIfNotCurrentlyAssigned = true)
     {
         var protocolAdapterId = 0;
         var clusterInfo = GetClusterAssignedDeviceInfo(clusterProtocolAdapterId, clusterProtocolAdapterComponentType);

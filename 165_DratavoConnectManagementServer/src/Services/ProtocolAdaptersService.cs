@@ -36,6 +36,7 @@ using System.Reflection;
 using System.Text.Json;
 
 using Action = Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action;
+using ProtocolDefinition = Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities.ProtocolDefinition;
 
 /// <summary>
 ///     Implements service for configured protocol adapters.
@@ -867,7 +868,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
             throw new InvalidArgumentException(ErrorCode.ProtocolAdapterNameNotSpecified, "name");
         }
 
-        var (oldName, newName) = await ProtocolAdaptersDatabaseService.UpdateProtocolAdapterName(context, protocolAdapter.Id, name).ConfigureAwait(false);
+        var (newName, oldName) = await ProtocolAdaptersDatabaseService.UpdateProtocolAdapterName(context, protocolAdapter.Id, name).ConfigureAwait(false);
 
         ProtocolAdapterInMemoryService.UpdateProtocolAdapterName(protocolAdapter.Id, name);
 

@@ -138,11 +138,11 @@ public class SecurityService : ISecurityService
                         hasAccessToAllDevices = false;
                     }
 
-                    if (permission.PermissionType == PermissionTypes.HeatMapDeviceGroups)
+                    if (permission.PermissionType == PermissionTypes.AccessToAllDeviceGroups)
                     {
                         hasHeatmapDeviceGroupsReadPermission = FunctionPermissionsHelper.CanRead(permission.AccessLevel);
                     }
-                    if (permission.PermissionType == PermissionTypes.HeatMapDeviceTypes)
+                    if (permission.PermissionType == PermissionTypes.AccessToAllDeviceTypes)
                     {
                         hasHeatmapDeviceTypesReadPermission = FunctionPermissionsHelper.CanRead(permission.AccessLevel);
                     }
@@ -325,7 +325,7 @@ public class SecurityService : ISecurityService
         // and a caller without roles gets false.
         var userRoles = SecurityDatabaseService.GetRolesByUserId(context, userId);
         var roleIds = userRoles.Select(role => role.Id).ToList();
-        var rolePermissions = SecurityDatabaseService.GetPermissionsByRoleIdsAndPermissionType(context, roleIds, PermissionTypes.HeatMapDeviceGroups);
+        var rolePermissions = SecurityDatabaseService.GetPermissionsByRoleIdsAndPermissionType(context, roleIds, PermissionTypes.AccessToAllDeviceGroups);
 
         foreach (var rolePermission in rolePermissions)
         {
@@ -2352,12 +2352,12 @@ public class SecurityService : ISecurityService
         // A role restricted to specific device groups loses heatmap group access. Example:
         // DeviceGroupIds = [3] makes HeatMapDeviceGroups None, while [] or null makes it Full,
         // whatever the caller sent.
-        PermissionTypesHelper.SetPermission(permissionDict, PermissionTypes.HeatMapDeviceGroups,
-            deviceGroupsIsNotEmpty ? FunctionPermissions.None : FunctionPermissions.Full);
+        PermissionTypesHelper.SetPermission(permissionDict, PermissionTypes.AccessToAllDeviceGroups,
+            deviceGroupsIsNotEmpty ? FunctionPermissions.None : (FunctionPermissions.Create | FunctionPermissions.Read | FunctionPermissions.Update | FunctionPermissions.Delete));
 
         var deviceTypesIsNotEmpty = rolePermissions.DeviceTypeIds is { Count: > 0 };
-        PermissionTypesHelper.SetPermission(permissionDict, PermissionTypes.HeatMapDeviceTypes,
-            deviceTypesIsNotEmpty ? FunctionPermissions.None : FunctionPermissions.Full);
+        PermissionTypesHelper.SetPermission(permissionDict, PermissionTypes.AccessToAllDeviceTypes,
+            deviceTypesIsNotEmpty ? FunctionPermissions.None : (FunctionPermissions.Create | FunctionPermissions.Read | FunctionPermissions.Update | FunctionPermissions.Delete));
 
         // Write back whatever you modified
         foreach (var permission in rolePermissions.Permissions)
@@ -2399,8 +2399,8 @@ public class SecurityService : ISecurityService
         var hasAccessToAllDevices = PermissionTypesHelper.DeviceActionPermissions.All(x =>
             permissionDict.TryGetValue(x, out var functionPermissions) && functionPermissions.CanRead());
 
-        var hasHeatmapDeviceGroupsReadPermission = permissionDict.TryGetValue(PermissionTypes.HeatMapDeviceGroups, out var heatmapDeviceGroupsFunctionPermissions) && heatmapDeviceGroupsFunctionPermissions.CanRead();
-        var hasHeatmapDeviceTypesReadPermission = permissionDict.TryGetValue(PermissionTypes.HeatMapDeviceTypes, out var heatmapDeviceTypesFunctionPermissions) && heatmapDeviceTypesFunctionPermissions.CanRead();
+        var hasHeatmapDeviceGroupsReadPermission = permissionDict.TryGetValue(PermissionTypes.AccessToAllDeviceGroups, out var heatmapDeviceGroupsFunctionPermissions) && heatmapDeviceGroupsFunctionPermissions.CanRead();
+        var hasHeatmapDeviceTypesReadPermission = permissionDict.TryGetValue(PermissionTypes.AccessToAllDeviceTypes, out var heatmapDeviceTypesFunctionPermissions) && heatmapDeviceTypesFunctionPermissions.CanRead();
 
         var deviceGroupIsEmpty = !(hasHeatmapDeviceGroupsReadPermission && hasAccessToAllDevices);
         // This mirrors the role path exactly: type access depends on both heatmap group and

@@ -1017,7 +1017,7 @@ public class SettingsService : ISettingsService
         // the flag change has already been issued.
         SettingsDatabaseService.UpdateSetting(context, new AutoLogoutConfig() { Enabled = feLoginTimeoutConfigView.Enabled }, SettingsNames.AutoLogoutConfig);
         
-        (var previousExpiry, var newExpiry) = await OAuthApiDatabaseService.SetApiClientLoginTimeoutAsync(context, 
+        (var newExpiry, var previousExpiry) = await OAuthApiDatabaseService.SetApiClientLoginTimeoutAsync(context, 
             Common.Constants.Security.FeClientId, 
             feLoginTimeoutConfigView.TimeoutInMins)
             .ConfigureAwait(false);

@@ -1,5 +1,6 @@
 using Dratavo.Connect.ProtocolDefinitions.Models.Actions;
 using System.Collections.Generic;
+using Action = Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action;
 
 namespace Dratavo.Connect.ManagementServer.Utilities
 {

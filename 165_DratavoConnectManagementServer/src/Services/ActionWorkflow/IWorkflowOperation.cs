@@ -1,6 +1,7 @@
 using Dratavo.Connect.ManagementServer.Rules.Engine2;
 using Dratavo.Connect.ProtocolDefinitions.Models.Actions;
 using System.Diagnostics.CodeAnalysis;
+using Action = Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action;
 
 namespace Dratavo.Connect.ManagementServer.Services.ActionWorkflow;
 

@@ -1,5 +1,6 @@
 using Dratavo.Connect.ManagementServer.Rules.Engine2;
 using Dratavo.Connect.ProtocolDefinitions.Models.Actions;
+using Action = Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action;
 
 namespace Dratavo.Connect.ManagementServer.Services.ActionWorkflow;
 

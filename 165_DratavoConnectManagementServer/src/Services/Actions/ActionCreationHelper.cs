@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Action = Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action;
+using ActionInput = Dratavo.Connect.ProtocolDefinitions.Models.Actions.ActionInput;
 
 namespace Dratavo.Connect.ManagementServer.Services.Actions
 {

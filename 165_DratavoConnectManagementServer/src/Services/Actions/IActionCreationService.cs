@@ -2,6 +2,7 @@ using Dratavo.Connect.Common.ProcessingPriorities;
 using Dratavo.Connect.ProtocolDefinitions.Models.Actions;
 using Dratavo.Connect.SemanticEngine.Models.Operations;
 using System.Collections.Generic;
+using Action = Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action;
 
 namespace Dratavo.Connect.ManagementServer.Services.Actions;
 

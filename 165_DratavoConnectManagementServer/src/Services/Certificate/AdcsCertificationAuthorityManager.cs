@@ -510,7 +510,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
         }
 
         // retrieve the retry attempts and delay in seconds for SCEP
-        public (int retryAttempts, int retryDelayInSeconds) GetRetryInfo()
+        public (int RetryCount, int RetryInterval) GetRetryInfo()
         {
             // Without a SCEP configuration, (0, 0) means no retries and no delay.
             if(ScepConfiguration == null)

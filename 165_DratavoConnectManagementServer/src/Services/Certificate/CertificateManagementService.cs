@@ -363,7 +363,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
 
             var deviceIds = devicesByCertificate.SelectMany(cd => cd.Value).Distinct().ToList();
 
-            var devicePermissions = await UserRolesFilteringHelper.GetDevicePermissions(context, deviceIds, new PermissionTypes[] { PermissionTypes.Certificates });
+            var devicePermissions = await UserRolesFilteringHelper.GetDevicePermissions(context, deviceIds, new PermissionTypes[] { PermissionTypes.DeviceCertificates });
 
             // With no permission map, any certificate linked to at least one device can be
             // renewed. Certificates with no devices cannot.
@@ -378,7 +378,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             return certificateIds.ToDictionary(cId => cId,
                                                cId => devicesByCertificate.TryGetValue(cId, out var devices) &&
                                                       devices.Count > 0 &&
-                                                      devices.All(d => devicePermissions.TryGetValue(d, out var perms) && perms.CheckPermission(PermissionTypes.Certificates)));
+                                                      devices.All(d => devicePermissions.TryGetValue(d, out var perms) && perms.CheckPermission(PermissionTypes.DeviceCertificates)));
         }
         
         /// <inheritdoc />

@@ -22,6 +22,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
+using ArgSemanticType = Dratavo.Connect.SemanticEngine.Parser.ArgSemanticType;
 
 namespace Dratavo.Connect.ManagementServer.Services.Certificate;
 
@@ -377,7 +378,7 @@ public class CertificateTemplateService(
     }
 
     /// <summary> <inheritdoc cref="ICertificateTemplateService.GetCertificateTemplatesUsingCustomAttributesAsync"/> </summary>
-    public async Task<(int TotalCount, IList<CertificateTemplate> Items)> GetCertificateTemplatesUsingCustomAttributesAsync(
+    public async Task<(int totalCount, IList<CertificateTemplate> allMatchedCertTemplates)> GetCertificateTemplatesUsingCustomAttributesAsync(
         ApplicationDbContext context,
         List<string> customAttributes,
         int? take)

@@ -16,11 +16,11 @@ public static class DeviceCertificatesProcessingHelper
         int deviceId)
     {
         var permissions = await userRolesFilteringHelper
-            .GetDevicePermissions(context, new[] { deviceId }, [PermissionTypes.Deploy_Certificate]);
+            .GetDevicePermissions(context, new[] { deviceId }, [PermissionTypes.DeviceActionCertificateGenerateDeployOrRenew]);
 
         bool _;
         return permissions
-            .GetDeviceFunctionalPermissions(deviceId, PermissionTypes.Deploy_Certificate, out _)
+            .GetDeviceFunctionalPermissions(deviceId, PermissionTypes.DeviceActionCertificateGenerateDeployOrRenew, out _)
             .CanUpdate();
     }
 }

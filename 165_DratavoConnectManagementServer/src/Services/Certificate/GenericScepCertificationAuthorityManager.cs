@@ -128,7 +128,7 @@ public class GenericScepCertificationAuthorityManager : ICertificationAuthorityM
         return configuration.UseStaticChallenge ? configuration.StaticChallengeKey! : null;
     }
 
-    public (int RetryAttempts, int RetryDelayInSeconds) GetRetryInfo()
+    public (int RetryCount, int RetryInterval) GetRetryInfo()
     {
         return (
             configuration.RetryAttempts,

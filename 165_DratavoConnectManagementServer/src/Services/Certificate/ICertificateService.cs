@@ -50,7 +50,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
         /// <summary>
         /// A null component type in a pair is matched by thumbprint alone.
         /// </summary>
-        Task<List<ConnectCertificate>> UpdateIsActiveForAllConnectedCertificatesAsync(ApplicationDbContext context, List<(string thumbprint, ComponentType? componentType)> thumbprintList, bool activationStatus);
+        Task<List<ConnectCertificate>> UpdateIsActiveForAllConnectedCertificatesAsync(ApplicationDbContext context, List<(string thumbprint, ComponentType? component)> thumbprintList, bool activationStatus);
         Task<MemoryStream> GenerateRootCertificateAsync(ApplicationDbContext databaseContext, RootCertificateGenerateRequest generateRequest);
         Task<ComponentWithExternalCertificatesView> GetComponentsWithExternalCertificatesAsync(ApplicationDbContext databaseContext);
         Task<bool> DeployCertificatesFromRootAsync(ApplicationDbContext context, WebEntities.Certificates.ConnectCertificateDeployRequest deployRequest, int userId);

@@ -32,6 +32,6 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
 
         string GetPasswordChallenge();
 
-        (int MaxRenewalCount, int RetryCount) GetRetryInfo();
+        (int RetryCount, int RetryInterval) GetRetryInfo();
     }
 }

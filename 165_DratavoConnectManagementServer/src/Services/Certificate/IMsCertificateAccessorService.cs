@@ -29,7 +29,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
 		/// Returns the certificate and its private key as two separate certificate objects in one
 		/// tuple.
 		/// </summary>
-		public Task<(X509Certificate2 certificate, X509Certificate2 privateKey)> FetchClusterCertificates(string rootThumbprint, string componentId, X509KeyStorageFlags flags = X509KeyStorageFlags.DefaultKeySet);
+		public Task<(X509Certificate2? ServerCertificate, X509Certificate2? ClientCertificate)> FetchClusterCertificates(string rootThumbprint, string componentId, X509KeyStorageFlags flags = X509KeyStorageFlags.DefaultKeySet);
 
 		public Task<X509Certificate2> FetchMsApiTokenSignCertificateAsync();
 	}

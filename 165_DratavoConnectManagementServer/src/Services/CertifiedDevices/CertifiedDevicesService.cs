@@ -335,7 +335,7 @@ namespace Dratavo.Connect.ManagementServer.Services.CertifiedDevices
             await this.DeviceImagesDatabaseService.DeleteImageAsync(dbContext, deviceTypeId, contentId).ConfigureAwait(false);
         }
 
-        public (byte[] imageContent, string contentType) GetDeviceImage(int deviceTypeId, string modelName)
+        public (byte[] imageBuffer, string mimeType) GetDeviceImage(int deviceTypeId, string modelName)
         {
             var certifiedDevice = this.GetCertifiedDevice(deviceTypeId, modelName);
             // certifiedDevice cannot be null here, because GetCertifiedDevice throws instead, so
@@ -360,7 +360,7 @@ namespace Dratavo.Connect.ManagementServer.Services.CertifiedDevices
             return (Array.Empty<byte>(), "image/jpeg", 0);
         }
 
-        public async Task<(byte[] imageContent, string contentType)> GetDeviceCarouselImageFromIdAsync(ApplicationDbContext dbContext, int deviceTypeId, string contentId)
+        public async Task<(byte[] imageBuffer, string mimeType)> GetDeviceCarouselImageFromIdAsync(ApplicationDbContext dbContext, int deviceTypeId, string contentId)
         {
             this.ValidateDeviceTypeId(deviceTypeId);
             // A GUID content id refers to an uploaded image in the database. Any other string is

@@ -32,7 +32,7 @@ namespace Dratavo.Connect.ManagementServer.Services.CertifiedDevices
 		void LoadCertifiedDevices();
 		WebEntities.CertifiedDevices LoadCertifiedDevicesFromFile(string file);
 		(byte[] imageBuffer, string mimeType) GetDeviceImage(int deviceTypeId, string modelName);
-		(byte[] imageBuffer, string mimeType, int id) GetDeviceCarouselImage(int deviceTypeId, string modelName, int index);
+		(byte[] imageContent, string contentType, int collectionSize) GetDeviceCarouselImage(int deviceTypeId, string modelName, int index);
 		/// <summary>
 		/// Images are addressed by content id here, but by index in the carousel overload above.
 		/// </summary>

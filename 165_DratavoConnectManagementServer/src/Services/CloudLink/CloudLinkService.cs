@@ -106,7 +106,7 @@ namespace Dratavo.Connect.ManagementServer.Services.CloudLink
             {
                 new()
                 {
-                    PermissionType = PermissionTypes.AccessCloudLinkAgent,
+                    PermissionType = PermissionTypes.CloudLinkAgent,
                     Access = FunctionPermissionsHelper.All
                 }
             };

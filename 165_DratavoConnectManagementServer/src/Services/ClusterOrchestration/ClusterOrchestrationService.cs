@@ -362,7 +362,7 @@ public class ClusterOrchestrationService : IClusterOrchestrationService, IMessag
     /// Handles one message from another member and returns the reply (null means no reply) plus an
     /// action for the caller to take. The action is only ever set for an applied SyncAppSettings.
     /// </summary>
-    public async Task<(OrchestrationMessage response, OrchestrationResponseAction responseAction)> ProcessOrchestrationMessageAsync(OrchestrationMessage message)
+    public async Task<(OrchestrationMessage, OrchestrationResponseAction)> ProcessOrchestrationMessageAsync(OrchestrationMessage message)
     {
         var responseAction = OrchestrationResponseAction.None;
         OrchestrationMessage response;

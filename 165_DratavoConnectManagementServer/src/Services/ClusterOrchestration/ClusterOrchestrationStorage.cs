@@ -41,7 +41,7 @@ namespace Dratavo.Connect.ManagementServer.Services.ClusterOrchestration
             return msDbContextFactory.CreateNewApplicationDbContext();
         }
 
-        public async Task<(ClusterComponentInfo boss, bool hasActiveLock)> GetBossInfoAsync()
+        public async Task<(ClusterComponentInfo, bool)> GetBossInfoAsync()
         {
             using var context = msDbContextFactory.CreateNewApplicationDbContext();
             // The connection is opened by hand so the raw command below can run on the context's

@@ -10,6 +10,7 @@ using Dratavo.Connect.ManagementServer.Services.ClusterOrchestration;
 using Dratavo.Connect.ManagementServer.WebEntities.Settings;
 using Dratavo.Connect.TransactionEngine.Communication;
 using BrowserNotificationType = Dratavo.Connect.ManagementServer.WebEntities.BrowserNotificationType;
+using ProtocolDefinition = Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities.ProtocolDefinition;
 
 namespace Dratavo.Connect.ManagementServer.Services.Communication
 {

@@ -9,6 +9,7 @@ using Dratavo.Connect.ManagementServer.Services.ProtocolAdapters;
 using Dratavo.Connect.TransactionEngine.Communication;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using ProtocolDefinition = Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities.ProtocolDefinition;
 
 namespace Dratavo.Connect.ManagementServer.Services.Communication;
 

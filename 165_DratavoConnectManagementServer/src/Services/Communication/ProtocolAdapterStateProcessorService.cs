@@ -32,6 +32,7 @@ using Dratavo.Connect.Protocols.Utilities.PACommon;
 using Dratavo.Connect.TransactionEngine.Communication;
 using Dratavo.Connect.ProtocolDefinitions.Models.Actions;
 using InitializeProtocolMessage = Dratavo.Connect.Protocols.Utilities.PACommon.InitializeProtocolMessage;
+using ProtocolDefinition = Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities.ProtocolDefinition;
 
 namespace Dratavo.Connect.ManagementServer.Services.Communication
 {

@@ -465,7 +465,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Configuration
         }
 
         /// <inheritdoc />
-        public async Task<(int Total, List<ActionConfiguration> ActionConfigurations)> FetchActionConfigurationListByStoredPropertyIds(ApplicationDbContext context, List<string> actionIds, int? take)
+        public async Task<(int totalCount, List<ActionConfiguration> items)> FetchActionConfigurationListByStoredPropertyIds(ApplicationDbContext context, List<string> actionIds, int? take)
         {
             // The ids are matched as quoted substrings of the stored JSON text, for example
             // "\"Global_Reboot\"". This avoids matching ids that are prefixes of longer ids, but
@@ -489,7 +489,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Configuration
         }
 
         /// <inheritdoc />
-        public async Task<(int Total, Dictionary<int, string> IdNamePairs)> GetActionConfigurationsByGroupIdsAsync(ApplicationDbContext context, List<int> groupIds, int? take = null)
+        public async Task<(int totalCount, Dictionary<int, string> items)> GetActionConfigurationsByGroupIdsAsync(ApplicationDbContext context, List<int> groupIds, int? take = null)
         {
             // A substring prefilter narrows the rows before the JSON is parsed and checked
             // precisely.
@@ -1018,7 +1018,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Configuration
                 var rules = await RulesDatabaseService.FindLightByIdsAsync(context, rulesIds);
 
                 //Checking that the current user has permission to view all related rules.
-                if (rules.All(r => UserRolesFilteringHelper.CheckPermissionForRuleType(r.RuleType, FunctionPermissions.View)))
+                if (rules.All(r => UserRolesFilteringHelper.CheckPermissionForRuleType(r.RuleType, FunctionPermissions.Read)))
                 {
                     ruleIdToName = rules.ToDictionary(x => x.Id, x => x.Name);
                 }

@@ -80,7 +80,7 @@ public class DataReportingService : IDataReportingService
 
     private IAuxiliaryPropertiesHelperService AuxiliaryPropertiesHelperService { get; }
 
-    public async Task<(IList<HistoricalDataEntryView> Entries, long count)> GetHistoricalDataAsync(
+    public async Task<(IList<HistoricalDataEntryView>, long count)> GetHistoricalDataAsync(
         ApplicationDbContext context, HistoricalDataQueryView queryView, bool getCount, int? skip, int? take,
         CancellationToken cancellationToken = default)
     {
@@ -127,7 +127,7 @@ public class DataReportingService : IDataReportingService
         // Users without device-view permission get a group_name property on each row in its place.
         // It is built from the device's groups joined with ", ", or an empty string if the device
         // has none.
-        if (!UserRolesFilteringHelper.CheckPermission(PermissionTypes.DeviceView))
+        if (!UserRolesFilteringHelper.CheckPermission(PermissionTypes.DeviceActionNormal))
         {
             var deviceIds = historicalEntries.Select(d => d.DeviceId).ToList();
             if (deviceIds.Count > 0)
@@ -603,7 +603,7 @@ public class DataReportingService : IDataReportingService
         AuditLoggingService.ReportScheduleDeleted(reportSchedule.Id, reportSchedule, reportInfo.Name);
     }
 
-    public async Task<(int total, List<SavedReportQueryView>)> FetchSavedReportListByStoredPropertyIdsAsync(
+    public async Task<(int totalCount, List<SavedReportQueryView> items)> FetchSavedReportListByStoredPropertyIdsAsync(
         ApplicationDbContext context, List<string> propertyIds, int? take)
     {
         var (total, reports) = await SavedReportQueryDatabaseService
@@ -616,7 +616,7 @@ public class DataReportingService : IDataReportingService
         return (total, reportViews.ToList());
     }
 
-    public async Task<(int total, List<SavedReportQuery> reports)> FetchSavedReportListByGroupIdAsync(
+    public async Task<(int totalCount, List<SavedReportQuery> items)> FetchSavedReportListByGroupIdAsync(
         ApplicationDbContext context, List<int> groupIds, int? take)
     {
         return await SavedReportQueryDatabaseService.FetchSavedReportListByGroupIdsAsync(context, groupIds, take)

@@ -341,7 +341,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
         /// </summary>
         /// <param name="connectCertificate">ConnectCertificate</param>
         /// <returns>Tuple containing the certificate bytes and the decrypted password in plain text</returns>
-        public (byte[]? certificateData, string? certificatePassword) ExtractCertificateAndPasswordFromDbObject(
+        public (byte[] certificateFile, string certificatePassword) ExtractCertificateAndPasswordFromDbObject(
             ConnectCertificate connectCertificate)
         {
             Log.Debug(

@@ -112,7 +112,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
         }
 
 
-        public async Task<(CertificateTemplate updatedTemplate, CertificateTemplate oldTemplate)> UpdateCertificateTemplateAsync(
+        public async Task<(CertificateTemplate? template, CertificateTemplate? oldTemplate)> UpdateCertificateTemplateAsync(
             ApplicationDbContext context,
             CertificateTemplate certTemplate,
             int certTemplateId

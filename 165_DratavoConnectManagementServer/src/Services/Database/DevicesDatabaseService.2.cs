@@ -28,6 +28,7 @@ using SqExpress.Syntax.Type;
 using Dratavo.Connect.Common.Json;
 using Dratavo.Connect.ManagementServer.DataStructures.ManagementServerEntities;
 using Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions;
+using Device = Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities.Device;
 
 namespace Dratavo.Connect.ManagementServer.Services.Database
 {

@@ -358,7 +358,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
 
         #region HistoricalData
 
-        public async Task<(IEnumerable<CurrentDataModel> Data, long Count)> GetStateOfDevicesAsync(
+        public async Task<(IEnumerable<CurrentDataModel> DeviceStates, long TotalCount)> GetStateOfDevicesAsync(
             ApplicationDbContext context,
             HistoricalDataQueryView queryView,
             int? skip,

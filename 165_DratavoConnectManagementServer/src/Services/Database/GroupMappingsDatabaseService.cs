@@ -186,7 +186,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
         /// once. When take is set, Total is the full match count and Items holds at most take
         /// rules, with no ordering.
         /// </summary>
-        public async Task<(int Total, List<PropertyBasedGroupMaping> Items)> GetGroupMappingsByStoredPropertyIdsAsync(
+        public async Task<(int Count, List<PropertyBasedGroupMaping> Entities)> GetGroupMappingsByStoredPropertyIdsAsync(
             ApplicationDbContext context,
             List<int> ids,
             int? take = null)

@@ -14,7 +14,7 @@ public interface IActionConfigurationDatabaseService
     /// <summary>
     /// Returns both the previous and the updated entity so callers can compare them.
     /// </summary>
-    Task<(ActionConfiguration actionConfigurationOld, ActionConfiguration actionConfigurationNew)> UpdateActionConfigurationAsync(ApplicationDbContext dbContext, ActionConfiguration actionConfiguration);
+    Task<(ActionConfiguration? Updated, ActionConfiguration? Old)> UpdateActionConfigurationAsync(ApplicationDbContext dbContext, ActionConfiguration actionConfiguration);
     
     /// <summary>
     /// Returns the deleted entities.

@@ -33,7 +33,7 @@ public interface ICanvasDatabaseService
     /// Updates an existing <see cref="Canvas"/> in the database.
     /// Throws if the virtual board or query view are not found.
     /// </summary>
-    (Canvas oldCanvas, Canvas updatedCanvas) UpdateCanvas(ApplicationDbContext databaseContext, int canvasId, Canvas canvas);
+    (Canvas NewCanvas, Canvas OldCanvas) UpdateCanvas(ApplicationDbContext databaseContext, int canvasId, Canvas canvas);
     
     /// <summary>
     /// Gets a unique <see cref="Canvas"/> object from the database for the given device type.

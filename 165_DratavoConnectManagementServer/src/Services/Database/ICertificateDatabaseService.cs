@@ -214,7 +214,7 @@ public interface ICertificateDatabaseService
     /// <param name="thumbprintList">All the thumbprints connected with the root.</param>
     /// <param name="activationStatus">The activation status.</param>
     /// <returns>The list of connect certificates with Https type.</returns>
-    Task<List<ConnectCertificate>> UpdateIsActiveForAllConnectedCertificates(ApplicationDbContext context, List<(string, ComponentType?)> thumbprintList, bool activationStatus);
+    Task<List<ConnectCertificate>> UpdateIsActiveForAllConnectedCertificates(ApplicationDbContext context, List<(string thumbprint, ComponentType? componentType)> thumbprintList, bool activationStatus);
 
     /// <summary>
     /// Validate the linked certificates of the agent.

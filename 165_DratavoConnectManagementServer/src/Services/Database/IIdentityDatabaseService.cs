@@ -107,7 +107,7 @@ public interface IIdentityDatabaseService
     /// <param name="settingsId">Settings id.</param>
     /// <param name="settings">Updated settings.</param>
     /// <returns>The old and the updated settings.</returns>
-    public Task<(IdentitySettings Old, IdentitySettings Updated)> UpdateSettingsAsync(ApplicationDbContext dbContext,
+    public Task<(IdentitySettings settings, IdentitySettings oldValue)> UpdateSettingsAsync(ApplicationDbContext dbContext,
         IDPSource type, int settingsId, IdentitySettings settings);
 
     /// <summary>

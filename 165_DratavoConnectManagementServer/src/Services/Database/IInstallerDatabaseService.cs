@@ -14,7 +14,7 @@ public interface IInstallerDatabaseService
     /// </summary>
     InstallerPackage GetLatestInstallerFile(InstallerDbContext context, string runtimeIdentifier);
     Task<List<string>> GetAvailableRuntimeIdentifiersAsync(InstallerDbContext context);
-    Task<(string Type, string Hash)> GetInstallerFileTokenAndHashAsync(InstallerDbContext context, string runtimeIdentifier);
+    Task<(string Token, string Sha256Hash)> GetInstallerFileTokenAndHashAsync(InstallerDbContext context, string runtimeIdentifier);
     /// <summary>
     /// The key is returned encrypted and Base64 encoded, never in plain form.
     /// </summary>

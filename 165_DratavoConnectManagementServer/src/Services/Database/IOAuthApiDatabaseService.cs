@@ -36,14 +36,14 @@ public interface IOAuthApiDatabaseService
     /// <summary>
     /// Returns both the previous and the updated client, so callers can compare or log the change.
     /// </summary>
-    Task<(ApiClient previousApiClient, ApiClient updatedApiClient)> UpdateExternalApiClientAsync(ApplicationDbContext context, int apiClientId, ApiClientView apiClientView);
-    Task<(ApiClient previousApiClient, ApiClient updatedApiClient)> UpdateExternalApiClientDescriptionAsync(ApplicationDbContext context, int apiClientId, string description);
+    Task<(ApiClient apiClient, ApiClient oldValue)> UpdateExternalApiClientAsync(ApplicationDbContext context, int apiClientId, ApiClientView apiClientView);
+    Task<(ApiClient apiClient, ApiClient oldValue)> UpdateExternalApiClientDescriptionAsync(ApplicationDbContext context, int apiClientId, string description);
     PaginatedItems<ApiClient> GetExternalApiClients(ApplicationDbContext context, string sortProperty, bool sortAsc, int skip, int take);
     Task<ApiClient> EnableDisableExternalApiClientAsync(ApplicationDbContext context, int apiClientId, bool isEnabled);
 
     /// <summary>
     /// The timeout is in minutes; the result gives the old timeout and a user id.
     /// </summary>
-    Task<(int oldLoginTimeout, int userId)> SetApiClientLoginTimeoutAsync(ApplicationDbContext context, string apiClientName, int timeoutInMin);
+    Task<(int timeout, int oldValue)> SetApiClientLoginTimeoutAsync(ApplicationDbContext context, string apiClientName, int timeoutInMin);
     Task<int> GetApiClientLoginTimeoutAsync(ApplicationDbContext context, string apiClientName);
 }

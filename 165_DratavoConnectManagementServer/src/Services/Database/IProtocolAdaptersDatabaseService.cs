@@ -29,7 +29,7 @@ public interface IProtocolAdaptersDatabaseService
     /// <summary>
     /// Sets the protocol adapter name
     /// </summary>
-    Task<(string OldName, string NewName)> UpdateProtocolAdapterName(ApplicationDbContext context, int protocolAdapterId, string name);
+    Task<(string? NewName, string? OldName)> UpdateProtocolAdapterName(ApplicationDbContext context, int protocolAdapterId, string name);
 
     /// <summary>
     /// Updates protocol adapter cluster state.

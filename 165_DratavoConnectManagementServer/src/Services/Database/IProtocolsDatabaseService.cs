@@ -31,5 +31,5 @@ public interface IProtocolsDatabaseService
     /// <summary>
     /// Returns the protocol-to-type lookup.
     /// </summary>
-    ValueTask<Dictionary<(string ProtocolInternalId, int DeviceType), ProtocolLookup>> GetDeviceProtocolToInfoMap();
+    ValueTask<Dictionary<(string internalId, int protocolId), ProtocolLookup>> GetDeviceProtocolToInfoMap();
 }

@@ -12,8 +12,8 @@ public interface IRulesDatabaseService
 {
     void DeleteRules(ApplicationDbContext context, IEnumerable<int> ruleIds);
     Rule CreateRule(ApplicationDbContext context, string ruleName, string description, string ruleJson, RuleType type, int createdBy, bool isActive);
-    (Rule oldRule, Rule updatedRule) UpdateRule(ApplicationDbContext context, int ruleId, string ruleName, string description, string ruleJson, RuleType type, int createdBy);
-    (Rule oldRule, Rule updatedRule) UpdateNameDescriptionJson(ApplicationDbContext context, int ruleId, string ruleName, string description, string ruleJson);
+    (Rule updatedRule, Rule oldRule) UpdateRule(ApplicationDbContext context, int ruleId, string ruleName, string description, string ruleJson, RuleType type, int createdBy);
+    (Rule updatedRule, Rule oldRule) UpdateNameDescriptionJson(ApplicationDbContext context, int ruleId, string ruleName, string description, string ruleJson);
     Rule FindById(ApplicationDbContext context, int ruleId);
 
     /// <summary>

@@ -295,7 +295,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
             return removedSavedReportQueries;
         }
 
-        public async Task<(int Total, List<SavedReportQuery> Reports)> FetchSavedReportListByStoredPropertyIdsAsync(ApplicationDbContext context, List<string> propertyIds, int? take = null)
+        public async Task<(int TotalCount, List<SavedReportQuery> Reports)> FetchSavedReportListByStoredPropertyIdsAsync(ApplicationDbContext context, List<string> propertyIds, int? take = null)
         {
             // Matches by substring against the stored property id strings, so a report is returned
             // if any given id occurs in either its included or excluded string.
@@ -317,7 +317,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
             }
         }
 
-        public async Task<(int Total, List<SavedReportQuery> Reports)> FetchSavedReportListByGroupIdsAsync(ApplicationDbContext context, List<int> groupIds, int? take = null)
+        public async Task<(int TotalCount, List<SavedReportQuery> Reports)> FetchSavedReportListByGroupIdsAsync(ApplicationDbContext context, List<int> groupIds, int? take = null)
         {
             var totalReports = 0;
             var reportsList = new List<SavedReportQuery>();
@@ -361,7 +361,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
             return (totalReports, reportsList.DistinctBy(r => r.Id).ToList());
         }
 
-        public async Task<(int Total, List<SavedReportQuery> Reports)> FetchSavedReportListByDeviceIdsAsync(ApplicationDbContext context, IList<int> deviceIds, int? take = null)
+        public async Task<(int TotalCount, List<SavedReportQuery> Reports)> FetchSavedReportListByDeviceIdsAsync(ApplicationDbContext context, IList<int> deviceIds, int? take = null)
         {
             var totalReports = 0;
             var reportsList = new List<SavedReportQuery>();

@@ -48,7 +48,7 @@ public class SavedSearchesDatabaseService : ISavedSearchesDatabaseService
     /// <summary>
     /// <see cref="ISavedSearchesDatabaseService.UpdateSavedSearchAsync"/>
     /// </summary> 
-    public async Task<(SavedSearch existingSearchModal, SavedSearch updatedSearchModal)> UpdateSavedSearchAsync(ApplicationDbContext context, int searchId, string name, string queryJson, bool containsCA)
+    public async Task<(SavedSearch OldSearch, SavedSearch NewSearch)> UpdateSavedSearchAsync(ApplicationDbContext context, int searchId, string name, string queryJson, bool containsCA)
     {
         var existingSearch = await context.SavedSearches.FirstOrDefaultAsync(x => x.Id == searchId).ConfigureAwait(true);
 
@@ -93,7 +93,7 @@ public class SavedSearchesDatabaseService : ISavedSearchesDatabaseService
     /// <summary>
     /// <see cref="ISavedSearchesDatabaseService.GetSavedSearchesWithCustomAttrbuteAsync"/>
     /// </summary> 
-    public async Task<(int Total, List<SavedSearch> SavedSearches)> GetSavedSearchesWithCustomAttrbuteAsync(ApplicationDbContext databaseContext, int? take = null)
+    public async Task<(int totalCount, List<SavedSearch> savedSearch)> GetSavedSearchesWithCustomAttrbuteAsync(ApplicationDbContext databaseContext, int? take = null)
     {
         var savedSearchesQuery = databaseContext.SavedSearches
                                                 .Where(s => s.ContainsCustomAttribute == true)

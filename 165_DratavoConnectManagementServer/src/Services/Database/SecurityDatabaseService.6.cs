@@ -12,7 +12,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
 {
     public partial class SecurityDatabaseService : ISecurityDatabaseService
     {
-        public async Task<(IReadOnlyList<RolePermission> rolePermissions, IReadOnlyList<int> rolesDeviceGroups, IReadOnlyList<int> rolesDeviceTypes)> GetPermissionsByRoleIdAsync(ApplicationDbContext context, int roleId)
+        public async Task<(IReadOnlyList<RolePermission> Permissions, IReadOnlyList<int> DeviceGroupIds, IReadOnlyList<int> DeviceTypeIds)> GetPermissionsByRoleIdAsync(ApplicationDbContext context, int roleId)
         {
             // Three separate queries on the same context, awaited one after another, because a
             // context cannot run two queries at the same time.

@@ -45,7 +45,7 @@ namespace Dratavo.Connect.ManagementServer.Services.DeviceConnectionStatus
         /// </summary>
         /// <returns> A dictionary where the key is a tuple containing the protocol instance ID and device type,
         /// and the value is a list of device connection information for devices needing ping. </returns>
-        Dictionary<(int protocolInstanceId, string deviceTypeInternalId), List<DeviceConnectionInfo>> GetDevicesNeedingPing();
+        Dictionary<(int DeviceTypeId, string ProtocolDefinitionInternalId), List<DeviceConnectionInfo>> GetDevicesNeedingPing();
 
         /// <summary>
         /// This method is responsible to set the connection ping interval.

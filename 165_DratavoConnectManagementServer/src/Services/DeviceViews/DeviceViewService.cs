@@ -317,8 +317,8 @@ namespace Dratavo.Connect.ManagementServer.Services.DeviceViews
 
                 var adapter = this.ProtocolAdaptersService.GetProtocolAdapterById(device.ProtocolAdapterId);
                 var instance = this.ProtocolAdaptersService.GetProtocolInstanceById(device.ProtocolInstanceId);
-                var deviceViewPermissions = PermissionTypesHelper.GetDeviceFunctionalPermissions(devicePermDictionary, device.Id, PermissionTypes.DeviceView, out bool isDeviceViewEmpty);
-                var deviceActionsPermissions = PermissionTypesHelper.GetDeviceFunctionalPermissions(devicePermDictionary, device.Id, PermissionTypes.DeviceAction, out isDeviceViewEmpty);
+                var deviceViewPermissions = PermissionTypesHelper.GetDeviceFunctionalPermissions(devicePermDictionary, device.Id, PermissionTypes.DeviceActionNormal, out bool isDeviceViewEmpty);
+                var deviceActionsPermissions = PermissionTypesHelper.GetDeviceFunctionalPermissions(devicePermDictionary, device.Id, PermissionTypes.DeviceActionCertificateGenerateDeployOrRenew, out isDeviceViewEmpty);
 
                 // The whole request fails on the first device that is not accessible, even after
                 // its state has been processed.

@@ -15,6 +15,9 @@ using Dratavo.Connect.Directories.Schema;
 using Dratavo.Connect.Directories.Models;
 using Dratavo.Connect.ManagementServer.DataStructures.Settings.Directories;
 using Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions;
+using GroupPrincipal = Dratavo.Connect.Directories.Models.GroupPrincipal;
+using PrincipalBase = Dratavo.Connect.Directories.Models.PrincipalBase;
+using UserPrincipal = Dratavo.Connect.Directories.Models.UserPrincipal;
 
 namespace Dratavo.Connect.ManagementServer.Services.Ldap
 {

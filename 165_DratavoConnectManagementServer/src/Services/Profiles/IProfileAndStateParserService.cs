@@ -8,6 +8,7 @@ using Dratavo.Connect.ProtocolDefinitions.Models.Profile;
 using Dratavo.Connect.ProtocolDefinitions.Models.State;
 
 using System.Collections.Generic;
+using Action = Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action;
 
 namespace Dratavo.Connect.ManagementServer.Services.Profiles;
 

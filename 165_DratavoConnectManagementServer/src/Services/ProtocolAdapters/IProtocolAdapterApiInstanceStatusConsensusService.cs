@@ -4,6 +4,7 @@ using Dratavo.Connect.TransactionEngine.Communication;
 
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using ProtocolDefinition = Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities.ProtocolDefinition;
 
 namespace Dratavo.Connect.ManagementServer.Services.ProtocolAdapters;
 

@@ -3,6 +3,7 @@ using Dratavo.Connect.ManagementServer.Database;
 using Dratavo.Connect.TransactionEngine.Communication;
 
 using System.Threading.Tasks;
+using ProtocolDefinition = Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities.ProtocolDefinition;
 
 namespace Dratavo.Connect.ManagementServer.Services.ProtocolAdapters;
 

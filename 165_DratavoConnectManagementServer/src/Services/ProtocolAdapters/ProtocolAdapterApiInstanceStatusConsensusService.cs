@@ -7,6 +7,7 @@ using Dratavo.Connect.Common.Concurrency;
 using Dratavo.Connect.Common.Extensions;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
 using Dratavo.Connect.TransactionEngine.Communication;
+using ProtocolDefinition = Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities.ProtocolDefinition;
 
 namespace Dratavo.Connect.ManagementServer.Services.ProtocolAdapters;
 

@@ -1,4 +1,5 @@
 using Dratavo.Connect.ProtocolDefinitions.Models.Actions;
+using Action = Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action;
 
 namespace Dratavo.Connect.ManagementServer.Services.ProtocolAdapters;
 

@@ -9,6 +9,7 @@ using System.IO;
 
 using Device = Dratavo.Connect.ProtocolDefinitions.Parser.Device;
 using ProtocolDefinition = Dratavo.Connect.ManagementServer.Protocols.ProtocolDefinition;
+using ProtocolCredentialType = Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities.ProtocolCredentialType;
 
 namespace Dratavo.Connect.ManagementServer.Services.ProtocolDefinitions;
 

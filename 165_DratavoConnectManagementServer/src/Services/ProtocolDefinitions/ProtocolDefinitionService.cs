@@ -19,6 +19,9 @@ using Dratavo.Connect.ProtocolDefinitions.Models.Profile;
 using Dratavo.Connect.ProtocolDefinitions.Parser;
 using Dratavo.Connect.Protocols.Utilities.PADefinitions;
 using Dratavo.Connect.SemanticEngine;
+using Device = Dratavo.Connect.ProtocolDefinitions.Parser.Device;
+using ProtocolCredentialType = Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities.ProtocolCredentialType;
+using ProtocolDefinition = Dratavo.Connect.ManagementServer.Protocols.ProtocolDefinition;
 
 namespace Dratavo.Connect.ManagementServer.Services.ProtocolDefinitions
 {

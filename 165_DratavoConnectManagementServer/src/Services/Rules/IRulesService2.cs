@@ -13,6 +13,7 @@ using Dratavo.Connect.ManagementServer.Services.ActionWorkflow;
 using Dratavo.Connect.ManagementServer.Services.Configuration;
 using Dratavo.Connect.ManagementServer.WebEntities;
 using Dratavo.Connect.ManagementServer.WebEntities.RuleEntities;
+using Rule = Dratavo.Connect.ManagementServer.DataStructures.RuleEntities.Rule;
 
 namespace Dratavo.Connect.ManagementServer.Services.Rules
 {

@@ -189,8 +189,8 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
             // absent from the result.
             return new Dictionary<PermissionTypes, FunctionPermissions>
             {
-                { PermissionTypes.ScriptingPermissions, mergedPermissions.TryGetValue(PermissionTypes.ScriptingPermissions, out FunctionPermissions scriptingPermissions) ? scriptingPermissions : FunctionPermissions.View },
-                { PermissionTypes.ProfilePermissions, mergedPermissions.TryGetValue(PermissionTypes.ProfilePermissions, out FunctionPermissions profilePermissions) ? profilePermissions : FunctionPermissions.View }
+                { PermissionTypes.DeviceActionNormal, mergedPermissions.TryGetValue(PermissionTypes.DeviceActionNormal, out FunctionPermissions scriptingPermissions) ? scriptingPermissions : FunctionPermissions.Read },
+                { PermissionTypes.DeviceActionApplyConfiguration, mergedPermissions.TryGetValue(PermissionTypes.DeviceActionApplyConfiguration, out FunctionPermissions profilePermissions) ? profilePermissions : FunctionPermissions.Read }
             };
         }
 

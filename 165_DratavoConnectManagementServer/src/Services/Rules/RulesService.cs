@@ -1313,7 +1313,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
         {
             // The Permissions indexer throws if the user has no Scripts entry at all. Only the
             // Update flag is tested.
-            var permission = user.Permissions[PermissionTypes.Scripts];
+            var permission = user.Permissions[PermissionTypes.Devices];
             if (!permission.HasFlag(FunctionPermissions.Update))
             {
                 throw new InvalidArgumentException(

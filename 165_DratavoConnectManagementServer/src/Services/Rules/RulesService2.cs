@@ -701,7 +701,7 @@ public class RulesService2 : IRulesService2, IAsyncDisposable
     public async Task SetRuleActiveAsync(ApplicationDbContext context, int ruleId, bool isActive)
     {
         var rule = RulesDatabaseService.FindById(context, ruleId);
-        ThrowIfNoRuleTypePermissions(rule.RuleType, FunctionPermissions.Modify);
+        ThrowIfNoRuleTypePermissions(rule.RuleType, FunctionPermissions.Update);
 
         HashSet<int>? deviceIds = null;
         if (isActive)

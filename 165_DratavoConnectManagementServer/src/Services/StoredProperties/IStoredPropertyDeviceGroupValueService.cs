@@ -48,7 +48,7 @@ namespace Dratavo.Connect.ManagementServer.Services.StoredProperties
         /// Raised with tag and group pairs whose value changed; a null group id denotes a change
         /// not tied to one group.
         /// </summary>
-        event Action<IReadOnlyList<(string SemanticTagId, int? DeviceGroupId)>> OnGroupPropertyValueChanged;
+        event Action<IReadOnlyList<(string PropertyId, int? DeviceGroupId)>> OnGroupPropertyValueChanged;
 
         Task OnUpsertValuesCompleted(IReadOnlyList<StoredPropertyDeviceGroupValueView> values);
 

@@ -17,6 +17,7 @@ using SqExpress;
 using SqExpress.DataAccess;
 using SqExpress.Syntax.Names;
 using SqExpress.Syntax.Value;
+using Device = Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities.Device;
 
 namespace Dratavo.Connect.ManagementServer.Services.Database.Helpers;
 
@@ -31,7 +32,7 @@ public class UserRolesFilteringHelper : IUserRolesFilteringHelper
     public int? ContextUserId => ContextUser?.UserId;
 
     /// <summary>
-    /// Returns <c>null</c> if current user can view all devices (has no <see cref="PermissionTypes.ViewDevices"/> restrictions)
+    /// Returns <c>null</c> if current user can view all devices (has no <see cref="PermissionTypes.AccessToAllDeviceTypes"/> restrictions)
     /// or <see cref="OAuthHelpers.TokenUser.UserId"/> if view-permission is restricted.
     /// </summary>
     /// <remarks>Should be used only on DB-level.</remarks>
@@ -39,7 +40,7 @@ public class UserRolesFilteringHelper : IUserRolesFilteringHelper
         {
         SecurityRoleIds.Count: 1
         }
-        && CheckPermission(PermissionTypes.DeviceGroupAllDevice) && CheckPermission(PermissionTypes.ViewDevices)
+        && CheckPermission(PermissionTypes.AccessToAllDeviceGroups) && CheckPermission(PermissionTypes.AccessToAllDeviceTypes)
             ? null
             : ContextUser?.UserId;
 
@@ -426,7 +427,7 @@ public class UserRolesFilteringHelper : IUserRolesFilteringHelper
         var securityRoleDeviceGroups = AllTables.GetSecurityRoleDeviceGroups();
         var deviceGroupClosureTable = AllTables.GetDeviceGroupClosure();
         var rolePerms = AllTables.GetRolePermissions();
-        //The union of 'PermissionTypes.DeviceGroupAllDevice' with Every group being already handled by the 'Where' clause stops us 
+        //The union of 'PermissionTypes.AccessToAllDeviceGroups' with Every group being already handled by the 'Where' clause stops us 
         //retrieving more than is required (which would otherwise fail) if the user has access to all device groups
         var query =
             SqQueryBuilder
@@ -440,7 +441,7 @@ public class UserRolesFilteringHelper : IUserRolesFilteringHelper
                 .Where((rolePermissions.RoleId.In(ContextUser.SecurityRoleIds!))
                        & (SqQueryBuilder.Exists(SqQueryBuilder.SelectOne().From(rolePerms)
                                                               .Where((rolePerms.RoleId == rolePermissions.RoleId)
-                                                                     & (rolePerms.PermissionType == (int)PermissionTypes.DeviceGroupAllDevice)
+                                                                     & (rolePerms.PermissionType == (int)PermissionTypes.AccessToAllDeviceGroups)
                                                                      & (rolePerms.AccessLevel != (int)FunctionPermissions.None)))
                           | SqQueryBuilder.Exists(SqQueryBuilder.SelectOne().From(securityRoleDeviceGroups)
                                                                 .InnerJoin(deviceGroupClosureTable,
@@ -554,7 +555,7 @@ public class UserRolesFilteringHelper : IUserRolesFilteringHelper
     }
 
     /// <returns>null if no user is set to the context or all available permissions of the user.</returns>
-    public (AccessToDeviceGroups AccessDescriptor, IReadOnlyDictionary<PermissionTypes, FunctionPermissions>? Permissions)
+    public (AccessToDeviceGroups AccessToDeviceGroups, IReadOnlyDictionary<PermissionTypes, FunctionPermissions> Permissions)
         GetAllDeviceGroupsPermissions(ApplicationDbContext context)
     {
         var userRolesIds = ContextUser?.SecurityRoleIds;
@@ -708,7 +709,7 @@ public class UserRolesFilteringHelper : IUserRolesFilteringHelper
         // permissions derived from its semantic flags, which are checked against the dictionary
         // passed in.
         default:
-            if (!CheckPermission(PermissionTypes.AllDevices, FunctionPermissions.Execute))
+            if (!CheckPermission(PermissionTypes.Devices, FunctionPermissions.Create))
             {
                 return false;
             }
@@ -734,38 +735,38 @@ public class UserRolesFilteringHelper : IUserRolesFilteringHelper
         if ((actionSemanticType & ActionSemanticType.AffectsApplications) == ActionSemanticType.AffectsApplications)
         {
             genericSemanticTypeFound = true;
-            permissionTypes.Add(PermissionTypes.ApplicationControl);
+            permissionTypes.Add(PermissionTypes.DeviceActionProducesDataFile);
         }
 
         if (actionSemanticType.HasFlag(ActionSemanticType.CommunicationProfilesRelated) ||
             actionSemanticType.HasFlag(ActionSemanticType.DataProfileRelated))
         {
             genericSemanticTypeFound = true;
-            permissionTypes.Add(PermissionTypes.Configurations);
+            permissionTypes.Add(PermissionTypes.DeviceActionApplyConfiguration);
         }
 
         if (actionSemanticType.HasFlag(ActionSemanticType.FilesRelated))
         {
             genericSemanticTypeFound = true;
-            permissionTypes.Add(PermissionTypes.Files);
+            permissionTypes.Add(PermissionTypes.DeviceActionDownloadFile);
         }
 
         if (actionSemanticType.HasFlag(ActionSemanticType.SystemSettingsRelated))
         {
             genericSemanticTypeFound = true;
-            permissionTypes.Add(PermissionTypes.Settings);
+            permissionTypes.Add(PermissionTypes.DeviceActionCertificateGenerateDeployOrRenew);
         }
 
         if (actionSemanticType.HasFlag(ActionSemanticType.ThisMagmRelated))
         {
             genericSemanticTypeFound = true;
-            permissionTypes.Add(PermissionTypes.ThisManagementServer);
+            permissionTypes.Add(PermissionTypes.DeviceActionCheckIn);
         }
 
         //General console device control
         if (!genericSemanticTypeFound)
         {
-            permissionTypes.Add(PermissionTypes.PushScripts);
+            permissionTypes.Add(PermissionTypes.DeviceActionNormal);
         }
 
         return permissionTypes;
@@ -778,23 +779,23 @@ public class UserRolesFilteringHelper : IUserRolesFilteringHelper
         switch (ruleType)
         {
         case RuleType.Network:
-            permissionType = PermissionTypes.NetworkRules;
+            permissionType = PermissionTypes.EnrollmentRules;
 
             break;
         case RuleType.Device:
-            permissionType = PermissionTypes.DeviceRules;
+            permissionType = PermissionTypes.ActionRules;
 
             break;
         case RuleType.Location:
-            permissionType = PermissionTypes.LocationRules;
+            permissionType = PermissionTypes.DataCollectionRules;
 
             break;
         case RuleType.AppConfiguration:
-            permissionType = PermissionTypes.AppConfigRules;
+            permissionType = PermissionTypes.ComplianceRules;
 
             break;
         case RuleType.GroupConfiguration:
-            permissionType = PermissionTypes.GroupConfigRules;
+            permissionType = PermissionTypes.AutomationRules;
 
             break;
         default:
@@ -820,7 +821,7 @@ public class UserRolesFilteringHelper : IUserRolesFilteringHelper
             return Array.Empty<int>();
         }
 
-        if (PermissionTypesHelper.CheckPermission(ContextUser.Permissions, PermissionTypes.DeviceGroupAllDevice, null))
+        if (PermissionTypesHelper.CheckPermission(ContextUser.Permissions, PermissionTypes.AccessToAllDeviceGroups, null))
         {
             return Array.Empty<int>();
         }
@@ -865,7 +866,7 @@ public class UserRolesFilteringHelper : IUserRolesFilteringHelper
     private IReadOnlyDictionary<int, IReadOnlyDictionary<PermissionTypes, FunctionPermissions>> PostProcessDevicePermissions(
         IReadOnlyDictionary<int, IReadOnlyDictionary<PermissionTypes, FunctionPermissions>> devicePermissions)
     {
-        if (!CheckPermission(PermissionTypes.AllDevices, FunctionPermissions.Execute))
+        if (!CheckPermission(PermissionTypes.Devices, FunctionPermissions.Create))
         {
             foreach (var (id, permissions) in devicePermissions)
             {
@@ -909,7 +910,7 @@ public class UserRolesFilteringHelper : IUserRolesFilteringHelper
             return false;
         }
 
-        var applyAllDevices = CheckPermission(PermissionTypes.AllDevices, FunctionPermissions.Read);
+        var applyAllDevices = CheckPermission(PermissionTypes.Devices, FunctionPermissions.Read);
         IReadOnlyList<int>? currentUserRoles = ContextUser.SecurityRoleIds;
         // With several roles a device is allowed if at least one role allows it on both axes: the
         // role has no groups or the device sits in a descendant of one of its groups, and the role

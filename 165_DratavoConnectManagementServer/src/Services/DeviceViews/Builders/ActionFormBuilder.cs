@@ -4,6 +4,7 @@ using Dratavo.Connect.ManagementServer.WebEntities.DeviceViews.Forms;
 using Dratavo.Connect.ProtocolDefinitions.Models.Actions;
 using System;
 using System.Collections.Generic;
+using Action = Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action;
 
 
 namespace Dratavo.Connect.ManagementServer.Services.DeviceViews.Builders

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 
 using Dratavo.Connect.Common.Definitions.DataTypes;
 using Dratavo.Connect.ProtocolDefinitions.Models.Actions;
+using Action = Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action;
 
 namespace Dratavo.Connect.ManagementServer.Services.Actions.Global.Builders;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Dratavo.Connect.Common.Definitions.DataTypes;
 using Dratavo.Connect.ProtocolDefinitions.Models.Actions;
 using Dratavo.Connect.ProtocolDefinitions.Models.Data;
+using Action = Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action;
 
 namespace Dratavo.Connect.ManagementServer.Services.Actions.Global.Builders;
 
