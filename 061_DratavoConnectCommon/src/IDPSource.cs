@@ -8,5 +8,6 @@ public enum IDPSource
     Local,
     DRATAVO_Identity,
     Saml,
-    Ldap
+    Ldap,
+    SAMLSettings
 }

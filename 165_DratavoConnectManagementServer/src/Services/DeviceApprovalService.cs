@@ -21,6 +21,7 @@ using Dratavo.Connect.ManagementServer.Services.SemanticEngine;
 using Dratavo.Connect.ManagementServer.WebEntities;
 using Dratavo.Connect.ManagementServer.WebEntities.RuleEntities;
 using Dratavo.Connect.SemanticEngine.Parser;
+using Serilog;
 
 namespace Dratavo.Connect.ManagementServer.Services
 {

@@ -3,6 +3,7 @@ using Quartz;
 using Quartz.Impl;
 using Quartz.Spi;
 using Dratavo.Connect.ManagementServer.SchedulerJobs;
+using Serilog;
 
 namespace Dratavo.Connect.ManagementServer.Services;
 

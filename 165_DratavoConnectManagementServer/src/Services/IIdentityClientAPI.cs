@@ -3,6 +3,7 @@ using Microsoft.Extensions.Primitives;
 using Dratavo.Connect.ManagementServer.DataStructures.ManagementServerEntities;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml;
+using Dratavo.Connect.ManagementServer.DataStructures.Authentication;
 
 namespace Dratavo.Connect.ManagementServer.Services;
 

@@ -1,5 +1,6 @@
 using Dratavo.Connect.ManagementServer.Database;
 using Dratavo.Connect.ManagementServer.WebEntities;
+using Dratavo.Connect.ManagementServer.Utilities.Pagination;
 
 namespace Dratavo.Connect.ManagementServer.Services;
 

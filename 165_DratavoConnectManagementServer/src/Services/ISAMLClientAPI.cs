@@ -1,5 +1,6 @@
 using Microsoft.Extensions.Primitives;
 using Dratavo.Connect.ManagementServer.DataStructures.ManagementServerEntities;
+using Dratavo.Connect.ManagementServer.DataStructures.Authentication;
 
 namespace Dratavo.Connect.ManagementServer.Services;
 

@@ -15,6 +15,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml;
+using Dratavo.Connect.ManagementServer.DataStructures.Authentication;
 
 using V1 = Dratavo.Identity.Resources.Contracts.V1;
 using V2 = Dratavo.Identity.Resources.Contracts.V2;

@@ -1,3 +1,4 @@
+using Serilog;
 namespace Dratavo.Connect.ManagementServer.Services;
 
 using Microsoft.FeatureManagement;

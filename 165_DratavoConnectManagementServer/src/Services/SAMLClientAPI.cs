@@ -4,6 +4,7 @@ using Microsoft.Extensions.Primitives;
 using Serilog;
 using Dratavo.Connect.Common;
 using Dratavo.Connect.ManagementServer.DataStructures.ManagementServerEntities;
+using Dratavo.Connect.ManagementServer.DataStructures.Authentication;
 
 
 namespace Dratavo.Connect.ManagementServer.Services;

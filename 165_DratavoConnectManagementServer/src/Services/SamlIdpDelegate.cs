@@ -9,6 +9,7 @@ using Serilog;
 using Dratavo.Connect.ManagementServer.DataStructures.ManagementServerEntities;
 using Dratavo.Connect.ManagementServer.DataStructures.Permissions;
 using Microsoft.IdentityModel.Tokens;
+using Dratavo.Connect.ManagementServer.DataStructures.Authentication;
 
 namespace Dratavo.Connect.ManagementServer.Services
 {

@@ -2,6 +2,7 @@ using Dratavo.Connect.Common.ProcessingPriorities;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
 using Dratavo.Connect.ProtocolDefinitions.Models.Actions;
 using Dratavo.Connect.ManagementServer.Services.ActionWorkflow;
+using Dratavo.Connect.ManagementServer.Services.Actions;
 
 namespace Dratavo.Connect.ManagementServer.Services.ActionScheduling;
 

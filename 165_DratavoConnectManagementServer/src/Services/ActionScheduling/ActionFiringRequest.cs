@@ -1,5 +1,6 @@
 using Dratavo.Connect.ProtocolDefinitions.Models.Actions;
 using Dratavo.Connect.ManagementServer.Services.Actions.ActionTracking;
+using Dratavo.Connect.ManagementServer.Services.Actions;
 
 namespace Dratavo.Connect.ManagementServer.Services.ActionScheduling;
 

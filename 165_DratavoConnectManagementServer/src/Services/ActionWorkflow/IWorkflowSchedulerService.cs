@@ -6,6 +6,7 @@ using Dratavo.Connect.ManagementServer.Services.Actions;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Dratavo.Connect.ManagementServer.Rules.Engine2;
 
 namespace Dratavo.Connect.ManagementServer.Services.ActionWorkflow;
 

@@ -44,6 +44,7 @@ using Dratavo.Connect.ProtocolDefinitions.Models.State;
 using Dratavo.Connect.SemanticEngine.Parser;
 using Dratavo.Connect.Telemetry;
 using Dratavo.Connect.TransactionEngine.Communication;
+using Dratavo.Connect.ManagementServer.Services.ActivityTracking;
 
 namespace Dratavo.Connect.ManagementServer.Services.Actions;
 

@@ -32,6 +32,7 @@ using Dratavo.Connect.SemanticEngine.Models.Data;
 using Dratavo.Connect.SemanticEngine.Parser;
 using Dratavo.Connect.TransactionEngine.Communication;
 using Dratavo.Connect.TransactionEngine.MessageHandlers;
+using Serilog;
 using Action = Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action;
 
 namespace Dratavo.Connect.ManagementServer.Services.Actions;

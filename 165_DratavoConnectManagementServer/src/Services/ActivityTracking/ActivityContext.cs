@@ -1,4 +1,5 @@
 using Dratavo.Connect.ManagementServer.DataStructures.ActivityTracking;
+using Serilog;
 
 namespace Dratavo.Connect.ManagementServer.Services.ActivityTracking;
 

@@ -8,6 +8,9 @@ using Dratavo.Connect.ManagementServer.Services.ActionScheduling;
 using Dratavo.Connect.ManagementServer.Services.Database.ActivityTracking;
 using Dratavo.Connect.ManagementServer.Services.ResourceManagement;
 using Dratavo.Connect.Telemetry;
+using Serilog;
+using Microsoft.Extensions.Options;
+using System.Threading.Channels;
 
 namespace Dratavo.Connect.ManagementServer.Services.ActivityTracking;
 

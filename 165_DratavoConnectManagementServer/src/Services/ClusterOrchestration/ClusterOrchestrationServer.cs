@@ -3,6 +3,8 @@ using Dratavo.Connect.Common.Certificate;
 using System.Collections.Concurrent;
 using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
+using CommCommon;
+using Serilog;
 
 namespace Dratavo.Connect.ManagementServer.Services.ClusterOrchestration;
 

@@ -1,3 +1,4 @@
+using Dratavo.Connect.Common;
 namespace Dratavo.Connect.ManagementServer.Services.Database;
 
 using Microsoft.EntityFrameworkCore;

@@ -1,3 +1,12 @@
+using Dratavo.Connect.Common.Definitions.DataTypes;
+using Dratavo.Connect.SemanticEngine.Parser;
+using Dratavo.Connect.Common.Definitions;
+using Dratavo.Connect.Common.Definitions.ParsingUtilities;
+using Dratavo.Connect.ManagementServer.WebEntities;
+using Dratavo.Connect.ManagementServer.Utilities.Pagination;
+using Dratavo.Connect.ManagementServer.Services.Database;
+using System.Collections.Concurrent;
+using System.Linq.Expressions;
 using MsDbContext = Dratavo.Connect.ManagementServer.Database.ApplicationDbContext;
 using Action = Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action;
 using Enum = Dratavo.Connect.ProtocolDefinitions.Models.Data.Enum;

@@ -7,6 +7,7 @@ using Dratavo.Connect.ManagementServer.WebEntities;
 using Dratavo.Connect.ProtocolDefinitions.Models.State;
 using Dratavo.PrintServer.Common.Definitions;
 using Dratavo.PrintServer.Common.Definitions.Payload;
+using Dratavo.Connect.ManagementServer.Services.Printer;
 
 namespace Dratavo.Connect.ManagementServer.Services.PrintServer
 {

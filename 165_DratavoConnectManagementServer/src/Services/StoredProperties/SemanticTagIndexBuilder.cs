@@ -1,4 +1,6 @@
 using Dratavo.Connect.SemanticEngine.Parser;
+using Dratavo.Connect.ManagementServer.Services.DeviceTypes;
+using Dratavo.Connect.ManagementServer.Cache;
 
 namespace Dratavo.Connect.ManagementServer.Services.StoredProperties;
 

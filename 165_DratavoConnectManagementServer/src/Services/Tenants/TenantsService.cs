@@ -1,3 +1,4 @@
+using Serilog;
 namespace Dratavo.Connect.ManagementServer.Services.Tenants;
 /// <summary>
 /// This should not be used to check if DC connect instance. It can be used only for events filtering

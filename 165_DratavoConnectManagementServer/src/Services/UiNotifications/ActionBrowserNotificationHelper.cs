@@ -1,3 +1,10 @@
+using Dratavo.Connect.ManagementServer.Services.Actions;
+using Dratavo.Connect.ManagementServer.Cache;
+using Dratavo.Connect.ManagementServer.Services.Actions.ActionTracking;
+using Dratavo.Connect.ManagementServer.Services.Actions.Global;
+using Dratavo.Connect.ManagementServer.Services.LogicDistribution;
+using Dratavo.Connect.ManagementServer.Services.Communication;
+using Serilog;
 namespace Dratavo.Connect.ManagementServer.Services.UiNotifications;
 
 /// <summary>
