@@ -279,6 +279,14 @@ namespace SqExpress
         public static Task Query(this SelectBuilder select, ISqDatabase database, Action<ISqDataRecordReader> handler)
             => database.Query(select.Done(), handler);
 
+        /// <summary>Runs a query and reads every row of its result into a list.</summary>
+        public static Task<List<T>> QueryList<T>(this IExprQuery query, ISqDatabase database, Func<ISqDataRecordReader, T> reader, CancellationToken cancellationToken = default)
+            => database.Query(query, new List<T>(), (list, record) =>
+            {
+                list.Add(reader(record));
+                return list;
+            }, cancellationToken);
+
         /// <summary>Runs a built INSERT, UPDATE or MERGE (their Done() results are IExprExec).</summary>
         public static Task Exec(this Expr statement, ISqDatabase database) => database.Exec((IExprExec)statement);
     }

@@ -8,6 +8,7 @@ using SqExpress.QueryBuilders.Select;
 using SqExpress.Syntax;
 using SqExpress.Syntax.Boolean;
 using SqExpress.Syntax.Names;
+using SqExpress.Syntax.Select;
 using SqExpress.Syntax.Value;
 using SqExpress.Utils;
 
@@ -21,7 +22,7 @@ namespace SqExpress
 
         public static ExprValue GetUtcDate() => new ExprUnsafeValue("GETUTCDATE()");
 
-        public static SelectBuilder Select(params ExprColumn[] columns) => new SelectBuilder(columns);
+        public static SelectBuilder Select(params IExprSelecting[] columns) => new SelectBuilder(columns);
 
         public static DataBuilder<TTable, TItem> InsertDataInto<TTable, TItem>(TTable table, IEnumerable<TItem> data) where TTable : TableBase
             => new DataBuilder<TTable, TItem>(table, data, isUpdate: false);
@@ -89,22 +90,56 @@ namespace SqExpress.QueryBuilders.RecordSetter
 
 namespace SqExpress.QueryBuilders.Select
 {
-    public sealed class SelectBuilder
+    /// <summary>A SELECT being built once its FROM is given: joins, WHERE and the rest may follow.</summary>
+    public interface IQuerySpecificationBuilderJoin : IQuerySpecificationBuilderFiltered
     {
-        private readonly IReadOnlyList<ExprColumn> columns;
-        private TableBase from;
+        IQuerySpecificationBuilderJoin InnerJoin(Syntax.Select.IExprTableSource source, ExprBoolean on);
+
+        IQuerySpecificationBuilderJoin LeftJoin(Syntax.Select.IExprTableSource source, ExprBoolean on);
+
+        IQuerySpecificationBuilderFiltered Where(ExprBoolean filter);
+    }
+
+    /// <summary>A SELECT being built after its WHERE: GROUP BY, ORDER BY, set operators or Done.</summary>
+    public interface IQuerySpecificationBuilderFiltered
+    {
+        SelectBuilder GroupBy(params ExprColumn[] columns);
+
+        ExprQuerySpecification Done();
+    }
+
+    public sealed class SelectBuilder : Syntax.Select.ExprSubQueryBase, IQuerySpecificationBuilderJoin
+    {
+        private readonly IReadOnlyList<IExprSelecting> columns;
+        private readonly List<(Syntax.Select.IExprTableSource Source, ExprBoolean On, string Kind)> joins = new();
+        private Syntax.Select.IExprTableSource from;
         private ExprBoolean where;
+        private IReadOnlyList<ExprColumn> groupBy;
 
         internal int? Top { get; set; }
 
-        internal SelectBuilder(IReadOnlyList<ExprColumn> columns)
+        internal bool IsDistinct { get; set; }
+
+        internal SelectBuilder(IReadOnlyList<IExprSelecting> columns)
         {
             this.columns = columns;
         }
 
-        public SelectBuilder From(TableBase table)
+        public SelectBuilder From(Syntax.Select.IExprTableSource table)
         {
             from = table;
+            return this;
+        }
+
+        public IQuerySpecificationBuilderJoin InnerJoin(Syntax.Select.IExprTableSource source, ExprBoolean on)
+        {
+            joins.Add((source, on, " JOIN "));
+            return this;
+        }
+
+        public IQuerySpecificationBuilderJoin LeftJoin(Syntax.Select.IExprTableSource source, ExprBoolean on)
+        {
+            joins.Add((source, on, " LEFT JOIN "));
             return this;
         }
 
@@ -114,50 +149,89 @@ namespace SqExpress.QueryBuilders.Select
             return this;
         }
 
-        public ExprQuerySpecification Done() => new ExprQuerySpecification(columns, from, where) { Top = Top };
+        IQuerySpecificationBuilderFiltered IQuerySpecificationBuilderJoin.Where(ExprBoolean filter) => Where(filter);
+
+        public SelectBuilder GroupBy(params ExprColumn[] columns)
+        {
+            groupBy = columns;
+            return this;
+        }
+
+        public ExprQuerySpecification Done() => new ExprQuerySpecification(columns, from, where) { Top = Top, IsDistinct = IsDistinct, Joins = joins.ToList(), GroupBy = groupBy };
+
+        
+
+        internal override void Write(SqlWriter writer) => Done().Write(writer);
     }
 
-    public sealed class ExprQuerySpecification : Expr, IExprQuery
+    public sealed class ExprQuerySpecification : Syntax.Select.ExprSubQueryBase
     {
-        internal ExprQuerySpecification(IReadOnlyList<ExprColumn> columns, TableBase from, ExprBoolean where)
+        internal ExprQuerySpecification(IReadOnlyList<IExprSelecting> columns, Syntax.Select.IExprTableSource from, ExprBoolean where)
         {
             Columns = columns;
             From = from;
             Where = where;
         }
 
-        public IReadOnlyList<ExprColumn> Columns { get; }
+        public IReadOnlyList<IExprSelecting> Columns { get; }
 
-        public TableBase From { get; }
+        public Syntax.Select.IExprTableSource From { get; }
 
         public ExprBoolean Where { get; }
 
         internal int? Top { get; set; }
 
+        internal bool IsDistinct { get; set; }
+
+        internal IReadOnlyList<(Syntax.Select.IExprTableSource Source, ExprBoolean On, string Kind)> Joins { get; set; } = [];
+
+        internal IReadOnlyList<ExprColumn> GroupBy { get; set; }
+
         internal override void Write(SqlWriter writer)
         {
+            // The FROM and JOIN sources take their aliases before the columns name them.
             if (From != null)
             {
-                // The FROM table takes the first alias, before the columns name it.
-                writer.AliasOf(From);
+                From.Register(writer);
             }
-            writer.Append(Top.HasValue ? $"SELECT TOP({Top}) " : "SELECT ");
+            foreach (var join in Joins)
+            {
+                join.Source.Register(writer);
+            }
+            writer.Append("SELECT ").Append(IsDistinct ? "DISTINCT " : "").Append(Top.HasValue ? $"TOP({Top}) " : "");
             for (var i = 0; i < Columns.Count; i++)
             {
                 if (i > 0)
                 {
                     writer.Append(",");
                 }
-                Columns[i].Write(writer);
+                ((Expr)Columns[i]).Write(writer);
             }
             if (From != null)
             {
-                writer.Append(" FROM ").Table(From);
+                writer.Append(" FROM ");
+                From.WriteSource(writer);
+            }
+            foreach (var join in Joins)
+            {
+                writer.Append(join.Kind);
+                join.Source.WriteSource(writer);
+                writer.Append(" ON ");
+                join.On.Write(writer);
             }
             if (Where != null)
             {
                 writer.Append(" WHERE ");
                 Where.Write(writer);
+            }
+            if (GroupBy is { Count: > 0 })
+            {
+                writer.Append(" GROUP BY ");
+                for (var i = 0; i < GroupBy.Count; i++)
+                {
+                    writer.Append(i > 0 ? "," : "");
+                    GroupBy[i].Write(writer);
+                }
             }
         }
     }

@@ -9,7 +9,7 @@ namespace SqExpress.Utils
     internal sealed class SqlWriter
     {
         private readonly StringBuilder sql = new StringBuilder();
-        private readonly Dictionary<TableBase, string> autoAliases = new Dictionary<TableBase, string>();
+        private readonly Dictionary<object, string> autoAliases = new Dictionary<object, string>();
         private int nextAlias;
 
         public SqlWriter Append(string text)
@@ -26,17 +26,22 @@ namespace SqExpress.Utils
         /// <summary>The table's alias in this statement, or null if it has none; Auto aliases are given on first use.</summary>
         public string AliasOf(TableBase table)
         {
-            if (!table.Alias.IsAuto)
-            {
-                return null;
-            }
-            if (!autoAliases.TryGetValue(table, out var alias))
+            return table.Alias.IsAuto ? AutoAlias(table) : null;
+        }
+
+        /// <summary>The alias A0, A1, ... given to this key in this statement, given on first use.</summary>
+        public string AutoAlias(object key)
+        {
+            if (!autoAliases.TryGetValue(key, out var alias))
             {
                 alias = NewAlias();
-                autoAliases.Add(table, alias);
+                autoAliases.Add(key, alias);
             }
             return alias;
         }
+
+        /// <summary>A named alias as it is; an unnamed one gets A0, A1, ... in this statement.</summary>
+        public string AliasOf(Syntax.Names.ExprTableAlias alias) => alias.Name ?? AutoAlias(alias);
 
         public SqlWriter TableName(TableBase table)
         {

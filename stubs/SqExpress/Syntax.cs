@@ -6,7 +6,7 @@ using SqExpress.Utils;
 namespace SqExpress.Syntax
 {
     /// <summary>Any piece of a statement.</summary>
-    public abstract class Expr
+    public abstract class Expr : IExpr
     {
         internal abstract void Write(SqlWriter writer);
     }
@@ -14,7 +14,7 @@ namespace SqExpress.Syntax
 
 namespace SqExpress.Syntax.Value
 {
-    public abstract class ExprValue : Expr
+    public abstract partial class ExprValue : Expr, IExprSelecting
     {
         public static implicit operator ExprValue(int value) => new ExprLiteral(value);
 
@@ -79,7 +79,7 @@ namespace SqExpress.Syntax.Names
 
 namespace SqExpress.Syntax.Select.SelectItems
 {
-    public sealed class ExprAliasedColumn : Expr
+    public sealed class ExprAliasedColumn : Expr, IExprSelecting
     {
         public ExprAliasedColumn(ExprColumn column, ExprColumnAlias alias)
         {
@@ -144,7 +144,7 @@ namespace SqExpress.Syntax.Boolean
     }
 
     /// <summary>column = value, or column IS NULL when the value is null (and the negations).</summary>
-    internal sealed class ExprBooleanEq(ExprColumn column, Value.ExprLiteral value, bool negate) : ExprBoolean
+    internal sealed class ExprBooleanEq(ExprColumn column, Value.ExprLiteral value, bool negate) : Predicate.ExprPredicate
     {
         internal override void Write(SqlWriter writer)
         {

@@ -22,7 +22,7 @@ namespace SqExpress
     }
 
     /// <summary>A table (or view) of the database: schema, name, alias, columns and indexes.</summary>
-    public abstract class TableBase
+    public abstract class TableBase : Syntax.Select.IExprTableSource
     {
         private readonly List<TableColumn> columns = new List<TableColumn>();
         private readonly List<(bool Unique, IndexMetaColumn[] Columns)> indexes = new List<(bool, IndexMetaColumn[])>();

@@ -5,7 +5,6 @@ using Quartz;
 using SqExpress;
 using SqExpress.DataAccess;
 using SqExpress.Syntax.Boolean;
-using SqExpress.Syntax.Extensions;
 using SqExpress.Syntax.Functions.Known;
 using SqExpress.Syntax.Select;
 

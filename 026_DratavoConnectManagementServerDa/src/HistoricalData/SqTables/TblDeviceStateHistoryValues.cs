@@ -1,6 +1,6 @@
 using SqExpress;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.HistoricalData.SqTables
+namespace Dratavo.Connect.ManagementServer.DataStructures.HistoricalData.SqTables
 {
     /// <summary>
     /// One property value of one snapshot; the pair HistoryId and PropertyId forms the primary key,

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Data;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.ActivityTracking;
+namespace Dratavo.Connect.ManagementServer.DataStructures.ActivityTracking;
 
 /// <summary>
 /// Shapes target rows for bulk upload; only the counters update is defined, the other queries are

@@ -1,6 +1,6 @@
 using SqExpress;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.HistoricalData.SqTables
+namespace Dratavo.Connect.ManagementServer.DataStructures.HistoricalData.SqTables
 {
     /// <summary>
     /// One row per recorded device state snapshot; property values live in

@@ -1,6 +1,6 @@
 using SqExpress;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.HistoricalData.SqTables
+namespace Dratavo.Connect.ManagementServer.DataStructures.HistoricalData.SqTables
 {
     /// <summary>
     /// Lookup of property names shared by all history values.

@@ -1,6 +1,6 @@
 using Microsoft.Data.SqlClient;
 
-namespace Dratavo.IoT.Common.Databases;
+namespace Dratavo.Connect.Common.Databases;
 
 /// <summary>
 /// Context available at the data access layer/extension methods.

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Data;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.ActivityTracking;
+namespace Dratavo.Connect.ManagementServer.DataStructures.ActivityTracking;
 
 /// <summary>
 /// Shapes counter changes into the table read by the counters update; its own queries and table

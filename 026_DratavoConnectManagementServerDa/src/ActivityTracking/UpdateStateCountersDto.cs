@@ -1,7 +1,6 @@
 using System.Text;
-using Dratavo.IoT.Common.Definitions;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.ActivityTracking;
+namespace Dratavo.Connect.ManagementServer.DataStructures.ActivityTracking;
 
 /// <summary>
 /// Holds counter deltas for one activity and, optionally, one action, target or execution. A null
@@ -88,18 +87,18 @@ public class UpdateStateCountersDto : ICountersTracker
     /// </summary>
     public void CountActionCompleted(UpdateStateDto state)
     {
-        switch (state.ResultState)
+        switch ((ActivityTrackingResultState?)state.ResultState)
         {
-            case ActivityTrackingRunningState.Succeeded:
+            case ActivityTrackingResultState.Succeeded:
                 ActionsInProgressCount = (ActionsInProgressCount ?? 0) - 1;
                 ActionsSucceededCount = (ActionsSucceededCount ?? 0) + 1;
                 break;
-            case ActivityTrackingRunningState.Failed:
+            case ActivityTrackingResultState.Failed:
                 ActionsInProgressCount = (ActionsInProgressCount ?? 0) - 1;
                 ActionsFailedCount = (ActionsFailedCount ?? 0) + 1;
                 break;
             // Canceled actions leave in-progress without adding to any outcome counter.
-            case ActivityTrackingRunningState.Canceled:
+            case ActivityTrackingResultState.Interrupted:
                 ActionsInProgressCount = (ActionsInProgressCount ?? 0) - 1;
                 break;
         }
@@ -107,18 +106,18 @@ public class UpdateStateCountersDto : ICountersTracker
 
     public void CountExecutionCompleted(UpdateStateDto state)
     {
-        switch (state.ResultState)
+        switch ((ActivityTrackingResultState?)state.ResultState)
         {
-            case ActivityTrackingRunningState.Succeeded:
+            case ActivityTrackingResultState.Succeeded:
                 ExecutionsInProgressCount = (ExecutionsInProgressCount ?? 0) - 1;
                 ExecutionsSucceededCount = (ExecutionsSucceededCount ?? 0) + 1;
                 break;
-            case ActivityTrackingRunningState.Failed:
+            case ActivityTrackingResultState.Failed:
                 ExecutionsInProgressCount = (ExecutionsInProgressCount ?? 0) - 1;
                 ExecutionsFailedCount = (ExecutionsFailedCount ?? 0) + 1;
                 break;
             // Unlike actions, canceled executions are counted as skipped.
-            case ActivityTrackingRunningState.Canceled:
+            case ActivityTrackingResultState.Interrupted:
                 ExecutionsInProgressCount = (ExecutionsInProgressCount ?? 0) - 1;
                 ExecutionsSkippedCount = (ExecutionsSkippedCount ?? 0) + 1;
                 break;
