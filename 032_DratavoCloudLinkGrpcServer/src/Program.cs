@@ -17,9 +17,13 @@ using Dratavo.CloudLink.GrpcServer.Services.HeartBeatService;
 using Dratavo.CloudLink.NetStandard;
 using Dratavo.CloudLink.Server;
 using Dratavo.CloudLink.Server.CertificateManagement;
+using Dratavo.CloudLink.Server.DirectoryServices;
 using Dratavo.CloudLink.Server.HeartbeatService;
+using Dratavo.CloudLink.Services.Api.Services;
+using Dratavo.CloudLink.Services.Api.Services.Implementation;
 using Dratavo.CloudLinkAgent.NetCore.AppConfig;
 using Dratavo.CloudLinkAgent.NetCore.Setup;
+using Dratavo.DirectoryServices;
 using Dratavo.NetCore.X509.Abstractions;
 using Dratavo.NetStandard.Abstractions;
 using Dratavo.NetStandard.Http;
@@ -71,7 +75,13 @@ namespace Dratavo.CloudLink.GrpcServer
                     .AddSingleton<IClaCertificateRotationManager>(sp => sp.GetRequiredService<CertificateRotationManager>())
                     .AddSingleton<ICertificateRevocationCheckerService, CertificateRevocationCheckerService>()
                     .AddSingleton<IHeartbeatService, HeartbeatService>()
-                    .AddSingleton(new BrokerServerActions().AddHeartbeatRemoteActions().AddCertificateManagementRemoteActions())
+                    .AddSingleton<ILdapTimeoutSettings>(new Services.DirectoryServices.LdapTimeoutSettings(context.Configuration))
+                    .AddSingleton<IDirectoryService, LdapService>()
+                    .AddSingleton<ILdapConnectionHashProvider, LdapConnectionHashProvider>()
+                    .AddSingleton<ILdapConnectionInfoRepository, LdapConnectionInfoRepository>()
+                    .AddSingleton<Abstractions.Directory.IDirectoryService, Services.DirectoryServices.DirectoryService>()
+                    .AddSingleton<Abstractions.DirectoryServices.IRemoteContextService, Services.RemoteDirectoryServices.RemoteContextService>()
+                    .AddSingleton(new BrokerServerActions().AddHeartbeatRemoteActions().AddCertificateManagementRemoteActions().AddDirectoryServicesRemoteActions())
                     .AddHostedService<BrokerServer>())
                     .Configure(_ => { }))
                 .Build()

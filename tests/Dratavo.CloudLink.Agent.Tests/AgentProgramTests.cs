@@ -34,8 +34,30 @@ namespace Dratavo.CloudLink.Agent.Tests
     {
         private static readonly JsonBinarySerializer Json = new JsonBinarySerializer();
 
+        /// <summary>The cloud side of the broker: sends a request to the agent and reads the agent's answer.</summary>
+        internal sealed class CloudSide(Messenger.MessengerClient cloud, CryptographyCertificates brokerView, string token)
+        {
+            public async Task<ProtoMessage> ExchangeAsync<TRequest>(string action, TRequest request)
+            {
+                var message = new ProtoMessage { Payload = ByteString.CopyFrom(brokerView.SignEncrypt(Json.Serialize(new TransportRequest<TRequest> { Action = action, Request = request }))) };
+                message.Attributes.Add("To", BrokerEnvironment.AgentIdentifier);
+                message.Attributes.Add("DeliveryType", RequestDeliveryType.AnyNode.ToString());
+                message.Attributes.Add("MessageId ", Guid.NewGuid().ToString("N"));
+                return await cloud.ExchangeMessagesAsync(message, new Metadata { { "authorization", "Bearer " + token } });
+            }
+
+            public TransportResponse<TResponse> Read<TResponse>(ProtoMessage answer) =>
+                (TransportResponse<TResponse>)Json.Deserialize(typeof(TransportResponse<TResponse>), brokerView.DecryptCheckSignature(answer.Payload.ToByteArray()));
+        }
+
         [Fact]
-        public async Task AgentConnectsToTheBrokerAndAnswersAPing()
+        public Task AgentConnectsToTheBrokerAndAnswersAPing() => WithAgentAsync(_ => Task.CompletedTask);
+
+        /// <summary>
+        /// Starts the broker and the agent, waits until the agent answers a Ping through the broker,
+        /// then lets <paramref name="then"/> send the agent further requests.
+        /// </summary>
+        internal static async Task WithAgentAsync(Func<CloudSide, Task> then)
         {
             using var broker = new BrokerEnvironment();
             // The broker's TLS certificate is the root the agent looks for in LocalMachine\Root by
@@ -128,26 +150,18 @@ namespace Dratavo.CloudLink.Agent.Tests
                 var token = await broker.GetToken();
                 var channel = new Channel($"127.0.0.1:{broker.Port}", new SslCredentials(tls.ToPemCertificateText()));
                 var cloud = new Messenger.MessengerClient(channel);
-                var brokerView = new CryptographyCertificates(clientSigning, agentEncryption, agentSigning, clientEncryption);
+                var cloudSide = new CloudSide(cloud, new CryptographyCertificates(clientSigning, agentEncryption, agentSigning, clientEncryption), token);
                 ProtoMessage answer = null;
                 for (var i = 0; i < 150 && answer?.Attributes["DeliveryResult"] != DeliveryResult.Delivered.ToString() && !agent.HasExited; i++)
                 {
                     if (answer != null) await Task.Delay(200);
-                    var ping = new ProtoMessage { Payload = ByteString.CopyFrom(brokerView.SignEncrypt(Json.Serialize(new TransportRequest<VoidRequest>
-                    {
-                        Action = RemoteAction.GetName<IHeartbeatService, VoidRequest, VoidResponse>(x => x.Ping),
-                        Request = new VoidRequest(),
-                    }))) };
-                    ping.Attributes.Add("To", BrokerEnvironment.AgentIdentifier);
-                    ping.Attributes.Add("DeliveryType", RequestDeliveryType.AnyNode.ToString());
-                    ping.Attributes.Add("MessageId ", Guid.NewGuid().ToString("N"));
-                    answer = await cloud.ExchangeMessagesAsync(ping, new Metadata { { "authorization", "Bearer " + token } });
+                    answer = await cloudSide.ExchangeAsync(RemoteAction.GetName<IHeartbeatService, VoidRequest, VoidResponse>(x => x.Ping), new VoidRequest());
                 }
 
                 Assert.True(answer?.Attributes["DeliveryResult"] == DeliveryResult.Delivered.ToString(), "No answer from the agent: " + output + broker.Output);
                 Assert.Equal(Environment.MachineName, answer.Attributes["NodeId"]);
-                var response = (TransportResponse<VoidResponse>)Json.Deserialize(typeof(TransportResponse<VoidResponse>), brokerView.DecryptCheckSignature(answer.Payload.ToByteArray()));
-                Assert.Null(response.Exception);
+                Assert.Null(cloudSide.Read<VoidResponse>(answer).Exception);
+                await then(cloudSide);
                 await channel.ShutdownAsync();
             }
             finally

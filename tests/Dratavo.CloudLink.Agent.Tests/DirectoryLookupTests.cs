@@ -1,15 +1,26 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using Microsoft.Extensions.Logging.Abstractions;
+using Dratavo.CloudLink.Abstractions.Directory;
+using Dratavo.CloudLink.Abstractions.Transport;
+using Dratavo.CloudLink.Abstractions.DirectoryServices;
+using Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices.Requests;
+using Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices.Responses;
 using Dratavo.CloudLink.Broker.Tests;
+using Dratavo.CloudLink.GrpcServer.Services.DirectoryServices;
 using Dratavo.DirectoryServices;
 using Dratavo.DirectoryServices.Model;
 using Dratavo.DirectoryServices.Model.Schemas;
 using Xunit;
+using Contracts = Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices;
+using IRemoteDirectoryService = Dratavo.CloudLink.Abstractions.Directory.IDirectoryService;
+using LdapConnectionInfo = Dratavo.DirectoryServices.Model.LdapConnectionInfo;
 
 namespace Dratavo.CloudLink.Agent.Tests
 {
@@ -89,9 +100,32 @@ namespace Dratavo.CloudLink.Agent.Tests
                 "(&(objectClass=inetOrgPerson)(mail={0}))"),
             new GroupAttributes("entryUUID", "cn", "cn", "mail", "(&(objectClass=groupOfNames)(cn={0}*))", "member", "member"));
 
-        private IDirectoryServiceContext Connect(string password) => new LdapService(NullLogger.Instance, new Timeouts()).CreateContext(
-            new LdapConnectionInfo("127.0.0.1", _slapd.Port, EncryptionType.None, false, AuthenticationType.Basic, new UserCredential("admin", password),
-                Slapd.Root, ContextProviderType.OpenDirectory, InetOrgPersonSchema(), null, false, false, null, null));
+        private LdapConnectionInfo Directory(string password) => new LdapConnectionInfo("127.0.0.1", _slapd.Port, EncryptionType.None, false,
+            AuthenticationType.Basic, new UserCredential("admin", password), Slapd.Root, ContextProviderType.OpenDirectory, InetOrgPersonSchema(), null, false, false, null, null);
+
+        private IDirectoryServiceContext Connect(string password) => new LdapService(NullLogger.Instance, new Timeouts()).CreateContext(Directory(password));
+
+        [Fact]
+        public Task UserLookupsSentFromTheBrokerSideAreAnsweredByTheAgentFromLdap() => AgentProgramTests.WithAgentAsync(async cloud =>
+        {
+            var added = cloud.Read<DirectoryResponse>(await cloud.ExchangeAsync(
+                RemoteAction.GetName<IRemoteDirectoryService, Contracts.LdapConnectionInfo, DirectoryResponse>(ds => ds.AddDirectory), Directory("admin-secret").ToContract()));
+            var answer = cloud.Read<IEnumerable<Contracts.UserPrincipal>>(await cloud.ExchangeAsync(
+                RemoteAction.GetName<IRemoteDirectoryService, DirectorySearchRequest, IEnumerable<Contracts.UserPrincipal>>(ds => ds.GetUsers),
+                new DirectorySearchRequest { DirectoryToken = added.Response.Token, SearchCriteria = "jdoe" }));
+
+            Assert.Null(answer.Exception);
+            var user = Assert.Single(answer.Response);
+            Assert.Equal($"uid=jdoe,{Slapd.Root}", user.DistinguishedName);
+            Assert.Equal("Doe", user.LastName);
+
+            // The remote context: a context for the same directory, then the user by name.
+            var context = cloud.Read<Guid>(await cloud.ExchangeAsync(RemoteAction.GetName<IRemoteContextService, LdapConnectionInfoRequest, Guid>(rc => rc.CreateContext),
+                new LdapConnectionInfoRequest { LdapConnectionInfo = Directory("admin-secret").ToContract() }));
+            var found = cloud.Read<UserPrincipalResponse>(await cloud.ExchangeAsync(RemoteAction.GetName<IRemoteContextService, NameRequest, UserPrincipalResponse>(rc => rc.GetUser),
+                new NameRequest { Id = context.Response, Name = "jdoe" }));
+            Assert.Equal("jdoe@example.org", found.Response.UserPrincipal.EmailAddress);
+        });
 
         [Fact]
         public void UserIsLookedUpOnTheLdapServer()

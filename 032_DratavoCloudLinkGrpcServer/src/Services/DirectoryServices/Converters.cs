@@ -39,7 +39,7 @@ namespace Dratavo.CloudLink.GrpcServer.Services.DirectoryServices
 
             // Only the outer contract is null-checked; UserCredential and Schema pass through
             // their own ToEntity, which turn a null into a null entity instead of throwing.
-            return new LdapConnectionInfo(contract.Server, contract.Port, contract.EncryptionType, contract.AcceptUntrustedCertificate, contract.AuthenticationType, contract.UserCredential.ToEntity(), contract.RootContainer, contract.ProviderType, contract.Schema.ToEntity(), null, contract.FollowReferrals, contract.FollowStaticReferrals, null);
+            return new LdapConnectionInfo(contract.Server, contract.Port, (EncryptionType)contract.EncryptionType, contract.AcceptUntrustedCertificate, (AuthenticationType)contract.AuthenticationType, contract.UserCredential.ToEntity(), contract.RootContainer, (ContextProviderType)contract.ProviderType, contract.Schema.ToEntity(), null, contract.FollowReferrals, contract.FollowStaticReferrals, null, null);
         }
 
         /// <summary>
@@ -65,7 +65,7 @@ namespace Dratavo.CloudLink.GrpcServer.Services.DirectoryServices
 
             // The password arrives in unreadable form and is turned back through
             // FromUnreadableString before it reaches the entity.
-            return new UserCredential(contract.Name, contract.Password.FromUnreadableString());
+            return new UserCredential(contract.Name, TextUtils.FromUnreadableString(contract.Password));
         }
 
         /// <summary>

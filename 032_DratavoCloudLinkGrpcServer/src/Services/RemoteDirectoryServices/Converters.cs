@@ -31,18 +31,18 @@ namespace Dratavo.CloudLink.GrpcServer.Services.RemoteDirectoryServices
             return new Dratavo.DirectoryServices.Model.LdapConnectionInfo(
                 server                       : contract.Server,
                 port                         : contract.Port,
-                encryptionType               : contract.EncryptionType,
+                encryptionType               : (EncryptionType)contract.EncryptionType,
                 acceptUntrustedCertificate   : contract.AcceptUntrustedCertificate,
-                authenticationType           : contract.AuthenticationType,
+                authenticationType           : (AuthenticationType)contract.AuthenticationType,
                 userCredential               : contract.UserCredential.ToEntity(),
                 rootContainer                : contract.RootContainer,
-                providerType                 : contract.ProviderType,
+                providerType                 : (ContextProviderType)contract.ProviderType,
                 schema                       : contract.Schema.ToEntity(),
-                connectionTimeout            : default,
+                cloudLinkId                  : default,
                 followReferrals              : contract.FollowReferrals,
                 followStaticReferrals        : contract.FollowStaticReferrals,
-                poolingTimeoutMs             : default,
-                shellRootContainer           : null);
+                azureApplicationId           : default,
+                azureGraphApiAddress         : null);
         }
 
         /// <summary>
@@ -120,7 +120,7 @@ namespace Dratavo.CloudLink.GrpcServer.Services.RemoteDirectoryServices
                 middleNameAttributeName         : contract.UserAttributes.MiddleNameAttributeName,
                 lastNameAttributeName           : contract.UserAttributes.LastNameAttributeName,
                 phoneNumberAttributeName        : contract.UserAttributes.PhoneNumberAttributeName,
-                sSOSearchPattern                : contract.UserAttributes.SsoSearchPattern,
+                ssoSearchPattern                : contract.UserAttributes.SsoSearchPattern,
                 guidAttributeName               : contract.UserAttributes.GuidAttributeName);
 
             // Custom attribute names are optional in the contract. They are appended to the

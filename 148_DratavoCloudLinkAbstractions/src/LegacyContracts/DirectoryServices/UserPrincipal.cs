@@ -1,5 +1,6 @@
 namespace Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices
 {
+    using System;
     using System.Runtime.Serialization;
 
     /// <summary>
@@ -14,5 +15,35 @@ namespace Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices
         public UserPrincipal()
             : base()
         { }
+
+        [DataMember]
+        public string UserPrincipalName { get; set; }
+
+        [DataMember]
+        public DateTime? PasswordExpiryDate { get; set; }
+
+        [DataMember]
+        public string FirstName { get; set; }
+
+        [DataMember]
+        public string MiddleName { get; set; }
+
+        [DataMember]
+        public string LastName { get; set; }
+
+        [DataMember]
+        public string PhoneNumber { get; set; }
+
+        [DataMember]
+        public string DomainName { get; set; }
+
+        [DataMember]
+        public string CustomProperty1 { get; set; }
+
+        [DataMember]
+        public string CustomProperty2 { get; set; }
+
+        [DataMember]
+        public string CustomProperty3 { get; set; }
     }
 }
