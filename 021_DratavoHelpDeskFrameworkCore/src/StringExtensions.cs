@@ -19,5 +19,13 @@ namespace Dratavo.HelpDesk.Framework.Core
             var invalid = Path.GetInvalidFileNameChars();
             return new string(name.Where(c => !invalid.Contains(c)).ToArray()).Trim().TrimStart('.');
         }
+
+        /// <summary>
+        /// The value cut to at most <paramref name="maxLength"/> characters; null stays null.
+        /// </summary>
+        public static string Truncate(this string value, int maxLength)
+        {
+            return value == null || value.Length <= maxLength ? value : value.Substring(0, maxLength);
+        }
     }
 }

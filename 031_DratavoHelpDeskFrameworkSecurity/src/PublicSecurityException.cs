@@ -9,6 +9,10 @@ namespace Dratavo.HelpDesk.Framework.Security
     [Serializable]
     public class PublicSecurityException : SecurityException
     {
+        public PublicSecurityException()
+        {
+        }
+
         public PublicSecurityException(string message)
             : base(message)
         {

@@ -228,6 +228,21 @@ namespace Dratavo.HelpDesk.Framework.SelfHost
         }
 
         /// <summary>
+        /// Override this to document the service's API with Swagger.
+        /// </summary>
+        protected virtual void ConfigureSwagger(HttpConfiguration config, IUnityContainer unityContainer)
+        {
+        }
+
+        /// <summary>
+        /// The XML documentation file built beside the service's assembly.
+        /// </summary>
+        protected string GetXmlCommentsPath()
+        {
+            return System.IO.Path.ChangeExtension(GetType().Assembly.Location, ".xml");
+        }
+
+        /// <summary>
         /// Runs after Web API has been added to the pipeline.
         /// </summary>
         protected virtual void PostConfiguration(IAppBuilder appBuilder)
@@ -254,6 +269,7 @@ namespace Dratavo.HelpDesk.Framework.SelfHost
             }
 
             ConfigureFormatters(config);
+            ConfigureSwagger(config, Container);
             config.EnsureInitialized();
             appBuilder.UseWebApi(config);
             PostConfiguration(appBuilder);

@@ -23,10 +23,12 @@ using Dratavo.HelpDesk.Framework.SelfHost;
 using Dratavo.HelpDesk.Framework.SelfHost.Configuration;
 using Dratavo.HelpDesk.Framework.SelfHost.Swagger;
 using Dratavo.HelpDesk.Service.Activity.Database.Interface;
+using Dratavo.HelpDesk.Service.Client;
 using Dratavo.HelpDesk.Service.Activity.RestApi.Controllers;
 using Dratavo.HelpDesk.Service.Activity.RestApi.Middleware;
 using Dratavo.HelpDesk.Service.Activity.RestApi.Providers;
 using Dratavo.HelpDesk.Service.Activity.RestApi.Providers.TypeProviders;
+using Dratavo.HelpDesk.Service.Contracts.Account;
 using Dratavo.HelpDesk.Service.Contracts.Activity;
 using Dratavo.HelpDesk.Service.Contracts.Attachment;
 using Dratavo.HelpDesk.Service.Contracts.Email;
@@ -125,6 +127,17 @@ namespace Dratavo.HelpDesk.Service.Activity.RestApi
 
             //for device capture
             container.RegisterType<IDeviceCaptureActivityDataProvider, DeviceCaptureActivityDataProvider>(new InjectionConstructor(connectionString));
+
+            //
+            // Clients of the services the providers call, at their "restApis" entries (or the clients' defaults)
+            //
+            var restApis = container.Resolve<IConfigurationManager>().GetSection<RestApiConfigCollection>("restApis");
+            container.RegisterType<IActivityService>(new InjectionFactory(c => new ActivityServiceClient(restApis?.GetConfig("activityRestApi"))));
+            container.RegisterType<IAttachmentActivityService>(new InjectionFactory(c => new AttachmentActivityServiceClient(restApis?.GetConfig("activityRestApi"))));
+            container.RegisterType<IAttachmentService>(new InjectionFactory(c => new AttachmentServiceClient(restApis?.GetConfig("attachmentsRestApi"))));
+            container.RegisterType<IEmailService>(new InjectionFactory(c => new EmailServiceClient(restApis?.GetConfig("emailRestApi"))));
+            container.RegisterType<IUserInfoService>(new InjectionFactory(c => new UserInfoServiceClient(restApis?.GetConfig("userInfoRestApi"))));
+            container.RegisterType<IMcConnectionsService>(new InjectionFactory(c => new McConnectionsServiceClient(restApis?.GetConfig("accountRestApi"))));
             
 
             //

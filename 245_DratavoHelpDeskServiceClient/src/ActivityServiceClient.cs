@@ -24,6 +24,7 @@ namespace Dratavo.HelpDesk.Service.Client
                 ApiEndPoints = new List<IEndPointConfig>
                 {
                     new EndPointConfigElement { Name = "Activities", Path = "" },
+                    new EndPointConfigElement { Name = "Activity", Path = "{0}" },
                     new EndPointConfigElement { Name = "ChildActivities", Path = "{0}/activities" }
                 }
             });
@@ -40,6 +41,15 @@ namespace Dratavo.HelpDesk.Service.Client
         public Task<ActivityModel> CreateChildActivity(int id, ActivityModel newActivity)
         {
             return PostActivity(Connection.HttpPostJsonAsync<object>("ChildActivities", newActivity, null, id.ToString()));
+        }
+
+        public async Task<ActivityModel> GetActivity(int id)
+        {
+            using (var response = await Connection.HttpGetAsync("Activity", null, id.ToString()))
+            {
+                EnsureSuccessStatusCode(response);
+                return await response.Content.ReadAsAsync<ActivityModel>();
+            }
         }
 
         private async Task<ActivityModel> PostActivity(Task<HttpResponseMessage> request)

@@ -18,6 +18,9 @@ using Dratavo.HelpDesk.Framework.Configuration.Providers;
 using Dratavo.HelpDesk.Framework.Configuration.Database.Interface;
 using Dratavo.HelpDesk.Framework.SelfHost;
 using Dratavo.HelpDesk.Framework.Client.MobiControl;
+using Dratavo.HelpDesk.Framework.Security.Models;
+using Dratavo.HelpDesk.Service.Client;
+using Dratavo.HelpDesk.Service.Contracts.UserInfo;
 
 namespace Dratavo.HelpDesk.Service.Reporter.RestApi
 {
@@ -95,16 +98,16 @@ namespace Dratavo.HelpDesk.Service.Reporter.RestApi
             // constructors below, so they share one database.
             var connectionStringName = container.Resolve<IConfigurationManager>().GetConnectionString("ReporterDatabaseConnection");
 
-            // The RSA key and the nullable int are injected as null, so settings are read without
-            // a key; the group id is resolved as an int registered under the name "GroupId".
+            // The RSA key, the group id and the user id are injected as null, so settings are read
+            // without a key, as global settings.
             container
                 .RegisterType<ISettingsDataProvider, SettingsDataProvider>(
                     new InjectionConstructor(connectionStringName))
                 .RegisterType<IConfigurationProvider,
                     DefaultConfigurationProvider>(new InjectionConstructor(
                         new ResolvedParameter<ISettingsDataProvider>(), new InjectionParameter<IRsaKey>(null),
-                        new ResolvedParameter<int>("GroupId"),
-                        new InjectionParameter<int?>(null)));
+                        new InjectionParameter<int?>(null),
+                        new InjectionParameter<Guid?>(null)));
 
             container
                 .RegisterType<ISecurityRulesDataProvider,
@@ -128,6 +131,10 @@ namespace Dratavo.HelpDesk.Service.Reporter.RestApi
             // Registered after its dependencies above; a different order would still work in
             // Unity, since types resolve at call time.
             container.RegisterType<ISecurityProvider<ReporterGroupConfig>, SecurityProvider<ReporterGroupConfig>>();
+
+            // The reporters are the users of the user-info service, at its "restApis" entry (or the client's default).
+            var restApis = container.Resolve<IConfigurationManager>().GetSection<RestApiConfigCollection>("restApis");
+            container.RegisterType<IUserInfoService>(new InjectionFactory(c => new UserInfoServiceClient(restApis?.GetConfig("userInfoRestApi"))));
 
             container
                 .RegisterType<Controllers.ReporterController>()

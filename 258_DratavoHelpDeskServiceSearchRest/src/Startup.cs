@@ -19,10 +19,13 @@ using Dratavo.HelpDesk.Framework.SelfHost.Middleware;
 using Dratavo.HelpDesk.Framework.SelfHost.Unity;
 using Dratavo.HelpDesk.Framework.Security.Models;
 using Dratavo.HelpDesk.Framework.UsageStatistics;
+using Dratavo.HelpDesk.Service.Client;
 using Dratavo.HelpDesk.Service.Contracts.Device;
 using Dratavo.HelpDesk.Service.Contracts.Reporter;
 using Dratavo.HelpDesk.Service.Contracts.Search;
 using Dratavo.HelpDesk.Service.Contracts.Ticket;
+using Dratavo.HelpDesk.Service.Contracts.TicketStatistics;
+using Dratavo.HelpDesk.Service.Contracts.UserInfo;
 using Dratavo.HelpDesk.Service.Search.RestApi.Formatters;
 using Dratavo.HelpDesk.Service.Search.RestApi.Middleware;
 using Dratavo.HelpDesk.Service.Search.RestApi.Providers;
@@ -93,6 +96,15 @@ namespace Dratavo.HelpDesk.Service.Search.RestApi
             container.RegisterType<ServiceConfigSection>(new InjectionFactory(c => 
                                 c.Resolve<IConfigurationManager>().GetSection<ServiceConfigCollection>("services")
                                                                 .GetConfig(ConfigSectionName)));
+
+            // The services the search reaches, at their "restApis" entries (or the clients' defaults).
+            var restApis = container.Resolve<IConfigurationManager>().GetSection<RestApiConfigCollection>("restApis");
+            container.RegisterType<ITicketService>(new InjectionFactory(c => new TicketServiceClient(restApis?.GetConfig("ticketsRestApi"))));
+            container.RegisterType<ITicketTagsService>(new InjectionFactory(c => new TicketTagsServiceClient(restApis?.GetConfig("ticketsRestApi"))));
+            container.RegisterType<ITicketStatisticsService>(new InjectionFactory(c => new TicketStatisticsServiceClient(restApis?.GetConfig("ticketsRestApi"))));
+            container.RegisterType<IReporterService>(new InjectionFactory(c => new ReporterServiceClient(restApis?.GetConfig("reporterRestApi"))));
+            container.RegisterType<IUserInfoService>(new InjectionFactory(c => new UserInfoServiceClient(restApis?.GetConfig("userInfoRestApi"))));
+            container.RegisterType<IDeviceService>(new InjectionFactory(c => new DeviceServiceClient(restApis?.GetConfig("deviceRestApi"))));
 
             container.RegisterType<ISearchProvider, DefaultSearchProvider>();
             container.RegisterType<ISearchStatisticsProvider, SearchStatisticsProvider>();

@@ -35,6 +35,11 @@ namespace Dratavo.HelpDesk.Service.Snapshot.Database.Interface
 
         SnapshotDate = 64,
 
-        IsSaved = 128  
+        IsSaved = 128,
+
+        /// <summary>
+        /// The time of the last update.
+        /// </summary>
+        LastUpdateTime = 256
     }
 }

@@ -31,6 +31,7 @@ namespace Dratavo.HelpDesk.Service.Snapshot.RestApi
     using Dratavo.HelpDesk.Service.Snapshot.RestApi.Providers;
 
     using FluentScheduler;
+    using UnhandledExceptionEventArgs = FluentScheduler.UnhandledExceptionEventArgs;
 
     /// <summary>
     /// Registers the expired-snapshot cleanup job. It runs once as soon as the scheduler is
@@ -148,7 +149,7 @@ namespace Dratavo.HelpDesk.Service.Snapshot.RestApi
             container.RegisterType<ISnapshotSectionDataProvider, SnapshotSectionDataProvider>(
                 new InjectionConstructor(connectionString));
 
-            container.RegisterType<IConfigurationProvider, DefaultConfigurationProvider>(
+            container.RegisterType<IConfigurationProvider>(
                     new InjectionFactory(c => new DefaultConfigurationProvider(new SettingsDataProvider(connectionString))));
 
             // The identity is read from the current thread's principal each time it is resolved,
@@ -194,6 +195,11 @@ namespace Dratavo.HelpDesk.Service.Snapshot.RestApi
                         // Id.
                         return mcConnections.ToDictionary(mc => mc.Id, mc => mc);
                     }));
+
+            // The base startup builds no client from RestApiTypes: the MobiControl client comes from its "restApis"
+            // entry, or the client's defaults.
+            var restApis = configManager.GetSection<RestApiConfigCollection>("restApis");
+            container.RegisterType<IMcPublicService>(new InjectionFactory(c => new McPublicServiceClient(restApis?.GetConfig("mobiControlRestApi"))));
 
             container.RegisterType<ISnapshotSchemaProvider, SnapshotSchemaProvider>();
 

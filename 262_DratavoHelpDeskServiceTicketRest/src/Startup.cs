@@ -7,6 +7,9 @@ using System.Threading;
 using Unity;
 using Unity.Injection;
 using Owin;
+using Dratavo.HelpDesk.Framework.AccessControl.Data.Interface;
+using Dratavo.HelpDesk.Framework.AccessControl.Database.Interface;
+using Dratavo.HelpDesk.Framework.AccessControl.Providers;
 using Dratavo.HelpDesk.Framework.Configuration.Database.Interface;
 using Dratavo.HelpDesk.Framework.Configuration.Providers;
 using Dratavo.HelpDesk.Framework.Core.Configuration;
@@ -63,6 +66,13 @@ namespace Dratavo.HelpDesk.Service.Ticket.RestApi
             container.RegisterType<ISettingsDataProvider, SettingsDataProvider>(new InjectionConstructor(connectionString));
             container.RegisterType<IConfigurationProviderContainer, ConfigurationProviderContainer>(new InjectionConstructor(new ResolvedParameter<ISettingsDataProvider>(), null));
             container.RegisterType<IConfigurationProvider>(new InjectionFactory(c => c.Resolve<IConfigurationProviderContainer>().GetConfigurationProvider(null)));
+
+            // The access rules of tickets, tags and the ticket settings, as the reporter module registers them; the rules
+            // do not depend on the resource, so none is looked up.
+            container.RegisterType<ISecurityRulesDataProvider, SecurityRulesDataProvider>(new InjectionConstructor(connectionString));
+            container.RegisterInstance<ISecurityRulesProvider>(new SecurityRulesProvider(container.Resolve<ISecurityRulesDataProvider>()));
+            container.RegisterType(typeof(IAccessControlResourceProvider<>), typeof(DummyAccessControlResourceProvider<>));
+            container.RegisterType(typeof(ISecurityProvider<>), typeof(SecurityProvider<>));
 
             container.RegisterType<ClaimsPrincipal>(new InjectionFactory(c => Thread.CurrentPrincipal as ClaimsPrincipal));
             container.RegisterType<IEnumerable<GroupModel>>(new InjectionFactory(c => Enumerable.Empty<GroupModel>()));

@@ -58,7 +58,7 @@ namespace System.Web.Http.Owin
 
                     foreach (var header in headers)
                     {
-                        context.Response.Headers[header.Key] = header.Value.ToArray();
+                        context.Response.Headers.SetValues(header.Key, header.Value.ToArray());
                     }
 
                     if (response.Content != null)

@@ -1,7 +1,8 @@
 // Stands in for the authorization-server part of the Microsoft.Owin.Security.OAuth package: the token endpoint
-// (POST application/x-www-form-urlencoded, grant_type client_credentials or password, client credentials in the Basic
-// header or the form), the provider callbacks that validate the client and the grant, and the JSON token reply
-// {access_token, token_type, expires_in}; refusals answer 400 {error, error_description}.
+// (POST application/x-www-form-urlencoded, grant_type client_credentials, password, authorization_code or refresh_token,
+// client credentials in the Basic header or the form), the authorize endpoint (the provider validates the redirect and
+// answers the request), the provider callbacks that validate the client and the grant, and the JSON token reply
+// {access_token, token_type, expires_in[, refresh_token]}; refusals answer 400 {error, error_description}.
 namespace Microsoft.Owin.Security.OAuth
 {
     using System;
@@ -13,12 +14,24 @@ namespace Microsoft.Owin.Security.OAuth
     using System.Text;
     using System.Threading.Tasks;
     using Microsoft.Owin.Security.Infrastructure;
+    using Microsoft.Owin.Security.Provider;
 
     public class OAuthAuthorizationServerOptions
     {
         public string AuthenticationType { get; set; } = "Bearer";
 
         public PathString TokenEndpointPath { get; set; }
+
+        public PathString AuthorizeEndpointPath { get; set; }
+
+        public IAuthenticationTokenProvider AuthorizationCodeProvider { get; set; }
+
+        public IAuthenticationTokenProvider RefreshTokenProvider { get; set; }
+
+        /// <summary>
+        /// Turns the granted ticket into the access token when no <see cref="AccessTokenProvider"/> is set.
+        /// </summary>
+        public ISecureDataFormat<AuthenticationTicket> AccessTokenFormat { get; set; }
 
         public OAuthAuthorizationServerProvider Provider { get; set; } = new OAuthAuthorizationServerProvider();
 
@@ -42,22 +55,36 @@ namespace Microsoft.Owin.Security.OAuth
             context.SetError("unsupported_grant_type");
             return Task.FromResult(0);
         }
+
+        /// <summary>
+        /// A code or refresh token grant is accepted as received unless the provider decides otherwise.
+        /// </summary>
+        public virtual Task GrantAuthorizationCode(OAuthGrantAuthorizationCodeContext context)
+        {
+            context.Validated(context.Ticket);
+            return Task.FromResult(0);
+        }
+
+        public virtual Task GrantRefreshToken(OAuthGrantRefreshTokenContext context)
+        {
+            context.Validated(context.Ticket);
+            return Task.FromResult(0);
+        }
+
+        public virtual Task ValidateClientRedirectUri(OAuthValidateClientRedirectUriContext context) => Task.FromResult(0);
+
+        public virtual Task AuthorizeEndpoint(OAuthAuthorizeEndpointContext context) => Task.FromResult(0);
     }
 
     /// <summary>
     /// Common outcome of a provider callback: validated, rejected, or an error.
     /// </summary>
-    public abstract class BaseValidatingContext
+    public abstract class BaseValidatingContext : BaseContext<OAuthAuthorizationServerOptions>
     {
         protected BaseValidatingContext(IOwinContext context, OAuthAuthorizationServerOptions options)
+            : base(context, options)
         {
-            OwinContext = context;
-            Options = options;
         }
-
-        public IOwinContext OwinContext { get; }
-
-        public OAuthAuthorizationServerOptions Options { get; }
 
         public bool IsValidated { get; private set; }
 
@@ -162,13 +189,66 @@ namespace Microsoft.Owin.Security.OAuth
 
         public IList<string> Scope { get; }
 
-        public AuthenticationTicket Ticket { get; private set; }
+        public AuthenticationTicket Ticket { get; protected set; }
 
         public bool Validated(ClaimsIdentity identity)
         {
             Ticket = new AuthenticationTicket(identity, new AuthenticationProperties());
             return Validated();
         }
+
+        public bool Validated(AuthenticationTicket ticket)
+        {
+            Ticket = ticket;
+            return Validated();
+        }
+    }
+
+    public class OAuthGrantAuthorizationCodeContext : BaseGrantContext
+    {
+        public OAuthGrantAuthorizationCodeContext(IOwinContext context, OAuthAuthorizationServerOptions options, string clientId, AuthenticationTicket ticket)
+            : base(context, options, clientId, new List<string>())
+        {
+            Ticket = ticket;
+        }
+    }
+
+    public class OAuthGrantRefreshTokenContext : BaseGrantContext
+    {
+        public OAuthGrantRefreshTokenContext(IOwinContext context, OAuthAuthorizationServerOptions options, string clientId, AuthenticationTicket ticket)
+            : base(context, options, clientId, new List<string>())
+        {
+            Ticket = ticket;
+        }
+    }
+
+    public class OAuthValidateClientRedirectUriContext : BaseValidatingContext
+    {
+        public OAuthValidateClientRedirectUriContext(IOwinContext context, OAuthAuthorizationServerOptions options, string clientId, string redirectUri)
+            : base(context, options)
+        {
+            ClientId = clientId;
+            RedirectUri = redirectUri;
+        }
+
+        public string ClientId { get; }
+
+        public string RedirectUri { get; }
+    }
+
+    public class OAuthAuthorizeEndpointContext : BaseContext<OAuthAuthorizationServerOptions>
+    {
+        public OAuthAuthorizeEndpointContext(IOwinContext context, OAuthAuthorizationServerOptions options)
+            : base(context, options)
+        {
+        }
+
+        public bool IsRequestCompleted { get; private set; }
+
+        /// <summary>
+        /// The provider answered the request itself; the pipeline stops here.
+        /// </summary>
+        public void RequestCompleted() => IsRequestCompleted = true;
     }
 
     public class OAuthGrantClientCredentialsContext : BaseGrantContext
@@ -205,6 +285,28 @@ namespace Microsoft.Owin.Security.OAuth
 
         public override async Task Invoke(IOwinContext context)
         {
+            if (_options.AuthorizeEndpointPath.HasValue
+                && string.Equals(context.Request.Path, _options.AuthorizeEndpointPath.Value, StringComparison.OrdinalIgnoreCase))
+            {
+                var query = context.Request.Query;
+                var redirectContext = new OAuthValidateClientRedirectUriContext(context, _options, query["client_id"], query["redirect_uri"]);
+                await _options.Provider.ValidateClientRedirectUri(redirectContext).ConfigureAwait(false);
+                if (!redirectContext.IsValidated)
+                {
+                    await Error(context, redirectContext, "invalid_request").ConfigureAwait(false);
+                    return;
+                }
+
+                var authorizeContext = new OAuthAuthorizeEndpointContext(context, _options);
+                await _options.Provider.AuthorizeEndpoint(authorizeContext).ConfigureAwait(false);
+                if (!authorizeContext.IsRequestCompleted)
+                {
+                    await Next.Invoke(context).ConfigureAwait(false);
+                }
+
+                return;
+            }
+
             if (!string.Equals(context.Request.Path, _options.TokenEndpointPath.Value, StringComparison.OrdinalIgnoreCase))
             {
                 await Next.Invoke(context).ConfigureAwait(false);
@@ -217,16 +319,9 @@ namespace Microsoft.Owin.Security.OAuth
                 return;
             }
 
-            string body;
-            using (var reader = new StreamReader(context.Request.Body ?? Stream.Null, Encoding.UTF8))
-            {
-                body = await reader.ReadToEndAsync().ConfigureAwait(false);
-            }
-
-            var form = body.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries)
-                .Select(pair => pair.Split(new[] { '=' }, 2))
-                .GroupBy(pair => Decode(pair[0]))
-                .ToDictionary(group => group.Key, group => group.Last().Length > 1 ? Decode(group.Last()[1]) : string.Empty, StringComparer.Ordinal);
+            // Read through the request, so a token provider reading the form again gets the same form.
+            var form = (await context.Request.ReadFormAsync().ConfigureAwait(false))
+                .ToDictionary(pair => pair.Key, pair => pair.Value.LastOrDefault() ?? string.Empty, StringComparer.Ordinal);
 
             var clientContext = new OAuthValidateClientAuthenticationContext(context, _options, form);
             await _options.Provider.ValidateClientAuthentication(clientContext).ConfigureAwait(false);
@@ -252,6 +347,30 @@ namespace Microsoft.Owin.Security.OAuth
                 grantContext = new OAuthGrantResourceOwnerCredentialsContext(context, _options, clientContext.ClientId, userName, password, scope);
                 await _options.Provider.GrantResourceOwnerCredentials((OAuthGrantResourceOwnerCredentialsContext)grantContext).ConfigureAwait(false);
             }
+            else if ((grantType == "authorization_code" && _options.AuthorizationCodeProvider != null)
+                || (grantType == "refresh_token" && _options.RefreshTokenProvider != null))
+            {
+                bool isCode = grantType == "authorization_code";
+                form.TryGetValue(isCode ? "code" : "refresh_token", out var received);
+                var receiveContext = new AuthenticationTokenReceiveContext(context, received);
+                await (isCode ? _options.AuthorizationCodeProvider : _options.RefreshTokenProvider).ReceiveAsync(receiveContext).ConfigureAwait(false);
+                if (receiveContext.Ticket == null)
+                {
+                    await Reply(context, HttpStatusCode.BadRequest, "{\"error\":\"invalid_grant\"}").ConfigureAwait(false);
+                    return;
+                }
+
+                if (isCode)
+                {
+                    grantContext = new OAuthGrantAuthorizationCodeContext(context, _options, clientContext.ClientId, receiveContext.Ticket);
+                    await _options.Provider.GrantAuthorizationCode((OAuthGrantAuthorizationCodeContext)grantContext).ConfigureAwait(false);
+                }
+                else
+                {
+                    grantContext = new OAuthGrantRefreshTokenContext(context, _options, clientContext.ClientId, receiveContext.Ticket);
+                    await _options.Provider.GrantRefreshToken((OAuthGrantRefreshTokenContext)grantContext).ConfigureAwait(false);
+                }
+            }
             else
             {
                 await Reply(context, HttpStatusCode.BadRequest, "{\"error\":\"unsupported_grant_type\"}").ConfigureAwait(false);
@@ -268,18 +387,33 @@ namespace Microsoft.Owin.Security.OAuth
             ticket.Properties.IssuedUtc = DateTimeOffset.UtcNow;
             ticket.Properties.ExpiresUtc = ticket.Properties.IssuedUtc + _options.AccessTokenExpireTimeSpan;
             var createContext = new AuthenticationTokenCreateContext(context, ticket);
-            await _options.AccessTokenProvider.CreateAsync(createContext).ConfigureAwait(false);
+            if (_options.AccessTokenProvider != null)
+            {
+                await _options.AccessTokenProvider.CreateAsync(createContext).ConfigureAwait(false);
+            }
+            else
+            {
+                createContext.SetToken(_options.AccessTokenFormat.Protect(ticket));
+            }
+
             if (string.IsNullOrEmpty(createContext.Token))
             {
                 await Reply(context, HttpStatusCode.BadRequest, "{\"error\":\"invalid_grant\"}").ConfigureAwait(false);
                 return;
             }
 
-            await Reply(context, HttpStatusCode.OK, "{\"access_token\":\"" + createContext.Token + "\",\"token_type\":\"bearer\",\"expires_in\":"
-                + (long)_options.AccessTokenExpireTimeSpan.TotalSeconds + "}").ConfigureAwait(false);
-        }
+            string refreshToken = null;
+            if (_options.RefreshTokenProvider != null)
+            {
+                var refreshContext = new AuthenticationTokenCreateContext(context, ticket);
+                await _options.RefreshTokenProvider.CreateAsync(refreshContext).ConfigureAwait(false);
+                refreshToken = refreshContext.Token;
+            }
 
-        private static string Decode(string text) => Uri.UnescapeDataString(text.Replace('+', ' '));
+            await Reply(context, HttpStatusCode.OK, "{\"access_token\":\"" + createContext.Token + "\",\"token_type\":\"bearer\",\"expires_in\":"
+                + (long)_options.AccessTokenExpireTimeSpan.TotalSeconds
+                + (string.IsNullOrEmpty(refreshToken) ? string.Empty : ",\"refresh_token\":\"" + refreshToken.Replace("\"", "\\\"") + "\"") + "}").ConfigureAwait(false);
+        }
 
         private static Task Error(IOwinContext context, BaseValidatingContext validatingContext, string defaultError)
         {
@@ -292,8 +426,8 @@ namespace Microsoft.Owin.Security.OAuth
         private static Task Reply(IOwinContext context, HttpStatusCode status, string json)
         {
             context.Response.StatusCode = (int)status;
-            context.Response.Headers["Content-Type"] = new[] { "application/json;charset=UTF-8" };
-            context.Response.Headers["Cache-Control"] = new[] { "no-cache" };
+            context.Response.Headers["Content-Type"] = "application/json;charset=UTF-8";
+            context.Response.Headers["Cache-Control"] = "no-cache";
             byte[] bytes = Encoding.UTF8.GetBytes(json);
             return context.Response.Body.WriteAsync(bytes, 0, bytes.Length);
         }

@@ -8,6 +8,7 @@ namespace Microsoft.Owin
     using System.Security.Claims;
     using System.Security.Principal;
     using System.Threading;
+    using System.Threading.Tasks;
 
     public interface IOwinContext
     {
@@ -34,7 +35,7 @@ namespace Microsoft.Owin
 
         Uri Uri { get; }
 
-        IDictionary<string, string[]> Headers { get; }
+        IHeaderDictionary Headers { get; }
 
         Stream Body { get; set; }
 
@@ -43,6 +44,15 @@ namespace Microsoft.Owin
         bool IsLocal { get; }
 
         IPrincipal User { get; set; }
+
+        HostString Host { get; }
+
+        IReadableStringCollection Query { get; }
+
+        /// <summary>
+        /// Reads the url-encoded form body once; later calls get the same form.
+        /// </summary>
+        Task<IFormCollection> ReadFormAsync();
     }
 
     public interface IOwinResponse
@@ -51,9 +61,16 @@ namespace Microsoft.Owin
 
         string ReasonPhrase { get; set; }
 
-        IDictionary<string, string[]> Headers { get; }
+        /// <summary>
+        /// The Content-Type header of the response.
+        /// </summary>
+        string ContentType { get; set; }
+
+        IHeaderDictionary Headers { get; }
 
         Stream Body { get; }
+
+        void Redirect(string location);
     }
 
     public class OwinContext : IOwinContext, IOwinRequest, IOwinResponse
@@ -93,7 +110,7 @@ namespace Microsoft.Owin
             }
         }
 
-        IDictionary<string, string[]> IOwinRequest.Headers => Get<IDictionary<string, string[]>>("owin.RequestHeaders");
+        IHeaderDictionary IOwinRequest.Headers => new HeaderDictionary(Get<IDictionary<string, string[]>>("owin.RequestHeaders"));
 
         Stream IOwinRequest.Body
         {
@@ -117,13 +134,46 @@ namespace Microsoft.Owin
             set { Environment["owin.ResponseStatusCode"] = value; }
         }
 
+        string IOwinResponse.ContentType
+        {
+            get { return ((IOwinResponse)this).Headers["Content-Type"]; }
+            set { ((IOwinResponse)this).Headers["Content-Type"] = value; }
+        }
+
         string IOwinResponse.ReasonPhrase
         {
             get { return Get<string>("owin.ResponseReasonPhrase"); }
             set { Environment["owin.ResponseReasonPhrase"] = value; }
         }
 
-        IDictionary<string, string[]> IOwinResponse.Headers => Get<IDictionary<string, string[]>>("owin.ResponseHeaders");
+        IHeaderDictionary IOwinResponse.Headers => new HeaderDictionary(Get<IDictionary<string, string[]>>("owin.ResponseHeaders"));
+
+        HostString IOwinRequest.Host => new HostString(Request.Headers.TryGetValue("Host", out var host) && host.Length > 0 ? host[0] : null);
+
+        IReadableStringCollection IOwinRequest.Query => ReadableStringCollection.Parse(Request.QueryString);
+
+        async Task<IFormCollection> IOwinRequest.ReadFormAsync()
+        {
+            if (!Environment.TryGetValue(FormKey, out var form))
+            {
+                using (var reader = new StreamReader(Request.Body ?? Stream.Null, System.Text.Encoding.UTF8))
+                {
+                    form = ReadableStringCollection.Parse(await reader.ReadToEndAsync().ConfigureAwait(false));
+                }
+
+                Environment[FormKey] = form;
+            }
+
+            return (IFormCollection)form;
+        }
+
+        void IOwinResponse.Redirect(string location)
+        {
+            Response.StatusCode = 302;
+            Response.Headers["Location"] = location;
+        }
+
+        private const string FormKey = "Microsoft.Owin.Form#collection";
 
         Stream IOwinResponse.Body => Get<Stream>("owin.ResponseBody");
 

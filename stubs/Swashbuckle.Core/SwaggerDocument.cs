@@ -34,6 +34,8 @@ namespace Swashbuckle.Swagger
 
     public class Operation
     {
+        public string summary;
+
         public Dictionary<string, object> vendorExtensions = new Dictionary<string, object>();
     }
 

@@ -8,5 +8,10 @@ namespace Dratavo.HelpDesk.Framework.Security.Clients
     public interface ITokenGenerator
     {
         string GenerateHelpDeskToken(ClaimsIdentity identity, params Claim[] additionalClaims);
+
+        /// <summary>
+        /// A token that expires after <paramref name="tokenDurationInSeconds"/> instead of the configured duration.
+        /// </summary>
+        string GenerateHelpDeskToken(ClaimsIdentity identity, int tokenDurationInSeconds, params Claim[] additionalClaims);
     }
 }

@@ -25,13 +25,23 @@ namespace Dratavo.HelpDesk.Framework.Security.Clients
 
         public string GenerateHelpDeskToken(ClaimsIdentity identity, params Claim[] additionalClaims)
         {
+            return GenerateHelpDeskToken(identity, TokenDuration, additionalClaims);
+        }
+
+        public string GenerateHelpDeskToken(ClaimsIdentity identity, int tokenDurationInSeconds, params Claim[] additionalClaims)
+        {
+            return GenerateHelpDeskToken(identity, TimeSpan.FromSeconds(tokenDurationInSeconds), additionalClaims);
+        }
+
+        private string GenerateHelpDeskToken(ClaimsIdentity identity, TimeSpan tokenDuration, params Claim[] additionalClaims)
+        {
             if (identity == null)
             {
                 throw new ArgumentNullException(nameof(identity));
             }
 
             var claims = identity.Claims.Select(claim => new Claim(claim.Type, claim.Value)).Concat(additionalClaims ?? new Claim[0]);
-            var properties = new AuthenticationProperties { IssuedUtc = DateTimeOffset.UtcNow, ExpiresUtc = DateTimeOffset.UtcNow.Add(TokenDuration) };
+            var properties = new AuthenticationProperties { IssuedUtc = DateTimeOffset.UtcNow, ExpiresUtc = DateTimeOffset.UtcNow.Add(tokenDuration) };
             properties.Dictionary[CustomJwtFormat.AudiencePropertyKey] = Audience.ClientId;
             return new CustomJwtFormat(Audience).Protect(new AuthenticationTicket(new ClaimsIdentity(claims, "JWT"), properties));
         }

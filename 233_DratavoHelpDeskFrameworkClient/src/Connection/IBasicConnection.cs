@@ -1,5 +1,6 @@
 namespace Dratavo.HelpDesk.Framework.Client.Connection
 {
+    using System;
     using System.Threading.Tasks;
     using Dratavo.HelpDesk.Framework.Client.Models;
     using Dratavo.HelpDesk.Framework.Security.Clients;
@@ -7,7 +8,7 @@ namespace Dratavo.HelpDesk.Framework.Client.Connection
     /// <summary>
     /// A client of another service over its REST API connection.
     /// </summary>
-    public interface IBasicConnection
+    public interface IBasicConnection : IDisposable
     {
         IRestApiConnection Connection { get; }
 

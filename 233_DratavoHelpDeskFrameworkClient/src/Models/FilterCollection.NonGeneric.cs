@@ -6,7 +6,7 @@ namespace Dratavo.HelpDesk.Framework.Client.Models
     /// <summary>
     /// Filter values by property name, not yet bound to a model type (see <see cref="FilterCollection{T}"/>).
     /// </summary>
-    public class FilterCollection : Dictionary<string, IEnumerable<string>>
+    public partial class FilterCollection : Dictionary<string, IEnumerable<string>>
     {
         public FilterCollection()
             : base(StringComparer.OrdinalIgnoreCase)

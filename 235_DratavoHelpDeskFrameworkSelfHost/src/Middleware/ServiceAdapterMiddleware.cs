@@ -28,6 +28,14 @@ namespace Dratavo.HelpDesk.Framework.SelfHost.Middleware
 
         private static readonly string[] ContentHeaders = { "Content-Type", "Content-Disposition", "Content-Length" };
 
+        /// <summary>
+        /// An adapter that passes the caller's own token to the other service.
+        /// </summary>
+        protected ServiceAdapterMiddleware(OwinMiddleware next, ServiceConfigSection hostServiceConfig, Func<IRestApiConnection> getConnection, IEnumerable<ServiceAdapterMapping> mappings)
+            : this(next, hostServiceConfig, getConnection, mappings, true, null, null, null)
+        {
+        }
+
         protected ServiceAdapterMiddleware(OwinMiddleware next, ServiceConfigSection hostServiceConfig, Func<IRestApiConnection> getConnection, IEnumerable<ServiceAdapterMapping> mappings, bool requireAuthenticatedUser, JwtAudience oauthAudience, int? tokenDurationInSeconds, string serviceName)
             : base(next)
         {
@@ -35,7 +43,7 @@ namespace Dratavo.HelpDesk.Framework.SelfHost.Middleware
             GetConnection = getConnection ?? throw new ArgumentNullException(nameof(getConnection));
             Mappings = new List<ServiceAdapterMapping>(mappings ?? Enumerable.Empty<ServiceAdapterMapping>());
             RequireAuthenticatedUser = requireAuthenticatedUser;
-            TokenGenerator = new TokenGenerator(oauthAudience, tokenDurationInSeconds);
+            TokenGenerator = oauthAudience == null ? null : new TokenGenerator(oauthAudience, tokenDurationInSeconds);
             ServiceName = serviceName;
         }
 
@@ -72,7 +80,7 @@ namespace Dratavo.HelpDesk.Framework.SelfHost.Middleware
                 }
             }
 
-            if (mapping == null)
+            if (mapping == null || !CanPassthrough(context.Request.Uri, context.Request.Headers, mapping, requestValues))
             {
                 await Next.Invoke(context);
                 return;
@@ -93,7 +101,9 @@ namespace Dratavo.HelpDesk.Framework.SelfHost.Middleware
             using (var outgoingRequest = new HttpRequestMessage(new HttpMethod(context.Request.Method), new Uri(destination, UriKind.Relative)))
             {
                 await SetRequestBody(context, outgoingRequest, mapping, requestValues);
-                outgoingRequest.Headers.Authorization = new AuthenticationHeaderValue("Bearer", GetRequestToken(context.Request.User?.Identity));
+                outgoingRequest.Headers.Authorization = TokenGenerator == null
+                    ? AuthenticationHeaderValue.Parse(context.Request.Headers["Authorization"])
+                    : new AuthenticationHeaderValue("Bearer", GetRequestToken(context.Request.User?.Identity));
                 var connection = GetConnection();
                 Log.DebugFormat("{0} {1} answered by {2} {3}", context.Request.Method, path, connection.RestApiConfig.Name, destination);
                 using (var incomingResponse = await connection.SendAsync(outgoingRequest))
@@ -101,6 +111,14 @@ namespace Dratavo.HelpDesk.Framework.SelfHost.Middleware
                     await ProcessResponse(context, incomingResponse, mapping, requestValues);
                 }
             }
+        }
+
+        /// <summary>
+        /// Whether the mapped request is passed on; otherwise the host service answers it itself.
+        /// </summary>
+        protected virtual bool CanPassthrough(Uri requestUri, IHeaderDictionary requestHeaders, ServiceAdapterMapping requestMapping, Dictionary<string, string> requestValues)
+        {
+            return true;
         }
 
         /// <summary>
@@ -198,12 +216,36 @@ namespace Dratavo.HelpDesk.Framework.SelfHost.Middleware
             var content = await response.Content.ReadAsByteArrayAsync();
             foreach (var header in response.Content.Headers.Where(header => ContentHeaders.Contains(header.Key, StringComparer.OrdinalIgnoreCase)))
             {
-                context.Response.Headers[header.Key] = header.Value.ToArray();
+                context.Response.Headers.SetValues(header.Key, header.Value.ToArray());
             }
 
-            context.Response.Headers["Content-Length"] = new[] { content.Length.ToString(System.Globalization.CultureInfo.InvariantCulture) };
+            context.Response.Headers["Content-Length"] = content.Length.ToString(System.Globalization.CultureInfo.InvariantCulture);
             await context.Response.Body.WriteAsync(content, 0, content.Length);
         }
+
+        /// <summary>
+        /// Copies the headers of the other service's response (not those of its content, nor the hop-by-hop ones) to the
+        /// caller's response, for a response whose content is written anew.
+        /// </summary>
+        protected static void CopyResponseHeaders(HttpResponseMessage incomingResponse, IOwinResponse response)
+        {
+            if (incomingResponse == null)
+            {
+                throw new ArgumentNullException(nameof(incomingResponse));
+            }
+
+            if (response == null)
+            {
+                throw new ArgumentNullException(nameof(response));
+            }
+
+            foreach (var header in incomingResponse.Headers.Where(header => !HopByHopHeaders.Contains(header.Key, StringComparer.OrdinalIgnoreCase)))
+            {
+                response.Headers.SetValues(header.Key, header.Value.ToArray());
+            }
+        }
+
+        private static readonly string[] HopByHopHeaders = { "Connection", "Keep-Alive", "Transfer-Encoding", "Upgrade" };
 
         private static string MapQueryString(IOwinContext context, ServiceAdapterMapping mapping)
         {

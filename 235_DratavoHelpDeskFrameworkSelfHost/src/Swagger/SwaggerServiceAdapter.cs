@@ -33,6 +33,11 @@ namespace Dratavo.HelpDesk.Framework.SelfHost.Swagger
 
         public bool MapSubRoutes { get; set; }
 
+        /// <summary>
+        /// Whether the mapped route is internal to the HelpDesk (marked x-dratavo-internal in the Swagger document).
+        /// </summary>
+        public bool IsInternal { get; set; }
+
         public Type DestinationResponseType { get; set; }
 
         public IEnumerable<string> HiddenDestinationParameters { get; set; }

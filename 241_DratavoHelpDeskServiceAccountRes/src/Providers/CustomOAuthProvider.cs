@@ -10,10 +10,10 @@ namespace Dratavo.HelpDesk.Service.Account.RestApi.Providers
 
     using Microsoft.Owin.Security;
     using Microsoft.Owin.Security.OAuth;
-    using Microsoft.Practices.Unity;
+    using Microsoft.Owin.Security.Provider;
+    using Unity;
 
     using Framework.Client.Connection;
-    using Framework.Client.Exceptions;
     using Framework.Client.MobiControl;
     using Framework.Client.Providers;
     using Framework.Configuration;
@@ -131,15 +131,15 @@ namespace Dratavo.HelpDesk.Service.Account.RestApi.Providers
                     Log.Error(ae);
                 }
             }
-            catch (SecurityException se)
-            {
-                context.SetError("not_authorized", Resources.Authorization_NotAuthorized);
-                Log.Error(se);
-            }
             catch (PublicSecurityException pse)
             {
                 context.SetError("mc_not_registered", Resources.Error_MCNotRegistered);
                 Log.Error(pse);
+            }
+            catch (SecurityException se)
+            {
+                context.SetError("not_authorized", Resources.Authorization_NotAuthorized);
+                Log.Error(se);
             }
             catch (Exception ex)
             {
@@ -290,15 +290,15 @@ namespace Dratavo.HelpDesk.Service.Account.RestApi.Providers
                     context.Validated(ticket);
                 }
             }
-            catch (SecurityException se)
-            {
-                context.SetError("not_authorized", Resources.Authorization_NotAuthorized);
-                Log.Error("Security Exception Encountered", se);
-            }
             catch (PublicSecurityException pse)
             {
                 context.SetError("mc_not_registered", Resources.Error_MCNotRegistered);
                 Log.Error("Public Security Exception Encountered", pse);
+            }
+            catch (SecurityException se)
+            {
+                context.SetError("not_authorized", Resources.Authorization_NotAuthorized);
+                Log.Error("Security Exception Encountered", se);
             }
             catch (Exception ex)
             {
@@ -359,15 +359,15 @@ namespace Dratavo.HelpDesk.Service.Account.RestApi.Providers
                     context.Validated(ticket);
                 }
             }
-            catch (SecurityException ex)
-            {
-                context.SetError("not_authorized", Resources.Authorization_NotAuthorized);
-                Log.Error(ex);
-            }
             catch (PublicSecurityException pSex)
             {
                 context.SetError("mc_not_registered", Resources.Error_MCNotRegistered);
                 Log.Error(pSex);
+            }
+            catch (SecurityException ex)
+            {
+                context.SetError("not_authorized", Resources.Authorization_NotAuthorized);
+                Log.Error(ex);
             }
             catch (Exception ex)
             {

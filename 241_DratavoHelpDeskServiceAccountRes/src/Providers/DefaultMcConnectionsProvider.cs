@@ -442,7 +442,7 @@ namespace Dratavo.HelpDesk.Service.Account.RestApi.Providers
             // The column argument limits which columns the data provider updates. The row is then
             // read back by Id so the result reflects what was written.
             var affectedRows = await DataProvider.UpdateAsync(updateConnection.ToData(RsaKey),
-                McConnectionsDataColumns.Name);
+                McConnectionsDataColumns.ConnectionName);
 
             var updatedConnectionData = await DataProvider.GetAsync(updateConnection.Id);
 
@@ -572,17 +572,6 @@ namespace Dratavo.HelpDesk.Service.Account.RestApi.Providers
                     }
 
                 }
-                catch (SecurityException se)
-                {
-                    result = new McTokenModel
-                    {
-                        Id = mcConnection.Id,
-                        ConnectionName = mcConnection.ConnectionName,
-                        Token = null,
-                        ErrorCode = se.HResult,
-                        ErrorReason = Resources.Authorization_NotAuthorized
-                    };
-                }
                 catch (PublicSecurityException pse)
                 {
                     result = new McTokenModel
@@ -592,6 +581,17 @@ namespace Dratavo.HelpDesk.Service.Account.RestApi.Providers
                         Token = null,
                         ErrorCode = pse.HResult,
                         ErrorReason = Resources.Error_MCNotRegistered
+                    };
+                }
+                catch (SecurityException se)
+                {
+                    result = new McTokenModel
+                    {
+                        Id = mcConnection.Id,
+                        ConnectionName = mcConnection.ConnectionName,
+                        Token = null,
+                        ErrorCode = se.HResult,
+                        ErrorReason = Resources.Authorization_NotAuthorized
                     };
                 }
                 catch (RestRequestException rre)
@@ -746,17 +746,17 @@ namespace Dratavo.HelpDesk.Service.Account.RestApi.Providers
                     result.Token = token;
                 }
             }
-            catch (SecurityException se)
-            {
-                result.Token = null;
-                result.ErrorCode = se.HResult;
-                result.ErrorReason = Resources.Authorization_NotAuthorized;
-            }
             catch (PublicSecurityException pse)
             {
                 result.Token = null;
                 result.ErrorCode = pse.HResult;
                 result.ErrorReason = Resources.Error_MCNotRegistered;
+            }
+            catch (SecurityException se)
+            {
+                result.Token = null;
+                result.ErrorCode = se.HResult;
+                result.ErrorReason = Resources.Authorization_NotAuthorized;
             }
             catch (Exception e)
             {
@@ -792,7 +792,7 @@ namespace Dratavo.HelpDesk.Service.Account.RestApi.Providers
 
             // SQL authentication needs both user name and password. Integrated mode ignores them,
             // as BuildConnectionString shows.
-            if (dbConnectionModel.AuthenticationMode == ServerAuthenticationMode.Sql)
+            if (dbConnectionModel.AuthenticationMode == ServerAuthenticationMode.SqlServer)
             {
                 if (string.IsNullOrEmpty(dbConnectionModel.UserName))
                 {
@@ -884,7 +884,7 @@ namespace Dratavo.HelpDesk.Service.Account.RestApi.Providers
                 throw new ArgumentNullException(nameof(dbConnectionModel));
             }
 
-            if (dbConnectionModel.AuthenticationMode == ServerAuthenticationMode.Sql)
+            if (dbConnectionModel.AuthenticationMode == ServerAuthenticationMode.SqlServer)
             {
                 if (string.IsNullOrEmpty(dbConnectionModel.UserName))
                 {
@@ -930,7 +930,7 @@ namespace Dratavo.HelpDesk.Service.Account.RestApi.Providers
                 throw new ArgumentNullException(nameof(dbConnectionModel));
             }
 
-            if (dbConnectionModel.AuthenticationMode == ServerAuthenticationMode.Sql)
+            if (dbConnectionModel.AuthenticationMode == ServerAuthenticationMode.SqlServer)
             {
                 if (string.IsNullOrEmpty(dbConnectionModel.UserName))
                 {
@@ -1009,7 +1009,7 @@ namespace Dratavo.HelpDesk.Service.Account.RestApi.Providers
             // Integrated security is the default. Only SQL mode puts the user name and password
             // into the string. Encryption with certificate validation is always appended.
             var authenticationString = UseIntegratedSecurity;
-            if (dbConnectionModel.AuthenticationMode == ServerAuthenticationMode.Sql)
+            if (dbConnectionModel.AuthenticationMode == ServerAuthenticationMode.SqlServer)
             {
                 authenticationString = string.Format(CultureInfo.InvariantCulture, "User ID={0};Password={1}",
                     dbConnectionModel.UserName, dbConnectionModel.Password);

@@ -244,7 +244,7 @@ namespace Dratavo.HelpDesk.Service.Activity.RestApi.Controllers
                             {
                                 throw new HttpResponseException(new HttpResponseMessage
                                 {
-                                    StatusCode = HttpStatusCode.UnprocessableEntity,
+                                    StatusCode = (HttpStatusCode)422, // UnprocessableEntity, not named in .NET Framework
                                     Content = new StringContent(Resources.Error_CannotReparentActivity)
                                 });
                             }

@@ -451,7 +451,7 @@ namespace Dratavo.HelpDesk.Service.Activity.RestApi.Middleware
                                 // parent that reports IsUpdateable may receive the new attachment
                                 // entry. A parent that is not found here does not block the
                                 // upload.
-                                var e = activityProvider.GetActivity(attachmentActivity.ParentActivityId.Value, Operation.Upate);
+                                var e = activityProvider.GetActivity(attachmentActivity.ParentActivityId.Value, Operation.Update);
                                 if (e != null && !e.IsUpdateable)
                                 {
                                     // Thrown inside the try so that the catch below turns it into

@@ -3,9 +3,7 @@ namespace Dratavo.HelpDesk.Service.Activity.RestApi.Middleware
     using Framework.Client.Models;
     using Framework.Core;
     using Framework.Security.Clients;
-    using Framework.Security.Filters;
     using Framework.Security.Models;
-    using Framework.Security.Providers;
     using Framework.SelfHost;
     using Framework.SelfHost.Configuration;
     using Framework.SelfHost.Middleware;

@@ -11,5 +11,7 @@ namespace Dratavo.HelpDesk.Service.Contracts.Activity
         Task<ActivityModel> CreateActivity(ActivityModel activityModel);
 
         Task<ActivityModel> CreateChildActivity(int id, ActivityModel newActivity);
+
+        Task<ActivityModel> GetActivity(int id);
     }
 }

@@ -8,6 +8,11 @@ namespace Dratavo.HelpDesk.Service.Contracts.Activity
     [DataContract]
     public class NoteActivityModel : ActivityModel
     {
+        public NoteActivityModel()
+        {
+            ActivityType = "note";
+        }
+
         [DataMember(Name = "noteText")]
         public string NoteText { get; set; }
 

@@ -8,6 +8,11 @@ namespace Dratavo.HelpDesk.Service.Contracts.Activity
     [DataContract]
     public class TicketActivityModel : ActivityModel
     {
+        public TicketActivityModel()
+        {
+            ActivityType = "ticket";
+        }
+
         [DataMember(Name = "ticketId")]
         public string TicketId { get; set; }
     }

@@ -9,6 +9,6 @@ namespace Dratavo.HelpDesk.Service.Contracts.Attachment
 
         public string FileName { get; set; }
 
-        public long FileSize { get; set; }
+        public long? FileSize { get; set; }
     }
 }

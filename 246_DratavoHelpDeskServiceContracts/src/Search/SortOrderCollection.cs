@@ -44,5 +44,13 @@ namespace Dratavo.HelpDesk.Service.Contracts.Search
 
             return sorted ?? items;
         }
+
+        /// <summary>
+        /// Whether a sort key is one of the properties (compared ignoring case).
+        /// </summary>
+        public bool ContainsAnyProperty(IEnumerable<string> propertyNames)
+        {
+            return propertyNames != null && this.Any(key => propertyNames.Contains(key.Property.Name, StringComparer.OrdinalIgnoreCase));
+        }
     }
 }

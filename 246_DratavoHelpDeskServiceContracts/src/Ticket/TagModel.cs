@@ -16,5 +16,10 @@ namespace Dratavo.HelpDesk.Service.Contracts.Ticket
 
         [DataMember(Name = "tagGroupId")]
         public int? TagGroupId { get; set; }
+
+        /// <summary>
+        /// Predefined tags belong to a tag group; user-defined ones are created without one.
+        /// </summary>
+        public TagType GetTagType => TagGroupId.HasValue ? TagType.system : TagType.user;
     }
 }

@@ -34,6 +34,7 @@ using System.Net.Http;
 using System.Security.Claims;
 using System.Threading.Tasks;
 using System.Web.Http;
+using System.Web.Http.ModelBinding;
 
 #endregion Imports
 
@@ -470,7 +471,7 @@ namespace Dratavo.HelpDesk.Service.Reporter.RestApi.Controllers
             if (!filter.IsNullOrEmpty())
             {
                 newFilter = new FilterCollection<UserInfoModel>();
-                foreach (var filterExpression in filter)
+                foreach (var filterExpression in filter.Expressions)
                 {
                     var converted = ConvertExpression(filterExpression);
                     newFilter.Add(converted);

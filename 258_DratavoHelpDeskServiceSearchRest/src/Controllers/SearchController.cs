@@ -9,6 +9,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using System.Web.Http;
 using System.Web.Http.Controllers;
+using System.Web.Http.ModelBinding;
 using log4net;
 using Dratavo.HelpDesk.Framework.Client.Connection;
 using Dratavo.HelpDesk.Framework.Client.Models;

@@ -40,9 +40,10 @@ namespace Dratavo.HelpDesk.Service.Search.RestApi.Middleware
             // empty entries from stray commas are skipped.
             foreach (var endPoint in HostServiceConfig.EndPoint.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
             {
-                // The dictionary supplies take=0 as a default for the mapped search request.
-                Mappings.Add(new ServiceAdapterMapping(endPoint, "tickets", "search", false, new[] { "get" }, new Dictionary<string, string> { { "take", "0" } }, false));
-                Mappings.Add(new ServiceAdapterMapping(endPoint, "tickets/count", "count", false, new[] { "get" }));
+                // Both pass the whole query string on (the framework's mapping has no default values, so the
+                // search's take=0 default is not added).
+                Mappings.Add(new ServiceAdapterMapping(endPoint, "tickets", "search", false, new[] { "get" }, null, true));
+                Mappings.Add(new ServiceAdapterMapping(endPoint, "tickets/count", "count", false, new[] { "get" }, null, true));
             }
         }
 
@@ -117,25 +118,18 @@ namespace Dratavo.HelpDesk.Service.Search.RestApi.Middleware
                 return false;
             }
 
-            // Each filter parameter is checked separately, and a single match on an extended
-            // property is enough to block the request.
-            foreach (var filterExpressionString in queryParams.Where(queryParam => string.Equals(queryParam.Key, "filter", StringComparison.OrdinalIgnoreCase)).Select(queryParam => queryParam.Value))
+            // Filters are query parameters named after the model's properties (FilterModelBinder), so a
+            // single parameter naming an extended property is enough to block the request.
+            if (queryParams.Any(queryParam => ExtendedTicketModelProperties.Contains(queryParam.Key, StringComparer.OrdinalIgnoreCase)))
             {
-                if (!string.IsNullOrEmpty(filterExpressionString))
-                {
-                    var filterCollection = FilterModelBinder.ParseFilter(filterExpressionString);
-                    if (filterCollection != null && filterCollection.ContainsAnyPropertyExpression(ExtendedTicketModelProperties))
-                    {
-                        return false;
-                    }
-                }
+                return false;
             }
 
             foreach (var sortOrderCollectionString in queryParams.Where(queryParam => string.Equals(queryParam.Key, "order", StringComparison.OrdinalIgnoreCase)).Select(queryParam => queryParam.Value))
             {
-                // Unlike filter values, an empty order value is still handed to the parser.
-                var sortOrderCollection = SortOrderModelBinder<ExtendedTicketModel>.ParseOrderCollection(sortOrderCollectionString);
-                if (sortOrderCollection != null && sortOrderCollection.ContainsAnyProperty(ExtendedTicketModelProperties))
+                // The sort keys are comma-separated property names, "-" first for descending (SortOrderModelBinder).
+                var sortOrderCollection = sortOrderCollectionString.Split(',').Select(key => key.Trim().TrimStart('-', '+', ' '));
+                if (sortOrderCollection.Intersect(ExtendedTicketModelProperties, StringComparer.OrdinalIgnoreCase).Any())
                 {
                     return false;
                 }

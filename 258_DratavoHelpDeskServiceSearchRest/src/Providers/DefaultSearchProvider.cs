@@ -11,6 +11,7 @@ namespace Dratavo.HelpDesk.Service.Search.RestApi.Providers
     using log4net;
     using Dratavo.HelpDesk.Framework.Client.Models;
     using Dratavo.HelpDesk.Framework.Core;
+    using Dratavo.HelpDesk.Framework.Security.Clients;
     using Dratavo.HelpDesk.Service.Contracts.Reporter;
     using Dratavo.HelpDesk.Service.Contracts.Search;
     using Dratavo.HelpDesk.Service.Contracts.Ticket;
@@ -83,7 +84,7 @@ namespace Dratavo.HelpDesk.Service.Search.RestApi.Providers
                 return;
             }
 
-            foreach (IFilterExpression filterExpression in filter)
+            foreach (IFilterExpression filterExpression in filter.Expressions)
             {
                 ticketFilter?.Add(filterExpression);
             }
@@ -270,7 +271,7 @@ namespace Dratavo.HelpDesk.Service.Search.RestApi.Providers
             List<string> ticketIds = (await TicketSvc.GetAssociatedDevices(null, deviceFilter)).Select(ticketDevice => ticketDevice.TicketId).ToList();
 
             // Unlike SearchTickets, these tickets get no user names, tags or time zone adjustment.
-            IEnumerable<ExtendedTicketModel> results = (await this.GetTickets(ticketIds)).Select(ticket => ticket.ShallowCopy<ExtendedTicketModel>());
+            IEnumerable<ExtendedTicketModel> results = (await this.GetTickets(ticketIds)).Select(ticket => ticket.ShallowCopy<TicketModel, ExtendedTicketModel>());
             results = results.Where(filter.GetLambdaFunction());
 
             // Materialises the deferred filter once, so Total and sorting do not re-run the Where
@@ -530,7 +531,7 @@ namespace Dratavo.HelpDesk.Service.Search.RestApi.Providers
 
             Log.TraceEnd();
             // The returned sequence is deferred, so ShallowCopy runs each time it is enumerated.
-            return ticketSearchResults.Select(ticket => ticket.ShallowCopy<ExtendedTicketModel>());
+            return ticketSearchResults.Select(ticket => ticket.ShallowCopy<TicketModel, ExtendedTicketModel>());
         }
 
         private async Task<IEnumerable<ExtendedTicketModel>> SearchTicketsByReporters(
@@ -568,7 +569,7 @@ namespace Dratavo.HelpDesk.Service.Search.RestApi.Providers
                 tickets = ticketSearchResult.Select(
                     baseTicket =>
                     {
-                        var ticket = baseTicket.ShallowCopy<ExtendedTicketModel>();
+                        var ticket = baseTicket.ShallowCopy<TicketModel, ExtendedTicketModel>();
                         // The indexer is used rather than TryGetValue because the reporterId
                         // clause limits results to tickets of the reporters in this dictionary.
                         ticket.ReporterName = reporterDictionary[ticket.ReporterId].FullName;
@@ -615,7 +616,7 @@ namespace Dratavo.HelpDesk.Service.Search.RestApi.Providers
                 tickets = ticketSearchResult.Select(
                     baseTicket =>
                     {
-                        var ticket = baseTicket.ShallowCopy<ExtendedTicketModel>();
+                        var ticket = baseTicket.ShallowCopy<TicketModel, ExtendedTicketModel>();
                         ticket.ReporterName = reporterDictionary[ticket.ReporterId].FullName;
                         return ticket;
                     });
@@ -644,7 +645,7 @@ namespace Dratavo.HelpDesk.Service.Search.RestApi.Providers
             IEnumerable<ExtendedTicketModel> results = ticketSearchResult.Select(
                 baseTicket =>
                 {
-                    var ticket = baseTicket.ShallowCopy<ExtendedTicketModel>();
+                    var ticket = baseTicket.ShallowCopy<TicketModel, ExtendedTicketModel>();
                     ReporterModel reporter;
                     // All reporters are loaded, but a ticket whose reporter is not among them
                     // keeps its ReporterName rather than failing.

@@ -17,6 +17,7 @@ namespace Dratavo.HelpDesk.Service.Search.RestApi.Providers
     using Framework.Core;
     using Framework.Client.Models;
     using Framework.Security;
+    using Framework.Security.Clients;
 
     /// <summary>
     /// Provides statistics.
@@ -330,7 +331,7 @@ namespace Dratavo.HelpDesk.Service.Search.RestApi.Providers
                 // Groups on the id and name together, so one id seen with two different names
                 // yields two rows. A null name becomes an empty string.
                 var assignees = tickets.Results.GroupBy(
-                    ticket => new { ticket.AssigneeId, ticket.Assignee },
+                    ticket => new { ticket.AssigneeId, ticket.Assignee }).Select(
                     groups => new
                     {
                         Total = groups.Count(),

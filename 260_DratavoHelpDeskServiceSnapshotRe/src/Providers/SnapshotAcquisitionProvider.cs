@@ -224,7 +224,7 @@ namespace Dratavo.HelpDesk.Service.Snapshot.RestApi.Providers
             // the section names in the snapshot's RawData.
             snapshotTasks.Add("Profiles", Task.Run(async () => await mcPublicService.GetDeviceProfiles(deviceId)));
             snapshotTasks.Add("Rules", Task.Run(async () => await mcPublicService.GetDeviceRules(deviceId)));
-            snapshotTasks.Add("Files", Task.Run(async () => await mcPublicService.GetDeviceFiles(deviceId)));
+            snapshotTasks.Add("Files", Task.Run(async () => await mcPublicService.GetContentFiles(deviceId)));
             snapshotTasks.Add("Applications", Task.Run(async () => await mcPublicService.GetDeviceApplications(deviceId)));
             snapshotTasks.Add("Configuration", Task.Run(async () => await mcPublicService.GetDeviceConfigs(deviceId)));
             snapshotTasks.Add("Certificates", Task.Run(async () => await mcPublicService.GetDeviceCertificates(deviceId)));

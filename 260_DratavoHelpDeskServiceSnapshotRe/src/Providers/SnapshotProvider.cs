@@ -374,12 +374,12 @@ namespace Dratavo.HelpDesk.Service.Snapshot.RestApi.Providers
             {
                 var section = new SnapshotSectionsData
                                   {
-                                      SnapshotId = snapshot.SnapshotId,
+                                      SnapshotId = data.SnapshotId,
                                       Data = deviceInfo.Value,
                                       DataKey = deviceInfo.Key
                                   };
 
-                this.SnapshotSectionDataProvider.Update(section);
+                this.SnapshotSectionDataProvider.Update(section, SnapshotSectionDataColumns.None);
             }
 
             var snapshotModel = this.GetDeviceSnapshot(data.SnapshotId);
@@ -474,7 +474,7 @@ namespace Dratavo.HelpDesk.Service.Snapshot.RestApi.Providers
                                         }, 
                                         {
                                             "Files", 
-                                            Task.Run(async () => await mcPublicService.GetDeviceFiles(deviceId))
+                                            Task.Run(async () => await mcPublicService.GetContentFiles(deviceId))
                                         }, 
                                         {
                                             "Applications", 

@@ -116,7 +116,7 @@ namespace Dratavo.HelpDesk.Service.Workflow.RestApi.Handlers
                         message.Recipients.Where(w => w.RecipientType == RecipientType.To && emailDictionary.ContainsKey(w.Address))
                             .Select(s => emailDictionary[s.Address]).ToList();
 
-                    recipientCcIds = message.Recipients.Where(w => w.RecipientType == RecipientType.Cc && emailDictionary.ContainsKey(w.Address))
+                    recipientCcIds = message.Recipients.Where(w => w.RecipientType == RecipientType.CC && emailDictionary.ContainsKey(w.Address))
                            .Select(s => emailDictionary[s.Address]).ToList();
                 }
                 

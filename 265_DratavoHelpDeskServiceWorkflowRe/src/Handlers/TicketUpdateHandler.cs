@@ -13,7 +13,6 @@ using Dratavo.HelpDesk.Framework.Client.Models;
 using Dratavo.HelpDesk.Framework.Core;
 using Dratavo.HelpDesk.Framework.Messaging;
 using Dratavo.HelpDesk.Framework.Messaging.Configuration;
-using Dratavo.HelpDesk.Framework.Messaging.Exceptions;
 using Dratavo.HelpDesk.Framework.Security;
 using Dratavo.HelpDesk.Framework.Security.Clients;
 using Dratavo.HelpDesk.Service.Contracts.Activity;
@@ -227,7 +226,7 @@ namespace Dratavo.HelpDesk.Service.Workflow.RestApi.Handlers
                         // The extended copy adds the reporter's full name to the ticket's fields
                         // for the email template; the reporter email becomes the pair's key and
                         // sole recipient.
-                        var ticketAndReporter = ticket.ShallowCopy<ExtendedTicketModel, TicketModel>();
+                        var ticketAndReporter = ticket.ShallowCopy<TicketModel, ExtendedTicketModel>();
                         ticketAndReporter.ReporterName = reporter.FullName;
                         pair = new KeyValuePair<string, ExtendedTicketModel>(reporter.Email, ticketAndReporter);
                     }

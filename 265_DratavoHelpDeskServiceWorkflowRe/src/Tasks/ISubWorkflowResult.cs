@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 namespace Dratavo.HelpDesk.Service.Workflow.RestApi.Tasks
 {
     /// <summary>

@@ -1,5 +1,5 @@
 using Dratavo.HelpDesk.Framework.Task;
-using Microsoft.Practices.Unity;
+using Unity;
 namespace Dratavo.HelpDesk.Service.Workflow.RestApi.Tasks
 {
     /// <summary>

@@ -63,6 +63,8 @@ namespace Microsoft.Owin.Security.Infrastructure
 
         public string Token { get; }
 
+        public IOwinRequest Request => OwinContext.Request;
+
         public AuthenticationTicket Ticket { get; private set; }
 
         public void SetTicket(AuthenticationTicket ticket) => Ticket = ticket;

@@ -12,6 +12,11 @@ namespace Microsoft.Owin.Security
             Dictionary = new Dictionary<string, string>(StringComparer.Ordinal);
         }
 
+        public AuthenticationProperties(IDictionary<string, string> dictionary)
+        {
+            Dictionary = dictionary ?? new Dictionary<string, string>(StringComparer.Ordinal);
+        }
+
         public IDictionary<string, string> Dictionary { get; private set; }
 
         public DateTimeOffset? IssuedUtc { get; set; }

@@ -20,6 +20,12 @@ namespace Dratavo.HelpDesk.Framework.Security.Clients
         private static readonly ILog Log = LogManager.GetLogger(typeof(RestApiConnection));
 
         public RestApiConnection(IRestApiConfig restApiConfig)
+            : this(restApiConfig, false)
+        {
+        }
+
+        /// <param name="useDefaultCredentials">Whether requests also carry the process's Windows credentials.</param>
+        public RestApiConnection(IRestApiConfig restApiConfig, bool useDefaultCredentials)
         {
             if (restApiConfig == null)
             {
@@ -33,7 +39,7 @@ namespace Dratavo.HelpDesk.Framework.Security.Clients
 
             RestApiConfig = restApiConfig;
 
-            var handler = new HttpClientHandler();
+            var handler = new HttpClientHandler { UseDefaultCredentials = useDefaultCredentials };
             if (restApiConfig.IsUntrustedCertificate)
             {
                 handler.ServerCertificateCustomValidationCallback = (message, certificate, chain, errors) => true;

@@ -282,15 +282,14 @@ namespace Dratavo.HelpDesk.Service.Activity.RestApi.Providers.TypeProviders
 			ActivityData data = activity.ToData ();
 			// The flags below, together with ActivityType and ParentActivityId, are always passed
 			// to Update, whatever the model holds for them.
-			const ActivityDataColumns IncompleteColumns = ActivityDataColumns.IsChildDependencyIncomplete
-													| ActivityDataColumns.HasChildDependencyProblem
-													| ActivityDataColumns.IsParentDependencyIncomplete;
+			// The Activity table of this database has no dependency columns to leave out.
+			const ActivityDataColumns IncompleteColumns = ActivityDataColumns.None;
 			ActivityDataColumns columns = IncompleteColumns | ActivityDataColumns.ActivityType | ActivityDataColumns.ParentActivityId;
 			if (!updateCreationDate)
 			{
 				// DateCreated joins the column set only when the given creation date is not to be
 				// applied, so the set appears to name the columns the update leaves as stored.
-				columns |= ActivityDataColumns.DateCreated;
+				columns |= ActivityDataColumns.CreationDate;
 			}
 			ActivityDataProvider.Update (data, columns);
 

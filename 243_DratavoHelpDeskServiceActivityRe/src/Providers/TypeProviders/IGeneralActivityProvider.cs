@@ -20,7 +20,7 @@ namespace Dratavo.HelpDesk.Service.Activity.RestApi.Providers.TypeProviders
         /// </summary>
         /// <param name="activityIds">The activity ids.</param>
         /// <returns></returns>
-        IEnumerable<ActivityModel> GetActivities(IEnumerable<int> activityIds);
+        IEnumerable<ActivityModel> GetActivities(IEnumerable<int> activityIds = null);
 
         /// <summary>
         /// Gets the specified activities.

@@ -5,6 +5,7 @@ using System.Security.Claims;
 using System.Security.Principal;
 using log4net;
 using QuillJS.Delta.Net;
+using Operation = Dratavo.HelpDesk.Framework.Security.Operation;
 using Dratavo.HelpDesk.Framework.Client.Connection;
 using Dratavo.HelpDesk.Framework.Core;
 using Dratavo.HelpDesk.Framework.Security;

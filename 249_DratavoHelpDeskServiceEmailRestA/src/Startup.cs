@@ -1,0 +1,14 @@
+using Dratavo.HelpDesk.Framework.SelfHost;
+
+namespace Dratavo.HelpDesk.Service.Email.RestApi
+{
+    /// <summary>
+    /// Self-hosted service bootstrapper for the "email" API.
+    /// </summary>
+    public class Startup : ServiceStartup
+    {
+        public const string ServiceName = "email";
+
+        public override string ConfigSectionName => ServiceName;
+    }
+}
