@@ -372,7 +372,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [ConnectAuthorize]
         public async Task<IActionResult> GetDevicesDoc(
             [FromBody] DeviceQueryView deviceQueryView,
-            [FromQuery] DocType docType = DocType.Csv,
+            [FromQuery] DocType docType = DocType.CSV,
             [FromQuery(Name = "evaluateHideCondition")] bool evaluateHideCondition = true)
         {
             // Unlike the paged endpoints, this call starts at 0 and passes null for take, so the
@@ -418,14 +418,14 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             // are de-duplicated, so two devices with the same name log that name once.
             this.AuditLoggingService.DeviceDataExported(docType, deviceViews.Select(x => x.Name).Distinct());
 
-            if (docType == DocType.Csv)
+            if (docType == DocType.CSV)
             {
                 var csvReport = this.ReportGenerator.GetCSVReport();
                 var csvReportBytes = Encoding.UTF8.GetBytes(csvReport);
                 return this.File(csvReportBytes, "application/octet-stream", "Devices.csv");
             }
 
-            if (docType == DocType.Pdf)
+            if (docType == DocType.PDF)
             {
                 var pdfReportStream = this.ReportGenerator.GetPDFReport();
                 // The PDF stream is rewound so the file result reads it from the first byte.

@@ -25,7 +25,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
     /// <summary>
     /// Proxy WebApi controller to access file store webapp endoints.
     /// </summary>
-    [EnableRateLimiting(nameof(RateLimiters.FileStoreIo))]
+    [EnableRateLimiting(nameof(Services.ApiRateLimit.ApiRateLimitHelper.FileStoreIo))]
     public class FileStoreController : BaseApiController
     {
         /// <summary>
@@ -132,7 +132,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             [FromQuery] bool sortAsc = false,
             [FromQuery] int skip = 0,
             [FromQuery] int take = 100,
-            [FromQuery] FileRemovalFilter removalFilter = FileRemovalFilter.All,
+            [FromQuery] FileRemovalFilter removalFilter = FileRemovalFilter.ActiveAndRemoved,
             [FromQuery] FileStoreFilePurpose? filestoreFilePurpose = null,
             [FromQuery] bool provideDirectFileStoreUrl = false,
             [FromQuery] bool relativeDownloadUrl = false)
@@ -260,7 +260,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [Route("api/filestore/upload")]
         [HttpPost]
         public async Task<IActionResult> UploadFileAsync(
-            [FromQuery] FileStoreFilePurpose filePurpose = FileStoreFilePurpose.Unknown,
+            [FromQuery] FileStoreFilePurpose filePurpose = FileStoreFilePurpose.General,
             [FromQuery] bool overwrite = false,
             [FromQuery] bool userVisible = true,
             [FromQuery] bool encrypt = false,

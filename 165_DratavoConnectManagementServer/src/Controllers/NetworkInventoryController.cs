@@ -163,7 +163,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [ConnectAuthorize(PermissionTypes.NetworkInventory, FunctionPermissions.Read)]
         public async Task<IActionResult> ExportReportSummaryAsync([FromRoute(Name = "id")] int id, [FromBody] List<NetworkInventoryExportColumnView> exportConfig,
             [FromQuery] string? query = null, [FromQuery] string? sortProperty = null,
-            [FromQuery] bool sortAsc = true, [FromQuery] DocType docType = DocType.Csv)
+            [FromQuery] bool sortAsc = true, [FromQuery] DocType docType = DocType.CSV)
         {
             if (!NetworkInventoryService.IsFeatureToggleEnabledForNetworkInventory(DatabaseContext))
             {
@@ -249,7 +249,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [ConnectAuthorize(PermissionTypes.NetworkInventory, FunctionPermissions.Read)]
         public async Task<IActionResult> ExportReportDevicesAsync([FromRoute(Name = "id")] int id, [FromBody] List<NetworkInventoryExportColumnView> exportConfig,
             [FromQuery] string? query = null, [FromQuery] string? sortProperty = null,
-            [FromQuery] bool sortAsc = true, [FromQuery] DocType docType = DocType.Csv)
+            [FromQuery] bool sortAsc = true, [FromQuery] DocType docType = DocType.CSV)
         {
             if (!NetworkInventoryService.IsFeatureToggleEnabledForNetworkInventory(DatabaseContext))
             {
@@ -344,7 +344,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [ConnectAuthorize(PermissionTypes.NetworkInventory, FunctionPermissions.Read)]
         public async Task<IActionResult> ExportSummaryAsync([FromBody] List<NetworkInventoryExportColumnView> exportConfig,
             [FromQuery] string? query = null, [FromQuery] string? sortProperty = null,
-            [FromQuery] bool sortAsc = true, [FromQuery] DocType docType = DocType.Csv)
+            [FromQuery] bool sortAsc = true, [FromQuery] DocType docType = DocType.CSV)
         {
             if (!NetworkInventoryService.IsFeatureToggleEnabledForNetworkInventory(DatabaseContext))
             {
@@ -416,7 +416,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [ConnectAuthorize(PermissionTypes.NetworkInventory, FunctionPermissions.Read)]
         public async Task<IActionResult> ExportDevicesAsync([FromBody] List<NetworkInventoryExportColumnView> exportConfig,
             [FromQuery] string? query = null, [FromQuery] string? sortProperty = null,
-            [FromQuery] bool sortAsc = true, [FromQuery] DocType docType = DocType.Csv)
+            [FromQuery] bool sortAsc = true, [FromQuery] DocType docType = DocType.CSV)
         {
             if (!NetworkInventoryService.IsFeatureToggleEnabledForNetworkInventory(DatabaseContext))
             {

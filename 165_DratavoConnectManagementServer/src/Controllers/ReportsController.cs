@@ -215,7 +215,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         public async Task<IActionResult> GenerateHistoricalDataDoc(
             [FromBody] HistoricalDataQueryView query,
             [FromQuery] bool includeSpecificProperties = false,
-            [FromQuery] DocType docType = DocType.Csv,
+            [FromQuery] DocType docType = DocType.CSV,
             CancellationToken cancellationToken = default)
         {
             // Model binding accepts any integer for an enum, so values outside DocType are
@@ -255,12 +255,12 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 
             switch (docType)
             {
-                case DocType.Csv or DocType.Pdf:
+                case DocType.CSV or DocType.PDF:
                     Stream stream;
                     string contentType;
                     string fileName;
 
-                    if (docType == DocType.Csv)
+                    if (docType == DocType.CSV)
                     {
                         // The entry inside the zip is always named HistoricalData.csv, even when
                         // the zip itself is named CurrentState.zip for a current-state query.

@@ -9,12 +9,6 @@ namespace Dratavo.Connect.ManagementServer.Services
 {
     public partial class AuditLoggingService : IAuditLoggingService
     {
-        /// <summary>
-        /// Sink for every event built here; each method hands one event and its targets to LogEvent
-        /// only after ShouldLog passes.
-        /// </summary>
-        private IAuditLogProcessorService AuditLogProcessorService { get; }
-
         public void DevicesGenerateCertificate(int deviceId, string deviceName, int certificateId,
             int? certTemplateId, int? caTemplateId, bool renewed, int? userId = null)
         {

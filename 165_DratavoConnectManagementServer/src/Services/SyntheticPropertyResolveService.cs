@@ -85,6 +85,16 @@ public class SyntheticPropertyResolveService : ISyntheticPropertyResolveService
         public string CaseSyntheticLastUpdate()                     => environment.cacheManagerDevice.GetLastStateUpdateTime(deviceId)
                 ?.ToString("F") ?? string.Empty;
 
+        public string CaseSyntheticApprovalDate()                   => environment.cacheManagerDevice.GetApprovalDate(deviceId)?.ToString("F") ?? string.Empty;
+
+        public string CaseSyntheticDiscoverDate()                   => environment.cacheManagerDevice.GetDiscoverDate(deviceId).ToString("F");
+
+        /// <summary>
+        /// Full paths of all the device's groups, joined with ';' like the group names.
+        /// </summary>
+        public string CaseSyntheticFullGroupPath()                  => string.Join(';', environment.cacheManagerDeviceGroup
+                .GetFullGroupPathsByIds(environment.cacheManagerDeviceGroup.GetAllGroupIdsForDevice(deviceId)).Values);
+
         public string CaseSyntheticComplianceStatus()               => environment.cacheManagerDevice.GetComplianceStatus(deviceId).ToString();
 
         public string CaseSyntheticGroupName()

@@ -1,4 +1,4 @@
-using Dratavo.Connect.Common.Constants;
+using static Dratavo.Connect.Common.Constants;
 using Dratavo.Connect.ManagementServer.WebEntities;
 
 namespace Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions

@@ -1,5 +1,5 @@
 using System;
-using Dratavo.Connect.Common.Constants;
+using static Dratavo.Connect.Common.Constants;
 using Dratavo.Connect.ManagementServer.WebEntities;
 
 namespace Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions

@@ -11,7 +11,7 @@ using Dratavo.Connect.Common.ProcessingPriorities;
 /// </summary>
 public class ActionQueueContainer
 {
-    private const Priorities DefaultPriority = Priorities.Normal;
+    private const Priorities DefaultPriority = Priorities.Medium;
 
     private const string ExpiredMessage = "Expired, sit in {0} queue too long ({1} min(s), starting from {2})";
     private const string OverloadedMessage = "{0} queue has too many items: {1}";

@@ -125,7 +125,7 @@ namespace Dratavo.Connect.ManagementServer.Services.ActivityTracking
             CompleteActivityInternal(ActivityCompletionCheckReason.ActivityCompleted, trackingContainer, exceptionHappened, exceptionMessage, resultState);
         }
 
-        public void ProcessFailedDevices(IActivityContext context, IEnumerable<int> deviceTrackingIds, string executionResultDescription, ActivityTrackingResultCode resultCode = ActivityTrackingResultCode.NotSpecified)
+        public void ProcessFailedDevices(IActivityContext context, IEnumerable<int> deviceTrackingIds, string executionResultDescription, ActivityTrackingResultCode resultCode = ActivityTrackingResultCode.Unknown)
         {
             var trackingContainer = GetActivityTrackingContainer(context.ActivityId);
 

@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Text.Json;
 
 using Dratavo.Connect.Common;
-using Dratavo.Connect.Common.Constants;
+using static Dratavo.Connect.Common.Constants;
 using Dratavo.Connect.Common.Constants.Semantics;
 using Dratavo.Connect.Common.Definitions;
 using Dratavo.Connect.Common.Definitions.DataTypes;

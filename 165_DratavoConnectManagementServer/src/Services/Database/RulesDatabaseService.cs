@@ -102,6 +102,13 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
             return context.Rules.Find(ruleId);
         }
 
+        public IEnumerable<Rule> FindByIds(ApplicationDbContext context, IEnumerable<int> ruleIds, RuleType[] ruleTypes = null)
+        {
+            // A null ruleTypes leaves the type filter off, as in FindLightByIdsAsync.
+            var ids = ruleIds.ToArray();
+            return context.Rules.Where(x => ids.Contains(x.Id) && (ruleTypes == null || ruleTypes.Contains(x.RuleType)));
+        }
+
         public IEnumerable<Rule> GetAllRules(ApplicationDbContext context)
         {
             // Returns the DbSet itself, so the query runs each time it is enumerated, on this

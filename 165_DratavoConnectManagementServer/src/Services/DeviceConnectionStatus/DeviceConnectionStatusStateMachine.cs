@@ -91,7 +91,7 @@ namespace Dratavo.Connect.ManagementServer.Services.DeviceConnectionStatus
         /// </summary>
         /// <param name="transitions">Represents the transitions between connection states</param>
         /// <param name="currentConnectionStatus">Represents the current connection status of the device. Default value is Online.</param>
-        public DeviceConnectionStatusStateMachine(Dictionary<ConnectionStatusChange, ConnectionStatus> transitions, ConnectionStatus currentConnectionStatus = ConnectionStatus.Online)
+        public DeviceConnectionStatusStateMachine(Dictionary<ConnectionStatusChange, ConnectionStatus> transitions, ConnectionStatus currentConnectionStatus = ConnectionStatus.DeviceOnline)
         {
             // Only a null or empty table is refused. A table that lacks some status/event pairs is
             // accepted, and those pairs simply make GetNext return null.

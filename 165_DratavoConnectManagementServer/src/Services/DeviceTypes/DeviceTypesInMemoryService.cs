@@ -5,6 +5,7 @@ using Dratavo.Connect.Common.Definitions.ParsingUtilities;
 using Dratavo.Connect.ManagementServer.WebEntities;
 using Dratavo.Connect.ManagementServer.Utilities.Pagination;
 using Dratavo.Connect.ManagementServer.Services.Database;
+using System.Collections;
 using System.Collections.Concurrent;
 using System.Linq.Expressions;
 using MsDbContext = Dratavo.Connect.ManagementServer.Database.ApplicationDbContext;
@@ -1971,6 +1972,21 @@ public class DeviceTypesInMemoryService : IDeviceTypesInMemoryService, IDevicePr
         public ProfileProperty CaseSyntheticLastUpdate()
         {
             return CreateProperty("synthetic#last_update", new ResourceType { Type = PropertyType.DateTime });
+        }
+
+        public ProfileProperty CaseSyntheticApprovalDate()
+        {
+            return CreateProperty("synthetic#approval_date", new ResourceType { Type = PropertyType.DateTime });
+        }
+
+        public ProfileProperty CaseSyntheticDiscoverDate()
+        {
+            return CreateProperty("synthetic#discover_date", new ResourceType { Type = PropertyType.DateTime });
+        }
+
+        public ProfileProperty CaseSyntheticFullGroupPath()
+        {
+            return CreateProperty("synthetic#full_group_path", new ResourceType { Type = PropertyType.String });
         }
 
         public ProfileProperty CaseSyntheticComplianceStatus()

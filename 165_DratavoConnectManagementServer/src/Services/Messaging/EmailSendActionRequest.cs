@@ -77,6 +77,10 @@ namespace Dratavo.Connect.ManagementServer.Services.Messaging
                 : Array.Empty<int>();
         }
 
+        /// <inheritdoc cref="ActionRequestBase.Detach" />
+        public override ActionRequestBase Detach(int idsNumberToDetach)
+            => throw new NotSupportedException("Detaching is not supported for email requests.");
+
         /// <summary>
         /// The priority chosen at construction is kept; override requests have no effect.
         /// </summary>

@@ -1,4 +1,5 @@
 using System.Reflection;
+using Microsoft.EntityFrameworkCore;
 using Serilog;
 using Serilog.Events;
 using Dratavo.Connect.Common;
@@ -60,6 +61,36 @@ public class StoredPropertyDeviceGroupValueService(
         (int Id, string Name)? OriginDeviceGroup);
 
     private record struct ValueKey(int? DeviceGroupId, string PropertyId);
+
+    public async ValueTask InitAsync(ApplicationDbContext dbContext)
+    {
+        // Every group-level property gives its root default (null group) and ambiguity value;
+        // every value set on a group is keyed by that group and the property id of its attribute.
+        var attributes = await dbContext.StoredPropertyDeviceGroupAttributes.AsNoTracking()
+            .Join(dbContext.StoredProperties, a => a.StoredPropertyId, p => p.Id, (a, p) => new { a.Id, p.PropertyId, a.DefaultValue, a.AmbiguityResolutionValue })
+            .ToListAsync();
+        var values = await dbContext.StoredPropertyDeviceGroupValues.AsNoTracking().ToListAsync();
+        var propertyIdsByAttributeId = attributes.ToDictionary(a => a.Id, a => a.PropertyId);
+
+        await using (await readerWriterLock.EnterWriteScopeAsync(watchDogTimeout, serviceCancellationTokenSource.Token))
+        {
+            allGroupLevelProperties.Clear();
+            groupValues.Clear();
+            foreach (var attribute in attributes)
+            {
+                allGroupLevelProperties[attribute.PropertyId] = attribute.AmbiguityResolutionValue;
+                groupValues[new ValueKey(null, attribute.PropertyId)] = attribute.DefaultValue;
+            }
+
+            foreach (var value in values)
+            {
+                if (propertyIdsByAttributeId.TryGetValue(value.StoredPropertyDeviceGroupAttributeId, out var propertyId))
+                {
+                    groupValues[new ValueKey(value.DeviceGroupId, propertyId)] = value.Value;
+                }
+            }
+        }
+    }
 
     public IReadOnlyList<StoredPropertyDeviceGroupValueDetailsView> GetCachedDeviceGroupValues(
         IReadOnlyList<int> groupIds)
