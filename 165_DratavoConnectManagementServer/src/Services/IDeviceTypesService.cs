@@ -7,8 +7,6 @@ using Dratavo.Connect.Common.DeviceTypeDefinition;
 using Utilities.Pagination;
 using WebEntities;
 using WebEntities.DeviceViews;
-using ClientMacroDto =
-Dratavo.Connect.ManagementServer.Services.Environments.EnvironmentDevices.EnvironmentDevicesMacrosConfig.Macro;
 
 public interface IDeviceTypesService
 {

@@ -4,7 +4,6 @@ using DataStructures.ManagementServerEntities;
 using DataStructures.SystemComponentEntities;
 using Database;
 using DataStructures.Permissions;
-using Environments.RuleActions;
 using Utilities.Pagination;
 using WebEntities;
 using Dratavo.Connect.ProtocolDefinitions.Models.State;

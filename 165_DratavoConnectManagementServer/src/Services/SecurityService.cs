@@ -1,5 +1,4 @@
 using Asp.Versioning;
-using CoreWCF;
 using Microsoft.EntityFrameworkCore;
 using Dratavo.Connect.Common;
 using Dratavo.Connect.Common.Extensions;

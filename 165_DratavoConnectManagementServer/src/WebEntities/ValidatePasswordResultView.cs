@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using Dratavo.Connect.Common.Password;
 using Dratavo.Connect.ManagementServer.WebEntities.Settings;
 using System.Collections.Generic;
 using System.Text.Json.Serialization;

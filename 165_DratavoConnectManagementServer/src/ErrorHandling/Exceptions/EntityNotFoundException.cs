@@ -1,4 +1,3 @@
-using Dratavo.Connect.Common.Constants;
 using Dratavo.Connect.ManagementServer.WebEntities;
 
 namespace Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions

@@ -1,5 +1,4 @@
 using System;
-using Dratavo.Connect.Common.Constants;
 using Dratavo.Connect.ManagementServer.WebEntities;
 
 namespace Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions

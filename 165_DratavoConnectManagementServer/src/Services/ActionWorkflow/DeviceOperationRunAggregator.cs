@@ -108,12 +108,12 @@ internal class DeviceOperationRunAggregator(
     /// <summary>
     /// Batch key: operation index plus device type.
     /// </summary>
-    protected override bool KeyEquals((IWorkflowOperation Item1, IDevice Item2) x, (IWorkflowOperation Item1, IDevice Item2) y)
+    protected override bool KeyEquals((IWorkflowOperation, IDevice) x, (IWorkflowOperation, IDevice) y)
     {
         return Equals(x.Item1.SequentialIndex, y.Item1.SequentialIndex) && Equals(x.Item2.DeviceTypeId, y.Item2.DeviceTypeId);
     }
 
-    protected override int KeyGetHashCode((IWorkflowOperation Item1, IDevice Item2) obj)
+    protected override int KeyGetHashCode((IWorkflowOperation, IDevice) obj)
     {
         return HashCode.Combine(obj.Item1.SequentialIndex, obj.Item2.DeviceTypeId);
     }
@@ -121,12 +121,12 @@ internal class DeviceOperationRunAggregator(
     /// <summary>
     /// Identifies one device within an operation by device id and operation index.
     /// </summary>
-    protected override bool KeyArgEquals((IWorkflowOperation Item1, IDevice Item2) x, (IWorkflowOperation Item1, IDevice Item2) y)
+    protected override bool KeyArgEquals((IWorkflowOperation, IDevice) x, (IWorkflowOperation, IDevice) y)
     {
         return Equals(x.Item2.Id, y.Item2.Id) && Equals(x.Item1.SequentialIndex, y.Item1.SequentialIndex);
     }
 
-    protected override int KeyArgGetHashCode((IWorkflowOperation Item1, IDevice Item2) obj)
+    protected override int KeyArgGetHashCode((IWorkflowOperation, IDevice) obj)
     {
         return HashCode.Combine(obj.Item2.Id, obj.Item1.SequentialIndex);
     }

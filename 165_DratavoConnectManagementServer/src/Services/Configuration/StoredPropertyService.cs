@@ -6,8 +6,6 @@ using System.Runtime.CompilerServices;
 using System.Text.Json;
 
 using Dratavo.Connect.Common;
-using Dratavo.Connect.Common.Constants;
-using Dratavo.Connect.Common.Constants.Semantics;
 using Dratavo.Connect.Common.Definitions;
 using Dratavo.Connect.Common.Definitions.DataTypes;
 using Dratavo.Connect.ManagementServer.Cache;
@@ -47,7 +45,6 @@ using Models = Dratavo.Connect.ProtocolDefinitions.Models;
 
 
 using static Dratavo.Connect.Common.Extensions.IEnumerableExtensions;
-using static Dratavo.Connect.Common.Constants.Semantics.Builtins;
 
 namespace Dratavo.Connect.ManagementServer.Services.Configuration;
 

@@ -54,7 +54,7 @@ public class GroupDeletionService : IGroupDeletionService
     private Services.Rules.IRulesService2 RulesService2 { get; }
     private IUserRolesFilteringHelper UserRolesFilteringHelper { get; }
     private Dratavo.Connect.ManagementServer.Services.GroupMappings.IGroupMappingsService GroupMappingsService { get; }
-    private Dratavo.Connect.ManagementServer.Services.Configuration.ISettingsService SettingsService { get; }
+    private Dratavo.Connect.ManagementServer.Services.ISettingsService SettingsService { get; }
     private IAuditLoggingService AuditLoggingService { get; }
     private Dratavo.Connect.ManagementServer.Cache.ICacheManager CacheManager { get; }
     private Dratavo.Connect.ManagementServer.Cache.ICacheManagerDeviceGroup CacheManagerDeviceGroup { get; }

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Reflection;
 using System.Net;
 using System.DirectoryServices.Protocols;
+using Dratavo.Connect.Directories;
 using Dratavo.Connect.ManagementServer.DataStructures.Settings.Directories;
 using Dratavo.Connect.Directories.Models;
 using Dratavo.Connect.Directories.Schema;

@@ -45,7 +45,7 @@ public static class LdapCloudLinkMapper
     /// Converts a relay user record into the management-server model and returns null for null
     /// input. Null custom-attribute or extra-information dictionaries add no entries.
     /// </summary>
-    public static UserPrincipal? MapUserPrincipal(CloudLink.Abstractions.LegacyContracts.DirectoryServices.UserPrincipal? from)
+    public static UserPrincipal? MapUserPrincipal(Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices.UserPrincipal? from)
     {
         if (from is null)
         {
@@ -108,14 +108,14 @@ public static class LdapCloudLinkMapper
     /// flattened by MapExtraInformation, while the custom attributes are assigned as the same
     /// dictionary instance.
     /// </summary>
-    public static CloudLink.Abstractions.LegacyContracts.DirectoryServices.UserPrincipal? MapUserPrincipal(UserPrincipal? from)
+    public static Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices.UserPrincipal? MapUserPrincipal(UserPrincipal? from)
     {
         if (from is null)
         {
             return null;
         }
 
-        CloudLink.Abstractions.LegacyContracts.DirectoryServices.UserPrincipal result = new()
+        Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices.UserPrincipal result = new()
         {
             Sid = from.Sid,
             PrimaryGroupId = from.PrimaryGroupId,
@@ -146,7 +146,7 @@ public static class LdapCloudLinkMapper
     /// Converts a relay group record into the management-server model and returns null for null
     /// input. Extra-information values are split the same way as for users.
     /// </summary>
-    public static GroupPrincipal? MapGroupPrincipal(CloudLink.Abstractions.LegacyContracts.DirectoryServices.GroupPrincipal? from)
+    public static GroupPrincipal? MapGroupPrincipal(Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices.GroupPrincipal? from)
     {
         if (from is null)
         {
@@ -180,7 +180,7 @@ public static class LdapCloudLinkMapper
         return result;
     }
 
-    public static CloudLink.Abstractions.LegacyContracts.DirectoryServices.GroupPrincipal? MapGroupPrincipal(GroupPrincipal? from)
+    public static Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices.GroupPrincipal? MapGroupPrincipal(GroupPrincipal? from)
     {
         if (from is null)
         {
@@ -189,7 +189,7 @@ public static class LdapCloudLinkMapper
 
         // PrimaryGroupId is always set to null here, because the group model passes no primary
         // group.
-        CloudLink.Abstractions.LegacyContracts.DirectoryServices.GroupPrincipal result = new()
+        Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices.GroupPrincipal result = new()
         {
             Sid = from.Sid,
             PrimaryGroupId = null,

@@ -80,7 +80,7 @@ public class SchemaObjectBuilder
     /// </summary>
     /// <param name="attributes">Schemas attributes list provided.</param>
     /// <returns>A CloudLink schema of authentication.</returns>
-    public static CloudLink.Abstractions.LegacyContracts.DirectoryServices.Schemas.Schema BuildCloudLinkDto(List<LdapConfigurationAttribute> attributes)
+    public static Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices.Schemas.Schema BuildCloudLinkDto(List<LdapConfigurationAttribute> attributes)
     {
         // This mirrors Build but fills the legacy contract by property name, so argument order is
         // not a risk here.
@@ -88,14 +88,14 @@ public class SchemaObjectBuilder
 
         var generalAttributes = view.GeneralAttributes;
 
-        var generalAttributesModel = new CloudLink.Abstractions.LegacyContracts.DirectoryServices.Schemas.GeneralAttributes
+        var generalAttributesModel = new Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices.Schemas.GeneralAttributes
         {
             ObjectClassAttributeName = generalAttributes[SchemaViewKeys.GeneralAttributesObjectClassAttributeNameObjectClass],
             ObjectClassUserAttributeValue = generalAttributes[SchemaViewKeys.GeneralAttributesObjectClassUserAttributeValueObjectClassUserAttribute],
             ObjectClassGroupAttributeValue = generalAttributes[SchemaViewKeys.GeneralAttributesObjectClassGroupAttributeValueObjectClassGroupAttribute]
         };
 
-        var rootDseAttributesModel = new CloudLink.Abstractions.LegacyContracts.DirectoryServices.Schemas.RootDseAttributes
+        var rootDseAttributesModel = new Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices.Schemas.RootDseAttributes
         {
             DefaultNamingContextAttributeName = generalAttributes[SchemaViewKeys.RootDseAttributesDefaultNamingContextAttributeNameDefaultNamingContext]
         };
@@ -107,7 +107,7 @@ public class SchemaObjectBuilder
             .Where(x => !string.IsNullOrEmpty(x))
             .ToList();
 
-        var userAttributesModel = new CloudLink.Abstractions.LegacyContracts.DirectoryServices.Schemas.UserAttributes
+        var userAttributesModel = new Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices.Schemas.UserAttributes
         {
             IdAttributeName = userAttributes[SchemaViewKeys.UserAttributesIdAttributeNameIdentifier],
             CommonNameAttributeName = userAttributes[SchemaViewKeys.UserAttributesCommonNameAttributeNameCommonName],
@@ -127,7 +127,7 @@ public class SchemaObjectBuilder
         };
 
         var groupAttributes = view.GroupAttributes;
-        var groupAttributesModel = new CloudLink.Abstractions.LegacyContracts.DirectoryServices.Schemas.GroupAttributes
+        var groupAttributesModel = new Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices.Schemas.GroupAttributes
         {
             IdAttributeName = groupAttributes[SchemaViewKeys.GroupAttributesIdAttributeNameIdentifier],
             CommonNameAttributeName = groupAttributes[SchemaViewKeys.GroupAttributesCommonNameAttributeNameCommonName],
@@ -141,7 +141,7 @@ public class SchemaObjectBuilder
 
         // The legacy contract uses object initialisers, so an unset property stays at its default
         // instead of failing to compile.
-        return new CloudLink.Abstractions.LegacyContracts.DirectoryServices.Schemas.Schema
+        return new Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices.Schemas.Schema
         {
             GeneralAttributes = generalAttributesModel,
             RootDseAttributes = rootDseAttributesModel,

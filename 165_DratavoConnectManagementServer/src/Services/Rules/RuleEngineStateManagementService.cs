@@ -1,5 +1,4 @@
 using Asp.Versioning;
-using CoreWCF.Channels;
 using Microsoft.FeatureManagement;
 using Dratavo.Connect.Common;
 using Dratavo.Connect.Common.Definitions;

@@ -1,4 +1,3 @@
-using Dratavo.Connect.Common.Constants;
 using Dratavo.Connect.ManagementServer.Database;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
 using Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions;

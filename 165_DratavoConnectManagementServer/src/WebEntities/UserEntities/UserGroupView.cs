@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Dratavo.Connect.Common;
-using Dratavo.Connect.ManagementServer.DataStructures.Internal;
 using Dratavo.Connect.ManagementServer.DataStructures.Permissions;
 using System;
 using System.Collections.Generic;

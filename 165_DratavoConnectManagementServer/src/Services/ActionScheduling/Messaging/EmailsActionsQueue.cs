@@ -79,7 +79,7 @@ internal class EmailsActionsQueue(IQueuesToolsLocator toolsLocator) : MessagingA
         await handler.Invoke(buckets);
     }
 
-    private async Task EmailBucketProcessedHandlerAsync(Definitions.AggregationBucket<string, EmailSendActionRequest> bucket, Func<int, Dratavo.Connect.ManagementServer.Services.Actions.ActionTracking.ActionResultContext> resultBuilder)
+    private async Task EmailBucketProcessedHandlerAsync(AggregationBucket<string, EmailSendActionRequest> bucket, Func<int, Dratavo.Connect.ManagementServer.Services.Actions.ActionTracking.ActionResultContext> resultBuilder)
     {
         // The cast holds because BuildBucketHandler only links EmailsBucket instances to this
         // callback.

@@ -78,7 +78,7 @@ internal class SlackActionsQueue(IQueuesToolsLocator toolsLocator) : MessagingAc
         await handler.Invoke(buckets);
     }
 
-    private async Task SlackBucketProcessedHandlerAsync(Definitions.AggregationBucket<string, SlackSendActionRequest> bucket, Func<int, Dratavo.Connect.ManagementServer.Services.Actions.ActionTracking.ActionResultContext> resultBuilder)
+    private async Task SlackBucketProcessedHandlerAsync(AggregationBucket<string, SlackSendActionRequest> bucket, Func<int, Dratavo.Connect.ManagementServer.Services.Actions.ActionTracking.ActionResultContext> resultBuilder)
     {
         // The cast is valid because only SlackBucket instances built here are linked to this
         // callback.

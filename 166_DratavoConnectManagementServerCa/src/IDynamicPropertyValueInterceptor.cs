@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.ManagementServer.Cache
+namespace Dratavo.Connect.ManagementServer.Cache
 {
     /// <summary>
     /// Supplies the value of a dynamic property for one device from its device id and property id.

@@ -1,7 +1,9 @@
+using System.Collections.Concurrent;
+using JetBrains.Annotations;
 /// <summary>
 ///     A thread safe hash set
 /// </summary>
-namespace Dratavo.IoT.Common.Concurrency;
+namespace Dratavo.Connect.Common.Concurrency;
 
 /// <summary>
 /// Set semantics on top of ConcurrentDictionary; the byte value is a dummy and always 0.

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace Dratavo.IoT.Common
+namespace Dratavo.Connect.Common
 {
     /// <summary>
     /// Collects requests for a short window and then runs them in groups. Requests go into groups

@@ -1,6 +1,7 @@
 using Timer = System.Timers.Timer;
+using JetBrains.Annotations;
 
-namespace Dratavo.IoT.Common.Concurrency;
+namespace Dratavo.Connect.Common.Concurrency;
 
 /// <summary>
 /// A lock owned by one user id that frees itself after the interval unless the owner acquires it

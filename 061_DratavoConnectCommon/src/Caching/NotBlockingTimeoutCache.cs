@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.Common.Caching
+namespace Dratavo.Connect.Common.Caching
 {
     /// <summary>
     /// Caches one async lookup per key for a set time after it completes.

@@ -1,6 +1,6 @@
-namespace Dratavo.IoT.Common;
+namespace Dratavo.Connect.Common;
 
-using Dratavo.IoT.Common;
+using Dratavo.Connect.Common;
 
 /// <summary>
 /// Paging request; FromKey is meaningful only when IsFromKeyDefined is set, since a default key may

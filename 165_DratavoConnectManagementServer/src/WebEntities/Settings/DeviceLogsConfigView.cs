@@ -1,9 +1,9 @@
-using Dratavo.IoT.ManagementServer.DataStructures.Settings;
+using Dratavo.Connect.ManagementServer.DataStructures.Settings;
 using Newtonsoft.Json;
 using System;
 using System.Text.Json.Serialization;
 
-namespace Dratavo.IoT.ManagementServer.WebEntities.Settings
+namespace Dratavo.Connect.ManagementServer.WebEntities.Settings
 {
     /// <summary>
     /// Log removal settings; either limit may be null when it is not set.

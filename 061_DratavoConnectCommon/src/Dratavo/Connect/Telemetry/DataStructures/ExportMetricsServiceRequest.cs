@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Dratavo.IoT.Telemetry.DataStructures;
+namespace Dratavo.Connect.Telemetry.DataStructures;
 
 /// <summary>
 /// Mirrors the OTLP JSON export request; each property carries both System.Text.Json and Newtonsoft

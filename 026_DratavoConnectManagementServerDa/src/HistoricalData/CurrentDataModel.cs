@@ -1,6 +1,6 @@
-using Dratavo.IoT.ProtocolDefinitions.Models.State;
+using Dratavo.Connect.ProtocolDefinitions.Models.State;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.HistoricalData
+namespace Dratavo.Connect.ManagementServer.DataStructures.HistoricalData
 {
     /// <summary>
     /// Data model for the current state as shown in the UI.

@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.ManagementServer.WebEntities.ProtocolEntities
+namespace Dratavo.Connect.ManagementServer.WebEntities.ProtocolEntities
 {
     using System.Collections.Generic;
     using Common;
