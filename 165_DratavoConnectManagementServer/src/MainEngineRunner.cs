@@ -76,7 +76,7 @@ namespace Dratavo.Connect.ManagementServer
             MsCertificateAccessorService msCertificateAccessorService = new MsCertificateAccessorService(publicContextFactory, certificateDatabaseService, encryptionService);;
             globalContainer.Register<IMsCertificateAccessorService>(msCertificateAccessorService);
             ClusterOrchestrationConfiguration postFailoverEnums = new ClusterOrchestrationConfiguration(msCertificateAccessorService);
-            globalContainer.Register(postFailoverEnums);
+            globalContainer.Register<ClusterOrchestrationConfiguration>(postFailoverEnums);
             ApplicationConfigService appConfigService = new ApplicationConfigService(publicContextFactory);
             globalContainer.Register<IApplicationConfigService>(appConfigService);
             // Encryption must be initialized before the database configs are read, because the
@@ -488,6 +488,8 @@ namespace Dratavo.Connect.ManagementServer
 
             var standbyServiceCollection = new ServiceCollection();
             globalContainer.RegisterIntoIOC(standbyServiceCollection);
+            // SecurityDatabaseService takes an ApplicationDbContext; the web host registers it the same way.
+            standbyServiceCollection.AddScoped<ApplicationDbContext>(_ => publicContextFactory.CreateNewApplicationDbContext());
             ServerStartup.RegisterCommonServices(standbyServiceCollection);
             ServerStartup.DefineCommonConfigurations(standbyServiceCollection, hostConfiguration);
             // The provider is kept in a field so StopServicesAsync and

@@ -552,6 +552,7 @@ public class ServerStartup
             container.AddSingleton<ISavedReportQueryDatabaseService, SavedReportQueryDatabaseService>();
             container.AddSingleton<IHistoricalStateDatabaseService, HistoricalStateDatabaseService>();
             container.AddSingleton<ISecurityDatabaseService, SecurityDatabaseService>();
+            container.AddSingleton<DbQueryExecutor>();
             container.AddSingleton<IUserRolesFilteringHelper, UserRolesFilteringHelper>();
             container.AddSingleton<IConditionEvaluator, ConditionEvaluator>();
             container.AddSingleton<IProtocolInstancesDatabaseService, ProtocolInstancesDatabaseService>();
