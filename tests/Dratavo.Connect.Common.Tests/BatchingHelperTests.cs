@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using Dratavo.Connect.Common;
 using Xunit;
 
-namespace Dratavo.Connect.ManagementServer.Support.Tests;
+namespace Dratavo.Connect.Common.Tests;
 
 public class BatchingHelperTests
 {
