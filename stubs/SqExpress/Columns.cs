@@ -2,6 +2,7 @@
 using System;
 using System.Globalization;
 using SqExpress.Syntax.Boolean;
+using SqExpress.Syntax.Boolean.Predicate;
 using SqExpress.Syntax.Names;
 using SqExpress.Syntax.Select.SelectItems;
 using SqExpress.Syntax.Value;
@@ -32,8 +33,6 @@ namespace SqExpress
 
         public TableBase Table { get; }
 
-        public ExprColumnName ColumnName { get; }
-
         public string SqlType { get; }
 
         public bool IsNullable { get; }
@@ -41,6 +40,13 @@ namespace SqExpress
         public ColumnMeta ColumnMeta { get; }
 
         public ExprAliasedColumn As(string alias) => new ExprAliasedColumn(this, new ExprColumnAlias(alias));
+
+        /// <summary>This column read from another source (a derived table or CTE alias) by its name.</summary>
+        public ExprColumn WithSource(IExprColumnSource source) => new ExprColumn(source, ColumnName);
+
+        /// <summary>The value of this column in the record as text (null for NULL).</summary>
+        public string ReadAsString(ISqDataRecordReader record)
+            => record.IsDBNull(ColumnName.Name) ? null : Convert.ToString(record.GetValue(ColumnName.Name), CultureInfo.InvariantCulture);
 
         internal override void Write(SqlWriter writer) => writer.Column(this);
     }
@@ -59,9 +65,9 @@ namespace SqExpress
 
         public T Read(ISqDataRecordReader record, int ordinal) => Convert(record.GetValue(ordinal), "#" + ordinal);
 
-        public static ExprBoolean operator ==(TableColumn<T> column, T value) => new ExprBooleanEq(column, new ExprLiteral(value), false);
+        public static ExprBooleanEq operator ==(TableColumn<T> column, T value) => new ExprBooleanEq(column, ExprLiteral.Of(value));
 
-        public static ExprBoolean operator !=(TableColumn<T> column, T value) => new ExprBooleanEq(column, new ExprLiteral(value), true);
+        public static ExprBooleanEq operator !=(TableColumn<T> column, T value) => new ExprBooleanNotEq(column, ExprLiteral.Of(value));
 
         private T Convert(object value, string name)
         {

@@ -40,7 +40,7 @@ namespace SqExpress
 
         public static ExprExists Exists(IExprSubQuery query) => new ExprExists(query);
 
-        public static ExprBoolean Like(ExprValue value, string pattern) => new ExprPredicateLeftRight(value, " LIKE ", new ExprLiteral(pattern));
+        public static ExprBoolean Like(ExprValue value, string pattern) => new ExprLike(value, new ExprStringLiteral(pattern));
 
         public static ExprBoolean IsNull(ExprValue value) => new ExprIsNull(value, false);
 
@@ -78,9 +78,11 @@ namespace SqExpress
         public static ExprValue AnalyticFunction(string name, IReadOnlyList<ExprValue> arguments, ExprOver over) => new ExprAnalyticFunction(name, arguments, over);
 
         /// <summary>The T-SQL types that CAST names.</summary>
-        public static class SqlType
+        public static partial class SqlType
         {
             public static ExprType Int { get; } = new ExprType("int");
+
+            public static ExprType Int32 { get; } = new ExprType("int");
 
             public static ExprType Double { get; } = new ExprType("float");
 
@@ -116,18 +118,7 @@ namespace SqExpress
             Source = source;
         }
 
-        public ExprColumnName ColumnName { get; }
-
-        public ExprTableAlias Source { get; internal set; }
-
-        internal override void Write(SqlWriter writer)
-        {
-            if (Source != null)
-            {
-                writer.Name(writer.AliasOf(Source)).Append(".");
-            }
-            writer.Name(ColumnName.Name);
-        }
+        public new ExprTableAlias Source { get => (ExprTableAlias)base.Source; internal set => base.Source = value; }
 
         /// <summary>The value of a record read by this column's name.</summary>
         protected object ReadValue(ISqDataRecordReader record) => record.IsDBNull(ColumnName.Name) ? null : record.GetValue(ColumnName.Name);
@@ -195,7 +186,7 @@ namespace SqExpress
     {
         protected DerivedTableBase(Alias alias = null)
         {
-            Alias = new ExprTableAlias(null);
+            Alias = new ExprTableAlias(alias?.Name);
         }
 
         public ExprTableAlias Alias { get; }
@@ -204,13 +195,17 @@ namespace SqExpress
 
         internal IExprSubQuery Query() => CreateQuery();
 
-        protected static Int32CustomColumn CreateInt32Column(string name) => CustomColumnFactory.Int32(name);
+        // Instance creators for constructors (base.Create...); the static ones with the extra
+        // optional argument serve field initializers, where no instance is at hand.
+        protected Int32CustomColumn CreateInt32Column(string name) => CustomColumnFactory.Int32(name);
 
-        protected static NullableInt32CustomColumn CreateNullableInt32Column(string name) => CustomColumnFactory.NullableInt32(name);
+        protected NullableInt32CustomColumn CreateNullableInt32Column(string name) => CustomColumnFactory.NullableInt32(name);
 
-        protected static StringCustomColumn CreateStringColumn(string name) => CustomColumnFactory.String(name);
+        protected StringCustomColumn CreateStringColumn(string name) => CustomColumnFactory.String(name);
 
-        protected static NullableStringCustomColumn CreateNullableStringColumn(string name) => CustomColumnFactory.NullableString(name);
+        protected NullableStringCustomColumn CreateNullableStringColumn(string name) => CustomColumnFactory.NullableString(name);
+
+        protected static Int32CustomColumn CreateInt32Column(string name, ExprTableAlias source = null) => new Int32CustomColumn(name, source);
 
         internal static void BindColumns(object owner, ExprTableAlias alias)
         {
@@ -230,7 +225,7 @@ namespace SqExpress
         protected CteBase(string name, Alias alias)
         {
             Name = name;
-            Alias = new ExprTableAlias(null);
+            Alias = new ExprTableAlias(alias?.Name);
         }
 
         public string Name { get; }
@@ -244,10 +239,12 @@ namespace SqExpress
         protected NullableInt32CustomColumn CreateNullableInt32Column(string name) => new NullableInt32CustomColumn(name, Alias);
 
         protected StringCustomColumn CreateStringColumn(string name) => new StringCustomColumn(name, Alias);
+
+        protected DateTimeOffsetCustomColumn CreateDateTimeOffsetColumn(string name) => new DateTimeOffsetCustomColumn(name, Alias);
     }
 
     /// <summary>DELETE of the rows of a table that match a condition, or of all its rows.</summary>
-    public sealed class DeleteBuilder
+    public sealed partial class DeleteBuilder
     {
         private readonly TableBase table;
 
@@ -286,7 +283,7 @@ namespace SqExpress
     }
 
     /// <summary>A temporary table (#name) of the session, declared like any table.</summary>
-    public abstract class TempTableBase : TableBase
+    public abstract partial class TempTableBase : TableBase
     {
         protected TempTableBase(string name, Alias alias = null) : base(null, name.StartsWith('#') ? name : "#" + name, alias)
         {
@@ -305,8 +302,10 @@ namespace SqExpress.Syntax
 namespace SqExpress.Syntax.Names
 {
     /// <summary>An alias of a table source; without a name it is given A0, A1, ... at export.</summary>
-    public sealed class ExprTableAlias
+    public sealed class ExprTableAlias : IExprColumnSource
     {
+        public ExprColumn Column(ExprColumnName name) => new ExprColumn(this, name);
+
         public ExprTableAlias(string name)
         {
             Name = name;
@@ -320,9 +319,9 @@ namespace SqExpress.Syntax.Value
 {
     public abstract partial class ExprValue
     {
-        public static ExprBoolean operator ==(ExprValue left, ExprValue right) => new ExprPredicateLeftRight(left, "=", right);
+        public static ExprBooleanEq operator ==(ExprValue left, ExprValue right) => new ExprBooleanEq(left, right);
 
-        public static ExprBoolean operator !=(ExprValue left, ExprValue right) => new ExprPredicateLeftRight(left, "!=", right);
+        public static ExprBooleanEq operator !=(ExprValue left, ExprValue right) => new ExprBooleanNotEq(left, right);
 
         public static ExprBoolean operator >(ExprValue left, ExprValue right) => new ExprPredicateLeftRight(left, ">", right);
 
@@ -338,7 +337,7 @@ namespace SqExpress.Syntax.Value
 
         public static implicit operator ExprValue(double value) => new ExprLiteral(value);
 
-        public ExprAliasedSelecting As(CustomColumn column) => new ExprAliasedSelecting(this, column.ColumnName.Name);
+        public ExprAliasedSelecting As(ExprColumn column) => new ExprAliasedSelecting(this, column.ColumnName.Name);
 
         public ExprAliasedSelecting As(string alias) => new ExprAliasedSelecting(this, alias);
 
@@ -452,7 +451,7 @@ namespace SqExpress.Syntax.Boolean.Predicate
     }
 
     /// <summary>left op right, e.g. a = b or a LIKE 'x%'.</summary>
-    public sealed class ExprPredicateLeftRight : ExprPredicate
+    public class ExprPredicateLeftRight : ExprPredicate
     {
         public ExprPredicateLeftRight(ExprValue left, string op, ExprValue right)
         {
@@ -639,7 +638,7 @@ namespace SqExpress.Syntax.Functions
     }
 
     /// <summary>ROW_NUMBER(), numbered over an ORDER BY.</summary>
-    public sealed class ExprRowNumber
+    public sealed partial class ExprRowNumber
     {
         public ExprValue OverOrderBy(params ExprOrderByItem[] orderBy) => new ExprAnalyticFunction("ROW_NUMBER", [], new ExprOver(null, orderBy, null));
     }
@@ -772,6 +771,8 @@ namespace SqExpress.Syntax.Select
 
         public IReadOnlyList<ExprOrderByItem> OrderBy { get; }
 
+        public ExprSelect Done() => this;
+
         public ExprSelectOffsetFetch OffsetFetch(int offset, int fetch) => new ExprSelectOffsetFetch(SelectQuery, OrderBy, offset, fetch);
 
         internal override void Write(SqlWriter writer)
@@ -782,32 +783,48 @@ namespace SqExpress.Syntax.Select
         }
     }
 
-    /// <summary>A query with ORDER BY ... OFFSET n ROWS FETCH NEXT m ROWS ONLY: one page of its rows.</summary>
+    /// <summary>A query with ORDER BY ... OFFSET n ROWS [FETCH NEXT m ROWS ONLY]: one page of its rows.</summary>
     public sealed class ExprSelectOffsetFetch : Expr, IExprQuery
     {
-        internal ExprSelectOffsetFetch(IExprSubQuery query, IReadOnlyList<ExprOrderByItem> orderBy, int offset, int fetch)
+        internal ExprSelectOffsetFetch(IExprSubQuery query, IReadOnlyList<ExprOrderByItem> orderBy, int offset, int? fetch)
         {
             SelectQuery = query;
-            OrderBy = orderBy;
-            Offset = offset;
-            Fetch = fetch;
+            OrderBy = new ExprOrderByOffsetFetch(orderBy, new ExprOffsetFetch(new ExprInt32Literal(offset), fetch.HasValue ? new ExprInt32Literal(fetch) : null));
         }
 
         public IExprSubQuery SelectQuery { get; }
 
-        public IReadOnlyList<ExprOrderByItem> OrderBy { get; }
-
-        public int Offset { get; }
-
-        public int Fetch { get; }
+        public ExprOrderByOffsetFetch OrderBy { get; }
 
         internal override void Write(SqlWriter writer)
         {
             ((Expr)SelectQuery).Write(writer);
             writer.Append(" ORDER BY ");
-            ExprOrderByItem.WriteList(writer, OrderBy);
-            writer.Append($" OFFSET {Offset} ROWS FETCH NEXT {Fetch} ROWS ONLY");
+            ExprOrderByItem.WriteList(writer, OrderBy.OrderList);
+            writer.Append($" OFFSET {OrderBy.OffsetFetch.Offset.Value} ROWS");
+            if (OrderBy.OffsetFetch.Fetch is not null)
+            {
+                writer.Append($" FETCH NEXT {OrderBy.OffsetFetch.Fetch.Value} ROWS ONLY");
+            }
         }
+    }
+
+    public sealed class ExprOrderByOffsetFetch(IReadOnlyList<ExprOrderByItem> orderList, ExprOffsetFetch offsetFetch) : Expr
+    {
+        public IReadOnlyList<ExprOrderByItem> OrderList { get; } = orderList;
+
+        public ExprOffsetFetch OffsetFetch { get; } = offsetFetch;
+
+        internal override void Write(SqlWriter writer) => ExprOrderByItem.WriteList(writer, OrderList);
+    }
+
+    public sealed class ExprOffsetFetch(ExprInt32Literal offset, ExprInt32Literal fetch) : Expr
+    {
+        public ExprInt32Literal Offset { get; } = offset;
+
+        public ExprInt32Literal Fetch { get; } = fetch;
+
+        internal override void Write(SqlWriter writer) => writer.Append($"OFFSET {Offset.Value} ROWS" + (Fetch is null ? "" : $" FETCH NEXT {Fetch.Value} ROWS ONLY"));
     }
 
     /// <summary>A query used as a table: (query) alias.</summary>
@@ -839,6 +856,12 @@ namespace SqExpress.Syntax.Select
                 case ExprDerivedTableQuery query:
                     writer.AliasOf(query.Alias);
                     break;
+                case ExprValueTable values:
+                    writer.AliasOf(values.Alias);
+                    break;
+                case ExprTableFunction function when function.Alias != null:
+                    writer.AliasOf(function.Alias);
+                    break;
             }
         }
 
@@ -856,14 +879,19 @@ namespace SqExpress.Syntax.Select
                     break;
                 case CteBase cte:
                     // The CTE's own query goes in a WITH before the statement; here it is named.
-                    writer.Append("(");
-                    ((Expr)cte.CreateQuery()).Write(writer);
-                    writer.Append(") ").Name(writer.AliasOf(cte.Alias));
+                    writer.UseCte(cte);
+                    writer.Name(cte.Name).Append(" ").Name(writer.AliasOf(cte.Alias));
                     break;
                 case ExprDerivedTableQuery query:
                     writer.Append("(");
                     ((Expr)query.Query).Write(writer);
                     writer.Append(") ").Name(writer.AliasOf(query.Alias));
+                    break;
+                case ExprValueTable values:
+                    values.Write(writer);
+                    break;
+                case ExprTableFunction function:
+                    function.Write(writer);
                     break;
                 default:
                     throw new NotSupportedException($"No table source {source.GetType()}");

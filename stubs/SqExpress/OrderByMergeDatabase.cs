@@ -22,7 +22,7 @@ namespace SqExpress
 
         public static ExprOrderBy Desc(ExprValue value) => new ExprOrderBy(value, true);
 
-        public static SelectBuilder SelectTop(int top, params Syntax.Names.ExprColumn[] columns) => new SelectBuilder(columns) { Top = top };
+        public static SelectBuilder SelectTop(int top, params IExprSelecting[] columns) => new SelectBuilder(columns) { Top = top };
 
         public static MergeDataBuilder<TTable, TItem> MergeDataInto<TTable, TItem>(TTable table, IEnumerable<TItem> data) where TTable : TableBase
             => new MergeDataBuilder<TTable, TItem>(table, data);
@@ -49,6 +49,8 @@ namespace SqExpress.Syntax.Select
             Value.Write(writer);
             writer.Append(Descendant ? " DESC" : " ASC");
         }
+
+        public static implicit operator ExprOrderByItem(ExprOrderBy orderBy) => new ExprOrderByItem(orderBy.Value, orderBy.Descendant);
     }
 }
 
@@ -64,6 +66,7 @@ namespace SqExpress.QueryBuilders.Merge
         private readonly TTable table;
         private readonly IReadOnlyList<TItem> data;
         private Func<IDataMapSetter<TTable, TItem>, IRecordSetterNext> keyMapping;
+        private Func<IDataMapSetter<TTable, TItem>, IRecordSetterNext> dataMapping;
         private Func<IDataMapSetter<TTable, TItem>, IRecordSetterNext> updateMapping;
         private Func<IDataMapSetter<TTable, TItem>, IRecordSetterNext> insertMapping;
         private bool update;
@@ -78,6 +81,13 @@ namespace SqExpress.QueryBuilders.Merge
         public MergeDataBuilder<TTable, TItem> MapDataKeys(Func<IDataMapSetter<TTable, TItem>, IRecordSetterNext> keys)
         {
             keyMapping = keys;
+            return this;
+        }
+
+        /// <summary>The columns each row sets from its item: updated when matched, inserted when not.</summary>
+        public MergeDataBuilder<TTable, TItem> MapData(Func<IDataMapSetter<TTable, TItem>, IRecordSetterNext> values)
+        {
+            dataMapping = values;
             return this;
         }
 
@@ -115,10 +125,13 @@ namespace SqExpress.QueryBuilders.Merge
             {
                 var setter = new DataMapSetter<TTable, TItem>(table, item);
                 keyMapping(setter);
-                return setter.Values;
+                var keyCount = setter.Values.Count;
+                dataMapping?.Invoke(setter);
+                return (KeyCount: keyCount, setter.Values);
             }).ToList();
-            return new ExprMergeData(table, rows[0].Select(v => v.Column).ToList(),
-                rows.Select(r => (IReadOnlyList<object>)r.Select(v => v.Value).ToList()).ToList(),
+            var keyColumns = rows[0].Values.Take(rows[0].KeyCount).Select(v => v.Column).ToList();
+            return new ExprMergeData(table, keyColumns, rows[0].Values.Skip(rows[0].KeyCount).Select(v => v.Column).ToList(),
+                rows.Select(r => (IReadOnlyList<object>)r.Values.Select(v => v.Value).ToList()).ToList(),
                 update ? Values(updateMapping) : null,
                 insert ? Values(insertMapping) : null);
         }
@@ -131,7 +144,7 @@ namespace SqExpress.QueryBuilders.Merge
         }
     }
 
-    internal sealed class ExprMergeData(TableBase table, IReadOnlyList<TableColumn> keys, IReadOnlyList<IReadOnlyList<object>> rows,
+    internal sealed class ExprMergeData(TableBase table, IReadOnlyList<TableColumn> keys, IReadOnlyList<TableColumn> dataColumns, IReadOnlyList<IReadOnlyList<object>> rows,
         List<(TableColumn Column, object Value)> updateValues, List<(TableColumn Column, object Value)> insertValues) : Expr, IExprExec
     {
         internal override void Write(SqlWriter writer)
@@ -153,30 +166,36 @@ namespace SqExpress.QueryBuilders.Merge
                 writer.Append(")");
             }
             writer.Append(") ").Name(source).Append("(");
-            WriteNames(writer, keys.Select(k => k.ColumnName.Name));
+            WriteNames(writer, keys.Concat(dataColumns).Select(k => k.ColumnName.Name));
             writer.Append(") ON ");
             for (var k = 0; k < keys.Count; k++)
             {
                 writer.Append(k > 0 ? " AND " : "").Name(target).Append(".").Name(keys[k].ColumnName.Name)
                     .Append("=").Name(source).Append(".").Name(keys[k].ColumnName.Name);
             }
-            if (updateValues != null && updateValues.Count > 0)
+            if (updateValues != null && updateValues.Count + dataColumns.Count > 0)
             {
                 writer.Append(" WHEN MATCHED THEN UPDATE SET ");
+                for (var i = 0; i < dataColumns.Count; i++)
+                {
+                    writer.Append(i > 0 ? "," : "").Name(target).Append(".").Name(dataColumns[i].ColumnName.Name)
+                        .Append("=").Name(source).Append(".").Name(dataColumns[i].ColumnName.Name);
+                }
                 for (var i = 0; i < updateValues.Count; i++)
                 {
-                    writer.Append(i > 0 ? "," : "").Name(target).Append(".").Name(updateValues[i].Column.ColumnName.Name).Append("=");
+                    writer.Append(i + dataColumns.Count > 0 ? "," : "").Name(target).Append(".").Name(updateValues[i].Column.ColumnName.Name).Append("=");
                     writer.Literal(updateValues[i].Value);
                 }
             }
             if (insertValues != null)
             {
                 writer.Append(" WHEN NOT MATCHED BY TARGET THEN INSERT(");
-                WriteNames(writer, keys.Select(k => k.ColumnName.Name).Concat(insertValues.Select(v => v.Column.ColumnName.Name)));
+                WriteNames(writer, keys.Concat(dataColumns).Select(k => k.ColumnName.Name).Concat(insertValues.Select(v => v.Column.ColumnName.Name)));
                 writer.Append(") VALUES(");
-                for (var k = 0; k < keys.Count; k++)
+                var sourceColumns = keys.Concat(dataColumns).ToList();
+                for (var k = 0; k < sourceColumns.Count; k++)
                 {
-                    writer.Append(k > 0 ? "," : "").Name(source).Append(".").Name(keys[k].ColumnName.Name);
+                    writer.Append(k > 0 ? "," : "").Name(source).Append(".").Name(sourceColumns[k].ColumnName.Name);
                 }
                 foreach (var value in insertValues)
                 {

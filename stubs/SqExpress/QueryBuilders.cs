@@ -101,11 +101,21 @@ namespace SqExpress.QueryBuilders.Select
     }
 
     /// <summary>A SELECT being built after its WHERE: GROUP BY, ORDER BY, set operators or Done.</summary>
-    public interface IQuerySpecificationBuilderFiltered
+    public interface IQuerySpecificationBuilderFiltered : IExprSubQuery
     {
         SelectBuilder GroupBy(params ExprColumn[] columns);
 
         ExprQuerySpecification Done();
+
+        Syntax.Select.ExprQueryExpression UnionAll(IExprSubQuery other);
+
+        Syntax.Select.ExprDerivedTableQuery As(ExprTableAlias alias);
+
+        Syntax.Select.ExprQueryExpression Except(IExprSubQuery other);
+
+        Syntax.Select.ExprSelect OrderBy(params Syntax.Select.ExprOrderByItem[] items);
+
+        Syntax.Select.ExprSelect OrderBy(IEnumerable<Syntax.Select.ExprOrderByItem> items);
     }
 
     public sealed class SelectBuilder : Syntax.Select.ExprSubQueryBase, IQuerySpecificationBuilderJoin
@@ -131,17 +141,21 @@ namespace SqExpress.QueryBuilders.Select
             return this;
         }
 
-        public IQuerySpecificationBuilderJoin InnerJoin(Syntax.Select.IExprTableSource source, ExprBoolean on)
+        public SelectBuilder InnerJoin(Syntax.Select.IExprTableSource source, ExprBoolean on)
         {
             joins.Add((source, on, " JOIN "));
             return this;
         }
 
-        public IQuerySpecificationBuilderJoin LeftJoin(Syntax.Select.IExprTableSource source, ExprBoolean on)
+        public SelectBuilder LeftJoin(Syntax.Select.IExprTableSource source, ExprBoolean on)
         {
             joins.Add((source, on, " LEFT JOIN "));
             return this;
         }
+
+        IQuerySpecificationBuilderJoin IQuerySpecificationBuilderJoin.InnerJoin(Syntax.Select.IExprTableSource source, ExprBoolean on) => InnerJoin(source, on);
+
+        IQuerySpecificationBuilderJoin IQuerySpecificationBuilderJoin.LeftJoin(Syntax.Select.IExprTableSource source, ExprBoolean on) => LeftJoin(source, on);
 
         public SelectBuilder Where(ExprBoolean filter)
         {
@@ -166,6 +180,10 @@ namespace SqExpress.QueryBuilders.Select
 
     public sealed class ExprQuerySpecification : Syntax.Select.ExprSubQueryBase
     {
+        /// <summary>A copy with other columns, joins or grouping (the With... extensions).</summary>
+        internal ExprQuerySpecification With(IReadOnlyList<IExprSelecting> columns = null, IReadOnlyList<(Syntax.Select.IExprTableSource Source, ExprBoolean On, string Kind)> joins = null, IReadOnlyList<ExprColumn> groupBy = null)
+            => new ExprQuerySpecification(columns ?? Columns, From, Where) { Top = Top, IsDistinct = IsDistinct, Joins = joins ?? Joins, GroupBy = groupBy ?? GroupBy };
+
         internal ExprQuerySpecification(IReadOnlyList<IExprSelecting> columns, Syntax.Select.IExprTableSource from, ExprBoolean where)
         {
             Columns = columns;

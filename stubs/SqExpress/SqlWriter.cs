@@ -8,7 +8,8 @@ namespace SqExpress.Utils
 {
     internal sealed class SqlWriter
     {
-        private readonly StringBuilder sql = new StringBuilder();
+        private StringBuilder sql = new StringBuilder();
+        private readonly List<CteBase> ctes = new List<CteBase>();
         private readonly Dictionary<object, string> autoAliases = new Dictionary<object, string>();
         private int nextAlias;
 
@@ -26,7 +27,7 @@ namespace SqExpress.Utils
         /// <summary>The table's alias in this statement, or null if it has none; Auto aliases are given on first use.</summary>
         public string AliasOf(TableBase table)
         {
-            return table.Alias.IsAuto ? AutoAlias(table) : null;
+            return table.Alias.Name ?? (table.Alias.IsAuto ? AutoAlias(table) : null);
         }
 
         /// <summary>The alias A0, A1, ... given to this key in this statement, given on first use.</summary>
@@ -89,6 +90,41 @@ namespace SqExpress.Utils
             _ => throw new NotSupportedException($"No T-SQL literal for {value.GetType()}")
         });
 
+        /// <summary>Notes a CTE the statement reads (once per name); its definition goes in the WITH before the statement.</summary>
+        public void UseCte(CteBase cte)
+        {
+            if (!ctes.Exists(c => c.Name == cte.Name))
+            {
+                ctes.Add(cte);
+            }
+        }
+
+        /// <summary>
+        /// The statement, preceded by WITH and the definitions of the CTEs it reads. A definition may
+        /// read further CTEs (or itself, when recursive); those it finds later go before it.
+        /// </summary>
+        public string ToStatement()
+        {
+            var statement = sql.ToString();
+            if (ctes.Count == 0)
+            {
+                return statement;
+            }
+            var definitions = new List<string>();
+            for (var i = 0; i < ctes.Count; i++)
+            {
+                var main = sql;
+                sql = new StringBuilder();
+                Name(ctes[i].Name).Append(" AS(");
+                ((Syntax.Expr)ctes[i].CreateQuery()).Write(this);
+                Append(")");
+                definitions.Add(sql.ToString());
+                sql = main;
+            }
+            definitions.Reverse();
+            return "WITH " + string.Join(",", definitions) + " " + statement;
+        }
+
         public override string ToString() => sql.ToString();
     }
 }
@@ -103,7 +139,7 @@ namespace SqExpress.SqlExport
         {
             var writer = new Utils.SqlWriter();
             expr.Write(writer);
-            return writer.ToString();
+            return writer.ToStatement();
         }
     }
 }

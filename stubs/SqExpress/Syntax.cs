@@ -1,4 +1,5 @@
 // Stands in for SqExpress (not served): the expression tree that the exporter turns into T-SQL.
+using System;
 using System.Collections.Generic;
 using SqExpress.Syntax.Names;
 using SqExpress.Utils;
@@ -16,16 +17,26 @@ namespace SqExpress.Syntax.Value
 {
     public abstract partial class ExprValue : Expr, IExprSelecting
     {
-        public static implicit operator ExprValue(int value) => new ExprLiteral(value);
+        public static implicit operator ExprValue(int value) => new ExprInt32Literal(value);
 
         public static implicit operator ExprValue(bool value) => new ExprLiteral(value);
 
-        public static implicit operator ExprValue(string value) => new ExprLiteral(value);
+        public static implicit operator ExprValue(string value) => new ExprStringLiteral(value);
     }
 
     /// <summary>A constant, written as a T-SQL literal (strings quoted and escaped).</summary>
-    public sealed class ExprLiteral : ExprValue
+    public class ExprLiteral : ExprValue
     {
+        /// <summary>The literal node for a constant: strings and ints get their typed nodes; an expression stays as it is.</summary>
+        public static ExprValue Of(object value) => value switch
+        {
+            ExprValue expr => expr,
+            string text => new ExprStringLiteral(text),
+            int number => new ExprInt32Literal(number),
+            _ => new ExprLiteral(value),
+        };
+
+
         public ExprLiteral(object value)
         {
             Value = value;
@@ -52,7 +63,7 @@ namespace SqExpress.Syntax.Value
 
 namespace SqExpress.Syntax.Names
 {
-    public sealed class ExprColumnName
+    public sealed class ExprColumnName : IEquatable<ExprColumnName>
     {
         public ExprColumnName(string name)
         {
@@ -60,6 +71,21 @@ namespace SqExpress.Syntax.Names
         }
 
         public string Name { get; }
+
+        public static implicit operator ExprColumnName(string name) => new ExprColumnName(name);
+
+        /// <summary>This column read from the given source: [alias].[name].</summary>
+        public ExprColumn WithSource(IExprColumnSource source) => new ExprColumn(source, this);
+
+        public bool Equals(ExprColumnName other) => other is not null && Name == other.Name;
+
+        public override bool Equals(object obj) => Equals(obj as ExprColumnName);
+
+        public override int GetHashCode() => Name?.GetHashCode() ?? 0;
+
+        public static bool operator ==(ExprColumnName left, ExprColumnName right) => left is null ? right is null : left.Equals(right);
+
+        public static bool operator !=(ExprColumnName left, ExprColumnName right) => !(left == right);
     }
 
     public sealed class ExprColumnAlias
@@ -72,8 +98,36 @@ namespace SqExpress.Syntax.Names
         public string Name { get; }
     }
 
-    public abstract class ExprColumn : Value.ExprValue
+    /// <summary>What a column can be read from: a table alias.</summary>
+    public interface IExprColumnSource
     {
+    }
+
+    /// <summary>A column by name, optionally of a source: [source].[name].</summary>
+    public class ExprColumn : Value.ExprValue
+    {
+        public ExprColumn(IExprColumnSource source, ExprColumnName columnName)
+        {
+            Source = source;
+            ColumnName = columnName;
+        }
+
+        protected ExprColumn()
+        {
+        }
+
+        public IExprColumnSource Source { get; protected set; }
+
+        public ExprColumnName ColumnName { get; protected init; }
+
+        internal override void Write(SqlWriter writer)
+        {
+            if (Source is ExprTableAlias alias)
+            {
+                writer.Name(writer.AliasOf(alias)).Append(".");
+            }
+            writer.Name(ColumnName.Name);
+        }
     }
 }
 
@@ -106,6 +160,8 @@ namespace SqExpress.Syntax.Boolean
         public static ExprBoolean operator &(ExprBoolean left, ExprBoolean right) => new ExprBooleanAnd(left, right);
 
         public static ExprBoolean operator |(ExprBoolean left, ExprBoolean right) => new ExprBooleanOr(left, right);
+
+        public static ExprBoolean operator !(ExprBoolean value) => new ExprBooleanNot(value);
     }
 
     internal sealed class ExprBooleanAnd(ExprBoolean left, ExprBoolean right) : ExprBoolean
@@ -140,22 +196,6 @@ namespace SqExpress.Syntax.Boolean
             left.Write(writer);
             writer.Append(" OR ");
             right.Write(writer);
-        }
-    }
-
-    /// <summary>column = value, or column IS NULL when the value is null (and the negations).</summary>
-    internal sealed class ExprBooleanEq(ExprColumn column, Value.ExprLiteral value, bool negate) : Predicate.ExprPredicate
-    {
-        internal override void Write(SqlWriter writer)
-        {
-            column.Write(writer);
-            if (value.Value is null)
-            {
-                writer.Append(negate ? " IS NOT NULL" : " IS NULL");
-                return;
-            }
-            writer.Append(negate ? "!=" : "=");
-            value.Write(writer);
         }
     }
 }

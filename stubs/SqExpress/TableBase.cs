@@ -19,6 +19,11 @@ namespace SqExpress
         public static Alias Empty { get; } = new Alias(false);
 
         public bool IsAuto { get; }
+
+        /// <summary>A named alias, written as it is.</summary>
+        public string Name { get; private init; }
+
+        public static implicit operator Alias(string name) => name == null ? Auto : new Alias(false) { Name = name };
     }
 
     /// <summary>A table (or view) of the database: schema, name, alias, columns and indexes.</summary>
