@@ -6,6 +6,7 @@ namespace Dratavo.Connect.Protocols.Utilities.PACommon
     public enum ClusterPaRole
     {
         Worker,
-        Boss
+        Boss,
+        Standalone,
     }
 }

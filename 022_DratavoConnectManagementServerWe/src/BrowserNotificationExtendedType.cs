@@ -7,4 +7,5 @@ public enum BrowserNotificationExtendedType
 {
     None = 0,
     DeviceCertsStatusUpdateGenerated = 1,
+    CertAndCertAuthSentToRequester = 2,
 }

@@ -51,5 +51,9 @@ public enum BrowserNotificationType
     /// </summary>
     ActionConfigurationHasApplied = 39,
     WebServerStopping = 40,
-    WebServerStoppingDueToFailoverSwitch = 41
+    WebServerStoppingDueToFailoverSwitch = 41,
+    ClusterProtocolAdapterInitializationSucceededWithFailedInstances = 42,
+    ItemActive = 43,
+    ItemOnHold = 44,
+    LogoutUsers = 45,
 }

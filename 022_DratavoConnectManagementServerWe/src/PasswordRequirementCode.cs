@@ -7,6 +7,7 @@ namespace Dratavo.Connect.ManagementServer.WebEntities
     {
         HaveMinimumLength,
         HaveUppercaseLetter,
-        HaveLowercaseLetter
+        HaveLowercaseLetter,
+        Match,
     }
 }

@@ -34,6 +34,9 @@ public enum ActionTrackingFlag
 
     //Response of a transaction the device started: only the action it names is tracked
     TrackOnlySpecifiedActionForEmbeddedTransaction = 1 << 8,
+    NoPersistence = 512,
+    NoTrackingRequired = 1024,
+    None = 0,
 }
 
 public class ActionTrackingInfo

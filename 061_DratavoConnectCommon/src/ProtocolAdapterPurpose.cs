@@ -18,7 +18,8 @@ namespace Dratavo.Connect.Common
         UpToDate,
         Failed,
         NeedsUpdate,
-        PreparingForUpdate
+        PreparingForUpdate,
+        Disconnected,
     }
 
     public enum ProtocolInstanceState
@@ -33,6 +34,7 @@ namespace Dratavo.Connect.Common
         Disconnected,
         Connected,
         Initialized,
-        OnHold
+        OnHold,
+        OnlineWarning,
     }
 }

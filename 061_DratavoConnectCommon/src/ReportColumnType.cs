@@ -7,6 +7,7 @@ namespace Dratavo.Connect.Common
     {
         String,
         DateTime,
-        Numeric
+        Numeric,
+        AutoSize,
     }
 }

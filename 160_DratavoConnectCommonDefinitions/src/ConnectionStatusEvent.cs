@@ -129,5 +129,21 @@ namespace Dratavo.Connect.Common.Definitions
     LastRestPullDataError = 26,
 
     LastRestPullDataTimedOut = 27,
+    Activity = 28,
+    AgentConnectionPingedByManagementServer = 29,
+    ControlConnectionFailure = 30,
+    ControlConnectionSuccess = 31,
+    ControlLost = 32,
+    ControlPingFailure = 33,
+    DEVICE_LOST_REQUEST = 34,
+    DeviceDisconnectedByControlClient = 35,
+    DeviceDisconnectedByHelperApp = 36,
+    HelperAppSessionConnectionSuccess = 37,
+    PendingConnectionRequestResponse = 38,
+    SessionConnectionFailure = 39,
+    SessionConnectionSuccess = 40,
+    SessionLost = 41,
+    SessionPingFailure = 42,
+    SessionPingSuccess = 43,
   }
 }

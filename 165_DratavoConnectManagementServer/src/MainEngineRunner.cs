@@ -169,13 +169,13 @@ namespace Dratavo.Connect.ManagementServer
         public async Task BossModeActivatedAsync()
         {
             Log.Debug("BossModeActivatedAsync is triggered");
-            if (actualMode == ComponentClusterMode.active)
+            if (actualMode == ComponentClusterMode.Boss)
             {
                 Log.Warning("Boss mode is already active");
                 return;
             }
 
-            actualMode = ComponentClusterMode.active;
+            actualMode = ComponentClusterMode.Boss;
             await StopServicesAsync();
             await StartWebApp();
         }
@@ -187,7 +187,7 @@ namespace Dratavo.Connect.ManagementServer
         public async Task BossModeDeactivatedAsync()
         {
             Log.Debug("BossModeDeactivatedAsync is triggered");
-            if (actualMode != ComponentClusterMode.active)
+            if (actualMode != ComponentClusterMode.Boss)
             {
                 Log.Error("Boss mode is NOT active, can not deactivate it");
                 return;
@@ -204,13 +204,13 @@ namespace Dratavo.Connect.ManagementServer
         public async Task StandbyModeActivatedAsync()
         {
             Log.Debug("StandbyModeActivatedAsync is triggered");
-            if (actualMode == ComponentClusterMode.standby)
+            if (actualMode == ComponentClusterMode.Standby)
             {
                 Log.Debug("Standby mode is already active");
                 return;
             }
 
-            actualMode = ComponentClusterMode.standby;
+            actualMode = ComponentClusterMode.Standby;
             await StartFailoverServicesAsync();
         }
 
@@ -228,10 +228,10 @@ namespace Dratavo.Connect.ManagementServer
             Log.Debug("Stopping webapp/services");
             switch (actualMode)
             {
-                case ComponentClusterMode.active:
+                case ComponentClusterMode.Boss:
                     await StopWebAppAsync(true);
                     break;
-                case ComponentClusterMode.standby:
+                case ComponentClusterMode.Standby:
                     await StopServicesAsync();
                     break;
             }
@@ -252,10 +252,10 @@ namespace Dratavo.Connect.ManagementServer
 
             switch (modeToReload)
             {
-                case ComponentClusterMode.active:
+                case ComponentClusterMode.Boss:
                     await StartWebApp();
                     break;
-                case ComponentClusterMode.standby:
+                case ComponentClusterMode.Standby:
                     await StartFailoverServicesAsync();
                     break;
             }
@@ -341,7 +341,7 @@ namespace Dratavo.Connect.ManagementServer
                     // Update it
                     standbyServiceProvider.GetService<IHealthCheckService>().UpdateCertificateStatusForMS(rootCert.Thumbprint,
                         (DateTimeOffset)rootCert.NotAfter.ToUniversalTime(), wsCert.Thumbprint,
-                        (DateTimeOffset)wsCert.NotAfter.ToUniversalTime(), Protocol.WebSocket);
+                        (DateTimeOffset)wsCert.NotAfter.ToUniversalTime(), Protocol.Websocket);
                     Log.Information("Update health check status with new MS WS certificate {WsCertThumbprint}", wsCert.Thumbprint);
                 }
             }

@@ -52,7 +52,7 @@ namespace Dratavo.Connect.ManagementServer
                 .SendMessageToUser(
                     new BrowserNotificationMessage
                     {
-                        MessageId = BrowserNotificationType.ApiSessionId,
+                        MessageId = BrowserNotificationType.ApiSessionInfo,
                         ApiSessionId = this.apiSessionId
                     },
                     userId)

@@ -13,6 +13,7 @@ namespace Dratavo.Connect.ManagementServer.WebEntities.RuleEntities
         /// <summary>
         /// On device enrolled.
         /// </summary>
-        OnDeviceEnrolled = 1
+        OnDeviceEnrolled = 1,
+        Startup = 2,
     }
 }

@@ -202,5 +202,6 @@ namespace Dratavo.Connect.ManagementServer.DataStructures.AuditLogging
         /// The latest block begins at 660; start new areas at 680.
         /// </summary>
         BrandingSettingsUpdated = 660,
+        LdapUserImported = 661,
     }
 }

@@ -6,6 +6,7 @@ namespace Dratavo.Connect.ManagementServer.DataStructures.CertificateEntities
     public enum AdcsProtocol
     {
         Https = 0,
-        DCOM = 1
+        DCOM = 1,
+        Http = 2,
     }
 }

@@ -7,6 +7,7 @@ namespace Dratavo.Connect.ManagementServer.DataStructures.CertificateEntities
     {
         Never = 0,
         Scheduled = 1,
-        OnDeploy = 2
+        OnDeploy = 2,
+        ExpiresAfterDeviceDefault = 3,
     }
 }

@@ -7,5 +7,6 @@ namespace Dratavo.Connect.ManagementServer.DataStructures.CertificateEntities
     {
         NotRevoked = 0,
         Revoked = 1,
+        Unknown = 2,
     }
 }

@@ -22,6 +22,12 @@ namespace Dratavo.Connect.ManagementServer.DataStructures.RuleEntities
 
         Compliance,
 
-        UnmanageDevice
+        UnmanageDevice,
+        ApplyNotification = 9,
+        CreateDeviceJsonSchemaDefinition = 10,
+        EnrolledDevice = 11,
+        ExternalSending = 12,
+        InMemoryRule = 13,
+        InternalSending = 14,
     }
 }

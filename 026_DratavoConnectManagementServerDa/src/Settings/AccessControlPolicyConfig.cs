@@ -35,4 +35,6 @@ public class AccessControlPolicyConfig
 
     [JsonPropertyName("localPasswordResetLinkEmailTemplate")]
     public string LocalPasswordResetLinkEmailTemplate { get; set; }
+
+    public const string DbSettingName = "AccessControlPolicyConfig";
 }

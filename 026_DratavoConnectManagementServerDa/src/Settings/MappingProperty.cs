@@ -8,6 +8,11 @@ namespace Dratavo.Connect.ManagementServer.DataStructures.Settings
         FQDN = 1,
         IPAddress = 2,
         None = 3,
-        IpRange = 4
+        IpRange = 4,
+        DeviceGroup = 5,
+        DeviceOwnership = 6,
+        Enrollment = 7,
+        GroupMemberShip = 8,
+        ManagedDevice = 9,
     }
 }

@@ -6,6 +6,7 @@ namespace Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntitie
     public enum CanvasType
     {
         VisualBoard = 0,
-        Dashboard
+        Dashboard,
+        Map = 2,
     }
 }

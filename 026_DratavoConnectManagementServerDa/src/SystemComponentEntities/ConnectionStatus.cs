@@ -14,6 +14,15 @@ namespace Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntitie
         Timeout,
         // Names DeviceTemplate (and the management server) use for the same two states.
         Connected = DeviceOnline,
-        Disconnected = DeviceUnreachable
+        Disconnected = DeviceUnreachable,
+        CANNOT_BE_DETERMINED = 7,
+        Connecting = 8,
+        DisconnectOnControlLost = 9,
+        DisconnectOnSessionTimeout = 10,
+        Idle = 11,
+        MUTED = 12,
+        Offline = 13,
+        RELEVANT = 14,
+        WaitingOnPing = 15,
     }
 }

@@ -11,6 +11,7 @@ namespace Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntitie
         OK = 4,
         Pending = 5,
         EnrollmentFailed = 6,
-        CertificateExpired = 7
+        CertificateExpired = 7,
+        Duplicate = 8,
     }
 }

@@ -6,6 +6,7 @@ namespace Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntitie
     public enum DisplayedOn
     {
         VisualBoard = 0,
-        Dashboard
+        Dashboard,
+        Both = 2,
     }
 }

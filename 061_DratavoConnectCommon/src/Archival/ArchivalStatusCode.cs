@@ -17,5 +17,11 @@ namespace Dratavo.Connect.Common.Archival
 		DeletionFailedForLogs,
         SqlTableNotPartitioned,
         OperationCancelled,
+		ArchiveCompressionFailure,
+		ArchiveDeletionFailure,
+		CompressionFailure,
+		CsvCreationFailure,
+		DeletionFailure,
+		TruncationFailure,
 	}
 }

@@ -13,5 +13,10 @@ public enum CertificateSubjectName
 	SOTICONNECTPASnmp,
 	SOTICONNECTWHR,
 	SOTICONNECTFSS,
-	SOTICONNECTPAOnvif
+	SOTICONNECTPAOnvif,
+	KnoxManageAdapter,
+	KnoxManageConfigAdapter,
+	LdapBridge,
+	ProxyAgent,
+	WebAgentBridge,
 }

@@ -8,5 +8,6 @@ public enum CertificateType
 	root,
 	client,
 	server,
-	ForTransfer
+	ForTransfer,
+	External,
 }

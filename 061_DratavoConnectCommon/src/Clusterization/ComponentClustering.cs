@@ -10,7 +10,8 @@ namespace Dratavo.Connect.Common.Clusterization
         Unknown,
         Standby,
         Boss,
-        Standalone
+        Standalone,
+        BossElect,
     }
     
     /// <summary>
@@ -44,7 +45,10 @@ namespace Dratavo.Connect.Common.Clusterization
         Available,
         OnHold,
         // Name of the column default (up and serving) in the protocol-adapter mapping.
-        Running = Available
+        Running = Available,
+        AvailableWithFailedInstance = 4,
+        NotClustered = 5,
+        Unhealthy = 6,
     }
     
     

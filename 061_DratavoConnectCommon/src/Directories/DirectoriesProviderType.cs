@@ -8,5 +8,7 @@ public enum DirectoriesProviderType
 {
     Test = -10,
     Undefined = 0,
-    ActiveDirectory
+    ActiveDirectory,
+    Ldap = 2,
+    OPEN_LDAP = 3,
 }

@@ -86,7 +86,8 @@ public enum SyslogConnectionStatus
     Connected = 0,
     Disconnected = 1,
     ConfigError = 2,
-    TlsHandshakeError = 3
+    TlsHandshakeError = 3,
+    unknown = 4,
 }
 
 public enum SyslogMessageFormat

@@ -9,5 +9,9 @@ public enum InventoryDeviceMangedIn
 {
     [EnumMember(Value = "none")]None,
     [EnumMember(Value = "dratavoConnect")]DratavoConnect,
-    [EnumMember(Value = "dratavoMobiControl")]DratavoMobicontrol
+    [EnumMember(Value = "dratavoMobiControl")]DratavoMobicontrol,
+    ManagementServer,
+    MdmAgentless,
+    MdmDevice,
+    NotManaged,
 }

@@ -60,6 +60,10 @@ namespace Dratavo.Connect.Common.ResourceManagement
         [CommonMetricInfo(nameof(GoogleCloudPubSubWorkers))]
         GoogleCloudPubSubWorkers,
         [CommonMetricInfo(nameof(Cache))]
-        Cache
+        Cache,
+        DbConnectionsPerDevice = 21,
+        DeviceLock = 22,
+        MsIncomingQueueMessages = 23,
+        QueuedHistoricalData = 24,
     }
 }

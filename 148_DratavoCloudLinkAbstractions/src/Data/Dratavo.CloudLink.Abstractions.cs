@@ -173,6 +173,7 @@ namespace Dratavo.CloudLink.Abstractions.LegacyContracts.CertificateManagement
         None = 0,
         Https = 1,
         DCOM = 2,
+        Http = 3,
     }
     
     /// <summary>

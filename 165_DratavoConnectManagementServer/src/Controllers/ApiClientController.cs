@@ -139,7 +139,7 @@ public class ApiClientController : BaseApiController
       }
       // Clients created through this endpoint are always of the External category; the final flag
       // is passed as true for every create made here.
-      var apiClient = await OAuthApiService.AddExternalApiClientAsync(DatabaseContext, apiClientView, ApiClientCategory.External, true);
+      var apiClient = await OAuthApiService.AddExternalApiClientAsync(DatabaseContext, apiClientView, ApiClientCategory.GeneralPurpose, true);
 
       // The Location path is built from the id the service assigned, so it is only valid after the
       // add has completed; the body is rebuilt from the stored entity rather than echoing the

@@ -143,7 +143,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
       // set before either export path runs.
       ReportGenerator.SetAuditLoggingEventsData(result.Items);
 
-      if (docType == DocType.Xlsx)
+      if (docType == DocType.Excel)
       {
         // Preferences are read now, while the request is still active, because the callback below
         // runs later while the response body streams.

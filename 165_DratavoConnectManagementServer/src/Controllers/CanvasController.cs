@@ -87,7 +87,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             if (parsingExceptions.Any())
             {
                 var kvp = parsingExceptions.FirstOrDefault();
-                throw new InvalidArgumentException(ErrorCode.InvalidModelArguments, kvp.Key, kvp.Value.ErrorMessage, kvp.Value.Exception);
+                throw new InvalidArgumentException(ErrorCode.CanvasFailedToParse, kvp.Key, kvp.Value.ErrorMessage, kvp.Value.Exception);
             }
 
             var createdCanvas = CanvasService.CreateCanvas(DatabaseContext, canvas, TokenUser.UserId);
@@ -145,7 +145,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             if (parsingExceptions.Any())
             {
                 var kvp = parsingExceptions.FirstOrDefault();
-                throw new InvalidArgumentException(ErrorCode.InvalidModelArguments, kvp.Key, kvp.Value.ErrorMessage, kvp.Value.Exception);
+                throw new InvalidArgumentException(ErrorCode.CanvasFailedToParse, kvp.Key, kvp.Value.ErrorMessage, kvp.Value.Exception);
             }
 
             // canvasId comes from the route and is passed separately, so an Id inside the body
@@ -230,7 +230,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             // case becomes a 400 UnzipFailed response and nothing is imported.
             if (exportDto == null)
             {
-                return BadRequest(new ErrorView { ErrorCode = ErrorCode.UnzipFailed });
+                return BadRequest(new ErrorView { ErrorCode = ErrorCode.VisualBoardImportIncorrectPackageFormat });
             }
 
             var importResult = await CanvasExportImportService
@@ -241,7 +241,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             // instead of being imported. Every other status returns the imported canvas.
             if (importResult.Status == CanvasImportStatus.FailureImportedPackageHasNewerVersion)
             {
-                return BadRequest(new ErrorView { ErrorCode = ErrorCode.CanvasImportOldVersion });
+                return BadRequest(new ErrorView { ErrorCode = ErrorCode.VisualBoardImportNewerVersion });
             }
 
             return Created("/api/canvas/package", importResult.Canvas);
@@ -263,7 +263,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         {
             var canvasTypeEnum = ParseCanvasTypeString(canvasType);
             // Every type other than Visualboard is routed to the dashboard listing.
-            var canvases = canvasTypeEnum == CanvasType.Visualboard ? CanvasService.GetVisualBoardCanvases(DatabaseContext, itemsQuery) : CanvasService.GetDashboardCanvases(DatabaseContext, itemsQuery);
+            var canvases = canvasTypeEnum == CanvasType.VisualBoard ? CanvasService.GetVisualBoardCanvases(DatabaseContext, itemsQuery) : CanvasService.GetDashboardCanvases(DatabaseContext, itemsQuery);
             var objectResult = ControllerResponseHelper.CreateResponse(Request, HttpStatusCode.OK, canvases.Items);
             // The body holds only the requested page, while the "total-count" header carries the
             // full number of matching canvases so clients can page through them.
@@ -297,7 +297,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             if (files == null || !Request.HasFormContentType)
             {
                 Log.Error("Received invalid upload request");
-                throw new InvalidArgumentException(ErrorCode.MissingInformationCanvasFile, "Canvas File", "Request does not contain multipart/form-data");
+                throw new InvalidArgumentException(ErrorCode.InvalidCanvasImportFile, "Canvas File", "Request does not contain multipart/form-data");
             }
 
             Log.Debug("Successfully completed reading the canvas json file");
@@ -329,7 +329,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             catch (Exception e)
             {
                 Log.Error(e, "Exception in trying to load canvas data from file");
-                throw new InvalidArgumentException(ErrorCode.MissingInformationCanvasFile, "Canvas File");
+                throw new InvalidArgumentException(ErrorCode.InvalidCanvasImportFile, "Canvas File");
             }
             // If no "CanvasView" part was sent, uploadedCanvasView is still null here. If no other
             // part was sent, fileEntryStream is still null. Both values are handed to the service
@@ -514,7 +514,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             // before the service is called.
             if (!canvasTypeMapping.TryGetValue(cleanCanvasType, out var enumValue))
             {
-                throw new EntityNotFoundException(ErrorCode.InvalidCanvasType);
+                throw new EntityNotFoundException(ErrorCode.CanvasTypeNotFound);
             }
             return enumValue;
         }

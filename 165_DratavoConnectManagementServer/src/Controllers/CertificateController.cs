@@ -54,7 +54,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             if (!CertificateService.CanRunCertificateActionForUser(currentUserId))
             {
                 Log.Error("Certificate action running. Cannot continue with certificate generation");
-                throw new InvalidStateException(ErrorCode.CertificateActionAlreadyRunning);
+                throw new InvalidStateException(ErrorCode.CertificateOperationInProgress);
             }
 
             var result = await CertificateService.GenerateComponentCertificatesFromRootAsync(DatabaseContext, certificateInfoView, currentUserId);
@@ -106,7 +106,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             if (!CertificateService.CanRunCertificateActionForUser(currentUserId))
             {
                 Log.Error("Certificate action running. Cannot continue with certificate deployment");
-                throw new InvalidStateException(ErrorCode.CertificateActionAlreadyRunning);
+                throw new InvalidStateException(ErrorCode.CertificateOperationInProgress);
             }
 
             await CertificateService.DeployCertificatesFromRootAsync(DatabaseContext, deployRequest, currentUserId);
@@ -130,7 +130,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             if (!CertificateService.CanRunCertificateActionForUser(currentUserId))
             {
                 Log.Error("Certificate action running. Cannot continue with certificate activation");
-                throw new InvalidStateException(ErrorCode.CertificateActionAlreadyRunning);
+                throw new InvalidStateException(ErrorCode.CertificateOperationInProgress);
             }
 
             Log.Information("ActivateCertificateFromRootAsync started");
@@ -155,7 +155,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             if (!CertificateService.CanRunCertificateActionForUser())
             {
                 Log.Error("Certificate action running. Cannot continue with root certificate removal");
-                throw new InvalidStateException(ErrorCode.CertificateActionAlreadyRunning);
+                throw new InvalidStateException(ErrorCode.CertificateOperationInProgress);
             }
 
             await CertificateService.DeleteRootCertificatesAsync(DatabaseContext, certIds);

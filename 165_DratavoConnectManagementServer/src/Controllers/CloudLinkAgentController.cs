@@ -56,7 +56,7 @@ public class CloudLinkAgentController : BaseApiController
         // missing.
         if (string.IsNullOrEmpty(clientId))
         {
-            throw new FailedOperationException(ErrorCode.MISSING_CLIENT_ID, "Missing clientId in token");
+            throw new FailedOperationException(ErrorCode.CloudLinkAgentUnknownClientId, "Missing clientId in token");
         }
 
         // The service's response is wrapped in a result object rather than returned bare, so
@@ -83,7 +83,7 @@ public class CloudLinkAgentController : BaseApiController
         string clientId = TokenUser.ClientId;
         if (string.IsNullOrEmpty(clientId))
         {
-            throw new FailedOperationException(ErrorCode.MISSING_CLIENT_ID, "Missing clientId in token");
+            throw new FailedOperationException(ErrorCode.CloudLinkAgentUnknownClientId, "Missing clientId in token");
         }
 
         var metadata = await CloudLinkService.GetClaMetadataAsync(DatabaseContext, clientId).ConfigureAwait(false);

@@ -78,8 +78,8 @@ public class ClusterManagementController : BaseApiController
             Host = addMsInstanceView.Host,
             Port = addMsInstanceView.Port,
             Version = addMsInstanceView.Version,
-            ComponentType = Dratavo.Connect.Common.ComponentType.MANAGEMENT_SERVICE,
-            ComponentMode = ComponentClusterMode.ACTIVE
+            ComponentType = Dratavo.Connect.Common.ComponentType.ManagementServer,
+            ComponentMode = ComponentClusterMode.Boss
         };
 
         await ClusterOrchestrationService.RegisterNewComponentAsync(componentInfo).ConfigureAwait(false);

@@ -451,7 +451,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 
             // Only Csv, Pdf and Excel are handled. Any other DocType value ends here as an
             // out-of-range argument error.
-            throw new InvalidArgumentException(ErrorCode.ArgumentIsOutOfAcceptableValueRange, "Invalid document type");
+            throw new InvalidArgumentException(ErrorCode.InvalidDocumentType, "Invalid document type");
         }
 
         /// <summary>
@@ -651,7 +651,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             // array. It also gives the documented 400 response instead of a server error.
             if (devices == null)
             {
-                throw new InvalidArgumentException(ErrorCode.ArgumentCannotBeNull, nameof(devices));
+                throw new InvalidArgumentException(ErrorCode.NullInput, nameof(devices));
             }
 
             // The ids are logged before deletion, so the request is on record even if the delete

@@ -39,6 +39,6 @@ public class DevicesRemoteControlController : BaseApiController
 
         // Reaching this line means the intercepting middleware let the request through, so the
         // action fails with an UnhandledException error rather than returning an empty success.
-        throw new FailedOperationException(ErrorCode.UnhandledException, "This request should be intercepted but isn't.");
+        throw new FailedOperationException(ErrorCode.InternalServerError, "This request should be intercepted but isn't.");
     }
 }

@@ -182,7 +182,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             // The data and column choice are stored on the report generator first. The write calls
             // below read that stored state, so this call must come before either export path.
             ReportGenerator.SetInventorySummaryData(viewModel, exportConfig);
-            if (docType == DocType.Excel_XLSX)
+            if (docType == DocType.Excel)
             {
                 // User preferences are read now, while the request's database context is in use.
                 // The callback below only uses the captured value.
@@ -264,7 +264,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             // Device views are passed to the generator as the service returns them, with no
             // conversion here.
             ReportGenerator.SetInventoryDevicesData(result.Items, exportConfig);
-            if (docType == DocType.Excel_XLSX)
+            if (docType == DocType.Excel)
             {
                 var userPreferences = SecurityService.GetUserPreferences(DatabaseContext, TokenUser.UserId);
                 return new FileStreamCallbackResult("application/vnd.ms-excel", "InventoryReportDevices.xlsx", async stream =>
@@ -358,7 +358,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             var viewModel = result?.Items?.Select(x => new NetworkInventorySummaryView(x)).ToList();
 
             ReportGenerator.SetInventorySummaryData(viewModel, exportConfig);
-            if (docType == DocType.Excel_XLSX)
+            if (docType == DocType.Excel)
             {
                 var userPreferences = SecurityService.GetUserPreferences(DatabaseContext, TokenUser.UserId);
                 return new FileStreamCallbackResult("application/vnd.ms-excel", "InventorySummary.xlsx", async stream =>
@@ -428,7 +428,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             var pageOptions = new PageOptions<NetworkInventoryDeviceView, InventoryDevice>(query, sortProperty, sortAsc);
             var result = await NetworkInventoryService.GetDeviceViewsPageAsync(DatabaseContext, pageOptions).ConfigureAwait(false);
             ReportGenerator.SetInventoryDevicesData(result.Items, exportConfig);
-            if (docType == DocType.Excel_XLSX)
+            if (docType == DocType.Excel)
             {
                 var userPreferences = SecurityService.GetUserPreferences(DatabaseContext, TokenUser.UserId);
                 return new FileStreamCallbackResult("application/vnd.ms-excel", "InventoryDevices.xlsx", async stream =>

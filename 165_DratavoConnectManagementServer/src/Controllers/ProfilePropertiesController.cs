@@ -61,7 +61,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
                 if (profileProperty == null)
                 {
                     Log.Error("Not found profile property with ID = {ProfilePropertyId}", id);
-                    throw new InvalidArgumentException(ErrorCode.InvalidProfilePropertyId, "profilePropertyId");
+                    throw new InvalidArgumentException(ErrorCode.NotFoundProfileProperty, "profilePropertyId");
                 }
 
                 return new ProfilePropertyView(profileProperty);

@@ -223,7 +223,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             if (!Enum.IsDefined(typeof(DocType), docType))
             {
                 Log.Error("Invalid document type: {DocType}", docType);
-                throw new InvalidArgumentException(ErrorCode.InvalidArgument_InvalidFormat, "Invalid document type");
+                throw new InvalidArgumentException(ErrorCode.InvalidDocumentType, "Invalid document type");
             }
 
             string reportName = null;
@@ -290,7 +290,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
                     stream.Seek(0, SeekOrigin.Begin);
                     return File(stream, contentType, fileName);
 
-                case DocType.Xlsx:
+                case DocType.Excel:
                     // Logged before the workbook is written, so the row and column counts reflect
                     // the data given to SetData.
                     Log.Information("{DocType} report with {ReportGeneratorRowCount} rows, {ReportGeneratorColCount} cols generated",

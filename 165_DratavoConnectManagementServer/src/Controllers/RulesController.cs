@@ -500,7 +500,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             if (sortPropertyInfo == null)
             {
                 Log.Error("Invalid property name: {SortProperty}", sortProperty);
-                throw new InvalidArgumentException(ErrorCode.InvalidRuleSortProperty, "Invalid property name: " + sortProperty);
+                throw new InvalidArgumentException(ErrorCode.InvalidSortProperty, "Invalid property name: " + sortProperty);
             }
 
             // The keys are boxed property values compared with the default object comparer, so the

@@ -34,7 +34,7 @@ public class SCIMController : BaseApiController
         /// The Source value written on every user and group this controller creates. It marks those
         /// rows as coming from the identity provider.
         /// </summary>
-        private readonly string IdentitySource = IDPSource.Identity.ToString();
+        private readonly string IdentitySource = IDPSource.DRATAVO_Identity.ToString();
         public SCIMController(ISecurityService securityService, IIdentityDatabaseService identityDatabaseService, IMsUrlService msUrlService, IFeatureToggleService featureToggleService)
         {
             SecurityService = securityService;
@@ -62,7 +62,7 @@ public class SCIMController : BaseApiController
             await LogRequest(Request, true).ConfigureAwait(false);
             // The settings are loaded before validation because they hold both the certificates
             // used to check the token and the credentials handed back.
-            var identitySettings = await IdentityDatabaseService.GetSettingsAsync(DatabaseContext,IDPSource.Identity).ConfigureAwait(false);
+            var identitySettings = await IdentityDatabaseService.GetSettingsAsync(DatabaseContext,IDPSource.DRATAVO_Identity).ConfigureAwait(false);
             Log.Debug("scim clientId {IdentitySettingsScimClientId}", identitySettings.ScimClientId);
             // Must complete before the response is built. If validation fails it throws, so the
             // client id and secret are only returned to a caller whose token passed.
@@ -200,7 +200,7 @@ public class SCIMController : BaseApiController
         {
             // Users are disabled, not removed. A null result, for example an unknown id or a
             // repeated delete, still answers 204, so deletes can be retried.
-            var dbUser = await SecurityService.DisableUserByExternalId(DatabaseContext, userRefId, IDPSource.Identity).ConfigureAwait(false);
+            var dbUser = await SecurityService.DisableUserByExternalId(DatabaseContext, userRefId, IDPSource.DRATAVO_Identity).ConfigureAwait(false);
             if (dbUser == null)
             {
                 Log.Warning("User {UserRefId} not deleted", userRefId);
@@ -224,7 +224,7 @@ public class SCIMController : BaseApiController
         {
             // Only groups whose source is the identity provider are listed. Groups created on the
             // server by other means are not exposed here.
-            var dbGroups = await SecurityService.GetIdentityGroupsAsync(DatabaseContext, IDPSource.Identity).ConfigureAwait(false);
+            var dbGroups = await SecurityService.GetIdentityGroupsAsync(DatabaseContext, IDPSource.DRATAVO_Identity).ConfigureAwait(false);
             var resources = new List<Scim.Models.IResource>();
             foreach (var group in dbGroups)
             {
@@ -350,7 +350,7 @@ public class SCIMController : BaseApiController
         /// </summary>
         private async Task LogRequest(HttpRequest request, bool headersToo = false)
         {
-            if (FeatureToggleService.TestFeatureEnabled(DatabaseContext, FeatureToggleEnum.ConnectDevMode))
+            if (FeatureToggleService.TestFeatureEnabled(DatabaseContext, FeatureToggleEnum.ExtraIDPLogging))
             {
                 if (headersToo)
                 {
@@ -411,7 +411,7 @@ public class SCIMController : BaseApiController
         {
             var json = ScimJson.NewtonsoftScimWrapper.Serialize(resource);
 
-            if (FeatureToggleService.TestFeatureEnabled(DatabaseContext, FeatureToggleEnum.ConnectDevMode))
+            if (FeatureToggleService.TestFeatureEnabled(DatabaseContext, FeatureToggleEnum.ExtraIDPLogging))
             {
                 Log.Debug("Returning {ResponseJson}", json);
             }
@@ -551,7 +551,7 @@ public class SCIMController : BaseApiController
 
             // Keyed on ExternalId within the identity-provider source, so POST and PUT both create
             // or update.
-            dbUser = await SecurityService.UpsertSecurityUserByIDPId(DatabaseContext, dbUser, IDPSource.Identity).ConfigureAwait(false);
+            dbUser = await SecurityService.UpsertSecurityUserByIDPId(DatabaseContext, dbUser, IDPSource.DRATAVO_Identity).ConfigureAwait(false);
 
             var securityGroups = new List<SecurityGroup>();
             // Each listed group is upserted by its external id, so a user can reference a group
@@ -618,14 +618,14 @@ public class SCIMController : BaseApiController
 
         private async Task ValidateIdentityTokenAsync(HttpRequest request, IdentitySettings identitySettings)
         {
-            var extraLogging = FeatureToggleService.TestFeatureEnabled(DatabaseContext, FeatureToggleEnum.ConnectDevMode);
+            var extraLogging = FeatureToggleService.TestFeatureEnabled(DatabaseContext, FeatureToggleEnum.ExtraIDPLogging);
             // Only the first Authorization value starting with "Bearer " is used. The match is
             // case-sensitive, so "bearer x" counts as missing.
             var idpToken = request.Headers.Authorization.FirstOrDefault(x => x.StartsWith("Bearer "))?.Substring("Bearer ".Length);
 
             if (string.IsNullOrEmpty(idpToken))
             {
-                throw new ErrorHandling.Exceptions.UnauthorizedAccessException(WebEntities.ErrorCode.PACKAGE_INSTALLATION_FAILED, "Expecting token bearer in Authorization header");
+                throw new ErrorHandling.Exceptions.UnauthorizedAccessException(WebEntities.ErrorCode.IDPDcrRegisterTokenNotFound, "Expecting token bearer in Authorization header");
             }
 
             // Both certificates must load. Either failure is reported as a configuration error,
@@ -674,7 +674,7 @@ public class SCIMController : BaseApiController
             if (!result.IsValid)
             {
                 Log.Warning(result.Exception, "Token provided by Identity is invalid");
-                throw new ErrorHandling.Exceptions.UnauthorizedAccessException(WebEntities.ErrorCode.PACKAGE_INSTALLATION_CLIENT_TRUST_FAILED);
+                throw new ErrorHandling.Exceptions.UnauthorizedAccessException(WebEntities.ErrorCode.IDPDcrRegisterTokenInvalid);
             }
             Log.Information("IDP token is valid");
         }

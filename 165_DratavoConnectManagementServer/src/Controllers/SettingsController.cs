@@ -206,12 +206,12 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             {
                 recipientPhoneNumber
             }, text);
-            if (smsSentStatus == SMSSentStatus.Ok)
+            if (smsSentStatus == SMSSentStatus.SendAttempted)
             {
                 return Ok();
             }
             Log.Error("Max SMS limit {MaxSmsLimit} reached", GlobalConstants.MaxSmsLimit);
-            throw new FailedServiceCallException(ErrorCode.MaxLimitOfSMSReached);
+            throw new FailedServiceCallException(ErrorCode.SmsMaxLimitError);
         }
 
         /// <summary>

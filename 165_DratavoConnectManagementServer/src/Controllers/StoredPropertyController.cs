@@ -283,7 +283,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             // ever called with at least one device type id.
             if (deviceTypeIds is null || deviceTypeIds.Length < 1)
             {
-                throw new InvalidArgumentException(ErrorCode.DeviceTypeIdsIsNullOrEmpty, "deviceTypeIds");
+                throw new InvalidArgumentException(ErrorCode.NullInput, "deviceTypeIds");
             }
             return Ok(_storedPropertyExpressionService.GetRemainingNumberOfCalculatedProperties(deviceTypeIds));
         }

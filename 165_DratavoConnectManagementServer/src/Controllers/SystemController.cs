@@ -287,8 +287,8 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [EnableRateLimiting("Authentication")]
         public async Task<IActionResult> LoginAsync([FromQuery] string relayState = null)
         {
-            IdentitySettings identitySettings = await IdentityDatabaseService.GetSettingsAsync(DatabaseContext, IDPSource.IdentityServer);
-            IdentitySettings samlSettings = await IdentityDatabaseService.GetActiveIDPSettingsByTypeAsync(DatabaseContext, IDPSource.SAML);
+            IdentitySettings identitySettings = await IdentityDatabaseService.GetSettingsAsync(DatabaseContext, IDPSource.DRATAVO_Identity);
+            IdentitySettings samlSettings = await IdentityDatabaseService.GetActiveIDPSettingsByTypeAsync(DatabaseContext, IDPSource.Saml);
 
             var explicitIdpLogin = false;
             if (string.Equals(relayState, "idp", StringComparison.InvariantCultureIgnoreCase))
@@ -350,8 +350,8 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [EnableRateLimiting("Authentication")]
         public async Task<IActionResult> IDPLoginAsync([FromForm] IFormCollection formData)
         {
-            IdentitySettings identitySettings = await IdentityDatabaseService.GetSettingsAsync(DatabaseContext, IDPSource.IdentityServer).ConfigureAwait(false);
-            IdentitySettings samlSettings = await IdentityDatabaseService.GetActiveIDPSettingsByTypeAsync(DatabaseContext, IDPSource.SAML).ConfigureAwait(false);
+            IdentitySettings identitySettings = await IdentityDatabaseService.GetSettingsAsync(DatabaseContext, IDPSource.DRATAVO_Identity).ConfigureAwait(false);
+            IdentitySettings samlSettings = await IdentityDatabaseService.GetActiveIDPSettingsByTypeAsync(DatabaseContext, IDPSource.Saml).ConfigureAwait(false);
 
             if (!identitySettings.Enabled && samlSettings is null)
             {
@@ -442,7 +442,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         {
             bool verboseLogging = FeatureToggleService.TestFeatureEnabled(
                 DatabaseContext,
-                FeatureToggleEnum.bHIdpLogging,
+                FeatureToggleEnum.ExtraIDPLogging,
                 10000);
 
             Log.Debug(userIdentityInfo.ToString(verboseLogging));
@@ -451,7 +451,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             if (currentEnabledLicense == null)
             {
                 Log.Error("No enabled license found");
-                return HttpResponseHelper.MakeErrorPageRedirect(Request, Response, ErrorCode.MissingLicense.ToString(), false, true, "register-license");
+                return HttpResponseHelper.MakeErrorPageRedirect(Request, Response, ErrorCode.NoEnabledLicense.ToString(), false, true, "register-license");
             }
 
             switch (currentEnabledLicense.Status)
@@ -461,31 +461,31 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 
                 case LicenseStatus.Expired:
                     Log.Error("Currently enabled license is expired.");
-                    return HttpResponseHelper.MakeErrorPageRedirect(Request, Response, ErrorCode.ExpiredLicense.ToString(), false, true, "register-license");
+                    return HttpResponseHelper.MakeErrorPageRedirect(Request, Response, ErrorCode.LicenseExpired.ToString(), false, true, "register-license");
 
                 case LicenseStatus.Blocked:
                     Log.Error("Currently enabled license is blocked by DRATAVO.");
-                    return HttpResponseHelper.MakeErrorPageRedirect(Request, Response, ErrorCode.BlockedLicense.ToString(), false, true, "register-license");
+                    return HttpResponseHelper.MakeErrorPageRedirect(Request, Response, ErrorCode.LicenseBlocked.ToString(), false, true, "register-license");
 
                 default:
                     Log.Error("Unknown license state.");
-                    return HttpResponseHelper.MakeErrorPageRedirect(Request, Response, ErrorCode.UnknownLicenseState.ToString(), false, true, "register-license");
+                    return HttpResponseHelper.MakeErrorPageRedirect(Request, Response, ErrorCode.UnknownLicenseStatus.ToString(), false, true, "register-license");
             }
 
             try
             {
-                IDPSource source = IDPSource.NonIDP;
-                source = identitySettings.Enabled ? IDPSource.IdentityServer : source;
+                IDPSource source = IDPSource.Local;
+                source = identitySettings.Enabled ? IDPSource.DRATAVO_Identity : source;
                 if (samlSettings != null && samlSettings.Enabled)
                 {
-                    source = IDPSource.SAML;
+                    source = IDPSource.Saml;
                 }
 
                 List<SecurityGroup> securityGroups = new();
                 List<string> parsedGroupExternalIds = [];
 
                 // Match IDP groups with Connect groups
-                if (source == IDPSource.SAML)
+                if (source == IDPSource.Saml)
                 {
                     int newGroups = 0;
                     var memberOfClaim = userIdentityInfo.allClaims.FirstOrDefault(x => x.Type == ClaimName.MemberOf.ToString())?.Value;
@@ -515,7 +515,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
                             UserGroupInputView userGroupInputView = new()
                             {
                                 Name = groupName,
-                                Source = IDPSource.SAML
+                                Source = IDPSource.Saml
                             };
                             securityGroup = await SecurityService.CreateGroup(DatabaseContext, userGroupInputView);
                             securityGroup.ExternalId = groupName;
@@ -543,14 +543,14 @@ namespace Dratavo.Connect.ManagementServer.Controllers
                         }
                     }
                 }
-                else if (source == IDPSource.IdentityServer)
+                else if (source == IDPSource.DRATAVO_Identity)
                 {
                     if (userIdentityInfo.groupExternalIds != null)
                     {
                         List<SecurityGroup> securityGroupsByExternalId = await SecurityService.GetGroupByExternalIdsAsync(
                             DatabaseContext,
                             userIdentityInfo.groupExternalIds,
-                            IDPSource.IdentityServer);
+                            IDPSource.DRATAVO_Identity);
 
                         parsedGroupExternalIds.AddRange(securityGroupsByExternalId.Select(x => x.ExternalId));
 
@@ -681,10 +681,10 @@ namespace Dratavo.Connect.ManagementServer.Controllers
                 try
                 {
                     IdentitySettings identitySettings = await IdentityDatabaseService
-                        .GetSettingsAsync(DatabaseContext, IDPSource.IdentityServer)
+                        .GetSettingsAsync(DatabaseContext, IDPSource.DRATAVO_Identity)
                         .ConfigureAwait(false);
                     IdentitySettings samlSettings = await IdentityDatabaseService
-                        .GetActiveIDPSettingsByTypeAsync(DatabaseContext, IDPSource.SAML)
+                        .GetActiveIDPSettingsByTypeAsync(DatabaseContext, IDPSource.Saml)
                         .ConfigureAwait(false);
                     string asyncData = null;
                     if (identitySettings.Enabled)
@@ -742,15 +742,15 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [PublicApiMethod("identity")]
         public async Task<IActionResult> IDPLogoutAsync([FromForm] IFormCollection formData)
         {
-            IdentitySettings identitySettings = await IdentityDatabaseService.GetSettingsAsync(DatabaseContext, IDPSource.IdentityServer);
-            IdentitySettings samlSettings = await IdentityDatabaseService.GetActiveIDPSettingsByTypeAsync(DatabaseContext, IDPSource.SAML);
+            IdentitySettings identitySettings = await IdentityDatabaseService.GetSettingsAsync(DatabaseContext, IDPSource.DRATAVO_Identity);
+            IdentitySettings samlSettings = await IdentityDatabaseService.GetActiveIDPSettingsByTypeAsync(DatabaseContext, IDPSource.Saml);
 
             Log.Debug("clearing connecttoken cookie");
             CookieHelper.ClearTokenCookie(Response, Request);
 
             bool verboseLogging = FeatureToggleService.TestFeatureEnabled(
                 DatabaseContext,
-                FeatureToggleEnum.bHIdpLogging,
+                FeatureToggleEnum.ExtraIDPLogging,
                 10000);
             List<KeyValuePair<string, StringValues>> formDataList = GetListFromForm(formData);
             bool responseLogout = formDataList.Find(x => x.Key == "SAMLResponse").Key is not null;
@@ -829,7 +829,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 
             userId ??= 0;
             Log.Debug($"User id used in Identity Logout is {userId}");
-            BrowserNotificationService.SendSimpleNotificationToUser(BrowserNotificationType.KeepAliveLogout, userId.Value);
+            BrowserNotificationService.SendSimpleNotificationToUser(BrowserNotificationType.LogoutRequestedFromIdentity, userId.Value);
 
             Response.Headers.ContentType = "text/html";
             return Content(contentResult);
@@ -852,7 +852,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         public async Task<IActionResult> SamlLogoutAsync([FromQuery] string samlResponse = "", [FromQuery] string samlRequest = "")
         {
             IdentitySettings samlSettings = await IdentityDatabaseService
-                .GetActiveIDPSettingsByTypeAsync(DatabaseContext, IDPSource.SAML);
+                .GetActiveIDPSettingsByTypeAsync(DatabaseContext, IDPSource.Saml);
 
             Log.Debug("clearing connecttoken cookie");
             CookieHelper.ClearTokenCookie(Response, Request);
@@ -910,7 +910,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
                     formDataPairs.Add(new KeyValuePair<string, StringValues>("RelayState", new StringValues(String.Empty)));
 
                     Log.Debug("IDP logout request");
-                    bool verboseLogging = FeatureToggleService.TestFeatureEnabled(DatabaseContext, FeatureToggleEnum.bHIdpLogging, 10000);
+                    bool verboseLogging = FeatureToggleService.TestFeatureEnabled(DatabaseContext, FeatureToggleEnum.ExtraIDPLogging, 10000);
 
                     Services.IdpLogoutRequestProcessedDto resultDto = SAMLClientAPI.ProcessLogoutRequestFromIdp(formDataPairs, samlSettings, verboseLogging);
 
@@ -924,7 +924,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
                     Log.Debug($"userId is {userId}");
                     if (userId is not null)
                     {
-                        BrowserNotificationService.SendSimpleNotificationToUser(BrowserNotificationType.KeepAliveLogout, userId.Value);
+                        BrowserNotificationService.SendSimpleNotificationToUser(BrowserNotificationType.LogoutRequestedFromIdentity, userId.Value);
                     }
 
                     return Content(resultDto.NoJsHtml);
@@ -1123,7 +1123,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
                 if (!OAuthApiService.CheckClient(DatabaseContext, clientId, inputKvps.Get("client_secret")))
                 {
                     Log.Debug("Client not registered. invalid_grant: client_id / secret not found");
-                    return TokenError("invalid_grant", ErrorCode.InvalidClientIDOrSecret, "client_id, secret");
+                    return TokenError("invalid_grant", ErrorCode.SignInWrongClientIdOrSecret, "client_id, secret");
                 }
 
                 Log.Debug("Client appears valid.");
@@ -1160,11 +1160,11 @@ namespace Dratavo.Connect.ManagementServer.Controllers
                                     lockedOutSeconds);
                                 return TokenError(
                                     "invalid_grant",
-                                    ErrorCode.UserLockedOutForAttempts,
+                                    ErrorCode.SignInTemporaryLockedOutUserError,
                                     lockedOutSeconds);
                             }
                             Log.Debug("invalid_grant. The user is locked out.");
-                            return TokenError("invalid_grant", ErrorCode.UserLockedOut, null);
+                            return TokenError("invalid_grant", ErrorCode.SignInLockedOutUserError, null);
                         }
 
                         if (authenticationResult.PasswordCheckSucceeded)
@@ -1172,7 +1172,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
                             Log.Debug("invalid_grant. The user name or password is incorrect.");
                             return TokenError(
                                "invalid_grant",
-                               ErrorCode.UserExistsOrIncorrectPassword,
+                               ErrorCode.SignInWrongCredentials,
                                "username, password",
                                passwordResetIsAllowed: IsPasswordResetAllowed());
                         }
@@ -1181,7 +1181,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
                     Log.Debug("invalid_grant. The user name or password is incorrect.");
                     return TokenError(
                         "invalid_grant",
-                        ErrorCode.InvalidUserNameOrPassword,
+                        ErrorCode.SignInWrongCredentials,
                         "username, password",
                         passwordResetIsAllowed: IsPasswordResetAllowed());
                 }
@@ -1191,14 +1191,14 @@ namespace Dratavo.Connect.ManagementServer.Controllers
                 if (!user.IsEnabled)
                 {
                     Log.Debug("invalid_grant. The user is disabled.");
-                    return TokenError("invalid_grant", ErrorCode.DisabledParameter,
+                    return TokenError("invalid_grant", ErrorCode.SignInDisabledUserError,
                         nameof(user.IsEnabled));
                 }
 
                 License currentEnabledLicense = GetEnabledLicense();
                 if (currentEnabledLicense == null)
                 {
-                    licenseError = ErrorCode.MissingLicense;
+                    licenseError = ErrorCode.NoEnabledLicense;
                     Log.Warning("No enabled license found.");
                 }
                 else
@@ -1209,17 +1209,17 @@ namespace Dratavo.Connect.ManagementServer.Controllers
                             break;
 
                         case LicenseStatus.Expired:
-                            licenseError = ErrorCode.ExpiredLicense;
+                            licenseError = ErrorCode.LicenseExpired;
                             Log.Warning("Currently enabled license is expired.");
                             break;
 
                         case LicenseStatus.Blocked:
-                            licenseError = ErrorCode.BlockedLicense;
+                            licenseError = ErrorCode.LicenseBlocked;
                             Log.Warning("Currently enabled license is blocked by DRATAVO.");
                             break;
 
                         default:
-                            licenseError = ErrorCode.UnknownLicenseState;
+                            licenseError = ErrorCode.UnknownLicenseStatus;
                             Log.Warning("Unknown license state.");
                             break;
                     }
@@ -1235,14 +1235,14 @@ namespace Dratavo.Connect.ManagementServer.Controllers
                     else
                     {
                         Log.Error("Eula not accepted. Blocking Token API call.");
-                        return TokenError("invalid_grant", ErrorCode.UnacceptedEula, "eula", licenseError);
+                        return TokenError("invalid_grant", ErrorCode.EulaNotAccepted, "eula", licenseError);
                     }
                 }
 
                 if (user.IsPasswordChangeRequired)
                 {
                     Log.Debug("access_denied. The user is required to change password.");
-                    return TokenError("access_denied", ErrorCode.UserRequiredToChangePassword, nameof(user.IsPasswordChangeRequired), licenseError);
+                    return TokenError("access_denied", ErrorCode.SignInRequireChangePasswordError, nameof(user.IsPasswordChangeRequired), licenseError);
                 }
 
                 Log.Debug("issuing token...");
@@ -1256,7 +1256,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
                 if (!OAuthApiService.CheckClient(DatabaseContext, clientId, inputKvps.Get("client_secret")))
                 {
                     Log.Debug("Client not registered. invalid_grant: client_id / secret not found");
-                    return TokenError("invalid_grant", ErrorCode.InvalidClientIDOrSecret, "client_id, secret");
+                    return TokenError("invalid_grant", ErrorCode.SignInWrongClientIdOrSecret, "client_id, secret");
                 }
 
                 Log.Debug("Client appears valid.");
@@ -1267,21 +1267,21 @@ namespace Dratavo.Connect.ManagementServer.Controllers
                 if (refreshTokenFromDb is null)
                 {
                     Log.Warning("refresh failed - provided refresh token not found");
-                    return TokenError("invalid_grant", ErrorCode.ParameterIsInvalid, "refresh_token");
+                    return TokenError("invalid_grant", ErrorCode.SignInUnknownRefreshToken, "refresh_token");
                 }
 
                 if (!OAuthApiService.IsRefreshTokenValid(DatabaseContext, refreshTokenFromDb))
                 {
                     Log.Warning("refresh failed - provided refresh token is expired");
                     await LogoutInternalAsync(false, null).ConfigureAwait(false);
-                    return TokenError("invalid_grant", ErrorCode.TokenExpired, "refresh_token");
+                    return TokenError("invalid_grant", ErrorCode.SignInExpiredRefreshToken, "refresh_token");
                 }
 
                 if (!await SecurityService.CheckUserPermissionsAreUpToDate(DatabaseContext, refreshTokenFromDb.UserId, refreshTokenFromDb.CreationDate))
                 {
                     Log.Warning("refresh failed - the user's permissions were changed after the token was created");
                     await LogoutInternalAsync(false, null).ConfigureAwait(false);
-                    return TokenError("invalid_grant", ErrorCode.PermissionsChanged, "refresh_token");
+                    return TokenError("invalid_grant", ErrorCode.SignInPermissionsWereChanged, "refresh_token");
                 }
 
                 Log.Debug("refreshing...");
@@ -1291,12 +1291,12 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             else if (grant == "token_exchange")
             {
                 // Validate with client credentials
-                IdentitySettings scimSettings = await IdentityDatabaseService.GetSettingsAsync(DatabaseContext, IDPSource.IdentityServer).ConfigureAwait(false);
+                IdentitySettings scimSettings = await IdentityDatabaseService.GetSettingsAsync(DatabaseContext, IDPSource.DRATAVO_Identity).ConfigureAwait(false);
                 if (clientId != scimSettings.ScimClientId
                     || inputKvps.Get("client_secret") != scimSettings.ScimClientSecret)
                 {
                     Log.Debug("SCIM Client not valid. stored: {IdentitySettingsScimClientId}  received: {ClientId}", scimSettings.ScimClientId, clientId);
-                    return TokenError("invalid_grant", ErrorCode.InvalidClientIDOrSecret, "client_id, secret");
+                    return TokenError("invalid_grant", ErrorCode.SignInWrongClientIdOrSecret, "client_id, secret");
                 }
 
                 // validate with encryption cert and issuer signing cert
@@ -1341,14 +1341,14 @@ namespace Dratavo.Connect.ManagementServer.Controllers
                 if (!OAuthApiService.CheckClient(DatabaseContext, clientId, inputKvps.Get("client_secret")))
                 {
                     Log.Error("Client not registered. invalid_grant: client_id / secret not found");
-                    return TokenError("invalid_grant", ErrorCode.InvalidClientIDOrSecret, "client_id, secret");
+                    return TokenError("invalid_grant", ErrorCode.SignInWrongClientIdOrSecret, "client_id, secret");
                 }
 
                 (var accessMap, _, _) = await SecurityService.GetAllPermissionAccessMappingsForApiClientAsync(DatabaseContext, clientId).ConfigureAwait(false);
                 if (accessMap.Count == 0)
                 {
                     Log.Error("Client does not have any permission. Not valid for grant_type = client_credentials");
-                    return TokenError("invalid_grant", ErrorCode.InvalidGrantType, "client_id, secret");
+                    return TokenError("invalid_grant", ErrorCode.SignInInvalidGrant, "client_id, secret");
                 }
                 string agentId = null;
 
@@ -1374,7 +1374,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             else
             {
                 Log.Error("invalid grant type. Use password or refresh_token");
-                return TokenError("invalid_grant", ErrorCode.InvalidGrantType, "grant_type");
+                return TokenError("invalid_grant", ErrorCode.SignInInvalidGrant, "grant_type");
             }
 
             await RefreshUserInfoFrom3rdPartyIDPsAsync(user);
@@ -1397,7 +1397,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
                 else
                 {
                     Log.Information("Local user has no roles and no default role is defined. User access denied.");
-                    return TokenError("access_denied", ErrorCode.RequiredParameter, "role");
+                    return TokenError("access_denied", ErrorCode.SignInNoRoles, "role");
                 }
             }
 
@@ -1480,7 +1480,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         private static IActionResult TokenError(string tokenError, ErrorCode errorCode, string parameter, ErrorCode? licenseError = null, bool? passwordResetIsAllowed = null)
         {
             var errorView = JsonSerializer.Serialize(new ErrorView { ErrorCode = errorCode, Parameter = parameter }, JsonSerializerUtilities.DefaultOptions);
-            var statusCode = errorCode == ErrorCode.InvalidClientIDOrSecret ? HttpStatusCode.Unauthorized : HttpStatusCode.BadRequest;
+            var statusCode = errorCode == ErrorCode.SignInWrongClientIdOrSecret ? HttpStatusCode.Unauthorized : HttpStatusCode.BadRequest;
 
             return new JsonResult(new { error = tokenError, error_description = errorView, licenseError, passwordResetIsAllowed })
             {
@@ -1504,7 +1504,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 
             bool verboseLogging = FeatureToggleService.TestFeatureEnabled(
                 DatabaseContext,
-                FeatureToggleEnum.bHIdpLogging,
+                FeatureToggleEnum.ExtraIDPLogging,
                 10000);
 
             if (verboseLogging)
@@ -1763,18 +1763,18 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             if (certificateDescription == null)
             {
                 Log.Error("Invalid request content. CertificateDataView not present in the request");
-                throw new InvalidArgumentException(ErrorCode.InvalidCertificateMeta, "CertificateDataView");
+                throw new InvalidArgumentException(ErrorCode.InvalidCertificateDataDescription, "CertificateDataView");
             }
 
             if (stream.Length == 0L)
             {
                 Log.Error("Invalid request content. Certificate file not present in the request");
-                throw new InvalidArgumentException(ErrorCode.InvalidCertificatePfx, "CertificateFile");
+                throw new InvalidArgumentException(ErrorCode.InvalidCertificateFile, "CertificateFile");
             }
 
-            certificateDescription.CertificateType = CertificateType.Root;
-            certificateDescription.Protocol = Protocol.MQTT5;
-            certificateDescription.Component = ComponentType.ConnectService;
+            certificateDescription.CertificateType = CertificateType.root;
+            certificateDescription.Protocol = Protocol.Ssl;
+            certificateDescription.Component = ComponentType.ManagementServer;
 
             stream.Seek(0, SeekOrigin.Begin);
             CertificateItemValidationResult result =
@@ -1972,12 +1972,12 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 
         private async Task RefreshUserInfoFrom3rdPartyIDPsAsync(SecurityUser user)
         {
-            if (user == null || user.Source == IDPSource.NonIDP.ToString())
+            if (user == null || user.Source == IDPSource.Local.ToString())
             {
                 return;
             }
 
-            if (user.Source == IDPSource.LDAP.ToString() && user.ExternalId != null)
+            if (user.Source == IDPSource.Ldap.ToString() && user.ExternalId != null)
             {
                 await LdapService.SyncUserWithLdapAsync(DatabaseContext, user, true);
             }

@@ -63,7 +63,7 @@ public class TestController : BaseApiController
         // unless the test feature is enabled.
         VerifyTestsAllowed();
 
-        const ConnectionStatusEvent connEvt = ConnectionStatusEvent.ConnectionEstablished;
+        const ConnectionStatusEvent connEvt = ConnectionStatusEvent.ConnectedMessage;
         var tpa = new ProtocolAdapter { Id = 1, Name = "pa1Name", InternalId = "pa1" };
         var tprotocol = new ProtocolDefinition { Id = 1, Name = "fake" };
         var tdt = new DeviceType { Name = "type1Name", Id = 1, InternalId = "type1" };
@@ -145,7 +145,7 @@ public class TestController : BaseApiController
         // Same gate as the other tests; nothing may touch the cache unless the feature is on.
         VerifyTestsAllowed();
 
-        const ConnectionStatusEvent connEvt = ConnectionStatusEvent.ConnectionEstablished;
+        const ConnectionStatusEvent connEvt = ConnectionStatusEvent.ConnectedMessage;
         var tpa = new ProtocolAdapter { Id = 1, Name = "pa1Name", InternalId = "pa1" };
         var tprotocol = new ProtocolDefinition { Id = 1, Name = "fake" };
         var tdt = new DeviceType { Name = "type1Name", Id = 1, InternalId = "type1" };
@@ -222,7 +222,7 @@ public class TestController : BaseApiController
         // Same gate as the other tests.
         VerifyTestsAllowed();
 
-        const ConnectionStatusEvent connEvt = ConnectionStatusEvent.ConnectionEstablished;
+        const ConnectionStatusEvent connEvt = ConnectionStatusEvent.ConnectedMessage;
         var tpa = new ProtocolAdapter { Id = 1, Name = "pa1Name", InternalId = "pa1" };
         var tprotocol = new ProtocolDefinition { Id = 1, Name = "fake" };
         var tdt = new DeviceType { Name = "type1Name", Id = 1, InternalId = "type1" };
@@ -458,9 +458,9 @@ public class TestController : BaseApiController
     void VerifyTestsAllowed()
     {
         // The last argument is passed through to the toggle service as is.
-        if (!FeatureToggleService.TestFeatureEnabled(context, FeatureToggleEnum.EnableTestsEndPoint, 500))
+        if (!FeatureToggleService.TestFeatureEnabled(context, FeatureToggleEnum.TestController, 500))
         {
-            throw new Exception($"test controller feature '{FeatureToggleEnum.EnableTestsEndPoint}' not enabled");
+            throw new Exception($"test controller feature '{FeatureToggleEnum.TestController}' not enabled");
         }
     }
 

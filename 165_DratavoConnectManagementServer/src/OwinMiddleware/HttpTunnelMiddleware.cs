@@ -134,7 +134,7 @@ namespace Dratavo.Connect.ManagementServer.OwinMiddleware
 					// error page.
 					if (!string.IsNullOrEmpty(responseMessage.ErrorMessage))
 					{
-						throw new FailedServiceCallException(ErrorCode.ServicesCallFailed, responseMessage.ErrorMessage);
+						throw new FailedServiceCallException(ErrorCode.DeviceRemoteControlRequestFailed, responseMessage.ErrorMessage);
 					}
 
 					//write headers and content to owinresponse
@@ -173,12 +173,12 @@ namespace Dratavo.Connect.ManagementServer.OwinMiddleware
 			}
 			catch (OperationCanceledException)
 			{
-				RedirectToErrorPage(context, ErrorCode.RemoteControlCancelled);
+				RedirectToErrorPage(context, ErrorCode.DeviceRemoteControlRequestTimeout);
 			}
 			catch (Exception e)
 			{
 				Log.Error(e, "Exception processing remote control request");
-				RedirectToErrorPage(context, ErrorCode.Other);
+				RedirectToErrorPage(context, ErrorCode.InternalServerError);
 			}
 		}
 

@@ -64,7 +64,7 @@ namespace Dratavo.Connect.ManagementServer.OwinMiddleware
                 if (licenseInfo == null)
                 {
                     Log.Warning("No enabled license found. Blocking API call: {Url}", pathStringValue);
-                    await GenerateErrorResult(context, HttpStatusCode.PaymentRequired, ErrorCode.NoValidLicenseCredentialsFound).ConfigureAwait(false);
+                    await GenerateErrorResult(context, HttpStatusCode.PaymentRequired, ErrorCode.NoEnabledLicense).ConfigureAwait(false);
                     return;
                 }
                 else if (licenseInfo.Status == LicenseStatus.Enabled)
@@ -75,19 +75,19 @@ namespace Dratavo.Connect.ManagementServer.OwinMiddleware
                 else if (licenseInfo.Status == LicenseStatus.Expired)
                 {
                     Log.Error("Currently enabled license is expired. Blocking API call: {Url}", pathStringValue);
-                    await GenerateErrorResult(context, HttpStatusCode.PaymentRequired, ErrorCode.ExpiredLicense).ConfigureAwait(false);
+                    await GenerateErrorResult(context, HttpStatusCode.PaymentRequired, ErrorCode.LicenseExpired).ConfigureAwait(false);
                     return;
                 }
                 else if (licenseInfo.Status == LicenseStatus.Blocked)
                 {
                     Log.Error("Currently enabled license is blocked by DRATAVO. Blocking API call: {Url}", pathStringValue);
-                    await GenerateErrorResult(context, HttpStatusCode.PaymentRequired, ErrorCode.BlockedLicense).ConfigureAwait(false);
+                    await GenerateErrorResult(context, HttpStatusCode.PaymentRequired, ErrorCode.LicenseBlocked).ConfigureAwait(false);
                     return;
                 }
                 else
                 {
                     Log.Error("Unknown license state. Blocking API call.");
-                    await GenerateErrorResult(context, HttpStatusCode.PaymentRequired, ErrorCode.UnknownLicenseState).ConfigureAwait(false);
+                    await GenerateErrorResult(context, HttpStatusCode.PaymentRequired, ErrorCode.UnknownLicenseStatus).ConfigureAwait(false);
                     return;
                 }
             }

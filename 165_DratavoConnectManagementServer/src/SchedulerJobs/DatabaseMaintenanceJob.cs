@@ -223,7 +223,7 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs
             {
                 Log.Error("Could not compress archived csv files");
                 BrowserNotificationService.SendSimpleErrorNotification(
-                    BrowserNotificationType.DatabaseMaintenanceFailure,
+                    BrowserNotificationType.ArchivalFailure,
                     errorCodeMap.Invoke(ArchivalStatusCode.ArchiveCompressionFailure),
                     "Could not compress archived csv files");
             }
@@ -242,7 +242,7 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs
                     Log.Error("Could not delete rule history archived zip files");
 
                     BrowserNotificationService.SendSimpleErrorNotification(
-                        BrowserNotificationType.DatabaseMaintenanceFailure,
+                        BrowserNotificationType.ArchivalFailure,
                         errorCodeMap.Invoke(ArchivalStatusCode.ArchiveDeletionFailure),
                         "Could not delete archived zip files");
                 }
@@ -275,12 +275,12 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs
                 {
                     // NoDataToTruncate is treated as neither success nor failure, so nothing is
                     // sent when there was nothing to trim.
-                    BrowserNotificationService.SendSimpleNotification(BrowserNotificationType.HistoricalDataTrimmingSuccess);
+                    BrowserNotificationService.SendSimpleNotification(BrowserNotificationType.StateHistoryTruncationSuccess);
                 }
-                else if (archiveFailureCode != ArchivalStatusCode.NoDataToTruncate)
+                else if (archiveFailureCode != ArchivalStatusCode.ArchivalNotRequired)
                 {
                     BrowserNotificationService.SendSimpleErrorNotification(
-                        BrowserNotificationType.DatabaseMaintenanceFailure,
+                        BrowserNotificationType.ArchivalFailure,
                         GetErrorCodeFromArchiveFailureCodeForDeviceHistory(archiveFailureCode), "Archival failure for Logs");
                 }
             }
@@ -288,8 +288,8 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs
             {
                 Log.Error(ex, "Exception in State History truncation and archival");
                 BrowserNotificationService.SendSimpleErrorNotification(
-                     BrowserNotificationType.DatabaseMaintenanceFailure,
-                    ErrorCode.DeviceHistoryTruncationFailure,
+                     BrowserNotificationType.ArchivalFailure,
+                    ErrorCode.GenericArchivalErrorForDeviceHistory,
                     "Could not process data archival and truncation for device history");
             }
         }
@@ -328,7 +328,7 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs
                         {
                             Log.Error("Failed to archive Device Certs history: {ArchivalStatusCode}", archivalStatusCode);
                             BrowserNotificationService.SendSimpleErrorNotification(
-                                BrowserNotificationType.DatabaseMaintenanceFailure,
+                                BrowserNotificationType.ArchivalFailure,
                                 GetErrorCodeForDeviceCertsHistory(archivalStatusCode),
                                 $"Failed to archive Device Certs history: {archivalStatusCode}");
                             // On archive failure this returns before truncating, so no unarchived
@@ -342,7 +342,7 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs
 
                     await DeviceCertificateDatabaseService.TruncateHistoryAsync(context, numberOfRowsToTruncate);
                     Log.Information("Successfully truncated Device cert history");
-                    BrowserNotificationService.SendSimpleNotification(BrowserNotificationType.DatabaseDeviceCertsHistoryTruncationSucceeded);
+                    BrowserNotificationService.SendSimpleNotification(BrowserNotificationType.DeviceCertsTruncationSuccess);
                 }
 
                 // Runs even when nothing was truncated, so old archives are still compressed and
@@ -353,8 +353,8 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs
             {
                 Log.Error(ex, "Exception when truncating Device Certs History");
                 BrowserNotificationService.SendSimpleErrorNotification(
-                     BrowserNotificationType.DatabaseMaintenanceFailure,
-                    ErrorCode.DeviceCertsHistoryTruncationFailure,
+                     BrowserNotificationType.ArchivalFailure,
+                    ErrorCode.GenericArchivalErrorForDeviceCertsHistory,
                     "Could not process data archival and truncation for device certs history");
             }
         }
@@ -396,8 +396,8 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs
                                              truncationConfig.DeleteArchivesTimeUnit.ToString(), pathForArchives))
                 {
                     BrowserNotificationService.SendSimpleErrorNotification(
-                        BrowserNotificationType.DatabaseMaintenanceFailure,
-                        ErrorCode.RuleHistoryDeleteArchivesFailure,
+                        BrowserNotificationType.ArchivalFailure,
+                        ErrorCode.DeletionFailedForAuditHistoryArchivedFiles,
                         "Could not delete logs archived zip files of Audit History");
                 }
             }
@@ -405,8 +405,8 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs
             {
                 Log.Error(ex, "Exception when truncating Audit History");
                 BrowserNotificationService.SendSimpleErrorNotification(
-                    BrowserNotificationType.DatabaseMaintenanceFailure,
-                    ErrorCode.AuditHistoryTruncationFailure,
+                    BrowserNotificationType.ArchivalFailure,
+                    ErrorCode.GenericArchivalErrorForAuditHistory,
                     "Could not process data archival and truncation for audit history");
             }
         }
@@ -438,8 +438,8 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs
             {
                 Log.Error(ex, "Exception when truncating Activity tables");
                 BrowserNotificationService.SendSimpleErrorNotification(
-                    BrowserNotificationType.DatabaseMaintenanceFailure,
-                    ErrorCode.ActivityDataTruncationFailure,
+                    BrowserNotificationType.ArchivalFailure,
+                    ErrorCode.GenericArchivalErrorForActivityTables,
                     "Could not process data truncation for Activity tables");
             }
         }
@@ -467,20 +467,20 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs
         private ErrorCode GetErrorCodeFromArchiveFailureCodeForDeviceHistory(ArchivalStatusCode archivalStatusCode)
         {
             // This default covers every status not listed below.
-            ErrorCode statusCode = ErrorCode.DeviceHistoryTruncationFailure;
+            ErrorCode statusCode = ErrorCode.GenericArchivalErrorForDeviceHistory;
             switch (archivalStatusCode)
             {
                 case ArchivalStatusCode.CsvCreationFailure:
                     statusCode = ErrorCode.DeviceHistoryCsvCreationFailure;
                     break;
                 case ArchivalStatusCode.TruncationFailure:
-                    statusCode = ErrorCode.DeviceHistoryTruncationFailure;
+                    statusCode = ErrorCode.GenericArchivalErrorForDeviceHistory;
                     break;
                 case ArchivalStatusCode.DeletionFailure:
-                    statusCode = ErrorCode.DeviceHistoryDeleteArchivesFailure;
+                    statusCode = ErrorCode.DeletionFailedForDeviceHistoryArchivedFiles;
                     break;
                 case ArchivalStatusCode.CompressionFailure:
-                    statusCode = ErrorCode.DeviceHistoryCompressFailure;
+                    statusCode = ErrorCode.CompressionFailedForDeviceHistoryArchivedFiles;
                     break;
             }
             return statusCode;
@@ -495,11 +495,11 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs
             return archivalStatusCode switch
             {
                 ArchivalStatusCode.CsvCreationFailure => ErrorCode.DeviceCertsHistoryCsvCreationFailure,
-                ArchivalStatusCode.CompressionFailure => ErrorCode.ArchiveCompressFailure,
-                ArchivalStatusCode.DeletionFailure => ErrorCode.DeviceCertsHistoryDeleteArchivesFailure,
-                ArchivalStatusCode.ArchiveCompressionFailure => ErrorCode.DeviceCertsHistoryCompressFailure,
-                ArchivalStatusCode.ArchiveDeletionFailure => ErrorCode.DeviceCertsHistoryArchiveDeletionFailure,
-                _ => ErrorCode.DeviceCertsHistoryTruncationFailure
+                ArchivalStatusCode.CompressionFailure => ErrorCode.CompressionFailedForDeviceCertsHistoryArchivedFiles,
+                ArchivalStatusCode.DeletionFailure => ErrorCode.DeletionFailedForDeviceCertsHistoryArchivedFiles,
+                ArchivalStatusCode.ArchiveCompressionFailure => ErrorCode.CompressionFailedForDeviceCertsHistoryArchivedFiles,
+                ArchivalStatusCode.ArchiveDeletionFailure => ErrorCode.DeletionFailedForDeviceCertsHistoryArchivedFiles,
+                _ => ErrorCode.GenericArchivalErrorForDeviceCertsHistory
             };
         }
 

@@ -45,14 +45,14 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs
         protected override void OnActivate()
         {
             activitySource = new ActivitySource(HubId);
-            jobRun = BuildSimpleCounterMetric("JobRun", MetricsTypes.Count);
-            historicalDataProcessingTimeMs = BuildSimpleCounterMetric("HistoricalDataProcessingTimeMs", MetricsTypes.Count);
-            deviceCertificatesProcessingTimeMs = BuildSimpleCounterMetric("DeviceCertificatesProcessingTimeMs", MetricsTypes.Count);
-            auditHistoryProcessingTimeMs = BuildSimpleCounterMetric("AuditHistoryProcessingTimeMs", MetricsTypes.Count);
-            activitiesTablesProcessingTimeMs = BuildSimpleCounterMetric("ActivitiesTablesProcessingTimeMs", MetricsTypes.Count);
-            failures = BuildSimpleCounterMetric("Failures", MetricsTypes.Count);
-            databaseReIndex = BuildSimpleCounterMetric("DatabaseReIndex", MetricsTypes.Count);
-            databaseReIndexMs = BuildSimpleCounterMetric("DatabaseReIndexDurationMs", MetricsTypes.Count);
+            jobRun = BuildSimpleCounterMetric("JobRun", MetricsTypes.Counter);
+            historicalDataProcessingTimeMs = BuildSimpleCounterMetric("HistoricalDataProcessingTimeMs", MetricsTypes.Counter);
+            deviceCertificatesProcessingTimeMs = BuildSimpleCounterMetric("DeviceCertificatesProcessingTimeMs", MetricsTypes.Counter);
+            auditHistoryProcessingTimeMs = BuildSimpleCounterMetric("AuditHistoryProcessingTimeMs", MetricsTypes.Counter);
+            activitiesTablesProcessingTimeMs = BuildSimpleCounterMetric("ActivitiesTablesProcessingTimeMs", MetricsTypes.Counter);
+            failures = BuildSimpleCounterMetric("Failures", MetricsTypes.Counter);
+            databaseReIndex = BuildSimpleCounterMetric("DatabaseReIndex", MetricsTypes.Counter);
+            databaseReIndexMs = BuildSimpleCounterMetric("DatabaseReIndexDurationMs", MetricsTypes.Counter);
         }
 
         public override bool TracesSource => true;

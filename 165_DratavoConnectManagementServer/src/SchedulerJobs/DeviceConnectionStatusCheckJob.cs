@@ -145,7 +145,7 @@ public class DeviceConnectionStatusCheckJob : IJob
 				// adapters count as tried on this cycle.
 				DevicePingActionInMemoryService.SetLastAttemptedContactTimeOnFailedProtocolAdapterPing(disconnectedPaIds);
 
-				await DeviceProtocolConnectionService.ProcessDeviceConnectionStatusUpdateByProtocolAdapterIdsAsync(disconnectedPaIds, ConnectionStatusEvent.Disconnected);
+				await DeviceProtocolConnectionService.ProcessDeviceConnectionStatusUpdateByProtocolAdapterIdsAsync(disconnectedPaIds, ConnectionStatusEvent.PaDisconnected);
 			}
 
 			/* 

@@ -58,7 +58,7 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs
                     Log.Debug("No active LDAP connections. Skipping LdapCachePreloadJob run");
                     return;
                 }
-                if (!activeConnection.ProviderType.IsOfTypeOrTest(DirectoriesProviderType.Ad))
+                if (!activeConnection.ProviderType.IsOfTypeOrTest(DirectoriesProviderType.ActiveDirectory))
                 {
                     Log.Debug("Active LDAP connection is not Active Directory. Skipping LdapCachePreloadJob run");
                     return;

@@ -183,35 +183,35 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs
             // update start and end time
             switch (report.RelativeTimePeriod)
             {
-                case ReportRelativeTimePeriod.Year:
+                case ReportRelativeTimePeriod.LastYear:
                 {
                     report.EndTimePeriod = DateTimeOffset.UtcNow;
                     report.StartTimePeriod = DateTimeOffset.UtcNow.AddYears(-1);
 
                     break;
                 }
-                case ReportRelativeTimePeriod.Month:
+                case ReportRelativeTimePeriod.LastMonth:
                 {
                     report.EndTimePeriod = DateTimeOffset.UtcNow;
                     report.StartTimePeriod = DateTimeOffset.UtcNow.AddMonths(-1);
 
                     break;
                 }
-                case ReportRelativeTimePeriod.Week:
+                case ReportRelativeTimePeriod.LastWeek:
                 {
                     report.EndTimePeriod = DateTimeOffset.UtcNow;
                     report.StartTimePeriod = DateTimeOffset.UtcNow.AddDays(-7);
 
                     break;
                 }
-                case ReportRelativeTimePeriod.Day:
+                case ReportRelativeTimePeriod.LastDay:
                 {
                     report.EndTimePeriod = DateTimeOffset.UtcNow;
                     report.StartTimePeriod = DateTimeOffset.UtcNow.AddDays(-1);
 
                     break;
                 }
-                case ReportRelativeTimePeriod.Hour:
+                case ReportRelativeTimePeriod.LastHour:
                 {
                     report.EndTimePeriod = DateTimeOffset.UtcNow;
                     report.StartTimePeriod = DateTimeOffset.UtcNow.AddHours(-1);
@@ -226,7 +226,7 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs
             var report = await DataReportingService.GetSavedReportByReportIdAsync(context, reportId);
             if (report == null)
             {
-                throw new EntityNotFoundException(WebEntities.ErrorCode.SavedReportNotFound,
+                throw new EntityNotFoundException(WebEntities.ErrorCode.NotFoundReport,
                     $"Could not find saved report with report id '{reportId}'.");
             }
 
@@ -238,7 +238,7 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs
             var reportSchedule = ReportScheduleDatabaseService.GetReportScheduleByReportId(context, reportId);
             if (reportSchedule == null)
             {
-                throw new EntityNotFoundException(WebEntities.ErrorCode.ReportScheduleNotFoundById, $"Could not find report schedule with report id '{reportId}'.");
+                throw new EntityNotFoundException(WebEntities.ErrorCode.NotFoundReportSchedule, $"Could not find report schedule with report id '{reportId}'.");
             }
             
             return reportSchedule;

@@ -50,7 +50,7 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs
             var filter = new RuleFilters()
             {
                 ruleIds = new List<int>() { ruleId },
-                initiator = new RuleRunInitiator(RunRuleReason.Time),
+                initiator = new RuleRunInitiator(RunRuleReason.Scheduled),
             };
 
             // Exceptions are not caught here and go to Quartz.

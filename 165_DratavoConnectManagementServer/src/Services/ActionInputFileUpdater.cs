@@ -71,11 +71,11 @@ public class ActionInputFileUpdater : IActionInputFileUpdater
         // Inputs with a null type, or any type other than these three, pass without checks.
         return input?.Type?.Type switch
         {
-            Dratavo.Connect.Common.Definitions.DataTypes.PropertyType.FileStore =>
+            Dratavo.Connect.Common.Definitions.DataTypes.PropertyType.filestore =>
                 await UpdateFileStoreActionInputsCheckAvailabilityAsync(actionId, input),
-            Dratavo.Connect.Common.Definitions.DataTypes.PropertyType.File =>
+            Dratavo.Connect.Common.Definitions.DataTypes.PropertyType.@file =>
                 await UpdateFileActionInputsCheckAvailabilityAsync(actionId, input),
-            Dratavo.Connect.Common.Definitions.DataTypes.PropertyType.FileStoreContent =>
+            Dratavo.Connect.Common.Definitions.DataTypes.PropertyType.filestorecontent =>
                 await UpdateFileStoreContentActionInputsAsync(actionId, input),
             _ => (null, null)
         };
@@ -112,7 +112,7 @@ public class ActionInputFileUpdater : IActionInputFileUpdater
             if (input.Type?.MaxFileSizeKb != null && sizeInKb != null
                                                   && input.Type.MaxFileSizeKb < sizeInKb / 1024)
             {
-                return (ErrorCode.FileToLarge,
+                return (ErrorCode.ActionInputFileSizeExceeded,
                     $"File store file size is larger than what is allowed for this action argument ({input.Type.MaxFileSizeKb}KB)");
             }
 
@@ -122,7 +122,7 @@ public class ActionInputFileUpdater : IActionInputFileUpdater
 
             if (token == null)
             {
-                return (ErrorCode.FileStoreFileNotFound,
+                return (ErrorCode.ActionInputFileStoreFileUnavailable,
                     "File store content file not found. Action input value could not be parsed");
             }
             
@@ -130,13 +130,13 @@ public class ActionInputFileUpdater : IActionInputFileUpdater
 
             if (fileInfo == null)
             {
-                return (ErrorCode.FileStoreFileNotFound,
+                return (ErrorCode.ActionInputFileStoreFileUnavailable,
                     "File store content file not found. File was removed or the action input is corrupted");
             }
 
             if (fileInfo.IsRemoved)
             {
-                return (ErrorCode.FileStoreFileNotFound, "File store content file removed");
+                return (ErrorCode.ActionInputFileStoreFileUnavailable, "File store content file removed");
             }
 
             // The view is rebuilt from fileInfo, so the size, token and URL sent by the caller are
@@ -150,12 +150,12 @@ public class ActionInputFileUpdater : IActionInputFileUpdater
             if (input.ArgSemanticType.HasValue && input.ArgSemanticType.Value.HasFlag(ArgSemanticType.FileStoreReturnAsBase64String))
             {
                 view.Content = System.Text.Encoding.UTF8.GetString(fileContentBytes);
-                view.ContentTransferEncoding = ContentTransfer.Binary;
+                view.ContentTransferEncoding = ContentTransfer.text;
             }
             else
             {
                 view.Content = Convert.ToBase64String(fileContentBytes);
-                view.ContentTransferEncoding = ContentTransfer.Base64;
+                view.ContentTransferEncoding = ContentTransfer.base64;
             }
 
             // The hash is recomputed over the inlined Content string, not over the stored file. It
@@ -173,7 +173,7 @@ public class ActionInputFileUpdater : IActionInputFileUpdater
         catch (Exception e)
         {
             Log.Error(e, "Failed to get updated filestorecontent input of device action {ActionId}.", actionId);
-            return (ErrorCode.FileStoreFileNotFound, "Error occured during file input verification");
+            return (ErrorCode.ActionInputFileStoreFileUnavailable, "Error occured during file input verification");
         }
 
         return (null, null);
@@ -206,7 +206,7 @@ public class ActionInputFileUpdater : IActionInputFileUpdater
             if (input.Type?.MaxFileSizeKb != null && sizeInKb2 != null
                                                   && input.Type.MaxFileSizeKb < sizeInKb2 / 1024)
             {
-                return (ErrorCode.FileToLarge,
+                return (ErrorCode.ActionInputFileSizeExceeded,
                     $"File store file size is larger than what is allowed for this action argument ({input.Type.MaxFileSizeKb}KB)");
             }
 
@@ -214,7 +214,7 @@ public class ActionInputFileUpdater : IActionInputFileUpdater
 
             if (token == null)
             {
-                return (ErrorCode.FileStoreFileNotFound, "File store file not found. Action input value could not be parsed");
+                return (ErrorCode.ActionInputFileStoreFileUnavailable, "File store file not found. Action input value could not be parsed");
             }
 
             // Certificate inputs ask the store to check certificate data. That result is then
@@ -225,18 +225,18 @@ public class ActionInputFileUpdater : IActionInputFileUpdater
 
             if (fileInfo == null)
             {
-                return (ErrorCode.FileStoreFileNotFound, "File store file not found. File was removed or the action input is corrupted");
+                return (ErrorCode.ActionInputFileStoreFileUnavailable, "File store file not found. File was removed or the action input is corrupted");
             }
 
             if (fileInfo.IsRemoved)
             {
-                return (ErrorCode.FileStoreFileNotFound, "File store file removed");
+                return (ErrorCode.ActionInputFileStoreFileUnavailable, "File store file removed");
             }
 
             if (validateCertificate &&
-                fileInfo.IsX509CertificateData != CertificateFileCheckResult.True)
+                fileInfo.IsX509CertificateData != CertificateFileCheckResult.IsCertificate)
             {
-                return (ErrorCode.FileToBeUploadedIsNotCertificateData,
+                return (ErrorCode.ActionInputFileStoreNotCertificate,
                     "The certificate file you are trying to upload is not valid. Please ensure you are using a proper certificate file");
             }
 
@@ -263,7 +263,7 @@ public class ActionInputFileUpdater : IActionInputFileUpdater
         catch (Exception e)
         {
             Log.Error(e, "Failed to get updated filestore input of device action {ActionId}.", actionId);
-            return (ErrorCode.FileStoreFileNotFound, "Error occured during file input verification");
+            return (ErrorCode.ActionInputFileStoreFileUnavailable, "Error occured during file input verification");
         }
 
         return (null, null);
@@ -294,7 +294,7 @@ public class ActionInputFileUpdater : IActionInputFileUpdater
             if (input.Type?.MaxFileSizeKb != null && sizeInKb != null
                                                   && input.Type.MaxFileSizeKb < sizeInKb / 1024)
             {
-                return (ErrorCode.FileToLarge,
+                return (ErrorCode.ActionInputFileSizeExceeded,
                     $"File size is larger than what is allowed for this action argument ({input.Type.MaxFileSizeKb}KB)");
             }
 
@@ -313,14 +313,14 @@ public class ActionInputFileUpdater : IActionInputFileUpdater
             if (!Dratavo.Connect.Common.Certificate.CertificateUtilities
                     .IsValidCertificateData(stream, file.Length))
             {
-                return (ErrorCode.FileIsNotCertificateData,
+                return (ErrorCode.ActionInputFileNotCertificate,
                     $"The certificate file {input.Name} is not valid. Please ensure you are using a proper certificate file");
             }
         }
         catch (Exception e)
         {
             Log.Error(e, "Failed to get validation information for file input of device action {ActionId} : {InputName}.", actionId, input.Name);
-            return (ErrorCode.FileToBeUploadedIsNotValid, "Error occured during file input verification");
+            return (ErrorCode.ActionInputFileFileUnavailable, "Error occured during file input verification");
         }
 
         return (null, null);

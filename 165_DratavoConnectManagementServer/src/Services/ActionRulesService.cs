@@ -43,9 +43,9 @@ public class ActionRulesService(
 
   private static readonly Dictionary<string, ArgSemanticType> globalActionIdToSemanticFlagMap = new()
   {
-    ["Global_PushFilestoreRootCertificate"] = ArgSemanticType.FilestoreRootCertificates,
-    ["Global_DeployFilestoreRootCertificate"] = ArgSemanticType.DeployFilestoreRootCertificates,
-    ["Global_PushDratavoConnectRootCertificate"] = ArgSemanticType.PushDratavoConnectRootCertificates
+    ["Global_PushFilestoreRootCertificate"] = ArgSemanticType.Connect_FileStore_Server_Root_PushFile,
+    ["Global_DeployFilestoreRootCertificate"] = ArgSemanticType.Connect_FileStore_Server_Root,
+    ["Global_PushDratavoConnectRootCertificate"] = ArgSemanticType.Connect_Root
   };
 
   private IConditionEvaluator ConditionEvaluator { get; } = conditionEvaluator;
@@ -68,7 +68,7 @@ public class ActionRulesService(
     var device = showForUnenrolledDevices ? DevicesDatabaseService.FindApprovedDeviceById(dbContext, deviceId) : DevicesDatabaseService.FindActiveDeviceById(dbContext, deviceId);
     if (device == null)
     {
-      throw new EntityNotFoundException(ErrorCode.DeviceIsNotFound, deviceId, $"Invalid device id '{deviceId}'");
+      throw new EntityNotFoundException(ErrorCode.NotFoundDevice, deviceId, $"Invalid device id '{deviceId}'");
     }
 
     List<Action> actions = await GetAllDeviceActions(dbContext, device, evaluateHideCondition, showForUnenrolledDevices);
@@ -84,7 +84,7 @@ public class ActionRulesService(
     var device = DevicesDatabaseService.FindActiveDeviceById(dbContext, deviceId);
     if (device == null)
     {
-      throw new EntityNotFoundException(ErrorCode.DeviceIsNotFound, deviceId, $"Invalid device id '{deviceId}'");
+      throw new EntityNotFoundException(ErrorCode.NotFoundDevice, deviceId, $"Invalid device id '{deviceId}'");
     }
 
     // Permissions are bypassed while listing, because they are checked below only for the
@@ -100,7 +100,7 @@ public class ActionRulesService(
       // this device, or a device whose permissions forbid the call, is denied.
       if (userPermissions != null && (!userPermissions.TryGetValue(deviceId, out var devicePermissions) || !UserRolesFilteringHelper.IsActionCallPermitted(action, devicePermissions)))
       {
-        throw new UnauthorizedAccessException(ErrorCode.UserDoesNotHaveDeviceCallActionPermission,
+        throw new UnauthorizedAccessException(ErrorCode.DeviceActionInsufficientUserPermissions,
           $"User does not have sufficient device action permissions to get action {action.Id}");
       }
 
@@ -114,7 +114,7 @@ public class ActionRulesService(
         .FirstOrDefault()!;
     }
 
-    throw new EntityNotFoundException(ErrorCode.ActionIsNotFound, actionId, $"Invalid action id '{actionId}'");
+    throw new EntityNotFoundException(ErrorCode.NotFoundAction, actionId, $"Invalid action id '{actionId}'");
   }
 
   private void ApplyConditionalConstraints(StateLite stateLite, IDevice device, Action profileAction)
@@ -253,7 +253,7 @@ public class ActionRulesService(
       var deviceType = DeviceTypesInMemoryService.FindById(deviceTypeId);
       if (deviceType == null)
       {
-        throw new EntityNotFoundException(ErrorCode.DeviceTypeIsNotFound, deviceTypeId, $"Invalid device type id '{deviceTypeId}'");
+        throw new EntityNotFoundException(ErrorCode.NotFoundDeviceType, deviceTypeId, $"Invalid device type id '{deviceTypeId}'");
       }
 
       var filteredActions = GlobalActionService.GetAllGlobalActions([deviceTypeId]);

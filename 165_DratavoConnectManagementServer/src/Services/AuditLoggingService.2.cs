@@ -19,18 +19,18 @@ namespace Dratavo.Connect.ManagementServer.Services
             // The same action value covers both the first issue and a renewal; only the message
             // wording tells them apart.
             string action = renewed ? "Renewed" : "Generated";
-            AuditLogEvent @event = CreateLogEvent(AuditSource.Devices, AuditAction.DeviceCertificateGenerate, $"{action} a certificate for device '{deviceName}'", null, null, userId);
+            AuditLogEvent @event = CreateLogEvent(AuditSource.Devices, AuditAction.DeviceGenerateCertificate, $"{action} a certificate for device '{deviceName}'", null, null, userId);
 
             var targets = new List<AuditTarget>(3)
             {
                 new(deviceId, AuditTargetType.Device),  // For homepage audit logging records of this device.
-                new(certificateId, AuditTargetType.Certificate)
+                new(certificateId, AuditTargetType.Cert)
             };
 
             // Template targets are added only when present, so a certificate without templates is
             // linked to the device and the certificate alone.
             if (caTemplateId.HasValue)
-                targets.Add(new AuditTarget(caTemplateId.Value, AuditTargetType.CATemplate));
+                targets.Add(new AuditTarget(caTemplateId.Value, AuditTargetType.CaCertTemplate));
 
             if (certTemplateId.HasValue)
                 targets.Add(new AuditTarget(certTemplateId.Value, AuditTargetType.CertTemplate));
@@ -42,16 +42,16 @@ namespace Dratavo.Connect.ManagementServer.Services
         {
             if (!ShouldLog(userId)) return;
 
-            AuditLogEvent @event = CreateLogEvent(AuditSource.Devices, AuditAction.DeviceCertificateDeploy, $"Performed certificate deployment for device '{deviceName}'", null, null, userId);
+            AuditLogEvent @event = CreateLogEvent(AuditSource.Devices, AuditAction.DeviceDeployCertificate, $"Performed certificate deployment for device '{deviceName}'", null, null, userId);
            
             var targets = new List<AuditTarget>
             {
                 new(deviceId, AuditTargetType.Device), // For homepage audit logging records of this device.
-                new(certificateId, AuditTargetType.Certificate)
+                new(certificateId, AuditTargetType.Cert)
             };
 
             if (caTemplateId.HasValue)
-                targets.Add(new AuditTarget(caTemplateId.Value, AuditTargetType.CATemplate));
+                targets.Add(new AuditTarget(caTemplateId.Value, AuditTargetType.CaCertTemplate));
 
             if (certTemplateId.HasValue)
                 targets.Add(new AuditTarget(certTemplateId.Value, AuditTargetType.CertTemplate));
@@ -71,7 +71,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             {
                 // This event carries the DeviceCertificateGenerate action, the same as the
                 // generate and renew path, so the two can't be told apart by action alone.
-                AuditLogEvent @event = CreateLogEvent(AuditSource.Devices, AuditAction.DeviceCertificateGenerate, $"Performed root certificate deployment for device '{device.Name}'", null, null, userId);
+                AuditLogEvent @event = CreateLogEvent(AuditSource.Devices, AuditAction.DeviceGenerateCertificate, $"Performed root certificate deployment for device '{device.Name}'", null, null, userId);
                 var target = new AuditTarget[] { new(device.Id, AuditTargetType.Device) };
 
                 AuditLogProcessorService.LogEvent(@event, target);
@@ -82,7 +82,7 @@ namespace Dratavo.Connect.ManagementServer.Services
         {
             if (!ShouldLog()) return;
 
-            AuditLogEvent @event = CreateLogEvent(AuditSource.Devices, AuditAction.DeviceCertificateDelete, $"Deleted a certificate of the following devices: {string.Join(", ", deviceNames)}");
+            AuditLogEvent @event = CreateLogEvent(AuditSource.Devices, AuditAction.DeviceDeleteCertificate, $"Deleted a certificate of the following devices: {string.Join(", ", deviceNames)}");
             // The targets come from deviceIds alone. The names only feed the message text, so the
             // two lists are not checked against each other.
             IEnumerable<AuditTarget> targets = deviceIds.Select(x => new AuditTarget(x, AuditTargetType.Device));
@@ -141,7 +141,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             // Plural suffix only when more than one id is given: 1 gives "Approved 1 new device",
             // 3 gives "Approved 3 new devices". An empty list still logs "Approved 0 new device".
             string s = deviceIds.Count > 1 ? "s" : string.Empty;
-            AuditLogEvent @event = CreateLogEvent(AuditSource.DevicesEnrollment, AuditAction.ApplyEnrollmentInvitation, $"Approved {deviceIds.Count} new device{s}");
+            AuditLogEvent @event = CreateLogEvent(AuditSource.NewDevices, AuditAction.DevicesEnroll, $"Approved {deviceIds.Count} new device{s}");
 
             IEnumerable<AuditTarget> targets = deviceIds.Select(x => new AuditTarget(x, AuditTargetType.Device));
             AuditLogProcessorService.LogEvent(@event, targets);
@@ -155,7 +155,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             {
                 // The deleted device is passed as the old value so its last state stays in the
                 // record after the row is gone.
-                AuditLogEvent @event = CreateLogEvent(AuditSource.DevicesEnrollment, AuditAction.DeviceHardDelete, $"Deleted device '{device.Name}'", null, device);
+                AuditLogEvent @event = CreateLogEvent(AuditSource.NewDevices, AuditAction.DeviceHardDelete, $"Deleted device '{device.Name}'", null, device);
                 AuditTarget[] targets = [new(device.Id, AuditTargetType.Device)];
 
                 AuditLogProcessorService.LogEvent(@event, targets);
@@ -181,7 +181,7 @@ namespace Dratavo.Connect.ManagementServer.Services
         {
             if (!ShouldLog()) return;
 
-            AuditLogEvent @event = CreateLogEvent(AuditSource.Devices, AuditAction.CreateGroup, $"Created group '{group.GroupName}'", group);
+            AuditLogEvent @event = CreateLogEvent(AuditSource.Devices, AuditAction.GroupCreate, $"Created group '{group.GroupName}'", group);
             AuditTarget target = new(groupId, AuditTargetType.Group);
            
             AuditLogProcessorService.LogEvent(@event, [target]);
@@ -189,7 +189,7 @@ namespace Dratavo.Connect.ManagementServer.Services
 
         public void GroupUpdated(int groupId, DeviceGroup newValue, DeviceGroup oldValue)
         {
-            LogEntityUpdate(AuditSource.Devices, AuditAction.UpdateGroup, "group", newValue, oldValue,
+            LogEntityUpdate(AuditSource.Devices, AuditAction.GroupUpdate, "group", newValue, oldValue,
                 x => x.GroupName,
                 () => [
                     // For homepage audit logging records of this group.
@@ -219,7 +219,7 @@ namespace Dratavo.Connect.ManagementServer.Services
 
             // The event is built after the message is final, so the subgroup suffix is included.
             // The group is passed as the old value.
-            AuditLogEvent @event = CreateLogEvent(AuditSource.Devices, AuditAction.DeleteGroup, msg, null, group);
+            AuditLogEvent @event = CreateLogEvent(AuditSource.Devices, AuditAction.GroupDelete, msg, null, group);
 
             AuditLogProcessorService.LogEvent(@event, targets);
         }
@@ -228,7 +228,7 @@ namespace Dratavo.Connect.ManagementServer.Services
         {
             if (!ShouldLog()) return;
 
-            AuditLogEvent @event = CreateLogEvent(AuditSource.Devices, AuditAction.CreateDeviceNote, $"Created a note for device '{deviceName}'", null, note);
+            AuditLogEvent @event = CreateLogEvent(AuditSource.Devices, AuditAction.DeviceNoteCreate, $"Created a note for device '{deviceName}'", null, note);
             // The note target uses noteId, while the device target reads DeviceId from the note
             // itself, so the note must carry its device id.
             AuditTarget noteTarget = new (noteId, AuditTargetType.DeviceNote),                  // For record of note created
@@ -241,7 +241,7 @@ namespace Dratavo.Connect.ManagementServer.Services
         {
             if (!ShouldLog()) return;
 
-            AuditLogEvent @event = CreateLogEvent(AuditSource.Devices, AuditAction.UpdateDeviceNote, $"Updated a note for device '{deviceName}'", newValue, oldValue);
+            AuditLogEvent @event = CreateLogEvent(AuditSource.Devices, AuditAction.DeviceNoteUpdate, $"Updated a note for device '{deviceName}'", newValue, oldValue);
             // Here the device id comes from the new value, and the old value is kept as the
             // previous state.
             AuditTarget noteTarget = new (noteId, AuditTargetType.DeviceNote),                  // For record of note updated
@@ -254,7 +254,7 @@ namespace Dratavo.Connect.ManagementServer.Services
         {
             if (!ShouldLog()) return;
 
-            AuditLogEvent @event = CreateLogEvent(AuditSource.Devices, AuditAction.DeleteDeviceNote, $"Deleted a note for device '{deviceName}'", null, note);
+            AuditLogEvent @event = CreateLogEvent(AuditSource.Devices, AuditAction.DeviceNoteDelete, $"Deleted a note for device '{deviceName}'", null, note);
             AuditTarget noteTarget = new (noteId, AuditTargetType.DeviceNote),                  // For record of note deleted
                         deviceTarget = new(note.DeviceId, AuditTargetType.Device);              // For homepage audit logging records of the device note
 
@@ -265,7 +265,7 @@ namespace Dratavo.Connect.ManagementServer.Services
         {
             if (!ShouldLog()) return;
 
-            AuditLogEvent @event = CreateLogEvent(AuditSource.Devices, AuditAction.CreateGroupNote, $"Created a note for group '{groupName}'", null, note);
+            AuditLogEvent @event = CreateLogEvent(AuditSource.Devices, AuditAction.GroupNoteCreate, $"Created a note for group '{groupName}'", null, note);
             // The group target reads GroupId from the note, so the note must carry its group id.
             AuditTarget noteTarget = new (noteId, AuditTargetType.GroupNote),                   // For record when note created
                         groupTarget = new(note.GroupId, AuditTargetType.Group);                 // For homepage audit logging records for the group note
@@ -276,7 +276,7 @@ namespace Dratavo.Connect.ManagementServer.Services
         {
             if (!ShouldLog()) return;
 
-            AuditLogEvent @event = CreateLogEvent(AuditSource.Devices, AuditAction.UpdateGroupNote, $"Updated a note for group '{groupName}'", newValue, oldValue);
+            AuditLogEvent @event = CreateLogEvent(AuditSource.Devices, AuditAction.GroupNoteUpdate, $"Updated a note for group '{groupName}'", newValue, oldValue);
             // The group id is taken from the new value.
             AuditTarget noteTarget = new (noteId, AuditTargetType.GroupNote),                   // For record when note updated
                         groupTarget = new(newValue.GroupId, AuditTargetType.Group);             // For homepage audit logging records for the group note
@@ -288,7 +288,7 @@ namespace Dratavo.Connect.ManagementServer.Services
         {
             if (!ShouldLog()) return;
 
-            AuditLogEvent @event = CreateLogEvent(AuditSource.Devices, AuditAction.DeleteGroupNote, $"Deleted a note for group '{groupName}'", null, note);
+            AuditLogEvent @event = CreateLogEvent(AuditSource.Devices, AuditAction.GroupNoteDelete, $"Deleted a note for group '{groupName}'", null, note);
             AuditTarget noteTarget = new (noteId, AuditTargetType.GroupNote),                   // For record of note deleted
                         groupTarget = new(note.GroupId, AuditTargetType.Group);                 // For homepage audit logging records for the group note
 
@@ -303,7 +303,7 @@ namespace Dratavo.Connect.ManagementServer.Services
         {
             if (!ShouldLog()) return;
 
-            AuditLogEvent @event = CreateLogEvent(AuditSource.Devices, AuditAction.CreateJiraTicket, $"Submitted a XSight incident for the following devices: {string.Join(", ", deviceNames)}", ticket);
+            AuditLogEvent @event = CreateLogEvent(AuditSource.Devices, AuditAction.XsightTicketCreate, $"Submitted a XSight incident for the following devices: {string.Join(", ", deviceNames)}", ticket);
             var targets = ticket.DeviceIds.Select(id => new AuditTarget(id, AuditTargetType.Device)); // For homepage audit logging records of device
 
             AuditLogProcessorService.LogEvent(@event, targets);
@@ -315,7 +315,7 @@ namespace Dratavo.Connect.ManagementServer.Services
 
             // The status string is recorded as the new value. No target is passed, so this entry
             // is linked to no device.
-            AuditLogEvent @event = CreateLogEvent(AuditSource.Devices, AuditAction.UpdateJiraTicket, $"Set XSight incident '{ticketId}' status to '{status}'", status);
+            AuditLogEvent @event = CreateLogEvent(AuditSource.Devices, AuditAction.XsightTicketStatusUpdate, $"Set XSight incident '{ticketId}' status to '{status}'", status);
 
             AuditLogProcessorService.LogEvent(@event, []);
         }
@@ -327,7 +327,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             // The rule type is turned into display text for the message, as in "Created <type>
             // '<name>'".
             string type = TranslateRuleType(rule.RuleType);
-            AuditLogEvent @event = CreateLogEvent(AuditSource.Rules, AuditAction.CreateRule, $"Created {type} '{rule.Name}'", rule);
+            AuditLogEvent @event = CreateLogEvent(AuditSource.Rules, AuditAction.RuleCreate, $"Created {type} '{rule.Name}'", rule);
             var target = new AuditTarget(ruleId, AuditTargetType.Rule);                      // For homepage audit logging records for the Rule
 
             AuditLogProcessorService.LogEvent(@event, [target]);

@@ -40,7 +40,7 @@ namespace Dratavo.Connect.ManagementServer.Services
 
             var auditEvent = CreateLogEvent(
                 AuditSource.Rules,
-                AuditAction.RuleEdited,
+                AuditAction.RuleUpdate,
                 $"{action} {rule} '{newValue.Name}'",
                 newValue: newValue,
                 oldValue: oldValue);
@@ -69,7 +69,7 @@ namespace Dratavo.Connect.ManagementServer.Services
 
                 var auditEvent = CreateLogEvent(
                     AuditSource.Rules,
-                    AuditAction.RuleDeleted,
+                    AuditAction.RuleDelete,
                     $"Deleted {ruleType} '{rule.Name}'",
                     oldValue: rule);
 
@@ -101,7 +101,7 @@ namespace Dratavo.Connect.ManagementServer.Services
 
             var auditEvent = CreateLogEvent(
                 AuditSource.Rules,
-                AuditAction.RuleActiveToggled,
+                AuditAction.RuleActiveToggle,
                 $"{action} {ruleType} '{rule.Name}'",
                 newValue: rule);
 
@@ -139,11 +139,11 @@ namespace Dratavo.Connect.ManagementServer.Services
 
             // Only Map canvases go to the Maps source; every other canvas type is filed under
             // Dashboards.
-            var auditSource = canvas.CanvasType == CanvasType.Map ? AuditSource.Maps : AuditSource.Dashboards;
+            var auditSource = canvas.CanvasType == CanvasType.Map ? AuditSource.VisualBoard : AuditSource.Dashboard;
 
             var auditEvent = CreateLogEvent(
                 auditSource,
-                AuditAction.CanvasCreated,
+                AuditAction.CanvasCreate,
                 title,
                 newValue: canvas);
 
@@ -199,11 +199,11 @@ namespace Dratavo.Connect.ManagementServer.Services
 
             // The source follows the new canvas type, so a type change would be filed under the
             // new type's source.
-            var auditSource = newValue.CanvasType == CanvasType.Map ? AuditSource.Maps : AuditSource.Dashboards;
+            var auditSource = newValue.CanvasType == CanvasType.Map ? AuditSource.VisualBoard : AuditSource.Dashboard;
 
             var auditEvent = CreateLogEvent(
                 auditSource,
-                AuditAction.CanvasUpdated,
+                AuditAction.CanvasUpdate,
                 title,
                 newValue: newValue,
                 oldValue: oldValue);
@@ -227,7 +227,7 @@ namespace Dratavo.Connect.ManagementServer.Services
                 return;
             }
 
-            var auditSource = canvas.CanvasType == CanvasType.Map ? AuditSource.Maps : AuditSource.Dashboards;
+            var auditSource = canvas.CanvasType == CanvasType.Map ? AuditSource.VisualBoard : AuditSource.Dashboard;
             var title = $"Deleted {canvas.CanvasType} '{canvas.Name}'";
 
             // The suffix follows DeviceTypeId, matching CanvasUpdated; the supplied deviceTypeName
@@ -239,7 +239,7 @@ namespace Dratavo.Connect.ManagementServer.Services
 
             var auditEvent = CreateLogEvent(
                 auditSource,
-                AuditAction.CanvasDeleted,
+                AuditAction.CanvasDelete,
                 title,
                 oldValue: canvas);
 
@@ -274,20 +274,20 @@ namespace Dratavo.Connect.ManagementServer.Services
                 var deviceTypes = groupMapping.DeviceTypes;
 
                 var auditEvent = CreateLogEvent(
-                    AuditSource.GroupMappings,
-                    AuditAction.MapCreated,
+                    AuditSource.Administration,
+                    AuditAction.GroupMappingCreate,
                 $"Created automatic group mapping '{entity.Name}' for target group '{targetGroupName}'",
                 newValue: entity);
 
                 var targets = new List<AuditTarget>{
-                    new(entity.Id, AuditTargetType.Map),
+                    new(entity.Id, AuditTargetType.GroupMapping),
                     new(entity.TargetGroupId, AuditTargetType.Group)
                 };
                 // Device types are optional here; a null or empty list leaves just the map and
                 // target group as targets.
                 if (deviceTypes != null && deviceTypes.Count > 0)
                 {
-                    targets.AddRange(deviceTypes.Select(x => new AuditTarget(x.Id, AuditTargetType.MapDeviceType)));
+                    targets.AddRange(deviceTypes.Select(x => new AuditTarget(x.Id, AuditTargetType.DeviceType)));
                 }
 
                 AuditLogProcessorService.LogEvent(auditEvent, targets);
@@ -308,8 +308,8 @@ namespace Dratavo.Connect.ManagementServer.Services
             // selector; the trailing text is appended to that title.
             LogEntityUpdate
             (
-                AuditSource.GroupMappings,
-                    AuditAction.MapUpdated,
+                AuditSource.Administration,
+                    AuditAction.GroupMappingUpdate,
                     "automatic group mapping",
                     newValue,
                     oldValue,
@@ -320,13 +320,13 @@ namespace Dratavo.Connect.ManagementServer.Services
                         // group, which is only named in the title suffix.
                         var targets = new List<AuditTarget>
                         {
-                            new(mapId, AuditTargetType.Map)
+                            new(mapId, AuditTargetType.GroupMapping)
                         };
                         // deviceTypes is dereferenced without a null check, so callers must pass
                         // an empty list rather than null when no device types are mapped.
                         if (deviceTypes.Count > 0)
                         {
-                            targets.AddRange(deviceTypes.Select(x => new AuditTarget(x.Id, AuditTargetType.MapDeviceType)));
+                            targets.AddRange(deviceTypes.Select(x => new AuditTarget(x.Id, AuditTargetType.DeviceType)));
                         }
                         return targets;
                     },
@@ -350,14 +350,14 @@ namespace Dratavo.Connect.ManagementServer.Services
             foreach (var groupMapping in groupMappings)
             {
                 var auditEvent = CreateLogEvent(
-                    AuditSource.GroupMappings,
-                    AuditAction.MapDeleted,
+                    AuditSource.Administration,
+                    AuditAction.GroupMappingDelete,
                 $"Deleted automatic group mapping '{groupMapping.Name}'",
                     oldValue: groupMapping);
 
                 var targets = new List<AuditTarget>
                 {
-                    new(groupMapping.Id, AuditTargetType.Map),
+                    new(groupMapping.Id, AuditTargetType.GroupMapping),
                     new(groupMapping.TargetGroupId, AuditTargetType.Group)
                 };
 
@@ -386,13 +386,13 @@ namespace Dratavo.Connect.ManagementServer.Services
                 // No before or after values are attached; the title and targets alone describe the
                 // toggle.
                 var auditEvent = CreateLogEvent(
-                    AuditSource.GroupMappings,
-                    AuditAction.MapActiveToggled,
+                    AuditSource.Administration,
+                    AuditAction.GroupMappingActiveToggle,
                     $"{action} automatic group mapping '{groupMapping.Name}'");
 
                 var targets = new List<AuditTarget>
                 {
-                    new(groupMapping.Id, AuditTargetType.Map),
+                    new(groupMapping.Id, AuditTargetType.GroupMapping),
                     new(groupMapping.TargetGroupId, AuditTargetType.Group)
                 };
 
@@ -420,13 +420,13 @@ namespace Dratavo.Connect.ManagementServer.Services
             var deviceTypeNames = string.Join(", ", deviceTypes.Select(x => x.Name));
 
             var auditEvent = CreateLogEvent(
-                AuditSource.GroupMappings,
-                AuditAction.DeviceTypeActiveToggled,
+                AuditSource.Administration,
+                AuditAction.DeviceTypeActiveToggle,
                 $"{action} the following device types: {deviceTypeNames}");
 
             // The targets are a lazily evaluated sequence over deviceTypes, so it is enumerated
             // again when the processor reads it; the list should not change in between.
-            var targets = deviceTypes.Select(x => new AuditTarget(x.Id, AuditTargetType.MapDeviceType));
+            var targets = deviceTypes.Select(x => new AuditTarget(x.Id, AuditTargetType.DeviceType));
 
             AuditLogProcessorService.LogEvent(auditEvent, targets);
         }
@@ -444,8 +444,8 @@ namespace Dratavo.Connect.ManagementServer.Services
             // No target or values are attached, so this entry records only that an import
             // happened.
             var auditEvent = CreateLogEvent(
-                AuditSource.GroupMappings,
-                AuditAction.DeviceTypesDefinitionsImported,
+                AuditSource.Administration,
+                AuditAction.DeviceTypeDefinitionImported,
                 "Imported Device Type Definitions");
 
             AuditLogProcessorService.LogEvent(auditEvent);
@@ -466,12 +466,12 @@ namespace Dratavo.Connect.ManagementServer.Services
             // All certificate and CA template events are filed under the GroupMappings source;
             // only the action distinguishes them from mapping events.
             var auditEvent = CreateLogEvent(
-                AuditSource.GroupMappings,
-                AuditAction.SystemRootCertificateGenerated,
+                AuditSource.Administration,
+                AuditAction.SystemRootCertificateGenerate,
                 $"Generated new system root certificate '{root.FileName}'",
                 newValue: root);
 
-            var target = new AuditTarget(rootCertId, AuditTargetType.SystemRootCertificate);
+            var target = new AuditTarget(rootCertId, AuditTargetType.ConnectCert);
 
             AuditLogProcessorService.LogEvent(auditEvent, target);
         }
@@ -489,12 +489,12 @@ namespace Dratavo.Connect.ManagementServer.Services
             }
 
             var auditEvent = CreateLogEvent(
-                AuditSource.GroupMappings,
-                AuditAction.SystemRootCertificateImported,
+                AuditSource.Administration,
+                AuditAction.SystemRootCertificateImport,
                 $"Imported new system root certificate '{root.FileName}'",
                 newValue: root);
 
-            var target = new AuditTarget(rootCertId, AuditTargetType.SystemRootCertificate);
+            var target = new AuditTarget(rootCertId, AuditTargetType.ConnectCert);
 
             AuditLogProcessorService.LogEvent(auditEvent, target);
         }
@@ -514,12 +514,12 @@ namespace Dratavo.Connect.ManagementServer.Services
             // Update and deploy both target the root certificate, since component certificates are
             // identified only through their root.
             var auditEvent = CreateLogEvent(
-                AuditSource.GroupMappings,
-                AuditAction.ComponentCertificatesUpdated,
+                AuditSource.Administration,
+                AuditAction.SystemComponentsCertificateUpdate,
                 $"Updated component certificates of root cert '{root.FileName}'",
                 newValue: root);
 
-            var target = new AuditTarget(rootCertId, AuditTargetType.SystemRootCertificate);
+            var target = new AuditTarget(rootCertId, AuditTargetType.ConnectCert);
 
             AuditLogProcessorService.LogEvent(auditEvent, target);
         }
@@ -537,12 +537,12 @@ namespace Dratavo.Connect.ManagementServer.Services
             }
 
             var auditEvent = CreateLogEvent(
-                AuditSource.GroupMappings,
-                AuditAction.ComponentCertificatesDeployed,
+                AuditSource.Administration,
+                AuditAction.SystemComponentsCertificateDeploy,
                 $"Deployed component certificates of root cert '{root.FileName}'",
                 newValue: root);
 
-            var target = new AuditTarget(rootCertId, AuditTargetType.SystemRootCertificate);
+            var target = new AuditTarget(rootCertId, AuditTargetType.ConnectCert);
 
             AuditLogProcessorService.LogEvent(auditEvent, target);
         }
@@ -560,12 +560,12 @@ namespace Dratavo.Connect.ManagementServer.Services
             }
 
             var auditEvent = CreateLogEvent(
-                AuditSource.GroupMappings,
-                AuditAction.SystemRootCertificateTriggeredActivation,
+                AuditSource.Administration,
+                AuditAction.SystemRootCertificateActivate,
                 $"Triggered system root certificate activation for root cert '{root.FileName}'",
                 newValue: root);
 
-            var target = new AuditTarget(rootCertId, AuditTargetType.SystemRootCertificate);
+            var target = new AuditTarget(rootCertId, AuditTargetType.ConnectCert);
 
             AuditLogProcessorService.LogEvent(auditEvent, target);
         }
@@ -588,12 +588,12 @@ namespace Dratavo.Connect.ManagementServer.Services
                 // The title states that derived component certificates went with the root, because
                 // no separate entries are written for them.
                 var auditEvent = CreateLogEvent(
-                    AuditSource.GroupMappings,
-                    AuditAction.CertificateDeleted,
+                    AuditSource.Administration,
+                    AuditAction.SystemRootCertificateDelete,
                     $"Deleted system root certificate '{rootCert.FileName}' and all derived component certificates",
                     oldValue: rootCert);
 
-                var target = new AuditTarget(rootCert.Id, AuditTargetType.SystemRootCertificate);
+                var target = new AuditTarget(rootCert.Id, AuditTargetType.ConnectCert);
 
                 AuditLogProcessorService.LogEvent(auditEvent, target);
             }
@@ -612,12 +612,12 @@ namespace Dratavo.Connect.ManagementServer.Services
             }
 
             var auditEvent = CreateLogEvent(
-                    AuditSource.GroupMappings,
-                    AuditAction.CATemplateCreated,
+                    AuditSource.Administration,
+                    AuditAction.CaCertTemplateCreate,
                     $"Created CA certificate template '{caTemplate.Name}'",
                     newValue: caTemplate);
 
-            var target = new AuditTarget(caTemplateId, AuditTargetType.CATemplate);
+            var target = new AuditTarget(caTemplateId, AuditTargetType.CaCertTemplate);
 
             AuditLogProcessorService.LogEvent(auditEvent, target);
         }
@@ -635,15 +635,15 @@ namespace Dratavo.Connect.ManagementServer.Services
             // shared helper decides to log.
             LogEntityUpdate
             (
-                AuditSource.GroupMappings,
-                AuditAction.CATemplateUpdated,
+                AuditSource.Administration,
+                AuditAction.CaCertTemplateUpdate,
                 "CA certificate template",
                 newValue,
                 oldValue,
                 x => x.Name,
                 () => new List<AuditTarget>()
                 {
-                    new(caTemplateId, AuditTargetType.CATemplate)
+                    new(caTemplateId, AuditTargetType.CaCertTemplate)
                 }
             );
         }
@@ -664,12 +664,12 @@ namespace Dratavo.Connect.ManagementServer.Services
             foreach (var caTemplate in caTemplates)
             {
                 var auditEvent = CreateLogEvent(
-                    AuditSource.GroupMappings,
-                    AuditAction.CATemplateDeleted,
+                    AuditSource.Administration,
+                    AuditAction.CaCertTemplateDelete,
                     $"Deleted CA certificate template '{caTemplate.Name}'",
                     oldValue: caTemplate);
 
-                var target = new AuditTarget(caTemplate.Id, AuditTargetType.CATemplate);
+                var target = new AuditTarget(caTemplate.Id, AuditTargetType.CaCertTemplate);
 
                 AuditLogProcessorService.LogEvent(auditEvent, target);
             }

@@ -27,14 +27,14 @@ public partial class AuditLoggingService : IAuditLoggingService
         }
 
         var auditLogEvent = CreateLogEvent(
-            AuditSource.SystemComponents,
-            AuditAction.CertTemplateCreated,
+            AuditSource.Administration,
+            AuditAction.CertTemplateCreate,
             $"Created certificate template '{template.Name}'",
             newValue: template);
 
         // The link uses the id passed in, not template.Id, so callers must pass the id of the
         // stored template.
-        var target = new AuditTarget(templateId, AuditTargetType.CertificateTemplate);
+        var target = new AuditTarget(templateId, AuditTargetType.CertTemplate);
 
         AuditLogProcessorService.LogEvent(auditLogEvent, target);
     }
@@ -44,13 +44,13 @@ public partial class AuditLoggingService : IAuditLoggingService
     /// </summary>
     public void CertTemplateUpdated(int templateId, CertificateTemplate newValue, CertificateTemplate oldValue)
     {
-        LogEntityUpdate(AuditSource.SystemComponents,
-            AuditAction.CertTemplateUpdated,
+        LogEntityUpdate(AuditSource.Administration,
+            AuditAction.CertTemplateUpdate,
             "certificate template",
             newValue,
             oldValue,
             x => x.Name,
-            () => new List<AuditTarget> { new (templateId, AuditTargetType.CertificateTemplate) });
+            () => new List<AuditTarget> { new (templateId, AuditTargetType.CertTemplate) });
     }
 
     /// <summary>
@@ -71,12 +71,12 @@ public partial class AuditLoggingService : IAuditLoggingService
         foreach (var template in templates)
         {
             var auditLogEvent = CreateLogEvent(
-                   AuditSource.SystemComponents,
-                   AuditAction.CertTemplateDeleted,
+                   AuditSource.Administration,
+                   AuditAction.CertTemplateDelete,
                    $"Deleted certificate template '{template.Name}'",
                    oldValue: template);
 
-            var target = new AuditTarget(template.Id, AuditTargetType.CertificateTemplate);
+            var target = new AuditTarget(template.Id, AuditTargetType.CertTemplate);
 
             AuditLogProcessorService.LogEvent(auditLogEvent, target);
         }
@@ -96,14 +96,14 @@ public partial class AuditLoggingService : IAuditLoggingService
         }
 
         var auditLogEvent = CreateLogEvent(
-            AuditSource.SystemComponents,
-            AuditAction.CustomAttributeCreated,
+            AuditSource.Administration,
+            AuditAction.StoredPropertyCreate,
             $"Created custom attribute '{property.Name}' for device types: '{BuildDeviceTypeString(deviceTypeNames)}'",
             newValue: property);
 
         // The link uses the id passed in, not property.Id, so callers must pass the id of the
         // stored attribute.
-        var target = new AuditTarget(id, AuditTargetType.CustomAttribute);
+        var target = new AuditTarget(id, AuditTargetType.StoredProperty);
 
         AuditLogProcessorService.LogEvent(auditLogEvent, target);
     }
@@ -114,13 +114,13 @@ public partial class AuditLoggingService : IAuditLoggingService
     public void StoredPropertyUpdated(int id, StoredProperty newValue, StoredProperty oldValue, IEnumerable<string> deviceTypeNames)
     {
         // The device type list is appended to the update description after the name.
-        LogEntityUpdate(AuditSource.SystemComponents,
-            AuditAction.CustomAttributeUpdated,
+        LogEntityUpdate(AuditSource.Administration,
+            AuditAction.StoredPropertyUpdate,
             "custom attribute",
             newValue,
             oldValue,
             x => x.Name,
-            () => new List<AuditTarget> { new (id, AuditTargetType.CustomAttribute) },
+            () => new List<AuditTarget> { new (id, AuditTargetType.StoredProperty) },
             $"for device types: '{BuildDeviceTypeString(deviceTypeNames)}'");
     }
 
@@ -144,12 +144,12 @@ public partial class AuditLoggingService : IAuditLoggingService
             var deviceTypeNames = storedPropertyIdToDeviceTypeNamesDict[property.PropertyId];
 
             var auditLogEvent = CreateLogEvent(
-                   AuditSource.SystemComponents,
-                   AuditAction.CustomAttributeDeleted,
+                   AuditSource.Administration,
+                   AuditAction.StoredPropertyDelete,
                    $"Deleted custom attribute '{property.Name}' for device types: '{BuildDeviceTypeString(deviceTypeNames)}'",
                    oldValue: property);
 
-            var target = new AuditTarget(property.Id, AuditTargetType.CustomAttribute);
+            var target = new AuditTarget(property.Id, AuditTargetType.StoredProperty);
 
             AuditLogProcessorService.LogEvent(auditLogEvent, target);
         }
@@ -187,8 +187,8 @@ public partial class AuditLoggingService : IAuditLoggingService
         }
 
         var auditLogEvent = CreateLogEvent(
-            AuditSource.SavedSearch,
-            AuditAction.SavedSearchCreated,
+            AuditSource.SavedSearches,
+            AuditAction.SavedSearchCreate,
             $"Created {savedSearch.SearchType} saved search '{savedSearch.Name}'",
             newValue: savedSearch);
 
@@ -204,8 +204,8 @@ public partial class AuditLoggingService : IAuditLoggingService
     {
         // The description names the search type of the new value, so a change of type is described
         // by its new type.
-        LogEntityUpdate(AuditSource.SavedSearch,
-            AuditAction.SavedSearchUpdated,
+        LogEntityUpdate(AuditSource.SavedSearches,
+            AuditAction.SavedSearchUpdate,
             $"{newValue.SearchType} saved search",
             newValue,
             oldValue,
@@ -224,8 +224,8 @@ public partial class AuditLoggingService : IAuditLoggingService
         }
 
         var auditLogEvent = CreateLogEvent(
-            AuditSource.SavedSearch,
-            AuditAction.SavedSearchDeleted,
+            AuditSource.SavedSearches,
+            AuditAction.SavedSearchDelete,
             $"Deleted {savedSearch.SearchType} saved search '{savedSearch.Name}'",
             oldValue: savedSearch);
 
@@ -247,12 +247,12 @@ public partial class AuditLoggingService : IAuditLoggingService
 
         // Group imports and device imports are logged under different audit actions, and only the
         // group case adds text to the description.
-        var auditAction = isForGroups ? AuditAction.GroupStoredPropertyBulkImport : AuditAction.DeviceStoredPropertyBulkImport;
+        var auditAction = isForGroups ? AuditAction.BulkImportStoredPropertyGroupValues : AuditAction.BulkImportStoredPropertyValues;
         var forGroups = isForGroups ? "for groups" : string.Empty;
         // The user id travels in the old value slot. No target is passed, so this entry is not
         // linked to any record.
         var auditLogEvent = CreateLogEvent(
-            AuditSource.SystemComponents,
+            AuditSource.Administration,
             auditAction,
             $"Bulk import of stored property values {forGroups} completed, success:{success}, successCount={successCount}, failedCount={failedCount} ",
             oldValue: userId);
@@ -272,8 +272,8 @@ public partial class AuditLoggingService : IAuditLoggingService
 
         // Plain strings are stored as the new and old values, not the adapter entity.
         var auditLogEvent = CreateLogEvent(
-            AuditSource.SystemComponents,
-            AuditAction.ProtocolAdapterRenamed,
+            AuditSource.Administration,
+            AuditAction.ProtocolAdapterRename,
             $"Renamed protocol adapter from '{oldValue}' to '{newValue}'",
             newValue,
             oldValue);
@@ -301,8 +301,8 @@ public partial class AuditLoggingService : IAuditLoggingService
         var locationInfo = roleIsCluster ? "cluster" : string.Empty;
 
         var auditLogEvent = CreateLogEvent(
-            AuditSource.SystemComponents,
-            AuditAction.ProtocolAdapterDeleted,
+            AuditSource.Administration,
+            AuditAction.ProtocolAdapterDelete,
             $"Deleted protocol adapter {locationInfo} '{pa.Name}'",
             oldValue: pa);
 
@@ -331,8 +331,8 @@ public partial class AuditLoggingService : IAuditLoggingService
 
         // The versions are stored as the new and old values, not the adapter entity.
         var auditLogEvent = CreateLogEvent(
-            AuditSource.SystemComponents,
-            AuditAction.ProtocolUpdateTriggered,
+            AuditSource.Administration,
+            AuditAction.ProtocolAdapterRemoteUpdate,
             messageText,
             newVersion,
             oldVersion);
@@ -356,7 +356,7 @@ public partial class AuditLoggingService : IAuditLoggingService
         string description;
         // Stays ProtocolActionTriggered for every action except Register and Unregister, which get
         // their own audit actions below.
-        var auditAction = AuditAction.ProtocolActionTriggered;
+        var auditAction = AuditAction.ProtocolAction;
         switch (invocation.Action.Id)
         {
             case "Register":
@@ -367,13 +367,13 @@ public partial class AuditLoggingService : IAuditLoggingService
                 var instanceId = input?.Values.Value.FirstOrDefault();
 
                 description = $"Registered instance '{instanceId}' to protocol adapter '{pa.Name}', protocol '{protocolName}'";
-                auditAction = AuditAction.ProtocolRegistered;
+                auditAction = AuditAction.ProtocolInstanceRegister;
                 break;
             case "Unregister":
                 // Unregister reads the instance id from the invocation itself rather than from the
                 // action inputs.
                 description = $"Unregistered instance '{invocation.ProtocolInstanceId}' from protocol adapter '{pa.Name}', protocol '{protocolName}'";
-                auditAction = AuditAction.ProtocolUnregistered;
+                auditAction = AuditAction.ProtocolInstanceUnregister;
                 break;
             default:
                 // Known action ids get readable wording. For any other id the action's Name is
@@ -397,7 +397,7 @@ public partial class AuditLoggingService : IAuditLoggingService
 
         // No old or new value is recorded for actions, only the description.
         var auditLogEvent = CreateLogEvent(
-            AuditSource.SystemComponents,
+            AuditSource.Administration,
             auditAction,
             description);
 
@@ -419,8 +419,8 @@ public partial class AuditLoggingService : IAuditLoggingService
 
         // Plain strings are stored as the new and old values, not the instance entity.
         var auditLogEvent = CreateLogEvent(
-            AuditSource.SystemComponents,
-            AuditAction.ProtocolInstanceRenamed,
+            AuditSource.Administration,
+            AuditAction.ProtocolInstanceRename,
             $"Renamed protocol instance from '{oldValue}' to '{newValue}'",
             newValue,
             oldValue);
@@ -442,11 +442,11 @@ public partial class AuditLoggingService : IAuditLoggingService
 
         var auditLogEvent = CreateLogEvent(
             AuditSource.NetworkInventory,
-            AuditAction.NetworkInventorySearchStarted,
+            AuditAction.NetworkInventorySearch,
             $"Started a network search for report '{reportName}'");
 
         // The search is linked to the report it runs for.
-        var target = new AuditTarget(reportId, AuditTargetType.NetworkInventory);
+        var target = new AuditTarget(reportId, AuditTargetType.NetworkInventoryReport);
 
         AuditLogProcessorService.LogEvent(auditLogEvent, target);
     }
@@ -463,11 +463,11 @@ public partial class AuditLoggingService : IAuditLoggingService
 
         var auditLogEvent = CreateLogEvent(
             AuditSource.NetworkInventory,
-            AuditAction.NetworkInventoryReportCreated,
+            AuditAction.NetworkInventoryReportCreate,
             $"Created network inventory report '{report.Name}'",
             newValue: report);
 
-        var target = new AuditTarget(id, AuditTargetType.NetworkInventory);
+        var target = new AuditTarget(id, AuditTargetType.NetworkInventoryReport);
 
         AuditLogProcessorService.LogEvent(auditLogEvent, target);
     }
@@ -478,12 +478,12 @@ public partial class AuditLoggingService : IAuditLoggingService
     public void NetworkInventoryReportUpdated(int id, InventoryReport newValue, InventoryReport oldValue)
     {
         LogEntityUpdate(AuditSource.NetworkInventory,
-            AuditAction.NetworkInventoryReportUpdated,
+            AuditAction.NetworkInventoryReportUpdate,
             "network inventory report",
             newValue,
             oldValue,
             x => x.Name,
-            () => new List<AuditTarget> { new (id, AuditTargetType.NetworkInventory) });
+            () => new List<AuditTarget> { new (id, AuditTargetType.NetworkInventoryReport) });
     }
 
     /// <summary>
@@ -498,11 +498,11 @@ public partial class AuditLoggingService : IAuditLoggingService
 
         var auditLogEvent = CreateLogEvent(
             AuditSource.NetworkInventory,
-            AuditAction.NetworkInventoryReportDeleted,
+            AuditAction.NetworkInventoryReportDelete,
             $"Deleted network inventory report '{report.Name}'",
             oldValue: report);
 
-        var target = new AuditTarget(id, AuditTargetType.NetworkInventory);
+        var target = new AuditTarget(id, AuditTargetType.NetworkInventoryReport);
         AuditLogProcessorService.LogEvent(auditLogEvent, target);
     }
 
@@ -523,13 +523,13 @@ public partial class AuditLoggingService : IAuditLoggingService
 
         var auditLogEvent = CreateLogEvent(
             AuditSource.NetworkInventory,
-            AuditAction.NetworkInventoryExported,
+            AuditAction.NetworkInventoryExport,
             description);
 
         // An export without a report id is logged with no targets, so it cannot be found through
         // any report's linkage.
         var targets = reportId.HasValue
-            ? new[] { new AuditTarget(reportId.Value, AuditTargetType.NetworkInventory) }
+            ? new[] { new AuditTarget(reportId.Value, AuditTargetType.NetworkInventoryReport) }
             : Array.Empty<AuditTarget>();
 
         AuditLogProcessorService.LogEvent(auditLogEvent, targets);
@@ -557,7 +557,7 @@ public partial class AuditLoggingService : IAuditLoggingService
 
             var auditLogEvent = CreateLogEvent(
                 AuditSource.NetworkInventory,
-                AuditAction.NetworkInventoryDeviceUpdated,
+                AuditAction.NetworkInventoryDeviceUpdate,
                 description,
                 newValue,
                 oldValue);
@@ -585,7 +585,7 @@ public partial class AuditLoggingService : IAuditLoggingService
 
             var auditLogEvent = CreateLogEvent(
                 AuditSource.NetworkInventory,
-                AuditAction.NetworkInventoryDeviceDeleted,
+                AuditAction.NetworkInventoryDeviceDelete,
                 description,
                 oldValue: device);
 
@@ -610,7 +610,7 @@ public partial class AuditLoggingService : IAuditLoggingService
             var description = $"Hid inventory device {device.DeviceName ?? device.MacAddress} from report '{report.Name}'";
             var auditLogEvent = CreateLogEvent(
                 AuditSource.NetworkInventory,
-                AuditAction.NetworkInventoryReportDeviceDeleted,
+                AuditAction.NetworkInventoryDeviceDeleteFromReport,
                 description,
                 oldValue: device);
 
@@ -619,7 +619,7 @@ public partial class AuditLoggingService : IAuditLoggingService
             var targets = new[]
             {
                 new AuditTarget(device.Id, AuditTargetType.NetworkInventoryDevice),
-                new AuditTarget(report.Id, AuditTargetType.NetworkInventory)
+                new AuditTarget(report.Id, AuditTargetType.NetworkInventoryReport)
             };
 
             AuditLogProcessorService.LogEvent(auditLogEvent, targets);

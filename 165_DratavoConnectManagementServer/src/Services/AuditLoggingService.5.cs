@@ -36,11 +36,11 @@ namespace Dratavo.Connect.ManagementServer.Services
 
             var description = $"Created new user '{BuildSecurityUserName(user)}' with {roles}";
 
-            var logEvent = CreateLogEvent(AuditSource.User, AuditAction.UserCreated, description, null, user);
+            var logEvent = CreateLogEvent(AuditSource.UsersPermissions, AuditAction.UserCreate, description, null, user);
 
             var targets = new AuditTarget[]
             {
-                new(id, AuditTargetType.SecurityUser)
+                new(id, AuditTargetType.User)
             };
 
             AuditLogProcessorService.LogEvent(logEvent, targets);
@@ -48,20 +48,20 @@ namespace Dratavo.Connect.ManagementServer.Services
 
         public void UserUpdated(int id, SecurityUser newValue, SecurityUser oldValue)
         {
-            LogEntityUpdate(AuditSource.User, AuditAction.UserUpdated, "information of user", newValue, oldValue, BuildSecurityUserName, () =>
+            LogEntityUpdate(AuditSource.UsersPermissions, AuditAction.UserUpdate, "information of user", newValue, oldValue, BuildSecurityUserName, () =>
             [
-                new AuditTarget(id, AuditTargetType.SecurityUser)
+                new AuditTarget(id, AuditTargetType.User)
             ]);
         }
 
         public void UserRolesUpdated(int id, string userName, IList<string> newRoles, IList<string> oldRoles)
         {
-            RoleUpdated(id, userName, newRoles, oldRoles, "user", AuditAction.UserRoleUpdated, AuditTargetType.SecurityUser);
+            RoleUpdated(id, userName, newRoles, oldRoles, "user", AuditAction.UserRoleUpdate, AuditTargetType.User);
         }
 
         public void GroupRolesUpdated(int id, string name, IList<string> newRoles, IList<string> oldRoles)
         {
-            RoleUpdated(id, name, newRoles, oldRoles, "group", AuditAction.GroupRoleUpdated, AuditTargetType.SecurityUserGroup);
+            RoleUpdated(id, name, newRoles, oldRoles, "group", AuditAction.GroupRoleUpdate, AuditTargetType.UserGroup);
         }
 
         /// <summary>
@@ -91,7 +91,7 @@ namespace Dratavo.Connect.ManagementServer.Services
                 var assignDescription = $"Assigned the following roles to {entityNoun} '{name}': {string.Join(", ", rolesToAdd)}";
                 // Both entries carry the full new and old lists rather than only the difference,
                 // so each entry shows the complete before and after state.
-                var assignLogEvent = CreateLogEvent(AuditSource.User, action, assignDescription, newRoles, oldRoles);
+                var assignLogEvent = CreateLogEvent(AuditSource.UsersPermissions, action, assignDescription, newRoles, oldRoles);
 
                 AuditLogProcessorService.LogEvent(assignLogEvent, targets);
             }
@@ -99,7 +99,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             if (rolesToRemove.Count > 0)
             {
                 var unassignDescription = $"Unassigned the following roles from {entityNoun} '{name}': {string.Join(", ", rolesToRemove)}";
-                var unassignLogEvent = CreateLogEvent(AuditSource.User, action, unassignDescription, newRoles, oldRoles);
+                var unassignLogEvent = CreateLogEvent(AuditSource.UsersPermissions, action, unassignDescription, newRoles, oldRoles);
 
                 AuditLogProcessorService.LogEvent(unassignLogEvent, targets);
             }
@@ -114,9 +114,9 @@ namespace Dratavo.Connect.ManagementServer.Services
 
             var description = "Deleted the following user(s): " + string.Join(", ", users.Select(x => BuildSecurityUserName(x)));
 
-            var logEvent = CreateLogEvent(AuditSource.User, AuditAction.UserDeleted, description);
+            var logEvent = CreateLogEvent(AuditSource.UsersPermissions, AuditAction.UserDisable, description);
 
-            var targets = users.Select(x => new AuditTarget(x.Id, AuditTargetType.SecurityUser));
+            var targets = users.Select(x => new AuditTarget(x.Id, AuditTargetType.User));
 
             AuditLogProcessorService.LogEvent(logEvent, targets);
         }
@@ -137,9 +137,9 @@ namespace Dratavo.Connect.ManagementServer.Services
             var postfix = users.Count > 1 ? "s" : string.Empty;
             var description = $"Anonymized {users.Count} user{postfix}";
 
-            var logEvent = CreateLogEvent(AuditSource.RoleManager, AuditAction.UserAnonymized, description);
+            var logEvent = CreateLogEvent(AuditSource.UsersPermissions, AuditAction.UserAnonymize, description);
 
-            var targets = userIds.Select(x => new AuditTarget(x, AuditTargetType.SecurityUser));
+            var targets = userIds.Select(x => new AuditTarget(x, AuditTargetType.User));
 
             AuditLogProcessorService.LogEvent(logEvent, targets);
         }
@@ -153,11 +153,11 @@ namespace Dratavo.Connect.ManagementServer.Services
 
             var description = "Changed user password for " + userName;
 
-            var logEvent = CreateLogEvent(AuditSource.User, AuditAction.UserPasswordChanged, description);
+            var logEvent = CreateLogEvent(AuditSource.UsersPermissions, AuditAction.UserPasswordChange, description);
 
             var targets = new List<AuditTarget>
             {
-                new(id, AuditTargetType.SecurityUser)
+                new(id, AuditTargetType.User)
             };
 
             AuditLogProcessorService.LogEvent(logEvent, targets);
@@ -177,9 +177,9 @@ namespace Dratavo.Connect.ManagementServer.Services
 
             var description = "Unlocked the following users: " + string.Join(", ", users.Select(x => BuildSecurityUserName(x)));
 
-            var logEvent = CreateLogEvent(AuditSource.LocalUser, AuditAction.LocalUserUnlocked, description);
+            var logEvent = CreateLogEvent(AuditSource.Security, AuditAction.UserUnlock, description);
 
-            var targets = userIds.Select(x => new AuditTarget(x, AuditTargetType.SecurityUser));
+            var targets = userIds.Select(x => new AuditTarget(x, AuditTargetType.User));
 
             AuditLogProcessorService.LogEvent(logEvent, targets);
         }
@@ -193,9 +193,9 @@ namespace Dratavo.Connect.ManagementServer.Services
 
             var description = "Manually logged out the following user(s): " + string.Join(", ", users.Select(x => BuildSecurityUserName(x)));
 
-            var logEvent = CreateLogEvent(AuditSource.User, AuditAction.UsersForceLogout, description);
+            var logEvent = CreateLogEvent(AuditSource.UsersPermissions, AuditAction.UserForceLogout, description);
 
-            var targets = users.Select(x => new AuditTarget(x.Id, AuditTargetType.SecurityUser));
+            var targets = users.Select(x => new AuditTarget(x.Id, AuditTargetType.User));
 
             AuditLogProcessorService.LogEvent(logEvent, targets);
         }
@@ -215,11 +215,11 @@ namespace Dratavo.Connect.ManagementServer.Services
 
             // The user id is passed explicitly so the entry is attributed to the user being reset
             // and not to the current request context.
-            var logEvent = CreateLogEvent(AuditSource.LocalUser, AuditAction.LocalUserPasswordResetRequested, description, null, null, userId);
+            var logEvent = CreateLogEvent(AuditSource.Security, AuditAction.UserPasswordResetRequested, description, null, null, userId);
 
             var targets = new List<AuditTarget>
             {
-                new(userId, AuditTargetType.SecurityUser)
+                new(userId, AuditTargetType.User)
             };
 
             AuditLogProcessorService.LogEvent(logEvent, targets);
@@ -234,11 +234,11 @@ namespace Dratavo.Connect.ManagementServer.Services
 
             var description = "User password reset was confirmed for " + userName;
 
-            var logEvent = CreateLogEvent(AuditSource.LocalUser, AuditAction.LocalUserPasswordResetConfirmed, description, null, null, userId);
+            var logEvent = CreateLogEvent(AuditSource.Security, AuditAction.UserPasswordResetConfirmed, description, null, null, userId);
 
             var targets = new List<AuditTarget>
             {
-                new(userId, AuditTargetType.SecurityUser)
+                new(userId, AuditTargetType.User)
             };
 
             AuditLogProcessorService.LogEvent(logEvent, targets);
@@ -253,11 +253,11 @@ namespace Dratavo.Connect.ManagementServer.Services
 
             var description = "User password was reset for " + userName;
 
-            var logEvent = CreateLogEvent(AuditSource.LocalUser, AuditAction.LocalUserPasswordReset, description, null, null, userId);
+            var logEvent = CreateLogEvent(AuditSource.Security, AuditAction.UserPasswordReset, description, null, null, userId);
 
             var targets = new List<AuditTarget>
             {
-                new(userId, AuditTargetType.SecurityUser)
+                new(userId, AuditTargetType.User)
             };
 
             AuditLogProcessorService.LogEvent(logEvent, targets);
@@ -279,7 +279,7 @@ namespace Dratavo.Connect.ManagementServer.Services
 
             var targets = new List<AuditTarget>
             {
-                new(userId, AuditTargetType.SecurityUser)
+                new(userId, AuditTargetType.User)
             };
 
             // Must run before the event is created. It may add a SecurityAccount target to the
@@ -288,12 +288,12 @@ namespace Dratavo.Connect.ManagementServer.Services
 
             if (successful)
             {
-                action = AuditAction.UserLogon;
+                action = AuditAction.LoginSuccess;
                 operation = "Successfully logged into DRATAVO Connect with " + loggableAuth;
             }
             else
             {
-                action = AuditAction.UserLogonFailed;
+                action = AuditAction.LoginAttempt;
                 // Only a count above 1 is mentioned. For example, 3 gives " for 3 consecutive
                 // times", while 0 or 1 adds nothing.
                 var failureSpecifier = consecutiveFailure > 1 ? $" for {consecutiveFailure} consecutive times" : null;
@@ -304,7 +304,7 @@ namespace Dratavo.Connect.ManagementServer.Services
                 operation = $"Unsuccessfully logged into DRATAVO Connect with {loggableAuth}{failureSpecifier}{lockedText}";
             }
 
-            var logEvent = CreateLogEvent(AuditSource.LocalUser, action, operation, null, null, userId);
+            var logEvent = CreateLogEvent(AuditSource.Security, action, operation, null, null, userId);
 
             AuditLogProcessorService.LogEvent(logEvent, targets);
         }
@@ -320,18 +320,18 @@ namespace Dratavo.Connect.ManagementServer.Services
                 return;
             }
 
-            const AuditAction action = AuditAction.UserLogout;
+            const AuditAction action = AuditAction.Logout;
 
             var targets = new List<AuditTarget>
             {
-                new(userId, AuditTargetType.SecurityUser)
+                new(userId, AuditTargetType.User)
             };
 
             var loggableAuth = GetLoggableAuthenticationType(identitySettings, targets);
 
             var operation = $"Logged out of DRATAVO Connect with {loggableAuth}";
 
-            var logEvent = CreateLogEvent(AuditSource.LocalUser, action, operation);
+            var logEvent = CreateLogEvent(AuditSource.Security, action, operation);
 
             AuditLogProcessorService.LogEvent(logEvent, targets);
         }
@@ -345,7 +345,7 @@ namespace Dratavo.Connect.ManagementServer.Services
         {
             if (identitySettings is not null && identitySettings.Enabled)
             {
-                targets.Add(new(identitySettings.Id, AuditTargetType.SecurityAccount));
+                targets.Add(new(identitySettings.Id, AuditTargetType.IdentitySettings));
 
                 // The comparison ignores case. Any provider type other than the built-in one is
                 // named by its configured Name.
@@ -371,7 +371,7 @@ namespace Dratavo.Connect.ManagementServer.Services
                 return;
             }
 
-            var logEvent = CreateLogEvent(AuditSource.FSMRestAPI, AuditAction.FileUploaded, $"Uploaded file '{fileName}' to File Store");
+            var logEvent = CreateLogEvent(AuditSource.FileStore, AuditAction.FsFileUpload, $"Uploaded file '{fileName}' to File Store");
 
             AuditLogProcessorService.LogEvent(logEvent);
         }
@@ -386,7 +386,7 @@ namespace Dratavo.Connect.ManagementServer.Services
                 return;
             }
 
-            var logEvent = CreateLogEvent(AuditSource.FSMRestAPI, AuditAction.FileDownloaded, $"Downloaded file '{token}' from File Store");
+            var logEvent = CreateLogEvent(AuditSource.FileStore, AuditAction.FsFileDownload, $"Downloaded file '{token}' from File Store");
 
             AuditLogProcessorService.LogEvent(logEvent);
         }
@@ -398,7 +398,7 @@ namespace Dratavo.Connect.ManagementServer.Services
                 return;
             }
 
-            var logEvent = CreateLogEvent(AuditSource.FSMRestAPI, AuditAction.FileStoreRootDownloaded, "Downloaded File Store root certificate");
+            var logEvent = CreateLogEvent(AuditSource.FileStore, AuditAction.FsRootDownload, "Downloaded File Store root certificate");
 
             AuditLogProcessorService.LogEvent(logEvent);
         }
@@ -410,7 +410,7 @@ namespace Dratavo.Connect.ManagementServer.Services
                 return;
             }
 
-            var logEvent = CreateLogEvent(AuditSource.FSMRestAPI, AuditAction.FileDeleted, $"Deleted the following files from File Store: {string.Join(", ", fileNames)}");
+            var logEvent = CreateLogEvent(AuditSource.FileStore, AuditAction.FsFilesDelete, $"Deleted the following files from File Store: {string.Join(", ", fileNames)}");
 
             AuditLogProcessorService.LogEvent(logEvent);
         }
@@ -422,7 +422,7 @@ namespace Dratavo.Connect.ManagementServer.Services
                 return;
             }
 
-            var logEvent = CreateLogEvent(AuditSource.FSMRestAPI, AuditAction.FileRemovalUpdated,
+            var logEvent = CreateLogEvent(AuditSource.FileStore, AuditAction.FsFileExpiryUpdate,
                 $"Updated the metadata of the file '{updateRequest.Token}' in File Store. New removal date: {updateRequest.RemovalDate}");
 
             AuditLogProcessorService.LogEvent(logEvent);
@@ -454,7 +454,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             {
                 var description = $"Sent the following files to device '{device.Name}': {fileNames}";
 
-                var logEvent = CreateLogEvent(AuditSource.FSMRestAPI, AuditAction.FileSentUsingDeviceAction, description);
+                var logEvent = CreateLogEvent(AuditSource.FileStore, AuditAction.FsFilesSendToDevice, description);
 
                 var targets = new AuditTarget[]
                 {
@@ -487,7 +487,7 @@ namespace Dratavo.Connect.ManagementServer.Services
 
             if (deviceIds is not null && deviceNames is not null)
             {
-                source = AuditSource.Unified;
+                source = AuditSource.Devices;
                 // Ids and names are used separately, with no pairing or count check between them.
                 // The targets come from the ids and the text comes from the names.
                 targets = deviceIds.Select(x => new AuditTarget(x, AuditTargetType.Device));
@@ -495,13 +495,13 @@ namespace Dratavo.Connect.ManagementServer.Services
             }
             else
             {
-                source = AuditSource.CoreSoftware;
+                source = AuditSource.Administration;
                 // An empty target list rather than null, so LogEvent always receives a sequence.
                 targets = [];
                 logMessage = "Downloaded system logs";
             }
 
-            var logEvent = CreateLogEvent(source, AuditAction.UpdatedSystemLogDownloaded, logMessage);
+            var logEvent = CreateLogEvent(source, AuditAction.SystemLogDownloaded, logMessage);
 
             AuditLogProcessorService.LogEvent(logEvent, targets);
         }
@@ -521,11 +521,11 @@ namespace Dratavo.Connect.ManagementServer.Services
                 return;
             }
 
-            var logEvent = CreateLogEvent(AuditSource.ConfigurationManager, AuditAction.ActionConfigurationCreated, $"Created new configuration '{conf.Name}'", conf);
+            var logEvent = CreateLogEvent(AuditSource.Configurations, AuditAction.ActionConfigurationCreate, $"Created new configuration '{conf.Name}'", conf);
 
             var targets = new List<AuditTarget>
             {
-                new(id, AuditTargetType.ActionConfiguration)
+                new(id, AuditTargetType.Configuration)
             };
 
             AuditLogProcessorService.LogEvent(logEvent, targets);
@@ -535,9 +535,9 @@ namespace Dratavo.Connect.ManagementServer.Services
         {
             // The name selector is static, which keeps it from capturing any state. The targets
             // factory is a lambda, so the array is built only when LogEntityUpdate calls it.
-            LogEntityUpdate(AuditSource.ConfigurationManager, AuditAction.ActionConfigurationUpdated, "configuration", newValue, oldValue, static (x) => x.Name, () =>
+            LogEntityUpdate(AuditSource.Configurations, AuditAction.ActionConfigurationUpdate, "configuration", newValue, oldValue, static (x) => x.Name, () =>
             [
-                new AuditTarget(id, AuditTargetType.ActionConfiguration)
+                new AuditTarget(id, AuditTargetType.Configuration)
             ]);
         }
 

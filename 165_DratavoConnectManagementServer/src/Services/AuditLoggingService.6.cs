@@ -35,7 +35,7 @@ public partial class AuditLoggingService : IAuditLoggingService
         {
             // Deletions pass null as the new value and the deleted object as the old value. The
             // create, update and delete methods below follow the same convention.
-            var log = CreateLogEvent(AuditSource.ActionConfigurations, AuditAction.ActionConfigurationsDeleted,
+            var log = CreateLogEvent(AuditSource.Configurations, AuditAction.ActionConfigurationDelete,
                 $"Deleted configuration '{c.Name}'", null, c);
             var targets = new List<AuditTarget>
             {
@@ -81,7 +81,7 @@ public partial class AuditLoggingService : IAuditLoggingService
         }
 
         var log = CreateLogEvent(AuditSource.GlobalSettings,
-            AuditAction.GlobalSettingsEdited, $"Modified a property in Global Settings: {translatedName}",
+            AuditAction.GlobalSettingUpdate, $"Modified a property in Global Settings: {translatedName}",
             newValue, oldValue);
         // Global setting changes are logged with an empty target list because they are not tied to
         // any entity id.
@@ -99,7 +99,7 @@ public partial class AuditLoggingService : IAuditLoggingService
             return;
         }
 
-        var log = CreateLogEvent(AuditSource.GlobalSettings, AuditAction.GlobalSettingsLogLevelUpdated,
+        var log = CreateLogEvent(AuditSource.GlobalSettings, AuditAction.LogLevelUpdate,
             $"Changed log level to {newLevel}", newLevel);
         AuditLogProcessorService.LogEvent(log, []);
     }
@@ -116,7 +116,7 @@ public partial class AuditLoggingService : IAuditLoggingService
         }
 
         const string message = "Modified a property in Global Settings: Logging > Syslog configuration";
-        var log = CreateLogEvent(AuditSource.GlobalSettings, AuditAction.GlobalSettingsSyslogConfigUpdated, message,
+        var log = CreateLogEvent(AuditSource.GlobalSettings, AuditAction.SyslogConfigUpdate, message,
             newValue);
 
         AuditLogProcessorService.LogEvent(log, []);
@@ -135,7 +135,7 @@ public partial class AuditLoggingService : IAuditLoggingService
         }
 
         const string message = "Modified a property in Global Settings: General > Access Control Policy > Auto-Logout";
-        var log = CreateLogEvent(AuditSource.GlobalSettings, AuditAction.GlobalSettingsFeLoginTimeoutConfigUpdated,
+        var log = CreateLogEvent(AuditSource.GlobalSettings, AuditAction.FeLoginTimeoutConfigUpdate,
             message, newValue, oldValue);
 
         AuditLogProcessorService.LogEvent(log, []);
@@ -158,12 +158,12 @@ public partial class AuditLoggingService : IAuditLoggingService
         // field intact.
         ClearSensitiveData(client);
 
-        var log = CreateLogEvent(AuditSource.GlobalSettings, AuditAction.GlobalSettingsApiProgramCreated,
+        var log = CreateLogEvent(AuditSource.GlobalSettings, AuditAction.ApiClientCreate,
             $"Created new linked security access with id '{client.ClientId}'", client);
 
         var targets = new List<AuditTarget>
         {
-            new(id, AuditTargetType.Program)
+            new(id, AuditTargetType.ApiClient)
         };
 
         AuditLogProcessorService.LogEvent(log, targets);
@@ -181,13 +181,13 @@ public partial class AuditLoggingService : IAuditLoggingService
         // factory, so it is only built when an entry is actually written.
         LogEntityUpdate(
             AuditSource.GlobalSettings,
-            AuditAction.GlobalSettingsApiProgramUpdated,
+            AuditAction.ApiClientUpdate,
             "linked security access",
             newValue, oldValue,
             x => x.ClientId,
             () => new List<AuditTarget>
             {
-                new(id, AuditTargetType.Program)
+                new(id, AuditTargetType.ApiClient)
             });
     }
 
@@ -207,12 +207,12 @@ public partial class AuditLoggingService : IAuditLoggingService
         // old value, with null as the new value.
         ClearSensitiveData(client);
 
-        var log = CreateLogEvent(AuditSource.GlobalSettings, AuditAction.GlobalSettingsApiProgramDeleted,
+        var log = CreateLogEvent(AuditSource.GlobalSettings, AuditAction.ApiClientDelete,
             $"Deleted linked security access with id '{client.ClientId}'", null, client);
 
         var targets = new List<AuditTarget>
         {
-            new(id, AuditTargetType.Program)
+            new(id, AuditTargetType.ApiClient)
         };
 
         AuditLogProcessorService.LogEvent(log, targets);
@@ -234,12 +234,12 @@ public partial class AuditLoggingService : IAuditLoggingService
         // The toggle entry carries only a message and no object snapshot. Nothing sensitive is
         // captured, so no clearing is needed here.
         var statusString = isActive ? "Enabled" : "Disabled";
-        var log = CreateLogEvent(AuditSource.GlobalSettings, AuditAction.GlobalSettingsApiProgramToggled,
+        var log = CreateLogEvent(AuditSource.GlobalSettings, AuditAction.ApiClientActiveToggle,
             $"{statusString} linked security access with id '{client.ClientId}'");
 
         var targets = new List<AuditTarget>
         {
-            new(id, AuditTargetType.Program)
+            new(id, AuditTargetType.ApiClient)
         };
 
         AuditLogProcessorService.LogEvent(log, targets);
@@ -255,7 +255,7 @@ public partial class AuditLoggingService : IAuditLoggingService
             return;
         }
 
-        var log = CreateLogEvent(AuditSource.GlobalSettings, AuditAction.GlobalSettingsIdpAuthSetDeactived,
+        var log = CreateLogEvent(AuditSource.GlobalSettings, AuditAction.LocalAuthEnable,
             "Switched authentication type to DRATAVO Connect");
         AuditLogProcessorService.LogEvent(log, []);
     }
@@ -275,17 +275,17 @@ public partial class AuditLoggingService : IAuditLoggingService
         // The comparison ignores case because settings.Type is a free string matched against the
         // enum name. Any type other than the built-in identity source is described as a SAML
         // provider by name.
-        var authenticationType = string.Equals(settings.Type, IDPSource.DRATAVOIdentity.ToString(),
+        var authenticationType = string.Equals(settings.Type, IDPSource.DRATAVO_Identity.ToString(),
             StringComparison.InvariantCultureIgnoreCase)
             ? "DRATAVO Identity"
             : $"SAML provider '{settings.Name}'";
 
-        var log = CreateLogEvent(AuditSource.GlobalSettings, AuditAction.GlobalSettingsIdpAuthSetActive,
+        var log = CreateLogEvent(AuditSource.GlobalSettings, AuditAction.IdpAuthToggle,
             $"Switched to authentication with {authenticationType}");
 
         var targets = new List<AuditTarget>
         {
-            new(id, AuditTargetType.IdentityProvider)
+            new(id, AuditTargetType.IdentitySettings)
         };
 
         AuditLogProcessorService.LogEvent(log, targets);
@@ -305,12 +305,12 @@ public partial class AuditLoggingService : IAuditLoggingService
 
         // Unlike the API client and LDAP paths, the settings object goes into the entry without a
         // ClearSensitiveData call first.
-        var log = CreateLogEvent(AuditSource.GlobalSettings, AuditAction.GlobalSettingsIdpAuthCreated,
+        var log = CreateLogEvent(AuditSource.GlobalSettings, AuditAction.IdpAuthCreate,
             $"Created {settings.Type.ToUpper()} authentication configuration '{settings.Name}'", settings);
 
         var targets = new List<AuditTarget>
         {
-            new(id, AuditTargetType.IdentityProvider)
+            new(id, AuditTargetType.IdentitySettings)
         };
 
         AuditLogProcessorService.LogEvent(log, targets);
@@ -328,13 +328,13 @@ public partial class AuditLoggingService : IAuditLoggingService
         // the target factory.
         LogEntityUpdate(
             AuditSource.GlobalSettings,
-            AuditAction.GlobalSettingsIdpAuthUpdated,
+            AuditAction.IdpAuthUpdate,
             "authentication configuration",
             newValue, oldValue,
             x => x.Name,
             () => new List<AuditTarget>
             {
-                new(id, AuditTargetType.IdentityProvider)
+                new(id, AuditTargetType.IdentitySettings)
             });
     }
 
@@ -350,12 +350,12 @@ public partial class AuditLoggingService : IAuditLoggingService
             return;
         }
 
-        var log = CreateLogEvent(AuditSource.GlobalSettings, AuditAction.GlobalSettingsIdpAuthDeleted,
+        var log = CreateLogEvent(AuditSource.GlobalSettings, AuditAction.IdpAuthDelete,
             $"Deleted {settings.Type.ToUpper()} authentication configuration '{settings.Name}'", null, settings);
 
         var targets = new List<AuditTarget>
         {
-            new(id, AuditTargetType.IdentityProvider)
+            new(id, AuditTargetType.IdentitySettings)
         };
 
         AuditLogProcessorService.LogEvent(log, targets);
@@ -373,7 +373,7 @@ public partial class AuditLoggingService : IAuditLoggingService
             return;
         }
 
-        var log = CreateLogEvent(AuditSource.HistoricalReporting, AuditAction.HistoricalReportingReportCreated,
+        var log = CreateLogEvent(AuditSource.Reports, AuditAction.ReportCreate,
             $"Created new report '{reportInfo.Name}'", reportInfo);
 
         var targets = new List<AuditTarget>
@@ -394,8 +394,8 @@ public partial class AuditLoggingService : IAuditLoggingService
     {
         // Reports use the shared update path, labelled by report name.
         LogEntityUpdate(
-            AuditSource.HistoricalReporting,
-            AuditAction.HistoricalReportingReportUpdated,
+            AuditSource.Reports,
+            AuditAction.ReportUpdate,
             "report",
             newValue, oldValue,
             x => x.Name,
@@ -417,7 +417,7 @@ public partial class AuditLoggingService : IAuditLoggingService
             return;
         }
 
-        var log = CreateLogEvent(AuditSource.HistoricalReporting, AuditAction.HistoricalReportingReportDeleted,
+        var log = CreateLogEvent(AuditSource.Reports, AuditAction.ReportDelete,
             $"Deleted report '{reportInfo.Name}'", null, reportInfo);
 
         var targets = new List<AuditTarget>
@@ -444,7 +444,7 @@ public partial class AuditLoggingService : IAuditLoggingService
             return;
         }
 
-        var log = CreateLogEvent(AuditSource.HistoricalReporting, AuditAction.HistoricalReportingScheduleCreated,
+        var log = CreateLogEvent(AuditSource.Reports, AuditAction.ReportScheduleCreate,
             $"Created schedule for report '{reportName}'", schedule);
 
         var targets = new List<AuditTarget>
@@ -472,8 +472,8 @@ public partial class AuditLoggingService : IAuditLoggingService
             return;
         }
 
-        var log = CreateLogEvent(AuditSource.HistoricalReporting,
-            AuditAction.HistoricalReportingScheduleUpdated,
+        var log = CreateLogEvent(AuditSource.Reports,
+            AuditAction.ReportScheduleUpdate,
             $"Modified schedule of report '{reportName}'",
             newValue,
             oldValue);
@@ -500,7 +500,7 @@ public partial class AuditLoggingService : IAuditLoggingService
             return;
         }
 
-        var log = CreateLogEvent(AuditSource.HistoricalReporting, AuditAction.HistoricalReportingScheduleDeleted,
+        var log = CreateLogEvent(AuditSource.Reports, AuditAction.ReportScheduleDelete,
             $"Deleted schedule of report '{reportName}'", null, schedule);
 
         var targets = new List<AuditTarget>
@@ -528,8 +528,8 @@ public partial class AuditLoggingService : IAuditLoggingService
         var message = $"Exported a {docType.ToString()} of historical data report " +
                       $"{(string.IsNullOrEmpty(reportName) ? string.Empty : $"'{reportName}'")}";
 
-        var log = CreateLogEvent(AuditSource.HistoricalReporting,
-            AuditAction.HistoricalReportingHistoricalDataExported, message);
+        var log = CreateLogEvent(AuditSource.Reports,
+            AuditAction.HistoricalDataExported, message);
 
         AuditLogProcessorService.LogEvent(log, []);
     }
@@ -549,7 +549,7 @@ public partial class AuditLoggingService : IAuditLoggingService
         // An empty deviceNames sequence still writes an entry, with nothing after the colon.
         var message = $"Exported a {docType.ToString()} of historical data for the following devices: " +
                       $"{string.Join(", ", deviceNames)}";
-        var log = CreateLogEvent(AuditSource.Devices, AuditAction.DevicesDeviceDataExported, message);
+        var log = CreateLogEvent(AuditSource.Devices, AuditAction.DeviceDataExported, message);
 
         AuditLogProcessorService.LogEvent(log, []);
     }
@@ -569,8 +569,8 @@ public partial class AuditLoggingService : IAuditLoggingService
         // When deletedUserOnly is false, the message ends with a trailing space.
         var message = $"Exported a {docType.ToString()} of audit logging " +
                       $"{(deletedUserOnly ? "for deleted users" : string.Empty)}";
-        var log = CreateLogEvent(AuditSource.AuditLoggingAccessAndSecurity,
-            AuditAction.AuditLoggingAccessAndSecurityAuditLogsExported, message);
+        var log = CreateLogEvent(AuditSource.Security,
+            AuditAction.AuditLogsExported, message);
 
         AuditLogProcessorService.LogEvent(log, []);
     }
@@ -592,9 +592,9 @@ public partial class AuditLoggingService : IAuditLoggingService
         ClearSensitiveData(newValue);
 
         var message = $"Created {newValue.ProviderType} '{newValue.Name}' with server address {newValue.Server}";
-        var log = CreateLogEvent(AuditSource.GlobalSettings, AuditAction.GlobalSettingsLdapConnectionCreated, message,
+        var log = CreateLogEvent(AuditSource.GlobalSettings, AuditAction.LdapConnectionCreate, message,
             newValue);
-        var target = new AuditTarget(id, AuditTargetType.AD_LDAP);
+        var target = new AuditTarget(id, AuditTargetType.LdapConnection);
 
         AuditLogProcessorService.LogEvent(log, [target]);
     }
@@ -617,9 +617,9 @@ public partial class AuditLoggingService : IAuditLoggingService
         ClearSensitiveData(oldValue);
 
         var message = $"Updated {newValue.ProviderType} '{newValue.Name}' with server address {newValue.Server}";
-        var log = CreateLogEvent(AuditSource.GlobalSettings, AuditAction.GlobalSettingsLdapConnectionUpdated, message,
+        var log = CreateLogEvent(AuditSource.GlobalSettings, AuditAction.LdapConnectionUpdate, message,
             newValue, oldValue);
-        var target = new AuditTarget(id, AuditTargetType.AD_LDAP);
+        var target = new AuditTarget(id, AuditTargetType.LdapConnection);
 
         AuditLogProcessorService.LogEvent(log, [target]);
     }
@@ -640,9 +640,9 @@ public partial class AuditLoggingService : IAuditLoggingService
         ClearSensitiveData(oldValue);
 
         var message = $"Deleted {oldValue.ProviderType} '{oldValue.Name}' with server address {oldValue.Server}";
-        var log = CreateLogEvent(AuditSource.GlobalSettings, AuditAction.GlobalSettingsLdapConnectionDeleted, message,
+        var log = CreateLogEvent(AuditSource.GlobalSettings, AuditAction.LdapConnectionDelete, message,
             null, oldValue);
-        var target = new AuditTarget(id, AuditTargetType.AD_LDAP);
+        var target = new AuditTarget(id, AuditTargetType.LdapConnection);
 
         AuditLogProcessorService.LogEvent(log, [target]);
     }
@@ -665,10 +665,10 @@ public partial class AuditLoggingService : IAuditLoggingService
         ClearSensitiveData(oldValue);
 
         var message = $"Activated {newValue.ProviderType} '{newValue.Name}' with server address {newValue.Server}";
-        var log = CreateLogEvent(AuditSource.GlobalSettings, AuditAction.GlobalSettingsLdapConnectionActivated,
+        var log = CreateLogEvent(AuditSource.GlobalSettings, AuditAction.LdapConnectionActivate,
             message, newValue, oldValue);
         // The target id comes from newValue.Id because this method takes no separate id parameter.
-        var target = new AuditTarget(newValue.Id, AuditTargetType.AD_LDAP);
+        var target = new AuditTarget(newValue.Id, AuditTargetType.LdapConnection);
 
         AuditLogProcessorService.LogEvent(log, [target]);
     }

@@ -35,10 +35,10 @@ public partial class AuditLoggingService : IAuditLoggingService
 
         var logMessage = $"Deactivated {oldValue.ProviderType} '{oldValue.Name}' with server address {oldValue.Server}";
 
-        var logEvent = CreateLogEvent(AuditSource.DirectoryConnectionManagement, AuditAction.LdapConnectionDeactivated, logMessage, null, oldValue);
+        var logEvent = CreateLogEvent(AuditSource.GlobalSettings, AuditAction.LdapConnectionDeactivate, logMessage, null, oldValue);
         var target = new AuditTarget(
             oldValue.Id,
-            AuditTargetType.Connection);
+            AuditTargetType.LdapConnection);
         AuditLogProcessorService.LogEvent(logEvent, [target]);
     }
 
@@ -59,10 +59,10 @@ public partial class AuditLoggingService : IAuditLoggingService
         // the "?" fallback never applies to a null name here.
         var logMessage = $"Ldap user {BuildSecurityUserName(importedUser) ?? "?"} is imported over {connection.Name} connection";
 
-        var logEvent = CreateLogEvent(AuditSource.UserGroupManagement, AuditAction.LdapUserImported, logMessage, importedUser, null);
+        var logEvent = CreateLogEvent(AuditSource.UsersPermissions, AuditAction.LdapUserImported, logMessage, importedUser, null);
         var target = new AuditTarget(
             importedUser.Id,
-            AuditTargetType.Connection);
+            AuditTargetType.LdapConnection);
         AuditLogProcessorService.LogEvent(logEvent, [target]);
     }
 
@@ -75,10 +75,10 @@ public partial class AuditLoggingService : IAuditLoggingService
 
         var logMessage = $"Ldap group {importedGroup.Name ?? "?"} is imported over {connection.Name} connection";
 
-        var logEvent = CreateLogEvent(AuditSource.UserGroupManagement, AuditAction.LdapGroupImported, logMessage, importedGroup, null);
+        var logEvent = CreateLogEvent(AuditSource.UsersPermissions, AuditAction.UserGroupImport, logMessage, importedGroup, null);
         var target = new AuditTarget(
             importedGroup.Id,
-            AuditTargetType.Connection);
+            AuditTargetType.LdapConnection);
         AuditLogProcessorService.LogEvent(logEvent, [target]);
     }
 
@@ -96,7 +96,7 @@ public partial class AuditLoggingService : IAuditLoggingService
 
         var logMessage = "User groups deleted. Sources: " + sources + ". Group names: " + groupNames;
 
-        var logEvent = CreateLogEvent(AuditSource.UserGroupManagement, AuditAction.UserGroupDeleted, logMessage, null, null);
+        var logEvent = CreateLogEvent(AuditSource.UsersPermissions, AuditAction.UserGroupDelete, logMessage, null, null);
         // The targets sequence is lazy and is read only when the background writer inserts the
         // event, so the list must not be changed after this call.
         var targets = deletedGroups.Select(x => new AuditTarget(x.Id, AuditTargetType.UserGroup));
@@ -111,8 +111,8 @@ public partial class AuditLoggingService : IAuditLoggingService
         }
 
         var logMessage = $"Uploaded firmware file {fw.Name}";
-        var logEvent = CreateLogEvent(AuditSource.FirmwareManagement, AuditAction.FirmwareMetadataUploaded, logMessage, fw, null);
-        var target = new AuditTarget(fw.Id, AuditTargetType.Firmware);
+        var logEvent = CreateLogEvent(AuditSource.Firmware, AuditAction.FirmwareMetadataUpload, logMessage, fw, null);
+        var target = new AuditTarget(fw.Id, AuditTargetType.FirmwareMetadata);
         AuditLogProcessorService.LogEvent(logEvent, [target]);
     }
 
@@ -124,8 +124,8 @@ public partial class AuditLoggingService : IAuditLoggingService
         }
 
         var logMessage = $"Updated metadata for firmware file {newValue.Name}";
-        var logEvent = CreateLogEvent(AuditSource.FirmwareManagement, AuditAction.FirmwareMetadataUpdated, logMessage, newValue, oldValue);
-        var target = new AuditTarget(id, AuditTargetType.Firmware);
+        var logEvent = CreateLogEvent(AuditSource.Firmware, AuditAction.FirmwareMetadataUpdate, logMessage, newValue, oldValue);
+        var target = new AuditTarget(id, AuditTargetType.FirmwareMetadata);
         AuditLogProcessorService.LogEvent(logEvent, [target]);
     }
 
@@ -137,10 +137,10 @@ public partial class AuditLoggingService : IAuditLoggingService
         }
 
         var logMessage = "Deleted the following firmware metadata: " + string.Join(',', fileNames);
-        var logEvent = CreateLogEvent(AuditSource.FirmwareManagement, AuditAction.FirmwareMetadataDeleted, logMessage, null, null);
+        var logEvent = CreateLogEvent(AuditSource.Firmware, AuditAction.FirmwareMetadataDelete, logMessage, null, null);
         // The ids sequence is deferred too; the caller's sequence is enumerated later by the
         // background writer, not here.
-        var targets = ids.Select(x => new AuditTarget(x, AuditTargetType.Firmware));
+        var targets = ids.Select(x => new AuditTarget(x, AuditTargetType.FirmwareMetadata));
         AuditLogProcessorService.LogEvent(logEvent, targets);
     }
 

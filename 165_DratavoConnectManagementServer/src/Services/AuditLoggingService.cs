@@ -21,7 +21,7 @@ namespace Dratavo.Connect.ManagementServer.Services;
 
 public partial class AuditLoggingService : IAuditLoggingService
 {
-    private readonly string dratavoIdentiyIdpType = IDPSource.Dratavo.ToString();
+    private readonly string dratavoIdentiyIdpType = IDPSource.DRATAVO_Identity.ToString();
     private readonly JsonSerializerOptions JsonOptions;
 
     public AuditLoggingService(
@@ -84,8 +84,8 @@ public partial class AuditLoggingService : IAuditLoggingService
         var locationDescription = $"Created role '{newValue.Name}'";
 
         var @event = CreateLogEvent(
-            AuditSource.SecurityRole,
-            AuditAction.CreateSecurityRole,
+            AuditSource.UsersPermissions,
+            AuditAction.SecurityRoleCreate,
             locationDescription,
             newValue);
 
@@ -106,8 +106,8 @@ public partial class AuditLoggingService : IAuditLoggingService
         var locationDescription = $"Renamed role '{oldValue}' to '{newValue}'";
 
         var @event = CreateLogEvent(
-            AuditSource.SecurityRole,
-            AuditAction.RenameSecurityRole,
+            AuditSource.UsersPermissions,
+            AuditAction.SecurityRoleRename,
             locationDescription,
             newValue,
             oldValue);
@@ -129,8 +129,8 @@ public partial class AuditLoggingService : IAuditLoggingService
         var locationDescription = $"Deleted role '{oldValue.Name}'";
 
         var @event = CreateLogEvent(
-            AuditSource.SecurityRole,
-            AuditAction.DeleteSecurityRole,
+            AuditSource.UsersPermissions,
+            AuditAction.SecurityRoleDelete,
             locationDescription,
             null,
             oldValue);
@@ -215,8 +215,8 @@ public partial class AuditLoggingService : IAuditLoggingService
             // Every entry carries the full new list and the full old map, not only the one
             // permission named in its text.
             var @event = CreateLogEvent(
-                AuditSource.SecurityRole,
-                AuditAction.UpdateSecurityRolePermission,
+                AuditSource.UsersPermissions,
+                AuditAction.SecurityRolePermissionsUpdate,
                 locationDescription,
                 newValues,
                 oldPermissionsDict);
@@ -255,8 +255,8 @@ public partial class AuditLoggingService : IAuditLoggingService
             var locationDescription = $"Allowed access to all groups for role '{roleName}'";
 
             var @event = CreateLogEvent(
-                AuditSource.SecurityRole,
-                AuditAction.UpdateSecurityRoleDeviceGroups,
+                AuditSource.UsersPermissions,
+                AuditAction.SecurityRoleDeviceGroupsUpdate,
                 locationDescription,
                 newValues,
                 oldValues);
@@ -298,8 +298,8 @@ public partial class AuditLoggingService : IAuditLoggingService
             };
 
             var @event = CreateLogEvent(
-                AuditSource.SecurityRole,
-                AuditAction.UpdateSecurityRoleDeviceGroups,
+                AuditSource.UsersPermissions,
+                AuditAction.SecurityRoleDeviceGroupsUpdate,
                 locationDescription,
                 newValues,
                 oldValues);
@@ -329,8 +329,8 @@ public partial class AuditLoggingService : IAuditLoggingService
             var locationDescription = $"Allowed access to all device types for role '{roleName}'";
 
             var @event = CreateLogEvent(
-                AuditSource.SecurityRole,
-                AuditAction.UpdateSecurityRoleDeviceTypes,
+                AuditSource.UsersPermissions,
+                AuditAction.SecurityRoleDeviceTypesUpdate,
                 locationDescription,
                 newValues,
                 oldValues);
@@ -432,8 +432,8 @@ public partial class AuditLoggingService : IAuditLoggingService
             };
 
             var @event = CreateLogEvent(
-                AuditSource.SecurityRole,
-                AuditAction.UpdateSecurityRoleDeviceTypes,
+                AuditSource.UsersPermissions,
+                AuditAction.SecurityRoleDeviceTypesUpdate,
                 locationDescription,
                 newValues,
                 oldValues);
@@ -469,8 +469,8 @@ public partial class AuditLoggingService : IAuditLoggingService
             var locationDescription = $"Performed action '{action.Name}' on device '{device.Name}'";
 
             var @event = CreateLogEvent(
-                AuditSource.Device,
-                AuditAction.PerformDeviceAction,
+                AuditSource.Devices,
+                AuditAction.DeviceAction,
                 locationDescription,
                 newValues,
                 oldValues);
@@ -501,8 +501,8 @@ public partial class AuditLoggingService : IAuditLoggingService
         var locationDescription = $"Performed action '{action.Name}' on device '{deviceName}'";
 
         var @event = CreateLogEvent(
-            AuditSource.Device,
-            AuditAction.UpdateDeviceProperty,
+            AuditSource.Devices,
+            AuditAction.DeviceUpdateProperties,
             locationDescription,
             newValues,
             oldValues,
@@ -532,15 +532,15 @@ public partial class AuditLoggingService : IAuditLoggingService
         var commandDescription = isCopy ? "Copied" : isMoveIn ? "Moved" : "Removed";
         var directionWord = isMoveIn ? "into" : "from";
         var auditActionForGroup = isMoveIn
-            ? AuditAction.MoveDeviceIntoGroup
-            : AuditAction.RemoveDeviceFromGroup;
+            ? AuditAction.DeviceAddToGroup
+            : AuditAction.DeviceRemoveFromGroup;
 
         foreach (var device in devices)
         {
             var locationDescription = $"{commandDescription} device '{device.Name}' {directionWord} '{group.GroupName}'";
 
             var @event = CreateLogEvent(
-                AuditSource.Device,
+                AuditSource.Devices,
                 auditActionForGroup,
                 locationDescription);
 
@@ -553,7 +553,7 @@ public partial class AuditLoggingService : IAuditLoggingService
                     AuditTargetType.Device),
                 new AuditTarget(
                     groupId,
-                    AuditTargetType.DeviceGroup)
+                    AuditTargetType.Group)
             };
 
             AuditLogProcessorService.LogEvent(@event, targets);

@@ -126,7 +126,7 @@ public class AuthenticationOptionsService : IAuthenticationOptionsService
 
         if (existingSamlSettings == null)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidSamlSettingsId, nameof(samlSettingsId), "Invalid SAML settings ID");
+            throw new InvalidArgumentException(ErrorCode.IDPInvalidSAMLId, nameof(samlSettingsId), "Invalid SAML settings ID");
         }
 
         await this.identityService.DeactivateCurrentSettingAsync(context);
@@ -142,7 +142,7 @@ public class AuthenticationOptionsService : IAuthenticationOptionsService
 
         if (existingLdapSettings == null)
         {
-            throw new EntityNotFoundException(ErrorCode.DirectorySettingsNotFound, ldapId.ToString());
+            throw new EntityNotFoundException(ErrorCode.LdapConnectionNotFound, ldapId.ToString());
         }
 
         await this.identityService.DeactivateCurrentSettingAsync(context);

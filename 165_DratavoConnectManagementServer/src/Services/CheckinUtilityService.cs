@@ -85,7 +85,7 @@ public class CheckinUtilityService : ICheckinUtilityService
                 idTracker.ForgetAsProcessed(value);
 
                 if (isFingerprintingAction)
-                    action.Priority = Priorities.LocalFastest;
+                    action.Priority = Priorities.Initialization;
 
                 await DeviceActionFiringService.SendDeviceActionToPAAsync(action, actionResultCallback, value, RuleRunCtxOptional.Empty, isSingleOut: false, sendNotificationToBrowser, isFingerprintingAction);
             }

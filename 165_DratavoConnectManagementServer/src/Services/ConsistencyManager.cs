@@ -115,7 +115,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             var protocolAdaptersIds = protocolAdapters.Select(x => x.Id).ToList();
             // Every adapter in the list, whatever its cluster role, gets a PaDisconnect status
             // update.
-            await DeviceProtocolConnectionService.ProcessDeviceConnectionStatusUpdateByProtocolAdapterIdsAsync(protocolAdaptersIds, ConnectionStatusEvent.PaDisconnect);
+            await DeviceProtocolConnectionService.ProcessDeviceConnectionStatusUpdateByProtocolAdapterIdsAsync(protocolAdaptersIds, ConnectionStatusEvent.PaDisconnected);
         }
 
         /// <summary>
@@ -129,7 +129,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             }
 
             var protocolAdaptersIds = protocolAdapters.Select(x => x.Id).ToList();
-            await DeviceProtocolConnectionService.ProcessDeviceConnectionStatusUpdateByProtocolAdapterIdsAsync(protocolAdaptersIds, ConnectionStatusEvent.PaConnect);
+            await DeviceProtocolConnectionService.ProcessDeviceConnectionStatusUpdateByProtocolAdapterIdsAsync(protocolAdaptersIds, ConnectionStatusEvent.PaReconnected);
         }
 
         /// <summary>
@@ -162,7 +162,7 @@ namespace Dratavo.Connect.ManagementServer.Services
 
             // The deletion flag is passed on, so the status service can tell a plain disconnect
             // from a removal.
-            await DeviceProtocolConnectionService.ProcessDeviceConnectionStatusUpdatesByProtocolInstancesAsync(new List<ProtocolInstance>(){ protocolInstance }, ConnectionStatusEvent.PaInstanceDisconnect, protocolInstanceIsBeingDeleted);
+            await DeviceProtocolConnectionService.ProcessDeviceConnectionStatusUpdatesByProtocolInstancesAsync(new List<ProtocolInstance>(){ protocolInstance }, ConnectionStatusEvent.ProtocolInstanceDisconnected, protocolInstanceIsBeingDeleted);
         }
 
         /// <summary>
@@ -199,7 +199,7 @@ namespace Dratavo.Connect.ManagementServer.Services
         {
             // Update cluster boss if the sender is the cluster PA.
             if (protocolAdapter?.ClusterProtocolAdapterId != null 
-                && protocolAdapter.ClusterRole == ProtocolAdapterClusterRole.Boss)
+                && protocolAdapter.ClusterRole == ProtocolAdapterClusterRole.ClusterMember)
             {
                 // MQTT cluster boss updates affect only not approved by device client connections, which does not require approvals when PA is not connected.
                 // Logical PAs update instance statuses, which was UNAVAILABLE until now to be able to assign devices.

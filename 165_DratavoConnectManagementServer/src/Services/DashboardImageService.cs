@@ -129,7 +129,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             if (canvasesUsingImage.Any())
             {
                 Log.Error("Cannot delete image widget because it's used in visual boards or dashboards. ContentId: {ContentId}", contentId);
-                throw new InvalidArgumentException(ErrorCode.PROP_ERROR_IMAGE_WIDGET_USED, "Cannot delete image widget as it's used");
+                throw new InvalidArgumentException(ErrorCode.CanvasCantRemoveUsedImageWidget, "Cannot delete image widget as it's used");
             }
 
             await DeviceImagesDatabaseService.DeleteImageAsync(databaseContext, null, contentId).ConfigureAwait(false);
@@ -175,14 +175,14 @@ namespace Dratavo.Connect.ManagementServer.Services
             // same log message.
             if (canvas == null)
             {
-                var exception = new EntityNotFoundException(ErrorCode.PROP_ERROR_IMAGE_WIDGET_UPLOAD_CANVAS_NOT_FOUND, canvasId);
+                var exception = new EntityNotFoundException(ErrorCode.CanvasNotFound, canvasId);
                 Log.Error(exception, "Dashboard image widget upload failed");
                 throw exception;
             }
 
             if (canvas.CanvasType != CanvasType.Dashboard)
             {
-                var exception = new EntityNotFoundException(ErrorCode.PROP_ERROR_IMAGE_WIDGET_UPLOAD_CANVAS_NOT_FOUND_OR_NOT_HAVING_DASHBOARD_TYPE, canvasId);
+                var exception = new EntityNotFoundException(ErrorCode.CanvasNotOfRequestedType, canvasId);
                 Log.Error(exception, "Dashboard image widget upload failed");
                 throw exception;
             }
@@ -197,7 +197,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             if (!Guid.TryParse(contentId, out var imageId))
             {
                 Log.Error("Content id: {ContentId} has invalid format", contentId);
-                throw new InvalidArgumentException(ErrorCode.CORE_ERROR_CONTENT_ID_INVALID_FORMAT, "ContentId", "ContentId has invalid format");
+                throw new InvalidArgumentException(ErrorCode.CanvasInvalidContentId, "ContentId", "ContentId has invalid format");
             }
 
             return imageId;
@@ -210,7 +210,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             if (!CanvasUtilities.GetCanvasContentIds(canvas.JsonBlob, CanvasType.Dashboard).Contains(contentId))
             {
                 Log.Error("Image does not belong to dashboard canvas. CanvasId: {CanvasId}; ContentId: {ContentId}", canvas.Id, contentId);
-                throw new InvalidArgumentException(ErrorCode.CORE_ERROR_CONTENT_ID_INVALID_FORMAT, "ContentId", "ContentId has invalid format");
+                throw new InvalidArgumentException(ErrorCode.CanvasInvalidContentId, "ContentId", "ContentId has invalid format");
             }
         }
     }

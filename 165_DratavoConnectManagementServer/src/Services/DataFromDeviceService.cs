@@ -161,7 +161,7 @@ public class DataFromDeviceService : IDataFromDeviceService
         // delete needs that token.
         if (itemToDelete == null || fileStoreToken == null)
         {
-            throw new EntityNotFoundException(ErrorCode.MSDataFromDeviceIdNotFound, dataFromDeviceId);
+            throw new EntityNotFoundException(ErrorCode.NotFoundDataFromDevice, dataFromDeviceId);
         }
 
         var cancellationTokenSource = new CancellationTokenSource();
@@ -216,15 +216,15 @@ public class DataFromDeviceService : IDataFromDeviceService
         DataFromDevice? dataFromDevice = await dataFromDeviceDatabaseService.GetByIdAsync(dBContext, emailDataFromDeviceView.Id);
         if (dataFromDevice == null)
         {
-            throw new EntityNotFoundException(ErrorCode.MSDataFromDeviceIdNotFound, emailDataFromDeviceView.Id);
+            throw new EntityNotFoundException(ErrorCode.NotFoundDataFromDevice, emailDataFromDeviceView.Id);
         }
 
         // Only an absolute URL can be downloaded. The browser is notified before the exception is
         // thrown, so the user sees the failure either way.
         if (!Uri.TryCreate(dataFromDevice.FileStoreLocation, UriKind.Absolute, out _))
         {
-            browserNotificationService.SendSimpleNotification(BrowserNotificationType.EmailAttachmentGenerateAndSendError);
-            throw new InvalidArgumentException(ErrorCode.MSAttachmentFileDownloadException,"File url is not valid");
+            browserNotificationService.SendSimpleNotification(BrowserNotificationType.EmailDataFromDeviceFailed);
+            throw new InvalidArgumentException(ErrorCode.FailedToDownloadFileFromFileStore,"File url is not valid");
         }
 
         Dictionary<string, Stream?> streams = new();
@@ -249,7 +249,7 @@ public class DataFromDeviceService : IDataFromDeviceService
             if (await emailService.SendEmailSynchronouslyAsync(emailDataFromDeviceView.EmailRecipients, emailDataFromDeviceView.EmailSubject, emailDataFromDeviceView.EmailBody,
                                                                streams))
             {
-                browserNotificationService.SendSimpleNotification(BrowserNotificationType.EmailAttachmentSentSuccess);
+                browserNotificationService.SendSimpleNotification(BrowserNotificationType.EmailDataFromDeviceSuccess);
                 return;
             }
         }
@@ -258,7 +258,7 @@ public class DataFromDeviceService : IDataFromDeviceService
             // Any failure while downloading, compressing or sending is logged and turned into a
             // browser error notification. It is not rethrown to the caller.
             Log.Error(e, "Error sending file via email.");
-            browserNotificationService.SendSimpleNotification(BrowserNotificationType.EmailAttachmentGenerateAndSendError);
+            browserNotificationService.SendSimpleNotification(BrowserNotificationType.EmailDataFromDeviceFailed);
             return;
         }
         finally

@@ -142,7 +142,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             // it.
             if (newApprovedDevicesCount > license.DeviceLimit)
             {
-                throw new InvalidStateException(ErrorCode.DeviceLimitReached, "Device limit reached.");
+                throw new InvalidStateException(ErrorCode.LicenseDeviceLimitReached, "Device limit reached.");
             }
 
             // Every id is validated before any state changes, so one unknown id rejects the whole
@@ -183,11 +183,11 @@ namespace Dratavo.Connect.ManagementServer.Services
                 var deviceType = deviceDeviceTypeMap[deviceId];
                 var runRuleRequest = new RuleFilters
                 {
-                    eventId = EnrollmentRuleTriggerType.DeviceEnrollment.ToString(),
+                    eventId = EnrollmentRuleTriggerType.OnDeviceEnrolled.ToString(),
                     eventDeviceTypeIds = { deviceType },
                     deviceIds = new List<int> { deviceId },
                     deviceTypeId = { deviceType },
-                    initiator = new RuleRunInitiator(RunRuleReason.DeviceEnrollmentRun)
+                    initiator = new RuleRunInitiator(RunRuleReason.DeviceApproved)
                 };
                 // Parent device types are added so rules defined on a base type also fire for
                 // enrollments of derived types.
@@ -243,11 +243,11 @@ namespace Dratavo.Connect.ManagementServer.Services
                 var deviceType = deviceDeviceTypeMap[deviceId];
                 var runRuleRequest = new RuleFilters
                 {
-                    eventId = EnrollmentRuleTriggerType.DeviceEnrollment.ToString(),
+                    eventId = EnrollmentRuleTriggerType.OnDeviceEnrolled.ToString(),
                     eventDeviceTypeIds = { deviceType },
                     deviceIds = new List<int> { deviceId },
                     deviceTypeId = { deviceType },
-                    initiator = new RuleRunInitiator(RunRuleReason.DeviceEnrollmentRun)
+                    initiator = new RuleRunInitiator(RunRuleReason.DeviceApproved)
                 };
                 runRuleRequest.deviceTypeId.AddRange(DeviceTypesInMemoryService.GetParentTypeIds(deviceType));
                 await RulesService2.RunRulesAsync(runRuleRequest);
@@ -272,7 +272,7 @@ namespace Dratavo.Connect.ManagementServer.Services
                 // Ensure deviceId exists
                 if (!cacheManagerDevice.GetDeviceExists(deviceId))
                 {
-                    throw new EntityNotFoundException(ErrorCode.InvalidDeviceId, deviceId, $"Invalid device id '{deviceId}'");
+                    throw new EntityNotFoundException(ErrorCode.NotFoundDevice, deviceId, $"Invalid device id '{deviceId}'");
                 }
             }
 
@@ -286,7 +286,7 @@ namespace Dratavo.Connect.ManagementServer.Services
                 if (cacheManagerDevice.GetApproved(deviceId) && !cacheManagerDevice.GetDeleted(deviceId))
                 {
                     // Throw if device is already approved unless the device is deleted (Undelete case)
-                    throw new InvalidStateException(ErrorCode.AttemptToApproveApprovedDevice);
+                    throw new InvalidStateException(ErrorCode.DeviceApprovalAlreadyApprovedError);
                 }
                 cacheManagerDevice.UpdateDeviceState(
                     deviceId,
@@ -386,11 +386,11 @@ namespace Dratavo.Connect.ManagementServer.Services
             }
 
             // browser
-            if (notificationActions.Contains(LicenseNotificationTypeEnum.BrowserNotification))
+            if (notificationActions.Contains(LicenseNotificationTypeEnum.Alert))
             {
                 Log.Debug("Alert license notification being sent");
                 BrowserNotificationService.SendLicenseThresholdBreachNotification(
-                    browserNotificationType: BrowserNotificationType.LicenseThresholdExceeded,
+                    browserNotificationType: BrowserNotificationType.LicenseNotificationThreshold,
                     licenseDeviceLimit: licenseInfo.DeviceLimit,
                     devicesRemainingThreshold: licenseNotificationConfigView.DevicesRemainingThreshold,
                     remainingDeviceCount: approvedDeviceCount);
@@ -421,7 +421,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             }
 
             // email
-            if (notificationActions.Contains(LicenseNotificationTypeEnum.Email))
+            if (notificationActions.Contains(LicenseNotificationTypeEnum.Mail))
             {
                 try
                 {

@@ -136,7 +136,7 @@ namespace Dratavo.Connect.ManagementServer.Services
         {
             if (deviceGroupView is null)
             {
-                throw new InvalidArgumentException(WebEntities.ErrorCode.ModelMissingValue, nameof(deviceGroupView));
+                throw new InvalidArgumentException(WebEntities.ErrorCode.NullInput, nameof(deviceGroupView));
             }
 
             ValidateGroupAccessPermissions(dbContext, groupId);
@@ -196,7 +196,7 @@ namespace Dratavo.Connect.ManagementServer.Services
         {
             if (deviceIds is null)
             {
-                throw new InvalidArgumentException(WebEntities.ErrorCode.ModelMissingValue, nameof(deviceIds));
+                throw new InvalidArgumentException(WebEntities.ErrorCode.NullInput, nameof(deviceIds));
             }
 
             var result = new DeviceGroupResultDto();
@@ -218,7 +218,7 @@ namespace Dratavo.Connect.ManagementServer.Services
                     if (throwException)
                     {
                         var deviceIdsString = string.Join(',', deviceIdsAlreadyInGroupTree);
-                        throw new InvalidStateException(WebEntities.ErrorCode.DeviceAlreadyInGroup, $"Devices '{deviceIdsString}' in tree of group '{groupId}'");
+                        throw new InvalidStateException(WebEntities.ErrorCode.DeviceGroupDeviceAlreadyExistsInGroupTreeError, $"Devices '{deviceIdsString}' in tree of group '{groupId}'");
                     }
                 }
             }
@@ -278,7 +278,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             {
                 var invalidDeviceIdJoined = invalidDeviceIds.ToCommaSeparated();
                 Log.Error("Add devices to group failed because device ids '{InvalidDeviceIdJoined}' are not found", invalidDeviceIdJoined);
-                throw new InvalidArgumentException(WebEntities.ErrorCode.ModelValidationError, nameof(deviceIds), $"Invalid device ids '{invalidDeviceIdJoined}'");
+                throw new InvalidArgumentException(WebEntities.ErrorCode.NotFoundDevice, nameof(deviceIds), $"Invalid device ids '{invalidDeviceIdJoined}'");
             }
 
             return (validDeviceIds, invalidDeviceIds);
@@ -288,7 +288,7 @@ namespace Dratavo.Connect.ManagementServer.Services
         {
             if (deviceIds is null)
             {
-                throw new InvalidArgumentException(WebEntities.ErrorCode.ModelMissingValue, nameof(deviceIds));
+                throw new InvalidArgumentException(WebEntities.ErrorCode.NullInput, nameof(deviceIds));
             }
 
             var group = GetGroupById(groupId);
@@ -302,7 +302,7 @@ namespace Dratavo.Connect.ManagementServer.Services
                 var notInGroupIdsString = string.Join(',', notInGroupIds);
                 var errorMessage = $"Fail to remove devices from the group. Devices {notInGroupIdsString} are not in the group {groupId}";
                 Log.Error(errorMessage);
-                throw new InvalidStateException(WebEntities.ErrorCode.DeviceNotInGroup, errorMessage);
+                throw new InvalidStateException(WebEntities.ErrorCode.DeviceGroupDeviceDoesNotExistInGroupError, errorMessage);
             }
 
             ValidateGroupAccessPermissions(context, groupId);
@@ -354,7 +354,7 @@ namespace Dratavo.Connect.ManagementServer.Services
         {
             ValidateDeviceDragDropView(deviceDragDropView);
 
-            var result = DevicesDragDropOption.Any;
+            var result = DevicesDragDropOption.Both;
             foreach (var dragDevicesFromGroupView in deviceDragDropView.DragDevicesFromGroupViews)
             {
                 var resultForSelection = CheckDragAndDropDevicesToGroupOption(dbContext, dragDevicesFromGroupView.DeviceIds, dragDevicesFromGroupView.FromGroupId, deviceDragDropView.ToGroupId);
@@ -368,26 +368,26 @@ namespace Dratavo.Connect.ManagementServer.Services
         {
             if (!DeviceExistsInGroup(dbContext, deviceId, fromGroup.Id))
             {
-                throw new InvalidStateException(WebEntities.ErrorCode.DeviceNotInGroup);
+                throw new InvalidStateException(WebEntities.ErrorCode.DeviceGroupDeviceDoesNotExistInGroupError);
             }
 
             if (similarNodes(fromGroup, toGroup))
             {
-                return DevicesDragDropOption.NothingToDo;
+                return DevicesDragDropOption.None;
             }
 
             if (NodesAreInTheSameGroupTree(fromGroup.Id, toGroup.Id))
             {
-                return DevicesDragDropOption.ValidationFail;
+                return DevicesDragDropOption.None;
             }
 
             var deviceIds = GetDeviceIdsAlreadyInGroupTree(new List<int> { deviceId }, toGroup.Id);
             if (deviceIds.Count != 0)
             {
-                return DevicesDragDropOption.NothingToDo;
+                return DevicesDragDropOption.None;
             }
 
-            return DevicesDragDropOption.Any;
+            return DevicesDragDropOption.Both;
 
             static bool similarNodes(IDeviceGroup fromGroup, IDeviceGroup toGroup)
                 => fromGroup.Id == toGroup.Id;
@@ -407,7 +407,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             var deviceIds = deviceDragDropView.DragDevicesFromGroupViews.SelectMany(c => c.DeviceIds).Distinct().ToList();
             if (CacheManagerDeviceGroup.GetDeviceIdsByGroupId(deviceDragDropView.ToGroupId).Any(x => deviceIds.Contains(x)))
             {
-                throw new InvalidStateException(WebEntities.ErrorCode.DeviceAlreadyInGroup);
+                throw new InvalidStateException(WebEntities.ErrorCode.DeviceGroupDeviceAlreadyExistsInGroupTreeError);
             }
 
             foreach (var item in deviceDragDropView.DragDevicesFromGroupViews)
@@ -415,7 +415,7 @@ namespace Dratavo.Connect.ManagementServer.Services
                 var idsInGroups = CacheManagerDeviceGroup.GetDeviceIdsByGroupId(item.FromGroupId);
                 if (item.DeviceIds.Any(x => !idsInGroups.Contains(x)))
                 {
-                    throw new InvalidStateException(WebEntities.ErrorCode.DeviceNotInGroup);
+                    throw new InvalidStateException(WebEntities.ErrorCode.DeviceGroupDeviceDoesNotExistInGroupError);
                 }
             }
 
@@ -527,7 +527,7 @@ namespace Dratavo.Connect.ManagementServer.Services
                 if (duplicates.Any())
                 {
                     var deviceIdsString = string.Join(',', duplicates);
-                    throw new InvalidStateException(WebEntities.ErrorCode.DeviceAlreadyInGroup, $"Devices '{deviceIdsString}' in tree of group '{toGroupId}'");
+                    throw new InvalidStateException(WebEntities.ErrorCode.DeviceGroupDeviceAlreadyExistsInGroupTreeError, $"Devices '{deviceIdsString}' in tree of group '{toGroupId}'");
                 }
             }
 
@@ -541,7 +541,7 @@ namespace Dratavo.Connect.ManagementServer.Services
         {
             if (fromGroupId == toGroupId)
             {
-                throw new InvalidArgumentException(WebEntities.ErrorCode.FieldInvalid, nameof(fromGroupId));
+                throw new InvalidArgumentException(WebEntities.ErrorCode.DeviceGroupSourceGroupIsSameAsTargetGroup, nameof(fromGroupId));
             }
 
             var deviceIds = GetDeviceIdsInGroupPermissionsFiltered(context, fromGroupId).ToList();
@@ -561,7 +561,7 @@ namespace Dratavo.Connect.ManagementServer.Services
         {
             if (groupIds is null)
             {
-                throw new InvalidArgumentException(WebEntities.ErrorCode.ModelMissingValue, nameof(groupIds));
+                throw new InvalidArgumentException(WebEntities.ErrorCode.NullInput, nameof(groupIds));
             }
 
             if (groupIds.Count == 0)
@@ -633,7 +633,7 @@ namespace Dratavo.Connect.ManagementServer.Services
 
             if (!CacheManagerDeviceGroup.IsGroupNameUnique(group.GroupName, parentGroupId))
             {
-                throw new InvalidStateException(WebEntities.ErrorCode.DuplicateGroupName);
+                throw new InvalidStateException(WebEntities.ErrorCode.DeviceGroupDuplicateName);
             }
         }
 
@@ -660,13 +660,13 @@ namespace Dratavo.Connect.ManagementServer.Services
         {
             if (deviceIds is null)
             {
-                throw new InvalidArgumentException(WebEntities.ErrorCode.ModelMissingValue, nameof(deviceIds));
+                throw new InvalidArgumentException(WebEntities.ErrorCode.NullInput, nameof(deviceIds));
             }
 
             var fromGroup = GetGroupById(fromGroupId);
             var toGroup = GetGroupById(toGroupId);
 
-            var result = DevicesDragDropOption.Any;
+            var result = DevicesDragDropOption.Both;
             foreach (var deviceId in deviceIds)
             {
                 var deviceToGroupDragDrop = CheckDragAndDropDeviceToGroupOption(dbContext, deviceId, fromGroup, toGroup);
@@ -680,14 +680,14 @@ namespace Dratavo.Connect.ManagementServer.Services
         {
             if (deviceDragDropView?.DragDevicesFromGroupViews is null || deviceDragDropView.DragDevicesFromGroupViews.Count <= 0)
             {
-                throw new InvalidArgumentException(WebEntities.ErrorCode.GroupMappingParametersConflicted, nameof(deviceDragDropView));
+                throw new InvalidArgumentException(WebEntities.ErrorCode.DeviceDragDropViewNullOrNotComplete, nameof(deviceDragDropView));
             }
             foreach (var dragDevicesFromGroupView in deviceDragDropView.DragDevicesFromGroupViews)
             {
                 if (dragDevicesFromGroupView.FromGroupId == deviceDragDropView.ToGroupId)
                 {
                     Log.Debug("Cannot move devices {DeviceIds} as they have same source and target group id {ToGroupId}", dragDevicesFromGroupView.DeviceIds, deviceDragDropView.ToGroupId);
-                    throw new InvalidArgumentException(WebEntities.ErrorCode.AreObjectsTheSame, nameof(deviceDragDropView));
+                    throw new InvalidArgumentException(WebEntities.ErrorCode.DeviceGroupSourceGroupIsSameAsTargetGroup, nameof(deviceDragDropView));
                 }
             }
         }
@@ -746,11 +746,11 @@ namespace Dratavo.Connect.ManagementServer.Services
         {
             if (string.IsNullOrWhiteSpace(groupName))
             {
-                throw new InvalidArgumentException(WebEntities.ErrorCode.GroupMappingDestinationGroupInvalid, nameof(groupName));
+                throw new InvalidArgumentException(WebEntities.ErrorCode.DeviceGroupNullGroupName, nameof(groupName));
             }
             if (groupName.Length > GroupNameMaxSize)
             {
-                throw new InvalidArgumentException(WebEntities.ErrorCode.FieldLongerThanMaximum, nameof(groupName));
+                throw new InvalidArgumentException(WebEntities.ErrorCode.DeviceGroupInvalidGroupName, nameof(groupName));
             }
         }
 

@@ -121,7 +121,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             DeviceType deviceType = DeviceTypesInMemoryService.FindById(deviceTypeId, false);
             if (deviceType == null)
             {
-                throw new EntityNotFoundException(ErrorCode.None, deviceTypeId, $"Invalid device type id '{deviceTypeId}'");
+                throw new EntityNotFoundException(ErrorCode.NotFoundDeviceType, deviceTypeId, $"Invalid device type id '{deviceTypeId}'");
             }
 
             return new ProfileRepresentationView(DeviceTypesInMemoryService.GetDeviceTypeProfile(deviceTypeId, false));
@@ -174,7 +174,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             string queryKey;
             if (!string.IsNullOrEmpty(query))
             {
-                (queryKey, queryParameter) = PaginationExtensions.ParseQueryParameter(query, ErrorCode.QueryParameterNotFound);
+                (queryKey, queryParameter) = PaginationExtensions.ParseQueryParameter(query, ErrorCode.InvalidQueryParamter);
             }
             else
             {
@@ -189,7 +189,7 @@ namespace Dratavo.Connect.ManagementServer.Services
         {
             if (deviceTypeIds == null)
             {
-                throw new InvalidArgumentException(ErrorCode.ObjectNullReference, "deviceTypeIds");
+                throw new InvalidArgumentException(ErrorCode.NullInput, "deviceTypeIds");
             }
 
             var listDeviceTypeIds = deviceTypeIds.Distinct();
@@ -208,7 +208,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             var deviceType = DeviceTypesInMemoryService.FindById(deviceTypeId, false);
             if (deviceType == null)
             {
-                throw new EntityNotFoundException(ErrorCode.None, deviceTypeId, $"Invalid device type id '{deviceTypeId}'");
+                throw new EntityNotFoundException(ErrorCode.NotFoundDeviceType, deviceTypeId, $"Invalid device type id '{deviceTypeId}'");
             }
 
             var profile = ProfileAndStateParserService.GetProfile(deviceType);
@@ -268,7 +268,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             {
                 var nonExistingDeviceTypes = deviceTypeIds.Except(deviceTypes.Select(dt => dt.Id)).ToList();
                 var idsAsString = string.Join(", ", nonExistingDeviceTypes);
-                throw new EntityNotFoundException(ErrorCode.None, idsAsString, "Invalid device type ids '" + idsAsString + "'");
+                throw new EntityNotFoundException(ErrorCode.NotFoundDeviceType, idsAsString, "Invalid device type ids '" + idsAsString + "'");
             }
             
             var deviceTypeIdSet = deviceTypeIds.ToHashSet();
@@ -291,7 +291,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             if (!deviceTypeIdSet.SetEquals(deviceTypesToUpdate.Select(t => t.Id)))
             {
                 int notFoundId = deviceTypesToUpdate.Count <= deviceTypeIdSet.Count ? deviceTypeIdSet.Except(deviceTypesToUpdate.Select(t => t.Id)).First() : deviceTypesToUpdate.Select(t => t.Id).Except(deviceTypeIdSet).First();
-                throw new CacheCorruptException(ErrorCode.DeviceTypeCacheCorrupt, $"Invalid device type id '{notFoundId}'");
+                throw new CacheCorruptException(ErrorCode.DeviceTypeCacheCorruption, $"Invalid device type id '{notFoundId}'");
             }
             
             if (toDeactivate)
@@ -299,7 +299,7 @@ namespace Dratavo.Connect.ManagementServer.Services
                 if (DevicesDatabaseService.HasAnyDevicesForDeviceTypeIds(context, deviceTypeIdSet))
                 {
                     Log.Error("Deactivating device type is failed. Devices exist belongs to the device types {DeviceTypeIdSet}", deviceTypeIdSet);
-                    throw new InvalidStateException(ErrorCode.DevicesExistBelongsToDeviceType);
+                    throw new InvalidStateException(ErrorCode.DeviceTypeHasExistingDevices);
                 }
 
                 var query = new RuleQuery();
@@ -308,7 +308,7 @@ namespace Dratavo.Connect.ManagementServer.Services
                 if ((await RulesService2.QueryRules(context, null, query)).Any())
                 {
                     Log.Error("Deactivating device type failed. Device type is used in rules");
-                    throw new InvalidStateException(ErrorCode.DeviceTypeIsUsedInRule);
+                    throw new InvalidStateException(ErrorCode.DeviceTypeExistsInRules);
                 }
             }
             else
@@ -346,7 +346,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             if (request == null || !request.HasFormContentType)
             {
                 Log.Error("Received invalid upload request");
-                throw new InvalidArgumentException(ErrorCode.UploadedFileInvalid, "Request does not contain multipart/form-data");
+                throw new InvalidArgumentException(ErrorCode.InvalidUploadZipFile, "Request does not contain multipart/form-data");
             }
             ValidateSessionId(sessionId);
             //sweep through the incoming files extract all the zip
@@ -374,7 +374,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             if (!string.IsNullOrEmpty(activeSession))
             {
                 Log.Error("Install session is in progress");
-                throw new InvalidArgumentException(ErrorCode.DtdInstallSessionInProgress, "Session is in progress");
+                throw new InvalidArgumentException(ErrorCode.SessionIsInprogress, "Session is in progress");
             }
 
             ValidateSessionId(sessionId);
@@ -387,7 +387,7 @@ namespace Dratavo.Connect.ManagementServer.Services
                 if (!Directory.Exists(extractedFolder))
                 {
                     Log.Error("Session folder to install DTD does not exist: {SessionFolderName}", extractedFolder);
-                    throw new InvalidArgumentException(ErrorCode.DtdInstallSessionFolderNotFound, "Session folder to install DTD does not exist");
+                    throw new InvalidArgumentException(ErrorCode.FolderNotFound, "Session folder to install DTD does not exist");
                 }
 
                 await ValidateDeviceDefinitionFilesAsync(sessionId).ConfigureAwait(false);
@@ -434,7 +434,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             if (!string.IsNullOrEmpty(activeSession) && activeSession == sessionId)
             {
                 Log.Error("Install {SessionId} session is in progress", sessionId);
-                throw new InvalidArgumentException(ErrorCode.DtdInstallSessionInProgress, "Session is in progress");
+                throw new InvalidArgumentException(ErrorCode.SessionIsInprogress, "Session is in progress");
             }
             ValidateSessionId(sessionId);
             string sessionFolder = LocalSettings.Paths.GetPathDtdExtract(sessionId);
@@ -442,7 +442,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             {
                 activeSession = string.Empty;
                 Log.Error("Session folder to install DTD does not exist");
-                throw new InvalidArgumentException(ErrorCode.DtdInstallSessionFolderNotFound, "Session folder to install DTD does not exist");
+                throw new InvalidArgumentException(ErrorCode.FolderNotFound, "Session folder to install DTD does not exist");
             }
 
             //delete the extracted session
@@ -543,7 +543,7 @@ dtdPackageDescriptor.Version, bytes.Length);
             catch (Exception ex)
             {
                 Log.Error("Could not copy the zip file due to {EMessage}", ex.Message);
-                throw new FailedOperationException(ErrorCode.DtdUploadFailure);
+                throw new FailedOperationException(ErrorCode.CopyZipFileFailed);
             }
         }
 
@@ -563,9 +563,9 @@ dtdPackageDescriptor.Version, bytes.Length);
             // extract to session folder
             sw = Stopwatch.StartNew();
             using var stream = new MemoryStream(package.ZipFile);
-            var fileMissingException = new FailedOperationException(ErrorCode.DtdDownloadFileExtractFailed);
-            var semanticModelException = new InvalidArgumentException(ErrorCode.SemanticModelMissingInPackage, "Uploaded zip file does not contain semantic models");
-            var protocolDefinitionException = new InvalidArgumentException(ErrorCode.ProtocolDefinitionMissingInPackage, "Uploaded zip file does not contain protocol definitions");
+            var fileMissingException = new FailedOperationException(ErrorCode.ExtractZipFolderFailed);
+            var semanticModelException = new InvalidArgumentException(ErrorCode.ZipFileWithoutSemanticModels, "Uploaded zip file does not contain semantic models");
+            var protocolDefinitionException = new InvalidArgumentException(ErrorCode.ZipFileWithoutProtocolDefinition, "Uploaded zip file does not contain protocol definitions");
             
             await DtdPackageUtilities
                 .ExtractFromDtdZipAsync(stream, sessionId, fileMissingException, semanticModelException, protocolDefinitionException)
@@ -590,19 +590,19 @@ dtdPackageDescriptor.Version, bytes.Length);
                 if (index == -1)
                 {
                     Log.Error("Uploaded file does not contain an extension");
-                    throw new InvalidArgumentException(ErrorCode.UploadedFileInvalid, "Uploaded file does not contain an extension");
+                    throw new InvalidArgumentException(ErrorCode.InvalidUploadZipFile, "Uploaded file does not contain an extension");
                 }
 
                 if (!fileName.Substring(index + 1, fileName.Length - index - 1).ToLower().Equals("zip") || !file.ContentType.Contains("zip"))
                 {
                     Log.Error("Uploaded file is not a valid zip file");
-                    throw new InvalidArgumentException(ErrorCode.UploadedFileInvalid, "Uploaded file is not a valid zip file");
+                    throw new InvalidArgumentException(ErrorCode.InvalidUploadZipFile, "Uploaded file is not a valid zip file");
                 }
 
                 using Stream source = file.OpenReadStream();
-                var fileMissingException = new FailedOperationException(ErrorCode.DtdDownloadFileExtractFailed);
-                var semanticModelException = new InvalidArgumentException(ErrorCode.SemanticModelMissingInPackage, "Uploaded zip file does not contain semantic models");
-                var protocolDefinitionException = new InvalidArgumentException(ErrorCode.ProtocolDefinitionMissingInPackage, "Uploaded zip file does not contain protocol definitions");
+                var fileMissingException = new FailedOperationException(ErrorCode.ExtractZipFolderFailed);
+                var semanticModelException = new InvalidArgumentException(ErrorCode.ZipFileWithoutSemanticModels, "Uploaded zip file does not contain semantic models");
+                var protocolDefinitionException = new InvalidArgumentException(ErrorCode.ZipFileWithoutProtocolDefinition, "Uploaded zip file does not contain protocol definitions");
                 // Extracting the Zip Files for the List of Sub Folders
                 await DtdPackageUtilities.ExtractFromDtdZipAsync(source, sessionId, fileMissingException, semanticModelException, protocolDefinitionException).ConfigureAwait(false);
                 string extractedVersion = DtdPackageUtilities.GetVersionFromFileName(fileName);
@@ -655,7 +655,7 @@ dtdPackageDescriptor.Version, bytes.Length);
 
                 if (!skipThrowException)
                 {
-                    throw new FailedOperationException(ErrorCode.DtdSessionFolderDeleteFailed);
+                    throw new FailedOperationException(ErrorCode.ExistingDTDFolderDeletionFailure);
                 }
             }
         }
@@ -682,7 +682,7 @@ dtdPackageDescriptor.Version, bytes.Length);
             catch (Exception ex)
             {
                 Log.Error("Could not create path for DeviceTypeDefinitions due to {EMessage}", ex.Message);
-                throw new FailedOperationException(ErrorCode.CreateDtdDirectoryFailed);
+                throw new FailedOperationException(ErrorCode.DeviceTypeDefinitionsDirectoryCreationFailed);
             }
         }
 
@@ -712,7 +712,7 @@ dtdPackageDescriptor.Version, bytes.Length);
             catch (Exception ex)
             {
                 Log.Error("Could not extract the zip folder due to {ExMessage}", ex.Message);
-                throw new FailedOperationException(ErrorCode.DtdDownloadFileExtractFailed);
+                throw new FailedOperationException(ErrorCode.ExtractZipFolderFailed);
             }
             var intermediateFiles = Directory.GetFiles(targetFolder, "*.*", SearchOption.AllDirectories);
             if (intermediateFiles.Length != 0)
@@ -727,12 +727,12 @@ dtdPackageDescriptor.Version, bytes.Length);
                 string semanticModelPath = LocalSettings.Paths.GetPathSemanticModels(sessionId);
                 if (targetFolder.Contains(semanticModelPath))
                 {
-                    throw new InvalidArgumentException(ErrorCode.SemanticModelMissingInPackage, "Uploaded zip file does not contain semantic models");
+                    throw new InvalidArgumentException(ErrorCode.ZipFileWithoutSemanticModels, "Uploaded zip file does not contain semantic models");
                 }
 
                 if (targetFolder.Contains(protocolDefPath))
                 {
-                    throw new InvalidArgumentException(ErrorCode.ProtocolDefinitionMissingInPackage, "Uploaded zip file does not contain protocol definitions");
+                    throw new InvalidArgumentException(ErrorCode.ZipFileWithoutProtocolDefinition, "Uploaded zip file does not contain protocol definitions");
                 }
             }
 
@@ -771,7 +771,7 @@ dtdPackageDescriptor.Version, bytes.Length);
             if (!Directory.Exists(sourceDir) & isMandatory)
             {
                 Log.Error("Can not find {SourceDir} folder", sourceDir);
-                throw new InvalidArgumentException(ErrorCode.DtdInstallSessionFolderNotFound, sourceDir + " folder not found");
+                throw new InvalidArgumentException(ErrorCode.FolderNotFound, sourceDir + " folder not found");
             }
 
             var sourceDirectoryInfo = new DirectoryInfo(sourceDir);
@@ -807,7 +807,7 @@ dtdPackageDescriptor.Version, bytes.Length);
                 catch (Exception ex)
                 {
                     Log.Error(ex, "File operation error during the installation of DTD");
-                    throw new FailedOperationException(ErrorCode.DtdInstallFailed, "File operation error during the installation of DTD");
+                    throw new FailedOperationException(ErrorCode.FailedFileOperation, "File operation error during the installation of DTD");
                 }
             }
 
@@ -869,13 +869,13 @@ dtdPackageDescriptor.Version, bytes.Length);
             if (!Directory.Exists(pdPath))
             {
                 Log.Error("Protocol definition directory does not exists");
-                throw new InvalidArgumentException(ErrorCode.InvalidProtocolDefinitons, "Protocol definition directory does not exists");
+                throw new InvalidArgumentException(ErrorCode.InvalidProtocolDefinition, "Protocol definition directory does not exists");
             }
 
             if (!ProtocolDefinitionService.LoadProtocolDefinitionFromFile(pdPath, "*.def", SearchOption.AllDirectories, semanticEngine))
             {
                 Log.Error("Invalid Protocol Definitions");
-                throw new InvalidArgumentException(ErrorCode.InvalidProtocolDefinitons, "Invalid Protocol Definitions");
+                throw new InvalidArgumentException(ErrorCode.InvalidProtocolDefinition, "Invalid Protocol Definitions");
             }
         }
 
@@ -893,7 +893,7 @@ dtdPackageDescriptor.Version, bytes.Length);
             if (!Directory.Exists(uploadedCertifiedDevicesFilePath))
             {
                 Log.Error("Certified Devices directory does not exist");
-                throw new InvalidArgumentException(ErrorCode.CertifiedDevicesDirectoryNotFound, "Certified Devices directory does not exists");
+                throw new InvalidArgumentException(ErrorCode.FolderNotFound, "Certified Devices directory does not exists");
             }
 
             string filePath = Path.Combine(uploadedCertifiedDevicesFilePath, new FileInfo(MSParameterInfo.CertifiedDevicesFile).Name);
@@ -1116,7 +1116,7 @@ dtdPackageDescriptor.Version, bytes.Length);
             {
                 Log.Debug("Protocol ids that are added to protocol definitions:{DiffProtocolId}", diffProtocolId);
                 TypesUpdateDiffView typesUpdateDiffView = new(diffProtocolId, uploadedProtocolTransactionList.Find(x => x.Id == diffProtocolId).Name,
-                    TypesUpdateResult.Added);
+                    TypesUpdateResult.New);
                 typesUpdateResult.Add(typesUpdateDiffView);
             }
 
@@ -1138,7 +1138,7 @@ dtdPackageDescriptor.Version, bytes.Length);
             {
                 Log.Debug("Semantic device ids that are added in semantic models:{DiffSemanticId}", diffSemanticId);
                 TypesUpdateDiffView typesUpdateDiffView = new(diffSemanticId, uploadedSemanticList.Find(x => x.Id == diffSemanticId).Name,
-                    TypesUpdateResult.Added);
+                    TypesUpdateResult.New);
                 typesUpdateResult.Add(typesUpdateDiffView);
             }
 
@@ -1164,7 +1164,7 @@ dtdPackageDescriptor.Version, bytes.Length);
                 var deviceType = DeviceTypesInMemoryService.FindByInternalId(diffUploadedCertifiedDeviceId);
                 if (deviceType != null)
                 {
-                    TypesUpdateDiffView typesUpdateDiffView = new(deviceType.InternalId, deviceType.Name, TypesUpdateResult.Added);
+                    TypesUpdateDiffView typesUpdateDiffView = new(deviceType.InternalId, deviceType.Name, TypesUpdateResult.New);
                     typesUpdateResult.Add(typesUpdateDiffView);
                 }
             }
@@ -1301,7 +1301,7 @@ dtdPackageDescriptor.Version, bytes.Length);
                     break;
                 default:
                     Log.Error("Invalid query parameters.");
-                    throw new InvalidArgumentException(ErrorCode.QueryParameterNotFound, "Invalid query parameters.");
+                    throw new InvalidArgumentException(ErrorCode.InvalidQueryParamter, "Invalid query parameters.");
             }
             deviceTypeIds = deviceTypeIds.Intersect(certifiedDeviceTypeIds).ToList();
             foreach (int deviceTypeId in deviceTypeIds)

@@ -187,7 +187,7 @@ namespace Dratavo.Connect.ManagementServer.Services
         {
             // Null or empty input is rejected before any lookup.
             if (deviceIds.IsNullOrEmpty())
-                throw new InvalidArgumentException(ErrorCode.InvalidArgumentList, nameof(deviceIds));
+                throw new InvalidArgumentException(ErrorCode.DeviceNullInputDeviceIds, nameof(deviceIds));
 
             // Duplicates are collapsed, so the found count is compared with the distinct count.
             // Example: ids [5,5,7] need two matching devices.
@@ -197,7 +197,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             {
                 var invalidDeviceIds =
                     string.Join(",", distinctDeviceIds.Except(foundDevices.Select(d => d.Id)));
-                throw new EntityNotFoundException(ErrorCode.InvalidDeviceIds, invalidDeviceIds,
+                throw new EntityNotFoundException(ErrorCode.NotFoundDevice, invalidDeviceIds,
                     $"Invalid device ids '{invalidDeviceIds}'");
             }
 
@@ -205,7 +205,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             // devices are marked.
             if (foundDevices.Any(f => f.Deleted))
             {
-                throw new InvalidStateException(ErrorCode.DevicesNotFoundOrAlreadyInProcessOfDeletion);
+                throw new InvalidStateException(ErrorCode.DeviceDeleteAlreadyDeletedError);
             }
 
             // Throws when any rule or saved report references the devices, so nothing below runs
@@ -237,7 +237,7 @@ namespace Dratavo.Connect.ManagementServer.Services
         public async Task DeleteAllDevicesInGroupAndSubgroupsAsync(ApplicationDbContext context, int groupId)
         {
             if (CacheManager.GetCacheManagerDeviceGroup().GetGroupById(groupId) == null)
-                throw new EntityNotFoundException(ErrorCode.InvalidDeviceGroupId, groupId);
+                throw new EntityNotFoundException(ErrorCode.NotFoundDeviceGroup, groupId);
 
             var deviceIds = CacheManager.GetCacheManagerDeviceGroup().GetDeviceIdsByGroupId(groupId);
             // Fails early on in-use devices. DeleteDevicesAsync repeats the same check.
@@ -276,7 +276,7 @@ namespace Dratavo.Connect.ManagementServer.Services
                     referencingRules.Count, ruleNames);
                 if (throwException)
                 {
-                    throw new InvalidStateException(ErrorCode.DevicesWereUsedByRules,
+                    throw new InvalidStateException(ErrorCode.DeviceDeleteDevicesReferencedInRules,
                         $"{referencingRules.Count} rule(s) referencing devices: {ruleNames}");
                 }
 
@@ -300,7 +300,7 @@ namespace Dratavo.Connect.ManagementServer.Services
                     reportCount, reportNames);
                 if (throwException)
                 {
-                    throw new InvalidStateException(ErrorCode.DevicesWereUsedBySavedReports,
+                    throw new InvalidStateException(ErrorCode.DeviceDeleteDevicesReferencedInReports,
                         $"{reportCount} rule(s) referencing devices: {reportNames}");
                 }
 
@@ -735,14 +735,14 @@ namespace Dratavo.Connect.ManagementServer.Services
             // The name must be non-blank and at most DeviceNameMaxSize characters. It is checked
             // before macro resolution, so a resolved name may be longer.
             if (string.IsNullOrWhiteSpace(device.Name) || device.Name.Length > DeviceNameMaxSize)
-                throw new InvalidArgumentException(ErrorCode.InvalidDeviceName, nameof(device.Name));
+                throw new InvalidArgumentException(ErrorCode.DeviceInvalidInputName, nameof(device.Name));
 
             var cacheManagerDevice = CacheManager.GetCacheManagerDevice();
             if (!cacheManagerDevice.GetDeviceExists(deviceId))
-                throw new EntityNotFoundException(ErrorCode.InvalidDeviceIds, deviceId, $"Invalid device id '{deviceId}'");
+                throw new EntityNotFoundException(ErrorCode.NotFoundDevice, deviceId, $"Invalid device id '{deviceId}'");
 
             if (!UserRolesFilteringHelper.CheckDeviceIdIsAllowed(context, deviceId))
-                throw new UnauthorizedAccessException(ErrorCode.NoPermissionsForAction,
+                throw new UnauthorizedAccessException(ErrorCode.DeviceActionInsufficientUserPermissions,
                     "User does not have sufficient device action permissions to execute action \"Update Device\"");
 
             var userId = UserRolesFilteringHelper.ContextUserId;
@@ -792,7 +792,7 @@ namespace Dratavo.Connect.ManagementServer.Services
         {
             // The whole call is refused if any of the devices is not allowed for the user.
             if (!UserRolesFilteringHelper.CheckDeviceIdsAreAllowed(context, deviceIds))
-                throw new UnauthorizedAccessException(ErrorCode.NoPermissionsForAction,
+                throw new UnauthorizedAccessException(ErrorCode.DeviceActionInsufficientUserPermissions,
                     "User does not have sufficient permissions to get access to the devices");
 
             var ruleQuery = new RuleQuery();
@@ -842,7 +842,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             // Deleted or unknown devices are rejected before any history is read.
             var device = DevicesDatabaseService.FindActiveDeviceById(context, deviceId);
             if (device == null)
-                throw new EntityNotFoundException(ErrorCode.InvalidDeviceIds, deviceId,
+                throw new EntityNotFoundException(ErrorCode.NotFoundDevice, deviceId,
                     $"Invalid device id '{deviceId}'");
 
             var statusFlagHistoryViews = new List<DeviceStatusFlagHistoryView>();
@@ -902,13 +902,13 @@ namespace Dratavo.Connect.ManagementServer.Services
                 catch (Exception ex)
                 {
                     Log.Error(ex, "Failed to read property renderer definitions.");
-                    throw new FailedOperationException(ErrorCode.LoadRendererDefinitionsFailed,
+                    throw new FailedOperationException(ErrorCode.FailedFileOperation,
                         "Failed to read property renderer definitions due to " + ex.Message);
                 }
             }
 
             Log.Error("{XmlDirectory} is not valid directory!", xmlDirectory);
-            throw new InvalidArgumentException(ErrorCode.InvalidRendererDefinitionsDirectory,
+            throw new InvalidArgumentException(ErrorCode.InvalidDirectory,
                 xmlDirectory + " is not valid directory!");
         }
 
@@ -1015,7 +1015,7 @@ namespace Dratavo.Connect.ManagementServer.Services
                     case DataPointSemanticType.DeviceName:
                         name = name == string.Empty ? value : name + "," + value;
                         continue;
-                    case DataPointSemanticType.IpAddress:
+                    case DataPointSemanticType.IPv4:
                         if (GlobalConstants.DefaultIpAddressList.Contains(value) ||
                             ipAddress.Split(',').Contains(value))
                             continue;
@@ -1031,7 +1031,7 @@ namespace Dratavo.Connect.ManagementServer.Services
                     case DataPointSemanticType.MEID:
                         meId = meId == string.Empty ? value : meId + "," + value;
                         continue;
-                    case DataPointSemanticType.ModelName:
+                    case DataPointSemanticType.HardwareModel:
                         model = model == string.Empty ? value : model + "," + value;
                         continue;
                     case DataPointSemanticType.UDID:
@@ -1197,7 +1197,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             if (!deleteResult.Success)
             {
                 Log.Error("Invalid device ids in trying to hard delete the device: {ToCommaSeparated}", distinctDeviceIds.ToCommaSeparated());
-                throw new InvalidArgumentException(ErrorCode.InvalidDeviceIds, nameof(deviceIds));
+                throw new InvalidArgumentException(ErrorCode.NotFoundDevice, nameof(deviceIds));
             }
 
             var deletedDevices = deleteResult.DeletedDevices.ToArray();
@@ -1243,7 +1243,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             var device = DevicesDatabaseService.FindActiveDeviceById(context, deviceId);
             if (device == null)
             {
-                throw new EntityNotFoundException(ErrorCode.InvalidDeviceIds, deviceId,
+                throw new EntityNotFoundException(ErrorCode.NotFoundDevice, deviceId,
                     $"Invalid device id '{deviceId}'");
             }
 

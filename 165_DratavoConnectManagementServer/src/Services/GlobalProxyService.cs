@@ -88,13 +88,13 @@ public class GlobalProxyService : IGlobalProxyService
         // reported to the user.
         if (globalProxyConfig == null)
         {
-            throw new InvalidArgumentException(ErrorCode.GenericInvalidArguments, nameof(GlobalProxyConfigView));
+            throw new InvalidArgumentException(ErrorCode.SettingsNullGlobalProxyConfigSetting, nameof(GlobalProxyConfigView));
         }
 
         // Some value checks.
         if (globalProxyConfig.Enabled && string.IsNullOrWhiteSpace(globalProxyConfig.Address))
         {
-            throw new InvalidArgumentException(ErrorCode.EmptyProxyAddress, "Address");
+            throw new InvalidArgumentException(ErrorCode.ProxyAddressNull, "Address");
         }
 
         if (globalProxyConfig.Enabled)
@@ -103,13 +103,13 @@ public class GlobalProxyService : IGlobalProxyService
             // proxy, as used when testing.
             if (globalProxyConfig.Port is < 1 or > 65535)
             {
-                throw new InvalidArgumentException(ErrorCode.InvalidProxyPort, "Port");
+                throw new InvalidArgumentException(ErrorCode.ProxyPortInvalid, "Port");
             }
         }
 
         if (globalProxyConfig.RequireAuthentication && string.IsNullOrWhiteSpace(globalProxyConfig.Username))
         {
-            throw new InvalidArgumentException(ErrorCode.EmptyProxyUsername, nameof(GlobalProxyConfigView));
+            throw new InvalidArgumentException(ErrorCode.ProxyAuthCredentialsRequired, nameof(GlobalProxyConfigView));
         }
 
         // Checks the raw address, so the 255-character limit includes any scheme prefix.
@@ -122,7 +122,7 @@ public class GlobalProxyService : IGlobalProxyService
         // More than 100 bypass entries is rejected.
         if (exceptions.IsNotNull() && exceptions.Length > 100)
         {
-            throw new InvalidArgumentException(ErrorCode.ProxyExceptionsListTooLong, "DomainExceptions");
+            throw new InvalidArgumentException(ErrorCode.ProxyDomainExceptionsListIsTooLong, "DomainExceptions");
         }
 
         if (!globalProxyConfig.RequireAuthentication)
@@ -171,7 +171,7 @@ public class GlobalProxyService : IGlobalProxyService
         if (!isSuccessStatusCode)
         {
             Log.Error("Test proxy service connection: request failed.");
-            throw new FailedServiceCallException(ErrorCode.TestGlobalProxyConfigRequestFailed);
+            throw new FailedServiceCallException(ErrorCode.ProxyTestFailed);
         }
 
         Log.Debug("Test proxy service connection: Success.");
@@ -236,13 +236,13 @@ public class GlobalProxyService : IGlobalProxyService
         if (string.IsNullOrWhiteSpace(address))
         {
             Log.Error("Address is null or empty");
-            throw new InvalidArgumentException(ErrorCode.InvalidProxyAddress, nameof(address));
+            throw new InvalidArgumentException(ErrorCode.ProxyAddressNull, nameof(address));
         }
 
         if (address.Length > MaxAddressLength)
         {
             Log.Error("Address length is larger than 255 bytes");
-            throw new InvalidArgumentException(ErrorCode.InvalidProxyAddress, nameof(address));
+            throw new InvalidArgumentException(ErrorCode.ProxyAddressNull, nameof(address));
         }
     }
 

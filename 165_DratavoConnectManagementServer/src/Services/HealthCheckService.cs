@@ -149,7 +149,7 @@ public class HealthCheckService : IHealthCheckService, IDisposable
         var msCert = this.CertificateService.RunTimeHttpsCertificateSelector(null, null);
         if (msCert != null)
         {
-            var certData = msCert.MapToCertificateData(ComponentType.ManagementServer, CertificateType.Internal, Protocol.Https, this.msPort, false);
+            var certData = msCert.MapToCertificateData(ComponentType.ManagementServer, CertificateType.server, Protocol.Http, this.msPort, false);
             CertList.Add(certData);
         }
 
@@ -280,7 +280,7 @@ public class HealthCheckService : IHealthCheckService, IDisposable
             this.OverallHealthStatus.LastStartTime = DateTime.UtcNow;
         }
 
-        this.currentlyRunningStatus = HealthCheckRunStatus.Running;
+        this.currentlyRunningStatus = HealthCheckRunStatus.InProgress;
         return true;
     }
 
@@ -299,7 +299,7 @@ public class HealthCheckService : IHealthCheckService, IDisposable
                 // before any health check starts.
                 autoRunTimer!.Stop();
                 Log.Debug("Starting system health check...");
-                currentlyRunningStatus = HealthCheckRunStatus.Running;
+                currentlyRunningStatus = HealthCheckRunStatus.InProgress;
                 lock (healthStatusViewLocker)
                 {
                     this.OverallHealthStatus.MemoryUsageInMb = HealthCheckState.GetMemoryUsageInMb();
@@ -322,7 +322,7 @@ public class HealthCheckService : IHealthCheckService, IDisposable
                 if (!sqlAvailable)
                 {
                     Log.Error("Failed to connect to database during system health check after {I} milliseconds of trying, aborting...", SqlDatabaseConnectionTimeoutInMs);
-                    currentlyRunningStatus = HealthCheckRunStatus.Failed;
+                    currentlyRunningStatus = HealthCheckRunStatus.FailedToComplete;
                 }
                 else
                 {
@@ -358,7 +358,7 @@ public class HealthCheckService : IHealthCheckService, IDisposable
                     // component are present in HealthCheckStatuses.
                     await FormatComponentCertificateStatusAsync(context).ConfigureAwait(false);
                     Log.Information("Finished system health check");
-                    currentlyRunningStatus = HealthCheckRunStatus.Success;
+                    currentlyRunningStatus = HealthCheckRunStatus.Complete;
 
                 }
             }
@@ -366,7 +366,7 @@ public class HealthCheckService : IHealthCheckService, IDisposable
             {
                 Log.Error(exc, "Exception occurred when running system health check: {EMessage}",
                     exc.Message);
-                currentlyRunningStatus = HealthCheckRunStatus.Failed;
+                currentlyRunningStatus = HealthCheckRunStatus.FailedToComplete;
             }
 
             context.Dispose();
@@ -432,7 +432,7 @@ public class HealthCheckService : IHealthCheckService, IDisposable
             ComponentType? componentType = Enum.TryParse(typeof(ComponentType), key, out var parsed) ? (ComponentType)parsed : null;
             return certList
                 .Where(x => x != null)
-                .Where(x => x.CertificateType != CertificateType.External || componentType == ComponentType.FileStore)
+                .Where(x => x.CertificateType != CertificateType.External || componentType == ComponentType.FileStoreService)
                 .Select(x => (x.Thumbprint, componentType));
         }).ToList();
 
@@ -447,7 +447,7 @@ public class HealthCheckService : IHealthCheckService, IDisposable
         List<CertificateData> CertList = new List<CertificateData>();
         CertList.AddRange(this.ClusterOrchestrationService.GetCertificateList());
 
-        CertificateData Cert = msHttpCert.MapToCertificateData(ComponentType.ManagementServer, CertificateType.Internal, Protocol.Https, this.msPort, false);
+        CertificateData Cert = msHttpCert.MapToCertificateData(ComponentType.ManagementServer, CertificateType.server, Protocol.Http, this.msPort, false);
 
         CertList.Add(Cert);
         CertList.Add(JwtService.GetSigningCertData());
@@ -504,7 +504,7 @@ public class HealthCheckService : IHealthCheckService, IDisposable
                 newMsHttpsCert.ExpiryDate = msCertificateExpiryDate;
             }
 
-            if (protocol == Protocol.Mqtts)
+            if (protocol == Protocol.Mqtt)
             {
                 if (CertList.FirstOrDefault(x => x.Protocol == Protocol.Http) is { } newRootHttpCert)
                 {
@@ -552,8 +552,8 @@ public class HealthCheckService : IHealthCheckService, IDisposable
         using var context = MsDbContextFactory.CreateNewApplicationDbContext();
         var healthCheckState = new HealthCheckState
         {
-            ComponentId = $"{ComponentType.ManagementServerSetting}",
-            ComponentType = ComponentType.ManagementServerSetting,
+            ComponentId = $"{ComponentType.ManagementServerSettings}",
+            ComponentType = ComponentType.ManagementServerSettings,
             Name = "Management Server Settings",
             Timestamp = DateTime.UtcNow
         };
@@ -604,8 +604,8 @@ public class HealthCheckService : IHealthCheckService, IDisposable
 
         await Task.WhenAll(new List<Task>
         {
-            GetAndUpdateServiceHealthCheckStateWithHttpClient(fileStoreApiBaseAddress, ComponentType.FileStore),
-            GetAndUpdateServiceHealthCheckStateWithHttpClient(loggingServiceApiBaseAddress, ComponentType.Installer)
+            GetAndUpdateServiceHealthCheckStateWithHttpClient(fileStoreApiBaseAddress, ComponentType.FileStoreService),
+            GetAndUpdateServiceHealthCheckStateWithHttpClient(loggingServiceApiBaseAddress, ComponentType.LoggingService)
         }).ConfigureAwait(false);
 
     }
@@ -628,7 +628,7 @@ public class HealthCheckService : IHealthCheckService, IDisposable
             try
             {
                 Log.Debug("Sending health check request to {HostAddress} for component type {S}", hostAddress, componentType.ToString());
-                await Common.Retry.DoAsync(componentType == ComponentType.FileStore
+                await Common.Retry.DoAsync(componentType == ComponentType.FileStoreService
                     ? GetAndUpdateFileStoreServiceHealthCheckAsync
                     : GetAndUpdateLoggingServiceHealthCheckAsync,
                     TimeSpan.FromSeconds(1), 3);
@@ -701,7 +701,7 @@ public class HealthCheckService : IHealthCheckService, IDisposable
 
         // Removes the placeholder keyed by the bare component type before adding the entries
         // reported by the file store.
-        RemoveFromHealthCheckStateDictionary(ComponentType.FileStore.ToString());
+        RemoveFromHealthCheckStateDictionary(ComponentType.FileStoreService.ToString());
 
         foreach (var component in healthCheckStates!)
         {
@@ -746,7 +746,7 @@ public class HealthCheckService : IHealthCheckService, IDisposable
 
         foreach (var pa in protocolAdapters)
         {
-            if (pa.ClusterRole == Connect.Common.Clusterization.ProtocolAdapterClusterRole.Master)
+            if (pa.ClusterRole == Connect.Common.Clusterization.ProtocolAdapterClusterRole.Cluster)
             {
                 var healthCheckState = new HealthCheckState
                 {
@@ -755,7 +755,7 @@ public class HealthCheckService : IHealthCheckService, IDisposable
                     Name = pa.Name,
                     Address = pa.Address,
                     Timestamp = DateTime.UtcNow,
-                    ClusterRole = Connect.Common.Clusterization.ProtocolAdapterClusterRole.Master,
+                    ClusterRole = Connect.Common.Clusterization.ProtocolAdapterClusterRole.Cluster,
                     ClusterProtocolAdapterId = pa.Id,
                     Status = true
                 };
@@ -833,7 +833,7 @@ public class HealthCheckService : IHealthCheckService, IDisposable
 
     private void RemoveAllMqttServerInstances()
     {
-        var mqttList = this.HealthCheckStatuses.Where(s => s.Value.ComponentType == ComponentType.MqttServer).ToList();
+        var mqttList = this.HealthCheckStatuses.Where(s => s.Value.ComponentType == ComponentType.MqttServerInstance).ToList();
         foreach (var mqtt in mqttList)
         {
             RemoveFromHealthCheckStateDictionary(mqtt.Key);
@@ -929,13 +929,13 @@ public class HealthCheckService : IHealthCheckService, IDisposable
                         deserializedHealthCheckState.Name =
                             $"{protocolAdapter.Name}-{ComponentType.WindowsHost}";
                     }
-                    else if (deserializedHealthCheckState.ComponentType == ComponentType.MqttServer)
+                    else if (deserializedHealthCheckState.ComponentType == ComponentType.MqttServerInstance)
                     {
                         // MQTT entries get the adapter id appended to their key so several
                         // adapters' servers do not collide, while ComponentId is set to the
                         // adapter id so ordering can group them under it.
                         componentIdInPaSubcomponents = kvp.Key + "-" + protocolAdapter.InternalId;
-                        deserializedHealthCheckState.Name = $"{protocolAdapter.Name}-{ComponentType.MqttServer}";
+                        deserializedHealthCheckState.Name = $"{protocolAdapter.Name}-{ComponentType.MqttServerInstance}";
                         deserializedHealthCheckState.ComponentId = protocolAdapter.InternalId;
                     }
                     else if (IsProtocolAdapter(deserializedHealthCheckState.ComponentType))
@@ -975,9 +975,9 @@ public class HealthCheckService : IHealthCheckService, IDisposable
     {
         var healthCheckState = new HealthCheckState
         {
-            ComponentId = ComponentType.Database + "-" + this.MsHostAddress,
-            ComponentType = ComponentType.Database,
-            Name = ComponentType.Database + " (Management Server)",
+            ComponentId = ComponentType.SQL + "-" + this.MsHostAddress,
+            ComponentType = ComponentType.SQL,
+            Name = ComponentType.SQL + " (Management Server)",
             Address = MSParameterInfo.SqlServerName
         };
 
@@ -1036,9 +1036,9 @@ public class HealthCheckService : IHealthCheckService, IDisposable
     {
         var healthCheckState = new HealthCheckState
         {
-            ComponentId = ComponentType.Database + "DeviceHistory-" + this.MsHostAddress,
-            ComponentType = ComponentType.Database,
-            Name = ComponentType.Database + " (Device History)",
+            ComponentId = ComponentType.SQL + "DeviceHistory-" + this.MsHostAddress,
+            ComponentType = ComponentType.SQL,
+            Name = ComponentType.SQL + " (Device History)",
             Address = MSParameterInfo.SqlServerName
         };
 
@@ -1049,9 +1049,9 @@ public class HealthCheckService : IHealthCheckService, IDisposable
     {
         var healthCheckState = new HealthCheckState
         {
-            ComponentId = ComponentType.Database + "DTD-" + this.MsHostAddress,
-            ComponentType = ComponentType.Database,
-            Name = ComponentType.Database + " (Device Type Definitions)",
+            ComponentId = ComponentType.SQL + "DTD-" + this.MsHostAddress,
+            ComponentType = ComponentType.SQL,
+            Name = ComponentType.SQL + " (Device Type Definitions)",
             Address = MSParameterInfo.SqlServerName
         };
 
@@ -1062,9 +1062,9 @@ public class HealthCheckService : IHealthCheckService, IDisposable
     {
         var healthCheckState = new HealthCheckState
         {
-            ComponentId = ComponentType.Database + "Installer-" + this.MsHostAddress,
-            ComponentType = ComponentType.Database,
-            Name = ComponentType.Database + " (Installer)",
+            ComponentId = ComponentType.SQL + "Installer-" + this.MsHostAddress,
+            ComponentType = ComponentType.SQL,
+            Name = ComponentType.SQL + " (Installer)",
             Address = MSParameterInfo.SqlServerName
         };
 
@@ -1076,9 +1076,9 @@ public class HealthCheckService : IHealthCheckService, IDisposable
     {
         var healthCheckState = new HealthCheckState
         {
-            ComponentId = ComponentType.Database + "AuditLoggingHistory-" + this.MsHostAddress,
-            ComponentType = ComponentType.Database,
-            Name = ComponentType.Database + " (Audit Logging History)",
+            ComponentId = ComponentType.SQL + "AuditLoggingHistory-" + this.MsHostAddress,
+            ComponentType = ComponentType.SQL,
+            Name = ComponentType.SQL + " (Audit Logging History)",
             Address = MSParameterInfo.SqlServerName
         };
 
@@ -1128,8 +1128,8 @@ public class HealthCheckService : IHealthCheckService, IDisposable
         using var context = MsDbContextFactory.CreateNewApplicationDbContext();
         var healthCheckState = new HealthCheckState
         {
-            ComponentId = $"{ComponentType.XSight}",
-            ComponentType = ComponentType.XSight,
+            ComponentId = $"{ComponentType.DratavoXSight}",
+            ComponentType = ComponentType.DratavoXSight,
             Name = "DRATAVO XSight",
         };
 
@@ -1144,14 +1144,14 @@ public class HealthCheckService : IHealthCheckService, IDisposable
                 Log.Error(exceptionMessage);
                 // A missing or disabled configuration is reported as disabled through the
                 // FailedOperationException handler, not as a connection failure.
-                throw new FailedOperationException(ErrorCode.XSIGHT_SERVICE_REQUEST_FAILED, exceptionMessage);
+                throw new FailedOperationException(ErrorCode.UnAvailableServiceXsight, exceptionMessage);
             }
 
             if (!xsightConfig.Enabled)
             {
                 var exceptionMessage = "Xsight server is disabled.";
                 Log.Debug(exceptionMessage);
-                throw new FailedOperationException(ErrorCode.XSIGHT_CONNECTION_FAILED, exceptionMessage);
+                throw new FailedOperationException(ErrorCode.UnAvailableServiceXsight, exceptionMessage);
             }
 
             await XsightTicketService.CheckHealthStatus(context);
@@ -1211,8 +1211,8 @@ public class HealthCheckService : IHealthCheckService, IDisposable
         using var context = this.MsDbContextFactory.CreateNewApplicationDbContext();
         var healthCheckState = new HealthCheckState
         {
-            ComponentId = $"{ComponentType.Identity}",
-            ComponentType = ComponentType.Identity,
+            ComponentId = $"{ComponentType.DratavoIdentity}",
+            ComponentType = ComponentType.DratavoIdentity,
             Name = "DRATAVO Identity",
         };
         // get identity settings
@@ -1237,7 +1237,7 @@ public class HealthCheckService : IHealthCheckService, IDisposable
             {
                 healthCheckState.Status = false;
                 healthCheckState.Timestamp = DateTime.UtcNow;
-                healthCheckState.ErrorMessage = $"Failed to set up {nameof(ComponentType.Identity)} SDK or Resource client : "
+                healthCheckState.ErrorMessage = $"Failed to set up {nameof(ComponentType.DratavoIdentity)} SDK or Resource client : "
                                                 + ex.Message;
             }
         }
@@ -1302,8 +1302,8 @@ public class HealthCheckService : IHealthCheckService, IDisposable
         using var context = this.MsDbContextFactory.CreateNewApplicationDbContext();
         var healthCheckState = new HealthCheckState
         {
-            ComponentId = $"{ComponentType.Saml}",
-            ComponentType = ComponentType.Saml,
+            ComponentId = $"{ComponentType.GenericSAML}",
+            ComponentType = ComponentType.GenericSAML,
             Name = IdentityProviderName
         };
 
@@ -1346,9 +1346,9 @@ public class HealthCheckService : IHealthCheckService, IDisposable
         using var context = this.MsDbContextFactory.CreateNewApplicationDbContext();
         var healthCheckState = new HealthCheckState
         {
-            ComponentId = $"{ComponentType.Proxy}",
-            ComponentType = ComponentType.Proxy,
-            Name = $"{ComponentType.Proxy}"
+            ComponentId = $"{ComponentType.ProxyService}",
+            ComponentType = ComponentType.ProxyService,
+            Name = $"{ComponentType.ProxyService}"
         };
 
         // get proxy settings
@@ -1366,13 +1366,13 @@ public class HealthCheckService : IHealthCheckService, IDisposable
             {
                 healthCheckState.Status = false;
                 healthCheckState.Timestamp = DateTime.UtcNow;
-                healthCheckState.ErrorMessage = $"Failed to connect {nameof(ComponentType.Proxy)} Service at {healthCheckState.Address} : {ex.Message}";
+                healthCheckState.ErrorMessage = $"Failed to connect {nameof(ComponentType.ProxyService)} Service at {healthCheckState.Address} : {ex.Message}";
             }
             catch (Exception ex)
             {
                 healthCheckState.Status = false;
                 healthCheckState.Timestamp = DateTime.UtcNow;
-                healthCheckState.ErrorMessage = $"Failed to set up {nameof(ComponentType.Proxy)} Service : "
+                healthCheckState.ErrorMessage = $"Failed to set up {nameof(ComponentType.ProxyService)} Service : "
                                                 + ex.Message;
             }
         }
@@ -1391,8 +1391,8 @@ public class HealthCheckService : IHealthCheckService, IDisposable
     {
         var healthCheckState = new HealthCheckState
         {
-            ComponentId = $"{ComponentType.CloudLink}",
-            ComponentType = ComponentType.CloudLink,
+            ComponentId = $"{ComponentType.CloudLinkBroker}",
+            ComponentType = ComponentType.CloudLinkBroker,
             Name = "DRATAVO Cloud Link Broker"
         };
 
@@ -1516,12 +1516,12 @@ public class HealthCheckService : IHealthCheckService, IDisposable
 
                         var mqttServerInstanceStates = subComponentHealthStates
                             .Where(x => x.ComponentId == state.ComponentId &&
-                                x.ComponentType == ComponentType.MqttServer).OrderBy(x => x.Address).ToList();
+                                x.ComponentType == ComponentType.MqttServerInstance).OrderBy(x => x.Address).ToList();
                         subComponentStatesOrdered.AddRange(mqttServerInstanceStates);
                         break;
                     }
 
-                case ComponentType.MqttServer:
+                case ComponentType.MqttServerInstance:
                     break;
                 default:
                     subComponentStatesOrdered.Add(state);

@@ -148,7 +148,7 @@ public class IdentityClientAPI : IIdentityClientAPI
         catch (InvalidApiRequestDataException ex)
         {
             Log.Error(ex, "Error registering SAML application with Identity");
-            throw new FailedServiceCallException(WebEntities.ErrorCode.BAD_REQUEST_TO_IDENTITY, ex.Message, ex.Message);
+            throw new FailedServiceCallException(WebEntities.ErrorCode.IDPCreateSAMLAppFailed, ex.Message, ex.Message);
         }
 
         await ProvideClaimMappingstoIdentity(identitySettings);
@@ -196,7 +196,7 @@ public class IdentityClientAPI : IIdentityClientAPI
         }
         catch (Exception ex)
         {
-            throw new FailedServiceCallException(WebEntities.ErrorCode.EXCEPTION_ON_METADATA_FETCH, metadataUrl, ex);
+            throw new FailedServiceCallException(WebEntities.ErrorCode.IDPMetadataReadFailed, metadataUrl, ex);
         }
 
         // Takes the first signing certificate only; an empty list or a missing HTTP-POST binding
@@ -212,7 +212,7 @@ public class IdentityClientAPI : IIdentityClientAPI
 
         // The provider pulls this server's metadata from the callback URL instead of receiving it
         // inline.
-        samlMetadataExchangeRequest = new SamlMetadataExchangeRequest(SamlIdpDelegate.CONNECTIDENTITYMETADATA) { RoleManagedType = RoleManagedTypeLkUp.BOTH };
+        samlMetadataExchangeRequest = new SamlMetadataExchangeRequest(SamlIdpDelegate.CONNECTIDENTITYMETADATA) { RoleManagedType = RoleManagedTypeLkUp.MANAGEANDASSIGNBYIDP };
     }
 
     /// <summary>
@@ -227,43 +227,43 @@ public class IdentityClientAPI : IIdentityClientAPI
 
         listOfMappings.Add(new ApplicationClaimsMappingRequest(
             ClaimName.Email.ToString(),
-            SystemAttributesEnum.ExtensionEmail));
+            SystemAttributesEnum.EMAIL));
 
         listOfMappings.Add(new ApplicationClaimsMappingRequest(
             ClaimName.FirstName.ToString(),
-            SystemAttributesEnum.FirstName));
+            SystemAttributesEnum.FIRSTNAME));
 
         listOfMappings.Add(new ApplicationClaimsMappingRequest(
             ClaimName.LastName.ToString(),
-            SystemAttributesEnum.UserLastName));
+            SystemAttributesEnum.LASTNAME));
 
         listOfMappings.Add(new ApplicationClaimsMappingRequest(
             ClaimName.UserName.ToString(),
-            SystemAttributesEnum.UserIdentityOrFederatedIdentifier));
+            SystemAttributesEnum.USERNAME));
 
         listOfMappings.Add(new ApplicationClaimsMappingRequest(
             ClaimName.Roles.ToString(),
-            SystemAttributesEnum.RoleName));
+            SystemAttributesEnum.ROLES));
 
         listOfMappings.Add(new ApplicationClaimsMappingRequest(
             ClaimName.RoleIds.ToString(),
-            SystemAttributesEnum.RoleId));
+            SystemAttributesEnum.ROLEIDS));
 
         listOfMappings.Add(new ApplicationClaimsMappingRequest(
             ClaimName.UniqueNumber.ToString(),
-            SystemAttributesEnum.Number));
+            SystemAttributesEnum.EMPLOYEENUMBER));
 
         listOfMappings.Add(new ApplicationClaimsMappingRequest(
             ClaimName.UserIdRef.ToString(),
-            SystemAttributesEnum.UserNameId));
+            SystemAttributesEnum.ID));
 
         listOfMappings.Add(new ApplicationClaimsMappingRequest(
             ClaimName.GroupIdRef.ToString(),
-            SystemAttributesEnum.GroupNameId));
+            SystemAttributesEnum.GROUPIDS));
 
         listOfMappings.Add(new ApplicationClaimsMappingRequest(
             ClaimName.MemberOf.ToString(),
-            SystemAttributesEnum.Groups));
+            SystemAttributesEnum.MEMBEROF));
 
         // Uses the cached client if one exists; otherwise it is built from these settings.
         ValidateAndConstructResourceClientV2(identitySettings);
@@ -295,13 +295,13 @@ public class IdentityClientAPI : IIdentityClientAPI
 
         var dynamicRegistrationEndpoints = new List<ApplicationDynamicRegistrationEndPoints>
         {
-            new(SamlIdpDelegate.CONNECTDCR, ApplicationDynamicRegistrationTypeLkUp.REGISTER)
+            new(SamlIdpDelegate.CONNECTDCR, ApplicationDynamicRegistrationTypeLkUp.OAUTH)
         };
 
         var appExtensions = new List<ApplicationExtension>
         {
-            new (ApplicationExtensionLkUp.SCIMBASE, SamlIdpDelegate.CONNECTSCIMBASE),
-            new (ApplicationExtensionLkUp.SCIMTOKEN, SamlIdpDelegate.CONNECTSCIMTOKEN)
+            new (ApplicationExtensionLkUp.SCIMBASEURL, SamlIdpDelegate.CONNECTSCIMBASE),
+            new (ApplicationExtensionLkUp.SCIMSERVERAUTHORIZATIONURL, SamlIdpDelegate.CONNECTSCIMTOKEN)
         };
 
         var dcrRequest = new ApplicationDynamicRegistrationRequest("api", SamlIdpDelegate.CONNECTBASE, dynamicRegistrationEndpoints, appExtensions);
@@ -331,7 +331,7 @@ public class IdentityClientAPI : IIdentityClientAPI
     {
         var resourceClientV1 = ConstructIdentityResourceClientV1(identitySettings);
 
-        var mapping = new ApplicationExtension(ApplicationExtensionLkUp.SFDCASSETID, salesForceAssetId);
+        var mapping = new ApplicationExtension(ApplicationExtensionLkUp.SALESFORCEPRODUCTID, salesForceAssetId);
 
         await resourceClientV1.UpdateApplicationExtensionMapping(new ApplicationExtensionsMappingRequest(
             [mapping]
@@ -351,7 +351,7 @@ public class IdentityClientAPI : IIdentityClientAPI
         var userIdentityInfo = samlIdpDelegate.GetUserIdentityInfo(ref saml2AuthenticationHandler, formData, SamlIdpDelegate.CONNECTENTITYID, identitySettings, certificate);
 
         // Marks the user as coming from SAML, whatever the delegate set.
-        userIdentityInfo.securityUser.Source = IDPSource.SAML.ToString();
+        userIdentityInfo.securityUser.Source = IDPSource.Saml.ToString();
 
         return userIdentityInfo;
     }
@@ -413,7 +413,7 @@ public class IdentityClientAPI : IIdentityClientAPI
         catch (TokenRequestValidationException ex)
         {
             Log.Error(ex, "Constructing Resource Client");
-            throw new FailedServiceCallException(WebEntities.ErrorCode.INVALID_IDP_CLIENT_INFO);
+            throw new FailedServiceCallException(WebEntities.ErrorCode.IDPResourceClientConstructionError);
         }
     }
 
@@ -447,7 +447,7 @@ public class IdentityClientAPI : IIdentityClientAPI
         catch (TokenRequestValidationException ex)
         {
             Log.Error(ex, "Constructing Resource Client");
-            throw new FailedServiceCallException(WebEntities.ErrorCode.INVALID_IDP_CLIENT_INFO);
+            throw new FailedServiceCallException(WebEntities.ErrorCode.IDPResourceClientConstructionError);
         }
     }
 
@@ -476,7 +476,7 @@ public class IdentityClientAPI : IIdentityClientAPI
         catch (TokenRequestValidationException ex)
         {
             Log.Error(ex, "Constructing Resource Client V1");
-            throw new FailedServiceCallException(WebEntities.ErrorCode.INVALID_IDP_CLIENT_INFO);
+            throw new FailedServiceCallException(WebEntities.ErrorCode.IDPResourceClientConstructionError);
         }
     }
 

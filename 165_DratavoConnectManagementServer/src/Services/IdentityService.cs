@@ -166,7 +166,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             var result = 
                 await this
                     .IdentityDatabaseService
-                    .GetSettingsAsync(context, IDPSource.Dratavo)
+                    .GetSettingsAsync(context, IDPSource.DRATAVO_Identity)
                     .ConfigureAwait(false);
 
             return new IdentitySettingsView(result);
@@ -177,7 +177,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             var res =
                 await this
                     .IdentityDatabaseService
-                    .GetEnabledSettingsAsync(context, new List<IDPSource>() { IDPSource.Dratavo, IDPSource.Saml })
+                    .GetEnabledSettingsAsync(context, new List<IDPSource>() { IDPSource.DRATAVO_Identity, IDPSource.Saml })
                     .ConfigureAwait(false);
 
             if (res == null || res.Count == 0)
@@ -193,7 +193,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             var identitySetting = 
                 await this
                     .IdentityDatabaseService
-                    .GetSettingsAsync(context, IDPSource.Dratavo)
+                    .GetSettingsAsync(context, IDPSource.DRATAVO_Identity)
                     .ConfigureAwait(false);
 
             // A non-empty ClientId marks that registration already happened; after that
@@ -218,7 +218,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             }
 
             identitySetting.Enabled = identitySettingsView.Enabled;
-            identitySetting.Type = IDPSource.Dratavo.ToString();
+            identitySetting.Type = IDPSource.DRATAVO_Identity.ToString();
 
             // An empty or blank secret means "keep the stored one", so an edit form that does not
             // resend the secret does not erase it.
@@ -270,7 +270,7 @@ namespace Dratavo.Connect.ManagementServer.Services
                 var identitySettingsCurrent =
                     await this
                         .IdentityDatabaseService
-                        .GetSettingsAsync(context, IDPSource.Dratavo)
+                        .GetSettingsAsync(context, IDPSource.DRATAVO_Identity)
                         .ConfigureAwait(false);
 
                 // Only a change of state is written and audited; activating already-enabled
@@ -307,7 +307,7 @@ namespace Dratavo.Connect.ManagementServer.Services
                 var identitySetting =
                     await this
                         .IdentityDatabaseService
-                        .GetSettingsAsync(context, IDPSource.Dratavo)
+                        .GetSettingsAsync(context, IDPSource.DRATAVO_Identity)
                         .ConfigureAwait(false);
 
                 if (identitySetting != null &&identitySetting.Enabled)
@@ -335,7 +335,7 @@ namespace Dratavo.Connect.ManagementServer.Services
                 var identitySettingsCurrent =
                     await this
                         .IdentityDatabaseService
-                        .GetSettingsAsync(context, IDPSource.Dratavo)
+                        .GetSettingsAsync(context, IDPSource.DRATAVO_Identity)
                         .ConfigureAwait(false);
 
                 // Same as activation: disabling already-disabled settings writes and audits
@@ -362,7 +362,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             var identitySettingsCurrent =
                 await this
                     .IdentityDatabaseService
-                    .GetSettingsAsync(context, IDPSource.Dratavo);
+                    .GetSettingsAsync(context, IDPSource.DRATAVO_Identity);
 
             await ValidateSettingsAndConnectionAsync(identitySettingsCurrent);
         }
@@ -507,7 +507,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             // LoadIdentityCertificateAndSettingsAsync.
             var context = this.MsDbContextFactory.CreateNewApplicationDbContext();
             var settings =
-                await this.IdentityDatabaseService.GetSettingsAsync(context, IDPSource.Dratavo);
+                await this.IdentityDatabaseService.GetSettingsAsync(context, IDPSource.DRATAVO_Identity);
 
             CertificateUtilities certificateUtilities =
                 new CertificateUtilities(new CertificateEncryptionUtilities());
@@ -538,7 +538,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             var identitySettings = await
                 this
                     .IdentityDatabaseService
-                    .GetSettingsAsync(context, IDPSource.Dratavo);
+                    .GetSettingsAsync(context, IDPSource.DRATAVO_Identity);
 
             X509Certificate2 identityCert = null;
             // identitySettings is dereferenced without a null check; GetSettingsAsync is expected

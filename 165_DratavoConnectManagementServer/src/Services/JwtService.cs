@@ -265,7 +265,7 @@ public class JwtService : IJwtService
         signCertLocker.EnterReadLock();
         try
         {
-            return new CertificateData(signingCert.Thumbprint, ComponentType.AdminPortal, signingCert.NotAfter, CertificateType.MsApiTokenSign, Common.Certificate.Protocol.ServerAccess, ComponentType.ManagementServer, -1, false, false, null);
+            return new CertificateData(signingCert.Thumbprint, ComponentType.AdminPortal, signingCert.NotAfter, CertificateType.server, Common.Certificate.Protocol.MsApiToken, ComponentType.ManagementServer, -1, false, false, null);
         }
         finally
         {

@@ -38,26 +38,26 @@ public class LogService : ILogService
 
         if (take < 1)
         {
-            throw new InvalidArgumentException(WebEntities.ErrorCode.TakeArgumentMustBeBiggerThanZero, nameof(take));
+            throw new InvalidArgumentException(WebEntities.ErrorCode.InvalidTakeParameter, nameof(take));
         }
         if (skip < 0)
         {
-            throw new InvalidArgumentException(WebEntities.ErrorCode.SkipArgumentMustNotBeNegative, nameof(skip));
+            throw new InvalidArgumentException(WebEntities.ErrorCode.InvalidSkipParameter, nameof(skip));
         }
 
-        var sortingEnum = LogQuerySorting.Timestamp;
+        var sortingEnum = LogQuerySorting.TimeStamp;
         // With no sortField the default is Timestamp. Parsing is case-insensitive, so a name in
         // any casing is accepted.
         if (!string.IsNullOrEmpty(sortField) && !Enum.TryParse(sortField, true, out sortingEnum))
         {
-            throw new InvalidArgumentException(WebEntities.ErrorCode.SortFieldArgumentInvalid, nameof(sortField));
+            throw new InvalidArgumentException(WebEntities.ErrorCode.InvalidSortProperty, nameof(sortField));
         }
 
         // At least one level is required. A null logQueryView is also rejected here, which means
         // every later ?. on it never sees null.
         if (logQueryView?.Levels == null || logQueryView.Levels.Length == 0)
         {
-            throw new InvalidArgumentException(WebEntities.ErrorCode.LogLevelsCanNotBeNull, nameof(logQueryView));
+            throw new InvalidArgumentException(WebEntities.ErrorCode.LogsInvalidQueryParameter, nameof(logQueryView));
         }
 
         // A null or empty DeviceIds list leaves deviceIds null, which means the query is not
@@ -92,7 +92,7 @@ public class LogService : ILogService
         }
         catch (Exception ex)
         {
-            throw new FailedServiceCallException(WebEntities.ErrorCode.LoggingServiceGeneralError,
+            throw new FailedServiceCallException(WebEntities.ErrorCode.LoggingServiceRequestFail,
                 "Failed to request logs from Logging Service", ex);
         }
     }
@@ -137,7 +137,7 @@ public class LogService : ILogService
 
         if (logQueryView?.Levels == null || logQueryView.Levels.Length == 0)
         {
-            throw new InvalidArgumentException(WebEntities.ErrorCode.LogLevelsCanNotBeNull, nameof(logQueryView));
+            throw new InvalidArgumentException(WebEntities.ErrorCode.LogsInvalidQueryParameter, nameof(logQueryView));
         }
 
         if (logQueryView?.DeviceIds is not null)
@@ -174,7 +174,7 @@ public class LogService : ILogService
         }
         catch (Exception ex)
         {
-            throw new FailedServiceCallException(WebEntities.ErrorCode.LoggingServiceGeneralError,
+            throw new FailedServiceCallException(WebEntities.ErrorCode.LoggingServiceRequestFail,
                 "Failed to download logs from Logging Service", ex);
         }
 

@@ -69,7 +69,7 @@ public class MessageParser : IMessageParser
 		}
 		catch (Exception e)
 		{
-			throw new FailedOperationException(ErrorCode.DeviceProfileDeserializationError, "Failed to parse profile", e);
+			throw new FailedOperationException(ErrorCode.ProfileParsingError, "Failed to parse profile", e);
 		}
 	}
 	/// <inheritdoc/>
@@ -81,7 +81,7 @@ public class MessageParser : IMessageParser
 
 		// Manual actions request status tracking tied to the calling user. The user id may be
 		// null.
-		message.ProtocolAction.ActionTrackingInfo = new ActionTrackingInfo { ActionTrackingFlag = ActionTrackingFlag.ActionStatus, UserId = userId };
+		message.ProtocolAction.ActionTrackingInfo = new ActionTrackingInfo { ActionTrackingFlag = ActionTrackingFlag.UserAction, UserId = userId };
 
 		return message;
 	}

@@ -25,7 +25,7 @@ public class MsFileStoreService : IMsFileStoreService
         // Zero is rejected as well as negative values.
         if (take < 1)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidValuesForOffsetAndCount, nameof(take));
+            throw new InvalidArgumentException(ErrorCode.InvalidTakeParameter, nameof(take));
         }
 
         // Nothing runs here. This query and the next one execute only when concatenated below.

@@ -114,7 +114,7 @@ public class NetworkInventorySearchEngine
 
             if (report == null)
             {
-                throw new EntityNotFoundException(ErrorCode.InventoryReportNotFound, nameof(reportId));
+                throw new EntityNotFoundException(ErrorCode.NetworkInventoryReportNotFound, nameof(reportId));
             }
 
             // An earlier search for this report still blocks a new one until its estimated finish
@@ -153,14 +153,14 @@ public class NetworkInventorySearchEngine
                 InventoryReportSearchPaInfo paSearchInfo = new InventoryReportSearchPaInfo { PaId = paId, PaDuration = 0, Range = pa.Range };
 
                 bool isPaValid = false;
-                InventoryReportSearchPaStates searchErrorState = InventoryReportSearchPaStates.FailedToStart;
+                InventoryReportSearchPaStates searchErrorState = InventoryReportSearchPaStates.NotAvailable;
                 if (NetworkInventorySearchHelper.ValidatePa(context, this.ProtocolAdaptersService, paId, Log, out ProtocolAdapter? adapter, out ProtocolDefinition? protocolDefinition, false)
                     && NetworkInventorySearchHelper.ValidatePaRange(pa.Range, out int hostCount, false))
                 {
                     paSearchInfo.PaInternalId = adapter.InternalId;
                     paSearchInfo.Protocol2PaInternalId = protocolDefinition.InternalId;
                     paSearchInfo.PaDuration = EstimatePaSearchDuration(hostCount);
-                    paSearchInfo.State = InventoryReportSearchPaStates.Starting;
+                    paSearchInfo.State = InventoryReportSearchPaStates.StartMessageSent;
 
                     Log.Debug("Estimate search duration for PA {PaName} is {PaDuration}ms", adapter.Name, paSearchInfo.PaDuration);
 
@@ -184,7 +184,7 @@ public class NetworkInventorySearchEngine
                     }
                     else
                     {
-                        searchErrorState = InventoryReportSearchPaStates.BusyStartAlreadyInProgress;
+                        searchErrorState = InventoryReportSearchPaStates.Busy;
                     }
                 }
 
@@ -280,7 +280,7 @@ public class NetworkInventorySearchEngine
                 {
                     InventoryReportId = reportId,
                     ProtocolAdapterId = x.PaId,
-                    ErrorCode = (int)ErrorCode.SearchStartInProgress,
+                    ErrorCode = (int)ErrorCode.NetworkInventoryProtocolAdapterSearchInProgress,
                 })
                 .ToList();
         }
@@ -317,21 +317,21 @@ public class NetworkInventorySearchEngine
                 else
                 if (!response.Success && response.Message == NetworkInventoryConstants.PaIsBusyErrorMessage && response.ErrorCode == 9)
                 {
-                    paInfo.State = InventoryReportSearchPaStates.BusyStartAlreadyInProgress;
+                    paInfo.State = InventoryReportSearchPaStates.Busy;
                 }
                 else
                 {
-                    paInfo.State = InventoryReportSearchPaStates.FailedToStart;
+                    paInfo.State = InventoryReportSearchPaStates.NotAvailable;
                 }
 
                 Log.Debug("Processing PA confirmation message success={ResponseSuccess} PA id {PaId}, state: {InventoryReportSearchPaStates}", response.Success, paId, paInfo.State);
 
                 // A single busy PA makes the whole search count as not started.
-                isCriticalProblem = search.PaStates.Values.Any(x => x.State == InventoryReportSearchPaStates.BusyStartAlreadyInProgress);
+                isCriticalProblem = search.PaStates.Values.Any(x => x.State == InventoryReportSearchPaStates.Busy);
 
                 // The flag guarantees the follow-up runs exactly once per search, even if more
                 // acknowledgements arrive later.
-                if (!search.PaStates.Values.Any(x => x.State == InventoryReportSearchPaStates.Starting) && !search.IsConfirmationLogicStarted)
+                if (!search.PaStates.Values.Any(x => x.State == InventoryReportSearchPaStates.StartMessageSent) && !search.IsConfirmationLogicStarted)
                 {
                     search.IsConfirmationLogicStarted = true;
                     startConfirmationLogic = true;
@@ -398,11 +398,11 @@ public class NetworkInventorySearchEngine
 
                     if (response.Success)
                     {
-                        paInfo.State = InventoryReportSearchPaStates.Success;
+                        paInfo.State = InventoryReportSearchPaStates.FinishedSuccessful;
                     }
                     else
                     {
-                        paInfo.State = InventoryReportSearchPaStates.FailedInRunning;
+                        paInfo.State = InventoryReportSearchPaStates.FinishedFailed;
                         search.FailedPaCount++;
                     }
                 }
@@ -613,11 +613,11 @@ public class NetworkInventorySearchEngine
                         // saved.
                         if (!paInfo.IsFinalState)
                         {
-                            paInfo.State = InventoryReportSearchPaStates.FailedToFinish;
+                            paInfo.State = InventoryReportSearchPaStates.ResponseTimeout;
                         }
                         else if (paInfo.ResultData == null)
                         {
-                            paInfo.State = InventoryReportSearchPaStates.FailedInRunning;
+                            paInfo.State = InventoryReportSearchPaStates.FinishedFailed;
                         }
                         else
                         {
@@ -747,7 +747,7 @@ public class NetworkInventorySearchEngine
         // { MAC address without separators, managed device }
         Dictionary<string, IDevice> result = new Dictionary<string, IDevice>(StringComparer.InvariantCultureIgnoreCase);
 
-        Dictionary<int, IEnumerable<ProfilePropertyView>> deviceTypesDictionary = this.DeviceTypesService.GetDeviceTypePropertiesBySemanticType(SemanticType.Network);
+        Dictionary<int, IEnumerable<ProfilePropertyView>> deviceTypesDictionary = this.DeviceTypesService.GetDeviceTypePropertiesBySemanticType(SemanticType.macaddress);
 
         ICacheManagerDevice deviceCacheManager = this.CacheManager.GetCacheManagerDevice();
 
@@ -917,7 +917,7 @@ public class NetworkInventorySearchEngine
     private (bool IsAllPasStarted, bool IsAnyPaFailedToStart) CheckConfirmationResults(InventoryReportSearch search)
     {
         bool isAllPasStarted = search.PaStates.Values.All(x => x.State != InventoryReportSearchPaStates.Started);
-        bool isAnyPaFailedToStart = search.PaStates.Values.Any(x => x.State == InventoryReportSearchPaStates.BusyStartAlreadyInProgress);
+        bool isAnyPaFailedToStart = search.PaStates.Values.Any(x => x.State == InventoryReportSearchPaStates.Busy);
 
         return (isAnyPaFailedToStart, isAllPasStarted);
     }
@@ -930,14 +930,14 @@ public class NetworkInventorySearchEngine
     {
         switch (state)
         {
-            case InventoryReportSearchPaStates.FailedInRunning:
-                return (int?)ErrorCode.SearchFailedToStart;
-            case InventoryReportSearchPaStates.BusyStartAlreadyInProgress:
-                return (int?)ErrorCode.SearchStartInProgress;
-            case InventoryReportSearchPaStates.FailedToFinish:
-                return (int?)ErrorCode.SearchFailedToFinish;
-            case InventoryReportSearchPaStates.FailedToStart:
-                return (int?)ErrorCode.SearchFailedToStartAnotherPa;
+            case InventoryReportSearchPaStates.FinishedFailed:
+                return (int?)ErrorCode.NetworkInventoryProtocolAdapterSearchFailed;
+            case InventoryReportSearchPaStates.Busy:
+                return (int?)ErrorCode.NetworkInventoryProtocolAdapterSearchInProgress;
+            case InventoryReportSearchPaStates.ResponseTimeout:
+                return (int?)ErrorCode.NetworkInventoryProtocolAdapterSearchTimeout;
+            case InventoryReportSearchPaStates.NotAvailable:
+                return (int?)ErrorCode.NetworkInventoryProtocolAdapterNotAvaialbleForSearch;
             default:
                 break;
         }

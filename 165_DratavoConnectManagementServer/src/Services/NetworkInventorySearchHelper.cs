@@ -42,7 +42,7 @@ namespace Dratavo.Connect.ManagementServer.Services
                 // All three rejections throw the same error code and parameter name, so a caller
                 // cannot tell which check failed except from the debug log.
                 if (throwIfInvalid)
-                    throw new InvalidArgumentException(ErrorCode.InvalidParameter_PAProperty, nameof(protocolAdapterId));
+                    throw new InvalidArgumentException(ErrorCode.NetworkInventoryInvalidProtocolAdapter, nameof(protocolAdapterId));
 
                 return false;
             }
@@ -52,7 +52,7 @@ namespace Dratavo.Connect.ManagementServer.Services
                 Log.Debug("Selected PA: {PaName} does not support inventory search", pa.Name);
 
                 if (throwIfInvalid)
-                    throw new InvalidArgumentException(ErrorCode.InvalidParameter_PAProperty, nameof(protocolAdapterId));
+                    throw new InvalidArgumentException(ErrorCode.NetworkInventoryInvalidProtocolAdapter, nameof(protocolAdapterId));
 
                 return false;
             }
@@ -65,7 +65,7 @@ namespace Dratavo.Connect.ManagementServer.Services
                 Log.Debug("Selected PA: {PaName} has on protocols", pa.Name);
 
                 if (throwIfInvalid)
-                    throw new InvalidArgumentException(ErrorCode.InvalidParameter_PAProperty, nameof(protocolAdapterId));
+                    throw new InvalidArgumentException(ErrorCode.NetworkInventoryInvalidProtocolAdapter, nameof(protocolAdapterId));
 
                 return false;
             }
@@ -108,14 +108,14 @@ namespace Dratavo.Connect.ManagementServer.Services
                 if (rangeParsingResult != IpAddressUtilities.IpRangeParsingErrorCode.Ok)
                 {
                     if (throwIfError)
-                        throw new InvalidArgumentException(ErrorCode.InvalidArgument_IpValidationFailureSpecificReason, nameof(range), $"{rangeParsingResult}");
+                        throw new InvalidArgumentException(ErrorCode.NetworkInventoryInvalidRangeForSearch, nameof(range), $"{rangeParsingResult}");
 
                     return false;
                 }
                 else if(hostCount > MSParameterInfo.NetworkInventoryMaxIPsPerPA)
                 {
                     if (throwIfError)
-                        throw new InvalidArgumentException(ErrorCode.InvalidArgument_ValueHigherThanMax, nameof(range), $"{rangeParsingResult}");
+                        throw new InvalidArgumentException(ErrorCode.NetworkInventorySearchRangeMaxExceeded, nameof(range), $"{rangeParsingResult}");
 
                     return false;
                 }

@@ -106,7 +106,7 @@ public class NetworkInventoryService : INetworkInventoryService
     /// <inheritdoc />
     public bool IsFeatureToggleEnabledForNetworkInventory(ApplicationDbContext dbContext)
     {
-        return FeatureToggleService.TestFeatureEnabled(dbContext, FeatureToggleEnum.NetworkInventory);
+        return FeatureToggleService.TestFeatureEnabled(dbContext, FeatureToggleEnum.NetworkInventoryService);
     }
 
     /// <inheritdoc />
@@ -148,7 +148,7 @@ public class NetworkInventoryService : INetworkInventoryService
         // When ignoreNotFound is set, callers must handle a null report.
         if (result == null && !ignoreNotFound)
         {
-            throw new EntityNotFoundException(ErrorCode.InventoryReportNotFound, id);
+            throw new EntityNotFoundException(ErrorCode.NetworkInventoryReportNotFound, id);
         }
 
         return result;
@@ -164,7 +164,7 @@ public class NetworkInventoryService : INetworkInventoryService
         }
         else if (!ignoreNotFound)
         {
-            throw new EntityNotFoundException(ErrorCode.InventoryReportNotFound, id);
+            throw new EntityNotFoundException(ErrorCode.NetworkInventoryReportNotFound, id);
         }
     }
 
@@ -183,7 +183,7 @@ public class NetworkInventoryService : INetworkInventoryService
         var report = await GetReportAsync(dbContext, id).ConfigureAwait(false);
         if (report == null && !ignoreNotFound)
         {
-            throw new EntityNotFoundException(ErrorCode.InventoryReportNotFound, id);
+            throw new EntityNotFoundException(ErrorCode.NetworkInventoryReportNotFound, id);
         }
 
         // The snapshot has to be taken before any patching, because the patch mutates the tracked
@@ -236,7 +236,7 @@ public class NetworkInventoryService : INetworkInventoryService
         if (idList.Count != (result?.Count ?? 0) && !ignoreNotFound)
         {
             var ids2 = result?.Select(x => x.Id) ?? [];
-            throw new EntityNotFoundException(ErrorCode.InventoryDeviceNotFound, idList.Except(ids2).First());
+            throw new EntityNotFoundException(ErrorCode.NetworkInventoryDeviceNotFound, idList.Except(ids2).First());
         }
     }
 
@@ -257,7 +257,7 @@ public class NetworkInventoryService : INetworkInventoryService
         if (patches == null)
             return;
         if (patches.Any(x => !x.Id.HasValue))
-            throw new InvalidArgumentException(ErrorCode.InventoryDeviceIdWasMissing, nameof(NetworkInventoryDeviceView.Id));
+            throw new InvalidArgumentException(ErrorCode.NetworkInventoryInvalidDeviceId, nameof(NetworkInventoryDeviceView.Id));
 
         // ToDictionary throws on a duplicate Id, so two patches for the same device fail the whole
         // call before anything is loaded.
@@ -271,7 +271,7 @@ public class NetworkInventoryService : INetworkInventoryService
         if (patchesDict.Any() && patchesDict.Count() != devices?.Count() && !ignoreNotFound)
         {
             var ids2 = devices?.Select(x => x.Id) ?? [];
-            throw new EntityNotFoundException(ErrorCode.InventoryDeviceNotFound, patchesDict.Keys.Except(ids2).First());
+            throw new EntityNotFoundException(ErrorCode.NetworkInventoryDeviceNotFound, patchesDict.Keys.Except(ids2).First());
         }
 
         foreach (var device in devices)
@@ -315,7 +315,7 @@ public class NetworkInventoryService : INetworkInventoryService
         var report = await NetworkInventoryDatabaseService.GetReportAsync(dbContext, reportId).ConfigureAwait(false);
         if (report == null)
         {
-            throw new EntityNotFoundException(ErrorCode.InventoryReportNotFound, reportId);
+            throw new EntityNotFoundException(ErrorCode.NetworkInventoryReportNotFound, reportId);
         }
 
         var result = (await NetworkInventoryDatabaseService.DeleteReportDevicesAsync(dbContext, reportId, deviceIdsList).ConfigureAwait(false))?.ToList();
@@ -328,7 +328,7 @@ public class NetworkInventoryService : INetworkInventoryService
         if (deviceIdsList.Count != (result?.Count ?? 0) && !ignoreNotFound)
         {
             var ids2 = result?.Select(x => x.Id) ?? [];
-            throw new EntityNotFoundException(ErrorCode.InventoryDeviceNotFound, deviceIdsList.Except(ids2).First());
+            throw new EntityNotFoundException(ErrorCode.NetworkInventoryDeviceNotFound, deviceIdsList.Except(ids2).First());
         }
     }
 
@@ -369,13 +369,13 @@ public class NetworkInventoryService : INetworkInventoryService
     private void ValidateInventoryDevice(InventoryDevice device)
     {
         if (device.Model?.Length > 256)
-            throw new InvalidArgumentException(ErrorCode.InventoryDeviceInvalidModel, nameof(device.Model));
+            throw new InvalidArgumentException(ErrorCode.NetworkInventoryInvalidModelLength, nameof(device.Model));
         if (device.Manufacturer?.Length > 256)
-            throw new InvalidArgumentException(ErrorCode.InventoryDeviceInvalidManufacturer, nameof(device.Manufacturer));
+            throw new InvalidArgumentException(ErrorCode.NetworkInventoryInvalidManufacturerLength, nameof(device.Manufacturer));
         if (device.Description?.Length > 1024)
-            throw new InvalidArgumentException(ErrorCode.InventoryDeviceInvalidDescription, nameof(device.Description));
+            throw new InvalidArgumentException(ErrorCode.NetworkInventoryInvalidDescriptionLength, nameof(device.Description));
         if (device.DeviceName?.Length > 256)
-            throw new InvalidArgumentException(ErrorCode.InventoryDeviceInvalidDeviceName, nameof(device.DeviceName));
+            throw new InvalidArgumentException(ErrorCode.NetworkInventoryInvalidDeviceNameLength, nameof(device.DeviceName));
     }
 
     private void ValidateInventoryReport(ApplicationDbContext context, InventoryReport report)
@@ -384,7 +384,7 @@ public class NetworkInventoryService : INetworkInventoryService
         // are rejected too, so 100 characters pass and 101 fail.
         if (string.IsNullOrWhiteSpace(report.Name) || report.Name.Length > MaxReportNameLength)
         {
-            throw new InvalidArgumentException(ErrorCode.InventoryReportInvalidName, nameof(report.Name));
+            throw new InvalidArgumentException(ErrorCode.NetworkInventoryInvalidReportName, nameof(report.Name));
         }
 
         // Each adapter must also be valid for this context, and its IP configuration must match.
@@ -424,7 +424,7 @@ public class NetworkInventoryService : INetworkInventoryService
         if (views == null)
             return changed;
         if (views.Any(x => !x.ProtocolAdapterId.HasValue))
-            throw new InvalidArgumentException(ErrorCode.InventoryReportProtocolAdapterIdWasMissing, nameof(InventoryReportProtocolAdapterConfigView.ProtocolAdapterId));
+            throw new InvalidArgumentException(ErrorCode.NetworkInventoryReportInvalidProtocolAdapterId, nameof(InventoryReportProtocolAdapterConfigView.ProtocolAdapterId));
 
         report.ProtocolAdapterSelection ??= [];
         var adapters = report.ProtocolAdapterSelection;

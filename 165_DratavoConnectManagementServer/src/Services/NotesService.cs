@@ -110,12 +110,12 @@ namespace Dratavo.Connect.ManagementServer.Services
             // empty description is accepted.
             if (string.IsNullOrWhiteSpace(deviceNoteView.Subject))
             {
-                throw new InvalidArgumentException(ErrorCode.NoteMissingSubject, "Subject", $"Empty or Null device note subject '{deviceId}'");
+                throw new InvalidArgumentException(ErrorCode.NotesNullOrEmptyDeviceNoteSubject, "Subject", $"Empty or Null device note subject '{deviceId}'");
             }
             
             if (deviceNoteView.Description == null)
             {
-                throw new InvalidArgumentException(ErrorCode.NoteMissingDescription, "Description");
+                throw new InvalidArgumentException(ErrorCode.NotesNullDeviceNoteDescription, "Description");
             }
 
             // Only active devices can receive a new note. Validation runs before this lookup, so a
@@ -123,7 +123,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             var device = DevicesDatabaseService.FindActiveDeviceById(context, deviceId);
             if (device is null)
             {
-                throw new EntityNotFoundException(ErrorCode.DeviceNotFound, deviceId, $"Invalid device id '{deviceId}'");
+                throw new EntityNotFoundException(ErrorCode.NotFoundDevice, deviceId, $"Invalid device id '{deviceId}'");
             }
 
             var note = NotesDatabaseService.AddDeviceNote(context, userId, deviceId, deviceNoteView);
@@ -136,12 +136,12 @@ namespace Dratavo.Connect.ManagementServer.Services
         {
             if (string.IsNullOrWhiteSpace(groupNoteView.Subject))
             {
-                throw new InvalidArgumentException(ErrorCode.GroupNoteMissingSubject, "Subject", $"Empty or Null group note subject '{groupId}'");
+                throw new InvalidArgumentException(ErrorCode.NotesNullOrEmptyGroupNoteSubject, "Subject", $"Empty or Null group note subject '{groupId}'");
             }
             
             if (groupNoteView.Description == null)
             {
-                throw new InvalidArgumentException(ErrorCode.NoteMissingDescription, "Description");
+                throw new InvalidArgumentException(ErrorCode.NotesNullDeviceNoteDescription, "Description");
             }
 
             var group = DeviceGroupService.FindById(context, groupId);
@@ -163,12 +163,12 @@ namespace Dratavo.Connect.ManagementServer.Services
         {
             if (string.IsNullOrWhiteSpace(deviceNoteView.Subject))
             {
-                throw new InvalidArgumentException(ErrorCode.NoteMissingSubject, "Subject", $"Empty or Null device note subject '{deviceNoteId}'");
+                throw new InvalidArgumentException(ErrorCode.NotesNullOrEmptyDeviceNoteSubject, "Subject", $"Empty or Null device note subject '{deviceNoteId}'");
             }
 
             if (deviceNoteView.Description == null)
             {
-                throw new InvalidArgumentException(ErrorCode.NoteMissingDescription, "Description");
+                throw new InvalidArgumentException(ErrorCode.NotesNullDeviceNoteDescription, "Description");
             }
 
             // Returns the updated note together with its state before the change, so the audit
@@ -186,12 +186,12 @@ namespace Dratavo.Connect.ManagementServer.Services
         {
             if (string.IsNullOrWhiteSpace(groupNoteView.Subject))
             {
-                throw new InvalidArgumentException(ErrorCode.GroupNoteMissingSubject, "Subject", $"Empty or Null group note subject '{groupNoteId}'");
+                throw new InvalidArgumentException(ErrorCode.NotesNullOrEmptyGroupNoteSubject, "Subject", $"Empty or Null group note subject '{groupNoteId}'");
             }
 
             if (groupNoteView.Description == null)
             {
-                throw new InvalidArgumentException(ErrorCode.NoteMissingDescription, "Description");
+                throw new InvalidArgumentException(ErrorCode.NotesNullDeviceNoteDescription, "Description");
             }
 
             var (groupNote, originalGroupNote) = NotesDatabaseService.UpdateGroupNote(context, userId, groupNoteId, groupNoteView);

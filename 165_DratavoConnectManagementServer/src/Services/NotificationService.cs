@@ -41,7 +41,7 @@ namespace Dratavo.Connect.ManagementServer.Services
         {
             var feedback = new PublicAnnouncementFeedback
             {
-                Kind = NotificationFeedbackKind.PublicAnnouncement,
+                Kind = NotificationFeedbackKind.PublicAnnouncementFeedback,
                 WasDismissed = true
             };
             
@@ -58,7 +58,7 @@ namespace Dratavo.Connect.ManagementServer.Services
                 Log.Error(ex, "Could not send dismiss feedback to notification service");
                 // Dismiss failures are passed on to the caller, whereas fetch failures are
                 // swallowed.
-                throw new InvalidArgumentException(ErrorCode.NotificationServiceError, "requestData", "Could not send dismiss feedback to notification service", ex);
+                throw new InvalidArgumentException(ErrorCode.NotificationServiceCouldntDismissNotification, "requestData", "Could not send dismiss feedback to notification service", ex);
             }
         }
 
@@ -78,7 +78,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             catch (EntityNotFoundException exception)
             {
                 Log.Error("Invalid user Id entered");
-                throw new InvalidArgumentException(ErrorCode.InvalidUserId, "userId", "Invalid user Id entered", exception);
+                throw new InvalidArgumentException(ErrorCode.UserInvalidUserId, "userId", "Invalid user Id entered", exception);
             }
             
             // From here on, every failure, including a null reply, gives an empty list so the
@@ -136,7 +136,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             if (productInformation == null)
             {
                 Log.Error($"Could not find product information");
-                throw new InvalidStateException(ErrorCode.DBLicenseInfoError);
+                throw new InvalidStateException(ErrorCode.NotFoundProductInformation);
             }
 
             result.VersionString = productInformation.ProductVersion;

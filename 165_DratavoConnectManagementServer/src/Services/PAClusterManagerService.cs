@@ -114,7 +114,7 @@ public class PAClusterManagerService : IPAClusterManager
             ProtocolAdapterService.GetProtocolAdapterByInternalId(clusterProtocolAdapterId);
         // Only a Master cluster adapter can hand out members; any other adapter or an unknown id
         // yields an empty sequence after logging.
-        if (clusterProtocolAdapter is null || clusterProtocolAdapter.ClusterRole != ProtocolAdapterClusterRole.Master)
+        if (clusterProtocolAdapter is null || clusterProtocolAdapter.ClusterRole != ProtocolAdapterClusterRole.Cluster)
         {
             Log.Error("Protocol adapter {ClusterProtocolAdapterId} is not a cluster manager",
                 clusterProtocolAdapterId);
@@ -127,7 +127,7 @@ public class PAClusterManagerService : IPAClusterManager
         List<string> availablePAs = ProtocolAdapterService.GetClusterMembers(clusterProtocolAdapter.Id)
             .Where(pa => pa.ClusterState == ProtocolAdapterClusterState.Available)
             .Select(pa => pa.InternalId!)
-            .Where(pa => ProtocolAdapterService.TryGetProtocolAdapterRole(pa, out Dratavo.Connect.Protocols.Utilities.PACommon.ClusterPaRole role) && role is not Dratavo.Connect.Protocols.Utilities.PACommon.ClusterPaRole.Master)
+            .Where(pa => ProtocolAdapterService.TryGetProtocolAdapterRole(pa, out Dratavo.Connect.Protocols.Utilities.PACommon.ClusterPaRole role) && role is not Dratavo.Connect.Protocols.Utilities.PACommon.ClusterPaRole.Boss)
             .Select(pa => (PaId: pa, Weight: PhysicalPaWeights.GetOrAdd(pa, 0)))
             .OrderBy(item => item.Weight)
             .Select(item => item.PaId)

@@ -239,11 +239,11 @@ public class ProtocolAdapterAssignedDevicesManagerService : IProtocolAdapterAssi
 
             // TryAdd makes a repeated Active update for a member that is already known a no-op.
             // Otherwise the rebalancing would run again.
-            if (newState == ProtocolAdapterClusterState.Active && clusterInfo.AssignedDevicesByAvailablePhysicalProtocolAdapters.TryAdd(protocolAdapter.Id, new ProtocolAdapterAssignedDeviceInfo(protocolAdapter.ClusterPaWeight)))
+            if (newState == ProtocolAdapterClusterState.Available && clusterInfo.AssignedDevicesByAvailablePhysicalProtocolAdapters.TryAdd(protocolAdapter.Id, new ProtocolAdapterAssignedDeviceInfo(protocolAdapter.ClusterPaWeight)))
             {
                 await ReassignDevicesFromPasThatExceedThresholdToNewPaAsync(clusterInfo, protocolAdapter).ConfigureAwait(false);
             }
-            else if (newState != ProtocolAdapterClusterState.Active && clusterInfo.AssignedDevicesByAvailablePhysicalProtocolAdapters.ContainsKey(protocolAdapter.Id))
+            else if (newState != ProtocolAdapterClusterState.Available && clusterInfo.AssignedDevicesByAvailablePhysicalProtocolAdapters.ContainsKey(protocolAdapter.Id))
             {
                 await ReassignDevicesFromDroppedPaAsync(clusterInfo, protocolAdapter).ConfigureAwait(false);
             }

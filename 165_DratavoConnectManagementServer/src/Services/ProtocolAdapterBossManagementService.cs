@@ -100,8 +100,8 @@ public class ProtocolAdapterBossManagementService(IConsistencyManager consistenc
             {
                 Log.Debug("Processing successful cluster role change for protocol adapter {ProtocolAdapterInternalId}", protocolAdapter.InternalId);
 
-                var paShouldBePromoted = currentClusterRole == ClusterPaRole.None && latestRequest.Item2 == ClusterPaRole.Boss;
-                var paShouldBeDemoted = currentClusterRole == ClusterPaRole.Boss && latestRequest.Item2 == ClusterPaRole.None;
+                var paShouldBePromoted = currentClusterRole == ClusterPaRole.Worker && latestRequest.Item2 == ClusterPaRole.Boss;
+                var paShouldBeDemoted = currentClusterRole == ClusterPaRole.Boss && latestRequest.Item2 == ClusterPaRole.Worker;
                 if (paShouldBePromoted)
                 {
                     if (!clusterCurrentlyHasBoss)
@@ -109,7 +109,7 @@ public class ProtocolAdapterBossManagementService(IConsistencyManager consistenc
                         // The adapter's state is read again here, because it may have left Active
                         // after the promotion request went out. In that case the promotion is not
                         // finalized and selection starts over.
-                        if (protocolAdapter.ClusterState != ProtocolAdapterClusterState.Active)
+                        if (protocolAdapter.ClusterState != ProtocolAdapterClusterState.Available)
                         {
                             Log.Warning("Status of protocol adapter {0} has changed since the role change request was sent (current status: {1}); will invalidate the current role change result and re-trigger the boss PA role selection", protocolAdapter.InternalId, protocolAdapter.ClusterState);
                             await ChooseNewBossAsync(clusterProtocolAdapterId);
@@ -180,7 +180,7 @@ public class ProtocolAdapterBossManagementService(IConsistencyManager consistenc
         }
 
         // Only MQTT and MQTT RPC adapters take part in boss election.
-        if (protocolAdapterClusterMember.ComponentType is not ComponentType.ProtocolAdapterMqtt && protocolAdapterClusterMember.ComponentType is not ComponentType.ProtocolAdapterMqttRpc)
+        if (protocolAdapterClusterMember.ComponentType is not ComponentType.MqttPA && protocolAdapterClusterMember.ComponentType is not ComponentType.MqttRpcPA)
         {
             Log.Debug("Protocol adapter {InternalId} is not an MQTT PA or MQTT RPC PA, will not validate cluster role", protocolAdapterClusterMember.InternalId);
             return;
@@ -212,9 +212,9 @@ public class ProtocolAdapterBossManagementService(IConsistencyManager consistenc
                 // boss itself, because the stored state may not yet reflect the new value.
                 var bossStatus = paIsClusterBoss ? clusterMemberState : bossPa.ClusterState;
 
-                if (bossStatus != ProtocolAdapterClusterState.Active)
+                if (bossStatus != ProtocolAdapterClusterState.Available)
                 {
-                    Log.Debug("Boss of PA cluster with ID {0}, protocol adapter {1}, does not have a status of {2} and will be demoted", clusterProtocolAdapterId, bossPa.InternalId, ProtocolAdapterClusterState.Active);
+                    Log.Debug("Boss of PA cluster with ID {0}, protocol adapter {1}, does not have a status of {2} and will be demoted", clusterProtocolAdapterId, bossPa.InternalId, ProtocolAdapterClusterState.Available);
 
                     if (promotionOrDemotionInProgress)
                     {
@@ -225,15 +225,15 @@ public class ProtocolAdapterBossManagementService(IConsistencyManager consistenc
                     // A Paused boss is still reachable, so it is asked to step down and the reply
                     // handler picks the successor. For any other non-Active state the boss is
                     // reset locally and replaced at once, without a request.
-                    if (bossStatus == ProtocolAdapterClusterState.Paused)
+                    if (bossStatus == ProtocolAdapterClusterState.OnHold)
                     {
                         Log.Debug("Boss of PA cluster with ID {0}, protocol adapter {1}, has a status of {2} - will send a demotion request", clusterProtocolAdapterId, bossPa.InternalId, bossStatus);
-                        await SendRoleChangeRequestAsync(clusterProtocolAdapterId, bossPa, ClusterPaRole.None);
+                        await SendRoleChangeRequestAsync(clusterProtocolAdapterId, bossPa, ClusterPaRole.Worker);
                     }
                     else
                     {
                         Log.Debug("Boss of PA cluster with ID {0}, protocol adapter {1}, has a status of {2} - will clear the boss info and choose a new boss", clusterProtocolAdapterId, bossPa.InternalId, bossStatus);
-                        await UpdateMqttProtocolAdapterClusterRoleAsync(bossPa, ClusterPaRole.None).ConfigureAwait(false);
+                        await UpdateMqttProtocolAdapterClusterRoleAsync(bossPa, ClusterPaRole.Worker).ConfigureAwait(false);
                         await ClearCurrentBossAndChooseNewBossAsync(clusterProtocolAdapterId);
                     }
                 }
@@ -371,7 +371,7 @@ public class ProtocolAdapterBossManagementService(IConsistencyManager consistenc
             var action = ActionCreationService.CreateAction(
                 "ChangeClusterSettings",
                 "ChangeClusterSettings",
-                new Dictionary<string, string> { { "ClusterSettings", "OBJECT:" + JsonSerializer.Serialize(clusterInfo, JsonSerializerUtilities.DefaultOptions) } }, Priorities.Queued);
+                new Dictionary<string, string> { { "ClusterSettings", "OBJECT:" + JsonSerializer.Serialize(clusterInfo, JsonSerializerUtilities.DefaultOptions) } }, Priorities.Low);
             // A new request ID is drawn for every send; the matching response must echo it to be
             // accepted.
             var requestId = RequestIdHelper.GetNextRequestId();
@@ -405,7 +405,7 @@ public class ProtocolAdapterBossManagementService(IConsistencyManager consistenc
     private async Task ForceDisconnectProtocolAdapterAndResetRoleAsync(ProtocolAdapter protocolAdapter)
     {
         CommunicationService.DisconnectProtocolAdapter(protocolAdapter.InternalId);
-        await UpdateMqttProtocolAdapterClusterRoleAsync(protocolAdapter, ClusterPaRole.None).ConfigureAwait(false);
+        await UpdateMqttProtocolAdapterClusterRoleAsync(protocolAdapter, ClusterPaRole.Worker).ConfigureAwait(false);
     }
 
     /// <summary>

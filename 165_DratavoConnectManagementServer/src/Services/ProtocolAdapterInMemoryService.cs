@@ -78,7 +78,7 @@ namespace Dratavo.Connect.ManagementServer.Services
                 {
                     // This overwrites ClusterState on the object returned by the database service
                     // before it is cloned into the cache.
-                    alp.ClusterState = ProtocolAdapterClusterState.None; // When starting, every PA is in the None cluster state, boss election will make changes after the init
+                    alp.ClusterState = ProtocolAdapterClusterState.NotInitialized; // When starting, every PA is in the None cluster state, boss election will make changes after the init
                     UpsertProtocolAdapterInternal(alp);
                 }
 
@@ -1174,7 +1174,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             // info. Other adapters never appear in protocolAdapterClusterRoleInfoById.
             if (pa.ClusterProtocolAdapterId.HasValue && pa.ClusterRole == ProtocolAdapterClusterRole.ClusterMember)
             {
-                if (pa.ComponentType == ComponentType.MqttProtocolAdapter || pa.ComponentType == ComponentType.SparkplugProtocolAdapter)
+                if (pa.ComponentType == ComponentType.MqttPA || pa.ComponentType == ComponentType.SparkplugProtocolAdapter)
                 {
                     if (!protocolAdapterClusterRoleInfoById.ContainsKey(pa.Id))
                     {

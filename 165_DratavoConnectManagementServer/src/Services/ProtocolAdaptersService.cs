@@ -207,14 +207,14 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
         {
             Log.Warning(ex, "Failed to execute protocol adapter action {ActionId}", inputAction?.Id);
 
-            BrowserNotificationService.SendProtocolActionNotification(BrowserNotificationType.ProtocolActionFailed, inputAction?.Id, protocolAdapter.Id,
+            BrowserNotificationService.SendProtocolActionNotification(BrowserNotificationType.ProtocolAdapterActionFail, inputAction?.Id, protocolAdapter.Id,
                 protocolAdapter.Name, userId, ex.Message);
         }
         catch (Exception ex)
         {
             Log.Error(ex, "Failed to execute protocol adapter action {ActionId}", inputAction?.Id);
 
-            BrowserNotificationService.SendProtocolActionNotification(BrowserNotificationType.ProtocolActionFailed, inputAction?.Id, protocolAdapter.Id,
+            BrowserNotificationService.SendProtocolActionNotification(BrowserNotificationType.ProtocolAdapterActionFail, inputAction?.Id, protocolAdapter.Id,
                 protocolAdapter.Name, userId, "Unexpected error occurred while executing the action");
         }
     }
@@ -225,7 +225,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
 
         if (executionView?.InputAction == null)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidActionMissingParameter, "InputAction");
+            throw new InvalidArgumentException(ErrorCode.ProtocolInvalidInputActionError, "InputAction");
         }
 
         var protocolInstancesWithSameProtocolId = ProtocolAdapterInMemoryService.GetProtocolInstancesByIds(executionView.ProtocolInstanceIds)
@@ -236,7 +236,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
         // rejection.
         if (protocolInstancesWithSameProtocolId.Count != executionView.ProtocolInstanceIds.Count)
         {
-            throw new InvalidArgumentException(ErrorCode.ProtocolInstanceIdsMismatch, "ProtocolInstanceIds", "Some protocol instances do not match the supplied protocol ID");
+            throw new InvalidArgumentException(ErrorCode.InvalidProtocolInstance, "ProtocolInstanceIds", "Some protocol instances do not match the supplied protocol ID");
         }
 
         // Instances are grouped per adapter so each adapter gets one call with its own instance
@@ -258,7 +258,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
                 Log.Error(ex, "Exception for protocol adapter action {InputActionId} for {PisCount} protocol instances to PA {PaId} - {PaInternalId}",
                     executionView.InputAction.Id, pis.Count, pa.Id, pa.InternalId);
 
-                BrowserNotificationService.SendProtocolActionNotification(BrowserNotificationType.ProtocolActionFailed, executionView.InputAction.Id, pa.Id,
+                BrowserNotificationService.SendProtocolActionNotification(BrowserNotificationType.ProtocolAdapterActionFail, executionView.InputAction.Id, pa.Id,
                     pa.Name, userId);
             }
         }
@@ -280,7 +280,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
 
         if (executionView?.InputAction == null)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidActionMissingParameter, "InputAction");
+            throw new InvalidArgumentException(ErrorCode.ProtocolInvalidInputActionError, "InputAction");
         }
 
         // Validate the protocol adapter ids and get them
@@ -299,7 +299,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
                 Log.Error(ex, "Exception for protocol adapter action {InputActionId} to PA {PaId} - {PaInternalId}",
                     executionView.InputAction.Id, pa.Id, pa.InternalId);
 
-                BrowserNotificationService.SendProtocolActionNotification(BrowserNotificationType.ProtocolActionFailed, executionView.InputAction.Id, pa.Id, pa.Name,
+                BrowserNotificationService.SendProtocolActionNotification(BrowserNotificationType.ProtocolAdapterActionFail, executionView.InputAction.Id, pa.Id, pa.Name,
                     userId, "Unexpected error occurred while executing the action");
             }
         }
@@ -422,7 +422,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
 
         // Members move to ReadyForProtocolInit on connect. If the persist step returned null, this
         // also returns null and is handled below.
-        updatedPa = await ChangeProtocolAdapterConnectionStateAsync(context, updatedPa, ProtocolAdapterClusterState.ReadyForProtocolInit);
+        updatedPa = await ChangeProtocolAdapterConnectionStateAsync(context, updatedPa, ProtocolAdapterClusterState.NotInitialized);
 
         if (updatedPa == null)
         {
@@ -457,7 +457,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
 
         var updatedPa = await UpdatePaOnStateChangeAsync(context, existingPa, internalId, isConnected: false);
 
-        return await ChangeProtocolAdapterConnectionStateAsync(context, updatedPa, ProtocolAdapterClusterState.Unavailable);
+        return await ChangeProtocolAdapterConnectionStateAsync(context, updatedPa, ProtocolAdapterClusterState.NotRunning);
     }
 
     /// <summary>
@@ -517,14 +517,14 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
             var protocolsInitStates = paInitInfo.ProtocolsInitializedStatuses;
 
             // Here if all are in the READY state, we need to change the cluster's state to 'Available', to enable Transactions
-            var allProtocolStatesAreReady = protocolsInitStates.Values.All(x => x != ProtocolAdapterProtocolInitializationStatus.InProgress);
+            var allProtocolStatesAreReady = protocolsInitStates.Values.All(x => x != ProtocolAdapterProtocolInitializationStatus.NotInitialized);
             if (allProtocolStatesAreReady)
             {
                 var allAreAvailable = protocolsInitStates.Values.All(x => x == ProtocolAdapterProtocolInitializationStatus.Success);
                 if (allAreAvailable)
                 {
                     await ProtocolAdapterClusterStatusService.UpdateProtocolAdapterClusterStatusAsync(protocolAdapter, ProtocolAdapterClusterState.Available).ConfigureAwait(false);
-                    notificationType = BrowserNotificationType.ProtocolAdapterInitializationSucceeded;
+                    notificationType = BrowserNotificationType.ProtocolAdapterInitialized;
                 }
                 else
                 {
@@ -532,7 +532,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
                     // the remaining non-Success statuses are all
                     // SuccessWithUnreachableApiInstances. A member with any Failure gets no state
                     // change and no notification.
-                    var someUnreachableInstances = protocolsInitStates.Values.All(x => x != ProtocolAdapterProtocolInitializationStatus.Failure);
+                    var someUnreachableInstances = protocolsInitStates.Values.All(x => x != ProtocolAdapterProtocolInitializationStatus.Fail);
                     if (someUnreachableInstances)
                     {
                         await ProtocolAdapterClusterStatusService.UpdateProtocolAdapterClusterStatusAsync(protocolAdapter, ProtocolAdapterClusterState.AvailableWithFailedInstance).ConfigureAwait(false);
@@ -560,7 +560,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
                 // successes on other protocols of the same adapter send no notification.
                 if (paInitInfo.ProtocolsInitializedStatuses.Values.Count(x => x == ProtocolAdapterProtocolInitializationStatus.Success) == 1) // a protocol just got initialized in this function call
                 {
-                    notificationType = BrowserNotificationType.ProtocolAdapterInitializationSucceeded;
+                    notificationType = BrowserNotificationType.ProtocolAdapterInitialized;
                 }
             }
         }
@@ -581,13 +581,13 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
         if (initializeSuccessDetails == null)
         {
             // Initialization failed
-            return ProtocolAdapterProtocolInitializationStatus.Failure;
+            return ProtocolAdapterProtocolInitializationStatus.Fail;
         }
 
         if (isClusterMember && initializeSuccessDetails.UnreachableApiInstanceAddresses is { Count: > 0 })
         {
             // Initialization succeeded, but didn't manage to connect to some instances at this PA
-            return ProtocolAdapterProtocolInitializationStatus.SuccessWithUnreachableApiInstances;
+            return ProtocolAdapterProtocolInitializationStatus.ApiInstanceRelatedFail;
         }
 
         // Initialization succeeded
@@ -712,7 +712,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
         // if not, add them to the set for deletion.
         // Additionally, if by chance there are PAs with the cluster role == ClusterMember, add their master cluster PA's ids to the set for deletion.
         // If there are PAs to delete and some master cluster PAs, save the ids of the master PAs for the last step.
-        var groupWithClusterMemberAndStandalone = groups.FirstOrDefault(c => c.Key == ProtocolAdapterClusterRole.ClusterMember || c.Key == ProtocolAdapterClusterRole.Standalone);
+        var groupWithClusterMemberAndStandalone = groups.FirstOrDefault(c => c.Key == ProtocolAdapterClusterRole.ClusterMember || c.Key == ProtocolAdapterClusterRole.NotClustered);
         if (groupWithClusterMemberAndStandalone != null)
         {
             foreach (var pa in groupWithClusterMemberAndStandalone)
@@ -756,7 +756,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
                     var clusterIsFullBatch = clusterSet.All(paIds.Contains);
                     if (!clusterIsFullBatch)
                     {
-                        throw new InvalidArgumentException(ErrorCode.ProtocolAdapterClusterMasterDeleteFailed, pa.Id.ToString(), $"Protocol adapter cluster {pa.Id} contains cluster unit(s). Cannot delete");
+                        throw new InvalidArgumentException(ErrorCode.ProtocolAdapterClusterCanNotDeleteNotEmpty, pa.Id.ToString(), $"Protocol adapter cluster {pa.Id} contains cluster unit(s). Cannot delete");
                     }
                 }
 
@@ -814,7 +814,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
     public ProtocolAdapterView GetProtocolAdapterViewById(int adapterId)
     {
         var pa = GetProtocolAdapterById(adapterId)
-                 ?? throw new EntityNotFoundException(ErrorCode.PaRecordNotFound, adapterId, $"Invalid protocol adapter id '{adapterId}'");
+                 ?? throw new EntityNotFoundException(ErrorCode.NotFoundProtocolAdapter, adapterId, $"Invalid protocol adapter id '{adapterId}'");
 
         return ProtocolAdapterToView(pa);
     }
@@ -866,7 +866,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
 
         if (string.IsNullOrEmpty(name))
         {
-            throw new InvalidArgumentException(ErrorCode.ProtocolAdapterNameNotSpecified, "name");
+            throw new InvalidArgumentException(ErrorCode.ProtocolAdapterInvalidNameError, "name");
         }
 
         var (newName, oldName) = await ProtocolAdaptersDatabaseService.UpdateProtocolAdapterName(context, protocolAdapter.Id, name).ConfigureAwait(false);
@@ -897,7 +897,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
         {
             var msg = "Protocol instance name should not be null, empty or whitespace";
             Log.Error(msg);
-            throw new InvalidArgumentException(ErrorCode.ProtocolInstancesUpdateInvalidName, "name", msg);
+            throw new InvalidArgumentException(ErrorCode.ProtocolInstanceInvalidNameError, "name", msg);
         }
 
         // Names are limited to 100 characters.
@@ -905,7 +905,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
         {
             var msg = "Invalid protocol instance name; length should not exceed 100 characters";
             Log.Error(msg);
-            throw new InvalidArgumentException(ErrorCode.ProtocolInstancesUpdateInvalidName, "name", msg);
+            throw new InvalidArgumentException(ErrorCode.ProtocolInstanceInvalidNameError, "name", msg);
         }
 
         var (oldName, newName) = await ProtocolInstancesDatabaseService.UpdateProtocolInstanceName(context, protocolInstance.Id, name).ConfigureAwait(false);
@@ -955,7 +955,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
         var clusterPa = ProtocolAdapterInMemoryService.GetProtocolAdapterById(adapterClusterId);
         if (clusterPa == null)
         {
-            throw new EntityNotFoundException(ErrorCode.PaRecordNotFound, adapterClusterId, $"Invalid protocol adapter id '{adapterClusterId}'");
+            throw new EntityNotFoundException(ErrorCode.NotFoundProtocolAdapter, adapterClusterId, $"Invalid protocol adapter id '{adapterClusterId}'");
         }
 
         if (clusterPa.ClusterRole != ProtocolAdapterClusterRole.Cluster)
@@ -966,7 +966,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
             }
             else
             {
-                throw new InvalidArgumentException(ErrorCode.ProtocolAdapterNotCluster, "Protocol Adapter cluster id");
+                throw new InvalidArgumentException(ErrorCode.ProtocolAdapterMustBeCluster, "Protocol Adapter cluster id");
             }
         }
 
@@ -974,7 +974,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
         var newMember = ProtocolAdapterInMemoryService.GetProtocolAdapterByInternalId(memberInternalId);
         if (newMember != null)
         {
-            throw new InvalidArgumentException(ErrorCode.ProtocolAdapterInternalIdExists, "Protocol Adapter internal id");
+            throw new InvalidArgumentException(ErrorCode.ProtocolAdapterAlreadyExists, "Protocol Adapter internal id");
         }
 
         // Add to the storage updating the internal id for the provided cluster id
@@ -1001,7 +1001,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
     public async Task<string> GetClusterValidationSerializedDataAsync(ApplicationDbContext context, int protocolAdapterId)
     {
         var pa = GetProtocolAdapterById(protocolAdapterId)
-                 ?? throw new EntityNotFoundException(ErrorCode.PaRecordNotFound, protocolAdapterId, $"Invalid protocol adapter id '{protocolAdapterId}'");
+                 ?? throw new EntityNotFoundException(ErrorCode.NotFoundProtocolAdapter, protocolAdapterId, $"Invalid protocol adapter id '{protocolAdapterId}'");
 
         var initActions = ProtocolAdapterStateProcessorService.GetProtocolAdapterValidationData(context, pa);
 
@@ -1194,7 +1194,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
     {
         var unreachableAddresses = new Dictionary<string, HashSet<string>>();
 
-        var deviceIds = CacheManagerDevice.GetDeviceIdsWhere(d => d.ProtocolAdapterId == paId && d.ConnectionStatus == ConnectionStatus.ProtocolInstanceUnreachable);
+        var deviceIds = CacheManagerDevice.GetDeviceIdsWhere(d => d.ProtocolAdapterId == paId && d.ConnectionStatus == ConnectionStatus.GatewayNotAvailable);
 
         // When no device of this adapter is unreachable, the instance scan is skipped and an empty
         // map is returned.
@@ -1425,7 +1425,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
         if (protocolInstance == null)
         {
             Log.Error("Didn't find protocol instance with id {ProtocolInstanceId}", protocolInstanceId);
-            throw new EntityNotFoundException(ErrorCode.ProtocolInstancesRecordNotFound, protocolInstanceId, $"Invalid protocol instance id '{protocolInstanceId}'");
+            throw new EntityNotFoundException(ErrorCode.NotFoundProtocolInstance, protocolInstanceId, $"Invalid protocol instance id '{protocolInstanceId}'");
         }
 
         return protocolInstance;
@@ -1434,18 +1434,18 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
     private ProtocolAdapter ValidateAndGetProtocolAdapter(int adapterId)
     {
         return GetProtocolAdapterById(adapterId) ??
-               throw new EntityNotFoundException(ErrorCode.PaRecordNotFound, adapterId, $"Invalid protocol adapter id '{adapterId}'");
+               throw new EntityNotFoundException(ErrorCode.NotFoundProtocolAdapter, adapterId, $"Invalid protocol adapter id '{adapterId}'");
     }
 
     private ProtocolDefinition ValidateAndGetProtocol(int protocolId, ProtocolAdapter protocolAdapter)
     {
         var protocol = ProtocolAdapterInMemoryService.GetProtocolDefinitionById(protocolId)
-                       ?? throw new EntityNotFoundException(ErrorCode.ProtocolRecordNotFound, protocolId, $"Invalid protocol id '{protocolId}'");
+                       ?? throw new EntityNotFoundException(ErrorCode.NotFoundProtocol, protocolId, $"Invalid protocol id '{protocolId}'");
 
         var protocols = ProtocolAdapterInMemoryService.GetProtocolDefinitionsByProtocolAdapterId(protocolAdapter.Id);
         if (!protocols.Contains(protocol))
         {
-            throw new InvalidStateException(ErrorCode.InvalidProtocolForProtocolAdapter, $"Invalid protocol id '{protocolId}' for protocol adapter id '{protocolAdapter.Id}'");
+            throw new InvalidStateException(ErrorCode.ProtocolAdapterDoesNotSupportProtocolError, $"Invalid protocol id '{protocolId}' for protocol adapter id '{protocolAdapter.Id}'");
         }
 
         return protocol;
@@ -1457,7 +1457,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
     private ProtocolDefinition ValidateAndGetProtocol(int protocolId)
     {
         var protocol = ProtocolAdapterInMemoryService.GetProtocolDefinitionById(protocolId)
-                       ?? throw new EntityNotFoundException(ErrorCode.ProtocolRecordNotFound, protocolId, $"Invalid protocol id '{protocolId}'");
+                       ?? throw new EntityNotFoundException(ErrorCode.NotFoundProtocol, protocolId, $"Invalid protocol id '{protocolId}'");
 
         return protocol;
     }
@@ -1482,7 +1482,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
     {
         if (inputAction == null)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidActionMissingParameter, "inputAction");
+            throw new InvalidArgumentException(ErrorCode.ProtocolInvalidInputActionError, "inputAction");
         }
 
         // Inputs without values are dropped, and only the first value of each remaining input is
@@ -1493,7 +1493,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
 
         if (!ProfileAndStateParserService.IsValidActionCall(protocol, inputAction.Id, inputs))
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidInputParameters, "inputAction", $"Invalid action '{inputAction.Id}' for protocol '{protocol.Id}");
+            throw new InvalidArgumentException(ErrorCode.ProtocolInvalidInputActionError, "inputAction", $"Invalid action '{inputAction.Id}' for protocol '{protocol.Id}");
         }
 
         // Register PA action - if the PA is initialized already, remove the PA's state and the protocol state for all the connected CDs
@@ -1501,7 +1501,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
         {
             switch (protocolAdapter.ComponentType)
             {
-                case ComponentType.DratavoDcsMqttProtocolAdapter:
+                case ComponentType.MqttPA:
                 {
                     Log.Information("Deleting all protocol instances from MQTT PA {0} for new registration", protocolAdapter.Name);
 
@@ -1513,7 +1513,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
                 case ComponentType.DratavoDcsIotApiProtocolAdapter:
                 {
                     // We need to wait for the API instances to delete themselves from the devices.
-                    throw new FailedOperationException(ErrorCode.UnableToRegisterNewApiInstance, "Failed to register a new API instance for protocol adapter " + protocolAdapter.Name + ", it has already a registered protocol instance, unregister it first");
+                    throw new FailedOperationException(ErrorCode.ProtocolAdapterOnlyOneProtocolInstanceAllowed, "Failed to register a new API instance for protocol adapter " + protocolAdapter.Name + ", it has already a registered protocol instance, unregister it first");
                 }
             }
         }
@@ -1524,7 +1524,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
         // cloned, so the clone carries the raised priority.
         if (action?.Id is "Register" or "Unregister")
         {
-            action.Priority = Priorities.BlockImmediate;
+            action.Priority = Priorities.Initialization;
         }
 
         // Clone the profiles action and instantiate the clone with the user values
@@ -1551,12 +1551,12 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
             clusterBasementPa = ProtocolAdapterInMemoryService.GetProtocolAdapterById(adapterId);
             if (clusterBasementPa == null)
             {
-                throw new EntityNotFoundException(ErrorCode.PaRecordNotFound, adapterId, $"Invalid protocol adapter id '{adapterId}'");
+                throw new EntityNotFoundException(ErrorCode.NotFoundProtocolAdapter, adapterId, $"Invalid protocol adapter id '{adapterId}'");
             }
 
-            if (clusterBasementPa.ClusterRole != ProtocolAdapterClusterRole.Standalone)
+            if (clusterBasementPa.ClusterRole != ProtocolAdapterClusterRole.NotClustered)
             {
-                throw new InvalidArgumentException(ErrorCode.ProtocolAdapterIsClusterMemberError, "Protocol Adapter Id");
+                throw new InvalidArgumentException(ErrorCode.ProtocolAdapterAlreadyInCluster, "Protocol Adapter Id");
             }
 
             // Create the cloned PA
@@ -1570,8 +1570,8 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
                 ClusterRole = ProtocolAdapterClusterRole.ClusterMember,
                 // Set the state to ReadyForProtocolInit if the protocol adapter is connected, otherwise to Unavailable.
                 ClusterState = clusterBasementPa.IsConnected
-                    ? ProtocolAdapterClusterState.ReadyForProtocolInit
-                    : ProtocolAdapterClusterState.Unavailable,
+                    ? ProtocolAdapterClusterState.NotInitialized
+                    : ProtocolAdapterClusterState.NotRunning,
                 ComponentType = clusterBasementPa.ComponentType,
                 Version = clusterBasementPa.Version,
                 ClusterPaWeight = clusterBasementPa.ClusterPaWeight,
@@ -1586,7 +1586,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
             clusterBasementPa.InternalId = Guid.NewGuid().ToString().ToLower();
             clusterBasementPa.Name = "Cluster " + clusterBasementPa.Name;
             clusterBasementPa.ClusterRole = ProtocolAdapterClusterRole.Cluster;
-            clusterBasementPa.ClusterState = clusterBasementPa.IsConnected ? ProtocolAdapterClusterState.ReadyForProtocolInit : ProtocolAdapterClusterState.Unavailable;
+            clusterBasementPa.ClusterState = clusterBasementPa.IsConnected ? ProtocolAdapterClusterState.NotInitialized : ProtocolAdapterClusterState.NotRunning;
             clusterBasementPa.IsConnected = false;
             clusterBasementPa.Address = null;
             // The cluster record becomes a virtual entry: it gets a fresh internal id, loses its
@@ -1957,7 +1957,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
         // FirstOrDefault still passes this check.
         if (protocolId == null || !pa.IsConnected)
         {
-            return ProtocolStatus.Offline;
+            return ProtocolStatus.Disconnected;
         }
 
         if (pa.ClusterRole == ProtocolAdapterClusterRole.ClusterMember)
@@ -1966,9 +1966,9 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
             // records go by the initialized flag of their first protocol instead.
             return pa.ClusterState switch
             {
-                ProtocolAdapterClusterState.Unavailable => ProtocolStatus.Offline,
-                ProtocolAdapterClusterState.ReadyForProtocolInit => ProtocolStatus.Initializing,
-                ProtocolAdapterClusterState.Available => ProtocolStatus.Online,
+                ProtocolAdapterClusterState.NotRunning => ProtocolStatus.Disconnected,
+                ProtocolAdapterClusterState.NotInitialized => ProtocolStatus.Connected,
+                ProtocolAdapterClusterState.Available => ProtocolStatus.Initialized,
                 ProtocolAdapterClusterState.AvailableWithFailedInstance => ProtocolStatus.OnlineWarning,
                 _ => throw new ArgumentException($"Unrecognized cluster PA status {pa.ClusterState} for PA {pa.InternalId}")
             };
@@ -1976,10 +1976,10 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
 
         if (!GetProtocolInitializedStateOfProtocolAdapter(protocolId.Value, pa.Id))
         {
-            return ProtocolStatus.Initializing;
+            return ProtocolStatus.Connected;
         }
 
-        return ProtocolStatus.Online;
+        return ProtocolStatus.Initialized;
     }
 
     public ProtocolStatus DetermineProtocolAdapterStatus(ProtocolAdapter pa)
@@ -2029,7 +2029,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
 
         if (isValidPaLevelAction)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidProtocolAdapterLevelAction, "actionId");
+            throw new InvalidArgumentException(ErrorCode.ProtocolAdapterLevelActionNotFound, "actionId");
         }
 
         // validate here for which protocol adapters are allowed
@@ -2064,7 +2064,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
 
                     if (errorMessage != null)
                     {
-                        BrowserNotificationService.SendProtocolActionNotification(BrowserNotificationType.ProtocolActionFailed,
+                        BrowserNotificationService.SendProtocolActionNotification(BrowserNotificationType.ProtocolAdapterActionFail,
                             executionView.InputAction.Id,
                             x.Id,
                             x.Name,
@@ -2099,7 +2099,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
             var updateAction = ActionCreationService.CreateAction("UpdateWebhookReceiverSettings",
                 "Update Webhook Receiver Settings",
                 executionView.InputAction.Inputs.ToDictionary(i => i.Key, i => i.Value.Values[0]),
-                Priorities.BlockImmediate);
+                Priorities.Initialization);
 
             var requestId = RequestIdHelper.GetNextRequestId();
             ProtocolAdapterActionInvocation adapterActionInvocation = new()
@@ -2129,19 +2129,19 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
                 // A Printing purpose is accepted only while the DirectPrint feature flag is on.
                 // Otherwise, and for empty or unknown strings, the adapter falls back to Profiles.
                 var isDirectPrintingEnabled = await FeatureManagerSnapshot.IsEnabledAsync("DirectPrint");
-                if (paPurpose == ProtocolAdapterPurpose.Printing && !isDirectPrintingEnabled)
+                if (paPurpose == ProtocolAdapterPurpose.DirectPrint && !isDirectPrintingEnabled)
                 {
                     Log.Warning("Connected to {Purpose} PA but feature flag {Flag} is false. Defaulting PA purpose to {DefaultPurpose}",
-                        paPurpose, "DirectPrint", ProtocolAdapterPurpose.Profiles);
-                    return ProtocolAdapterPurpose.Profiles;
+                        paPurpose, "DirectPrint", ProtocolAdapterPurpose.DeviceManagement);
+                    return ProtocolAdapterPurpose.DeviceManagement;
                 }
 
                 return paPurpose;
             }
 
-            Log.Warning("Unrecognized PA Purpose, defaulting to {Purpose}", ProtocolAdapterPurpose.Profiles);
+            Log.Warning("Unrecognized PA Purpose, defaulting to {Purpose}", ProtocolAdapterPurpose.DeviceManagement);
         }
 
-        return ProtocolAdapterPurpose.Profiles;
+        return ProtocolAdapterPurpose.DeviceManagement;
     }
 }

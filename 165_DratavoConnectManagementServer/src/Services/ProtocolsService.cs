@@ -51,7 +51,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             // rather than returned as an empty result.
             if (protocolDefinitions == null || protocolDefinitions.Count == 0)
             {
-                throw new EntityNotFoundException(ErrorCode.PROTOCOL_PROTOCOL_NOT_FOUND, "protocols", $"No protocols found");
+                throw new EntityNotFoundException(ErrorCode.NotFoundProtocol, "protocols", $"No protocols found");
             }
 
             var protocolsActionViewCollection = new List<ProtocolActionsView>();
@@ -91,7 +91,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             var protocolDefinition = ProtocolAdaptersService.GetProtocolById(id);
             if (protocolDefinition == null)
             {
-                throw new EntityNotFoundException(ErrorCode.PROTOCOL_PROTOCOL_NOT_FOUND, id, $"Invalid protocol id '{id}'");
+                throw new EntityNotFoundException(ErrorCode.NotFoundProtocol, id, $"Invalid protocol id '{id}'");
             }
 
             var actions = MessageParser.GetProfileActions(protocolDefinition.ProtocolProfile);

@@ -130,7 +130,7 @@ public class ReportJobsSchedulerService : IReportJobsSchedulerService, IAsyncDis
         // Mutates and returns the same schedule object, so the caller's StartDate also changes.
         reportSchedule = UpdateStartDate(reportSchedule);
 
-        if (reportSchedule.ReportScheduleOccurence == ReportScheduleOccurence.WEEKLY)
+        if (reportSchedule.ReportScheduleOccurence == ReportScheduleOccurence.Weekly)
         {
             // With a frequency above one the calendar-interval schedule has no weekday, so the
             // first fire must itself land on the chosen weekday; the cron path for frequency one
@@ -217,16 +217,16 @@ public class ReportJobsSchedulerService : IReportJobsSchedulerService, IAsyncDis
 
         switch (reportSchedule.ReportScheduleOccurence)
         {
-            case ReportScheduleOccurence.MONTHLY:
+            case ReportScheduleOccurence.Monthly:
                 return ScheduleBuilderForMonthlyOccurence(reportSchedule);
-            case ReportScheduleOccurence.WEEKLY:
+            case ReportScheduleOccurence.Weekly:
                 return ScheduleBuilderForWeeklyOccurence(reportSchedule);
-            case ReportScheduleOccurence.DAILY:
+            case ReportScheduleOccurence.Daily:
                 return ScheduleBuilderForDailyOccurence(reportSchedule);
             default:
                 // Unknown occurrences throw InvalidArgumentException, which StartScheduleJobAsync
                 // catches and logs, so the job is not scheduled.
-                throw new InvalidArgumentException(ErrorCode.REPORT_SCHEDULE_OCCURENCE_INVALID, nameof(ReportSchedule.ReportScheduleOccurence),
+                throw new InvalidArgumentException(ErrorCode.ReportScheduleInvalidReportScheduleOccurence, nameof(ReportSchedule.ReportScheduleOccurence),
                     $"Invalid report schedule occurence {reportSchedule.ReportScheduleOccurence}. ");
         }
     }
@@ -272,9 +272,9 @@ public class ReportJobsSchedulerService : IReportJobsSchedulerService, IAsyncDis
         // each month's last day.
         return reportSchedule.RelativeDay switch
         {
-            RelativeDay.OCCURRENCE => CronScheduleBuilder.CronSchedule($"{startDate.Second} {startDate.Minute} {startDate.Hour} {reportSchedule.DayOfMonth} * ? *")
+            RelativeDay.Custom => CronScheduleBuilder.CronSchedule($"{startDate.Second} {startDate.Minute} {startDate.Hour} {reportSchedule.DayOfMonth} * ? *")
                 .InTimeZone(destinationTimeZone),
-            RelativeDay.LASTDAY => CronScheduleBuilder.CronSchedule($"{startDate.Second} {startDate.Minute} {startDate.Hour} L * ? *")
+            RelativeDay.Last => CronScheduleBuilder.CronSchedule($"{startDate.Second} {startDate.Minute} {startDate.Hour} L * ? *")
                 .InTimeZone(destinationTimeZone),
             _ => CronScheduleBuilder.CronSchedule($"{startDate.Second} {startDate.Minute} {startDate.Hour} {reportSchedule.DayOfMonth} * ? *")
                 .InTimeZone(destinationTimeZone)

@@ -57,7 +57,7 @@ public class SAMLClientAPI : ISAMLClientAPI
         var info = samlIdpDelegate.GetUserIdentityInfo(ref saml2AuthenticationHandler, formData, SamlIdpDelegate.CONNECTENTITYID, identitySettings, certificate);
 
         // Always override any source from the IdP, since the Source is meant to represent the source/the FROM, not the IdP id
-        info.securityUser.Source = IDPSource.IDP.ToString();
+        info.securityUser.Source = IDPSource.Saml.ToString();
 
         return info;
     }

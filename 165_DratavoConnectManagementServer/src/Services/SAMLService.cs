@@ -66,7 +66,7 @@ public class SAMLService : ISAMLService
     {
         var context = MsDbContextFactory.CreateNewApplicationDbContext();
         
-        var samlSettings = await IdentityDatabaseService.GetActiveIDPSettingsByTypeAsync(context, IDPSource.Generic);
+        var samlSettings = await IdentityDatabaseService.GetActiveIDPSettingsByTypeAsync(context, IDPSource.SAMLSettings);
         if (samlSettings != null && samlSettings.Enabled)
         {
             try
@@ -139,13 +139,13 @@ public class SAMLService : ISAMLService
     public async Task<bool> IsSamlEnabledAsync(ApplicationDbContext context)
     {
         // True when any generic provider is returned as active by the database service.
-        return await IdentityDatabaseService.GetActiveIDPSettingsByTypeAsync(context, IDPSource.Generic).ConfigureAwait(false) != null;
+        return await IdentityDatabaseService.GetActiveIDPSettingsByTypeAsync(context, IDPSource.SAMLSettings).ConfigureAwait(false) != null;
     }
 
     public async Task<PaginatedItems<SAMLSettingsView>> GetAllSamlSettingsAsync(ApplicationDbContext context, string sortProperty = null, bool sortAsc = true, int skip = 0, int take = 100)
     {
         // Retrieve paginated SAML settings from the database
-        var identitySettingsList = await IdentityDatabaseService.GetAllSettingsAsync(context, IDPSource.Generic, sortProperty, sortAsc, skip, take).ConfigureAwait(false);
+        var identitySettingsList = await IdentityDatabaseService.GetAllSettingsAsync(context, IDPSource.SAMLSettings, sortProperty, sortAsc, skip, take).ConfigureAwait(false);
         // A null result or an empty page yields an empty result with TotalCount 0.
         if (identitySettingsList == null || identitySettingsList.Items.Count == 0)
             return new PaginatedItems<SAMLSettingsView> { TotalCount = 0 };
@@ -181,7 +181,7 @@ public class SAMLService : ISAMLService
 
     public async Task<SAMLSettingsView> GetEnabledSamlSettingsAsync(ApplicationDbContext context, bool includeGraphClientSecret = false)
     {
-        var identitySettings = await IdentityDatabaseService.GetActiveIDPSettingsByTypeAsync(context, IDPSource.Generic).ConfigureAwait(false);
+        var identitySettings = await IdentityDatabaseService.GetActiveIDPSettingsByTypeAsync(context, IDPSource.SAMLSettings).ConfigureAwait(false);
         if (identitySettings == null)
         {
             return null;
@@ -230,7 +230,7 @@ public class SAMLService : ISAMLService
         var settings = await IdentityDatabaseService.GetSettingsByIdAsync(context, samlSettingsId).ConfigureAwait(false);
         if (settings == null)
         {
-            throw new InvalidArgumentException(ErrorCode.ManagementServer_System_Exception, nameof(samlSettingsId), "Invalid SAML settings ID");
+            throw new InvalidArgumentException(ErrorCode.IDPInvalidSAMLId, nameof(samlSettingsId), "Invalid SAML settings ID");
         }
 
         try
@@ -259,7 +259,7 @@ public class SAMLService : ISAMLService
 
         try
         {
-            var currentSamlSetting = await IdentityDatabaseService.GetActiveIDPSettingsByTypeAsync(context, IDPSource.Generic).ConfigureAwait(false);
+            var currentSamlSetting = await IdentityDatabaseService.GetActiveIDPSettingsByTypeAsync(context, IDPSource.SAMLSettings).ConfigureAwait(false);
 
             if (currentSamlSetting != null)
             {
@@ -283,12 +283,12 @@ public class SAMLService : ISAMLService
         // The returned tuple holds the stored row after the update and its previous state. A null
         // updated value means no generic setting with this id was found.
         var (updated, old) = await IdentityDatabaseService
-            .UpdateSettingsAsync(context, IDPSource.Generic, samlSettingsId, samlSettings)
+            .UpdateSettingsAsync(context, IDPSource.SAMLSettings, samlSettingsId, samlSettings)
             .ConfigureAwait(false);
         if (updated == null)
         {
             throw new InvalidArgumentException(
-                ErrorCode.ManagementServer_System_Exception, 
+                ErrorCode.IDPInvalidSAMLId, 
                 nameof(samlSettingsId), 
                 "Invalid SAML settings ID");
         }
@@ -319,10 +319,10 @@ public class SAMLService : ISAMLService
         // The directory-API client row is removed before the settings are deleted. For an id with
         // no settings, that removal still runs before the exception below.
         await IdentityDatabaseService.RemoveGraphApiClientAsync(context, samlSettingsId);
-        var deleted = await IdentityDatabaseService.DeleteSettingsAsync(context, IDPSource.Generic, samlSettingsId).ConfigureAwait(false);
+        var deleted = await IdentityDatabaseService.DeleteSettingsAsync(context, IDPSource.SAMLSettings, samlSettingsId).ConfigureAwait(false);
         if (deleted == null)
         {
-            throw new InvalidArgumentException(ErrorCode.ManagementServer_System_Exception, nameof(samlSettingsId), "Invalid SAML settings ID");
+            throw new InvalidArgumentException(ErrorCode.IDPInvalidSAMLId, nameof(samlSettingsId), "Invalid SAML settings ID");
         }
         
         AuditLoggingService.IdpAuthDeleted(samlSettingsId, deleted);
@@ -396,7 +396,7 @@ public class SAMLService : ISAMLService
             catch (Exception ex)
             {
                 Log.Error(ex, "Fail to get SAML metadata xml file from url: {MetadataUrl}", samlSettingsView.MetadataUrl);
-                throw new InvalidArgumentException(ErrorCode.ManagementServer_Settings_SAMLSettings_Metadata_Url_Invalid, nameof(samlSettingsView.MetadataUrl));
+                throw new InvalidArgumentException(ErrorCode.SettingsInvalidSAMLMetadataUrl, nameof(samlSettingsView.MetadataUrl));
             }
         }
         else
@@ -412,7 +412,7 @@ public class SAMLService : ISAMLService
             catch (Exception ex)
             {
                 Log.Error(ex, "Fail to read SAML metadata xml file");
-                throw new InvalidArgumentException(ErrorCode.ManagementServer_Settings_SAMLSettings_Metadata_File_Invalid, nameof(samlSettingsView.MetadataFile));
+                throw new InvalidArgumentException(ErrorCode.SettingsInvalidSAMLMetadataFile, nameof(samlSettingsView.MetadataFile));
             }
         }
         
@@ -437,7 +437,7 @@ public class SAMLService : ISAMLService
         catch (Exception ex)
         {
             Log.Error(ex, "Fail to populate SAML setting from metadata");
-            throw new InvalidArgumentException(ErrorCode.ManagementServer_Settings_SAMLSettings_Metadata_Invalid, nameof(samlSettingsView));
+            throw new InvalidArgumentException(ErrorCode.SettingsInvalidSAMLMetadata, nameof(samlSettingsView));
         }
 
         return samlSettingsView;
@@ -459,7 +459,7 @@ public class SAMLService : ISAMLService
             }
             else
             {
-                samlSettings = await IdentityDatabaseService.GetActiveIDPSettingsByTypeAsync(context, IDPSource.Generic);
+                samlSettings = await IdentityDatabaseService.GetActiveIDPSettingsByTypeAsync(context, IDPSource.SAMLSettings);
             }
             
             if (samlSettings != null)
@@ -475,10 +475,10 @@ public class SAMLService : ISAMLService
                     X509Certificate2 cert = new(Convert.FromBase64String(samlSettings.CertificateBase64));
                     state.RootCertificate = new CertificateData(
                         cert.Thumbprint,
-                        ComponentType.IDP,
+                        ComponentType.GenericSAML,
                         cert.NotAfter,
-                        CertificateType.Root,
-                        Protocol.WSS,
+                        CertificateType.root,
+                        Protocol.Websocket,
                         ComponentType.ActiveDirectory,
                         -1);
                 }
@@ -526,15 +526,15 @@ public class SAMLService : ISAMLService
     {
         if (string.IsNullOrWhiteSpace(samlSettingsView.Name))
         {
-            throw new InvalidArgumentException(ErrorCode.ManagementServer_Settings_SamlSettings_Name_Null_Or_Empty, nameof(samlSettingsView.Name), "SAML settings name is null or empty");
+            throw new InvalidArgumentException(ErrorCode.SettingsInvalidSAMLName, nameof(samlSettingsView.Name), "SAML settings name is null or empty");
         }
         
-        var existingSetting = await IdentityDatabaseService.GetSettingsByNameAsync(context, samlSettingsView.Name, IDPSource.Generic);
+        var existingSetting = await IdentityDatabaseService.GetSettingsByNameAsync(context, samlSettingsView.Name, IDPSource.SAMLSettings);
         // A name clash is allowed only when the matching setting is the one being updated. On
         // create, any existing setting with the same name is rejected.
         if (existingSetting != null && (!samlSettingsIdToUpdate.HasValue || samlSettingsIdToUpdate != existingSetting.Id))
         {
-            throw new InvalidArgumentException(ErrorCode.ManagementServer_Settings_SamlSettings_Name_Null_Or_Empty, nameof(samlSettingsView.Name), "SAML settings name already exists, name must be unique");
+            throw new InvalidArgumentException(ErrorCode.SettingsInvalidSAMLName, nameof(samlSettingsView.Name), "SAML settings name already exists, name must be unique");
         }
 
         Log.Debug("Validating received SAML settings");
@@ -546,20 +546,20 @@ public class SAMLService : ISAMLService
         }
         catch (ArgumentException ex)
         {
-            throw new InvalidArgumentException(ErrorCode.ManagementServer_Settings_SAMLSettings_Certificate_Invalid, nameof(samlSettingsView.CertificateFile), "Failed to validate signature validation certificate supplied via settings API", ex);
+            throw new InvalidArgumentException(ErrorCode.SettingsInvalidSAMLCertificate, nameof(samlSettingsView.CertificateFile), "Failed to validate signature validation certificate supplied via settings API", ex);
         }
 
         // Both SSO URLs must be absolute, well-formed URIs. A null value fails this check as well.
         if (!Uri.IsWellFormedUriString(samlSettingsView.SsoLoginUrl, UriKind.Absolute))
         {
             Log.Warning("SAML Login URL supplied via new SAML settings is invalid");
-            throw new InvalidArgumentException(ErrorCode.ManagementServer_Settings_SAMLSettings_Login_Url_Invalid, nameof(samlSettingsView.SsoLoginUrl));
+            throw new InvalidArgumentException(ErrorCode.SettingsInvalidSAMLLoginURL, nameof(samlSettingsView.SsoLoginUrl));
         }
 
         if (!Uri.IsWellFormedUriString(samlSettingsView.SsoLogoutUrl, UriKind.Absolute))
         {
             Log.Warning("SAML Logout URL supplied via new SAML settings is invalid");
-            throw new InvalidArgumentException(ErrorCode.ManagementServer_Settings_SAMLSettings_Logout_Url_Invalid, nameof(samlSettingsView.SsoLogoutUrl));
+            throw new InvalidArgumentException(ErrorCode.SettingsInvalidSAMLLogoutURL, nameof(samlSettingsView.SsoLogoutUrl));
         }
 
         if (samlSettingsView.IsGraphApiEnabled)
@@ -573,12 +573,12 @@ public class SAMLService : ISAMLService
         if (string.IsNullOrWhiteSpace(samlSettingsView.GraphClientId))
         {
             Log.Warning("IDP configuration Graph Client Id is invalid");
-            throw new InvalidArgumentException(ErrorCode.ManagementServer_Settings_SAMLSettings_Graph_Client_Id_Invalid, nameof(samlSettingsView.GraphClientId));
+            throw new InvalidArgumentException(ErrorCode.SettingsInvalidSAMLIdpGraphClientId, nameof(samlSettingsView.GraphClientId));
         }
         if (string.IsNullOrWhiteSpace(samlSettingsView.GraphTenantId))
         {
             Log.Warning("IDP configuration Graph Tenant Id is invalid");
-            throw new InvalidArgumentException(ErrorCode.ManagementServer_Settings_SAMLSettings_Graph_Tenant_Id_Invalid, nameof(samlSettingsView.GraphTenantId));
+            throw new InvalidArgumentException(ErrorCode.SettingsInvalidSAMLIdpGraphTenantId, nameof(samlSettingsView.GraphTenantId));
         }
         var isUpdate = samlSettingsIdToUpdate.HasValue;
         // On update, a blank secret means the stored secret is kept for the connectivity check. On
@@ -587,7 +587,7 @@ public class SAMLService : ISAMLService
         if (!secretSupplied && !isUpdate)
         {
             Log.Warning("IDP configuration Graph Client Secret is invalid");
-            throw new InvalidArgumentException(ErrorCode.ManagementServer_Settings_SAMLSettings_Graph_Client_Secret_Invalid, nameof(samlSettingsView.GraphClientSecret));
+            throw new InvalidArgumentException(ErrorCode.SettingsInvalidSAMLIdpGraphClientSecret, nameof(samlSettingsView.GraphClientSecret));
         }
 
         var graphApiClient = isUpdate ? 
@@ -605,7 +605,7 @@ public class SAMLService : ISAMLService
         if (!canConnect)
         {
             Log.Warning("IDP configuration Graph Connection failed. Invalid credentials or insufficient permissions");
-            throw new InvalidArgumentException(ErrorCode.ManagementServer_Settings_SAMLSettings_Graph_Connection_Failed, "Graph Credentials");
+            throw new InvalidArgumentException(ErrorCode.SettingsInvalidSAMLIdpGraphConnectionFailed, "Graph Credentials");
         }
     }
 
@@ -620,7 +620,7 @@ public class SAMLService : ISAMLService
             SSOLogoutUrl = samlSettingsView.SsoLogoutUrl,
             IDPSigningCertificateBase64 = samlSettingsView.CertificateFile.Content,
             IDPSigningCertificateFilename = samlSettingsView.CertificateFileName,
-            Type = IDPSource.Generic.ToString(),
+            Type = IDPSource.SAMLSettings.ToString(),
             AutoCreateGroups = samlSettingsView.AutoCreateGroups,
             MetadataUrl = samlSettingsView.MetadataUrl,
             //If a new metadata file is being sent, use the new file as the source of truth
@@ -667,7 +667,7 @@ public class SAMLService : ISAMLService
 
         // Only a non-generic active provider is disabled here. An active generic provider is left
         // as it is.
-        if (activeIdpSetting.Type != IDPSource.Generic.ToString())
+        if (activeIdpSetting.Type != IDPSource.SAMLSettings.ToString())
         {
             Log.Information("Disabling Non-SAML active IdP...");
             activeIdpSetting.Enabled = false;

@@ -55,7 +55,7 @@ public class SavedSearchesService : ISavedSearchesService
             // More than MaxSearchConditionsAllowed (32) conditions is rejected; exactly 32 passes.
             if (expressionBuilder.GetConditionsCount() > MaxSearchConditionsAllowed)
             {
-                throw new InvalidArgumentException(ErrorCode.SAVED_SEARCH_TOTAL_CONDITIONS_LIMIT_EXCEEDED, $"{savedSearchView.SearchType} Search has exceeded the conditions limit");
+                throw new InvalidArgumentException(ErrorCode.SavedSearchConditionsLimitExceeded, $"{savedSearchView.SearchType} Search has exceeded the conditions limit");
             }
 
             var containsCustomAttribute = expressionBuilder.ContainsCustomAttributes();
@@ -163,7 +163,7 @@ public class SavedSearchesService : ISavedSearchesService
 
             if (expressionBuilder.GetConditionsCount() > MaxSearchConditionsAllowed)
             {
-                throw new InvalidArgumentException(ErrorCode.SAVED_SEARCH_TOTAL_CONDITIONS_LIMIT_EXCEEDED,
+                throw new InvalidArgumentException(ErrorCode.SavedSearchConditionsLimitExceeded,
                     $"{savedSearchView.SearchType} saved search has exceeded the conditions limit");
             }
 
@@ -192,7 +192,7 @@ public class SavedSearchesService : ISavedSearchesService
             case SavedSearchType.Device:
                 expressionBuilder = new DeviceFilterExpressionBuilder(new DeviceDataQueryBuilder.PrimaryTables());
                 break;
-            case SavedSearchType.GroupMapping:
+            case SavedSearchType.AutoGroupMapping:
                 expressionBuilder = new GroupMappingFilterExpressionBuilder(new GroupMappingDataQueryBuilder.PrimaryTables());
                 break;
             case SavedSearchType.Rule:

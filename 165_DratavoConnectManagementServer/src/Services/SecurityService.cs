@@ -178,7 +178,7 @@ public class SecurityService : ISecurityService
     {
         if (rolePermissions?.Permissions == null)
         {
-            throw new InvalidArgumentException(ErrorCode.PermissionCollectionRequired, nameof(rolePermissions));
+            throw new InvalidArgumentException(ErrorCode.RoleNullPermissions, nameof(rolePermissions));
         }
 
         // Role names must be unique at creation. A duplicate is rejected before anything is
@@ -186,7 +186,7 @@ public class SecurityService : ISecurityService
         var roleExists = SecurityDatabaseService.GetRoles(context, name).Any();
         if (roleExists)
         {
-            throw new InvalidArgumentException(ErrorCode.RoleAlreadyExistsWithThisName, nameof(name), $"Role {name} already exist.");
+            throw new InvalidArgumentException(ErrorCode.RoleCreationNameExistsError, nameof(name), $"Role {name} already exist.");
         }
 
         var now = DateTimeOffset.UtcNow;
@@ -233,19 +233,19 @@ public class SecurityService : ISecurityService
     {
         if (rolePermissions?.Permissions == null)
         {
-            throw new InvalidArgumentException(ErrorCode.PermissionCollectionRequired, nameof(rolePermissions));
+            throw new InvalidArgumentException(ErrorCode.RoleNullPermissions, nameof(rolePermissions));
         }
 
         var role = SecurityDatabaseService.GetRoleById(context, roleId);
         if (role == null)
         {
-            throw new EntityNotFoundException(ErrorCode.RoleIdNotExist, roleId, $"Role with id {roleId} does not exist.");
+            throw new EntityNotFoundException(ErrorCode.NotFoundRole, roleId, $"Role with id {roleId} does not exist.");
         }
 
         // Roles with fixed permissions can be neither edited nor deleted.
         if (role.FixedPermissions)
         {
-            throw new UnauthorizedAccessException(ErrorCode.UpdatingFixedRoleRequestNotPermitted, $"Role {role.Name} cannot be updated.");
+            throw new UnauthorizedAccessException(ErrorCode.RoleFixedPermissionsUpdateError, $"Role {role.Name} cannot be updated.");
         }
 
         // check groups access
@@ -255,7 +255,7 @@ public class SecurityService : ISecurityService
         if (rolePermissions.DeviceGroupIds != null && rolePermissions.DeviceGroupIds.Count == 0 && !hasAccessToAllGroups)
         {
             throw new UnauthorizedAccessException(
-                ErrorCode.GroupUpdateNotAllowedDueToInsufficientAccess,
+                ErrorCode.UpdateRoleUpdateAllDeviceGroupsPermissionDenied,
                 $"Cannot update groups for Role {role.Name} as user does not have access to all device groups.");
         }
 
@@ -350,12 +350,12 @@ public class SecurityService : ISecurityService
         var role = SecurityDatabaseService.GetRoleById(dbContext, roleId);
         if (role == null)
         {
-            throw new EntityNotFoundException(ErrorCode.RoleIdNotExist, roleId, $"Role with id {roleId} does not exist.");
+            throw new EntityNotFoundException(ErrorCode.NotFoundRole, roleId, $"Role with id {roleId} does not exist.");
         }
 
         if (role.FixedPermissions)
         {
-            throw new UnauthorizedAccessException(ErrorCode.GeneralRequestNotPermitted, $"Role {role.Name} cannot be deleted.");
+            throw new UnauthorizedAccessException(ErrorCode.RoleFixedPermissionsDeletionError, $"Role {role.Name} cannot be deleted.");
         }
 
         // A role can be deleted only when no user and no group holds it. The permissions are
@@ -363,12 +363,12 @@ public class SecurityService : ISecurityService
         var numberOfUsers = SecurityDatabaseService.CountUsersWithRole(dbContext, roleId);
         if (numberOfUsers > 0)
         {
-            throw new UnauthorizedAccessException(ErrorCode.DeleteNotPermittedBecauseUsersAssociatedWithRole, $"Role {role.Name} has active users assigned to it, cannot be deleted.");
+            throw new UnauthorizedAccessException(ErrorCode.RoleDeletionHasUsersAssignedError, $"Role {role.Name} has active users assigned to it, cannot be deleted.");
         }
         var numberOfGroups = SecurityDatabaseService.CountGroupsWithRole(dbContext, roleId);
         if (numberOfGroups > 0)
         {
-            throw new UnauthorizedAccessException(ErrorCode.DeleteNotPermittedBecauseGroupsAssociatedWithRole, $"Role {role.Name} has groups assigned to it, cannot be deleted.");
+            throw new UnauthorizedAccessException(ErrorCode.RoleDeletionHasGroupsAssignedError, $"Role {role.Name} has groups assigned to it, cannot be deleted.");
         }
 
         // Permissions are deleted first because they reference the role.
@@ -390,7 +390,7 @@ public class SecurityService : ISecurityService
         var role = SecurityDatabaseService.GetRoleById(context, roleId);
         if (role == null)
         {
-            throw new EntityNotFoundException(ErrorCode.RoleIdNotExist, roleId, $"Role with id {roleId} does not exist.");
+            throw new EntityNotFoundException(ErrorCode.NotFoundRole, roleId, $"Role with id {roleId} does not exist.");
         }
 
         // The old name is kept only for the audit entry. Renaming does not check for duplicate
@@ -448,12 +448,12 @@ public class SecurityService : ISecurityService
         {
             if ((int)permission.PermissionType < minPermissionTypesIndex || (int)permission.PermissionType > maxPermissionTypesIndex)
             {
-                throw new InvalidArgumentException(ErrorCode.InvalidPermissionType, nameof(rolePermissionsView));
+                throw new InvalidArgumentException(ErrorCode.RoleInvalidPermissionType, nameof(rolePermissionsView));
             }
 
             if ((int)permission.Access < 0 || (int)permission.Access > maxPossiblePermissions)
             {
-                throw new InvalidArgumentException(ErrorCode.InvalidPermissionAccessType, nameof(rolePermissionsView));
+                throw new InvalidArgumentException(ErrorCode.RoleInvalidPermissionAccessLevel, nameof(rolePermissionsView));
             }
 
             rolePermissionList.Add(new RolePermission
@@ -481,14 +481,14 @@ public class SecurityService : ISecurityService
     {
         if (inputUser == null)
         {
-            throw new InvalidArgumentException(ErrorCode.UserInputRequired, nameof(inputUser));
+            throw new InvalidArgumentException(ErrorCode.UserNullInputUser, nameof(inputUser));
         }
 
         // The username is limited to 32 characters. A null username passes this check and is
         // rejected later as required.
         if (inputUser.UserName?.Length > 32)
         {
-            throw new InvalidArgumentException(ErrorCode.UserLengthIsTooLong, nameof(inputUser), "Username length is too long.");
+            throw new InvalidArgumentException(ErrorCode.UserInvalidInputUserUserName, nameof(inputUser), "Username length is too long.");
         }
 
         // The e-mail address is trimmed before validation, so surrounding spaces do not make an
@@ -518,7 +518,7 @@ public class SecurityService : ISecurityService
         var newUser = await SecurityDatabaseService.CreateUser(context, insertUser);
         if (newUser == null)
         {
-            throw new FailedOperationException(ErrorCode.CouldNotAddUser);
+            throw new FailedOperationException(ErrorCode.UserCreationError);
         }
 
         if (inputUser.RoleNames != null)
@@ -557,7 +557,7 @@ public class SecurityService : ISecurityService
     {
         if (userIds == null || userIds.Length == 0)
         {
-            throw new InvalidArgumentException(ErrorCode.NoUserIdsSpecified, nameof(userIds));
+            throw new InvalidArgumentException(ErrorCode.UserNullOrEmptyInputUserIds, nameof(userIds));
         }
 
         // Users are anonymized under the fixed placeholder name "anonymous", not deleted, so their
@@ -578,7 +578,7 @@ public class SecurityService : ISecurityService
     {
         if (userIds == null || userIds.Length == 0)
         {
-            throw new InvalidArgumentException(ErrorCode.NoUserIdsSpecified, nameof(userIds));
+            throw new InvalidArgumentException(ErrorCode.UserNullOrEmptyInputUserIds, nameof(userIds));
         }
 
         var users = await SecurityDatabaseService.DisableUsers(context, userIds.ToList()).ConfigureAwait(false);
@@ -616,7 +616,7 @@ public class SecurityService : ISecurityService
     {
         if (userIds == null || userIds.Length == 0)
         {
-            throw new InvalidArgumentException(ErrorCode.NoUserIdsSpecified, nameof(userIds));
+            throw new InvalidArgumentException(ErrorCode.UserNullOrEmptyInputUserIds, nameof(userIds));
         }
 
         var users = await SecurityDatabaseService.UnlockUsersAsync(context, userIds.ToList()).ConfigureAwait(false);
@@ -757,7 +757,7 @@ public class SecurityService : ISecurityService
         }
         catch (ArgumentException ex)
         {
-            throw new InvalidArgumentException(ErrorCode.CouldNotSortBySpecifiedProperty, null, "Invalid sort property.", ex);
+            throw new InvalidArgumentException(ErrorCode.InvalidSortProperty, null, "Invalid sort property.", ex);
         }
     }
 
@@ -829,7 +829,7 @@ public class SecurityService : ISecurityService
         // Identity users get their roles from their directory groups through the Graph API,
         // combined with any roles assigned directly. A role reached both ways appears once. When
         // Graph is disabled, only the stored roles are used.
-        if (user.Source == IDPSource.Identity.ToString())
+        if (user.Source == IDPSource.DRATAVO_Identity.ToString())
         {
             // fetch groups from graph API, look up roles via groups.
             var graphProvider = GraphProvider ?? throw new NullReferenceException("GraphProvider was not initialised during app startup");
@@ -837,7 +837,7 @@ public class SecurityService : ISecurityService
             if (graphProvider.IsGraphApiEnabled)
             {
                 var groups = await graphProvider.GetUserGroupsByUserIdAsync(user.ExternalId);
-                var indirectRoles = await GetRolesByExternalGroupIds(context, IDPSource.Identity, groups.ToArray());
+                var indirectRoles = await GetRolesByExternalGroupIds(context, IDPSource.DRATAVO_Identity, groups.ToArray());
                 var directRoles = await GetDirectSecurityRolesForUser(context, user.Id);
 
                 roles = indirectRoles.Concat(directRoles).DistinctBy(x => x.Id).ToList();
@@ -1130,7 +1130,7 @@ public class SecurityService : ISecurityService
     {
         if (userView == null)
         {
-            throw new InvalidArgumentException(ErrorCode.SecurityUserRequired, nameof(userView));
+            throw new InvalidArgumentException(ErrorCode.UserNullUserView, nameof(userView));
         }
 
         // The password rules are checked before the user is looked up, so an invalid password is
@@ -1146,13 +1146,13 @@ public class SecurityService : ISecurityService
         // The calling user may not specify their own userId - they need to make a change-password request
         if (userView.Id == currentUserId)
         {
-            throw new InvalidArgumentException(ErrorCode.LoggedInUserCannotSetTheirPasswordWithoutChangePasswordRequest, "Id", "Logged in user cannot set their passwords without entering the old password");
+            throw new InvalidArgumentException(ErrorCode.LoggedInUserSameAsSetPasswordUser, "Id", "Logged in user cannot set their passwords without entering the old password");
         }
 
         var user = SecurityDatabaseService.GetUserById(context, userView.Id);
         if (user == null)
         {
-            throw new EntityNotFoundException(ErrorCode.EntityIdNotExist, userView.Id);
+            throw new EntityNotFoundException(ErrorCode.NotFoundUser, userView.Id);
         }
 
         user.PasswordHash = PasswordHashingService.HashPassword(userView.Password);
@@ -1177,13 +1177,13 @@ public class SecurityService : ISecurityService
         var user = SecurityDatabaseService.GetUserById(context, userId);
         if (user == null)
         {
-            throw new UserAuthenticationException(ErrorCode.ChangePasswordInvalidUser, "Failed to change password for user: invalid user");
+            throw new UserAuthenticationException(ErrorCode.UserPasswordChangeError, "Failed to change password for user: invalid user");
         }
 
         // Anonymized accounts cannot receive a password.
         if (user.Anonymized)
         {
-            throw new UserAuthenticationException(ErrorCode.ChangePasswordInvalidUser, "Failed to change password for user: user is anonymized");
+            throw new UserAuthenticationException(ErrorCode.UserPasswordChangeError, "Failed to change password for user: user is anonymized");
         }
 
         try
@@ -1194,13 +1194,13 @@ public class SecurityService : ISecurityService
         }
         catch (Exception ex)
         {
-            throw new UserAuthenticationException(ErrorCode.ChangePasswordInvalidUser, $"Failed to change password for user: {ex.Message}");
+            throw new UserAuthenticationException(ErrorCode.UserPasswordChangeError, $"Failed to change password for user: {ex.Message}");
         }
 
         var validation = ValidatePassword(context, newPassword);
         if (validation.Any())
         {
-            throw new UserAuthenticationException(ErrorCode.ChangePasswordInvalidUser, "Failed to change password for user: new password invalid");
+            throw new UserAuthenticationException(ErrorCode.UserPasswordChangeError, "Failed to change password for user: new password invalid");
         }
 
         user.PasswordHash = PasswordHashingService.HashPassword(newPassword);
@@ -1226,12 +1226,12 @@ public class SecurityService : ISecurityService
         var user = SecurityDatabaseService.GetUserByUserName(context, username);
         if (user == null)
         {
-            throw new UserAuthenticationException(ErrorCode.ChangePasswordInvalidUser, "Failed to change password for user: invalid user");
+            throw new UserAuthenticationException(ErrorCode.UserPasswordChangeError, "Failed to change password for user: invalid user");
         }
 
         if (user.Anonymized)
         {
-            throw new UserAuthenticationException(ErrorCode.ChangePasswordInvalidUser, "Failed to change password for user: user is anonymized");
+            throw new UserAuthenticationException(ErrorCode.UserPasswordChangeError, "Failed to change password for user: user is anonymized");
         }
 
         // It is allowed to change the password without the old password iff the user's change was forced by the Admin.
@@ -1241,15 +1241,15 @@ public class SecurityService : ISecurityService
             ValidateChangePasswordInputs(context, username, currentPassword, newPassword);
             var verifyResult = PasswordHashingService.Verify(currentPassword, user.PasswordHash);
             // A hash that needs a rehash still counts as a match. Only Failure rejects the change.
-            if (verifyResult == PasswordVerifyResult.Failure)
+            if (verifyResult == PasswordVerifyResult.Failed)
             {
-                throw new UserAuthenticationException(ErrorCode.ChangePasswordInvalidUser, "Failed to change password for user: cannot authenticate user");
+                throw new UserAuthenticationException(ErrorCode.UserPasswordChangeError, "Failed to change password for user: cannot authenticate user");
             }
         }
         else
         {
             // otherwise log the attempt as invalid user
-            throw new UserAuthenticationException(ErrorCode.ChangePasswordInvalidUser, "Failed to change password for user: cannot authenticate user");
+            throw new UserAuthenticationException(ErrorCode.UserPasswordChangeError, "Failed to change password for user: cannot authenticate user");
         }
 
         user.PasswordHash = PasswordHashingService.HashPassword(newPassword);
@@ -1272,14 +1272,14 @@ public class SecurityService : ISecurityService
     {
         if (updatedUser == null)
         {
-            throw new InvalidArgumentException(ErrorCode.UserUpdateInputRequired, nameof(updatedUser));
+            throw new InvalidArgumentException(ErrorCode.UserNullUpdateUserView, nameof(updatedUser));
         }
 
         // The username must stay unique. A match is allowed only when it is the user being edited.
         var userWithUserName = SecurityDatabaseService.GetUserByUserName(context, updatedUser.UserName);
         if (userWithUserName != null && userWithUserName.Id != updatedUser.Id)
         {
-            throw new InvalidArgumentException(ErrorCode.UserWithUserNameAlreadyExists, nameof(updatedUser));
+            throw new InvalidArgumentException(ErrorCode.UserUserNameAlreadyTaken, nameof(updatedUser));
         }
 
         updatedUser.Email = updatedUser.Email?.Trim();
@@ -1294,7 +1294,7 @@ public class SecurityService : ISecurityService
             // If RoleNames is null, this throws as soon as a fixed role is checked.
             if (SecurityDatabaseService.CountUsersWithRole(context, userRole.Id) == 1 && !updatedUser.RoleNames.Contains(userRole.Name))
             {
-                throw new InvalidStateException(ErrorCode.RemovingLastUserFromRoleRequestNotPermitted, $"Cannot unassign user from role {userRole.Name}; role must have at least 1 user");
+                throw new InvalidStateException(ErrorCode.UserRoleRemovalError, $"Cannot unassign user from role {userRole.Name}; role must have at least 1 user");
             }
         }
 
@@ -1356,7 +1356,7 @@ public class SecurityService : ISecurityService
         var user = (await SecurityDatabaseService.GetUsersByIdAsync(context, new List<int> { userId })).FirstOrDefault();
         if (user == null)
         {
-            throw new EntityNotFoundException(ErrorCode.EntityIdNotExist, userId);
+            throw new EntityNotFoundException(ErrorCode.NotFoundUser, userId);
         }
         user.LastLogin = DateTimeOffset.UtcNow;
         user.IsLoggedIn = true;
@@ -1471,13 +1471,13 @@ public class SecurityService : ISecurityService
     {
         if (propertyListDic.IsNull())
         {
-            throw new InvalidArgumentException(ErrorCode.NullPropertyListOrInvalidFormat,
+            throw new InvalidArgumentException(ErrorCode.NullInput,
                 "Null property list or invalid format.");
         }
 
         if (SecurityDatabaseService.GetUserById(context, userId) == null)
         {
-            throw new InvalidArgumentException(ErrorCode.EntityIdNotExist, nameof(userId));
+            throw new InvalidArgumentException(ErrorCode.NotFoundUser, nameof(userId));
         }
 
         foreach (var property in propertyListDic)
@@ -1570,9 +1570,9 @@ public class SecurityService : ISecurityService
 
     private void ValidateAddUserInput(ApplicationDbContext context, UserView user)
     {
-        ValidateUserField(user.FullName, ErrorCode.FullNameRequired);
-        ValidateUserField(user.UserName, ErrorCode.UsernameRequired);
-        ValidateEmailAddress(user.Email, ErrorCode.EmailAddressRequired);
+        ValidateUserField(user.FullName, ErrorCode.UserNullOrEmptyInputUserFullName);
+        ValidateUserField(user.UserName, ErrorCode.UserNullOrEmptyInputUserUserName);
+        ValidateEmailAddress(user.Email, ErrorCode.UserNullOrEmptyInputUserEmail);
 
         var validation = ValidatePassword(context, user.Password).ToArray();
         if (validation.Any())
@@ -1585,9 +1585,9 @@ public class SecurityService : ISecurityService
 
     private static void ValidateUpdateUserInput(UserView user)
     {
-        ValidateUserField(user.FullName, ErrorCode.FullNameRequired);
-        ValidateUserField(user.UserName, ErrorCode.UsernameRequired);
-        ValidateEmailAddress(user.Email, ErrorCode.EmailAddressRequired);
+        ValidateUserField(user.FullName, ErrorCode.UserNullOrEmptyInputUserFullName);
+        ValidateUserField(user.UserName, ErrorCode.UserNullOrEmptyInputUserUserName);
+        ValidateEmailAddress(user.Email, ErrorCode.UserNullOrEmptyInputUserEmail);
     }
 
     private static void ValidateUserField(string input, ErrorCode errorCode)
@@ -1610,28 +1610,28 @@ public class SecurityService : ISecurityService
     {
         try
         {
-            ValidateUserField(username, ErrorCode.UsernameRequired);
-            ValidateUserField(currentPassword, ErrorCode.CurrentPasswordRequired);
+            ValidateUserField(username, ErrorCode.UserNullOrEmptyInputUserUserName);
+            ValidateUserField(currentPassword, ErrorCode.UserNullOrEmptyInputCurrentPassword);
             InputValidationHelper.InputStringSizeValidation(username);
             InputValidationHelper.InputStringSizeValidation(currentPassword);
             InputValidationHelper.InputStringSizeValidation(newPassword);
         }
         catch (Exception ex)
         {
-            throw new UserAuthenticationException(ErrorCode.ChangePasswordInvalidUser, $"Failed to change password for user: {ex.Message}");
+            throw new UserAuthenticationException(ErrorCode.UserPasswordChangeError, $"Failed to change password for user: {ex.Message}");
         }
 
         // The new password must differ from the current one. The comparison is ordinal and case
         // sensitive.
         if (currentPassword.Equals(newPassword))
         {
-            throw new UserAuthenticationException(ErrorCode.ChangePasswordInvalidUser, "Failed to change password for user: new password same as current password.");
+            throw new UserAuthenticationException(ErrorCode.UserPasswordChangeError, "Failed to change password for user: new password same as current password.");
         }
 
         var validation = ValidatePassword(context, newPassword);
         if (validation.Any())
         {
-            throw new UserAuthenticationException(ErrorCode.ChangePasswordInvalidUser, "Failed to change password for user: new password invalid");
+            throw new UserAuthenticationException(ErrorCode.UserPasswordChangeError, "Failed to change password for user: new password invalid");
         }
     }
 
@@ -1651,7 +1651,7 @@ public class SecurityService : ISecurityService
         // With no password settings stored, every password check throws instead of passing.
         if (passwordSettings == null)
         {
-            throw new InvalidArgumentException(ErrorCode.PasswordSettingsNotFound, nameof(passwordSettings));
+            throw new InvalidArgumentException(ErrorCode.NotFoundPasswordSecurityConfigSetting, nameof(passwordSettings));
         }
 
         // A null password is checked as empty, so with a minimum length above zero it fails with
@@ -1663,17 +1663,17 @@ public class SecurityService : ISecurityService
         // NoUppercaseAlphabet.
         if (password.Length < passwordSettings.MinimumLength)
         {
-            validationList.Add(PasswordRequirementCode.PasswordTooShort);
+            validationList.Add(PasswordRequirementCode.HaveMinimumLength);
         }
 
         if (passwordSettings.LowercaseRequired && !password.Any(char.IsLower))
         {
-            validationList.Add(PasswordRequirementCode.NoLowercaseAlphabet);
+            validationList.Add(PasswordRequirementCode.HaveLowercaseLetter);
         }
 
         if (passwordSettings.UppercaseRequired && !password.Any(char.IsUpper))
         {
-            validationList.Add(PasswordRequirementCode.NoUppercaseAlphabet);
+            validationList.Add(PasswordRequirementCode.HaveUppercaseLetter);
         }
 
         return validationList;
@@ -1696,7 +1696,7 @@ public class SecurityService : ISecurityService
         {
             if (throwIfProblem)
             {
-                throw new EntityNotFoundException(ErrorCode.EntityIdNotExist, userId, $"Invalid user id '{userId}'.");
+                throw new EntityNotFoundException(ErrorCode.NotFoundUser, userId, $"Invalid user id '{userId}'.");
             }
 
             return null;
@@ -1708,7 +1708,7 @@ public class SecurityService : ISecurityService
         {
             if (throwIfProblem)
             {
-                throw new InvalidArgumentException(ErrorCode.AnonymizedUserRequestNotPermitted, $"Cannot access anonymized user.");
+                throw new InvalidArgumentException(ErrorCode.UserAccessAnonymizedUserError, $"Cannot access anonymized user.");
             }
 
             return user;
@@ -1996,13 +1996,13 @@ public class SecurityService : ISecurityService
     {
         if (updateRolesView == null || (updateRolesView.UserIds == null && updateRolesView.GroupIds == null))
         {
-            throw new InvalidArgumentException(ErrorCode.UpdateRolesViewIsNotValid, nameof(updateRolesView));
+            throw new InvalidArgumentException(ErrorCode.UserInvalidUpdateRolesView, nameof(updateRolesView));
         }
 
         // Exactly one of UserIds or GroupIds must be given.
         if (updateRolesView.UserIds != null && updateRolesView.GroupIds != null)
         {
-            throw new InvalidArgumentException(ErrorCode.UpdateRolesViewIsNotValid, nameof(updateRolesView));
+            throw new InvalidArgumentException(ErrorCode.UserInvalidUpdateRolesView, nameof(updateRolesView));
         }
 
         // to later add role names to audit logging
@@ -2025,7 +2025,7 @@ public class SecurityService : ISecurityService
             // so the request is rejected.
             if (users.Count != updateRolesView.UserIds.Count())
             {
-                throw new InvalidArgumentException(ErrorCode.EntityIdNotExist, "UserIds");
+                throw new InvalidArgumentException(ErrorCode.NotFoundUser, "UserIds");
             }
 
             foreach (var user in users)
@@ -2108,24 +2108,24 @@ public class SecurityService : ISecurityService
     {
         if (groupInputView == null)
         {
-            throw new InvalidArgumentException(ErrorCode.UserGroupInputRequired, nameof(groupInputView));
+            throw new InvalidArgumentException(ErrorCode.NullInput, nameof(groupInputView));
         }
 
         // Only Identity groups can be created here, and the group name also serves as its external
         // id.
-        if (groupInputView.Source != IDPSource.Identity)
+        if (groupInputView.Source != IDPSource.DRATAVO_Identity)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidUserGroupSource, nameof(groupInputView.Source));
+            throw new InvalidArgumentException(ErrorCode.UserGroupUnsupportedSource, nameof(groupInputView.Source));
         }
 
         if (string.IsNullOrWhiteSpace(groupInputView.Name))
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidUserGroupName, $"Invalid user group name \"{groupInputView.Name}\"");
+            throw new InvalidArgumentException(ErrorCode.UserGroupInvalidName, $"Invalid user group name \"{groupInputView.Name}\"");
         }
 
         if (await SecurityDatabaseService.GetGroupByName(context, groupInputView.Name) != null)
         {
-            throw new InvalidArgumentException(ErrorCode.UserGroupAlreadyExists, groupInputView.Name,
+            throw new InvalidArgumentException(ErrorCode.UserGroupNameDuplicate, groupInputView.Name,
                 $"User group with name {groupInputView.Name} already exists.");
         }
 
@@ -2133,7 +2133,7 @@ public class SecurityService : ISecurityService
         {
             Name = groupInputView.Name,
             ExternalId = groupInputView.Name,
-            Source = IDPSource.Identity.ToString()
+            Source = IDPSource.DRATAVO_Identity.ToString()
         };
 
         await SecurityDatabaseService.CreateGroup(context, securityGroup);
@@ -2153,18 +2153,18 @@ public class SecurityService : ISecurityService
     {
         if (groupView == null)
         {
-            throw new InvalidArgumentException(ErrorCode.UserGroupInputRequired, nameof(groupView));
+            throw new InvalidArgumentException(ErrorCode.NullInput, nameof(groupView));
         }
 
         if (string.IsNullOrWhiteSpace(groupView.Name))
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidUserGroupName, $"Invalid user group name \"{groupView.Name}\"");
+            throw new InvalidArgumentException(ErrorCode.UserGroupInvalidName, $"Invalid user group name \"{groupView.Name}\"");
         }
 
         var groupByName = await SecurityDatabaseService.GetGroupByName(context, groupView.Name);
         if (groupByName != null && groupByName.Id != groupView.Id)
         {
-            throw new InvalidArgumentException(ErrorCode.UserGroupAlreadyExists, groupView.Name,
+            throw new InvalidArgumentException(ErrorCode.UserGroupNameDuplicate, groupView.Name,
                 $"User group with name {groupView.Name} alredy exists.");
         }
 
@@ -2177,9 +2177,9 @@ public class SecurityService : ISecurityService
         }
 
         // Only Identity groups can be renamed, and the external id follows the name.
-        if (group.Source != IDPSource.Identity.ToString())
+        if (group.Source != IDPSource.DRATAVO_Identity.ToString())
         {
-            throw new InvalidStateException(ErrorCode.InvalidUserGroupSource, group.Source);
+            throw new InvalidStateException(ErrorCode.UserGroupUnsupportedSource, group.Source);
         }
 
         group.Name = groupView.Name;
@@ -2190,7 +2190,7 @@ public class SecurityService : ISecurityService
     public async Task DeleteGroups(ApplicationDbContext context, int[] groupIds)
     {
         // Only Identity and LDAP groups are deleted. Ids of other sources are skipped.
-        var deleted = await SecurityDatabaseService.DeleteGroupsByIdAsync(context, groupIds, [IDPSource.Identity.ToString(), IDPSource.Ldap.ToString()]).ConfigureAwait(false);
+        var deleted = await SecurityDatabaseService.DeleteGroupsByIdAsync(context, groupIds, [IDPSource.DRATAVO_Identity.ToString(), IDPSource.Ldap.ToString()]).ConfigureAwait(false);
         AuditLoggingService.UserGroupDeleted(deleted);
     }
 
@@ -2433,7 +2433,7 @@ public class SecurityService : ISecurityService
             // another source, rejects the whole request before anyone is logged out.
             if (!users.TryGetValue(id, out var securityUser) || securityUser.Source != nameof(IDPSource.Local) && securityUser.Source != nameof(IDPSource.Ldap))
             {
-                throw new InvalidArgumentException(ErrorCode.UserNotFound, "userIds", $"Invalid user id {id}");
+                throw new InvalidArgumentException(ErrorCode.NotFoundUser, "userIds", $"Invalid user id {id}");
             }
         }
 

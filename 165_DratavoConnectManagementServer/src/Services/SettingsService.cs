@@ -150,7 +150,7 @@ public class SettingsService : ISettingsService
         var smsConfig = SettingsDatabaseService.FindSettingByName<SMSConfig>(context, SettingsNames.SMSConfig);
         if (smsConfig == null)
         {
-            throw new EntityNotFoundException(ErrorCode.DatabaseEntrySettingsNotFound);
+            throw new EntityNotFoundException(ErrorCode.NotFoundSMSConfigSetting);
         }
 
         return new SMSConfigView(smsConfig);
@@ -173,7 +173,7 @@ public class SettingsService : ISettingsService
             context, SettingsNames.LicenseNotificationConfigName);
         if (licenseNotificationConfig == null)
         {
-            throw new EntityNotFoundException(ErrorCode.LicenseNotificationConfigNotFound);
+            throw new EntityNotFoundException(ErrorCode.NotFoundLicenseNotificationConfigSetting);
         }
 
         LicenseNotificationConfigCache = licenseNotificationConfig;
@@ -191,7 +191,7 @@ public class SettingsService : ISettingsService
         {
             Log.Error("licenseNotificationConfigView is null");
             throw new InvalidArgumentException(
-                ErrorCode.LicenseNotificationConfigIsNull,
+                ErrorCode.SettingsNullLicenseNotificationConfigSetting,
                 "LicenseNotificationConfigView"
             );
         }
@@ -201,7 +201,7 @@ public class SettingsService : ISettingsService
         if (licenseNotificationConfig == null)
         {
             Log.Error("licenseNotificationConfig is null and cannot set licenseNotificationConfig");
-            throw new EntityNotFoundException(ErrorCode.LicenseNotificationConfigNotFound);
+            throw new EntityNotFoundException(ErrorCode.NotFoundLicenseNotificationConfigSetting);
         }
 
         // The cache is cleared before any validation. Even a rejected request makes the next
@@ -233,7 +233,7 @@ public class SettingsService : ISettingsService
                 "licenseNotificationConfigView threshold is invalid with threshold value {DevicesRemainingThreshold} and device limit {DeviceLimit}",
                 licenseNotificationConfigView.DevicesRemainingThreshold, license.DeviceLimit);
             throw new InvalidArgumentException(
-                ErrorCode.LicenseNotificationConfigThresholdOutOfRange, 
+                ErrorCode.ThresholdInvalid, 
                 "DevicesRemainingThreshold");
         }
 
@@ -242,7 +242,7 @@ public class SettingsService : ISettingsService
         {
             Log.Error("licenseNotificationConfigView LicenseNotificationTypeEnums is null");
             throw new InvalidArgumentException(
-                ErrorCode.LicenseNotificationConfigNotificationTypeIsNull, 
+                ErrorCode.NullLicenseNotificationType, 
                 "LicenseNotificationTypeEnums");
         }
 
@@ -250,24 +250,24 @@ public class SettingsService : ISettingsService
         // rejects the whole request.
         if (licenseNotificationConfigView.LicenseNotificationTypeEnums.Select(x => x is not (
             LicenseNotificationTypeEnum.Sms or
-                LicenseNotificationTypeEnum.Email or 
-                LicenseNotificationTypeEnum.System or
+                LicenseNotificationTypeEnum.Mail or 
+                LicenseNotificationTypeEnum.Alert or
                 LicenseNotificationTypeEnum.Slack)).Contains(true))
         {
-            throw new InvalidArgumentException(ErrorCode.LicenseNotificationConfigNotificationTypeUnsupported, "LicenseNotificationTypeEnums");
+            throw new InvalidArgumentException(ErrorCode.InvalidLicenseNotificationType, "LicenseNotificationTypeEnums");
         }
 
         // Only Sms, Email and Slack depend on other stored settings, so the settings load is
         // skipped when System is the only channel.
         if (licenseNotificationConfigView.LicenseNotificationTypeEnums.Contains(LicenseNotificationTypeEnum.Sms) ||
-            licenseNotificationConfigView.LicenseNotificationTypeEnums.Contains(LicenseNotificationTypeEnum.Email) || licenseNotificationConfigView.LicenseNotificationTypeEnums.Contains(LicenseNotificationTypeEnum.Slack))
+            licenseNotificationConfigView.LicenseNotificationTypeEnums.Contains(LicenseNotificationTypeEnum.Mail) || licenseNotificationConfigView.LicenseNotificationTypeEnums.Contains(LicenseNotificationTypeEnum.Slack))
         {
             var settings = SettingsDatabaseService.GetAllSettings(context);
             if (settings == null)
             {
                 Log.Error("settings is null and cannot set sms or mail notification for license");
                 throw new InvalidArgumentException(
-                    ErrorCode.LicenseNotificationConfigNotificationSettingIsNull, 
+                    ErrorCode.SmsEmailDisabled, 
                     "LicenseNotificationTypeEnums");
             }
 
@@ -278,7 +278,7 @@ public class SettingsService : ISettingsService
                 {
                     Log.Error("sms is disabled and cannot set sms notification for license");
                     throw new InvalidArgumentException(
-                        ErrorCode.LicenseNotificationConfigNotificationSmsIsDisabled, 
+                        ErrorCode.SmsDisabled, 
                         "LicenseNotificationTypeEnums");
                 }
 
@@ -288,19 +288,19 @@ public class SettingsService : ISettingsService
                 {
                     Log.Error("sms numbers are invalid and cannot set sms notification for license");
                     throw new InvalidArgumentException(
-                        ErrorCode.LicenseNotificationConfigNotificationSmsNumbersAreNotValid, 
+                        ErrorCode.NullSmsPhoneNumber, 
                         "SmsRecipientNumbers");
                 }
             }
 
             var email = settings.EmailServiceConfig;
-            if (licenseNotificationConfigView.LicenseNotificationTypeEnums.Contains(LicenseNotificationTypeEnum.Email))
+            if (licenseNotificationConfigView.LicenseNotificationTypeEnums.Contains(LicenseNotificationTypeEnum.Mail))
             {
                 if (email is not { Enabled: true })
                 {
                     Log.Error("mail is disabled and cannot set mail notification for license");
                     throw new InvalidArgumentException(
-                        ErrorCode.LicenseNotificationConfigNotificationEmailIsDisabled, 
+                        ErrorCode.EmailDisabled, 
                         "LicenseNotificationTypeEnums");
                 }
 
@@ -310,7 +310,7 @@ public class SettingsService : ISettingsService
                 {
                     Log.Error("email recipients are invalid and cannot set mail notification for license");
                     throw new InvalidArgumentException(
-                        ErrorCode.LicenseNotificationConfigNotificationEmailRecipientsAreNotValid, 
+                        ErrorCode.NullEmailRecipient, 
                         "EmailRecipients");
                 }
 
@@ -319,7 +319,7 @@ public class SettingsService : ISettingsService
                 {
                     Log.Error("email recipients are invalid and cannot set mail notification for license");
                     throw new InvalidArgumentException(
-                        ErrorCode.LicenseNotificationConfigNotificationUpdateUnsupported, 
+                        ErrorCode.InvalidLicenseEmailRecipient, 
                         "EmailRecipients");
                 }
             }
@@ -331,7 +331,7 @@ public class SettingsService : ISettingsService
                 {
                     Log.Error("Slack is disabled and cannot set Slack notification for license");
                     throw new InvalidArgumentException(
-                        ErrorCode.LicenseNotificationConfigNotificationSlackIsDisabled, "LicenseNotificationTypeEnums");
+                        ErrorCode.SlackConfigDisabled, "LicenseNotificationTypeEnums");
                 }
 
                 if (string.IsNullOrWhiteSpace(licenseNotificationConfigView.SlackChannel) ||
@@ -339,7 +339,7 @@ public class SettingsService : ISettingsService
                 {
                     Log.Error("Slack channel is invalid and cannot set Slack notification for license");
                     throw new InvalidArgumentException(
-                        ErrorCode.LicenseNotificationConfigSlackChannelIsNotValid, "SlackChannel");
+                        ErrorCode.SlackChannelInvalid, "SlackChannel");
                 }
             }
         }
@@ -353,7 +353,7 @@ public class SettingsService : ISettingsService
         var globalProxyConfig = SettingsDatabaseService.FindSettingByName<GlobalProxyConfig>(context, SettingsNames.GlobalProxyConfig);
         if (globalProxyConfig == null)
         {
-            throw new EntityNotFoundException(ErrorCode.GlobalProxyConfigNotFound);
+            throw new EntityNotFoundException(ErrorCode.NotFoundGlobalProxyConfigSetting);
         }
 
         return new GlobalProxyConfigView(globalProxyConfig);
@@ -367,7 +367,7 @@ public class SettingsService : ISettingsService
         var globalProxyConfig = SettingsDatabaseService.FindSettingByName<GlobalProxyConfig>(context, SettingsNames.GlobalProxyConfig);
         if (globalProxyConfig == null)
         {
-            throw new EntityNotFoundException(ErrorCode.GlobalProxyConfigNotFound);
+            throw new EntityNotFoundException(ErrorCode.NotFoundGlobalProxyConfigSetting);
         }
 
         // The stored config is merged with the view and applied to the running proxy before it is
@@ -437,7 +437,7 @@ public class SettingsService : ISettingsService
         catch (Exception ex)
         {
             Log.Error(ex, "Fail to get log level config set in LoggingServer");
-            throw new FailedServiceCallException(ErrorCode.FailedLoggingServiceCall, $"Fail to get logging config from LoggingServer");
+            throw new FailedServiceCallException(ErrorCode.LoggingServiceRequestFail, $"Fail to get logging config from LoggingServer");
         }
     }
 
@@ -462,7 +462,7 @@ public class SettingsService : ISettingsService
             // Logging server failures are wrapped with the original exception kept as inner
             // exception.
             throw new FailedServiceCallException(
-                ErrorCode.FailedLoggingServiceCall,
+                ErrorCode.LoggingServiceRequestFail,
                 $"Failed to get Syslog Config from Logging Service",
                 exception
             );
@@ -474,7 +474,7 @@ public class SettingsService : ISettingsService
         var measurementSystemConfig = SettingsDatabaseService.FindSettingByName<MeasurementSystemConfig>(context, SettingsNames.MeasurementSystemConfig);
         if (measurementSystemConfig == null)
         {
-            throw new EntityNotFoundException(ErrorCode.MeasurementSystemConfigNotFound);
+            throw new EntityNotFoundException(ErrorCode.NotFoundMeasurementSystemConfigSetting);
         }
 
         return new MeasurementSystemConfigView(measurementSystemConfig);
@@ -487,7 +487,7 @@ public class SettingsService : ISettingsService
                 context, SettingsNames.TransactionTimeoutConfig);
         if (transWebTimeoutConfig == null)
         {
-            throw new EntityNotFoundException(ErrorCode.TransactionThresholdConfigNotFound);
+            throw new EntityNotFoundException(ErrorCode.NotFoundTransactionTimeoutConfigSetting);
         }
 
         return new TransactionTimeoutConfigView(transWebTimeoutConfig);
@@ -500,7 +500,7 @@ public class SettingsService : ISettingsService
                 context, SettingsNames.MetatransactionTimeoutConfig);
         if (transWebTimeoutConfig == null)
         {
-            throw new EntityNotFoundException(ErrorCode.MetatransactionThresholdConfigNotFound);
+            throw new EntityNotFoundException(ErrorCode.NotFoundMetatransactionTimeoutConfigSetting);
         }
 
         return new TransactionTimeoutConfigView(transWebTimeoutConfig);
@@ -513,7 +513,7 @@ public class SettingsService : ISettingsService
                 context, SettingsNames.ConnectionPingIntervalConfig);
         if (pingIntervalConfig == null)
         {
-            throw new EntityNotFoundException(ErrorCode.ConnectionPingIntervalConfigNotFound);
+            throw new EntityNotFoundException(ErrorCode.NotFoundConnectionPingIntervalConfigSetting);
         }
 
         return new ConnectionPingIntervalConfigView(pingIntervalConfig);
@@ -538,7 +538,7 @@ public class SettingsService : ISettingsService
                 SettingsNames.PasswordSecurityConfig);
         if (passwordSecurityConfig == null)
         {
-            throw new EntityNotFoundException(ErrorCode.PasswordSecurityConfigNotFound);
+            throw new EntityNotFoundException(ErrorCode.NotFoundPasswordSecurityConfigSetting);
         }
 
         return new PasswordSecurityConfigView(passwordSecurityConfig);
@@ -551,7 +551,7 @@ public class SettingsService : ISettingsService
                 SettingsNames.DefaultRoleConfig);
         if (defaultRoleConfig == null)
         {
-            throw new EntityNotFoundException(ErrorCode.DefaultRuleConfigNotFound);
+            throw new EntityNotFoundException(ErrorCode.NotFoundDefaultRoleConfigSetting);
         }
 
         return new DefaultRoleConfigView(defaultRoleConfig);
@@ -564,7 +564,7 @@ public class SettingsService : ISettingsService
         
         if (uniqueGroupNamesConfig == null)
         {
-            throw new EntityNotFoundException(ErrorCode.UniqueGroupNamesNotFound);
+            throw new EntityNotFoundException(ErrorCode.NotFoundUniqueGroupNamesSetting);
         }
 
         return new UniqueGroupNamesConfigView(uniqueGroupNamesConfig);
@@ -593,19 +593,19 @@ public class SettingsService : ISettingsService
     {
         if (smsConfigView is null)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidSmsConfigView, nameof(SMSConfigView));
+            throw new InvalidArgumentException(ErrorCode.SettingsNullSMSConfigSetting, nameof(SMSConfigView));
         }
 
         // A limit-notification recipient is required while SMS is enabled. When a recipient is
         // given, it must be a valid address even if SMS is disabled.
         if (smsConfigView.Enabled && string.IsNullOrWhiteSpace(smsConfigView.SmsLimitEmailRecipient))
         {
-            throw new InvalidArgumentException(ErrorCode.RequiredSmsLimitEmailRecipient, nameof(SMSConfigView.SmsLimitEmailRecipient));
+            throw new InvalidArgumentException(ErrorCode.NullEmail, nameof(SMSConfigView.SmsLimitEmailRecipient));
         }
         
         if (!string.IsNullOrWhiteSpace(smsConfigView.SmsLimitEmailRecipient) && !Utilities.IsValidEmailAddress(smsConfigView.SmsLimitEmailRecipient))
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidSmsConfigRecipient, nameof(SMSConfigView.SmsLimitEmailRecipient));
+            throw new InvalidArgumentException(ErrorCode.InvalidEmail, nameof(SMSConfigView.SmsLimitEmailRecipient));
         }
 
         SettingsDatabaseService.UpdateSetting(context, smsConfigView, SettingsNames.SMSConfig, true);
@@ -615,7 +615,7 @@ public class SettingsService : ISettingsService
     {
         if (measurementSystemConfig == null)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidMeasurementSystemConfig, "MeasurementSystemConfigView");
+            throw new InvalidArgumentException(ErrorCode.SettingsNullMeasurementSystemConfig, "MeasurementSystemConfigView");
         }
 
         SettingsDatabaseService.UpdateSetting(context, measurementSystemConfig, SettingsNames.MeasurementSystemConfig, true);
@@ -628,7 +628,7 @@ public class SettingsService : ISettingsService
     {
         if (defaultRoleConfigView == null)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidDefaultRoleConfigView, nameof(DefaultRoleConfigView));
+            throw new InvalidArgumentException(ErrorCode.SettingsNullDefaultRoleConfig, nameof(DefaultRoleConfigView));
         }
 
         // Users without roles are affected by the default role. They get their role-change time
@@ -654,7 +654,7 @@ public class SettingsService : ISettingsService
     {
         if (uniqueGroupNamesConfigView == null)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidUniqueGroupNameConfigView, nameof(DefaultRoleConfigView));
+            throw new InvalidArgumentException(ErrorCode.SettingsNullUniqueGroupNamesConfig, nameof(DefaultRoleConfigView));
         }
         
         SettingsDatabaseService.UpdateSetting(
@@ -712,7 +712,7 @@ public class SettingsService : ISettingsService
         var xsightConfig = SettingsDatabaseService.FindSettingByName<XsightConfig>(context, SettingsNames.XsightConfig);
         if (xsightConfig == null)
         {
-            throw new EntityNotFoundException(ErrorCode.XsightConfigNotFound);
+            throw new EntityNotFoundException(ErrorCode.NotFoundXsightConfigSetting);
         }
         UpdateXsightConfig(xsightConfigView, xsightConfig);
 
@@ -730,14 +730,14 @@ public class SettingsService : ISettingsService
         int loggingLevelNumber = Enum.GetNames(typeof(LoggingLevels)).Length;
         if (loggingConfig == null)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidLoggingConfig, nameof(loggingConfig));
+            throw new InvalidArgumentException(ErrorCode.SettingsNullLoggingConfig, nameof(loggingConfig));
         }
 
         // This accepts values from 0 through the count of LoggingLevels names minus one. It
         // therefore relies on the levels being numbered consecutively from 0.
         if (loggingConfig.SystemLoggingLevel > (LoggingLevels)(loggingLevelNumber - 1) || loggingConfig.SystemLoggingLevel < 0)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidLoggingLevelEnum, "SystemLoggingLevel");
+            throw new InvalidArgumentException(ErrorCode.SettingsInvalidSystemLogLevel, "SystemLoggingLevel");
         }
 
         LogService.SetLogLevel(loggingConfig.SystemLoggingLevel.ToString());
@@ -766,7 +766,7 @@ public class SettingsService : ISettingsService
         {
             // The same error code is used as for reads from the logging service.
             throw new FailedServiceCallException(
-                ErrorCode.FailedLoggingServiceCall,
+                ErrorCode.LoggingServiceRequestFail,
                 $"Failed to send syslogs config to Logging Service",
                 exception
             );
@@ -800,7 +800,7 @@ public class SettingsService : ISettingsService
             Log.Debug(exception, "Cannot send request to LoggingServer"
             );
             throw new FailedServiceCallException(
-                ErrorCode.FailedLoggingServiceCall, 
+                ErrorCode.LoggingServiceRequestFail, 
                 exception.Message
             );
         }
@@ -809,16 +809,16 @@ public class SettingsService : ISettingsService
         // fails as a generic connection error.
         switch (testResult)
         {
-            case SyslogConnectionStatus.success:
+            case SyslogConnectionStatus.Connected:
                 return;
-            case SyslogConnectionStatus.unknownProtocol:
+            case SyslogConnectionStatus.ConfigError:
                 throw new InvalidArgumentException(
-                    ErrorCode.UnsupportedSyslogProtocol, 
+                    ErrorCode.SettingsInvalidSyslogProtocol, 
                     "SyslogProtocol"
                 );
-            case SyslogConnectionStatus.unreachableSyslog:
+            case SyslogConnectionStatus.Disconnected:
                 throw new FailedServiceCallException(
-                    ErrorCode.TcpCheckFail, 
+                    ErrorCode.SettingsTestSyslogConnectionTimeout, 
                     "syslogConfigView"
                 );
             case SyslogConnectionStatus.unknown:
@@ -838,7 +838,7 @@ public class SettingsService : ISettingsService
         var mobiControlConfig = SettingsDatabaseService.FindSettingByName<MobiControlConfig>(context, SettingsNames.MobiControlConfig);
         if (mobiControlConfig == null)
         {
-            throw new EntityNotFoundException(ErrorCode.MobiControlConfigNotFound);
+            throw new EntityNotFoundException(ErrorCode.NotFoundMobicontrolConfigSetting);
         }
 
         UpdateMobiControlConfig(mobiControlConfigView, mobiControlConfig);
@@ -853,12 +853,12 @@ public class SettingsService : ISettingsService
     {
         if (snapConfig == null)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidSnapConfigView, nameof(snapConfig));
+            throw new InvalidArgumentException(ErrorCode.SettingsNullSnapConfig, nameof(snapConfig));
         }
 
         if (!IsValidUrl(snapConfig.Url))
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidUrl, nameof(snapConfig.Url));
+            throw new InvalidArgumentException(ErrorCode.SettingsInvalidUrl, nameof(snapConfig.Url));
         }
 
         SettingsDatabaseService.UpdateSetting(context, snapConfig, SettingsNames.SnapConfig, true);
@@ -872,7 +872,7 @@ public class SettingsService : ISettingsService
     {
         if (transactionTimeoutConfigView == null)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidTransactionTimeoutView,
+            throw new InvalidArgumentException(ErrorCode.SettingsNullTransactionTimeoutConfig,
                 nameof(transactionTimeoutConfigView), "Null transaction timeout config.");
         }
 
@@ -882,7 +882,7 @@ public class SettingsService : ISettingsService
             transactionTimeoutConfigView.TimeoutValueInMs > 
             TransactionSettings.MaxTimeoutInMs)
         {
-            throw new InvalidArgumentException(ErrorCode.TransactionTimeoutOutOfRange,
+            throw new InvalidArgumentException(ErrorCode.SettingsInvalidTransactionTimeoutValue,
                 nameof(transactionTimeoutConfigView.TimeoutValueInMs),
                 $"Timeout value must lie in the range of 60000 to {TransactionSettings.MaxTimeoutInMs} milliseconds."
             );
@@ -897,7 +897,7 @@ public class SettingsService : ISettingsService
         }
         else
         {
-            throw new InvalidArgumentException(ErrorCode.TransactionTimeoutOutOfRange,
+            throw new InvalidArgumentException(ErrorCode.SettingsInvalidTransactionTimeoutValue,
                 nameof(transactionTimeoutConfigView.TimeoutValueInMs),
                 "Transaction engine failed to update the transaction timeout value.");
         }
@@ -911,7 +911,7 @@ public class SettingsService : ISettingsService
     {
         if (transactionTimeoutConfigView == null)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidMetatransactionTimeoutView,
+            throw new InvalidArgumentException(ErrorCode.SettingsNullMetatransactionTimeoutConfig,
                 nameof(transactionTimeoutConfigView), "Null transaction timeout config.");
         }
 
@@ -921,7 +921,7 @@ public class SettingsService : ISettingsService
             transactionTimeoutConfigView.TimeoutValueInMs >
             TransactionSettings.MaxMetatransactionTimeoutInMs)
         {
-            throw new InvalidArgumentException(ErrorCode.MetatransactionTimeoutOutOfRange,
+            throw new InvalidArgumentException(ErrorCode.SettingsInvalidMetatransactionTimeoutValue,
                 nameof(transactionTimeoutConfigView.TimeoutValueInMs),
                 $"Timeout value must lie in the range of 60000 to " +
                 $"{TransactionSettings.MaxMetatransactionTimeoutInMs} milliseconds."
@@ -936,7 +936,7 @@ public class SettingsService : ISettingsService
         }
         else
         {
-            throw new InvalidArgumentException(ErrorCode.MetatransactionTimeoutOutOfRange,
+            throw new InvalidArgumentException(ErrorCode.SettingsInvalidMetatransactionTimeoutValue,
                 nameof(transactionTimeoutConfigView.TimeoutValueInMs),
                 "Transaction engine failed to update the metatransaction timeout value.");
         }
@@ -950,7 +950,7 @@ public class SettingsService : ISettingsService
     {
         if (connectionPingIntervalConfigView == null)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidConnectionPingIntervalConfigView,
+            throw new InvalidArgumentException(ErrorCode.SettingsNullConnectionPingIntervalConfig,
                 nameof(connectionPingIntervalConfigView), "Null ping interval config.");
         }
 
@@ -961,7 +961,7 @@ public class SettingsService : ISettingsService
         if (connectionPingIntervalConfigView.IntervalValueInMin < minPingIntervalInMins ||
             connectionPingIntervalConfigView.IntervalValueInMin > maxPingIntervalInMins)
         {
-            throw new InvalidArgumentException(ErrorCode.ConnectionPingIntervalOutOfRange,
+            throw new InvalidArgumentException(ErrorCode.SettingsInvalidConnectionPingIntervalValue,
                 nameof(connectionPingIntervalConfigView.IntervalValueInMin),
                 $"Ping interval value must lie in the range of {minPingIntervalInMins} to {maxPingIntervalInMins} minutes."
             );
@@ -978,7 +978,7 @@ public class SettingsService : ISettingsService
         }
         else
         {
-            throw new InvalidArgumentException(ErrorCode.ConnectionPingIntervalOutOfRange,
+            throw new InvalidArgumentException(ErrorCode.SettingsInvalidConnectionPingIntervalValue,
                 nameof(connectionPingIntervalConfigView.IntervalValueInMin),
                 "Failed to update the ping interval value.");
         }
@@ -994,7 +994,7 @@ public class SettingsService : ISettingsService
         if (feLoginTimeoutConfigView == null)
         {
             throw new InvalidArgumentException(
-                ErrorCode.InvalidRefreshTokenTimeoutConfigView,
+                ErrorCode.SettingsNullFeRefreshTokenTimeoutConfig,
                 nameof(feLoginTimeoutConfigView), 
                 "Null fe refresh token config.");
         }
@@ -1007,7 +1007,7 @@ public class SettingsService : ISettingsService
         )
         {
             throw new InvalidArgumentException(
-                ErrorCode.FeTokenRefreshTimeoutOutOfRange,
+                ErrorCode.SettingsInvalidFeRefreshTokenTimeoutValue,
                 nameof(feLoginTimeoutConfigView.TimeoutInMins),
                 $"Timeout value must be greater than {FeLoginTimeoutMinimum} and less than {FeLoginTimeoutMaximum}."
             );
@@ -1036,7 +1036,7 @@ public class SettingsService : ISettingsService
                 context, SettingsNames.DatabaseTruncationConfig);
         if (databaseTruncationConfig == null)
         {
-            throw new EntityNotFoundException(ErrorCode.DbTruncationConfigNotFound);
+            throw new EntityNotFoundException(ErrorCode.NotFoundDatabaseTruncationSetting);
         }
 
         var loggingServiceUnreachable = false;
@@ -1096,7 +1096,7 @@ public class SettingsService : ISettingsService
     {
         if (configView == null)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidDbTruncationConfigView, nameof(configView),
+            throw new InvalidArgumentException(ErrorCode.SettingsNullDatabaseTruncationSetting, nameof(configView),
                 "Null database truncation config");
         }
         var config = configView.ToDatabaseTruncationConfig();
@@ -1110,7 +1110,7 @@ public class SettingsService : ISettingsService
         // An archive retention of zero or less is rejected only while archive deletion is enabled.
         if (config.DeleteArchives && config.DeleteArchivesTimeValue <= 0)
         {
-            throw new InvalidArgumentException(ErrorCode.TruncationArchiveTimeInvalid, 
+            throw new InvalidArgumentException(ErrorCode.InvalidArchivalDeleteTime, 
                 nameof(config.DeleteArchivesTimeValue), "Invalid time for archival folder delete");
         }
 
@@ -1160,7 +1160,7 @@ public class SettingsService : ISettingsService
     {
         if (configView == null)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidRegistryServiceConfigView, nameof(configView));
+            throw new InvalidArgumentException(ErrorCode.SettingsNullRegistryServiceConfig, nameof(configView));
         }
 
         var registryServiceConfig =
@@ -1168,7 +1168,7 @@ public class SettingsService : ISettingsService
                 SettingsNames.RegistryServiceConfigName);
         if (registryServiceConfig == null)
         {
-            throw new EntityNotFoundException(ErrorCode.RegistryServiceConfigNotFound);
+            throw new EntityNotFoundException(ErrorCode.NotFoundRegistryServiceConfigSetting);
         }
 
         UpdateRegistryServiceConfig(configView, registryServiceConfig);
@@ -1196,7 +1196,7 @@ public class SettingsService : ISettingsService
     {
         if (configView == null)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidRegistryServiceConfigView, nameof(configView));
+            throw new InvalidArgumentException(ErrorCode.SettingsNullRegistryServiceConfig, nameof(configView));
         }
 
         var registryServiceConfig =
@@ -1204,7 +1204,7 @@ public class SettingsService : ISettingsService
                 SettingsNames.RegistryServiceConfigName);
         if (registryServiceConfig == null)
         {
-            throw new EntityNotFoundException(ErrorCode.RegistryServiceConfigNotFound);
+            throw new EntityNotFoundException(ErrorCode.NotFoundRegistryServiceConfigSetting);
         }
 
         ValidateRegistryServiceConfig(configView, registryServiceConfig);
@@ -1264,7 +1264,7 @@ public class SettingsService : ISettingsService
                 SettingsNames.RegistryServiceConfigName);
         if (registryServiceConfig == null)
         {
-            throw new EntityNotFoundException(ErrorCode.RegistryServiceConfigNotFound);
+            throw new EntityNotFoundException(ErrorCode.NotFoundRegistryServiceConfigSetting);
         }
 
         // With no stored certificate, nothing is written.
@@ -1290,7 +1290,7 @@ public class SettingsService : ISettingsService
     {
         if (slackConfigView == null)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidSlackConfig, nameof(slackConfigView));
+            throw new InvalidArgumentException(ErrorCode.SettingsNullSlackConfig, nameof(slackConfigView));
         }
 
         var slackConfig =
@@ -1298,7 +1298,7 @@ public class SettingsService : ISettingsService
                 SettingsNames.SlackConfig);
         if (slackConfig == null)
         {
-            throw new EntityNotFoundException(ErrorCode.SlackConfigNotFound);
+            throw new EntityNotFoundException(ErrorCode.NotFoundSlackConfigSetting);
         }
 
         UpdateSlackConfig(slackConfigView, slackConfig);
@@ -1313,13 +1313,13 @@ public class SettingsService : ISettingsService
     {
         if (testSlackConfigView.SlackConfigView == null)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidSlackConfig, nameof(testSlackConfigView.SlackConfigView));
+            throw new InvalidArgumentException(ErrorCode.SettingsNullSlackConfig, nameof(testSlackConfigView.SlackConfigView));
         }
 
         var slackConfig = SettingsDatabaseService.FindSettingByName<SlackConfig>(context, SettingsNames.SlackConfig);
         if (slackConfig == null)
         {
-            throw new EntityNotFoundException(ErrorCode.SlackConfigNotFound);
+            throw new EntityNotFoundException(ErrorCode.NotFoundSlackConfigSetting);
         }
 
         // Testing applies the view to the loaded entity and passes it to the Slack service. The
@@ -1336,7 +1336,7 @@ public class SettingsService : ISettingsService
     {
         if (auditLogConfigView == null)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidAuditLogConfig, nameof(auditLogConfigView));
+            throw new InvalidArgumentException(ErrorCode.SettingsNullAuditLogConfig, nameof(auditLogConfigView));
         }
 
         var auditLogConfig = SettingsDatabaseService.FindSettingByName<AuditLogConfig>(
@@ -1345,7 +1345,7 @@ public class SettingsService : ISettingsService
 
         if (auditLogConfig == null)
         {
-            throw new EntityNotFoundException(ErrorCode.AuditLoggingNotFound);
+            throw new EntityNotFoundException(ErrorCode.NotFoundAuditLogConfigSetting);
         }
 
         // An unchanged flag returns early, so the processor is only reconfigured on a real change.
@@ -1370,7 +1370,7 @@ public class SettingsService : ISettingsService
             SettingsNames.ExternalPermissionCacheLifetimeConfig);
         if (kvp == null)
         {
-            throw new EntityNotFoundException(ErrorCode.ExternalPermissionCacheLifetimeConfigNotFound);
+            throw new EntityNotFoundException(ErrorCode.NotFoundExternalPermissionCacheLifetimeConfigSetting);
         }
         return new ExternalPermissionCacheLifetimeConfigView(kvp);
     }
@@ -1382,19 +1382,19 @@ public class SettingsService : ISettingsService
     {
         if (externalPermissionCacheLifetimeConfigView == null)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidExternalPermissionCacheLifetimeConfig, nameof(externalPermissionCacheLifetimeConfigView));
+            throw new InvalidArgumentException(ErrorCode.SettingsNullExternalPermissionCacheLifetime, nameof(externalPermissionCacheLifetimeConfigView));
         }
 
         // The lifetime must be at least one minute. No upper bound is applied.
         if (externalPermissionCacheLifetimeConfigView.ExternalPermissionCacheLifetimeMinutes < 1)
         {
-            throw new InvalidArgumentException(ErrorCode.ExternalPermissionCacheLifetimeOutOfRange, nameof(externalPermissionCacheLifetimeConfigView.ExternalPermissionCacheLifetimeMinutes));
+            throw new InvalidArgumentException(ErrorCode.SettingsInvalidExternalPermissionCacheLifetimeMinutes, nameof(externalPermissionCacheLifetimeConfigView.ExternalPermissionCacheLifetimeMinutes));
         }
 
         var kvp = SettingsDatabaseService.FindSettingByName<ExternalPermissionCacheLifetimeConfig>(context, SettingsNames.ExternalPermissionCacheLifetimeConfig);
         if (kvp == null)
         {
-            throw new EntityNotFoundException(ErrorCode.ExternalPermissionCacheLifetimeConfigNotFound);
+            throw new EntityNotFoundException(ErrorCode.NotFoundExternalPermissionCacheLifetimeConfigSetting);
         }
 
         kvp.ExternalPermissionCacheLifetimeMinutes =
@@ -1412,7 +1412,7 @@ public class SettingsService : ISettingsService
         // A missing entity is reported as not found rather than returned with defaults.
         if (kvp == null)
         {
-            throw new EntityNotFoundException(ErrorCode.FileStoreFileRemovalConfigNotFound);
+            throw new EntityNotFoundException(ErrorCode.NotFoundFileStoreFileRemovalConfigSetting);
         }
 
         return new FileStoreFileRemovalConfigView(kvp);
@@ -1426,7 +1426,7 @@ public class SettingsService : ISettingsService
     {
         if (configView == null)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidFileStoreFileRemovalConfig, "configView");
+            throw new InvalidArgumentException(ErrorCode.SettingNullFileStoreFileRemovalConfig, "configView");
         }
 
         // A null delay is allowed and stored as null. A value given must be at least one day.
@@ -1434,7 +1434,7 @@ public class SettingsService : ISettingsService
         {
             if (configView.FileRemovalDelayDays.Value < 1)
             {
-                throw new InvalidArgumentException(ErrorCode.FileStoreVersionRemovalDelayOutOfRange,
+                throw new InvalidArgumentException(ErrorCode.SettingsInvalidFileStoreFileRemovalDelayZeroOrNegative,
                     nameof(configView.FileRemovalDelayDays));
             }
         }
@@ -1442,7 +1442,7 @@ public class SettingsService : ISettingsService
         var kvp = SettingsDatabaseService.FindSettingByName<FileStoreFileRemovalConfig>(context, SettingsNames.FileStoreFileRemovalConfig);
         if (kvp == null)
         {
-            throw new EntityNotFoundException(ErrorCode.FileStoreFileRemovalConfigNotFound);
+            throw new EntityNotFoundException(ErrorCode.NotFoundFileStoreFileRemovalConfigSetting);
         }
 
         // A null value stored here clears any previous delay.
@@ -1459,21 +1459,21 @@ public class SettingsService : ISettingsService
     {
         if (accessControlPolicyConfigView == null)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidAccessControlPolicyConfig, nameof(accessControlPolicyConfigView));
+            throw new InvalidArgumentException(ErrorCode.SettingsNullAccessControlPolicyConfig, nameof(accessControlPolicyConfigView));
         }
 
         // Between 1 and 10 failed attempts are allowed, inclusive.
         if (accessControlPolicyConfigView.FailedLoginAttemptsAllowed < 1 || 
             accessControlPolicyConfigView.FailedLoginAttemptsAllowed > 10)
         {
-            throw new InvalidArgumentException(ErrorCode.FailedLoginAttemptsAllowedOutOfRange, nameof(accessControlPolicyConfigView.FailedLoginAttemptsAllowed));
+            throw new InvalidArgumentException(ErrorCode.SettingsInvalidFailedLoginAttemptsAllowed, nameof(accessControlPolicyConfigView.FailedLoginAttemptsAllowed));
         }
 
         // The auto-reset period must be at least one minute only when auto reset is enabled.
         if (accessControlPolicyConfigView.EnableAutoResetLockout && 
             accessControlPolicyConfigView.AutoResetLockoutAfterMinutes < 1)
         {
-            throw new InvalidArgumentException(ErrorCode.AutoResetLockoutAfterOutOfRange, nameof(accessControlPolicyConfigView.AutoResetLockoutAfterMinutes));
+            throw new InvalidArgumentException(ErrorCode.SettingsInvalidAutoResetLockoutAfterMinutes, nameof(accessControlPolicyConfigView.AutoResetLockoutAfterMinutes));
         }
 
         var accessControlPolicyConfig = SettingsDatabaseService.FindSettingByName<AccessControlPolicyConfig>(
@@ -1482,7 +1482,7 @@ public class SettingsService : ISettingsService
 
         if (accessControlPolicyConfig == null)
         {
-            throw new EntityNotFoundException(ErrorCode.AccessControlPolicyConfigNotFound);
+            throw new EntityNotFoundException(ErrorCode.NotFoundAccessControlPolicyConfigSetting);
         }
 
         // The view is copied into the entity before validation, because the password-reset service
@@ -1516,7 +1516,7 @@ public class SettingsService : ISettingsService
 
         if (accessControlPolicyConfig == null)
         {
-            throw new EntityNotFoundException(ErrorCode.PasswordSecurityConfigNotFound);
+            throw new EntityNotFoundException(ErrorCode.NotFoundPasswordSecurityConfigSetting);
         }
 
         // A missing config is reported with the password security error code.
@@ -1530,21 +1530,21 @@ public class SettingsService : ISettingsService
     {
         if (printServerConfigView == null)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidPrintServerConfigView, nameof(printServerConfigView));
+            throw new InvalidArgumentException(ErrorCode.SettingsNullPrintServerConfig, nameof(printServerConfigView));
         }
 
         // Valid ports are 0 through 65535.
         if (printServerConfigView.Port < UInt16.MinValue || printServerConfigView.Port > UInt16.MaxValue)
         {
             // The error names PrintServerConfig.Port, not the view's property.
-            throw new InvalidArgumentException(ErrorCode.PortOutOfRange, nameof(PrintServerConfig.Port));
+            throw new InvalidArgumentException(ErrorCode.SettingsInvalidPrintServerConfigPort, nameof(PrintServerConfig.Port));
         }
         
         var printServerConfig = SettingsDatabaseService.FindSettingByName<PrintServerConfig>(context, SettingsNames.PrintServerConfig);
 
         if (printServerConfig is null)
         {
-            throw new EntityNotFoundException(ErrorCode.PrintServerConfigNotFound);
+            throw new EntityNotFoundException(ErrorCode.NotFoundPrintServerConfigSetting);
         }
 
         printServerConfig.Host = printServerConfigView.Host;
@@ -1561,7 +1561,7 @@ public class SettingsService : ISettingsService
 
         if (printServerConfig is null)
         {
-            throw new EntityNotFoundException(ErrorCode.PrintServerConfigNotFound);
+            throw new EntityNotFoundException(ErrorCode.NotFoundPrintServerConfigSetting);
         }
 
         return new PrintServerConfigView(printServerConfig);
@@ -1632,7 +1632,7 @@ public class SettingsService : ISettingsService
         // This avoids calls to a component already known to be down.
         var healthStatus = HealthCheckService.GetHealthStatus();
         var loggingHealthState =
-            healthStatus?.SubComponentHealthStates?.FirstOrDefault(x => x.ComponentType == ComponentType.LoggingServer);
+            healthStatus?.SubComponentHealthStates?.FirstOrDefault(x => x.ComponentType == ComponentType.LoggingService);
         if (loggingHealthState == null || loggingHealthState.Status)
         {
             try
@@ -1670,7 +1670,7 @@ public class SettingsService : ISettingsService
         { 
             Log.Error(ex, "Fail to retrieve AutoLogoutConfig");
             // This error joins the list passed to the browser notification.
-            errors.Add(new SettingRetrievalError(nameof(AutoLogoutConfig), ErrorCode.EntityQueryingFailure));
+            errors.Add(new SettingRetrievalError(nameof(AutoLogoutConfig), ErrorCode.FailedToRetrieveSetting));
         }
 
         // The errors come from GetAllSettings and from the login-timeout read above. A single
@@ -1712,7 +1712,7 @@ public class SettingsService : ISettingsService
         licenseNotificationConfig.DevicesRemainingThreshold = (int)(license.DeviceLimit * 0.01);
         licenseNotificationConfig.LicenseNotificationTypeEnums = new List<LicenseNotificationTypeEnum>
         {
-            LicenseNotificationTypeEnum.System
+            LicenseNotificationTypeEnum.Alert
         };
         
         // The cache is cleared before the save so the next read reflects the new threshold.
@@ -1769,7 +1769,7 @@ public class SettingsService : ISettingsService
         inputConfigView.Url = inputConfigView.Url.TrimEnd('/');
         if (!IsValidUrl(inputConfigView.Url))
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidUrl, nameof(inputConfigView.Url));
+            throw new InvalidArgumentException(ErrorCode.SettingsInvalidUrl, nameof(inputConfigView.Url));
         }
 
         // A password or client secret may be omitted when one is already stored.
@@ -1780,7 +1780,7 @@ public class SettingsService : ISettingsService
         )
         {
             throw new InvalidArgumentException(
-                ErrorCode.MissingRegistryServiceConfigFields,
+                ErrorCode.SettingsInvalidRegistryServiceConfig,
                 nameof(inputConfigView),
                 "One or more required field in inputConfigView are not provided."
             );
@@ -1798,7 +1798,7 @@ public class SettingsService : ISettingsService
         if (googleCloudPubSubConfigView is null)
         {
             throw new InvalidArgumentException(
-                ErrorCode.InvalidGoogleCloudPubSubConfigView,
+                ErrorCode.SettingsNullGoogleCloudPubSubConfig,
                 nameof(googleCloudPubSubConfigView)
             );
         }
@@ -1829,7 +1829,7 @@ public class SettingsService : ISettingsService
             string.IsNullOrWhiteSpace(healthEventTopicId))
         {
             throw new InvalidArgumentException(
-                ErrorCode.GoogleCloudPubSubMissingCredentials,
+                ErrorCode.SettingsInvalidGoogleCloudPubSubConfig,
                 nameof(googleCloudPubSubConfigView)
             );
         }
@@ -1853,7 +1853,7 @@ public class SettingsService : ISettingsService
     {
         if (xsightConfigView == null)
         {
-            throw new InvalidArgumentException(ErrorCode.XsightInvalidConfigView, nameof(xsightConfigView));
+            throw new InvalidArgumentException(ErrorCode.SettingsNullXsightConfig, nameof(xsightConfigView));
         }
 
         xsightConfig.Enabled = xsightConfigView.Enabled;
@@ -1864,7 +1864,7 @@ public class SettingsService : ISettingsService
             // The URL must be an absolute http or https URL.
             if (!IsValidUrl(xsightConfigView.Url))
             {
-                throw new InvalidArgumentException(ErrorCode.InvalidUrl, nameof(xsightConfigView.Url));
+                throw new InvalidArgumentException(ErrorCode.SettingsInvalidUrl, nameof(xsightConfigView.Url));
             }
 
             if (string.IsNullOrEmpty(xsightConfigView.UserName) ||
@@ -1876,7 +1876,7 @@ public class SettingsService : ISettingsService
                )
             {
                 throw new InvalidArgumentException(
-                    ErrorCode.XsightMissingConfigFields,
+                    ErrorCode.SettingsInvalidXsightConfig,
                     nameof(xsightConfigView),
                     "One or more required field in xsightConfigView are not provided."
                 );
@@ -1916,7 +1916,7 @@ public class SettingsService : ISettingsService
     {
         if (mobiControlConfigView == null)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidMobiControlConfigView, nameof(mobiControlConfigView));
+            throw new InvalidArgumentException(ErrorCode.SettingsNullMobiControlConfig, nameof(mobiControlConfigView));
         }
 
         // Enabled is copied even when disabling, and the other fields are kept.
@@ -1928,7 +1928,7 @@ public class SettingsService : ISettingsService
             // The URL must be an absolute http or https URL.
             if (!IsValidUrl(mobiControlConfigView.Url))
             {
-                throw new InvalidArgumentException(ErrorCode.InvalidUrl, nameof(mobiControlConfigView.Url));
+                throw new InvalidArgumentException(ErrorCode.SettingsInvalidUrl, nameof(mobiControlConfigView.Url));
             }
 
             if (string.IsNullOrEmpty(mobiControlConfigView.UserName) ||
@@ -1939,7 +1939,7 @@ public class SettingsService : ISettingsService
             )
             {
                 throw new InvalidArgumentException(
-                    ErrorCode.MissingMobiControlConfigFields,
+                    ErrorCode.SettingsInvalidMobiControlConfig,
                     nameof(mobiControlConfigView),
                     "One or more required field in mobiControlConfigView are not provided."
                 );
@@ -1978,7 +1978,7 @@ public class SettingsService : ISettingsService
         if (emailServerConfigView == null)
         {
             throw new InvalidArgumentException(
-                ErrorCode.InvalidEmailServerConfig,
+                ErrorCode.SettingsNullEmailSeverConfig,
                 nameof(EmailServerConfigView)
             );
         }
@@ -1990,19 +1990,19 @@ public class SettingsService : ISettingsService
             // Only null is rejected here. An empty host or from address passes.
             if (emailServerConfigView.Host == null)
             {
-                throw new InvalidArgumentException(ErrorCode.InvalidEmailServerHost, nameof(emailServerConfigView.Host));
+                throw new InvalidArgumentException(ErrorCode.SettingsNullEmailSeverHost, nameof(emailServerConfigView.Host));
             }
 
             if (emailServerConfigView.FromAddress == null)
             {
-                throw new InvalidArgumentException(ErrorCode.InvalidEmailServerFromAddress, nameof(emailServerConfigView.FromAddress));
+                throw new InvalidArgumentException(ErrorCode.SettingsNullEmailFromAddress, nameof(emailServerConfigView.FromAddress));
             }
 
             // Each authentication type keeps only its own credentials and clears the rest.
             // Switching types never leaves secrets from the previous one in storage.
             switch (emailServerConfigView.AuthenticationType)
             {
-                case EmailAuthenticationType.Anonymous:
+                case EmailAuthenticationType.None:
                 {
                     // Anonymous access stores no credentials of any kind.
                     emailServerConfig.Username = null;
@@ -2013,7 +2013,7 @@ public class SettingsService : ISettingsService
                     emailServerConfig.RefreshToken = null;
                     break;
                 }
-                case EmailAuthenticationType.BasicAuthentication:
+                case EmailAuthenticationType.Basic:
                 {
                     // A blank secret in the view keeps the stored one, so saving without retyping
                     // the password works.
@@ -2026,7 +2026,7 @@ public class SettingsService : ISettingsService
                     {
                         // The same error code covers any missing field across authentication
                         // types.
-                        throw new InvalidArgumentException(ErrorCode.MissingEmailServerConfigFields, nameof(EmailServerConfigView));
+                        throw new InvalidArgumentException(ErrorCode.SettingsInvalidEmailServerCredential, nameof(EmailServerConfigView));
                     }
 
                     emailServerConfig.Username = emailServerConfigView.Username;
@@ -2038,7 +2038,7 @@ public class SettingsService : ISettingsService
                     emailServerConfig.RefreshToken = null;
                     break;
                 }
-                case EmailAuthenticationType.ClientCredentialFlow:
+                case EmailAuthenticationType.Office365:
                 {
                     var resolvedClientSecret = string.IsNullOrWhiteSpace(emailServerConfigView.ClientSecret?.Secret) 
                         ? emailServerConfig.ClientSecret : emailServerConfigView.ClientSecret.Secret;
@@ -2048,7 +2048,7 @@ public class SettingsService : ISettingsService
                         string.IsNullOrWhiteSpace(emailServerConfigView.TenantId) ||
                         string.IsNullOrWhiteSpace(resolvedClientSecret))
                     {
-                        throw new InvalidArgumentException(ErrorCode.MissingEmailServerConfigFields, nameof(EmailServerConfigView));
+                        throw new InvalidArgumentException(ErrorCode.SettingsInvalidEmailServerCredential, nameof(EmailServerConfigView));
                     }
 
                     emailServerConfig.Username = emailServerConfigView.Username;
@@ -2060,7 +2060,7 @@ public class SettingsService : ISettingsService
                     emailServerConfig.RefreshToken = null;
                     break;
                 }
-                case EmailAuthenticationType.AuthorizationCodeFlow:
+                case EmailAuthenticationType.GoogleModern:
                 {
                     var resolvedClientSecret = string.IsNullOrWhiteSpace(emailServerConfigView.ClientSecret?.Secret) 
                         ? emailServerConfig.ClientSecret : emailServerConfigView.ClientSecret.Secret;
@@ -2073,7 +2073,7 @@ public class SettingsService : ISettingsService
                         string.IsNullOrWhiteSpace(resolvedRefreshToken) ||
                         string.IsNullOrWhiteSpace(resolvedClientSecret))
                     {
-                        throw new InvalidArgumentException(ErrorCode.MissingEmailServerConfigFields, nameof(EmailServerConfigView));
+                        throw new InvalidArgumentException(ErrorCode.SettingsInvalidEmailServerCredential, nameof(EmailServerConfigView));
                     }
 
                     emailServerConfig.Username = emailServerConfigView.Username;
@@ -2088,7 +2088,7 @@ public class SettingsService : ISettingsService
                 default:
                     // Authentication types outside the four handled ones are rejected, and nothing
                     // is changed for them except Enabled.
-                    throw new InvalidArgumentException(ErrorCode.MissingEmailServerConfigFields, nameof(EmailServerConfigView),
+                    throw new InvalidArgumentException(ErrorCode.SettingsInvalidEmailServerCredential, nameof(EmailServerConfigView),
                         $"Unexpected email authentication type {emailServerConfigView.AuthenticationType}");
             }
 
@@ -2131,13 +2131,13 @@ public class SettingsService : ISettingsService
         {
             Log.Error(e, "File type content is not base64 encoding string, failed to process.");
             // Non-base64 content gets its own error code.
-            throw new InvalidArgumentException(ErrorCode.NotBase64EncodedString, nameof(certificateFile.Content));
+            throw new InvalidArgumentException(ErrorCode.InvalidCertificateFile, nameof(certificateFile.Content));
         }
         catch (System.Security.Cryptography.CryptographicException e)
         {
             // A CryptographicException is reported as an incorrect certificate password.
             Log.Error(e, "Certificate password is incorrect");
-            throw new InvalidArgumentException(ErrorCode.IncorrectCertPassword, nameof(certificateFile));
+            throw new InvalidArgumentException(ErrorCode.CertificatePasswordIncorrect, nameof(certificateFile));
         }        
     }
 
@@ -2149,7 +2149,7 @@ public class SettingsService : ISettingsService
         if (syslogConfigView is null)
         {
             throw new InvalidArgumentException(
-                ErrorCode.InvalidSyslogConfigView, 
+                ErrorCode.SettingsNullSyslogConfig, 
                 nameof(syslogConfigView)
             );
         }
@@ -2159,7 +2159,7 @@ public class SettingsService : ISettingsService
         if (!Enum.IsDefined(typeof(SyslogMessageFormat), syslogConfigView.SyslogMessageFormat))
         {
             throw new InvalidArgumentException(
-                ErrorCode.UnsupportedSyslogMessageFormat, 
+                ErrorCode.SettingsInvalidSyslogMessageFormat, 
                 nameof(syslogConfigView.SyslogMessageFormat)
             );
         }
@@ -2168,7 +2168,7 @@ public class SettingsService : ISettingsService
         if (!Enum.IsDefined(typeof(SyslogProtocol), syslogConfigView.SyslogProtocol))
         {
             throw new InvalidArgumentException(
-                ErrorCode.UnsupportedSyslogProtocol, 
+                ErrorCode.SettingsInvalidSyslogProtocol, 
                 nameof(syslogConfigView.SyslogProtocol)
             );
         }
@@ -2177,7 +2177,7 @@ public class SettingsService : ISettingsService
         if (string.IsNullOrWhiteSpace(syslogConfigView.ServerAddress))
         {
             throw new InvalidArgumentException(
-                ErrorCode.ServerAddressNotSet, 
+                ErrorCode.SettingsInvalidSyslogServerAddress, 
                 nameof(syslogConfigView.ServerAddress)
             );
         }
@@ -2191,14 +2191,14 @@ public class SettingsService : ISettingsService
         // The server address must be present and a valid http or https URL.
         if (string.IsNullOrWhiteSpace(inputConfigView.ServerAddress) || !IsValidUrl(inputConfigView.ServerAddress))
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidUrl, nameof(inputConfigView.ServerAddress));
+            throw new InvalidArgumentException(ErrorCode.SettingsInvalidUrl, nameof(inputConfigView.ServerAddress));
         }
 
         // The bot token is required whenever Slack is enabled.
         if (string.IsNullOrEmpty(inputConfigView.BotToken))
         {
             throw new InvalidArgumentException(
-                ErrorCode.MissingSlackConfigRequiredFields,
+                ErrorCode.SettingsInvalidSlackConfig,
                 nameof(SlackConfigView),
                 "One or more required field in SlackConfigView are not provided."
             );
@@ -2211,7 +2211,7 @@ public class SettingsService : ISettingsService
                 (string.IsNullOrEmpty(inputConfigView.ClientSecret?.Secret) && string.IsNullOrEmpty(slackConfig.ClientSecret)))
             {
                 throw new InvalidArgumentException(
-                    ErrorCode.MissingSlackConfigRequiredFields,
+                    ErrorCode.SettingsInvalidSlackConfig,
                     nameof(SlackConfigView),
                     "One or more required field in SlackConfigView are not provided."
                 );
@@ -2282,15 +2282,15 @@ public class SettingsService : ISettingsService
                 throw new InvalidArgumentException(
                     settingName switch
                     {
-                        nameof(DatabaseTruncationConfig.SystemLogs) => ErrorCode.InvalidTruncationSizeForSystemLogs,
+                        nameof(DatabaseTruncationConfig.SystemLogs) => ErrorCode.InvalidLogTruncationSize,
                         nameof(DatabaseTruncationConfig.AuditHistory) =>
-                            ErrorCode.InvalidTruncationSizeForAuditHistory,
+                            ErrorCode.InvalidAuditHistoryTruncationSize,
                         nameof(DatabaseTruncationConfig.DeviceHistory) =>
-                            ErrorCode.InvalidTruncationSizeForDeviceHistory,
+                            ErrorCode.InvalidStateHistoryTruncationSize,
                         nameof(DatabaseTruncationConfig.RuleHistory) =>
-                            ErrorCode.InvalidTruncationSizeForRuleHistory,
+                            ErrorCode.InvalidRuleHistoryTruncationSize,
                         nameof(DatabaseTruncationConfig.DeviceCertsHistory) =>
-                            ErrorCode.InvalidTruncationSizeForDeviceCertsHistory,
+                            ErrorCode.InvalidDeviceCertsHistoryTruncationSize,
                         _ => throw new ArgumentException($"Unknown truncation setting name {settingName}")
                     }, nameof(TruncationSettings.SizeInGb), "Invalid Truncation size for " + settingName);
             }
@@ -2302,15 +2302,15 @@ public class SettingsService : ISettingsService
                 throw new InvalidArgumentException(
                     settingName switch
                     {
-                        nameof(DatabaseTruncationConfig.SystemLogs) => ErrorCode.InvalidTruncationIntervalForSystemLogs,
+                        nameof(DatabaseTruncationConfig.SystemLogs) => ErrorCode.InvalidLogTruncationTime,
                         nameof(DatabaseTruncationConfig.AuditHistory) =>
-                            ErrorCode.InvalidTruncationIntervalForAuditHistory,
+                            ErrorCode.InvalidAuditHistoryTruncationTime,
                         nameof(DatabaseTruncationConfig.DeviceHistory) =>
-                            ErrorCode.InvalidTruncationIntervalForDeviceHistory,
+                            ErrorCode.InvalidStateHistoryTruncationTime,
                         nameof(DatabaseTruncationConfig.RuleHistory) => ErrorCode
-                            .InvalidTruncationIntervalForRuleHistory,
+                            .InvalidRuleHistoryTruncationTime,
                         nameof(DatabaseTruncationConfig.DeviceCertsHistory) =>
-                            ErrorCode.InvalidTruncationIntervalForDeviceCertsHistory,
+                            ErrorCode.InvalidDeviceCertsHistoryTruncationTime,
                         _ => throw new ArgumentException($"Unknown truncation setting name {settingName}")
                     }, nameof(TruncationSettings.TimeValue), "Invalid Truncation time for " + settingName);
             }

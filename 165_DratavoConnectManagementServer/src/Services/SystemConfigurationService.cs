@@ -38,7 +38,7 @@ public class SystemConfigurationService: ISystemConfigurationService
         [
             new ConfigEncryptionKeyView
             {
-                Purpose = ConfigEncryptionKeyPurposes.DbEncryptionKey,
+                Purpose = ConfigEncryptionKeyPurposes.MsEncryptionKey,
                 Key = MSParameterInfo.EncryptionKeySecured
             }
         ];
@@ -62,8 +62,8 @@ public class SystemConfigurationService: ISystemConfigurationService
 
         result.Add(new ConfigCertificateView
         {
-            Purpose = ConfigCertificatePurposes.RootCertificate,
-            FormatTypeId = ConfigCertificateFormats.Pfx,
+            Purpose = ConfigCertificatePurposes.MsCa,
+            FormatTypeId = ConfigCertificateFormats.PfxBase64Bytes,
             Value = certString,
             Thumbprint = loadedCertificate.Thumbprint,
             Password = password,
@@ -77,8 +77,8 @@ public class SystemConfigurationService: ISystemConfigurationService
 
         result.Add(new ConfigCertificateView
         {
-            Purpose = ConfigCertificatePurposes.HttpsCertificate,
-            FormatTypeId = ConfigCertificateFormats.Pfx,
+            Purpose = ConfigCertificatePurposes.MsHttps,
+            FormatTypeId = ConfigCertificateFormats.PfxBase64Bytes,
             Value = httpsCertString,
             Thumbprint = loadedHttpsCert.Thumbprint,
             Password = extractedInfo.Password,
@@ -94,8 +94,8 @@ public class SystemConfigurationService: ISystemConfigurationService
         // password are left empty.
         result.Add(new ConfigCertificateView
         {
-            Purpose = ConfigCertificatePurposes.DbEncryptionCertificate,
-            FormatTypeId = ConfigCertificateFormats.Pfx,
+            Purpose = ConfigCertificatePurposes.MsEncryption,
+            FormatTypeId = ConfigCertificateFormats.PfxBase64Bytes,
             Value = encryptionCertificateString,
             Thumbprint = "",
             Password = "",
@@ -125,7 +125,7 @@ public class SystemConfigurationService: ISystemConfigurationService
             new ConfigDatabaseView
             {
                 DbName = dbMsName,
-                Purpose = ConfigDatabasePurposes.Main,
+                Purpose = ConfigDatabasePurposes.Ms,
                 ServerHost = serverHost,
                 UseWindowsIntegratedSecurity = sqlUseWindowsIntegratedSecurity,
                 UserId = userId,
@@ -134,7 +134,7 @@ public class SystemConfigurationService: ISystemConfigurationService
             new ConfigDatabaseView
             {
                 DbName = dbHistoryName,
-                Purpose = ConfigDatabasePurposes.History,
+                Purpose = ConfigDatabasePurposes.Historical,
                 ServerHost = serverHost,
                 UseWindowsIntegratedSecurity = sqlUseWindowsIntegratedSecurity,
                 UserId = userId,
@@ -143,7 +143,7 @@ public class SystemConfigurationService: ISystemConfigurationService
             new ConfigDatabaseView
             {
                 DbName = dbLoggingName,
-                Purpose = ConfigDatabasePurposes.Log,
+                Purpose = ConfigDatabasePurposes.LoggingForMs,
                 ServerHost = serverHost,
                 UseWindowsIntegratedSecurity = sqlUseWindowsIntegratedSecurity,
                 UserId = userId,
@@ -152,7 +152,7 @@ public class SystemConfigurationService: ISystemConfigurationService
             new ConfigDatabaseView
             {
                 DbName = dbLoggingName,
-                Purpose = ConfigDatabasePurposes.MetricsJobDataLoggerDatabase,
+                Purpose = ConfigDatabasePurposes.LoggingForLs,
                 ServerHost = serverHost,
                 UseWindowsIntegratedSecurity = sqlUseWindowsIntegratedSecurity,
                 UserId = userId,

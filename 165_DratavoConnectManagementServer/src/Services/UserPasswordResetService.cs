@@ -58,7 +58,7 @@ public class UserPasswordResetService : IUserPasswordResetService
     {
         if (string.IsNullOrEmpty(userName))
         {
-            throw new InvalidArgumentException(ErrorCode.ServerUserNameInvalid,
+            throw new InvalidArgumentException(ErrorCode.UserNullOrEmptyInputUserUserName,
                 nameof(userName));
         }
 
@@ -222,7 +222,7 @@ public class UserPasswordResetService : IUserPasswordResetService
 
         if (config.LocalPasswordResetTokenTimeoutMinutes < 1 || config.LocalPasswordResetTokenTimeoutMinutes > 60)
         {
-            errorCode = ErrorCode.UserPasswordResetRequestRequestConfigInvalid;
+            errorCode = ErrorCode.SettingInvalidLocalPasswordResetTokenTimeoutMinutes;
             description = "Reset token timeout should be in the range between 1 and 60 minutes.";
             propName = nameof(config.LocalPasswordResetTokenTimeoutMinutes);
             return false;
@@ -230,7 +230,7 @@ public class UserPasswordResetService : IUserPasswordResetService
 
         if (string.IsNullOrEmpty(config.LocalPasswordResetLinkHost))
         {
-            errorCode = ErrorCode.UserPasswordResetRequestResetLinkInvalid;
+            errorCode = ErrorCode.SettingInvalidLocalPasswordResetLinkHost;
             description = "Reset link host is not specified in the current access control policy config.";
             propName = nameof(config.LocalPasswordResetLinkHost);
             return false;
@@ -246,7 +246,7 @@ public class UserPasswordResetService : IUserPasswordResetService
                                       !int.TryParse(hostParts[1], out var port) ||
                                       port < 1 || port > 65535)))
         {
-            errorCode = ErrorCode.UserPasswordResetRequestResetLinkInvalid;
+            errorCode = ErrorCode.SettingInvalidLocalPasswordResetLinkHost;
             description = "Reset link host is invalid in the current access control policy config.";
             propName = nameof(config.LocalPasswordResetLinkHost);
             return false;
@@ -254,7 +254,7 @@ public class UserPasswordResetService : IUserPasswordResetService
 
         if (string.IsNullOrEmpty(config.LocalPasswordResetLinkEmailSubject))
         {
-            errorCode = ErrorCode.UserPasswordResetRequestEmailInvalid;
+            errorCode = ErrorCode.SettingInvalidLocalPasswordResetEmailSubject;
             description = "Reset link email subject is not specified in the current access control policy config.";
             propName = nameof(config.LocalPasswordResetLinkEmailSubject);
             return false;
@@ -262,7 +262,7 @@ public class UserPasswordResetService : IUserPasswordResetService
 
         if (config.LocalPasswordResetLinkEmailSubject.Length > 255)
         {
-            errorCode = ErrorCode.UserPasswordResetRequestEmailInvalid;
+            errorCode = ErrorCode.SettingInvalidLocalPasswordResetEmailSubject;
             description = "Reset link email subject specified in the current access control policy config is too long.";
             propName = nameof(config.LocalPasswordResetLinkEmailSubject);
             return false;
@@ -270,7 +270,7 @@ public class UserPasswordResetService : IUserPasswordResetService
 
         if (string.IsNullOrEmpty(config.LocalPasswordResetLinkEmailTemplate))
         {
-            errorCode = ErrorCode.UserPasswordResetRequestEmailTemplateInvalid;
+            errorCode = ErrorCode.SettingInvalidLocalPasswordResetEmailTemplate;
             description = "Reset link email template is not specified in the current access control policy config.";
             propName = nameof(config.LocalPasswordResetLinkEmailTemplate);
             return false;
@@ -278,7 +278,7 @@ public class UserPasswordResetService : IUserPasswordResetService
 
         if (config.LocalPasswordResetLinkEmailTemplate.Length > 1000)
         {
-            errorCode = ErrorCode.UserPasswordResetRequestEmailTemplateInvalid;
+            errorCode = ErrorCode.SettingInvalidLocalPasswordResetEmailTemplate;
             description =
                 "Reset link email template specified in the current access control policy config is too long.";
             propName = nameof(config.LocalPasswordResetLinkEmailTemplate);
@@ -288,7 +288,7 @@ public class UserPasswordResetService : IUserPasswordResetService
         // The link macro is required because the email is the only way the token reaches the user.
         if (!config.LocalPasswordResetLinkEmailTemplate.Contains(ResetPasswordLinkMacro))
         {
-            errorCode = ErrorCode.UserPasswordResetRequestEmailTemplateInvalid;
+            errorCode = ErrorCode.SettingInvalidLocalPasswordResetEmailTemplate;
             description = "Reset link email template is not specified in the current access control policy config.";
             propName = nameof(config.LocalPasswordResetLinkEmailTemplate);
             return false;

@@ -43,7 +43,7 @@ public class XsightTicketService : IXsightTicketService
 
         //url null or empty
         if (string.IsNullOrWhiteSpace(settings.Url))
-            throw new InvalidArgumentException(ErrorCode.XsightUrlMissing, "url", "url null or empty");
+            throw new InvalidArgumentException(ErrorCode.SettingsInvalidUrl, "url", "url null or empty");
 
         // The certificate is stored as Base64 text. A malformed value makes
         // Convert.FromBase64String throw FormatException before the client is configured.
@@ -94,9 +94,9 @@ public class XsightTicketService : IXsightTicketService
             // Only a message saying bad request becomes an argument error. Not found and every
             // other failure end up as FailedServiceCallException with the same error code.
             if (ParseXsightException(e) == XsightErrorCode.BadRequest)
-                throw new InvalidArgumentException(ErrorCode.XsightTicketBadRequest, "ticket", "Xsight service returned a bad request.");
+                throw new InvalidArgumentException(ErrorCode.XsightIncidentCreationError, "ticket", "Xsight service returned a bad request.");
 
-            throw new FailedServiceCallException(ErrorCode.XsightTicketBadRequest, "Xsight service call failed.");
+            throw new FailedServiceCallException(ErrorCode.XsightIncidentCreationError, "Xsight service call failed.");
         }
     }
 
@@ -109,17 +109,17 @@ public class XsightTicketService : IXsightTicketService
     {
         if (skip < 0)
         {
-            throw new InvalidArgumentException(ErrorCode.XsightCallInvalidSkipArg, nameof(skip));
+            throw new InvalidArgumentException(ErrorCode.InvalidSkipParameter, nameof(skip));
         }
 
         if (take < 1)
         {
-            throw new InvalidArgumentException(ErrorCode.XsightCallInvalidTakeArg, nameof(take));
+            throw new InvalidArgumentException(ErrorCode.InvalidTakeParameter, nameof(take));
         }
 
         if (sortProperty == null)
         {
-            throw new InvalidArgumentException(ErrorCode.XsightCallInvalidSortArg, nameof(sortProperty));
+            throw new InvalidArgumentException(ErrorCode.InvalidSortProperty, nameof(sortProperty));
         }
 
         Log.Debug("attempting to search tickets for device {DeviceId}, query {Query}", deviceId, query);
@@ -155,12 +155,12 @@ public class XsightTicketService : IXsightTicketService
             XsightErrorCode parse = ParseXsightException(e);
             if (parse == XsightErrorCode.NotFound)
             
-                throw new EntityNotFoundException(ErrorCode.XsightGetTicketNotFound, deviceId, $"Xsight service returned a not found for device '{deviceId}'");
+                throw new EntityNotFoundException(ErrorCode.XsightDeviceNotFound, deviceId, $"Xsight service returned a not found for device '{deviceId}'");
             
             if (parse == XsightErrorCode.BadRequest)
-                throw new InvalidArgumentException(ErrorCode.XsightGetTicketBadRequest, null, "Xsight service returned a bad request.");
+                throw new InvalidArgumentException(ErrorCode.XsightIncidentRetrievalError, null, "Xsight service returned a bad request.");
             
-            throw new FailedServiceCallException(ErrorCode.XsightGetTicketBadRequest, "Xsight service call failed.");
+            throw new FailedServiceCallException(ErrorCode.XsightIncidentRetrievalError, "Xsight service call failed.");
         }
     }
 
@@ -183,10 +183,10 @@ public class XsightTicketService : IXsightTicketService
 
             var parse = ParseXsightException(e);
             if (parse == XsightErrorCode.NotFound)
-                throw new EntityNotFoundException(ErrorCode.XsightSetStatusNotFound, ticketId, $"Xsight service returned a not found for ticket '{ticketId}'");
+                throw new EntityNotFoundException(ErrorCode.XsighIncidentNotFound, ticketId, $"Xsight service returned a not found for ticket '{ticketId}'");
             if (parse == XsightErrorCode.BadRequest)
-                throw new InvalidArgumentException(ErrorCode.XsightSetStatusBadRequest, null, "Xsight service returned a bad request.");
-            throw new FailedServiceCallException(ErrorCode.XsightSetStatusBadRequest, "Xsight service call failed.");
+                throw new InvalidArgumentException(ErrorCode.XsightIncidentSetStatusError, null, "Xsight service returned a bad request.");
+            throw new FailedServiceCallException(ErrorCode.XsightIncidentSetStatusError, "Xsight service call failed.");
         }
     }
 
@@ -214,13 +214,13 @@ public class XsightTicketService : IXsightTicketService
         {
             string configNotFound = $"Xsight server configuration is missing.";
             Log.Error(configNotFound);
-            throw new FailedOperationException(ErrorCode.XsightConfigMissing, configNotFound);
+            throw new FailedOperationException(ErrorCode.NotFoundXsightConfigSetting, configNotFound);
         }
         if (!settings.Enabled)
         {
             string disabled = "Xsight server is disabled. ";
             Log.Debug(disabled);
-            throw new FailedOperationException(ErrorCode.XsightIntegrationDisabled, disabled);
+            throw new FailedOperationException(ErrorCode.XsightDisabledError, disabled);
         }
         return settings;
     }
@@ -229,10 +229,10 @@ public class XsightTicketService : IXsightTicketService
     {
         // DeviceIds is checked only for null. An empty list passes, and so do titles or
         // descriptions made only of whitespace.
-        if (ticket == null) throw new InvalidArgumentException(ErrorCode.XsightIncidentMissing, "ticket");
-        if (ticket.DeviceIds == null) throw new InvalidArgumentException(ErrorCode.XsightIncidentDevicesMissing, "DeviceIds");
-        if (string.IsNullOrEmpty(ticket.Title)) throw new InvalidArgumentException(ErrorCode.XsightIncidentTitleMissing, "Title");
-        if (string.IsNullOrEmpty(ticket.Description)) throw new InvalidArgumentException(ErrorCode.XsightIncidentDescriptionMissing, "Description");
+        if (ticket == null) throw new InvalidArgumentException(ErrorCode.XsightIncidentNullXsightIncident, "ticket");
+        if (ticket.DeviceIds == null) throw new InvalidArgumentException(ErrorCode.XsightIncidentNullDeviceIds, "DeviceIds");
+        if (string.IsNullOrEmpty(ticket.Title)) throw new InvalidArgumentException(ErrorCode.XsightIncidentNullXsightIncidentTitle, "Title");
+        if (string.IsNullOrEmpty(ticket.Description)) throw new InvalidArgumentException(ErrorCode.XsightIncidentNullXsightIncidentDescription, "Description");
     }
 
     private enum XsightErrorCode

@@ -81,7 +81,7 @@ namespace Dratavo.Connect.ManagementServer.Slack
                         if (!postResponse.IsSuccessStatusCode)
                         {
                             throw new FailedServiceCallException(
-                                ErrorCode.SlackServiceCallFailed, $"Slack service call failed.");
+                                ErrorCode.SlackRequestFailed, $"Slack service call failed.");
                         }
 
                         var responseBody = await postResponse.Content.ReadAsStringAsync().ConfigureAwait(false);
@@ -99,7 +99,7 @@ namespace Dratavo.Connect.ManagementServer.Slack
             {
                 Log.Error(e, "Post Slack message exception");
                 throw new FailedServiceCallException(
-                    ErrorCode.SlackServiceCallFailed, $"Slack service call failed.");
+                    ErrorCode.SlackRequestFailed, $"Slack service call failed.");
             }
         }
 
@@ -109,7 +109,7 @@ namespace Dratavo.Connect.ManagementServer.Slack
             if (channel == null)
             {
                 throw new FailedServiceCallException(
-                    ErrorCode.SlackServiceCallFailedChannelInvalid, $"Slack service call to upload file failed: channel invalid");
+                    ErrorCode.SlackChannelInvalid, $"Slack service call to upload file failed: channel invalid");
             }
 
             // The bot must be a member before files.completeUploadExternal can share into the
@@ -153,7 +153,7 @@ namespace Dratavo.Connect.ManagementServer.Slack
                     if (!apiResponse.IsSuccessStatusCode)
                     {
                         throw new FailedServiceCallException(
-                            ErrorCode.SlackServiceCallFailed, $"Slack service call failed.");
+                            ErrorCode.SlackRequestFailed, $"Slack service call failed.");
                     }
 
                     return await JsonSerializer.DeserializeAsync<SlackResponse>(
@@ -179,7 +179,7 @@ namespace Dratavo.Connect.ManagementServer.Slack
             if (!fileUploadResult.IsSuccessStatusCode)
             {
                 throw new FailedServiceCallException(
-                    ErrorCode.SlackServiceCallFailedFileUploadBadHttpStatus, $"Failed to upload file to Slack with HTTP error {fileUploadResult.StatusCode}");
+                    ErrorCode.SlackUploadFileFailed, $"Failed to upload file to Slack with HTTP error {fileUploadResult.StatusCode}");
             }
 
             return new SlackUploadFileView
@@ -214,7 +214,7 @@ namespace Dratavo.Connect.ManagementServer.Slack
                     if (!apiResponse.IsSuccessStatusCode)
                     {
                         throw new FailedServiceCallException(
-                            ErrorCode.SlackServiceCallFailed, $"Slack service call failed.");
+                            ErrorCode.SlackRequestFailed, $"Slack service call failed.");
                     }
 
                     return await JsonSerializer.DeserializeAsync<SlackResponse>(
@@ -249,7 +249,7 @@ namespace Dratavo.Connect.ManagementServer.Slack
                 if (!tokenResult.IsSuccessStatusCode)
                 {
                     throw new FailedServiceCallException(
-                        ErrorCode.SlackServiceCallFailed, $"Slack service call failed.");
+                        ErrorCode.SlackRequestFailed, $"Slack service call failed.");
                 }
 
                 var tokenBody = await tokenResult.Content.ReadAsStreamAsync().ConfigureAwait(false);
@@ -272,7 +272,7 @@ namespace Dratavo.Connect.ManagementServer.Slack
             {
                 Log.Error(e, "ExchangeLongLivedTokenAsync exception");
                 throw new FailedServiceCallException(
-                    ErrorCode.SlackServiceCallFailed, $"Slack service call failed.");
+                    ErrorCode.SlackRequestFailed, $"Slack service call failed.");
             }
         }
 
@@ -298,7 +298,7 @@ namespace Dratavo.Connect.ManagementServer.Slack
                 if (!tokenResult.IsSuccessStatusCode)
                 {
                     throw new FailedServiceCallException(
-                        ErrorCode.SlackServiceCallFailed, $"Slack service call failed.");
+                        ErrorCode.SlackRequestFailed, $"Slack service call failed.");
                 }
 
                 var tokenBody = await tokenResult.Content.ReadAsStreamAsync().ConfigureAwait(false);
@@ -320,7 +320,7 @@ namespace Dratavo.Connect.ManagementServer.Slack
             {
                 Log.Error(e, "RefreshTokenAsync exception");
                 throw new FailedServiceCallException(
-                    ErrorCode.SlackServiceCallFailed, $"Slack service call failed.");
+                    ErrorCode.SlackRequestFailed, $"Slack service call failed.");
             }
         }
 
@@ -348,7 +348,7 @@ namespace Dratavo.Connect.ManagementServer.Slack
                             }
 
                             throw new FailedServiceCallException(
-                                ErrorCode.SlackServiceCallFailed, $"Slack service call failed.");
+                                ErrorCode.SlackRequestFailed, $"Slack service call failed.");
                         },
                         TimeSpan.Zero,
                         ShouldNotRetryApiCallAsync
@@ -373,7 +373,7 @@ namespace Dratavo.Connect.ManagementServer.Slack
             {
                 Log.Error(e, "FindChannelAsync exception");
                 throw new FailedServiceCallException(
-                    ErrorCode.SlackServiceCallFailed, $"Slack service call failed.");
+                    ErrorCode.SlackRequestFailed, $"Slack service call failed.");
             }
         }
 
@@ -391,7 +391,7 @@ namespace Dratavo.Connect.ManagementServer.Slack
                         if (!tokenResult.IsSuccessStatusCode)
                         {
                             throw new FailedServiceCallException(
-                                ErrorCode.SlackServiceCallFailed, $"Slack service call failed.");
+                                ErrorCode.SlackRequestFailed, $"Slack service call failed.");
                         }
 
                         var tokenBody = await tokenResult.Content.ReadAsStreamAsync().ConfigureAwait(false);
@@ -405,7 +405,7 @@ namespace Dratavo.Connect.ManagementServer.Slack
             {
                 Log.Error(e, "JoinChannelAsync exception");
                 throw new FailedServiceCallException(
-                    ErrorCode.SlackServiceCallFailed, $"Slack service call failed.");
+                    ErrorCode.SlackRequestFailed, $"Slack service call failed.");
             }
         }
 
@@ -440,16 +440,16 @@ namespace Dratavo.Connect.ManagementServer.Slack
 
                 (ErrorCode Code, string Error) errorCode = response.Error switch
                 {
-                    "token_revoked" or "token_expired" => (ErrorCode.SlackServiceCallFailedAuthentication, "Token is expired or revoked"),
-                    "account_inactive" => (ErrorCode.SlackServiceCallFailedInactiveAccount, "Slack app is not installed in workspace"),
-                    "invalid_auth" or "not_authed" => (ErrorCode.SlackServiceCallFailedAuthentication, "Cannot authenticate with Slack"),
-                    "missing_scope" => (ErrorCode.SlackServiceCallFailedMissingScope, "Some required OAuth scopes are missing"),
-                    "channel_not_found" => (ErrorCode.SlackServiceCallFailedChannelInvalid, "Target channel does not exist"),
-                    "restricted_action_read_only_channel" => (ErrorCode.SlackServiceCallFailedReadOnlyChannel, "Target channel is read-only"),
-                    "file_upload_size_restricted" => (ErrorCode.SlackServiceCallFailedFileUploadRestricted, "The size of provided file is too large, as the workspace has restricted uploads of large files"),
-                    "file_uploads_disabled" => (ErrorCode.SlackServiceCallFailedFileUploadDisabled, "Workspace has disabled all file uploads"),
-                    "storage_limit_reached" => (ErrorCode.SlackServiceCallFailedFileUploadLimitReached, "Workspace file storage limit has been reached"),
-                    _ => (ErrorCode.SlackServiceCallFailed, $"Error code {response.Error}")
+                    "token_revoked" or "token_expired" => (ErrorCode.SlackInvalidAuth, "Token is expired or revoked"),
+                    "account_inactive" => (ErrorCode.SlackBotNotInstalledInWorkspace, "Slack app is not installed in workspace"),
+                    "invalid_auth" or "not_authed" => (ErrorCode.SlackInvalidAuth, "Cannot authenticate with Slack"),
+                    "missing_scope" => (ErrorCode.SlackBotMissingOauthScopes, "Some required OAuth scopes are missing"),
+                    "channel_not_found" => (ErrorCode.SlackChannelInvalid, "Target channel does not exist"),
+                    "restricted_action_read_only_channel" => (ErrorCode.SlackChannelReadonly, "Target channel is read-only"),
+                    "file_upload_size_restricted" => (ErrorCode.SlackUploadFileSizeTooLarge, "The size of provided file is too large, as the workspace has restricted uploads of large files"),
+                    "file_uploads_disabled" => (ErrorCode.SlackUploadFileDisabled, "Workspace has disabled all file uploads"),
+                    "storage_limit_reached" => (ErrorCode.SlackStorageLimitReached, "Workspace file storage limit has been reached"),
+                    _ => (ErrorCode.SlackRequestFailed, $"Error code {response.Error}")
                 };
 
                 // Throw unrecoverable error, even though this is not necessarily a retry-able error, current UI cannot process error properly for asynchronous operations.

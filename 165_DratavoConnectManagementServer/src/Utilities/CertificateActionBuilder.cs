@@ -34,7 +34,7 @@ public static class CertificateActionBuilder
         {
             // Key and password inputs are filled only as companions of a certificate input further
             // down, so they are skipped here rather than matched to a template on their own.
-            if (inputDict.Value.Input.ArgSemanticType.HasFlag(ArgSemanticType.CertificateKey) ||
+            if (inputDict.Value.Input.ArgSemanticType.HasFlag(ArgSemanticType.Certificate_key) ||
                 inputDict.Value.Input.ArgSemanticType.HasFlag(ArgSemanticType.CertificatePassword))
                 continue;
             var certificateDeploymentTemplate = GetCertificateDeployTemplate(certificateDeployList, inputDict);
@@ -63,7 +63,7 @@ public static class CertificateActionBuilder
             {
                 // Exact equality, not HasFlag: an input carrying CertificateKey together with
                 // other flags is not found here.
-                var actionArgumentForCertificateKey = semanticEntityOperation.InputsDict.FirstOrDefault(x => x.Value.Input.ArgSemanticType == ArgSemanticType.CertificateKey);
+                var actionArgumentForCertificateKey = semanticEntityOperation.InputsDict.FirstOrDefault(x => x.Value.Input.ArgSemanticType == ArgSemanticType.Certificate_key);
                 // FirstOrDefault on a dictionary returns a default pair whose Key is null when
                 // nothing matches, which is what this test detects.
                 if (string.IsNullOrEmpty(actionArgumentForCertificateKey.Key))
@@ -125,9 +125,9 @@ public static class CertificateActionBuilder
 
         return compoundDataType.PropertyType switch
         {
-            PropertyType.FileStore => JsonSerializer.Serialize(storeType, JsonSerializerUtilities.DefaultOptions),
-            PropertyType.File => await SerializeAsFileTypeAsync(storeType, downloadFileFunc),
-            PropertyType.FileStoreContent => await SerializeAsFileStoreContentAsync(storeType, inputDef.Input.ArgSemanticType, downloadFileFunc),
+            PropertyType.filestore => JsonSerializer.Serialize(storeType, JsonSerializerUtilities.DefaultOptions),
+            PropertyType.@file => await SerializeAsFileTypeAsync(storeType, downloadFileFunc),
+            PropertyType.filestorecontent => await SerializeAsFileStoreContentAsync(storeType, inputDef.Input.ArgSemanticType, downloadFileFunc),
             _ => HandleUnsupportedPropertyType(compoundDataType.PropertyType)
         };
     }
@@ -151,12 +151,12 @@ public static class CertificateActionBuilder
             {
                 // A null download throws here and is caught below, turning into a null result.
                 stringContent = System.Text.Encoding.UTF8.GetString(certificateContent!);
-                contentTransferSchema = ContentTransfer.SevenBit;
+                contentTransferSchema = ContentTransfer.text;
             }
             else
             {
                 stringContent = Convert.ToBase64String(certificateContent!);
-                contentTransferSchema = ContentTransfer.Base64;
+                contentTransferSchema = ContentTransfer.base64;
             }
 
             FileStoreView fileStoreView = new FileStoreView()
@@ -209,7 +209,7 @@ public static class CertificateActionBuilder
         var mask = inputDict.Value.Input.ArgSemanticType & ~ArgSemanticType.StringBlob;
         // The first template with any overlapping semantic flag wins; with no match, the default
         // pair has a null Value.
-        var certificateDeploymentTemplate = certificateDeployList.FirstOrDefault(x => (GetSemanticTypeFromCertificateCategory(x.Value.CertificateCategory) & mask) != ArgSemanticType.None);
+        var certificateDeploymentTemplate = certificateDeployList.FirstOrDefault(x => (GetSemanticTypeFromCertificateCategory(x.Value.CertificateCategory) & mask) != ArgSemanticType.Not_Set);
         return certificateDeploymentTemplate;
     }
 
@@ -227,6 +227,6 @@ public static class CertificateActionBuilder
             CertificateCategory.RootCertificate => ArgSemanticType.RootCaCertificate,
             CertificateCategory.IntermediateCaCertificate => ArgSemanticType.IntermediateCaCertificate | ArgSemanticType.StringBlob,
             CertificateCategory.OtherCertificate => ArgSemanticType.OtherCertificate | ArgSemanticType.StringBlob,
-            _ => ArgSemanticType.None
+            _ => ArgSemanticType.Not_Set
         };
 }

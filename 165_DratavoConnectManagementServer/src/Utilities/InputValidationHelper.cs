@@ -17,7 +17,7 @@ namespace Dratavo.Connect.ManagementServer.Utilities
             // Exactly 2048 bytes is rejected too, so the largest accepted size is 2047.
             if (inputByteSize >= MaxByteSize)
             {
-                throw new InvalidArgumentException(ErrorCode.InvalidInputParameter,
+                throw new InvalidArgumentException(ErrorCode.InputSizeTooLarge,
                     $"Input string size {inputByteSize} cannot exceed {MaxByteSize} bytes.");
             }
         }        

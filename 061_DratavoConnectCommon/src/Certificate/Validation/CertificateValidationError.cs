@@ -21,5 +21,7 @@ public enum CertificateValidationError
 	Expired,
 	LacksBasicConstraintForCertificateSigning,
 	ExpiresLessThanAllowedAge,
-	ThumbprintNotFoundInStore
+	ThumbprintNotFoundInStore,
+	CertificateChainValidationFailedOnRevokation = 16,
+	CertificateChainValidationFailedOnUntrustedRoot = 17,
 }

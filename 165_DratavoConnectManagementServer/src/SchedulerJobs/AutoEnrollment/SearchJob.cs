@@ -520,11 +520,11 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs.AutoEnrollment
             // always get no inputs.
             inputParams = credentialType switch
                           {
-                              ProtocolCredentialType.SNMPv1_v2c => defaultSearchParams.Where(x => x.Key == PublicCommunityStringsId || x.Key == PrivateCommunityStringsId)
+                              ProtocolCredentialType.SnmpCommunityStrings => defaultSearchParams.Where(x => x.Key == PublicCommunityStringsId || x.Key == PrivateCommunityStringsId)
                                                                                        .ToDictionary(x => x.Key, x => x.Value),
-                              ProtocolCredentialType.Basic => defaultSearchParams.Where(x => x.Key == ApiKeyId || x.Key == ApiSecretId).ToDictionary(x => x.Key, x => x.Value),
-                              ProtocolCredentialType.SNMPv3 => defaultSearchParams.Where(x => x.Key == UsernamesId || x.Key == PasswordsId).ToDictionary(x => x.Key, x => x.Value),
-                              ProtocolCredentialType.Anonymous => ImmutableDictionary<string, InputView>.Empty,
+                              ProtocolCredentialType.SatoUsernameAndPassword => defaultSearchParams.Where(x => x.Key == ApiKeyId || x.Key == ApiSecretId).ToDictionary(x => x.Key, x => x.Value),
+                              ProtocolCredentialType.OnvifUsernamesAndPasswords => defaultSearchParams.Where(x => x.Key == UsernamesId || x.Key == PasswordsId).ToDictionary(x => x.Key, x => x.Value),
+                              ProtocolCredentialType.None => ImmutableDictionary<string, InputView>.Empty,
                               _ => defaultSearchParams
                           };
             credentialTypeToInputMap[credentialType] = inputParams;

@@ -134,7 +134,7 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs.CertificateAutoRenewal
         {
             if (resultContext.Final &&
                 resultContext.Results.TryGet(out DeviceCertificateResultItem certificateResults) &&
-                certificateResults.Result.DeploymentStatus == DeploymentStatus.Failed)
+                certificateResults.Result.DeploymentStatus == DeploymentStatus.DeploymentFailed)
             {
                 await SetDeviceStatusErrorAsync(resultContext.AssociatedId, certificateResults.Result.ErrorMessage);
             }
@@ -144,7 +144,7 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs.CertificateAutoRenewal
         {
             var paramDictionary = new Dictionary<string, string>
             {
-                { "Status", DeviceStatus.Error.ToString() },
+                { "Status", DeviceStatus.Red.ToString() },
                 { "Comment", errorMessage.TruncateTo(245) }
             };
             var actions = ActionCreationService.CreateAction("Global_SetStatus", "Set State", paramDictionary);

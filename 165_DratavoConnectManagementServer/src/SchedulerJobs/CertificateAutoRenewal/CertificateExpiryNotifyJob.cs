@@ -67,7 +67,7 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs.CertificateAutoRenewal
             TranslationService.TryGetTranslatedValue(DeviceStatusCommentTranslationKey, out string comment);
             var paramDictionary = new Dictionary<string, string>
             {
-                { "Status", DeviceStatus.Warning.ToString() },
+                { "Status", DeviceStatus.Yellow.ToString() },
                 { "Comment", comment }
             };
             // One set-status action is built once and reused for every batch.

@@ -34,8 +34,8 @@ namespace Dratavo.Connect.ManagementServer.Services.ActionScheduling
         /// </summary>
         protected override void OnActivate()
         {
-            totalQueuedActions = BuildSimpleCounterMetric("TotalQueuedActions", MetricsTypes.Total);
-            totalQueuedItems = BuildSimpleCounterMetric("TotalQueuedItems", MetricsTypes.Total);
+            totalQueuedActions = BuildSimpleCounterMetric("TotalQueuedActions", MetricsTypes.Gauge);
+            totalQueuedItems = BuildSimpleCounterMetric("TotalQueuedItems", MetricsTypes.Gauge);
             failures = BuildSimpleCounterMetric("Failures", MetricsTypes.Counter);
             expiredContainers = BuildSimpleCounterMetric("ExpiredContainers", MetricsTypes.Counter);
             workersProcessingTimeMs = BuildSimpleCounterMetric("WorkersProcessingTimeMs", MetricsTypes.Counter);
@@ -45,8 +45,8 @@ namespace Dratavo.Connect.ManagementServer.Services.ActionScheduling
         public void RegisterQueue(IContainersQueue queue)
         {
             // GetOrAdd makes registering the same queue twice harmless.
-            queuesLength.GetOrAdd(queue.QueueId, (id) => BuildSimpleCounterMetric($"{id}Length", MetricsTypes.Total));
-            queuesItemsLength.GetOrAdd(queue.QueueId, (id) => BuildSimpleCounterMetric($"{id}ItemsCount", MetricsTypes.Total));
+            queuesLength.GetOrAdd(queue.QueueId, (id) => BuildSimpleCounterMetric($"{id}Length", MetricsTypes.Gauge));
+            queuesItemsLength.GetOrAdd(queue.QueueId, (id) => BuildSimpleCounterMetric($"{id}ItemsCount", MetricsTypes.Gauge));
             aggregated.GetOrAdd(queue.QueueId, (id) => BuildSimpleCounterMetric($"{id}Aggregated", MetricsTypes.Counter));
             notAggregated.GetOrAdd(queue.QueueId, (id) => BuildSimpleCounterMetric($"{id}NotAggregated", MetricsTypes.Counter));
             throttlingCases.GetOrAdd(queue.QueueId, (id) => BuildSimpleCounterMetric($"{id}ThrottlingCases", MetricsTypes.Counter));

@@ -31,13 +31,13 @@ namespace Dratavo.Connect.ManagementServer.Services.ActionScheduling
         {
             CommonQueueResourceManager generalResourceManager = new CommonQueueResourceManager(QueueId, ToolsLocator.ResourceMonitor);
             generalResourceManager.ProcessingRequirementsPerId = new ResourcesCollection(
-                new ResourcesIdValuePair(ResourceTypeIds.QueuedCertificatesGenerationRequests, 1));
+                new ResourcesIdValuePair(ResourceTypeIds.CertificateGenerations, 1));
             generalResourceManager.ProcessingRequirementsBase = new ResourcesCollection(
-                new ResourcesIdValuePair(ResourceTypeIds.CertificatesGenerationRequests, 1));
+                new ResourcesIdValuePair(ResourceTypeIds.CertificateGenerationWorkers, 1));
 
             generalResourceManager.WorkerPricePerId = new ResourcesCollection(
-                new ResourcesIdValuePair(ResourceTypeIds.QueuedCertificatesGenerationRequests, 1));
-            generalResourceManager.WorkerPriceBase = new ResourcesCollection(new ResourcesIdValuePair(ResourceTypeIds.CertificatesGenerationRequests, 1));
+                new ResourcesIdValuePair(ResourceTypeIds.CertificateGenerations, 1));
+            generalResourceManager.WorkerPriceBase = new ResourcesCollection(new ResourcesIdValuePair(ResourceTypeIds.CertificateGenerationWorkers, 1));
 
             // Queueing and processing cost nothing here, but empty collections are still set
             // because Validate rejects nulls.

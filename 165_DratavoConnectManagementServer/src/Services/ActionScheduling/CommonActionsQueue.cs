@@ -40,13 +40,13 @@ namespace Dratavo.Connect.ManagementServer.Services.ActionScheduling
             // Common requests cost one QueuedCommonRequests per unit while waiting, and one
             // HeavyOperationRequests slot per worker regardless of unit count.
             generalResourceManager.QueueingPricePerId = new ResourcesCollection(
-                new ResourcesIdValuePair[] { new ResourcesIdValuePair(ResourceTypeIds.QueuedCommonRequests, 1)});
+                new ResourcesIdValuePair[] { new ResourcesIdValuePair(ResourceTypeIds.ActionSchedulerQueueLength, 1)});
             generalResourceManager.ProcessingRequirementsPerId = new ResourcesCollection();
-            generalResourceManager.ProcessingRequirementsBase = new ResourcesCollection(new ResourcesIdValuePair(ResourceTypeIds.HeavyOperationRequests, 1));
+            generalResourceManager.ProcessingRequirementsBase = new ResourcesCollection(new ResourcesIdValuePair(ResourceTypeIds.GeneralWorkloadWorkers, 1));
             generalResourceManager.ProcessingPricePerId = new ResourcesCollection();
 
             generalResourceManager.WorkerPricePerId = new ResourcesCollection();
-            generalResourceManager.WorkerPriceBase = new ResourcesCollection(new ResourcesIdValuePair(ResourceTypeIds.HeavyOperationRequests, 1));
+            generalResourceManager.WorkerPriceBase = new ResourcesCollection(new ResourcesIdValuePair(ResourceTypeIds.GeneralWorkloadWorkers, 1));
 
             generalResourceManager.MinSplitRequirements = new ResourcesCollection(
                 config.DetachMinUnitsAmount.Value,
@@ -65,14 +65,14 @@ namespace Dratavo.Connect.ManagementServer.Services.ActionScheduling
             // fall back to the general manager.
             CommonQueueResourceManager commSvcResourceManager = new CommonQueueResourceManager(QueueId, ToolsLocator.ResourceMonitor);
             commSvcResourceManager.QueueingPricePerId = new ResourcesCollection(
-                new ResourcesIdValuePair[] { new ResourcesIdValuePair(ResourceTypeIds.QueuedCommonRequests, 1) });
+                new ResourcesIdValuePair[] { new ResourcesIdValuePair(ResourceTypeIds.ActionSchedulerQueueLength, 1) });
             commSvcResourceManager.ProcessingRequirementsPerId = new ResourcesCollection(
-                new ResourcesIdValuePair[] { new ResourcesIdValuePair(ResourceTypeIds.QueuedCommunicationServiceRequests, 1) });
-            commSvcResourceManager.ProcessingRequirementsBase = new ResourcesCollection(new ResourcesIdValuePair(ResourceTypeIds.HeavyOperationRequests, 1));
-            commSvcResourceManager.ProcessingPricePerId = new ResourcesCollection( new ResourcesIdValuePair[] { new ResourcesIdValuePair(ResourceTypeIds.QueuedCommunicationServiceRequests, 1) });
+                new ResourcesIdValuePair[] { new ResourcesIdValuePair(ResourceTypeIds.GeneralWorkload, 1) });
+            commSvcResourceManager.ProcessingRequirementsBase = new ResourcesCollection(new ResourcesIdValuePair(ResourceTypeIds.GeneralWorkloadWorkers, 1));
+            commSvcResourceManager.ProcessingPricePerId = new ResourcesCollection( new ResourcesIdValuePair[] { new ResourcesIdValuePair(ResourceTypeIds.GeneralWorkload, 1) });
 
             commSvcResourceManager.WorkerPricePerId = new ResourcesCollection();
-            commSvcResourceManager.WorkerPriceBase = new ResourcesCollection(new ResourcesIdValuePair(ResourceTypeIds.HeavyOperationRequests, 1));
+            commSvcResourceManager.WorkerPriceBase = new ResourcesCollection(new ResourcesIdValuePair(ResourceTypeIds.GeneralWorkloadWorkers, 1));
 
             commSvcResourceManager.MinSplitRequirements = new ResourcesCollection(
                                         config.DetachMinUnitsAmount.Value,

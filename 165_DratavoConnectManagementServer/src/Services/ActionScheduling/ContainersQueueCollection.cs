@@ -115,16 +115,16 @@ namespace Dratavo.Connect.ManagementServer.Services.ActionScheduling
         /// <summary>
         /// This order sets the order of PeekAll results and which queue wins a shared request type.
         /// </summary>
-        private static (Type type, ResourceTypeIds queueResourceType)[] knownQueueTypes = [ (typeof(CommonActionsQueue), ResourceTypeIds.CommonActionsQueue),
-                                                                                            (typeof(FsRelatedActionsQueue), ResourceTypeIds.FsRelatedActionsQueue),
-                                                                                            (typeof(LimitedConnectivityDevicesActionsQueue), ResourceTypeIds.LimitedConnectivityQueue),
-                                                                                            (typeof(DbRelatedOperationsQueue), ResourceTypeIds.DbQueue),
-                                                                                            (typeof(EmailsActionsQueue), ResourceTypeIds.EmailsQueue),
-                                                                                            (typeof(SlackActionsQueue), ResourceTypeIds.SlackQueue),
-                                                                                            (typeof(SmsActionsQueue), ResourceTypeIds.SmsQueue),
-                                                                                            (typeof(WorkflowActionsQueue), ResourceTypeIds.WorkflowsQueue),
-                                                                                            (typeof(CertificateGenerationQueue), ResourceTypeIds.CertificateGenerationQueue),
-                                                                                            (typeof(GoogleCloudPubSubActionsQueue),ResourceTypeIds.GoogleCloudPubSubQueue) ];
+        private static (Type type, ResourceTypeIds queueResourceType)[] knownQueueTypes = [ (typeof(CommonActionsQueue), ResourceTypeIds.GeneralWorkloadWorkers),
+                                                                                            (typeof(FsRelatedActionsQueue), ResourceTypeIds.FsRelatedActiveTransactionsWorkers),
+                                                                                            (typeof(LimitedConnectivityDevicesActionsQueue), ResourceTypeIds.LimitedConnectivityDevicesWorkers),
+                                                                                            (typeof(DbRelatedOperationsQueue), ResourceTypeIds.DbRelatedWorkers),
+                                                                                            (typeof(EmailsActionsQueue), ResourceTypeIds.EmailWorkers),
+                                                                                            (typeof(SlackActionsQueue), ResourceTypeIds.SlackWorkers),
+                                                                                            (typeof(SmsActionsQueue), ResourceTypeIds.SmsWorkers),
+                                                                                            (typeof(WorkflowActionsQueue), ResourceTypeIds.WorkflowsWorkers),
+                                                                                            (typeof(CertificateGenerationQueue), ResourceTypeIds.CertificateGenerationWorkers),
+                                                                                            (typeof(GoogleCloudPubSubActionsQueue),ResourceTypeIds.GoogleCloudPubSubWorkers) ];
         private static readonly Serilog.ILogger Log = Serilog.Log.ForContext(MethodBase.GetCurrentMethod().DeclaringType);
     }
 }

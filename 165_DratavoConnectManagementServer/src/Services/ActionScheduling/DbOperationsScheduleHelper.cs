@@ -22,7 +22,7 @@ public static class DbOperationsScheduleHelper
 
 	public static Task ScheduleDbHardMaintenanceAsync(this IActionScheduler actionScheduler, string title, Func<DbOperationActionRequest, Task> handler)
 	{
-		return ScheduleDbOperationInternalAsync(actionScheduler, RequestTypeIds.DbHardMaintenance, handler, Priorities.VeryHigh, title);
+		return ScheduleDbOperationInternalAsync(actionScheduler, RequestTypeIds.DbHardMaintenance, handler, Priorities.Service, title);
 	}
 
 	#endregion

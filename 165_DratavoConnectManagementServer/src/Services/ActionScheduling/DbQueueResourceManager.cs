@@ -33,23 +33,23 @@ internal class DbQueueResourceManager : IQueueResourceManager
 		// The threshold is taken from a snapshot at construction; later changes to it are not
 		// picked up.
 		var freeResources = this.resourceMonitor.GetSnapshot();
-		var dbUsagePercentageDescription = freeResources[ResourceTypeIds.DbUsagePercentage].Description;
+		var dbUsagePercentageDescription = freeResources[ResourceTypeIds.DbRelatedOperations].Description;
 		var totalResourcesNeeded = dbUsagePercentageDescription.Threshold;
 
 		this.commonProcessingPrice = new ResourcesCollection(
-			new ResourcesIdValuePair(ResourceTypeIds.DbUsagePercentage, 1)
+			new ResourcesIdValuePair(ResourceTypeIds.DbRelatedOperations, 1)
 		);
 
 		this.softMaintenanceProcessingPrice = new ResourcesCollection(
-			new ResourcesIdValuePair(ResourceTypeIds.DbUsagePercentage, totalResourcesNeeded - 1)
+			new ResourcesIdValuePair(ResourceTypeIds.DbRelatedOperations, totalResourcesNeeded - 1)
 		);
 
 		this.hardMaintenanceProcessingPrice = new ResourcesCollection(
-			new ResourcesIdValuePair(ResourceTypeIds.DbUsagePercentage, totalResourcesNeeded)
+			new ResourcesIdValuePair(ResourceTypeIds.DbRelatedOperations, totalResourcesNeeded)
 		);
 
 		this.enqueuePrice = new ResourcesCollection(
-			new ResourcesIdValuePair(ResourceTypeIds.ActionsInQueues, 1)
+			new ResourcesIdValuePair(ResourceTypeIds.ActionSchedulerQueueLength, 1)
 		);
 	}
 	#endregion

@@ -50,16 +50,16 @@ internal class FsRelatedActionsQueue : PriorityQueueActionsQueueBase
 			ToolsLocator.ResourceMonitor)
 		{
 			QueueingPricePerId = new ResourcesCollection(
-				new ResourcesIdValuePair(ResourceTypeIds.ActionsInQueues, 1)),
+				new ResourcesIdValuePair(ResourceTypeIds.ActionSchedulerQueueLength, 1)),
 			ProcessingRequirementsPerId = new ResourcesCollection(
-				new ResourcesIdValuePair(ResourceTypeIds.ThreadsForEmbeddedFileServer, 1)),
+				new ResourcesIdValuePair(ResourceTypeIds.FsRelatedActiveTransactions, 1)),
 			ProcessingRequirementsBase = new ResourcesCollection(
-				new ResourcesIdValuePair(ResourceTypeIds.MessagesInFsRelatedQueue, 1)),
+				new ResourcesIdValuePair(ResourceTypeIds.FsRelatedActiveTransactionsWorkers, 1)),
 			ProcessingPricePerId = new ResourcesCollection(
-				new ResourcesIdValuePair(ResourceTypeIds.ThreadsForEmbeddedFileServer, 1)),
+				new ResourcesIdValuePair(ResourceTypeIds.FsRelatedActiveTransactions, 1)),
 			WorkerPricePerId = new ResourcesCollection(),
 			WorkerPriceBase = new ResourcesCollection(
-				new ResourcesIdValuePair(ResourceTypeIds.MessagesInFsRelatedQueue, 1)),
+				new ResourcesIdValuePair(ResourceTypeIds.FsRelatedActiveTransactionsWorkers, 1)),
 		};
 		// The smallest split is derived from the configured unit count together with the per-id
 		// and base requirements.
@@ -82,14 +82,14 @@ internal class FsRelatedActionsQueue : PriorityQueueActionsQueueBase
 			ToolsLocator.ResourceMonitor)
 		{
 			QueueingPricePerId = new ResourcesCollection(
-				new ResourcesIdValuePair(ResourceTypeIds.ActionsInQueues, 1)),
+				new ResourcesIdValuePair(ResourceTypeIds.ActionSchedulerQueueLength, 1)),
 			ProcessingRequirementsPerId = new ResourcesCollection(),
 			ProcessingRequirementsBase = new ResourcesCollection(
-				new ResourcesIdValuePair(ResourceTypeIds.MessagesInFsRelatedQueue, 1)),
+				new ResourcesIdValuePair(ResourceTypeIds.FsRelatedActiveTransactionsWorkers, 1)),
 			ProcessingPricePerId = new ResourcesCollection(),
 			WorkerPricePerId = new ResourcesCollection(),
 			WorkerPriceBase = new ResourcesCollection(
-				new ResourcesIdValuePair(ResourceTypeIds.MessagesInFsRelatedQueue, 1)),
+				new ResourcesIdValuePair(ResourceTypeIds.FsRelatedActiveTransactionsWorkers, 1)),
 		};
 		communicationServiceActionFsRelatedManager.MinSplitRequirements = new ResourcesCollection(
 			config.DetachMinUnitsAmount.Value,

@@ -42,16 +42,16 @@ internal class GoogleCloudPubSubActionsQueue : PriorityQueueActionsQueueBase
 			ToolsLocator.ResourceMonitor)
 		{
 			QueueingPricePerId = new ResourcesCollection(
-				new ResourcesIdValuePair(ResourceTypeIds.ActionsInQueues, 1)),
+				new ResourcesIdValuePair(ResourceTypeIds.ActionSchedulerQueueLength, 1)),
 			ProcessingRequirementsPerId = new ResourcesCollection(
-				new ResourcesIdValuePair(ResourceTypeIds.ThreadsForGpsMessageProcessing, 1)),
+				new ResourcesIdValuePair(ResourceTypeIds.GoogleCloudPubSubWorkload, 1)),
 			ProcessingRequirementsBase = new ResourcesCollection(
-				new ResourcesIdValuePair(ResourceTypeIds.ThreadsForGpsMessageProcessingBase, 1)),
+				new ResourcesIdValuePair(ResourceTypeIds.GoogleCloudPubSubWorkers, 1)),
 			ProcessingPricePerId = new ResourcesCollection(
-				new ResourcesIdValuePair(ResourceTypeIds.ThreadsForGpsMessageProcessing, 1)),
+				new ResourcesIdValuePair(ResourceTypeIds.GoogleCloudPubSubWorkload, 1)),
 			WorkerPricePerId = new ResourcesCollection(),
 			WorkerPriceBase = new ResourcesCollection(
-				new ResourcesIdValuePair(ResourceTypeIds.ThreadsForGpsMessageProcessingBase, 1)),
+				new ResourcesIdValuePair(ResourceTypeIds.GoogleCloudPubSubWorkers, 1)),
 		};
 		googleCloudPubSubActionManager.MinSplitRequirements = new ResourcesCollection(
 			config.DetachMinUnitsAmount.Value,

@@ -39,14 +39,14 @@ internal class LimitedConnectivityDevicesActionsQueue : PriorityQueueActionsQueu
 		{
 			QueueingPricePerId = new ResourcesCollection(),
 			ProcessingRequirementsPerId = new ResourcesCollection(
-				new ResourcesIdValuePair(ResourceTypeIds.ThreadsForLimitedConnectivityMessageProcessing, 1)),
+				new ResourcesIdValuePair(ResourceTypeIds.LimitedConnectivityDevicesActiveTransactions, 1)),
 			ProcessingRequirementsBase = new ResourcesCollection(
-				new ResourcesIdValuePair(ResourceTypeIds.ThreadsForLimitedConnectivityMessageProcessingBase, 1)),
+				new ResourcesIdValuePair(ResourceTypeIds.LimitedConnectivityDevicesWorkers, 1)),
 			ProcessingPricePerId = new ResourcesCollection(
-				new ResourcesIdValuePair(ResourceTypeIds.ThreadsForLimitedConnectivityMessageProcessing, 1)),
+				new ResourcesIdValuePair(ResourceTypeIds.LimitedConnectivityDevicesActiveTransactions, 1)),
 			WorkerPricePerId = new ResourcesCollection(),
 			WorkerPriceBase = new ResourcesCollection(
-				new ResourcesIdValuePair(ResourceTypeIds.ThreadsForLimitedConnectivityMessageProcessingBase, 1)),
+				new ResourcesIdValuePair(ResourceTypeIds.LimitedConnectivityDevicesWorkers, 1)),
 		};
 		// This check runs after the manager is built but before it is used, so a missing value
 		// still fails before any limits are set.

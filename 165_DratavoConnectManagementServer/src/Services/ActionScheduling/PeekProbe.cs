@@ -47,7 +47,7 @@ public class PeekProbe<T> : IPeekProbe
 	{
 		PeekProbeResult = PeekProbeResults.NotEnoughResources;
 		maxAllowedIdsToDetach = 0;
-		Priority = Priorities.VeryLow;
+		Priority = Priorities.Maintenance;
 		ResourceConditionOrigin = resourceConditionOrigin;
 		ResourceCondition = resourceCondition;
 		dequeueHandler = null;
@@ -61,7 +61,7 @@ public class PeekProbe<T> : IPeekProbe
 	{
 		PeekProbeResult = PeekProbeResults.NothingToProcess;
 		maxAllowedIdsToDetach = 0;
-		Priority = Priorities.VeryLow;
+		Priority = Priorities.Maintenance;
 		ResourceConditionOrigin = resourceConditionOrigin;
 		ResourceCondition = null;
 		dequeueHandler = null;

@@ -37,10 +37,10 @@ internal class WorkflowActionsQueue : PriorityQueueActionsQueueBase
                 new ResourcesIdValuePair(ResourceTypeIds.DbConnectionsPerDevice, 1),
                 new ResourcesIdValuePair(ResourceTypeIds.DeviceLock, 1)),
             ProcessingRequirementsBase = new ResourcesCollection(
-                new ResourcesIdValuePair(ResourceTypeIds.WorkflowActionCount, 1)),
+                new ResourcesIdValuePair(ResourceTypeIds.WorkflowsWorkers, 1)),
             ProcessingPricePerId = new ResourcesCollection(),
             WorkerPriceBase = new ResourcesCollection(
-                new ResourcesIdValuePair(ResourceTypeIds.WorkflowActionCount, 1)),
+                new ResourcesIdValuePair(ResourceTypeIds.WorkflowsWorkers, 1)),
             MinSplitRequirements = config?.DetachMinUnitsAmount is not { } minUnitsConfig
                 ? throw new ArgumentException("DetachMinUnitsAmount is not configured for " + QueueId)
                 : new ResourcesCollection(
@@ -49,14 +49,14 @@ internal class WorkflowActionsQueue : PriorityQueueActionsQueueBase
                         new ResourcesIdValuePair(ResourceTypeIds.DbConnectionsPerDevice, 1),
                         new ResourcesIdValuePair(ResourceTypeIds.DeviceLock, 1)),
                     new ResourcesCollection(
-                        new ResourcesIdValuePair(ResourceTypeIds.WorkflowActionCount, 1))),
+                        new ResourcesIdValuePair(ResourceTypeIds.WorkflowsWorkers, 1))),
             MaxPossibleRequirements = config.GetMaximalPossibleRequirement(
                 ToolsLocator.ResourceMonitor,
                 new ResourcesCollection(
                     new ResourcesIdValuePair(ResourceTypeIds.DbConnectionsPerDevice, 1),
                     new ResourcesIdValuePair(ResourceTypeIds.DeviceLock, 1)),
                 new ResourcesCollection(
-                    new ResourcesIdValuePair(ResourceTypeIds.WorkflowActionCount, 1)))
+                    new ResourcesIdValuePair(ResourceTypeIds.WorkflowsWorkers, 1)))
         };
 
         return new QueueResourceManagersCollection(resourceManager);

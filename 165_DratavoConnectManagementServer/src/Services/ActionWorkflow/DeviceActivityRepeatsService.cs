@@ -19,10 +19,10 @@ public class DeviceActivityRepeatsService(ICacheManager cacheManager) : IDeviceA
     /// </summary>
     private static readonly Dictionary<RunRuleReason, string> CheckRuleRepeatReasons = new()
     {
-        { RunRuleReason.DeviceState, "incoming device state update" },
-        { RunRuleReason.AutoGroupMapping, "auto group mapping" },
-        { RunRuleReason.DeviceCompliance, "compliance status update" },
-        { RunRuleReason.DeviceComplianceSetStatus, "set status action" },
+        { RunRuleReason.IncomingStateUpdate, "incoming device state update" },
+        { RunRuleReason.GroupMapping, "auto group mapping" },
+        { RunRuleReason.ComplianceStatusUpdated, "compliance status update" },
+        { RunRuleReason.SetStatusActionFired, "set status action" },
     };
 
     /// <summary>
@@ -43,8 +43,8 @@ public class DeviceActivityRepeatsService(ICacheManager cacheManager) : IDeviceA
         var cacheDeviceRepeats = cacheManager.GetCacheDeviceActivityRepeats();
 
         // Clarifying info for a central cached service to manage rule re-execution limits
-        var initiatorType = initiator.RunReason == RunRuleReason.AutoGroupMapping
-            ? DeviceActivityInitiatorType.AutoGroup
+        var initiatorType = initiator.RunReason == RunRuleReason.GroupMapping
+            ? DeviceActivityInitiatorType.GroupMapping
             : DeviceActivityInitiatorType.Rule;
         // initiator is passed by ref, so a newly assigned chain id is written back to the caller's
         // initiator. An existing chain id is never replaced.
@@ -96,6 +96,6 @@ public class DeviceActivityRepeatsService(ICacheManager cacheManager) : IDeviceA
             activityContext,
             deviceTrackingIds,
             info,
-            ActivityTrackingResultCode.TerminatedOperation);
+            ActivityTrackingResultCode.LoopDetected);
     }
 }

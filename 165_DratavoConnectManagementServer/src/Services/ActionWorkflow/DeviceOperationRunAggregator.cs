@@ -70,7 +70,7 @@ internal class DeviceOperationRunAggregator(
                         {
                             callback(
                                 device,
-                                new DeviceActionResult(result.Success ? DeviceActionResultStatus.Success : DeviceActionResultStatus.Failed, result.Description, response),
+                                new DeviceActionResult(result.Success ? DeviceActionResultStatus.Success : DeviceActionResultStatus.Failure, result.Description, response),
                                 null
                                 );
                         }

@@ -155,8 +155,8 @@ namespace Dratavo.Connect.ManagementServer.Services.ActionWorkflow
 
                 RuleResultMessageBuilder? lastExecutionResult = null;
 
-                ActivityTrackingResultState resultState = ActivityTrackingResultState.Error;
-                ActivityTrackingResultState distributionResultState = ActivityTrackingResultState.Error;
+                ActivityTrackingResultState resultState = ActivityTrackingResultState.Failed;
+                ActivityTrackingResultState distributionResultState = ActivityTrackingResultState.Failed;
 
 
                 try
@@ -201,8 +201,8 @@ namespace Dratavo.Connect.ManagementServer.Services.ActionWorkflow
                     switch (actionResult)
                     {
                         case DeviceActionResultStatus.Success:
-                            resultState = ActivityTrackingResultState.Success;
-                            distributionResultState = ActivityTrackingResultState.Success;
+                            resultState = ActivityTrackingResultState.Succeeded;
+                            distributionResultState = ActivityTrackingResultState.Succeeded;
                             workflowActionResponse = new(WorkflowOperationReaction.Continue);
                             workflowActionState.SetStatus(WorkflowActionStatus.Completed);
                             break;
@@ -240,7 +240,7 @@ namespace Dratavo.Connect.ManagementServer.Services.ActionWorkflow
                             }
                             else
                             {
-                                resultState = ActivityTrackingResultState.Success;
+                                resultState = ActivityTrackingResultState.Succeeded;
                             }
 
                             lastExecutionResult.AddAdditionalInfoMessage(infoMessage);
@@ -255,8 +255,8 @@ namespace Dratavo.Connect.ManagementServer.Services.ActionWorkflow
                 }
                 catch (Exception ex)
                 {
-                    resultState = ActivityTrackingResultState.Error;
-                    distributionResultState = ActivityTrackingResultState.Error;
+                    resultState = ActivityTrackingResultState.Failed;
+                    distributionResultState = ActivityTrackingResultState.Failed;
                     lastExecutionResult?.AddAdditionalInfoMessage($"Failed to execute and wait {workflowOperation.ActionDisplayName}: {ex.Message}");
                     throw;
                 }
@@ -437,8 +437,8 @@ namespace Dratavo.Connect.ManagementServer.Services.ActionWorkflow
         private static ActivityTrackingResultState WorkflowReactionToTrackingResultState(WorkflowOperationReaction? reactionId) =>
              reactionId switch
              {
-                 WorkflowOperationReaction.Continue or WorkflowOperationReaction.GoTo => ActivityTrackingResultState.Success,
-                 _ => ActivityTrackingResultState.Error,
+                 WorkflowOperationReaction.Continue or WorkflowOperationReaction.GoTo => ActivityTrackingResultState.Succeeded,
+                 _ => ActivityTrackingResultState.Failed,
              };
 
         private bool TryToConvertAction(

@@ -80,7 +80,7 @@ internal record RuleDeviceWorkflowContext(
                 {
                     WorkflowActionStatus.Canceled => (
                         $"Execution of the action #{workflowAction.SequentialIndex.ToDisplayString()} ('{workflowAction.ActionDisplayName}') was cancelled for the device '{Device.Name}'",
-                        ActivityTrackingResultState.Canceled),
+                        ActivityTrackingResultState.Interrupted),
                     WorkflowActionStatus.Skipped => (
                         $"Execution of the action #{workflowAction.SequentialIndex.ToDisplayString()} ('{workflowAction.ActionDisplayName}') was skipped for the device '{Device.Name}' " +
                         $"because one of the related actions in the sequence failed, and 'goto' reaction was applied.",

@@ -88,7 +88,7 @@ public class WorkflowSchedulerService : IWorkflowSchedulerService, IDisposable
         this.actionScheduler = actionScheduler;
         cacheManagerDevice = cacheManager.GetCacheManagerDevice();
         
-        ruleActivityTracker = new RuleActivityTrackingHelper("Action workflow service", ActivityInitiatorTypes.Rule, activityTrackingService);
+        ruleActivityTracker = new RuleActivityTrackingHelper("Action workflow service", ActivityInitiatorTypes.ActionWorkflowService, activityTrackingService);
         ruleActivityTracker.Init();
 
         teleHub = telemetryService.GetTelemetryHub<IWorkflowTeleHub>("Workflow");
@@ -573,12 +573,12 @@ public class WorkflowSchedulerService : IWorkflowSchedulerService, IDisposable
         
         if (bannedDeviceIdsTranslated.Length > 0)
         {
-            ruleActivityTracker.ProcessFailedDevices(activityContext, bannedDeviceIdsTranslated, "Not started as the previous rule run is still ongoing for the device", ActivityTrackingResultCode.None);
+            ruleActivityTracker.ProcessFailedDevices(activityContext, bannedDeviceIdsTranslated, "Not started as the previous rule run is still ongoing for the device", ActivityTrackingResultCode.Unknown);
         }
 
         if (unknownDeviceIdsTranslated.Length > 0)
         {
-            ruleActivityTracker.ProcessFailedDevices(activityContext, unknownDeviceIdsTranslated, "Not started as the id of the device is unknown", ActivityTrackingResultCode.None);
+            ruleActivityTracker.ProcessFailedDevices(activityContext, unknownDeviceIdsTranslated, "Not started as the id of the device is unknown", ActivityTrackingResultCode.Unknown);
         }
 
         if (repliedDeviceIdsTranslated.Length > 0)
@@ -652,7 +652,7 @@ public class WorkflowSchedulerService : IWorkflowSchedulerService, IDisposable
             _ => $"Failed to start workflow: {ex.Message} (code: {reason})"
         };
         
-        CompleteActivityAsFailedInternal(activityContext, message, ActivityTrackingResultState.RuleEvaluationError);
+        CompleteActivityAsFailedInternal(activityContext, message, ActivityTrackingResultState.Failed);
     }
     
     private void CompleteActivityAsFailedInternal(IActivityContext activityContext, string errMessage, ActivityTrackingResultState resultState)

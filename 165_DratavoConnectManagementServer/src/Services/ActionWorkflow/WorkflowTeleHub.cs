@@ -23,8 +23,8 @@ namespace Dratavo.Connect.ManagementServer.Services.ActionWorkflow
         /// </summary>
         protected override void OnActivate()
         {
-            aggregatedDevicesCounter = this.BuildSimpleCounterMetric("AggregatedDevices", MetricsTypes.LongCounter);
-            aggregationBuckets = this.BuildSimpleCounterMetric("AggregationBatches", MetricsTypes.LongCounter);
+            aggregatedDevicesCounter = this.BuildSimpleCounterMetric("AggregatedDevices", MetricsTypes.IncrementalCounter);
+            aggregationBuckets = this.BuildSimpleCounterMetric("AggregationBatches", MetricsTypes.IncrementalCounter);
         }
 
         /// <summary>

@@ -301,12 +301,12 @@ public class ActionFiringService : IActionFiringService, IDisposable
     {
         if (inputAction == null)
         {
-            throw new InvalidArgumentException(ErrorCode.ActionNotFound, nameof(inputAction));
+            throw new InvalidArgumentException(ErrorCode.NotFoundAction, nameof(inputAction));
         }
 
         if (inputAction.Id == null)
         {
-            throw new InvalidArgumentException(ErrorCode.ActionNotFound, nameof(inputAction.Id));
+            throw new InvalidArgumentException(ErrorCode.NotFoundAction, nameof(inputAction.Id));
         }
     }
 
@@ -331,11 +331,11 @@ public class ActionFiringService : IActionFiringService, IDisposable
             {
                 if (isSpecificAction)
                 {
-                    throw new EntityNotFoundException(ErrorCode.DeviceTypeActionNotFound,
+                    throw new EntityNotFoundException(ErrorCode.NotFoundAction,
                         $"Failed to find device type action id '{inputAction.Id}' for device type '${deviceType.InternalId}'");
                 }
 
-                throw new ErrorHandling.Exceptions.UnauthorizedAccessException(ErrorCode.NotAuthorized,
+                throw new ErrorHandling.Exceptions.UnauthorizedAccessException(ErrorCode.DeviceActionInsufficientUserPermissions,
                     "User does not have sufficient device action permissions to execute action " +
                     inputAction.Id);
             }
@@ -349,7 +349,7 @@ public class ActionFiringService : IActionFiringService, IDisposable
     {
         if (inputAction.Inputs == null)
         {
-            throw new InvalidArgumentException(ErrorCode.ActionNotFound, nameof(inputAction.Inputs));
+            throw new InvalidArgumentException(ErrorCode.NotFoundAction, nameof(inputAction.Inputs));
         }
 
         // Only inputs with at least one value are kept, and only their first value is used.
@@ -374,7 +374,7 @@ public class ActionFiringService : IActionFiringService, IDisposable
                 if (!ProfileAndStateParserService.IsValidActionCall(deviceType,
                         subAction.Id, subActionsParsed, userPermissions))
                 {
-                    throw new InvalidArgumentException(ErrorCode.InvalidDeviceTypeAction, nameof(inputAction),
+                    throw new InvalidArgumentException(ErrorCode.DeviceInvalidActionInputError, nameof(inputAction),
                         "Invalid action '" + inputAction.Id + "' for deviceType '"
                                                          + (deviceType?.Id.ToString() ?? "No Device Type") + "'");
                 }
@@ -385,7 +385,7 @@ public class ActionFiringService : IActionFiringService, IDisposable
         if (!ProfileAndStateParserService.IsValidActionCall(deviceType,
                 inputAction.Id, inputsParsed, userPermissions))
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidDeviceTypeAction, nameof(inputAction),
+            throw new InvalidArgumentException(ErrorCode.DeviceInvalidActionInputError, nameof(inputAction),
                 "Invalid action '" + inputAction.Id + "' for deviceType '"
                                                     + (deviceType?.Id.ToString() ?? "No Device Type") + "'");
         }
@@ -412,7 +412,7 @@ public class ActionFiringService : IActionFiringService, IDisposable
     {
         if (deviceIds == null)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidDeviceIds, nameof(deviceIds));
+            throw new InvalidArgumentException(ErrorCode.NotFoundDevice, nameof(deviceIds));
         }
 
         // Validation - verify that all devices in the list are valid.
@@ -427,7 +427,7 @@ public class ActionFiringService : IActionFiringService, IDisposable
             int[] invalidDevices = deviceIds.Except(processedDevices).Take(10).ToArray();
             if (invalidDevices.Length > 0)
             {
-                throw new EntityNotFoundException(ErrorCode.DeviceDoesNotExist, invalidDevices[0],
+                throw new EntityNotFoundException(ErrorCode.NotFoundDevice, invalidDevices[0],
                     "Invalid device ids (top 10 ids): '" +
                     string.Join(",", invalidDevices) + "'");
             }
@@ -478,7 +478,7 @@ public class ActionFiringService : IActionFiringService, IDisposable
         if (DeviceTypesInMemoryService.HaveAnyInactivatedType(deviceTypeIds))
         {
             Log.Error("Fired device action for the inactivated device type");
-            throw new InvalidStateException(ErrorCode.UnableToExecuteActionForInactiveDevices, "Fired device action for the inactivated device type");
+            throw new InvalidStateException(ErrorCode.DeviceInactivatedDeviceType, "Fired device action for the inactivated device type");
         }
 
         return deviceTypeIds;
@@ -560,7 +560,7 @@ public class ActionFiringService : IActionFiringService, IDisposable
                         if (!ruleCtx.RuleId.HasValue)
                         {
                             SendActionFailedBrowserNotifications(devicesGroup.Value, firingRequest.Action, ruleCtx.UserId,
-                                ErrorCode.FailedToCreateActionFromConversion, skipReason);
+                                ErrorCode.DeviceActionExecutionActionConversionFailed, skipReason);
                         }
 
                         continue;
@@ -642,7 +642,7 @@ public class ActionFiringService : IActionFiringService, IDisposable
         // Lets see if this action from the profile.
         if (!allProfileActions.TryGetValue(action.Id, out Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action profileAction))
         {
-            throw new InvalidArgumentException(ErrorCode.DeviceTypeActionNotFound, nameof(profileAction),
+            throw new InvalidArgumentException(ErrorCode.NotFoundAction, nameof(profileAction),
                 $"Failed to find device type action id '{action.Id}' and name '{action.Name}' for device type '${deviceType.InternalId}'");
         }
 
@@ -656,7 +656,7 @@ public class ActionFiringService : IActionFiringService, IDisposable
             {
                 Log.Error("Failed to find the corresponding specific action for inherited action {ProfileActionId} from semantic engine.",
                     profileAction.Id);
-                throw new InvalidArgumentException(ErrorCode.FailedToCreateActionFromConversion, nameof(profileAction),
+                throw new InvalidArgumentException(ErrorCode.DeviceActionExecutionActionConversionFailed, nameof(profileAction),
                     "Failed to find the corresponding specific action for inherited action " +
                     profileAction.Id +
                     " from semantic engine.");
@@ -665,7 +665,7 @@ public class ActionFiringService : IActionFiringService, IDisposable
             if (!allProfileActions.TryGetValue(specificProfileActionId, out Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action specificProfileAction))
             {
                 Log.Error("Failed to find profile action {SpecificProfileActionId} in profile", specificProfileActionId);
-                throw new EntityNotFoundException(ErrorCode.ProfileActionNotFound, nameof(specificProfileActionId),
+                throw new EntityNotFoundException(ErrorCode.NotFoundAction, nameof(specificProfileActionId),
                     "Failed to find profile action " + specificProfileActionId +
                     " in profile");
             }
@@ -698,7 +698,7 @@ public class ActionFiringService : IActionFiringService, IDisposable
                             if (deviceProperty == null)
                             {
                                 Log.Error("Could not find device state property value or metadata about property {Property}", affectedDeviceProperty);
-                                throw new InvalidArgumentException(ErrorCode.FailedToCreateActionFromConversion, nameof(profileAction),
+                                throw new InvalidArgumentException(ErrorCode.DeviceActionExecutionActionConversionFailed, nameof(profileAction),
                                     "Could not find device state property value or metadata about property " + affectedDeviceProperty);
                             }
 
@@ -706,7 +706,7 @@ public class ActionFiringService : IActionFiringService, IDisposable
                             {
                                 Log.Error("Could not find device state property value or a default value for device state property {Property}",
                                     affectedDeviceProperty);
-                                throw new InvalidArgumentException(ErrorCode.FailedToCreateActionFromConversion, nameof(profileAction),
+                                throw new InvalidArgumentException(ErrorCode.DeviceActionExecutionActionConversionFailed, nameof(profileAction),
                                     "Could not find device state property value or a default value for device state property " +
                                     affectedDeviceProperty);
                             }
@@ -739,7 +739,7 @@ public class ActionFiringService : IActionFiringService, IDisposable
                                 specificProfileAction,
                                 out var converted))
                         {
-                            throw new FailedOperationException(ErrorCode.FailedToCreateActionFromConversion,
+                            throw new FailedOperationException(ErrorCode.DeviceActionExecutionActionConversionFailed,
                                 $"Failed to convert action id '{action.Id}' and name '{action.Name}'");
                         }
 
@@ -748,7 +748,7 @@ public class ActionFiringService : IActionFiringService, IDisposable
                     }
                     catch (Exception exception)
                     {
-                        throw new InvalidArgumentException(ErrorCode.FailedToCreateActionFromConversion, nameof(profileAction),
+                        throw new InvalidArgumentException(ErrorCode.DeviceActionExecutionActionConversionFailed, nameof(profileAction),
                             exception.Message);
                     }
                 }
@@ -758,7 +758,7 @@ public class ActionFiringService : IActionFiringService, IDisposable
                 if (!SemanticEngineService.TryConvertInheritedAction(deviceType.InternalId, action, specificProfileAction,
                         out var convertedAction))
                 {
-                    throw new FailedOperationException(ErrorCode.FailedToCreateActionFromConversion,
+                    throw new FailedOperationException(ErrorCode.DeviceActionExecutionActionConversionFailed,
                         $"Failed to convert action id '{action.Id}' and name '{action.Name}'");
                 }
 
@@ -817,15 +817,15 @@ public class ActionFiringService : IActionFiringService, IDisposable
             // requested. Everything else is flagged as a user execution.
             if (ruleId.HasValue)
             {
-                flags = TransactionEngine.Communication.ActionTrackingFlag.RuleExec;
+                flags = TransactionEngine.Communication.ActionTrackingFlag.RuleAlert;
                 if (collectData)
                 {
-                    flags |= TransactionEngine.Communication.ActionTrackingFlag.DataCollect;
+                    flags |= TransactionEngine.Communication.ActionTrackingFlag.DataCollection;
                 }
             }
             else
             {
-                flags = TransactionEngine.Communication.ActionTrackingFlag.UserExec;
+                flags = TransactionEngine.Communication.ActionTrackingFlag.UserAction;
             }
 
             var actionResponse = new TransactionEngine.Communication.ActionResponse
@@ -1178,7 +1178,7 @@ public class ActionFiringService : IActionFiringService, IDisposable
                 devicesString = string.Join(',', deviceGroup.Value.Select(d => d.Name));
             }
 
-            BrowserNotificationService.SendSimpleErrorNotificationToUser(BrowserNotificationType.SimpleErrorDescription, userId, errorCode, errorMessage,
+            BrowserNotificationService.SendSimpleErrorNotificationToUser(BrowserNotificationType.SimpleAlertFromMS, userId, errorCode, errorMessage,
                 devicesString,
                 action?.Name ?? "Unavailable", null, devType?.Name, protocol?.Name);
         }
@@ -1190,8 +1190,8 @@ public class ActionFiringService : IActionFiringService, IDisposable
         // stored file name. Malformed JSON throws from JsonSerializer.
         fsFileNames = action.Inputs?.Values
             .Where(x =>
-                (x.Type?.Type == PropertyType.FileData ||
-                 x.Type?.Type == PropertyType.FileLibraryData) &&
+                (x.Type?.Type == PropertyType.@file ||
+                 x.Type?.Type == PropertyType.filestore) &&
                 x.Values?.Value != null && x.Values.Value.Count > 0)
             .Select(x =>
                 x.Values?.Value.First()).Where(x => x != null)

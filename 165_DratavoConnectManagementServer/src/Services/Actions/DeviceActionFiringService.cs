@@ -119,7 +119,7 @@ public class DeviceActionFiringService(
         var idTracker = ActionResultTracker.GetTracker(deviceIds);
         try
         {
-            var installableDataCollection = action.ActionSemanticType == ActionSemanticType.InstallableDataCollection;
+            var installableDataCollection = action.ActionSemanticType == ActionSemanticType.ProduceInstallableDataFile;
             var failures = new Dictionary<ErrorKey, List<IDevice>>();
             var devicesGroupedByPaAndInstance = new Dictionary<(int PaId, int InstanceId), List<(IDevice device, StateLite state)>>();
 
@@ -146,7 +146,7 @@ public class DeviceActionFiringService(
                 {
                     errMsg = $"Unable to send action: Protocol adapter with ID {device.ProtocolAdapterId} does not exist";
                 }
-                else if (await FeatureManagerSnapshot.IsEnabledAsync("DirectPrint") && protocolAdapter.Purpose != ProtocolAdapterPurpose.Device)
+                else if (await FeatureManagerSnapshot.IsEnabledAsync("DirectPrint") && protocolAdapter.Purpose != ProtocolAdapterPurpose.DeviceManagement)
                 {
                     errMsg = $"Unable to send action: Protocol adapter with ID {device.ProtocolAdapterId} does not accept device actions because its purpose is {protocolAdapter.Purpose}";
                 }
@@ -303,7 +303,7 @@ public class DeviceActionFiringService(
                 {
                     // A new transaction engine message for these devices
                     var newTransactionMessage = MessageSerializer<IncomingTransactionEngineMessage>.Clone(msg);
-                    newTransactionMessage.DeviceAction.ActionTrackingInfo.ActionTrackingFlag |= ActionTrackingFlag.ConnectFirst;
+                    newTransactionMessage.DeviceAction.ActionTrackingInfo.ActionTrackingFlag |= ActionTrackingFlag.DisconnectedDevices;
 
                     // Find the action from the original message to determine if devices are in disconnected device list
                     foreach (var dev in msg.DeviceAction.Devices.ToList())
@@ -362,7 +362,7 @@ public class DeviceActionFiringService(
         {
             return new()
             {
-                ActionTrackingFlag = ActionTrackingFlag.FingerprintingAction,
+                ActionTrackingFlag = ActionTrackingFlag.Fingerprint,
                 ChainId = ruleCtx.ChainId
             };
         }
@@ -380,26 +380,26 @@ public class DeviceActionFiringService(
         if (trackingInfo.RuleId.HasValue)
         {
             // Engine requested the action. Ask engine to track the response & collect data if requested
-            trackingInfo.ActionTrackingFlag = ActionTrackingFlag.EngineTracking;
+            trackingInfo.ActionTrackingFlag = ActionTrackingFlag.RuleAlert;
             if (collectData)
             {
-                trackingInfo.ActionTrackingFlag |= ActionTrackingFlag.CollectData;
+                trackingInfo.ActionTrackingFlag |= ActionTrackingFlag.DataCollection;
             }
         }
         else
         {
             // User requested an action via the management server API; Ask management server to track the response & and issue a notification on failure
-            trackingInfo.ActionTrackingFlag = ActionTrackingFlag.ManagementServerTracking;
+            trackingInfo.ActionTrackingFlag = ActionTrackingFlag.UserAction;
         }
 
         if (installableDataCollection)
         {
-            trackingInfo.ActionTrackingFlag |= ActionTrackingFlag.InstallableDataCollection;
+            trackingInfo.ActionTrackingFlag |= ActionTrackingFlag.DataCollectionInstallable;
         }
 
         if (action.IsPingAction)
         {
-            trackingInfo.ActionTrackingFlag |= ActionTrackingFlag.IsPingAction;
+            trackingInfo.ActionTrackingFlag |= ActionTrackingFlag.IsPing;
         }
 
         return trackingInfo;
@@ -594,7 +594,7 @@ public class DeviceActionFiringService(
 
         // A response without tracking info is treated like a management-server-tracked one. It
         // only produces a user notification if a user id is present, which requires tracking info.
-        if (response.ActionTrackingInfo == null || response.ActionTrackingInfo.ActionTrackingFlag.HasFlag(ActionTrackingFlag.ManagementServerTracking))
+        if (response.ActionTrackingInfo == null || response.ActionTrackingInfo.ActionTrackingFlag.HasFlag(ActionTrackingFlag.UserAction))
         {
             // For the auto-generated actions by the TE/MGS, not to store those responses on the history as they are not coming from a user
             if (response.ActionTrackingInfo?.UserId != null)
@@ -657,7 +657,7 @@ public class DeviceActionFiringService(
             LastConnectionCheckTime = now
         };
 
-        var hasPingFlag = trackingInfo != null && trackingInfo.ActionTrackingFlag.HasFlag(ActionTrackingFlag.Ping);
+        var hasPingFlag = trackingInfo != null && trackingInfo.ActionTrackingFlag.HasFlag(ActionTrackingFlag.IsPing);
         
         // LastSeenTime advances unless the failure is an invocation error, meaning the device
         // never received the action. Any reply that reached the device counts as seen.
@@ -756,14 +756,14 @@ public class DeviceActionFiringService(
         if (response.IsMetatransactionResponse)
             return;
 
-        if (response.ConnectionStatusEvent != ConnectionStatusEvent.Unknown)
+        if (response.ConnectionStatusEvent != ConnectionStatusEvent.None)
         {
             await UpdateDeviceConnectionStatusAsync(response, deviceId);
         }
 
         var trackingInfo = response.ActionTrackingInfo;
         // A response with no tracking info is treated as a fingerprinting response.
-        var fingerprintActionResponse = trackingInfo == null || ((int)trackingInfo.ActionTrackingFlag & (int)ActionTrackingFlag.FingerprintingAction) != 0;
+        var fingerprintActionResponse = trackingInfo == null || ((int)trackingInfo.ActionTrackingFlag & (int)ActionTrackingFlag.Fingerprint) != 0;
 
         if (!fingerprintActionResponse)
         {
@@ -1015,20 +1015,20 @@ public class DeviceActionFiringService(
         // For ping actions, the ping result overrides the event from the engine. Busy or
         // invalid-response errors mean the device is reachable but faulty; other failures mean
         // communication failed. This dereferences ActionTrackingInfo without a null check.
-        if (response.ActionTrackingInfo.ActionTrackingFlag.HasFlag(ActionTrackingFlag.IsPingAction))
+        if (response.ActionTrackingInfo.ActionTrackingFlag.HasFlag(ActionTrackingFlag.IsPing))
         {
             var now = DateTimeOffset.UtcNow;
             CacheManager.GetCacheManagerDevice().UpdateDeviceState(deviceId, syntheticDTO: new SyntheticDTO { LastConnectionCheckTime = now });
 
             if (response.Success)
             {
-                connectionStatus = ConnectionStatusEvent.DeviceCommunicationSucceeded;
+                connectionStatus = ConnectionStatusEvent.PingSuccess;
                 CacheManager.GetCacheManagerDevice().UpdateDeviceState(deviceId, syntheticDTO: new SyntheticDTO { LastSeenTime = now });
             }
             else if (response.ErrorCode == (uint)Code.DeviceBusy || response.ErrorCode == (uint)Code.DeviceInvalidResponse)
-                connectionStatus = ConnectionStatusEvent.DeviceError;
+                connectionStatus = ConnectionStatusEvent.ConnectedUnknown;
             else
-                connectionStatus = ConnectionStatusEvent.DeviceCommunicationFailed;
+                connectionStatus = ConnectionStatusEvent.PingFail;
         }
 
         await DeviceProtocolConnectionService.ProcessDeviceConnectionStatusUpdateAsync(deviceId, protocolInstance.ProtocolToProtocolAdapter.ProtocolId, protocolInstance.Id, connectionStatus);

@@ -69,7 +69,7 @@ internal class ActivityContext : IActivityContext
             {
                 CreatedAt = activityCachedContainer.CreatedAt,
                 ActivityId = ActivityId,
-                Type = ActivityInitiatorTypes.None,
+                Type = ActivityInitiatorTypes.Unknown,
                 Name = string.Empty
             };
 
@@ -79,10 +79,10 @@ internal class ActivityContext : IActivityContext
             {
                 CreatedAt = activityCachedContainer.CreatedAt,
                 Id = ActivityId,
-                Type = ActivityTypes.None,
+                Type = ActivityTypes.Unknown,
                 Name = string.Empty,
-                ProgressState = ActivityTrackingProgressState.Ongoing,
-                ResultState = ActivityTrackingResultState.Undefined,
+                ProgressState = ActivityTrackingProgressState.InProgress,
+                ResultState = ActivityTrackingResultState.Unknown,
                 StartTime = DateTimeOffset.UtcNow
             };
 
@@ -121,9 +121,9 @@ internal class ActivityContext : IActivityContext
                 Id = activityCachedContainer.NextId,
                 Name = string.Empty,
                 ActivityId = ActivityId,
-                Type = ActivityActionTypes.None,
-                ProgressState = ActivityTrackingProgressState.Ongoing,
-                ResultState = ActivityTrackingResultState.Undefined
+                Type = ActivityActionTypes.Unknown,
+                ProgressState = ActivityTrackingProgressState.InProgress,
+                ResultState = ActivityTrackingResultState.Unknown
             };
 
             activityActionBuilder?.Invoke(entity);
@@ -149,7 +149,7 @@ internal class ActivityContext : IActivityContext
                 CreatedAt = activityCachedContainer.CreatedAt,
                 Id = activityCachedContainer.NextId,
                 ActivityId = ActivityId,
-                Type = ActivityTargetTypes.None,
+                Type = ActivityTargetTypes.Unknown,
                 Name = string.Empty
             };
 
@@ -186,17 +186,17 @@ internal class ActivityContext : IActivityContext
                 ActivityId = ActivityId,
                 ActivityActionId = activityActionId,
                 ActivityTargetId = activityTargetId,
-                Type = ActivityExecutionTypes.None,
-                ProgressState = ActivityTrackingProgressState.Ongoing,
-                ResultState = ActivityTrackingResultState.Undefined,
+                Type = ActivityExecutionTypes.Unknown,
+                ProgressState = ActivityTrackingProgressState.InProgress,
+                ResultState = ActivityTrackingResultState.Unknown,
                 StartTime = DateTimeOffset.UtcNow
             };
 
             targetBuilder?.Invoke(entity);
 
             var packType = newTargetForAction ?
-                DbSynchronizerPackTypes.ExecutionWithNewTarget :
-                DbSynchronizerPackTypes.Execution;
+                DbSynchronizerPackTypes.ExecutionForActionNewTarget :
+                DbSynchronizerPackTypes.ExecutionForActionKnownTarget;
 
             dbSynchronizer.Add(new DbSynchronizerPack(packType, entity));
 
@@ -228,7 +228,7 @@ internal class ActivityContext : IActivityContext
                 ActivityTargetId = activityTargetId,
                 ActivityExecutionId = activityExecutionId,
                 Time = DateTimeOffset.UtcNow,
-                Type = ActivityArtefactTypes.None,
+                Type = ActivityArtefactTypes.Unknown,
                 Name = string.Empty
             };
             targetBuilder?.Invoke(entity);
@@ -340,8 +340,8 @@ internal class ActivityContext : IActivityContext
         try
         {
             var packType = newTargetForAction ?
-                DbSynchronizerPackTypes.ExecutionWithNewTargetState :
-                DbSynchronizerPackTypes.ExecutionState;
+                DbSynchronizerPackTypes.ExecutionStateForActionNewTarget :
+                DbSynchronizerPackTypes.ExecutionStateForActionKnownTarget;
 
             SetStateInternal(activityExecutionId, parentactivityActionId, parentActivityTargetId, packType, stateUpdateHandler);
         }

@@ -97,7 +97,7 @@ public class ActivityTrackingDbSynchronizer : IDisposable, IActivityTrackingDbSy
             if (channel!.Writer.TryWrite(pack))
             {
                 teleHub?.SyncItemQueued();
-                resourceMonitor?.ChangeResource(ResourceTypeIds.CachedItems, 1);
+                resourceMonitor?.ChangeResource(ResourceTypeIds.Cache, 1);
             }
             else
             {
@@ -114,7 +114,7 @@ public class ActivityTrackingDbSynchronizer : IDisposable, IActivityTrackingDbSy
     /// </summary>
     private void ChannelItemDroppedHandler(DbSynchronizerPack pack)
     {
-        resourceMonitor?.ChangeResource(ResourceTypeIds.CachedItems, -1);
+        resourceMonitor?.ChangeResource(ResourceTypeIds.Cache, -1);
         teleHub?.SyncItemDropped();
         teleHub?.CountFailures();
         throttledErrorLogger.TryReportError("Activity tracking synchronization queue is full");
@@ -231,7 +231,7 @@ public class ActivityTrackingDbSynchronizer : IDisposable, IActivityTrackingDbSy
             {
                 container.PageToInsert.Add(pack);
                 teleHub?.SyncItemDequeued();
-                resourceMonitor?.ChangeResource(ResourceTypeIds.CachedItems, -1);
+                resourceMonitor?.ChangeResource(ResourceTypeIds.Cache, -1);
 
                 // Pages are flushed once PageSize is reached, so one pass can write many pages
                 // while the channel keeps filling.
@@ -351,7 +351,7 @@ public class ActivityTrackingDbSynchronizer : IDisposable, IActivityTrackingDbSy
                         {
                             if (tracer != null)
                             {
-                                var onlyCompletedActivities = activities.Where(x => x.ProgressState == (short)ActivityTrackingProgressState.Stopped)
+                                var onlyCompletedActivities = activities.Where(x => x.ProgressState == (short)ActivityTrackingProgressState.Completed)
                                     .Select(x => x.ActivityId.ToString());
 
                                 if (onlyCompletedActivities.Any()) //to avoid extra metrics

@@ -53,17 +53,17 @@ public class ActivityTrackingTelemetryHub : TelemetryHub
         // The AsIs counters are moved up and down by paired calls and read as a current level.
         // Each increment needs its matching decrement, or the level drifts. The Increments
         // counters only accumulate.
-        dbSyncQueueLength = BuildSimpleCounterMetric("DbSyncQueueLength", MetricsTypes.AsIs);
-        dbSyncWaitTimeMs = BuildSimpleCounterMetric("DbSyncWaitTimeMs", MetricsTypes.Increments);
-        dbSyncTimeMs = BuildSimpleCounterMetric("DbSyncTimeMs", MetricsTypes.Increments);
-        dbSyncCount = BuildSimpleCounterMetric("DbSyncCount", MetricsTypes.Increments);
-        dbItemDropped = BuildSimpleCounterMetric("DbSyncItemDropped", MetricsTypes.Increments);
+        dbSyncQueueLength = BuildSimpleCounterMetric("DbSyncQueueLength", MetricsTypes.Gauge);
+        dbSyncWaitTimeMs = BuildSimpleCounterMetric("DbSyncWaitTimeMs", MetricsTypes.IncrementalCounter);
+        dbSyncTimeMs = BuildSimpleCounterMetric("DbSyncTimeMs", MetricsTypes.IncrementalCounter);
+        dbSyncCount = BuildSimpleCounterMetric("DbSyncCount", MetricsTypes.IncrementalCounter);
+        dbItemDropped = BuildSimpleCounterMetric("DbSyncItemDropped", MetricsTypes.IncrementalCounter);
 
-        failures = BuildSimpleCounterMetric("Failures", MetricsTypes.Increments);
+        failures = BuildSimpleCounterMetric("Failures", MetricsTypes.IncrementalCounter);
 
-        cachedActivities = BuildSimpleCounterMetric("CachedActivities", MetricsTypes.AsIs);
-        cachedRulesActivities = BuildSimpleCounterMetric("CachedRulesActivities", MetricsTypes.AsIs);
-        callbacsRulesActivities = BuildSimpleCounterMetric("CallbacksRulesActivities", MetricsTypes.AsIs);     
+        cachedActivities = BuildSimpleCounterMetric("CachedActivities", MetricsTypes.Gauge);
+        cachedRulesActivities = BuildSimpleCounterMetric("CachedRulesActivities", MetricsTypes.Gauge);
+        callbacsRulesActivities = BuildSimpleCounterMetric("CallbacksRulesActivities", MetricsTypes.Gauge);     
     }
 
 

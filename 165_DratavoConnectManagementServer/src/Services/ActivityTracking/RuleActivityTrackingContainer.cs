@@ -28,7 +28,7 @@ namespace Dratavo.Connect.ManagementServer.Services.ActivityTracking
         private bool properlyInitialized;
         private bool knownExceptionExists;
         private string knownExceptionMessage;
-        private ActivityTrackingResultCode knownResultCode = ActivityTrackingResultCode.ResultCodeNone;
+        private ActivityTrackingResultCode knownResultCode = ActivityTrackingResultCode.Unknown;
 
         private DateTimeOffset lastExecutionCompleteTime;
         private ITracingActivity activityTracing;
@@ -316,11 +316,11 @@ namespace Dratavo.Connect.ManagementServer.Services.ActivityTracking
                         // The first execution of an action on a device is flagged, so the context
                         // can count the device once per action.
                         newDeviceForThisAction = true;
-                        return ActivityTrackingResultState.NoResult;
+                        return ActivityTrackingResultState.Unknown;
                     },
                     (key, info) =>
                     {
-                        return ActivityTrackingResultState.NoResult;
+                        return ActivityTrackingResultState.Unknown;
                     });
 
                 // An execution that failed on start does not stamp a start time on the action.
@@ -343,9 +343,9 @@ namespace Dratavo.Connect.ManagementServer.Services.ActivityTracking
                 return context.AddExecution(actionTrackingId, deviceTrackingId, newDeviceForThisAction, e =>
                 {
                     e.Name = executionName;
-                    e.Type = ActivityExecutionTypes.Send;
+                    e.Type = ActivityExecutionTypes.DeviceAction;
                     e.ExternalIdText = executionName;
-                    e.ExternalType = ExternalObjectTypes.RuleSchedule;
+                    e.ExternalType = ExternalObjectTypes.Rule;
                 });
             }
         }
@@ -366,7 +366,7 @@ namespace Dratavo.Connect.ManagementServer.Services.ActivityTracking
                 bool newDeviceForThisAction = false;
                 // A ResultCodeNone never replaces a stored code, and among non-empty codes the
                 // last completed execution wins.
-                if (resultCode != ActivityTrackingResultCode.ResultCodeNone)
+                if (resultCode != ActivityTrackingResultCode.Unknown)
                 {
                     //It could be just any value for now because attempts to fix this ended with more complex logic. We can improve it any time later if problems observed.
                     knownResultCode = resultCode;
@@ -479,13 +479,13 @@ namespace Dratavo.Connect.ManagementServer.Services.ActivityTracking
                 report.Properties.Add("PerDeviceResults_Skipped_Count",
                     actionPerDeviceResults.Where(x => x.Value.ResultState == ActivityTrackingResultState.Skipped).Count());
                 report.Properties.Add("PerDeviceResults_Succeeded_Ids", string.Join(", ",
-                    actionPerDeviceResults.Where(x => x.Value.ResultState == ActivityTrackingResultState.Success).Take(10).Select(x => $"{x.Key.ActionTrackingId}:{x.Key.DeviceTrackingId}")));
+                    actionPerDeviceResults.Where(x => x.Value.ResultState == ActivityTrackingResultState.Succeeded).Take(10).Select(x => $"{x.Key.ActionTrackingId}:{x.Key.DeviceTrackingId}")));
                 report.Properties.Add("PerDeviceResults_Succeeded_Count",
-                    actionPerDeviceResults.Where(x => x.Value.ResultState == ActivityTrackingResultState.Success).Count());
+                    actionPerDeviceResults.Where(x => x.Value.ResultState == ActivityTrackingResultState.Succeeded).Count());
                 report.Properties.Add("PerDeviceResults_Unknown_Ids", string.Join(", ",
-                    actionPerDeviceResults.Where(x => x.Value.ResultState == ActivityTrackingResultState.NoResult).Take(10).Select(x => $"{x.Key.ActionTrackingId}:{x.Key.DeviceTrackingId}")));
+                    actionPerDeviceResults.Where(x => x.Value.ResultState == ActivityTrackingResultState.Unknown).Take(10).Select(x => $"{x.Key.ActionTrackingId}:{x.Key.DeviceTrackingId}")));
                 report.Properties.Add("PerDeviceResults_Unknown_Count",
-                    actionPerDeviceResults.Where(x => x.Value.ResultState == ActivityTrackingResultState.NoResult).Count());
+                    actionPerDeviceResults.Where(x => x.Value.ResultState == ActivityTrackingResultState.Unknown).Count());
             }                       
             return report;
         }

@@ -103,7 +103,7 @@ namespace Dratavo.Connect.ManagementServer.Services.ActivityTracking
             var deviceTracker = GetDeviceTracker(trackingContainer, deviceId);
 
             CompleteExecutionInternal(trackingContainer, actionTrackingId, deviceTracker.Id, executionId,
-                actionPerTargetState, executionResultState, executionResultDescription, ActivityTrackingResultCode.NotSpecified, failedOnStart);
+                actionPerTargetState, executionResultState, executionResultDescription, ActivityTrackingResultCode.Unknown, failedOnStart);
         }
 
         /// <summary>
@@ -115,7 +115,7 @@ namespace Dratavo.Connect.ManagementServer.Services.ActivityTracking
             var trackingContainer = GetActivityTrackingContainer(context.ActivityId);
 
             var deviceTracker = GetDeviceTracker(trackingContainer, deviceId);
-            return EmulateExecutionInternal(trackingContainer, executionName, actionTrackingId, deviceTracker.Id, actionPerTargetState, executionResultState, executionResultDescription, ActivityTrackingResultCode.NotSpecified, failedOnStart);
+            return EmulateExecutionInternal(trackingContainer, executionName, actionTrackingId, deviceTracker.Id, actionPerTargetState, executionResultState, executionResultDescription, ActivityTrackingResultCode.Unknown, failedOnStart);
         }
 
         public void CompleteActivity(IActivityContext context, bool exceptionHappened, string exceptionMessage, ActivityTrackingResultState? resultState = null)
@@ -150,10 +150,10 @@ namespace Dratavo.Connect.ManagementServer.Services.ActivityTracking
             // Link device to action to be aligned with conventional rule actions
             LinkDeviceToActionIfRequiredInternal(context, trackingContainer, trackingAction.Id, trackingDevice.Id);
 
-            var finishState = responseResult ? ActivityTrackingResultState.Success : ActivityTrackingResultState.Failed;
+            var finishState = responseResult ? ActivityTrackingResultState.Succeeded : ActivityTrackingResultState.Failed;
 
             EmulateExecutionInternal(trackingContainer, triggerActionName, trackingAction.Id, trackingDevice.Id, finishState, finishState, responseInfoMessage,
-                ActivityTrackingResultCode.NotSpecified, false);
+                ActivityTrackingResultCode.Unknown, false);
         }
 
         public DiagnosticReport GetDiagnosticReport()
@@ -232,12 +232,12 @@ namespace Dratavo.Connect.ManagementServer.Services.ActivityTracking
             {
                 // Fill initiator
                 initiator.Name = initiatorName;
-                initiator.Type = ActivityInitiatorTypes.Rule;
+                initiator.Type = ActivityInitiatorTypes.ActionWorkflowService;
             },
             activity =>
             {
                 activity.Name = ruleName;
-                activity.Type = ActivityTypes.RuleEvaluation;
+                activity.Type = ActivityTypes.Rule;
                 activity.Aggregatable = aggregationKey != null;
                 activity.ExternalId = ruleId;
                 activity.ExternalType = ExternalObjectTypes.Rule;
@@ -359,7 +359,7 @@ namespace Dratavo.Connect.ManagementServer.Services.ActivityTracking
                                 // never linked to this action adds nothing, so per-action counts
                                 // can sum to fewer than the device count.
                                 executedActionsCount++;
-                                if (resultInfo.ResultState != ActivityTrackingResultState.Success)
+                                if (resultInfo.ResultState != ActivityTrackingResultState.Succeeded)
                                 {
                                     if (resultInfo.ResultState == ActivityTrackingResultState.Skipped)
                                     {
@@ -380,7 +380,7 @@ namespace Dratavo.Connect.ManagementServer.Services.ActivityTracking
                         // included: 5 results with 1 failed and 1 skipped give 3 succeeded.
                         succeededDevicesPerAction = executedActionsCount - (failedDevicesPerAction + skippedDevicesPerAction); 
 
-                        var actionResultState = failedDevicesPerAction > 0 ? ActivityTrackingResultState.Failed : ActivityTrackingResultState.Success;
+                        var actionResultState = failedDevicesPerAction > 0 ? ActivityTrackingResultState.Failed : ActivityTrackingResultState.Succeeded;
 
                         context.CompleteActivityAction(action.Id,
                             state =>
@@ -419,7 +419,7 @@ namespace Dratavo.Connect.ManagementServer.Services.ActivityTracking
                 // otherwise any failed device fails the whole rule.
                 activityResultState = exceptionHappened ? resultState ?? ActivityTrackingResultState.Failed
                                       : failedDevicesPerRule > 0 ? ActivityTrackingResultState.Failed
-                                      : ActivityTrackingResultState.Success;
+                                      : ActivityTrackingResultState.Succeeded;
                 if (exceptionHappened)
                 {
                     activityResultStateDescription = exceptionMessage;
@@ -505,7 +505,7 @@ namespace Dratavo.Connect.ManagementServer.Services.ActivityTracking
                 {
                     var action = context.AddAction(action =>
                     {
-                        action.Type = ActivityActionTypes.Execute;
+                        action.Type = ActivityActionTypes.Action;
                         action.Name = actionName;
                         action.ExternalType = ExternalObjectTypes.Action;
                         action.ExternalIdText = actionName;
@@ -531,7 +531,7 @@ namespace Dratavo.Connect.ManagementServer.Services.ActivityTracking
             {
                 // New per device action - add it!
                 newDeviceForThisAction = true;
-                return ActivityTrackingResultState.Unspecified;
+                return ActivityTrackingResultState.Unknown;
             }, (key, info) =>
             {
                 // Already processed pair action=device - nothing to do
@@ -652,7 +652,7 @@ namespace Dratavo.Connect.ManagementServer.Services.ActivityTracking
                     // No devices. Create fake device
                     var fakeDevice = trackingContainer.Context.AddTarget(target =>
                     {
-                        target.Type = ActivityTargetTypes.None;
+                        target.Type = ActivityTargetTypes.Unknown;
                         target.Name = FakeDeviceName;
                     });
                     trackingContainer.AddDevice(-1, fakeDevice);
@@ -665,7 +665,7 @@ namespace Dratavo.Connect.ManagementServer.Services.ActivityTracking
                 foreach (var deviceId in deviceIds)
                 {
                     EmulateExecutionInternal(trackingContainer, InitializationActionName, action.Id, deviceId, ActivityTrackingResultState.Failed,
-                        ActivityTrackingResultState.Failed, executionResultDescription, ActivityTrackingResultCode.NotSpecified, true);
+                        ActivityTrackingResultState.Failed, executionResultDescription, ActivityTrackingResultCode.Unknown, true);
                 }
             }
         }
@@ -673,7 +673,7 @@ namespace Dratavo.Connect.ManagementServer.Services.ActivityTracking
         private void ProcessLostDevicesInternal(RuleActivityTrackingContainer trackingContainer, string executionResultDescription)
         {
             var lostTargetIdsCopy = trackingContainer.LostDevicesTargetIdsThreadNotSafe();
-            TrackActivityAsFailedInternal(trackingContainer, lostTargetIdsCopy, executionResultDescription, ActivityTrackingResultCode.NotSpecified);
+            TrackActivityAsFailedInternal(trackingContainer, lostTargetIdsCopy, executionResultDescription, ActivityTrackingResultCode.Unknown);
         }
 
         private void TrackActivityAsFailedInternal(RuleActivityTrackingContainer trackingContainer, IEnumerable<int> devicesTrackingIds, string executionResultDescription, ActivityTrackingResultCode resultCode)

@@ -53,7 +53,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Canvases
             if (SecurityDatabaseService.GetUserById(databaseContext, userId) is null)
             {
                 Log.Error("Invalid user Id specified");
-                throw new InvalidArgumentException(ErrorCode.InvalidUser, "createdByUserId", "Invalid user specified");
+                throw new InvalidArgumentException(ErrorCode.CanvasInvalidUser, "createdByUserId", "Invalid user specified");
             }
 
             ValidateCanvasVisualBoard(canvasView, out var deviceTypeName);
@@ -124,7 +124,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Canvases
             if (DeviceTypesInMemoryService.FindById(deviceTypeId, false) is null)
             {
                 Log.Error("Invalid device type id");
-                throw new EntityNotFoundException(ErrorCode.InvalidDeviceTypeId, "deviceTypeId", "Invalid device type id");
+                throw new EntityNotFoundException(ErrorCode.NotFoundDeviceType, "deviceTypeId", "Invalid device type id");
             }
 
             var canvas = CanvasDatabaseService.GetCanvasByDeviceTypeId(databaseContext, deviceTypeId);
@@ -214,7 +214,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Canvases
                 return false;
             }
 
-            var dbCanvasIds = await CanvasDatabaseService.GetAllCanvasUniqueIdsAsync(dbContext, CanvasUserEnum.System).ConfigureAwait(false);
+            var dbCanvasIds = await CanvasDatabaseService.GetAllCanvasUniqueIdsAsync(dbContext, CanvasUserEnum.SystemDefined).ConfigureAwait(false);
             var predefinedCanvasIds = predefinedCanvasList.Select(x => x.UniqueId);
             // System canvases in the database whose unique id no file still supplies are removed
             // here, before the add or update below. Files skipped in parsing (no name, no unique
@@ -261,7 +261,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Canvases
 
             if (canvasJsonBlob is null)
             {
-                throw new InvalidArgumentException(ErrorCode.InvalidCanvasJsonBlob, "canvasJsonBlob");
+                throw new InvalidArgumentException(ErrorCode.CanvasInvalidJsonBlob, "canvasJsonBlob");
             }
 
             // The user is checked only after the blob has parsed, so a bad file is reported before
@@ -269,7 +269,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Canvases
             if (SecurityDatabaseService.GetUserById(databaseContext, userId) is null)
             {
                 Log.Error("Invalid user Id specified");
-                throw new InvalidArgumentException(ErrorCode.InvalidUser, "createdByUserId", "Invalid user specified");
+                throw new InvalidArgumentException(ErrorCode.CanvasInvalidUser, "createdByUserId", "Invalid user specified");
             }
 
             canvasView.CreatedByUserId = userId;
@@ -296,7 +296,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Canvases
             // query.
             if (!Guid.TryParse(contentId, out _))
             {
-                throw new InvalidArgumentException(ErrorCode.InvalidContentId, nameof(contentId));
+                throw new InvalidArgumentException(ErrorCode.CanvasInvalidContentId, nameof(contentId));
             }
 
             var canvases = await CanvasDatabaseService.GetCanvasesUsingImageAsync(databaseContext, contentId).ConfigureAwait(false);
@@ -387,7 +387,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Canvases
             if (canvas is null)
             {
                 Log.Error("Invalid canvas Id specified");
-                throw new EntityNotFoundException(ErrorCode.InvalidCanvasId, "canvas", "Invalid canvas Id specified");
+                throw new EntityNotFoundException(ErrorCode.CanvasNotFound, "canvas", "Invalid canvas Id specified");
             }
 
             // A type mismatch is reported as not found, so a canvas cannot be read, changed or
@@ -395,7 +395,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Canvases
             if (canvasType.HasValue && canvas.CanvasType != canvasType)
             {
                 Log.Error("Canvas type specified is different from target type");
-                throw new EntityNotFoundException(ErrorCode.CanvasTypesDontMatch, canvasId);
+                throw new EntityNotFoundException(ErrorCode.CanvasNotOfRequestedType, canvasId);
             }
 
             return canvas;
@@ -406,13 +406,13 @@ namespace Dratavo.Connect.ManagementServer.Services.Canvases
             if (canvasView is null)
             {
                 Log.Error("Canvas view is null");
-                throw new InvalidArgumentException(ErrorCode.InvalidCanvasView, "canvasView", "Canvas view is null");
+                throw new InvalidArgumentException(ErrorCode.CanvasViewNull, "canvasView", "Canvas view is null");
             }
 
             if (string.IsNullOrWhiteSpace(canvasView.Name))
             {
                 Log.Error("Canvas name is null");
-                throw new InvalidArgumentException(ErrorCode.InvalidName, "name", "Canvas name is null");
+                throw new InvalidArgumentException(ErrorCode.CanvasNameNull, "name", "Canvas name is null");
             }
         }
 
@@ -422,7 +422,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Canvases
 
             // Only Visualboards are bound to a device type. Other types skip the check, and their
             // audit entry carries a null type name.
-            if (canvasView.CanvasType != CanvasType.Visualboard)
+            if (canvasView.CanvasType != CanvasType.VisualBoard)
             {
                 deviceTypeName = null;
                 return;
@@ -432,7 +432,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Canvases
             if (deviceType is null)
             {
                 Log.Error("Invalid device type Id specified");
-                throw new InvalidArgumentException(ErrorCode.InvalidDeviceType, "deviceTypeId", "Invalid device type specified");
+                throw new InvalidArgumentException(ErrorCode.CanvasInvalidDeviceType, "deviceTypeId", "Invalid device type specified");
             }
 
             deviceTypeName = deviceType.Name;
@@ -467,7 +467,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Canvases
                 if (missingIds.Any())
                 {
                     Log.Error("Selected devices groups not found");
-                    throw new InvalidArgumentException(ErrorCode.DevicesGroupsNotFound, "groups", "Selected devices groups not found: " + missingIds.ToCommaSeparated());
+                    throw new InvalidArgumentException(ErrorCode.CanvasInvalidGroups, "groups", "Selected devices groups not found: " + missingIds.ToCommaSeparated());
                 }
             }
         }

@@ -98,12 +98,12 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             if(certificateTemplate is null)
             {
                 Log.Error("Certificate template is null");
-                throw new InvalidArgumentException(ErrorCode.NULL_OBJECT_REFERENCE, nameof(certificateTemplate));
+                throw new InvalidArgumentException(ErrorCode.NullCertificateTemplate, nameof(certificateTemplate));
             }
             if(macrosResolver is null)
             {
                 Log.Error("MacrosResolver parameter is null");
-                throw new InvalidArgumentException(ErrorCode.MACROS_RESOLVER_ERROR, nameof(macrosResolver));
+                throw new InvalidArgumentException(ErrorCode.InvalidMacroParameter, nameof(macrosResolver));
             }
 
             // SCEP needs both the UseScep flag and a SCEP configuration. If either is missing, the
@@ -120,7 +120,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                 if(subject.IndexOf('%') >= 0)
                 {
                     Log.Error("Subject parameter is invalid");
-                    throw new InvalidArgumentException(ErrorCode.CERT_SUBSTITUTION, "Cannot resolve all device/user references in the subject line.");
+                    throw new InvalidArgumentException(ErrorCode.InvalidMacroParameter, "Cannot resolve all device/user references in the subject line.");
                 }
 
                 var challenge = GetScepPasswordChallenge();
@@ -153,7 +153,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                 if(certificateRequest == null)
                 {
                     Log.Error("Failed to create CertEnroll request object");
-                    throw new InvalidArgumentException(ErrorCode.COMOBJECT_CREATION_FAILED, "Cannot resolve all device/user references in the subject line.");
+                    throw new InvalidArgumentException(ErrorCode.CertificateEnrollmentRequestCreateionailed, "Cannot resolve all device/user references in the subject line.");
                 }
 
                 var address = GetCertAuthorityAddress(AdcsConfiguration);
@@ -179,7 +179,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                                     certificateRequest.GetErrorMessageText(certificateRequest.GetLastStatus(), 0), disposition);
                                 Log.Error(dispositionMessage);
 
-                                throw new InvalidArgumentException(ErrorCode.CERT_REQUEST_DENIED,
+                                throw new InvalidArgumentException(ErrorCode.CertificateDenied,
                                     "Certificate request denied");
                             }
 
@@ -190,7 +190,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                         // treated as declined.
                         default:
                             Log.Error("Certificate request has been declined");
-                            throw new InvalidArgumentException(ErrorCode.CERT_REQUEST_DECLINED, "Certificate request denied");
+                            throw new InvalidArgumentException(ErrorCode.CertificateDeclined, "Certificate request denied");
                     }
 
                     // The id from the accepted submission is used to fetch the issued certificate
@@ -201,7 +201,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             }
 
             // This is reached when neither a usable SCEP nor a PKI configuration exists.
-            throw new InvalidArgumentException(ErrorCode.CERT_TEMPLATE_INVALID, "ADCS CA template is invalid. It does not support PKI or SCEP");
+            throw new InvalidArgumentException(ErrorCode.InvalidADCSTemplate, "ADCS CA template is invalid. It does not support PKI or SCEP");
         }
 
         public void RevokeCertificate(string target)
@@ -267,7 +267,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             if(ScepConfiguration == null)
             {
                 Log.Error("SCEP configuration was not specified");
-                throw new InvalidArgumentException(ErrorCode.INVALID_ARGUMENT, "SCEP configuration is null");
+                throw new InvalidArgumentException(ErrorCode.ScepConfigurationNull, "SCEP configuration is null");
             }
             // A static challenge is returned without any HTTP request and without capturing the
             // thumbprint.
@@ -305,13 +305,13 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             if (content.Contains("You do not have sufficient permission to enroll with SCEP."))
             {
                 Log.Error(content);
-                throw new UnauthorizedAccessException(ErrorCode.SCEP_INSUFFICIENT_PERMISSION);
+                throw new UnauthorizedAccessException(ErrorCode.InsufficientPermission);
             }
 
             if (content.Contains("The password cache is full."))
             {
                 Log.Error(content);
-                throw new FailedOperationException(ErrorCode.ACCOUNT_NOT_FOUND, "The password cache is full.");
+                throw new FailedOperationException(ErrorCode.CacheFull, "The password cache is full.");
             }
 
             // The CA thumbprint is parsed only the first time it appears. After that it stays
@@ -369,7 +369,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
         }
 
         private static string GetCertAuthorityAddress(AdcsTemplate authorityConfiguration)
-            => authorityConfiguration.AdcsPkiTemplate!.Protocol == AdcsProtocol.Dcom ?
+            => authorityConfiguration.AdcsPkiTemplate!.Protocol == AdcsProtocol.DCOM ?
                 authorityConfiguration.AdcsPkiTemplate.ServerHostName :
                 (Convert.ToString(authorityConfiguration.AdcsPkiTemplate.EnrollmentUrl, CultureInfo.InvariantCulture)?.Replace(" ", "%20"));
 
@@ -379,8 +379,8 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
 
             // Credentials are set only for non-DCOM protocols and only under this authentication
             // type.
-            if(AdcsConfiguration.AdcsPkiTemplate!.Protocol != AdcsProtocol.Dcom
-                && AdcsConfiguration.AdcsPkiTemplate!.AdcsAuthenticationType == AdcsAuthenticationType.Anonymous)
+            if(AdcsConfiguration.AdcsPkiTemplate!.Protocol != AdcsProtocol.DCOM
+                && AdcsConfiguration.AdcsPkiTemplate!.AdcsAuthenticationType == AdcsAuthenticationType.None)
             {
                 // Set the user info in the request (username and password)
                 certificateRequest.SetCredential(

@@ -105,13 +105,13 @@ public class AdcsCertificationAuthorityManagerProxy : ICertificationAuthorityMan
         if (certificateTemplate == null)
         {
             Log.Error("Certificate template is null");
-            throw new InvalidArgumentException(ErrorCode.InvalidCertificateTemplate, nameof(certificateTemplate));
+            throw new InvalidArgumentException(ErrorCode.NullCertificateTemplate, nameof(certificateTemplate));
         }
 
         if (macrosResolver == null)
         {
             Log.Error("MacrosResolver parameter is null");
-            throw new InvalidArgumentException(ErrorCode.InvalidMacroResolver, nameof(macrosResolver));
+            throw new InvalidArgumentException(ErrorCode.InvalidMacroParameter, nameof(macrosResolver));
         }
 
         // Resolution runs before any remote call, so an unresolvable subject fails locally without
@@ -132,7 +132,7 @@ public class AdcsCertificationAuthorityManagerProxy : ICertificationAuthorityMan
         if (subjectLine.Contains('%'))
         {
             Log.Error("Subject parameter is invalid");
-            throw new InvalidArgumentException(ErrorCode.InvalidCertificateSubject,
+            throw new InvalidArgumentException(ErrorCode.InvalidSubjectName,
                 "Cannot resolve all device/user references in the subject line.");
         }
 
@@ -311,9 +311,9 @@ public static class AdcsProxyModelHelper
         
         return type switch
         {
-            Dratavo.Connect.ManagementServer.DataStructures.CertificateEntities.AdcsAuthenticationType.Integrated => AdcsAuthenticationType.Integrated,
+            Dratavo.Connect.ManagementServer.DataStructures.CertificateEntities.AdcsAuthenticationType.Kerberos => AdcsAuthenticationType.Kerberos,
             Dratavo.Connect.ManagementServer.DataStructures.CertificateEntities.AdcsAuthenticationType.None => AdcsAuthenticationType.None,
-            Dratavo.Connect.ManagementServer.DataStructures.CertificateEntities.AdcsAuthenticationType.UserName => AdcsAuthenticationType.UserName,
+            Dratavo.Connect.ManagementServer.DataStructures.CertificateEntities.AdcsAuthenticationType.UserNamePassword => AdcsAuthenticationType.UserNamePassword,
             _ => default
         };
     }

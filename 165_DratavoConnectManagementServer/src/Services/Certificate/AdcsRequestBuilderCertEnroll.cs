@@ -100,8 +100,8 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                         store.Add(EnrollmentAgentCertificate);
                         signerCertificate.Initialize(
                             false,
-                            X509PrivateKeyVerify.VerifyAllowUI,
-                            EncodingType.XCN_CRYPT_STRING_BASE64,
+                            X509PrivateKeyVerify.VerifyAllowUi,
+                            EncodingType.XcnCryptStringBase64,
                             Convert.ToBase64String(EnrollmentAgentCertificate.GetRawCertData()));
 
                         cmcRequest.SignerCertificate = signerCertificate;
@@ -120,7 +120,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                             signerCertificate.Initialize(
                                 true,
                                 X509PrivateKeyVerify.VerifySilent,
-                                EncodingType.XCN_CRYPT_STRING_HEXRAW,
+                                EncodingType.XcnCryptStringHexraw,
                                 EnrollmentAgentCertificate.Thumbprint);
 
                             cmcRequest.SignerCertificate = signerCertificate;
@@ -181,7 +181,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                 case CertificateUsage.Encryption:
                     flags = X509KeyUsageFlags.DataEncipherment;
                     break;
-                case CertificateUsage.Signature:
+                case CertificateUsage.Signing:
                     flags |= X509KeyUsageFlags.DigitalSignature;
                     break;
                 case CertificateUsage.Both:
@@ -231,7 +231,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                 var objectDn = ComObjectFactory.CreateComObject(ComGuids.X500DistinguishedNameGuid);
                 objectDn.Encode(
                     await macrosResolver.ResolveAsync(certificateTemplate.SubjectName, cancellationToken),
-                    X500NameFlags.XCN_CERT_NAME_STR_NONE);
+                    X500NameFlags.XcnCertNameStrNone);
                 pkcsRequest.Subject = objectDn;
 
                 return pkcsRequest;

@@ -72,7 +72,7 @@ public class CATemplateService(
         {
             Log.Error("CA Template Id {CaTemplateId} does not exist in db and cannot be updated", caTemplateId);
             // An unknown id stops the update here, before any validation or secret handling runs.
-            throw new EntityNotFoundException(ErrorCode.CaTemplateDoesNotExist, caTemplateId);
+            throw new EntityNotFoundException(ErrorCode.CATemplateNotFound, caTemplateId);
         }
 
         // Passing the existing template makes the builders treat this as an update, so CreatedBy
@@ -98,7 +98,7 @@ public class CATemplateService(
         if (existingCaTemplate == null)
         {
             Log.Error("CA Template Id {CaTemplateId} does not exist in db and connection cannot be tested", caTemplateId);
-            throw new EntityNotFoundException(ErrorCode.CaTemplateDoesNotExist, caTemplateId);
+            throw new EntityNotFoundException(ErrorCode.CATemplateNotFound, caTemplateId);
         }
 
         // If no certificate management service is available, the test counts as failed instead of
@@ -178,7 +178,7 @@ public class CATemplateService(
         // is handed to the connection test.
         switch (caTemplateView.AuthorityType)
         {
-            case CAType.GenericScep:
+            case CAType.Generic_SCEP:
                 {
                     //need to deserialize the object in appropriate views
                     //from the view, We need to transform it to Database models because webview are used for translating 
@@ -194,7 +194,7 @@ public class CATemplateService(
                     break;
                 }
 
-            case CAType.AdcsPki:
+            case CAType.ADCS:
                 {
                     var adcsPkiTemplateView = JsonSerializer.Deserialize<AdcsTemplateView>(certificateAuthorityTemplateView);
                     // The stored enrollment password is not available here, so the enrollment
@@ -225,7 +225,7 @@ public class CATemplateService(
                     break;
                 }
 
-            case CAType.EjbcaPki:
+            case CAType.EJBCA:
                 {
                     //need to deserialize the object in appropriate views
                     //from the view, We need to transform it to Database models because webview are used for translating 
@@ -262,21 +262,21 @@ public class CATemplateService(
         if (caTemplateView == null)
         {
             Log.Error("CA template view is null");
-            throw new InvalidArgumentException(ErrorCode.CaTemplateViewInvalid, nameof(caTemplateView));
+            throw new InvalidArgumentException(ErrorCode.CATemplateViewNull, nameof(caTemplateView));
         }
 
         if (string.IsNullOrWhiteSpace(caTemplateView.Name))
         {
             Log.Error("Certificate authority template name is null");
-            throw new InvalidArgumentException(ErrorCode.CaTemplateJsonNameMissing, nameof(caTemplateView.Name));
+            throw new InvalidArgumentException(ErrorCode.CATemplateNameNull, nameof(caTemplateView.Name));
         }
 
         // This whitelist guarantees that one switch case below always runs, so caTemplate is never
         // returned null for a valid type.
-        if (caTemplateView.AuthorityType != CAType.GenericScep && caTemplateView.AuthorityType != CAType.AdcsPki && caTemplateView.AuthorityType != CAType.EjbcaPki)
+        if (caTemplateView.AuthorityType != CAType.Generic_SCEP && caTemplateView.AuthorityType != CAType.ADCS && caTemplateView.AuthorityType != CAType.EJBCA)
         {
             Log.Error("Certificate authority type is invalid");
-            throw new InvalidArgumentException(ErrorCode.CaTemplateJsonAuthorityTypeInvalid, nameof(caTemplateView.AuthorityType));
+            throw new InvalidArgumentException(ErrorCode.CAAuthorityTypeInvalid, nameof(caTemplateView.AuthorityType));
         }
 
         // The cloud link check runs after the type check, so the authority type passed to
@@ -286,19 +286,19 @@ public class CATemplateService(
         //validate template views and create corresponding template objects
         switch (caTemplateView.AuthorityType)
         {
-            case CAType.GenericScep:
+            case CAType.Generic_SCEP:
                 {
                     caTemplate = ValidateGenericSCEPTemplate(caTemplateView, userId, existingCertificateAuthorityTemplate);
                     break;
                 }
 
-            case CAType.AdcsPki:
+            case CAType.ADCS:
                 {
                     caTemplate = ValidateAdcsTemplate(caTemplateView, userId, existingCertificateAuthorityTemplate);
                     break;
                 }
 
-            case CAType.EjbcaPki:
+            case CAType.EJBCA:
                 {
                     caTemplate = ValidateEjbcaTemplate(caTemplateView, userId, existingCertificateAuthorityTemplate);
                     break;
@@ -322,7 +322,7 @@ public class CATemplateService(
             }
             else
             {
-                throw new InvalidArgumentException(ErrorCode.CaTemplateCloudLinkNotSupportedForTemplateType, nameof(caTemplateView.CloudLinkAgentId));
+                throw new InvalidArgumentException(ErrorCode.CATemplateNotSupportCloudLink, nameof(caTemplateView.CloudLinkAgentId));
             }
         }
     }
@@ -342,13 +342,13 @@ public class CATemplateService(
         if (string.IsNullOrWhiteSpace(scepHttpTemplateView.ServiceUrl))
         {
             Log.Error("{AuthorityType} template json service url is missing", caTemplateView.AuthorityType);
-            throw new InvalidArgumentException(ErrorCode.CaTemplateJsonServiceUrlMissing, nameof(scepHttpTemplateView.ServiceUrl));
+            throw new InvalidArgumentException(ErrorCode.ServiceUrlNull, nameof(scepHttpTemplateView.ServiceUrl));
         }
 
         if (!Uri.TryCreate(scepHttpTemplateView.ServiceUrl, UriKind.Absolute, out _))
         {
             Log.Error("{AuthorityType} template json service url is invalid", caTemplateView.AuthorityType);
-            throw new InvalidArgumentException(ErrorCode.CaTemplateJsonServiceUrlInvalid, nameof(scepHttpTemplateView.ServiceUrl));
+            throw new InvalidArgumentException(ErrorCode.InvalidServiceUrl, nameof(scepHttpTemplateView.ServiceUrl));
         }
 
         // The stored challenge key is only read on update and only when stored JSON exists. On
@@ -363,25 +363,25 @@ public class CATemplateService(
         if (scepHttpTemplateView.UseStaticChallenge && string.IsNullOrWhiteSpace(staticChallengeKey))
         {
             Log.Error("{AuthorityType} template json static challenge key is missing and static challenge is enabled", caTemplateView.AuthorityType);
-            throw new InvalidArgumentException(ErrorCode.CaTemplateJsonStaticChallengeKeyMissing, nameof(scepHttpTemplateView.StaticChallengeKey));
+            throw new InvalidArgumentException(ErrorCode.StaticChallengeKeyNull, nameof(scepHttpTemplateView.StaticChallengeKey));
         }
 
         if (string.IsNullOrWhiteSpace(scepHttpTemplateView.Thumbprint))
         {
             Log.Error("{AuthorityType} template json thumbprint is missing", caTemplateView.AuthorityType);
-            throw new InvalidArgumentException(ErrorCode.CaTemplateJsonThumbprintMissing, nameof(scepHttpTemplateView.Thumbprint));
+            throw new InvalidArgumentException(ErrorCode.ThumbprintNull, nameof(scepHttpTemplateView.Thumbprint));
         }
 
         if (scepHttpTemplateView.RetryAttempts < 0 || scepHttpTemplateView.RetryAttempts > MaxRetryAttempts)
         {
             Log.Error("{AuthorityType} template json invalid retry attempts", caTemplateView.AuthorityType);
-            throw new InvalidArgumentException(ErrorCode.CaTemplateJsonRetryAttemptsInvalid, nameof(scepHttpTemplateView.RetryAttempts));
+            throw new InvalidArgumentException(ErrorCode.InvalidRetryAttempts, nameof(scepHttpTemplateView.RetryAttempts));
         }
 
         if (scepHttpTemplateView.RetryDelayInSeconds < 0 || scepHttpTemplateView.RetryDelayInSeconds > MaxRetryDelay)
         {
             Log.Error("{AuthorityType} template json invalid retry delay in seconds", caTemplateView.AuthorityType);
-            throw new InvalidArgumentException(ErrorCode.CaTemplateJsonRetryDelayInSecondsInvalid,
+            throw new InvalidArgumentException(ErrorCode.InvalidRetryDelay,
                 nameof(scepHttpTemplateView.RetryDelayInSeconds));
         }
 
@@ -391,7 +391,7 @@ public class CATemplateService(
         if (genericScepTemplate == null)
         {
             Log.Error("{AuthorityType}  certificate template is invalid", caTemplateView.AuthorityType);
-            throw new InvalidArgumentException(ErrorCode.CaTemplateJsonInvalid, nameof(genericScepTemplate));
+            throw new InvalidArgumentException(ErrorCode.InvalidCATemplate, nameof(genericScepTemplate));
         }
 
         genericScepHttpTemplateView = JsonSerializer.Serialize(genericScepTemplate);
@@ -427,12 +427,12 @@ public class CATemplateService(
         // Username and password are only optional for SCEP with a static challenge, or for
         // Negotiate authentication. For example, UseScep with UseStaticChallenge set and no
         // username passes the check below.
-        var isDefaultAdcsProtocolUsed = (adcsPkiTemplateView.UseScep && (adcsPkiTemplateView.AdcsScepTemplateView?.UseStaticChallenge ?? false)) || adcsPkiTemplateView.AdcsPkiTemplateView?.AdcsAuthenticationType == AdcsAuthenticationType.Negotiate;
+        var isDefaultAdcsProtocolUsed = (adcsPkiTemplateView.UseScep && (adcsPkiTemplateView.AdcsScepTemplateView?.UseStaticChallenge ?? false)) || adcsPkiTemplateView.AdcsPkiTemplateView?.AdcsAuthenticationType == AdcsAuthenticationType.Kerberos;
 
         if (string.IsNullOrWhiteSpace(adcsPkiTemplateView.Username) && !isDefaultAdcsProtocolUsed)
         {
             Log.Error("{AuthorityType} template json username is missing", caTemplateView.AuthorityType);
-            throw new InvalidArgumentException(ErrorCode.CaTemplateJsonUsernameMissing, nameof(adcsPkiTemplateView.Username));
+            throw new InvalidArgumentException(ErrorCode.UsernameNull, nameof(adcsPkiTemplateView.Username));
         }
 
         // This runs before the SecretPresent merge below. Either a new password or a stored one is
@@ -440,7 +440,7 @@ public class CATemplateService(
         if (string.IsNullOrWhiteSpace(adcsPkiTemplateView.Password?.Secret) && string.IsNullOrWhiteSpace(oldPassword) && !isDefaultAdcsProtocolUsed)
         {
             Log.Error("{AuthorityType} template json password is missing", caTemplateView.AuthorityType);
-            throw new InvalidArgumentException(ErrorCode.CaTemplateJsonPasswordMissing, nameof(adcsPkiTemplateView.Password));
+            throw new InvalidArgumentException(ErrorCode.PasswordNull, nameof(adcsPkiTemplateView.Password));
         }
 
         // The same keep-or-replace rule as for the SCEP key applies: SecretPresent keeps the
@@ -457,31 +457,31 @@ public class CATemplateService(
             if (adcsPkiTemplateView.AdcsScepTemplateView == null)
             {
                 Log.Error("{AuthorityType} template json scep configuration is missing", caTemplateView.AuthorityType);
-                throw new InvalidArgumentException(ErrorCode.CaTemplateJsonAdcsScepTemplateViewMissing, nameof(adcsPkiTemplateView.AdcsScepTemplateView));
+                throw new InvalidArgumentException(ErrorCode.ScepConfigurationNull, nameof(adcsPkiTemplateView.AdcsScepTemplateView));
             }
 
             if (string.IsNullOrWhiteSpace(adcsPkiTemplateView.AdcsScepTemplateView.ServiceUrl))
             {
                 Log.Error("{AuthorityType} template json service url is missing", caTemplateView.AuthorityType);
-                throw new InvalidArgumentException(ErrorCode.CaTemplateJsonServiceUrlMissing, nameof(adcsPkiTemplateView.AdcsScepTemplateView.ServiceUrl));
+                throw new InvalidArgumentException(ErrorCode.ServiceUrlNull, nameof(adcsPkiTemplateView.AdcsScepTemplateView.ServiceUrl));
             }
 
             if (!Uri.TryCreate(adcsPkiTemplateView.AdcsScepTemplateView.ServiceUrl, UriKind.Absolute, out _))
             {
                 Log.Error("{AuthorityType} template json service url is invalid", caTemplateView.AuthorityType);
-                throw new InvalidArgumentException(ErrorCode.CaTemplateJsonServiceUrlInvalid, nameof(adcsPkiTemplateView.AdcsScepTemplateView.ServiceUrl));
+                throw new InvalidArgumentException(ErrorCode.InvalidServiceUrl, nameof(adcsPkiTemplateView.AdcsScepTemplateView.ServiceUrl));
             }
 
             if (string.IsNullOrWhiteSpace(adcsPkiTemplateView.AdcsScepTemplateView.ChallengeUrl))
             {
                 Log.Error("{AuthorityType} template json challenge url is missing", caTemplateView.AuthorityType);
-                throw new InvalidArgumentException(ErrorCode.CaTemplateJsonChallengeUrlMissing, nameof(adcsPkiTemplateView.AdcsScepTemplateView.ChallengeUrl));
+                throw new InvalidArgumentException(ErrorCode.ChallengeUrlNull, nameof(adcsPkiTemplateView.AdcsScepTemplateView.ChallengeUrl));
             }
 
             if (!Uri.TryCreate(adcsPkiTemplateView.AdcsScepTemplateView.ChallengeUrl, UriKind.Absolute, out _))
             {
                 Log.Error("{AuthorityType} template json challenge url is invalid", caTemplateView.AuthorityType);
-                throw new InvalidArgumentException(ErrorCode.CaTemplateJsonChallengeUrlInvalid, nameof(adcsPkiTemplateView.AdcsScepTemplateView.ChallengeUrl));
+                throw new InvalidArgumentException(ErrorCode.InvalidChallengeUrl, nameof(adcsPkiTemplateView.AdcsScepTemplateView.ChallengeUrl));
             }
 
             // This check uses the key after the stored value has been merged in, so an update may
@@ -489,26 +489,26 @@ public class CATemplateService(
             if (adcsPkiTemplateView.AdcsScepTemplateView.UseStaticChallenge && string.IsNullOrWhiteSpace(scepStaticChallengeKey))
             {
                 Log.Error("{AuthorityType} template json static challenge key is missing and static challenge is enabled", caTemplateView.AuthorityType);
-                throw new InvalidArgumentException(ErrorCode.CaTemplateJsonStaticChallengeKeyMissing, nameof(adcsPkiTemplateView.AdcsScepTemplateView.StaticChallengeKey));
+                throw new InvalidArgumentException(ErrorCode.StaticChallengeKeyNull, nameof(adcsPkiTemplateView.AdcsScepTemplateView.StaticChallengeKey));
             }
 
             if (string.IsNullOrWhiteSpace(adcsPkiTemplateView.AdcsScepTemplateView.Thumbprint))
             {
                 Log.Error("{AuthorityType} template json thumbprint is missing", caTemplateView.AuthorityType);
-                throw new InvalidArgumentException(ErrorCode.CaTemplateJsonThumbprintMissing, nameof(adcsPkiTemplateView.AdcsScepTemplateView.Thumbprint));
+                throw new InvalidArgumentException(ErrorCode.ThumbprintNull, nameof(adcsPkiTemplateView.AdcsScepTemplateView.Thumbprint));
             }
 
             if (adcsPkiTemplateView.AdcsScepTemplateView.RetryAttempts < 0 || adcsPkiTemplateView.AdcsScepTemplateView.RetryAttempts > MaxRetryAttempts)
             {
                 Log.Error("{AuthorityType} template json invalid retry attempts", caTemplateView.AuthorityType);
-                throw new InvalidArgumentException(ErrorCode.CaTemplateJsonRetryAttemptsInvalid, nameof(adcsPkiTemplateView.AdcsScepTemplateView.RetryAttempts));
+                throw new InvalidArgumentException(ErrorCode.InvalidRetryAttempts, nameof(adcsPkiTemplateView.AdcsScepTemplateView.RetryAttempts));
             }
 
             if (adcsPkiTemplateView.AdcsScepTemplateView.RetryDelayInSeconds < 0 ||
                 adcsPkiTemplateView.AdcsScepTemplateView.RetryDelayInSeconds > MaxRetryDelay)
             {
                 Log.Error("{AuthorityType} template json invalid retry delay in seconds", caTemplateView.AuthorityType);
-                throw new InvalidArgumentException(ErrorCode.CaTemplateJsonRetryDelayInSecondsInvalid,
+                throw new InvalidArgumentException(ErrorCode.InvalidRetryDelay,
                     nameof(adcsPkiTemplateView.AdcsScepTemplateView.RetryDelayInSeconds));
             }
 
@@ -531,41 +531,41 @@ public class CATemplateService(
             if (adcsPkiTemplateView.AdcsPkiTemplateView == null)
             {
                 Log.Error("{AuthorityType} template json PKI configuration is missing", caTemplateView.AuthorityType);
-                throw new InvalidArgumentException(ErrorCode.CaTemplateJsonAdcsPkiTemplateViewMissing, nameof(adcsPkiTemplateView.AdcsPkiTemplateView));
+                throw new InvalidArgumentException(ErrorCode.PkiConfigurationNull, nameof(adcsPkiTemplateView.AdcsPkiTemplateView));
             }
 
             // WSTEP needs both URLs and EnrollmentCertificate authentication. CTL needs Negotiate
             // authentication. Any other protocol is rejected.
             switch (adcsPkiTemplateView.AdcsPkiTemplateView.Protocol)
             {
-                case AdcsProtocol.Wstep:
+                case AdcsProtocol.Https:
                     {
                         if (adcsPkiTemplateView.AdcsPkiTemplateView.EnrollmentUrl == null)
                         {
                             Log.Error("{AuthorityType} template json Enrollment URL is missing", caTemplateView.AuthorityType);
-                            throw new InvalidArgumentException(ErrorCode.CaTemplateJsonEnrollmentUrlMissing, nameof(adcsPkiTemplateView.AdcsPkiTemplateView.EnrollmentUrl));
+                            throw new InvalidArgumentException(ErrorCode.EnrollmentUrlNull, nameof(adcsPkiTemplateView.AdcsPkiTemplateView.EnrollmentUrl));
                         }
 
                         if (adcsPkiTemplateView.AdcsPkiTemplateView.PolicyUrl == null)
                         {
                             Log.Error("{AuthorityType} template json policy url is missing", caTemplateView.AuthorityType);
-                            throw new InvalidArgumentException(ErrorCode.CaTemplateJsonPolicyUrlMissing, nameof(adcsPkiTemplateView.AdcsPkiTemplateView.PolicyUrl));
+                            throw new InvalidArgumentException(ErrorCode.PolicyUrlNull, nameof(adcsPkiTemplateView.AdcsPkiTemplateView.PolicyUrl));
                         }
 
-                        if (adcsPkiTemplateView.AdcsPkiTemplateView.AdcsAuthenticationType != AdcsAuthenticationType.EnrollmentCertificate)
+                        if (adcsPkiTemplateView.AdcsPkiTemplateView.AdcsAuthenticationType != AdcsAuthenticationType.Certificate)
                         {
                             Log.Error("{AuthorityType} template json authentication type is invalid", caTemplateView.AuthorityType);
-                            throw new InvalidArgumentException(ErrorCode.CaTemplateJsonAuthenticationTypeInvalid, nameof(adcsPkiTemplateView.AdcsPkiTemplateView.AdcsAuthenticationType));
+                            throw new InvalidArgumentException(ErrorCode.InvalidAdcsAuthenticationtype, nameof(adcsPkiTemplateView.AdcsPkiTemplateView.AdcsAuthenticationType));
                         }
 
                         break;
                     }
-                case AdcsProtocol.Ctl:
+                case AdcsProtocol.DCOM:
                     {
-                        if (adcsPkiTemplateView.AdcsPkiTemplateView.AdcsAuthenticationType != AdcsAuthenticationType.Negotiate)
+                        if (adcsPkiTemplateView.AdcsPkiTemplateView.AdcsAuthenticationType != AdcsAuthenticationType.Kerberos)
                         {
                             Log.Error("{AuthorityType} template json authentication type is invalid", caTemplateView.AuthorityType);
-                            throw new InvalidArgumentException(ErrorCode.CaTemplateJsonAuthenticationTypeInvalid, nameof(adcsPkiTemplateView.AdcsPkiTemplateView.AdcsAuthenticationType));
+                            throw new InvalidArgumentException(ErrorCode.InvalidAdcsAuthenticationtype, nameof(adcsPkiTemplateView.AdcsPkiTemplateView.AdcsAuthenticationType));
                         }
 
                         break;
@@ -573,14 +573,14 @@ public class CATemplateService(
                 default:
                     {
                         Log.Error("{AuthorityType} template json protocol is invalid", caTemplateView.AuthorityType);
-                        throw new InvalidArgumentException(ErrorCode.CaTemplateJsonProtocolInvalid, nameof(adcsPkiTemplateView.AdcsPkiTemplateView.Protocol));
+                        throw new InvalidArgumentException(ErrorCode.InvalidAdcsProtocol, nameof(adcsPkiTemplateView.AdcsPkiTemplateView.Protocol));
                     }
             }
 
             if (string.IsNullOrWhiteSpace(adcsPkiTemplateView.AdcsPkiTemplateView.ServerHostName))
             {
                 Log.Error("{AuthorityType} template server host name is missing", caTemplateView.AuthorityType);
-                throw new InvalidArgumentException(ErrorCode.CaTemplateJsonServerHostNameMissing, nameof(adcsPkiTemplateView.AdcsPkiTemplateView.ServerHostName));
+                throw new InvalidArgumentException(ErrorCode.ServerHostNameNull, nameof(adcsPkiTemplateView.AdcsPkiTemplateView.ServerHostName));
             }
 
             // The enrollment certificate is required for both protocols. It is decoded and opened
@@ -588,7 +588,7 @@ public class CATemplateService(
             if (string.IsNullOrWhiteSpace(adcsPkiTemplateView.AdcsPkiTemplateView.EnrollmentCertificateInfo))
             {
                 Log.Error("{AuthorityType} enrollment certificate is missing", caTemplateView.AuthorityType);
-                throw new InvalidArgumentException(ErrorCode.CaTemplateJsonEnrollmentCertificateInfoMissing, nameof(adcsPkiTemplateView.AdcsPkiTemplateView.EnrollmentCertificateInfo));
+                throw new InvalidArgumentException(ErrorCode.EnrollmentCertificateNull, nameof(adcsPkiTemplateView.AdcsPkiTemplateView.EnrollmentCertificateInfo));
             }
 
             // Passing the stored enrollment password lets an update keep a certificate without
@@ -598,7 +598,7 @@ public class CATemplateService(
             if (adcsPkiTemplate == null)
             {
                 Log.Error("{AuthorityType} enrollment certificate is invalid ", caTemplateView.AuthorityType);
-                throw new InvalidArgumentException(ErrorCode.CaTemplateJsonEnrollmentCertificateInfoInvalid, nameof(adcsPkiTemplateView.AdcsPkiTemplateView.EnrollmentCertificateInfo));
+                throw new InvalidArgumentException(ErrorCode.EnrollmentCertificateInvalid, nameof(adcsPkiTemplateView.AdcsPkiTemplateView.EnrollmentCertificateInfo));
             }
 
             adcsHttpsTemplate.AdcsPkiTemplate = adcsPkiTemplate;
@@ -610,7 +610,7 @@ public class CATemplateService(
         if (adcsHttpsTemplate == null)
         {
             Log.Error("{AuthorityType} trust store certificate is invalid", caTemplateView.AuthorityType);
-            throw new InvalidArgumentException(ErrorCode.CaTemplateJsonTrustStoreCertificateInfoInvalid, nameof(adcsPkiTemplateView.TrustStoreCertificate));
+            throw new InvalidArgumentException(ErrorCode.TrustStoreCertificateInvalid, nameof(adcsPkiTemplateView.TrustStoreCertificate));
         }
 
         adcsPkiTemplateViewString = JsonSerializer.Serialize(adcsHttpsTemplate);
@@ -643,13 +643,13 @@ public class CATemplateService(
         if (ejbcaTemplateView.ServiceUrl == null)
         {
             Log.Error("{AuthorityType} template json service url is missing", caTemplateView.AuthorityType);
-            throw new InvalidArgumentException(ErrorCode.CaTemplateJsonServiceUrlMissing, nameof(ejbcaTemplateView.ServiceUrl));
+            throw new InvalidArgumentException(ErrorCode.ServiceUrlNull, nameof(ejbcaTemplateView.ServiceUrl));
         }
 
         if (string.IsNullOrWhiteSpace(ejbcaTemplateView.Alias))
         {
             Log.Error("{AuthorityType} template json service url is missing", caTemplateView.AuthorityType);
-            throw new InvalidArgumentException(ErrorCode.CaTemplateJsonServiceUrlMissing, nameof(ejbcaTemplateView.Alias));
+            throw new InvalidArgumentException(ErrorCode.ServiceUrlNull, nameof(ejbcaTemplateView.Alias));
         }
 
         // An AuthenticationType not listed here skips all credential checks, and only ServiceUrl
@@ -661,57 +661,57 @@ public class CATemplateService(
                     if (string.IsNullOrWhiteSpace(ejbcaTemplateView.AuthCredentialCertificate))
                     {
                         Log.Error("{AuthorityType} trust store certificate is missing", caTemplateView.AuthorityType);
-                        throw new InvalidArgumentException(ErrorCode.CaTemplateJsonAuthCredentialCertificateMissing, nameof(ejbcaTemplateView.AuthCredentialCertificate));
+                        throw new InvalidArgumentException(ErrorCode.AuthCredentialCertificateNull, nameof(ejbcaTemplateView.AuthCredentialCertificate));
                     }
                     // Either a new certificate password or a stored one is enough to pass; the
                     // certificate itself must always be resent.
                     if (string.IsNullOrWhiteSpace(ejbcaTemplateView.AuthCredentialCertificatePassword?.Secret) && string.IsNullOrWhiteSpace(oldAuthCredCertPassword))
                     {
                         Log.Error("{AuthorityType} template json password is missing", caTemplateView.AuthorityType);
-                        throw new InvalidArgumentException(ErrorCode.CaTemplateJsonPasswordMissing, nameof(ejbcaTemplateView.AuthCredentialCertificatePassword));
+                        throw new InvalidArgumentException(ErrorCode.PasswordNull, nameof(ejbcaTemplateView.AuthCredentialCertificatePassword));
                     }
                     break;
                 }
 
-            case (EjbcaAuthenticationType.UsernameAndPassword):
+            case (EjbcaAuthenticationType.UserNamePassword):
                 {
                     if (string.IsNullOrWhiteSpace(ejbcaTemplateView.Username))
                     {
                         Log.Error("{AuthorityType} template json username is missing", caTemplateView.AuthorityType);
-                        throw new InvalidArgumentException(ErrorCode.CaTemplateJsonUsernameMissing, nameof(ejbcaTemplateView.Username));
+                        throw new InvalidArgumentException(ErrorCode.UsernameNull, nameof(ejbcaTemplateView.Username));
                     }
 
                     if (string.IsNullOrWhiteSpace(ejbcaTemplateView.Password?.Secret) && string.IsNullOrWhiteSpace(oldPassword))
                     {
                         Log.Error("{AuthorityType} template json password is missing", caTemplateView.AuthorityType);
-                        throw new InvalidArgumentException(ErrorCode.CaTemplateJsonPasswordMissing, nameof(ejbcaTemplateView.Password));
+                        throw new InvalidArgumentException(ErrorCode.PasswordNull, nameof(ejbcaTemplateView.Password));
                     }
                     break;
                 }
 
-            case (EjbcaAuthenticationType.Both):
+            case (EjbcaAuthenticationType.CertificateAndUserNamePassword):
                 {
                     if (string.IsNullOrWhiteSpace(ejbcaTemplateView.AuthCredentialCertificate))
                     {
                         Log.Error("{AuthorityType} trust store certificate is missing", caTemplateView.AuthorityType);
-                        throw new InvalidArgumentException(ErrorCode.CaTemplateJsonAuthCredentialCertificateMissing, nameof(ejbcaTemplateView.AuthCredentialCertificate));
+                        throw new InvalidArgumentException(ErrorCode.AuthCredentialCertificateNull, nameof(ejbcaTemplateView.AuthCredentialCertificate));
                     }
                     if (string.IsNullOrWhiteSpace(ejbcaTemplateView.AuthCredentialCertificatePassword?.Secret) && string.IsNullOrWhiteSpace(oldAuthCredCertPassword))
                     {
                         Log.Error("{AuthorityType} template json password is missing", caTemplateView.AuthorityType);
-                        throw new InvalidArgumentException(ErrorCode.CaTemplateJsonPasswordMissing, nameof(ejbcaTemplateView.AuthCredentialCertificatePassword));
+                        throw new InvalidArgumentException(ErrorCode.PasswordNull, nameof(ejbcaTemplateView.AuthCredentialCertificatePassword));
                     }
 
                     if (string.IsNullOrWhiteSpace(ejbcaTemplateView.Username))
                     {
                         Log.Error("{AuthorityType} template json username is missing", caTemplateView.AuthorityType);
-                        throw new InvalidArgumentException(ErrorCode.CaTemplateJsonUsernameMissing, nameof(ejbcaTemplateView.Username));
+                        throw new InvalidArgumentException(ErrorCode.UsernameNull, nameof(ejbcaTemplateView.Username));
                     }
 
                     if (string.IsNullOrWhiteSpace(ejbcaTemplateView.Password?.Secret) && string.IsNullOrWhiteSpace(oldPassword))
                     {
                         Log.Error("{AuthorityType} template json password is missing", caTemplateView.AuthorityType);
-                        throw new InvalidArgumentException(ErrorCode.CaTemplateJsonPasswordMissing, nameof(ejbcaTemplateView.Password));
+                        throw new InvalidArgumentException(ErrorCode.PasswordNull, nameof(ejbcaTemplateView.Password));
                     }
 
                     break;
@@ -727,7 +727,7 @@ public class CATemplateService(
         if (ejbcaTemplate == null)
         {
             Log.Error("{AuthorityType} trust store certificate is invalid", caTemplateView.AuthorityType);
-            throw new InvalidArgumentException(ErrorCode.CaTemplateJsonTrustStoreCertificateInfoInvalid, nameof(ejbcaTemplateView.AuthCredentialCertificate));
+            throw new InvalidArgumentException(ErrorCode.TrustStoreCertificateInvalid, nameof(ejbcaTemplateView.AuthCredentialCertificate));
         }
 
         ejbcaTemplateViewString = JsonSerializer.Serialize(ejbcaTemplate);
@@ -805,13 +805,13 @@ public class CATemplateService(
 
             // Username and password are only kept for the authentication types that use them, so
             // switching to Certificate drops them.
-            if (ejbcaTemplateView.AuthenticationType is EjbcaAuthenticationType.UsernameAndPassword or EjbcaAuthenticationType.Both)
+            if (ejbcaTemplateView.AuthenticationType is EjbcaAuthenticationType.UserNamePassword or EjbcaAuthenticationType.CertificateAndUserNamePassword)
             {
                 ejbcaTemplate.Username = ejbcaTemplateView.Username;
                 ejbcaTemplate.Password = string.IsNullOrEmpty(password) ? null : password;
             }
 
-            if (ejbcaTemplateView.AuthenticationType is EjbcaAuthenticationType.Certificate or EjbcaAuthenticationType.Both)
+            if (ejbcaTemplateView.AuthenticationType is EjbcaAuthenticationType.Certificate or EjbcaAuthenticationType.CertificateAndUserNamePassword)
             {
                 var authCredentialCertificatePassword = ejbcaTemplateView.AuthCredentialCertificatePassword?.Secret;
                 var authCredentialCertificate = new X509Certificate2(Convert.FromBase64String(ejbcaTemplateView.AuthCredentialCertificate), authCredentialCertificatePassword, X509KeyStorageFlags.PersistKeySet | X509KeyStorageFlags.Exportable);
@@ -952,7 +952,7 @@ public class CATemplateService(
                 ejbcaTemplate.CARootCertificateDesc = ejbcaTemplateView.CARootCertificateDesc;
             }
 
-            if (ejbcaTemplateView.AuthenticationType is EjbcaAuthenticationType.UsernameAndPassword or EjbcaAuthenticationType.Both)
+            if (ejbcaTemplateView.AuthenticationType is EjbcaAuthenticationType.UserNamePassword or EjbcaAuthenticationType.CertificateAndUserNamePassword)
             {
                 // The plain password is needed so that an empty result can be stored as null
                 // rather than encrypting an empty value.
@@ -961,7 +961,7 @@ public class CATemplateService(
                 ejbcaTemplate.Password = string.IsNullOrEmpty(decryptedPassword) ? null : EncryptionService.Encrypt(decryptedPassword);
             }
 
-            if (ejbcaTemplateView.AuthenticationType is EjbcaAuthenticationType.Certificate or EjbcaAuthenticationType.Both)
+            if (ejbcaTemplateView.AuthenticationType is EjbcaAuthenticationType.Certificate or EjbcaAuthenticationType.CertificateAndUserNamePassword)
             {
                 // The certificate password must be in plain form here because the certificate is
                 // opened with it. A wrong password throws, which leads to a null return.
@@ -1020,7 +1020,7 @@ public class CATemplateService(
     {
         CATemplateView caTemplateView;
 
-        if (certificateAuthorityTemplate.AuthorityType == CAType.GenericScep)
+        if (certificateAuthorityTemplate.AuthorityType == CAType.Generic_SCEP)
         {
             GenericSCEPTemplate scepTemplate;
             try
@@ -1032,10 +1032,10 @@ public class CATemplateService(
             catch (Exception e)
             {
                 Log.Error(e, "Invalid GenericSCEPTemplateView fetched from database");
-                throw new InvalidArgumentException(ErrorCode.CaTemplateJsonInvalidForGenericScepTemplateView, "genericScepTemplate");
+                throw new InvalidArgumentException(ErrorCode.InvalidGenericSCEPTemplate, "genericScepTemplate");
             }
         }
-        else if (certificateAuthorityTemplate.AuthorityType == CAType.AdcsPki)
+        else if (certificateAuthorityTemplate.AuthorityType == CAType.ADCS)
         {
             try
             {
@@ -1046,10 +1046,10 @@ public class CATemplateService(
             catch (Exception e)
             {
                 Log.Error(e, "Invalid ADCSTemplateView fetched from database");
-                throw new InvalidArgumentException(ErrorCode.CaTemplateJsonInvalidForAdcsPkiTemplateView, "adcsTemplate");
+                throw new InvalidArgumentException(ErrorCode.InvalidADCSTemplate, "adcsTemplate");
             }
         }
-        else if (certificateAuthorityTemplate.AuthorityType == CAType.EjbcaPki)
+        else if (certificateAuthorityTemplate.AuthorityType == CAType.EJBCA)
         {
             try
             {
@@ -1060,13 +1060,13 @@ public class CATemplateService(
             catch (Exception e)
             {
                 Log.Error(e, "Invalid EJBCATemplateView fetched from database");
-                throw new InvalidArgumentException(ErrorCode.CaTemplateJsonInvalidForEjbcaPkiTemplateView, "ebjcaTemplate");
+                throw new InvalidArgumentException(ErrorCode.InvalidEBJCATemplate, "ebjcaTemplate");
             }
         }
         else
         {
             Log.Error("Invalid CA template authority type {AuthorityType} fetched from database.", certificateAuthorityTemplate.AuthorityType);
-            throw new InvalidArgumentException(ErrorCode.CaTemplateJsonAuthorityTypeInvalid, "authorityType");
+            throw new InvalidArgumentException(ErrorCode.CAAuthorityTypeInvalid, "authorityType");
         }
 
         return caTemplateView;

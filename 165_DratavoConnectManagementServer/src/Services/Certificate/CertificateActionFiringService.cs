@@ -117,7 +117,7 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
         finally
         {
             var failureResult = new CertificateProcessingResult(WebEntities.ErrorCode.CertificateDeploymentFailureUnreached,
-                DeploymentStatus.Failure, string.Empty, null, null, null);
+                DeploymentStatus.DeploymentFailed, string.Empty, null, null, null);
             await DeliverActionResultAsync(callback, idTracker.NotProcessedIds, idTracker,
                 CertificateProcessingState.DeploymentFailure, failureResult);
         }
@@ -136,7 +136,7 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
         finally
         {
             var failureResult = new CertificateProcessingResult(WebEntities.ErrorCode.CertificateDeploymentFailureUnreached,
-                DeploymentStatus.Failure, string.Empty, null, null, null);
+                DeploymentStatus.DeploymentFailed, string.Empty, null, null, null);
 
             await DeliverActionResultAsync(callback, idTracker.NotProcessedIds, idTracker,
                 CertificateProcessingState.DeploymentFailure, failureResult);
@@ -165,8 +165,8 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
                 var errorMsg =
                     $"Could not deploy certificate for device {device.Id} as it does not have any certificates generated to be deployed";
                 Log.Error(errorMsg);
-                var result = new CertificateProcessingResult(WebEntities.ErrorCode.NoGeneratedCertificatesForDevice,
-                    DeploymentStatus.Failure, errorMsg, deviceCertificates?.Select(x => x.Id), null, null);
+                var result = new CertificateProcessingResult(WebEntities.ErrorCode.NoCertificatesAvailableForDeployment,
+                    DeploymentStatus.DeploymentFailed, errorMsg, deviceCertificates?.Select(x => x.Id), null, null);
                 await DeliverActionResultAsync(callback, device.Id, idTracker, CertificateProcessingState.DeploymentFailure, result);
                 continue;
             }
@@ -197,7 +197,7 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
                         var errorText =
                             $"Certificate deployment of certificateID: {deviceCertificate.Id}, deviceId: {device.Id} is already in progress by another process";
                         await HandleErrorForDeviceCertificateDeploymentAsync(context, callback,
-                            WebEntities.ErrorCode.CertificateDeploymentAlreadyInProgress, device, deviceCertificate, idTracker, errorText);
+                            WebEntities.ErrorCode.CertificateOperationInProgress, device, deviceCertificate, idTracker, errorText);
                         failed = true;
                         continue;
                     }
@@ -211,7 +211,7 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
                     FileStoreType keyFsType = null;
                     // PKCS#12 bundles carry the key inside the certificate file, so only PEM-style
                     // formats need a separate key file looked up.
-                    if (deviceCertificate.Format != CertificateFormat.Pkcs12)
+                    if (deviceCertificate.Format != CertificateFormat.PKCS12)
                     {
                         keyFsType = await FileStoreClient.GetFileInfoByTokenAsync(keyFileStoreToken, false);
                     }
@@ -256,8 +256,8 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
                     await CertificateManagementService
                         .SetCertificateErrorMessageAsync(context, deviceCertificates.Select(c => c.Id), message);
 
-                    var result = new CertificateProcessingResult(WebEntities.ErrorCode.NoCertificateDeployListOrTooMany,
-                        DeploymentStatus.Failure, message, deviceCertificates.Select(c => c.Id), certTemplateId, caTemplateId);
+                    var result = new CertificateProcessingResult(WebEntities.ErrorCode.InvalidCertificateCategoriesForDeployment,
+                        DeploymentStatus.DeploymentFailed, message, deviceCertificates.Select(c => c.Id), certTemplateId, caTemplateId);
                     await DeliverActionResultAsync(callback, device.Id, idTracker, CertificateProcessingState.DeploymentFailure, result);
                 }
                 else
@@ -269,7 +269,7 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
                     // handler later overwrites it with Success or Failure once the final response
                     // arrives.
                     await CertificateManagementService.UpdateDeploymentStatusAsync(context,
-                        device.Id, certificateIdList, DeploymentStatus.InProgress);
+                        device.Id, certificateIdList, DeploymentStatus.DeploymentStarted);
 
                     // The callback is wrapped so that the deploy response also runs the rule
                     // handler. The certificate ids and template ids travel in the request context
@@ -316,12 +316,12 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
         var certFile = certFsType != null ? true : false;
 
         var keyFile = true;
-        if (deviceCertificate.Format != CertificateFormat.Pkcs12)
+        if (deviceCertificate.Format != CertificateFormat.PKCS12)
         {
             // keyFile is reused to mean that both files are present and not removed. So the "File
             // store file removed" message also covers a removed certificate file.
             keyFile = certFsType != null && certFsType.IsRemoved == false && keyFsType != null && keyFsType.IsRemoved == false;
-            var certFileIsValid = certFsType != null && certFsType.IsX509CertificateData == CertificateFileCheckResult.X509CertificateFormat;
+            var certFileIsValid = certFsType != null && certFsType.IsX509CertificateData == CertificateFileCheckResult.IsCertificate;
 
             if (certFile && keyFile && certFileIsValid)
             {
@@ -336,7 +336,7 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
             }
         }
 
-        var errorCode = ErrorCode.CertificateDeploymentCertificateFileNotFound;
+        var errorCode = ErrorCode.ActionInputFileStoreFileUnavailable;
         string errorMsgReason;
         // The checks run in this order: missing certificate file, then a removed file, and only
         // then invalid content, which gets its own error code.
@@ -424,7 +424,7 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
 
             if (inputValue == null)
             {
-                await HandleErrorForInvalidCertificateTemplateIdAsync(callback, WebEntities.ErrorCode.NoValidInputArgCertificateTemplate,
+                await HandleErrorForInvalidCertificateTemplateIdAsync(callback, WebEntities.ErrorCode.NullCertificateTemplateId,
                     devices, idTracker, userId, ruleId);
                 return false;
             }
@@ -434,7 +434,7 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
             var cert = inputValue.Values.Value.FirstOrDefault();
             if (cert != null && !int.TryParse(cert, out certTemplateId))
             {
-                await HandleErrorForInvalidCertificateTemplateIdAsync(callback, WebEntities.ErrorCode.NoValidInputArgCertificateTemplate,
+                await HandleErrorForInvalidCertificateTemplateIdAsync(callback, WebEntities.ErrorCode.NullCertificateTemplateId,
                     devices, idTracker, userId, ruleId);
                 return false;
             }
@@ -455,7 +455,7 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
 
             if (caTemplate == null)
             {
-                await HandleErrorForInvalidCertificateTemplateIdAsync(callback, WebEntities.ErrorCode.CertificateCaTemplateNotFound,
+                await HandleErrorForInvalidCertificateTemplateIdAsync(callback, WebEntities.ErrorCode.CATemplateNotFound,
                     devices, idTracker, userId, ruleId);
                 return false;
             }
@@ -483,7 +483,7 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
             var state = step == CertificateProcessingStep.Generation
                 ? CertificateProcessingState.GenerationFailure
                 : CertificateProcessingState.DeploymentFailure;
-            var result = new CertificateProcessingResult(errorCode, DeploymentStatus.Failure, string.Empty, null,
+            var result = new CertificateProcessingResult(errorCode, DeploymentStatus.DeploymentFailed, string.Empty, null,
                 null, null);
             await DeliverActionResultAsync(callback, idTracker.NotProcessedIds, idTracker, state, result);
         }
@@ -503,7 +503,7 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
             // all generations in a given group share a device type, so the format is determined per (device type, category) pair
             var format = generationsPerDeviceType.Key.HasValue
                 ? GetCertificateFormatForDeviceType(generationsPerDeviceType.Key.Value, generationsPerDeviceType.First().CertTemplate.CertificateCategory)
-                : CertificateFormat.Pem;
+                : CertificateFormat.PEM;
 
             // generating certificates only up to MSParameterInfo.CertificateAutoRenewalParallelRenew device per batch
             var batches = BatchingHelper.SliceBatches(generationsPerDeviceType, MSParameterInfo.CertificateAutoRenewalParallelRenew);
@@ -613,7 +613,7 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
         // into account. The first input that matches the category decides between PEM and PKCS#12,
         // in the order the profile lists them.
         IEnumerable<SemanticParser.ArgSemanticType?> args = DeviceTypesInMemoryService.GetDeviceProfileActions(deviceTypeId)
-            .Where(a => a.ActionSemanticType.HasFlag(SemanticParser.ActionSemanticType.CertificateGeneration))
+            .Where(a => a.ActionSemanticType.HasFlag(SemanticParser.ActionSemanticType.GenerateCertificate))
             .Where(x => x.Inputs.Values.Any(a =>
                 SemanticParser.ArgSemanticTypeHelper.IsForCertificates(a.ArgSemanticType)))
             .SelectMany(x => x.Inputs.Values.Select(a => a.ArgSemanticType));
@@ -622,12 +622,12 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
         {
             if (SemanticParser.ArgSemanticTypeHelper.IsForPemCertificate(arg) && ArgSemanticTypeIsForCertificateCategory(arg, category))
             {
-                return CertificateFormat.Pem;
+                return CertificateFormat.PEM;
             }
 
             if (SemanticParser.ArgSemanticTypeHelper.IsForPKCS12Certificate(arg) && ArgSemanticTypeIsForCertificateCategory(arg, category))
             {
-                return CertificateFormat.Pkcs12;
+                return CertificateFormat.PKCS12;
             }
         }
 
@@ -636,7 +636,7 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
         Log.Warning(
             "Could not find semantic type for certificate generation format for device type id {DeviceTypeId} and category {S}. Defaulting to PEM",
             deviceTypeId, category.ToString());
-        return CertificateFormat.Pem;
+        return CertificateFormat.PEM;
     }
 
     public async Task<GeneratedCertificate> GenerateCertificateAsync(ApplicationDbContext context,
@@ -644,7 +644,7 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
     {
         if (!await UserHasPermissionToGenerateDeployOrRenewCertificates(context, deviceId))
         {
-            throw new ErrorHandling.Exceptions.UnauthorizedAccessException(WebEntities.ErrorCode.DeviceCertificateGenerateIllegalActionNotAllowed,
+            throw new ErrorHandling.Exceptions.UnauthorizedAccessException(WebEntities.ErrorCode.DeviceActionInsufficientUserPermissions,
                 "User does not have sufficient device action permissions to generate device certificates");
         }
 
@@ -665,7 +665,7 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
         if (device == null)
         {
             Log.Error("Active device was not found with Id {DeviceId}", deviceId);
-            throw new EntityNotFoundException(WebEntities.ErrorCode.DeviceNotFound, deviceId);
+            throw new EntityNotFoundException(WebEntities.ErrorCode.NotFoundDevice, deviceId);
         }
 
         CertificateFormat format = DetermineCertificateFormat(device, certTemplate.CertificateCategory);
@@ -687,7 +687,7 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
 
         if (generationData.GeneratedCertificate?.CertificateDatabaseEntity == null)
         {
-            throw new FailedServiceCallException(WebEntities.ErrorCode.CertificateGenerationFailureNotGetting,
+            throw new FailedServiceCallException(WebEntities.ErrorCode.FailToGetCertificateFromCA,
                 "Failed to get certificate from CA");
         }
 
@@ -725,7 +725,7 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
 
             if (data.GeneratedCertificate == null)
             {
-                data.Exception = new FailedServiceCallException(WebEntities.ErrorCode.CertificateGenerationFailureNotGetting,
+                data.Exception = new FailedServiceCallException(WebEntities.ErrorCode.FailToGetCertificateFromCA,
                     "Failed to get certificate from CA");
             }
         }
@@ -756,7 +756,7 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
                 const string message = "Unable to get filestore root certificate information.";
                 Log.Error(message);
 
-                await HandleErrorForCertificateDeploymentAsync(callback, WebEntities.ErrorCode.NoRootCertificateDevice, null,
+                await HandleErrorForCertificateDeploymentAsync(callback, WebEntities.ErrorCode.PushFileStoreCertificateDeploymentOptionNotAvailable, null,
                     devices, idTracker);
                 return false;
             }
@@ -772,13 +772,13 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
                 // One action is built per device type, using the first device of the group as the
                 // template for the whole group.
                 var rootCertificateDeploymentAction = CreateRootCertificateDeploymentAction(
-                    deviceGroupedByType.Value.FirstOrDefault(), SemanticParser.ArgSemanticType.CertificatePemRoot,
+                    deviceGroupedByType.Value.FirstOrDefault(), SemanticParser.ArgSemanticType.Connect_FileStore_Server_Root_PushFile,
                     fileTypeAsJson);
 
                 if (rootCertificateDeploymentAction == null)
                 {
                     await SendMissingActionNotificationAsync(callback, deviceGroupedByType, idTracker,
-                        SemanticParser.ArgSemanticType.CertificatePemRoot, WebEntities.ErrorCode.NoRootCertificateDevice, ruleId, userId);
+                        SemanticParser.ArgSemanticType.Connect_FileStore_Server_Root_PushFile, WebEntities.ErrorCode.PushFileStoreCertificateDeploymentOptionNotAvailable, ruleId, userId);
                     continue;
                 }
 
@@ -798,7 +798,7 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
         finally
         {
             var failureResult = new CertificateProcessingResult(WebEntities.ErrorCode.CertificateDeploymentFailureUnreached,
-                DeploymentStatus.Failure, string.Empty, null, null, null);
+                DeploymentStatus.DeploymentFailed, string.Empty, null, null, null);
 
             await DeliverActionResultAsync(callback, idTracker.NotProcessedIds, idTracker,
                 CertificateProcessingState.DeploymentFailure, failureResult);
@@ -820,8 +820,8 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
                 const string message = "Unable to get connect root certificate information.";
                 Log.Error(message);
 
-                var result = new CertificateProcessingResult(WebEntities.ErrorCode.NoRootCertDratavoConnectDevice,
-                    DeploymentStatus.Failure, message, null, null, null);
+                var result = new CertificateProcessingResult(WebEntities.ErrorCode.PushConnectRootCertificateDeploymentOptionNotAvailable,
+                    DeploymentStatus.DeploymentFailed, message, null, null, null);
                 // This path reports failure itself and returns. The finally sweep then finds no
                 // unprocessed ids left for these devices.
                 await DeliverActionResultAsync(callback, devices.Select(x => x.Id), idTracker,
@@ -836,13 +836,13 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
             foreach (var deviceGroupedByType in devicesGroupedByType)
             {
                 var rootCertificateDeploymentAction = CreateRootCertificateDeploymentAction(
-                    deviceGroupedByType.Value.FirstOrDefault(), SemanticParser.ArgSemanticType.CertificateDratavoConnectRoot,
+                    deviceGroupedByType.Value.FirstOrDefault(), SemanticParser.ArgSemanticType.Connect_Root,
                     fileTypeAsJson);
 
                 if (rootCertificateDeploymentAction == null)
                 {
                     await SendMissingActionNotificationAsync(callback, deviceGroupedByType, idTracker,
-                        SemanticParser.ArgSemanticType.CertificateDratavoConnectRoot, WebEntities.ErrorCode.NoRootCertDratavoConnectDevice, ruleId, userId);
+                        SemanticParser.ArgSemanticType.Connect_Root, WebEntities.ErrorCode.PushConnectRootCertificateDeploymentOptionNotAvailable, ruleId, userId);
                     continue;
                 }
 
@@ -860,7 +860,7 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
         finally
         {
             var failureResult = new CertificateProcessingResult(WebEntities.ErrorCode.CertificateDeploymentFailureUnreached,
-                DeploymentStatus.Failure, string.Empty, null, null, null);
+                DeploymentStatus.DeploymentFailed, string.Empty, null, null, null);
 
             await DeliverActionResultAsync(callback, idTracker.NotProcessedIds, idTracker,
                 CertificateProcessingState.DeploymentFailure, failureResult);
@@ -895,12 +895,12 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
             foreach (var deviceGroupedByType in devicesGroupedByType)
             {
                 var rootCertificateDeploymentAction = CreateRootCertificateDeploymentAction(
-                    deviceGroupedByType.Value.FirstOrDefault(), SemanticParser.ArgSemanticType.CertificateRoot, fileStoreViewAsJson);
+                    deviceGroupedByType.Value.FirstOrDefault(), SemanticParser.ArgSemanticType.Connect_FileStore_Server_Root, fileStoreViewAsJson);
 
                 if (rootCertificateDeploymentAction == null)
                 {
                     await SendMissingActionNotificationAsync(callback, deviceGroupedByType, idTracker,
-                        SemanticParser.ArgSemanticType.CertificateRoot, WebEntities.ErrorCode.NoCertDeviceRootCategory, ruleId, userId);
+                        SemanticParser.ArgSemanticType.Connect_FileStore_Server_Root, WebEntities.ErrorCode.RootCertificateDeploymentOptionNotAvailable, ruleId, userId);
                     continue;
                 }
 
@@ -918,7 +918,7 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
         finally
         {
             var failureResult = new CertificateProcessingResult(WebEntities.ErrorCode.CertificateDeploymentFailureUnreached,
-                DeploymentStatus.Failure, string.Empty, null, null, null);
+                DeploymentStatus.DeploymentFailed, string.Empty, null, null, null);
 
             await DeliverActionResultAsync(callback, idTracker.NotProcessedIds, idTracker,
                 CertificateProcessingState.DeploymentFailure, failureResult);
@@ -936,7 +936,7 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
                       certificateCategory;
         Log.Error("Could not deploy certificate for device type {DeviceTypeId}: {ErrorMsg}", deviceGroupedByType.Value.FirstOrDefault().DeviceTypeId, message);
 
-        var result = new CertificateProcessingResult(errorCode, DeploymentStatus.Failure, message, null, null, null);
+        var result = new CertificateProcessingResult(errorCode, DeploymentStatus.DeploymentFailed, message, null, null, null);
 
         await DeliverActionResultAsync(callback, deviceList.Select(x => x.Id), idTracker,
             CertificateProcessingState.DeploymentFailure, result);
@@ -986,7 +986,7 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
                 {
                     // File-typed inputs get a file store view with the content decoded and encoded
                     // again. Other inputs get the JSON exactly as passed in.
-                    if (input is { DataType: ISimpleDataType { PropertyType: PropertyType.FileType } })
+                    if (input is { DataType: ISimpleDataType { PropertyType: PropertyType.@file } })
                     {
                         inputValuesDict.Add(opInput.Key, BuildFileStoreContentJson(json, input.ArgSemanticType));
                     }
@@ -1028,7 +1028,7 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
         {
             // the connect root cert should contain the certificate in plain text inside the content from filestore
             fileStoreContent = Encoding.UTF8.GetString(decodedContent);
-            contentTransferEncoding = ContentTransfer.plain;
+            contentTransferEncoding = ContentTransfer.text;
         }
         else
         {
@@ -1069,7 +1069,7 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
 
         await CertificateManagementService.SetCertificateErrorMessageAsync(context, new[] { certificate.Id }, errorText);
 
-        var result = new CertificateProcessingResult(errorCode, DeploymentStatus.Failure, errorText, null, null, null);
+        var result = new CertificateProcessingResult(errorCode, DeploymentStatus.DeploymentFailed, errorText, null, null, null);
 
         await DeliverActionResultAsync(callback, device.Id, idTracker,
             CertificateProcessingState.DeploymentFailure, result);
@@ -1081,7 +1081,7 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
         var errorMsg = $"Unable to deploy {certificateName} certificate with error {errorCode}";
         Log.Error(errorMsg);
 
-        var result = new CertificateProcessingResult(errorCode, DeploymentStatus.Failure, errorMsg, null, null, null);
+        var result = new CertificateProcessingResult(errorCode, DeploymentStatus.DeploymentFailed, errorMsg, null, null, null);
 
         await DeliverActionResultAsync(callback, devices.Select(x => x.Id), idTracker,
             CertificateProcessingState.DeploymentFailure, result);
@@ -1094,7 +1094,7 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
 
         Log.Error(errorMsg);
 
-        var result = new CertificateProcessingResult(errorCode, DeploymentStatus.Failure, errorMsg, null, null, null);
+        var result = new CertificateProcessingResult(errorCode, DeploymentStatus.DeploymentFailed, errorMsg, null, null, null);
 
         await DeliverActionResultAsync(callback, devices?.Select(x => x.Id), idTracker,
             CertificateProcessingState.GenerationFailure, result);
@@ -1109,7 +1109,7 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
 
         Log.Error(errorMsg);
 
-        var result = new CertificateProcessingResult(errorCode, DeploymentStatus.Failure, errorMsg,
+        var result = new CertificateProcessingResult(errorCode, DeploymentStatus.DeploymentFailed, errorMsg,
             null, certificateTemplateId, null);
 
         await DeliverActionResultAsync(callback, device.Id, idTracker,
@@ -1207,7 +1207,7 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
                     TransactionEngine.Communication.ErrorCodesHelper.GetDescription(errorCode) : errMessage;
                 var errorMessage = $"Certificate deployment failed. {errorMessageFromAgent}";
 
-                var deploymentStatus = success ? DeploymentStatus.Success : DeploymentStatus.Failure;
+                var deploymentStatus = success ? DeploymentStatus.Deployed : DeploymentStatus.DeploymentFailed;
                 await CertificateManagementService.UpdateDeploymentStatusAsync(dbContext, deviceId,
                     certificateIdList, deploymentStatus, errorMessage);
 
@@ -1295,7 +1295,7 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
 
         if (deviceProtocol == null || deviceType == null)
         {
-            return CertificateFormat.Pem;
+            return CertificateFormat.PEM;
         }
 
         var actions = DeviceTypesInMemoryService.GetDeviceProfileActions(device.DeviceTypeId.Value);
@@ -1310,7 +1310,7 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
                     ArgSemanticTypeIsForCertificateCategory(a.ArgSemanticType, category)))
             .Any(x => x);
 
-        return isPKCS12Supported ? CertificateFormat.Pkcs12 : CertificateFormat.Pem;
+        return isPKCS12Supported ? CertificateFormat.PKCS12 : CertificateFormat.PEM;
     }
 
     /// <summary>
@@ -1319,7 +1319,7 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
     /// </summary>
     private bool ArgSemanticTypeIsForCertificateCategory(SemanticParser.ArgSemanticType? argSemanticType, CertificateCategory category) =>
         argSemanticType != null &&
-        (argSemanticType & CertificateActionBuilder.GetSemanticTypeFromCertificateCategory(category)) != SemanticParser.ArgSemanticType.None;
+        (argSemanticType & CertificateActionBuilder.GetSemanticTypeFromCertificateCategory(category)) != SemanticParser.ArgSemanticType.Not_Set;
 
     private async Task RemoveCertificateOnSuccessfulDeploy(IEnumerable<int> certificateIds)
     {

@@ -100,7 +100,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             if (certificationAuthority is null)
             {
                 Log.Error("Certificate Authority is null");
-                throw new InvalidArgumentException(ErrorCode.EC_MGMT_CERTIFICATE_AUTHORITY_TEMPLATE_IS_NULL, nameof(certificationAuthority), "Certificate Authority is null");
+                throw new InvalidArgumentException(ErrorCode.NullCertificateAuthority, nameof(certificationAuthority), "Certificate Authority is null");
             }
         
             // Only the connection is tested here, so no CA authority name from a certificate
@@ -110,7 +110,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             if (caManager is null)
             {
                 Log.Error("Fail to get CA Manager");
-                throw new FailedOperationException(ErrorCode.EC_MGMT_CA_MANAGER_CAN_NOT_BE_OBTAINED, "Fail to get CA Manager");
+                throw new FailedOperationException(ErrorCode.FailToGetCertificateManager, "Fail to get CA Manager");
             }
 
             // A false result is returned to the caller as is, and nothing is logged for it.
@@ -236,7 +236,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                             {
                                 CertificateLocation = pfxFileInfo.Url.ToRelativePath().Item2,
                                 KeyLocation = null,
-                                Format = CertificateFormat.P12,
+                                Format = CertificateFormat.PKCS12,
                                 TemplateId = certificateTemplate.Id,
                                 Thumbprint = certificate.Thumbprint,
                                 IssuedBy = certificate.Issuer,
@@ -252,7 +252,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                                 RenewDate = autoRenewDate,
                                 DeployDate = autoDeployDate,
                                 ErrorMessage = null,
-                                DeleteOnDeploy = certificateTemplate.CertificateFileExpirationMode == CertificateFileExpirationMode.AfterFirstDeployment    
+                                DeleteOnDeploy = certificateTemplate.CertificateFileExpirationMode == CertificateFileExpirationMode.OnDeploy    
                             },
                             pfxFileInfo,
                             null);
@@ -291,7 +291,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                                 RenewDate = autoRenewDate,
                                 DeployDate = autoDeployDate,
                                 ErrorMessage = null,
-                                DeleteOnDeploy = certificateTemplate.CertificateFileExpirationMode == CertificateFileExpirationMode.AfterFirstDeployment
+                                DeleteOnDeploy = certificateTemplate.CertificateFileExpirationMode == CertificateFileExpirationMode.OnDeploy
                             },
                             pemFileInfo,
                             keyFileInfo);
@@ -334,7 +334,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             // not succeed, are never marked. Only the current page is considered, so the latest
             // deployment on another page does not affect this one.
             var latestDeployedCerts = deviceCertificateList.Items
-                                                           .Where(x => x.DeviceId != null && x.DeploymentStatus == DeploymentStatus.Success)
+                                                           .Where(x => x.DeviceId != null && x.DeploymentStatus == DeploymentStatus.Deployed)
                                                            .GroupBy(x => new
                                                            {
                                                                x.DeviceId,
@@ -388,7 +388,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             if (!removedSafely)
             {
                 // No item matched the given criteria.
-                throw new InvalidArgumentException(ErrorCode.EC_MGMT_RESOURCE_NOT_FOUND, nameof(certificateIds));
+                throw new InvalidArgumentException(ErrorCode.CertificateNotFound, nameof(certificateIds));
             }
         }
 
@@ -463,7 +463,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                             : FileStoreClient.DeleteMultipleFilesAsync(cancellationTokenSource.Token, fileTokens)))
             {
                 Log.Error("Error deleting certificate files from FileStore with error code {FailToDeleteCertificateFileAndKeyFile}", 
-                          ErrorCode.EC_MGMT_FAILED_TO_DELETE_CERTIFICATE_FILE_AND_KEY_FILE_WITH_FILESTORE);
+                          ErrorCode.FailToDeleteCertificateFileAndKeyFile);
             }
         }
 
@@ -479,12 +479,12 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                                              : null;
             // The file is uploaded with secure set to false. When a private key is uploaded
             // through this method, it is sent with the same flag.
-            var fileInfo = await FileStoreClient.UploadStringContentAsync(cancellationToken, cert, fileName, FileStoreFilePurpose.UserData, expirationDate: expiryDate, secure: false)
+            var fileInfo = await FileStoreClient.UploadStringContentAsync(cancellationToken, cert, fileName, FileStoreFilePurpose.Certificate, expirationDate: expiryDate, secure: false)
                                                 .ConfigureAwait(false);
             if (fileInfo is null)
             {
                 Log.Error("Failed to upload certificate {FileName} to FileStore", fileName);
-                throw new FailedServiceCallException(ErrorCode.EC_MGMT_FAILED_TO_UPLOAD_CERTIFICATE_AND_KEY_FILE_WITH_FILESTORE, "Failed to upload certificate to FileStore");
+                throw new FailedServiceCallException(ErrorCode.FailToUploadCertificate, "Failed to upload certificate to FileStore");
             }
 
             return fileInfo;
@@ -495,12 +495,12 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             DateTimeOffset? expiryDate = expiryPeriodDays.HasValue
                                              ? DateTimeOffset.Now.AddDays(expiryPeriodDays.Value)
                                              : null;
-            var fileInfo = await FileStoreClient.UploadByteContentAsync(cancellationToken, cert, fileName, FileStoreFilePurpose.UserData, expirationDate: expiryDate, secure: false)
+            var fileInfo = await FileStoreClient.UploadByteContentAsync(cancellationToken, cert, fileName, FileStoreFilePurpose.Certificate, expirationDate: expiryDate, secure: false)
                                                 .ConfigureAwait(false);
             if (fileInfo is null)
             {
                 Log.Error("Failed to upload certificate {FileName} to FileStore", fileName);
-                throw new FailedServiceCallException(ErrorCode.EC_MGMT_FAILED_TO_UPLOAD_CERTIFICATE_AND_KEY_FILE_WITH_FILESTORE, "Failed to upload certificate to FileStore");
+                throw new FailedServiceCallException(ErrorCode.FailToUploadCertificate, "Failed to upload certificate to FileStore");
             }
 
             return fileInfo;

@@ -65,13 +65,13 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
 
         private static readonly HashSet<ComponentType> ProtocolAdapterComponentsWithActivatableHttpCert = new HashSet<ComponentType>
         {
-            ComponentType.WebHooksRelay
+            ComponentType.WebhookReceiver
         };
 
         private static Func<ConnectCertificate, bool> isSystemRootCertificate = x =>
-            x.CertificateType == CertificateType.Root.ToString() &&
-            x.Protocol == Common.Certificate.Protocol.Cloud.ToString() &&
-            x.Component != ComponentType.FileStoreInternal.ToString();
+            x.CertificateType == CertificateType.root.ToString() &&
+            x.Protocol == Common.Certificate.Protocol.Ssl.ToString() &&
+            x.Component != ComponentType.FileStoreService.ToString();
 
         private readonly Common.Concurrency.TemporaryUserLock InBetweenActionsLock = new Common.Concurrency.TemporaryUserLock(30);
 
@@ -214,7 +214,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             if (!internalResult.IsSuccess)
             {
                 Log.Error("Could not create X509Certificate2 object {Error}", internalResult.Error);
-                throw new InvalidArgumentException(ErrorCode.InvalidCertificate, "Certificate file",
+                throw new InvalidArgumentException(ErrorCode.InvalidCertificateData, "Certificate file",
                     "Certificate object could not be created");
             }
 
@@ -230,7 +230,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             if (!validationInternalResult.IsSuccess)
             {
                 Log.Error("Certificate is not valid {Error}", validationInternalResult.Error);
-                throw new InvalidArgumentException(ErrorCode.InvalidCertificate, "Certificate file",
+                throw new InvalidArgumentException(ErrorCode.InvalidCertificateData, "Certificate file",
                     "Certificate is not valid");
             }
 
@@ -254,7 +254,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
 
             if (resultCertificate == null)
             {
-                throw new InvalidArgumentException(ErrorCode.CertificateStoreFailed, "Certificate File", "Certificate already exists in database");
+                throw new InvalidArgumentException(ErrorCode.DuplicateCertificate, "Certificate File", "Certificate already exists in database");
             }
 
             Log.Debug("Database save successful");
@@ -303,7 +303,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                 if (!String.Equals(rootCertificate.Thumbprint, connectCertificate.Thumbprint))
                 {
                     Log.Error("Invalid certificate thumbprint (Certificate ID:{CertificateId}).", certificateId);
-                    throw new InvalidArgumentException(ErrorCode.InvalidThumbprint, "thumbprint");
+                    throw new InvalidArgumentException(ErrorCode.InvalidCertificateThumbprint, "thumbprint");
                 }
 
                 var withExternalCertificates = await GetComponentsWithExternalCertificatesAsync(context);
@@ -323,7 +323,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                 Log.Error(ex, "Exception in generating certificate");
                 // Every failure, validation errors included, is reported as
                 // CertificateGenerationFailed.
-                throw new InvalidArgumentException(ErrorCode.CertificateGenerationFailed, "Certificate file", "Component certificate generation from root certificate failed");
+                throw new InvalidArgumentException(ErrorCode.CertificateGenerationFailure, "Certificate file", "Component certificate generation from root certificate failed");
             }
             finally
             {
@@ -339,7 +339,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             if ((bool)IsCertificateActionRunning || !InBetweenActionsLock.IsAvailableFor(userId))
             {
                 Log.Error("Certificate Generation was attempted, but is currently in progress");
-                throw new InvalidStateException(ErrorCode.CertificateActionInProgress);
+                throw new InvalidStateException(ErrorCode.CertificateOperationInProgress);
             }
     
             try
@@ -348,7 +348,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                 if (certificateInfoView == null)
                 {
                     Log.Error("CertificateInfoView is null");
-                    throw new InvalidArgumentException(ErrorCode.CertificateInfoNull, "CertificateInfoView");
+                    throw new InvalidArgumentException(ErrorCode.InvalidCertificateInfoView, "CertificateInfoView");
                 }
 
                 int certificateId = certificateInfoView.Id;
@@ -356,12 +356,12 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
 
                 Log.Information("Root certificate id {CertificateId} and expiry date for component certificate {CertificateExpiryDateTime} ", certificateId, certificateExpiryDateTime);
 
-                List<ConnectCertificate> rootInfoList = await CertificateDatabaseService.GetCertificatesInfoAsync(context, [certificateId], CertificateType.Root.ToString());
+                List<ConnectCertificate> rootInfoList = await CertificateDatabaseService.GetCertificatesInfoAsync(context, [certificateId], CertificateType.root.ToString());
 
                 if (rootInfoList is null || rootInfoList.Count == 0)
                 {
                     Log.Error("No certificate present in database for certificate id {CertificateId}", certificateId);
-                    throw new InvalidArgumentException(ErrorCode.NoCertificatePresent, nameof(certificateId));
+                    throw new InvalidArgumentException(ErrorCode.CertificateNotFound, nameof(certificateId));
                 }
 
                 ConnectCertificate rootInfo = rootInfoList[0];
@@ -377,7 +377,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                     Log.Warning(
                         "Expiry date provided in the request = {CertificateExpiryDateTime} cannot be greater than the expiry date of the root certificate = {ExpiryForRootCertificate}",
                         certificateExpiryDateTime, expiryForRootCertificate);
-                    throw new InvalidArgumentException(ErrorCode.ComponentCertificateExpiryInvalid, "expiryTime");
+                    throw new InvalidArgumentException(ErrorCode.InvalidExpiryTimeExpiresAfterRoot, "expiryTime");
                 }
 
                 var currentDate = DateTimeOffset.UtcNow;
@@ -387,7 +387,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                     Log.Warning(
                         "Expiry date provided in the request = {CertificateExpiryDateTime} cannot be more than 1 year from the current date = {DateTimeOffset}",
                         certificateExpiryDateTime, currentDate);
-                    throw new InvalidArgumentException(ErrorCode.RootCertMinimumExpirationPeriodInvalid, "expiryTime");
+                    throw new InvalidArgumentException(ErrorCode.InvalidExpiryTimeMaxExpirationPeriodExceeded, "expiryTime");
                 }
 
                 return rootInfo;
@@ -429,7 +429,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             catch (Exception ex)
             {
                 Log.Error(ex, "Exception in certificate deployment");
-                throw new FailedOperationException(ErrorCode.CertificateDeploymentFailed);
+                throw new FailedOperationException(ErrorCode.CertificateDeploymentFailure);
             }
             finally
             {
@@ -446,7 +446,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             if ((bool)IsCertificateActionRunning || !InBetweenActionsLock.IsAvailableFor(userId))
             {
                 Log.Error("Certificate Deployment was attempted, but is currently in progress");
-                throw new InvalidStateException(ErrorCode.CertificateActionInProgress);
+                throw new InvalidStateException(ErrorCode.CertificateOperationInProgress);
             }
 
             try
@@ -468,7 +468,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                 if (!componentCertificateList.Any())
                 {
                     Log.Error("Invalid certificate thumbprint. No certificates found");
-                    throw new EntityNotFoundException(ErrorCode.InvalidThumbprint, "rootCertificateThumbprint");
+                    throw new EntityNotFoundException(ErrorCode.InvalidCertificateThumbprint, "rootCertificateThumbprint");
                 }
 
                 // isSystemRootCertificate matches root, Cloud protocol and not FileStoreInternal.
@@ -479,7 +479,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                 if (rootCertificate == null)
                 {
                     Log.Error("Invalid certificate thumbprint. Root certificate not found");
-                    throw new InvalidArgumentException(ErrorCode.InvalidThumbprint, nameof(thumbprint));
+                    throw new InvalidArgumentException(ErrorCode.InvalidCertificateThumbprint, nameof(thumbprint));
                 }
 
                 return (componentCertificateList, rootCertificate);
@@ -555,7 +555,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                 result.Add(connectCertificate);
             }
 
-            if (withoutDisabled.TryGetValue(ComponentType.FileStoreInternal.ToString(), out componentConfig))
+            if (withoutDisabled.TryGetValue(ComponentType.FileStoreService.ToString(), out componentConfig))
             {
                 if (componentConfig.IsFromTrustStore)
                 {
@@ -646,7 +646,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             {
                 Log.Error("Invalid root certificate thumbprint = {DeployRequestRootCertificateThumbprint}",
                     deployRequest.RootCertificateThumbprint);
-                throw new InvalidArgumentException(ErrorCode.InvalidThumbprint,
+                throw new InvalidArgumentException(ErrorCode.InvalidCertificateThumbprint,
                     "rootCertificateThumbprint");
             }
 
@@ -655,7 +655,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             {
                 Log.Error("Invalid root certificate thumbprint = {DeployRequestRootCertificateThumbprint}",
                     deployRequest.RootCertificateThumbprint);
-                throw new EntityNotFoundException(ErrorCode.InvalidThumbprint,
+                throw new EntityNotFoundException(ErrorCode.InvalidCertificateThumbprint,
                     "rootCertificateThumbprint");
             }
 
@@ -674,7 +674,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                 if (config == null)
                 {
                     Log.Error("User did not provide configuration for a component using 3rd party http certificate. {ComponentType}", component);
-                    throw new InvalidArgumentException(ErrorCode.ExternalCertificateConfigNotProvided, component.ToString());
+                    throw new InvalidArgumentException(ErrorCode.MissingDeploymentConfigForComponent, component.ToString());
                 }
 
                 if (config.ShouldSkip)
@@ -690,13 +690,13 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                     if (!config.IsFromTrustStore || String.IsNullOrWhiteSpace(config.Thumbprint))
                     {
                         Log.Error("{ComponentType} uses Http Certificates from Trust Store, but either appropriate flag or thumbprint was not provided", component);
-                        throw new InvalidArgumentException(ErrorCode.ExternalCertificateConfigError, component.ToString());
+                        throw new InvalidArgumentException(ErrorCode.MissingCertificateForComponentInDeployConfig, component.ToString());
                     }
 
-                    if (component == ComponentType.FileStoreInternal && String.IsNullOrWhiteSpace(config.RootThumbprint))
+                    if (component == ComponentType.FileStoreService && String.IsNullOrWhiteSpace(config.RootThumbprint))
                     {
                         Log.Error("FileStore uses Http Certificates from Trust Store, but root certificate thumbprint was not provided");
-                        throw new InvalidArgumentException(ErrorCode.ExternalCertificateConfigError, component.ToString());
+                        throw new InvalidArgumentException(ErrorCode.MissingCertificateForComponentInDeployConfig, component.ToString());
                     }
 
                     if (component == ComponentType.ManagementServer)
@@ -708,7 +708,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                         if (certificateFromStore == null)
                         {
                             Log.Error("Management Server could not locate the specified certificate in the Trust Store");
-                            throw new InvalidArgumentException(ErrorCode.ExternalMsStoreCertificateNotFound, component.ToString());
+                            throw new InvalidArgumentException(ErrorCode.DeployedCertificateNotFoundInTrustStore, component.ToString());
                         }
 
                         var requestFromStore = new CommonCertificateValidationRequest()
@@ -735,7 +735,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                 if (String.IsNullOrEmpty(config.ContentBase64))
                 {
                     Log.Error("Http certificate for a component using 3rd party http certificate was neither skipped nor provided. ${ComponentType}", component);
-                    throw new InvalidArgumentException(ErrorCode.ExternalCertificateConfigError, component.ToString());
+                    throw new InvalidArgumentException(ErrorCode.MissingCertificateForComponentInDeployConfig, component.ToString());
                 }
 
                 var httpCertificateInternalResult = CertificateValidator.CreateCertificateObject(() => new X509Certificate2(Convert.FromBase64String(config.ContentBase64!), config.Password ?? string.Empty));
@@ -747,7 +747,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
 
                 // Only the file store gets a chain check against an uploaded HTTP root. For the
                 // MS, chain validation is skipped.
-                var isHttpChainRequired = component == ComponentType.FileStoreInternal; // Only FS uses HTTP certificate to establish connection with external services
+                var isHttpChainRequired = component == ComponentType.FileStoreService; // Only FS uses HTTP certificate to establish connection with external services
 
                 var request = new CommonCertificateValidationRequest
                 {
@@ -762,7 +762,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                     if (String.IsNullOrEmpty(config.RootContentBase64))
                     {
                         Log.Error("Root certificate for a component using 3rd party http certificate was neither skipped nor provided. ${ComponentType}", component);
-                        throw new InvalidArgumentException(ErrorCode.ExternalCertificateConfigError, component.ToString());
+                        throw new InvalidArgumentException(ErrorCode.MissingCertificateForComponentInDeployConfig, component.ToString());
                     }
 
                     // HTTP certificate chain validation - we need to do another pass - with custom root certificate
@@ -787,7 +787,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                         MapToErrorCodeThrowException(validationInternalResultForHttpRoot.Error, component);
                     }
 
-                    if (validationInternalResultForHttpRoot.Warning != CertificateValidationWarning.None && component == ComponentType.FileStoreInternal)
+                    if (validationInternalResultForHttpRoot.Warning != CertificateValidationWarning.None && component == ComponentType.FileStoreService)
                     {
                         deployValidationResponse.FileServiceRootCertificate = ToValidationResultResponse(validationInternalResultForHttpRoot);
                     }
@@ -809,7 +809,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                 {
                     var validationResult = ToValidationResultResponse(validationInternalResult);
 
-                    if (component == ComponentType.FileStoreInternal)
+                    if (component == ComponentType.FileStoreService)
                     {
                         deployValidationResponse.FileServiceHttpCertificate = validationResult;
                     }
@@ -839,13 +839,13 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                 validationResult.ManagementServerHttpCertificate = externalCertificates.FirstOrDefault(x => x.Owner == ComponentType.ManagementServer)?.ValidationResult;
             }
 
-            if (component == ComponentType.FileStoreInternal)
+            if (component == ComponentType.FileStoreService)
             {
-                var externalFsCertificates = externalCertificates.Where(x => x.Owner == ComponentType.FileStoreInternal).ToList();
-                var httpCertificate = externalFsCertificates.FirstOrDefault(x => x.CertificateType == CertificateType.Server);
+                var externalFsCertificates = externalCertificates.Where(x => x.Owner == ComponentType.FileStoreService).ToList();
+                var httpCertificate = externalFsCertificates.FirstOrDefault(x => x.CertificateType == CertificateType.server);
                 validationResult.FileServiceHttpCertificate = httpCertificate?.ValidationResult;
 
-                var httpRootCertificate = externalFsCertificates.FirstOrDefault(x => x.CertificateType == CertificateType.Root);
+                var httpRootCertificate = externalFsCertificates.FirstOrDefault(x => x.CertificateType == CertificateType.root);
                 validationResult.FileServiceRootCertificate = httpRootCertificate?.ValidationResult;
             }
         }
@@ -861,11 +861,11 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             {
                 case CertificateValidationError.CertificateChainValidationFailedOnUntrustedRoot:
                 case CertificateValidationError.CertificateChainValidationFailedOnRevokation:
-                case CertificateValidationError.CertificateChainValidationFailed:
+                case CertificateValidationError.CantVerifyX509CertificateChain:
                     errorCode = ErrorCode.CertificateChainValidationFailed;
                     break;
                 default:
-                    errorCode = ErrorCode.ExternalCertificateError;
+                    errorCode = ErrorCode.InvalidCertificateForComponentInDeployConfig;
                     break;
             }
 
@@ -883,7 +883,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             {
                 return new CertificateItemValidationResult
                 {
-                    Warning = CertificateValidationWarning.LowKeyLength,
+                    Warning = CertificateValidationWarning.KeyStrengthInsufficient,
                     ActualPrivateKeyLength = item.KeyLengthBits.Value,
                     ExpectedPrivateKeyLength = expectedKeyLength
                 };
@@ -937,7 +937,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                 // timer handler finishes.
                 IsCertificateActionRunning.SetValue(false);
                 Log.Error(ex, "Exception in certificate activation for root certificate thumbprint {RootCertificateThumbprint}", rootCertificateThumbprint);
-                throw new FailedOperationException(ErrorCode.CertificateDeploymentFailed);
+                throw new FailedOperationException(ErrorCode.CertificateDeploymentFailure);
             }
         }
 
@@ -948,7 +948,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             if ((bool)IsCertificateActionRunning || !InBetweenActionsLock.IsAvailableFor(userId))
             {
                 Log.Error("Certificate activation was attempted, but is currently in progress");
-                throw new InvalidStateException(ErrorCode.CertificateActionInProgress);
+                throw new InvalidStateException(ErrorCode.CertificateOperationInProgress);
             }
 
             try
@@ -957,7 +957,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                 if (string.IsNullOrWhiteSpace(rootCertificateThumbprint))
                 {
                     Log.Error("Root certificate thumbprint cannot be null");
-                    throw new InvalidArgumentException(ErrorCode.InvalidThumbprint, "thumbprint");
+                    throw new InvalidArgumentException(ErrorCode.InvalidCertificateThumbprint, "thumbprint");
                 }
 
                 if (!overrideWaitTimer)
@@ -970,7 +970,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                         Log.Error("Invalid MS wait period provided {MSWaitPeriodInMilliSeconds}. Valid values are in the range of {ActivationMsWaitPeriodMinInMilliSeconds} and {ActivationMsWaitPeriodMaxInMilliSeconds}",
                             mSWaitPeriodInMilliSeconds, ActivationMSWaitPeriodMinInMilliSeconds,
                             ActivationMSWaitPeriodMaxInMilliSeconds);
-                        throw new InvalidArgumentException(ErrorCode.WebAgentActivationTimerTimeoutInvalid,
+                        throw new InvalidArgumentException(ErrorCode.InvalidMSWaitPeriodInMilliSeconds,
                             nameof(mSWaitPeriodInMilliSeconds));
                     }
                 }
@@ -980,14 +980,14 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                 if (!componentCertificateList.Any())
                 {
                     Log.Error("Invalid certificate thumbprint");
-                    throw new EntityNotFoundException(ErrorCode.InvalidThumbprint, rootCertificateThumbprint);
+                    throw new EntityNotFoundException(ErrorCode.InvalidCertificateThumbprint, rootCertificateThumbprint);
                 }
 
                 var rootCertificate = componentCertificateList.FirstOrDefault(isSystemRootCertificate);
                 if (rootCertificate == null)
                 {
                     Log.Error("Invalid certificate thumbprint");
-                    throw new InvalidArgumentException(ErrorCode.InvalidThumbprint, "thumbprint");
+                    throw new InvalidArgumentException(ErrorCode.InvalidCertificateThumbprint, "thumbprint");
                 }
 
                 // The "not deployed" check runs only when the controller asks for it.
@@ -997,7 +997,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                 if (validateIfDeploymentIsComplete)
                 {
                     Log.Error("Certificate activation cannot start if deployment is not complete");
-                    throw new InvalidArgumentException(ErrorCode.IncompleteCertificateDeploymentDuringActivation, nameof(rootCertificateThumbprint));
+                    throw new InvalidArgumentException(ErrorCode.CertificateDeploymentNotComplete, nameof(rootCertificateThumbprint));
                 }
 
                 return (componentCertificateList, rootCertificate);
@@ -1033,7 +1033,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             var componentCertList =
                 from cert in componentCertificateList
                 where cert.Protocol == Common.Certificate.Protocol.Websocket.ToString() ||
-                      cert.Protocol == Common.Certificate.Protocol.Cloud.ToString()
+                      cert.Protocol == Common.Certificate.Protocol.Ssl.ToString()
                 select cert;
 
             var protocolAdapterCertificateActivationList = proxyCertList.Concat(componentCertList).ToList();
@@ -1132,7 +1132,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                     // While a health check is already running, it is not started a second time.
                     // The timer is re-armed for HealthCheckRetryWaitPeriod (5 s) so the running
                     // check can finish and publish a fresh LastCompletionTime.
-                    if (HealthCheckService.GetCurrentHealthCheckRunStatus() == HealthCheckRunStatus.Running)
+                    if (HealthCheckService.GetCurrentHealthCheckRunStatus() == HealthCheckRunStatus.InProgress)
                     {
                         // if health-check service is running, means that MS-FS or MS-LS connection is not established yet, so adding some delay to make sure the health-check service has enough time to confirm the connection
                         newConnectionTimer.Interval = HealthCheckRetryWaitPeriod;
@@ -1255,9 +1255,9 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             }
 
             var httpServerCertificate = connectCertificates.FirstOrDefault(x =>
-                x.CertificateType != CertificateType.Root.ToString() &&
+                x.CertificateType != CertificateType.root.ToString() &&
                 x.Protocol == Common.Certificate.Protocol.Http.ToString() &&
-                x.Component == ComponentType.FileStoreInternal.ToString()
+                x.Component == ComponentType.FileStoreService.ToString()
             );
 
             // If the server certificate is signed by the system root, only the system root is
@@ -1273,30 +1273,30 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             if (httpServerCertificate != null)
             {
                 await CertificateDatabaseService.UpdateCertificateActivationActionResponse(context, httpServerCertificate.Thumbprint,
-                    ComponentType.FileStoreInternal, false, false, httpServerCertificate.LinkedRootCertificateThumbprint);
+                    ComponentType.FileStoreService, false, false, httpServerCertificate.LinkedRootCertificateThumbprint);
 
                 if (!useSystemRootAsHttpRoot)
                 {
                     // to indicate that different http root is still in use and cannot be removed, we need to update its status as well
                     await CertificateDatabaseService.UpdateCertificateActivationActionResponse(context, httpRootCertificate!.Thumbprint,
-                        ComponentType.FileStoreInternal, false, false, httpRootCertificate.LinkedRootCertificateThumbprint);
+                        ComponentType.FileStoreService, false, false, httpRootCertificate.LinkedRootCertificateThumbprint);
                 }
             }
 
             if (!result)
             {
-                throw new FailedOperationException(ErrorCode.FileServiceCertificateActivationFailed);
+                throw new FailedOperationException(ErrorCode.FileStoreCertificateActivationFailed);
             }
 
             if (httpServerCertificate != null)
             {
-                await CertificateDatabaseService.UpdateComponentCertificateOnActivationSuccessAsync(context, ComponentType.FileStoreInternal,
+                await CertificateDatabaseService.UpdateComponentCertificateOnActivationSuccessAsync(context, ComponentType.FileStoreService,
                         httpServerCertificate.CertificateType, httpServerCertificate.Thumbprint, httpServerCertificate.LinkedRootCertificateThumbprint)
                     .ConfigureAwait(false);
 
                 if (!useSystemRootAsHttpRoot)
                 {
-                    await CertificateDatabaseService.UpdateComponentCertificateOnActivationSuccessAsync(context, ComponentType.FileStoreInternal,
+                    await CertificateDatabaseService.UpdateComponentCertificateOnActivationSuccessAsync(context, ComponentType.FileStoreService,
                             httpRootCertificate!.CertificateType, httpRootCertificate.Thumbprint, httpRootCertificate.LinkedRootCertificateThumbprint)
                         .ConfigureAwait(false);
                 }
@@ -1321,9 +1321,9 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             }
 
             var httpRootCertificate = connectCertificates.FirstOrDefault(x =>
-                x.CertificateType == CertificateType.Root.ToString() &&
+                x.CertificateType == CertificateType.root.ToString() &&
                 x.Protocol == Common.Certificate.Protocol.Http.ToString() &&
-                x.Component == ComponentType.FileStoreInternal.ToString()
+                x.Component == ComponentType.FileStoreService.ToString()
             );
             if (httpRootCertificate == null)
             {
@@ -1349,16 +1349,16 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             // out of the per-instance certificates generated for every cluster member.
             var msCertificateWebsocketObject = connectCertificates.FirstOrDefault(x =>
                     x.Component == ComponentType.ManagementServer.ToString() &&
-                    x.CertificateType != CertificateType.Root.ToString() &&
+                    x.CertificateType != CertificateType.root.ToString() &&
                     x.Protocol == Common.Certificate.Protocol.Websocket.ToString() &&
                     x.ComponentId == MSParameterInfo.ComponentId); // needs to be a deployed cert specifically for the master
             var jwtCertificateObject = connectCertificates.FirstOrDefault(x =>
                 x.Component == ComponentType.ManagementServer.ToString() &&
-                x.CertificateType != CertificateType.Root.ToString() &&
-                x.Protocol == Common.Certificate.Protocol.JwtToken.ToString());
+                x.CertificateType != CertificateType.root.ToString() &&
+                x.Protocol == Common.Certificate.Protocol.MsApiToken.ToString());
             var httpCertificateObject = connectCertificates.FirstOrDefault(x =>
                 x.Component == ComponentType.ManagementServer.ToString() &&
-                x.CertificateType == CertificateType.Server.ToString() &&
+                x.CertificateType == CertificateType.server.ToString() &&
                 x.Protocol == Common.Certificate.Protocol.Http.ToString());
 
             var rootCert = ConvertConnectCertificateToX509Certificate2(rootCertificateDbObject!);
@@ -1469,7 +1469,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             // Master-role adapters are excluded. Each adapter is awaited in turn, so one slow send
             // delays the rest.
             var protocolAdapters = ProtocolAdaptersService.GetProtocolAdapters();
-            protocolAdapters = protocolAdapters.Where(p => p.ClusterRole != ProtocolAdapterClusterRole.Master);
+            protocolAdapters = protocolAdapters.Where(p => p.ClusterRole != ProtocolAdapterClusterRole.Cluster);
 
             var adaptersList = protocolAdapters.ToList();
             Log.Information("performing certificate action '{ActionId}' for {Count} physical PAs...", actionId, adaptersList.Count);
@@ -1617,7 +1617,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             }
 
             var whrCertificateObjectList = connectCertificates
-                .Where(x => x.Component == ComponentType.WebHooksRelay.ToString()).ToList();
+                .Where(x => x.Component == ComponentType.WebhookReceiver.ToString()).ToList();
 
             foreach (var certificateObject in whrCertificateObjectList)
             {
@@ -1625,7 +1625,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                 Log.Debug("WHR certificate thumbprint {Thumbprint} certificate type {CertificateType} protocol {Protocol}",
                     certificateObject.Thumbprint, certificateObject.CertificateType, certificateObject.Protocol);
 
-                if (TryAddValuesForCertificateAction(protocolAdapterCertificateAction, certificateObject, publicRootCertificate.Thumbprint, actionId, messageObjectType, ComponentType.WebHooksRelay))
+                if (TryAddValuesForCertificateAction(protocolAdapterCertificateAction, certificateObject, publicRootCertificate.Thumbprint, actionId, messageObjectType, ComponentType.WebhookReceiver))
                 {
                     await InitiateSendingMessageToTransactionEngineAsync(protocolAdapterCertificateAction, protocolAdapter, certificateObject.Thumbprint);
                 }
@@ -1737,7 +1737,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                 }
 
                 // Root rows are not marked as deployed.
-                if (m.CertificateType != CertificateType.Root.ToString())
+                if (m.CertificateType != CertificateType.root.ToString())
                 {
                     await CertificateDatabaseService.UpdateCertificateDeploymentActionResponse(context, m.Thumbprint, ComponentType.ManagementServer, true, true, m.LinkedRootCertificateThumbprint);
                 }
@@ -1761,7 +1761,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             {
                 FileName = "cert.pfx",
                 Protocol = Common.Certificate.Protocol.Http,
-                CertificateType = CertificateType.Server,
+                CertificateType = CertificateType.server,
                 ContentBase64 = Convert.ToBase64String(certificateData),
                 Password = password,
                 RootCertificateThumbprint = lsCertificateObject.RootCertificateThumbprint,
@@ -1793,8 +1793,8 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
         {
             Log.Information("Starting certificate deployment for FSS");
 
-            var rootCertificates = connectCertificates.Where(x => x.CertificateType == CertificateType.Root.ToString()).ToList();
-            var systemRootObject = rootCertificates.FirstOrDefault(x => x.Component != ComponentType.FileStoreInternal.ToString());
+            var rootCertificates = connectCertificates.Where(x => x.CertificateType == CertificateType.root.ToString()).ToList();
+            var systemRootObject = rootCertificates.FirstOrDefault(x => x.Component != ComponentType.FileStoreService.ToString());
             if (systemRootObject == null)
             {
                 Log.Error("FS certificate deployment failed as system root certificate is null");
@@ -1805,8 +1805,8 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             CertificateBase64Dto systemRootCertificate = new ()// [MESS-25881] no guts to integrate model dependency in common
             {
                 FileName = "root-cert.pfx",
-                Protocol = Common.Certificate.Protocol.Cloud,
-                CertificateType = CertificateType.Root,
+                Protocol = Common.Certificate.Protocol.Ssl,
+                CertificateType = CertificateType.root,
                 ContentBase64 = Convert.ToBase64String(decryptedRootCertificateBytes),
                 Password = decryptedRootPassword,
                 RootCertificateThumbprint = systemRootObject.RootCertificateThumbprint,
@@ -1815,10 +1815,10 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
 
             // If the file store uses external certificates and the user chose to skip them, only
             // the system root is sent. The existing file-store HTTP certificates stay in place.
-            var fsCustomCertificateConfiguration = deployRequest.CustomCertificates?.FirstOrDefault(x => x.ComponentType == ComponentType.FileStoreInternal.ToString());
+            var fsCustomCertificateConfiguration = deployRequest.CustomCertificates?.FirstOrDefault(x => x.ComponentType == ComponentType.FileStoreService.ToString());
             if ((await GetComponentsWithExternalCertificatesAsync(context)).AllWithExternalCertificates.Contains(
                 ComponentType
-                    .FileStoreInternal) && fsCustomCertificateConfiguration != null && fsCustomCertificateConfiguration.ShouldSkip)
+                    .FileStoreService) && fsCustomCertificateConfiguration != null && fsCustomCertificateConfiguration.ShouldSkip)
             {
                 Log.Debug("Deploying just system root certificate to FS, as user chose to skip the rest");
 
@@ -1826,7 +1826,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                 return;
             }
 
-            var serverCertificateObject = connectCertificates.Find(x => x.Component == ComponentType.FileStoreInternal.ToString() && x.Protocol == Common.Certificate.Protocol.Http.ToString() && x.CertificateType != CertificateType.Root.ToString());
+            var serverCertificateObject = connectCertificates.Find(x => x.Component == ComponentType.FileStoreService.ToString() && x.Protocol == Common.Certificate.Protocol.Http.ToString() && x.CertificateType != CertificateType.root.ToString());
             if (serverCertificateObject == null)
             {
                 Log.Error("FS certificate deployment failed as server certificate object or root certificate object is null");
@@ -1837,7 +1837,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             {
                 FileName = "cert.pfx",
                 Protocol = Common.Certificate.Protocol.Http,
-                CertificateType = CertificateType.Server,
+                CertificateType = CertificateType.server,
                 RootCertificateThumbprint = serverCertificateObject.RootCertificateThumbprint,
                 Thumbprint = serverCertificateObject.Thumbprint,
                 IsFromTrustStore = serverCertificateObject.IsFromTrustStore
@@ -1853,14 +1853,14 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
 
             // An HTTP root exists only for third-party file-store certificates; otherwise the
             // server certificate chains to the system root.
-            var httpRootCertificateObject = rootCertificates.FirstOrDefault(x => x.Component == ComponentType.FileStoreInternal.ToString());
+            var httpRootCertificateObject = rootCertificates.FirstOrDefault(x => x.Component == ComponentType.FileStoreService.ToString());
             if (httpRootCertificateObject != null)
             {
                 var httpRootCertificateBase64Dto = new CertificateBase64Dto() // [MESS-25881] no guts to integrate model dependency in common
                 {
                     FileName = "root-cert.pfx",
                     Protocol = Common.Certificate.Protocol.Http,
-                    CertificateType = CertificateType.Root,
+                    CertificateType = CertificateType.root,
                     RootCertificateThumbprint = httpRootCertificateObject.Thumbprint,
                     Thumbprint = httpRootCertificateObject.Thumbprint,
                     IsFromTrustStore = httpRootCertificateObject.IsFromTrustStore
@@ -1881,12 +1881,12 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
 
             // The deployment result is recorded even when deployment fails.
             await CertificateDatabaseService.UpdateCertificateDeploymentActionResponse(context, serverCertificateObject.Thumbprint,
-                ComponentType.FileStoreInternal, result, result, serverCertificateObject.LinkedRootCertificateThumbprint);
+                ComponentType.FileStoreService, result, result, serverCertificateObject.LinkedRootCertificateThumbprint);
 
             if (httpRootCertificateObject != null)
             {
                 await CertificateDatabaseService.UpdateCertificateDeploymentActionResponse(context, httpRootCertificateObject.Thumbprint,
-                    ComponentType.FileStoreInternal, result, result, httpRootCertificateObject.LinkedRootCertificateThumbprint);
+                    ComponentType.FileStoreService, result, result, httpRootCertificateObject.LinkedRootCertificateThumbprint);
             }
         }
 
@@ -1944,7 +1944,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             if (rootCertificateThumbprint == null)
             {
                 Log.Error("Root certificate thumbprint is null");
-                throw new InvalidArgumentException(ErrorCode.InvalidThumbprint, nameof(rootCertificateThumbprint));
+                throw new InvalidArgumentException(ErrorCode.InvalidCertificateThumbprint, nameof(rootCertificateThumbprint));
             }
 
             IEnumerable<ConnectCertificate> componentCertificates =
@@ -1967,7 +1967,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             if (activeConnectRoot == null)
             {
                 Log.Error("System certificate update not possible. Active system root was not found");
-                throw new FailedOperationException(ErrorCode.SystemRootCertificateInvalid, "System certificate update not possible. Active system root was not found");
+                throw new FailedOperationException(ErrorCode.ActiveRootCertificateNotFoundInDb, "System certificate update not possible. Active system root was not found");
             }
 
             var connectActiveRootCertificate = ConvertConnectCertificateToX509Certificate2(activeConnectRoot);
@@ -1982,7 +1982,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                 Log.Information("MS uses HTTP certificate from certificate trust store");
                 withExternalCertificates.ExternalSystemCertificates.Add(new ExternalSystemCertificateView
                 {
-                    CertificateType = CertificateType.Server,
+                    CertificateType = CertificateType.server,
                     IsFromTrustStore = true,
                     Owner = ComponentType.ManagementServer,
                     Thumbprint = httpCertificateStoreThumbprint,
@@ -2000,7 +2000,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                     var httpCertificate = ConvertConnectCertificateToX509Certificate2(httpsCertificate);
                     withExternalCertificates.ExternalSystemCertificates.Add(new ExternalSystemCertificateView
                     {
-                        CertificateType = CertificateType.Server,
+                        CertificateType = CertificateType.server,
                         IsFromTrustStore = false,
                         Owner = ComponentType.ManagementServer,
                         Thumbprint = httpsCertificate.Thumbprint,
@@ -2014,8 +2014,8 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                 // Note: in case it is needed to revert to version without GetHealthCheckStateAsync, just remove this block and change certificate chain logic in HealthCheckService
 
                 var healthCheckStates = (await FileStoreClient.GetHealthCheckStateAsync()).healthCheckStates;
-                var fsHttpCertificate = healthCheckStates.SelectMany(x => x.CertificateList).FirstOrDefault(x => x.CertificateType == CertificateType.Root);
-                var fsHttpChild = healthCheckStates.SelectMany(x => x.CertificateList).FirstOrDefault(x => x.CertificateType == CertificateType.Server);
+                var fsHttpCertificate = healthCheckStates.SelectMany(x => x.CertificateList).FirstOrDefault(x => x.CertificateType == CertificateType.root);
+                var fsHttpChild = healthCheckStates.SelectMany(x => x.CertificateList).FirstOrDefault(x => x.CertificateType == CertificateType.server);
 
                 if (fsHttpCertificate == null)
                 {
@@ -2028,18 +2028,18 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                     Log.Information("FS uses HTTP certificate from certificate trust store");
                     withExternalCertificates.ExternalSystemCertificates.Add(new ExternalSystemCertificateView
                     {
-                        CertificateType = CertificateType.Root,
+                        CertificateType = CertificateType.root,
                         IsFromTrustStore = true,
-                        Owner = ComponentType.FileStoreInternal,
+                        Owner = ComponentType.FileStoreService,
                         Thumbprint = fsHttpCertificate.Thumbprint,
                         ValidationResult = fsHttpCertificate.ValidationResult
                     });
 
                     withExternalCertificates.ExternalSystemCertificates.Add(new ExternalSystemCertificateView()
                     {
-                        CertificateType = CertificateType.Server,
+                        CertificateType = CertificateType.server,
                         IsFromTrustStore = true,
-                        Owner = ComponentType.FileStoreInternal,
+                        Owner = ComponentType.FileStoreService,
                         Thumbprint = fsHttpChild?.Thumbprint,
                         ValidationResult = fsHttpChild?.ValidationResult
                     });
@@ -2050,18 +2050,18 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
 
                     withExternalCertificates.ExternalSystemCertificates.Add(new ExternalSystemCertificateView
                     {
-                        CertificateType = CertificateType.Root,
+                        CertificateType = CertificateType.root,
                         IsFromTrustStore = false,
-                        Owner = ComponentType.FileStoreInternal,
+                        Owner = ComponentType.FileStoreService,
                         Thumbprint = fsHttpCertificate.Thumbprint,
                         ValidationResult = fsHttpCertificate.ValidationResult
                     });
 
                     withExternalCertificates.ExternalSystemCertificates.Add(new ExternalSystemCertificateView
                     {
-                        CertificateType = CertificateType.Server,
+                        CertificateType = CertificateType.server,
                         IsFromTrustStore = false,
-                        Owner = ComponentType.FileStoreInternal,
+                        Owner = ComponentType.FileStoreService,
                         Thumbprint = fsHttpChild?.Thumbprint,
                         ValidationResult = fsHttpChild?.ValidationResult
                     });
@@ -2069,7 +2069,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             }
             catch (FailedOperationException ex)
             {
-                if (ex.ErrorCode == ErrorCode.FileServiceNotInitialized)
+                if (ex.ErrorCode == ErrorCode.FsNotInitialized)
                 {
                     Log.Debug("Can't retrieve http certificate as FS is not initialized");
                     return withExternalCertificates;
@@ -2095,7 +2095,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             if (!CertificateUtilitiesInstance.ValidateClientCertificateWithRoot(certificateObject, new X509Certificate2Collection(rootCertificate)))
             {
                 Log.Error("Invalid root certificate. Certificate chain validation failed");
-                throw new InvalidArgumentException(ErrorCode.CertificateGenerationFailed, "Certificate file", " Certificate chain validation failed");
+                throw new InvalidArgumentException(ErrorCode.CertificateGenerationFailure, "Certificate file", " Certificate chain validation failed");
             }
 
             Log.Information("Encrypting certificate data for certificate {CertificateDataCertificateName}", certificateData.CertificateName);
@@ -2124,7 +2124,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             var fsUrl = MsUrlService.GetFileStoreFqdn();
             var subjectCommonNameList = new Dictionary<CertificateSubjectName, string>()
             {
-                { CertificateSubjectName.FileStoreInternal, fsUrl }
+                { CertificateSubjectName.SOTICONNECTFSS, fsUrl }
             };
 
             var msUrl = MsUrlService.GetFqdn();
@@ -2146,8 +2146,8 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                         continue;
                     }
 
-                    bool isHttpCertificateIsForFs = certificateData.ComponentConnectedFrom == ComponentType.FileStoreInternal 
-                                                    && certificateData.CertificateType == CertificateType.Server 
+                    bool isHttpCertificateIsForFs = certificateData.ComponentConnectedFrom == ComponentType.FileStoreService 
+                                                    && certificateData.CertificateType == CertificateType.server 
                                                     && certificateData.Protocol == Common.Certificate.Protocol.Http;
                     var outputCertificate = GenerateCertificateFromRoot(
                         rootCertificate,
@@ -2161,7 +2161,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                     componentCertificateList.Add(outputCertificate);
                 }
 
-                if (subjectName == CertificateSubjectName.ManagementServer)
+                if (subjectName == CertificateSubjectName.SOTICONNECTMS)
                 {
                     foreach (var item in ClusterOrchestrationService.AllComponents)
                     {
@@ -2196,7 +2196,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                 certificateData?.ComponentConnectedFrom, certificateExpiryTime, certificateData?.CertificateType, certificateData?.Protocol);
 
             var componentName = string.Empty;
-            if (certificateData != null && certificateData.CertificateType == CertificateType.Client)
+            if (certificateData != null && certificateData.CertificateType == CertificateType.client)
                 componentName = $" connected to {certificateData.ComponentConnectedTo}";
 
             Log.Information("Encrypting password for certificate {CertificateDataCertificateName}", certificateData?.CertificateName);
@@ -2238,38 +2238,38 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             var certificateData = new Dictionary<CertificateSubjectName, List<CertificateData>>
             {
                 {
-                    CertificateSubjectName.ManagementServer, new List<CertificateData>
+                    CertificateSubjectName.SOTICONNECTMS, new List<CertificateData>
                     {
                         // MS Certificate
-                        new(null, ComponentType.None, certificateExpiryTime, CertificateType.Server, Common.Certificate.Protocol.Websocket, ComponentType.ManagementServer, -1, isHAMasterCert: true),
-                        new(null, ComponentType.None, certificateExpiryTime, CertificateType.Server, Common.Certificate.Protocol.CloudHttps, ComponentType.ManagementServer, -1, isHAMasterCert: true),
-                        new(null, ComponentType.ManagementServer, certificateExpiryTime, CertificateType.Client, Common.Certificate.Protocol.CloudHttps, ComponentType.ManagementServer, -1, isHAMasterCert: true),
-                        new(null, ComponentType.None, certificateExpiryTime, CertificateType.Server, Common.Certificate.Protocol.JwtToken, ComponentType.ManagementServer, -1)
+                        new(null, ComponentType.Unknown, certificateExpiryTime, CertificateType.server, Common.Certificate.Protocol.Websocket, ComponentType.ManagementServer, -1, isHAMasterCert: true),
+                        new(null, ComponentType.Unknown, certificateExpiryTime, CertificateType.server, Common.Certificate.Protocol.MsCluster, ComponentType.ManagementServer, -1, isHAMasterCert: true),
+                        new(null, ComponentType.ManagementServer, certificateExpiryTime, CertificateType.client, Common.Certificate.Protocol.MsCluster, ComponentType.ManagementServer, -1, isHAMasterCert: true),
+                        new(null, ComponentType.Unknown, certificateExpiryTime, CertificateType.server, Common.Certificate.Protocol.MsApiToken, ComponentType.ManagementServer, -1)
                     }
                 },
                 {
-                    CertificateSubjectName.LoggingService, new List<CertificateData>
+                    CertificateSubjectName.SOTICONNECTLS, new List<CertificateData>
                     {
                         // LS certificate
-                        new(null, ComponentType.None, certificateExpiryTime, CertificateType.Server, Common.Certificate.Protocol.Http, ComponentType.LoggingService)
+                        new(null, ComponentType.Unknown, certificateExpiryTime, CertificateType.server, Common.Certificate.Protocol.Http, ComponentType.LoggingService)
                     }
                 },
                 {
-                    CertificateSubjectName.FileStoreInternal, new List<CertificateData>()
+                    CertificateSubjectName.SOTICONNECTFSS, new List<CertificateData>()
                 }
             };
 
-            if (!withExternalCertificates.AllWithExternalCertificates.Contains(ComponentType.FileStoreInternal))
+            if (!withExternalCertificates.AllWithExternalCertificates.Contains(ComponentType.FileStoreService))
             {
                 // FS HTTP Certificate
-                certificateData[CertificateSubjectName.FileStoreInternal].Add(new CertificateData(null, ComponentType.None, certificateExpiryTime,
-                    CertificateType.Server, Common.Certificate.Protocol.Http, ComponentType.FileStoreInternal));
+                certificateData[CertificateSubjectName.SOTICONNECTFSS].Add(new CertificateData(null, ComponentType.Unknown, certificateExpiryTime,
+                    CertificateType.server, Common.Certificate.Protocol.Http, ComponentType.FileStoreService));
             }
 
             if (!withExternalCertificates.AllWithExternalCertificates.Contains(ComponentType.ManagementServer))
             {
-                certificateData[CertificateSubjectName.ManagementServer].Add(new CertificateData(null, ComponentType.None, certificateExpiryTime,
-                    CertificateType.Server, Common.Certificate.Protocol.Http, ComponentType.ManagementServer));
+                certificateData[CertificateSubjectName.SOTICONNECTMS].Add(new CertificateData(null, ComponentType.Unknown, certificateExpiryTime,
+                    CertificateType.server, Common.Certificate.Protocol.Http, ComponentType.ManagementServer));
             }
 
             var connectedComponents = new Dictionary<CertificateSubjectName, List<CertificateData>>
@@ -2277,31 +2277,31 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                 {
                     CertificateSubjectName.ProxyAgent, new List<CertificateData>
                     {
-                        new(null, ComponentType.ManagementServer, certificateExpiryTime, CertificateType.Client, Common.Certificate.Protocol.Websocket, ComponentType.ProxyAgent)
+                        new(null, ComponentType.ManagementServer, certificateExpiryTime, CertificateType.client, Common.Certificate.Protocol.Websocket, ComponentType.ProxyAgent)
                     }
                 },
                 {
                     CertificateSubjectName.WebAgentBridge, new List<CertificateData>
                     {
-                        new(null, ComponentType.ManagementServer, certificateExpiryTime, CertificateType.Client, Common.Certificate.Protocol.Websocket, ComponentType.WebAgentBridge)
+                        new(null, ComponentType.ManagementServer, certificateExpiryTime, CertificateType.client, Common.Certificate.Protocol.Websocket, ComponentType.WebAgentBridge)
                     }
                 },
                 {
                     CertificateSubjectName.LdapBridge, new List<CertificateData>
                     {
-                        new(null, ComponentType.ManagementServer, certificateExpiryTime, CertificateType.Client, Common.Certificate.Protocol.Websocket, ComponentType.LdapBridge)
+                        new(null, ComponentType.ManagementServer, certificateExpiryTime, CertificateType.client, Common.Certificate.Protocol.Websocket, ComponentType.LdapBridge)
                     }
                 },
                 {
                     CertificateSubjectName.KnoxManageConfigAdapter, new List<CertificateData>
                     {
-                        new(null, ComponentType.ManagementServer, certificateExpiryTime, CertificateType.Client, Common.Certificate.Protocol.Websocket, ComponentType.KnoxManageConfigAdapter)
+                        new(null, ComponentType.ManagementServer, certificateExpiryTime, CertificateType.client, Common.Certificate.Protocol.Websocket, ComponentType.KnoxManageConfigAdapter)
                     }
                 },
                 {
                     CertificateSubjectName.KnoxManageAdapter, new List<CertificateData>
                     {
-                        new(null, ComponentType.ManagementServer, certificateExpiryTime, CertificateType.Client, Common.Certificate.Protocol.Websocket, ComponentType.KnoxManageAdapter)
+                        new(null, ComponentType.ManagementServer, certificateExpiryTime, CertificateType.client, Common.Certificate.Protocol.Websocket, ComponentType.KnoxManageAdapter)
                     }
                 },
             };
@@ -2326,9 +2326,9 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
 
             if (certificateData.ContainsKey(CertificateSubjectName.WebAgentBridge))
             {
-                certificateData.Add(CertificateSubjectName.WebHooksRelay, new List<CertificateData>
+                certificateData.Add(CertificateSubjectName.SOTICONNECTWHR, new List<CertificateData>
                 {
-                    new(null, ComponentType.None, certificateExpiryTime, CertificateType.Server, Common.Certificate.Protocol.Http, ComponentType.WebHooksRelay)
+                    new(null, ComponentType.Unknown, certificateExpiryTime, CertificateType.server, Common.Certificate.Protocol.Http, ComponentType.WebhookReceiver)
                 });
             }
 
@@ -2349,7 +2349,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
         {
             if (!certificateObject.HasPrivateKey)
             {
-                throw new InvalidArgumentException(ErrorCode.CertificatePrivateKeyMissing, "Certificate file",
+                throw new InvalidArgumentException(ErrorCode.InvalidRootCertificateWithNoPrivateKey, "Certificate file",
                     "Certificate object could not be created");
             }
 
@@ -2357,7 +2357,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             // NotAfter is converted to UTC before being compared with UtcNow.
             if (certificateExpiryDateTime < DateTime.UtcNow + CertificatesConstants.RootCertMinAllowedRestOfExpirationTime)
             {
-                throw new InvalidArgumentException(ErrorCode.RootCertificateExpirationPeriodTooShort, "Certificate file",
+                throw new InvalidArgumentException(ErrorCode.InvalidExpiryTimeRestOfExpirationTimeTooSmall, "Certificate file",
                     "The rest of the expiration time can not be smaller than 1 year");
             }
 
@@ -2400,7 +2400,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             if (!isCertificateDecrypted || !isPasswordDecrypted)
             {
                 Log.Error("Could not decrypt data from db isCertificateDecrypted::{IsCertificateDecrypted} and isPasswordDecrypted::{IsPasswordDecrypted}", isCertificateDecrypted, isPasswordDecrypted);
-                throw new FailedOperationException(ErrorCode.InvalidCertificate);
+                throw new FailedOperationException(ErrorCode.InvalidCertificateData);
             }
 
             Log.Information("Successfully decrypted certificate data and password for file {FileName}", fileName);
@@ -2408,7 +2408,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             if (decryptedCertificateData == null)
             {
                 Log.Error("Could not decode certificate data");
-                throw new FailedOperationException(ErrorCode.InvalidCertificate);
+                throw new FailedOperationException(ErrorCode.InvalidCertificateData);
             }
 
             return await CertificateUtilitiesInstance.ExportToZipStreamAsync(decryptedCertificateData, fileName, decryptedPassword, "password.txt");
@@ -2464,7 +2464,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
 
         public async Task DeleteRootCertificatesAsync(ApplicationDbContext databaseContext, IEnumerable<int> certIds)
         {
-            var rootCerts = await CertificateDatabaseService.GetCertificatesInfoAsync(databaseContext, certIds, CertificateType.Root.ToString());
+            var rootCerts = await CertificateDatabaseService.GetCertificatesInfoAsync(databaseContext, certIds, CertificateType.root.ToString());
             // Every requested id must be an existing root, otherwise nothing is deleted. Duplicate
             // ids in certIds also cause this mismatch.
             if (rootCerts.Count != certIds.Count())
@@ -2472,13 +2472,13 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                 var missingCerts = certIds.Except(rootCerts.Select(x => x.Id)).Distinct().ToList();
                 var certIdsString = string.Join(", ", missingCerts);
                 Log.Error("No certificate present in database for certificate ids {CertIdsString}", certIdsString);
-                throw new InvalidArgumentException(ErrorCode.NoCertificatePresent, "certificateIds");
+                throw new InvalidArgumentException(ErrorCode.CertificateNotFound, "certificateIds");
             }
 
             if (rootCerts.Any(rootCert => rootCert.IsActive))
             {
                 Log.Error("Some Certificate is Active. Can not be deleted");
-                throw new InvalidArgumentException(ErrorCode.DeletingActiveCertificateNotAllowed, "certificateIds");
+                throw new InvalidArgumentException(ErrorCode.ActiveCertificate, "certificateIds");
             }
 
             IEnumerable<string> thumbprints = rootCerts.Select(x => x.Thumbprint);
@@ -2585,7 +2585,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             var certList = deployedCerts
                 .Where(x =>
                     (x.Component == ComponentType.ManagementServer.ToString() && x.Protocol == Common.Certificate.Protocol.Websocket.ToString()) ||
-                    (x.Protocol == Common.Certificate.Protocol.CloudHttps.ToString())
+                    (x.Protocol == Common.Certificate.Protocol.MsCluster.ToString())
                 ).Select(x => (thumbprint: x.Thumbprint, component: (ComponentType?)ComponentType.ManagementServer))
                 .ToList();
             

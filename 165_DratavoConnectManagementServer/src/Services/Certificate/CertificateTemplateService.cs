@@ -320,7 +320,7 @@ public class CertificateTemplateService(
         if (!await IsDeletable(context, certTemplateIds)) // will log
         {
             Log.Error("Certificate template Ids {CertIdsString} can't be deleted because they are used by another configuration or rule", certIdsString);
-            throw new InvalidArgumentException(ErrorCode.CertTemplateDeleteFailedDueToDependency, certIdsString);
+            throw new InvalidArgumentException(ErrorCode.CertificateTemplateHasDependency, certIdsString);
         }
 
         Log.Information("Deleting certificate templates: {CertIdsString} by user {UserId}", certIdsString, userId);
@@ -455,7 +455,7 @@ public class CertificateTemplateService(
             CertificateFileExpirationMode = certTemplateView.CertificateFileExpirationMode,
             ExpiryPeriodDays = certTemplateView.ExpiryPeriodDays,
             PublishCertificateToLdap = false,
-            KeyProtection = KeyProtection.None,
+            KeyProtection = KeyProtection.NotProtected,
             CertificateCategory = certTemplateView.CertificateCategory,
             Description = certTemplateView.Description ?? string.Empty
         };
@@ -476,18 +476,18 @@ public class CertificateTemplateService(
         if (certTemplateView == null)
         {
             Log.Error("Certificate template is null");
-            throw new InvalidArgumentException(ErrorCode.CertificateTemplateIsEmptyOrNull, nameof(certTemplateView), "Certificate template is null");
+            throw new InvalidArgumentException(ErrorCode.NullCertificateTemplate, nameof(certTemplateView), "Certificate template is null");
         }
 
         if (string.IsNullOrWhiteSpace(certTemplateView.Name))
         {
             Log.Error("Certificate template name is empty or null");
-            throw new InvalidArgumentException(ErrorCode.CertificateTemplateNameIsEmptyOrNull, nameof(certTemplateView.Name), "Certificate template name is empty or null");
+            throw new InvalidArgumentException(ErrorCode.EmptyCertificateTemplateName, nameof(certTemplateView.Name), "Certificate template name is empty or null");
         }
 
         // The expiration mode and the period must agree: ExpiresAfterPeriod needs a period and
         // ExpiresAfterDeviceDefault forbids one. Other modes accept either.
-        if (certTemplateView.CertificateFileExpirationMode == CertificateFileExpirationMode.ExpiresAfterPeriod &&
+        if (certTemplateView.CertificateFileExpirationMode == CertificateFileExpirationMode.Scheduled &&
             !certTemplateView.ExpiryPeriodDays.HasValue)
         {
             Log.Error("Selected file expiry mode requires expiration period specified");
@@ -518,20 +518,20 @@ public class CertificateTemplateService(
         if (certTemplateView.SubjectAlternativeName == null || !certTemplateView.SubjectAlternativeName.Any())
         {
             Log.Error("Certificate Subject Alternative Name (SAN) is null or empty");
-            throw new InvalidArgumentException(ErrorCode.CertificateTemplateSubjectAlternativeNameIsEmptyOrNull, nameof(certTemplateView.SubjectAlternativeName), "Certificate Subject Alternative Name (SAN) is null or empty");
+            throw new InvalidArgumentException(ErrorCode.EmptyCertificateSubjectAlternativeName, nameof(certTemplateView.SubjectAlternativeName), "Certificate Subject Alternative Name (SAN) is null or empty");
         }
 
         // Every SAN entry must contain '='. At least one entry must also hold a DNS Name.
         if (certTemplateView.SubjectAlternativeName.Any(x => x.IndexOf('=') < 0))
         {
             Log.Error("Invalid Subject Alternative Name (SAN) format. It does not have at least one distinguished name");
-            throw new InvalidArgumentException(ErrorCode.CertificateTemplateInvalidSubjectAlternativeNameFormat, nameof(certTemplateView.SubjectAlternativeName), "Invalid Subject Alternative Name (SAN) format. It does not have at least one distinguished name");
+            throw new InvalidArgumentException(ErrorCode.InvalidCertificateSubjectAlternativeName, nameof(certTemplateView.SubjectAlternativeName), "Invalid Subject Alternative Name (SAN) format. It does not have at least one distinguished name");
         }
 
         if (!certTemplateView.SubjectAlternativeName.Any(x => CertificateUtilities.SubjectAlternativeNameContains(x, "DNS Name")))
         {
             Log.Error("Invalid Subject Alternative Name (SAN) format. It does not contain FQDN (server name)");
-            throw new InvalidArgumentException(ErrorCode.CertificateTemplateSubjectAlternativeNameMissingFqdn, nameof(certTemplateView.SubjectAlternativeName), "Invalid Subject Alternative Name (SAN) format. It does not contain FQDN (server name)");
+            throw new InvalidArgumentException(ErrorCode.InvalidCertificateSubjectAlternativeNameNoFqdn, nameof(certTemplateView.SubjectAlternativeName), "Invalid Subject Alternative Name (SAN) format. It does not contain FQDN (server name)");
         }
 
         // Unlike the name check, a whitespace-only subject passes here. It is then rejected below
@@ -539,13 +539,13 @@ public class CertificateTemplateService(
         if (string.IsNullOrEmpty(certTemplateView.SubjectName))
         {
             Log.Error("Certificate template subject name is empty or null");
-            throw new InvalidArgumentException(ErrorCode.CertificateTemplateSubjectNameIsEmptyOrNull, nameof(certTemplateView.SubjectName), "Certificate template subject name is empty or null");
+            throw new InvalidArgumentException(ErrorCode.EmptyCertificateTemplateSubjectName, nameof(certTemplateView.SubjectName), "Certificate template subject name is empty or null");
         }
 
         if (certTemplateView.SubjectName.IndexOf('=') < 0)
         {
             Log.Error("Invalid subject format. It does not have at least one distinguished name");
-            throw new InvalidArgumentException(ErrorCode.CertificateTemplateInvalidSubjectFormat, nameof(certTemplateView.SubjectName), "Invalid subject format. It does not have at least one distinguished name");
+            throw new InvalidArgumentException(ErrorCode.InvalidSubjectName, nameof(certTemplateView.SubjectName), "Invalid subject format. It does not have at least one distinguished name");
         }
 
         var commonNameValue = CertificateUtilities.ExtractSubjectCommonName(certTemplateView.SubjectName).ToString();
@@ -555,7 +555,7 @@ public class CertificateTemplateService(
         if (!string.IsNullOrEmpty(commonNameValue) && !certTemplateView.SubjectAlternativeName.Any(x => CertificateUtilities.SubjectAlternativeNameContains(x, commonNameValue, "=", "DNS Name")))
         {
             Log.Error("Invalid Subject. Subject Alternative Names (SAN) must contain Subject Common Name (CN)");
-            throw new InvalidArgumentException(ErrorCode.CertificateTemplateInvalidSubjectFormat, nameof(certTemplateView.SubjectName), "Invalid Subject. Subject Alternative Names (SAN) must contain Subject Common Name (CN)");
+            throw new InvalidArgumentException(ErrorCode.InvalidSubjectName, nameof(certTemplateView.SubjectName), "Invalid Subject. Subject Alternative Names (SAN) must contain Subject Common Name (CN)");
         }
 
         // KeySize must be a declared member of the KeySize enum; casting an arbitrary number into
@@ -582,7 +582,7 @@ public class CertificateTemplateService(
         {
             var message = $"Can't find associated CA template: {certTemplateView.CaTemplateId}";
             Log.Error(message);
-            throw new InvalidArgumentException(ErrorCode.CaTemplateNotFound, nameof(certTemplateView.CaTemplateId), message);
+            throw new InvalidArgumentException(ErrorCode.CATemplateNotFound, nameof(certTemplateView.CaTemplateId), message);
         }
 
         if (isUpdate)

@@ -12,11 +12,11 @@ public static class CertificateUsageExtension
     public static X509KeyUsageFlags ToKeyUsageFlags(this CertificateUsage usageFlags)
     {
         X509KeyUsageFlags keyUsageFlags = X509KeyUsageFlags.None;
-        if (usageFlags.HasFlag(CertificateUsage.KeyEncryption) || usageFlags.HasFlag(CertificateUsage.Multipurpose))
+        if (usageFlags.HasFlag(CertificateUsage.Encryption) || usageFlags.HasFlag(CertificateUsage.Both))
         {
             keyUsageFlags |= X509KeyUsageFlags.DataEncipherment | X509KeyUsageFlags.KeyEncipherment;
         }
-        if (usageFlags.HasFlag(CertificateUsage.DigitalSignature) || usageFlags.HasFlag(CertificateUsage.Multipurpose))
+        if (usageFlags.HasFlag(CertificateUsage.Signing) || usageFlags.HasFlag(CertificateUsage.Both))
         {
             keyUsageFlags |= X509KeyUsageFlags.DigitalSignature;
         }

@@ -28,28 +28,28 @@ public class CertificationAuthorityManagerFactory : ICertificationAuthorityManag
     {
         if (certificationAuthority == null)
         {
-            throw new InvalidArgumentException(ErrorCode.CertificationAuthorityNull, nameof(certificationAuthority));
+            throw new InvalidArgumentException(ErrorCode.NullCertificateAuthority, nameof(certificationAuthority));
         }
         string certificationAuthorityName = caAuthorityNameServerSide ?? certificationAuthority.Name;
         switch (certificationAuthority.AuthorityType)
         {
-            case CAType.GenericScep:
+            case CAType.Generic_SCEP:
                 {
                     var configuration = JsonSerializer.Deserialize<GenericSCEPTemplate>(certificationAuthority.TemplateJson!);
                     return new GenericScepCertificationAuthorityManager(certificationAuthorityName!, configuration);
                 }
-            case CAType.Adcs:
+            case CAType.ADCS:
                 {
                     var configuration = JsonSerializer.Deserialize<AdcsTemplate>(certificationAuthority.TemplateJson!);
                     // UseScep decides which ADCS sub-template must be present. The other one may
                     // be null.
                     if (!configuration.UseScep && configuration.AdcsPkiTemplate == null)
                     {
-                        throw new InvalidArgumentException(ErrorCode.AdcsPkiTemplateNull, nameof(configuration.AdcsPkiTemplate));
+                        throw new InvalidArgumentException(ErrorCode.PkiConfigurationNull, nameof(configuration.AdcsPkiTemplate));
                     }
                     else if (configuration.UseScep && configuration.AdcsScepTemplate == null)
                     {
-                        throw new InvalidArgumentException(ErrorCode.AdcsScepTemplateNull, nameof(configuration.AdcsScepTemplate));
+                        throw new InvalidArgumentException(ErrorCode.ScepConfigurationNull, nameof(configuration.AdcsScepTemplate));
                     }
                     if (!configuration.UseScep)
                     {
@@ -58,15 +58,15 @@ public class CertificationAuthorityManagerFactory : ICertificationAuthorityManag
                         // error, and any other protocol is a protocol error.
                         switch (configuration.AdcsPkiTemplate!.Protocol, configuration.AdcsPkiTemplate.AdcsAuthenticationType)
                         {
-                            case (AdcsProtocol.MSCertEnroll, AdcsAuthenticationType.Windows):
+                            case (AdcsProtocol.DCOM, AdcsAuthenticationType.Kerberos):
                                 break;
-                            case (AdcsProtocol.ADWS, AdcsAuthenticationType.Basic):
+                            case (AdcsProtocol.Https, AdcsAuthenticationType.UserNamePassword):
                                 break;
-                            case (AdcsProtocol.MSCertEnroll, _):
-                            case (AdcsProtocol.ADWS, _):
-                                throw new InvalidArgumentException(ErrorCode.AdcsAuthenticationError, nameof(configuration.AdcsPkiTemplate!.AdcsAuthenticationType));
+                            case (AdcsProtocol.DCOM, _):
+                            case (AdcsProtocol.Https, _):
+                                throw new InvalidArgumentException(ErrorCode.InvalidAdcsAuthenticationtype, nameof(configuration.AdcsPkiTemplate!.AdcsAuthenticationType));
                             default:
-                                throw new InvalidArgumentException(ErrorCode.AdcsProtocolError, nameof(configuration.AdcsPkiTemplate!.Protocol));
+                                throw new InvalidArgumentException(ErrorCode.InvalidAdcsProtocol, nameof(configuration.AdcsPkiTemplate!.Protocol));
                         }
                     }
 
@@ -76,20 +76,20 @@ public class CertificationAuthorityManagerFactory : ICertificationAuthorityManag
                     {
                         if (string.IsNullOrEmpty(certificationAuthority.CloudLinkAgent.ClaId))
                         {
-                            throw new InvalidStateException(ErrorCode.ClaIdIsEmpty);
+                            throw new InvalidStateException(ErrorCode.CloudLinkAgentIsNotConfigured);
                         }
                         return new AdcsCertificationAuthorityManagerProxy(certificationAuthorityName!, configuration, CloudLinkConnectionFactory, certificationAuthority.CloudLinkAgent);
                     }
                     return new AdcsCertificationAuthorityManager(certificationAuthorityName!, configuration, configuration.AdcsScepTemplate!);
                 }
-            case CAType.Ejbca:
+            case CAType.EJBCA:
                 {
                     // The EJBCA manager does not receive the resolved name. A template stored as
                     // JSON null deserializes to null and is rejected here.
                     var ejbcaEstConfiguration = JsonSerializer.Deserialize<EjbcaTemplate>(certificationAuthority.TemplateJson!);
                     if (ejbcaEstConfiguration == null)
                     {
-                        throw new InvalidArgumentException(ErrorCode.EjbcaSettingsAreNull, nameof(ejbcaEstConfiguration));
+                        throw new InvalidArgumentException(ErrorCode.EbjcaConfigurationNull, nameof(ejbcaEstConfiguration));
                     }
                     return new EjbcaCertificationAuthorityManager(ejbcaEstConfiguration, EncryptionService);
                 }

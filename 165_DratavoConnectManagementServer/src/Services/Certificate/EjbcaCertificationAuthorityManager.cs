@@ -42,7 +42,7 @@ public class EjbcaCertificationAuthorityManager : ICertificationAuthorityManager
         _serviceUri = configuration.ServiceUrl;
         _client = _clientFactory.GetClient(configuration.ServiceUrl, configuration.Alias, Timeout, GetClientHandler());
         _encryptionService = encryptionService;
-        if (configuration.AuthenticationType != EjbcaAuthenticationType.UsernamePassword)
+        if (configuration.AuthenticationType != EjbcaAuthenticationType.UserNamePassword)
         {
             var certificateBytes = Convert.FromBase64String(configuration.AuthCredentialCertificate!);
             string passPhrase = encryptionService.Decrypt(configuration.AuthCredentialCertificatePassword!) ?? string.Empty;
@@ -60,7 +60,7 @@ public class EjbcaCertificationAuthorityManager : ICertificationAuthorityManager
         _serviceUri = configuration.ServiceUrl;
         _client = estClient;
         _encryptionService = encryptionService;
-        if (configuration.AuthenticationType != EjbcaAuthenticationType.UsernamePassword)
+        if (configuration.AuthenticationType != EjbcaAuthenticationType.UserNamePassword)
         {
             _userCredentialsCertificate = credentialsCertificate;
         }
@@ -94,11 +94,11 @@ public class EjbcaCertificationAuthorityManager : ICertificationAuthorityManager
         // is tested in its stored, encrypted form.
         switch (_configuration.AuthenticationType)
         {
-            case EjbcaAuthenticationType.CertificateAuth when _userCredentialsCertificate == null:
+            case EjbcaAuthenticationType.Certificate when _userCredentialsCertificate == null:
                 throw new InvalidOperationException("A client certificate is required for certificate authentication.");
-            case EjbcaAuthenticationType.UsernamePassword when string.IsNullOrEmpty(_configuration.Username) || string.IsNullOrEmpty(_configuration.Password):
+            case EjbcaAuthenticationType.UserNamePassword when string.IsNullOrEmpty(_configuration.Username) || string.IsNullOrEmpty(_configuration.Password):
                 throw new InvalidOperationException("Username/Password is required for basic authentication.");
-            case EjbcaAuthenticationType.BasicAuthAndCertificateAuth when string.IsNullOrEmpty(_configuration.Username) || string.IsNullOrEmpty(_configuration.Password) || _userCredentialsCertificate == null:
+            case EjbcaAuthenticationType.CertificateAndUserNamePassword when string.IsNullOrEmpty(_configuration.Username) || string.IsNullOrEmpty(_configuration.Password) || _userCredentialsCertificate == null:
                 throw new InvalidOperationException("Both client certificate and Username/Password are required when certificate and basic authentication are selected.");
         }
 
@@ -155,7 +155,7 @@ public class EjbcaCertificationAuthorityManager : ICertificationAuthorityManager
     /// </summary>
     private AuthenticationHeaderValue? GetAuthenticationHeader()
     {
-        if (_configuration.AuthenticationType == EjbcaAuthenticationType.CertificateAuth)
+        if (_configuration.AuthenticationType == EjbcaAuthenticationType.Certificate)
         {
             return null;
         }

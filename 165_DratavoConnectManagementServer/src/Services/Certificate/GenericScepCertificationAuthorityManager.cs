@@ -50,7 +50,7 @@ public class GenericScepCertificationAuthorityManager : ICertificationAuthorityM
     {
         if (certificateTemplate == null)
         {
-            throw new InvalidArgumentException(ErrorCode.CONS_MS_RequiredArgument, nameof(certificateTemplate));
+            throw new InvalidArgumentException(ErrorCode.NullInput, nameof(certificateTemplate));
         }
 
         if (macrosResolver == null)
@@ -75,7 +75,7 @@ public class GenericScepCertificationAuthorityManager : ICertificationAuthorityM
         if (subjectLine.IndexOf('%') >= 0 ||
             subjectAlternativeName?.IndexOf('%') >= 0)
         {
-            throw new InvalidArgumentException(ErrorCode.CERT_CERTIFICATE_MACROS_RESOLUTION_FAILED, "Cannot resolve all device/user references in the subject line.");
+            throw new InvalidArgumentException(ErrorCode.InvalidMacroParameter, "Cannot resolve all device/user references in the subject line.");
         }
 
         // A fresh handler per request carries the same trust store validation and proxy setting as

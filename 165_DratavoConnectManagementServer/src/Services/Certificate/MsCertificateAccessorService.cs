@@ -82,8 +82,8 @@ public class MsCertificateAccessorService : IMsCertificateAccessorService
         {
             return await FetchCertAsync(
                 context,
-                CertificateType.System,
-                Protocol.KeyGen,
+                CertificateType.server,
+                Protocol.FsApiToken,
                 X509KeyStorageFlags.Exportable).ConfigureAwait(false);
         }
     }
@@ -101,8 +101,8 @@ public class MsCertificateAccessorService : IMsCertificateAccessorService
         return await FetchCertAsync(
             context,
             rootThumbprint,
-            CertificateType.System,
-            Protocol.WebSocket,
+            CertificateType.server,
+            Protocol.Websocket,
             componentId,
             flags).ConfigureAwait(false);
     }
@@ -120,15 +120,15 @@ public class MsCertificateAccessorService : IMsCertificateAccessorService
 
         var serverCert = await FetchCertAsync(context,
             rootThumbprint,
-            CertificateType.System,
-            Protocol.Cluster,
+            CertificateType.server,
+            Protocol.MsCluster,
             componentId,
             flags).ConfigureAwait(false);
 
         var clientCert = await FetchCertAsync(context,
             rootThumbprint,
-            CertificateType.User,
-            Protocol.Cluster,
+            CertificateType.client,
+            Protocol.MsCluster,
             componentId,
             flags).ConfigureAwait(false);
 
@@ -144,8 +144,8 @@ public class MsCertificateAccessorService : IMsCertificateAccessorService
         {
             return await FetchCertAsync(
                 context,
-                CertificateType.System,
-                Protocol.Telemetry,
+                CertificateType.server,
+                Protocol.MsApiToken,
                 X509KeyStorageFlags.Exportable).ConfigureAwait(false);
         }
     }

@@ -118,7 +118,7 @@ namespace Dratavo.Connect.ManagementServer.Services.CertifiedDevices
             {
                 if (shouldThrow)
                 {
-                    throw new EntityNotFoundException(ErrorCode.NoErrorCode, deviceTypeId, $"Invalid device type id '{deviceTypeId}'");
+                    throw new EntityNotFoundException(ErrorCode.NotFoundDeviceType, deviceTypeId, $"Invalid device type id '{deviceTypeId}'");
                 }
 
                 return Array.Empty<string>();
@@ -139,7 +139,7 @@ namespace Dratavo.Connect.ManagementServer.Services.CertifiedDevices
             {
                 if (!this.certifiedDevices.TryGetValue(deviceTypeId, out List<CertifiedDeviceView>? deviceViews))
                 {
-                    throw new EntityNotFoundException(ErrorCode.NoErrorCode, deviceTypeId, $"Invalid certified device type id '{deviceTypeId}'");
+                    throw new EntityNotFoundException(ErrorCode.NotFoundDeviceType, deviceTypeId, $"Invalid certified device type id '{deviceTypeId}'");
                 }
 
                 supportedModels.UnionWith(deviceViews.Select(x => x.Model!));
@@ -251,7 +251,7 @@ namespace Dratavo.Connect.ManagementServer.Services.CertifiedDevices
             catch (Exception e)
             {
                 Log.Error("Error occurred while uploading due to user cancel or fault: {EMessage}", e.Message);
-                throw new InvalidArgumentException(ErrorCode.UploadedImagedataCorrupted, "Invalid image format or broken file");
+                throw new InvalidArgumentException(ErrorCode.DeviceTypeInvalidUploadedImage, "Invalid image format or broken file");
             }
         }
 
@@ -399,7 +399,7 @@ namespace Dratavo.Connect.ManagementServer.Services.CertifiedDevices
             if (!this.certifiedDevices.TryGetValue(deviceTypeId, out List<CertifiedDeviceView>? deviceViews))
             {
                 Log.Error("Invalid device type id '{DeviceTypeId}'", deviceTypeId);
-                throw new EntityNotFoundException(ErrorCode.NoErrorCode, deviceTypeId, $"Invalid device type id '{deviceTypeId}'");
+                throw new EntityNotFoundException(ErrorCode.NotFoundDeviceType, deviceTypeId, $"Invalid device type id '{deviceTypeId}'");
             }
 
             // Unlike LookupCertifiedDeviceType, the model must match exactly, ignoring case. An
@@ -408,7 +408,7 @@ namespace Dratavo.Connect.ManagementServer.Services.CertifiedDevices
             if (deviceView is null)
             {
                 Log.Error("Invalid device model name '{ModelName}'", modelName);
-                throw new EntityNotFoundException(ErrorCode.NotFoundInvalidDeviceId, modelName, "Invalid device model name '" + modelName + "'");
+                throw new EntityNotFoundException(ErrorCode.NotFoundDeviceModel, modelName, "Invalid device model name '" + modelName + "'");
             }
 
             return deviceView;
@@ -419,7 +419,7 @@ namespace Dratavo.Connect.ManagementServer.Services.CertifiedDevices
             if (!this.certifiedDevices.TryGetValue(deviceTypeId, out List<CertifiedDeviceView> deviceViews))
             {
                 Log.Error("Invalid device type id '{DeviceTypeId}'", deviceTypeId);
-                throw new EntityNotFoundException(ErrorCode.NoErrorCode, deviceTypeId, $"Invalid device type id '{deviceTypeId}'");
+                throw new EntityNotFoundException(ErrorCode.NotFoundDeviceType, deviceTypeId, $"Invalid device type id '{deviceTypeId}'");
             }
 
             return deviceViews;
@@ -432,12 +432,12 @@ namespace Dratavo.Connect.ManagementServer.Services.CertifiedDevices
                 return devices;
             }
 
-            (var queryKey, var queryParameter) = searchQuery.ParseQueryParameter(ErrorCode.CertifiedDeviceInvalidSearch);
+            (var queryKey, var queryParameter) = searchQuery.ParseQueryParameter(ErrorCode.CertifiedDeviceMalformedSearchQuery);
             // The search filter is deferred, so an invalid key throws only when the sequence is
             // enumerated. An empty device list never throws for a bad key.
             return devices.Where(d =>
             {
-                var property = GetPropertyFromString(d, queryKey, ErrorCode.CertifiedDeviceInvalidSearch);
+                var property = GetPropertyFromString(d, queryKey, ErrorCode.CertifiedDeviceMalformedSearchQuery);
                 return (property != null) && property.Contains(queryParameter, StringComparison.OrdinalIgnoreCase);
             });
         }
@@ -452,8 +452,8 @@ namespace Dratavo.Connect.ManagementServer.Services.CertifiedDevices
             // The sort key is checked per element, so an invalid sort property is not rejected
             // when there are no devices.
             devices = sortAsc
-                ? devices.OrderBy(d => GetPropertyFromString(d, sortProperty, ErrorCode.CertifiedDeviceInvalidSortProperty))
-                : devices.OrderByDescending(d => GetPropertyFromString(d, sortProperty, ErrorCode.CertifiedDeviceInvalidSortProperty));
+                ? devices.OrderBy(d => GetPropertyFromString(d, sortProperty, ErrorCode.InvalidSortProperty))
+                : devices.OrderByDescending(d => GetPropertyFromString(d, sortProperty, ErrorCode.InvalidSortProperty));
             return devices;
         }
 
@@ -505,7 +505,7 @@ namespace Dratavo.Connect.ManagementServer.Services.CertifiedDevices
             // the top calls FindById without it.
             if (this.DeviceTypesInMemoryService.FindById(deviceTypeId, true) == null)
             {
-                throw new EntityNotFoundException(ErrorCode.NoErrorCode, deviceTypeId, $"Invalid device type id '{deviceTypeId}'");
+                throw new EntityNotFoundException(ErrorCode.NotFoundDeviceType, deviceTypeId, $"Invalid device type id '{deviceTypeId}'");
             }
         }
 
@@ -515,7 +515,7 @@ namespace Dratavo.Connect.ManagementServer.Services.CertifiedDevices
             {
                 Log.Error("Content id: {ContentId} has invalid format", contentId);
 
-                throw new InvalidArgumentException(ErrorCode.InvalidContentId, "ContentId", "ContentId has invalid format");
+                throw new InvalidArgumentException(ErrorCode.CanvasInvalidContentId, "ContentId", "ContentId has invalid format");
             }
         }
 
@@ -525,7 +525,7 @@ namespace Dratavo.Connect.ManagementServer.Services.CertifiedDevices
             if (canvases.Count > 0)
             {
                 Log.Error("Content id {ContentId} is used in canvases", contentId);
-                throw new InvalidArgumentException(ErrorCode.ImageUsedInCanvas, "ContentId", "Image is used in Canvas");
+                throw new InvalidArgumentException(ErrorCode.DeviceTypeImageUsedInCanvas, "ContentId", "Image is used in Canvas");
             }
         }
         #endregion

@@ -71,7 +71,7 @@ public class ChartsService(IDevicesDatabaseService devicesDatabaseService, IDevi
         cancellationToken.ThrowIfCancellationRequested();
         if (chartsQuery.ChartInputViews == null)
         {
-            throw new InvalidArgumentException(ErrorCode.NullChartInputViewsException, "chartInputViews", "Null chart input views");
+            throw new InvalidArgumentException(ErrorCode.ChartsNullInputView, "chartInputViews", "Null chart input views");
         }
 
         if (!chartsQuery.ChartInputViews.Any())
@@ -125,33 +125,33 @@ public class ChartsService(IDevicesDatabaseService devicesDatabaseService, IDevi
 
                 switch (stateProperty.Type.Type)
                 {
-                    case PropertyType.String:
+                    case PropertyType.@string:
                     case PropertyType.StringUppercase:
-                    case PropertyType.Bool:
+                    case PropertyType.boolean:
                     case PropertyType.ConnectionStatus:
                         chartBuckets = await GetChartForStringAndBooleanPropertiesAsync(context, stateProperty, buckets, deviceFilter, cancellationToken).ConfigureAwait(false);
                         charts.Add(CreateChartDataView(chartBuckets, stateProperty));
                         break;
-                    case PropertyType.Byte:
+                    case PropertyType.@byte:
                     case PropertyType.SByte:
-                    case PropertyType.Int16:
-                    case PropertyType.Int32:
-                    case PropertyType.Int64:
-                    case PropertyType.UInt64:
+                    case PropertyType.@short:
+                    case PropertyType.integer:
+                    case PropertyType.@long:
+                    case PropertyType.unsignedlong:
                         chartBuckets = await GetChartForNumericPropertiesAsync(context, stateProperty, buckets, deviceFilter, cancellationToken).ConfigureAwait(false);
                         charts.Add(CreateChartDataView(chartBuckets, stateProperty));
                         break;
-                    case PropertyType.Float:
-                    case PropertyType.Double:
+                    case PropertyType.@float:
+                    case PropertyType.@double:
                         chartBuckets = await GetChartForFloatPropertiesAsync(context, stateProperty, buckets, deviceFilter, cancellationToken).ConfigureAwait(false);
                         charts.Add(CreateChartDataView(chartBuckets, stateProperty));
                         break;
-                    case PropertyType.DateTime:
-                    case PropertyType.Date:
-                    case PropertyType.Time:
+                    case PropertyType.datetime:
+                    case PropertyType.date:
+                    case PropertyType.time:
                         if (chartInputView.TimeInterval == null)
                         {
-                            throw new InvalidArgumentException(ErrorCode.InvalidChartTimeInterval, nameof(chartInputView.TimeInterval), "Null TimeInterval for a DateTime property.");
+                            throw new InvalidArgumentException(ErrorCode.ChartsNullTimeInterval, nameof(chartInputView.TimeInterval), "Null TimeInterval for a DateTime property.");
                         }
 
                         var timeInterval = chartInputView.TimeInterval.GetValueOrDefault();
@@ -290,7 +290,7 @@ public class ChartsService(IDevicesDatabaseService devicesDatabaseService, IDevi
                 buckets = GetChartForDatetimeProperties(property.ToString(), items, take, timeInterval, timeNow, cancellationToken);
                 break;
             default:
-                throw new InvalidArgumentException(ErrorCode.InvalidChartProperty, nameof(property), "Invalid Connect property '" + property + "'");
+                throw new InvalidArgumentException(ErrorCode.ChartsInvalidOrNullProperty, nameof(property), "Invalid Connect property '" + property + "'");
         }
 
         Log.Debug("Created {BucketsCount} chart buckets for Connect property {S}", buckets.Count, property.ToString());
@@ -570,12 +570,12 @@ public class ChartsService(IDevicesDatabaseService devicesDatabaseService, IDevi
     {
         if (chartInputView is null)
         {
-            throw new InvalidArgumentException(ErrorCode.NullChartInputViewsException, nameof(chartInputView), "Null chart input view");
+            throw new InvalidArgumentException(ErrorCode.ChartsNullInputView, nameof(chartInputView), "Null chart input view");
         }
 
         if (chartInputView.BucketsCount is > MaxTake or <= 0)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidBucketCount, nameof(chartInputView.BucketsCount), $"Charts bucket count must lie between one and {MaxTake}");
+            throw new InvalidArgumentException(ErrorCode.ChartsInvalidBucketsCount, nameof(chartInputView.BucketsCount), $"Charts bucket count must lie between one and {MaxTake}");
         }
     }
 
@@ -593,7 +593,7 @@ public class ChartsService(IDevicesDatabaseService devicesDatabaseService, IDevi
             && !DateTimeOffset.TryParseExact(timeZone, "zz", CultureInfo.InvariantCulture, DateTimeStyles.None, out offset)
             && !DateTimeOffset.TryParseExact(timeZone, "%z", CultureInfo.InvariantCulture, DateTimeStyles.None, out offset))
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidUtcOffset, nameof(timeZone), "Invalid UTC timezone offset '" + timeZone + "'");
+            throw new InvalidArgumentException(ErrorCode.InvalidUtcTimezoneOffset, nameof(timeZone), "Invalid UTC timezone offset '" + timeZone + "'");
         }
 
         return externalNow.HasValue ? externalNow.Value.ToOffset(offset.Offset) : DateTimeOffset.UtcNow.ToOffset(offset.Offset);
@@ -680,7 +680,7 @@ public class ChartsService(IDevicesDatabaseService devicesDatabaseService, IDevi
                 maxTime = minTime.AddYears(1);
                 break;
             default:
-                throw new InvalidArgumentException(ErrorCode.InvalidChartTimeInterval, nameof(timeInterval), "Unrecognized time interval '" + timeInterval + "'");
+                throw new InvalidArgumentException(ErrorCode.ChartsNullTimeInterval, nameof(timeInterval), "Unrecognized time interval '" + timeInterval + "'");
         }
 
         return (minTime, maxTime.AddMilliseconds(-1));

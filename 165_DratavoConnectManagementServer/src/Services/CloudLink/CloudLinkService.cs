@@ -83,7 +83,7 @@ namespace Dratavo.Connect.ManagementServer.Services.CloudLink
                 // Any failure while generating or encrypting the certificates is reported as a
                 // single generation error. At that point no API client or database row has been
                 // created yet.
-                throw new FailedOperationException(ErrorCode.ClaFailedGeneratingCertificatesForAgent);
+                throw new FailedOperationException(ErrorCode.CloudLinkAgentCertGenFailed);
             }
 
             // The plain secret is handed back to the caller through the view.
@@ -95,7 +95,7 @@ namespace Dratavo.Connect.ManagementServer.Services.CloudLink
                 ClientSecret = clientSecretPlain,
                 Description = $"Cloud Link Agent ({claName})",
                 IsEnabled = true,
-                Category = ApiClientCategory.External
+                Category = ApiClientCategory.GeneralPurpose
             };
 
             // The API client and its permissions are created before the agent row. If a later step
@@ -156,10 +156,10 @@ namespace Dratavo.Connect.ManagementServer.Services.CloudLink
             // dependency exist.
             var dependencies = await CloudLinkDatabaseService.GetDependenciesAsync(context, id);
             if (dependencies.CertificateAuthorityTemplates.Count > 0)
-                throw new InvalidStateException(ErrorCode.ClaUsageFailFailedDependenciesCaTemplates, $"This agent cannot be deleted because it is used in {dependencies.CertificateAuthorityTemplates.Count} CA template(s)");
+                throw new InvalidStateException(ErrorCode.CloudLinkAgentIsInUse, $"This agent cannot be deleted because it is used in {dependencies.CertificateAuthorityTemplates.Count} CA template(s)");
 
             if (dependencies.LdapConfigurations.Count > 0)
-                throw new InvalidStateException(ErrorCode.ClaUsageFailFailedDependenciesCaTemplates, $"This agent cannot be deleted because it is used in {dependencies.LdapConfigurations.Count} LDAP connection(s)");
+                throw new InvalidStateException(ErrorCode.CloudLinkAgentIsInUse, $"This agent cannot be deleted because it is used in {dependencies.LdapConfigurations.Count} LDAP connection(s)");
 
             await CloudLinkDatabaseService.DeleteCloudLinkAgentAsync(context, id).ConfigureAwait(false);
         }
@@ -198,7 +198,7 @@ namespace Dratavo.Connect.ManagementServer.Services.CloudLink
 
         public async Task<CloudLinkAgentMetadataResponse> GetClaMetadataAsync(ApplicationDbContext context, string clientId)
         {
-            CloudLinkAgent cla = await CloudLinkDatabaseService.GetCloudLinkAgentByClientIdAsync(context, clientId).ConfigureAwait(false) ?? throw new EntityNotFoundException(ErrorCode.EntityNotFoundDefaultCode, clientId);
+            CloudLinkAgent cla = await CloudLinkDatabaseService.GetCloudLinkAgentByClientIdAsync(context, clientId).ConfigureAwait(false) ?? throw new EntityNotFoundException(ErrorCode.NotFoundCloudLinkAgent, clientId);
             // A client ID with no matching agent gives a not-found error. An agent that exists but
             // has no active certificate set is treated as an invalid state instead.
             CloudLinkAgentCertificate activeCert = CloudLinkDatabaseService.GetActiveCertificateSet(context, cla.Id)
@@ -222,7 +222,7 @@ namespace Dratavo.Connect.ManagementServer.Services.CloudLink
             // used further down is safe to read.
             ValidateClaConfigRequest(configRequest, out DateTimeOffset? earliestCertExpiryUtc);
 
-            CloudLinkAgent cla = await CloudLinkDatabaseService.GetCloudLinkAgentByClientIdAsync(context, clientId).ConfigureAwait(false) ?? throw new EntityNotFoundException(ErrorCode.EntityNotFoundDefaultCode, clientId);
+            CloudLinkAgent cla = await CloudLinkDatabaseService.GetCloudLinkAgentByClientIdAsync(context, clientId).ConfigureAwait(false) ?? throw new EntityNotFoundException(ErrorCode.NotFoundCloudLinkAgent, clientId);
 
             await CloudLinkDatabaseService.ConfigureAgentActiveCertificatesAsync(
                 context, cla,
@@ -346,7 +346,7 @@ namespace Dratavo.Connect.ManagementServer.Services.CloudLink
             // Any absolute URI is accepted here, whatever its scheme. Relative or malformed
             // strings are rejected before anything is stored.
             if (!Uri.TryCreate(address, UriKind.Absolute, out _))
-                throw new InvalidArgumentException(ErrorCode.ClaUsageFailInvalidAddress, nameof(address));
+                throw new InvalidArgumentException(ErrorCode.CloudLinkBrokerInvalidAddress, nameof(address));
 
             await ApplicationConfigService.UpsertConfigAsync(context, "cloudLinkBrokerAddr", address).ConfigureAwait(false);
             // The config is written to the database first, so the in-memory value changes only
@@ -414,20 +414,20 @@ namespace Dratavo.Connect.ManagementServer.Services.CloudLink
         private async Task ValidateCloudLinkAgentNameAsync(ApplicationDbContext context, string name)
         {
             if (string.IsNullOrWhiteSpace(name) || name.Length > NameMaxLength)
-                throw new InvalidArgumentException(ErrorCode.ClaUsageFailInvalidAgentName, nameof(name));
+                throw new InvalidArgumentException(ErrorCode.CloudLinkAgentInvalidName, nameof(name));
 
             if (await CloudLinkDatabaseService.IsCloudLinkAgentNameInUseAsync(context, name).ConfigureAwait(false))
-                throw new InvalidArgumentException(ErrorCode.ClaUsageFailDuplicateAgentName, nameof(name));
+                throw new InvalidArgumentException(ErrorCode.CloudLinkAgentNameDuplicate, nameof(name));
         }
 
         private static void ValidateQueryParameters(ItemsPaginateOpt query)
         {
             // Zero is allowed for both Skip and Take; only negative values are rejected.
             if (query.Skip < 0)
-                throw new InvalidArgumentException(ErrorCode.InvalidPaginateRecordsSkip, nameof(query.Skip));
+                throw new InvalidArgumentException(ErrorCode.InvalidSkipParameter, nameof(query.Skip));
 
             if (query.Take < 0)
-                throw new InvalidArgumentException(ErrorCode.InvalidPaginateRecordsTake, nameof(query.Take));
+                throw new InvalidArgumentException(ErrorCode.InvalidTakeParameter, nameof(query.Take));
 
             // A null or empty sort property leaves the query unchanged, so the database service's
             // default order applies.
@@ -449,7 +449,7 @@ namespace Dratavo.Connect.ManagementServer.Services.CloudLink
                     query.IsChildRequired = true;
                     break;
                 default:
-                    throw new InvalidArgumentException(ErrorCode.InvalidSortPropertyForCloudLinkAgent, nameof(query.SortProperty));
+                    throw new InvalidArgumentException(ErrorCode.InvalidSortProperty, nameof(query.SortProperty));
             }
         }
 
@@ -460,10 +460,10 @@ namespace Dratavo.Connect.ManagementServer.Services.CloudLink
             earliestCertExpiryUtc = null;
 
             if (request is null)
-                throw new InvalidArgumentException(ErrorCode.ClaUsageFailNullRequest, nameof(request));
+                throw new InvalidArgumentException(ErrorCode.CloudLinkAgentConfigNull, nameof(request));
 
             if (string.IsNullOrWhiteSpace(request.ClaIdentifier))
-                throw new InvalidArgumentException(ErrorCode.ClaUsageFailClaIdentifierRequired, nameof(request.ClaIdentifier));
+                throw new InvalidArgumentException(ErrorCode.CloudLinkAgentConfigInvalidId, nameof(request.ClaIdentifier));
 
             X509Certificate2? signingCert;
             X509Certificate2? encryptionCert;
@@ -476,7 +476,7 @@ namespace Dratavo.Connect.ManagementServer.Services.CloudLink
             catch (Exception ex)
             {
                 Log.Error(ex, "Invalid CLA Signing Validation Certificate");
-                throw new InvalidArgumentException(ErrorCode.ClaUsageFailInvalidSigningCertificate, nameof(request.SignatureValidationCertificate));
+                throw new InvalidArgumentException(ErrorCode.CloudLinkAgentConfigInvalidSignatureCert, nameof(request.SignatureValidationCertificate));
             }
 
             try
@@ -486,7 +486,7 @@ namespace Dratavo.Connect.ManagementServer.Services.CloudLink
             catch (Exception ex)
             {
                 Log.Error(ex, "Invalid CLA Encryption Certificate");
-                throw new InvalidArgumentException(ErrorCode.ClaUsageFailInvalidEncryptionCertificate, nameof(request.EncryptionCertificate));
+                throw new InvalidArgumentException(ErrorCode.CloudLinkAgentConfigInvalidEncryptionCert, nameof(request.EncryptionCertificate));
             }
 
             earliestCertExpiryUtc = GetEarliestExpiryUtc(signingCert, encryptionCert);
@@ -497,7 +497,7 @@ namespace Dratavo.Connect.ManagementServer.Services.CloudLink
             if (string.IsNullOrWhiteSpace(MSParameterInfo.CloudLinkBrokerAddr))
             {
                 Log.Error($"{nameof(MSParameterInfo.CloudLinkBrokerAddr)} is not set. This operation cannot finish without it");
-                throw new FailedOperationException(ErrorCode.ClaBrokerNotSetUp);
+                throw new FailedOperationException(ErrorCode.CloudLinkBrokerAddressNotSet);
             }
         }
 

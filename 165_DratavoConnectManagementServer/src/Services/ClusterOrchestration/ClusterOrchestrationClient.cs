@@ -134,7 +134,7 @@ namespace Dratavo.Connect.ManagementServer.Services.ClusterOrchestration
 
         public async Task NotifyBossDbConnectionStateChanged(bool isDbAvailable)
         {
-            OrchestrationMessageTypeId messageType = isDbAvailable ? OrchestrationMessageTypeId.WorkerIsDbConnected : OrchestrationMessageTypeId.WorkerIsDbDisconnected;
+            OrchestrationMessageTypeId messageType = isDbAvailable ? OrchestrationMessageTypeId.DbConnectionRecovered : OrchestrationMessageTypeId.DbConnectionLost;
 
             OrchestrationMessage message = new OrchestrationMessage
             {
@@ -264,7 +264,7 @@ namespace Dratavo.Connect.ManagementServer.Services.ClusterOrchestration
 
 				// The action runs after the response is sent, so the peer gets its reply even if
 				// the action restarts or disconnects this node.
-				if (action != OrchestrationResponseAction.DoNothing && OnResponseAction != null)
+				if (action != OrchestrationResponseAction.None && OnResponseAction != null)
 					await OnResponseAction(action).ConfigureAwait(false);
 			}
 		}

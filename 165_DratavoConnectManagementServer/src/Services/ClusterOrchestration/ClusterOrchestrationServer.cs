@@ -187,7 +187,7 @@ public class ClusterOrchestrationServer
 	{
 		OrchestrationMessage message = new OrchestrationMessage()
 		{
-			TypeId                  = validateOnly ? OrchestrationMessageTypeId.AppSettingValidateChangeRequested : OrchestrationMessageTypeId.AppSettingApplyChangeRequested,
+			TypeId                  = validateOnly ? OrchestrationMessageTypeId.ValidateAppSettings : OrchestrationMessageTypeId.SyncAppSettings,
 			AppSettingOverrides     = configs,
 			AppSettingIgnoreErrors  = acceptWithoutValidation,
 		};
@@ -292,7 +292,7 @@ public class ClusterOrchestrationServer
 				SendMessageAsServer(message.SenderId, response);
 			}
 
-			if (action != OrchestrationResponseAction.DoNothing && OnResponseAction != null)
+			if (action != OrchestrationResponseAction.None && OnResponseAction != null)
 				await OnResponseAction(action).ConfigureAwait(false);
 		}
 	}

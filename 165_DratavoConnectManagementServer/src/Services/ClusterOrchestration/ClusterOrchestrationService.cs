@@ -274,7 +274,7 @@ public class ClusterOrchestrationService : IClusterOrchestrationService, IMessag
                     componentToRemove = knownComponents.FirstOrDefault(x => x.ComponentId == componentId);
                     if (componentToRemove == null)
                     {
-                        throw new EntityNotFoundException(ErrorCode.ClusterComponentNotFound, $"Component {componentId} is not found");
+                        throw new EntityNotFoundException(ErrorCode.NotFoundManagementServerInstance, $"Component {componentId} is not found");
                     }
 
                     // Removal is refused only when the component is both connected and valid. A
@@ -283,7 +283,7 @@ public class ClusterOrchestrationService : IClusterOrchestrationService, IMessag
                     if (isConnected && componentToRemove.IsValid)
                     {
                         Log.Error("{RemoveNotActiveComponentName}: can no delete a valid connected component, componentId = {ComponentId}", nameof(RemoveNotActiveComponentAsync), componentId);
-                        throw new InvalidStateException(ErrorCode.ClusterComponentCanNotBeRemovedBecauseItIsValid, "Can not delete a valid connected component");
+                        throw new InvalidStateException(ErrorCode.MsClusterCannotRemoveConnectedInstance, "Can not delete a valid connected component");
                     }
 
                     // The storage call runs while dataLocker is held, so reads of the component
@@ -399,14 +399,14 @@ public class ClusterOrchestrationService : IClusterOrchestrationService, IMessag
                 {
                     TypeId = OrchestrationMessageTypeId.Ok
                 };
-                await storage.SetDisabledReasonFlagsAsync(message.SenderId, ComponentClustersDisabledReason.NoConnectionsToDb).ConfigureAwait(false);
+                await storage.SetDisabledReasonFlagsAsync(message.SenderId, ComponentClustersDisabledReason.DatabaseNotAccessible).ConfigureAwait(false);
                 break;
             case OrchestrationMessageTypeId.DbConnectionRecovered:
                 response = new OrchestrationMessage
                 {
                     TypeId = OrchestrationMessageTypeId.Ok
                 };
-                await storage.ClearDisabledReasonFlagsAsync(message.SenderId, ComponentClustersDisabledReason.NoConnectionsToDb).ConfigureAwait(false);
+                await storage.ClearDisabledReasonFlagsAsync(message.SenderId, ComponentClustersDisabledReason.DatabaseNotAccessible).ConfigureAwait(false);
                 break;
             case OrchestrationMessageTypeId.SyncAppSettings:
             case OrchestrationMessageTypeId.ValidateAppSettings:
@@ -550,8 +550,8 @@ public class ClusterOrchestrationService : IClusterOrchestrationService, IMessag
                 // weight.
                 if (localStatus.ComponentId == c.ComponentId)
                 {
-                    localStatus.ClusterMsHealthFailoverType = ClusterMsHealthFailoverType.MS;
-                    localStatus.ClusterMsHealthStatus = ClusterMsHealthStatus.Ok;
+                    localStatus.ClusterMsHealthFailoverType = ClusterMsHealthFailoverType.Active;
+                    localStatus.ClusterMsHealthStatus = ClusterMsHealthStatus.Running;
                     results.Add(localStatus);
                     continue;
                 }
@@ -567,11 +567,11 @@ public class ClusterOrchestrationService : IClusterOrchestrationService, IMessag
                     healthStatus = remoteStatus.HealthStatus;
                     // A member that answered is NoHealthResultYet while its check is still
                     // running, MaintenanceMode if disabled, and Ok otherwise.
-                    healthStatus.ClusterMsHealthStatus = healthStatus.RunningStatus == HealthCheckRunStatus.Running
-                        ? ClusterMsHealthStatus.NoHealthResultYet
+                    healthStatus.ClusterMsHealthStatus = healthStatus.RunningStatus == HealthCheckRunStatus.InProgress
+                        ? ClusterMsHealthStatus.CheckingInProgress
                         : storageInfo.Info.Disabled
-                            ? ClusterMsHealthStatus.MaintenanceMode
-                            : ClusterMsHealthStatus.Ok;
+                            ? ClusterMsHealthStatus.RunningNotReadyForFailover
+                            : ClusterMsHealthStatus.Running;
                     
                     healthStatus.NotReadyForFailoverReasonsCodes = ComponentClustersDisabledReasonHelper.DisabledReasonsCodes(storageInfo.Info.ClustersDisabledReasons);
                 }
@@ -581,17 +581,17 @@ public class ClusterOrchestrationService : IClusterOrchestrationService, IMessag
                     healthStatus.ComponentType = ComponentType.ManagementServer;
                     healthStatus.ComponentId = storageInfo.Info.ComponentId;
                     healthStatus.Address = storageInfo.Info.Host;
-                    healthStatus.RunningStatus = HealthCheckRunStatus.NoHealthCheckPerformedYet;
+                    healthStatus.RunningStatus = HealthCheckRunStatus.NotStarted;
                     healthStatus.LastCompletionTime = null;
                     healthStatus.LastStartTime = null;
-                    healthStatus.ClusterMsHealthStatus = ClusterMsHealthStatus.Offline;
+                    healthStatus.ClusterMsHealthStatus = ClusterMsHealthStatus.NotRunning;
                     healthStatus.NotReadyForFailoverReasonsCodes = null;
                     healthStatus.SubComponentHealthStates = null;
                 }
                 
                 // Every member that shares the highest weight is labelled Master. For example,
                 // weights 5, 5, 3 give two Masters and one Failover.
-                healthStatus.ClusterMsHealthFailoverType = c.Weight == maxWeight ? ClusterMsHealthFailoverType.Master : ClusterMsHealthFailoverType.Failover;
+                healthStatus.ClusterMsHealthFailoverType = c.Weight == maxWeight ? ClusterMsHealthFailoverType.FirstBackup : ClusterMsHealthFailoverType.AdditionalBackup;
                 results.Add(healthStatus);
             }
 
@@ -618,8 +618,8 @@ public class ClusterOrchestrationService : IClusterOrchestrationService, IMessag
                 rootCert.Thumbprint, 
                 ComponentType.ManagementServer, 
                 rootCert.NotAfter.ToUniversalTime(), 
-                CertificateType.Root,
-                Protocol.Cluster,
+                CertificateType.root,
+                Protocol.MsCluster,
                 ComponentType.ManagementServer, 
                 -1,
                 false,
@@ -634,8 +634,8 @@ public class ClusterOrchestrationService : IClusterOrchestrationService, IMessag
                 serverCert.Thumbprint, 
                 ComponentType.ManagementServer, 
                 serverCert.NotAfter.ToUniversalTime(), 
-                CertificateType.Server,
-                Protocol.Cluster,
+                CertificateType.server,
+                Protocol.MsCluster,
                 ComponentType.ManagementServer,
                 myInfo.Port,
                 false,
@@ -650,8 +650,8 @@ public class ClusterOrchestrationService : IClusterOrchestrationService, IMessag
                 clientCert.Thumbprint, 
                 ComponentType.ManagementServer, 
                 clientCert.NotAfter.ToUniversalTime(), 
-                CertificateType.Client,
-                Protocol.Cluster,
+                CertificateType.client,
+                Protocol.MsCluster,
                 ComponentType.ManagementServer,
                 -1,
                 false,

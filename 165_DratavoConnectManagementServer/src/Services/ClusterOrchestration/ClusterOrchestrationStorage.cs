@@ -291,14 +291,14 @@ namespace Dratavo.Connect.ManagementServer.Services.ClusterOrchestration
             var item = await context.ClusterManagementServers.FirstOrDefaultAsync(x => x.ComponentId == componentId).ConfigureAwait(false);
             if (item == null)
             {
-                throw new EntityNotFoundException(ErrorCode.InvalidFiltersInFilterConfiguration, $"Component {componentId} is not found");
+                throw new EntityNotFoundException(ErrorCode.NotFoundManagementServerInstance, $"Component {componentId} is not found");
             }
 
             // The boss row is never deleted here, so the row of the current leader stays in the
             // table.
             if (item.ComponentMode == ComponentClusterMode.Boss)
             {
-                throw new InvalidStateException(ErrorCode.ComponentWasNotRegistered, $"Component {componentId} is a boss, can not delete it");
+                throw new InvalidStateException(ErrorCode.MsClusterCannotRemoveBossInstance, $"Component {componentId} is a boss, can not delete it");
             }
             context.ClusterManagementServers.Remove(item);
             await context.SaveChangesAsync().ConfigureAwait(false);
@@ -803,7 +803,7 @@ namespace Dratavo.Connect.ManagementServer.Services.ClusterOrchestration
                 {
                     if (mss.ComponentMode == ComponentClusterMode.Boss && mss.ComponentId != componentId)
                     {
-                        mss.ComponentMode = ComponentClusterMode.Follower;
+                        mss.ComponentMode = ComponentClusterMode.Standby;
                         Log.Warning($"Remove a boss mode from {{ComponentComponentId}} because a new boss is {{ComponentId}}", mss.ComponentId, componentId);
                     }
                 }

@@ -14,7 +14,7 @@ namespace Dratavo.Connect.ManagementServer.Services.ClusterOrchestration
         /// <summary>
         /// Sub-component types left out of the services check.
         /// </summary>
-        private static readonly HashSet<ComponentType> ComponentTypesToIgnoreHealthFit = new() { ComponentType.Portal, ComponentType.NATS, ComponentType.ManagementServer, ComponentType.Sql, ComponentType.Komax, ComponentType.Database, ComponentType.DatabaseLocalFile, ComponentType.TransactionEngine };
+        private static readonly HashSet<ComponentType> ComponentTypesToIgnoreHealthFit = new() { ComponentType.Portal, ComponentType.NATS, ComponentType.ManagementServer, ComponentType.SQL, ComponentType.Komax, ComponentType.SQL, ComponentType.DatabaseLocalFile, ComponentType.TransactionEngine };
 
         /// <summary>
         /// Returns a set of flags. It returns None when either side's info or state is missing, so
@@ -22,7 +22,7 @@ namespace Dratavo.Connect.ManagementServer.Services.ClusterOrchestration
         /// </summary>
         public static ComponentClustersDisabledReason ReasonsToBeDisabled(HealthCheckState myState, ClusterComponentInfo myInfo, HealthCheckState bossState, ClusterComponentInfo bossInfo)
         {
-            var reasons = ComponentClustersDisabledReason.None;
+            var reasons = ComponentClustersDisabledReason.AllOk;
 
             if (bossInfo == null || bossState == null)
             {
@@ -36,13 +36,13 @@ namespace Dratavo.Connect.ManagementServer.Services.ClusterOrchestration
 
             if (myInfo.Version != bossInfo.Version)
             {
-                reasons |= ComponentClustersDisabledReason.Version;
+                reasons |= ComponentClustersDisabledReason.ProductVersionMismatch;
             }
 
             // Only the server certificate for the PA protocol is compared, by thumbprint.
-            if (!CheckCertificatesTheSame(bossState.CertificateList, myState.CertificateList, x => x.CertificateType == CertificateType.Server && x.Protocol == Protocol.PA))
+            if (!CheckCertificatesTheSame(bossState.CertificateList, myState.CertificateList, x => x.CertificateType == CertificateType.server && x.Protocol == Protocol.Websocket))
             {
-                reasons |= ComponentClustersDisabledReason.ServerCertificates;
+                reasons |= ComponentClustersDisabledReason.CertificatesMismatch;
             }
 
             if (bossState.SubComponentHealthStates != null)
@@ -101,7 +101,7 @@ namespace Dratavo.Connect.ManagementServer.Services.ClusterOrchestration
 
                 if (!result)
                 {
-                    reasons |= ComponentClustersDisabledReason.ServicesFit;
+                    reasons |= ComponentClustersDisabledReason.ComponentsMismatch;
                 }
             }
 

@@ -137,7 +137,7 @@ public class StandbyPeriodicLogic : ComponentPeriodicLogicBase
         var disabledReasonInDb = myInfo.Info.ClustersDisabledReasons;
 
         // if DB instructs DBInaccessible it means some server ignores our notification about DB is inaccessible
-        var newDisabledReason = disabledReasonInDb & ~ComponentClustersDisabledReason.DBInaccessible;
+        var newDisabledReason = disabledReasonInDb & ~ComponentClustersDisabledReason.DatabaseNotAccessible;
 
         // When the boss is this very instance, the DB reasons minus DBInaccessible are kept
         // instead of a comparison with itself.

@@ -133,7 +133,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
         {
             await WebSocketManager.SendMessageToAllUsers(new BrowserNotificationMessage
             {
-                MessageId = isDueToFailoverSwitch ? BrowserNotificationType.WebServerStoppingDueToFailover : BrowserNotificationType.WebServerStopping
+                MessageId = isDueToFailoverSwitch ? BrowserNotificationType.WebServerStoppingDueToFailoverSwitch : BrowserNotificationType.WebServerStopping
             });
         }
 
@@ -201,7 +201,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
             // FoundDevicesCount holds the same number.
             var message = new BrowserNotificationMessage
             {
-                MessageId = BrowserNotificationType.NewDevices,
+                MessageId = BrowserNotificationType.ProcessedNewDeviceSuccess,
                 DeviceName = $"{devices.Count} devices",
                 DeviceTypeName = string.Join(",", types),
                 ProtocolAdapterName = protocolAdapter,
@@ -216,7 +216,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
         {
             var message = new BrowserNotificationMessage
             {
-                MessageId = BrowserNotificationType.ApiRegistrationSuccessful,
+                MessageId = BrowserNotificationType.ProtocolAdapterApiRegistered,
                 ProtocolAdapterName = protocolAdapter,
                 ProtocolName = protocol,
                 ProtocolInstanceName = protocolInstance
@@ -228,7 +228,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
         {
             var message = new BrowserNotificationMessage
             {
-                MessageId = BrowserNotificationType.PaCustomAlert,
+                MessageId = BrowserNotificationType.ProtocolAdapterCustomAlert,
                 ActionMessage = paCustomAlertMessage.Message,
                 ProtocolAdapterName = protocolAdapter,
                 ProtocolName = protocol,
@@ -241,7 +241,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
         {
             var message = new BrowserNotificationMessage
             {
-                MessageId = BrowserNotificationType.UnidentifiedDevices,
+                MessageId = BrowserNotificationType.ProcessedNewDeviceFail,
                 DeviceName = string.Join(",", devices),
                 ProtocolAdapterName = protocolAdapter,
                 ProtocolName = protocol,
@@ -279,8 +279,8 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
         public void SendProtocolActionResponseNotification(ActionResponse response, int? protocolAdapterId, string protocolAdapter, string protocol, string protocolInstance, int? userId)
         {
             var browserNotificationType = response.Success
-                ? BrowserNotificationType.ProtocolActionSuccessful
-                : BrowserNotificationType.ProtocolActionFail;
+                ? BrowserNotificationType.ProtocolAdapterActionSuccess
+                : BrowserNotificationType.ProtocolAdapterActionFail;
             var message = new BrowserNotificationMessage
             {
                 MessageId = browserNotificationType,
@@ -325,14 +325,14 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
 
         public void SendDeviceActionResponseNotification(ActionResponse response, int deviceId, string deviceName, string type, string protocolAdapter, string protocol, string protocolInstance, uint transactionId, int? userId)
         {
-            var browserNotificationType = BrowserNotificationType.ActionFail;
+            var browserNotificationType = BrowserNotificationType.DeviceActionFail;
             if (response.Success)
             {
                 // Long-running and metatransaction successes get their own type, so the browser
                 // can tell them apart from an immediate success.
                 browserNotificationType = response.IsLongRunning || response.IsMetatransactionResponse
-                    ? BrowserNotificationType.LongRunningActionSuccessful
-                    : BrowserNotificationType.ActionSuccessful;
+                    ? BrowserNotificationType.DeviceActionStarted
+                    : BrowserNotificationType.DeviceActionSuccess;
             }
             var message = new BrowserNotificationMessage
             {
@@ -359,7 +359,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
                 return;
             }
 
-            var browserNotificationType = success ? BrowserNotificationType.ActionSuccessful : BrowserNotificationType.GlobalActionFail;
+            var browserNotificationType = success ? BrowserNotificationType.DeviceActionSuccess : BrowserNotificationType.GlobalActionFailure;
             int? errorCodeValue = errorCode == null ? null : Convert.ToInt32(errorCode);
             var message = new BrowserNotificationMessage
             {
@@ -377,7 +377,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
 
         public void SendDeviceActionFailNotification(string actionName, string errorMsg, List<int> deviceIds, List<string> deviceNames, string type, string protocolAdapterName, string protocolName, string protocolInstanceName, int? userId)
         {
-            var browserNotificationType = BrowserNotificationType.ActionFail;
+            var browserNotificationType = BrowserNotificationType.DeviceActionFail;
             var message = new BrowserNotificationMessage
             {
                 MessageId = browserNotificationType,
@@ -396,12 +396,12 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
 
         public void SendDeviceActionResponseNotificationToAllUsers(ActionResponse response, int deviceId, string deviceName, string type, string protocolAdapter, string protocol, string protocolInstance)
         {
-            var browserNotificationType = BrowserNotificationType.ActionFail;
+            var browserNotificationType = BrowserNotificationType.DeviceActionFail;
             if (response.Success)
             {
                 browserNotificationType = response.IsLongRunning || response.IsMetatransactionResponse
-                    ? BrowserNotificationType.LongRunningActionSuccessful
-                    : BrowserNotificationType.ActionSuccessful;
+                    ? BrowserNotificationType.DeviceActionStarted
+                    : BrowserNotificationType.DeviceActionSuccess;
             }
             var message = new BrowserNotificationMessage
             {
@@ -432,7 +432,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
         {
             var message = new BrowserNotificationMessage
             {
-                MessageId = BrowserNotificationType.StorePropertyUpdated,
+                MessageId = BrowserNotificationType.StoredPropertyModified,
                 DeviceTypeIds = deviceTypeIds
             };
             SendQueue.Add((message, null));
@@ -472,7 +472,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
         {
             var message = new BrowserNotificationMessage
             {
-                MessageId = BrowserNotificationType.BulkImportDevicesFinished,
+                MessageId = BrowserNotificationType.BulkImportDevicesFinsihed,
                 BulkImportDevicesTotalCount = totalCount,
                 BulkImportDevicesFailureCount = failureCount,
                 ActionMessage = detailMessage,
@@ -521,7 +521,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
 
             var browserNotificationMessage = new BrowserNotificationMessage
             {
-                MessageId = BrowserNotificationType.DeviceCertsUpdate,
+                MessageId = BrowserNotificationType.DeviceCertsStatusUpdate,
                 ExtendedType = BrowserNotificationExtendedType.CertAndCertAuthSentToRequester,
                 DeviceIds = [deviceId],
                 DeviceName = deviceName
@@ -538,7 +538,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
 
             var browserNotificationMessage = new BrowserNotificationMessage
             {
-                MessageId = BrowserNotificationType.DeviceCertsUpdate,
+                MessageId = BrowserNotificationType.DeviceCertsStatusUpdate,
                 DeviceIds = [deviceId],
                 DeviceName = deviceName
             };
@@ -549,7 +549,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
         {
             var message = new BrowserNotificationMessage
             {
-                MessageId = BrowserNotificationType.ActionConfigurationApplied,
+                MessageId = BrowserNotificationType.ActionConfigurationHasApplied,
                 ActionConfigurationName = configurationName,
                 DevicesCount = deviceCount,
             };
@@ -561,7 +561,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
         {
             return new BrowserNotificationMessage
             {
-                MessageId = BrowserNotificationType.DevicesUpdate,
+                MessageId = BrowserNotificationType.DeviceStateUpdate,
                 DeviceIds = deviceIds,
                 AffectedUserIds = userIds,
                 PropertyIds = propertyIds
@@ -761,8 +761,8 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
             // InvalidError maps to the default code itself; other adapter codes are added as
             // offsets to it, so a value of 5 becomes PA_DefaultErrorCode + 5.
             return paErrorCode == PAErrorCode.InvalidError ?
-                ErrorCode.PA_DefaultErrorCode :
-                ErrorCode.PA_DefaultErrorCode + (int)paErrorCode;
+                ErrorCode.ProtocolAdapterCustomErrorBase :
+                ErrorCode.ProtocolAdapterCustomErrorBase + (int)paErrorCode;
         }
     }
 }

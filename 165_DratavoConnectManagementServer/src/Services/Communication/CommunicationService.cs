@@ -369,7 +369,7 @@ public class CommunicationService : ICommunicationService, IDisposable
                     if (incomingMessage.ActionResponse.ErrorCode == (uint)ErrorCode.RestartRequired &&
                         incomingMessage.ActionResponse.ConnectionStatusEvent == ConnectionStatusEvent.None)
                     {
-                        incomingMessage.ActionResponse.ConnectionStatusEvent = ConnectionStatusEvent.Connected;
+                        incomingMessage.ActionResponse.ConnectionStatusEvent = ConnectionStatusEvent.ConnectedMessage;
                     }
                 }
                 else if (incomingMessage.NewDevices != null)

@@ -343,7 +343,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
 
                             // Any event other than Connected is treated as Disconnected.
                             ConnectionStatus status =
-                                d.ConnectionStatusEvent == ConnectionStatusEvent.Connected ?
+                                d.ConnectionStatusEvent == ConnectionStatusEvent.ConnectedMessage ?
                                 ConnectionStatus.Connected :
                                 ConnectionStatus.Disconnected;
                             await DeviceProtocolConnectionService.ProcessDeviceConnectionStatusUpdateAsync(matchedDevice.Id, protocol.Id, protocolInstance.Id, status);
@@ -571,9 +571,9 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
         {
             foreach (var deviceId in deviceIds)
             {
-                CacheManagerDevice.UpdateDeviceState(deviceId, null, new SyntheticDTO() { Status = DeviceStatus.CrlNotAvailable });
+                CacheManagerDevice.UpdateDeviceState(deviceId, null, new SyntheticDTO() { Status = DeviceStatus.CertificateExpired });
                 // The comment may be null when the translation lookup in the constructor failed.
-                DevicesService.SaveStatusFlagHistory(new[] { deviceId }, DeviceStatus.CrlNotAvailable, imageId: null, profile: null, comment: CertificateExpiredCommentString);
+                DevicesService.SaveStatusFlagHistory(new[] { deviceId }, DeviceStatus.CertificateExpired, imageId: null, profile: null, comment: CertificateExpiredCommentString);
                 RemoveExpiredCertificateInternalDeviceId(CacheManagerDevice.GetInternalId(deviceId));
             }
         }
@@ -604,7 +604,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
                     Log.Information("send fingerprint action for {DeviceCount} devices", devicesIdsToProcess.Count);
                     // This sets the priority on the action object taken from the profile, which
                     // may be shared by later uses of that profile.
-                    fingerprintingOperation.Priority = Priorities.Critical;
+                    fingerprintingOperation.Priority = Priorities.Service;
 
                     await DeviceActionFiringService.SendDeviceActionToPAAsync(
                         fingerprintingOperation,

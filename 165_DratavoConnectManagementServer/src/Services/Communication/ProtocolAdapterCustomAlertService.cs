@@ -136,7 +136,7 @@ public class ProtocolAdapterCustomAlertService : IProtocolAdapterCustomAlertServ
         try
         {
             // A reconnect from an adapter that is not a cluster member needs no action here.
-            if (paCustomAlert.Message.InfoCode == PAInfoCode.ApiInstanceReconnected)
+            if (paCustomAlert.Message.InfoCode == PAInfoCode.APIInstanceReconnected)
             {
                 if (protocolAdapter.IsClusterMember())
                 {
@@ -189,7 +189,7 @@ public class ProtocolAdapterCustomAlertService : IProtocolAdapterCustomAlertServ
                     // looked up and disconnected under the cluster adapter, not the member. If any
                     // member is still connected, the connection statuses and caches are left
                     // alone.
-                    if (ProtocolAdaptersService.GetClusterMembers(clusterProtocolAdapterId).All(pa => pa.ClusterState != Connect.Common.Clusterization.ProtocolAdapterClusterState.Connect))
+                    if (ProtocolAdaptersService.GetClusterMembers(clusterProtocolAdapterId).All(pa => pa.ClusterState != Connect.Common.Clusterization.ProtocolAdapterClusterState.Available))
                     {
                         affectedProtocolAdapter = ProtocolAdaptersService.GetProtocolAdapterById(clusterProtocolAdapterId);
                     }
@@ -243,7 +243,7 @@ public class ProtocolAdapterCustomAlertService : IProtocolAdapterCustomAlertServ
 
             // The status is updated before the last contact time. The same order is used for the
             // offline list below.
-            await DeviceProtocolConnectionService.ProcessDeviceConnectionStatusUpdatesByProtocolInstanceIdsAsync(onlineProtocolInstanceIds, ConnectionStatusEvent.ConnectOk);
+            await DeviceProtocolConnectionService.ProcessDeviceConnectionStatusUpdatesByProtocolInstanceIdsAsync(onlineProtocolInstanceIds, ConnectionStatusEvent.ProtocolInstanceConnected);
 
             // The last argument marks these devices as online. The offline branch below passes
             // false.
@@ -256,7 +256,7 @@ public class ProtocolAdapterCustomAlertService : IProtocolAdapterCustomAlertServ
             var offlinePaInstancesIds = JsonSerializer.Deserialize<List<string>>(offlineProtocolInstanceIdListJson, JsonSerializerUtilities.DefaultOptions);
             var offlineProtocolInstanceIds = GetProtocolInstanceIdsForPa(offlinePaInstancesIds, protocolAdapter, protocol);
 
-            await DeviceProtocolConnectionService.ProcessDeviceConnectionStatusUpdatesByProtocolInstanceIdsAsync(offlineProtocolInstanceIds, ConnectionStatusEvent.Offline);
+            await DeviceProtocolConnectionService.ProcessDeviceConnectionStatusUpdatesByProtocolInstanceIdsAsync(offlineProtocolInstanceIds, ConnectionStatusEvent.ProtocolInstanceDisconnected);
 
             DeviceProtocolConnectionService.UpdateDeviceLastContactTimeByProtocolInstanceIds(offlineProtocolInstanceIds, now, false);
         }

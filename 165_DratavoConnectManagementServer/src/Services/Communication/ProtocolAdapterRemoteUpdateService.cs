@@ -218,7 +218,7 @@ public class ProtocolAdapterRemoteUpdateService : IProtocolAdapterRemoteUpdateSe
             pa.Version);
 
         var updateState = protocolAdapterIdUpdateStateMap[pa.Id];
-        if (updateState.ProtocolAdapterUpdateStatus == ProtocolAdapterUpdateStatus.PermanentFailure)
+        if (updateState.ProtocolAdapterUpdateStatus == ProtocolAdapterUpdateStatus.Failed)
         {
             Log.Information(
                 "PA update status is {UpdateStateProtocolAdapterUpdateStatus}. Can't continue with update",
@@ -235,7 +235,7 @@ public class ProtocolAdapterRemoteUpdateService : IProtocolAdapterRemoteUpdateSe
                 "PA update won't continue as number of attempts exceeds the limit. Count = {UpdateStateProtocolAdapterUpdateAttemptCount}",
                 updateState.ProtocolAdapterUpdateAttemptCount);
 
-            updateState.ProtocolAdapterUpdateStatus = ProtocolAdapterUpdateStatus.PermanentFailure;
+            updateState.ProtocolAdapterUpdateStatus = ProtocolAdapterUpdateStatus.Failed;
 
             return (isUpToDate: false, updateReady: false);
         }
@@ -246,7 +246,7 @@ public class ProtocolAdapterRemoteUpdateService : IProtocolAdapterRemoteUpdateSe
             Log.Information("PA update can't start as update infrastructure is not ready");
             // An unavailable installer package, key or certificate also counts as a permanent
             // failure for this PA, not as a reason to retry later.
-            updateState.ProtocolAdapterUpdateStatus = ProtocolAdapterUpdateStatus.PermanentFailure;
+            updateState.ProtocolAdapterUpdateStatus = ProtocolAdapterUpdateStatus.Failed;
         }
 
         return (isUpToDate: false, updateReady: isInfrastructureReady);
@@ -339,7 +339,7 @@ public class ProtocolAdapterRemoteUpdateService : IProtocolAdapterRemoteUpdateSe
                 // PermanentFailure and does not start another update.
                 if (isPermanentFailure)
                 {
-                    updateState.ProtocolAdapterUpdateStatus = ProtocolAdapterUpdateStatus.PermanentFailure;
+                    updateState.ProtocolAdapterUpdateStatus = ProtocolAdapterUpdateStatus.Failed;
 
                     Log.Information(
                         "Forcefully disconnecting PA to initiate reconnect flow. PA's internal ID = ${ResponseProtocolAdapterInternalId}",
@@ -502,7 +502,7 @@ public class ProtocolAdapterRemoteUpdateService : IProtocolAdapterRemoteUpdateSe
     {
         if (protocolAdapterId == 0 || string.IsNullOrEmpty(paVersion))
         {
-            return ProtocolAdapterUpdateStatus.NotApplicable;
+            return ProtocolAdapterUpdateStatus.Unknown;
         }
 
         var isUpToDate = IsUpToDate(paVersion);
@@ -541,13 +541,13 @@ public class ProtocolAdapterRemoteUpdateService : IProtocolAdapterRemoteUpdateSe
         {
             if (!IsUpToDate(version))
             {
-                return ProtocolAdapterUpdateStatus.UpdateNeeded;
+                return ProtocolAdapterUpdateStatus.NeedsUpdate;
             }
 
             return ProtocolAdapterUpdateStatus.UpToDate;
         }
 
-        return ProtocolAdapterUpdateStatus.NotApplicable;
+        return ProtocolAdapterUpdateStatus.Unknown;
     }
 
     /// <summary>
@@ -569,10 +569,10 @@ public class ProtocolAdapterRemoteUpdateService : IProtocolAdapterRemoteUpdateSe
 
             // After a timeout the timestamp is cleared, so the same state is not timed out again
             // on later runs.
-            if (updateState.ProtocolAdapterUpdateStatus == ProtocolAdapterUpdateStatus.PreparationStart &&
+            if (updateState.ProtocolAdapterUpdateStatus == ProtocolAdapterUpdateStatus.PreparingForUpdate &&
                 timePassed > portaPreparationTimeout)
             {
-                updateState.ProtocolAdapterUpdateStatus = ProtocolAdapterUpdateStatus.PermanentFailure;
+                updateState.ProtocolAdapterUpdateStatus = ProtocolAdapterUpdateStatus.Failed;
                 updateState.RemoteUpdateStartedTimestamp = null;
                 Log.Information(
                     "Remote PA update preparation timed out. PA Id={XProtocolAdapterId}, Time passed = {TimePassed}",
@@ -581,10 +581,10 @@ public class ProtocolAdapterRemoteUpdateService : IProtocolAdapterRemoteUpdateSe
             }
 
             // PA execution timeout
-            if (updateState.ProtocolAdapterUpdateStatus == ProtocolAdapterUpdateStatus.UpdateStart &&
+            if (updateState.ProtocolAdapterUpdateStatus == ProtocolAdapterUpdateStatus.InProgress &&
                 timePassed > paExecutionTimeout)
             {
-                updateState.ProtocolAdapterUpdateStatus = ProtocolAdapterUpdateStatus.PermanentFailure;
+                updateState.ProtocolAdapterUpdateStatus = ProtocolAdapterUpdateStatus.Failed;
                 updateState.RemoteUpdateStartedTimestamp = null;
 
                 Log.Information(
@@ -611,21 +611,21 @@ public class ProtocolAdapterRemoteUpdateService : IProtocolAdapterRemoteUpdateSe
 
         if (string.IsNullOrEmpty(installerPackageFileStore?.Url))
         {
-            throw new UnavailableServiceException(ErrorCode.RemoteUpdateInstallerPackageCannotBeObtained);
+            throw new UnavailableServiceException(ErrorCode.PaRemoteUpdateFailedPortableFileStoreInstallerLinkInNotAvailable);
         }
 
         var encryptionKeyBase64 = await installerService.GetEncryptionKeyDecryptedBase64Async();
 
         if (string.IsNullOrEmpty(encryptionKeyBase64))
         {
-            throw new InvalidArgumentException(ErrorCode.RemoteUpdateEncryptionKeyCannotBeObtained, "EncryptionKey");
+            throw new InvalidArgumentException(ErrorCode.PaRemoteUpdateFailedEncryptionKeyNotAvailable, "EncryptionKey");
         }
 
         var (certificateBytes, password) = await certificateService.ExtractRootCertificateBytesAndPassAsync(context);
 
         if (certificateBytes is null || certificateBytes.Length == 0 || string.IsNullOrEmpty(password))
         {
-            throw new InvalidArgumentException(ErrorCode.RemoteUpdateCertificateCannotBeObtained, "ConnectRootCertificate");
+            throw new InvalidArgumentException(ErrorCode.PaRemoteUpdateFailedConnectRootCertificateNotAvailable, "ConnectRootCertificate");
         }
 
         var connectRootFile = new FileType("system_root.pfx", "application/octet-stream", certificateBytes);
@@ -635,7 +635,7 @@ public class ProtocolAdapterRemoteUpdateService : IProtocolAdapterRemoteUpdateSe
         var fileStoreCertificateBytes = await fileStoreClient.GetFileStoreCertificateAsync();
         if (fileStoreCertificateBytes is null || fileStoreCertificateBytes.Length == 0)
         {
-            throw new UnavailableServiceException(ErrorCode.RemoteUpdateFileStoreCertificateCannotBeObtained);
+            throw new UnavailableServiceException(ErrorCode.PaRemoteUpdateFailedFileStoreRootCertificateNotAvailable);
         }
 
         var fsRootFile = new FileType("fs_root.pem", "application/octet-stream", fileStoreCertificateBytes);
@@ -669,7 +669,7 @@ public class ProtocolAdapterRemoteUpdateService : IProtocolAdapterRemoteUpdateSe
     private async Task UpdateProtocolAdapterInfoOnUpdateRequestedAsync(ApplicationDbContext context, int protocolAdapterId)
     {
         var updateState = protocolAdapterIdUpdateStateMap[protocolAdapterId];
-        updateState.ProtocolAdapterUpdateStatus = ProtocolAdapterUpdateStatus.PreparationStart;
+        updateState.ProtocolAdapterUpdateStatus = ProtocolAdapterUpdateStatus.PreparingForUpdate;
         updateState.ProtocolAdapterUpdateAttemptCount++;
         updateState.RemoteUpdateStartedTimestamp = DateTimeOffset.UtcNow;
 
@@ -685,7 +685,7 @@ public class ProtocolAdapterRemoteUpdateService : IProtocolAdapterRemoteUpdateSe
 
         // The timestamp is reset here, so the execution timeout counts from the PA's confirmation,
         // not from the original request.
-        updateState.ProtocolAdapterUpdateStatus = ProtocolAdapterUpdateStatus.UpdateStart;
+        updateState.ProtocolAdapterUpdateStatus = ProtocolAdapterUpdateStatus.InProgress;
         updateState.RemoteUpdateStartedTimestamp = DateTimeOffset.UtcNow;
     }
 

@@ -228,10 +228,10 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
                     // response, failures included. Instance consensus is used only for component
                     // types that support it. Every other type goes through the cluster status
                     // service.
-                    if (protocolAdapter.ClusterRole == ProtocolAdapterClusterRole.Clustered)
+                    if (protocolAdapter.ClusterRole == ProtocolAdapterClusterRole.ClusterMember)
                     {
                         ActionResponseClusterMetadata? clusterMetadata = null;
-                        if (actionResponse.Metadata?.TryGetValue(ActionResponseMetadataIds.Cluster, out var metadata) == true)
+                        if (actionResponse.Metadata?.TryGetValue(ActionResponseMetadataIds.ActionResponseClusterMetadata, out var metadata) == true)
                         {
                             clusterMetadata = metadata as ActionResponseClusterMetadata;
                         }
@@ -279,7 +279,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
                         // every protocol instance of the adapter. Other types remove only the
                         // instance at the reported address. Nothing is removed when the response
                         // has no address.
-                        if (protocolAdapter.ComponentType == ComponentType.IntelligentDeviceApi)
+                        if (protocolAdapter.ComponentType == ComponentType.MqttPA)
                         {
                             await RemoveAllProtocolInstancesFromAdapterAsync(context, protocolAdapter).ConfigureAwait(false);
                         }
@@ -585,7 +585,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
                 }
 
                 // Clustered PAs will get the info through the cluster
-                if (pa.ClusterRole == ProtocolAdapterClusterRole.Clustered)
+                if (pa.ClusterRole == ProtocolAdapterClusterRole.ClusterMember)
                 {
                     continue;
                 }
@@ -745,7 +745,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
         /// </summary>
         private async Task RemoveAnyConflictingProtocolInstancesFromAdapterAsync(ApplicationDbContext context, ProtocolAdapter protocolAdapter, Connect.TransactionEngine.Communication.ApiRegistered apiRegistered)
         {
-            if (protocolAdapter.ComponentType != ComponentType.IntelligentDeviceApi)
+            if (protocolAdapter.ComponentType != ComponentType.MqttPA)
             {
                 return;
             }
@@ -930,7 +930,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
             try
             {
                 if (!await FeatureManagerSnapshot.IsEnabledAsync("DirectPrint") ||
-                    protocolAdapter.Purpose != ProtocolAdapterPurpose.Print)
+                    protocolAdapter.Purpose != ProtocolAdapterPurpose.DirectPrint)
                 {
                     return;
                 }
@@ -999,7 +999,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
 
             await Parallel.ForEachAsync(
                 ProtocolAdaptersService.GetProtocolAdapters()
-                    .Where(pa => pa.Purpose == ProtocolAdapterPurpose.Print && pa.IsConnected && pa.ClusterRole != ProtocolAdapterClusterRole.Clustered), 
+                    .Where(pa => pa.Purpose == ProtocolAdapterPurpose.DirectPrint && pa.IsConnected && pa.ClusterRole != ProtocolAdapterClusterRole.ClusterMember), 
                 async (pa, ct) =>
                     {
                         await SendPrintServerInfoToPaAsync(pa, configView);
@@ -1063,7 +1063,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
                         ProtocolAction = protocolInvocation
                     };
                     initializationMessages.Add(invocationMessage);
-                    paInitiInfo.ProtocolsInitializedStatuses.Add(protocol.Id, ProtocolAdapterProtocolInitializationStatus.Loading);
+                    paInitiInfo.ProtocolsInitializedStatuses.Add(protocol.Id, ProtocolAdapterProtocolInitializationStatus.NotInitialized);
                 }
             }
 
@@ -1126,9 +1126,9 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
         {
             // These components have specific actionResponse.Message, from which we can deserialize the InitializeProtocolErrorResponse.
             // Others should have no message sent.
-            if (protocolAdapter.ComponentType != ComponentType.IntelligentDeviceApi &&
-                protocolAdapter.ComponentType != ComponentType.IntelligentDeviceMrpcApi &&
-                protocolAdapter.ComponentType != ComponentType.AngularProtocolAdapter)
+            if (protocolAdapter.ComponentType != ComponentType.MqttPA &&
+                protocolAdapter.ComponentType != ComponentType.MqttRpcPA &&
+                protocolAdapter.ComponentType != ComponentType.RestPA)
             {
                 return null;
             }
@@ -1259,12 +1259,12 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
         {
             return protocolAdapterType switch
             {
-                "MQTT" => ComponentType.IntelligentDeviceApi,
-                "REST" => ComponentType.AngularProtocolAdapter,
-                "MRPC" => ComponentType.IntelligentDeviceMrpcApi,
-                "SNMP" => ComponentType.SnmpApi,
-                "ONVIF" => ComponentType.OnvifApi,
-                _ => ComponentType.UnknownComponent
+                "MQTT" => ComponentType.MqttPA,
+                "REST" => ComponentType.RestPA,
+                "MRPC" => ComponentType.MqttRpcPA,
+                "SNMP" => ComponentType.SnmpPA,
+                "ONVIF" => ComponentType.OnvifPA,
+                _ => ComponentType.Unknown
             };
         }
     }

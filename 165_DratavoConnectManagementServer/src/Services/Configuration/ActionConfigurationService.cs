@@ -199,7 +199,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Configuration
             if (updatedConfig == null)
             {
                 Log.Error("Invalid action configuration id {Id}", actionConfigurationView.Id);
-                throw new InvalidArgumentException(ErrorCode.InvalidId, "Id");
+                throw new InvalidArgumentException(ErrorCode.InvalidActionConfigurationId, "Id");
             }
 
             AuditLoggingService.ActionConfigurationUpdated(actionConfigurationView.Id, updatedConfig, currentConfig);
@@ -216,7 +216,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Configuration
             if (CheckLinkedConfigurationExist(context, actionConfigurationIds, out var linkedConfigurationId))
             {
                 Log.Error("Can not delete configurations because of linked configuration: {LinkedConfigurationId}", linkedConfigurationId);
-                throw new InvalidArgumentException(ErrorCode.CascadingException, $"Can not delete configurations because of linked configuration: {linkedConfigurationId}");
+                throw new InvalidArgumentException(ErrorCode.LinkedConfigurationExists, $"Can not delete configurations because of linked configuration: {linkedConfigurationId}");
             }
 
             // Only the first linked rule is reported, although all of them are loaded.
@@ -226,7 +226,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Configuration
                 var linkedRule = linkedRules[0];
                 Log.Error("Can not delete configurations because of linked rule: {ViewRuleActionConfiguration}", linkedRule);
                 var message = $"Can not delete configurations because of linked rule: {linkedRule}";
-                throw new InvalidArgumentException(ErrorCode.ActionConfigurationCascadeException, message);
+                throw new InvalidArgumentException(ErrorCode.LinkedRuleExists, message);
             }
 
             var deletedConfigurations = await ActionConfigurationDatabaseService.DeleteActionConfigurationsAsync(context, actionConfigurationIds).ConfigureAwait(false);
@@ -236,7 +236,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Configuration
             if (deletedConfigurations == null)
             {
                 Log.Error("Invalid action configuration ids {ActionConfigurationIds}", actionConfigurationIds);
-                throw new InvalidArgumentException(ErrorCode.InvalidId, nameof(actionConfigurationIds));
+                throw new InvalidArgumentException(ErrorCode.InvalidActionConfigurationId, nameof(actionConfigurationIds));
             }
 
             AuditLoggingService.ActionConfigurationsDeleted(deletedConfigurations);
@@ -297,7 +297,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Configuration
             {
                 var invalidIds = actionConfigurationIdsDistinct.Except(actionConfigurationsFromDb.Select(a => a.Id)).ToList().ToCommaSeparated();
                 Log.Error("Invalid action configuration ids: {ActionConfigurationIds}", invalidIds);
-                throw new InvalidArgumentException(ErrorCode.InvalidId, nameof(actionConfigurationIds), $"Invalid action configuration ids: {invalidIds}");
+                throw new InvalidArgumentException(ErrorCode.InvalidActionConfigurationId, nameof(actionConfigurationIds), $"Invalid action configuration ids: {invalidIds}");
             }
 
             var actionConfigurationViewList = new List<ActionConfigurationView>();
@@ -324,7 +324,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Configuration
             // At least one device id is required.
             if (deviceIds == null || !deviceIds.Any())
             {
-                throw new InvalidArgumentException(ErrorCode.DeviceValidationException, "device id", "Invalid device Id; null or empty input.");
+                throw new InvalidArgumentException(ErrorCode.DeviceNullInputDeviceIds, "device id", "Invalid device Id; null or empty input.");
             }
 
             // Only active device types of the devices are considered.
@@ -430,7 +430,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Configuration
             if (!int.TryParse(configurationInputString, out var configurationId) || configurationId == 0)
             {
                 Log.Error("Failed to get configuration Id due to invalid apply action configuration input format: {ConfigurationInputString}", configurationInputString);
-                throw new InvalidArgumentException(ErrorCode.InvalidId, "Failed to get configuration Id due to invalid apply action configuration input format");
+                throw new InvalidArgumentException(ErrorCode.InvalidActionConfigurationId, "Failed to get configuration Id due to invalid apply action configuration input format");
             }
 
             // Rejects a configuration that is already an ancestor in the current nesting chain,
@@ -440,7 +440,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Configuration
             {
                 Log.Error("Invalid action configuration id: {ConfigurationId} which is already used by parent configuration {Join}", configurationId, string.Join(", ", parentConfigurationIds));
 
-                throw new InvalidArgumentException(ErrorCode.InvalidId,
+                throw new InvalidArgumentException(ErrorCode.InvalidActionConfigurationId,
                     $"Invalid action configuration id: {configurationId} which is already used by parent configuration {string.Join(", ", parentConfigurationIds)}");
             }
 
@@ -450,7 +450,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Configuration
             if (actionConfiguration?.ActionConfigurationInputs == null)
             {
                 Log.Error("Invalid action configuration id: {ConfigurationId}", configurationId);
-                throw new InvalidArgumentException(ErrorCode.InvalidId, "configurationId");
+                throw new InvalidArgumentException(ErrorCode.InvalidActionConfigurationId, "configurationId");
             }
 
 
@@ -458,7 +458,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Configuration
             {
                 var inputDeviceTypeIds = deviceTypeIds.ToCommaSeparated();
                 Log.Error("Configuration: {ConfigurationId} is not valid for device types: {DeviceTypeIdsJoined} of devices", configurationId, inputDeviceTypeIds);
-                throw new InvalidArgumentException(ErrorCode.InvalidConfiguration, $"Configuration: {configurationId} is not valid for device types: {inputDeviceTypeIds} of devices");
+                throw new InvalidArgumentException(ErrorCode.InvalidActionConfigurationDeviceType, $"Configuration: {configurationId} is not valid for device types: {inputDeviceTypeIds} of devices");
             }
 
             return actionConfiguration;
@@ -579,7 +579,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Configuration
                     {
                         var errorMessage = $"Could not find any action in configuration:{actionConfiguration.Id}";
                         Log.Error(errorMessage);
-                        throw new InvalidArgumentException(ErrorCode.InvalidMessage, errorMessage);
+                        throw new InvalidArgumentException(ErrorCode.InvalidActionConfigurationView, errorMessage);
                     }
                 }
                 else
@@ -765,7 +765,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Configuration
                         if (!RuleValidationProxyService.IsValidActionCallForDeviceTypeId(context, deviceTypeId, configActionView.ActionId, inputDictionary, userPermissions))
                         {
                             Log.Error("Invalid action input {ActionId} for the device type {DeviceTypeId}", configActionView.ActionId, deviceTypeId);
-                            throw new EntityNotFoundException(ErrorCode.InvalidActionCall, "configurationActionView", $"Invalid action '{configActionView.ActionId}' for deviceTypeId '{deviceTypeId}");
+                            throw new EntityNotFoundException(ErrorCode.InvalidActionInputForDeviceType, "configurationActionView", $"Invalid action '{configActionView.ActionId}' for deviceTypeId '{deviceTypeId}");
                         }
                     }
                 }
@@ -784,7 +784,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Configuration
             if (actionConfigurationView == null)
             {
                 Log.Error("Action configuration view is null");
-                throw new InvalidArgumentException(ErrorCode.InvalidMessage, nameof(actionConfigurationView));
+                throw new InvalidArgumentException(ErrorCode.InvalidActionConfigurationView, nameof(actionConfigurationView));
             }
         }
 
@@ -795,7 +795,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Configuration
             if (!actionConfigurationView.Actions.HasItems())
             {
                 Log.Error("Action configuration input view is null");
-                throw new InvalidArgumentException(ErrorCode.InvalidData, nameof(actionConfigurationView.Actions));
+                throw new InvalidArgumentException(ErrorCode.InvalidActionConfigurationInputView, nameof(actionConfigurationView.Actions));
             }
 
             ValidateActionConfigurationName(actionConfigurationView.Name);
@@ -824,7 +824,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Configuration
             if (!actionInputViews.TryGetValue("Configuration", out var input))
             {
                 Log.Error("Could not find Configuration Id in the ActionInputView");
-                throw new InvalidArgumentException(ErrorCode.InvalidData, "Could not find Configuration Id in the ActionInputView");
+                throw new InvalidArgumentException(ErrorCode.InvalidActionConfigurationInputView, "Could not find Configuration Id in the ActionInputView");
             }
 
             // Only the first value of the "Configuration" input is used. An empty Values list
@@ -974,7 +974,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Configuration
             if (string.IsNullOrWhiteSpace(actionConfigurationName))
             {
                 Log.Error("Action configuration name is null");
-                throw new InvalidArgumentException(ErrorCode.EmptyActionConfigurationNameException, nameof(actionConfigurationName));
+                throw new InvalidArgumentException(ErrorCode.NullActionConfigurationViewName, nameof(actionConfigurationName));
             }
 
             // The name may be at most 100 characters long. Whitespace is not trimmed before the
@@ -982,7 +982,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Configuration
             if (actionConfigurationName.Length > ActionConfigurationNameMaxSize)
             {
                 Log.Error("Action configuration name {ActionConfigurationName} exceeds the max length {I}", actionConfigurationName, ActionConfigurationNameMaxSize);
-                throw new InvalidArgumentException(ErrorCode.ActionConfigurationNameMaxLength, nameof(actionConfigurationName));
+                throw new InvalidArgumentException(ErrorCode.InvalidActionConfigurationNameLength, nameof(actionConfigurationName));
             }
         }
 

@@ -150,7 +150,7 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
         }
         else
         {
-            throw new InvalidArgumentException(ErrorCode.StoredPropertyInvalidDeviceRelationType,
+            throw new InvalidArgumentException(ErrorCode.StoredPropertyRelationIsMissed,
                 nameof(storedPropertyView));
         }
     }
@@ -734,7 +734,7 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
                 userId);
         }
 
-        throw new InvalidArgumentException(ErrorCode.StoredPropertyUpdateInvalidDeviceGroup,
+        throw new InvalidArgumentException(ErrorCode.StoredPropertyRelationIsMissed,
             nameof(storedPropertyView));
     }
 
@@ -1001,7 +1001,7 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
 
         yield return StoredPropertyDefinitionsGroupLevelImportStrategy.ColumnNames;
         IEnumerable<StoredPropertyView> storedProperties =
-            await GetAllAsync(context, StoredPropertyTypeEnum.DeviceGroup, sortProperty, query, sortAsc);
+            await GetAllAsync(context, StoredPropertyTypeEnum.Group, sortProperty, query, sortAsc);
 
         foreach (var storedProperty in storedProperties.Where(x => !x.Readonly).ToList())
         {
@@ -1164,7 +1164,7 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
             Log.Information("Action exists in action configuration and cannot be updated/deleted {Ints}", ids);
             if (throwException)
             {
-                throw new InvalidArgumentException(ErrorCode.StoredPropertyIsInUseAsActionConfig,
+                throw new InvalidArgumentException(ErrorCode.ActionIdExistsInConfiguration,
                     nameof(propertyIds));
             }
 
@@ -1184,7 +1184,7 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
             Log.Information("Property/Action exists in rules and cannot be updated/deleted {Ints}", ids);
             if (throwException)
             {
-                throw new InvalidArgumentException(ErrorCode.StoredPropertyIsInUseAsRules, nameof(propertyIds));
+                throw new InvalidArgumentException(ErrorCode.PropertyActionExistsInRules, nameof(propertyIds));
             }
 
             resultView.TotalEntities += rulesViews.Count;
@@ -1204,7 +1204,7 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
             Log.Information("Property exists in saved report and cannot be updated/deleted {Ints}", ids);
             if (throwException)
             {
-                throw new InvalidArgumentException(ErrorCode.StoredPropertyIsInUseAsReportGeneration,
+                throw new InvalidArgumentException(ErrorCode.StoredPropertyExistsInReports,
                     nameof(propertyIds));
             }
 
@@ -1223,7 +1223,7 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
             Log.Information("Property/Action exists in SavedSearches and cannot be updated/deleted {Ints}", ids);
             if (throwException)
             {
-                throw new InvalidArgumentException(ErrorCode.StoredPropertyInUseBySavedSearch,
+                throw new InvalidArgumentException(ErrorCode.PropertyActionExistsInSavedSearches,
                     nameof(propertyIds));
             }
 
@@ -1242,7 +1242,7 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
             Log.Information("Property/Action exists in SavedSearches and cannot be updated/deleted {Ints}", ids);
             if (throwException)
             {
-                throw new InvalidArgumentException(ErrorCode.StoredPropertyInUseBySavedSearch,
+                throw new InvalidArgumentException(ErrorCode.PropertyActionExistsInSavedSearches,
                     nameof(propertyIds));
             }
 
@@ -1264,7 +1264,7 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
             if (throwException)
             {
                 throw new InvalidArgumentException(
-                    ErrorCode.StoredPropertyInUseBySavedSearch,
+                    ErrorCode.PropertyActionExistsInSavedSearches,
                     nameof(propertyIds));
             }
 
@@ -1313,7 +1313,7 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
                 Log.Information("Property exists in device state and cannot be updated {Ints}", ids);
                 if (throwException)
                 {
-                    throw new InvalidArgumentException(ErrorCode.StoredPropertyIsInUseAsDeviceState,
+                    throw new InvalidArgumentException(ErrorCode.PropertyExistsInDeviceState,
                         nameof(propertyIds));
                 }
 
@@ -1419,7 +1419,7 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
         if (storedPropertyView == null)
         {
             Log.Error("Stored property view is null");
-            throw new InvalidArgumentException(ErrorCode.StoredPropertyInvalid, nameof(storedPropertyView));
+            throw new InvalidArgumentException(ErrorCode.StoredPropertyViewNull, nameof(storedPropertyView));
         }
 
         ValidateStoredPropertyName(storedPropertyView.Name);
@@ -1436,7 +1436,7 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
             {
                 Log.Error("Invalid device type Ids: {ToCommaSeparated}",
                     deviceTypeView.DeviceTypeIds.ToCommaSeparated());
-                throw new InvalidArgumentException(ErrorCode.StoredPropertyInvalidDeviceTypeId,
+                throw new InvalidArgumentException(ErrorCode.DeviceTypeIdInvalidForStoredProperty,
                     nameof(StoredPropertyDeviceTypeView.DeviceTypeIds));
             }
 
@@ -1445,7 +1445,7 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
                 if (string.IsNullOrWhiteSpace(deviceTypeRelationViaActionView.ActionName))
                 {
                     Log.Error("Action name is null or empty {ActionName}", deviceTypeRelationViaActionView.ActionName);
-                    throw new InvalidArgumentException(ErrorCode.StoredPropertyInvalidActionName,
+                    throw new InvalidArgumentException(ErrorCode.StoredPropertyActionNameNull,
                         nameof(StoredPropertyDeviceTypeViaActionView.ActionName));
                 }
             }
@@ -1462,7 +1462,7 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
                 Log.Error(
                     "Invalid range provided with max value{RangeMaxValue} and minvalue {RangeMinValue}",
                     storedPropertyView.Range.MaxValue, storedPropertyView.Range.MinValue);
-                throw new InvalidArgumentException(ErrorCode.StoredPropertyInvalidRange,
+                throw new InvalidArgumentException(ErrorCode.InvalidStoredPropertyRange,
                     nameof(storedPropertyView.Range));
             }
         }
@@ -1490,7 +1490,7 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
             if (!newEnum.Initialize())
             {
                 Log.Error("Invalid enum provided with invalid labels or values");
-                throw new InvalidArgumentException(ErrorCode.StoredPropertyInvalidEnum,
+                throw new InvalidArgumentException(ErrorCode.InvalidStoredPropertyEnum,
                     nameof(storedPropertyView.Enum));
             }
         }
@@ -1498,14 +1498,14 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
         if (storedPropertyView.UnitOfMeasure != null && string.IsNullOrWhiteSpace(storedPropertyView.UnitOfMeasure))
         {
             Log.Error("Invalid unit of measure {UnitOfMeasure}", storedPropertyView.UnitOfMeasure);
-            throw new InvalidArgumentException(ErrorCode.StoredPropertyInvalidUnitOfMeasure, nameof(storedPropertyView.UnitOfMeasure));
+            throw new InvalidArgumentException(ErrorCode.InvalidStoredPropertyUnitOfMeasure, nameof(storedPropertyView.UnitOfMeasure));
         }
 
         if (storedPropertyView.PreferredMetricUnits != null && string.IsNullOrWhiteSpace(storedPropertyView.PreferredMetricUnits))
         {
             Log.Error("Invalid metric units {PreferredMetricUnits}",
                 storedPropertyView.PreferredMetricUnits);
-            throw new InvalidArgumentException(ErrorCode.StoredPropertyInvalidPreferredMetricUnits,
+            throw new InvalidArgumentException(ErrorCode.InvalidStoredPropertyMetricUnit,
                 nameof(storedPropertyView.PreferredMetricUnits));
         }
 
@@ -1513,7 +1513,7 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
         {
             Log.Error("Invalid imperial units {PreferredImperialUnits}",
                 storedPropertyView.PreferredImperialUnits);
-            throw new InvalidArgumentException(ErrorCode.StoredPropertyInvalidPreferredImperialUnits,
+            throw new InvalidArgumentException(ErrorCode.InvalidStoredPropertyImperialUnit,
                 nameof(storedPropertyView.PreferredImperialUnits));
         }
 
@@ -1523,7 +1523,7 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
             {
                 Log.Error("Invalid display precision {DisplayPrecision}",
                     storedPropertyView.DisplayPrecision);
-                throw new InvalidArgumentException(ErrorCode.StoredPropertyInvalidDisplayPrecision,
+                throw new InvalidArgumentException(ErrorCode.InvalidStoredPropertyDisplayPrecision,
                     nameof(storedPropertyView.DisplayPrecision));
             }
         }
@@ -1534,7 +1534,7 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
             {
                 Log.Error("Invalid step size {StepSize}",
                     storedPropertyView.StepSize);
-                throw new InvalidArgumentException(ErrorCode.StoredPropertyInvalidStepSize,
+                throw new InvalidArgumentException(ErrorCode.InvalidStoredPropertyStepSize,
                     nameof(storedPropertyView.StepSize));
             }
         }
@@ -1545,7 +1545,7 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
             {
                 Log.Error("Invalid max string length {MaxStringLength}",
                     storedPropertyView.MaxStringLength);
-                throw new InvalidArgumentException(ErrorCode.StoredPropertyInvalidMaxStringLength,
+                throw new InvalidArgumentException(ErrorCode.InvalidStoredPropertyMaxStringLength,
                     nameof(storedPropertyView.MaxStringLength));
             }
         }
@@ -1562,7 +1562,7 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
                 out StoredPropertyDeviceTypeViaActionView? deviceTypeRelationViaActionView) &&
             deviceTypeRelationViaActionView.ActionName.Contains("/"))
         {
-            throw new InvalidArgumentException(ErrorCode.StoredPropertyInvalidActionName,
+            throw new InvalidArgumentException(ErrorCode.StoredPropertyActionNameNull,
                 nameof(storedPropertyView), "Invalid character '/'");
         }
     }
@@ -1572,7 +1572,7 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
         if (string.IsNullOrWhiteSpace(name))
         {
             Log.Error("stored property name is null");
-            throw new InvalidArgumentException(ErrorCode.StoredPropertyInvalidName, nameof(name));
+            throw new InvalidArgumentException(ErrorCode.StoredPropertyNameNull, nameof(name));
         }
 
         // The limit of 100 is checked in UTF-16 code units.
@@ -1580,7 +1580,7 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
         {
             Log.Error("stored property name {Name} length exceeds the maximum length {I}",
                 name, StoredPropertyNameMaxLength);
-            throw new InvalidArgumentException(ErrorCode.StoredPropertyInvalidNameLength,
+            throw new InvalidArgumentException(ErrorCode.StoredPropertyNameLengthInvalid,
                 nameof(name));
         }
     }
@@ -1605,17 +1605,17 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
         {
             case BulkImportValuesErrorCode.NumberNotInsideRange:
                 Log.Error("Invalid default value = {DefaultValue} of the custom attribute. Should be within the specified range", storedPropertyView.DefaultValue);
-                throw new InvalidArgumentException(ErrorCode.StoredPropertyDefaultValueIsInvalid,
+                throw new InvalidArgumentException(ErrorCode.InvalidStoredPropertyDefaultValue,
                     nameof(storedPropertyView.DefaultValue));
 
             case BulkImportValuesErrorCode.ValueIsNotOneOfEnumValues:
                 Log.Error("Invalid default value = {DefaultValue} of the custom attribute. Should be one of the enum values", storedPropertyView.DefaultValue);
-                throw new InvalidArgumentException(ErrorCode.StoredPropertyDefaultValueIsInvalid,
+                throw new InvalidArgumentException(ErrorCode.InvalidStoredPropertyDefaultValue,
                     nameof(storedPropertyView.DefaultValue));
 
             default:
                 Log.Error("Invalid default value = {DefaultValue} of the custom attribute, ErrorCode = {BulkImportErrorCode}", storedPropertyView.DefaultValue, bulkImportErrorCode);
-                throw new InvalidArgumentException(ErrorCode.StoredPropertyDefaultValueIsInvalid,
+                throw new InvalidArgumentException(ErrorCode.InvalidStoredPropertyDefaultValue,
                     nameof(storedPropertyView.DefaultValue));
         }
     }
@@ -1784,7 +1784,7 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
         if (storedPropertyContainer?.StoredProperty == null)
         {
             Log.Error("Updating stored property failed. Invalid stored property Id {Id}", id);
-            throw new EntityNotFoundException(ErrorCode.StoredPropertyIdNotFound);
+            throw new EntityNotFoundException(ErrorCode.InvalidStoredPropertyId);
         }
 
         if (storedPropertyContainer.LimitedAccess)
@@ -1811,7 +1811,7 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
                  out StoredPropertyDeviceTypeViaActionView _) == true))
         {
             Log.Error("Could not update stored property for the stored property id {Id}", id);
-            throw new InvalidArgumentException(ErrorCode.StoredPropertyIdNotFound, nameof(id));
+            throw new InvalidArgumentException(ErrorCode.InvalidStoredPropertyId, nameof(id));
         }
 
         var existingDeviceTypeIds = storedPropertyContainer.StoredPropertyPerDeviceType
@@ -1827,14 +1827,14 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
 
                 Log.Error("Update stored property failed. Existing device type ids do not match with new device type ids. Difference= {ToCommaSeparated}",
                     diff.ToCommaSeparated());
-                throw new InvalidArgumentException(ErrorCode.StoredPropertyUpdateDeviceTypeInvalid, nameof(deviceTypeRelationView.DeviceTypeIds));
+                throw new InvalidArgumentException(ErrorCode.DeviceTypeIdMismatchInStoredProperty, nameof(deviceTypeRelationView.DeviceTypeIds));
             }
         }
 
         if (storedPropertyView.Type != property.Type.Type)
         {
             Log.Error("Could not update data type of stored property for the stored property id {Id}", id);
-            throw new InvalidArgumentException(ErrorCode.StoredPropertyUpdateDataTypeInvalid, "type");
+            throw new InvalidArgumentException(ErrorCode.StoredPropertyUpdateDataTypeNotAllowed, "type");
         }
 
         var nameChanged = storedPropertyView.Name != storedPropertyContainer.StoredProperty.Name;
@@ -1868,7 +1868,7 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
                 expressionBuilder =
                     new DeviceFilterExpressionBuilder(new DeviceDataQueryBuilder.PrimaryTables());
                 break;
-            case SavedSearchType.Group:
+            case SavedSearchType.AutoGroupMapping:
                 expressionBuilder = new GroupMappingFilterExpressionBuilder(
                     new GroupMappingDataQueryBuilder.PrimaryTables());
                 break;

@@ -308,7 +308,7 @@ public class DataCollectionService : IDataCollectionService
         // separate scenarios for readability
         bool loggable =
             actionResponse.ActionTrackingInfo is null
-         || actionResponse.ActionTrackingInfo.ActionTrackingFlag.HasFlag(ActionTrackingFlag.HistoricalData)
+         || actionResponse.ActionTrackingInfo.ActionTrackingFlag.HasFlag(ActionTrackingFlag.DataCollection)
          || actionResponse.ActionTrackingInfo.ActionTrackingFlag == ActionTrackingFlag.NoPersistence;
 
         if (loggable)

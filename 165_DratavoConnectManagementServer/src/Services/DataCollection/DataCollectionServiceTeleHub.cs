@@ -33,10 +33,10 @@ public class DataCollectionServiceTeleHub : TelemetryHub
         activitySource = new ActivitySource(HubId);
         // Up-down counter because it follows queue length, which rises on enqueue and falls on
         // dequeue.
-        queueLength = BuildSimpleCounterMetric("QueuedLength", MetricsTypes.UpDownCounter);
-        insertionTimeMs = BuildSimpleCounterMetric("InsertionTimeMs", MetricsTypes.MonotonicCounter);
-        failures = BuildSimpleCounterMetric("Failures", MetricsTypes.MonotonicCounter);
-        drops = BuildSimpleCounterMetric("Drops", MetricsTypes.MonotonicCounter);
+        queueLength = BuildSimpleCounterMetric("QueuedLength", MetricsTypes.UpDown);
+        insertionTimeMs = BuildSimpleCounterMetric("InsertionTimeMs", MetricsTypes.IncrementalCounter);
+        failures = BuildSimpleCounterMetric("Failures", MetricsTypes.IncrementalCounter);
+        drops = BuildSimpleCounterMetric("Drops", MetricsTypes.IncrementalCounter);
     }
 
     public void EnqueueItem()

@@ -90,12 +90,12 @@ public class DataReportingService : IDataReportingService
         take ??= MSParameterInfo.ReportRowLimit;
         if (take < 1)
         {
-            throw new InvalidArgumentException(ErrorCode.RequestArgumentInvalidQueryMaxItemCount, nameof(take));
+            throw new InvalidArgumentException(ErrorCode.InvalidTakeParameter, nameof(take));
         }
 
         if (skip < 0)
         {
-            throw new InvalidArgumentException(ErrorCode.RequestArgumentInvalidQuerySkip, nameof(skip));
+            throw new InvalidArgumentException(ErrorCode.InvalidSkipParameter, nameof(skip));
         }
 
         ValidateQueryView(queryView);
@@ -263,7 +263,7 @@ public class DataReportingService : IDataReportingService
     {
         if (updatedReportInfo == null)
         {
-            throw new InvalidArgumentException(ErrorCode.ReportActionInvalid, "Null action");
+            throw new InvalidArgumentException(ErrorCode.ReportsNullUpdatedReportInfo, "Null action");
         }
 
         // The old row is read before the update so the audit log can record both states.
@@ -271,7 +271,7 @@ public class DataReportingService : IDataReportingService
 
         if (oldSavedQueryupdate == null)
         {
-            throw new EntityNotFoundException(ErrorCode.RequestResourceNotFound, updatedReportInfo.ReportId,
+            throw new EntityNotFoundException(ErrorCode.NotFoundReport, updatedReportInfo.ReportId,
                 $"Invalid report id '{updatedReportInfo.ReportId}'");
         }
 
@@ -301,7 +301,7 @@ public class DataReportingService : IDataReportingService
 
         if (savedReportQuery == null)
         {
-            throw new EntityNotFoundException(ErrorCode.RequestResourceNotFound, savedReportId,
+            throw new EntityNotFoundException(ErrorCode.NotFoundReport, savedReportId,
                 $"Invalid report id '{savedReportId}'");
         }
 
@@ -373,7 +373,7 @@ public class DataReportingService : IDataReportingService
 
         if (target == null)
         {
-            throw new EntityNotFoundException(ErrorCode.RequestResourceNotFound, reportId);
+            throw new EntityNotFoundException(ErrorCode.NotFoundReport, reportId);
         }
 
         var packedAsList = new List<int> {target.Id};
@@ -423,7 +423,7 @@ public class DataReportingService : IDataReportingService
 
         if (reportSchedule == null)
         {
-            throw new EntityNotFoundException(ErrorCode.ReportScheduleSavedReportIdIsNotValid,
+            throw new EntityNotFoundException(ErrorCode.NotFoundReportSchedule,
                 $"Could not find report schedule with report Id {reportId}.");
         }
 
@@ -438,7 +438,7 @@ public class DataReportingService : IDataReportingService
 
         if (parentReportQuery == null)
         {
-            throw new EntityNotFoundException(ErrorCode.RequestResourceNotFound, reportId,
+            throw new EntityNotFoundException(ErrorCode.NotFoundReport, reportId,
                 $"Invalid report id '{reportId}', can't schedule a non-existent report.");
         }
 
@@ -458,7 +458,7 @@ public class DataReportingService : IDataReportingService
         // At least one of CSV or PDF must be chosen.
         if (!inputReportSchedule.ExportCsv && !inputReportSchedule.ExportPdf)
         {
-            throw new InvalidArgumentException(ErrorCode.ReportScheduleAttachmentIsRequired,
+            throw new InvalidArgumentException(ErrorCode.ReportScheduleNoAttachments,
                 "Can't schedule a report with no attachments.");
         }
 
@@ -468,14 +468,14 @@ public class DataReportingService : IDataReportingService
 
         if (reportSchedule != null)
         {
-            throw new InvalidArgumentException(ErrorCode.ReportScheduleDuplicateScheduleIsNotAllowed,
+            throw new InvalidArgumentException(ErrorCode.ReportScheduleReportIdExists,
                 $"Report schedule with report Id {reportId} exists.");
         }
 
         if (inputReportSchedule.TimeZoneId == null)
         {
             Log.Error("Null timezone identifier specified: {TimeZoneId}", inputReportSchedule.TimeZoneId);
-            throw new InvalidArgumentException(ErrorCode.ReportScheduleInvalidTimeZone, "TimeZoneId", "Null timezone identifier specified");
+            throw new InvalidArgumentException(ErrorCode.ReportScheduleNullTimeZone, "TimeZoneId", "Null timezone identifier specified");
         }
 
         try
@@ -487,7 +487,7 @@ public class DataReportingService : IDataReportingService
         catch (InvalidTimeZoneException ex)
         {
             Log.Error(ex, "Invalid timezone identifier specified: {TimeZoneId}", inputReportSchedule.TimeZoneId);
-            throw new InvalidArgumentException(ErrorCode.ReportScheduleInvalidTimeZoneIdentifier, "TimeZoneId",
+            throw new InvalidArgumentException(ErrorCode.ReportScheduleInvalidTimeZoneId, "TimeZoneId",
                 "No timezone found with that identifier");
         }
 
@@ -510,7 +510,7 @@ public class DataReportingService : IDataReportingService
     {
         if (updatedReportScheduleView == null)
         {
-            throw new InvalidArgumentException(ErrorCode.ReportScheduleActionIsInvalid, "Null input report schedule.");
+            throw new InvalidArgumentException(ErrorCode.NullInput, "Null input report schedule.");
         }
 
         ValidateReportScheduleInput(updatedReportScheduleView);
@@ -527,14 +527,14 @@ public class DataReportingService : IDataReportingService
 
         if (!updatedReportScheduleView.ExportCsv && !updatedReportScheduleView.ExportPdf)
         {
-            throw new InvalidArgumentException(ErrorCode.ReportScheduleAttachmentIsRequired,
+            throw new InvalidArgumentException(ErrorCode.ReportScheduleNoAttachments,
                 "Can't schedule a report with no attachments.");
         }
 
         if (updatedReportScheduleView.TimeZoneId == null)
         {
             Log.Error("Null timezone identifier specified: {TimeZoneId}", updatedReportScheduleView.TimeZoneId);
-            throw new InvalidArgumentException(ErrorCode.ReportScheduleInvalidTimeZone, "TimeZoneId", "Null timezone identifier specified");
+            throw new InvalidArgumentException(ErrorCode.ReportScheduleNullTimeZone, "TimeZoneId", "Null timezone identifier specified");
         }
 
         try
@@ -544,7 +544,7 @@ public class DataReportingService : IDataReportingService
         catch (InvalidTimeZoneException ex)
         {
             Log.Error(ex, "Invalid timezone identifier specified: {TimeZoneId}", updatedReportScheduleView.TimeZoneId);
-            throw new InvalidArgumentException(ErrorCode.ReportScheduleInvalidTimeZoneIdentifier, "TimeZoneId",
+            throw new InvalidArgumentException(ErrorCode.ReportScheduleInvalidTimeZoneId, "TimeZoneId",
                 "No timezone found with that identifier");
         }
 
@@ -556,7 +556,7 @@ public class DataReportingService : IDataReportingService
 
         if (parentReportQuery == null)
         {
-            throw new EntityNotFoundException(ErrorCode.RequestResourceNotFound, reportId,
+            throw new EntityNotFoundException(ErrorCode.NotFoundReport, reportId,
                 $"Invalid report id '{reportId}', can't schedule a non-existent report.");
         }
 
@@ -564,7 +564,7 @@ public class DataReportingService : IDataReportingService
 
         if (oldReportSchedule == null)
         {
-            throw new EntityNotFoundException(ErrorCode.ReportScheduleSavedReportIdIsNotValid, reportId,
+            throw new EntityNotFoundException(ErrorCode.NotFoundReportSchedule, reportId,
                 $"Invalid report id '{reportId}', can't find non-existent report schedule.");
         }
 
@@ -584,7 +584,7 @@ public class DataReportingService : IDataReportingService
 
         if (reportInfo == null)
         {
-            throw new EntityNotFoundException(ErrorCode.RequestResourceNotFound, reportId,
+            throw new EntityNotFoundException(ErrorCode.NotFoundReport, reportId,
                 $"Invalid report id '{reportId}', can't schedule a non-existent report.");
         }
 
@@ -592,7 +592,7 @@ public class DataReportingService : IDataReportingService
 
         if (reportSchedule == null)
         {
-            throw new EntityNotFoundException(ErrorCode.ReportScheduleSavedReportIdIsNotValid, reportId,
+            throw new EntityNotFoundException(ErrorCode.NotFoundReportSchedule, reportId,
                 $"Invalid report id '{reportId}', can't find non-existent report schedule.");
         }
 
@@ -723,22 +723,22 @@ public class DataReportingService : IDataReportingService
     {
         if (inputReportSchedule == null)
         {
-            throw new InvalidArgumentException(ErrorCode.ReportScheduleActionIsInvalid,
+            throw new InvalidArgumentException(ErrorCode.NullInput,
                 "Null input report schedule.");
         }
 
         // Enum values outside the declared range, which a cast of a raw number can produce, are
         // rejected.
-        if (inputReportSchedule.ReportScheduleOccurence < ReportScheduleOccurence.None
-            || inputReportSchedule.ReportScheduleOccurence > ReportScheduleOccurence.CustomDate)
+        if (inputReportSchedule.ReportScheduleOccurence < ReportScheduleOccurence.Daily
+            || inputReportSchedule.ReportScheduleOccurence > ReportScheduleOccurence.Monthly)
         {
-            throw new InvalidArgumentException(ErrorCode.ReportScheduleOccurenceIsInvalid,
+            throw new InvalidArgumentException(ErrorCode.ReportScheduleInvalidReportScheduleOccurence,
                 nameof(inputReportSchedule.ReportScheduleOccurence));
         }
 
-        if (inputReportSchedule.RelativeDay < RelativeDay.First || inputReportSchedule.RelativeDay > RelativeDay.Last)
+        if (inputReportSchedule.RelativeDay < RelativeDay.Custom || inputReportSchedule.RelativeDay > RelativeDay.Last)
         {
-            throw new InvalidArgumentException(ErrorCode.ReportScheduleRelativeDayIsInvalid,
+            throw new InvalidArgumentException(ErrorCode.ReportScheduleInvalidRelativeDay,
                 nameof(inputReportSchedule.RelativeDay));
         }
 
@@ -749,19 +749,19 @@ public class DataReportingService : IDataReportingService
         {
             if (inputReportSchedule.EmailRecipients.IsNullOrEmpty())
             {
-                throw new InvalidArgumentException(ErrorCode.ReportScheduleActionIsInvalid,
+                throw new InvalidArgumentException(ErrorCode.NullInput,
                     nameof(inputReportSchedule.EmailRecipients), "Cannot send report to no recipients.");
             }
 
             if (inputReportSchedule.EmailSubject == null)
             {
-                throw new InvalidArgumentException(ErrorCode.ReportScheduleActionIsInvalid,
+                throw new InvalidArgumentException(ErrorCode.NullInput,
                     nameof(inputReportSchedule.EmailSubject));
             }
 
             if (inputReportSchedule.EmailBody == null)
             {
-                throw new InvalidArgumentException(ErrorCode.ReportScheduleActionIsInvalid,
+                throw new InvalidArgumentException(ErrorCode.NullInput,
                     nameof(inputReportSchedule.EmailBody));
             }
         }
@@ -770,25 +770,25 @@ public class DataReportingService : IDataReportingService
         {
             if (inputReportSchedule.SlackChannel == null)
             {
-                throw new InvalidArgumentException(ErrorCode.ReportScheduleActionIsInvalid,
+                throw new InvalidArgumentException(ErrorCode.NullInput,
                     nameof(inputReportSchedule.SlackChannel));
             }
 
             if (inputReportSchedule.SlackChannel.Length > SlackMessageTemplate.MessageMaxLength)
             {
-                throw new InvalidArgumentException(ErrorCode.SlackMessageTooLong,
+                throw new InvalidArgumentException(ErrorCode.InputSizeTooLarge,
                     nameof(inputReportSchedule.SlackChannel));
             }
 
             if (inputReportSchedule.SlackMessage == null)
             {
-                throw new InvalidArgumentException(ErrorCode.ReportScheduleActionIsInvalid,
+                throw new InvalidArgumentException(ErrorCode.NullInput,
                     nameof(inputReportSchedule.SlackMessage));
             }
 
             if (inputReportSchedule.SlackMessage.Length > SlackMessageTemplate.MessageMaxLength)
             {
-                throw new InvalidArgumentException(ErrorCode.SlackMessageTemplateTooLong,
+                throw new InvalidArgumentException(ErrorCode.InputSizeTooLarge,
                     nameof(inputReportSchedule.SlackMessage));
             }
         }
@@ -807,14 +807,14 @@ public class DataReportingService : IDataReportingService
         {
             string message = "Cannot send email without email server configuration.";
             Log.Error(message);
-            throw new FailedOperationException(ErrorCode.NoEmailServerConfiguration, message);
+            throw new FailedOperationException(ErrorCode.NotFoundEmailServerConfigSetting, message);
         }
 
         if (!emailServerConfig.Enabled)
         {
             string message = "Cannot send email when email server is disabled. ";
             Log.Error(message);
-            throw new FailedOperationException(ErrorCode.ReportScheduleAttemptingEmailWhenDisabled, message);
+            throw new FailedOperationException(ErrorCode.EmailSendingEmailConfigDisabledError, message);
         }
     }
 
@@ -830,7 +830,7 @@ public class DataReportingService : IDataReportingService
         {
             string message = "Cannot post slack message without slack configuration.";
             Log.Error(message);
-            throw new FailedOperationException(ErrorCode.NotificationConfigMissing, message);
+            throw new FailedOperationException(ErrorCode.NotFoundSlackConfigSetting, message);
         }
 
         if (!slackConfig.Enabled)
@@ -873,13 +873,13 @@ public class DataReportingService : IDataReportingService
     {
         if (checkReportInfo == null)
         {
-            throw new InvalidArgumentException(ErrorCode.DataQueryActionInvalid,
+            throw new InvalidArgumentException(ErrorCode.ReportsNullCheckReportInfo,
                 "Null action");
         }
 
         if (string.IsNullOrEmpty(checkReportInfo.Name))
         {
-            throw new InvalidArgumentException(ErrorCode.ReportInvalidName, nameof(checkReportInfo.Name));
+            throw new InvalidArgumentException(ErrorCode.ReportsInvalidReportName, nameof(checkReportInfo.Name));
         }
 
         bool isItDeviceQuery = checkReportInfo.DeviceIds?.Any() == true;
@@ -887,7 +887,7 @@ public class DataReportingService : IDataReportingService
         bool isItDeviceTypeQuery = checkReportInfo.DeviceTypeIds?.Any() == true;
         if (!isItDeviceQuery && !isItGroupQuery && !isItDeviceTypeQuery)
         {
-            throw new InvalidArgumentException(ErrorCode.ReportQueryIsEmpty,
+            throw new InvalidArgumentException(ErrorCode.ReportsAllNullOrEmptyQueryParameters,
                 "Null or empty query");
         }
 
@@ -896,7 +896,7 @@ public class DataReportingService : IDataReportingService
             checkReportInfo.DeviceTypeIds = checkReportInfo.DeviceTypeIds.Distinct().ToList();
             if (!ValidateDeviceTypeIdsInReports(checkReportInfo.DeviceTypeIds))
             {
-                throw new InvalidArgumentException(ErrorCode.ReportInvalidDeviceTypeIds, "Invalid Device Type Ids");
+                throw new InvalidArgumentException(ErrorCode.ReportsInvalidDeviceTypeIds, "Invalid Device Type Ids");
             }
         }
 
@@ -904,13 +904,13 @@ public class DataReportingService : IDataReportingService
         // even if both are valid.
         if (new[] {isItDeviceQuery, isItGroupQuery, isItDeviceTypeQuery}.Count(b => b) > 1)
         {
-            throw new InvalidArgumentException(ErrorCode.ReportQueryTooManyComponents,
+            throw new InvalidArgumentException(ErrorCode.ReportsTooManyQueryParameters,
                 "Too many query parameters");
         }
 
         if (checkReportInfo.DisplayedColumnInfos == null)
         {
-            throw new InvalidArgumentException(ErrorCode.ReportQueryNoProperties,
+            throw new InvalidArgumentException(ErrorCode.ReportsNullDisplayedColumnInfosError,
                 nameof(checkReportInfo.DisplayedColumnInfos));
         }
 
@@ -989,7 +989,7 @@ public class DataReportingService : IDataReportingService
             queryView?.GroupIds?.Any() != true
            )
         {
-            throw new InvalidArgumentException(ErrorCode.ReportQueryTooManyComponents, null);
+            throw new InvalidArgumentException(ErrorCode.ReportsTooManyQueryParameters, null);
         }
     }
 

@@ -18,14 +18,14 @@ public class AutoEnrollmentScheduleDatabaseService : IAutoEnrollmentScheduleData
         // Zero is accepted; only negative frequencies are rejected.
         if (inputEnrollmentRuleView.SearchFrequency < 0)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidEntitiesFrequency, "Frequency");
+            throw new InvalidArgumentException(ErrorCode.AutoEnrollmentInvalidFrequency, "Frequency");
         }
 
         // A start time is required on creation, unlike on update where a missing value keeps the
         // stored one.
         if (inputEnrollmentRuleView.SearchStartDateTime == null)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidEntitiesStartDateTime, nameof(InputEnrollmentRuleView.SearchStartDateTime));
+            throw new InvalidArgumentException(ErrorCode.AutoEnrollmentInvalidStartDateTime, nameof(InputEnrollmentRuleView.SearchStartDateTime));
         }
 
         AutoEnrollmentSchedule inputAutoEnrollmentSchedule = new()
@@ -61,7 +61,7 @@ public class AutoEnrollmentScheduleDatabaseService : IAutoEnrollmentScheduleData
         {
             // The message blames the rule, but this is thrown whenever no schedule row references
             // the rule id.
-            throw new EntityNotFoundException(ErrorCode.EntityNotFoundEnrollmentRule,
+            throw new EntityNotFoundException(ErrorCode.NotFoundAutoEnrollmentRule,
                 $"Could not find auto enrollment schedule because no associated enrollment rule exists with id {enrollmentRuleId}");
         }
 
@@ -82,7 +82,7 @@ public class AutoEnrollmentScheduleDatabaseService : IAutoEnrollmentScheduleData
 
         if (schedule == null)
         {
-            throw new EntityNotFoundException(ErrorCode.EntityNotFoundEnrollmentRule,
+            throw new EntityNotFoundException(ErrorCode.NotFoundAutoEnrollmentRule,
                 $"Could not find auto enrollment schedule because no associated enrollment rule exists with id {ruleId}");
         }
 

@@ -60,14 +60,14 @@ public class CATemplateDatabaseService : ICATemplateDatabaseService
         if (existingCATemplate == null)
         {
             Log.Error("CA Template Id {CaTemplateId} does not exist in db and cannot be updated", caTemplateId);
-            throw new EntityNotFoundException(ErrorCode.ManagedCertificateAuthorityTemplateDataNotFound, caTemplateId);
+            throw new EntityNotFoundException(ErrorCode.CATemplateNotFound, caTemplateId);
         }
         // The authority type is fixed once created; a change is rejected before anything is
         // modified.
         if (existingCATemplate.AuthorityType != caTemplate.AuthorityType)
         {
             Log.Error("CA Template Id {CaTemplateId} cannot be updated as authority type should not be modified", caTemplateId);
-            throw new EntityNotFoundException(ErrorCode.ManagedCertificateAuthorityTemplateAuthorityTypeNotMatched, caTemplateId);
+            throw new EntityNotFoundException(ErrorCode.AuthorityTypeUpdateNotAllowed, caTemplateId);
         }
 
         // Captured before the try block so the finally block can put plain JSON back on the
@@ -112,7 +112,7 @@ public class CATemplateDatabaseService : ICATemplateDatabaseService
             var notExistingIds = caTemplateIds.Except(existingCATemplates.Select(x => x.Id)).Distinct().ToList();
             string notFoundTemplateIds = string.Join(", ", notExistingIds);
             Log.Error("CA Template Ids {CertIdsString} does not exist in db and cannot be deleted", notFoundTemplateIds);
-            throw new EntityNotFoundException(ErrorCode.ManagedCertificateAuthorityTemplateDataNotFound, notFoundTemplateIds);
+            throw new EntityNotFoundException(ErrorCode.CATemplateNotFound, notFoundTemplateIds);
         }
         // Deletion is refused if any certificate template still references one of the ids; only
         // the first such link is reported.
@@ -120,7 +120,7 @@ public class CATemplateDatabaseService : ICATemplateDatabaseService
         if (existingCertificateTemplate is not null)
         {
             Log.Error("CA Template Id {CaTemplateId} cannot be delete as it has linked certificate template {Id}", existingCertificateTemplate.CaTemplateId, existingCertificateTemplate.Id);
-            throw new InvalidArgumentException(ErrorCode.ManagedCertificateCertificateAuthorityTemplateIdMissing, nameof(caTemplateIds));
+            throw new InvalidArgumentException(ErrorCode.CertificateTemplateLinkedWithThisCATemplate, nameof(caTemplateIds));
         }
         // This delete runs as a set-based statement rather than through the change tracker, so the
         // entities loaded above stay tracked and are returned as they were read, with TemplateJson
@@ -180,7 +180,7 @@ public class CATemplateDatabaseService : ICATemplateDatabaseService
         if (caTemplate is null && shouldThrow)
         {
             Log.Error("CA Template Id {CaTemplateId} does not exist in db and cannot be fetched", caTemplateId);
-            throw new EntityNotFoundException(ErrorCode.ManagedCertificateAuthorityTemplateDataNotFound, caTemplateId);
+            throw new EntityNotFoundException(ErrorCode.CATemplateNotFound, caTemplateId);
         }
 
         // Decryption is skipped for a null result, which happens only when shouldThrow is false.

@@ -270,7 +270,7 @@ public class CanvasDatabaseService : ICanvasDatabaseService
 
         // Template canvases are those with no CreatedByUserId; any other non-All value returns the
         // user-made ones.
-        if (canvasUserEnum == CanvasUserEnum.Template)
+        if (canvasUserEnum == CanvasUserEnum.SystemDefined)
         {
             return await databaseContext.Canvases.Where(x => x.CreatedByUserId == null).Select(x => x.UniqueId)
                 .ToListAsync().ConfigureAwait(false);

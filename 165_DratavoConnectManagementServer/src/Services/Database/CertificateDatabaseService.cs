@@ -186,7 +186,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
             return dbContext.ConnectCertificates
                     .OrderBy(p => p.ExpiryDate)
                     .FirstOrDefault(x => x.RootCertificateThumbprint == rootCertificateThumbprint
-                                    && x.CertificateType != Dratavo.Connect.Common.Certificate.CertificateType.Root.ToString());
+                                    && x.CertificateType != Dratavo.Connect.Common.Certificate.CertificateType.root.ToString());
         }
 
         /// <summary>
@@ -306,7 +306,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
             // Throws InvalidOperationException when no active root exists; callers that need a
             // fallback must catch it.
             return dbContext.ConnectCertificates.First(x =>
-                x.CertificateType == CertificateType.Root.ToString() && x.IsActive == true);
+                x.CertificateType == CertificateType.root.ToString() && x.IsActive == true);
         }
 
         /// <summary>
@@ -476,7 +476,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
         /// <returns><see cref="bool" /> represents whether all the component certificates are not deployed</returns>
         public async Task<bool> ValidateComponentCertificatesNotDeployed(ApplicationDbContext context, string rootCertificateThumbprint)
         {
-            var rootType = CertificateType.Root.ToString();
+            var rootType = CertificateType.root.ToString();
             // Despite the name, this is true when at least one non-root certificate of the root is
             // still not deployed.
             return (await context.ConnectCertificates
@@ -585,7 +585,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
 
             var existingActiveJwtCertificate = dbContext.ConnectCertificates.FirstOrDefault(x =>
                 x.IsActive && x.Component == ComponentType.ManagementServer.ToString() &&
-                x.Protocol == DratavoProtocol.Token.ToString());
+                x.Protocol == DratavoProtocol.MsApiToken.ToString());
 
             foreach (var certificate in new[]
                      {
@@ -636,7 +636,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
             // thumbprint that names some other certificate never becomes the active root.
             var rootCertificate =
                 await dbContext.ConnectCertificates.FirstOrDefaultAsync(x =>
-                    x.Thumbprint == rootCertificateThumbprint && x.CertificateType == CertificateType.Root.ToString() && x.Protocol == DratavoProtocol.TLS.ToString() && x.Component == ComponentType.ManagementServer.ToString());
+                    x.Thumbprint == rootCertificateThumbprint && x.CertificateType == CertificateType.root.ToString() && x.Protocol == DratavoProtocol.Ssl.ToString() && x.Component == ComponentType.ManagementServer.ToString());
 
             if (rootCertificate is not null)
             {
@@ -806,7 +806,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
             // Root rows are kept; a certificate is removed if it was issued by or linked to any
             // listed root.
             dbContext.DeleteWhere<ConnectCertificate>(x =>
-                x.CertificateType != CertificateType.Root.ToString() &&
+                x.CertificateType != CertificateType.root.ToString() &&
                 rootCertificateThumbprints.Any(rootCertificateThumbprint => x.RootCertificateThumbprint == rootCertificateThumbprint || x.LinkedRootCertificateThumbprint == rootCertificateThumbprint));
 
             await dbContext.SaveChangesAsync();
@@ -877,8 +877,8 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
         public async Task<ConnectCertificate?> GetActiveSystemRootAsync(ApplicationDbContext dbContext)
         {
             return await dbContext.ConnectCertificates
-                        .FirstOrDefaultAsync(x => x.CertificateType == CertificateType.Root.ToString()
-                            && x.IsActive && x.Protocol == Dratavo.Connect.Common.Certificate.Protocol.TLS.ToString()
+                        .FirstOrDefaultAsync(x => x.CertificateType == CertificateType.root.ToString()
+                            && x.IsActive && x.Protocol == Dratavo.Connect.Common.Certificate.Protocol.Ssl.ToString()
                             && x.Component == ComponentType.ManagementServer.ToString())
                         .ConfigureAwait(false);
         }
@@ -891,7 +891,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
 		public async Task<ConnectCertificate?> FetchActiveHttpsCertificateAsync(ApplicationDbContext dbContext)
         {
             return await dbContext.ConnectCertificates
-                .FirstOrDefaultAsync(x => x.CertificateType == CertificateType.ApplicationHost.ToString() && x.Component == ComponentType.ManagementServer.ToString() && x.Protocol == Dratavo.Connect.Common.Certificate.Protocol.Http.ToString() && x.IsActive)
+                .FirstOrDefaultAsync(x => x.CertificateType == CertificateType.server.ToString() && x.Component == ComponentType.ManagementServer.ToString() && x.Protocol == Dratavo.Connect.Common.Certificate.Protocol.Http.ToString() && x.IsActive)
                 .ConfigureAwait(false);
         }
 

@@ -207,7 +207,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
         public async Task<IList<CertificateTemplate>> GetCertificateTemplatesForAutoRenewalAsync(ApplicationDbContext context)
         {
             return await context.CertificateTemplates
-                .Where(t => t.AutoRenewalAction != CertificateAutoRenewalAction.RenewalDisabled).ToListAsync().ConfigureAwait(false);
+                .Where(t => t.AutoRenewalAction != CertificateAutoRenewalAction.None).ToListAsync().ConfigureAwait(false);
         }
 
 

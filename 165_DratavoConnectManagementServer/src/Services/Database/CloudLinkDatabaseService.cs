@@ -108,7 +108,7 @@ public class CloudLinkDatabaseService : ICloudLinkDatabaseService
             .FirstOrDefaultAsync(x => x.Id == id).ConfigureAwait(false);
 
         if (cloudLinkAgent == null)
-            throw new EntityNotFoundException(ErrorCode.CloudLinkAgentEntity,
+            throw new EntityNotFoundException(ErrorCode.NotFoundCloudLinkAgent,
                     id);
 
         return cloudLinkAgent;
@@ -130,7 +130,7 @@ public class CloudLinkDatabaseService : ICloudLinkDatabaseService
             .FirstOrDefault(x => x.ClaId == claId);
 
         if (cloudLinkAgent == null)
-            throw new EntityNotFoundException(ErrorCode.CloudLinkAgentEntity,
+            throw new EntityNotFoundException(ErrorCode.NotFoundCloudLinkAgent,
                 claId);
 
         return cloudLinkAgent;

@@ -21,7 +21,7 @@ public class DataFromDeviceDatabaseService : IDataFromDeviceDatabaseService
         var device = await dbContext.Devices.FirstOrDefaultAsync(x => x.InternalId == deviceInternalId).ConfigureAwait(false);
         if (device == null)
         {
-            var ex = new EntityNotFoundException(ErrorCode.DevicesNotFound, deviceInternalId);
+            var ex = new EntityNotFoundException(ErrorCode.NotFoundDevice, deviceInternalId);
             Log.Error(ex, "Failed to save data from device, because device id was not found");
             throw ex;
         }
@@ -59,7 +59,7 @@ public class DataFromDeviceDatabaseService : IDataFromDeviceDatabaseService
         var isRecognized = await dbContext.Devices.AnyAsync(x => x.Id == deviceId).ConfigureAwait(false);
         if (!isRecognized)
         {
-            throw new EntityNotFoundException(ErrorCode.DevicesNotFound, deviceId);
+            throw new EntityNotFoundException(ErrorCode.NotFoundDevice, deviceId);
         }
 
         var entities = dbContext.DataFromDevice.AsNoTracking();
@@ -77,7 +77,7 @@ public class DataFromDeviceDatabaseService : IDataFromDeviceDatabaseService
         var isRecognized = dbContext.Devices.Any(x => x.Id == deviceId);
         if (!isRecognized)
         {
-            throw new EntityNotFoundException(ErrorCode.DevicesNotFound, deviceId);
+            throw new EntityNotFoundException(ErrorCode.NotFoundDevice, deviceId);
         }
 
         var entities = dbContext.DataFromDevice.Where(x => x.DeviceId == deviceId);
@@ -107,7 +107,7 @@ public class DataFromDeviceDatabaseService : IDataFromDeviceDatabaseService
         var device = await dbContext.Devices.AsNoTracking().FirstOrDefaultAsync(x => x.InternalId == deviceInternalId).ConfigureAwait(false);
         if (device == null)
         {
-            var ex = new EntityNotFoundException(ErrorCode.DevicesNotFound, deviceInternalId);
+            var ex = new EntityNotFoundException(ErrorCode.NotFoundDevice, deviceInternalId);
             Log.Error(ex, "DataFromDevice for insert was not found. Device id not recognized");
             throw ex;
         }
@@ -123,7 +123,7 @@ public class DataFromDeviceDatabaseService : IDataFromDeviceDatabaseService
         var entity = await dbContext.DataFromDevice.FirstOrDefaultAsync(x => x.Id == insertUpdateDto.Id).ConfigureAwait(false);
         if (entity == null)
         {
-            var ex = new EntityNotFoundException(ErrorCode.DataFromDeviceNotFound, insertUpdateDto.Id);
+            var ex = new EntityNotFoundException(ErrorCode.NotFoundDataFromDevice, insertUpdateDto.Id);
             Log.Error(ex, "DataFromDevice update after insert failed. Record was not found.");
             throw ex;
         }

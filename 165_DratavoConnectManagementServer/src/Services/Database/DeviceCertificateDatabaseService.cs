@@ -108,7 +108,7 @@ public class DeviceCertificateDatabaseService(
         await dbContext.SaveChangesAsync().ConfigureAwait(false);
 
         // Add to deletion schedule if necessary
-        if (certificate.CertificateTemplate.CertificateFileExpirationMode == CertificateFileExpirationMode.AfterExpiryPeriod && certificate.CertificateTemplate.ExpiryPeriodDays != null)
+        if (certificate.CertificateTemplate.CertificateFileExpirationMode == CertificateFileExpirationMode.Scheduled && certificate.CertificateTemplate.ExpiryPeriodDays != null)
         {
             // This step runs after the certificate is saved. If it fails, the certificate remains
             // stored but is not linked to a device.
@@ -165,10 +165,10 @@ public class DeviceCertificateDatabaseService(
         // If renewing with credentials, the existing entry must switch back to Pending state to get deployed
         var deviceCert = await dbContext.DeviceToCertificates.FirstOrDefaultAsync(x => x.CertificateId == id).ConfigureAwait(false);
         // Only the first link of the certificate is checked. A completed deployment is not reset.
-        if (deviceCert != null && (deviceCert.DeploymentStatus != DeploymentStatus.Completed))
+        if (deviceCert != null && (deviceCert.DeploymentStatus != DeploymentStatus.Deployed))
         {
             deviceCert.AssociationDateTime = DateTimeOffset.UtcNow;
-            deviceCert.DeploymentStatus = DeploymentStatus.Pending;
+            deviceCert.DeploymentStatus = DeploymentStatus.NotDeployed;
             deviceCert.DeploymentDateTime = null;
         }
 
@@ -216,7 +216,7 @@ public class DeviceCertificateDatabaseService(
             CertificateId = certificateId,
             DeviceId = deviceId,
             AssociationDateTime = DateTimeOffset.UtcNow,
-            DeploymentStatus = DeploymentStatus.Pending,
+            DeploymentStatus = DeploymentStatus.NotDeployed,
             DeploymentDateTime = null
         };
         
@@ -269,14 +269,14 @@ public class DeviceCertificateDatabaseService(
         foreach (var certificate in certificatesToDeployList)
         {
             // Change values in CertificateHistory
-            if (deploymentStatus == DeploymentStatus.Completed)
+            if (deploymentStatus == DeploymentStatus.Deployed)
             {
                 // A completed deployment clears the pending auto-deploy date, so the scheduler
                 // does not deploy the certificate again.
                 certificate.Certificate.DeployDate = null;
                 certificate.Certificate.ErrorMessage = null;
             }
-            else if (deploymentStatus == DeploymentStatus.Failed && !string.IsNullOrEmpty(deploymentErrorMessage))
+            else if (deploymentStatus == DeploymentStatus.DeploymentFailed && !string.IsNullOrEmpty(deploymentErrorMessage))
             {
                 certificate.Certificate.ErrorMessage = deploymentErrorMessage;
             }
@@ -307,7 +307,7 @@ public class DeviceCertificateDatabaseService(
         if (!string.IsNullOrEmpty(thumbprint))
         {
             certificateIdListQuery = certificateIdListQuery
-                    .Where(x => x.DeviceId == deviceId && x.Certificate.Thumbprint == thumbprint && x.DeploymentStatus != DeploymentStatus.Completed);
+                    .Where(x => x.DeviceId == deviceId && x.Certificate.Thumbprint == thumbprint && x.DeploymentStatus != DeploymentStatus.Deployed);
         }
         else
         {
@@ -491,7 +491,7 @@ public class DeviceCertificateDatabaseService(
         return await context.Certificates
             .Where(x => x.Category == category
                         && x.Id != certificateId
-                        && x.DeviceToCertificates.All(dc => dc.DeviceId == deviceId && dc.DeploymentStatus == DeploymentStatus.Pending))
+                        && x.DeviceToCertificates.All(dc => dc.DeviceId == deviceId && dc.DeploymentStatus == DeploymentStatus.NotDeployed))
             .Select(x => x.Id)
             .ToArrayAsync();
     }
@@ -621,7 +621,7 @@ public class DeviceCertificateDatabaseService(
 
         // schedule deployment date
         // only the second renewal has a deployment date because the first still has valid certificates in the device
-        if (originalCertExpiry != null && template.AutoRenewalAction == CertificateAutoRenewalAction.DeployAfterDate)
+        if (originalCertExpiry != null && template.AutoRenewalAction == CertificateAutoRenewalAction.AutoRenew)
         {
             // The deploy date is the day the original (previous) certificate would itself be
             // renewed, at the template's deploy time of day. Example: original expiry 2030-06-30,

@@ -61,7 +61,7 @@ public class DeviceFirmwareDatabaseService : IDeviceFirmwareDatabaseService
 		FirmwareFile firmware = await context.FirmwareFiles.Include((FirmwareFile x) => x.FirmwareFileToDeviceTypes).Include((FirmwareFile x) => x.FirmwareFileToModels).FirstOrDefaultAsync((FirmwareFile x) => x.Id == id);
 		if (firmware == null)
 		{
-			throw new EntityNotFoundException(ErrorCode.EntityNotFound_FirmwareFile, id);
+			throw new EntityNotFoundException(ErrorCode.NotFoundDeviceFirmware, id);
 		}
 		// The old links are scheduled for deletion before the new lists are assigned, so the
 		// update replaces the existing set rather than adding to it.
@@ -152,7 +152,7 @@ public class DeviceFirmwareDatabaseService : IDeviceFirmwareDatabaseService
 		FirmwareFile firmwareFile = await context.FirmwareFiles.Include((FirmwareFile x) => x.FirmwareFileToDeviceTypes).Include((FirmwareFile x) => x.FirmwareFileToModels).FirstOrDefaultAsync((FirmwareFile x) => x.Id == id);
 		if (firmwareFile == null)
 		{
-			throw new EntityNotFoundException(ErrorCode.EntityNotFound_FirmwareFile, id);
+			throw new EntityNotFoundException(ErrorCode.NotFoundDeviceFirmware, id);
 		}
 		return firmwareFile;
 	}
@@ -187,8 +187,8 @@ public class DeviceFirmwareDatabaseService : IDeviceFirmwareDatabaseService
 		// time falls in neither set. Any other filter value returns every file.
 		Expression<Func<FirmwareFile, bool>> removalDateFilter = itemsQuery.ExpiryFilter switch
 		{
-			FileRemovalFilter.NotRemovedOnly => x => x.RemovalDate == null || x.RemovalDate > DateTimeOffset.UtcNow,
-			FileRemovalFilter.RemovedOnly => x => x.RemovalDate < DateTimeOffset.UtcNow,
+			FileRemovalFilter.OnlyActive => x => x.RemovalDate == null || x.RemovalDate > DateTimeOffset.UtcNow,
+			FileRemovalFilter.OnlyRemoved => x => x.RemovalDate < DateTimeOffset.UtcNow,
 			_ => (FirmwareFile _) => true,
 		};
 		return await context.FirmwareFiles.Include((FirmwareFile x) => x.FirmwareFileToDeviceTypes).Include((FirmwareFile x) => x.FirmwareFileToModels).Where(removalDateFilter)
@@ -202,7 +202,7 @@ public class DeviceFirmwareDatabaseService : IDeviceFirmwareDatabaseService
 		// code.
 		if (!string.IsNullOrEmpty(sortProperty) && typeof(FirmwareFile).GetProperties().FirstOrDefault((PropertyInfo x) => x.Name.Equals(sortProperty, StringComparison.InvariantCultureIgnoreCase)) == null)
 		{
-			throw new InvalidArgumentException(ErrorCode.General_InvalidSortProperty, sortProperty);
+			throw new InvalidArgumentException(ErrorCode.InvalidSortProperty, sortProperty);
 		}
 	}
 

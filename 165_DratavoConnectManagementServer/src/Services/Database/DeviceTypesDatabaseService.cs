@@ -330,7 +330,7 @@ public class DeviceTypesDatabaseService : IDeviceTypesDatabaseService
             if (!UserRolesFilteringHelper.CheckDeviceTypeIdsAreAllowed(dbContext,
                     overallAffectedDeviceTypes.Select(x => x.Id)))
             {
-                throw new Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions.UnauthorizedAccessException(ErrorCode.InventoryUnsufficientAccess, "Current user has no access to this device type");
+                throw new Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions.UnauthorizedAccessException(ErrorCode.NetworkInventoryPermissionDenied, "Current user has no access to this device type");
             }
 
 
@@ -402,7 +402,7 @@ public class DeviceTypesDatabaseService : IDeviceTypesDatabaseService
         IQueryable<StoredProperty> storedPropertyQuery = databaseContext.StoredProperties;
         switch (type)
         {
-            case StoredPropertyTypeEnum.Standard:
+            case StoredPropertyTypeEnum.DeviceType:
                 // Standard means linked to at least one device type and having no expression row.
                 // Expression properties also have device type links, so the second condition is
                 // what separates the two kinds.
@@ -410,7 +410,7 @@ public class DeviceTypesDatabaseService : IDeviceTypesDatabaseService
                 !databaseContext.StoredPropertyExpressions.Any(spe => spe.StoredPropertyId == sp.Id));
                 break;
 
-            case StoredPropertyTypeEnum.Dynamic:
+            case StoredPropertyTypeEnum.Group:
                 storedPropertyQuery = storedPropertyQuery.Where(sp => databaseContext.StoredPropertyDeviceGroupAttributes.Any(spDt => spDt.StoredPropertyId == sp.Id));
                 break;
 
@@ -559,7 +559,7 @@ public class DeviceTypesDatabaseService : IDeviceTypesDatabaseService
                     deviceTypeView = expressionsBySpId.TryGetValue(dbStoriedProperty.Id, out var exp)
                         ? (profileProperty?.Type.Type)switch
                         {
-                            PropertyType.Boolean => new StoredPropertyDeviceTypeExprBoolView
+                            PropertyType.boolean => new StoredPropertyDeviceTypeExprBoolView
                             {
                                 Expression = JsonSerializer.Deserialize<FilterExBoolBase>(exp)
                             },
@@ -606,7 +606,7 @@ public class DeviceTypesDatabaseService : IDeviceTypesDatabaseService
         if (storedProperty == null)
         {
             Log.Error("Cannot fetch storedProperty for the id {Id}. Invalid stored property id", id);
-            throw new EntityNotFoundException(ErrorCode.StoredPropertyNotFound);
+            throw new EntityNotFoundException(ErrorCode.InvalidStoredPropertyId);
         }
 
         var storedPropertyPerDeviceType = new List<(StoredPropertyDeviceType, ProfileRepresentation)>();
@@ -635,7 +635,7 @@ public class DeviceTypesDatabaseService : IDeviceTypesDatabaseService
                     catch (Exception ex)
                     {
                         Log.Error(ex, "Error is parsing StoredPropertyJsonProfile for device type id {DeviceTypeId} with exception", deviceType.Id);
-                        throw new EntityNotFoundException(ErrorCode.StoredPropertyNotFound);
+                        throw new EntityNotFoundException(ErrorCode.InvalidStoredPropertyId);
                     }
                 }
                 else
@@ -702,7 +702,7 @@ public class DeviceTypesDatabaseService : IDeviceTypesDatabaseService
                 string errorMessage =
                     $"Stored property is readonly and cannot be updated. {deviceTypeId.StoredPropertyId}";
                 Log.Error(errorMessage); //this is safe to be logged, internal error only
-                throw new Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions.UnauthorizedAccessException(ErrorCode.InventoryUnsufficientAccess,
+                throw new Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions.UnauthorizedAccessException(ErrorCode.NetworkInventoryPermissionDenied,
                     errorMessage);
             }
         }
@@ -714,7 +714,7 @@ public class DeviceTypesDatabaseService : IDeviceTypesDatabaseService
             if (storedProperty == null)
             {
                 Log.Error("Delete stored property failed. Invalid stored property Id {Id}", id);
-                throw new EntityNotFoundException(ErrorCode.StoredPropertyNotFound);
+                throw new EntityNotFoundException(ErrorCode.InvalidStoredPropertyId);
             }
 
             var isDynamicGroupSP = groupAttributes.Contains(id);
@@ -725,7 +725,7 @@ public class DeviceTypesDatabaseService : IDeviceTypesDatabaseService
             if (!deviceTypeIdList.Any() && !isDynamicGroupSP)
             {
                 Log.Error("Cannot fetch storedProperty for the id {Id}. Invalid stored property id", id);
-                throw new EntityNotFoundException(ErrorCode.StoredPropertyNotFound);
+                throw new EntityNotFoundException(ErrorCode.InvalidStoredPropertyId);
             }
 
             if (isDynamicGroupSP)
@@ -749,12 +749,12 @@ public class DeviceTypesDatabaseService : IDeviceTypesDatabaseService
         if (deviceType == null)
         {
             Log.Error("Could not add stored property and action for the device type {Key}", deviceTypeProfileRepresentation.Key);
-            throw new InvalidArgumentException(ErrorCode.DeviceTypeIdInvalid, "deviceTypeId");
+            throw new InvalidArgumentException(ErrorCode.DeviceTypeIdInvalidForStoredProperty, "deviceTypeId");
         }
 
         if (!UserRolesFilteringHelper.CheckDeviceTypeIdIsAllowed(dbContext, deviceType.Id))
         {
-            throw new Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions.UnauthorizedAccessException(ErrorCode.InventoryUnsufficientAccess, "Current user has no access to this device type");
+            throw new Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions.UnauthorizedAccessException(ErrorCode.NetworkInventoryPermissionDenied, "Current user has no access to this device type");
         }
 
         // Only the first property and the first action of the incoming profile are merged. Both
@@ -813,12 +813,12 @@ public class DeviceTypesDatabaseService : IDeviceTypesDatabaseService
         {
             var notFoundIds = deviceTypeIds.Except(deviceTypes.Select(x => x.Key)).ToCommaSeparated();
             Log.Error("Could not add stored property and action for the device types {NotFoundIds}", notFoundIds);
-            throw new InvalidArgumentException(ErrorCode.DeviceTypeIdInvalid, "deviceTypeId");
+            throw new InvalidArgumentException(ErrorCode.DeviceTypeIdInvalidForStoredProperty, "deviceTypeId");
         }
 
         if (!UserRolesFilteringHelper.CheckDeviceIdsAreAllowed(dbContext, deviceTypeIds))
         {
-            throw new Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions.UnauthorizedAccessException(ErrorCode.InventoryUnsufficientAccess, "Current user has no access to this device types");
+            throw new Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions.UnauthorizedAccessException(ErrorCode.NetworkInventoryPermissionDenied, "Current user has no access to this device types");
         }
 
         foreach (var group in groupedByDeviceType)
@@ -857,7 +857,7 @@ public class DeviceTypesDatabaseService : IDeviceTypesDatabaseService
 
         if (!UserRolesFilteringHelper.CheckDeviceTypeIdIsAllowed(dbContext, deviceType.Id))
         {
-            throw new Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions.UnauthorizedAccessException(ErrorCode.InventoryUnsufficientAccess, "Current user has no access to this device type");
+            throw new Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions.UnauthorizedAccessException(ErrorCode.NetworkInventoryPermissionDenied, "Current user has no access to this device type");
         }
         var storedPropertyAndAction = profileRepresentation.Properties.FirstOrDefault();
         var storedPropertyActionAndId = profileRepresentation.Actions.FirstOrDefault();
@@ -968,7 +968,7 @@ public class DeviceTypesDatabaseService : IDeviceTypesDatabaseService
             if (await context.StoredPropertyDeviceTypes.AnyAsync(x => affectedDeviceTypeIds.Contains(x.DeviceTypeId) && possibleDuplicates.Contains(x.StoredPropertyId)))
             {
                 Log.Error("stored property name/id {Name}/{StoredPropertyId} is duplicate", name, storedPropertyId);
-                throw new InvalidArgumentException(ErrorCode.StoredPropertyDuplicate, nameof(name));
+                throw new InvalidArgumentException(ErrorCode.StoredPropertyNameDuplicate, nameof(name));
             }
         }
         else //relevant to dynamic device group stored properties
@@ -976,7 +976,7 @@ public class DeviceTypesDatabaseService : IDeviceTypesDatabaseService
             if (await context.StoredPropertyDeviceGroupAttributes.AnyAsync(dga => possibleDuplicates.Contains(dga.StoredPropertyId)))
             {
                 Log.Error("stored property name/id {Name}/{StoredPropertyId} is duplicate", name, storedPropertyId);
-                throw new InvalidArgumentException(ErrorCode.StoredPropertyDuplicate, nameof(name));
+                throw new InvalidArgumentException(ErrorCode.StoredPropertyNameDuplicate, nameof(name));
             }
         }
     }

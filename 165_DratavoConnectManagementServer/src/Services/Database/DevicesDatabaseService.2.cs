@@ -876,7 +876,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
                     semanticType = DataPointSemanticType.Fqdn;
                     break;
                 case "ipaddress":
-                    semanticType = DataPointSemanticType.IpAddress;
+                    semanticType = DataPointSemanticType.IPv4;
                     break;
                 case "macaddress":
                     semanticType = DataPointSemanticType.MacAddress;

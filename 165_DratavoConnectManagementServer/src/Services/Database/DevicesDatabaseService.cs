@@ -539,7 +539,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
                 var invalidDeviceIds = deviceIds.Except(dbDevices.Select(x => x.Id)).ToList();
                 var errorMessage = $"Invalid device Id(s): {string.Join(",", invalidDeviceIds)}";
                 Log.Error(errorMessage);
-                throw new InvalidArgumentException(ErrorCode.DeviceNotFound, "device id", errorMessage);
+                throw new InvalidArgumentException(ErrorCode.NotFoundDevice, "device id", errorMessage);
             }
 
             var deviceTypeIds = dbDevices.Where(x => x.DeviceTypeId.HasValue).Select(x => x.DeviceTypeId.Value);

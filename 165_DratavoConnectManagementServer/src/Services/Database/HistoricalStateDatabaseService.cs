@@ -225,7 +225,7 @@ public class HistoricalStateDatabaseService : IHistoricalStateDatabaseService
         }
         catch (Microsoft.Data.SqlClient.SqlException sqlEx) when (sqlEx.Number == SqlInvalidColumnErrorCode)
         {
-            throw new InvalidArgumentException(ErrorCode.SortByColumnNotFound, "queryView", $"Failed to get historical data from database {sqlEx}");
+            throw new InvalidArgumentException(ErrorCode.InvalidSortProperty, "queryView", $"Failed to get historical data from database {sqlEx}");
         }
         catch (Exception ex)
         {
@@ -299,7 +299,7 @@ public class HistoricalStateDatabaseService : IHistoricalStateDatabaseService
             if (!compressionCompleted)
             {
                 Log.Error("Could not compress device history archived csv files");
-                archivalStatusCode = ArchivalStatusCode.Fail;
+                archivalStatusCode = ArchivalStatusCode.GenericArchivalError;
             }
             profiler.CheckPoint("archived data compressed");
 
@@ -313,7 +313,7 @@ public class HistoricalStateDatabaseService : IHistoricalStateDatabaseService
             if (!deleteArchivesCompleted)
             {
                 Log.Error("Could not delete device history archived zip files");
-                archivalStatusCode = ArchivalStatusCode.Fail;
+                archivalStatusCode = ArchivalStatusCode.GenericArchivalError;
             }
             profiler.CheckPoint("delete old archives");
         }
@@ -533,7 +533,7 @@ public class HistoricalStateDatabaseService : IHistoricalStateDatabaseService
         }
         else
         {
-            archivalStatusCode = ArchivalStatusCode.NothingToArchive;
+            archivalStatusCode = ArchivalStatusCode.ArchivalNotRequired;
         }
 
         return archivalStatusCode;

@@ -166,19 +166,19 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
             // Clients in the Unknown category are treated as not found by every external client
             // operation here.
             var apiClient = await context.ApiClients
-                .SingleOrDefaultAsync(c => c.Id == apiClientId && c.Category != ApiClientCategory.Unknown)
+                .SingleOrDefaultAsync(c => c.Id == apiClientId && c.Category != ApiClientCategory.System)
                 .ConfigureAwait(false);
 
             if (apiClient == null)
             {
-                throw new EntityNotFoundException(ErrorCode.ExternalApiClientNotFound);
+                throw new EntityNotFoundException(ErrorCode.NotFoundApiClient);
             }
 
             // Clients that are not editable are rejected before any change is made to the tracked
             // entity.
             if (!apiClient.IsEditable)
             {
-                throw new InvalidArgumentException(ErrorCode.CannotModifyDefaultApiClient, nameof(apiClientId));
+                throw new InvalidArgumentException(ErrorCode.ApiClientNotEditable, nameof(apiClientId));
             }
 
             apiClient = context.ApiClients.Remove(apiClient).Entity;
@@ -194,17 +194,17 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
             ApiClientView apiClientView)
         {
             var apiClient = await context.ApiClients
-                .SingleOrDefaultAsync(c => c.Id == apiClientId && c.Category != ApiClientCategory.Unknown)
+                .SingleOrDefaultAsync(c => c.Id == apiClientId && c.Category != ApiClientCategory.System)
                 .ConfigureAwait(false);
 
             if (apiClient == null)
             {
-                throw new EntityNotFoundException(ErrorCode.ExternalApiClientNotFound);
+                throw new EntityNotFoundException(ErrorCode.NotFoundApiClient);
             }
 
             if(!apiClient.IsEditable)
             {
-                throw new InvalidArgumentException(ErrorCode.CannotModifyDefaultApiClient, nameof(apiClientId));
+                throw new InvalidArgumentException(ErrorCode.ApiClientNotEditable, nameof(apiClientId));
             }
 
             // The clone is taken before any field is assigned, so it holds the stored values for
@@ -218,7 +218,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
             // Every update makes the client editable and moves it to SemanticApp, whatever the
             // view says.
             apiClient.IsEditable = true;
-            apiClient.Category = ApiClientCategory.SemanticApp;
+            apiClient.Category = ApiClientCategory.TrustedApplication;
 
             await context.SaveChangesAsync().ConfigureAwait(false);
 
@@ -233,12 +233,12 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
             // Unlike the full update, this path does not check IsEditable, so the description can
             // change on default clients too.
             var apiClient = await context.ApiClients
-                .SingleOrDefaultAsync(c => c.Id == apiClientId && c.Category != ApiClientCategory.Unknown)
+                .SingleOrDefaultAsync(c => c.Id == apiClientId && c.Category != ApiClientCategory.System)
                 .ConfigureAwait(false);
 
             if (apiClient == null)
             {
-                throw new EntityNotFoundException(ErrorCode.ExternalApiClientNotFound);
+                throw new EntityNotFoundException(ErrorCode.NotFoundApiClient);
             }
 
             var oldValue = apiClient.Clone();
@@ -257,7 +257,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
             int take)
         {
             return context.ApiClients
-                .Where(c => c.Category != ApiClientCategory.Unknown)
+                .Where(c => c.Category != ApiClientCategory.System)
                 .Paginate(skip, take, sortProperty: sortProperty, sortAsc: sortAsc);
         }
 
@@ -267,17 +267,17 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
             bool isEnabled)
         {
             var apiClient = await context.ApiClients
-                .SingleOrDefaultAsync(c => c.Id == apiClientId && c.Category != ApiClientCategory.Unknown)
+                .SingleOrDefaultAsync(c => c.Id == apiClientId && c.Category != ApiClientCategory.System)
                 .ConfigureAwait(false);
 
             if (apiClient == null)
             {
-                throw new EntityNotFoundException(ErrorCode.ExternalApiClientNotFound);
+                throw new EntityNotFoundException(ErrorCode.NotFoundApiClient);
             }
 
             if(!apiClient.IsEditable)
             {
-                throw new InvalidArgumentException(ErrorCode.CannotModifyDefaultApiClient, nameof(apiClientId));
+                throw new InvalidArgumentException(ErrorCode.ApiClientNotEditable, nameof(apiClientId));
             }
 
             apiClient.IsEnabled = isEnabled;
@@ -300,7 +300,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
 
             if (apiClient == null)
             {
-                throw new EntityNotFoundException(ErrorCode.ExternalApiClientNotFound);
+                throw new EntityNotFoundException(ErrorCode.NotFoundApiClient);
             }
 
             var oldValue = apiClient.LoginTimeoutInMin;
@@ -322,7 +322,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
 
             if (apiClient == null)
             {
-                throw new EntityNotFoundException(ErrorCode.ExternalApiClientNotFound);
+                throw new EntityNotFoundException(ErrorCode.NotFoundApiClient);
             }
 
             return apiClient.LoginTimeoutInMin;

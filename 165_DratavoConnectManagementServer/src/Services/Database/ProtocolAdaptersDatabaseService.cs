@@ -224,7 +224,7 @@ public class ProtocolAdaptersDatabaseService : IProtocolAdaptersDatabaseService
                     {
                         ProtocolInstanceId = null,
                         ProtocolAdapterId = null,
-                        ConnectionStatus = ConnectionStatus.DISCONNECTED
+                        ConnectionStatus = ConnectionStatus.Disconnected
                     }, userId: userId);
             }
 

@@ -74,7 +74,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
 
             if (existingReportSchedule == null)
             {
-                throw new EntityNotFoundException(ErrorCode.REPORT_SCHEDULE_NOT_FOUND, $"Could not find scheduled report with report id {reportId}");
+                throw new EntityNotFoundException(ErrorCode.NotFoundReportSchedule, $"Could not find scheduled report with report id {reportId}");
             }
 
             existingReportSchedule.StartDate = updatedReportsSchedule.StartDate;
@@ -134,7 +134,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
             var existingReportSchedule = context.ReportSchedule.FirstOrDefault(x => x.ReportId == reportId);
             if (existingReportSchedule == null)
             {
-                throw new EntityNotFoundException(ErrorCode.REPORT_SCHEDULE_NOT_FOUND, $"Could not find scheduled report with report id {reportId}");
+                throw new EntityNotFoundException(ErrorCode.NotFoundReportSchedule, $"Could not find scheduled report with report id {reportId}");
             }
 
             // Reads SlackMessageTemplate, so the template must be loaded whenever its id is set,
@@ -165,7 +165,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
             var reportSchedule = context.ReportSchedule.FirstOrDefault(x => x.Id == reportScheduleId);
             if (reportSchedule == null)
             {
-                throw new EntityNotFoundException(ErrorCode.REPORT_SCHEDULE_NOT_FOUND_BY_ID, $"Could not find report schedule {reportScheduleId}.");
+                throw new EntityNotFoundException(ErrorCode.NotFoundReportSchedule, $"Could not find report schedule {reportScheduleId}.");
             }
             return reportSchedule;
         }

@@ -36,7 +36,7 @@ public class SavedSearchesDatabaseService : ISavedSearchesDatabaseService
             Log.Error("Delete Saved search failed. Invalid search Id {SearchId}", searchId);
             // The same error code as a failed update is used here, so callers cannot tell a failed
             // delete from a failed update by code alone.
-            throw new EntityNotFoundException(ErrorCode.SavedSearchNotFoundForUpdate);
+            throw new EntityNotFoundException(ErrorCode.InvalidSavedSearchId);
         }
 
         databaseContext.SavedSearches.Remove(search);
@@ -55,7 +55,7 @@ public class SavedSearchesDatabaseService : ISavedSearchesDatabaseService
         if (existingSearch is null)
         {
             Log.Error("Update Saved search failed. Invalid search Id {SearchId}", searchId);
-            throw new EntityNotFoundException(ErrorCode.SavedSearchNotFoundForUpdate);
+            throw new EntityNotFoundException(ErrorCode.InvalidSavedSearchId);
         }
         
         // The copy is taken before the fields change so the caller gets the old values alongside

@@ -226,7 +226,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
             // depends on nothing else inserting in between.
             if (context.SecurityUsers.Any(u => u.UserName == user.UserName && u.Source == IDPSource.Local.ToString()))
             {
-                throw new InvalidArgumentException(ErrorCode.DataMustBeUnique, "UserName");
+                throw new InvalidArgumentException(ErrorCode.UserUserNameAlreadyTaken, "UserName");
             }
 
             context.SecurityUsers.Add(user);

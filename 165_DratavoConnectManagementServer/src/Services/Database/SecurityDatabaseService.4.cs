@@ -188,7 +188,7 @@ public partial class SecurityDatabaseService : ISecurityDatabaseService
         // an empty id array deletes nothing.
         if (groups.Any(x => !sources.Contains(x.Source)))
         {
-            throw new ManagementServer.ErrorHandling.Exceptions.InvalidArgumentException(ErrorCode.GroupDeletionNotSupported, nameof(groupIds), "One of the groups is not supported for deletion");
+            throw new ManagementServer.ErrorHandling.Exceptions.InvalidArgumentException(ErrorCode.UserGroupUnsupportedSource, nameof(groupIds), "One of the groups is not supported for deletion");
         }
 
         // Affected users must be marked while their group memberships still exist, because after

@@ -21,7 +21,7 @@ public partial class SecurityDatabaseService : ISecurityDatabaseService
             .Include(x => x.SecurityGroup)
             .Where(x =>
                 x.SecurityUser.Id == user.Id &&
-                x.SecurityGroup.Source == IDPSource.LDAP.ToString() &&
+                x.SecurityGroup.Source == IDPSource.Ldap.ToString() &&
                 x.SecurityGroup.LdapConnectionConfigurationId == ldapConnectionConfigurationId)
             .ToListAsync();
 
@@ -43,7 +43,7 @@ public partial class SecurityDatabaseService : ISecurityDatabaseService
         var externalGroupsToAdd = await context.SecurityGroups
             .Where(x =>
                 externalGroupIdsToAdd.Contains(x.ExternalId) &&
-                x.Source == IDPSource.LDAP.ToString() &&
+                x.Source == IDPSource.Ldap.ToString() &&
                 x.LdapConnectionConfigurationId == ldapConnectionConfigurationId)
             .ToListAsync();
 
@@ -97,7 +97,7 @@ public partial class SecurityDatabaseService : ISecurityDatabaseService
         var externalUsersToAdd = await context.SecurityUsers
             .Where(x =>
                 externalUserIdsToAdd.Contains(x.ExternalId) &&
-                x.Source == IDPSource.LDAP.ToString() &&
+                x.Source == IDPSource.Ldap.ToString() &&
                 x.LdapConnectionConfigurationId == ldapConnectionConfigurationId)
             .ToListAsync();
 

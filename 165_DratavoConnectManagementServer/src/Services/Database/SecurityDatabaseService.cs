@@ -136,7 +136,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
 
             if (adminRole == null)
             {
-                throw new EntityNotFoundException(ErrorCode.AdminRole, "Admin role");
+                throw new EntityNotFoundException(ErrorCode.NotFoundRole, "Admin role");
             }
 
             return adminRole;
@@ -248,12 +248,12 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
             if (identity.Value)
             {
                 return context.SecurityUsers
-                .Where(u => u.IsEnabled && !u.Anonymized && u.Source != IDPSource.None.ToString())
+                .Where(u => u.IsEnabled && !u.Anonymized && u.Source != IDPSource.Local.ToString())
                 .Count();
             }
 
             return context.SecurityUsers
-                .Where(u => u.IsEnabled && !u.Anonymized && u.Source == IDPSource.None.ToString())
+                .Where(u => u.IsEnabled && !u.Anonymized && u.Source == IDPSource.Local.ToString())
                 .Count();
         }
 
@@ -305,7 +305,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
             {
                 // Users whose Source is the string form of IDPSource.None are local accounts; any
                 // other Source value counts as an identity provider user.
-                users = identity.Value ? users.Where(u => u.Source != IDPSource.None.ToString()) : users.Where(u => u.Source == IDPSource.None.ToString());
+                users = identity.Value ? users.Where(u => u.Source != IDPSource.Local.ToString()) : users.Where(u => u.Source == IDPSource.Local.ToString());
             }
 
             // An empty source string is treated the same as null and applies no filter.

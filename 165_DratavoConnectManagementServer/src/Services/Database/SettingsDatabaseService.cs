@@ -75,7 +75,7 @@ public class SettingsDatabaseService : ISettingsDatabaseService
         {
             // A missing row is an error here: this method only updates settings and never inserts
             // a new setting row.
-            throw new FailedOperationException(ErrorCode.DatabaseError, $"Failed to retrieve setting '{name}'");
+            throw new FailedOperationException(ErrorCode.FailedToRetrieveSetting, $"Failed to retrieve setting '{name}'");
         }
 
         var existingSettingJson = configSetting.Json;
@@ -116,7 +116,7 @@ public class SettingsDatabaseService : ISettingsDatabaseService
             // property null, so one bad setting does not stop the rest loading.
             if (setting == null)
             {
-                errors?.Add(new SettingRetrievalError(settingName, ErrorCode.DatabaseError));
+                errors?.Add(new SettingRetrievalError(settingName, ErrorCode.FailedToRetrieveSetting));
                 return null;
             }
 
@@ -168,14 +168,14 @@ public class SettingsDatabaseService : ISettingsDatabaseService
         // Occurs if the user has a mismatched encryption key
         catch (FailedOperationException e)
         {
-            error = new SettingRetrievalError(configJson.Name, ErrorCode.MismatchedServicePassword, e.Parameter);
+            error = new SettingRetrievalError(configJson.Name, ErrorCode.SettingsDecryptionError, e.Parameter);
             return null;
         }
         catch (Exception e)
         {
             // The whole Setting object is passed to the log, not only its Json text.
             Log.Error(e, "Failed to deserialize config json '{ConfigJson}' to type '{Name}'", configJson, typeof(T).Name);
-            error = new SettingRetrievalError(configJson.Name, ErrorCode.UnknownConfigError);
+            error = new SettingRetrievalError(configJson.Name, ErrorCode.SettingsInvalidJson);
             return null;
         }
     }
@@ -326,7 +326,7 @@ public class SettingsDatabaseService : ISettingsDatabaseService
             }
 
             Log.Error("Failed to decrypt field '{FieldName}' for config {ConfigName}", fieldName, configName);
-            throw new FailedOperationException(ErrorCode.DatabaseError, parameter: $"{configName}.{fieldName}");
+            throw new FailedOperationException(ErrorCode.FailedToRetrieveSetting, parameter: $"{configName}.{fieldName}");
         }
 
         Log.Information("Successfully decrypted field '{FieldName}' for config {ConfigName}", fieldName, configName);

@@ -76,7 +76,7 @@ public class DeviceProtocolConnectionService : IDeviceProtocolConnectionService
     /// <param name="protocolAdapterIdsBeingDeleted"></param>
     public async Task ProcessProtocolAdaptersAboutToBeDeletedAsync(IEnumerable<int> protocolAdapterIdsBeingDeleted)
     {
-        await ProcessDeviceConnectionStatusUpdateByProtocolAdapterIdsAsync(protocolAdapterIdsBeingDeleted, ConnectionStatusEvent.PROTOCOL_ADAPTER_REMOVED, true);
+        await ProcessDeviceConnectionStatusUpdateByProtocolAdapterIdsAsync(protocolAdapterIdsBeingDeleted, ConnectionStatusEvent.PaDeleted, true);
     }
 
     public async Task ProcessDeviceConnectionStatusUpdateByProtocolAdapterIdsAsync(IEnumerable<int> protocolAdapterIds,
@@ -200,7 +200,7 @@ public class DeviceProtocolConnectionService : IDeviceProtocolConnectionService
     /// <param name="forcedStatus"></param>
     public async Task ProcessDeviceConnectionStatusUpdateAsync(int deviceId, int protocolId, int protocolInstanceId, ConnectionStatus forcedStatus)
     {
-        await ProcessDeviceConnectionStatusUpdateInternalAsync(deviceId, protocolId, protocolInstanceId, ConnectionStatusEvent.INCONCLUSIVE, false, false, forcedStatus);
+        await ProcessDeviceConnectionStatusUpdateInternalAsync(deviceId, protocolId, protocolInstanceId, ConnectionStatusEvent.None, false, false, forcedStatus);
     }
 
     public async Task UpdateDeviceConnectionStatusOnInternalInfoMatchAsync(IDevice device, int protocolId, ProtocolInstance protocolInstance, ProtocolAdapter protocolAdapter, ConnectionStatusEvent cse, DeviceType deviceType)
@@ -211,9 +211,9 @@ public class DeviceProtocolConnectionService : IDeviceProtocolConnectionService
             // A confirmed online event always forces ONLINE. Any other event keeps ONLINE only if
             // the same instance already had ONLINE or RELEVANT, so a match on a different instance
             // starts out INCONCLUSIVE.
-            if (cse == ConnectionStatusEvent.PROTOCOL_ADAPTER_CONFIRMED_ONLINE)
+            if (cse == ConnectionStatusEvent.ConnectedMessage)
             {
-                forcedStatus = ConnectionStatus.ONLINE;
+                forcedStatus = ConnectionStatus.DeviceOnline;
             }
             else
             {
@@ -223,13 +223,13 @@ public class DeviceProtocolConnectionService : IDeviceProtocolConnectionService
                 {
                     if (deviceConnectionStatusInfo.TryGetKnownStatusInfoForProtocol(protocolId, out var knownInfo) &&
                         knownInfo.ProtocolInstanceId == protocolInstance.Id &&
-                        (knownInfo.ConnectionStatus == ConnectionStatus.ONLINE || knownInfo.ConnectionStatus == ConnectionStatus.RELEVANT))
+                        (knownInfo.ConnectionStatus == ConnectionStatus.DeviceOnline || knownInfo.ConnectionStatus == ConnectionStatus.RELEVANT))
                     {
-                        forcedStatus = ConnectionStatus.ONLINE;
+                        forcedStatus = ConnectionStatus.DeviceOnline;
                     }
                     else
                     {
-                        forcedStatus = ConnectionStatus.INCONCLUSIVE;
+                        forcedStatus = ConnectionStatus.Unknown;
                     }
                 }
             }
@@ -272,7 +272,7 @@ public class DeviceProtocolConnectionService : IDeviceProtocolConnectionService
             var device = CacheManagerDevice.GetDeviceById(deviceId);
             // ProtocolInstanceId is non-null because the id filter required HasValue; a device
             // removed between the filter and this fetch would throw here.
-            await ProcessDeviceConnectionStatusUpdateAsync(deviceId, device.ProtocolId, device.ProtocolInstanceId!.Value, ConnectionStatusEvent.PROTOCOL_ADAPTER_RESTARTED);
+            await ProcessDeviceConnectionStatusUpdateAsync(deviceId, device.ProtocolId, device.ProtocolInstanceId!.Value, ConnectionStatusEvent.PaReconnected);
         }
     }
 
@@ -462,14 +462,14 @@ public class DeviceProtocolConnectionService : IDeviceProtocolConnectionService
         }
 
         // when the agent is confirmed or forced online, a linked printer that isn't online yet becomes inconclusive
-        if (agentArgs.Cse == ConnectionStatusEvent.PROTOCOL_ADAPTER_CONFIRMED_ONLINE ||
-            agentArgs.ForcedStatus == ConnectionStatus.ONLINE)
+        if (agentArgs.Cse == ConnectionStatusEvent.ConnectedMessage ||
+            agentArgs.ForcedStatus == ConnectionStatus.DeviceOnline)
         {
             // Only set forced status when link is not online already, because we can get events for connAdapter update in general,
             // for these linked connections, and agent is more reliable to determine connection status, this check is needed.
-            if (printerArgs.Device.ConnectionStatus != ConnectionStatus.ONLINE)
+            if (printerArgs.Device.ConnectionStatus != ConnectionStatus.DeviceOnline)
             {
-                printerArgs.ForcedStatus = ConnectionStatus.INCONCLUSIVE;
+                printerArgs.ForcedStatus = ConnectionStatus.Unknown;
             }
         }
 
@@ -503,7 +503,7 @@ public class DeviceProtocolConnectionService : IDeviceProtocolConnectionService
 
         if (!TryGetSingleDeviceIdByInternalId(linkedAgentInternalId, out var linkedAgentDeviceId) || !linkedAgentDeviceId.HasValue)
         {
-            input.ForcedStatus = ConnectionStatus.INCONCLUSIVE;
+            input.ForcedStatus = ConnectionStatus.Unknown;
             await ProcessDeviceConnectionStatusUpdateAsync(input);
             return;
         }
@@ -511,7 +511,7 @@ public class DeviceProtocolConnectionService : IDeviceProtocolConnectionService
         var linkedAgent = CacheManagerDevice.GetDeviceById(linkedAgentDeviceId.Value);
         if (linkedAgent == null)
         {
-            input.ForcedStatus = ConnectionStatus.INCONCLUSIVE;
+            input.ForcedStatus = ConnectionStatus.Unknown;
             await ProcessDeviceConnectionStatusUpdateAsync(input);
             return;
         }
@@ -521,20 +521,20 @@ public class DeviceProtocolConnectionService : IDeviceProtocolConnectionService
         // printer INCONCLUSIVE.
         if (linkedAgentType?.IsAgent != true || linkedAgent.ProtocolId != input.ProtocolId)
         {
-            input.ForcedStatus = ConnectionStatus.INCONCLUSIVE;
+            input.ForcedStatus = ConnectionStatus.Unknown;
             await ProcessDeviceConnectionStatusUpdateAsync(input);
             return;
         }
 
         // Read side: printer is ONLINE only if both linked agent and printer are ONLINE.
-        var agentOnline = linkedAgent.ConnectionStatus == ConnectionStatus.ONLINE;
+        var agentOnline = linkedAgent.ConnectionStatus == ConnectionStatus.DeviceOnline;
         // The agent's cached status is read, not its tracked entries. Example: agent ONLINE and
         // printer event CONFIRMED_ONLINE gives ONLINE; agent OFFLINE with the same event gives
         // INCONCLUSIVE.
-        var printerOnline = input.ForcedStatus == ConnectionStatus.ONLINE || input.Cse == ConnectionStatusEvent.PROTOCOL_ADAPTER_CONFIRMED_ONLINE;
+        var printerOnline = input.ForcedStatus == ConnectionStatus.DeviceOnline || input.Cse == ConnectionStatusEvent.ConnectedMessage;
         var combinedPrinterStatus = (agentOnline && printerOnline)
-            ? ConnectionStatus.ONLINE
-            : ConnectionStatus.INCONCLUSIVE;
+            ? ConnectionStatus.DeviceOnline
+            : ConnectionStatus.Unknown;
 
         // Every remaining path forces a status, so the event state machine is bypassed for linked
         // printers.
@@ -654,7 +654,7 @@ public class DeviceProtocolConnectionService : IDeviceProtocolConnectionService
                     deviceConnectionStatusInfo.ClearLatestActiveProtocolInfo();
                     
                     // status is: offline in case protocol adapter being deleted, else mute
-                    var connectionStatus = input.ProtocolAdapterIsBeingDeleted ? ConnectionStatus.OFFLINE : ConnectionStatus.MUTED;
+                    var connectionStatus = input.ProtocolAdapterIsBeingDeleted ? ConnectionStatus.DeviceUnreachable : ConnectionStatus.MUTED;
                     // Cleared instance and adapter ids and no user id are written, and the queue
                     // is not triggered.
                     CacheManager.UpdateDeviceActiveConnectionInfo(input.Device.Id, input.ProtocolId, protocolDefinition?.InternalId, null, null, connectionStatus, null, false);
@@ -736,7 +736,7 @@ public class DeviceProtocolConnectionService : IDeviceProtocolConnectionService
 
         var activeConnectionStatus = latestActiveProtocolInfo.Status;
         // Immediate queue triggering only applies to ONLINE statuses on real-time adapters.
-        var shouldTriggerQueueImmediately = activeConnectionStatus == ConnectionStatus.ONLINE && pa.ComponentType.IsRealTimeProtocolAdapter();
+        var shouldTriggerQueueImmediately = activeConnectionStatus == ConnectionStatus.DeviceOnline && pa.ComponentType.IsRealTimeProtocolAdapter();
 
         // as the device doesn't have its connection status for different protocols persisted, we have to update it
         // upon (potentially) changing the connection status for any reason (this is done since we get notified about events
@@ -829,7 +829,7 @@ public class DeviceProtocolConnectionService : IDeviceProtocolConnectionService
             // before the event is applied.
             var oldInfo = ConnectionStatusesByProtocolId.GetOrAdd(
                 protocolId,
-                new ConnectionStatusInfoForProtocol(protocolInstanceId, ConnectionStatus.INCONCLUSIVE));
+                new ConnectionStatusInfoForProtocol(protocolInstanceId, ConnectionStatus.Unknown));
             var (oldProtocolInstanceId, connectionStatusForProtocol) = oldInfo;
             // GetNext returns null for a transition the state machine does not allow from the
             // current status.
@@ -950,13 +950,13 @@ public class DeviceProtocolConnectionService : IDeviceProtocolConnectionService
                 {
                     var connectionStatus = info.ConnectionStatus;
                     latestActiveProtocolInfo ??= new LatestActiveProtocolInfo(protocolId, info.ProtocolInstanceId, connectionStatus);
-                    if (connectionStatus == ConnectionStatus.ONLINE || connectionStatus == ConnectionStatus.RELEVANT)
+                    if (connectionStatus == ConnectionStatus.DeviceOnline || connectionStatus == ConnectionStatus.RELEVANT)
                     {
                         latestActiveProtocolInfo = new LatestActiveProtocolInfo(protocolId, info.ProtocolInstanceId, connectionStatus);
                         break;
                     }
 
-                    if (connectionStatus == ConnectionStatus.INCONCLUSIVE)
+                    if (connectionStatus == ConnectionStatus.Unknown)
                     {
                         latestActiveProtocolInfo = new LatestActiveProtocolInfo(protocolId, info.ProtocolInstanceId, connectionStatus);
                     }
@@ -985,7 +985,7 @@ public class DeviceProtocolConnectionService : IDeviceProtocolConnectionService
 
         public record struct LatestActiveProtocolInfo(int ProtocolId, int ProtocolInstanceId, ConnectionStatus Status)
         {
-            public static LatestActiveProtocolInfo Default => new(0, 0, ConnectionStatus.INCONCLUSIVE);
+            public static LatestActiveProtocolInfo Default => new(0, 0, ConnectionStatus.Unknown);
         }
 
         public record struct ConnectionStatusInfoForProtocol(int ProtocolInstanceId, ConnectionStatus ConnectionStatus);

@@ -79,7 +79,7 @@ public class DeviceFirmwareService : IDeviceFirmwareService
     {
         if (uploadView?.File == null)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidFirmwareParameter, nameof(uploadView));
+            throw new InvalidArgumentException(ErrorCode.DeviceFirmwareNullRequest, nameof(uploadView));
         }
 
         using var metadataStream =  new MemoryStream();
@@ -172,27 +172,27 @@ public class DeviceFirmwareService : IDeviceFirmwareService
     {
         if (updateView == null)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidFirmwareParameter, nameof(updateView));
+            throw new InvalidArgumentException(ErrorCode.DeviceFirmwareNullRequest, nameof(updateView));
         }
         if (updateView.DeviceTypeIds == null || updateView.DeviceTypeIds.Count == 0)
         {
-            throw new InvalidArgumentException(ErrorCode.DeviceTypeIdsRequired, nameof(updateView.DeviceTypeIds));
+            throw new InvalidArgumentException(ErrorCode.DeviceFirmwareNullDeviceTypes, nameof(updateView.DeviceTypeIds));
         }
         var deviceTypes = DeviceTypesInMemoryService.FindByIds(updateView.DeviceTypeIds.Distinct(), true);
         // The count is compared with the list as given, not the distinct list. So a duplicate id
         // fails here just like an unknown one: [3, 3] finds one type, and 1 != 2.
         if (deviceTypes.Count != updateView.DeviceTypeIds.Count)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidDeviceTypeId, nameof(updateView.DeviceTypeIds));
+            throw new InvalidArgumentException(ErrorCode.NotFoundDeviceType, nameof(updateView.DeviceTypeIds));
         }
         if (string.IsNullOrEmpty(updateView.Version))
         {
-            throw new InvalidArgumentException(ErrorCode.VersionRequired, nameof(updateView.Version));
+            throw new InvalidArgumentException(ErrorCode.DeviceFirmwareNullVersion, nameof(updateView.Version));
         }
         // The description may be empty or null, but at most 450 characters.
         if (!string.IsNullOrEmpty(updateView.Description) && updateView.Description.Length > 450)
         {
-            throw new InvalidArgumentException(ErrorCode.FirmwareDescriptionTooLong, nameof(updateView.Description));
+            throw new InvalidArgumentException(ErrorCode.DeviceFirmwareTooLongDescription, nameof(updateView.Description));
         }
         // This may fill updateView.Models when none were given, so the empty-models check has to
         // come after it.
@@ -202,7 +202,7 @@ public class DeviceFirmwareService : IDeviceFirmwareService
         if (updateView.Models == null || updateView.Models.Count == 0)
         {
             Log.Error("No models provided from input nor from CDL");
-            throw new InvalidArgumentException(ErrorCode.UnknownFirmwareModel, nameof(updateView.Models));
+            throw new InvalidArgumentException(ErrorCode.DeviceFirmwareNullModels, nameof(updateView.Models));
         }
     }
 
@@ -249,7 +249,7 @@ public class DeviceFirmwareService : IDeviceFirmwareService
             .FirstOrDefault();
         if (firmware == null)
         {
-            throw new EntityNotFoundException(ErrorCode.FirmwareFileNotFound);
+            throw new EntityNotFoundException(ErrorCode.NotFoundDeviceFirmware);
         }
         return CreateFirmwareFileView(firmware);
     }
@@ -310,7 +310,7 @@ public class DeviceFirmwareService : IDeviceFirmwareService
         var dt = DeviceTypesInMemoryService.FindById(deviceTypeId, true);
         if (dt == null)
         {
-            throw new EntityNotFoundException(ErrorCode.DeviceTypeNotFound, deviceTypeId);
+            throw new EntityNotFoundException(ErrorCode.NotFoundDeviceType, deviceTypeId);
         }
         var firmwares = await DeviceFirmwareDatabaseService.FindByDeviceTypeAsync(context, deviceTypeId);
         return firmwares.Select(CreateFirmwareFileView);
@@ -321,18 +321,18 @@ public class DeviceFirmwareService : IDeviceFirmwareService
         var device = CacheManager.GetCacheManagerDevice().GetDeviceById(deviceId);
         if (device == null)
         {
-            throw new EntityNotFoundException(ErrorCode.DeviceNotFound, deviceId);
+            throw new EntityNotFoundException(ErrorCode.NotFoundDevice, deviceId);
         }
         if (device.DeviceTypeId == null)
         {
-            throw new EntityNotFoundException(ErrorCode.DeviceTypeNotFound);
+            throw new EntityNotFoundException(ErrorCode.NotFoundDeviceType);
         }
         var deviceType = DeviceTypesInMemoryService.GetDeviceTypeProfile(device.DeviceTypeId.Value);
         // A device type without a profile id cannot be checked for firmware, so it is reported as
         // not found.
         if (string.IsNullOrEmpty(deviceType?.Id))
         {
-            throw new EntityNotFoundException(ErrorCode.DeviceTypeNotFound);
+            throw new EntityNotFoundException(ErrorCode.NotFoundDeviceType);
         }
         var firmwareIds = GetNewerFirmwareIdsForDevice(device, deviceType.Id);
         var firmwares = await DeviceFirmwareDatabaseService.FindByIdsAsync(context, firmwareIds);
@@ -506,7 +506,7 @@ public class DeviceFirmwareService : IDeviceFirmwareService
                     Log.Warn($"Invalid version for {deviceType.Name}");
                     // One failed version check rejects the whole update, even if other types would
                     // accept it.
-                    throw new InvalidArgumentException(ErrorCode.InvalidFirmwareVersion, updateView.Version);
+                    throw new InvalidArgumentException(ErrorCode.DeviceFirmwareInvalidVersion, updateView.Version);
                 }
             }
         }
@@ -515,7 +515,7 @@ public class DeviceFirmwareService : IDeviceFirmwareService
             var invalidModels = updateView.Models.Except(selectedModels).ToList();
             if (invalidModels.Count > 0)
             {
-                throw new InvalidArgumentException(ErrorCode.NotSupportedFirmwareForSupportedModels, String.Join(',', invalidModels));
+                throw new InvalidArgumentException(ErrorCode.DeviceFirmwareInvalidDeviceModel, String.Join(',', invalidModels));
             }
         }
         else
@@ -535,7 +535,7 @@ public class DeviceFirmwareService : IDeviceFirmwareService
     {
         deviceStateFirmwareVersion = null;
         interpreter = null;
-        if (!TryGetDevicePropertyForSemanticType(device, DataPointSemanticType.DeviceModel, out deviceStateModel))
+        if (!TryGetDevicePropertyForSemanticType(device, DataPointSemanticType.HardwareModel, out deviceStateModel))
         {
             return false;
         }

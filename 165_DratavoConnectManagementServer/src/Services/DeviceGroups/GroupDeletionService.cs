@@ -70,7 +70,7 @@ public class GroupDeletionService : IGroupDeletionService
         var groupToDelete = CacheManagerDeviceGroup.GetGroupById(groupId);
 
         if (groupToDelete == null)
-            throw new EntityNotFoundException(ErrorCode.DEVICE_GROUP_NOT_FOUND, groupId, $"Invalid device group id '{groupId}'");
+            throw new EntityNotFoundException(ErrorCode.NotFoundDeviceGroup, groupId, $"Invalid device group id '{groupId}'");
 
         if (!UserRolesFilteringHelper.CheckGroupIdIsAllowed(dbContext, groupId))
             throw new UnauthorizedAccessException($"Can't remove device group {groupId} cause lack of permissions");
@@ -142,7 +142,7 @@ public class GroupDeletionService : IGroupDeletionService
             Log.Information("Device group with ID {GroupId} or one of its subgroups is being used by an automatic group mapping", groupId);
 
             if (throwException)
-                throw new InvalidArgumentException(ErrorCode.DELETE_DEVICE_GROUP_GROUP_MAPPING_FAILED_DUE_TO_EXISTING_DEPENDENCIES, nameof(groupId));
+                throw new InvalidArgumentException(ErrorCode.DeviceGroupInUseByAutoGroupMapping, nameof(groupId));
 
             resultView.TotalEntities += totalGroupMappingCount;
             foreach (var groupMapping in groupMappingsDictionary)
@@ -159,7 +159,7 @@ public class GroupDeletionService : IGroupDeletionService
             Log.Information("Group or its subgroups exists in rules and cannot be deleted {GroupId}", groupId);
 
             if (throwException)
-                throw new InvalidArgumentException(ErrorCode.DELETE_DEVICE_GROUP_RULES_EXIST, nameof(groupId));
+                throw new InvalidArgumentException(ErrorCode.DeviceGroupInUseByRules, nameof(groupId));
 
             resultView.TotalEntities += rules.Count;
             // Rules come back unlimited, so take is applied here; the other services get take
@@ -175,7 +175,7 @@ public class GroupDeletionService : IGroupDeletionService
             Log.Information("Group or its subgroups exist in reports and cannot be deleted {GroupId}", groupId);
 
             if (throwException)
-                throw new InvalidArgumentException(ErrorCode.DELETE_DEVICE_GROUP_EXIST_IN_REPORTS, nameof(groupId));
+                throw new InvalidArgumentException(ErrorCode.DeviceGroupInUseByReports, nameof(groupId));
 
             resultView.TotalEntities += totalSavedReports;
             foreach (var savedReport in savedReportQueries)
@@ -189,7 +189,7 @@ public class GroupDeletionService : IGroupDeletionService
             Log.Information("Group or its subgroups exist in action configurations and cannot be deleted {GroupId}", groupId);
 
             if (throwException)
-                throw new InvalidArgumentException(ErrorCode.DELETE_DEVICE_GROUP_ACTION_CONFIG_EXIST, nameof(groupId));
+                throw new InvalidArgumentException(ErrorCode.DeviceGroupInUseByActionConfiguration, nameof(groupId));
 
             resultView.TotalEntities += totalActionConfigs;
             foreach (var actionConfiguration in actionConfigurationDictionary)
@@ -214,7 +214,7 @@ public class GroupDeletionService : IGroupDeletionService
         var groupToDelete = CacheManagerDeviceGroup.GetGroupById(groupId);
 
         if (groupToDelete == null)
-            throw new EntityNotFoundException(ErrorCode.DEVICE_GROUP_NOT_FOUND, groupId, $"Invalid device group id '{groupId}'");
+            throw new EntityNotFoundException(ErrorCode.NotFoundDeviceGroup, groupId, $"Invalid device group id '{groupId}'");
 
         if (!UserRolesFilteringHelper.CheckGroupIdIsAllowed(dbContext, groupId))
             throw new UnauthorizedAccessException($"Can't remove device group {groupId} cause lack of permissions");

@@ -1900,14 +1900,14 @@ public class DeviceTypesInMemoryService : IDeviceTypesInMemoryService, IDevicePr
 
         public ProfileProperty CaseSyntheticDeviceName()
         {
-            return CreateProperty("synthetic#device_name", new ResourceType { Type = PropertyType.String });
+            return CreateProperty("synthetic#device_name", new ResourceType { Type = PropertyType.@string });
         }
 
         public ProfileProperty CaseSyntheticDeviceStatus()
         {
             return CreateProperty("synthetic#device_status", new ResourceType
             {
-                Type = PropertyType.String,
+                Type = PropertyType.@string,
                 EnumValues = new Enum
                 {
                     Values =
@@ -1933,7 +1933,7 @@ public class DeviceTypesInMemoryService : IDeviceTypesInMemoryService, IDevicePr
 
         public ProfileProperty CaseSyntheticLastSeenTime()
         {
-            return CreateProperty("synthetic#last_seen_time", new ResourceType { Type = PropertyType.DateTime });
+            return CreateProperty("synthetic#last_seen_time", new ResourceType { Type = PropertyType.datetime });
         }
 
         public ProfileProperty CaseSyntheticConnectionStatus()
@@ -1950,7 +1950,7 @@ public class DeviceTypesInMemoryService : IDeviceTypesInMemoryService, IDevicePr
 
             return CreateProperty("synthetic#connection_status", new ResourceType
             {
-                Type = PropertyType.String,
+                Type = PropertyType.@string,
                 EnumValues = new Enum
                 {
                     Values = values,
@@ -1961,39 +1961,39 @@ public class DeviceTypesInMemoryService : IDeviceTypesInMemoryService, IDevicePr
 
         public ProfileProperty CaseSyntheticLastConnectionCheckTime()
         {
-            return CreateProperty("synthetic#last_connection_check_time", new ResourceType { Type = PropertyType.DateTime });
+            return CreateProperty("synthetic#last_connection_check_time", new ResourceType { Type = PropertyType.datetime });
         }
 
         public ProfileProperty CaseSyntheticLastConnectionUpdateTime()
         {
-            return CreateProperty("synthetic#last_connection_update_time", new ResourceType { Type = PropertyType.DateTime });
+            return CreateProperty("synthetic#last_connection_update_time", new ResourceType { Type = PropertyType.datetime });
         }
 
         public ProfileProperty CaseSyntheticLastUpdate()
         {
-            return CreateProperty("synthetic#last_update", new ResourceType { Type = PropertyType.DateTime });
+            return CreateProperty("synthetic#last_update", new ResourceType { Type = PropertyType.datetime });
         }
 
         public ProfileProperty CaseSyntheticApprovalDate()
         {
-            return CreateProperty("synthetic#approval_date", new ResourceType { Type = PropertyType.DateTime });
+            return CreateProperty("synthetic#approval_date", new ResourceType { Type = PropertyType.datetime });
         }
 
         public ProfileProperty CaseSyntheticDiscoverDate()
         {
-            return CreateProperty("synthetic#discover_date", new ResourceType { Type = PropertyType.DateTime });
+            return CreateProperty("synthetic#discover_date", new ResourceType { Type = PropertyType.datetime });
         }
 
         public ProfileProperty CaseSyntheticFullGroupPath()
         {
-            return CreateProperty("synthetic#full_group_path", new ResourceType { Type = PropertyType.String });
+            return CreateProperty("synthetic#full_group_path", new ResourceType { Type = PropertyType.@string });
         }
 
         public ProfileProperty CaseSyntheticComplianceStatus()
         {
             return CreateProperty("synthetic#compliance_status", new ResourceType
             {
-                Type = PropertyType.String,
+                Type = PropertyType.@string,
                 EnumValues = new Enum
                 {
                     Values =
@@ -2014,39 +2014,39 @@ public class DeviceTypesInMemoryService : IDeviceTypesInMemoryService, IDevicePr
 
         public ProfileProperty CaseSyntheticGroupName()
         {
-            return CreateProperty("synthetic#group_name", new ResourceType { Type = PropertyType.String }, true);
+            return CreateProperty("synthetic#group_name", new ResourceType { Type = PropertyType.@string }, true);
         }
 
         public ProfileProperty CaseSyntheticDeviceTypeName()
         {
-            return CreateProperty("synthetic#device_type_name", new ResourceType { Type = PropertyType.String }, true);
+            return CreateProperty("synthetic#device_type_name", new ResourceType { Type = PropertyType.@string }, true);
         }
 
         public ProfileProperty CaseSyntheticProtocolAdapterName()
         {
-            return CreateProperty("synthetic#protocol_adapter_name", new ResourceType { Type = PropertyType.String }, true);
+            return CreateProperty("synthetic#protocol_adapter_name", new ResourceType { Type = PropertyType.@string }, true);
         }
 
         public ProfileProperty CaseSyntheticProtocolInstanceName()
         {
-            return CreateProperty("synthetic#protocol_instance_name", new ResourceType { Type = PropertyType.String }, true);
+            return CreateProperty("synthetic#protocol_instance_name", new ResourceType { Type = PropertyType.@string }, true);
         }
 
         public ProfileProperty CaseSyntheticProtocolName()
         {
-            return CreateProperty("synthetic#protocol_name", new ResourceType { Type = PropertyType.String }, true);
+            return CreateProperty("synthetic#protocol_name", new ResourceType { Type = PropertyType.@string }, true);
         }
 
         public ProfileProperty CaseSyntheticActiveProtocol()
         {
             // The enum lists the internal ids and names of all known protocol definitions, in the
             // same order.
-            return CreateProperty("synthetic#active_protocol", new ResourceType { Type = PropertyType.String, EnumValues = _allSupportedProtocolsEnum });
+            return CreateProperty("synthetic#active_protocol", new ResourceType { Type = PropertyType.@string, EnumValues = _allSupportedProtocolsEnum });
         }
 
         public ProfileProperty CaseSyntheticSupportedProtocols()
         {
-            return CreateProperty("synthetic#supported_protocols", new ResourceType { Type = PropertyType.String, EnumValues = _allSupportedProtocolsEnum }, true);
+            return CreateProperty("synthetic#supported_protocols", new ResourceType { Type = PropertyType.@string, EnumValues = _allSupportedProtocolsEnum }, true);
         }
 
         public ProfileProperty CaseSyntheticDeviceHistoryRuleId()
@@ -2057,62 +2057,62 @@ public class DeviceTypesInMemoryService : IDeviceTypesInMemoryService, IDevicePr
 
         public ProfileProperty CaseSyntheticNewFirmwareAvailable()
         {
-            return CreateProperty("synthetic#new_firmware_available", new ResourceType { Type = PropertyType.Bool });
+            return CreateProperty("synthetic#new_firmware_available", new ResourceType { Type = PropertyType.boolean });
         }
 
         public ProfileProperty CaseSyntheticCertValidToUtcWifi()
         {
-            return CreateProperty("synthetic#cert_valid_to_wifi", new ResourceType { Type = PropertyType.DateTime });
+            return CreateProperty("synthetic#cert_valid_to_wifi", new ResourceType { Type = PropertyType.datetime });
         }
 
         public ProfileProperty CaseSyntheticCertValidToUtcFilestore()
         {
-            return CreateProperty("synthetic#cert_valid_to_filestore", new ResourceType { Type = PropertyType.DateTime });
+            return CreateProperty("synthetic#cert_valid_to_filestore", new ResourceType { Type = PropertyType.datetime });
         }
 
         public ProfileProperty CaseSyntheticCertValidToUtcMqtt()
         {
-            return CreateProperty("synthetic#cert_valid_to_mqtt", new ResourceType { Type = PropertyType.DateTime });
+            return CreateProperty("synthetic#cert_valid_to_mqtt", new ResourceType { Type = PropertyType.datetime });
         }
 
         public ProfileProperty CaseSyntheticCertValidToUtcEthernet()
         {
-            return CreateProperty("synthetic#cert_valid_to_ethernet", new ResourceType { Type = PropertyType.DateTime });
+            return CreateProperty("synthetic#cert_valid_to_ethernet", new ResourceType { Type = PropertyType.datetime });
         }
 
         public ProfileProperty CaseSyntheticCertValidToUtcGeneric()
         {
-            return CreateProperty("synthetic#cert_valid_to_generic", new ResourceType { Type = PropertyType.DateTime });
+            return CreateProperty("synthetic#cert_valid_to_generic", new ResourceType { Type = PropertyType.datetime });
         }
 
         public ProfileProperty CaseSyntheticCertValidToUtcDeviceRegistry()
         {
-            return CreateProperty("synthetic#cert_valid_to_deviceregistry", new ResourceType { Type = PropertyType.DateTime });
+            return CreateProperty("synthetic#cert_valid_to_deviceregistry", new ResourceType { Type = PropertyType.datetime });
         }
 
         public ProfileProperty CaseSyntheticCertValidToUtcHttpServer()
         {
-            return CreateProperty("synthetic#cert_valid_to_httpserver", new ResourceType { Type = PropertyType.DateTime });
+            return CreateProperty("synthetic#cert_valid_to_httpserver", new ResourceType { Type = PropertyType.datetime });
         }
 
         public ProfileProperty CaseSyntheticLinkedPrinterId()
         {
-            return CreateProperty("synthetic#linked_printer_id", new ResourceType { Type = PropertyType.String });
+            return CreateProperty("synthetic#linked_printer_id", new ResourceType { Type = PropertyType.@string });
         }
 
         public ProfileProperty CaseSyntheticLinkedPrinterName()
         {
-            return CreateProperty("synthetic#linked_printer_name", new ResourceType { Type = PropertyType.String });
+            return CreateProperty("synthetic#linked_printer_name", new ResourceType { Type = PropertyType.@string });
         }
 
         public ProfileProperty CaseSyntheticLinkedAgentId()
         {
-            return CreateProperty("synthetic#linked_agent_id", new ResourceType { Type = PropertyType.String });
+            return CreateProperty("synthetic#linked_agent_id", new ResourceType { Type = PropertyType.@string });
         }
 
         public ProfileProperty CaseSyntheticLinkedAgentName()
         {
-            return CreateProperty("synthetic#linked_agent_name", new ResourceType { Type = PropertyType.String });
+            return CreateProperty("synthetic#linked_agent_name", new ResourceType { Type = PropertyType.@string });
         }
 
         /// <summary>

@@ -126,7 +126,7 @@ namespace Dratavo.Connect.ManagementServer.Services.DeviceViews
                 else
                 {
                     forms.Add(ActionFormBuilder.CreateActionForm(action,
-                        new List<RuleType> { RuleType.DeviceRegistration }, true));
+                        new List<RuleType> { RuleType.Enrollment }, true));
                 }
             }
 
@@ -190,7 +190,7 @@ namespace Dratavo.Connect.ManagementServer.Services.DeviceViews
                     "DeviceView file corresponds to InternalId was removed or DeviceId in ProtocolDefinition file was changed since Device was registered");
                 // Unlike the bulk method below, a missing view fails this call instead of
                 // returning no cards.
-                throw new FailedOperationException(ErrorCode.FailedOperation);
+                throw new FailedOperationException(ErrorCode.DeviceInfoCardForDeviceTypeRetrievalFailed);
             }
              // Now filter out hidden properties if required
             if (evaluateHideCondition)
@@ -427,7 +427,7 @@ namespace Dratavo.Connect.ManagementServer.Services.DeviceViews
 
             if (type == null)
             {
-                throw new EntityNotFoundException(ErrorCode.UnknownEntity, deviceTypeId,
+                throw new EntityNotFoundException(ErrorCode.NotFoundDeviceType, deviceTypeId,
                     $"Invalid device type id '{deviceTypeId}'");
             }
 

@@ -63,7 +63,7 @@ public class DeviceRemoteControlService : IDeviceRemoteControlService
         IDevice? device = DevicesDatabaseService.FindActiveDeviceById(dbContext, deviceId);
         if (device is null)
         {
-            throw new EntityNotFoundException(ErrorCode.DeviceNotFound, deviceId);
+            throw new EntityNotFoundException(ErrorCode.NotFoundDevice, deviceId);
         }
 
         DeviceType? deviceType = DeviceTypesInMemoryService.FindById(device.DeviceTypeId ?? -1, true);
@@ -77,18 +77,18 @@ public class DeviceRemoteControlService : IDeviceRemoteControlService
         ProtocolAdapter? protocolAdapter = ProtocolAdaptersService.GetProtocolAdapterById(paId);
         if (protocolAdapter is null)
         {
-            throw new EntityNotFoundException(ErrorCode.ProtocolAdapterNotFound, paId);
+            throw new EntityNotFoundException(ErrorCode.NotFoundProtocolAdapter, paId);
         }
 
         // Backup cluster nodes are never accepted as the remote control PA.
-        if (protocolAdapter.ClusterRole == Connect.Common.Clusterization.ProtocolAdapterClusterRole.Backup)
+        if (protocolAdapter.ClusterRole == Connect.Common.Clusterization.ProtocolAdapterClusterRole.ClusterMember)
         {
-            throw new InvalidArgumentException(ErrorCode.DeviceRemoteControlBackupNodeNotAllowed, nameof(paId));
+            throw new InvalidArgumentException(ErrorCode.DeviceRemoteControlClusterPaNotSupported, nameof(paId));
         }
         // The PA is accepted if it is the device's own PA or it handles the device's protocol.
         if (protocolAdapter.Id != device.ProtocolAdapterId && ProtocolAdaptersService.GetProtocolsByProtocolAdapterId(protocolAdapter.Id).All(p => p.Id != device.ProtocolId))
         {
-            throw new InvalidArgumentException(ErrorCode.DeviceRemoteControlProtocolAndPaDontMatch, nameof(paId));
+            throw new InvalidArgumentException(ErrorCode.DeviceRemoteControlPaNotSupported, nameof(paId));
         }
 
         // The choice is stored only through the device cache; if the device is not in the cache,
@@ -115,7 +115,7 @@ public class DeviceRemoteControlService : IDeviceRemoteControlService
         IDevice? device = DevicesDatabaseService.FindActiveDeviceById(dbContext, deviceId);
         if (device is null)
         {
-            throw new EntityNotFoundException(ErrorCode.DeviceNotFound, deviceId);
+            throw new EntityNotFoundException(ErrorCode.NotFoundDevice, deviceId);
         }
 
         IEnumerable<ProtocolAdapterView> supportedPas;
@@ -129,7 +129,7 @@ public class DeviceRemoteControlService : IDeviceRemoteControlService
         {
             supportedPas = ProtocolAdaptersService
                 .GetProtocolAdapterViewsByProtocolId(device.ProtocolId)
-                .Where(x => x.ClusterRole != Connect.Common.Clusterization.ProtocolAdapterClusterRole.Backup);
+                .Where(x => x.ClusterRole != Connect.Common.Clusterization.ProtocolAdapterClusterRole.ClusterMember);
         }
 
         return new SupportedProtocolAdaptersView
@@ -174,7 +174,7 @@ public class DeviceRemoteControlService : IDeviceRemoteControlService
         {
             string message = $"No PA available to handle remote control request from device {deviceId}";
             Log.Error(message);
-            throw new InvalidStateException(ErrorCode.NoProtocolAdapter, message);
+            throw new InvalidStateException(ErrorCode.DeviceRemoteControlPaUnavailable, message);
         }
 
         Log.Information("Handle device {DeviceId} remote control request with PA {Id} {InternalId}", deviceId, paToUse.Id, paToUse.InternalId);

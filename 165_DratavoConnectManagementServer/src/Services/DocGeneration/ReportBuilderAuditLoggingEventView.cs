@@ -11,7 +11,7 @@ namespace Dratavo.Connect.ManagementServer.Services.DocGeneration
             Headers = new[]
             {
                 new Common.ReportHeader("Date", new Common.ReportColumnTypeData(Common.ReportColumnType.DateTime)),
-                new Common.ReportHeader("UserId", new Common.ReportColumnTypeData(Common.ReportColumnType.Number)),
+                new Common.ReportHeader("UserId", new Common.ReportColumnTypeData(Common.ReportColumnType.Numeric)),
                 new Common.ReportHeader("UserName", new Common.ReportColumnTypeData(Common.ReportColumnType.String, 8)),
                 new Common.ReportHeader("Source", new Common.ReportColumnTypeData(Common.ReportColumnType.String, 8)),
                 new Common.ReportHeader("Description", new Common.ReportColumnTypeData(Common.ReportColumnType.String, 12))

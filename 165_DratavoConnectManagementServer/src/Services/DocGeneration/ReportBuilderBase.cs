@@ -116,7 +116,7 @@ namespace Dratavo.Connect.ManagementServer.Services.DocGeneration
                     ||  columnType == typeof(byte) || columnType == typeof(byte?)
                     ||  columnType == typeof(short) || columnType == typeof(short?))
                     {
-                        Headers[colIndex].ColumnType = new ReportColumnTypeData(ReportColumnType.Number);
+                        Headers[colIndex].ColumnType = new ReportColumnTypeData(ReportColumnType.Numeric);
                     }
                     else if (columnType == typeof(DateTimeOffset) || columnType == typeof(DateTimeOffset?)
                     ||       columnType == typeof(DateTime) || columnType == typeof(DateTime?))

@@ -99,7 +99,7 @@ public abstract class ReportBuilderDeviceBase<TObj> : ReportBuilderBase
         TranslationService.TryGetTranslatedValue(secondColumn, out var translatedSecondColumn);
         var headersListWithType = new List<ReportHeader>
         {
-            new("DeviceId", new ReportColumnTypeData(ReportColumnType.Number)),
+            new("DeviceId", new ReportColumnTypeData(ReportColumnType.Numeric)),
             new(translatedSecondColumn!, new ReportColumnTypeData(ReportColumnType.String, translatedSecondColumn!.Length))
         };
         IncludedProperties = new List<string>(includedNoIndexProperties);
@@ -204,32 +204,32 @@ public abstract class ReportBuilderDeviceBase<TObj> : ReportBuilderBase
         {
             null => ReportColumnType.String,
             // For the following classes, we specify the column data as Number and use the value as the header length.
-            PropertyType.Numeric => ReportColumnType.Number,
-            PropertyType.Text => ReportColumnType.Number,
-            PropertyType.IpV4Address => ReportColumnType.Number,
-            PropertyType.MACAddress => ReportColumnType.Number,
+            PropertyType.Numeric => ReportColumnType.Numeric,
+            PropertyType.Text => ReportColumnType.Numeric,
+            PropertyType.ipv4 => ReportColumnType.Numeric,
+            PropertyType.MACAddress => ReportColumnType.Numeric,
             // FourCommaThree gets handled like text, due to it having a variable length based on the value.
-            PropertyType.FourCommaThree => ReportColumnType.Number,
-            PropertyType.IpV6Address => ReportColumnType.Number,
-            PropertyType.PhoneNumber => ReportColumnType.Number,
-            PropertyType.CIDR => ReportColumnType.Number,
-            PropertyType.M2MSimNumber => ReportColumnType.Number,
-            PropertyType.Iccid => ReportColumnType.Number,
+            PropertyType.FourCommaThree => ReportColumnType.Numeric,
+            PropertyType.ipv6 => ReportColumnType.Numeric,
+            PropertyType.PhoneNumber => ReportColumnType.Numeric,
+            PropertyType.CIDR => ReportColumnType.Numeric,
+            PropertyType.M2MSimNumber => ReportColumnType.Numeric,
+            PropertyType.Iccid => ReportColumnType.Numeric,
             // For the following classes, we specify the header length
-            PropertyType.Boolean => ReportColumnType.String,
-            PropertyType.Date => ReportColumnType.String,
+            PropertyType.boolean => ReportColumnType.String,
+            PropertyType.date => ReportColumnType.String,
             PropertyType.DateWithoutControl => ReportColumnType.String,
-            PropertyType.Time => ReportColumnType.String,
+            PropertyType.time => ReportColumnType.String,
             PropertyType.AppInstall => ReportColumnType.String,
             PropertyType.Platform => ReportColumnType.String,
             PropertyType.Enum => ReportColumnType.String,
-            PropertyType.GeoCoordinates => ReportColumnType.String,
+            PropertyType.geolocation => ReportColumnType.String,
             PropertyType.WiFiProfile => ReportColumnType.String,
             PropertyType.ExchangeMailboxCreation => ReportColumnType.String,
             PropertyType.E164Address => ReportColumnType.String,
             // For the following classes, we use autosize
             PropertyType.MultiString => ReportColumnType.AutoSize,
-            PropertyType.BinaryFile => ReportColumnType.AutoSize,
+            PropertyType.@file => ReportColumnType.AutoSize,
             PropertyType.Password => ReportColumnType.AutoSize,
             PropertyType.HexNumber => ReportColumnType.AutoSize,
             _ => throw new ArgumentOutOfRangeException()

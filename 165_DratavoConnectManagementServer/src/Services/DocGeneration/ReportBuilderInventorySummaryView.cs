@@ -20,7 +20,7 @@ namespace Dratavo.Connect.ManagementServer.Services.DocGeneration
                 {
                     { nameof(NetworkInventorySummaryView.Manufacturer), (ManufacturerColName, new ReportColumnTypeData(typeArg: ReportColumnType.String, ManufacturerColName.Length)) },
                     { nameof(NetworkInventorySummaryView.Model), (ModelColName, new ReportColumnTypeData(typeArg: ReportColumnType.String, ModelColName.Length)) },
-                    { nameof(NetworkInventorySummaryView.Count), (NoOfDevicesColName, new ReportColumnTypeData(typeArg: ReportColumnType.Int)) }
+                    { nameof(NetworkInventorySummaryView.Count), (NoOfDevicesColName, new ReportColumnTypeData(typeArg: ReportColumnType.Numeric)) }
                 });
 		}
 	}

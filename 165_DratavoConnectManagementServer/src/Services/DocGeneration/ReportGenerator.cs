@@ -214,7 +214,7 @@ public class ReportGeneratorHelper
             reportFileName = fileName + ".csv";
         }
         //ZIP
-        else if ((docType == DocType.CSV && isZipped) || docType == DocType.ZIP)
+        else if ((docType == DocType.CSV && isZipped) || docType == DocType.CSVZipped)
         {
 
             reportStream = Compression.ZipStringToStream(reportGenerator.GetCSVReport(), fileName + ".csv");
@@ -230,7 +230,7 @@ public class ReportGeneratorHelper
         }
         else //unknown doc type
         {
-            throw new InvalidArgumentException(ErrorCode.DOCTYPE_IS_INVALID, "Invalid document type");
+            throw new InvalidArgumentException(ErrorCode.InvalidDocumentType, "Invalid document type");
         }
 
         return (reportStream, reportFileName);

@@ -255,13 +255,13 @@ public static class ArithmeticExNodeAstHelpers
 
             switch (node.Operator)
             {
-                case ArithmeticExBinaryOperator.Add:
+                case ArithmeticExBinaryOperator.Plus:
                     return left + right;
-                case ArithmeticExBinaryOperator.Subtract:
+                case ArithmeticExBinaryOperator.Minus:
                     return left - right;
-                case ArithmeticExBinaryOperator.Multiply:
+                case ArithmeticExBinaryOperator.Mul:
                     return left * right;
-                case ArithmeticExBinaryOperator.Divide:
+                case ArithmeticExBinaryOperator.Div:
                     // Division by zero yields null rather than throwing DivideByZeroException.
                     // Decimal overflow in any operator still throws.
                     if (right.Value == 0M)

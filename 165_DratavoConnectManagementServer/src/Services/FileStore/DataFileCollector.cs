@@ -107,7 +107,7 @@ public class DataFileCollector : IDataFileCollector, IDisposable
     private static bool IsInstallableDataCollection(ActionTrackingInfo? actionTrackingInfo)
     {
         return actionTrackingInfo is not null
-            && actionTrackingInfo.ActionTrackingFlag.HasFlag(ActionTrackingFlag.DataFileInstallable);
+            && actionTrackingInfo.ActionTrackingFlag.HasFlag(ActionTrackingFlag.DataCollectionInstallable);
     }
 
     /// <summary>
@@ -220,7 +220,7 @@ public class DataFileCollector : IDataFileCollector, IDisposable
         var contentType = dataFile.ContentType;
         string fileName = BuildFileName(dataFile.ContentName, contentType, deviceDataFilePurpose);
 
-        var purpose = dataFile.ContentPurpose ?? FileStoreFilePurpose.InternalUse;
+        var purpose = dataFile.ContentPurpose ?? FileStoreFilePurpose.General;
 
         var ctSource = new CancellationTokenSource();
         if (contentType is not null && contentType.ToLowerInvariant().EndsWith("base64"))
@@ -272,7 +272,7 @@ public class DataFileCollector : IDataFileCollector, IDisposable
     private (string Purpose, bool WasCustom) DetermineFilePurpose(DataFileMessage message)
     {
         var dataFile = message.DataFile;
-        bool noPurposeWasGiven = !dataFile.ContentPurpose.HasValue || dataFile.ContentPurpose == FileStoreFilePurpose.InternalUse;
+        bool noPurposeWasGiven = !dataFile.ContentPurpose.HasValue || dataFile.ContentPurpose == FileStoreFilePurpose.General;
 
         string? inputPurpose = message.RequestInputs.GetOrDefault("Purpose");
 

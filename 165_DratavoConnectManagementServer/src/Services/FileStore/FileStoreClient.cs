@@ -277,7 +277,7 @@ public class FileStoreClient : IFileStoreClient
         }
 
         var cacheResult = fileInfoCache[cacheToken];
-        if (checkCertificate && cacheResult.IsX509CertificateData == CertificateFileCheckResult.None)
+        if (checkCertificate && cacheResult.IsX509CertificateData == CertificateFileCheckResult.Unknown)
         {
             result = null;
             return false;
@@ -393,14 +393,14 @@ public class FileStoreClient : IFileStoreClient
         if (response.StatusCode == HttpStatusCode.NotFound)
         {
             Log.Error("FileStore item not found. token: {Token}", token);
-            throw new EntityNotFoundException(WebEntities.ErrorCode.FileStoreFileMissing,
+            throw new EntityNotFoundException(WebEntities.ErrorCode.FailedToDeleteFromFileStore,
                 $"Failed to delete info from FileStore. Item not found.");
         }
 
         if (!response.IsSuccessStatusCode)
         {
             Log.Error("Failed to delete file {Token} info from FileStore, purpose: {S}", token, token);
-            throw new FailedServiceCallException(WebEntities.ErrorCode.FileStoreFileMissing);
+            throw new FailedServiceCallException(WebEntities.ErrorCode.FailedToDeleteFromFileStore);
         }
     }
 
@@ -474,7 +474,7 @@ public class FileStoreClient : IFileStoreClient
         {
             Log.Error("Failed to delete certificate {ToCommaSeparated} at FileStore", fileTokens.ToCommaSeparated());
             if (throwException)
-                throw new FailedServiceCallException(WebEntities.ErrorCode.FileStoreCertificateDeletionFailed,
+                throw new FailedServiceCallException(WebEntities.ErrorCode.FailToDeleteCertificateFile,
                     "Failed to delete certificate at FileStore");
             return false;
         }
@@ -627,7 +627,7 @@ public class FileStoreClient : IFileStoreClient
         catch (Exception ex)
         {
             Log.Error(ex, "Failed to send request to File Store Service");
-            throw new FailedOperationException(WebEntities.ErrorCode.FileStoreServiceConnectionFailed,
+            throw new FailedOperationException(WebEntities.ErrorCode.FsFailedToForwardRequest,
                 ex.Message);
         }
 
@@ -638,7 +638,7 @@ public class FileStoreClient : IFileStoreClient
             Log.Error("Unsuccessful response from File Store service, status code: {ResponseStatusCode}",
                 response.StatusCode);
 
-            throw new FailedOperationException(WebEntities.ErrorCode.FileStoreServiceConnectionFailed,
+            throw new FailedOperationException(WebEntities.ErrorCode.FsFailedToForwardRequest,
                 $"response code is: {response.StatusCode}");
         }
 
@@ -691,7 +691,7 @@ public class FileStoreClient : IFileStoreClient
         catch (Exception ex)
         {
             Log.Error(ex, "Failed to send request to File Store Service");
-            throw new FailedOperationException(WebEntities.ErrorCode.FileStoreServiceConnectionFailed,
+            throw new FailedOperationException(WebEntities.ErrorCode.FsFailedToForwardRequest,
                 ex.Message);
         }
 
@@ -700,7 +700,7 @@ public class FileStoreClient : IFileStoreClient
             Log.Error("Unsuccessful response from File Store service, status code: {ResponseStatusCode}",
                 proxyResponse.StatusCode);
 
-            throw new FailedOperationException(WebEntities.ErrorCode.FileStoreServiceConnectionFailed,
+            throw new FailedOperationException(WebEntities.ErrorCode.FsFailedToForwardRequest,
                 $"response code is: {proxyResponse.StatusCode}");
         }
 
@@ -830,7 +830,7 @@ public class FileStoreClient : IFileStoreClient
         catch (Exception ex)
         {
             Log.Error(ex, "Failed to download file from FileStore: {Url}", fileUrl);
-            throw new FailedOperationException(WebEntities.ErrorCode.FileStoreServiceConnectionFailed, ex.Message);
+            throw new FailedOperationException(WebEntities.ErrorCode.FsFailedToForwardRequest, ex.Message);
         }
 
         if (!response.IsSuccessStatusCode)
@@ -840,7 +840,7 @@ public class FileStoreClient : IFileStoreClient
                 fileUrl, response.StatusCode);
 
             throw new FailedOperationException(
-                WebEntities.ErrorCode.FileStoreServiceConnectionFailed,
+                WebEntities.ErrorCode.FsFailedToForwardRequest,
                 $"Failed to download file. Status code: {response.StatusCode}");
         }
 
@@ -998,7 +998,7 @@ public class FileStoreClient : IFileStoreClient
     {
         var httpsRootCertificate = await MsCertificateAccessorService.FetchFsApiTokenCertificate().ConfigureAwait(false);
         if (httpsRootCertificate is null)
-            throw new FailedOperationException(WebEntities.ErrorCode.FileStoreServiceConfigurationFailed,
+            throw new FailedOperationException(WebEntities.ErrorCode.FsNotInitialized,
                 "Certificate for a File Store service token encryption is not defined");
 
         // The JWT producer must be initialized before any request is sent, because every request
@@ -1008,7 +1008,7 @@ public class FileStoreClient : IFileStoreClient
         string rootCertificateDownloadUrl = MsUrlService.GetFileStoreRootCertDownloadUnsecuredUrl(true);
 
         if (string.IsNullOrEmpty(rootCertificateDownloadUrl))
-            throw new FailedOperationException(WebEntities.ErrorCode.FileStoreServiceConfigurationFailed,
+            throw new FailedOperationException(WebEntities.ErrorCode.FsNotInitialized,
                 "File Store Service root certificate download URL is not defined");
 
         string baseUri = MsUrlService.GetFileStoreBaseUrl("cm/api");
@@ -1016,7 +1016,7 @@ public class FileStoreClient : IFileStoreClient
         string fsFqdn = MsUrlService.GetFileStoreFqdn();
 
         if (string.IsNullOrEmpty(baseUri) || string.IsNullOrEmpty(fsFqdn))
-            throw new FailedOperationException(WebEntities.ErrorCode.FileStoreServiceConfigurationFailed,
+            throw new FailedOperationException(WebEntities.ErrorCode.FsNotInitialized,
                 "File Store Service base URL is not defined");
 
         byte[] rootCertificateRawData;
@@ -1033,7 +1033,7 @@ public class FileStoreClient : IFileStoreClient
         }
         catch (Exception e)
         {
-            throw new FailedOperationException(WebEntities.ErrorCode.FileStoreServiceConfigurationFailed,
+            throw new FailedOperationException(WebEntities.ErrorCode.FsNotInitialized,
                 "Failed to request File Store service public root certificate; connection failed", e);
         }
 
@@ -1045,7 +1045,7 @@ public class FileStoreClient : IFileStoreClient
         }
         catch (Exception e)
         {
-            throw new FailedOperationException(WebEntities.ErrorCode.FileStoreServiceConfigurationFailed,
+            throw new FailedOperationException(WebEntities.ErrorCode.FsNotInitialized,
                 "Incorrect public root certificate of File Store service", e);
         }
 

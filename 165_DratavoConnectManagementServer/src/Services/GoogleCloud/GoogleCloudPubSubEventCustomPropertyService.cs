@@ -35,7 +35,7 @@ public class GoogleCloudPubSubEventCustomPropertyService : IGoogleCloudPubSubEve
 	private string GetDeviceConnectionStatusSimplified(IDevice device)
 	{
 		// Any state other than connected, including unknown ones, counts as "Disconnected".
-		return device.ConnectionStatus != ConnectionStatus.connected ? "Disconnected" : "Connected";
+		return device.ConnectionStatus != ConnectionStatus.Connected ? "Disconnected" : "Connected";
 	}
 
 

@@ -77,7 +77,7 @@ public class GoogleCloudPubSubService : IGoogleCloudPubSubService
         }
         catch (Exception ex)
         {
-            throw new FailedOperationException(ErrorCode.GoogleCloudFailedToAppliedPubSubConfig, "Failed to apply new Google Cloud pub/sub settings", ex);
+            throw new FailedOperationException(ErrorCode.SettingsInvalidGoogleCloudPubSubCredentials, "Failed to apply new Google Cloud pub/sub settings", ex);
         }
     }
 
@@ -108,7 +108,7 @@ public class GoogleCloudPubSubService : IGoogleCloudPubSubService
     {
         if (PubSubModule is null)
         {
-            throw new EntityNotFoundException(ErrorCode.GoogleCloudPubSubConfigNotFound, "config", "Google Cloud pub/sub configuration has not been set");
+            throw new EntityNotFoundException(ErrorCode.SettingsNullGoogleCloudPubSubConfig, "config", "Google Cloud pub/sub configuration has not been set");
         }
 
         await TestModuleCredentialsAsync(PubSubModule).ConfigureAwait(false);
@@ -129,7 +129,7 @@ public class GoogleCloudPubSubService : IGoogleCloudPubSubService
         }
         catch (Exception ex)
         {
-            throw new FailedOperationException(ErrorCode.GoogleCloudFailedToAppliedPubSubConfig, "Failed to verify Google Cloud pub/sub credentials", ex);
+            throw new FailedOperationException(ErrorCode.SettingsInvalidGoogleCloudPubSubCredentials, "Failed to verify Google Cloud pub/sub credentials", ex);
         }
 
         await TestModuleCredentialsAsync(client).ConfigureAwait(false);
@@ -144,7 +144,7 @@ public class GoogleCloudPubSubService : IGoogleCloudPubSubService
     {
         if (string.IsNullOrWhiteSpace(message))
         {
-            throw new InvalidArgumentException(ErrorCode.GoogleCloudFailedToPublish, nameof(message), "Google Cloud pub/sub message cannot be empty");
+            throw new InvalidArgumentException(ErrorCode.GoogleCloudPubSubInvalidPublish, nameof(message), "Google Cloud pub/sub message cannot be empty");
         }
 
         var messageBytes = Encoding.UTF8.GetBytes(message);
@@ -157,17 +157,17 @@ public class GoogleCloudPubSubService : IGoogleCloudPubSubService
     {
         if (PubSubModule is null)
         {
-            throw new FailedOperationException(ErrorCode.GoogleCloudFailedToPublish, "Google Cloud pub/sub module has not been created");
+            throw new FailedOperationException(ErrorCode.GoogleCloudPubSubInvalidPublish, "Google Cloud pub/sub module has not been created");
         }
 
         if (string.IsNullOrWhiteSpace(eventType))
         {
-            throw new InvalidArgumentException(ErrorCode.GoogleCloudFailedToPublish, nameof(eventType), "Google Cloud pub/sub event type cannot be empty");
+            throw new InvalidArgumentException(ErrorCode.GoogleCloudPubSubInvalidPublish, nameof(eventType), "Google Cloud pub/sub event type cannot be empty");
         }
 
         if (message == null || message.Length == 0)
         {
-            throw new InvalidArgumentException(ErrorCode.GoogleCloudFailedToPublish, nameof(message), "Google Cloud pub/sub message cannot be empty");
+            throw new InvalidArgumentException(ErrorCode.GoogleCloudPubSubInvalidPublish, nameof(message), "Google Cloud pub/sub message cannot be empty");
         }
 
         var publishResult = await PubSubModule.PublishAsync(eventType, message).ConfigureAwait(false);
@@ -228,12 +228,12 @@ public class GoogleCloudPubSubService : IGoogleCloudPubSubService
         }
         catch (Exception ex)
         {
-            throw new FailedOperationException(ErrorCode.GoogleCloudFailedToAppliedPubSubConfig, "Failed to verify Google Cloud pub/sub credentials", ex);
+            throw new FailedOperationException(ErrorCode.SettingsInvalidGoogleCloudPubSubCredentials, "Failed to verify Google Cloud pub/sub credentials", ex);
         }
 
         if (!result.IsSuccess)
         {
-            throw new FailedOperationException(ErrorCode.GoogleCloudFailedToAppliedPubSubConfig, "Invalid Google Cloud pub/sub credentials", result.Exception);
+            throw new FailedOperationException(ErrorCode.SettingsInvalidGoogleCloudPubSubCredentials, "Invalid Google Cloud pub/sub credentials", result.Exception);
         }
 
         Log.Debug("Successfully verified Google Cloud pub/sub config");

@@ -49,7 +49,7 @@ namespace Dratavo.Connect.ManagementServer.Services.GroupMappings
         /// Changes to properties with these semantic types trigger re-evaluation of a device's
         /// group mapping.
         /// </summary>
-        private static readonly DataPointSemanticType[] SemanticTypesToConsider = new DataPointSemanticType[] { DataPointSemanticType.Ip, DataPointSemanticType.Fqdn, DataPointSemanticType.Model, DataPointSemanticType.Manufacturer };
+        private static readonly DataPointSemanticType[] SemanticTypesToConsider = new DataPointSemanticType[] { DataPointSemanticType.IPv4, DataPointSemanticType.Fqdn, DataPointSemanticType.HardwareModel, DataPointSemanticType.Manufacturer };
         /// <summary>
         /// Current in-memory snapshot of all enabled mappings. It is replaced as a whole by
         /// LoadGroupMappingDefinitions and never changed in place. Readers copy the reference into
@@ -115,7 +115,7 @@ namespace Dratavo.Connect.ManagementServer.Services.GroupMappings
             if (groupMappingViews == null)
             {
                 Log.Error("Input list of group mapping view is null.");
-                throw new InvalidArgumentException(ErrorCode.NullGroupMapping, nameof(groupMappingViews));
+                throw new InvalidArgumentException(ErrorCode.InvalidGroupMappingView, nameof(groupMappingViews));
             }
 
             // An empty list returns before deleteAll is applied, so existing mappings are kept.
@@ -299,15 +299,15 @@ namespace Dratavo.Connect.ManagementServer.Services.GroupMappings
         /// </summary>
         private static string GetMatchTextString(GroupMappingView mapping)
         {
-            if (mapping.Property == MappingProperty.Fqdn)
+            if (mapping.Property == MappingProperty.FQDN)
             {
                 return mapping.FqdnMatch;
             }
-            else if (mapping.Property == MappingProperty.Address && !string.IsNullOrEmpty(mapping.IpAddressMask))
+            else if (mapping.Property == MappingProperty.IPAddress && !string.IsNullOrEmpty(mapping.IpAddressMask))
             {
                 return mapping.IpAddressMask;
             }
-            else if (mapping.Property == MappingProperty.Address && string.IsNullOrEmpty(mapping.IpAddressMask))
+            else if (mapping.Property == MappingProperty.IPAddress && string.IsNullOrEmpty(mapping.IpAddressMask))
             {
                 return mapping.IpAddressFrom;
             }
@@ -324,7 +324,7 @@ namespace Dratavo.Connect.ManagementServer.Services.GroupMappings
         /// <returns>The IpAddressTo string if in IP Range mode, empty otherwise.</returns>
         private static string GetMatchEndTextString(GroupMappingView mapping)
         {
-            if (mapping.Property == MappingProperty.Address && string.IsNullOrEmpty(mapping.IpAddressMask))
+            if (mapping.Property == MappingProperty.IPAddress && string.IsNullOrEmpty(mapping.IpAddressMask))
             {
                 return mapping.IpAddressTo;
             }
@@ -344,9 +344,9 @@ namespace Dratavo.Connect.ManagementServer.Services.GroupMappings
             // The export throws for any mapping kind other than these three.
             return mapping.Property switch
             {
-                MappingProperty.Fqdn => "fqdn",
-                MappingProperty.Address => string.IsNullOrEmpty(mapping.IpAddressMask) ? "iprange" : "ipmask",
-                MappingProperty.Custom => "none",
+                MappingProperty.FQDN => "fqdn",
+                MappingProperty.IPAddress => string.IsNullOrEmpty(mapping.IpAddressMask) ? "iprange" : "ipmask",
+                MappingProperty.None => "none",
                 _ => throw new ArgumentOutOfRangeException(),
             };
         }
@@ -661,7 +661,7 @@ namespace Dratavo.Connect.ManagementServer.Services.GroupMappings
                         }
                         // Only wildcard FQDN mappings reach this branch as FQDN. Exact strings
                         // were already resolved through the dictionary lookup.
-                        if (gMapping.PropertySemanticType == SemanticType.Fqdn)
+                        if (gMapping.PropertySemanticType == SemanticType.FQDN)
                         {
                             if (fqdnPropertyId.IsNullOrEmpty())
                             {
@@ -753,7 +753,7 @@ namespace Dratavo.Connect.ManagementServer.Services.GroupMappings
         private (string? propPropertyId, string? propPropertyValue) GetFqdnPropertyIdAndValue(int deviceTypeId, StateLite stateLite)
         {
             int? deviceTypeIdOrNull = deviceTypeId == allDeviceTypesFakeId ? null : deviceTypeId;
-            var fqdnPropertyDictionary = DeviceTypesService.GetDeviceTypePropertiesBySemanticType(SemanticType.Fqdn, deviceTypeIdOrNull);
+            var fqdnPropertyDictionary = DeviceTypesService.GetDeviceTypePropertiesBySemanticType(SemanticType.FQDN, deviceTypeIdOrNull);
             if (fqdnPropertyDictionary == null || !fqdnPropertyDictionary.Any() || fqdnPropertyDictionary.FirstOrDefault().Value == null || !fqdnPropertyDictionary.FirstOrDefault().Value.Any())
             {
                 return (null, null);
@@ -813,7 +813,7 @@ namespace Dratavo.Connect.ManagementServer.Services.GroupMappings
             {
                 // With no stored device types, every type that has an IP or FQDN semantic property
                 // (whichever matches the old mapping kind) is considered affected.
-                var semanticType = groupMapping.MappingProperty == MappingProperty.Address ? SemanticType.Ip : SemanticType.Fqdn;
+                var semanticType = groupMapping.MappingProperty == MappingProperty.IPAddress ? SemanticType.IPv4 : SemanticType.FQDN;
                 var fqdnPropertyDictionary = DeviceTypesService.GetDeviceTypePropertiesBySemanticType(semanticType);
                 deviceTypeIds = fqdnPropertyDictionary.Keys.Distinct().ToList();
             }
@@ -932,38 +932,38 @@ namespace Dratavo.Connect.ManagementServer.Services.GroupMappings
             if (groupMappingView == null)
             {
                 Log.Error("Input group mapping view is null.");
-                throw new InvalidArgumentException(ErrorCode.NullGroupMapping, nameof(groupMappingView));
+                throw new InvalidArgumentException(ErrorCode.InvalidGroupMappingView, nameof(groupMappingView));
             }
 
             if (String.IsNullOrWhiteSpace(groupMappingView.Name))
             {
                 Log.Error("Group mapping name is null or empty.");
-                throw new InvalidArgumentException(ErrorCode.GroupMappingNameCannotBeNullOrEmpty, nameof(groupMappingView.Name));
+                throw new InvalidArgumentException(ErrorCode.NullGroupMappingViewName, nameof(groupMappingView.Name));
             }
 
             // Any unknown property kind is coerced to Fqdn, which then requires a non-blank FQDN
             // match.
             if (groupMappingView.Property
-                is not MappingProperty.Address
-                and not MappingProperty.Fqdn
-                and not MappingProperty.Custom)
+                is not MappingProperty.IPAddress
+                and not MappingProperty.FQDN
+                and not MappingProperty.None)
             {
-                groupMappingView.Property = MappingProperty.Fqdn;
+                groupMappingView.Property = MappingProperty.FQDN;
             }
 
-            if (groupMappingView.Property == MappingProperty.Fqdn && string.IsNullOrWhiteSpace(groupMappingView.FqdnMatch))
+            if (groupMappingView.Property == MappingProperty.FQDN && string.IsNullOrWhiteSpace(groupMappingView.FqdnMatch))
             {
-                throw new InvalidArgumentException(ErrorCode.InvalidFqdnMapping, nameof(groupMappingView.FqdnMatch), "Empty FQDN match string");
+                throw new InvalidArgumentException(ErrorCode.InvalidGroupMappingFqdnOrIpAddress, nameof(groupMappingView.FqdnMatch), "Empty FQDN match string");
             }
             // An address mapping needs either both From and To, or a mask.
-            if (groupMappingView.Property == MappingProperty.Address)
+            if (groupMappingView.Property == MappingProperty.IPAddress)
             {
                 if (string.IsNullOrWhiteSpace(groupMappingView.IpAddressFrom) ||
                     string.IsNullOrWhiteSpace(groupMappingView.IpAddressTo))
                 {
                     if (string.IsNullOrWhiteSpace(groupMappingView.IpAddressMask))
                     {
-                        throw new InvalidArgumentException(ErrorCode.InvalidFqdnMapping, "IpAddress From/To/Mask", "Empty IPAddress From/To strings or empty Mask string");
+                        throw new InvalidArgumentException(ErrorCode.InvalidGroupMappingFqdnOrIpAddress, "IpAddress From/To/Mask", "Empty IPAddress From/To strings or empty Mask string");
                     }
                 }
             }
@@ -972,16 +972,16 @@ namespace Dratavo.Connect.ManagementServer.Services.GroupMappings
                 groupMappingView.GroupMappingPropertyList.Count > maxCustomPropertyCount)
             {
                 Log.Error("Max {MaxCustomPropertyCount} custom attributes can be specified", maxCustomPropertyCount);
-                throw new InvalidArgumentException(ErrorCode.TooManyCustomProperties, nameof(groupMappingView));
+                throw new InvalidArgumentException(ErrorCode.MaxCustomAttributeCountExceeded, nameof(groupMappingView));
             }
 
             if (groupMappingView.DeviceTypeIds == null)
             {
                 Log.Error("Device types list is null in group mapping {Name}.", groupMappingView.Name);
-                throw new InvalidArgumentException(ErrorCode.Unspecified, nameof(groupMappingView.DeviceTypeIds));
+                throw new InvalidArgumentException(ErrorCode.GroupMappingInvalidDeviceType, nameof(groupMappingView.DeviceTypeIds));
             }
 
-            if (groupMappingView.Property != MappingProperty.Custom)
+            if (groupMappingView.Property != MappingProperty.None)
             {
                 ValidateAddress(groupMappingView);
             }
@@ -990,14 +990,14 @@ namespace Dratavo.Connect.ManagementServer.Services.GroupMappings
             if (groupMappingView.DeviceTypeIds.IsNullOrEmpty())
             {
                 Log.Error("Device types list is null in group mapping {Name}.", groupMappingView.Name);
-                throw new InvalidArgumentException(ErrorCode.Unspecified, nameof(groupMappingView.DeviceTypeIds));
+                throw new InvalidArgumentException(ErrorCode.GroupMappingInvalidDeviceType, nameof(groupMappingView.DeviceTypeIds));
             }
 
             // Templates are limited to 1024 characters.
             if (!string.IsNullOrEmpty(groupMappingView.AutoNameTemplate) &&
                 groupMappingView.AutoNameTemplate.Length > 1024)
             {
-                throw new InvalidArgumentException(ErrorCode.NameTemplateTooLong, nameof(groupMappingView.AutoNameTemplate), $"Name template cannot be longer than {1024} characters");
+                throw new InvalidArgumentException(ErrorCode.InvalidGroupMappingAutoNameTemplate, nameof(groupMappingView.AutoNameTemplate), $"Name template cannot be longer than {1024} characters");
             }
         }
 
@@ -1034,21 +1034,21 @@ namespace Dratavo.Connect.ManagementServer.Services.GroupMappings
                 }
 
                 Log.Error("IpAddressFrom or IpAddressTo has invalid IP address format.");
-                throw new InvalidArgumentException(ErrorCode.InvalidIpAddressFormat, nameof(groupMappingView.IpAddressFrom) + " or " + nameof(groupMappingView.IpAddressTo));
+                throw new InvalidArgumentException(ErrorCode.InvalidGroupMappingIpAddressFormat, nameof(groupMappingView.IpAddressFrom) + " or " + nameof(groupMappingView.IpAddressTo));
             }
 
             Log.Error("FQDN match and IP address conditions are null or empty in group mapping {Name}.", groupMappingView.Name);
-            throw new InvalidArgumentException(ErrorCode.InvalidFqdnMapping, nameof(groupMappingView), "Empty condition");
+            throw new InvalidArgumentException(ErrorCode.InvalidGroupMappingFqdnOrIpAddress, nameof(groupMappingView), "Empty condition");
         }
 
         private ErrorCode MappingErrorCodeToReturn(IpAddressUtilities.IpRangeParsingErrorCode errorCode)
         {
             return errorCode switch
             {
-                IpAddressUtilities.IpRangeParsingErrorCode.IpAddressMaskInvalid => ErrorCode.IpAddressMaskInvalid,
-                IpAddressUtilities.IpRangeParsingErrorCode.IpAddressMaskWrongPrefix => ErrorCode.IpAddressMaskWrongPrefix,
-                IpAddressUtilities.IpRangeParsingErrorCode.IpAddressMaskMustBeIpv4 => ErrorCode.IpAddressMaskMustBeIpv4,
-                _ => ErrorCode.InvalidFqdnMapping,
+                IpAddressUtilities.IpRangeParsingErrorCode.IpAddressMaskInvalid => ErrorCode.InvalidGroupMappingIpMaskFormat,
+                IpAddressUtilities.IpRangeParsingErrorCode.IpAddressMaskWrongPrefix => ErrorCode.InvalidGroupMappingCdrFormat,
+                IpAddressUtilities.IpRangeParsingErrorCode.IpAddressMaskMustBeIpv4 => ErrorCode.InvalidGroupMappingIpAddressFormat,
+                _ => ErrorCode.InvalidGroupMappingFqdnOrIpAddress,
             };
         }
 
@@ -1074,7 +1074,7 @@ namespace Dratavo.Connect.ManagementServer.Services.GroupMappings
                 var invalidIds = groupIds.Except(result.Select(g => g.Id)).ToList();
                 var s = $"Invalid group ids for group mapping {groupMappingView.Name}: {string.Join(", ", invalidIds)}";
                 Log.Error(s);
-                throw new EntityNotFoundException(ErrorCode.DeviceGroupNotFound, nameof(groupIds), s);
+                throw new EntityNotFoundException(ErrorCode.NotFoundDeviceGroup, nameof(groupIds), s);
             }
         }
 
@@ -1088,7 +1088,7 @@ namespace Dratavo.Connect.ManagementServer.Services.GroupMappings
             if (notFoundTypeId.Any())
             {
                 var failedDeviceTypeId = notFoundTypeId.First();
-                throw new EntityNotFoundException(ErrorCode.Unspecified, "deviceTypeId", $"Invalid device type id '{failedDeviceTypeId}'");
+                throw new EntityNotFoundException(ErrorCode.GroupMappingInvalidDeviceType, "deviceTypeId", $"Invalid device type id '{failedDeviceTypeId}'");
             }
 
             foreach (var deviceType in deviceTypes)
@@ -1097,22 +1097,22 @@ namespace Dratavo.Connect.ManagementServer.Services.GroupMappings
                 // and manufacturer when those are set. Every listed custom property must also be
                 // valid for that type.
                 var semanticTypes = new List<SemanticType>();
-                if (groupMappingView.Property != MappingProperty.Custom)
+                if (groupMappingView.Property != MappingProperty.None)
                 {
-                    semanticTypes.Add((groupMappingView.Property == MappingProperty.Address ? SemanticType.Ip : SemanticType.Fqdn));
+                    semanticTypes.Add((groupMappingView.Property == MappingProperty.IPAddress ? SemanticType.IPv4 : SemanticType.FQDN));
                 }
                 if (!string.IsNullOrEmpty(groupMappingView.Model))
                 {
-                    semanticTypes.Add(SemanticType.Model);
+                    semanticTypes.Add(SemanticType.modelId);
                 }
                 if (!string.IsNullOrEmpty(groupMappingView.Manufacturer))
                 {
-                    semanticTypes.Add(SemanticType.Manufacturer);
+                    semanticTypes.Add(SemanticType.manufacturer);
                 }
 
                 if (!DeviceTypesService.HasSemanticProperties(semanticTypes, deviceType.Id))
                 {
-                    throw new InvalidArgumentException(ErrorCode.DeviceTypePropertyNotFound, nameof(deviceType), "Device type '" + deviceType.Name + "' does not have propertiess of semantic type " + string.Join(",", semanticTypes));
+                    throw new InvalidArgumentException(ErrorCode.GroupMappingInvalidDeviceType, nameof(deviceType), "Device type '" + deviceType.Name + "' does not have propertiess of semantic type " + string.Join(",", semanticTypes));
                 }
 
                 if (!groupMappingView.GroupMappingPropertyList.IsNullOrEmpty())
@@ -1122,7 +1122,7 @@ namespace Dratavo.Connect.ManagementServer.Services.GroupMappings
                         if (!DeviceTypesInMemoryService.TryGetPropertyByDeviceTypeIdAndPropertyId(deviceType.Id, propertyValue.StoredPropertyIdString, out _, true))
                         {
                             Log.Error("Invalid property {StoredPropertyIdString} specified for device type {DeviceTypeName} in group mapping", propertyValue.StoredPropertyIdString, deviceType.Name);
-                            throw new InvalidArgumentException(ErrorCode.InvalidPropertyRequested, nameof(deviceType), $"Device type '{deviceType.Name}' does not have property {propertyValue.StoredPropertyIdString} or the property type is not an allowed type in group mapping");
+                            throw new InvalidArgumentException(ErrorCode.GroupMappingInvalidProperty, nameof(deviceType), $"Device type '{deviceType.Name}' does not have property {propertyValue.StoredPropertyIdString} or the property type is not an allowed type in group mapping");
                         }
                     }
                 }
@@ -1271,15 +1271,15 @@ namespace Dratavo.Connect.ManagementServer.Services.GroupMappings
                         groupMappingToAdd.FqdnString = gm.FqdnMatch;
                     }
 
-                    if (gm.MappingProperty != MappingProperty.Custom)
+                    if (gm.MappingProperty != MappingProperty.None)
                     {
-                        groupMappingToAdd.PropertySemanticType = gm.MappingProperty == MappingProperty.Address ? SemanticType.Ip : SemanticType.Fqdn;
+                        groupMappingToAdd.PropertySemanticType = gm.MappingProperty == MappingProperty.IPAddress ? SemanticType.IPv4 : SemanticType.FQDN;
                     }
 
                     //add the defining properties/values to propertyMatch
                     if (deviceTypeId != allDeviceTypesFakeId)
                     {
-                        if (groupMappingToAdd.PropertySemanticType == SemanticType.Fqdn)
+                        if (groupMappingToAdd.PropertySemanticType == SemanticType.FQDN)
                         {
                             var fqdnPropertyDefinition = DeviceTypesService.GetDeviceTypePropertiesBySemanticType(groupMappingToAdd.PropertySemanticType, deviceTypeId);
                             if (fqdnPropertyDefinition == null)
@@ -1295,7 +1295,7 @@ namespace Dratavo.Connect.ManagementServer.Services.GroupMappings
 
                         if (!string.IsNullOrWhiteSpace(gm.Manufacturer))
                         {
-                            var manufacturerPropertyDefinition = DeviceTypesService.GetDeviceTypePropertiesBySemanticType(SemanticType.Manufacturer, deviceTypeId);
+                            var manufacturerPropertyDefinition = DeviceTypesService.GetDeviceTypePropertiesBySemanticType(SemanticType.manufacturer, deviceTypeId);
                             if (manufacturerPropertyDefinition == null)
                             {
                                 Log.Error("Skipping group mapping {GroupMappingName}: cannot find semantic-type property for the Device type '{DeviceTypeId}'", gm.Name, deviceTypeId);
@@ -1307,7 +1307,7 @@ namespace Dratavo.Connect.ManagementServer.Services.GroupMappings
 
                         if (!string.IsNullOrWhiteSpace(gm.Model))
                         {
-                            var modelPropertyDefinition = DeviceTypesService.GetDeviceTypePropertiesBySemanticType(SemanticType.Model, deviceTypeId);
+                            var modelPropertyDefinition = DeviceTypesService.GetDeviceTypePropertiesBySemanticType(SemanticType.modelId, deviceTypeId);
                             if (modelPropertyDefinition == null)
                             {
                                 Log.Error("Skipping group mapping {GroupMappingName}: cannot find semantic-type property for the Device type '{DeviceTypeId}'", gm.Name, deviceTypeId);
@@ -1374,7 +1374,7 @@ namespace Dratavo.Connect.ManagementServer.Services.GroupMappings
                 foreach (var gm in gmim.Value)
                 {
                     //process IPV4 matches
-                    if (gm.PropertySemanticType == SemanticType.Ip)
+                    if (gm.PropertySemanticType == SemanticType.IPv4)
                     {
                         uint? resultLower = 0;
                         uint? resultUpper = 0;
@@ -1404,7 +1404,7 @@ namespace Dratavo.Connect.ManagementServer.Services.GroupMappings
                         }
                     }
                     //process fqdn strings with no wildcards for better in-memory performance
-                    else if (gm.PropertySemanticType == SemanticType.Fqdn && gm.FqdnRegex != null && !gm.FqdnString.IsNullOrEmpty())
+                    else if (gm.PropertySemanticType == SemanticType.FQDN && gm.FqdnRegex != null && !gm.FqdnString.IsNullOrEmpty())
                     {
                         if (fqdnStringToIndex.ContainsKey(gm.FqdnString!))
                         {
@@ -1617,7 +1617,7 @@ namespace Dratavo.Connect.ManagementServer.Services.GroupMappings
             if (nameSubstring == null)
             {
                 Log.Error("Input group mapping name is null.");
-                throw new InvalidArgumentException(ErrorCode.InvalidGroupMappingName, nameof(nameSubstring));
+                throw new InvalidArgumentException(ErrorCode.NullGroupMappingName, nameof(nameSubstring));
             }
             return GroupMappingsDatabaseService.GetGroupMappingHighestIndex(context, nameSubstring);
         }

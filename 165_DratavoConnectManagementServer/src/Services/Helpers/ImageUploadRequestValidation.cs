@@ -32,7 +32,7 @@ public class ImageUploadRequestValidation: IImageUploadRequestValidation
         // Names are required and limited to 150 characters; whitespace-only names are rejected.
         if (string.IsNullOrWhiteSpace(imageName) || imageName.Length > 150)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidImageName, nameof(imageName));
+            throw new InvalidArgumentException(ErrorCode.DeviceTypeInvalidImageName, nameof(imageName));
         }
     }
 
@@ -45,7 +45,7 @@ public class ImageUploadRequestValidation: IImageUploadRequestValidation
         if (requestContent is null || !requestContent.HasFormContentType)
         {
             Log.Error("Received invalid upload request");
-            throw new InvalidArgumentException(ErrorCode.InvalidUploadFile, "Uploaded Image", "Request does not contain multipart/form-data");
+            throw new InvalidArgumentException(ErrorCode.DeviceTypeInvalidUploadedImage, "Uploaded Image", "Request does not contain multipart/form-data");
         }
 
         var inputFiles = requestContent.Form.Files;
@@ -53,14 +53,14 @@ public class ImageUploadRequestValidation: IImageUploadRequestValidation
         if (inputFiles.Count != 1)
         {
             Log.Error("Exactly one form file expected. Got {FileCount} files", inputFiles.Count);
-            throw new InvalidArgumentException(ErrorCode.InvalidUploadFile, "Uploaded Image", "Request must contain exactly one form file");
+            throw new InvalidArgumentException(ErrorCode.DeviceTypeInvalidUploadedImage, "Uploaded Image", "Request must contain exactly one form file");
         }
 
         var inputFile = inputFiles[0];
         if (!IsValidImageContentType(inputFile.ContentType))
         {
             Log.Error("Invalid content type for image: {ReceivedContentType}", inputFile.ContentType);
-            throw new InvalidArgumentException(ErrorCode.InvalidUploadFile, "Content type", "Invalid content type for image");
+            throw new InvalidArgumentException(ErrorCode.DeviceTypeInvalidUploadedImage, "Content type", "Invalid content type for image");
         }
     }
 
@@ -78,7 +78,7 @@ public class ImageUploadRequestValidation: IImageUploadRequestValidation
         if (requestContent!.Headers.ContentLength > maxImageSize)
         {
             Log.Error("Received image size  {HeadersContentLength} exceeds maximum size {I}",  requestContent.Headers.ContentLength, maxImageSize);
-            throw new InvalidArgumentException(ErrorCode.InvalidUploadFile, "Uploaded Image", "Image size exceeds maximum size");
+            throw new InvalidArgumentException(ErrorCode.DeviceTypeInvalidUploadedImage, "Uploaded Image", "Image size exceeds maximum size");
         }
     }
     

@@ -96,7 +96,7 @@ public class InstallerService(IInstallerDbContextFactory installerDbContextFacto
 
             var latestInstallerFile = InstallerDatabaseService.GetLatestInstallerFile(context, runtimeIdentifier.Value);
             var fileName = string.Format(InstallerPackageFileName, runtimeIdentifier);
-            var uploadedFileStoreFile = await FileStoreClient.UploadByteContentAsync(CancellationToken.None, latestInstallerFile.File, fileName, FileStoreFilePurpose.TemporaryStorage);
+            var uploadedFileStoreFile = await FileStoreClient.UploadByteContentAsync(CancellationToken.None, latestInstallerFile.File, fileName, FileStoreFilePurpose.InstallerPackage);
 
             if (uploadedFileStoreFile is null)
             {

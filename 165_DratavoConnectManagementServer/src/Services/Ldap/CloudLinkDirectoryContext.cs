@@ -191,11 +191,11 @@ namespace Dratavo.Connect.ManagementServer.Services.Ldap
             switch (ex)
             {
                 case InvalidOperationException:
-                    return new UnavailableServiceException(WebEntities.ErrorCode.CloudLinkAgentIsUnavailable, $"Cloud Link Agent {cloudLinkAgentName} is unavailable");
+                    return new UnavailableServiceException(WebEntities.ErrorCode.UnAvailableServiceCloudLinkAgent, $"Cloud Link Agent {cloudLinkAgentName} is unavailable");
                 case RpcException { StatusCode: StatusCode.Unavailable }:
-                    return new UnavailableServiceException(WebEntities.ErrorCode.CloudLinkBrokerIsUnreachable, "Cloud Link Broker is unreachable");
+                    return new UnavailableServiceException(WebEntities.ErrorCode.UnAvailableServiceCloudLinkBroker, "Cloud Link Broker is unreachable");
                 case RpcException { StatusCode: StatusCode.Unauthenticated }:
-                    return new FailedServiceCallException(WebEntities.ErrorCode.CLATokenSignatureMismatch, "Cloud Link Broker Token Signature certificate mismatch");
+                    return new FailedServiceCallException(WebEntities.ErrorCode.CloudLinkBrokerTokenCertMismatch, "Cloud Link Broker Token Signature certificate mismatch");
                 default:
                     return ex;
             }

@@ -43,7 +43,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Ldap
             // ID.
             if (string.IsNullOrEmpty(ldapConnection.CloudLinkAgent.ClaId))
             {
-                throw new InvalidStateException(WebEntities.ErrorCode.CloudLinkAgentIsNotYetConfigured, $"CLA {ldapConnection.CloudLinkAgent.Name} is not yet configured");
+                throw new InvalidStateException(WebEntities.ErrorCode.CloudLinkAgentIsNotConfigured, $"CLA {ldapConnection.CloudLinkAgent.Name} is not yet configured");
             }
 
             return new CloudLinkDirectoryContext(CloudLinkConnectionFactory, ldapConnection,

@@ -172,12 +172,12 @@ public class LdapConfigurationManager : ILdapConfigurationManager
         // Validate doesn't have any user or group associated with the given connection
         if ((await securityService.GetAllUsers(context, true, null, null, null, "Id", null, id, IDPSource.Ldap.ToString())).Any())
         {
-            throw new InvalidArgumentException(WebEntities.ErrorCode.LdapConnectionHasUsersAssociated, "Remove all users related to the LDAP connection");
+            throw new InvalidArgumentException(WebEntities.ErrorCode.LdapConnectionFailedToDeleteUserExists, "Remove all users related to the LDAP connection");
         }
 
         if ((await securityService.GetGroupsAsync(context, null, null, "Id", false, 0, 1, id, IDPSource.Ldap.ToString())).TotalCount > 0)
         {
-            throw new InvalidArgumentException(WebEntities.ErrorCode.LdapConnectionHasGroupsAssociated, "Remove all groups related to the LDAP connection");
+            throw new InvalidArgumentException(WebEntities.ErrorCode.LdapConnectionFailedToDeleteGroupExists, "Remove all groups related to the LDAP connection");
         }
 
         context.Remove(existingEntity);
@@ -235,9 +235,9 @@ public class LdapConfigurationManager : ILdapConfigurationManager
                         rootCertificate.Thumbprint,
                         Common.ComponentType.Broker,
                         rootCertificate.NotAfter,
-                        Common.Certificate.CertificateType.Root,
-                        Common.Certificate.Protocol.Https,
-                        Common.ComponentType.Directory,
+                        Common.Certificate.CertificateType.root,
+                        Common.Certificate.Protocol.Http,
+                        Common.ComponentType.Ldap,
                         connection.Port,
                         false);
                 }
@@ -264,18 +264,18 @@ public class LdapConfigurationManager : ILdapConfigurationManager
             }
             else if (e is UnavailableServiceException unavailableException)
             {
-                if (unavailableException.ErrorCode == WebEntities.ErrorCode.NoLcCertificateInstalled)
+                if (unavailableException.ErrorCode == WebEntities.ErrorCode.UnAvailableServiceCloudLinkAgent)
                 {
                     healthState.CloudLinkAgentUnavailable = true;
                 }
-                else if (unavailableException.ErrorCode == WebEntities.ErrorCode.NoBrokerCertificateInstalled)
+                else if (unavailableException.ErrorCode == WebEntities.ErrorCode.UnAvailableServiceCloudLinkBroker)
                 {
                     healthState.CloudLinkBrokerUnavailable = true;
                 }
             }
             else if (e is FailedServiceCallException failedException)
             {
-                if (failedException.ErrorCode == WebEntities.ErrorCode.NotConnectedToBroker)
+                if (failedException.ErrorCode == WebEntities.ErrorCode.UnAvailableServiceCloudLinkBroker)
                 {
                     healthState.CloudLinkBrokerUnavailable = true;
                 }
@@ -295,22 +295,22 @@ public class LdapConfigurationManager : ILdapConfigurationManager
 
         if (result.InvalidCredentials)
         {
-            throw new InvalidArgumentException(WebEntities.ErrorCode.ActiveDirectoryInvalidCredentialsForUser, "Invalid credentials");
+            throw new InvalidArgumentException(WebEntities.ErrorCode.LdapConnectionInvalidCredentials, "Invalid credentials");
         }
 
         if (!result.Accessible)
         {
             if (result.CloudLinkAgentUnavailable)
             {
-                throw new InvalidArgumentException(WebEntities.ErrorCode.NoLcCertificateInstalled, result.Error);
+                throw new InvalidArgumentException(WebEntities.ErrorCode.UnAvailableServiceCloudLinkAgent, result.Error);
             }
 
             if (result.CloudLinkBrokerUnavailable)
             {
-                throw new InvalidArgumentException(WebEntities.ErrorCode.NoBrokerCertificateInstalled, result.Error);
+                throw new InvalidArgumentException(WebEntities.ErrorCode.UnAvailableServiceCloudLinkBroker, result.Error);
             }
 
-            throw new InvalidArgumentException(WebEntities.ErrorCode.CloudLinkGatewayFailedToConnect, "Failed to connect: " + result.Error);
+            throw new InvalidArgumentException(WebEntities.ErrorCode.LdapConnectionFailedToConnect, "Failed to connect: " + result.Error);
         }
     }
 

@@ -106,7 +106,7 @@ public static class LdapConnectionUtilities
 
                 // If it's a simple domain format username@domain, then it's a domain, otherwise it's a UPN. (username@domain.names )
                 userAccount.AccountType = userAccount.DomainName.Contains(".")
-                    ? EUserAccountType.UserPrincipalName
+                    ? EUserAccountType.Upn
                     : EUserAccountType.Domain;
             }
         }

@@ -35,40 +35,40 @@ public static class LdapConnectionValidation
 		// Only Active Directory, or a value that passes the IsOfTypeOrTest check, is accepted as a
 		// provider type.
 		if (!connection.ProviderType.IsOfTypeOrTest(DirectoriesProviderType.ActiveDirectory))
-			throw new InvalidArgumentException(ErrorCode.SemanticInvalidDirectoryProviderType, $"Provider type not specified or not supported");
+			throw new InvalidArgumentException(ErrorCode.LdapConnectionNonSupportedProvider, $"Provider type not specified or not supported");
 		if (connection.CloudLinkAgentId is { })
 		{
 			// The agent must exist and already carry a ClaId. Otherwise a connection could point
 			// at an agent that cannot relay requests.
 			var cloudLinkAgent = await context.CloudLinkAgents.FirstOrDefaultAsync(x => x.Id == connection.CloudLinkAgentId.Value);
 			if (cloudLinkAgent == null)
-				throw new InvalidArgumentException(ErrorCode.NotFound, nameof(connection.CloudLinkAgentId));
+				throw new InvalidArgumentException(ErrorCode.NotFoundCloudLinkAgent, nameof(connection.CloudLinkAgentId));
 			if (string.IsNullOrEmpty(cloudLinkAgent.ClaId))
-				throw new InvalidStateException(ErrorCode.SemanticCloudLinkAgentNotLinked, $"CLA {cloudLinkAgent.Name} is not yet configured");
+				throw new InvalidStateException(ErrorCode.CloudLinkAgentIsNotConfigured, $"CLA {cloudLinkAgent.Name} is not yet configured");
 			// An attached navigation object is kept, and the loaded agent is set only when none is
 			// present.
 			connection.CloudLinkAgent ??= cloudLinkAgent;
 		}
 		if (string.IsNullOrEmpty(connection.Server))
-			throw new InvalidArgumentException(ErrorCode.SemanticInvalidLdapServerName, $"Server address is required and can't be empty");
+			throw new InvalidArgumentException(ErrorCode.LdapConnectionEmptyServerAddress, $"Server address is required and can't be empty");
 		if (string.IsNullOrEmpty(connection.RootContainer))
-			throw new InvalidArgumentException(ErrorCode.SemanticInvalidBaseDn, $"Root Container (Base DN) is required and can't be empty");
+			throw new InvalidArgumentException(ErrorCode.LdapConnectionEmptyRootContainer, $"Root Container (Base DN) is required and can't be empty");
 		// Valid TCP ports run from 1 to 65535. Zero and negative numbers are rejected.
 		if (connection.Port <= 0 || connection.Port > 65535)
-			throw new InvalidArgumentException(ErrorCode.SemanticInvalidLdapServerPort,$"The port number must be a positive number between 1 and 65535");
+			throw new InvalidArgumentException(ErrorCode.LdapConnectionPortOutOfRange,$"The port number must be a positive number between 1 and 65535");
 		// Conflict validations
 		var conflicting = await context.LdapConnectionConfigurations.FirstOrDefaultAsync(x => x.Id != connection.Id && x.Server == connection.Server);
 		// Only the Server value is compared, not the port, so the same host on another port still
 		// conflicts. Excluding the connection's own Id lets an update keep its server.
 		if (conflicting != null)
-			throw new InvalidArgumentException(ErrorCode.SemanticLdapServerAlreadyUsed,$"Specified server and port are already used by different connection {conflicting.Name ?? "?"}");
+			throw new InvalidArgumentException(ErrorCode.LdapConnectionServerAlreadyUsed,$"Specified server and port are already used by different connection {conflicting.Name ?? "?"}");
 	}
 
 	public static void ValidateCredentials(LdapConnectionConfiguration updated)
 	{
 		// Anonymous binds need no user name. Every other authentication type needs one.
 		if (string.IsNullOrEmpty(updated.UserName) && updated.DirectoriesAuthenticationType != DirectoriesAuthenticationType.Anonymous)
-			throw new InvalidArgumentException(ErrorCode.SemanticMissingLdapUserName, "User name is required for non-anonymous authentication type");
+			throw new InvalidArgumentException(ErrorCode.LdapConnectionEmptyCredentials, "User name is required for non-anonymous authentication type");
 	}
 
 	public static void ValidateCertificate(LdapUpdateDirectoryView connection)
@@ -76,7 +76,7 @@ public static class LdapConnectionValidation
 		// The root certificate is only checked for SSL. An empty value passes, because
 		// IsCertificateValid returns true for it.
 		if (connection.DirectoriesEncryptionType == DirectoriesEncryptionType.Ssl && !IsCertificateValid( connection.RootCertificateBase64))
-			throw new InvalidArgumentException(ErrorCode.SemanticCorruptedLdapConnectionRootCertificate, "Can't create a certificate object from the data provided");
+			throw new InvalidArgumentException(ErrorCode.LdapConnectionInvalidRootCertificate, "Can't create a certificate object from the data provided");
 	}
 
 	/// <summary>
@@ -86,7 +86,7 @@ public static class LdapConnectionValidation
 	public static void ValidateSchema(LdapSchemaView schema)
 	{
 		if (schema is null)
-			throw new InvalidArgumentException(ErrorCode.SemanticMissingLdapConnectionSchema, "LDAP Connection Schema is required, but was null or empty");
+			throw new InvalidArgumentException(ErrorCode.LdapConnectionRequiredPropertyNotSpecified, "LDAP Connection Schema is required, but was null or empty");
 		ValidateKeys(schema.GeneralAttributes, LdapDefaultSchemas.ActiveDirectory.GeneralAttributes, nameof(schema.GeneralAttributes));
 		ValidateKeys(schema.GroupAttributes, LdapDefaultSchemas.ActiveDirectory.GroupAttributes, nameof(schema.GroupAttributes));
 		ValidateKeys(schema.UserAttributes, LdapDefaultSchemas.ActiveDirectory.UserAttributes, nameof(schema.UserAttributes));
@@ -99,7 +99,7 @@ public static class LdapConnectionValidation
 		// All too-long keys across the three sections are reported together in one error.
 		if (exceededValues.Any())
 		{
-			throw new InvalidArgumentException(ErrorCode.SemanticLdapConnectionAttributeValueTooLong,
+			throw new InvalidArgumentException(ErrorCode.LdapConnectionSchemaInvalidAttributeValueExceedsMaxLength,
 				$"Invalid LDAP connection schema. Max length of {1000} exceeded by the following attributes: {exceededValues.ToCommaSeparated()}");
 		}
 	}
@@ -111,7 +111,7 @@ public static class LdapConnectionValidation
 		// Comparison is by set, so order does not matter. A missing or extra key fails the check.
 		if (!actualKeys.ToHashSet().SetEquals(expectedKeys))
 		{
-			throw new InvalidArgumentException(ErrorCode.SemanticInvalidLdapConnectionSchema, "Invalid LDAP connection schema. Invalid list of " + name);
+			throw new InvalidArgumentException(ErrorCode.LdapConnectionSchemaInvalidUnexpectedAttributeKey, "Invalid LDAP connection schema. Invalid list of " + name);
 		}
 	}
 
@@ -121,13 +121,13 @@ public static class LdapConnectionValidation
 		if (value == null)
 			return;
 		if (value.Length > maxLength)
-			throw new InvalidArgumentException(ErrorCode.SemanticLdapConnectionPropertyTooLong, $"LDAP connection property {name} exceeds max length of {maxLength}");
+			throw new InvalidArgumentException(ErrorCode.LdapConnectionPropertyExceedsMaxLength, $"LDAP connection property {name} exceeds max length of {maxLength}");
 	}
 
 	private static void Validate(string name, string value)
 	{
 		if (value == null || value.Length == 0)
-			throw new InvalidArgumentException(ErrorCode.SemanticMissingLdapConnectionSchema, $"LDAP connection property {name} is required, but was null or empty");
+			throw new InvalidArgumentException(ErrorCode.LdapConnectionRequiredPropertyNotSpecified, $"LDAP connection property {name} is required, but was null or empty");
 	}
 
 	private static bool IsCertificateValid( string certificateBase64String)

@@ -127,7 +127,7 @@ public class LdapService : ILdapService
         try
         {
             // Local accounts and directory users with no connection are left alone.
-            if (user.Source != IDPSource.Directory.ToString() ||
+            if (user.Source != IDPSource.Ldap.ToString() ||
                 user.LdapConnectionConfigurationId == null)
                 return;
 
@@ -136,7 +136,7 @@ public class LdapService : ILdapService
             // sync.
             if (!connection.IsActive)
             {
-                var exception = new UnauthorizedException(ErrorCode.LdapConnectionStatusNotActive, "LDAP connection no longer active");
+                var exception = new UnauthorizedException(ErrorCode.LdapConnectionNoLongerActive, "LDAP connection no longer active");
                 Log.Error("LDAP connection no longer active");
                 throw exception;
             }
@@ -148,7 +148,7 @@ public class LdapService : ILdapService
                 // The local user is disabled before the exception, so the account stays off even
                 // though the caller sees a failure.
                 await securityService.DisableUsers(dbContext, [user.Id]);
-                var exception = new UnauthorizedException(ErrorCode.LdapUserNoLongerPresent, "User no longer available in LDAP");
+                var exception = new UnauthorizedException(ErrorCode.LdapUserNotFoundInLdap, "User no longer available in LDAP");
                 Log.Error("User no longer available in LDAP");
                 throw exception;
             }
@@ -237,7 +237,7 @@ public class LdapService : ILdapService
             }
 
             // Imported users are excluded so that search offers only users who can still be added.
-            var importedUsers = await securityService.GetExternalUsersAsync(dbContext, true, IDPSource.Directory, connection.Id);
+            var importedUsers = await securityService.GetExternalUsersAsync(dbContext, true, IDPSource.Ldap, connection.Id);
             var importedUserSids = importedUsers.Select(x => x.ExternalId).ToHashSet();
 
             // Sorted before the limit, so the 1000 returned are the first by user name, not an
@@ -264,7 +264,7 @@ public class LdapService : ILdapService
                 groupCache.SetItem(connection.Id, ldapGroup.Sid, ldapGroup);
             }
 
-            var importedGroups = await securityService.GetExternalGroupAsync(dbContext, IDPSource.Directory, connection.Id);
+            var importedGroups = await securityService.GetExternalGroupAsync(dbContext, IDPSource.Ldap, connection.Id);
             var importedGroupSids = importedGroups.Select(x => x.ExternalId).ToHashSet();
 
             // Sorted by display name before the same 1000 limit.
@@ -324,7 +324,7 @@ public class LdapService : ILdapService
     /// </summary>
     public async Task<SecurityUser> ImportUsersAsync(ApplicationDbContext dbContext, UserPrincipal ldapUser, int[] roleIds, LdapConnectionConfiguration connection, IDirectoryServiceContext context)
     {
-        var user = new SecurityUser { LdapConnectionConfigurationId = connection.Id, Source = IDPSource.Directory.ToString()};
+        var user = new SecurityUser { LdapConnectionConfigurationId = connection.Id, Source = IDPSource.Ldap.ToString()};
         LdapMapper.MapToSecurityUser(ldapUser, user);
 
         var importedUser = await securityService.UpsertExternalUserAsync(dbContext, user, roleIds);
@@ -361,7 +361,7 @@ public class LdapService : ILdapService
 
                     var group = new SecurityGroup
                     {
-                        Source = IDPSource.Directory.ToString(),
+                        Source = IDPSource.Ldap.ToString(),
                         Name = ldapGroup.DisplayName,
                         ExternalId = ldapGroup.Sid,
                         LdapConnectionConfigurationId = connection.Id,

@@ -123,7 +123,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Licensing
             {
                 Log.Error("Trying to register an expired license");
 
-                throw new InvalidArgumentException(ErrorCode.InvalidLicenceDataExpired, nameof(registrationCode));
+                throw new InvalidArgumentException(ErrorCode.LicenseExpired, nameof(registrationCode));
             }
 
             // ProductId is compared with the constant 14. A license issued for any other product
@@ -132,7 +132,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Licensing
             {
                 Log.Error("License being registered is for different product ({LicenseInformationProductId})", registeredLicenseInformation.ProductId);
 
-                throw new InvalidArgumentException(ErrorCode.InvalidLicenseProduct, nameof(LicenseInformation.ProductId));
+                throw new InvalidArgumentException(ErrorCode.InvalidLicense, nameof(LicenseInformation.ProductId));
             }
 
             var license = LicenseDatabaseService.GetLicenseByRegistrationCode(applicationDbContext, registrationCode);
@@ -222,13 +222,13 @@ namespace Dratavo.Connect.ManagementServer.Services.Licensing
             if (CalculateIsExpired(license))
             {
                 Log.Warning("Trying to enable a license that is expired");
-                throw new InvalidLicenseException(ErrorCode.InvalidLicenceDataExpired, licenseId.ToString(), "License expired");
+                throw new InvalidLicenseException(ErrorCode.LicenseExpired, licenseId.ToString(), "License expired");
             }
 
             if (license.Status is LicenseStatus.Blocked)
             {
                 Log.Warning("Trying to enable a license that is blocked");
-                throw new InvalidLicenseException(ErrorCode.LicenceDataBlocked, licenseId.ToString(), "License blocked");
+                throw new InvalidLicenseException(ErrorCode.LicenseBlocked, licenseId.ToString(), "License blocked");
             }
 
             // The license is enabled only after both checks pass. A failed check leaves the
@@ -282,7 +282,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Licensing
 
             if (license is null)
             {
-                throw new EntityNotFoundException(ErrorCode.LicenceDataCouldNotBeFound);
+                throw new EntityNotFoundException(ErrorCode.NoEnabledLicense);
             }
 
             var approvedDeviceCount = CacheManager.GetCacheManagerDevice().GetApprovedAndNotDeletedDevicesCount();
@@ -381,7 +381,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Licensing
             // InvalidLicenseException is not caught in SyncLicenseByIdAsync.
             if (licenseInformation is null)
             {
-                throw new InvalidLicenseException(ErrorCode.LicenceDataCouldNotBeFound, license.Id.ToString(), "License does not exist");
+                throw new InvalidLicenseException(ErrorCode.NoEnabledLicense, license.Id.ToString(), "License does not exist");
             }
 
             SyncLicenseInformation(databaseContext, license, licenseInformation);
@@ -434,14 +434,14 @@ namespace Dratavo.Connect.ManagementServer.Services.Licensing
                 {
                     Log.Error("License file with invalid signature uploaded");
 
-                    throw new InvalidLicenseException(ErrorCode.InvalidLicences);
+                    throw new InvalidLicenseException(ErrorCode.InvalidLicenseFile);
                 }
 
                 if (licenseInformation.ProductId != DratavoConnectProductVersion)
                 {
                     Log.Error("License file uploaded is for different product ({LicenseInformationProductId})", licenseInformation.ProductId);
 
-                    throw new InvalidLicenseException(ErrorCode.InvalidLicences);
+                    throw new InvalidLicenseException(ErrorCode.InvalidLicenseFile);
                 }
 
                 var productInfo = LicenseDatabaseService.GetProductInformation(databaseContext);
@@ -452,7 +452,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Licensing
                 {
                     Log.Error("License file uploaded does not match local installation id: {LicenseInformationInstallationId}", licenseInformation.InstallationId);
 
-                    throw new InvalidLicenseException(ErrorCode.LicenseWebID);
+                    throw new InvalidLicenseException(ErrorCode.InvalidLicenseFile);
                 }
 
                 // This check runs after the product and installation checks, so those errors are
@@ -461,7 +461,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Licensing
                 {
                     Log.Error("License which you provided is expired");
 
-                    throw new InvalidLicenseException(ErrorCode.InvalidLicenceDataExpired);
+                    throw new InvalidLicenseException(ErrorCode.LicenseExpired);
                 }
 
                 // Unlike RegisterLicenseAsync, no lookup for an existing registration code is
@@ -495,19 +495,19 @@ namespace Dratavo.Connect.ManagementServer.Services.Licensing
             {
                 Log.Error(e, "Failed to parse license file");
 
-                throw new InvalidArgumentException(ErrorCode.InvalidLicences, "licenseData");
+                throw new InvalidArgumentException(ErrorCode.InvalidLicenseFile, "licenseData");
             }
             catch (FormatException f)
             {
                 Log.Error(f, "Content is not in base64 format");
 
-                throw new InvalidArgumentException(ErrorCode.InvalidLicences, "content");
+                throw new InvalidArgumentException(ErrorCode.InvalidLicenseFile, "content");
             }
             catch (ArgumentException a)
             {
                 Log.Error(a, "Argument exception occured when adding license");
 
-                throw new InvalidArgumentException(ErrorCode.InvalidLicences, "fileView", a.Message);
+                throw new InvalidArgumentException(ErrorCode.InvalidLicenseFile, "fileView", a.Message);
             }
         }
 
@@ -534,7 +534,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Licensing
 
             if (license is null)
             {
-                throw new InvalidLicenseException(ErrorCode.LicenceDataCouldNotBeFound, "license", "No enabled license found");
+                throw new InvalidLicenseException(ErrorCode.NoEnabledLicense, "license", "No enabled license found");
             }
 
             // Every license type other than Subscription, including Standard, is given the trial
@@ -578,7 +578,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Licensing
             {
                 Log.Error("Could not read license file. {EMessage}", exception.Message);
 
-                throw new EntityNotFoundException(ErrorCode.FileCannotBeProcessed, "Could not get end user license agreement file.");
+                throw new EntityNotFoundException(ErrorCode.LicenseNoEndUserAgreementFileFound, "Could not get end user license agreement file.");
             }
         }
 
@@ -622,7 +622,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Licensing
 
             if (license is null)
             {
-                throw new InvalidLicenseException(ErrorCode.LicenceDataCouldNotBeFound);
+                throw new InvalidLicenseException(ErrorCode.NoEnabledLicense);
             }
 
             // The enabled license's registration code and the installation id identify this server
@@ -647,7 +647,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Licensing
 
                 Log.Error(exception, message);
 
-                throw new FailedServiceCallException(ErrorCode.DratavoBingMapCommunicationFailure, message, exception);
+                throw new FailedServiceCallException(ErrorCode.FailedToGetBingMapsApiKey, message, exception);
             }
         }
 
@@ -694,7 +694,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Licensing
                 return LicenseType.Trial;
             }
 
-            return LicenseType.Standard;
+            return LicenseType.None;
         }
 
         /// <summary>
@@ -736,17 +736,17 @@ namespace Dratavo.Connect.ManagementServer.Services.Licensing
                     throw new LicenseExpiredException();
                 }
 
-                throw new FailedServiceCallException(ErrorCode.ActivationCommunicationFailed, "Could not retrieve license data from activation service");
+                throw new FailedServiceCallException(ErrorCode.ActivationServiceCallFailed, "Could not retrieve license data from activation service");
             }
             catch (SerializationException e)
             {
                 Log.Error(e, "Deserialization failed for activation service response");
 
-                throw new FailedServiceCallException(ErrorCode.InvalidResponseFromActivationService, "Could not retrieve license data from activation service");
+                throw new FailedServiceCallException(ErrorCode.ActivationServiceCallFailed, "Could not retrieve license data from activation service");
             }
             catch (Exception)
             {
-                throw new FailedServiceCallException(ErrorCode.InvalidResponseFromActivationService, "Could not retrieve license data from activation service");
+                throw new FailedServiceCallException(ErrorCode.ActivationServiceCallFailed, "Could not retrieve license data from activation service");
             }
         }
 
@@ -813,17 +813,17 @@ namespace Dratavo.Connect.ManagementServer.Services.Licensing
 
                 // During registration, blocked and expired faults are not told apart. Every
                 // service fault becomes ActivationCommunicationFailed.
-                throw new FailedServiceCallException(ErrorCode.ActivationCommunicationFailed, "Could not register license with activation service");
+                throw new FailedServiceCallException(ErrorCode.ActivationServiceCallFailed, "Could not register license with activation service");
             }
             catch (SerializationException e)
             {
                 Log.Error(e, "Deserialization failed for activation service response");
 
-                throw new FailedServiceCallException(ErrorCode.InvalidResponseFromActivationService, "Could not register license with activation service");
+                throw new FailedServiceCallException(ErrorCode.ActivationServiceCallFailed, "Could not register license with activation service");
             }
             catch (Exception)
             {
-                throw new FailedServiceCallException(ErrorCode.InvalidResponseFromActivationService, "Could not register license with activation service");
+                throw new FailedServiceCallException(ErrorCode.ActivationServiceCallFailed, "Could not register license with activation service");
             }
         }
     }

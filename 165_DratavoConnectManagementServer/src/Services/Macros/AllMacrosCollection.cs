@@ -30,12 +30,12 @@ namespace Dratavo.Connect.ManagementServer.Services.Macros
             // ToDictionary throw in the constructor.
             var list = new List<Macro>
             {
-                new CounterBasedMacro("AUTONUM", MacrosCounterId.AutoNum, MacroTypeIds.Unique),
+                new CounterBasedMacro("AUTONUM", MacrosCounterId.DeviceNameAutoNum, MacroTypeIds.Unique),
                 new DeviceIdMacro("DEVICEID", MacroTypeIds.Unique),
                 new DeviceTypeMacro("DEVICETYPE", MacroTypeIds.None),
                 new SerialNumberMacro("SERIAL_NUMBER"),
                 new SemanticTypeBasedMacro("MANUFACTURER", Connect.SemanticEngine.Parser.DataPointSemanticType.Manufacturer, MacrosConstants.DefaultManufacturerPropertyId, MacroTypeIds.None),
-                new SemanticTypeBasedMacro("MODEL", Connect.SemanticEngine.Parser.DataPointSemanticType.ModelId, MacrosConstants.DefaultModelPropertyId, MacroTypeIds.None),
+                new SemanticTypeBasedMacro("MODEL", Connect.SemanticEngine.Parser.DataPointSemanticType.HardwareModel, MacrosConstants.DefaultModelPropertyId, MacroTypeIds.None),
                 new PropertyBasedMacro("DEVICELABEL", "base-module#device-name", MacroTypeIds.None),
                 new PropertyBasedMacro("VERSION", "base-module#version", MacroTypeIds.None),
                 new PropertyBasedMacro("APIDEVICEID", "base-module#device-id", MacroTypeIds.Unique),

@@ -37,17 +37,17 @@ namespace Dratavo.Connect.ManagementServer.Services.Macros
         /// </summary>
         protected override void OnActivate()
         {
-            backgroundSyncCounter = BuildSimpleCounterMetric("BackSync", MetricsTypes.Count);
-            backgroundSyncErrorCounter = BuildSimpleCounterMetric("BackSyncFailures", MetricsTypes.Count);
+            backgroundSyncCounter = BuildSimpleCounterMetric("BackSync", MetricsTypes.Counter);
+            backgroundSyncErrorCounter = BuildSimpleCounterMetric("BackSyncFailures", MetricsTypes.Counter);
 
-            macroProcessingErrorCounter = BuildSimpleCounterMetric("MacroProcessingFailures", MetricsTypes.Count);
+            macroProcessingErrorCounter = BuildSimpleCounterMetric("MacroProcessingFailures", MetricsTypes.Counter);
 
-            macroResolvingCounter = BuildSimpleCounterMetric("MacroResolvings", MetricsTypes.Count);
+            macroResolvingCounter = BuildSimpleCounterMetric("MacroResolvings", MetricsTypes.Counter);
             // The duration counter is fed by the stopwatch that StartMacroResolving returns, so
             // callers must dispose it.
-            macroResolvingMsCounter = BuildSimpleCounterMetric("MacroResolvingsDurationMs", MetricsTypes.Count);
-            macroSearchesCounter = BuildSimpleCounterMetric("MacroSearches", MetricsTypes.Count);
-            macroSearchesMsCounter = BuildSimpleCounterMetric("MacroSearchesDurationMs", MetricsTypes.Count);
+            macroResolvingMsCounter = BuildSimpleCounterMetric("MacroResolvingsDurationMs", MetricsTypes.Counter);
+            macroSearchesCounter = BuildSimpleCounterMetric("MacroSearches", MetricsTypes.Counter);
+            macroSearchesMsCounter = BuildSimpleCounterMetric("MacroSearchesDurationMs", MetricsTypes.Counter);
         }
         #endregion
 

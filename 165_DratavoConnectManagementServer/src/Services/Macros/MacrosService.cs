@@ -95,7 +95,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Macros
             HashSet<string> devicePropertyIdsToMatch = null;
             foreach (var entry in deviceTypeProperties)
             {
-                if (entry.Value.FirstOrDefault(x => x.SemanticType == SemanticType.Serial) == null)
+                if (entry.Value.FirstOrDefault(x => x.SemanticType == SemanticType.serialnumber) == null)
                 {
                     hasSerialNumberPropertyForAllDeviceTypes = false;
                 }

@@ -39,7 +39,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Messaging
         public static EmailSendActionRequest BuildCommonActionRequest(IEnumerable<int> associatedIds,
             string aggregationKey, string title, EmailActionTemplate emailActionTemplate, ActionResultCallback callback)
         {
-            return new EmailSendActionRequest(associatedIds, aggregationKey, title, emailActionTemplate, Priorities.Management,
+            return new EmailSendActionRequest(associatedIds, aggregationKey, title, emailActionTemplate, Priorities.Low,
                 callback);
         }
 
@@ -60,7 +60,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Messaging
         public static EmailSendActionRequest BuildDevicesRelatedActionRequest(string aggregationKey, string title,
             EmailActionTemplate emailActionTemplate, ActionResultCallback callback)
         {
-            return new EmailSendActionRequest(aggregationKey, title, emailActionTemplate, Priorities.LowPriorityCommunication,
+            return new EmailSendActionRequest(aggregationKey, title, emailActionTemplate, Priorities.Low,
                 callback);
         }
 

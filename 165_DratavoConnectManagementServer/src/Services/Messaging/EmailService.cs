@@ -227,7 +227,7 @@ public class EmailService : IEmailService
         {
             string errorMessage = $"Not found Email template with id {emailTemplateId}";
             Log.Error(errorMessage);
-            throw new EntityNotFoundException(ErrorCode.Err_EntityNotFound, nameof(emailTemplateId), errorMessage);
+            throw new EntityNotFoundException(ErrorCode.NotFoundEmailTemplate, nameof(emailTemplateId), errorMessage);
         }
 
         return emailTemplate;
@@ -246,7 +246,7 @@ public class EmailService : IEmailService
 
         if (string.IsNullOrWhiteSpace(MSParameterInfo.UserFeedbackEmail))
         {
-            throw new InvalidArgumentException(ErrorCode.Err_UserFeedbackEmailsNotConfigured, nameof(MSParameterInfo.UserFeedbackEmail), "User feedback email's To address was not configured properly");
+            throw new InvalidArgumentException(ErrorCode.EmailUserFeedbackSendToAddressInvalid, nameof(MSParameterInfo.UserFeedbackEmail), "User feedback email's To address was not configured properly");
         }
 
         Log.Information("Sending User feedback email ...");
@@ -275,7 +275,7 @@ public class EmailService : IEmailService
 
             CleanEmailSendTimer();
             Log.Information("Sent User feedback email.");
-            BrowserNotificationService.SendSimpleNotificationToUser(BrowserNotificationType.SendUserFeedbackEmailSuccessNotification, userId);
+            BrowserNotificationService.SendSimpleNotificationToUser(BrowserNotificationType.UserFeedbackEmailSendSuccess, userId);
         }
         catch (Exception exception)
         {
@@ -291,7 +291,7 @@ public class EmailService : IEmailService
 
             string errorMessage = $"Exception happened while sending user feedback email, Exception: {exception.Message}";
             Log.Error(errorMessage);
-            BrowserNotificationService.SendSimpleErrorNotificationToUser(BrowserNotificationType.SendUserFeedbackEmailFailureNotification, userId, ErrorCode.Err_FailedToProcessEmailAction, errorMessage);
+            BrowserNotificationService.SendSimpleErrorNotificationToUser(BrowserNotificationType.SimpleAlertFromMS, userId, ErrorCode.EmailSendingError, errorMessage);
             throw;
         }
     }
@@ -351,7 +351,7 @@ public class EmailService : IEmailService
 
         string errorMessage = "No recipient is provided for Send Email action";
         Log.Error(errorMessage);
-        throw new InvalidArgumentException(ErrorCode.Err_InvalidRuleAction, "RecipientsKey", errorMessage);
+        throw new InvalidArgumentException(ErrorCode.RuleInvalidActionInput, "RecipientsKey", errorMessage);
     }
 
     private string GetEmailSubject(IDictionary<string, InputView> inputs)
@@ -366,7 +366,7 @@ public class EmailService : IEmailService
 
         string errorMessage = "No Subject is provided for Send Email action";
         Log.Error(errorMessage);
-        throw new InvalidArgumentException(ErrorCode.Err_InvalidRuleAction, "SubjectKey", errorMessage);
+        throw new InvalidArgumentException(ErrorCode.RuleInvalidActionInput, "SubjectKey", errorMessage);
     }
 
     private string GetEmailBody(IDictionary<string, InputView> inputs)
@@ -398,7 +398,7 @@ public class EmailService : IEmailService
 
         string errorMessage = "Fail to send user feedback due to timeout";
         Log.Error(errorMessage);
-        BrowserNotificationService.SendSimpleErrorNotificationToUser(BrowserNotificationType.SendUserFeedbackEmailFailureNotification, userId, ErrorCode.Err_FailedToProcessEmailAction, errorMessage);
+        BrowserNotificationService.SendSimpleErrorNotificationToUser(BrowserNotificationType.SimpleAlertFromMS, userId, ErrorCode.EmailSendingError, errorMessage);
     }
 
     private ProductInformation GetConnectVersionName(ApplicationDbContext context)
@@ -416,7 +416,7 @@ public class EmailService : IEmailService
             teleHub?.CountEmailSentFailed();
             string errorMessage = "Cannot send email without email server configuration.";
             Log.Error(errorMessage);
-            throw new InvalidArgumentException(ErrorCode.Err_Misconfigure, nameof(emailServerConfig), errorMessage);
+            throw new InvalidArgumentException(ErrorCode.SettingsNullEmailSeverConfig, nameof(emailServerConfig), errorMessage);
         }
 
         if (!emailServerConfig.Enabled)
@@ -424,7 +424,7 @@ public class EmailService : IEmailService
             teleHub?.CountEmailSentFailed();
             string errorMessage = "Cannot send email when email server is disabled. ";
             Log.Error(errorMessage);
-            throw new InvalidArgumentException(ErrorCode.Err_SendingEmailWhenEmailServerDisabled, nameof(emailServerConfig), errorMessage);
+            throw new InvalidArgumentException(ErrorCode.EmailSendingEmailConfigDisabledError, nameof(emailServerConfig), errorMessage);
         }
     }
 
@@ -435,7 +435,7 @@ public class EmailService : IEmailService
         {
             // Raised inside the handler, so it reaches the caller as a failed send result, not
             // before enqueueing.
-            throw new InvalidArgumentException(ErrorCode.Err_EmailFormNotCompleted, "One of the fields in the user feedback form were missed");
+            throw new InvalidArgumentException(ErrorCode.EmailUserFeedbackFormInvalid, "One of the fields in the user feedback form were missed");
         }
     }
 
@@ -582,7 +582,7 @@ public class EmailService : IEmailService
             Log.Error(errorMessage);
             // The original exception text is folded into the message, and the handler logs it
             // again.
-            throw new FailedOperationException(ErrorCode.Err_FailedToProcessEmailAction, errorMessage);
+            throw new FailedOperationException(ErrorCode.EmailSendingError, errorMessage);
         }
     }
 

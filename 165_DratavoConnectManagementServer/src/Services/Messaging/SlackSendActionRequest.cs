@@ -35,7 +35,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Messaging
         /// </summary>
         public static SlackSendActionRequest BuildCommonActionRequest(IEnumerable<int> associatedIds, string aggregationKey, string title, SlackActionTemplate slackActionTemplate, ActionResultCallback callback)
         {
-            return new SlackSendActionRequest(associatedIds, aggregationKey, title, slackActionTemplate, Priorities.PriorityLow, callback);
+            return new SlackSendActionRequest(associatedIds, aggregationKey, title, slackActionTemplate, Priorities.Low, callback);
         }
 
         protected SlackSendActionRequest(IEnumerable<int> associatedIds, string aggregationKey, string title, SlackActionTemplate slackActionTemplate, Priorities priority, ActionResultCallback callback) : base(aggregationKey, callback)
@@ -51,7 +51,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Messaging
         /// </summary>
         public static SlackSendActionRequest BuildDevicesRelatedActionRequest(string aggregationKey, string title, SlackActionTemplate slackActionTemplate, ActionResultCallback callback)
         {
-            return new SlackSendActionRequest(aggregationKey, title, slackActionTemplate, Priorities.PriorityDefault, callback);
+            return new SlackSendActionRequest(aggregationKey, title, slackActionTemplate, Priorities.Medium, callback);
         }
 
         protected SlackSendActionRequest(string aggregationKey, string title, SlackActionTemplate slackActionTemplate, Priorities priority, ActionResultCallback callback) : base(aggregationKey, callback)

@@ -184,7 +184,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Messaging
             {
                 var message = $"Not found Slack message template with id {templateId}";
                 Log.Error(message);
-                throw new EntityNotFoundException(ErrorCode.SlackMessageTemplateNotFound, nameof(templateId), message);
+                throw new EntityNotFoundException(ErrorCode.NotFoundSlackMessageTemplate, nameof(templateId), message);
             }
 
             return template;
@@ -432,7 +432,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Messaging
             {
                 Log.Error(ex, "Exception happens while posting Slack message");
                 string message = UserFriendlyMessage(ex.Message);
-                BrowserNotificationService.SendSimpleErrorNotification(BrowserNotificationType.SlackFailed, ex.ErrorCode, message);
+                BrowserNotificationService.SendSimpleErrorNotification(BrowserNotificationType.SlackSendMessageFailure, ex.ErrorCode, message);
 
                 // The original exception is rethrown after the browser is notified, so
                 // ActionHandlerAsync records its full message.
@@ -527,7 +527,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Messaging
             {
                 Log.Error(ex, "Exception happens while posting Slack message");
                 string message = UserFriendlyMessage(ex.Message);
-                BrowserNotificationService.SendSimpleErrorNotification(BrowserNotificationType.SlackFailed, ex.ErrorCode, message);
+                BrowserNotificationService.SendSimpleErrorNotification(BrowserNotificationType.SlackSendMessageFailure, ex.ErrorCode, message);
                 // Wraps the error so the recorded result carries the shortened message, with the
                 // original kept as the inner exception.
                 throw new Exception(message, ex);
@@ -553,7 +553,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Messaging
 
             var message = "No " + key + " is provided for Post Message on Slack action";
             Log.Error(message);
-            throw new InvalidArgumentException(ErrorCode.SlackNoInputForKey, nameof(key), message);
+            throw new InvalidArgumentException(ErrorCode.NullInput, nameof(key), message);
         }
 
         private static void ValidateSlackConfig(SlackConfig slackConfig)
@@ -562,14 +562,14 @@ namespace Dratavo.Connect.ManagementServer.Services.Messaging
             {
                 var message = "Cannot post Slack message without server configuration.";
                 Log.Error(message);
-                throw new InvalidArgumentException(ErrorCode.SlackServerSettingsNotFound, nameof(slackConfig), message);
+                throw new InvalidArgumentException(ErrorCode.NotFoundSlackConfigSetting, nameof(slackConfig), message);
             }
 
             if (!slackConfig.Enabled)
             {
                 var message = "Cannot post Slack message when Slack integration is disabled. ";
                 Log.Error(message);
-                throw new InvalidArgumentException(ErrorCode.IntegrationFeatureDisabled, nameof(slackConfig), message);
+                throw new InvalidArgumentException(ErrorCode.SlackConfigDisabled, nameof(slackConfig), message);
             }
         }
 

@@ -56,7 +56,7 @@ public class SmsSendActionRequest : MessagingActionRequest<string>
             recipientsPhoneNumbers: recipientsPhoneNumbers,
             smsText: smsText,
             title: title,
-            priority: Priorities.Critical,
+            priority: Priorities.Service,
             callback: callback
         );
 
@@ -99,7 +99,7 @@ public class SmsSendActionRequest : MessagingActionRequest<string>
             smsTemplateId: smsTemplateId,
             affectedDevices: affectedDevices,
             title: title,
-            priority: Priorities.Maximum,
+            priority: Priorities.Initialization,
             callback: callback
         );
 

@@ -147,7 +147,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Messaging
                             if (resultContext.Success)
                             {
                                 // A success report without an SmsSentResult counts as SmsSentOk.
-                                taskCompletionSource.SetResult(result?.SmsSentStatus ?? SMSSentStatus.SmsSentOk);
+                                taskCompletionSource.SetResult(result?.SmsSentStatus ?? SMSSentStatus.SendAttempted);
                             }
                             else
                             {
@@ -273,7 +273,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Messaging
             {
                 string errorMessage = $"Not found SMS template with id {smsTemplateId}";
                 Log.Error(errorMessage);
-                throw new EntityNotFoundException(ErrorCode.SmsTemplateNotFound, "smsTemplateId", errorMessage);
+                throw new EntityNotFoundException(ErrorCode.NotFoundSMSTemplate, "smsTemplateId", errorMessage);
             }
 
             return smsTemplate;
@@ -293,14 +293,14 @@ namespace Dratavo.Connect.ManagementServer.Services.Messaging
             {
                 string errorMessage = "Cannot send SMS. Null configuration.";
                 Log.Error(errorMessage);
-                throw new InvalidArgumentException(ErrorCode.InvalidSmsConfiguration, nameof(smsConfig), errorMessage);
+                throw new InvalidArgumentException(ErrorCode.NotFoundSMSConfigSetting, nameof(smsConfig), errorMessage);
             }
 
             if (!smsConfig.Enabled)
             {
                 string errorMessage = "Cannot send SMS. SMS is disabled.";
                 Log.Error(errorMessage);
-                throw new InvalidArgumentException(ErrorCode.SmsNotEnabled, nameof(smsConfig), errorMessage);
+                throw new InvalidArgumentException(ErrorCode.SMSSendingSMSConfigDisabledError, nameof(smsConfig), errorMessage);
             }
         }
 
@@ -324,7 +324,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Messaging
 
             string errorMessage = $"No recipient phone number is provided for Send SMS action";
             Log.Error(errorMessage);
-            throw new InvalidArgumentException(ErrorCode.SmsNoRecipientsAreProvided, nameof(GlobalConstants.PhoneNumbersKey), errorMessage);
+            throw new InvalidArgumentException(ErrorCode.NullSmsPhoneNumber, nameof(GlobalConstants.PhoneNumbersKey), errorMessage);
         }
 
         /// <summary>
@@ -484,7 +484,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Messaging
                 {
                     if (configurationException != null)
                     {
-                        smsSentResult = new SmsSentResult(SMSSentStatus.SmsNotSent, false, exception: configurationException);
+                        smsSentResult = new SmsSentResult(SMSSentStatus.Exception, false, exception: configurationException);
                     }
                     else
                     {
@@ -503,7 +503,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Messaging
                 catch (Exception ex)
                 {
                     teleHub?.CountSmsSentFailed();
-                    smsSentResult = new SmsSentResult(SMSSentStatus.SmsNotSent, false, exception: ex);
+                    smsSentResult = new SmsSentResult(SMSSentStatus.Exception, false, exception: ex);
                 }
                 finally
                 {
@@ -513,11 +513,11 @@ namespace Dratavo.Connect.ManagementServer.Services.Messaging
 
                     // Exactly one of the paths above assigns smsSentResult, either through the
                     // configuration failure, the send, or the catch, so it is not null here.
-                    bool success = smsSentResult.SmsSentStatus == SMSSentStatus.SmsSentOk;
+                    bool success = smsSentResult.SmsSentStatus == SMSSentStatus.SendAttempted;
                     // For configuration or unexpected failures the exception text is reported.
                     // Otherwise the result's own description is used, such as the limit-reached or
                     // license message.
-                    string errorMessage = smsSentResult.SmsSentStatus == SMSSentStatus.SmsNotSent && smsSentResult.Exception != null
+                    string errorMessage = smsSentResult.SmsSentStatus == SMSSentStatus.Exception && smsSentResult.Exception != null
                         ? smsSentResult.Exception.Message : smsSentResult.Description;
 
                     apiCallResult = new()
@@ -567,7 +567,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Messaging
             {
                 string message = $"No enabled license found, so we can't send SMS messages";
                 Log.Error(message);
-                return new SmsSentResult(SMSSentStatus.LicenseNotFound, false, message);
+                return new SmsSentResult(SMSSentStatus.InvalidLicense, false, message);
             }
 
             var registrationCode = license.Key;
@@ -585,7 +585,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Messaging
                     // The batch ends here as MaxSmsLimitReached, which the caller reports as not
                     // successful. The alert flag is passed along so the email still goes out for
                     // the batch that hit the cap.
-                    return new SmsSentResult(SMSSentStatus.MaxSmsLimitReached, sendEmailAlert, errorMessage);
+                    return new SmsSentResult(SMSSentStatus.MaxLimitError, sendEmailAlert, errorMessage);
                 }
 
                 var (isSuccess, message) = await ConnectSmsMessagingServiceClient.SendSmsMessageAsync(
@@ -610,7 +610,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Messaging
                 }
             }
 
-            return new SmsSentResult(SMSSentStatus.SmsSentOk, sendEmailAlert);
+            return new SmsSentResult(SMSSentStatus.SendAttempted, sendEmailAlert);
         }
 
         /// <summary>

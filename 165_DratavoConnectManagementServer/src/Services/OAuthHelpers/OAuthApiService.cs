@@ -135,22 +135,22 @@ namespace Dratavo.Connect.ManagementServer.Services.OAuthHelpers
         {
             if (apiClientView == null)
             {
-                throw new InvalidArgumentException(ErrorCode.ApiClientIsInvalid, nameof(apiClientView));
+                throw new InvalidArgumentException(ErrorCode.InvalidApiClientView, nameof(apiClientView));
             }
 
             if (string.IsNullOrWhiteSpace(apiClientView.ClientId) || apiClientView.ClientId.Length > 100)
             {
-                throw new InvalidArgumentException(ErrorCode.ApiClientIdIsInvalid, nameof(apiClientView.ClientId));
+                throw new InvalidArgumentException(ErrorCode.InvalidApiClientId, nameof(apiClientView.ClientId));
             }
 
             if (string.IsNullOrWhiteSpace(apiClientView.ClientSecret) || apiClientView.ClientSecret.Length > 100)
             {
-                throw new InvalidArgumentException(ErrorCode.ApiClientSecretIsInvalid, nameof(apiClientView.ClientSecret));
+                throw new InvalidArgumentException(ErrorCode.InvalidApiClientSecret, nameof(apiClientView.ClientSecret));
             }
 
             if (!string.IsNullOrWhiteSpace(apiClientView.Description) && apiClientView.Description.Length > 100)
             {
-                throw new InvalidArgumentException(ErrorCode.ApiClientDescriptionIsInvalid, nameof(apiClientView.Description));
+                throw new InvalidArgumentException(ErrorCode.InvalidApiClientDescriptionLength, nameof(apiClientView.Description));
             }
         }
 
@@ -163,7 +163,7 @@ namespace Dratavo.Connect.ManagementServer.Services.OAuthHelpers
             var existingApiClient = ApiClientsDatabaseService.GetClientByClientId(context, apiClientView.ClientId, true);
             if (existingApiClient != null)
             {
-                throw new InvalidArgumentException(ErrorCode.ApiClientIdAlreadyExisted, nameof(apiClientView.ClientId));
+                throw new InvalidArgumentException(ErrorCode.ApiClientIdAlreadyExists, nameof(apiClientView.ClientId));
             }
             // The secret is encrypted before the record is created, so the plain value never
             // reaches the database service.
@@ -192,7 +192,7 @@ namespace Dratavo.Connect.ManagementServer.Services.OAuthHelpers
             // rejected.
             if (existingApiClient != null && existingApiClient.Id != apiClientId)
             {
-                throw new InvalidArgumentException(ErrorCode.ApiClientIdAlreadyExisted, nameof(apiClientView.ClientId));
+                throw new InvalidArgumentException(ErrorCode.ApiClientIdAlreadyExists, nameof(apiClientView.ClientId));
             }
 
             ApiClient updatedApiClient;
@@ -251,7 +251,7 @@ namespace Dratavo.Connect.ManagementServer.Services.OAuthHelpers
             if (encryptedSecret == null)
             {
                 Log.Error("Failed to encrypt client secret");
-                throw new FailedOperationException(ErrorCode.FailedToEncryptClientSecret);
+                throw new FailedOperationException(ErrorCode.FailToEncryptApiSecret);
             }
 
             Log.Information("Successfully encrypted client secret");

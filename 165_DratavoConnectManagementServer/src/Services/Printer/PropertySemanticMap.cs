@@ -194,7 +194,7 @@ public class PropertySemanticMap
         case DataPointSemanticType.MacAddress:
           macAddress = prop.Key;
           break;
-        case DataPointSemanticType.Model:
+        case DataPointSemanticType.HardwareModel:
           model = prop.Key;
           break;
         case DataPointSemanticType.Manufacturer:
@@ -209,7 +209,7 @@ public class PropertySemanticMap
         case DataPointSemanticType.AlertType:
           alertType = prop.Key;
           break;
-        case DataPointSemanticType.AlertTimestamp:
+        case DataPointSemanticType.AlertTimeStamp:
           alertTimestamp = prop.Key;
           break;
         case DataPointSemanticType.FirmwareVersion:

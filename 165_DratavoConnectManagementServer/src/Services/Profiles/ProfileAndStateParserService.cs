@@ -329,7 +329,7 @@ public class ProfileAndStateParserService : IProfileAndStateParserService
         {
             if (!UserRolesFilteringHelper.IsActionCallPermitted(globalActionMatch, userPermissions))
             {
-                throw new UnauthorizedAccessException(ErrorCode.DEVICE_ACTION_PERMISSION_MISSING, "User does not have sufficient device action permissions to execute action " + actionId);
+                throw new UnauthorizedAccessException(ErrorCode.DeviceActionInsufficientUserPermissions, "User does not have sufficient device action permissions to execute action " + actionId);
             }
 
             return AreActionInputsValid(globalActionMatch, inputs);
@@ -343,7 +343,7 @@ public class ProfileAndStateParserService : IProfileAndStateParserService
 
         if (!UserRolesFilteringHelper.IsActionCallPermitted(profileAction, userPermissions))
         {
-            throw new UnauthorizedAccessException(ErrorCode.DEVICE_ACTION_PERMISSION_MISSING, "User does not have sufficient device action permissions to execute action " + actionId);
+            throw new UnauthorizedAccessException(ErrorCode.DeviceActionInsufficientUserPermissions, "User does not have sufficient device action permissions to execute action " + actionId);
         }
 
         return AreActionInputsValid(profileAction, inputs, profile);
@@ -539,7 +539,7 @@ public class ProfileAndStateParserService : IProfileAndStateParserService
                 {
                     // Check if action input is macros then bypass the IsValidPropertyTypeValue
                     if (deviceProfile is not null &&
-                        inputParam.Type.Type is PropertyType.PT_STRING or PropertyType.PT_STRING_CONSTRAINED)
+                        inputParam.Type.Type is PropertyType.@string or PropertyType.PT_STRING_CONSTRAINED)
                     {
                         var analyzedMacros = MacrosService.AnalyzeString(input);
                         if (analyzedMacros.HasMacros)
@@ -631,7 +631,7 @@ public class ProfileAndStateParserService : IProfileAndStateParserService
     {
         try
         {
-            var ipProperties = DeviceTypesInMemoryService.GetPropertyIdsBySemanticType(DataPointSemanticType.DEV_NETWORK_IP);
+            var ipProperties = DeviceTypesInMemoryService.GetPropertyIdsBySemanticType(DataPointSemanticType.IPv4);
             var activeIpCheck = TryGetSingleValidIp(updatedState.Properties, activeIpProperties, out var activeIpAddress);
             var ipsCheck = TryGetSingleValidIp(updatedState.Properties, ipProperties, out var ipAddress);
 

@@ -40,14 +40,14 @@ namespace Dratavo.Connect.ManagementServer.Services.Properties
             // A property absent from the profile or without a type reports Undefined and false.
             if (!profile.Properties.TryGetValue(propertyId, out ProfileProperty prop))
             {
-                type = PropertyType.Undefined;
+                type = PropertyType.@null;
                 return false;
             }
 
             ResourceType resourceType = prop.Type;
             if (resourceType == null)
             {
-                type = PropertyType.Undefined;
+                type = PropertyType.@null;
                 return false;
             }
 
@@ -71,7 +71,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Properties
 
         public bool IsValidPropertyTypeValue(PropertyType type, string value)
         {
-            bool checkingIP = type == PropertyType.IPv4Address || type == PropertyType.IPv6Address;
+            bool checkingIP = type == PropertyType.ipv4 || type == PropertyType.ipv6;
             // Non-IP types are decided by conversion alone; IP types also need the parsed address
             // family to match.
             bool success = TypeConverter.TryGetSystemTypedValue(value, type, out object output);
@@ -83,7 +83,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Properties
 
             // Conversion may accept either address family, so an IPv6 value given for an IPv4
             // property is rejected here.
-            if (!(output is IPAddress ip) || (type == PropertyType.IPv4Address && !ip.IsIpv4Address()) || (type == PropertyType.IPv6Address && !ip.IsIpv6Address()))
+            if (!(output is IPAddress ip) || (type == PropertyType.ipv4 && !ip.IsIpv4Address()) || (type == PropertyType.ipv6 && !ip.IsIpv6Address()))
             {
                 return false;
             }

@@ -105,7 +105,7 @@ public class ProtocolAdapterClusterStatusService : IProtocolAdapterClusterStatus
         // Only Available and Hold members can move here; members in any other state are never
         // touched by the registration result.
         List<DataStructures.SystemComponentEntities.ProtocolAdapter> clusterMembers = ProtocolAdaptersService.GetClusterMembers(clusterProtocolAdapterId)
-                                                                         .Where(pa => pa.ClusterState is ProtocolAdapterClusterState.Available or ProtocolAdapterClusterState.Hold)
+                                                                         .Where(pa => pa.ClusterState is ProtocolAdapterClusterState.Available or ProtocolAdapterClusterState.OnHold)
                                                                          .ToList();
         bool shouldUpdateClusterPaState = false;
         foreach(DataStructures.SystemComponentEntities.ProtocolAdapter? member in clusterMembers)
@@ -117,11 +117,11 @@ public class ProtocolAdapterClusterStatusService : IProtocolAdapterClusterStatus
                 shouldUpdateClusterPaState = true;
                 // Each call recomputes the cluster adapter itself, so the closing recomputation
                 // below only runs when something changed.
-                await UpdateProtocolAdapterClusterStatusAsync(member, ProtocolAdapterClusterState.Hold)
+                await UpdateProtocolAdapterClusterStatusAsync(member, ProtocolAdapterClusterState.OnHold)
                     .ConfigureAwait(false);
                 BrowserNotificationService.SendProtocolAdapterConnectionNotification(member, BrowserNotificationType.ItemOnHold);
             }
-            else if(isHealthy && member.ClusterState == ProtocolAdapterClusterState.Hold)
+            else if(isHealthy && member.ClusterState == ProtocolAdapterClusterState.OnHold)
             {
                 shouldUpdateClusterPaState = true;
                 await UpdateProtocolAdapterClusterStatusAsync(member, ProtocolAdapterClusterState.Available)
@@ -150,15 +150,15 @@ public class ProtocolAdapterClusterStatusService : IProtocolAdapterClusterStatus
 
     public async Task UpdateClusterMemberAfterApiInstanceReconnectionAsync(DataStructures.SystemComponentEntities.ProtocolAdapter clusterMember, int protocolId)
     {
-        if(!clusterMember.IsClusterMember() || clusterMember.ClusterState != ProtocolAdapterClusterState.Hold)
+        if(!clusterMember.IsClusterMember() || clusterMember.ClusterState != ProtocolAdapterClusterState.OnHold)
         {
             return;
         }
 
-        Log.Debug("Updating cluster member protocol adapter {ClusterMemberInternalId} from {ProtocolAdapterClusterState} to {Available} after API instance reconnection", clusterMember.InternalId, ProtocolAdapterClusterState.Hold, ProtocolAdapterClusterState.Available);
+        Log.Debug("Updating cluster member protocol adapter {ClusterMemberInternalId} from {ProtocolAdapterClusterState} to {Available} after API instance reconnection", clusterMember.InternalId, ProtocolAdapterClusterState.OnHold, ProtocolAdapterClusterState.Available);
         // The cache is marked Initialized before the cluster check below, so this member counts
         // toward ClusterHasAtLeastOneProtocolAdapterWithProtocolInitialized.
-        ProtocolAdapterInMemoryService.UpdateProtocolAdapterProtocolInitializeStatus(clusterMember.Id, protocolId, ProtocolAdapterProtocolInitializationStatus.Initialized);
+        ProtocolAdapterInMemoryService.UpdateProtocolAdapterProtocolInitializeStatus(clusterMember.Id, protocolId, ProtocolAdapterProtocolInitializationStatus.Success);
         await UpdateProtocolAdapterClusterStatusAsync(clusterMember, ProtocolAdapterClusterState.Available)
             .ConfigureAwait(false);
 
@@ -195,10 +195,10 @@ public class ProtocolAdapterClusterStatusService : IProtocolAdapterClusterStatus
 
         // A Hold member only needs work if this protocol was still recorded as Initialized;
         // otherwise the disconnect was already processed.
-        var memberWasInitialized = clusterMember.ClusterState == ProtocolAdapterClusterState.Hold &&
+        var memberWasInitialized = clusterMember.ClusterState == ProtocolAdapterClusterState.OnHold &&
                         memberInitStatesDictionary.TryGetValue(clusterMember.Id, out var memberInitStatus) &&
                         memberInitStatus.ProtocolsInitializedStatuses.TryGetValue(protocolId, out var memberInitStatusForProtocol) &&
-                        memberInitStatusForProtocol == ProtocolAdapterProtocolInitializationStatus.Initialized;
+                        memberInitStatusForProtocol == ProtocolAdapterProtocolInitializationStatus.Success;
 
         if(!memberAdapterIsActive && !memberWasInitialized)
         {
@@ -212,13 +212,13 @@ public class ProtocolAdapterClusterStatusService : IProtocolAdapterClusterStatus
 
         if(memberAdapterIsActive)
         {
-            Log.Debug("Updating cluster member protocol adapter {ClusterMemberInternalId} from {ProtocolAdapterClusterState} to {Hold} after API instance disconnected", clusterMember.InternalId, ProtocolAdapterClusterState.Available, ProtocolAdapterClusterState.Hold);
-            await UpdateProtocolAdapterClusterStatusAsync(clusterMember, ProtocolAdapterClusterState.Hold)
+            Log.Debug("Updating cluster member protocol adapter {ClusterMemberInternalId} from {ProtocolAdapterClusterState} to {Hold} after API instance disconnected", clusterMember.InternalId, ProtocolAdapterClusterState.Available, ProtocolAdapterClusterState.OnHold);
+            await UpdateProtocolAdapterClusterStatusAsync(clusterMember, ProtocolAdapterClusterState.OnHold)
                 .ConfigureAwait(false);
         }
         else
         {
-            Log.Debug("Updated protocol initialization status for {ProtocolAdapterClusterState} cluster member protocol adapter {ClusterMemberInternalId} for protocol with ID {ProtocolId} after API instance disconnected", ProtocolAdapterClusterState.Hold, clusterMember.InternalId, protocolId);
+            Log.Debug("Updated protocol initialization status for {ProtocolAdapterClusterState} cluster member protocol adapter {ClusterMemberInternalId} for protocol with ID {ProtocolId} after API instance disconnected", ProtocolAdapterClusterState.OnHold, clusterMember.InternalId, protocolId);
         }
 
         int clusterPaId = clusterMember.ClusterProtocolAdapterId!.Value;
@@ -242,7 +242,7 @@ public class ProtocolAdapterClusterStatusService : IProtocolAdapterClusterStatus
 
     public async Task UpdateClusterStateOnProtocolInstanceDisconnectionOrDeletionAsync(DataStructures.SystemComponentEntities.ProtocolInstance protocolInstance, DataStructures.SystemComponentEntities.ProtocolAdapter? protocolAdapter)
     {
-        if(protocolAdapter == null || protocolAdapter.ClusterRole != ProtocolAdapterClusterRole.ClusterProtocolAdapter)
+        if(protocolAdapter == null || protocolAdapter.ClusterRole != ProtocolAdapterClusterRole.Cluster)
         {
             return;
         }
@@ -253,7 +253,7 @@ public class ProtocolAdapterClusterStatusService : IProtocolAdapterClusterStatus
         if(protocolAdapterHasNoInstances)
         {
             var onHoldMembers = ProtocolAdapterInMemoryService.GetClusterMembers(protocolAdapter.Id)
-                                                              .Where(x => x.ClusterState == ProtocolAdapterClusterState.Hold)
+                                                              .Where(x => x.ClusterState == ProtocolAdapterClusterState.OnHold)
                                                               .ToList();
             var onHoldMemberInitStates = ProtocolAdapterInMemoryService.GetClusterMemberProtocolAdapterProtocolInitializedStates(onHoldMembers.Select(pa => pa.Id));
             await DatabaseContextSemaphore.WaitAsync().ConfigureAwait(false);
@@ -271,11 +271,11 @@ public class ProtocolAdapterClusterStatusService : IProtocolAdapterClusterStatus
                     // Hold.
                     if(onHoldMemberInitStates.TryGetValue(onHoldMember.Id, out var memberInitStatuses) &&
                        memberInitStatuses.ProtocolsInitializedStatuses.TryGetValue(protocolId, out var memberInitStatusForProtocol) &&
-                       memberInitStatusForProtocol != ProtocolAdapterProtocolInitializationStatus.NotSet)
+                       memberInitStatusForProtocol != ProtocolAdapterProtocolInitializationStatus.NotInitialized)
                     {
                         if(memberInitStatusForProtocol == ProtocolAdapterProtocolInitializationStatus.NotInitialized)
                         {
-                            memberInitStatuses = ProtocolAdapterInMemoryService.UpdateProtocolAdapterProtocolInitializeStatus(onHoldMember.Id, protocolId, ProtocolAdapterProtocolInitializationStatus.Initialized);
+                            memberInitStatuses = ProtocolAdapterInMemoryService.UpdateProtocolAdapterProtocolInitializeStatus(onHoldMember.Id, protocolId, ProtocolAdapterProtocolInitializationStatus.Success);
                             await ProtocolAdaptersService.UpdateProtocolToProtocolAdapterInitializedStateAsync(context, protocolAdapter.Id, protocolId, true)
                                 .ConfigureAwait(false);
                         }

@@ -42,7 +42,7 @@ namespace Dratavo.Connect.ManagementServer.Services.ProtocolAdapters
                 case "protocolname": return p.ProtocolNamesList;
                 case "protocoladapterupdatestatus": return p.ProtocolAdapterUpdateStatus;
                 // Unknown property names throw instead of yielding null.
-                default: throw new InvalidArgumentException(ErrorCode.FailureToFindClusterName, nameof(propertyName));
+                default: throw new InvalidArgumentException(ErrorCode.InvalidSortProperty, nameof(propertyName));
             }
         }
 
@@ -80,7 +80,7 @@ namespace Dratavo.Connect.ManagementServer.Services.ProtocolAdapters
             // Standalone adapters and main nodes that passed the filter start as page entries;
             // members are grouped below them.
             Dictionary<int, ProtocolAdapterView> parentsStarted = filteredItems
-                .Where(x => x.ClusterRole == ProtocolAdapterClusterRole.Standalone || x.ClusterRole == ProtocolAdapterClusterRole.ClusterMainNode)
+                .Where(x => x.ClusterRole == ProtocolAdapterClusterRole.NotClustered || x.ClusterRole == ProtocolAdapterClusterRole.Cluster)
                 .ToDictionary(key => key.Id, val => val);
 
             foreach (var pa in filteredItems.Where(x => x.ClusterRole == ProtocolAdapterClusterRole.ClusterMember))

@@ -27,13 +27,13 @@ public class ProtocolInstanceQueryBuilder : BaseEntityQueryBuilder<ProtocolInsta
             "paaddress" => p.ProtocolToProtocolAdapter?.ProtocolAdapter?.Address,
             "pastatus" => p.ProtocolToProtocolAdapter == null || !p.ProtocolToProtocolAdapter.ProtocolAdapter.IsConnected
                 ? ProtocolStatus.Disconnected
-                : p.ProtocolToProtocolAdapter.ProtocolAdapter.ClusterRole == ProtocolAdapterClusterRole.Secondary
-                    ? (p.ProtocolToProtocolAdapter.ProtocolAdapter.ClusterState == ProtocolAdapterClusterState.Active ? ProtocolStatus.Running : ProtocolStatus.Connected)
-                    : (p.ProtocolToProtocolAdapter.IsInitialized ? ProtocolStatus.Running : ProtocolStatus.Connected),
+                : p.ProtocolToProtocolAdapter.ProtocolAdapter.ClusterRole == ProtocolAdapterClusterRole.ClusterMember
+                    ? (p.ProtocolToProtocolAdapter.ProtocolAdapter.ClusterState == ProtocolAdapterClusterState.Available ? ProtocolStatus.Initialized : ProtocolStatus.Connected)
+                    : (p.ProtocolToProtocolAdapter.IsInitialized ? ProtocolStatus.Initialized : ProtocolStatus.Connected),
             "patype" => p.ProtocolToProtocolAdapter?.ProtocolAdapter?.ClusterRole,
             "protocolname" => p.ProtocolToProtocolAdapter?.Protocol?.Name,
             "protocolid" => p.ProtocolToProtocolAdapter?.ProtocolId,
-            _ => throw new InvalidArgumentException(ErrorCode.ResourceNotFound, nameof(propertyName))
+            _ => throw new InvalidArgumentException(ErrorCode.InvalidSortProperty, nameof(propertyName))
         };
     }
     

@@ -40,7 +40,7 @@ public partial class RegistryServiceClient
                 // A malformed Base64 or certificate ends the test here, before any request is
                 // sent.
                 Log.Error(ex, "Test registry connection: Root certificate loading failed.");
-                return (false, ErrorCode.RegistryUnknownError);
+                return (false, ErrorCode.RegistryInvalidRegistryServiceConfig);
             }
         }
         
@@ -58,13 +58,13 @@ public partial class RegistryServiceClient
         {
             // Any HttpRequestException is reported as a timeout, including TLS or DNS failures.
             Log.Error(ex, "Test registry connection: failed to obtain Registry token; connection timeout.");
-            return (false, ErrorCode.RegistryServiceConnectionTimeout);
+            return (false, ErrorCode.RegistryConnectionTimeout);
         }
 
         if (webToken == null)
         {
             Log.Error("Test registry connection: Could not obtain token, request failed.");
-            return (false, ErrorCode.RegistryUnknownError);
+            return (false, ErrorCode.RegistryInvalidRegistryServiceConfig);
         }
 
         // Construct things/info endpoint URL
@@ -87,7 +87,7 @@ public partial class RegistryServiceClient
         {
             // Only the status code counts as success; the body is never read or parsed.
             Log.Error("Test registry connection: things/info request failed.");
-            return (false, ErrorCode.RegistryUnknownError);
+            return (false, ErrorCode.RegistryInvalidRegistryServiceConfig);
         }
 
         Log.Debug("Test registry connection: Success.");

@@ -48,7 +48,7 @@ namespace Dratavo.Connect.ManagementServer.Services.ResourceManagement
                 var resourceMetric = BuildSimpleCounterMetric(name, MetricsTypes.Gauge);
                 knownMetrics[(int)resourceTypeId] = resourceMetric;
 
-                var thresholdMetric = BuildSimpleCounterMetric(name + "_Threshold", MetricsTypes.UpDownCounter);
+                var thresholdMetric = BuildSimpleCounterMetric(name + "_Threshold", MetricsTypes.UpDown);
                 knownMetricsThresholds[(int)resourceTypeId] = thresholdMetric;
             }
         }

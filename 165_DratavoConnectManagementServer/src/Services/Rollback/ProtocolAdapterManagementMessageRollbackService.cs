@@ -75,7 +75,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rollback
                     return;
                 }
 
-                if (mmrInfo.RollbackOperation == RollbackOperation.Undefined)
+                if (mmrInfo.RollbackOperation == RollbackOperation.Unknown)
                 {
                     Log.Error("Rollback operation to protocol adapter {ProtocolAdapterInternalId} was not defined", protocolAdapter.InternalId);
                     return;

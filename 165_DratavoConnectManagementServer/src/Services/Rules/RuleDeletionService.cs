@@ -60,7 +60,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
             var rules = RulesDatabaseService.FindByIds(context, ruleIds).ToList();
             foreach (var rule in rules)
             {
-                if (rule.RuleType == RuleType.AutoEnrollment)
+                if (rule.RuleType == RuleType.Enrollment)
                 {
                     // For auto-enrollment rules, scheduled jobs are removed before the stored
                     // schedule, one rule at a time.
@@ -71,7 +71,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
 
             // ToList is not called here, so this evaluates the in-memory list lazily whenever the
             // caller enumerates the result.
-            var ruleIdsToDelete = rules.Where(rule => rule.RuleType == RuleType.EmailNotifications).Select(rule => rule.Id);
+            var ruleIdsToDelete = rules.Where(rule => rule.RuleType == RuleType.Compliance).Select(rule => rule.Id);
 
             RulesDatabaseService.DeleteRules(context, ruleIds);
 

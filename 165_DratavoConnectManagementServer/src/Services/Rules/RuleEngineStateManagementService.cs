@@ -81,7 +81,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
                 // chained run knows where it came from; both are null when the response carries no
                 // tracking info.
                 ruleFilters.initiator = new RuleRunInitiator(
-                    RunRuleReason.actionResult,
+                    RunRuleReason.IncomingStateUpdate,
                     actionResponse.ActionTrackingInfo?.RuleId,
                     ruleName,
                     actionResponse.ActionTrackingInfo?.ChainId
@@ -106,7 +106,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
             // event id depends on that member's name.
             await IncomingEventForMultipleDevicesAsync(
                 devices,
-                EnrollmentRuleTriggerType.Enrollment.ToString(),
+                EnrollmentRuleTriggerType.OnDeviceFound.ToString(),
                 ruleEvalTrigger
             );
         }
@@ -133,7 +133,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
                     deviceIds = [device.deviceId],
                     deviceTypeId = [device.deviceType, .. DeviceTypesInMemoryService.GetParentTypeIds(device.deviceType)],
                     ruleEvalTrigger = ruleEvalTrigger,
-                    initiator = new RuleRunInitiator(RunRuleReason.newDevice, null)
+                    initiator = new RuleRunInitiator(RunRuleReason.IncomingEvent, null)
                 };
                 // Rules run one device at a time and each run is awaited before the next starts,
                 // so an exception thrown for one device stops the devices after it.

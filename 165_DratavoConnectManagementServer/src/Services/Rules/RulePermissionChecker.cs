@@ -353,7 +353,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
 
                 if (!IsActionInputsAllowed(actionId, actionInputs, accessToDeviceGroups))
                 {
-                    return ActionAllowance.Prohibited;
+                    return ActionAllowance.NotAllowed;
                 }
 
                 // Every target is judged by the same merged permissions, so a result depends only
@@ -382,7 +382,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
                         {
                             if (!profileAndStateParserService.IsActionCallPermitted(deviceType, actionId, [allGroupPermissions], out _))
                             {
-                                return ActionAllowance.Prohibited;
+                                return ActionAllowance.NotAllowed;
                             }
 
                             allDeviceTypes.Add(deviceType);
@@ -411,7 +411,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
                         {
                             if (!profileAndStateParserService.IsActionCallPermitted(deviceType, actionId, [allGroupPermissions], out _))
                             {
-                                return ActionAllowance.Prohibited;
+                                return ActionAllowance.NotAllowed;
                             }
 
                             allDeviceTypes.Add(deviceType);
@@ -483,7 +483,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
                 // is refused.
                 if (AreAllActionTargetsInaccessible(deviceIds, deviceTypeIdToGroupIds))
                 {
-                    return ActionAllowance.Unauthorized;
+                    return ActionAllowance.NotAccessible;
                 }
 
                 actionId = NormalizeActionId(actionId);
@@ -492,7 +492,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
                 // Global_AddDeviceToGroup rule cannot refuse anything.
                 if (actionInputs != null && !IsActionInputsAllowed(actionId, actionInputs, accessToDeviceGroups))
                 {
-                    return ActionAllowance.Prohibited;
+                    return ActionAllowance.NotAllowed;
                 }
 
                 if (deviceIds?.Count > 0)
@@ -516,13 +516,13 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
                         // is accessible.
                         if (!devicePermissionsById.TryGetValue(deviceId, out var permissions))
                         {
-                            return ActionAllowance.Prohibited;
+                            return ActionAllowance.NotAllowed;
                         }
 
                         // Check that all devices have permission for that actionId
                         if (!profileAndStateParserService.IsActionCallPermitted(deviceType, actionId, [permissions], out var _))
                         {
-                            return ActionAllowance.Prohibited;
+                            return ActionAllowance.NotAllowed;
                         }
                     }
                 }
@@ -557,19 +557,19 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
                             {
                                 if (!groupPermissionsById.TryGetValue(groupId, out var groupPerms))
                                 {
-                                    return ActionAllowance.Prohibited;
+                                    return ActionAllowance.NotAllowed;
                                 }
 
                                 // Check that all device groups have requested permission to execute the action
                                 if (!profileAndStateParserService.IsActionCallPermitted(deviceType, actionId, [groupPerms], out var _))
                                 {
-                                    return ActionAllowance.Prohibited;
+                                    return ActionAllowance.NotAllowed;
                                 }
                             }
                         }
                         else if (!profileAndStateParserService.IsActionCallPermitted(deviceType, actionId, [allGroupPermissions], out var _))
                         {
-                            return ActionAllowance.Prohibited;
+                            return ActionAllowance.NotAllowed;
                         }
                     }
                 }

@@ -17,9 +17,9 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
 
         protected override void OnActivate()
         {
-            ruleEvaluationCounter = this.BuildSimpleCounterMetric("RuleEvaluation", MetricsTypes.SlowMoving);
-            ruleEvaluationMsCounter = this.BuildSimpleCounterMetric("RuleEvaluationDurationMs", MetricsTypes.SlowMoving);
-            actionFiringMsCounter = this.BuildSimpleCounterMetric("ActionFiringDurationMs", MetricsTypes.SlowMoving);
+            ruleEvaluationCounter = this.BuildSimpleCounterMetric("RuleEvaluation", MetricsTypes.IncrementalCounter);
+            ruleEvaluationMsCounter = this.BuildSimpleCounterMetric("RuleEvaluationDurationMs", MetricsTypes.IncrementalCounter);
+            actionFiringMsCounter = this.BuildSimpleCounterMetric("ActionFiringDurationMs", MetricsTypes.IncrementalCounter);
         }
 
         /// <summary>

@@ -125,7 +125,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
             if (rule is null)
             {
                 throw new EntityNotFoundException(
-                    ErrorCode.RuleNotFound,
+                    ErrorCode.NotFoundRule,
                     ruleId,
                     $"Invalid rule id '{ruleId}'");
             }
@@ -269,7 +269,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
                     // passes, because All is true when there is nothing to test.
                     if (!actions.All(a => a.ActionId.Equals("Global_SendEmail")))
                     {
-                        throw new InvalidArgumentException(ErrorCode.InvalidComplianceActionInput,
+                        throw new InvalidArgumentException(ErrorCode.RuleInvalidComplianceInputs,
                             "Fail to create a compliance rule. Other than sending email actions are included");
                     }
                 }
@@ -278,7 +278,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
                 if (actions.Any(a => a.ActionId.Equals("Global_SendEmail")) &&
                     !EmailService.IsEmailConfigEnabled(context))
                 {
-                    throw new InvalidArgumentException(ErrorCode.InvalidSMTPConfigurationSendEmail,
+                    throw new InvalidArgumentException(ErrorCode.RuleEmailConfigDisabledError,
                         "Fail to create a rule with sending email action. Email configuration is disabled");
                 }
             }
@@ -321,7 +321,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
             {
                 if (actions.Any(a => a.ActionId.Equals("Global_SendSMS")) && !SMSService.IsSMSConfigEnabled(context))
                 {
-                    throw new InvalidArgumentException(ErrorCode.InvalidSMSConfigurationSendSMS,
+                    throw new InvalidArgumentException(ErrorCode.RuleSMSConfigDisabledError,
                         "Fail to create a rule with sending sms action. SMS configuration is disabled");
                 }
             }
@@ -361,7 +361,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
             {
                 if (actions.Any(a => a.ActionId.Equals("Global_PostSlackMessage")) && !SlackService.IsSlackConfigEnabled(context))
                 {
-                    throw new InvalidArgumentException(ErrorCode.InvalidSlackConfigurationPostSlackMessage,
+                    throw new InvalidArgumentException(ErrorCode.RuleSlackConfigDisabledError,
                         "Fail to create a rule with posting Slack message action. Slack configuration is disabled");
                 }
             }
@@ -646,7 +646,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
             {
                 if (!RuleValidationProxyService.IsValidDevice(context, deviceId))
                 {
-                    throw new EntityNotFoundException(ErrorCode.DeviceIdNotFound,
+                    throw new EntityNotFoundException(ErrorCode.NotFoundDevice,
                         "deviceId",
                         $"Invalid device id '{deviceId}'");
                 }
@@ -795,7 +795,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
                 if (actionChecker.IsActionAllowed(
                     action.ActionId, action.DeviceIds, deviceTypesAndGroups, null) != ActionAllowance.Allowed)
                 {
-                    throw new UnauthorizedAccessException(ErrorCode.DoesNotHaveSufficientDevicePermission,
+                    throw new UnauthorizedAccessException(ErrorCode.DeviceActionInsufficientUserPermissions,
                     "User does not have sufficient device action permissions to execute action " + action.ActionId);
                 }
             }
@@ -839,7 +839,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
             {
                 if (!RuleValidationProxyService.IsValidDeviceGroup(context, deviceGroupId))
                 {
-                    throw new EntityNotFoundException(ErrorCode.DeviceGroupIdNotFound,
+                    throw new EntityNotFoundException(ErrorCode.NotFoundDeviceGroup,
                         "deviceGroupId");
                 }
             }
@@ -860,7 +860,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
                 // null passes.
                 if (action.DeviceIds != null || action.DeviceTypeInDeviceGroups != null || action.DeviceTypeIds != null)
                 {
-                    throw new InvalidArgumentException(ErrorCode.InvalidComplianceActionInput,
+                    throw new InvalidArgumentException(ErrorCode.RuleInvalidComplianceInputs,
                         action.ActionId,
                         "Invalid action inputs for " + action.ActionId + ". It has device id or device type id and group id");
                 }
@@ -971,7 +971,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
             {
                 if (condition.DeviceIds != null || condition.DeviceTypeInDeviceGroups != null || condition.DeviceTypeIds != null)
                 {
-                    throw new InvalidArgumentException(ErrorCode.InvalidComplianceActionInput,
+                    throw new InvalidArgumentException(ErrorCode.RuleInvalidComplianceInputs,
                         condition.Property,
                         "Invalid condition property for " + condition.Property + ". It has device id or device type id and group id");
                 }
@@ -1004,14 +1004,14 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
                 {
                     if (!RuleValidationProxyService.IsValidConnectProperty(condition.Property))
                     {
-                        throw new InvalidArgumentException(ErrorCode.InvalidCustomPropertyType,
+                        throw new InvalidArgumentException(ErrorCode.RuleInvalidInputRuleViewConditionPropertyType,
                             "PropertyType",
                             $"Invalid rule condition connect property type '{condition.PropertyType}' for deviceId '{deviceTypeId}");
                     }
                 }
                 else if (!RuleValidationProxyService.IsValidDevicePropertyType(context, deviceTypeId, condition.Property, condition.PropertyType))
                 {
-                    throw new InvalidArgumentException(ErrorCode.InvalidCustomPropertyType,
+                    throw new InvalidArgumentException(ErrorCode.RuleInvalidInputRuleViewConditionPropertyType,
                         "PropertyType",
                         $"Invalid rule condition property type '{condition.PropertyType}' for deviceId '{deviceTypeId}");
                 }
@@ -1035,14 +1035,14 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
                 {
                     if (!RuleValidationProxyService.IsValidConnectProperty(condition.Property))
                     {
-                        throw new InvalidArgumentException(ErrorCode.InvalidCustomPropertyType,
+                        throw new InvalidArgumentException(ErrorCode.RuleInvalidInputRuleViewConditionPropertyType,
                             "PropertyType",
                             $"Invalid rule condition connect property type '{condition.PropertyType}' for deviceTypeId '{deviceTypeId}");
                     }
                 }
                 else if (!RuleValidationProxyService.IsValidDeviceTypePropertyType(context, deviceTypeId, condition.Property, condition.PropertyType))
                 {
-                    throw new InvalidArgumentException(ErrorCode.InvalidCustomPropertyType,
+                    throw new InvalidArgumentException(ErrorCode.RuleInvalidInputRuleViewConditionPropertyType,
                         "PropertyType",
                         $"Invalid rule condition property type '{condition.PropertyType}' for deviceTypeId '{deviceTypeId}");
                 }
@@ -1055,11 +1055,11 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
         /// </summary>
         private void ValidateConditionValueFormat(ConditionView condition)
         {
-            if ((condition.PropertyType is PropertyType.DateTimeType or PropertyType.DateTimeOffsetType or PropertyType.ProfileTimeStampType) &&
+            if ((condition.PropertyType is PropertyType.datetime or PropertyType.datetime or PropertyType.unixtimestamp) &&
                     DateTimeDifference.CheckNowDifferencePreamble(condition.ComparisonValue) &&
                     !DateTimeDifference.TryParseNowDifference(condition.ComparisonValue, out _))
             {
-                throw new InvalidArgumentException(ErrorCode.InvalidCustomPropertyType,
+                throw new InvalidArgumentException(ErrorCode.RuleInvalidInputRuleViewConditionPropertyType,
                     "PropertyType",
                     $"Invalid rule condition comparison value: '{condition.ComparisonValue}'");
             }
@@ -1121,7 +1121,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
         {
             if (inputActionRuleView is null)
             {
-                throw new InvalidArgumentException(ErrorCode.MissingRequiredField, nameof(inputActionRuleView));
+                throw new InvalidArgumentException(ErrorCode.RulesNullInputRuleView, nameof(inputActionRuleView));
             }
 
             // At least one target kind is required, whether device types, devices or device
@@ -1130,13 +1130,13 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
                 !inputActionRuleView.OverallDeviceIds.HasItems() &&
                 !inputActionRuleView.OverallDeviceGroupIds.HasItems())
             {
-                throw new InvalidArgumentException(ErrorCode.MissingDeviceIdsForRuleCreationOrUpdate, "OverallDeviceTypeIds and OverallDeviceIds and OverallDeviceGroupIds");
+                throw new InvalidArgumentException(ErrorCode.RulesMissingOverallIds, "OverallDeviceTypeIds and OverallDeviceIds and OverallDeviceGroupIds");
             }
 
             // HasItems is used, so both null and empty action lists are rejected.
             if (!inputActionRuleView.Actions.HasItems())
             {
-                throw new InvalidArgumentException(ErrorCode.MissingRuleActions, "Actions");
+                throw new InvalidArgumentException(ErrorCode.RulesNullInputAction, "Actions");
             }
 
             ValidateRuleNameAndDescription(inputActionRuleView.Name, inputActionRuleView.Description);
@@ -1155,18 +1155,18 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
         {
             if (inputIndividualAutomationRuleView is null)
             {
-                throw new InvalidArgumentException(ErrorCode.MissingRequiredField, nameof(inputIndividualAutomationRuleView));
+                throw new InvalidArgumentException(ErrorCode.RulesNullInputRuleView, nameof(inputIndividualAutomationRuleView));
             }
 
             // Device groups are only accepted together with device types.
             if (inputIndividualAutomationRuleView.OverallDeviceGroupIds.HasItems() && !inputIndividualAutomationRuleView.OverallDeviceTypeIds.HasItems())
             {
-                throw new InvalidArgumentException(ErrorCode.InvalidDeviceTypeIds, nameof(inputIndividualAutomationRuleView.OverallDeviceTypeIds));
+                throw new InvalidArgumentException(ErrorCode.RuleMissingDeviceTypeInDeviceGroups, nameof(inputIndividualAutomationRuleView.OverallDeviceTypeIds));
             }
 
             if (!inputIndividualAutomationRuleView.Actions.HasItems())
             {
-                throw new InvalidArgumentException(ErrorCode.MissingRuleActions, "Actions");
+                throw new InvalidArgumentException(ErrorCode.RulesNullInputAction, "Actions");
             }
 
             ValidateRuleNameAndDescription(inputIndividualAutomationRuleView.Name, inputIndividualAutomationRuleView.Description);
@@ -1179,7 +1179,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
 
                 if (action.DeviceIds != null || action.DeviceTypeInDeviceGroups != null || action.DeviceTypeIds != null)
                 {
-                    throw new InvalidArgumentException(ErrorCode.InvalidAutomationActionInput,
+                    throw new InvalidArgumentException(ErrorCode.RuleInvalidIndividualAutomationInputs,
                         action.ActionId,
                         "Invalid action inputs for " + action.ActionId + ". It has device id or device type id and group id");
                 }
@@ -1198,7 +1198,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
             {
                 if (condition.DeviceIds != null || condition.DeviceTypeInDeviceGroups != null || condition.DeviceTypeIds != null)
                 {
-                    throw new InvalidArgumentException(ErrorCode.InvalidAutomationActionInput,
+                    throw new InvalidArgumentException(ErrorCode.RuleInvalidIndividualAutomationInputs,
                         condition.Property,
                         "Invalid condition property for " + condition.Property + ". It has device id or device type id and group id");
                 }
@@ -1220,19 +1220,19 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
         {
             if (inputEnrollmentRuleView is null)
             {
-                throw new InvalidArgumentException(ErrorCode.MissingRequiredField, nameof(inputEnrollmentRuleView));
+                throw new InvalidArgumentException(ErrorCode.RulesNullInputRuleView, nameof(inputEnrollmentRuleView));
             }
 
             // Enrollment rules must name device types, and they are checked only against those
             // types.
             if (!inputEnrollmentRuleView.OverallDeviceTypeIds.HasItems())
             {
-                throw new InvalidArgumentException(ErrorCode.MissingTheDeviceTypeIdsForEnrollmentRule, nameof(inputEnrollmentRuleView.OverallDeviceTypeIds));
+                throw new InvalidArgumentException(ErrorCode.RulesNullInputRuleDeviceTypeId, nameof(inputEnrollmentRuleView.OverallDeviceTypeIds));
             }
 
             if (!inputEnrollmentRuleView.Actions.HasItems())
             {
-                throw new InvalidArgumentException(ErrorCode.MissingRuleActions, "Actions");
+                throw new InvalidArgumentException(ErrorCode.RulesNullInputAction, "Actions");
             }
 
             ValidateRuleNameAndDescription(inputEnrollmentRuleView.Name, inputEnrollmentRuleView.Description);
@@ -1254,7 +1254,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
         {
             if (inputComplianceRuleView is null)
             {
-                throw new InvalidArgumentException(ErrorCode.MissingRequiredField, nameof(inputComplianceRuleView));
+                throw new InvalidArgumentException(ErrorCode.RulesNullInputRuleView, nameof(inputComplianceRuleView));
             }
 
             var deviceIds = inputComplianceRuleView.OverallDeviceIds;
@@ -1267,7 +1267,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
             // Exactly one of the two must be given. Both or neither is rejected.
             if ((deviceIds is not null && deviceTypeIds is not null) || (deviceIds is null && deviceTypeIds is null))
             {
-                throw new InvalidArgumentException(ErrorCode.InvalidComplianceActionInput,
+                throw new InvalidArgumentException(ErrorCode.RuleInvalidComplianceInputs,
                     "Invalid devices or device type. It should have device ids or device type id");
             }
 
@@ -1276,7 +1276,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
             {
                 if (!inputComplianceRuleView.DeviceTypeInDeviceGroups.HasValue)
                 {
-                    throw new InvalidArgumentException(ErrorCode.InvalidDeviceTypeIds, nameof(inputComplianceRuleView.DeviceTypeInDeviceGroups));
+                    throw new InvalidArgumentException(ErrorCode.RuleMissingDeviceTypeInDeviceGroups, nameof(inputComplianceRuleView.DeviceTypeInDeviceGroups));
                 }
             }
 
@@ -1328,17 +1328,17 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
             // Whitespace-only names count as missing. A null description is allowed.
             if (string.IsNullOrWhiteSpace(ruleName))
             {
-                throw new InvalidArgumentException(ErrorCode.MissingRuleName, nameof(ruleName));
+                throw new InvalidArgumentException(ErrorCode.RulesNullOrEmptyInputRuleName, nameof(ruleName));
             }
 
             if (ruleName.Length > RuleNameMaxSize)
             {
-                throw new InvalidArgumentException(ErrorCode.RuleNameExceedsLength, nameof(ruleName));
+                throw new InvalidArgumentException(ErrorCode.RulesInvalidRuleName, nameof(ruleName));
             }
 
             if (ruleDescription is not null && ruleDescription.Length > RuleDescriptionMaxSize)
             {
-                throw new InvalidArgumentException(ErrorCode.RuleDescriptionExceedsLength, nameof(ruleDescription));
+                throw new InvalidArgumentException(ErrorCode.RulesInvalidRuleDescription, nameof(ruleDescription));
             }
         }
 

@@ -50,7 +50,7 @@ public class RulesService2 : IRulesService2, IAsyncDisposable
     private static readonly Serilog.ILogger    Log                       = Serilog.Log.ForContext(MethodBase.GetCurrentMethod()!.DeclaringType!);
     private static readonly string             NotInheritedRule          = "n/a";
     private static readonly int                RuleSaveTimerPeriod       = 300000; /* 5 mins */
-    private static readonly string             EnumStrNonCompliance      = ComplianceStatus.NotCompliant.ToString();
+    private static readonly string             EnumStrNonCompliance      = ComplianceStatus.NonCompliant.ToString();
     private static readonly string             EnumStrCompliance         = ComplianceStatus.Compliant.ToString();
 
     public RulesService2(
@@ -223,7 +223,7 @@ public class RulesService2 : IRulesService2, IAsyncDisposable
 
                 // Conditional rules are run once here, after their state is restored, so
                 // transitions continue from the saved state.
-                if (dbRule.RuleType == RuleType.ConditionalAutomationRule)
+                if (dbRule.RuleType == RuleType.IndividualAutomation)
                 {
                     // This requires that the event be evaluated at boot up.
                     await RunIndividualAutomationRule(dbRule.Id);
@@ -315,7 +315,7 @@ public class RulesService2 : IRulesService2, IAsyncDisposable
         if (!deviceDeleted && ruleQuery.deviceIds is { } && ruleQuery.deviceIds.Any() &&
             DevicesDatabaseService.FindByIds(context, ruleQuery.deviceIds!).Count() < ruleQuery.deviceIds!.Count)
         {
-            throw new EntityNotFoundException(ErrorCode.DeviceNotFound, "deviceId", $"device(s) requested do not exist.");
+            throw new EntityNotFoundException(ErrorCode.NotFoundDevice, "deviceId", $"device(s) requested do not exist.");
         }
 
         token.ThrowIfCancellationRequested();
@@ -433,17 +433,17 @@ public class RulesService2 : IRulesService2, IAsyncDisposable
         Log.Debug("loading rule {RuleId} of type {RuleRuleType}", dbRule.Id, dbRule.RuleType);
         switch (dbRule.RuleType)
         {
-            case RuleType.ActionRule:
-            case RuleType.GlobalActionRule:
+            case RuleType.Action:
+            case RuleType.DataCollection:
                 await CreateActionRuleAsync(dbRule).ConfigureAwait(false);
                 break;
-            case RuleType.ConditionalAutomationRule:
+            case RuleType.IndividualAutomation:
                 CreateConditionalRule(dbRule, triggerRunRule);
                 break;
-            case RuleType.EnrollmentRule:
+            case RuleType.Enrollment:
                 CreateEnrollmentRule(dbRule);
                 break;
-            case RuleType.ComplianceRule:
+            case RuleType.Compliance:
                 await CreateComplianceRuleAsync(dbRule, isUpdate, triggerRunRule);
                 break;
         }
@@ -528,7 +528,7 @@ public class RulesService2 : IRulesService2, IAsyncDisposable
         /* run a trigger */
         var filters = new RuleFilters();
         filters.ruleIds = new List<int>() { ruleId };
-        filters.initiator = new RuleRunInitiator(RunRuleReason.RuleActivated);
+        filters.initiator = new RuleRunInitiator(RunRuleReason.IndividualAutomationRule);
         await RunRulesAsync(filters);
     }
 
@@ -564,7 +564,7 @@ public class RulesService2 : IRulesService2, IAsyncDisposable
             // Only devices dropped by the updated rule are reset to Null. Devices still covered
             // keep their status until the rule is evaluated again.
             deviceIdsToReset?.ExceptWith(deviceIdsAfterComplianceRuleUpdate);
-            await SetComplianceStatusForDevicesAsync(deviceIdsToReset!, dbRule.Id, ComplianceStatus.Null);
+            await SetComplianceStatusForDevicesAsync(deviceIdsToReset!, dbRule.Id, ComplianceStatus.Pending);
         }
         if (evaluateCompliance)
         {
@@ -589,7 +589,7 @@ public class RulesService2 : IRulesService2, IAsyncDisposable
         }
         var filters = new RuleFilters();
         filters.ruleIds = allComplianceRules;
-        filters.initiator = new RuleRunInitiator(RunRuleReason.ComplianceRuleCalculation);
+        filters.initiator = new RuleRunInitiator(RunRuleReason.ComplianceRuleUpdated);
         await RunRulesAsync(filters);
     }
 
@@ -674,7 +674,7 @@ public class RulesService2 : IRulesService2, IAsyncDisposable
 
             try
             {
-                await SetComplianceStatusForDevicesAsync(associatedDeviceIds, null, ComplianceStatus.Null);
+                await SetComplianceStatusForDevicesAsync(associatedDeviceIds, null, ComplianceStatus.Pending);
             }
             catch (Exception exn)
             {
@@ -713,10 +713,10 @@ public class RulesService2 : IRulesService2, IAsyncDisposable
             Log.Debug("suspending rule {RuleId}", ruleId);
             // On suspend, a compliance rule's devices are reset to Null before the rule goes
             // inactive, since an inactive rule no longer reports which devices it covers.
-            if (rule.RuleType == RuleType.ComplianceRule)
+            if (rule.RuleType == RuleType.Compliance)
             {
                 deviceIds = RuleEngine.GetDeviceIdsAssociatedWithComplianceRule(ruleId, CacheManager);
-                await SetComplianceStatusForDevicesAsync(deviceIds, ruleId, ComplianceStatus.Null);
+                await SetComplianceStatusForDevicesAsync(deviceIds, ruleId, ComplianceStatus.Pending);
             }
         }
 
@@ -729,7 +729,7 @@ public class RulesService2 : IRulesService2, IAsyncDisposable
             // When a compliance rule is activated, deviceIds is null and all compliance rules are
             // run again. When it is suspended, its devices are re-evaluated by the rules that
             // remain.
-            if (rule.RuleType == RuleType.ComplianceRule)
+            if (rule.RuleType == RuleType.Compliance)
             {
                 await RunComplianceRulesAsync(deviceIds);
             }
@@ -795,14 +795,14 @@ public class RulesService2 : IRulesService2, IAsyncDisposable
         }
 
         // Actions fired from rule runs are given low processing priority.
-        PrioritiesHelper.SetAnonymousPriority(ExecutionContextService, Priorities.Low5);
+        PrioritiesHelper.SetAnonymousPriority(ExecutionContextService, Priorities.Low);
 
         using (teleHub?.StartActionFiring())
         {
             // Compliance results are merged and fired here only when the run was not started by a
             // compliance status change. Otherwise setting a status would start another compliance
             // evaluation that sets the status again.
-            if (ruleFilters.initiator.RunReason is not RunRuleReason.ComplianceStatusChanged)
+            if (ruleFilters.initiator.RunReason is not RunRuleReason.ComplianceStatusUpdated)
             {
                 // Results holding a Global_SetComplianceStatus action go to the compliance path,
                 // and every other result goes to the normal action path. The two filters are
@@ -919,13 +919,13 @@ public class RulesService2 : IRulesService2, IAsyncDisposable
             if (timeInterval.StartDay < 0 || timeInterval.StartDay > DayOfWeek.Saturday)
             {
                 Log.Error("Invalid start day entered: {IntervalStartDay}", timeInterval.StartDay);
-                throw new InvalidArgumentException(ErrorCode.InvalidStartDayOfWeek, "StartDay", "Start day of week entered is out of range 0-6");
+                throw new InvalidArgumentException(ErrorCode.RuleInvalidTimeConditionStartDay, "StartDay", "Start day of week entered is out of range 0-6");
             }
 
             if (timeInterval.EndDay < 0 || timeInterval.EndDay > DayOfWeek.Saturday)
             {
                 Log.Error("Invalid end day entered: {IntervalEndDay}", timeInterval.EndDay);
-                throw new InvalidArgumentException(ErrorCode.InvalidEndDayOfWeek, "EndDay", "End day of week entered is out of range 0-6");
+                throw new InvalidArgumentException(ErrorCode.RuleInvalidTimeConditionEndDay, "EndDay", "End day of week entered is out of range 0-6");
             }
         }
 
@@ -936,7 +936,7 @@ public class RulesService2 : IRulesService2, IAsyncDisposable
                 if (dayOfWeek < 0 || dayOfWeek > DayOfWeek.Saturday)
                 {
                     Log.Error("Invalid week day entered: {DayOfWeek}", dayOfWeek);
-                    throw new InvalidArgumentException(ErrorCode.InvalidDayOfWeek, "Weekday", "Weekday entered is out of range 0-6");
+                    throw new InvalidArgumentException(ErrorCode.RuleInvalidTimeConditionWeekday, "Weekday", "Weekday entered is out of range 0-6");
                 }
             }
         }
@@ -945,7 +945,7 @@ public class RulesService2 : IRulesService2, IAsyncDisposable
         if (timeCondition.TimeZoneId == null)
         {
             Log.Error("Null timezone identifier specified: {TimeConditionTimeZoneId}", timeCondition.TimeZoneId);
-            throw new InvalidArgumentException(ErrorCode.InvalidTimeZoneId, "TimeZoneId", "Null timezone identifier specified");
+            throw new InvalidArgumentException(ErrorCode.RuleInvalidTimeConditionTimeZone, "TimeZoneId", "Null timezone identifier specified");
         }
 
         try
@@ -956,7 +956,7 @@ public class RulesService2 : IRulesService2, IAsyncDisposable
         catch (InvalidTimeZoneException exn)
         {
             Log.Error(exn, "Invalid timezone identifier specified: {TimeConditionTimeZoneId}", timeCondition.TimeZoneId);
-            throw new InvalidArgumentException(ErrorCode.InvalidTimeZoneId, "TimeZoneId", "No timezone found with that identifier");
+            throw new InvalidArgumentException(ErrorCode.RuleInvalidTimeConditionTimeZone, "TimeZoneId", "No timezone found with that identifier");
         }
     }
 
@@ -1120,7 +1120,7 @@ public class RulesService2 : IRulesService2, IAsyncDisposable
             }
             if (info.Value.NonCompliantDeviceIds.Count > 0)
             {
-                await ActionFiringService.FireSetComplianceActionsFromRe2Async(info.Value.NonCompliantDeviceIds, info.Key, ComplianceStatus.NotCompliant, initiator.ChainId);
+                await ActionFiringService.FireSetComplianceActionsFromRe2Async(info.Value.NonCompliantDeviceIds, info.Key, ComplianceStatus.NonCompliant, initiator.ChainId);
             }
         }
     }
@@ -1299,7 +1299,7 @@ public class RulesService2 : IRulesService2, IAsyncDisposable
     {
         // A dependency check is used so every global action rule is found whatever the caller's
         // permissions.
-        var rules = await QueryRules(context, null, new RuleQuery(), new RuleType[] { RuleType.GlobalActionRule }, deviceDeleted: false, true);
+        var rules = await QueryRules(context, null, new RuleQuery(), new RuleType[] { RuleType.DataCollection }, deviceDeleted: false, true);
         var dbRules = RulesDatabaseService.FindByIds(context, rules.Select(x => x.Id)).ToList();
         foreach (var dbRule in dbRules)
         {

@@ -78,10 +78,10 @@ namespace Dratavo.Connect.ManagementServer.Services.SearchQuery
         /// </summary>
         public void ValidateQueryParameters(ItemsQuery query)
         {
-            if (query.Skip < 0) throw new InvalidArgumentException(ErrorCode.InvalidArgumentOrZero, "Skip");
-            if (query.Take < 0) throw new InvalidArgumentException(ErrorCode.InvalidArgumentOrTooLarge, "Take");
+            if (query.Skip < 0) throw new InvalidArgumentException(ErrorCode.InvalidSkipParameter, "Skip");
+            if (query.Take < 0) throw new InvalidArgumentException(ErrorCode.InvalidTakeParameter, "Take");
             if (!string.IsNullOrEmpty(query.SortProperty) && !IsSortPropertyValid(query.SortProperty.Trim().ToLowerInvariant()))
-                throw new InvalidArgumentException(ErrorCode.InvalidArgumentException, "SortProperty");
+                throw new InvalidArgumentException(ErrorCode.InvalidSortProperty, "SortProperty");
 
             if (!string.IsNullOrWhiteSpace(query.Query))
             {
@@ -94,7 +94,7 @@ namespace Dratavo.Connect.ManagementServer.Services.SearchQuery
                 catch (Exception e)
                 {
                     Log.Error(e, "Cannot parse search query");
-                    throw new InvalidArgumentException(ErrorCode.InvalidSearchQuery, "Query");
+                    throw new InvalidArgumentException(ErrorCode.InvalidQueryParamter, "Query");
                 }
             }
         }

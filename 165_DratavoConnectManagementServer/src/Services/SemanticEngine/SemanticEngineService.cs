@@ -475,7 +475,7 @@ public class SemanticEngineService : ISemanticEngineService
     {
         if (!SemanticEngine.TryGetHideOperations(entityId, out var operations))
         {
-            throw new EntityNotFoundException(ErrorCode.None, $"Can not found semantic entity for '{entityId}'.");
+            throw new EntityNotFoundException(ErrorCode.NotFoundDeviceType, $"Can not found semantic entity for '{entityId}'.");
         }
 
         // ToDictionary throws if two hide operations share an id.
@@ -535,7 +535,7 @@ public class SemanticEngineService : ISemanticEngineService
     {
         if (!SemanticEngine.TryGetHideProperties(entityId, out var properties))
         {
-            throw new EntityNotFoundException(ErrorCode.None, $"Can not found semantic entity for '{entityId}'.");
+            throw new EntityNotFoundException(ErrorCode.NotFoundDeviceType, $"Can not found semantic entity for '{entityId}'.");
         }
 
         return properties.ToDictionary(p => p.Id, p => p.HideCondition);

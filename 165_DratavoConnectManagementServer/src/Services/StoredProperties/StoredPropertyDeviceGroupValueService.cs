@@ -166,7 +166,7 @@ public class StoredPropertyDeviceGroupValueService(
         // An empty or null batch is rejected before any permission check or database access.
         if (values == null || !values.Any())
         {
-            throw new InvalidArgumentException(ErrorCode.ValueNotProvided, nameof(values));
+            throw new InvalidArgumentException(ErrorCode.StoredPropertyGroupValueListIsEmpty, nameof(values));
         }
 
         // Every distinct group id in the batch must be allowed for the current user, otherwise the
@@ -214,7 +214,7 @@ public class StoredPropertyDeviceGroupValueService(
     {
         if (propertyDeviceGroups == null || !propertyDeviceGroups.Any())
         {
-            throw new InvalidArgumentException(ErrorCode.ValueNotProvided, nameof(propertyDeviceGroups));
+            throw new InvalidArgumentException(ErrorCode.StoredPropertyGroupValueListIsEmpty, nameof(propertyDeviceGroups));
         }
 
         if (!userRolesFilteringHelper.CheckDeviceGroupIdsAreAllowed(dbContext, propertyDeviceGroups.Select(x => x.DeviceGroupId).Distinct()))
@@ -443,8 +443,8 @@ public class StoredPropertyDeviceGroupValueService(
                 foundEntry = new ValueEntry(
                     Value: groupValue,
                     Origin: currentNode.Id == groupId
-                        ? StoredPropertyDeviceGroupValueOrigin.Self
-                        : StoredPropertyDeviceGroupValueOrigin.Ancestor,
+                        ? StoredPropertyDeviceGroupValueOrigin.ThisGroup
+                        : StoredPropertyDeviceGroupValueOrigin.ParentGroup,
                     OriginDeviceGroup: (currentNode.Id, currentNode.GroupName));
                 break;
             }
@@ -461,7 +461,7 @@ public class StoredPropertyDeviceGroupValueService(
         {
             foundEntry = new ValueEntry(
                 Value: rootValue,
-                Origin: StoredPropertyDeviceGroupValueOrigin.Root,
+                Origin: StoredPropertyDeviceGroupValueOrigin.Default,
                 OriginDeviceGroup: null);
         }
 
@@ -473,7 +473,7 @@ public class StoredPropertyDeviceGroupValueService(
         Log.Information("Conditional rules have been run due to changes in device group stored properties.");
         await rulesService.RunRulesAsync(new RuleFilters
         {
-            initiator = new RuleRunInitiator(RunRuleReason.StoredPropertyDeviceGroupValueChanged),
+            initiator = new RuleRunInitiator(RunRuleReason.StoredPropertyDeviceGroupValueChange),
             conditionProperties = allProps,
             deviceIds = deviceIds ?? []
         });

@@ -219,7 +219,7 @@ public class StoredPropertyExpressionService : IStoredPropertyExpressionService,
                 new DeviceTypeQueueItem(propertyId, userId, newExpressionStrategy, exprView.DeviceTypeIds.Order().ToList()),
                 out var result,
                 null)
-            && result != EnqueueResult.Success)
+            && result != EnqueueResult.AddedNewItem)
         {
             // Do not fail the upsert operation as the new expression is already created.
             StoredPropertyExpressionService.Log.Error("Could not handle property update due to the issue: {EnqueueResult}", result);
@@ -329,7 +329,7 @@ public class StoredPropertyExpressionService : IStoredPropertyExpressionService,
                             new DeviceQueueItem(calculatedPropertyId, userId, calculatedPropertyStrategy.Item1, deviceId),
                             out var result,
                             StoredPropertyExpressionService.DeviceQueueMerger)
-                        && result != EnqueueResult.Success)
+                        && result != EnqueueResult.AddedNewItem)
                     {
                         StoredPropertyExpressionService.Log.Error(
                             "Could not handle device property update due to the issue: {EnqueueResult}",
@@ -375,7 +375,7 @@ public class StoredPropertyExpressionService : IStoredPropertyExpressionService,
                                calculatedPropertyStrategy.Item2),
                            out var result,
                            StoredPropertyExpressionService.DeviceQueueMerger)
-                       && result != EnqueueResult.Success)
+                       && result != EnqueueResult.AddedNewItem)
                     {
                         StoredPropertyExpressionService.Log.Error(
                             "Could not handle device group property update due to the issue: {EnqueueResult}",
@@ -476,7 +476,7 @@ public class StoredPropertyExpressionService : IStoredPropertyExpressionService,
                     await this.rulesService.RunRulesAsync(
                         new RuleFilters
                         {
-                            initiator = new RuleRunInitiator(RunRuleReason.AgentPropertyChange),
+                            initiator = new RuleRunInitiator(RunRuleReason.StoredPropertyExpressionValueChange),
                             conditionProperties = [queueItem.PropertyId],
                             deviceIds = modifiedDevices,
                             changedProperties = modifiedProperties
@@ -519,7 +519,7 @@ public class StoredPropertyExpressionService : IStoredPropertyExpressionService,
                 arithmeticView.Expression,
                 this.macrosService,
                 defaultValue,
-                propertyType != PropertyType.Datetime && propertyType != PropertyType.Relative);
+                propertyType != PropertyType.datetime && propertyType != PropertyType.Relative);
         }
         
         throw new Exception($"Unknown expression type: {exprView.GetType().Name}");
@@ -579,7 +579,7 @@ public class StoredPropertyExpressionService : IStoredPropertyExpressionService,
             if(!CheckNoRecursion(propertyId, p, propertyDependencyMap))
             {
                 StoredPropertyExpressionService.Log.Error("Could not update stored property for the recursive expression {PropertyId} - {ExprProperty}", propertyId, p);
-                throw new InvalidArgumentException(ErrorCode.RecursiveExpressions, "id");
+                throw new InvalidArgumentException(ErrorCode.StoredPropertyRecursiveExpression, "id");
             }
         }
     }
@@ -593,7 +593,7 @@ public class StoredPropertyExpressionService : IStoredPropertyExpressionService,
                 StoredPropertyExpressionService.Log.Error(
                     "The number of calculated properties for {DeviceTypeIds} device type has reached its allowed maximum.",
                     deviceTypeId);
-                throw new InvalidArgumentException(ErrorCode.MaximumCalculatedPropertyCount, "deviceTypeIds");
+                throw new InvalidArgumentException(ErrorCode.StoredPropertyExpressionPerDeviceTypeLimit, "deviceTypeIds");
             }
         }
     }

@@ -65,7 +65,7 @@ namespace Dratavo.Connect.ManagementServer.Services.StoredProperties
                 // Types other than FLOAT, INT32 and STRING match nothing and return false.
                 switch (type)
                 {
-                    case PropertyType.FLOAT:
+                    case PropertyType.@float:
                         foreach (var enumValue in enumValues)
                         {
                             float.TryParse(enumValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var val);
@@ -78,7 +78,7 @@ namespace Dratavo.Connect.ManagementServer.Services.StoredProperties
                         }
 
                         break;
-                    case PropertyType.INT32:
+                    case PropertyType.integer:
                         foreach (var enumValue in enumValues)
                         {
                             int.TryParse(enumValue, NumberStyles.Integer | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var val);
@@ -89,7 +89,7 @@ namespace Dratavo.Connect.ManagementServer.Services.StoredProperties
                         }
 
                         break;
-                    case PropertyType.STRING:
+                    case PropertyType.@string:
                         // Strings must match exactly, including case.
                         return enumValues.Contains(value);
                 }

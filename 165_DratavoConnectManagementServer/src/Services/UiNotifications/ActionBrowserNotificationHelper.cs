@@ -80,7 +80,7 @@ public class ActionBrowserNotificationHelper
             return false;
         }
 
-        if (subscriptionUseCases == SubscriptionUseCases.None)
+        if (subscriptionUseCases == SubscriptionUseCases.Unknown)
         {
             Log.Error("Subscription use cases is not specified");
             return false;

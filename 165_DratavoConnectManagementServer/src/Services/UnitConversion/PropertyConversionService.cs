@@ -300,14 +300,14 @@ public class PropertyConversionService : IPropertyConversionService
         // do not convert property without UnitOfMeasure or non numeric
         if (!string.IsNullOrWhiteSpace(property.UnitOfMeasure))
         {
-            if (property.ProfileProperty.Type.Type == PropertyType.Double ||
+            if (property.ProfileProperty.Type.Type == PropertyType.@double ||
                 property.ProfileProperty.Type.Type == PropertyType.Currency ||
-                property.ProfileProperty.Type.Type == PropertyType.Date ||
-                property.ProfileProperty.Type.Type == PropertyType.DateTime ||
-                property.ProfileProperty.Type.Type == PropertyType.Time ||
+                property.ProfileProperty.Type.Type == PropertyType.date ||
+                property.ProfileProperty.Type.Type == PropertyType.datetime ||
+                property.ProfileProperty.Type.Type == PropertyType.time ||
                 property.ProfileProperty.Type.Type == PropertyType.Duration ||
-                property.ProfileProperty.Type.Type == PropertyType.Int ||
-                property.ProfileProperty.Type.Type == PropertyType.Long ||
+                property.ProfileProperty.Type.Type == PropertyType.integer ||
+                property.ProfileProperty.Type.Type == PropertyType.@long ||
                 property.ProfileProperty.Type.Type == PropertyType.Numeric)
             {
                 // get display and convert value
@@ -466,14 +466,14 @@ public class PropertyConversionService : IPropertyConversionService
         }
         
         // do not convert non numeric property values
-        if (property.ProfileProperty.Type.Type == PropertyType.Double ||
+        if (property.ProfileProperty.Type.Type == PropertyType.@double ||
             property.ProfileProperty.Type.Type == PropertyType.Currency ||
-            property.ProfileProperty.Type.Type == PropertyType.Date ||
-            property.ProfileProperty.Type.Type == PropertyType.DateTime ||
-            property.ProfileProperty.Type.Type == PropertyType.Time ||
+            property.ProfileProperty.Type.Type == PropertyType.date ||
+            property.ProfileProperty.Type.Type == PropertyType.datetime ||
+            property.ProfileProperty.Type.Type == PropertyType.time ||
             property.ProfileProperty.Type.Type == PropertyType.Duration ||
-            property.ProfileProperty.Type.Type == PropertyType.Int ||
-            property.ProfileProperty.Type.Type == PropertyType.Long ||
+            property.ProfileProperty.Type.Type == PropertyType.integer ||
+            property.ProfileProperty.Type.Type == PropertyType.@long ||
             property.ProfileProperty.Type.Type == PropertyType.Numeric)
         {
             double? convertedValue = ConvertToNumericOrBlank(value);
@@ -597,7 +597,7 @@ public class PropertyConversionService : IPropertyConversionService
                 if (exponent == 0 || !hasExponent)
                 {
                     Log.Error("Zero exponent in superscript multiplier {SuperscriptMultiplierString}", superscriptMultiplierString);
-                    throw new InvalidArgumentException(ErrorCode.ZeroExponentInSuperScriptMultiplier, superscriptMultiplierString, "Zero exponent in superscript multiplier" );
+                    throw new InvalidArgumentException(ErrorCode.ZeroExponentInSuperscriptMultiplier, superscriptMultiplierString, "Zero exponent in superscript multiplier" );
                 }
                 
                 //calculate the multiplier
@@ -680,7 +680,7 @@ public class PropertyConversionService : IPropertyConversionService
                     if (denominator == 0 || !hasDeonominator)
                     {
                         Log.Error("Zero denominator in fraction multiplier {FractionMultiplierString}", fracionMultiplierString);
-                        throw new InvalidArgumentException(ErrorCode.ZeroDeonominatorInFractionMultiplier, fracionMultiplierString);
+                        throw new InvalidArgumentException(ErrorCode.ZeroDenominatorInFractionMultiplier, fracionMultiplierString);
                     }
                     // For example "1/1000 s" gives a multiplier of 0.001.
                     result.Multiplier = (double)numerator / (double)denominator;
@@ -721,14 +721,14 @@ public class PropertyConversionService : IPropertyConversionService
             if (result.UnitsTokens.Count == 0)
             {
                 Log.Error("Invalid units string. There must be valid units in the numerator {UnitString}", unitString);
-                throw new InvalidArgumentException(ErrorCode.InvalidUnitStringInNumerator, unitString);
+                throw new InvalidArgumentException(ErrorCode.InvalidUnitsInNumerator, unitString);
             }
 
             List<UnitsToken> denominators = ParseUnitsSequence(denominator);
             if (denominators.Count == 0)
             {
                 Log.Error("Invalid units string. There must be valid units in the denominator {UnitString}", unitString);
-                throw new InvalidArgumentException(ErrorCode.InvalidUnitStringInDenominator, unitString, "Invalid units string. There must be valid units in the denominator");
+                throw new InvalidArgumentException(ErrorCode.InvalidUnitsInDenominator, unitString, "Invalid units string. There must be valid units in the denominator");
             }
 
             // denominator components go into the units array with negated power.
@@ -891,7 +891,7 @@ public class PropertyConversionService : IPropertyConversionService
             else
             {
                 // Any leftover text that does not start with a unit name aborts the whole parse.
-                throw new InvalidArgumentException(ErrorCode.CannotParserUnitSequence, remainder);
+                throw new InvalidArgumentException(ErrorCode.UnrecognizedUnitName, remainder);
             }
 
             units.Add(newToken);
@@ -1292,7 +1292,7 @@ public class PropertyConversionService : IPropertyConversionService
         if (!fromConversion.Dimension.Equals(toConversion.Dimension))
         {
             Log.Error("fromConversion.Dimension {S} != toConversion.Dimension {ToString1}", fromConversion.Dimension.ToString(), toConversion.Dimension.ToString());
-            throw new InvalidArgumentException(ErrorCode.FromDimensionNotEqualsToDimension, "Dimension");
+            throw new InvalidArgumentException(ErrorCode.DimensionMismatch, "Dimension");
         }
 
         // Both lists are sorted by name so that the same unknown units given in a different order
@@ -1304,7 +1304,7 @@ public class PropertyConversionService : IPropertyConversionService
         if (fromUnconvertibles.Count != toUnconvertibles.Count)
         {
             Log.Error("fromUnconvertibles.Count {FromUnconvertiblesCount} != toUnconvertibles.Count {ToUnconvertiblesCount}", fromUnconvertibles.Count, toUnconvertibles.Count);
-            throw new InvalidArgumentException(ErrorCode.FromUnconvertiblesCountNotEqualsToUnconvertiblesCount,"UnconvertibleUnits");
+            throw new InvalidArgumentException(ErrorCode.UnconvertibleUnitsCountMismatch,"UnconvertibleUnits");
         }
 
         for (int i = 0; i < fromUnconvertibles.Count; i++)
@@ -1313,14 +1313,14 @@ public class PropertyConversionService : IPropertyConversionService
             if (!String.Equals(fromUnconvertibles[i].UnitName, toUnconvertibles[i].UnitName))
             {
                 Log.Error("fromUnconvertibles[i].UnitName {UnitName} != toUnconvertibles[i].UnitName {S}", fromUnconvertibles[i].UnitName, toUnconvertibles[i].UnitName);
-                throw new InvalidArgumentException(ErrorCode.FromUnconvertiblesUnitNameNotEqualsToUnconvertiblesUnitName, "UnitName");
+                throw new InvalidArgumentException(ErrorCode.UnconvertibleUnitsUnitNameMismatch, "UnitName");
             }
 
             //check unconvertable unit powers
             if (fromUnconvertibles[i].Power != toUnconvertibles[i].Power)
             {
                 Log.Error("fromUnconvertibles[i].Power {Power} != toUnconvertibles[i].Power {D}", fromUnconvertibles[i].Power, toUnconvertibles[i].Power);
-                throw new InvalidArgumentException(ErrorCode.FromUnconvertiblesPowerNotEqualsToUnconvertiblesPower, "Power");
+                throw new InvalidArgumentException(ErrorCode.UnconvertibleUnitsPowerMismatch, "Power");
             }
         }
     }

@@ -254,12 +254,12 @@ public static class PaginationExtensions
         // Skip 5 with Take 0 throws.
         if (skip < 0)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidSkipInPage, nameof(skip));
+            throw new InvalidArgumentException(ErrorCode.InvalidSkipParameter, nameof(skip));
         }
 
         if (take < 1)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidTakeInPage, nameof(take));
+            throw new InvalidArgumentException(ErrorCode.InvalidTakeParameter, nameof(take));
         }
 
         query = sorted.Skip(skip)
@@ -374,12 +374,12 @@ public static class PaginationExtensions
     {
         if (skip < 0)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidSkipInPage, nameof(skip));
+            throw new InvalidArgumentException(ErrorCode.InvalidSkipParameter, nameof(skip));
         }
 
         if (take < 1)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidTakeInPage, nameof(take));
+            throw new InvalidArgumentException(ErrorCode.InvalidTakeParameter, nameof(take));
         }
     }
 

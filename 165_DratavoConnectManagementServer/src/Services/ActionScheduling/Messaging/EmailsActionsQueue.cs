@@ -38,19 +38,19 @@ internal class EmailsActionsQueue(IQueuesToolsLocator toolsLocator) : MessagingA
     processingRequirementPriceBase =
         new ResourcesCollection(
             new ResourcesIdValuePair[] {
-                    new(ResourceTypeIds.EmailsChannels, 1)
+                    new(ResourceTypeIds.EmailWorkers, 1)
                 }
             ),
     processingRequirementPricePerBucket =
         new ResourcesCollection(
             new ResourcesIdValuePair[] {
-                    new(ResourceTypeIds.EmailMessages,1)
+                    new(ResourceTypeIds.SentEmailOperations,1)
                 }
             ),
     workerPrice =
         new ResourcesCollection(
             new ResourcesIdValuePair[] {
-                    new(ResourceTypeIds.EmailsChannels, 1)
+                    new(ResourceTypeIds.EmailWorkers, 1)
                 }
             );
 

@@ -214,7 +214,7 @@ internal abstract class MessagingActionsQueueBase<TKey, TBucketItem, TBucket> : 
 
         // A run that contains unaggregated messages gets normal priority; one with only aggregated
         // buckets runs at low priority.
-        var priority = hasItemsToProcess ? Priorities.Normal : Priorities.Low;
+        var priority = hasItemsToProcess ? Priorities.Medium : Priorities.Low;
         CompleteThrottlingTracking();
 
         return new AggregatedPeekProbe<ActionQueueContainer>(

@@ -38,19 +38,19 @@ internal class SlackActionsQueue(IQueuesToolsLocator toolsLocator) : MessagingAc
     processingRequirementPriceBase =
         new ResourcesCollection(
             new ResourcesIdValuePair[] {
-                    new(ResourceTypeIds.SlackChannels, 1)
+                    new(ResourceTypeIds.SlackWorkers, 1)
                 }
             ),
     processingRequirementPricePerBucket =
         new ResourcesCollection(
             new ResourcesIdValuePair[] {
-                    new(ResourceTypeIds.SlackMessages,1)
+                    new(ResourceTypeIds.SentSlackMessageOperations,1)
                 }
             ),
     workerPrice =
         new ResourcesCollection(
             new ResourcesIdValuePair[] {
-                    new(ResourceTypeIds.SlackChannels, 1)
+                    new(ResourceTypeIds.SlackWorkers, 1)
                 }
             );
 

@@ -32,13 +32,13 @@ namespace Dratavo.Connect.ManagementServer.Services.ActionScheduling.Messaging
         /// Device unit for each bucket; three buckets cost one SessionType plus three Device units.
         /// </summary>
         private static IResourcesRecord processingRequirementPriceBase = new ResourcesCollection(
-            new ResourcesIdValuePair(ResourceTypeIds.SessionType, 1));
+            new ResourcesIdValuePair(ResourceTypeIds.SmsWorkers, 1));
 
         private static IResourcesRecord processingRequirementPricePerBucket = new ResourcesCollection(
-            new ResourcesIdValuePair(ResourceTypeIds.Device, 1));
+            new ResourcesIdValuePair(ResourceTypeIds.SentSmsMessageOperations, 1));
 
         private static IResourcesRecord workerPrice = new ResourcesCollection(
-            new ResourcesIdValuePair(ResourceTypeIds.SessionType, 1));
+            new ResourcesIdValuePair(ResourceTypeIds.SmsWorkers, 1));
 
         private Func<IEnumerable<SmsBucket>, Task> handler;
 

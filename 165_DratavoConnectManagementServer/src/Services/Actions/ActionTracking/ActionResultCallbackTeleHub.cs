@@ -18,9 +18,9 @@ public class ActionResultCallbackTeleHub : TelemetryHub, IActionResultCallbackTe
     protected override void OnActivate()
     {
         // Total is a default counter moved both up and down; the other two only increase.
-        totalCallbacks = BuildSimpleCounterMetric("TotalCallbacks", MetricsTypes.Default);
-        failures = BuildSimpleCounterMetric("Failures", MetricsTypes.LastValue);
-        lostCallbacks = BuildSimpleCounterMetric("LostCallbacks", MetricsTypes.LastValue);
+        totalCallbacks = BuildSimpleCounterMetric("TotalCallbacks", MetricsTypes.Gauge);
+        failures = BuildSimpleCounterMetric("Failures", MetricsTypes.IncrementalCounter);
+        lostCallbacks = BuildSimpleCounterMetric("LostCallbacks", MetricsTypes.IncrementalCounter);
     }
 
     public void CallbackCreated()

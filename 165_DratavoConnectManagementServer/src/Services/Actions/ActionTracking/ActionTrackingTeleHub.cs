@@ -20,9 +20,9 @@ public class ActionTrackingTeleHub: TelemetryHub
     {
         // The tracking counters are gauges that go up on registration and down on processing, so
         // they must be called in pairs.
-        callbacksUnderTracking = BuildSimpleCounterMetric("CallbacksUnderTracking", MetricsTypes.Default);
-        requestIdsUnderTracking = BuildSimpleCounterMetric("RequestIdsUnderTracking", MetricsTypes.Default);
-        failures = BuildSimpleCounterMetric("Failures", MetricsTypes.LastValue);
+        callbacksUnderTracking = BuildSimpleCounterMetric("CallbacksUnderTracking", MetricsTypes.Gauge);
+        requestIdsUnderTracking = BuildSimpleCounterMetric("RequestIdsUnderTracking", MetricsTypes.Gauge);
+        failures = BuildSimpleCounterMetric("Failures", MetricsTypes.IncrementalCounter);
     }
 
     public void CallbackRegistered()

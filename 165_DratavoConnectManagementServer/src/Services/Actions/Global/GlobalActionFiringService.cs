@@ -507,7 +507,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Actions.Global
 
                 Log.Error(errMsg);
 
-                var errorCode = ErrorCode.AdGlobal_ContractNotFound;
+                var errorCode = ErrorCode.NotFoundDeviceGroup;
                 var responseBagItem = new GlobalActionResponseBagItem(errorCode, targetGroupId?.ToString());
 
                 await TriggerActionResultCallbackAsync(callback, false, devices?.Select(x => x.Id), idTracker, errMsg, responseBagItem);
@@ -544,7 +544,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Actions.Global
                 {
                     failedDeviceIds.UnionWith(result.SameRootDeviceIds);
                     var errMsg = $"Could not add the device to the group '{targetGroup.GroupName}'; the device already exists in this group tree.";
-                    var responseBagItem = new GlobalActionResponseBagItem(ErrorCode.AdGlobal_AddDevicesGroupFailed_ExistsInTrunk, targetGroup.GroupName);
+                    var responseBagItem = new GlobalActionResponseBagItem(ErrorCode.DeviceGroupDeviceAlreadyExistsInGroupTreeError, targetGroup.GroupName);
                     await TriggerActionResultCallbackAsync(callback, false, result.SameRootDeviceIds, idTracker, errMsg, responseBagItem);
                 }
                 if (result.InvalidDeviceIds != null && result.InvalidDeviceIds.Any())
@@ -623,7 +623,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Actions.Global
             catch (Exception e)
             {
                 // Exceptions other than BaseException keep this default error code.
-                var errorCode = ErrorCode.General_UnknownOSType;
+                var errorCode = ErrorCode.XsightIncidentCreationError;
 
                 if (e is BaseException exception)
                 {
@@ -689,7 +689,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Actions.Global
 
                 idTracker.MarkAsProcessed(actionDevices.Device.Id);
 
-                var filters = BuildRuleFilters(actionDevices.Device.Id, RunRuleReason.ActionExecuted, ruleId, chainId);
+                var filters = BuildRuleFilters(actionDevices.Device.Id, RunRuleReason.SetStatusActionFired, ruleId, chainId);
                 // The rules run with the properties the status update actually changed, so rules
                 // can react to the new status.
                 filters.changedProperties = changedProps;
@@ -740,7 +740,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Actions.Global
 
                 var profProp = new StateLite();
                 profProp.Properties["synthetic#device_status"] = status;
-                var filters = BuildRuleFilters(deviceId, RunRuleReason.ActionExecuted, ruleId, chainId);
+                var filters = BuildRuleFilters(deviceId, RunRuleReason.SetStatusActionFired, ruleId, chainId);
                 
                 await RulesService2.RunRulesAsync(filters);
 
@@ -800,7 +800,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Actions.Global
                 TranslationService.TryGetTranslatedValue("compliance_status_" + ((int)parsedComplianceStatus), out var translatedComplianceStatus);
                 var profProp = new StateLite();
                 profProp.Properties["synthetic#compliance_status"] = translatedComplianceStatus;
-                var filters = BuildRuleFilters(deviceId, RunRuleReason.ComplianceRuleViolation, ruleId, chainId);
+                var filters = BuildRuleFilters(deviceId, RunRuleReason.ComplianceStatusUpdated, ruleId, chainId);
                 await RulesService2.RunRulesAsync(filters);
 
                 var oldProperties = new Dictionary<string, string> { { "synthetic#compliance_status", deviceOldComplianceStatusDict[deviceId].ToString() } };

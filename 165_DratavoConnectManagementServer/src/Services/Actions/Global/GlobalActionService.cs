@@ -227,7 +227,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Actions.Global
             {
                 RuleType.ExternalSending,
                 RuleType.EnrolledDevice,
-                RuleType.DeviceNotReporting,
+                RuleType.Enrollment,
                 RuleType.InternalSending,
                 RuleType.CreateDeviceJsonSchemaDefinition,
                 RuleType.InMemoryRule,
@@ -488,7 +488,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Actions.Global
                         },
                         new List<RuleType>
                         {
-                            RuleType.DeviceNotReporting
+                            RuleType.Enrollment
                         },
                         () => DeployCertificateActionBuilder.CreateAction(deployCertificateActionName) )
                 },
@@ -592,7 +592,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Actions.Global
                         },
                         new List<RuleType>
                         {
-                            RuleType.DeviceNotReporting
+                            RuleType.Enrollment
                         },
                         () => RenameDeviceActionBuilder.CreateAction() )
                 },

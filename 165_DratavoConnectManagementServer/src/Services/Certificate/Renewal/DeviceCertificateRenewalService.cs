@@ -142,7 +142,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate.Renewal
                     Log.Error("Certificate Id {CertId} has no associated device for re-generation", cert.Id);
                     if (shouldThrow)
                     {
-                        throw new InvalidStateException(WebEntities.ErrorCode.CertificateHasNoDevice);
+                        throw new InvalidStateException(WebEntities.ErrorCode.CertificateNotAssociatedToDevice);
                     }
 
                     continue;
@@ -156,7 +156,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate.Renewal
                     Log.Error("Associated device id {AssociatedDeviceDeviceId} not found for {CertId}", associatedDevice.DeviceId, cert.Id);
                     if (shouldThrow)
                     {
-                        throw new EntityNotFoundException(WebEntities.ErrorCode.NoDeviceFound);
+                        throw new EntityNotFoundException(WebEntities.ErrorCode.NotFoundDevice);
                     }
 
                     continue;
@@ -169,7 +169,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate.Renewal
                     Log.Error("User does not have sufficient device action permissions to generate device certificates");
                     if (shouldThrow)
                     {
-                        throw new ErrorHandling.Exceptions.UnauthorizedAccessException(WebEntities.ErrorCode.UserHasNoActionPermissions, "User does not have sufficient device action permissions to generate device certificates");
+                        throw new ErrorHandling.Exceptions.UnauthorizedAccessException(WebEntities.ErrorCode.DeviceActionInsufficientUserPermissions, "User does not have sufficient device action permissions to generate device certificates");
                     }
 
                     continue;

@@ -22,7 +22,7 @@ public partial class ActivityTrackingDatabaseService : IActivityTrackingDatabase
     	.Where(x => context.ActivityTargets.Filter(filter).Any(y => y.ActivityId == x.ActivityId)),
     	    nameof(ActivityInitiatorEntity.ActivityExecutions) => query
     	.Where(x => context.ActivityExecutions.Filter(filter).Any(y => y.ActivityId == x.ActivityId)),
-    	    nameof(ActivityInitiatorEntity.ActivityArtefacts) => query
+    	    nameof(ActivityInitiatorEntity.ActivityArtifacts) => query
     	.Where(x => context.ActivityArtefacts.Filter(filter).Any(y => y.ActivityId == x.ActivityId)),
     	    nameof(ActivityInitiatorEntity.ExternalType) => query
     	.Where(x => context.Devices.Filter(filter).Any(y => y.Id == x.ExternalId && x.ExternalType == ActivityExternalType.Device)),

@@ -124,19 +124,19 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.AuditLogging
         {
             if (pageOptions.Take < 1)
             {
-                throw new InvalidArgumentException(ErrorCode.PaginationParameterTakeInvalid, "Take");
+                throw new InvalidArgumentException(ErrorCode.InvalidTakeParameter, "Take");
             }
 
             if (pageOptions.Skip < 0)
             {
-                throw new InvalidArgumentException(ErrorCode.PaginationParameterSkipInvalid, "Skip");
+                throw new InvalidArgumentException(ErrorCode.InvalidSkipParameter, "Skip");
             }
 
             // An empty or whitespace sort property is allowed; the query builder then sorts by
             // timestamp descending.
             if (!ValidateSortProperty(pageOptions.SortProperty))
             {
-                throw new InvalidArgumentException(ErrorCode.PaginationParameterSortPropInvalid, "SortProperty");
+                throw new InvalidArgumentException(ErrorCode.InvalidSortProperty, "SortProperty");
             }
 
             SqlCommand queryCommand = AuditLoggingQueryBuilder.BuildQueryLogCommand(pageOptions);
@@ -199,7 +199,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.AuditLogging
             {
                 // Any failure, including a cast on an unexpected column type, surfaces as an
                 // internal error.
-                throw new InvalidStateException(ErrorCode.InternalError, "Exception retrieving audit logs", ex);
+                throw new InvalidStateException(ErrorCode.InternalServerError, "Exception retrieving audit logs", ex);
             }
 
             return new PaginatedItems<AuditLogEventView> { Items = eventLogs, TotalCount = totalCount };

@@ -732,32 +732,32 @@ public class UserRolesFilteringHelper : IUserRolesFilteringHelper
 
         // This is an exact test that all bits of AffectsApplications are set, which matters if the
         // value combines several bits.
-        if ((actionSemanticType & ActionSemanticType.AffectsApplications) == ActionSemanticType.AffectsApplications)
+        if ((actionSemanticType & ActionSemanticType.ProduceDataFile) == ActionSemanticType.ProduceDataFile)
         {
             genericSemanticTypeFound = true;
             permissionTypes.Add(PermissionTypes.DeviceActionProducesDataFile);
         }
 
-        if (actionSemanticType.HasFlag(ActionSemanticType.CommunicationProfilesRelated) ||
-            actionSemanticType.HasFlag(ActionSemanticType.DataProfileRelated))
+        if (actionSemanticType.HasFlag(ActionSemanticType.ApplyConfiguration) ||
+            actionSemanticType.HasFlag(ActionSemanticType.ApplyConfiguration))
         {
             genericSemanticTypeFound = true;
             permissionTypes.Add(PermissionTypes.DeviceActionApplyConfiguration);
         }
 
-        if (actionSemanticType.HasFlag(ActionSemanticType.FilesRelated))
+        if (actionSemanticType.HasFlag(ActionSemanticType.DownloadFile))
         {
             genericSemanticTypeFound = true;
             permissionTypes.Add(PermissionTypes.DeviceActionDownloadFile);
         }
 
-        if (actionSemanticType.HasFlag(ActionSemanticType.SystemSettingsRelated))
+        if (actionSemanticType.HasFlag(ActionSemanticType.DeployCertificateDeviceAction))
         {
             genericSemanticTypeFound = true;
             permissionTypes.Add(PermissionTypes.DeviceActionCertificateGenerateDeployOrRenew);
         }
 
-        if (actionSemanticType.HasFlag(ActionSemanticType.ThisMagmRelated))
+        if (actionSemanticType.HasFlag(ActionSemanticType.RequestCheckIn))
         {
             genericSemanticTypeFound = true;
             permissionTypes.Add(PermissionTypes.DeviceActionCheckIn);
@@ -778,23 +778,23 @@ public class UserRolesFilteringHelper : IUserRolesFilteringHelper
 
         switch (ruleType)
         {
-        case RuleType.Network:
+        case RuleType.Enrollment:
             permissionType = PermissionTypes.EnrollmentRules;
 
             break;
-        case RuleType.Device:
+        case RuleType.Action:
             permissionType = PermissionTypes.ActionRules;
 
             break;
-        case RuleType.Location:
+        case RuleType.DataCollection:
             permissionType = PermissionTypes.DataCollectionRules;
 
             break;
-        case RuleType.AppConfiguration:
+        case RuleType.Compliance:
             permissionType = PermissionTypes.ComplianceRules;
 
             break;
-        case RuleType.GroupConfiguration:
+        case RuleType.IndividualAutomation:
             permissionType = PermissionTypes.AutomationRules;
 
             break;

@@ -33,7 +33,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.Licensing
             NextCheck = DateTimeOffset.UtcNow.AddDays(1),
             StartDate = new DateTimeOffset(2019, 5, 1, 1, 0, 0, DateTimeOffset.UtcNow.Offset),
             Status = LicenseStatus.Active,
-            Type = LicenseType.Base,
+            Type = LicenseType.Subscription,
             UpdateDate = DateTimeOffset.UtcNow
         };
 

@@ -224,7 +224,7 @@ public class LicenseDatabaseServiceDelegate
         // the same error rather than choosing a row.
         if (productInformation == null || productInformation.Count != 1)
         {
-            throw new InvalidArgumentException(ErrorCode.InvalidArgumentUnknown, "ProductInformation");
+            throw new InvalidArgumentException(ErrorCode.InvalidProductInfo, "ProductInformation");
         }
 
         return productInformation.FirstOrDefault();

@@ -1007,13 +1007,13 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.QueryBuilders
                                     {
                                         state = (int)DeviceStatus.Duplicate;
                                     }
-                                    if (DeviceStatus.Failed.ToString().ToLower().Contains(column.Value.ToLower()))
+                                    if (DeviceStatus.EnrollmentFailed.ToString().ToLower().Contains(column.Value.ToLower()))
                                     {
-                                        state = (int)DeviceStatus.Failed;
+                                        state = (int)DeviceStatus.EnrollmentFailed;
                                     }
-                                    if (DeviceStatus.Ok.ToString().ToLower().Contains(column.Value.ToLower()))
+                                    if (DeviceStatus.OK.ToString().ToLower().Contains(column.Value.ToLower()))
                                     {
-                                        state = (int)DeviceStatus.Ok;
+                                        state = (int)DeviceStatus.OK;
                                     }
                                     return SqQueryBuilder.Literal(state);
                                 }
@@ -1388,13 +1388,13 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.QueryBuilders
                         {
                             state = (int)DeviceStatus.Duplicate;
                         }
-                        if (DeviceStatus.Failed.ToString().ToLower().Contains(queryItem.Value.ToLower()))
+                        if (DeviceStatus.EnrollmentFailed.ToString().ToLower().Contains(queryItem.Value.ToLower()))
                         {
-                            state = (int)DeviceStatus.Failed;
+                            state = (int)DeviceStatus.EnrollmentFailed;
                         }
-                        if (DeviceStatus.Ok.ToString().ToLower().Contains(queryItem.Value.ToLower()))
+                        if (DeviceStatus.OK.ToString().ToLower().Contains(queryItem.Value.ToLower()))
                         {
-                            state = (int)DeviceStatus.Ok;
+                            state = (int)DeviceStatus.OK;
                         }
 
                         // Any operation other than Equal is treated as "not equal".
@@ -1781,17 +1781,17 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.QueryBuilders
             var propertyType = propertyTypeResolver?.GetProfilePropertyTypeById(searchField);
             switch (propertyType)
             {
-                case PropertyType.Byte:
-                case PropertyType.Int16:
-                case PropertyType.UInt16:
-                case PropertyType.Int32:
-                case PropertyType.UInt32:
-                case PropertyType.Int64:
-                case PropertyType.UInt64:
+                case PropertyType.@byte:
+                case PropertyType.@short:
+                case PropertyType.unsignedshort:
+                case PropertyType.integer:
+                case PropertyType.unsignedinteger:
+                case PropertyType.@long:
+                case PropertyType.unsignedlong:
                     convertType = "decimal(20,0)";
                     break;
-                case PropertyType.Float:
-                case PropertyType.Double:
+                case PropertyType.@float:
+                case PropertyType.@double:
                     convertType = "float";
                     break;
             }

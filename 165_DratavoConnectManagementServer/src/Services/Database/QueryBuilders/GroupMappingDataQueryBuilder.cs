@@ -52,7 +52,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.QueryBuilders
 				// limit is checked after the expression is built.
 				if (filterExpressionBuilder.GetConditionsCount() > SavedSearchesService.MaxSearchConditionsAllowed)
 				{
-					throw new InvalidArgumentException(ErrorCode.SavedSearchMaxSearchParametersExceeded, "Group Mapping Search has exceeded the conditions limit");
+					throw new InvalidArgumentException(ErrorCode.SavedSearchConditionsLimitExceeded, "Group Mapping Search has exceeded the conditions limit");
 				}
 				// Turns placeholder columns (device type, group paths, custom attributes, mapping
 				// property text) into real subqueries or literals.

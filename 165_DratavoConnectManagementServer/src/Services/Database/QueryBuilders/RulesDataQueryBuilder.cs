@@ -66,7 +66,7 @@ public class RulesDataQueryBuilder
             // applies to the total number of identifiers, not to nesting depth.
             if (rulesPredicateBuilder.GetConditionsCount() > SavedSearchesService.MaxSearchConditionsAllowed)
             {
-                throw new InvalidArgumentException(ErrorCode.SavedSearchMaxConditionsLimitExceededError,
+                throw new InvalidArgumentException(ErrorCode.SavedSearchConditionsLimitExceeded,
                     "Rules Search has exceeded the conditions limit");
             }
 

@@ -9,7 +9,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Macros.MacroTypes;
 /// </summary>
 public class SerialNumberMacro : SemanticTypeBasedMacro
 {
-    public SerialNumberMacro(string key) : base(key, DataPointSemanticType.Serial, "GenericDeviceState#serial-number", MacroTypeIds.Unique)
+    public SerialNumberMacro(string key) : base(key, DataPointSemanticType.SerialNumber, "GenericDeviceState#serial-number", MacroTypeIds.Unique)
     {
     }
 

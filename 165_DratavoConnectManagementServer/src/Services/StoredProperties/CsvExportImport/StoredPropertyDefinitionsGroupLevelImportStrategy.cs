@@ -112,7 +112,7 @@ namespace Dratavo.Connect.ManagementServer.Services.StoredProperties.CsvExportIm
                 // "2".
                 if (!Enum.TryParse(row.DataType, out PropertyType dataType))
                 {
-                    return Task.FromResult(ToFailedRowResult(row, rowNumber, ErrorCode.INVALID_DATA_TYPE));
+                    return Task.FromResult(ToFailedRowResult(row, rowNumber, ErrorCode.CsvImportInvalidDataType));
                 }
 
                 var groupStoredPropertyAttributes = new StoredPropertyDeviceGroupAttributeView
@@ -145,7 +145,7 @@ namespace Dratavo.Connect.ManagementServer.Services.StoredProperties.CsvExportIm
                 // deleted before creation.
                 if (!deleteAllExisting && storedPropertyServiceForImport.HasDuplicates(storedPropertyView, userId))
                 {
-                    return Task.FromResult(ToFailedRowResult(row, rowNumber, ErrorCode.NAME_ALREADY_EXISTS));
+                    return Task.FromResult(ToFailedRowResult(row, rowNumber, ErrorCode.CsvImportDuplicateOfExistingItem));
                 }
 
                 // Only rows that pass every check are kept. Nothing reaches the database yet.
@@ -159,7 +159,7 @@ namespace Dratavo.Connect.ManagementServer.Services.StoredProperties.CsvExportIm
             catch (Exception e)
             {
                 Log.Error(e, "Could not process one of the rows in the import file: {ParsedRow}", row);
-                return Task.FromResult(ToFailedRowResult(row, rowNumber, ErrorCode.UNKNOWN));
+                return Task.FromResult(ToFailedRowResult(row, rowNumber, ErrorCode.CsvImportRowProcessingFailedUnknownError));
             }
         }
 
@@ -220,7 +220,7 @@ namespace Dratavo.Connect.ManagementServer.Services.StoredProperties.CsvExportIm
                 catch (Exception e)
                 {
                     Log.Error(e, "Could not remove existing entities before import");
-                    return ErrorCode.COULD_NOT_REMOVE_EXISTING_ENTITIES;
+                    return ErrorCode.CsvImportFailedToRemoveExistingEntitiesUnknownError;
                 }
             }
 
@@ -231,7 +231,7 @@ namespace Dratavo.Connect.ManagementServer.Services.StoredProperties.CsvExportIm
             catch (Exception e)
             {
                 Log.Error(e, "Could not create imported entities");
-                return ErrorCode.COULD_NOT_CREATE_IMPORTED_ENTITIES;
+                return ErrorCode.CsvImportFailedToCreateNewEntitiesUnknownError;
             }
             return null;
         }
@@ -241,7 +241,7 @@ namespace Dratavo.Connect.ManagementServer.Services.StoredProperties.CsvExportIm
             // Names are compared ignoring case, so "Temp" and "temp" count as duplicates. Only
             // accepted rows are compared.
             bool hasDuplicatesInFile = storedPropertiesToCreate.Select(x => x.Name).ToHashSet(StringComparer.OrdinalIgnoreCase).Count() != storedPropertiesToCreate.Count;
-            return hasDuplicatesInFile ? ErrorCode.DUPLICATE_ROWS_IN_FILE : null;
+            return hasDuplicatesInFile ? ErrorCode.CsvImportDuplicatesWithinTheList : null;
         }
 
         #endregion

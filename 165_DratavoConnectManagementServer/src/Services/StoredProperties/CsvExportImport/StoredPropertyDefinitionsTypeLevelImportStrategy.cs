@@ -154,7 +154,7 @@ public class StoredPropertyDefinitionsTypeLevelImportStrategy(
                             ToFailedRowResult(
                                 row,
                                 rowNumber,
-                                ErrorCode.DeviceTypeNotFoundExceptionCode
+                                ErrorCode.CsvImportInvalidDeviceType
                             )
                         );
                     }
@@ -177,7 +177,7 @@ public class StoredPropertyDefinitionsTypeLevelImportStrategy(
                     ToFailedRowResult(
                         row,
                         rowNumber,
-                        ErrorCode.ExportImportDataTypeNotFoundErrorCode
+                        ErrorCode.CsvImportInvalidDataType
                     )
                 );
             }
@@ -226,7 +226,7 @@ public class StoredPropertyDefinitionsTypeLevelImportStrategy(
             )
             {
                 return Task.FromResult(
-                    ToFailedRowResult(row, rowNumber, ErrorCode.DuplicateStoredPropertyErrorCode)
+                    ToFailedRowResult(row, rowNumber, ErrorCode.CsvImportDuplicateOfExistingStoredProperty)
                 );
             }
 
@@ -252,7 +252,7 @@ public class StoredPropertyDefinitionsTypeLevelImportStrategy(
                 ToFailedRowResult(
                     row,
                     rowNumber,
-                    ErrorCode.ExportImportUnknownProcessRowErrorCode
+                    ErrorCode.CsvImportRowProcessingFailedUnknownError
                 )
             );
         }
@@ -283,7 +283,7 @@ public class StoredPropertyDefinitionsTypeLevelImportStrategy(
             catch (Exception ex)
             {
                 Log.Error(ex, "Could not remove existing entities before import");
-                return ErrorCode.UnableToDeleteExistingBeforeImport;
+                return ErrorCode.CsvImportFailedToRemoveExistingEntitiesUnknownError;
             }
         }
 
@@ -298,7 +298,7 @@ public class StoredPropertyDefinitionsTypeLevelImportStrategy(
         catch (Exception ex)
         {
             Log.Error(ex, "Could not create imported entities");
-            return ErrorCode.UnableToCreateImportedEntities;
+            return ErrorCode.CsvImportFailedToCreateNewEntitiesUnknownError;
         }
 
         return null;
@@ -328,7 +328,7 @@ public class StoredPropertyDefinitionsTypeLevelImportStrategy(
             
             if (duplicates.Concat(deviceTypesWithDerivedTypes).ToList().HasDuplicates())
             {
-                return ErrorCode.ExportImportDuplicateStoredPropertyInFileErrorCode;
+                return ErrorCode.CsvImportDuplicatesWithinTheList;
             }
         }
         

@@ -81,7 +81,7 @@ public class StoredPropertyExportImportMapper
 
             if (enumValues.Count == 0)
             {
-                return ErrorCode.ExportImportEnumRestrictionValueNotFoundErrorCode;
+                return ErrorCode.CsvImportInvalidRestrictionEmptyEnum;
             }
 
             target.Enum = new EnumView { Labels = enumValues, Values = enumValues };
@@ -99,13 +99,13 @@ public class StoredPropertyExportImportMapper
 
             if (range.Length != 2)
             {
-                return ErrorCode.ExportImportRangeRestrictionValueNotFoundErrorCode;
+                return ErrorCode.CsvImportInvalidRestrictionRangeFormat;
             }
 
             target.Range = new RangeView { MinValue = range[0], MaxValue = range[1] };
             return null;
         }
 
-        return ErrorCode.ExportImportRestrictionNotFoundErrorCode;
+        return ErrorCode.CsvImportInvalidRestrictionType;
     }
 }

@@ -114,7 +114,7 @@ public class StoredPropertyGroupLevelValuesCsvImportStrategy(
 
         if (requiredUpdatesOnly.Count == 0)
         {
-            return ErrorCode.nothingToUpdate;
+            return ErrorCode.CsvImportNothingToImport;
         }
 
         foreach (var chunk in requiredUpdatesOnly.Chunk(1000))
@@ -194,7 +194,7 @@ public class StoredPropertyGroupLevelValuesCsvImportStrategy(
             parsedRow?.groupFullPath,
             parsedRow?.propertyName,
             parsedRow?.propertyValue,
-            Dratavo.Connect.Common.Definitions.DataTypes.PropertyType.unknown,
+            Dratavo.Connect.Common.Definitions.DataTypes.PropertyType.@null,
             BulkImportValuesErrorCode.none);
     }
 }

@@ -87,7 +87,7 @@ public class StoredPropertyTypeLevelValuesCsvImportStrategy(
                     row.deviceTypeName,
                     row.propertyName,
                     row.propertyValue,
-                    Dratavo.Connect.Common.Definitions.DataTypes.PropertyType.unknown,
+                    Dratavo.Connect.Common.Definitions.DataTypes.PropertyType.@null,
                     BulkImportValuesErrorCode.deviceTypeNotFound);
                 return Task.FromResult(new RowProcessingResult<FailedImportTypeLevelPropertyValuesRow>
                 {
@@ -112,7 +112,7 @@ public class StoredPropertyTypeLevelValuesCsvImportStrategy(
                 row.deviceTypeName,
                 row.propertyName,
                 row.propertyValue,
-                Dratavo.Connect.Common.Definitions.DataTypes.PropertyType.unknown,
+                Dratavo.Connect.Common.Definitions.DataTypes.PropertyType.@null,
                 valuesErrorCode);
             return Task.FromResult(new RowProcessingResult<FailedImportTypeLevelPropertyValuesRow>
             {
@@ -180,7 +180,7 @@ public class StoredPropertyTypeLevelValuesCsvImportStrategy(
         var ruleFilters = new RuleFilters()
         {
             deviceIds = deviceIds,
-            initiator = new(Dratavo.Connect.ManagementServer.Rules.Engine2.RunRuleReason.deviceChange)
+            initiator = new(Dratavo.Connect.ManagementServer.Rules.Engine2.RunRuleReason.StoredPropertyImport)
         };
         await rulesService2.RunRulesAsync(ruleFilters);
         return null;
@@ -259,7 +259,7 @@ public class StoredPropertyTypeLevelValuesCsvImportStrategy(
             parsedRow?.deviceTypeName,
             parsedRow?.propertyName,
             parsedRow?.propertyValue,
-            Dratavo.Connect.Common.Definitions.DataTypes.PropertyType.unknown,
+            Dratavo.Connect.Common.Definitions.DataTypes.PropertyType.@null,
             BulkImportValuesErrorCode.none);
     }
 }

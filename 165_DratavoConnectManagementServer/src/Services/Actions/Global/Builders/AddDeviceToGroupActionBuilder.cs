@@ -76,7 +76,7 @@ public static class AddDeviceToGroupActionBuilder
                         {
                             DefaultValue = [], 
                             IsList = true,
-                            Type = PropertyType.String
+                            Type = PropertyType.@string
                         }
                     }
                 },
@@ -89,7 +89,7 @@ public static class AddDeviceToGroupActionBuilder
                         Type = new ActionInputType
                         {
                             IsList = false,
-                            Type = PropertyType.Boolean
+                            Type = PropertyType.boolean
                         }
                     }
                 },
@@ -103,7 +103,7 @@ public static class AddDeviceToGroupActionBuilder
                         {
                             DefaultValue = new List<string> {string.Empty},
                             IsList = false,
-                            Type = PropertyType.String,
+                            Type = PropertyType.@string,
                             MaxStringLength = 100
                         }
                     }

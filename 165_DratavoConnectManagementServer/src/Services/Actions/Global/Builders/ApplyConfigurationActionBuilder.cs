@@ -111,7 +111,7 @@ public static class ApplyConfigurationActionBuilder
                         Type = new ActionInputType
                         {
                             IsList = false,
-                            Type = PropertyType.Integer
+                            Type = PropertyType.integer
                         }
                     }
                 }

@@ -49,7 +49,7 @@ public class AutoNameActionBuilder
                         {
                             DefaultValue = [string.Empty], 
                             IsList = false, 
-                            Type = PropertyType.String,
+                            Type = PropertyType.@string,
                             MaxStringLength = 150
                         }
                     }

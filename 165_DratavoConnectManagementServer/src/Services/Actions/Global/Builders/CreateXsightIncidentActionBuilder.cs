@@ -45,7 +45,7 @@ public static class CreateXsightIncidentActionBuilder
                         {
                             DefaultValue = [string.Empty], 
                             IsList = false, 
-                            Type = PropertyType.String,
+                            Type = PropertyType.@string,
                             MaxStringLength = 100
                         }
                     }
@@ -60,7 +60,7 @@ public static class CreateXsightIncidentActionBuilder
                         {
                             DefaultValue = [string.Empty], 
                             IsList = false, 
-                            Type = PropertyType.String
+                            Type = PropertyType.@string
                         }
                     }
                 },
@@ -85,7 +85,7 @@ public static class CreateXsightIncidentActionBuilder
                                 }
                             },
                             IsList = false,
-                            Type = PropertyType.String
+                            Type = PropertyType.@string
                         }
                     }
                 },

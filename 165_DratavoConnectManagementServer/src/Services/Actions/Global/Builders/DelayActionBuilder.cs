@@ -42,7 +42,7 @@ public class DelayActionBuilder
                         {
                             DefaultValue = [300.ToString()], 
                             IsList = false, 
-                            Type = PropertyType.Integer,
+                            Type = PropertyType.integer,
                             UnitOfMeasure = "seconds",
                             RangeValues = new Dratavo.Connect.ProtocolDefinitions.Models.Data.Range
                             {

@@ -37,7 +37,7 @@ public static class DeployFilestoreRootCertificateActionBuilder
             IsActionAbstract = true,
             Inputs = new Dictionary<string, ActionInput>(),
             Name = actionName,
-            ActionSemanticType = ActionSemanticType.PushCertificate,
+            ActionSemanticType = ActionSemanticType.DeployCertificateDeviceAction,
             IsLongRunning = true
         };
     }

@@ -47,13 +47,13 @@ public static class GenerateAndDeployCertificateActionBuilder
                         Type = new ActionInputType
                         {
                             IsList = false,
-                            Type = PropertyType.Integer
+                            Type = PropertyType.integer
                         }
                     }
                 }
             },
             Name = actionName,
-            ActionSemanticType = ActionSemanticType.DeployCertificate,
+            ActionSemanticType = ActionSemanticType.DeployCertificateDeviceAction,
             IsLongRunning = true
         };
     }

@@ -48,13 +48,13 @@ public static class GenerateCertificateActionBuilder
                         Type = new ActionInputType
                         {
                             IsList = false,
-                            Type = PropertyType.Integer
+                            Type = PropertyType.integer
                         }
                     }
                 }
             },
             Name = actionName,
-            ActionSemanticType = ActionSemanticType.DeployCertificate
+            ActionSemanticType = ActionSemanticType.DeployCertificateDeviceAction
         };
     }
 }

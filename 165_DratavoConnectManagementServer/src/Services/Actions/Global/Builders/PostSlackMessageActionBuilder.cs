@@ -45,7 +45,7 @@ public class PostSlackMessageActionBuilder
                         Type = new ActionInputType
                         {
                             IsList = false,
-                            Type = PropertyType.String,
+                            Type = PropertyType.@string,
                             MaxStringLength = (uint)SlackMessageTemplate.ChannelMaxLength
                         }
                     }
@@ -59,7 +59,7 @@ public class PostSlackMessageActionBuilder
                         Type = new ActionInputType
                         {
                             IsList = false,
-                            Type = PropertyType.String,
+                            Type = PropertyType.@string,
                             MaxStringLength = (uint)SlackMessageTemplate.MessageMaxLength
                         }
                     }

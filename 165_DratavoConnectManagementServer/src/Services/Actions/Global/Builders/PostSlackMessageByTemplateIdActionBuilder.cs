@@ -47,7 +47,7 @@ public class PostSlackMessageByTemplateIdActionBuilder
                         Type = new ActionInputType
                         {
                             IsList = false,
-                            Type = PropertyType.Integer
+                            Type = PropertyType.integer
                         }
                     }
                 },

@@ -38,7 +38,7 @@ public static class PushDratavoConnectRootCertificateBuilder
             IsActionAbstract = true,
             Inputs = new Dictionary<string, ActionInput>(),
             Name = actionName,
-            ActionSemanticType = ActionSemanticType.PushCertificate
+            ActionSemanticType = ActionSemanticType.DeployCertificateDeviceAction
         };
     }
 }

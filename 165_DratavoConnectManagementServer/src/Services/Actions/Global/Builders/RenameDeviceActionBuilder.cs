@@ -57,7 +57,7 @@ public static class RenameDeviceActionBuilder
                         {
                             DefaultValue = [string.Empty], 
                             IsList = false, 
-                            Type = PropertyType.String,
+                            Type = PropertyType.@string,
                             MaxStringLength = 150
                         }
                     }
@@ -72,7 +72,7 @@ public static class RenameDeviceActionBuilder
                         {
                             DefaultValue = [string.Empty], 
                             IsList = false, 
-                            Type = PropertyType.String,
+                            Type = PropertyType.@string,
                             MaxStringLength = 4000
                         }
                     }

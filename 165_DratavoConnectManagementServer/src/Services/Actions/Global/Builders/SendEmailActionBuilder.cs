@@ -45,7 +45,7 @@ public class SendEmailActionBuilder
                         Type = new ActionInputType
                         {
                             IsList = false,
-                            Type = PropertyType.String
+                            Type = PropertyType.@string
                         }
                     }
                 },
@@ -58,7 +58,7 @@ public class SendEmailActionBuilder
                         Type = new ActionInputType
                         {
                             IsList = false,
-                            Type = PropertyType.String
+                            Type = PropertyType.@string
                         }
                     }
                 },
@@ -71,7 +71,7 @@ public class SendEmailActionBuilder
                         Type = new ActionInputType
                         {
                             IsList = false,
-                            Type = PropertyType.String
+                            Type = PropertyType.@string
                         }
                     }
                 }

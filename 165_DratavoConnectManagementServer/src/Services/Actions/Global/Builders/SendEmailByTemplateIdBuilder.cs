@@ -48,7 +48,7 @@ public class SendEmailByTemplateIdBuilder
                         Type = new ActionInputType
                         {
                             IsList = false,
-                            Type = PropertyType.Integer
+                            Type = PropertyType.integer
                         }
                     }
                 },

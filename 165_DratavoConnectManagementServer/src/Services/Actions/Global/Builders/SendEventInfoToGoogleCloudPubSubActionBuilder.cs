@@ -99,7 +99,7 @@ public static class SendEventInfoToGoogleCloudPubSubActionBuilder
                     Type = new ActionInputType()
                     {
                         IsList = false,
-                        Type = PropertyType.String,
+                        Type = PropertyType.@string,
                         MaxStringLength = 100,
                         EnumValues = new()
                         {
@@ -117,7 +117,7 @@ public static class SendEventInfoToGoogleCloudPubSubActionBuilder
                     Type = new ActionInputType()
                     {
                         IsList = false,
-                        Type = PropertyType.String,
+                        Type = PropertyType.@string,
                         MaxStringLength = 200,
                     },
                     Hint = "Recommended: Reference a group custom attribute for this property, using a macro",
@@ -131,7 +131,7 @@ public static class SendEventInfoToGoogleCloudPubSubActionBuilder
                     Type = new ActionInputType()
                     {
                         IsList = false,
-                        Type = PropertyType.String,
+                        Type = PropertyType.@string,
                         MaxStringLength = 200,
                     },
                     Hint = "Recommended: Reference a group custom attribute for this property, using a macro",
@@ -145,7 +145,7 @@ public static class SendEventInfoToGoogleCloudPubSubActionBuilder
                     Type = new ActionInputType()
                     {
                         IsList = false,
-                        Type = PropertyType.String,
+                        Type = PropertyType.@string,
                         MaxStringLength = 200,
                     },
                     Hint = "Recommended: Reference a group custom attribute for this property, using a macro",

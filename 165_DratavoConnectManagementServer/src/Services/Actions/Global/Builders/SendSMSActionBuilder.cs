@@ -43,7 +43,7 @@ public class SendSMSActionBuilder
                         Type = new ActionInputType
                         {
                             IsList = false,
-                            Type = PropertyType.String,
+                            Type = PropertyType.@string,
                         },
                     }
                 },
@@ -57,7 +57,7 @@ public class SendSMSActionBuilder
                         Type = new ActionInputType
                         {
                             IsList = false,
-                            Type = PropertyType.String,
+                            Type = PropertyType.@string,
                         },
                     }
                 },

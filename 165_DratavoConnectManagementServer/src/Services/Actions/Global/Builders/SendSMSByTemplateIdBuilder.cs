@@ -41,7 +41,7 @@ internal class SendSMSByTemplateIdBuilder
                         Type = new ActionInputType
                         {
                             IsList = false,
-                            Type = PropertyType.Int,
+                            Type = PropertyType.integer,
                         },
                     }
                 },

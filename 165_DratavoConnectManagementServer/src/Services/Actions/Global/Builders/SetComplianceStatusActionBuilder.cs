@@ -64,7 +64,7 @@ public static class SetComplianceStatusActionBuilder
                                 },
                             },
                             IsList = false,
-                            Type = PropertyType.String
+                            Type = PropertyType.@string
                         }
                     }
                 },

@@ -41,7 +41,7 @@ public static class SetDeviceModelActionBuilder
                         {
                             EnumValues = new Enum(),
                             IsList = false,
-                            Type = PropertyType.String,
+                            Type = PropertyType.@string,
                         },
                     }
                 },

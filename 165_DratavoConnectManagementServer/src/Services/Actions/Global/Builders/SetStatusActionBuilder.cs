@@ -58,7 +58,7 @@ public static class SetStatusActionBuilder
                                 },
                             },
                             IsList = false,
-                            Type = PropertyType.String,
+                            Type = PropertyType.@string,
                         },
                     }
                 },
@@ -72,7 +72,7 @@ public static class SetStatusActionBuilder
                         Type = new ActionInputType
                         {
                             IsList = false,
-                            Type = PropertyType.String,
+                            Type = PropertyType.@string,
                             MaxStringLength = 250,
                         },
                     }

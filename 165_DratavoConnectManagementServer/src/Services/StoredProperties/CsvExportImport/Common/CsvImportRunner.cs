@@ -50,7 +50,7 @@ namespace Dratavo.Connect.ManagementServer.Services.StoredProperties.CsvExportIm
                     {
                         Success = false,
                         DataErrorDescription =
-                            new DataErrorDescription<TFailedRow> { GeneralErrorCode = ErrorCode.OperationAlreadyInProgress }
+                            new DataErrorDescription<TFailedRow> { GeneralErrorCode = ErrorCode.CsvImportAlreadyInProgress }
                     };
                 }
             }
@@ -65,7 +65,7 @@ namespace Dratavo.Connect.ManagementServer.Services.StoredProperties.CsvExportIm
                 EntityDependencyView blockingDependencies = await importStrategy.BeforeProcessingAsync();
                 if (blockingDependencies != null && blockingDependencies.TotalEntities > 0)
                 {
-                    LogAndBuildResponse(response, false, importContext, ErrorCode.ImportAbortedBeforeProcessing,
+                    LogAndBuildResponse(response, false, importContext, ErrorCode.CsvImportCantDeleteExistingEntities,
                         "aborted due to errors before file processing");
                     // LogAndBuildResponse with success false always creates DataErrorDescription,
                     // so the null-forgiving access is sound here.
@@ -188,7 +188,7 @@ namespace Dratavo.Connect.ManagementServer.Services.StoredProperties.CsvExportIm
                     if (importContext.ExceptionOccured || importContext.FailedCount > 0)
                     {
                         return LogAndBuildResponse(response, false, importContext,
-                            ErrorCode.ImportAbortedDueToRowProcessingErrors,
+                            ErrorCode.CsvImportAbortedAfterFailedProcessing,
                             "aborted due to row processing errors");
                     }
                 }
