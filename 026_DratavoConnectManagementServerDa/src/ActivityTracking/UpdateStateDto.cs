@@ -16,5 +16,7 @@ namespace Dratavo.Connect.ManagementServer.DataStructures.ActivityTracking
         public short? ResultState { get; set; }
         public string ResultStateDescription { get; set; }
         public short? ResultCode { get; set; }
+        public int? ParentActionId { get; set; }
+        public int? ParentTargetId { get; set; }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.Compression;
+using System.Text.RegularExpressions;
 using Serilog;
 
 namespace Dratavo.Connect.Common.DeviceTypeDefinition
@@ -23,6 +24,15 @@ namespace Dratavo.Connect.Common.DeviceTypeDefinition
             File.Delete(zipPath);
             ZipFile.CreateFromDirectory(sourceDtdPath, zipPath);
             return zipPath;
+        }
+
+        /// <summary>
+        /// The version a package's file name carries (e.g. "DeviceTypeDefinitions_2.4.1.zip" gives "2.4.1"); Unknown when it has none.
+        /// </summary>
+        public static string GetVersionFromFileName(string fileName)
+        {
+            var match = Regex.Match(Path.GetFileNameWithoutExtension(fileName ?? string.Empty), @"\d+(\.\d+)+");
+            return match.Success ? match.Value : DtdPackageDescriptor.UnknownDtdVersion;
         }
 
         /// <summary>

@@ -41,6 +41,14 @@ namespace Dratavo.Connect.Common.Encryption
 		}
 
 		/// <summary>
+		/// Computes a SHA256 hash of the UTF-8 bytes of the given string, as base64
+		/// </summary>
+		public static string ComputeSha256HashAsBase64(string data)
+		{
+			return Convert.ToBase64String(SHA256.HashData(Encoding.UTF8.GetBytes(data)));
+		}
+
+		/// <summary>
 		/// Computes a SHA256 hash of the given data
 		/// </summary>
 		/// <param name="data">The data to hash</param>

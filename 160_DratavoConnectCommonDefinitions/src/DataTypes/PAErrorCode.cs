@@ -12,7 +12,9 @@ namespace Dratavo.Connect.Common.Definitions.DataTypes
     NoNewApiFound = 1,
     RegistrationFailed = 2,
 
-    APIServerError = 3
+    APIServerError = 3,
+    /// <summary>The API Instance of a cluster member disconnected or was deleted.</summary>
+    ApiInstanceDisconnected = 4
 
   }
 }

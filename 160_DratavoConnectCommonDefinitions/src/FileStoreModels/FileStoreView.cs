@@ -94,6 +94,14 @@ public class FileStoreView: IFileStoreView
     [JsonPropertyName("version")]
     public string? Version { get; set; }
     
+    [JsonProperty("content")]
+    [JsonPropertyName("content")]
+    public string? Content { get; set; }
+
+    [JsonProperty("contentTransferEncoding")]
+    [JsonPropertyName("contentTransferEncoding")]
+    public ContentTransfer ContentTransferEncoding { get; set; }
+
     [JsonProperty("isX509CertificateData")]
     [JsonPropertyName("isX509CertificateData")]
     public CertificateFileCheckResult IsX509CertificateData  { get; set; }

@@ -567,8 +567,8 @@ dtdPackageDescriptor.Version, bytes.Length);
             var semanticModelException = new InvalidArgumentException(ErrorCode.ZipFileWithoutSemanticModels, "Uploaded zip file does not contain semantic models");
             var protocolDefinitionException = new InvalidArgumentException(ErrorCode.ZipFileWithoutProtocolDefinition, "Uploaded zip file does not contain protocol definitions");
             
-            await DtdPackageUtilities
-                .ExtractFromDtdZipAsync(stream, sessionId, fileMissingException, semanticModelException, protocolDefinitionException)
+            // The service's own extraction throws these same errors for a missing folder.
+            await ExtractFromDtdZipAsync(stream, sessionId)
                 .ConfigureAwait(false);
             sw.Stop();
             Log.Information("Finished extracting DTD in {SwElapsedMilliseconds}ms", sw.ElapsedMilliseconds);
@@ -604,7 +604,7 @@ dtdPackageDescriptor.Version, bytes.Length);
                 var semanticModelException = new InvalidArgumentException(ErrorCode.ZipFileWithoutSemanticModels, "Uploaded zip file does not contain semantic models");
                 var protocolDefinitionException = new InvalidArgumentException(ErrorCode.ZipFileWithoutProtocolDefinition, "Uploaded zip file does not contain protocol definitions");
                 // Extracting the Zip Files for the List of Sub Folders
-                await DtdPackageUtilities.ExtractFromDtdZipAsync(source, sessionId, fileMissingException, semanticModelException, protocolDefinitionException).ConfigureAwait(false);
+                await ExtractFromDtdZipAsync(source, sessionId).ConfigureAwait(false);
                 string extractedVersion = DtdPackageUtilities.GetVersionFromFileName(fileName);
                 Log.Information("Extracted dtd version is {DtdVersion}", extractedVersion);
                 var extractedDescriptor = new DtdPackageDescriptor

@@ -96,7 +96,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             // delimiters yields no entries and returns true with a host count of zero.
             var ranges = range.Split(NetworkInventoryConstants.RangeDelimiters, StringSplitOptions.RemoveEmptyEntries);
 
-            var rangeParsingResult = IpAddressUtilities.IpRangeParsingErrorCode.Ok;
+            var rangeParsingResult = IpAddressUtilities.IpRangeParsingErrorCode.None;
             foreach (var rawRange in ranges)
             {
                 var numberOfIps = IpAddressUtilities.CountIpAddressesInRange(rawRange, out rangeParsingResult);
@@ -105,7 +105,7 @@ namespace Dratavo.Connect.ManagementServer.Services
                 // value holds a partial total that includes the failing entry's count.
                 hostCount += numberOfIps;
 
-                if (rangeParsingResult != IpAddressUtilities.IpRangeParsingErrorCode.Ok)
+                if (rangeParsingResult != IpAddressUtilities.IpRangeParsingErrorCode.None)
                 {
                     if (throwIfError)
                         throw new InvalidArgumentException(ErrorCode.NetworkInventoryInvalidRangeForSearch, nameof(range), $"{rangeParsingResult}");

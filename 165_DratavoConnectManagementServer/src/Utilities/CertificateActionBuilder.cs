@@ -147,7 +147,7 @@ public static class CertificateActionBuilder
             var certificateContent = await downloadFileFunc.Invoke(storeType.Url, storeType.Sha256Hash, cts.Token, timeout);
             string stringContent;
             ContentTransfer contentTransferSchema;
-            if (argSemanticType.HasFlag(ArgSemanticType.StringBlob))
+            if (argSemanticType.HasFlag(ArgSemanticType.CertificateDratavoConnectRootPlainText))
             {
                 // A null download throws here and is caught below, turning into a null result.
                 stringContent = System.Text.Encoding.UTF8.GetString(certificateContent!);
@@ -206,7 +206,7 @@ public static class CertificateActionBuilder
     {
         // StringBlob is masked out so it only chooses the encoding; left in, every string-blob
         // input would match the intermediate and other categories, which both carry StringBlob.
-        var mask = inputDict.Value.Input.ArgSemanticType & ~ArgSemanticType.StringBlob;
+        var mask = inputDict.Value.Input.ArgSemanticType & ~ArgSemanticType.CertificateDratavoConnectRootPlainText;
         // The first template with any overlapping semantic flag wins; with no match, the default
         // pair has a null Value.
         var certificateDeploymentTemplate = certificateDeployList.FirstOrDefault(x => (GetSemanticTypeFromCertificateCategory(x.Value.CertificateCategory) & mask) != ArgSemanticType.Not_Set);
@@ -224,9 +224,9 @@ public static class CertificateActionBuilder
             CertificateCategory.Pkcs12 => ArgSemanticType.Pkcs12,
             CertificateCategory.Pkcs7 => ArgSemanticType.Pkcs7,
             CertificateCategory.UserCertificate => ArgSemanticType.CertificateFile,
-            CertificateCategory.RootCertificate => ArgSemanticType.RootCaCertificate,
-            CertificateCategory.IntermediateCaCertificate => ArgSemanticType.IntermediateCaCertificate | ArgSemanticType.StringBlob,
-            CertificateCategory.OtherCertificate => ArgSemanticType.OtherCertificate | ArgSemanticType.StringBlob,
+            CertificateCategory.RootCertificate => ArgSemanticType.CertificateAuthority,
+            CertificateCategory.IntermediateCaCertificate => ArgSemanticType.IntermediateCaCertificate | ArgSemanticType.CertificateDratavoConnectRootPlainText,
+            CertificateCategory.OtherCertificate => ArgSemanticType.OtherCertificate | ArgSemanticType.CertificateDratavoConnectRootPlainText,
             _ => ArgSemanticType.Not_Set
         };
 }

@@ -62,8 +62,9 @@ public class CertificateTemplateService(
     {
         {  ArgSemanticType.CertificateTemplate,         CertificateCategory.DotNetIan },
         {  ArgSemanticType.CertificateAuthority,        CertificateCategory.Rfc822San },
-        {  ArgSemanticType.ScepTemplate,                CertificateCategory.Rfc822San },
-        {  ArgSemanticType.PkiCertificate,              CertificateCategory.ScepSan   },
+        // The schema has no ScepTemplate flag: a SCEP template input carries AdcsWindowsTemplate (below).
+        // {  ArgSemanticType.ScepTemplate,                CertificateCategory.Rfc822San },
+        {  ArgSemanticType.Certificate,                 CertificateCategory.ScepSan   },
         {  ArgSemanticType.AdcsWindowsTemplate,         CertificateCategory.ScepSan   },
         {  ArgSemanticType.AdcsWindowsCertificate,      CertificateCategory.PkiSan    },
         {  ArgSemanticType.AdcsLinuxCertificate,        CertificateCategory.UpnSan    },

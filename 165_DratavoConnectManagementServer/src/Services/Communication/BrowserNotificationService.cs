@@ -758,9 +758,9 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
 
         private static ErrorCode MapToManagementErrorCode(PAErrorCode paErrorCode)
         {
-            // InvalidError maps to the default code itself; other adapter codes are added as
+            // NotDefined maps to the default code itself; other adapter codes are added as
             // offsets to it, so a value of 5 becomes PA_DefaultErrorCode + 5.
-            return paErrorCode == PAErrorCode.InvalidError ?
+            return paErrorCode == PAErrorCode.NotDefined ?
                 ErrorCode.ProtocolAdapterCustomErrorBase :
                 ErrorCode.ProtocolAdapterCustomErrorBase + (int)paErrorCode;
         }

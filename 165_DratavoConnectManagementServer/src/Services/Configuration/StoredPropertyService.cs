@@ -690,7 +690,7 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
         // charset=utf-8" or a different case fails the check.
         if (inputFile == null || !inputFile.ContentType.Equals("text/csv"))
         {
-            csvErrorDescription.CsvErrorCode = CsvErrorCode.InvalidContent;
+            csvErrorDescription.CsvErrorCode = CsvErrorCode.InvalidFileFormat;
             if (inputFile != null)
                 Log.Error("File must be CSV format. This content type is unknown: {InputFileContentType}",
                     inputFile.ContentType);
@@ -708,7 +708,7 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
         if (inputFile.Length > maxSizeBytes)
         {
             Log.Error("The file provided exceeds the size limit, max size is {I}", maxSizeBytes);
-            csvErrorDescription.CsvErrorCode = CsvErrorCode.FileSizeExceeded;
+            csvErrorDescription.CsvErrorCode = CsvErrorCode.FileSizeLimitExceeded;
             return false;
         }
 
@@ -1603,12 +1603,12 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
 
         switch (bulkImportErrorCode)
         {
-            case BulkImportValuesErrorCode.NumberNotInsideRange:
+            case BulkImportValuesErrorCode.PropertyValueOutOfRange:
                 Log.Error("Invalid default value = {DefaultValue} of the custom attribute. Should be within the specified range", storedPropertyView.DefaultValue);
                 throw new InvalidArgumentException(ErrorCode.InvalidStoredPropertyDefaultValue,
                     nameof(storedPropertyView.DefaultValue));
 
-            case BulkImportValuesErrorCode.ValueIsNotOneOfEnumValues:
+            case BulkImportValuesErrorCode.PropertyValueInvalidEnum:
                 Log.Error("Invalid default value = {DefaultValue} of the custom attribute. Should be one of the enum values", storedPropertyView.DefaultValue);
                 throw new InvalidArgumentException(ErrorCode.InvalidStoredPropertyDefaultValue,
                     nameof(storedPropertyView.DefaultValue));

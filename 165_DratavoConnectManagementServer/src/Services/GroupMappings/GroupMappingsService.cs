@@ -1045,9 +1045,9 @@ namespace Dratavo.Connect.ManagementServer.Services.GroupMappings
         {
             return errorCode switch
             {
-                IpAddressUtilities.IpRangeParsingErrorCode.IpAddressMaskInvalid => ErrorCode.InvalidGroupMappingIpMaskFormat,
-                IpAddressUtilities.IpRangeParsingErrorCode.IpAddressMaskWrongPrefix => ErrorCode.InvalidGroupMappingCdrFormat,
-                IpAddressUtilities.IpRangeParsingErrorCode.IpAddressMaskMustBeIpv4 => ErrorCode.InvalidGroupMappingIpAddressFormat,
+                IpAddressUtilities.IpRangeParsingErrorCode.InvalidMaskFormat => ErrorCode.InvalidGroupMappingIpMaskFormat,
+                IpAddressUtilities.IpRangeParsingErrorCode.InvalidCDRValue => ErrorCode.InvalidGroupMappingCdrFormat,
+                IpAddressUtilities.IpRangeParsingErrorCode.InvalidBaseIPAddressFormat => ErrorCode.InvalidGroupMappingIpAddressFormat,
                 _ => ErrorCode.InvalidGroupMappingFqdnOrIpAddress,
             };
         }

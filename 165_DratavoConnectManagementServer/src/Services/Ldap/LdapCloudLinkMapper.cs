@@ -135,8 +135,8 @@ public static class LdapCloudLinkMapper
             PhoneNumber = from.PhoneNumber,
             CustomProperty1 = from.CustomProperty1,
             CustomProperty2 = from.CustomProperty2,
-            CustomProperty3 = from.CustomProperty3,
-            UserName = from.UserName
+            CustomProperty3 = from.CustomProperty3
+            // UserName is the account name, already carried by AccountName; the contract has no UserName.
         };
 
         return result;

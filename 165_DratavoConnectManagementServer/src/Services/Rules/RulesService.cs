@@ -154,7 +154,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
 
             // The actions are handed to the masking helper before validation and template
             // processing mutate them.
-            MaskPasswordHelper.SecretRule = inputActionRuleView.Actions;
+            MaskPasswordHelper.set_SecretRule(inputActionRuleView.Actions);
 
             // Validation runs before any template is created, so rejected input leaves no orphan
             // templates behind.
@@ -185,7 +185,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
         {
             ThrowIfNoRuleTypePermissions(RuleType.IndividualAutomation, FunctionPermissions.Create);
 
-            MaskPasswordHelper.SecretRule = inputIndividualAutomationRuleView.Actions;
+            MaskPasswordHelper.set_SecretRule(inputIndividualAutomationRuleView.Actions);
 
             ValidateInputIndividualAutomationRuleView(context, inputIndividualAutomationRuleView, userPermissions);
 
@@ -212,7 +212,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
         {
             ThrowIfNoRuleTypePermissions(RuleType.Enrollment, FunctionPermissions.Create);
 
-            MaskPasswordHelper.SecretRule = inputEnrollmentRuleView.Actions;
+            MaskPasswordHelper.set_SecretRule(inputEnrollmentRuleView.Actions);
 
             // Enrollment validation takes the whole user because it needs both permissions and the
             // scripts check for startup search.
@@ -237,7 +237,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
         {
             ThrowIfNoRuleTypePermissions(RuleType.Compliance, FunctionPermissions.Create);
 
-            MaskPasswordHelper.SecretRule = inputComplianceRuleView.Actions;
+            MaskPasswordHelper.set_SecretRule(inputComplianceRuleView.Actions);
 
             ValidateInputComplianceRuleView(context, inputComplianceRuleView, userPermissions);
 

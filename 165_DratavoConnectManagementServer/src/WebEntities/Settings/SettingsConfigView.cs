@@ -117,4 +117,12 @@ public class SettingsConfigView
     [JsonProperty("externalPermissionCacheLifetimeConfigView")]
     [JsonPropertyName("externalPermissionCacheLifetimeConfigView")]
     public ExternalPermissionCacheLifetimeConfigView ExternalPermissionCacheLifetimeConfigView { get; set; }
+
+    [JsonProperty("googleCloudPubSubConfigView")]
+    [JsonPropertyName("googleCloudPubSubConfigView")]
+    public GoogleCloudPubSubConfigView GoogleCloudPubSubConfigView { get; set; }
+
+    [JsonProperty("printServerConfigView")]
+    [JsonPropertyName("printServerConfigView")]
+    public PrintServerConfigView PrintServerConfigView { get; set; }
 }

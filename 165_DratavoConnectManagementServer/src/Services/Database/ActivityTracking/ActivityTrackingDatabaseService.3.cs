@@ -20,7 +20,7 @@ public partial class ActivityTrackingDatabaseService : IActivityTrackingDatabase
     	{
     	    nameof(ActivityInitiatorEntity.ActivityTargets) => query
     	.Where(x => context.ActivityTargets.Filter(filter).Any(y => y.ActivityId == x.ActivityId)),
-    	    nameof(ActivityInitiatorEntity.ActivityExecutions) => query
+    	    nameof(ApplicationDbContext.ActivityExecutions) => query
     	.Where(x => context.ActivityExecutions.Filter(filter).Any(y => y.ActivityId == x.ActivityId)),
     	    nameof(ActivityInitiatorEntity.ActivityArtifacts) => query
     	.Where(x => context.ActivityArtefacts.Filter(filter).Any(y => y.ActivityId == x.ActivityId)),

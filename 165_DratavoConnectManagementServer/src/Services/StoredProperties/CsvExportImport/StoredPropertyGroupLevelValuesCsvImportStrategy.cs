@@ -150,38 +150,38 @@ public class StoredPropertyGroupLevelValuesCsvImportStrategy(
 
         if (string.IsNullOrWhiteSpace(row.groupFullPath))
         {
-            valuesErrorCode = BulkImportValuesErrorCode.invalidGroupPath;
+            valuesErrorCode = BulkImportValuesErrorCode.InvalidGroupPath;
             return false;
         }
 
         var normalizedGroupPath = "/" + row.groupFullPath.Trim('/');
         if (!groupPathToGroupIdMap.TryGetValue(normalizedGroupPath, out groupIds))
         {
-            valuesErrorCode = BulkImportValuesErrorCode.invalidGroupPath;
+            valuesErrorCode = BulkImportValuesErrorCode.InvalidGroupPath;
             return false;
         }
 
         if (groupIds.Any(e => !allowedGroupIds.Contains(e)))
         {
-            valuesErrorCode = BulkImportValuesErrorCode.unauthorized;
+            valuesErrorCode = BulkImportValuesErrorCode.ForbiddenDeviceGroup;
             return false;
         }
 
         storedProperty = deviceTypesInMemoryService.GetGroupLevelStoredPropertyByName(row.propertyName);
         if (storedProperty == null)
         {
-            valuesErrorCode = BulkImportValuesErrorCode.invalidPropertyName;
+            valuesErrorCode = BulkImportValuesErrorCode.InvalidPropertyName;
             return false;
         }
 
         if (string.IsNullOrWhiteSpace(row.propertyValue)
             || !StoredPropertyHelper.IsPropertyValueValid(ref row.propertyValue!, storedProperty.Type, out valuesErrorCode))
         {
-            valuesErrorCode = BulkImportValuesErrorCode.invalidPropertyValue;
+            valuesErrorCode = BulkImportValuesErrorCode.InvalidPropertyValue;
             return false;
         }
 
-        valuesErrorCode = BulkImportValuesErrorCode.none;
+        valuesErrorCode = BulkImportValuesErrorCode.Unknown;
         return true;
     }
 
@@ -195,7 +195,7 @@ public class StoredPropertyGroupLevelValuesCsvImportStrategy(
             parsedRow?.propertyName,
             parsedRow?.propertyValue,
             Dratavo.Connect.Common.Definitions.DataTypes.PropertyType.@null,
-            BulkImportValuesErrorCode.none);
+            BulkImportValuesErrorCode.Unknown);
     }
 }
 

@@ -88,7 +88,7 @@ public class StoredPropertyTypeLevelValuesCsvImportStrategy(
                     row.propertyName,
                     row.propertyValue,
                     Dratavo.Connect.Common.Definitions.DataTypes.PropertyType.@null,
-                    BulkImportValuesErrorCode.deviceTypeNotFound);
+                    BulkImportValuesErrorCode.InvalidDeviceTypeName);
                 return Task.FromResult(new RowProcessingResult<FailedImportTypeLevelPropertyValuesRow>
                 {
                     FailedRow = failedRow,
@@ -208,14 +208,14 @@ public class StoredPropertyTypeLevelValuesCsvImportStrategy(
 
         if (deviceTypeId == -1)
         {
-            valuesErrorCode = BulkImportValuesErrorCode.invalidDeviceType;
+            valuesErrorCode = BulkImportValuesErrorCode.InvalidDeviceTypeName;
             return false;
         }
 
         var snProperty = deviceTypesInMemoryService.GetPropertyIdBySemanticType(deviceTypeId, DataPointSemanticType.SerialNumber);
         if (snProperty == null)
         {
-            valuesErrorCode = BulkImportValuesErrorCode.deviceTypeDoesNotHaveSematicSerialNumber;
+            valuesErrorCode = BulkImportValuesErrorCode.SerialNumberNotApplicable;
             return false;
         }
 
@@ -227,25 +227,25 @@ public class StoredPropertyTypeLevelValuesCsvImportStrategy(
 
         if (deviceId == -1)
         {
-            valuesErrorCode = BulkImportValuesErrorCode.deviceNotFound;
+            valuesErrorCode = BulkImportValuesErrorCode.DeviceNotFound;
             return false;
         }
 
         var properties = deviceTypesInMemoryService.GetDeviceTypePropertyByName(deviceTypeId, parsedRow.propertyName);
         if (properties.Count() == 0)
         {
-            valuesErrorCode = BulkImportValuesErrorCode.invalidPropertyName;
+            valuesErrorCode = BulkImportValuesErrorCode.InvalidPropertyName;
             return false;
         }
         if (properties.Count() > 1)
         {
-            valuesErrorCode = BulkImportValuesErrorCode.ambigousProperty;
+            valuesErrorCode = BulkImportValuesErrorCode.DuplicatePropertyName;
             return false;
         }
 
         storedProperty = properties.First();
 
-        valuesErrorCode = BulkImportValuesErrorCode.none;
+        valuesErrorCode = BulkImportValuesErrorCode.Unknown;
         return true;
     }
 
@@ -260,7 +260,7 @@ public class StoredPropertyTypeLevelValuesCsvImportStrategy(
             parsedRow?.propertyName,
             parsedRow?.propertyValue,
             Dratavo.Connect.Common.Definitions.DataTypes.PropertyType.@null,
-            BulkImportValuesErrorCode.none);
+            BulkImportValuesErrorCode.Unknown);
     }
 }
 

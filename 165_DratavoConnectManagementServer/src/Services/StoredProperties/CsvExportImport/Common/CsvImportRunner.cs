@@ -102,7 +102,7 @@ namespace Dratavo.Connect.ManagementServer.Services.StoredProperties.CsvExportIm
                         {
                             Log.Error("File contains more than {I} rows, only {MaxRowsAllowedInCsv1} will be processed", importStrategy.MaxRowsCount,importStrategy.MaxRowsCount);
                             importContext.FailedCount++;
-                            response.CsvErrorDescription = ToCsvErrorDescription(CsvErrorCode.TooBigFile);
+                            response.CsvErrorDescription = ToCsvErrorDescription(CsvErrorCode.RowLimitExceeded);
                             break;
                         }
 
@@ -117,7 +117,7 @@ namespace Dratavo.Connect.ManagementServer.Services.StoredProperties.CsvExportIm
                         catch (Exception e)
                         {
                             Log.Error(e, "Could not parse a CSV row");
-                            response.CsvErrorDescription = ToCsvErrorDescription(CsvErrorCode.CouldNotParseRecord);
+                            response.CsvErrorDescription = ToCsvErrorDescription(CsvErrorCode.InvalidFileFormat);
                             TFailedRow failedRow = importStrategy.ParsedRowToFailedRow(parsedRow, importContext.RowCount);
                             FailedRows.Add(failedRow);
                             importContext.FailedCount++;
@@ -157,16 +157,16 @@ namespace Dratavo.Connect.ManagementServer.Services.StoredProperties.CsvExportIm
                     if (anyContent == false)
                     {
                         response.Success = false;
-                        // ??= keeps any earlier CSV error code, such as TooBigFile, instead of
-                        // replacing it with NoData.
-                        response.CsvErrorDescription ??= ToCsvErrorDescription(CsvErrorCode.NoData);
+                        // ??= keeps any earlier CSV error code, such as RowLimitExceeded, instead of
+                        // replacing it with NoContentOrInvalidHeaders.
+                        response.CsvErrorDescription ??= ToCsvErrorDescription(CsvErrorCode.NoContentOrInvalidHeaders);
                         return response;
                     }
                 }
                 catch (Exception e)
                 {
                     Log.Error(e, "Error when parsing a CSV row during entities import");
-                    response.CsvErrorDescription = ToCsvErrorDescription(CsvErrorCode.Unknown);
+                    response.CsvErrorDescription = ToCsvErrorDescription(CsvErrorCode.UnknownError);
                     importContext.ExceptionOccured = true;
                 }
 
