@@ -13,6 +13,39 @@ public static class Constants
         public const int AES256 = 32;
     }
 
+    /// <summary>
+    /// The names under which the settings are stored (the Name column of the settings table).
+    /// </summary>
+    public static class SettingsNames
+    {
+        public const string AccessControlPolicyConfig = "AccessControlPolicyConfig";
+        public const string AuditLogConfig = "AuditLogConfig";
+        public const string AutoLogoutConfig = "AutoLogoutConfig";
+        public const string ConnectionPingIntervalConfig = "ConnectionPingIntervalConfig";
+        public const string DatabaseReindexingConfig = "DatabaseReindexingConfig";
+        public const string DatabaseTruncationConfig = "DatabaseTruncationConfig";
+        public const string DefaultRoleConfig = "DefaultRoleConfig";
+        public const string EmailServerConfig = "EmailServerConfig";
+        public const string ExternalPermissionCacheLifetimeConfig = "ExternalPermissionCacheLifetimeConfig";
+        public const string FileStoreFileRemovalConfig = "FileStoreFileRemovalConfig";
+        public const string GlobalProxyConfig = "GlobalProxyConfig";
+        public const string GoogleCloudPubSubConfig = "GoogleCloudPubSubConfig";
+        public const string LicenseNotificationConfigName = "LicenseNotificationConfigName";
+        public const string MeasurementSystemConfig = "MeasurementSystemConfig";
+        public const string MetatransactionTimeoutConfig = "MetatransactionTimeoutConfig";
+        public const string MobiControlConfig = "MobiControlConfig";
+        public const string PasswordSecurityConfig = "PasswordSecurityConfig";
+        public const string PrintServerConfig = "PrintServerConfig";
+        public const string RegistryServiceConfigName = "RegistryServiceConfigName";
+        public const string RsaKeyContainerName = "RSAKeyContainerName";
+        public const string SMSConfig = "SMSConfig";
+        public const string SlackConfig = "SlackConfig";
+        public const string SnapConfig = "SnapConfig";
+        public const string TransactionTimeoutConfig = "TransactionTimeoutConfig";
+        public const string UniqueGroupNamesConfig = "UniqueGroupNamesConfig";
+        public const string XsightConfig = "XsightConfig";
+    }
+
     public const string PlaceholderActionId = "none#none";
 
     public const string UnavailableActionName = "Unavailable";

@@ -55,6 +55,14 @@ public class AdcsScepTemplateView
     [JsonPropertyName("thumbprint")]
     public string? Thumbprint { get; set; }
 
+    [JsonProperty("retryAttempts")]
+    [JsonPropertyName("retryAttempts")]
+    public int RetryAttempts { get; set; }
+
+    [JsonProperty("retryDelayInSeconds")]
+    [JsonPropertyName("retryDelayInSeconds")]
+    public int RetryDelayInSeconds { get; set; }
+
     /// <summary>
     /// Leaves ServiceUrl and ChallengeUrl null and both flags true.
     /// </summary>
@@ -73,6 +81,8 @@ public class AdcsScepTemplateView
         // Always creates a SecretView, even when the stored key is null.
         StaticChallengeKey = new SecretView(authorityTemplate.StaticChallengeKey);
         Thumbprint = authorityTemplate.Thumbprint;
+        RetryAttempts = authorityTemplate.RetryAttempts;
+        RetryDelayInSeconds = authorityTemplate.RetryDelayInSeconds;
         // ToString on a null ChallengeUrl throws. The entity value is stored as a string here,
         // whereas the PKI view keeps its URLs as Uri.
         ChallengeUrl = authorityTemplate.ChallengeUrl.ToString();

@@ -42,6 +42,8 @@ namespace Dratavo.Connect.ManagementServer.WebEntities.Certificates
             // The challenge key is wrapped in SecretView rather than exposed as a plain string.
             StaticChallengeKey = new SecretView(authorityTemplate.StaticChallengeKey);
             Thumbprint = authorityTemplate.Thumbprint;
+            RetryAttempts = authorityTemplate.RetryAttempts;
+            RetryDelayInSeconds = authorityTemplate.RetryDelayInSeconds;
             TrustStoreCertificateDesc = authorityTemplate.TrustStoreCertificateDesc;
             TrustStoreCertificate = authorityTemplate.TrustStoreCertificate;
             TrustStoreCertificateThumbprint = authorityTemplate.TrustStoreCertificateThumbprint;
@@ -58,6 +60,14 @@ namespace Dratavo.Connect.ManagementServer.WebEntities.Certificates
         [JsonProperty("thumbprint")]
         [JsonPropertyName("thumbprint")]
         public string Thumbprint { get; set; }
+
+        [JsonProperty("retryAttempts")]
+        [JsonPropertyName("retryAttempts")]
+        public int RetryAttempts { get; set; }
+
+        [JsonProperty("retryDelayInSeconds")]
+        [JsonPropertyName("retryDelayInSeconds")]
+        public int RetryDelayInSeconds { get; set; }
 
         /// <summary>
         /// Serialized as "trustStoreCertificateInfo" while the property is TrustStoreCertificate.

@@ -48,6 +48,10 @@ namespace Dratavo.Connect.Common.Extensions
                 ? dto.Value.ToStringISO()
                 : "";
 
+        public static bool IsNullOrWhiteSpace(this string value) => string.IsNullOrWhiteSpace(value);
+
+        public static bool IsNotNull<T>(this T value) where T : class => value != null;
+
         /// <summary>
         /// The result can be up to three characters longer than length, e.g. "abcdef".TruncateTo(3)
         /// gives "abc...". A null input throws, and a negative length throws once input is

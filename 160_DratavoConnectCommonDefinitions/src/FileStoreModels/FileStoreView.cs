@@ -94,6 +94,17 @@ public class FileStoreView: IFileStoreView
     [JsonPropertyName("version")]
     public string? Version { get; set; }
     
+    /// <summary>
+    /// The file's content, sent inline as text or base64 as ContentTransferEncoding says.
+    /// </summary>
+    [JsonProperty("content")]
+    [JsonPropertyName("content")]
+    public string? Content { get; set; }
+
+    [JsonProperty("contentTransferEncoding")]
+    [JsonPropertyName("contentTransferEncoding")]
+    public ContentTransfer ContentTransferEncoding { get; set; }
+
     [JsonProperty("isX509CertificateData")]
     [JsonPropertyName("isX509CertificateData")]
     public CertificateFileCheckResult IsX509CertificateData  { get; set; }

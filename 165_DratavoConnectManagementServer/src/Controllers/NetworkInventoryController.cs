@@ -16,6 +16,7 @@ using Dratavo.Connect.ManagementServer.Services.DocGeneration;
 using Dratavo.Connect.ManagementServer.Utilities;
 using Dratavo.Connect.ManagementServer.WebEntities;
 using Dratavo.Connect.ManagementServer.WebEntities.UserEntities;
+using UnauthorizedAccessException = Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions.UnauthorizedAccessException;
 
 namespace Dratavo.Connect.ManagementServer.Controllers
 {

@@ -7,6 +7,7 @@ using Microsoft.AspNetCore.Http.Extensions;
 using Serilog;
 using Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions;
 using Dratavo.Connect.ManagementServer.WebEntities;
+using UnauthorizedAccessException = Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions.UnauthorizedAccessException;
 
 namespace Dratavo.Connect.ManagementServer.ErrorHandling
 {

@@ -1,5 +1,6 @@
 using System.Reflection;
 using Microsoft.AspNetCore.Http.Extensions;
+using Microsoft.AspNetCore.Mvc.Controllers;
 using ILogger = Serilog.ILogger;
 
 namespace Dratavo.Connect.ManagementServer.Filters;

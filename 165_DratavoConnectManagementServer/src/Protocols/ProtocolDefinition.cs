@@ -10,6 +10,7 @@ using Dratavo.Connect.ProtocolDefinitions.Models.Profile;
 using Dratavo.Connect.ProtocolDefinitions.Parser;
 using Dratavo.Connect.SemanticEngine;
 using Dratavo.Connect.SemanticEngine.Inclusions;
+using ProtocolCredentialType = Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities.ProtocolCredentialType;
 
 namespace Dratavo.Connect.ManagementServer.Protocols
 {

@@ -9,6 +9,7 @@ using Dratavo.Connect.ManagementServer.Services.Ldap;
 using System.Diagnostics;
 using System.Reflection;
 using Dratavo.Connect.ManagementServer.DataStructures.Settings.Directories;
+using Dratavo.Connect.Common;
 
 namespace Dratavo.Connect.ManagementServer.SchedulerJobs
 {

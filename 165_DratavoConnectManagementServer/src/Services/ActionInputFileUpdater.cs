@@ -12,6 +12,7 @@ using Dratavo.Connect.ManagementServer.WebEntities.DeviceFirmware;
 using Dratavo.Connect.ProtocolDefinitions.Models.Actions;
 using Dratavo.Connect.SemanticEngine.Parser;
 using Dratavo.Utilities.Extensions;
+using ArgSemanticType = Dratavo.Connect.SemanticEngine.Parser.ArgSemanticType;
 
 namespace Dratavo.Connect.ManagementServer.Services;
 

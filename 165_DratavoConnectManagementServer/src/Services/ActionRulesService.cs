@@ -23,6 +23,7 @@ using Dratavo.Connect.ProtocolDefinitions.Models.State;
 using Action = Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action;
 using UnauthorizedAccessException = Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions.UnauthorizedAccessException;
 using ArgSemanticType = Dratavo.Connect.SemanticEngine.Parser.ArgSemanticType;
+using ActionSemanticType = Dratavo.Connect.SemanticEngine.Parser.ActionSemanticType;
 
 namespace Dratavo.Connect.ManagementServer.Services;
 

@@ -164,4 +164,9 @@ public class AuditLogProcessorService : IAuditLogProcessorService, IDisposable
             Log.Error("Audit log buffer is closed");
         }
     }
+
+    public void LogEvent(AuditLogEvent logEvent, params AuditTarget[] targets)
+    {
+        LogEvent(logEvent, (IEnumerable<AuditTarget>)targets);
+    }
 }

@@ -509,7 +509,7 @@ public partial class AuditLoggingService : IAuditLoggingService
     /// <summary>
     /// Network inventory exported log
     /// </summary>
-    public void NetworkInventoryExported(DocType docType, bool summaryOnly, int? reportId = null, string? reportName = null)
+    public void NetworkInventoryExported(DocType docType, bool summary, int? reportId = null, string? reportName = null)
     {
         if (!ShouldLog())
         {
@@ -518,7 +518,7 @@ public partial class AuditLoggingService : IAuditLoggingService
 
         // The report name is shown only when a report id is given. reportName is not checked on
         // its own and may be null even then.
-        var description = $"Exported {docType} of inventory {(summaryOnly ? "summary" : "devices")} " +
+        var description = $"Exported {docType} of inventory {(summary ? "summary" : "devices")} " +
                           $"{(reportId.HasValue ? $"of report '{reportName}'" : string.Empty)}";
 
         var auditLogEvent = CreateLogEvent(

@@ -101,7 +101,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             return CreateDetailedDeviceGroup(group);
         }
 
-        public (PaginatedItems<DeviceGroupView> DeviceGroupViews, bool FilteredByUserPermissions) GetDeviceGroups(ApplicationDbContext dbContext, string query, string sortProperty, bool sortAsc, int skip, int take)
+        public (PaginatedItems<DeviceGroupView> deviceGroups, bool isRestricted) GetDeviceGroups(ApplicationDbContext dbContext, string query, string sortProperty, bool sortAsc, int skip, int take)
         {
             var groups = DeviceGroupDatabaseService.GetDeviceGroupsWithParents(dbContext, query, sortProperty, sortAsc, skip, take);
 

@@ -11,6 +11,7 @@ using Microsoft.Extensions.Logging;
 using Serilog;
 
 using Dratavo.Connect.Common;
+using LocalSettings = Dratavo.Connect.Common.LocalSettings;
 using Dratavo.Connect.Common.DeviceTypeDefinition;
 using Dratavo.Connect.Common.Databases;
 using Dratavo.Connect.ManagementServer.Database;

@@ -44,6 +44,8 @@ using Dratavo.Connect.ProtocolDefinitions.Models.State;
 using Dratavo.Connect.SemanticEngine.Models.Hide;
 using Dratavo.Connect.SemanticEngine.Parser;
 using Dratavo.Connect.TransactionEngine.Communication;
+using Array = System.Array;
+using UnauthorizedAccessException = Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions.UnauthorizedAccessException;
 
 namespace Dratavo.Connect.ManagementServer.Services
 {

@@ -13,6 +13,7 @@ using Dratavo.Connect.ManagementServer.WebEntities;
 using Dratavo.Connect.ManagementServer.WebEntities.Settings;
 using Dratavo.Utilities.Extensions;
 using Dratavo.Connect.ManagementServer.DataStructures.Settings;
+using Dratavo.Connect.Common.Extensions;
 
 namespace Dratavo.Connect.ManagementServer.Services;
 

@@ -52,4 +52,9 @@ public interface IAuditLogProcessorService : IDisposable
     /// <param name="logEvent">The log event.</param>
     /// <param name="targets">The targets.</param>
     void LogEvent(AuditLogEvent logEvent, IEnumerable<AuditTarget> targets);
+
+    /// <summary>
+    /// Logs the event with no target or with the targets given one by one.
+    /// </summary>
+    void LogEvent(AuditLogEvent logEvent, params AuditTarget[] targets);
 }

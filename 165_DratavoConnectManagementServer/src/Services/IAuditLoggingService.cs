@@ -154,7 +154,7 @@ public interface IAuditLoggingService
     void NetworkInventoryReportCreated(int id, InventoryReport report);
     void NetworkInventoryReportUpdated(int id, InventoryReport newValue, InventoryReport oldValue);
     void NetworkInventoryReportDeleted(int id, InventoryReport report);
-    void NetworkInventoryExported(DocType docType, bool summaryOnly, int? reportId = null, string reportName = null);
+    void NetworkInventoryExported(DocType docType, bool summary, int? reportId = null, string reportName = null);
     /// <summary>
     /// The two lists are meant to be read side by side as new and old values of the same devices.
     /// </summary>

@@ -28,7 +28,7 @@ public interface IDeviceGroupService
 
     DeviceGroupDetailedView GetDetailedDeviceGroupById(ApplicationDbContext dbContext, int groupId);
 
-    (PaginatedItems<DeviceGroupView> DeviceGroupViews, bool FilteredByUserPermissions) GetDeviceGroups(
+    (PaginatedItems<DeviceGroupView> deviceGroups, bool isRestricted) GetDeviceGroups(
         ApplicationDbContext dbContext,
         string query,
         string sortProperty,

@@ -176,7 +176,7 @@ public interface ISecurityService
     /// Increments the count of failed login attempts by 1 for wrong password
     /// Resets the locked out date and failed login attempts after successful login
     /// </returns>
-    Task<(bool authenticated, bool passwordExpired, SecurityUser user)> AuthenticateLocalUserAsync(
+    Task<(bool AuthenticationSucceeded, bool PasswordCheckSucceeded, SecurityUser User)> AuthenticateLocalUserAsync(
         ApplicationDbContext context, string userName, string password);
 
     /// <summary>

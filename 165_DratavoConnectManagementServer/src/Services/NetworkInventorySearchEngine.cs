@@ -26,6 +26,7 @@ using Dratavo.Connect.ProtocolDefinitions.Models.Actions;
 using Dratavo.Connect.TransactionEngine.Communication;
 using Action = Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action;
 using ILogger = Serilog.ILogger;
+using ProtocolDefinition = Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities.ProtocolDefinition;
 
 namespace Dratavo.Connect.ManagementServer.Services;
 

@@ -24,6 +24,7 @@ using Dratavo.Connect.ManagementServer.DataStructures.Settings;
 using Dratavo.Connect.ManagementServer.DataStructures.Settings.Directories;
 using Dratavo.Connect.ManagementServer.Services.Database;
 using UnauthorizedAccessException = Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions.UnauthorizedAccessException;
+using Array = System.Array;
 
 namespace Dratavo.Connect.ManagementServer.Services;
 

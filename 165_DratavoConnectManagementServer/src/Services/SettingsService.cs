@@ -7,6 +7,7 @@ using Dratavo.Connect.Common.HealthCheck;
 using Dratavo.Connect.Common.LocalSettings;
 using Dratavo.Connect.Common.Logging;
 using Dratavo.Connect.Common.Settings;
+using static Dratavo.Connect.Common.Constants;
 using Dratavo.Connect.Email;
 using Dratavo.Connect.ManagementServer.Database;
 using Dratavo.Connect.ManagementServer.DataStructures;
@@ -25,6 +26,7 @@ using Dratavo.Connect.ManagementServer.WebEntities;
 using Dratavo.Connect.ManagementServer.WebEntities.Settings;
 using Dratavo.Connect.TransactionEngine.Transactions;
 using Dratavo.Utilities.Extensions;
+using Dratavo.Connect.Common.Extensions;
 using ErrorCode = Dratavo.Connect.ManagementServer.WebEntities.ErrorCode;
 
 namespace Dratavo.Connect.ManagementServer.Services;
@@ -314,7 +316,7 @@ public class SettingsService : ISettingsService
                         "EmailRecipients");
                 }
 
-                if (licenseNotificationConfigView.EmailRecipients.Select(Utilities.IsValidEmailAddress)
+                if (licenseNotificationConfigView.EmailRecipients.Select(Dratavo.Connect.Email.Utilities.IsValidEmailAddress)
                     .Contains(false))
                 {
                     Log.Error("email recipients are invalid and cannot set mail notification for license");
@@ -603,7 +605,7 @@ public class SettingsService : ISettingsService
             throw new InvalidArgumentException(ErrorCode.RequiredSmsLimitEmailRecipient, nameof(SMSConfigView.SmsLimitEmailRecipient));
         }
         
-        if (!string.IsNullOrWhiteSpace(smsConfigView.SmsLimitEmailRecipient) && !Utilities.IsValidEmailAddress(smsConfigView.SmsLimitEmailRecipient))
+        if (!string.IsNullOrWhiteSpace(smsConfigView.SmsLimitEmailRecipient) && !Dratavo.Connect.Email.Utilities.IsValidEmailAddress(smsConfigView.SmsLimitEmailRecipient))
         {
             throw new InvalidArgumentException(ErrorCode.InvalidSmsConfigRecipient, nameof(SMSConfigView.SmsLimitEmailRecipient));
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Dratavo.Connect.Common.Definitions;
 using Dratavo.Connect.Common.Definitions.ParsingUtilities;
 using Dratavo.Connect.ManagementServer.Cache;
 using Dratavo.Connect.ManagementServer.Services.DeviceTypes;
@@ -46,7 +47,7 @@ public class SyntheticPropertyResolveService : ISyntheticPropertyResolveService
         // after the switch returns.
         var resolver = new SyntheticPropertyResolver(deviceId, this);
 
-        value = ParsingUtilities.PropertyHelper.SwitchSyntheticProperty(propertyId, ref resolver);
+        value = PropertyHelper.SwitchSyntheticProperty(propertyId, ref resolver);
 
         // A null value with true is possible, because some cases return null for a known property;
         // only an unmatched id gives false.

@@ -22,6 +22,10 @@ public class XsightConfig
 
     [JsonPropertyName("certificateFileName")] public string CertificateFileName { get; set; }
 
+    [JsonPropertyName("certificateBase64")] public string CertificateBase64 { get; set; }
+
+    [JsonPropertyName("certificateFilePath")] public string CertificateFilePath { get; set; }
+
     [JsonPropertyName("reporterPublicGuid")] public string ReporterPublicGuid { get; set; }
 
     [JsonPropertyName("groupId")] public int? GroupId { get; set; }

@@ -28,4 +28,5 @@ public class SettingsConfig
     public AccessControlPolicyConfig AccessControlPolicyConfig { get; set; }
     public PrintServerConfig PrintServerConfig { get; set; }
     public PasswordHashingConfig PasswordHashingConfig { get; set; }
+    public ExternalPermissionCacheLifetimeConfig ExternalPermissionCacheLifetimeConfig { get; set; }
 }

@@ -45,6 +45,9 @@ using Dratavo.Connect.SemanticEngine.Parser;
 using Dratavo.Connect.Telemetry;
 using Dratavo.Connect.TransactionEngine.Communication;
 using Dratavo.Connect.ManagementServer.Services.ActivityTracking;
+using Device = Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities.Device;
+using ProtocolDefinition = Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities.ProtocolDefinition;
+using ActionSemanticType = Dratavo.Connect.SemanticEngine.Parser.ActionSemanticType;
 
 namespace Dratavo.Connect.ManagementServer.Services.Actions;
 

@@ -613,7 +613,7 @@ public class DeviceActionFiringService(
                 }
                 catch (Exception e)
                 {
-                    Log.WithContextParams(requestID: (int)response.RequestId, deviceInternalId: response.DeviceInternalId, deviceProfileInternalId: response.DeviceProfileInternalId, protocolInternalId: response.ProtocolInternalId)
+                    Log.WithContextParams(transactionId: (int)response.RequestId, deviceId: response.DeviceInternalId, deviceTypeId: response.DeviceProfileInternalId, protocolId: response.ProtocolInternalId)
                         .Error(e, "Cannot notify browser of the device action response. trid:{ResponseRequestId} Device:{ProcessingResultDeviceId}", response.RequestId, processingResult.DeviceId);
                 }
             }
@@ -627,13 +627,13 @@ public class DeviceActionFiringService(
             }
             catch (Exception)
             {
-                Log.WithContextParams(requestID: (int)response.RequestId, deviceInternalId: response.DeviceInternalId, deviceProfileInternalId: response.DeviceProfileInternalId, protocolInternalId: response.ProtocolInternalId)
+                Log.WithContextParams(transactionId: (int)response.RequestId, deviceId: response.DeviceInternalId, deviceTypeId: response.DeviceProfileInternalId, protocolId: response.ProtocolInternalId)
                     .Error("Cannot notify browser of the device action response. trid:{ResponseRequestId} Device:{ProcessingResultDeviceId}", response.RequestId, processingResult.DeviceId);
             }
         }
 
         var swElapsedTicks = sw.ElapsedTicks;
-        Log.WithContextParams(requestID: (int)response.RequestId, deviceInternalId: response.DeviceInternalId, deviceProfileInternalId: response.DeviceProfileInternalId, protocolInternalId: response.ProtocolInternalId)
+        Log.WithContextParams(transactionId: (int)response.RequestId, deviceId: response.DeviceInternalId, deviceTypeId: response.DeviceProfileInternalId, protocolId: response.ProtocolInternalId)
             .Debug("Processing RequestId:{ResponseRequestId} - complete in {SwElapsedTicks} ticks complete callbacks handling at {CallbacksHandling} ticks", response.RequestId, sw.ElapsedTicks, swElapsedTicks);
 
         sw.Stop();
@@ -666,13 +666,13 @@ public class DeviceActionFiringService(
             syntheticDTO.LastSeenTime = now;
         }
 
-        CacheManager.GetCacheManagerDevice().UpdateDeviceState(processingResult.DeviceId, syntheticDTO: syntheticDTO, userId: trackingInfo?.UserId);
+        CacheManager.GetCacheManagerDevice().UpdateDeviceState(processingResult.DeviceId, null, synthetics: syntheticDTO, userId: trackingInfo?.UserId);
     }
 
     private bool ExtractDeviceIdFomActionResponse(ActionResponse response, out DeviceResponseResultItem result)
     {
         result = new DeviceResponseResultItem();
-        Log.WithContextParams(requestID: (int)response.RequestId, deviceInternalId: response.DeviceInternalId, deviceProfileInternalId: response.DeviceProfileInternalId, protocolInternalId: response.ProtocolInternalId).Debug("Processing {ActionResponse}", response);
+        Log.WithContextParams(transactionId: (int)response.RequestId, deviceId: response.DeviceInternalId, deviceTypeId: response.DeviceProfileInternalId, protocolId: response.ProtocolInternalId).Debug("Processing {ActionResponse}", response);
 
         // A cluster member's id is rewritten to its cluster's id, because devices are registered
         // under the cluster. The physical id is kept separately.
@@ -708,7 +708,7 @@ public class DeviceActionFiringService(
 
         if (deviceIds == null || deviceIds.Count == 0)
         {
-            Log.WithContextParams(requestID: (int)response.RequestId, protocolInternalId: response.ProtocolInternalId, deviceProfileInternalId: response.DeviceProfileInternalId).Warning("Unrecognized device:{ResponseDeviceInternalId}; ignoring message", response.DeviceInternalId);
+            Log.WithContextParams(transactionId: (int)response.RequestId, protocolId: response.ProtocolInternalId, deviceTypeId: response.DeviceProfileInternalId).Warning("Unrecognized device:{ResponseDeviceInternalId}; ignoring message", response.DeviceInternalId);
 
             return false;
         }
@@ -827,7 +827,7 @@ public class DeviceActionFiringService(
         // data-collection updates from this response.
         if (!deviceApproved || deviceDeleted)
         {
-            Log.WithContextParams(requestID: (int)response.RequestId, deviceInternalId: response.DeviceInternalId, deviceProfileInternalId: deviceType.InternalId, protocolInternalId: response.ProtocolInternalId).Warning("Ignoring state update from deleted/unapproved device. trid:{ResponseRequestId} Device:{DeviceId}", response.RequestId, deviceId);
+            Log.WithContextParams(transactionId: (int)response.RequestId, deviceId: response.DeviceInternalId, deviceTypeId: deviceType.InternalId, protocolId: response.ProtocolInternalId).Warning("Ignoring state update from deleted/unapproved device. trid:{ResponseRequestId} Device:{DeviceId}", response.RequestId, deviceId);
             return;
         }
 
@@ -846,7 +846,7 @@ public class DeviceActionFiringService(
         Dictionary<string, string> changes = null;
         if (state?.Properties != null && state.Properties.Any())
         {
-            Log.WithContextParams(requestID: (int)response.RequestId, protocolInternalId: response.ProtocolInternalId, deviceInternalId: response.DeviceInternalId, deviceProfileInternalId: deviceType.InternalId, priority: (byte?)response.Priority)
+            Log.WithContextParams(transactionId: (int)response.RequestId, protocolId: response.ProtocolInternalId, deviceId: response.DeviceInternalId, deviceTypeId: deviceType.InternalId, priority: (byte?)response.Priority)
                 .Debug("Updating device state and invoking device response handlers trid:{ResponseRequestId} Device:{DeviceId}", response.RequestId, deviceId);
 
             changes = ProfileAndStateParserService.UpdateDeviceState(context, deviceId, stateLite, response.ActionTrackingInfo?.UserId);
@@ -871,7 +871,7 @@ public class DeviceActionFiringService(
         var protocolDefinition = ProtocolAdaptersService.GetProtocolById(cacheManagerDevice.GetProtocolId(deviceId));
         result.DeviceProtocol = protocolDefinition;
 
-        Log.WithContextParams(requestID: (int)response.RequestId, protocolInternalId: response.ProtocolInternalId, deviceInternalId: response.DeviceInternalId, deviceProfileInternalId: deviceType.InternalId) // end & FYI log
+        Log.WithContextParams(transactionId: (int)response.RequestId, protocolId: response.ProtocolInternalId, deviceId: response.DeviceInternalId, deviceTypeId: deviceType.InternalId) // end & FYI log
             .Debug("Processing RequestId:{ResponseRequestId}: found device at {FoundDeviceTicks} ticks, update device state at {UpdateStateTicks} ticks, collect data at {CollectDataTicks} ticks, rules update at {UpdateRuleTicks} ticks.", response.RequestId, swElapsedTicks, foundDeviceTicks, collectDataTicks, updateRuleTicks);
     }
 
@@ -883,7 +883,7 @@ public class DeviceActionFiringService(
 
         if (state == null)
         {
-            Log.WithContextParams(deviceInternalId: deviceInternalId, deviceProfileInternalId: deviceTypeId.ToString()).Error("A fingerprinting action for device {DeviceId} has no device state. Failed to process fingerprint action.", deviceId);
+            Log.WithContextParams(deviceId: deviceInternalId, deviceTypeId: deviceTypeId.ToString()).Error("A fingerprinting action for device {DeviceId} has no device state. Failed to process fingerprint action.", deviceId);
 
             return false;
         }
@@ -904,7 +904,7 @@ public class DeviceActionFiringService(
                 // device then keeps no fingerprint, and a later matching reply can retry.
                 if (!state.Properties.TryGetValue(element, out var fingerprintProperty) || string.IsNullOrWhiteSpace(fingerprintProperty.Value))
                 {
-                    Log.WithContextParams(deviceInternalId: deviceInternalId, deviceProfileInternalId: deviceType.ToString()).Error("Fingerprinting action response does not contain a property for element '{Element}' and device id '{DeviceId}'. Failed to process fingerprint action.", element, deviceId);
+                    Log.WithContextParams(deviceId: deviceInternalId, deviceTypeId: deviceType.ToString()).Error("Fingerprinting action response does not contain a property for element '{Element}' and device id '{DeviceId}'. Failed to process fingerprint action.", element, deviceId);
                     return false;
                 }
 
@@ -937,7 +937,7 @@ public class DeviceActionFiringService(
         if (matchDeviceId == null)
         {
             // Update fingerprint for the current device
-            cacheManagerDevice.UpdateDeviceState(deviceId, syntheticDTO: new SyntheticDTO { Fingerprint = fingerprint }, userId: response.ActionTrackingInfo?.UserId);
+            cacheManagerDevice.UpdateDeviceState(deviceId, null, synthetics: new SyntheticDTO { Fingerprint = fingerprint }, userId: response.ActionTrackingInfo?.UserId);
 
             return deviceId;
         }
@@ -953,7 +953,7 @@ public class DeviceActionFiringService(
             var deviceApiIds = DeviceTypesInMemoryService.GetDeviceTypeProfile(currentDevice.Id).ApiTypeIds;
             if (DeviceVersionHelper.ShouldUpdateDeviceTypeId(responseDeviceTypeApiIds, deviceApiIds))
             {
-                cacheManagerDevice.UpdateDeviceState(matchedDeviceId, syntheticDTO: new SyntheticDTO { DeviceTypeId = (int)currentDevice.DeviceTypeId }, userId: response.ActionTrackingInfo?.UserId);
+                cacheManagerDevice.UpdateDeviceState(matchedDeviceId, null, synthetics: new SyntheticDTO { DeviceTypeId = (int)currentDevice.DeviceTypeId }, userId: response.ActionTrackingInfo?.UserId);
             }
         }
 
@@ -1018,12 +1018,12 @@ public class DeviceActionFiringService(
         if (response.ActionTrackingInfo.ActionTrackingFlag.HasFlag(ActionTrackingFlag.IsPingAction))
         {
             var now = DateTimeOffset.UtcNow;
-            CacheManager.GetCacheManagerDevice().UpdateDeviceState(deviceId, syntheticDTO: new SyntheticDTO { LastConnectionCheckTime = now });
+            CacheManager.GetCacheManagerDevice().UpdateDeviceState(deviceId, null, synthetics: new SyntheticDTO { LastConnectionCheckTime = now });
 
             if (response.Success)
             {
                 connectionStatus = ConnectionStatusEvent.DeviceCommunicationSucceeded;
-                CacheManager.GetCacheManagerDevice().UpdateDeviceState(deviceId, syntheticDTO: new SyntheticDTO { LastSeenTime = now });
+                CacheManager.GetCacheManagerDevice().UpdateDeviceState(deviceId, null, synthetics: new SyntheticDTO { LastSeenTime = now });
             }
             else if (response.ErrorCode == (uint)Code.DeviceBusy || response.ErrorCode == (uint)Code.DeviceInvalidResponse)
                 connectionStatus = ConnectionStatusEvent.DeviceError;
@@ -1096,7 +1096,7 @@ public class DeviceActionFiringService(
             deviceNames.Add(device.Name);
 
             // A failed send still stamps LastConnectionCheckTime, but not LastSeenTime.
-            CacheManager.GetCacheManagerDevice().UpdateDeviceState(device.Id, syntheticDTO: new SyntheticDTO { LastConnectionCheckTime = timestamp }, userId: userId);
+            CacheManager.GetCacheManagerDevice().UpdateDeviceState(device.Id, null, synthetics: new SyntheticDTO { LastConnectionCheckTime = timestamp }, userId: userId);
         }
         if (errorKey.SendBrowserNotification)
             BrowserNotificationService.SendDeviceActionFailNotification(action.Name, errorKey.Message, deviceIds, deviceNames, errorKey.DeviceTypeName ?? "Unknown", errorKey.ProtocolAdapterName ?? "Unknown", errorKey.ProtocolName ?? "Unknown", errorKey.ProtocolInstanceName ?? "Unknown", errorKey.UserId);

@@ -65,7 +65,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Actions
             }
         }
 
-        public async IAsyncEnumerable<(Action, T)> GetActionDeviceEnumerableAsync()
+        public async IAsyncEnumerable<(Action Action, T Device)> GetActionDeviceEnumerableAsync()
         {
             // Read once because the set of macro inputs is fixed at construction and does not
             // change per device.

@@ -1,5 +1,6 @@
 using Dratavo.Connect.ManagementServer.DataStructures.ActivityTracking;
 using Serilog;
+using System.Reflection;
 
 namespace Dratavo.Connect.ManagementServer.Services.ActivityTracking;
 

@@ -11,6 +11,8 @@ using Dratavo.Connect.Telemetry;
 using Serilog;
 using Microsoft.Extensions.Options;
 using System.Threading.Channels;
+using System.Diagnostics;
+using System.Reflection;
 
 namespace Dratavo.Connect.ManagementServer.Services.ActivityTracking;
 

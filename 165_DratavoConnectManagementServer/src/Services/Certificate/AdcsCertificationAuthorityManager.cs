@@ -19,6 +19,7 @@ using Dratavo.Cryptography;
 using Dratavo.Cryptography.CertEnrol;
 using Dratavo.Cryptography.Scep;
 using Dratavo.Utilities.Extensions;
+using Dratavo.Connect.Common.Extensions;
 
 using Log = Serilog.Log;
 using UnauthorizedAccessException = Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions.UnauthorizedAccessException;

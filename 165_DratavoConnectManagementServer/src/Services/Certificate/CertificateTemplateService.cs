@@ -23,6 +23,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using ArgSemanticType = Dratavo.Connect.SemanticEngine.Parser.ArgSemanticType;
+using ArgSemanticTypeHelper = Dratavo.Connect.SemanticEngine.Parser.ArgSemanticTypeHelper;
 
 namespace Dratavo.Connect.ManagementServer.Services.Certificate;
 

@@ -8,6 +8,7 @@ using Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions;
 using Dratavo.Connect.ManagementServer.WebEntities;
 using Dratavo.Cryptography.Scep;
 using Dratavo.Utilities.Extensions;
+using Dratavo.Connect.Common.Extensions;
 
 namespace Dratavo.Connect.ManagementServer.Services.Certificate;
 

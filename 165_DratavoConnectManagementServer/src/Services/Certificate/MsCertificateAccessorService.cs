@@ -5,6 +5,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using Serilog;
 using Dratavo.Connect.Common;
+using LocalSettings = Dratavo.Connect.Common.LocalSettings;
 using Dratavo.Connect.Common.Certificate;
 using Dratavo.Connect.ManagementServer.Database;
 using Dratavo.Connect.ManagementServer.Services.Database;

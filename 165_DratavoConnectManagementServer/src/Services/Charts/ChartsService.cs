@@ -709,10 +709,10 @@ public class ChartsService(IDevicesDatabaseService devicesDatabaseService, IDevi
         }
     }
 
-    internal static ChartDataView CreateChartDataView(List<ChartBucketView?> buckets, ProfileProperty? profileProperty)
+    internal static ChartDataView CreateChartDataView(IReadOnlyList<ChartBucketView?> buckets, ProfileProperty? profileProperty)
         => new()
         {
-            Buckets = buckets,
+            Buckets = buckets.ToList(),
             ProfileProperty = profileProperty is not null ? new ProfilePropertyView(profileProperty) : null
         };
 

@@ -117,14 +117,14 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
         /// </summary>
         private async Task ProcessProtocolAdapterActionResponseAsync(ApplicationDbContext context, ActionResponse response)
         {
-            Log.WithContextParams(protocolInternalId: response.ProtocolInternalId, requestId: (int)response.RequestId)
+            Log.WithContextParams(protocolId: response.ProtocolInternalId, transactionId: (int)response.RequestId)
                .Debug("Processing {ActionResponse}", response);
 
             var protocolAdapter = ProtocolAdaptersService.GetProtocolAdapterByInternalId(response.ProtocolAdapterInternalId);
 
             if (protocolAdapter is null)
             {
-                Log.WithContextParams(protocolInternalId: response.ProtocolInternalId, requestId: (int)response.RequestId)
+                Log.WithContextParams(protocolId: response.ProtocolInternalId, transactionId: (int)response.RequestId)
                    .Warning("Unrecognized protocol adapter: {ResponseProtocolAdapterInternalId} ... ignoring message",
                             response.ProtocolAdapterInternalId);
                 return;
@@ -178,7 +178,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
 
         private async Task ProcessProtocolActionResponseAsync(ApplicationDbContext context, ActionResponse response)
         {
-            Log.WithContextParams(protocolInternalId: response.ProtocolInternalId, requestId: (int)response.RequestId)
+            Log.WithContextParams(protocolId: response.ProtocolInternalId, transactionId: (int)response.RequestId)
                .Debug("Processing {ActionResponse}", response);
 
             // The register response carries the API settings JSON in Message. It is copied before

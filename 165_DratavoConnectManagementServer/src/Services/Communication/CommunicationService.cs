@@ -17,6 +17,7 @@ using Dratavo.Connect.TransactionEngine;
 using Dratavo.Connect.TransactionEngine.Communication;
 using Dratavo.Connect.TransactionEngine.Configurations;
 using Dratavo.Connect.TransactionEngine.Connections;
+using ProtocolDefinition = Dratavo.Connect.TransactionEngine.Communication.ProtocolDefinition;
 
 namespace Dratavo.Connect.ManagementServer.Services.Communication;
 
@@ -363,7 +364,7 @@ public class CommunicationService : ICommunicationService, IDisposable
 
                     // The logger carries the request and device ids as context, so related log
                     // lines can be correlated.
-                    Log.WithContextParams(rid: (int)incomingMessage.ActionResponse?.RequestId, did: incomingMessage.ActionResponse?.DeviceInternalId).Debug("Processing {IncomingManagementServerMessage} queue size: {QueuesItemsCount}", incomingMessage, queuesItemsCount);
+                    Log.WithContextParams(transactionId: (int)incomingMessage.ActionResponse?.RequestId, deviceId: incomingMessage.ActionResponse?.DeviceInternalId).Debug("Processing {IncomingManagementServerMessage} queue size: {QueuesItemsCount}", incomingMessage, queuesItemsCount);
 
                     // Work around for PA bug to set connected state pa action response correctly.
                     if (incomingMessage.ActionResponse.ErrorCode == (uint)ErrorCode.RestartRequired &&
@@ -450,8 +451,8 @@ public class CommunicationService : ICommunicationService, IDisposable
                     // The elapsed time covers only handler dispatch, measured from after dequeue
                     // and resource release to the end of the handler chain.
                     Log.WithContextParams(
-                                   rid: (int)incomingMessage.ActionResponse?.RequestId,
-                                   did: incomingMessage.ActionResponse?.DeviceInternalId,
+                                   transactionId: (int)incomingMessage.ActionResponse?.RequestId,
+                                   deviceId: incomingMessage.ActionResponse?.DeviceInternalId,
                                    p: (byte?)incomingMessage.ActionResponse?.Priority)
                                .Information("Processing RequestId:{ActionResponseRequestId} took {SwElapsedMilliseconds} ms", incomingMessage.ActionResponse.RequestId, sw.ElapsedMilliseconds);
                 }

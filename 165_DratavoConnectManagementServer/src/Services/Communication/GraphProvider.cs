@@ -19,6 +19,9 @@ public partial class GraphProvider : IGraphProvider
 
     public bool IsGraphApiEnabled { get; private set; }
 
+    /// <summary>InitializeAsync has read the settings since the last Reset.</summary>
+    private bool IsInitialized => this.samlIdentityProviderId.HasValue;
+
     public GraphProvider(ISAMLService samlService, ISettingsService settingsService)
     {
         this.samlService = samlService;

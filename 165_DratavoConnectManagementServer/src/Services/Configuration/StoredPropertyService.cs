@@ -46,6 +46,10 @@ using Models = Dratavo.Connect.ProtocolDefinitions.Models;
 
 
 using static Dratavo.Connect.Common.Extensions.IEnumerableExtensions;
+using Array = System.Array;
+using ArgSemanticType = Dratavo.Connect.SemanticEngine.Parser.ArgSemanticType;
+using ActionInput = Dratavo.Connect.ProtocolDefinitions.Models.Actions.ActionInput;
+using Label = Dratavo.Connect.Common.Definitions.DataTypes.EnumerationLabel;
 
 namespace Dratavo.Connect.ManagementServer.Services.Configuration;
 

@@ -17,6 +17,7 @@ using Dratavo.Connect.Telemetry;
 using Dratavo.Connect.TransactionEngine.Communication;
 
 using Serilog;
+using ProtocolDefinition = Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities.ProtocolDefinition;
 
 namespace Dratavo.Connect.ManagementServer.Services.DataCollection;
 

@@ -24,6 +24,7 @@ using Dratavo.Connect.ProtocolDefinitions.Models.State;
 using Dratavo.Connect.SemanticEngine.Parser;
 using TimeZoneConverter;
 using UnauthorizedAccessException = Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions.UnauthorizedAccessException;
+using Array = System.Array;
 
 namespace Dratavo.Connect.ManagementServer.Services.DataCollection;
 

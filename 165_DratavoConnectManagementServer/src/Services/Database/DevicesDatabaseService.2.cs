@@ -29,6 +29,7 @@ using Dratavo.Connect.Common.Json;
 using Dratavo.Connect.ManagementServer.DataStructures.ManagementServerEntities;
 using Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions;
 using Device = Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities.Device;
+using Array = System.Array;
 
 namespace Dratavo.Connect.ManagementServer.Services.Database
 {
@@ -653,13 +654,13 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
 
         public async Task<List<(string, int)>> GetCountByPropertyAsync(ApplicationDbContext context,
             Func<DeviceDataQueryBuilder.PrimaryTables, TableColumn> groupByColumnProvider,
-            Func<DeviceDataQueryBuilder.PrimaryTables, ExprBoolean> extraFilter,
+            Func<DeviceDataQueryBuilder.PrimaryTables, ExprBoolean> queryPredicate,
             bool includeNull, int take, DeviceListFilter deviceFilter,
             CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();
             var filterData = ToFilterData(deviceFilter);
-            var query = DeviceDataQueryBuilder.GetQueryGroupBy(groupByColumnProvider, extraFilter, take, includeNull,
+            var query = DeviceDataQueryBuilder.GetQueryGroupBy(groupByColumnProvider, queryPredicate, take, includeNull,
                 filterData, ExpandSearchKeyWithSynonyms, out var reader);
 
             using var database = context.CreateSqDatabase();

@@ -28,6 +28,8 @@ using Dratavo.Connect.ManagementServer.WebEntities;
 using Dratavo.Connect.ProtocolDefinitions.Models;
 using Dratavo.Connect.ProtocolDefinitions.Models.State;
 using Dratavo.Connect.SemanticEngine.Parser;
+using Array = System.Array;
+using Device = Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities.Device;
 
 namespace Dratavo.Connect.ManagementServer.Services.Database
 {

@@ -1,3 +1,4 @@
+using Dratavo.Connect.Common.Extensions;
 namespace Dratavo.Connect.ManagementServer.Services.Database;
 
 using System.Data;

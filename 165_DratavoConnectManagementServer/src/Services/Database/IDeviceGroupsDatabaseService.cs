@@ -63,7 +63,7 @@ public interface IDeviceGroupsDatabaseService
     /// <param name="skip">The number of items to skip.</param>
     /// <param name="take">The numbers of items to fetch.</param>
     /// <returns>A tuple which has the paginated items and hash set of Ci of any intermediate groups created by the query</returns>
-    (PaginatedItems<DeviceGroup> paginatedItems, HashSet<int> deviceGroupCiHashSet) GetDeviceGroupsWithParents(
+    (PaginatedItems<DeviceGroup> Groups, HashSet<int> AllowedGroupIds) GetDeviceGroupsWithParents(
         ApplicationDbContext context,
         string? query,
         string sortProperty,

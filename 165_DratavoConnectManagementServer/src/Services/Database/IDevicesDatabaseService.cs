@@ -189,19 +189,19 @@ public interface IDevicesDatabaseService
     /// </summary>
     Task<List<int>> GetDecimalStatePropertyDistributionAsync(ApplicationDbContext context, string propertyId, DeviceListFilter deviceFilter, int take, decimal start, decimal step, CancellationToken cancellationToken = default);
     /// <summary>
-    /// Returns min and max of the property for the filtered devices, with sum and average typed as
-    /// int.
+    /// Returns min and max of the property for the filtered devices, with the count of distinct
+    /// values and the count of values.
     /// </summary>
-    Task<(decimal Min, decimal Max, int Sum, int Avg)> GetDecimalStatePropertyStatAsync(ApplicationDbContext context, string propertyId, DeviceListFilter deviceFilter, CancellationToken cancellationToken = default);
+    Task<(decimal minValue, decimal maxValue, int distinctCount, int count)> GetDecimalStatePropertyStatAsync(ApplicationDbContext context, string propertyId, DeviceListFilter deviceFilter, CancellationToken cancellationToken = default);
     /// <summary>
-    /// Double counterpart of the decimal statistics, with the same int-typed sum and average.
+    /// Double counterpart of the decimal statistics, with the same distinct count and count.
     /// </summary>
-    Task<(double Min, double Max, int Sum, int Avg)> GetDoubleStatePropertyStatAsync(ApplicationDbContext context, string propertyId, DeviceListFilter deviceFilter, CancellationToken cancellationToken = default);
+    Task<(double minValue, double maxValue, int distinctCount, int count)> GetDoubleStatePropertyStatAsync(ApplicationDbContext context, string propertyId, DeviceListFilter deviceFilter, CancellationToken cancellationToken = default);
     /// <summary>
     /// The caller picks the grouping column and an extra filter from the primary tables;
     /// includeNull decides whether missing values form a group of their own.
     /// </summary>
-    Task<List<(string GroupKey, int Count)>> GetCountByPropertyAsync(ApplicationDbContext context, Func<DeviceDataQueryBuilder.PrimaryTables, TableColumn> groupByColumnProvider, Func<DeviceDataQueryBuilder.PrimaryTables, ExprBoolean> extraFilter, bool includeNull, int take, DeviceListFilter deviceFilter, CancellationToken cancellationToken = default);
+    Task<List<(string GroupKey, int Count)>> GetCountByPropertyAsync(ApplicationDbContext context, Func<DeviceDataQueryBuilder.PrimaryTables, TableColumn> groupByColumnProvider, Func<DeviceDataQueryBuilder.PrimaryTables, ExprBoolean> queryPredicate, bool includeNull, int take, DeviceListFilter deviceFilter, CancellationToken cancellationToken = default);
     /// <summary>
     /// Same interval grouping as the state property variant, but over a date column chosen by the
     /// caller.

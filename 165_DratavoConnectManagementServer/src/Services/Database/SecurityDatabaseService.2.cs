@@ -23,6 +23,7 @@ using Dratavo.Connect.SemanticEngine.Parser;
 using Dratavo.Connect.TransactionEngine;
 using Dratavo.Connect.TransactionEngine.Communication;
 using File = System.IO.File;
+using Array = System.Array;
 
 namespace Dratavo.Connect.ManagementServer.Services.Database
 {

@@ -7,6 +7,7 @@ using Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions;
 using Dratavo.Connect.ManagementServer.Utilities.Pagination;
 using Dratavo.Connect.ManagementServer.WebEntities;
 using Dratavo.Utilities.Extensions;
+using Dratavo.Connect.Common.Extensions;
 
 namespace Dratavo.Connect.ManagementServer.Services.Database;
 

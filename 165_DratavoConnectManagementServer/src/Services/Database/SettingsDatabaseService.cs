@@ -153,6 +153,7 @@ public class SettingsDatabaseService : ISettingsDatabaseService
         settings.AccessControlPolicyConfig = Get<AccessControlPolicyConfig>("AccessControlPolicyConfig");
         settings.PrintServerConfig = Get<PrintServerConfig>("PrintServerConfig");
         settings.PasswordHashingConfig = Get<PasswordHashingConfig>("PasswordHashingConfig");
+        settings.ExternalPermissionCacheLifetimeConfig = Get<ExternalPermissionCacheLifetimeConfig>("ExternalPermissionCacheLifetimeConfig");
         return settings;
     }
 

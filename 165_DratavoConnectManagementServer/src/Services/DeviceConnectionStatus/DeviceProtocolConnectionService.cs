@@ -11,6 +11,7 @@ using Dratavo.Connect.ManagementServer.Services.Rules;
 using Dratavo.Connect.SemanticEngine.Models.Data;
 using Dratavo.Connect.Common.Extensions;
 using Dratavo.Connect.ManagementServer.Protocols;
+using ProtocolDefinition = Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities.ProtocolDefinition;
 
 namespace Dratavo.Connect.ManagementServer.Services.DeviceConnectionStatus;
 

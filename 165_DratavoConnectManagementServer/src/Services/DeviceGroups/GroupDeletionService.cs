@@ -16,6 +16,7 @@ using Dratavo.Connect.ManagementServer.Services.GroupMappings;
 using Dratavo.Connect.ManagementServer.Services.Rules;
 using Dratavo.Connect.ManagementServer.WebEntities;
 using ErrorCode = Dratavo.Connect.ManagementServer.WebEntities.ErrorCode;
+using UnauthorizedAccessException = Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions.UnauthorizedAccessException;
 
 namespace Dratavo.Connect.ManagementServer.Services.DeviceGroups;
 

@@ -8,6 +8,8 @@ using Dratavo.Connect.ManagementServer.Services.Database;
 using System.Collections;
 using System.Collections.Concurrent;
 using System.Linq.Expressions;
+using Dratavo.Connect.Common.Extensions;
+using System.Reflection;
 using MsDbContext = Dratavo.Connect.ManagementServer.Database.ApplicationDbContext;
 using Action = Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action;
 using Enum = Dratavo.Connect.ProtocolDefinitions.Models.Data.Enum;
@@ -1062,7 +1064,7 @@ public class DeviceTypesInMemoryService : IDeviceTypesInMemoryService, IDevicePr
     /// GetDerivedTypeIds returns the type itself only when it is non-abstract, and that is the case
     /// removed here.
     /// </summary>
-    public List<int> GetDerivedTypeIdsWithoutParent(int deviceTypeId, bool onlyNonAbstract)
+    public List<int> GetDerivedTypeIdsWithoutParent(int deviceTypeId, bool onlyNonAbstract = false)
     {
         List<int> deviceTypeIds = GetDerivedTypeIds(deviceTypeId, onlyNonAbstract);
         if (deviceTypeIds.Contains(deviceTypeId))

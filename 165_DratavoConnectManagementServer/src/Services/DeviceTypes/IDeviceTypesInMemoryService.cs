@@ -169,7 +169,7 @@ namespace Dratavo.Connect.ManagementServer.Services.DeviceTypes
         /// <summary>
         /// Gets all devices that derive directly from another device type but don't have a parent device type
         /// </summary>
-        List<int> GetDerivedTypeIdsWithoutParent(int deviceTypeId, bool onlyNonAbstract);
+        List<int> GetDerivedTypeIdsWithoutParent(int deviceTypeId, bool onlyNonAbstract = false);
 
         /// <summary>
         /// Get a Profile representation of the specified Device Type (independently of the context header or specified one)

@@ -33,6 +33,7 @@ using Dratavo.Connect.ManagementServer.Services.ProtocolAdapters;
 using Dratavo.Connect.Common.Definitions.DataTypes;
 using Dratavo.Connect.Common.Definitions.ParsingUtilities;
 using Dratavo.Connect.ManagementServer.Utilities.Pagination;
+using Dratavo.Connect.Common.Definitions;
 using DeviceView = Dratavo.Connect.SemanticEngine.DeviceViews.Models.DeviceView;
 using UnauthorizedAccessException = Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions.UnauthorizedAccessException;
 

@@ -16,6 +16,7 @@ using Dratavo.Connect.ProtocolDefinitions.Models;
 using Dratavo.Connect.ProtocolDefinitions.Models.Actions;
 using Dratavo.Connect.Protocols.Utilities.Messages;
 using Dratavo.Connect.TransactionEngine.Communication;
+using ProtocolDefinition = Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities.ProtocolDefinition;
 
 namespace Dratavo.Connect.ManagementServer.Services.DevicesRemoteControl;
 

@@ -22,9 +22,9 @@ public interface IReportGenerator
     /// Columns come from the export configuration, so only configured columns are written, in that
     /// order.
     /// </summary>
-    void SetInventoryDevicesData(IEnumerable<NetworkInventoryDeviceView> content, IEnumerable<IColumnExportConfig> columns, int? utcOffset);
-    void SetInventorySummaryData(IEnumerable<NetworkInventorySummaryView> content, IEnumerable<IColumnExportConfig> columns, int? utcOffset);
-    void SetAuditLoggingEventsData(IEnumerable<AuditLogEventView> content, int? utcOffset);
+    void SetInventoryDevicesData(IEnumerable<NetworkInventoryDeviceView> content, IEnumerable<IColumnExportConfig> columns, int? utcOffset = null);
+    void SetInventorySummaryData(IEnumerable<NetworkInventorySummaryView> content, IEnumerable<IColumnExportConfig> columns, int? utcOffset = null);
+    void SetAuditLoggingEventsData(IEnumerable<AuditLogEventView> content, int? utcOffset = null);
 
     /// <summary>
     /// Output methods render whatever the last SetData call loaded.

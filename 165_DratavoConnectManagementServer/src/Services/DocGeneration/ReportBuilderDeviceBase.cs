@@ -14,6 +14,7 @@ using Dratavo.Connect.ManagementServer.Services.UnitConversion;
 using Dratavo.Connect.ManagementServer.WebEntities;
 using Dratavo.Connect.ProtocolDefinitions.Models.Profile;
 using Dratavo.Utilities.Extensions;
+using Dratavo.Connect.Common.Extensions;
 
 namespace Dratavo.Connect.ManagementServer.Services.DocGeneration;
 

@@ -61,7 +61,7 @@ public class ReportGenerator : IReportGenerator
     }
 
     public void SetInventoryDevicesData(IEnumerable<NetworkInventoryDeviceView> content, IEnumerable<IColumnExportConfig> columns,
-        int? utcOffset)
+        int? utcOffset = null)
     {
         var builder = new ReportBuilderInventoryDevice();
         currentBuilder = builder;
@@ -69,14 +69,14 @@ public class ReportGenerator : IReportGenerator
     }
 
     public void SetInventorySummaryData(IEnumerable<NetworkInventorySummaryView> content, IEnumerable<IColumnExportConfig> columns,
-        int? utcOffset)
+        int? utcOffset = null)
     {
         var builder = new ReportBuilderInventorySummaryView();
         currentBuilder = builder;
         builder.SetData(content, columns, utcOffset);
     }
 
-    public void SetAuditLoggingEventsData(IEnumerable<AuditLogEventView> content, int? utcOffset)
+    public void SetAuditLoggingEventsData(IEnumerable<AuditLogEventView> content, int? utcOffset = null)
     {
         var builder = new ReportBuilderAuditLoggingEventView();
         currentBuilder = builder;

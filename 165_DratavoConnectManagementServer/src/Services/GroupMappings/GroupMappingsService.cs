@@ -30,6 +30,7 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using ExtensionMethods;
 using Microsoft.FeatureManagement;
+using Array = System.Array;
 
 namespace Dratavo.Connect.ManagementServer.Services.GroupMappings
 {

@@ -10,6 +10,7 @@ using Dratavo.Connect.ManagementServer.Services.Properties;
 using Dratavo.Connect.ProtocolDefinitions.Models.State;
 using Dratavo.Connect.SemanticEngine.Models.Data;
 using System.Text.Json.Nodes;
+using Dratavo.Connect.Common.Definitions;
 
 namespace Dratavo.Connect.ManagementServer.Services.Helpers;
 

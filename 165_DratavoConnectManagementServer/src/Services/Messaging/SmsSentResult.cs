@@ -8,7 +8,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Messaging;
 /// <param name="emailAlertRequired">Gets a value indicating whether an email alert is required.</param>
 /// <param name="description">The description of the status.</param>
 /// <param name="exception">An occurred error handled by transaction engine.</param>
-public class SmsSentResult(SMSSentStatus smsSentStatus, bool emailAlertRequired, string description, Exception? exception) : IActionContextBagItem
+public class SmsSentResult(SMSSentStatus smsSentStatus, bool emailAlertRequired, string description = null, Exception? exception = null) : IActionContextBagItem
 {
     /// <summary> Gets the status returned by the process. </summary>
     public SMSSentStatus SmsSentStatus { get; } = smsSentStatus;

@@ -45,7 +45,7 @@ public interface IProtocolDefinitionService
 	/// <summary>
 	/// Uploaded and local definitions are listed separately.
 	/// </summary>
-	List<ProtocolDefinition> GetProtocolDefinitionList(bool isUploaded);
+	List<ProtocolDefinition> GetProtocolDefinitionList(bool isUploaded = false);
 
 	/// <summary>
 	/// The flag selects uploaded or local definitions.

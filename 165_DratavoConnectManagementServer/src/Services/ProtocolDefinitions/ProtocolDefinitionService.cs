@@ -244,7 +244,7 @@ namespace Dratavo.Connect.ManagementServer.Services.ProtocolDefinitions
             return isUploaded ? uploadedDeviceList : installedDeviceList;
         }
 
-        public List<ProtocolDefinition> GetProtocolDefinitionList(bool isUploaded)
+        public List<ProtocolDefinition> GetProtocolDefinitionList(bool isUploaded = false)
         {
             return isUploaded ? uploadedProtocolList : installedProtocolList;
         }

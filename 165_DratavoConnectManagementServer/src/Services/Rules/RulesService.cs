@@ -30,6 +30,7 @@ using Serilog;
 using Dratavo.Connect.ManagementServer.Services.DeviceTypes;
 using ConditionView = Dratavo.Connect.ManagementServer.WebEntities.RuleEntities.ConditionView;
 using Dratavo.Connect.ManagementServer.Rules.Engine2;
+using UnauthorizedAccessException = Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions.UnauthorizedAccessException;
 
 namespace Dratavo.Connect.ManagementServer.Services.Rules
 {

@@ -24,7 +24,7 @@ namespace Dratavo.Connect.ManagementServer.Services.SearchQuery
         /// Returns one page plus the count of all filtered items. The filtered sequence is lazy, so
         /// the filters run twice, once for the page and once for Count.
         /// </summary>
-        public (IEnumerable<T> items, int total) BuildEnumerable(IEnumerable<T> items, ItemsQuery itemsQuery)
+        public (IEnumerable<T> filteredInMemoryData, int totalPageableAndFilterableCount) BuildEnumerable(IEnumerable<T> items, ItemsQuery itemsQuery)
         {
             var filteredItems = BuildFilteredEnumerable(items, itemsQuery);
             return (PaginateInternal(filteredItems, itemsQuery), filteredItems.Count());

@@ -32,6 +32,15 @@ public static class PaginationExtensions
     }
 
     /// <summary>
+    /// Applies the filters of the collection; a null collection filters nothing.
+    /// </summary>
+    public static IQueryable<TEntity> Filter<TEntity>(this IQueryable<TEntity> query,
+        IPageFiltersCollection filters)
+    {
+        return query.Filter(filters?.GetFilters() ?? []);
+    }
+
+    /// <summary>
     /// Builds a Where clause from a property path such as ["Device", "Name"], matched
     /// case-insensitively at each step. An unknown property name yields an empty result rather than
     /// an error.

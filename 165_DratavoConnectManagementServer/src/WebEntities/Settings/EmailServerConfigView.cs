@@ -40,6 +40,7 @@ public class EmailServerConfigView
         Password = new SecretView(emailServerConfig.Password);
         // Same as Password: only the presence of a client secret leaves the server.
         ClientSecret = new SecretView(emailServerConfig.ClientSecret);
+        RefreshToken = new SecretView(emailServerConfig.RefreshToken);
     }
 
     [JsonProperty("host")]
@@ -76,6 +77,10 @@ public class EmailServerConfigView
     [JsonProperty("clientSecret")]
     [JsonPropertyName("clientSecret")]
     public SecretView ClientSecret {get; set;}
+
+    [JsonProperty("refreshToken")]
+    [JsonPropertyName("refreshToken")]
+    public SecretView RefreshToken {get; set;}
 
     [JsonProperty("enableSsl")]
     [JsonPropertyName("enableSsl")]

@@ -32,6 +32,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
+using Dratavo.Connect.Common.Extensions;
 using Action = Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action;
 
 namespace Dratavo.Connect.ManagementServer.Services.Actions.Global

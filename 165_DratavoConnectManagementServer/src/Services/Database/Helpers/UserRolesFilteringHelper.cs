@@ -18,6 +18,7 @@ using SqExpress.DataAccess;
 using SqExpress.Syntax.Names;
 using SqExpress.Syntax.Value;
 using Device = Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities.Device;
+using Array = System.Array;
 
 namespace Dratavo.Connect.ManagementServer.Services.Database.Helpers;
 

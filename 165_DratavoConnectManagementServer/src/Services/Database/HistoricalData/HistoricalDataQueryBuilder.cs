@@ -7,6 +7,7 @@ using SqExpress.Syntax.Names;
 using SqExpress.Syntax.Value;
 using Dratavo.Connect.ManagementServer.DataStructures.HistoricalData.SqTables;
 using Dratavo.Connect.ManagementServer.WebEntities;
+using Dratavo.Connect.ManagementServer.DataStructures.SqTables;
 using ExprOrderByItem = SqExpress.Syntax.Select.ExprOrderByItem;
 
 namespace Dratavo.Connect.ManagementServer.Services.Database.HistoricalData

@@ -21,6 +21,7 @@ using SqExpress.Syntax.Names;
 using SqExpress.Syntax.Select;
 using SqExpress.Syntax.Value;
 using Dratavo.Utilities.Extensions;
+using Dratavo.Connect.Common.Extensions;
 
 namespace Dratavo.Connect.ManagementServer.Services.Database.QueryBuilders
 {

@@ -14,6 +14,7 @@ using SqExpress.Syntax.Boolean;
 using SqExpress.Syntax.Boolean.Predicate;
 using SqExpress.Syntax.Names;
 using SqExpress.Syntax.Value;
+using Dratavo.Connect.Common.Extensions;
 
 namespace Dratavo.Connect.ManagementServer.Services.Database.QueryBuilders;
 

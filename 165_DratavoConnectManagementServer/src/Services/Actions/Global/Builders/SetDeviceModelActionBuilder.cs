@@ -4,6 +4,7 @@ using Dratavo.Connect.Common.Definitions.DataTypes;
 using Dratavo.Connect.ProtocolDefinitions.Models.Actions;
 using Dratavo.Connect.ProtocolDefinitions.Models.Data;
 using Action = Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action;
+using Enum = Dratavo.Connect.ProtocolDefinitions.Models.Data.Enum;
 
 namespace Dratavo.Connect.ManagementServer.Services.Actions.Global.Builders;
 

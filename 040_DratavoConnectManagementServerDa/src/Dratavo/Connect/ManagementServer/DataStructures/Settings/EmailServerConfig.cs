@@ -5,8 +5,8 @@ using Dratavo.Connect.ManagementServer.DataStructures.Common;
 namespace Dratavo.Connect.ManagementServer.DataStructures.Settings;
 
 /// <summary>
-/// Password and ClientSecret are the sensitive fields. ClearSensitiveData nulls both of them, for
-/// example before the config is sent out.
+/// Password, ClientSecret and RefreshToken are the sensitive fields. ClearSensitiveData nulls them,
+/// for example before the config is sent out.
 /// </summary>
 public class EmailServerConfig : IHasSensitiveData, IJsonOnDeserialized
 {
@@ -34,6 +34,9 @@ public class EmailServerConfig : IHasSensitiveData, IJsonOnDeserialized
     [JsonPropertyName("clientSecret")]
     public string ClientSecret { get; set; }
 
+    [JsonPropertyName("refreshToken")]
+    public string RefreshToken { get; set; }
+
     [JsonPropertyName("enableSsl")]
     public bool EnableSsl { get; set; }
 
@@ -50,6 +53,7 @@ public class EmailServerConfig : IHasSensitiveData, IJsonOnDeserialized
     {
         Password = null;
         ClientSecret = null;
+        RefreshToken = null;
     }
     
     //BACKWARDS COMPATIBILITY

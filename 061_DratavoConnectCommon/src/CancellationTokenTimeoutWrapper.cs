@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.Common;
+namespace Dratavo.Connect.Common;
 
 public class CancellationTokenTimeoutWrapper : IDisposable
 {

@@ -1,4 +1,9 @@
-namespace Dratavo.IoT.Telemetry;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Dratavo.Connect.Telemetry;
+
+namespace Dratavo.Connect.LoggingService.Utilities.Telemetry;
 
 /// <summary>
 /// This telemetry hub contains common metrics that are shared across all IoT components, use this generic component when there are no common endpoints

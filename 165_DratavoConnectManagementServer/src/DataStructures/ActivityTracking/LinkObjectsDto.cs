@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.ManagementServer.DataStructures.ActivityTracking;
+namespace Dratavo.Connect.ManagementServer.DataStructures.ActivityTracking;
 
 /// <summary>
 /// Carries an activity id with an optional action and target id to link.

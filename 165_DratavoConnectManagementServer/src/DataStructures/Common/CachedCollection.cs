@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Dratavo.IoT.ManagementServer.DataStructures.Common
+namespace Dratavo.Connect.ManagementServer.DataStructures.Common
 {
     /// <summary>
     /// A read only collection of items accesible via their unique id.
