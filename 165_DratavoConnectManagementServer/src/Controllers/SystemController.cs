@@ -42,6 +42,7 @@ using Dratavo.Connect.ManagementServer.WebEntities;
 using Dratavo.Connect.ManagementServer.WebEntities.Settings;
 using Dratavo.Connect.ManagementServer.WebEntities.UserEntities;
 using Dratavo.Connect.Protocols.Utilities.PACommon;
+using ITfoxtec.Identity.Saml2;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

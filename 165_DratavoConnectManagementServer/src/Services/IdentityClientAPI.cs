@@ -7,6 +7,7 @@ using Dratavo.Identity.Resources;
 using Dratavo.Identity.Resources.Contracts;
 using Dratavo.Identity.Resources.Contracts.V2;
 using Dratavo.Identity.Resources.Enums;
+using Dratavo.Identity.Resources.Exceptions;
 using Dratavo.Identity.Resources.Implementation;
 using Dratavo.Identity.Resources.Model;
 using Dratavo.Identity.Resources.Model.ApplicationExtensionsMapping;
@@ -16,6 +17,8 @@ using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml;
 using Dratavo.Connect.ManagementServer.DataStructures.Authentication;
+using ITfoxtec.Identity.Saml2.Schemas;
+using ITfoxtec.Identity.Saml2.Schemas.Metadata;
 
 using V1 = Dratavo.Identity.Resources.Contracts.V1;
 using V2 = Dratavo.Identity.Resources.Contracts.V2;

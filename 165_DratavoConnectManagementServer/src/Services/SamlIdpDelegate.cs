@@ -10,6 +10,8 @@ using Dratavo.Connect.ManagementServer.DataStructures.ManagementServerEntities;
 using Dratavo.Connect.ManagementServer.DataStructures.Permissions;
 using Microsoft.IdentityModel.Tokens;
 using Dratavo.Connect.ManagementServer.DataStructures.Authentication;
+using ITfoxtec.Identity.Saml2;
+using ITfoxtec.Identity.Saml2.Schemas;
 
 namespace Dratavo.Connect.ManagementServer.Services
 {
