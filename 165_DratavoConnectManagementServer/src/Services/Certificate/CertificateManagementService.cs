@@ -222,7 +222,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                     FileStoreType keyFileInfo;
                     // Only an explicit P12 request takes this branch. A null format, the default,
                     // and every other value produce PEM.
-                    if (format is CertificateFormat.P12)
+                    if (format is CertificateFormat.PKCS12)
                     {
                         Log.Debug("Saving certificate as PKCS12 format for device {DeviceId}", deviceId);
                         // The PFX export is protected with MSParameterInfo.TenantId as its
@@ -234,7 +234,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                         return new GeneratedCertificate(
                             new Certificate
                             {
-                                CertificateLocation = pfxFileInfo.Url.ToRelativePath().Item2,
+                                CertificateLocation = FileStoreUrlParser.ToRelativePath(pfxFileInfo.Url).Item2,
                                 KeyLocation = null,
                                 Format = CertificateFormat.PKCS12,
                                 TemplateId = certificateTemplate.Id,
@@ -273,8 +273,8 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                         return new GeneratedCertificate(
                             new Certificate
                             {
-                                CertificateLocation = pemFileInfo.Url.ToRelativePath().Item2,
-                                KeyLocation = keyFileInfo.Url.ToRelativePath().Item2,
+                                CertificateLocation = FileStoreUrlParser.ToRelativePath(pemFileInfo.Url).Item2,
+                                KeyLocation = FileStoreUrlParser.ToRelativePath(keyFileInfo.Url).Item2,
                                 Format = CertificateFormat.PEM,
                                 TemplateId = certificateTemplate.Id,
                                 Thumbprint = certificate.Thumbprint,

@@ -1938,7 +1938,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             return multipartContent;
         }
 
-        public (IEnumerable<CertificateInfoView>, bool) FetchComponentCertificatesStatusFromRoot(
+        public (IEnumerable<CertificateInfoView> certInfo, bool isActiveInactiveSetIsDeployed) FetchComponentCertificatesStatusFromRoot(
             ApplicationDbContext dbContext, string? rootCertificateThumbprint, bool? isActive)
         {
             if (rootCertificateThumbprint == null)
@@ -2490,7 +2490,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             AuditLoggingService.SystemRootCertificatesDeleted(rootCerts);
         }
 
-        public async Task<(byte[]?, string)> ExtractRootCertificateBytesAndPassAsync(ApplicationDbContext dbContext)
+        public async Task<(byte[]? certificateBytes, string password)> ExtractRootCertificateBytesAndPassAsync(ApplicationDbContext dbContext)
         {
             var rootCertificateInfoFromDatabase = await CertificateDatabaseService.GetActiveSystemRootAsync(dbContext).ConfigureAwait(false);
             return CertificateDatabaseService.ExtractCertificateAndPasswordFromDbObject(rootCertificateInfoFromDatabase);

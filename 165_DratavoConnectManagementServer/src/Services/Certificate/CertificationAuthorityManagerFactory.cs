@@ -64,9 +64,9 @@ public class CertificationAuthorityManagerFactory : ICertificationAuthorityManag
                                 break;
                             case (AdcsProtocol.DCOM, _):
                             case (AdcsProtocol.Https, _):
-                                throw new InvalidArgumentException(ErrorCode.InvalidAdcsAuthenticationtype, nameof(configuration.AdcsPkiTemplate!.AdcsAuthenticationType));
+                                throw new InvalidArgumentException(ErrorCode.InvalidAdcsAuthenticationtype, nameof(configuration.AdcsPkiTemplate.AdcsAuthenticationType));
                             default:
-                                throw new InvalidArgumentException(ErrorCode.InvalidAdcsProtocol, nameof(configuration.AdcsPkiTemplate!.Protocol));
+                                throw new InvalidArgumentException(ErrorCode.InvalidAdcsProtocol, nameof(configuration.AdcsPkiTemplate.Protocol));
                         }
                     }
 

@@ -29,7 +29,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
         bool CanRunCertificateActionForUser(int? userId = null);
         Task UpdateProtocolAdapterCertificateActionStateAsync(ApplicationDbContext context, TransactionEngine.Communication.ActionResponse actionResponse, string actionId);
         Task<IEnumerable<CertificateInfoView>> GenerateComponentCertificatesFromRootAsync(ApplicationDbContext context, CertificateInfoView certificateInfoView, int userId);
-        (IEnumerable<CertificateInfoView>, bool) FetchComponentCertificatesStatusFromRoot(ApplicationDbContext dbContext, string rootCertificateThumbprint, bool? isActive);
+        (IEnumerable<CertificateInfoView> certInfo, bool isActiveInactiveSetIsDeployed) FetchComponentCertificatesStatusFromRoot(ApplicationDbContext dbContext, string rootCertificateThumbprint, bool? isActive);
         /// <summary>
         /// Activation waits mSWaitPeriodInMilliSeconds before it runs unless overrideWaitTimer is
         /// set; activationCancellationFlag cancels a pending activation.
@@ -40,7 +40,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
         /// Returns the root certificate bytes together with their password; the bytes are null when
         /// there is none.
         /// </summary>
-        Task<(byte[]?, string)> ExtractRootCertificateBytesAndPassAsync(ApplicationDbContext dbContext);
+        Task<(byte[]? certificateBytes, string password)> ExtractRootCertificateBytesAndPassAsync(ApplicationDbContext dbContext);
         Task<ExtractedHttpCertificateInfo> ExtractHttpsCertificateAsync(ApplicationDbContext dbContext);
         /// <summary>
         /// Called per TLS connection to pick the certificate for the requested DNS name; null means

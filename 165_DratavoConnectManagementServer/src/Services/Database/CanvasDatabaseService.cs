@@ -226,7 +226,7 @@ public class CanvasDatabaseService : ICanvasDatabaseService
         int[] deviceTypeIds, string modelName, bool includeHidden)
     {
         var allVisualBoards =
-            databaseContext.Canvases.Where(x => x.CanvasType == CanvasTypeEnum.VisualBoard)
+            databaseContext.Canvases.Where(x => x.CanvasType == CanvasType.VisualBoard)
                 .ConditionalWhere(deviceTypeIds != null && deviceTypeIds.Any(),
                     x => x.DeviceTypeId != null && deviceTypeIds.AsEnumerable().Contains(x.DeviceTypeId.Value))
                 .ConditionalWhere(!includeHidden, x => !x.Hidden);
@@ -253,7 +253,7 @@ public class CanvasDatabaseService : ICanvasDatabaseService
         bool includeHidden)
     {
         var allDashboards =
-            databaseContext.Canvases.Where(x => x.CanvasType == CanvasTypeEnum.Dashboard)
+            databaseContext.Canvases.Where(x => x.CanvasType == CanvasType.Dashboard)
                 .ConditionalWhere(!includeHidden, x => !x.Hidden);
         var filterExpression = GetQueryExpression(itemsQuery.Query);
         return allDashboards.Paginate(itemsQuery.Skip, itemsQuery.Take, filterExpression, itemsQuery.SortProperty,

@@ -325,7 +325,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
 
                 // ExportCert(false) is given false so only the public part is exported, never the
                 // private key.
-                return new X509Certificate2(certAndPasswordFromDbObject.certificateData, certAndPasswordFromDbObject.certificatePassword)
+                return new X509Certificate2(certAndPasswordFromDbObject.certificateFile, certAndPasswordFromDbObject.certificatePassword)
                     .ExportCert(false).pemKey;
             }
             catch (Exception e)

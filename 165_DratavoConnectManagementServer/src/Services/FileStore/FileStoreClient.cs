@@ -570,7 +570,7 @@ public class FileStoreClient : IFileStoreClient
     /// A non-success status returns an empty array with the reason phrase. On success, the error
     /// message is null.
     /// </summary>
-    public async Task<(HealthCheckState[], string? errorMessage)> GetHealthCheckStateAsync()
+    public async Task<(HealthCheckState[] healthCheckStates, string? errorMessage)> GetHealthCheckStateAsync()
     {
         var config = await GetOrInitializeConfigAsync().ConfigureAwait(false);
         var response = await SendRequestAsync(config, HttpMethod.Get, config.HealthCheckUri,

@@ -133,7 +133,7 @@ public interface IFileStoreClient
     /// <summary>
     /// Returns the health states plus an error message, which is null when there is none.
     /// </summary>
-    Task<(HealthCheckState[], string? errorMessage)> GetHealthCheckStateAsync();
+    Task<(HealthCheckState[] healthCheckStates, string? errorMessage)> GetHealthCheckStateAsync();
     /// <summary>
     /// Schedules files for removal one hour later; when throwException is false, failure is
     /// reported by returning false.

@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.Common.Extensions
+namespace Dratavo.Connect.Common.Extensions
 {
 	public static class SetDifference
 	{
@@ -6,7 +6,7 @@ namespace Dratavo.IoT.Common.Extensions
 		/// Returns elements present only in from as Removed and present only in to as Added, e.g.
 		/// from {1,2} to {2,3} gives Removed {1}, Added {3}. Duplicates collapse.
 		/// </summary>
-		public static (T[] Removed, T[] Added) CalculateTransition<T>(IEnumerable<T> from, IEnumerable<T> to)
+		public static (T[] Removed, T[] Added) CalculateTransition<T>(this IEnumerable<T> from, IEnumerable<T> to)
 		{
 			var currentElements = from.ToHashSet();
 			var targetElements = to.ToHashSet();
