@@ -20,3 +20,9 @@ public static class ApiConstants
     // The paged lists of the other controllers answer their count in this header too.
     public const string TotalCount = "total-count";
 }
+
+/// <summary>Response header names (UsersController sends the token expiry in XValidUntilHeader).</summary>
+public static class HeaderConstants
+{
+    public const string XValidUntilHeader = "X-Valid-Until";
+}

@@ -161,7 +161,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 
       // Any other doc type, including the default value, goes through the generic stream export,
       // which also picks the file name.
-      var (fileStream, fileName) = ReportGenerator.ExportReportToStream(docType, "AuditReport", true);
+      var (fileStream, fileName) = ReportGeneratorHelper.ExportReportToStream(ReportGenerator, docType, "AuditReport", true);
       AuditLoggingService.AuditLogsExported(docType, deletedUsersOnly);
       // The stream is rewound because the generator leaves its position at the end; without this
       // the download would be empty.

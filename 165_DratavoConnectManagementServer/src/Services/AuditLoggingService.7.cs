@@ -152,8 +152,8 @@ public partial class AuditLoggingService : IAuditLoggingService
         AuditSource source,
         AuditAction action,
         string description,
-        object newValue,
-        object oldValue,
+        object newValue = null,
+        object oldValue = null,
         int? userId = null)
     {
         string newValueStr = null;

@@ -637,7 +637,7 @@ public class SecurityService : ISecurityService
         var info = new UsersRoleInfoView { TotalUserCount = totalUserCount };
         var userPerRole = SecurityDatabaseService.CountUserPerRole(context);
         var roleIdRolePermissionsMappings = SecurityDatabaseService.GetAllPermissionsGroupedByRoleId(context).ToList();
-        var allRoles = SecurityDatabaseService.GetRoles(context);
+        var allRoles = SecurityDatabaseService.GetRoles(context, null);
         info.Roles = allRoles.Select(x => new UserRoleView
         {
             Id = x.Id,
@@ -1040,8 +1040,8 @@ public class SecurityService : ISecurityService
 
         // LDAP decides the result. A null user means authentication failed, and the caller then
         // returns without counting a failure, since no user is known.
-        var user = await LdapService.TryAuthenticateSyncWithDbUserAsync(context, userName, password);
-        return (user != null, user);
+        var ldapUser = await LdapService.TryAuthenticateSyncWithDbUserAsync(context, userName, password);
+        return (ldapUser != null, ldapUser);
     }
 
     private async Task RehashPasswordAsync(ApplicationDbContext context, SecurityUser user, string password)
@@ -1470,7 +1470,7 @@ public class SecurityService : ISecurityService
     /// <exception cref="InvalidArgumentException">InvalidArgumentException</exception>
     public async Task UpdateUserPreferences(ApplicationDbContext context, int userId, IDictionary<string, string> propertyListDic)
     {
-        if (propertyListDic.IsNull())
+        if (propertyListDic == null)
         {
             throw new InvalidArgumentException(ErrorCode.NullInput,
                 "Null property list or invalid format.");

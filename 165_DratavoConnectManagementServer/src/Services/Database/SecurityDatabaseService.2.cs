@@ -80,8 +80,8 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
         public async Task<IReadOnlyList<int>> GetUserIdsWithoutRoles(ApplicationDbContext context) => await context
             .SecurityUsers
             .Where(x => x.Source == IDPSource.Local.ToString())
-            .Where(x => x.SecurityUserRoles.Count == 0 &&
-                        x.SecurityUserGroups.All(gx => gx.SecurityGroup.SecurityRoleGroup.Count == 0))
+            .Where(x => !context.SecurityUserRoles.Any(r => r.SecurityUserId == x.Id) &&
+                        context.SecurityUserGroups.Where(gx => gx.SecurityUserId == x.Id).All(gx => !context.SecurityRoleGroup.Any(rg => rg.SecurityGroupId == gx.SecurityGroupId)))
             .Select(x => x.Id)
             .ToListAsync();
 

@@ -167,6 +167,30 @@ public partial class SecurityDatabaseService : ISecurityDatabaseService
         return await groups.PaginateAsync(skip, take, queryFilter, sortProperty: sortProperty, sortAsc: sortAsc).ConfigureAwait(false);
     }
 
+    private async Task<PaginatedItems<SecurityGroup>> GetGroupsSortedOnRolesCountAsync(ApplicationDbContext context, int? roleId, string query, bool sortAsc, int skip, int take, int? ldapConnectionConfigurationId, string source)
+    {
+        IQueryable<SecurityGroup> groups = context.SecurityGroups.AsQueryable();
+        if (ldapConnectionConfigurationId.HasValue)
+            groups = groups.Where(x => x.LdapConnectionConfigurationId == ldapConnectionConfigurationId.Value);
+        if (!string.IsNullOrEmpty(source))
+            groups = groups.Where(x => x.Source == source);
+        if (roleId.HasValue)
+            groups = groups.Where(g => context.SecurityRoleGroup.Any(rg => rg.SecurityGroupId == g.Id && rg.SecurityRoleId == roleId.Value));
+        if (!string.IsNullOrEmpty(query))
+            groups = groups.Where(g => g.Name.Contains(query));
+
+        var counted = groups.Select(g => new { Group = g, RolesCount = context.SecurityRoleGroup.Count(rg => rg.SecurityGroupId == g.Id) });
+        var sorted = sortAsc ? counted.OrderBy(x => x.RolesCount).ThenBy(x => x.Group.Id) : counted.OrderByDescending(x => x.RolesCount).ThenBy(x => x.Group.Id);
+        IQueryable<SecurityGroup> page = sorted.Select(x => x.Group);
+        if (skip != 0 || take != 0)
+        {
+            PaginationExtensions.ValidatePaginationParameter(skip, take);
+            page = page.Skip(skip).Take(take);
+        }
+
+        return new PaginatedItems<SecurityGroup> { Items = await page.ToListAsync().ConfigureAwait(false), TotalCount = await groups.CountAsync().ConfigureAwait(false) };
+    }
+
     public async Task DeleteGroupAsync(ApplicationDbContext context, SecurityGroup group)
     {
         // This runs before the removal so that users who are still members of the group can be

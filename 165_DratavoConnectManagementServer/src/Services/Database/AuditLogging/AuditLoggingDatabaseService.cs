@@ -66,10 +66,10 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.AuditLogging
             command.Parameters.AddWithValue("@userId", logEvent.UserId);
             command.Parameters.AddWithValue("@action", (int)logEvent.Action);
             command.Parameters.AddWithValue("@source", (int)logEvent.Source);
-            command.Parameters.AddWithValue("@ipAddress", logEvent.IpAddress ?? DBNull.Value);
+            command.Parameters.AddWithValue("@ipAddress", (object)logEvent.IpAddress ?? DBNull.Value);
             command.Parameters.AddWithValue("@description", logEvent.Decription);
-            command.Parameters.AddWithValue("@oldValues", logEvent.OldValue ?? DBNull.Value);
-            command.Parameters.AddWithValue("@newValues", logEvent.NewValue ?? DBNull.Value);
+            command.Parameters.AddWithValue("@oldValues", (object)logEvent.OldValue ?? DBNull.Value);
+            command.Parameters.AddWithValue("@newValues", (object)logEvent.NewValue ?? DBNull.Value);
 
             // OUTPUT INSERTED.ID returns the new row id, which is cast to long and links each
             // target to the log row.

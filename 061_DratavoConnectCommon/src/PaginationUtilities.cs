@@ -1,10 +1,10 @@
 using System.Linq;
 
-namespace Dratavo.IoT.Common;
+namespace Dratavo.Connect.Common;
 
 public static class PaginationUtilities
 {
-    public static IOrderedEnumerable<T> OrderByProperty<T>(List<T> itemsToOrder, string sort, string dir)
+    public static IOrderedEnumerable<T> OrderByProperty<T>(this List<T> itemsToOrder, string sort, string dir)
     {
         System.Reflection.PropertyInfo[] properties = typeof(T).GetProperties();
 
