@@ -18,5 +18,7 @@ namespace Dratavo.Connect.ManagementServer.DataStructures.SavedSearches
         public SavedSearchType SearchType { get; set; }
 
         public DateTimeOffset LastModifiedDate { get; set; }
+
+        public SavedSearch Clone() => (SavedSearch)MemberwiseClone();
     }
 }

@@ -13,7 +13,7 @@ namespace Dratavo.Connect.Common.Extensions
         /// </summary>
         /// <param name="path">The file path.</param>
         /// <returns>The extension without dot, or empty string if no extension.</returns>
-        public static string GetExtensionWithoutDot(string path)
+        public static string GetExtensionWithoutDot(this string path)
         {
             // Path.GetExtension returns null for a null path, which becomes an empty string; for a
             // path such as "a.txt" it returns ".txt", so only the leading dot is trimmed.

@@ -66,9 +66,9 @@ public class DataFromDeviceDatabaseService : IDataFromDeviceDatabaseService
         var filterExpression = await GetFilterExpressionAsync(dbContext, query, deviceId: deviceId, from: from, to: to).ConfigureAwait(false);
         return await entities.PaginateAsync(skip: skip,
             take: take,
-            expression: filterExpression,
-            property: sortProperty,
-            asc: sortAsc
+            filterQuery: filterExpression,
+            sortProperty: sortProperty,
+            sortAsc: sortAsc
         ).ConfigureAwait(false);
     }
 

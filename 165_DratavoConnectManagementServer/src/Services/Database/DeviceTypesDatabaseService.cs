@@ -464,8 +464,8 @@ public class DeviceTypesDatabaseService : IDeviceTypesDatabaseService
             }
         }
 
-        var storedPropertyPaginated = storedPropertyQuery.Paginate(query: GetQueryExpressionForStoredProperty(query), sortProperty: sortProperty, sortAsc: sortAsc,
-                skipRecords: skip, maxRecords: take);
+        var storedPropertyPaginated = storedPropertyQuery.Paginate(filterQuery: GetQueryExpressionForStoredProperty(query), sortProperty: sortProperty, sortAsc: sortAsc,
+                skip: skip, take: take);
 
         return new PaginatedItems<StoredPropertyView>
         {
@@ -1010,7 +1010,7 @@ public class DeviceTypesDatabaseService : IDeviceTypesDatabaseService
         {
             // TRUNCATE empties the table, so exactly one package row remains. The getters below
             // rely on this when they take the first row.
-            await context.ExecuteSqlCommandAsync("TRUNCATE TABLE [DtdPackages]").ConfigureAwait(false);
+            await context.Database.ExecuteSqlRawAsync("TRUNCATE TABLE [DtdPackages]").ConfigureAwait(false);
             context.DtdPackages.Add(new DtdPackage { ImportAt = importAt, ZipFile = content, Version = version });
             await context.SaveChangesAsync().ConfigureAwait(false);
         }

@@ -241,10 +241,10 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
 
             var query = DeviceDataQueryBuilder.GetQuery(new DeviceDataQueryBuilder.FilterData(
                     approved, includeDeleted,
-                    SearchKeyPhrases: ExtractSearchQuery(searchQuery)?.Expressions,
-                    GroupIds: groupIds, IncludeSubGroups: includeSubGroups,
-                    DeviceTypeIds: deviceTypeIds,
-                    DeviceTypeIdsListFilter: deviceTypeIds.Length != 0 &&
+                    searchQuery: ExtractSearchQuery(searchQuery)?.Expressions,
+                    groupIds: groupIds, includeSubGroups: includeSubGroups,
+                    deviceTypeIds: deviceTypeIds,
+                    includeSubTypes: deviceTypeIds.Length != 0 &&
                                              (deviceTypeIds == null || deviceTypeIds.Length == 0),
                     UserRolesFilteringHelper.PermissionFilterUserId, groupIds.Length == 0, null),
                     sortFields,

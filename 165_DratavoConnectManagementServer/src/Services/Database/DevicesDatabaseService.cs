@@ -375,16 +375,16 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
             var sortAsc = queryView.SortByField?.Count > 0 ? queryView.SortByField[0].IsSortAscending : true;
 
             var deviceFiltersQuery = new DeviceDataQueryBuilder.FilterData(
-                Approved: true,
-                Deleted: false,
-                SearchKeyPhrases: null,
-                GroupIds: groupIds,
-                IncludeSubGroups: true,
-                DeviceTypeIds: deviceTypeIds,
-                DeviceTypeIdsListFilter: true,
-                PermissionFilterPerUser: UserRolesFilteringHelper.PermissionFilterUserId,
-                IsEmptyGroup: groupIds.Length == 0,
-                DeviceIds: queryView.DeviceIds
+                approved: true,
+                deleted: false,
+                searchQuery: null,
+                groupIds: groupIds,
+                includeSubGroups: true,
+                deviceTypeIds: deviceTypeIds,
+                includeSubTypes: true,
+                userIdForPermissionFiltering: UserRolesFilteringHelper.PermissionFilterUserId,
+                includeDevicesWithoutGroup: groupIds.Length == 0,
+                deviceIds: queryView.DeviceIds
             );
             var query = DeviceDataQueryBuilder.GetQuery(deviceFiltersQuery, sortProperties, sortAsc, skip.GetValueOrDefault(), take,
                 DevicePropertyTypeResolver, out var reader);
@@ -414,7 +414,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
                     ? names
                     : new List<string>(0);
 
-                var deviceType = DeviceTypesInMemoryService.FindById(model.DeviceTypeId, useInternals: default);
+                var deviceType = DeviceTypesInMemoryService.FindById(model.DeviceTypeId);
 
                 deviceStates.TryGetValue(model.Id, out var deviceState);
 

@@ -417,7 +417,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
                 .Where(x => mappingIds.Contains(x.Id))
                 .ToDictionaryAsync(
                     x => x.Id, 
-                    x => x.GroupMappingsCustomAttributes);
+                    x => x.GroupMappingsCustomAttributes.ToList());
         }
     }
 }

@@ -86,7 +86,7 @@ public class NotesDatabaseService : INotesDatabaseService {
 
     public DeviceNote AddDeviceNote(ApplicationDbContext context, int userId, int deviceId, DeviceNoteView deviceNoteView) {
         if (deviceNoteView == null) {
-            throw new InvalidArgumentException(DeviceNoteViewReferenceEmpty, nameof(deviceNoteView));
+            throw new InvalidArgumentException(NotesNullDeviceNoteView, nameof(deviceNoteView));
         }
 
         // The note is created through the context's proxy factory rather than with new, so the
@@ -107,7 +107,7 @@ public class NotesDatabaseService : INotesDatabaseService {
 
     public GroupNote AddGroupNote(ApplicationDbContext context, int userId, int groupId, GroupNoteView groupNoteView) {
         if (groupNoteView == null) {
-            throw new InvalidArgumentException(GroupNoteViewReferenceEmpty, nameof(groupNoteView));
+            throw new InvalidArgumentException(NotesNullGroupNoteView, nameof(groupNoteView));
         }
 
         GroupNote groupNote = context.GroupNotes.CreateProxy();
@@ -124,13 +124,13 @@ public class NotesDatabaseService : INotesDatabaseService {
 
     public (DeviceNote, DeviceNote) UpdateDeviceNote(ApplicationDbContext context, int userId, int deviceNoteId, DeviceNoteView deviceNoteView) {
         if (deviceNoteView == null) {
-            throw new InvalidArgumentException(DeviceNoteViewReferenceEmpty, nameof(deviceNoteView));
+            throw new InvalidArgumentException(NotesNullDeviceNoteView, nameof(deviceNoteView));
         }
 
         DeviceNote? dbDeviceNote = context.DeviceNotes.Find(deviceNoteId);
         if (dbDeviceNote == null) {
             // Thrown after the view check, so a null view is reported before an unknown id.
-            throw new EntityNotFoundException(DeviceNoteNotFound, deviceNoteId, $"Invalid device note id '{deviceNoteId}'");
+            throw new EntityNotFoundException(NotFoundDeviceNote, deviceNoteId, $"Invalid device note id '{deviceNoteId}'");
         }
         // The snapshot must be taken before the tracked entity is modified, because the fields
         // below overwrite dbDeviceNote in place. Clone builds a plain object that the context does
@@ -148,12 +148,12 @@ public class NotesDatabaseService : INotesDatabaseService {
 
     public (GroupNote, GroupNote) UpdateGroupNote(ApplicationDbContext context, int userId, int groupNoteId, GroupNoteView? groupNoteView) {
         if (groupNoteView == null) {
-            throw new InvalidArgumentException(GroupNoteViewReferenceEmpty, nameof(groupNoteView));
+            throw new InvalidArgumentException(NotesNullGroupNoteView, nameof(groupNoteView));
         }
 
         GroupNote? dbGroupNote = context.GroupNotes.Find(groupNoteId);
         if (dbGroupNote == null) {
-            throw new EntityNotFoundException(GroupNoteNotFound, groupNoteId, $"Invalid group note id '{groupNoteId}'");
+            throw new EntityNotFoundException(NotFoundDeviceGroupNote, groupNoteId, $"Invalid group note id '{groupNoteId}'");
         }
         // The snapshot is taken before the edits for the same reason as in the device variant; the
         // caller gets the saved note first and the previous version second.

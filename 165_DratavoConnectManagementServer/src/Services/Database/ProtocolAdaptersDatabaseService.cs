@@ -219,8 +219,8 @@ public class ProtocolAdaptersDatabaseService : IProtocolAdaptersDatabaseService
             {
                 Log.Warning("Device {GetInternalId} did not have its PA information cleared prior to deleting the PA, clearing it now", cacheManager.GetInternalId(deviceId));
                 cacheManager.UpdateDeviceState(deviceId: deviceId,
-                    relatedDetails: null,
-                    dto: new SyntheticDTO()
+                    properties: null,
+                    synthetics: new SyntheticDTO()
                     {
                         ProtocolInstanceId = null,
                         ProtocolAdapterId = null,
@@ -231,8 +231,8 @@ public class ProtocolAdaptersDatabaseService : IProtocolAdaptersDatabaseService
             if (cacheManager.GetRemoteControlPaId(deviceId) == protocolAdapterId)
             {
                 cacheManager.UpdateDeviceState(deviceId: deviceId,
-                    relatedDetails: null,
-                    dto: new SyntheticDTO()
+                    properties: null,
+                    synthetics: new SyntheticDTO()
                     {
                         RemoteControlPaId = null
                     }, userId: userId);

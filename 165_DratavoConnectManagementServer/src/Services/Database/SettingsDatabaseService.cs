@@ -327,7 +327,7 @@ public class SettingsDatabaseService : ISettingsDatabaseService
             }
 
             Log.Error("Failed to decrypt field '{FieldName}' for config {ConfigName}", fieldName, configName);
-            throw new FailedOperationException(ErrorCode.FailedToRetrieveSetting, parameter: $"{configName}.{fieldName}");
+            throw new FailedOperationException(ErrorCode.FailedToRetrieveSetting, "Failed to decrypt setting", paramater: $"{configName}.{fieldName}");
         }
 
         Log.Information("Successfully decrypted field '{FieldName}' for config {ConfigName}", fieldName, configName);

@@ -261,7 +261,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.HistoricalData
                 
                 // This is a second instance of the values table, so the subquery can correlate
                 // with the outer tblValues on HistoryId.
-                var tblValue = AllTables.GetDeviceStateHistoryValues();
+                var tblValue = new TblDeviceStateHistoryValues();
                 return SqQueryBuilder.ValueQuery(SqQueryBuilder.Select(tblValue.Value).From(tblValue).Where((tblValue.HistoryId == tblValues.HistoryId) & (tblValue.PropertyId == extPropId))) + "_" + tblValues.Value;
             }
             return SqQueryBuilder.ScalarFunctionSys("LEFT", tblValues.Value, 256);
