@@ -141,7 +141,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 		{
 			// The name is sent as a raw JSON string in the body. Validation of the name and the
 			// not-found case are left to the service.
-			await ProtocolAdaptersService.UpdateProtocolAdapterNameAsync(DatabaseContext, id, name).ConfigureAwait(false);
+			await ProtocolAdaptersService.UpdateProtocolAdapterNameAsync(DatabaseContext, id, name, true).ConfigureAwait(false);
 			return Ok();
 		}
 

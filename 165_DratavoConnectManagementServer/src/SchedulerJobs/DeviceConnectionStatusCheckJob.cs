@@ -10,6 +10,7 @@ using Dratavo.Connect.ManagementServer.Services.Actions;
 using Dratavo.Connect.ManagementServer.Services.Actions.ActionTracking;
 using Dratavo.Connect.ManagementServer.Services.Communication;
 using Dratavo.Connect.ManagementServer.Services.DeviceConnectionStatus;
+using Dratavo.Connect.ManagementServer.Services.ActionWorkflow;
 using Dratavo.Connect.ManagementServer.Services.DeviceTypes;
 
 namespace Dratavo.Connect.ManagementServer.SchedulerJobs;
@@ -104,7 +105,7 @@ public class DeviceConnectionStatusCheckJob : IJob
 			}
 
 			// Create action
-			var pingAction = ActionCreationService.CreateAction(actionName: pingActionId, operationId: pingActionId, actionArguments: new Dictionary<string, string>());
+			var pingAction = ActionCreationService.CreateAction(name: pingActionId, actionId: pingActionId, inputs: new Dictionary<string, string>());
 			// Marks the action as a ping action; the action is otherwise created the same way as
 			// any other.
 			pingAction.IsPingAction = true;
@@ -113,7 +114,7 @@ public class DeviceConnectionStatusCheckJob : IJob
 			var deviceIds = deviceInfoList.Select(info => info.Id).ToList();
 			// The callback gets the same device id list as the action, so a result can be matched
 			// to one of the devices that was pinged.
-			await DeviceActionFiringService.SendDeviceActionToPAAsync(pingAction, ActionResultCallback.Create(deviceIds, SetLastContactTimesCallback), deviceIds);
+			await DeviceActionFiringService.SendDeviceActionToPAAsync(pingAction, ActionResultCallback.Create(deviceIds, SetLastContactTimesCallback), deviceIds, RuleRunCtxOptional.Empty, false);
 
 			Log.Debug("Sent connection status check to {Count} device(s) of device type {DeviceTypeInternalId}, action id {PingActionId}", deviceInfoList.Count, deviceType.InternalId, pingAction.Id);
 		}
@@ -166,8 +167,8 @@ public class DeviceConnectionStatusCheckJob : IJob
 				{
 					var actionArguments = new Dictionary<string, string>();
 
-					var action = ActionCreationService.CreateAction(actionName: "CheckDevicesConnectivity", operationId: "CheckDevicesConnectivity",
-						actionArguments: actionArguments);
+					var action = ActionCreationService.CreateAction(name: "CheckDevicesConnectivity", actionId: "CheckDevicesConnectivity",
+						inputs: actionArguments);
 
 					// send to PA
 					var protocolActionInvocation = new TransactionEngine.Communication.ProtocolActionInvocation()

@@ -50,7 +50,7 @@ public class DeviceConnectionStatusSchedulerService : IDeviceConnectionStatusSch
         Log.Debug("Scheduling {DeviceConnectionStatusCheckJobName} for every {DeviceConnectionStatusTaskFrequencyInMinutes} minutes",
             nameof(DeviceConnectionStatusCheckJob), MSParameterInfo.DeviceConnectionStatusTaskFrequencyInMinutes);
         var job = new JobDetailImpl(
-            jobName: nameof(DeviceConnectionStatusCheckJob),
+            name: nameof(DeviceConnectionStatusCheckJob),
             group: DeviceConnectionStatusGroupName,
             jobType: typeof(DeviceConnectionStatusCheckJob));
 
@@ -62,7 +62,7 @@ public class DeviceConnectionStatusSchedulerService : IDeviceConnectionStatusSch
         var builder = TriggerBuilder.Create()
             .WithIdentity(name: nameof(DeviceConnectionStatusCheckJob), group: DeviceConnectionStatusGroupName)
             .WithSchedule(scheduleBuilder)
-            .ForJob(jobKey: nameof(DeviceConnectionStatusCheckJob), groupName: DeviceConnectionStatusGroupName)
+            .ForJob(jobName: nameof(DeviceConnectionStatusCheckJob), jobGroup: DeviceConnectionStatusGroupName)
             .StartAt(DateTimeOffset.UtcNow.AddMinutes(1)) // Give a grace period of 1 minute so that the process can fully spin up before running the job
             .Build();
 

@@ -57,7 +57,7 @@ public class ConfigurationCollectionWorkflowStrategy(
         {
             await actionNotifier.Value.resultTracker.TryDeliverActionResultAsync(
                 actionNotifier.Value.resultCallback,
-                new ActionResultContext(success: result != null, final: true, AssociatedId: deviceWorkflowContext.Device.Id, Description: result == null ? "Unexpected error" : null)
+                new ActionResultContext(success: result != null, final: true, associatedId: deviceWorkflowContext.Device.Id, description: result == null ? "Unexpected error" : null)
             );
         }
     }

@@ -252,8 +252,8 @@ public class WorkflowSchedulerService : IWorkflowSchedulerService, IDisposable
                     return new DeviceCollectionWorkflowResult(0, 0);
                 }
                 
-                var workflowStrategy = new RuleDeviceCollectionWorkflowStrategy(new RuleRunCtxOptional(ruleId, initiator.ChainId), Log, ruleActivityTracker, activityContext, teleHub, actionIdToTrackerActionId
-                    , postAction: async (workflowCtx, result) =>
+                var workflowStrategy = new RuleDeviceCollectionWorkflowStrategy(new RuleRunCtxOptional(ruleId, initiator.ChainId, null), Log, ruleActivityTracker, activityContext, teleHub, actionIdToTrackerActionId
+                    , finalizer: async (workflowCtx, result) =>
                     {
                         // The lock is released and the device leaves the payload as soon as it
                         // completes. This lets a new run of the same rule start on that device,
@@ -266,7 +266,7 @@ public class WorkflowSchedulerService : IWorkflowSchedulerService, IDisposable
 
                         if (deviceWorkflowCompletion is not null)
                         {
-                            await actionResultTracker.TryDeliverActionResultAsync(deviceWorkflowCompletion, new ActionResultContext(result.HasValue, true, workflowCtx.Device.Id));
+                            await actionResultTracker.TryDeliverActionResultAsync(deviceWorkflowCompletion, new ActionResultContext(result.HasValue, true, workflowCtx.Device.Id, null));
                         }
                     },
                     initCallback);
@@ -311,7 +311,7 @@ public class WorkflowSchedulerService : IWorkflowSchedulerService, IDisposable
                 // this covers the whole input payload.
                 foreach (var deviceId in payloadToFinal.Keys.Select(k => k.Id))
                 {
-                    await actionResultTracker.TryDeliverActionResultAsync(deviceWorkflowCompletion, new ActionResultContext(false, true, deviceId));
+                    await actionResultTracker.TryDeliverActionResultAsync(deviceWorkflowCompletion, new ActionResultContext(false, true, deviceId, null));
                 }
             }
         }
@@ -363,7 +363,7 @@ public class WorkflowSchedulerService : IWorkflowSchedulerService, IDisposable
                 var operations = actionConfigurationService.GetWorkflowOperationTree(
                     dbContext, 
                     configId, 
-                    startingSequentialIndex: flowIndex, 
+                    parentIndex: flowIndex, 
                     out var configName);
 
                 for (var j = 0; j < operations.Count; j++)
@@ -374,18 +374,18 @@ public class WorkflowSchedulerService : IWorkflowSchedulerService, IDisposable
                 
                 operation = new WorkflowSubroutine(
                     actionObj, 
-                    flow: action.flow ?? defaultActionFlow,
-                    sequentialIndex: flowIndex, 
-                    actionDisplayName: $"Apply Configuration: {configName}", 
-                    operations: operations);
+                    Flow: action.flow ?? defaultActionFlow,
+                    SequentialIndex: flowIndex, 
+                    ActionDisplayName: $"Apply Configuration: {configName}", 
+                    Operations: operations);
             }
             else
             {
                 operation = new WorkflowAction(
                     actionObj, 
-                    flow: action.flow ?? defaultActionFlow, 
-                    sequentialIndex: flowIndex, 
-                    actionDisplayName: GetDeviceActionName(device, actionObj));
+                    Flow: action.flow ?? defaultActionFlow, 
+                    SequentialIndex: flowIndex, 
+                    ActionDisplayName: GetDeviceActionName(device, actionObj));
             }
 
             foreach (var deviceId in action.actualDeviceIds)

@@ -269,7 +269,7 @@ public class ActionFiringService : IActionFiringService, IDisposable
                 await WorkflowSchedulerService.EnqueueWorkflowAsync(
                     new ConfigurationRunByUser(userId, configName),
                     new PayloadReadOnly(devices.ToDictionary(d => d, d => operations)),
-                    callback);
+                    callback, default);
             }
             else
             {
@@ -684,7 +684,7 @@ public class ActionFiringService : IActionFiringService, IDisposable
                     && SemanticEngineService.TryGetDevicePropertyArgConversionInputs(deviceType.InternalId, profileAction.Id,
                         action, out IEnumerable<string> affectedDeviceProperties))
             {
-                Cache.ICacheManagerDevice cacheManagerDevice = CacheManager.GetCacheManagerDevice();
+                ManagementServer.Cache.ICacheManagerDevice cacheManagerDevice = CacheManager.GetCacheManagerDevice();
                 foreach (IDevice device in devices)
                 {
                     Dictionary<string, string> devicePropValues = new Dictionary<string, string>();

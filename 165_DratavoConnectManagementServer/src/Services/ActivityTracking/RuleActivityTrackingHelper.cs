@@ -87,7 +87,7 @@ namespace Dratavo.Connect.ManagementServer.Services.ActivityTracking
             return AddDeviceInternal(trackingContainer, deviceId, deviceName);
         }
 
-        public IActivityExecution StartExecution(IActivityContext context, int actionTrackingId, int deviceId, string executionName, bool failedOnStart)
+        public IActivityExecution StartExecution(IActivityContext context, int actionTrackingId, int deviceId, string executionName, bool failedOnStart = false)
         {
             var trackingContainer = GetActivityTrackingContainer(context.ActivityId);
 
@@ -96,7 +96,7 @@ namespace Dratavo.Connect.ManagementServer.Services.ActivityTracking
             return StartExecutionInternal(trackingContainer, actionTrackingId, deviceTracker.Id, executionName, failedOnStart);
         }
 
-        public void CompleteExecution(IActivityContext context, int executionId, int actionTrackingId, int deviceId, ActivityTrackingResultState actionPerTargetState, ActivityTrackingResultState executionResultState, string executionResultDescription, bool failedOnStart)
+        public void CompleteExecution(IActivityContext context, int executionId, int actionTrackingId, int deviceId, ActivityTrackingResultState actionPerTargetState, ActivityTrackingResultState executionResultState, string executionResultDescription, bool failedOnStart = false)
         {
             var trackingContainer = GetActivityTrackingContainer(context.ActivityId);
 
@@ -118,7 +118,7 @@ namespace Dratavo.Connect.ManagementServer.Services.ActivityTracking
             return EmulateExecutionInternal(trackingContainer, executionName, actionTrackingId, deviceTracker.Id, actionPerTargetState, executionResultState, executionResultDescription, ActivityTrackingResultCode.Unknown, failedOnStart);
         }
 
-        public void CompleteActivity(IActivityContext context, bool exceptionHappened, string exceptionMessage, ActivityTrackingResultState? resultState = null)
+        public void CompleteActivity(IActivityContext context, bool exceptionHappened = false, string exceptionMessage = null, ActivityTrackingResultState? resultState = null)
         {
             var trackingContainer = GetActivityTrackingContainer(context.ActivityId);
 

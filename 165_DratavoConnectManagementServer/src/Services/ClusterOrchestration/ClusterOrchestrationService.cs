@@ -689,7 +689,7 @@ public class ClusterOrchestrationService : IClusterOrchestrationService, IMessag
             {
                 if (newConnectionInfo.ApplyToLocalInstance)
                 {
-                    appliedLocalToMaintenanceResult = componentRunner.ValidateAndApplyAppConfigs(configs, isValidationOnly: true, ignoreErrors: false);
+                    appliedLocalToMaintenanceResult = componentRunner.ValidateAndApplyAppConfigs(configs, true, false);
                     Log.Debug("Update SQL server info. Local validation result: Success = {LocalResultSuccess}, UpdateNotRequired = {LocalResultUpdateNotRequired}, ResponseAction = {LocalResultResponseAction}", 
                         appliedLocalToMaintenanceResult.Success,
                         appliedLocalToMaintenanceResult.UpdateNotRequired,
@@ -709,7 +709,7 @@ public class ClusterOrchestrationService : IClusterOrchestrationService, IMessag
                 {
                     if (currentLogic is BossPeriodicLogic bossLogic)
                     {
-                        var remoteResults = await bossLogic.BroadcastAppSettingConfigsAsync(configs, isValidationOnly: true, ignoreErrors: false).ConfigureAwait(false);
+                        var remoteResults = await bossLogic.BroadcastAppSettingConfigsAsync(configs, true, false).ConfigureAwait(false);
                         ProcessUpdateSqlServerConnectionInfoResult(remoteResults, dictionaryDetailedResult);
                     }
                 }
@@ -756,7 +756,7 @@ public class ClusterOrchestrationService : IClusterOrchestrationService, IMessag
                         }
                     }
 
-                    appliedLocalToMaintenanceResult = componentRunner.ValidateAndApplyAppConfigs(configs, isValidationOnly: false, ignoreErrors: newConnectionInfo.AcceptWithoutValidation);
+                    appliedLocalToMaintenanceResult = componentRunner.ValidateAndApplyAppConfigs(configs, false, newConnectionInfo.AcceptWithoutValidation);
 
                     dictionaryDetailedResult[myInfo.ComponentId] = new SqlServerConnectionUpdateIndividualResult
                     {
@@ -774,7 +774,7 @@ public class ClusterOrchestrationService : IClusterOrchestrationService, IMessag
                         if (currentLogic is BossPeriodicLogic bossLogic)
                         {
                             Log.Debug("Update SQL server info. Send an update message to remote Failover instances");
-                            var remoteResults = await bossLogic.BroadcastAppSettingConfigsAsync(configs, isValidationOnly: false, ignoreErrors: newConnectionInfo.AcceptWithoutValidation).ConfigureAwait(false);
+                            var remoteResults = await bossLogic.BroadcastAppSettingConfigsAsync(configs, false, newConnectionInfo.AcceptWithoutValidation).ConfigureAwait(false);
                             ProcessUpdateSqlServerConnectionInfoResult(remoteResults, dictionaryDetailedResult);
                             // Member info is resynced after the broadcast so stored state matches
                             // the new connection.

@@ -36,13 +36,13 @@ public interface IClusterOrchestrationStorage
 		/// </summary>
 		Task<List<ClusterComponentInfo>> SyncManagementServersInfoAsync(
 			string componentId,
-			string version,
-			string ip,
-			int? port,
-			ComponentClusterMode? mode,
-			DateTimeOffset? maintenanceFinishTime,
-			bool clearMaintenanceTime,
-			bool dontCreateIfNotExists);
+			string version = null,
+			string ip = null,
+			int? port = null,
+			ComponentClusterMode? componentMode = null,
+			DateTimeOffset? maintenanceFinishTime = null,
+			bool clearMaintenanceTime = false,
+			bool dontCreateIfNotExists = false);
 		/// <summary>
 		/// Writes to a different database given by its connection string, not to the local context.
 		/// </summary>

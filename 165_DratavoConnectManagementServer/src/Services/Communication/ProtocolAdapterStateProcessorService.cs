@@ -881,7 +881,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
             var action = ActionCreationService.CreateAction(
                 "UpdateFileStoreInfo",
                 "UpdateFileStoreInfo",
-                inputValues: new Dictionary<string, string>
+                inputs: new Dictionary<string, string>
                 {
                     {
                         "RootCertificateFile", fileStoreCertificateInfoJson
@@ -961,7 +961,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
                 var action = ActionCreationService.CreateAction(
                     "SyncPrintServersList",
                     "SyncPrintServersList",
-                    inputValues: new Dictionary<string, string>
+                    inputs: new Dictionary<string, string>
                     {
                         ["PrintServersList"] = $"{configView.Host}:{configView.Port}",
                     },
@@ -1095,7 +1095,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
             }
 
             return ActionCreationService.CreateAction("InitializeProtocol", "InitializeProtocol",
-                inputValues: new Dictionary<string, string>
+                inputs: new Dictionary<string, string>
                 {
                     {
                         "InitializeProtocolMessageContentsJson", "OBJECT:" + initializeProtocolMessage.Serialize()
@@ -1188,7 +1188,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
             var action = ActionCreationService.CreateAction(
                 "SyncManagementServersList",
                 "SyncManagementServersList",
-                inputValues: new Dictionary<string, string>
+                inputs: new Dictionary<string, string>
                 {
                     {
                         "ManagementServersList", managementServersListForPAs

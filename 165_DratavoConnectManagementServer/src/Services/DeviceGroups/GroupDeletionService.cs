@@ -74,7 +74,7 @@ public class GroupDeletionService : IGroupDeletionService
             throw new EntityNotFoundException(ErrorCode.NotFoundDeviceGroup, groupId, $"Invalid device group id '{groupId}'");
 
         if (!UserRolesFilteringHelper.CheckGroupIdIsAllowed(dbContext, groupId))
-            throw new UnauthorizedAccessException($"Can't remove device group {groupId} cause lack of permissions");
+            throw new UnauthorizedAccessException(ErrorCode.InsufficientPermission, $"Can't remove device group {groupId} cause lack of permissions");
 
         // Only the group itself is checked here, since its subgroups survive the delete; take is 1
         // because the check throws on the first use found.
@@ -218,7 +218,7 @@ public class GroupDeletionService : IGroupDeletionService
             throw new EntityNotFoundException(ErrorCode.NotFoundDeviceGroup, groupId, $"Invalid device group id '{groupId}'");
 
         if (!UserRolesFilteringHelper.CheckGroupIdIsAllowed(dbContext, groupId))
-            throw new UnauthorizedAccessException($"Can't remove device group {groupId} cause lack of permissions");
+            throw new UnauthorizedAccessException(ErrorCode.InsufficientPermission, $"Can't remove device group {groupId} cause lack of permissions");
 
         var groupIds = CacheManagerDeviceGroup.GetAllSubGroupsIncludeSelf(new[] { groupId});
 

@@ -88,7 +88,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rollback
                 var action = ActionCreationService.CreateAction("ManagementMessageRollback", "ManagementMessageRollback", new Dictionary<string, string>
                 {
                     {"ManagementMessageRollbackJson", $"OBJECT:{mmrInfo.Serialize()}"}
-                }, ProcessingPriorities.Priorities.Low);
+                }, Dratavo.Connect.Common.ProcessingPriorities.Priorities.Low);
 
                 var currentRequestId = RequestIdHelper.GetNextRequestId();
 

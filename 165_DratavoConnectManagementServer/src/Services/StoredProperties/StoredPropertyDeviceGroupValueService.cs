@@ -494,7 +494,7 @@ public class StoredPropertyDeviceGroupValueService(
         browserNotificationService.SendPushNotificationForDevicesUpdate(
             deviceIds: null,
             userIds: userIds,
-            changedPropertyIds: propertyIds);
+            propertyIds: propertyIds);
 
         OnGroupPropertyValueChanged?.Invoke(
             [.. propertyIds.Select(pId => (pId, userRolesFilteringHelper.ContextUserId))]);
