@@ -538,14 +538,14 @@ namespace Dratavo.Connect.ManagementServer
 
             var sqlHistoricalDbConnection = MSParameterInfo.SqlConnectionStringHistorical;
             if (!await DatabaseConnectionHelper.IsSqlDatabaseAvailableAsync(sqlHistoricalDbConnection.connectionStringUseable,
-                    sqlHistoricalDbConnection.connectionStringLoggable))
+                    sqlHistoricalDbConnection.connectionStringLoggable, false))
             {
                 Environment.Exit(-1);
             }
 
             var sqlLoggingDbConnection = MSParameterInfo.SqlConnectionStringLogging;
             if (!await DatabaseConnectionHelper.IsSqlDatabaseAvailableAsync(sqlLoggingDbConnection.connectionStringUseable,
-                    sqlLoggingDbConnection.connectionStringLoggable))
+                    sqlLoggingDbConnection.connectionStringLoggable, false))
             {
                 Environment.Exit(-1);
             }
@@ -559,7 +559,7 @@ namespace Dratavo.Connect.ManagementServer
 
             var sqlAuditDbConnection = MSParameterInfo.SqlConnectionStringAudit;
             if (!await DatabaseConnectionHelper.IsSqlDatabaseAvailableAsync(sqlAuditDbConnection.connectionStringUseable,
-                    sqlAuditDbConnection.connectionStringLoggable))
+                    sqlAuditDbConnection.connectionStringLoggable, true))
             {
                 Environment.Exit(-1);
             }

@@ -106,7 +106,7 @@ internal class TokenContexterMiddleware
 
         // A request without a token, or with a rejected one, still gets a context, with a null
         // user and no priority, so authorization decides later.
-        ExecutionContextService.DefineExecutionContext(new ExecutionContext { User = tokenUser, RemoteIpAddress = ip, Priority = tokenUser == null ? null : ProcessingPriorities.Priorities.WebApiToken });
+        ExecutionContextService.DefineExecutionContext(new ExecutionContext { User = tokenUser, RemoteIpAddress = ip, Priority = tokenUser == null ? null : Common.ProcessingPriorities.Priorities.High });
 
         await next(context).ConfigureAwait(false);
     }

@@ -43,7 +43,7 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs
         /// one run proceed at a time.
         /// </summary>
         private static readonly SemaphoreSlim DbMaintenanceSync = new(1, 1);
-        private static readonly string AuditHistoryPartitionSyncLockId = AuditLoggingDatabaseService.PartitionSyncLockId;
+        private static readonly string AuditHistoryPartitionSyncLockId = Services.Database.AuditLogging.AuditLoggingDatabaseService.PartitionSyncLockId;
         private static readonly string ActivityTrackingPartitionSyncLockId = ActivityTrackingDatabaseService.PartitionSyncLockId;
         private const int HourOfDayToReIndex = 1;
         /// <summary>
@@ -386,7 +386,8 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs
                                                pathForArchives,
                                                AuditHistoryTable,
                                                AuditHistoryChildTable,
-                                               "AuditLogId").ConfigureAwait(false);
+                                               "AuditLogId",
+                                               CancellationToken.None).ConfigureAwait(false);
                 }
 
                 // Old audit archives are deleted even when audit truncation is disabled.
@@ -430,7 +431,8 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs
                         sqlConnection,
                         config.SizeInGb,
                         GetMaxDataAgeTimeSpan(config),
-                        ActivityTrackingTables
+                        ActivityTrackingTables,
+                        CancellationToken.None
                     ).ConfigureAwait(false);
                 }
             }

@@ -143,7 +143,7 @@ public class ActionInputFileUpdater : IActionInputFileUpdater
             // The view is rebuilt from fileInfo, so the size, token and URL sent by the caller are
             // replaced with the stored values before Content is filled in.
             view = fileInfo.ToFileStoreView();
-            var fileContentBytes = await fileStoreClient.DownloadFileBytesAsync(fileInfo.Url, fileInfo.Sha256Hash);
+            var fileContentBytes = await fileStoreClient.DownloadFileBytesAsync(fileInfo.Url, fileInfo.Sha256Hash, CancellationToken.None);
 
             // With FileStoreReturnAsBase64String set, the raw bytes are decoded as UTF-8 text and
             // marked Binary. This assumes the stored file already holds base64 text; otherwise the

@@ -78,7 +78,7 @@ public class CheckinUtilityService : ICheckinUtilityService
                 }
 
                 var parameters = new Dictionary<string, string>();
-                var action = ActionCreationService.CreateAction(actionId, operation.Operation?.Name ?? actionId, parameters: parameters);
+                var action = ActionCreationService.CreateAction(actionId, operation.Operation?.Name ?? actionId, inputs: parameters);
 
                 // Marked before sending, so a send that throws does not produce a failure callback
                 // for these devices.

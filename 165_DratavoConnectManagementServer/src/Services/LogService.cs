@@ -79,7 +79,7 @@ public class LogService : ILogService
                 logQueryView?.SearchText,
                 skip: skip,
                 take: take,
-                logQuerySorting: sortingEnum,
+                sortField: sortingEnum,
                 sortAsc: sortAsc);
 
             var unmodifiedLogEntries = await loggingServiceResponse.Content.ReadFromJsonAsync<List<SerializableLogEntry>>();

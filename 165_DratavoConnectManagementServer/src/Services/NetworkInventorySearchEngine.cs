@@ -748,7 +748,7 @@ public class NetworkInventorySearchEngine
         // { MAC address without separators, managed device }
         Dictionary<string, IDevice> result = new Dictionary<string, IDevice>(StringComparer.InvariantCultureIgnoreCase);
 
-        Dictionary<int, IEnumerable<ProfilePropertyView>> deviceTypesDictionary = this.DeviceTypesService.GetDeviceTypePropertiesBySemanticType(SemanticType.macaddress);
+        Dictionary<int, IEnumerable<ProfilePropertyView>> deviceTypesDictionary = this.DeviceTypesService.GetDeviceTypePropertiesBySemanticType(SemanticType.macaddress, null);
 
         ICacheManagerDevice deviceCacheManager = this.CacheManager.GetCacheManagerDevice();
 

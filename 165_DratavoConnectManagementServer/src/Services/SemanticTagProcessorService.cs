@@ -93,6 +93,7 @@ public class SemanticTagProcessorService : ISemanticTagProcessorService
                             context,
                             protocolAdapterId,
                             GetExecutionView("DiscoverDevices"),
+                            userId: null,
                             protocolId: protocolId)
                         .ConfigureAwait(false);
                 }

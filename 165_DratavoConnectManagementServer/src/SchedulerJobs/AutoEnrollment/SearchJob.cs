@@ -496,7 +496,7 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs.AutoEnrollment
         /// </summary>
         private Dictionary<int, IDictionary<string, InputView>> GetSearchNewDevicesInputParam(IEnumerable<ProtocolDefinition> protocols, Dictionary<string, InputView> defaultSearchParams)
         {
-            var protocolInternalIdCredentialTypeMap = ProtocolDefinitionService.GetProtocolInternalIdToCredentialTypeMap();
+            var protocolInternalIdCredentialTypeMap = ProtocolDefinitionService.GetProtocolInternalIdToCredentialTypeMap(false);
             var credentialTypeToInputMap = new Dictionary<ProtocolCredentialType, IDictionary<string, InputView>>();
             var protocolSearchParamMap = new Dictionary<int, IDictionary<string, InputView>>();
 

@@ -100,7 +100,7 @@ namespace Dratavo.Connect.ManagementServer.Services.CloudLink
 
             // The API client and its permissions are created before the agent row. If a later step
             // throws, those records may be left behind without an agent.
-            ApiClient apiClient = await OAuthApiService.AddExternalApiClientAsync(context, apiClientView, apiClientView.Category).ConfigureAwait(false);
+            ApiClient apiClient = await OAuthApiService.AddExternalApiClientAsync(context, apiClientView, apiClientView.Category, false).ConfigureAwait(false);
 
             var permission = new List<PermissionView>
             {

@@ -203,7 +203,7 @@ public class EmailService : IEmailService
         string subject = GetEmailSubject(action.Inputs);
         string body = GetEmailBody(action.Inputs);
 
-        return EmailTemplateDatabaseService.AddEmailTemplate(context, recipients, subject, body);
+        return EmailTemplateDatabaseService.AddEmailTemplate(context, recipients, subject, body, null);
     }
 
     public void UpdateEmailTemplatesRuleId(ApplicationDbContext context, List<EmailTemplate> templates, int ruleId)

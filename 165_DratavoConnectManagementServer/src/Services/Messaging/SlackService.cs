@@ -174,7 +174,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Messaging
 
             string channel = GetInputValue(action.Inputs, "Channel");
             string message = EscapeText(GetInputValue(action.Inputs, "Message"));
-            return SlackMessageTemplateDatabaseService.AddTemplate(context, channel, message);
+            return SlackMessageTemplateDatabaseService.AddTemplate(context, channel, message, null);
         }
 
         public SlackMessageTemplate GetMessageTemplate(ApplicationDbContext context, int templateId)

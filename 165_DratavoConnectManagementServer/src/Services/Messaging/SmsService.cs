@@ -225,7 +225,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Messaging
 
             string[] recipients = GetSmsRecipients(action.Inputs);
             string smsBody = GetSmsbody(action.Inputs);
-            return SMSTemplateDatabaseService.AddSMSTemplate(context, recipients, smsBody);
+            return SMSTemplateDatabaseService.AddSMSTemplate(context, recipients, smsBody, null);
         }
 
         /// <summary>

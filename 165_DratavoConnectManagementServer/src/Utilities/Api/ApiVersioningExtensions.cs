@@ -43,7 +43,7 @@ public static class ApiVersioningExtensions
                 options.SubstituteApiVersionInUrl = true;
                 options.AssumeDefaultVersionWhenUnspecified = true;
                 options.DefaultApiVersion = ApiVersion.Default;
-            });
+            }).Services;
 
     /// <summary>
     /// Scans only the assembly that holds ServerStartup. BaseApiController itself also passes the
