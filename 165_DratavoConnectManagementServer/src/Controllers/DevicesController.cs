@@ -392,7 +392,8 @@ namespace Dratavo.Connect.ManagementServer.Controllers
                     deviceQueryView.SortAsc,
                     0,
                     null,
-                    evaluateHideCondition);
+                    evaluateHideCondition,
+                    deviceQueryView.DeviceStatePropIds);
             var deviceViews = paginatedDevices.Items;
 
             var measurementSystemConfig =

@@ -75,7 +75,7 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs
 			ProtocolAdaptersService.ExecuteProtocolActionForProtocolAdapterAsync(context, protocolAdapterId, new ProtocolActionExecutionView
                 {
                     InputAction = actionView
-                }, protocolId: protocolId);
+                }, null, protocolId: protocolId);
         }
     }
 }

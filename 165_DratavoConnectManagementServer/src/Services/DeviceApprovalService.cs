@@ -390,10 +390,10 @@ namespace Dratavo.Connect.ManagementServer.Services
             {
                 Log.Debug("Alert license notification being sent");
                 BrowserNotificationService.SendLicenseThresholdBreachNotification(
-                    browserNotificationType: BrowserNotificationType.LicenseNotificationThreshold,
-                    licenseDeviceLimit: licenseInfo.DeviceLimit,
-                    devicesRemainingThreshold: licenseNotificationConfigView.DevicesRemainingThreshold,
-                    remainingDeviceCount: approvedDeviceCount);
+                    licenseThreshold: BrowserNotificationType.LicenseNotificationThreshold,
+                    totalLicenseLimit: licenseInfo.DeviceLimit,
+                    thresholdCount: licenseNotificationConfigView.DevicesRemainingThreshold,
+                    approvedDeviceCount: approvedDeviceCount);
             }
 
             // sms
@@ -440,7 +440,7 @@ namespace Dratavo.Connect.ManagementServer.Services
                             licenseNotificationConfigView.DevicesRemainingThreshold.ToString(),
                             (licenseInfo.DeviceLimit - approvedDeviceCount).ToString()
                         });
-                    await EmailService.SendEmailSynchronouslyAsync(licenseNotificationConfigView.EmailRecipients, subject, body).ConfigureAwait(false);
+                    await EmailService.SendEmailSynchronouslyAsync(licenseNotificationConfigView.EmailRecipients, subject, body, new Dictionary<string, Stream>()).ConfigureAwait(false);
                 }
                 catch (Exception e)
                 {
@@ -472,7 +472,7 @@ namespace Dratavo.Connect.ManagementServer.Services
                     // The chat channel takes one message, so subject and body are joined with a
                     // newline.
                     var message = $"{subject}\n{body}";
-                    await SlackService.PostMessageSynchronouslyAsync(licenseNotificationConfigView.SlackChannel, message).ConfigureAwait(false);
+                    await SlackService.PostMessageSynchronouslyAsync(licenseNotificationConfigView.SlackChannel, message, null).ConfigureAwait(false);
                 }
                 catch (Exception e)
                 {

@@ -906,8 +906,8 @@ dtdPackageDescriptor.Version, bytes.Length);
         {
             List<TypesUpdateDiffView> typesUpdateResult = new();
             //Get the Device Type and IDs from the current device type definitions.
-            var installedSemanticList = SemanticEngineService.GetSemanticEntities().ToList();
-            var installedProtocolList = ProtocolDefinitionService.GetProtocolDeviceList();
+            var installedSemanticList = SemanticEngineService.GetSemanticEntities(null).ToList();
+            var installedProtocolList = ProtocolDefinitionService.GetProtocolDeviceList(false);
             List<string> installedSemanticIdList = installedSemanticList.Select(x => x.Id).ToList();
             List<string> uploadedSemanticIdList = uploadedSemanticList.Select(x => x.Id).ToList();
 
@@ -1248,8 +1248,8 @@ dtdPackageDescriptor.Version, bytes.Length);
 
         private bool CompareTransactions(List<Dratavo.Connect.ProtocolDefinitions.Parser.TransactionReference> uploadedTransactionList, List<Dratavo.Connect.ProtocolDefinitions.Parser.TransactionReference> installedTransactionList)
         {
-            var installedTransactionIdList = installedTransactionList.Select(x => x.id).ToList();
-            var uploadedTransactionIdList = uploadedTransactionList.Select(x => x.id).ToList();
+            var installedTransactionIdList = installedTransactionList.Select(x => x.trid).ToList();
+            var uploadedTransactionIdList = uploadedTransactionList.Select(x => x.trid).ToList();
             IEnumerable<string> diffTransactionIdsInstalled = installedTransactionIdList.Except(uploadedTransactionIdList);
             IEnumerable<string> diffTransactionIdsUploaded = uploadedTransactionIdList.Except(installedTransactionIdList);
             return diffTransactionIdsInstalled.Any() || diffTransactionIdsUploaded.Any();

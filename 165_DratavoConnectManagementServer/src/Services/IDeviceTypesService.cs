@@ -40,7 +40,7 @@ public interface IDeviceTypesService
     IEnumerable<string> GetDeviceTypeMacros(ApplicationDbContext context, IEnumerable<int> deviceTypeIds);
 
     ValueTask<IEnumerable<DeviceTypeView>> ActivateDeactivateDeviceTypes(ApplicationDbContext context,
-        List<int> deviceTypeIds, bool deactivated, bool forValidate);
+        List<int> deviceTypeIds, bool deactivatingDeviceTypes, bool forValidate);
 
     /// <summary>
     /// The session id ties this comparison to a later install or cancel.

@@ -81,7 +81,7 @@ public interface IProtocolAdaptersService
     /// </summary>
     IEnumerable<ProtocolAdapter> GetProtocolAdaptersIgnoreCache(ApplicationDbContext context);
 
-    IEnumerable<ProtocolAdapter> GetProtocolAdaptersByProtocolId(int protocolId, bool? initialized, bool includeClusterMembers);
+    IEnumerable<ProtocolAdapter> GetProtocolAdaptersByProtocolId(int protocolId, bool? initialized = true, bool includeClusterMembers = false);
 
     IEnumerable<ProtocolAdapterView> GetProtocolAdapterViewsByProtocolId(int protocolId, bool? initialized, bool includeClusterMembers);
 

@@ -184,7 +184,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
             if (instanceAddresses == null)
             {
                 // broadcast (for a whole protocol adapter)
-                var broadcastMsg = MessageParser.CreateManualProtocolActionMessage(action, protocolAdapter.InternalId, userId, protocol.InternalId);
+                var broadcastMsg = MessageParser.CreateManualProtocolActionMessage(action, protocolAdapter.InternalId, userId, protocol.InternalId, null);
 
                 await CommunicationService.SendMsgToTransactionEngineAsync(broadcastMsg);
 
@@ -414,7 +414,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
 
         // The version check runs on a temporary copy built from handshake data, before anything is
         // persisted. Id 0 marks an adapter that is not in the cache yet.
-        var updatePossible = (await ProtocolAdapterRemoteUpdateService.CheckVersionUpdateOptionsAsync(context, versionCheckPa)).updatePossible;
+        var updatePossible = (await ProtocolAdapterRemoteUpdateService.CheckVersionUpdateOptionsAsync(context, versionCheckPa)).updateReady;
 
         // Always called with the connected flag, even for an unknown internal id, so the database
         // layer decides whether a record is created or found.
@@ -978,7 +978,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
         }
 
         // Add to the storage updating the internal id for the provided cluster id
-        newMember = await ProtocolAdaptersDatabaseService.UpdateProtocolAdapterConnectionStateAsync(context, memberInternalId, connectedTo: true,
+        newMember = await ProtocolAdaptersDatabaseService.UpdateProtocolAdapterConnectionStateAsync(context, memberInternalId, isConnected: true,
             null, null, clusterPa.ComponentType, clusterPa.Purpose).ConfigureAwait(false);
 
         newMember.ClusterProtocolAdapterId = clusterPa.Id;
@@ -1051,7 +1051,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
             // one.
             if (newState != previousState)
             {
-                await ProtocolAdaptersDatabaseService.UpdateProtocolAdapterConnectionStateAsync(context, clusterProtocolAdapter.InternalId, newState).ConfigureAwait(false);
+                await ProtocolAdaptersDatabaseService.UpdateProtocolAdapterConnectionStateAsync(context, clusterProtocolAdapter.InternalId, newState, null, null, null, null).ConfigureAwait(false);
                 Log.Debug("Cluster protocol adapter changed connection state from {PreviousState} to {NewState}", previousState, newState);
             }
         }

@@ -176,7 +176,7 @@ public class DeviceActionFiringService(
                 if (protocolAdapter.IsCluster() && protocolAdapter.UsesAssignedDevices())
                 {
                     var updatedPaId = await ProtocolAdapterAssignedDevicesManagerService.TryGetProtocolAdapterAssignedToDeviceAsync(id1, protocolAdapter.ComponentType, protocol.InternalId, protocolInstance.Address, device.InternalId, true).ConfigureAwait(false);
-                    if (!updatedPaId.success)
+                    if (!updatedPaId.deviceConfigured)
                     {
                         errMsg = $"Failed to assign device to a protocol adapter; it will not receive the action " + action.Name;
                         RecordFailure(failures, device, errMsg,
@@ -227,7 +227,7 @@ public class DeviceActionFiringService(
                 var devices = deviceGroupingForPaAndInstance.Value.ToList();
 
                 // With a null batch size the default slicing of BatchingHelper applies.
-                var batches = BatchingHelper.SliceBatches(devices, batchSize: null);
+                var batches = BatchingHelper.SliceBatches(devices, overrideBatchSize: null);
 
                 var protocolAdapterId = deviceGroupingForPaAndInstance.Key.PaId;
 
@@ -843,7 +843,7 @@ public class DeviceActionFiringService(
         }
 
         // Update device state, rule engine & and state-inbound MP
-        Dictionary<string, string> changes = null;
+        HashSet<string> changes = null;
         if (state?.Properties != null && state.Properties.Any())
         {
             Log.WithContextParams(transactionId: (int)response.RequestId, protocolId: response.ProtocolInternalId, deviceId: response.DeviceInternalId, deviceTypeId: deviceType.InternalId, priority: (byte?)response.Priority)

@@ -432,7 +432,7 @@ namespace Dratavo.Connect.ManagementServer.Services.CertifiedDevices
                 return devices;
             }
 
-            (var queryKey, var queryParameter) = searchQuery.ParseQueryParameter(ErrorCode.CertifiedDeviceMalformedSearchQuery);
+            (var queryKey, var queryParameter) = PaginationExtensions.ParseQueryParameter(searchQuery, ErrorCode.CertifiedDeviceMalformedSearchQuery);
             // The search filter is deferred, so an invalid key throws only when the sequence is
             // enumerated. An empty device list never throws for a bad key.
             return devices.Where(d =>

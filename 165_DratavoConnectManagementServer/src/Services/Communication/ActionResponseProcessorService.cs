@@ -145,7 +145,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
                     {
                         RequestId = response.RequestId,
                         ProtocolAdapterInternalId = response.ProtocolAdapterInternalId,
-                        HealthCheckStateResponse = $"{response.ErrorCode.GetDescription()}{messageDescription}"
+                        HealthCheckStateResponse = $"{ErrorCodesHelper.GetDescription(response.ErrorCode)}{messageDescription}"
                     });
                 }
 

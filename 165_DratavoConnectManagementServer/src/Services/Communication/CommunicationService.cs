@@ -6,6 +6,7 @@ using Dratavo.Connect.Common.Logging;
 using Dratavo.Connect.Common.ProcessingPriorities;
 using Dratavo.Connect.ManagementServer.Database;
 using Dratavo.Connect.ManagementServer.Services.ActionScheduling;
+using Dratavo.Connect.ManagementServer.Services.Scopes.ScopedServiceProviders.ActionScheduling;
 using Dratavo.Connect.ManagementServer.Services.Actions;
 using Dratavo.Connect.ManagementServer.Services.Actions.ActionTracking;
 using Dratavo.Connect.ManagementServer.Services.Certificate;
@@ -108,7 +109,7 @@ public class CommunicationService : ICommunicationService, IDisposable
                 MSParameterInfo.ComponentId,
                 X509KeyStorageFlags.DefaultKeySet).ConfigureAwait(false);
 
-            var teConfiguration = new Configuration(
+            var teConfiguration = new Dratavo.Connect.TransactionEngine.Configurations.Configuration(
                 caCertificate,
                 wsCert,
                 MSParameterInfo.ProtocolAdapterPort,
@@ -264,7 +265,7 @@ public class CommunicationService : ICommunicationService, IDisposable
     public void RestartPAConnection(X509Certificate2 caCert, X509Certificate2 cert)
     {
         Log.Debug("Restarting the PA Connection from Transaction engine");
-        var configuration = new Configuration(caCert, cert,
+        var configuration = new Dratavo.Connect.TransactionEngine.Configurations.Configuration(caCert, cert,
             MSParameterInfo.ProtocolAdapterPort,
             MSParameterInfo.InactivityTimeoutDuration,
             MSParameterInfo.PongTimeoutDuration,
@@ -336,8 +337,8 @@ public class CommunicationService : ICommunicationService, IDisposable
                 // increment in ProcessTransactionEngineMessage, so the gauge counts only messages
                 // still waiting.
                 teleHub?.DequeueMessage();
-                var incomingMessage = dequeueResult.Item.Item;
-                var queuesItemsCount = dequeueResult.ItemCount;
+                var incomingMessage = dequeueResult.item.Item;
+                var queuesItemsCount = dequeueResult.remainingItemsCount;
                 if (incomingMessage == null)
                 {
                     continue;

@@ -506,7 +506,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
                     .Select(ed => ed.Device)
                     .Where(d => d.Approved == false && d.DeviceTypeId != null && d.LastUpdate != null)
                     .Select(d => (d.Id, (int)d.DeviceTypeId!));
-                await RuleEngineStateManagementService.NewDevicesFoundAsync(devicesToShowPendingApproval);
+                await RuleEngineStateManagementService.NewDevicesFoundAsync(devicesToShowPendingApproval, null);
             }
 
             // Report existing devices with expired certificates, concern is that same device is not handled
@@ -573,7 +573,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
             {
                 CacheManagerDevice.UpdateDeviceState(deviceId, null, new SyntheticDTO() { Status = DeviceStatus.CertificateExpired });
                 // The comment may be null when the translation lookup in the constructor failed.
-                DevicesService.SaveStatusFlagHistory(new[] { deviceId }, DeviceStatus.CertificateExpired, imageId: null, profile: null, comment: CertificateExpiredCommentString);
+                DevicesService.SaveStatusFlagHistory(new[] { deviceId }, DeviceStatus.CertificateExpired, ruleId: null, userId: null, comment: CertificateExpiredCommentString);
                 RemoveExpiredCertificateInternalDeviceId(CacheManagerDevice.GetInternalId(deviceId));
             }
         }

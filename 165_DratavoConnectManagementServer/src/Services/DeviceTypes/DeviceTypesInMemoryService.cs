@@ -10,6 +10,9 @@ using System.Collections.Concurrent;
 using System.Linq.Expressions;
 using Dratavo.Connect.Common.Extensions;
 using System.Reflection;
+using Microsoft.EntityFrameworkCore;
+using Dratavo.Connect.SemanticEngine.Models.Data;
+using ExtensionMethods;
 using MsDbContext = Dratavo.Connect.ManagementServer.Database.ApplicationDbContext;
 using Action = Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action;
 using Enum = Dratavo.Connect.ProtocolDefinitions.Models.Data.Enum;
@@ -495,7 +498,7 @@ public class DeviceTypesInMemoryService : IDeviceTypesInMemoryService, IDevicePr
     {
         HashSet<int> selectedDeviceTypes = [.. storedPropertyDeviceTypes.Select(x => x.DeviceTypeId)];
         IEnumerable<KeyValuePair<int, ProfileRepresentation>> profilesFilteredByDeviceTypeId = deviceTypeIdToProfileRepresentationMap.Where(x => selectedDeviceTypes.Contains(x.Key));
-        StoredProperty addStoredProperty = await DeviceTypesDatabaseService.AddStoredPropertyAsync(dbContext, storedProperty, storedPropertyDeviceTypes, profilesFilteredByDeviceTypeId.ToDictionary());
+        StoredProperty addStoredProperty = await DeviceTypesDatabaseService.AddStoredPropertyAsync(dbContext, storedProperty, storedPropertyDeviceTypes, profilesFilteredByDeviceTypeId.ToDictionary(), null);
         ReaderWriterLock.EnterWriteLock();
         try
         {
@@ -1942,12 +1945,12 @@ public class DeviceTypesInMemoryService : IDeviceTypesInMemoryService, IDevicePr
         {
             List<string> values =
             [
-                nameof(DeviceConnectionStatus.DeviceOnline),
-                nameof(DeviceConnectionStatus.DeviceUnreachable),
-                nameof(DeviceConnectionStatus.GatewayNotAvailable),
-                nameof(DeviceConnectionStatus.PaRemoved),
-                nameof(DeviceConnectionStatus.PaNotConnected),
-                nameof(DeviceConnectionStatus.Unknown)
+                nameof(ConnectionStatus.DeviceOnline),
+                nameof(ConnectionStatus.DeviceUnreachable),
+                nameof(ConnectionStatus.GatewayNotAvailable),
+                nameof(ConnectionStatus.PaRemoved),
+                nameof(ConnectionStatus.PaNotConnected),
+                nameof(ConnectionStatus.Unknown)
             ];
 
             return CreateProperty("synthetic#connection_status", new ResourceType
@@ -2000,9 +2003,9 @@ public class DeviceTypesInMemoryService : IDeviceTypesInMemoryService, IDevicePr
                 {
                     Values =
                     {
-                        nameof(DeviceComplianceStatus.Pending),
-                        nameof(DeviceComplianceStatus.Compliant),
-                        nameof(DeviceComplianceStatus.NonCompliant)
+                        nameof(ComplianceStatus.Pending),
+                        nameof(ComplianceStatus.Compliant),
+                        nameof(ComplianceStatus.NonCompliant)
                     },
                     Labels =
                     {

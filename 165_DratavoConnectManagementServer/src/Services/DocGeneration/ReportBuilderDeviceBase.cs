@@ -134,7 +134,7 @@ public abstract class ReportBuilderDeviceBase<TObj> : ReportBuilderBase
 
                 // The user's preferred system takes precedence over the configured one. With
                 // neither set, no unit suffix is appended.
-                if (userPreferredMeasurementSystem ?? measurementSystemConfig?.MeasurementSystem is {} measurementSystem)
+                if ((userPreferredMeasurementSystem ?? measurementSystemConfig?.MeasurementSystem) is {} measurementSystem)
                 {
                     var devicePropertyObject = PropertyConversionService.CreatePropertyObject(property);
                     var convertedProperty = PropertyConversionService.ConvertPropertyUnits(devicePropertyObject, measurementSystem);

@@ -325,7 +325,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Actions.Global
             // from several device types are appended one after another, with duplicates kept. For
             // example, types 3 and 7 returning [A, B] and [B, C] give [A, B, B, C], and the
             // default is A.
-            setDeviceModelAction.Inputs[GlobalActionInputs.Model].Type.EnumValues = new ProtocolDefinitions.Models.Data.Enum();
+            setDeviceModelAction.Inputs[GlobalActionInputs.Model].Type.EnumValues = new Dratavo.Connect.ProtocolDefinitions.Models.Data.Enum();
             var actionIndex = actions.IndexOf( setDeviceModelAction );
 
             foreach (var deviceTypeId in deviceTypeIds)
@@ -616,8 +616,8 @@ namespace Dratavo.Connect.ManagementServer.Services.Actions.Global
                         },
                         new List<RuleType>(),
                         () => SendEventInfoToGoogleCloudPubSubActionBuilder.CreateAction(),
-                        propertyReservations: SendEventInfoToGoogleCloudPubSubActionBuilder.ActionPropertyReservations,
-                        deviceTypeWhitelist: SendEventInfoToGoogleCloudPubSubActionBuilder.GetDeviceTypeWhitelist())}
+                        PropertyReservations: SendEventInfoToGoogleCloudPubSubActionBuilder.ActionPropertyReservations,
+                        DeviceTypeWhitelist: SendEventInfoToGoogleCloudPubSubActionBuilder.GetDeviceTypeWhitelist())}
             };
         }
     }

@@ -32,7 +32,7 @@ namespace Dratavo.Connect.ManagementServer.Services.DeviceViews.Builders
                 HasConversion = action.HasConversion,
                 Hidden = action.Hidden,
                 InstanceIdRequired = action.InstanceIdRequired,
-                ExclusionRuleTypes = exclusionRuleTypes ?? new List<RuleType>(),
+                ExclusionRuleTypes = exclusionRuleTypes?.ToList() ?? new List<RuleType>(),
                 AllowedAsUserAction = allowedAsUserAction,
                 Inputs = new List<ActionFormInputView>(),
                 IsActionAbstract = action.IsActionAbstract,
@@ -84,7 +84,7 @@ namespace Dratavo.Connect.ManagementServer.Services.DeviceViews.Builders
             // A semantic type of None is treated like no semantic type, so the view's
             // ArgSemanticType stays unset.
             if (input.ArgSemanticType.HasValue
-                && input.ArgSemanticType.Value != SemanticEngine.Parser.ArgSemanticType.None)
+                && input.ArgSemanticType.Value != Dratavo.Connect.SemanticEngine.Parser.ArgSemanticType.None)
             {
                 inputView.ArgSemanticType = ArgSemanticTypeHelper.ConvertToArgSemanticTypeView(input.ArgSemanticType);
             }

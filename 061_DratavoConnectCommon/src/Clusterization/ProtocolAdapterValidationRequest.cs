@@ -1,7 +1,7 @@
 using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
 
-namespace Dratavo.IoT.Common.Clusterization;
+namespace Dratavo.Connect.Common.Clusterization;
 
 /// <summary>
 ///     The request to be sent to the PA workflow to perform topic validation.
