@@ -139,7 +139,7 @@ public static class BatchingHelper
     }
 
     public static IEnumerable<IReadOnlyList<TObj>> SliceBatches<TObj>
-        (IEnumerable<TObj>? objToProcess, int? overrideBatchSize = null)
+        (this IEnumerable<TObj>? objToProcess, int? overrideBatchSize = null)
     {
         // Lists take the indexed path, which can return the input without copying.
         if (objToProcess is IReadOnlyList<TObj> objList)

@@ -4,7 +4,7 @@ using JsonPropertyNameAttribute = System.Text.Json.Serialization.JsonPropertyNam
 namespace Dratavo.Connect.ManagementServer.WebEntities.RuleEntities;
 
 /// <summary>
-/// Both lists are nullable; together they pick device types that are members of the listed groups.
+/// One device type, limited to the listed groups when the nullable group list is given.
 /// </summary>
 public class DeviceTypeInDeviceGroups
 {
@@ -12,7 +12,7 @@ public class DeviceTypeInDeviceGroups
     [JsonPropertyName("deviceGroupIds")]
     public List<int>? DeviceGroupIds { get; set; }
 
-    [JsonProperty("deviceTypeIds")]
-    [JsonPropertyName("deviceTypeIds")]
-    public List<int>? DeviceTypeIds { get; set; }
+    [JsonProperty("deviceTypeId")]
+    [JsonPropertyName("deviceTypeId")]
+    public int DeviceTypeId { get; set; }
 }

@@ -56,6 +56,16 @@ namespace Dratavo.Connect.ManagementServer.DataStructures.Settings
         public virtual ICollection<GroupMappingsCustomAttribute> GroupMappingsCustomAttributes { get; set; } = new List<GroupMappingsCustomAttribute>();
 
         public virtual ICollection<DeviceTypeInGroupMapping> DeviceTypesInGroupMapping { get; set; } = new List<DeviceTypeInGroupMapping>();
+
+        /// <summary>
+        /// Copy kept for the audit entry: the source group list is copied, navigations are shared.
+        /// </summary>
+        public PropertyBasedGroupMaping Clone()
+        {
+            var clone = (PropertyBasedGroupMaping)MemberwiseClone();
+            clone.SourceGroupIds = SourceGroupIds?.ToList();
+            return clone;
+        }
     }
 
     /// <summary>

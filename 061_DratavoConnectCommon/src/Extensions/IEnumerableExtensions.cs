@@ -67,5 +67,20 @@ namespace Dratavo.Connect.Common.Extensions
         /// Use it ONLY for debugging purposes.
         /// </summary>
         public static string ToCommaSeparated<T>(this IEnumerable<T> items) => string.Join(",", items);
+
+        /// <summary>
+        /// True when some item occurs more than once.
+        /// </summary>
+        public static bool HasDuplicates<T>(this IEnumerable<T> items)
+        {
+            var seen = new HashSet<T>();
+            return items.Any(x => !seen.Add(x));
+        }
+
+        /// <summary>
+        /// True when both hold the same distinct items, in any order.
+        /// </summary>
+        public static bool CollectionsEquivalent<T>(this IEnumerable<T> first, IEnumerable<T> second)
+            => first.ToHashSet().SetEquals(second);
     }
 }

@@ -62,8 +62,8 @@ namespace Dratavo.Connect.ManagementServer.Controllers
                     ruleSearchView.Query,
                     ruleQuery,
                     ruleSearchView.RuleTypes,
-                    transactionAware: false,
-                    ignoreIsAllowed: false,
+                    deviceDeleted: false,
+                    isDependencyCheck: false,
                     token);
 
             // The total is taken before sorting and paging so the "total-count" header reports
@@ -375,9 +375,9 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         public async Task<IActionResult> UpdateRule([FromRoute] int ruleId, [FromBody] InputRuleWrapperView inputRule)
         {
             var rule = await RulesService.UpdateRuleAsync(DatabaseContext, ruleId, inputRule, TokenUser).ConfigureAwait(false);
-            // ruleExists is set to true so the mirrored rule is treated as an update of an
+            // isUpdate is set to true so the mirrored rule is treated as an update of an
             // existing entry rather than a new one.
-            await RulesService2.CreateFromLegacyRuleAsync(rule, ruleExists: true).ConfigureAwait(false);
+            await RulesService2.CreateFromLegacyRuleAsync(rule, isUpdate: true).ConfigureAwait(false);
             return Ok();
         }
         #endregion

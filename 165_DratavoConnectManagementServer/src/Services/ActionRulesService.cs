@@ -385,7 +385,7 @@ public class ActionRulesService(
   private static void PruneProfileAndGlobalActions(List<Action> actions)
   {
     // If no true CA profile exists then remove some common certificate actions.
-    if (!actions.Any(a => a.ActionSemanticType.HasFlag(ActionSemanticType.IsCAProfile)))
+    if (!actions.Any(a => a.ActionSemanticType.HasFlag(ActionSemanticType.GenerateCertificate)))
     {
       // Remove actions that only make sense for a CA profile.
       actions.RemoveAll(match: a => a.Id is "Global_GenerateCertificate" or "Global_DeployCertificate" or "Global_GenerateAndDeployCertificate");

@@ -404,7 +404,7 @@ public class SettingsService : ISettingsService
             }
         }
 
-        var globalProxyConfig1 = GlobalProxyService.GlobalProxyConfigFromView(globalProxyConfigView: globalProxyConfigView);
+        var globalProxyConfig1 = GlobalProxyService.GlobalProxyConfigFromView(null, globalProxyConfigView: globalProxyConfigView);
         await GlobalProxyService.TestGlobalProxyConfig(globalProxyConfig1).ConfigureAwait(false);
     }
 
@@ -1612,7 +1612,7 @@ public class SettingsService : ISettingsService
             GlobalProxyConfigView = settings.GlobalProxyConfig == null
                 ? null
                 : new GlobalProxyConfigView(settings.GlobalProxyConfig),
-            XsightConfigView = settings.XsightConfig == null ? null : new XsightConfigView(context, settings.XsightConfig),
+            XsightConfigView = settings.XsightConfig == null ? null : new XsightConfigView(settings.XsightConfig),
             GoogleCloudPubSubConfigView = settings.GoogleCloudPubSubConfig == null ? null : new GoogleCloudPubSubConfigView(settings.GoogleCloudPubSubConfig),
             DeviceLogsConfigView = settings.DeviceLogsConfig == null ? null : new DeviceLogsConfigView(settings.DeviceLogsConfig),
             IdentitySettingsView = await IdentityService.GetSettingsAsync(context).ConfigureAwait(false),

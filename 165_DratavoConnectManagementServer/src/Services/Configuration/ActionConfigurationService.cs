@@ -1133,7 +1133,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Configuration
                         }
 
                         return actionList.Any(actionId =>
-                            !ProfileAndStateParserService.IsActionCallPermitted(deviceType, actionId, UserRolesFilteringHelper.CurrentContextPermissions, out _));
+                            !ProfileAndStateParserService.IsActionCallPermitted(deviceType, actionId, [UserRolesFilteringHelper.CurrentContextPermissions], out _));
                     }))
                 {
                     actionConfigurationView.ReadOnly = true;

@@ -1750,7 +1750,7 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
                         ResourceReference = propertyId,
                         Optional = true,
                         Secret = false,
-                        ArgSemanticType = ArgSemanticType.None
+                        ArgSemanticType = ArgSemanticType.Not_Set
                     }
                 }
             }
@@ -1803,7 +1803,7 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
         // representation, which throws on the next line before the empty-list check below is
         // reached.
         ProfileRepresentation? profileRepresentation =
-            storedPropertyContainer.StoredPropertyPerDeviceType.FirstOrDefault().profileRepresentation;
+            storedPropertyContainer.StoredPropertyPerDeviceType.FirstOrDefault().ProfileRepresentation;
         var property = profileRepresentation.Properties[storedPropertyContainer.StoredProperty.PropertyId];
         profileRepresentation.Actions.TryGetValue(storedPropertyContainer.StoredProperty.PropertyId, out var action);
 
@@ -1819,7 +1819,7 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
         }
 
         var existingDeviceTypeIds = storedPropertyContainer.StoredPropertyPerDeviceType
-            .Select(x => x.storedPropertyDeviceType.DeviceTypeId).ToHashSet();
+            .Select(x => x.StoredPropertyDeviceType.DeviceTypeId).ToHashSet();
 
         if (storedPropertyView.IsDeviceProperty(out StoredPropertyDeviceTypeView deviceTypeRelationView))
         {

@@ -815,7 +815,7 @@ namespace Dratavo.Connect.ManagementServer.Services.GroupMappings
                 // With no stored device types, every type that has an IP or FQDN semantic property
                 // (whichever matches the old mapping kind) is considered affected.
                 var semanticType = groupMapping.MappingProperty == MappingProperty.IPAddress ? SemanticType.IPv4 : SemanticType.FQDN;
-                var fqdnPropertyDictionary = DeviceTypesService.GetDeviceTypePropertiesBySemanticType(semanticType);
+                var fqdnPropertyDictionary = DeviceTypesService.GetDeviceTypePropertiesBySemanticType(semanticType, null);
                 deviceTypeIds = fqdnPropertyDictionary.Keys.Distinct().ToList();
             }
             else
@@ -1016,7 +1016,7 @@ namespace Dratavo.Connect.ManagementServer.Services.GroupMappings
 
             if (!string.IsNullOrWhiteSpace(groupMappingView.IpAddressMask))
             {
-                if (IpAddressUtilities.ValidateIpMaskRange(groupMappingView.IpAddressMask, ref errorCode, ref totalCountOfIps))
+                if (IpAddressUtilities.ValidateIpMaskRange(groupMappingView.IpAddressMask, out errorCode, out totalCountOfIps))
                 {
                     return;
                 }
@@ -1151,7 +1151,7 @@ namespace Dratavo.Connect.ManagementServer.Services.GroupMappings
             if (isNotFullAccess)
             {
                 var allGroupIds = groupMappings
-                    .SelectMany(gm => gm.SourceGroupIds ?? Array.Empty<int>())
+                    .SelectMany(gm => gm.SourceGroupIds ?? [])
                     .Concat(groupMappings.Select(gm => gm.TargetGroupId))
                     .Distinct()
                     .ToList();
@@ -1390,8 +1390,8 @@ namespace Dratavo.Connect.ManagementServer.Services.GroupMappings
 
                             if (parseResult is not null)
                             {
-                                resultLower = parseResult.Value.LowerBound;
-                                resultUpper = parseResult.Value.UpperBound;
+                                resultLower = parseResult.Value.First;
+                                resultUpper = parseResult.Value.Last;
                             }
                         }
 

@@ -460,7 +460,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
             var wrapperView = new InputRuleWrapperView
             {
                 RuleType = rule.RuleType,
-                CreatedBy = rule.User.GetUserName(),
+                CreatedBy = rule.CreatedByUser.GetUserName(),
                 CreationDate = rule.CreationDate
             };
 

@@ -1073,7 +1073,7 @@ public class RulesService2 : IRulesService2, IAsyncDisposable
                     {
                         await WorkflowSchedulerService.EnqueueWorkflowAsync(
                             new RuleEvalData(ruleEvalResult.ruleId, ruleEvalResult.ruleName, ruleEvalResult.ruleType, initiator, ruleEvalResult.ruleEvalTrigger),
-                            payloads);
+                            payloads, null, default);
                     }
                 }
             }
@@ -1213,7 +1213,7 @@ public class RulesService2 : IRulesService2, IAsyncDisposable
     /// <param name="ruleId"> rule id </param>
     private async Task SetComplianceStatusForDevicesAsync(HashSet<int> deviceIds, int? ruleId, ComplianceStatus status)
     {
-        await ActionFiringService.FireSetComplianceActionsFromRe2Async(deviceIds, ruleId, status);
+        await ActionFiringService.FireSetComplianceActionsFromRe2Async(deviceIds, ruleId, status, null);
     }
     
     /// <summary>   Saves all rule states asynchronously. </summary>

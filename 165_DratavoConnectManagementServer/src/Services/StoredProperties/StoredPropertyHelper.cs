@@ -3,6 +3,7 @@ using Dratavo.Connect.Common;
 using Dratavo.Connect.Common.Definitions.DataTypes;
 using Dratavo.Connect.Common.Logging;
 using Dratavo.Connect.ManagementServer.DataStructures.Settings;
+using Dratavo.Connect.ManagementServer.WebEntities.StoredProperties;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
@@ -50,6 +51,67 @@ namespace Dratavo.Connect.ManagementServer.Services.StoredProperties
             // timestamp.
             return $"{GlobalConstants.StoredPropertyPrefix}#{hex}_{propertyName}{DateTimeOffset.UtcNow.ToUnixTimeSeconds()}"
                    .Truncate(StoredPropertyIdMaxLength);
+        }
+
+        /// <summary>
+        /// Check a value given as text against the property type, its enum and its range.
+        /// A geolocation value is rewritten as GeoLocation JSON.
+        /// </summary>
+        public static bool IsPropertyValueValid(ref string value, ResourceType type, out BulkImportValuesErrorCode errorCode)
+        {
+            errorCode = BulkImportValuesErrorCode.InvalidPropertyValue;
+            switch (type.Type)
+            {
+                case PropertyType.integer:
+                    if (!int.TryParse(value, NumberStyles.Integer | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _))
+                    {
+                        return false;
+                    }
+                    break;
+                case PropertyType.@float:
+                case PropertyType.@double:
+                    if (!double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _))
+                    {
+                        return false;
+                    }
+                    break;
+                case PropertyType.boolean:
+                    if (!bool.TryParse(value, out _))
+                    {
+                        return false;
+                    }
+                    break;
+                case PropertyType.geolocation:
+                    if (!ValidateGeolocationJsonProperty(value, out var geoLocation) && !ValidateGeolocationProperty(value, out geoLocation))
+                    {
+                        return false;
+                    }
+                    value = geoLocation;
+                    break;
+                case PropertyType.@string:
+                    if (value.Length > type.MaxStringLength)
+                    {
+                        return false;
+                    }
+                    break;
+            }
+
+            if (type.EnumValues?.Values.Count > 0 && !IsEnumValue(value, type.EnumValues.Values, type.Type))
+            {
+                errorCode = BulkImportValuesErrorCode.PropertyValueInvalidEnum;
+                return false;
+            }
+
+            if (type.RangeValues != null && double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var number)
+                && ((double.TryParse(type.RangeValues.MinValue, NumberStyles.Float, CultureInfo.InvariantCulture, out var min) && number < min)
+                    || (double.TryParse(type.RangeValues.MaxValue, NumberStyles.Float, CultureInfo.InvariantCulture, out var max) && number > max)))
+            {
+                errorCode = BulkImportValuesErrorCode.PropertyValueOutOfRange;
+                return false;
+            }
+
+            errorCode = BulkImportValuesErrorCode.Unknown;
+            return true;
         }
 
         /// <summary>

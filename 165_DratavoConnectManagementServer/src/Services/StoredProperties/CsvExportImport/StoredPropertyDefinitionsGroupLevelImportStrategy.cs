@@ -84,7 +84,7 @@ namespace Dratavo.Connect.ManagementServer.Services.StoredProperties.CsvExportIm
         {
             if (deleteAllExisting)
             {
-                return await storedPropertyServiceForImport.GetAllDependenciesAsync(context, deleteAllOfUser: true, forDeviceGroupAttribute: true);
+                return await storedPropertyServiceForImport.GetAllDependenciesAsync(context, isDeviceGroupStoredProperty: true, isDelete: true);
             }
 
             return null;
@@ -143,7 +143,7 @@ namespace Dratavo.Connect.ManagementServer.Services.StoredProperties.CsvExportIm
 
                 // When replacing all, existing names are not checked, since those definitions are
                 // deleted before creation.
-                if (!deleteAllExisting && storedPropertyServiceForImport.HasDuplicates(storedPropertyView, userId))
+                if (!deleteAllExisting && storedPropertyServiceForImport.HasDuplicates(storedPropertyView, userId, null))
                 {
                     return Task.FromResult(ToFailedRowResult(row, rowNumber, ErrorCode.CsvImportDuplicateOfExistingItem));
                 }
@@ -215,7 +215,7 @@ namespace Dratavo.Connect.ManagementServer.Services.StoredProperties.CsvExportIm
             {
                 try
                 {
-                    await storedPropertyServiceForImport.DeleteAllStoredPropertiesAsync(context, deleteAllOfUser: true);
+                    await storedPropertyServiceForImport.DeleteAllStoredPropertiesAsync(context, isDeviceGroupStoredProperty: true);
                 }
                 catch (Exception e)
                 {

@@ -73,7 +73,7 @@ public class StoredPropertyDefinitionsTypeLevelImportStrategy(
 
     public string[] Headers => ColumnNames;
 
-    public string Title => StoredPropertyImportStrategyConstants.CurrentVersionFileTitleDeviceType;
+    public string Title => CsvFileConstants.CustomAttributeTypeDefinitionsHeaderPrefix;
 
     /// <summary>
     /// Only does work when replacing existing definitions. It collects the editable (non-readonly)

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Dratavo.Connect.ManagementServer.Services.StoredProperties.CsvExportImport.Common;
 using Dratavo.Connect.ManagementServer.WebEntities;
 using Dratavo.Connect.ManagementServer.WebEntities.StoredProperties;
 using Dratavo.Utilities.Extensions;
@@ -12,11 +13,11 @@ public class StoredPropertyExportImportMapper
     /// Appends the number directly to the device-type title. For example, 2 gives the title
     /// followed by "2".
     /// </summary>
-    public static string VersionDeviceType(int versionNum) =>
-        $"{StoredPropertyImportStrategyConstants.CurrentVersionFileTitleDeviceType}{versionNum}";
+    public static string VersionDeviceType(int versionNum = 1) =>
+        $"{CsvFileConstants.CustomAttributeTypeDefinitionsHeaderPrefix}{versionNum}";
 
-    public static string VersionGroup(int versionNum) =>
-        $"{StoredPropertyImportStrategyConstants.CurrentVersionFileTitleGroup}{versionNum}";
+    public static string VersionGroup(int versionNum = 1) =>
+        $"{CsvFileConstants.CustomAttributeGroupDefinitionsHeaderPrefix}{versionNum}";
 
     /// <summary>
     /// When both Enum and Range are set, "enum" wins.

@@ -5,7 +5,7 @@ namespace Dratavo.Connect.ManagementServer.DataStructures.Settings;
 /// <summary>
 /// Configuration class for log database truncation settings.
 /// </summary>
-public class LogDatabaseTruncationConfig : ICommonDbTruncationConfig
+public class LogDatabaseTruncationConfig : ICommonDbTruncationConfig, IDbTruncationConfig
 {
     /// <summary>
     /// Gets or sets a value indicating whether log database truncation is enabled.
