@@ -38,6 +38,8 @@ namespace Dratavo.Connect.ManagementServer.WebEntities.Certificates
             KeySize = certificateTemplate.KeySize;
             CertificateCategory = certificateTemplate.CertificateCategory;
             AutoRenew = certificateTemplate.AutoRenew;
+            AutoRenewalAction = certificateTemplate.AutoRenewalAction;
+            AutoRenewalDeployAfter = certificateTemplate.AutoRenewalDeployAfter;
             DaysBeforeAutomaticRenewal = certificateTemplate.DaysBeforeAutomaticRenewal;
             DaysBeforeNotification = certificateTemplate.DaysBeforeNotification;
             CertificateFileExpirationMode = certificateTemplate.CertificateFileExpirationMode;
@@ -172,6 +174,20 @@ namespace Dratavo.Connect.ManagementServer.WebEntities.Certificates
         [JsonProperty("autoRenew")]
         [JsonPropertyName("autoRenew")]
         public bool AutoRenew { get; set; }
+
+        /// <summary>
+        /// Action taken when the certificate is about to expire
+        /// </summary>
+        [JsonProperty("autoRenewalAction")]
+        [JsonPropertyName("autoRenewalAction")]
+        public CertificateAutoRenewalAction AutoRenewalAction { get; set; }
+
+        /// <summary>
+        /// Scheduled time for deployment of a renewed certificate
+        /// </summary>
+        [JsonProperty("autoRenewalDeployAfter")]
+        [JsonPropertyName("autoRenewalDeployAfter")]
+        public DateTimeOffset? AutoRenewalDeployAfter { get; set; }
 
         /// <summary>
         /// Days before automatic renewal

@@ -136,17 +136,19 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                     ServerCertificateCustomValidationCallback = GetCertificateHandler().VerifyCertificate,
                     UseProxy = false
                 };
-                var client = new Client(serviceUri, httpClientHandler, null);
+                var client = new Dratavo.Cryptography.Scep.Client(serviceUri, httpClientHandler);
+                var keyUsage = CertificateUsageExtension.ToKeyUsageFlags(certificateTemplate.CertificateUsage);
                 return await client.GetCertificateAsync(
                     Profile, subject, (int)certificateTemplate.KeySize,
-                    CertificateUsageExtension.ToKeyUsageFlags(certificateTemplate.CertificateUsage), subjectAlternativeName, challenge, cancellationToken);
+                    keyUsage.HasFlag(X509KeyUsageFlags.KeyEncipherment), keyUsage.HasFlag(X509KeyUsageFlags.DigitalSignature),
+                    subjectAlternativeName, challenge, cancellationToken);
             }
 
             if(!AdcsConfiguration.UseScep && AdcsConfiguration.AdcsPkiTemplate is not null)
             {
                 // The request message and its private key come from the same helper call. The key
                 // is later attached to the issued certificate.
-                var requestData = await RequestHelper.GetRequestMessage(certificateTemplate, macrosResolver, cancellationToken: cancellationToken);
+                var requestData = await RequestHelper.GetRequestMessage(certificateTemplate, macrosResolver, ProviderType, MachineContext, cancellationToken);
 
                 var certificateRequest = CreateRequest();
 
@@ -376,7 +378,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
 
         private dynamic CreateRequest()
         {
-            var certificateRequest = ComObjectFactory.CreateComObject(ComGuids.CertRequestGuid);
+            dynamic certificateRequest = ComObjectFactory.CreateComObject(ComGuids.CertRequestGuid);
 
             // Credentials are set only for non-DCOM protocols and only under this authentication
             // type.

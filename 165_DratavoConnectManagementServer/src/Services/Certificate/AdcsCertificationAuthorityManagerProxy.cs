@@ -20,6 +20,7 @@ using CertificateTemplate = Dratavo.Connect.ManagementServer.DataStructures.Cert
 using RemoteCertificateTemplate = Dratavo.CloudLink.Abstractions.LegacyContracts.CertificateManagement.CertificateTemplate;
 using AdcsProtocol = Dratavo.CloudLink.Abstractions.LegacyContracts.CertificateManagement.AdcsProtocol;
 using AdcsAuthenticationType = Dratavo.CloudLink.Abstractions.LegacyContracts.CertificateManagement.AdcsAuthenticationType;
+using RoutableRequest = Dratavo.CloudLink.Abstractions.LegacyContracts.RoutableRequest;
 
 namespace Dratavo.Connect.ManagementServer.Services.Certificate;
 
@@ -283,7 +284,7 @@ public static class AdcsProxyModelHelper
             {
                 Name = certTemplate.Name,
                 CertificationAuthorityTemplateName = certTemplate.CaAuthorityName,
-                CertificateTarget = CloudLink.Abstractions.LegacyContracts.CertificateManagement.CertificateTarget.User,
+                CertificateTarget = Dratavo.CloudLink.Abstractions.LegacyContracts.CertificateManagement.CertificateTarget.User,
                 SubjectTemplate = subjectLine,
                 AlternativeSubjectTemplate = altSubjectLine,
                 CertificateUsage = CertificateUsageExtension.ToKeyUsageFlags(certTemplate.CertificateUsage),

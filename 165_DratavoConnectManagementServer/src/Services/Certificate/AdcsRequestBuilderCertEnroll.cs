@@ -73,7 +73,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                     rsa,
                     cancellationToken);
 
-                var cmcRequest = ComObjectFactory.CreateComObject(ComGuids.X509CertificateRequestCmcGuid);
+                dynamic cmcRequest = ComObjectFactory.CreateComObject(ComGuids.X509CertificateRequestCmcGuid);
                 // The PKCS #10 request becomes the inner request of a CMC request, which the
                 // enrollment agent certificate signs on the device's behalf.
                 cmcRequest.InitializeFromInnerRequest(pkcs10Request);
@@ -83,7 +83,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                     certificateTemplate.SubjectName,
                     macrosResolver,
                     cancellationToken);
-                var signerCertificate = ComObjectFactory.CreateComObject(ComGuids.SignerCertificateGuid);
+                dynamic signerCertificate = ComObjectFactory.CreateComObject(ComGuids.SignerCertificateGuid);
 
                 // The enrollment agent certificate is added to the current user's My store only
                 // for the signer initialization below, and the finally block removes it again, so
@@ -147,7 +147,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                 // the encoded request.
                 cmcRequest.Encode();
 
-                var request = ComObjectFactory.CreateComObject(ComGuids.X509EnrollmentGuid);
+                dynamic request = ComObjectFactory.CreateComObject(ComGuids.X509EnrollmentGuid);
 
                 request.InitializeFromRequest(cmcRequest);
 
@@ -200,7 +200,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             {
                 var privateKey = PrivateKeyFactory.Create(rsa);
 
-                var pkcsRequest = ComObjectFactory.CreateComObject(ComGuids.X509CertificateRequestPkcs10Guid);
+                dynamic pkcsRequest = ComObjectFactory.CreateComObject(ComGuids.X509CertificateRequestPkcs10Guid);
 
                 // The inner request is always built in the user context, whatever machine context
                 // the key was created with.
@@ -209,11 +209,11 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                     privateKey,
                     string.Empty);
 
-                var keyUsage = ComObjectFactory.CreateComObject(ComGuids.X509ExtensionKeyUsageGuid);
+                dynamic keyUsage = ComObjectFactory.CreateComObject(ComGuids.X509ExtensionKeyUsageGuid);
                 keyUsage.InitializeEncode(flags);
                 pkcsRequest.X509Extensions.Add(keyUsage);
 
-                var objectId = ComObjectFactory.CreateComObject(ComGuids.X509ExtensionTemplateNameGuid);
+                dynamic objectId = ComObjectFactory.CreateComObject(ComGuids.X509ExtensionTemplateNameGuid);
                 // The template extension carries the CA-side template name from CaAuthorityName.
                 objectId.InitializeEncode(certificateTemplate.CaAuthorityName);
                 pkcsRequest.X509Extensions.Add(objectId);
@@ -228,7 +228,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                     pkcsRequest.X509Extensions.Add(AlternativeSubjectNameFactory.Create(subjectAlternativeName));
                 }
 
-                var objectDn = ComObjectFactory.CreateComObject(ComGuids.X500DistinguishedNameGuid);
+                dynamic objectDn = ComObjectFactory.CreateComObject(ComGuids.X500DistinguishedNameGuid);
                 objectDn.Encode(
                     await macrosResolver.ResolveAsync(certificateTemplate.SubjectName, cancellationToken),
                     X500NameFlags.XcnCertNameStrNone);

@@ -58,7 +58,7 @@ public class CATemplateService(
         var createdTemplate = await CATemplateDatabaseService.CreateCATemplateAsync(dbContext, certificateAuthorityTemplate).ConfigureAwait(false);
         // The audit entry is built from the stored template, so its Id is the one assigned on
         // insert rather than the one in the view.
-        AuditLoggingService.CATemplateCreated(createdTemplate.Id, auditConfiguration: createdTemplate);
+        AuditLoggingService.CATemplateCreated(createdTemplate.Id, caTemplate: createdTemplate);
     }
 
     /// <summary>
@@ -85,7 +85,7 @@ public class CATemplateService(
         // audit entry can record both.
         var oldTemplate = result.Item1;
         var updatedTemplate = result.Item2;
-        AuditLoggingService.CATemplateUpdated(caTemplateId, auditConfiguration: oldTemplate, auditInformation: updatedTemplate);
+        AuditLoggingService.CATemplateUpdated(caTemplateId, newValue: updatedTemplate, oldValue: oldTemplate);
     }
 
     /// <summary>

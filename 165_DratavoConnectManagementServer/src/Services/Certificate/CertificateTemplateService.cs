@@ -24,6 +24,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using ArgSemanticType = Dratavo.Connect.SemanticEngine.Parser.ArgSemanticType;
 using ArgSemanticTypeHelper = Dratavo.Connect.SemanticEngine.Parser.ArgSemanticTypeHelper;
+using ExtensionMethods;
 
 namespace Dratavo.Connect.ManagementServer.Services.Certificate;
 
@@ -426,7 +427,7 @@ public class CertificateTemplateService(
         // Only actions in actionsToCheckDependency count. The template id is read from the first
         // value of the template-id input. An input with no parsable integer there is ignored and
         // never counts as a dependency.
-        var result = (await ActionConfigurationService.GetAllActionConfigurationsAsync(context)).Items
+        var result = (await ActionConfigurationService.GetAllActionConfigurationsAsync(context, null, true, 0, 0)).Items
             .Where(c => c.Actions.Any(a => actionsToCheckDependency.Contains(a.ActionId)
                                          && a.Inputs.TryGetValue(templateIdInputTokenStr, out var input) && input != null
                                          && int.TryParse(input.Values[0], out int value) && certTemplateIds.Contains(value)))
@@ -530,7 +531,7 @@ public class CertificateTemplateService(
             throw new InvalidArgumentException(ErrorCode.InvalidCertificateSubjectAlternativeName, nameof(certTemplateView.SubjectAlternativeName), "Invalid Subject Alternative Name (SAN) format. It does not have at least one distinguished name");
         }
 
-        if (!certTemplateView.SubjectAlternativeName.Any(x => CertificateUtilities.SubjectAlternativeNameContains(x, "DNS Name")))
+        if (!certTemplateView.SubjectAlternativeName.Any(x => CertificateUtilities.SubjectAlternativeNameContains(x, new[] { "DNS Name" })))
         {
             Log.Error("Invalid Subject Alternative Name (SAN) format. It does not contain FQDN (server name)");
             throw new InvalidArgumentException(ErrorCode.InvalidCertificateSubjectAlternativeNameNoFqdn, nameof(certTemplateView.SubjectAlternativeName), "Invalid Subject Alternative Name (SAN) format. It does not contain FQDN (server name)");
@@ -554,7 +555,7 @@ public class CertificateTemplateService(
 
         // When the subject has a CN, some SAN entry must carry it as a DNS Name. A subject without
         // a CN skips this check.
-        if (!string.IsNullOrEmpty(commonNameValue) && !certTemplateView.SubjectAlternativeName.Any(x => CertificateUtilities.SubjectAlternativeNameContains(x, commonNameValue, "=", "DNS Name")))
+        if (!string.IsNullOrEmpty(commonNameValue) && !certTemplateView.SubjectAlternativeName.Any(x => CertificateUtilities.SubjectAlternativeNameContains(x, commonNameValue, "=", new[] { "DNS Name" })))
         {
             Log.Error("Invalid Subject. Subject Alternative Names (SAN) must contain Subject Common Name (CN)");
             throw new InvalidArgumentException(ErrorCode.InvalidSubjectName, nameof(certTemplateView.SubjectName), "Invalid Subject. Subject Alternative Names (SAN) must contain Subject Common Name (CN)");

@@ -82,11 +82,13 @@ public class GenericScepCertificationAuthorityManager : ICertificationAuthorityM
         // A fresh handler per request carries the same trust store validation and proxy setting as
         // the shared client.
         var httpClientHandler = GetHttpClientHandler();
-        var client = new Client(new Uri(configuration.ServiceUrl!), httpClientHandler, null);
+        var client = new Dratavo.Cryptography.Scep.Client(new Uri(configuration.ServiceUrl!), httpClientHandler);
+        var keyUsage = certificateTemplate.CertificateUsage.ToKeyUsageFlags();
         return await client.GetCertificateAsync(
             profile, subjectLine,
             (int)certificateTemplate.KeySize,
-            certificateTemplate.CertificateUsage.ToKeyUsageFlags(),
+            keyUsage.HasFlag(X509KeyUsageFlags.KeyEncipherment),
+            keyUsage.HasFlag(X509KeyUsageFlags.DigitalSignature),
             subjectAlternativeName,
             GetPasswordChallenge(),
             cancellationToken);

@@ -280,7 +280,7 @@ namespace Dratavo.Connect.ManagementServer.Services.CloudLink
                 // ClaId is null until the agent has completed onboarding in
                 // ConfigureCloudLinkAgentAsync. The null-forgiving operator only silences the
                 // compiler, and any failure here is caught below.
-                CertificateRotationManager crm = CloudLinkConnectionFactory.CreateCertificateRotationManager(cla.ClaId!);
+                var crm = CloudLinkConnectionFactory.CreateCertificateRotationManager(cla.ClaId!);
                 CertificateExchangeResponse response = crm.ExchangeClientCertificates(request);
 
                 // Encrypt + Store agent certs
@@ -319,7 +319,7 @@ namespace Dratavo.Connect.ManagementServer.Services.CloudLink
                     EncryptionConfigurationIdentifier = certs.EncryptionId,
                 };
 
-                CertificateRotationManager crm = CloudLinkConnectionFactory.CreateCertificateRotationManager(certs.CloudLinkAgent.ClaId!);
+                var crm = CloudLinkConnectionFactory.CreateCertificateRotationManager(certs.CloudLinkAgent.ClaId!);
                 // The agent is asked to drop the certificate before the database row is removed.
                 // If that request throws, the row is kept and the error is only logged.
                 crm.DeleteCloudLinkAgentCertificate(request);

@@ -58,8 +58,8 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
                     take,
                     sortProperty: sortProperty,
                     sortAsc: sortAsc,
-                    needToPerformingSorting: needToPerformingSorting,
-                    sortOrder: sortOrder
+                    isChildRequired: needToPerformingSorting,
+                    childPostFix: sortOrder
                 );
         }
 
