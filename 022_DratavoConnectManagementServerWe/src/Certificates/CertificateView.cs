@@ -142,6 +142,13 @@ namespace Dratavo.Connect.ManagementServer.WebEntities.Certificates
         public bool Expired { get; set; }
 
         /// <summary>
+        /// True for the certificate most recently deployed to its device in its category.
+        /// </summary>
+        [JsonProperty("latestDeployed")]
+        [JsonPropertyName("latestDeployed")]
+        public bool LatestDeployed { get; set; }
+
+        /// <summary>
         /// Initializes an empty instance of the <see cref="CertificateView"/> class.
         /// </summary>
         public CertificateView()
@@ -206,6 +213,15 @@ namespace Dratavo.Connect.ManagementServer.WebEntities.Certificates
             Expired = certificate.Expired;
             ActiveStatus = certificate.ActiveStatus;
             RenewalStatus = certificate.RenewalStatus;
+        }
+
+        /// <summary>
+        /// Initializes an instance of the <see cref="CertificateView"/> class from dbView, marking
+        /// whether it is the latest certificate deployed to its device.
+        /// </summary>
+        public CertificateView(CertificateHistoryDbView certificate, bool isLatestDeploy) : this(certificate)
+        {
+            LatestDeployed = isLatestDeploy;
         }
     }
 }

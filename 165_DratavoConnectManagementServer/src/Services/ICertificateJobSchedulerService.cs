@@ -18,8 +18,9 @@ public interface ICertificateJobSchedulerService : IAsyncDisposable
     ValueTask ScheduleJobOnStartupAsync();
     /// <summary>
     /// Passing skipRenew = true schedules the jobs without renewing any certificates right away.
+    /// Passing addDelayBeforeJobExecution = true starts the renew and notify jobs a minute later instead of now.
     /// </summary>
-    Task ScheduleAutoRenewJobsAsync(bool skipRenew = false);
+    Task ScheduleAutoRenewJobsAsync(bool skipRenew = false, bool addDelayBeforeJobExecution = false);
     Task DeleteCertificatesScheduledForDeletion();
 
 }

@@ -36,6 +36,7 @@ namespace Dratavo.Connect.ManagementServer.Services
         private bool bossMode;
 
         private const int reloadCertificateDelaySec = 90;
+        private const int identityCertificateValidityYears = 1;
 
         [Unity.InjectionConstructor]
         public IdentityService
@@ -515,7 +516,7 @@ namespace Dratavo.Connect.ManagementServer.Services
                 new X500DistinguishedName("CN=DratavoConnectIDP, O=Example Org, L=Example City, S=ON, C=CA");
 
             var identityCert =
-                certificateUtilities.GenerateCACertificate(distinguishingName, "Connect Identity Cert").Item1;
+                certificateUtilities.GenerateCACertificate(distinguishingName, "Connect Identity Cert", identityCertificateValidityYears).Item1;
 
             Log.Information(identityCert.ToString().Replace(Environment.NewLine, ""));
             var certificateBase64 =

@@ -13,6 +13,7 @@ using Dratavo.Connect.ManagementServer.Services;
 using Dratavo.Connect.ManagementServer.Services.Actions;
 using Dratavo.Connect.ManagementServer.Services.Actions.ActionTracking;
 using Dratavo.Connect.ManagementServer.Services.Actions.Global;
+using Dratavo.Connect.ManagementServer.Services.ActionWorkflow;
 using Dratavo.Connect.ManagementServer.Services.Certificate;
 using Dratavo.Connect.ManagementServer.Services.Database;
 
@@ -107,7 +108,7 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs.CertificateAutoRenewal
                             // result is handled separately by DeployCallbackHandlerAsync.
                             var callback = ActionResultCallback.Create(devices.Select(x => x.Id), DeployCallbackHandlerAsync);
                             await CertificateActionFiringService.TriggerCertificateDeployActionAsync(dbContext, 
-                                certGroup.Key.Category, devices, callback, thumbprint: certGroup.Key.Thumbprint).ConfigureAwait(false);
+                                certGroup.Key.Category, devices, callback, ruleId: null, collectData: false, userId: null, thumbprint: certGroup.Key.Thumbprint).ConfigureAwait(false);
                         }
                     }
 
@@ -148,7 +149,7 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs.CertificateAutoRenewal
                 { "Comment", errorMessage.TruncateTo(245) }
             };
             var actions = ActionCreationService.CreateAction("Global_SetStatus", "Set State", paramDictionary);
-            await GlobalActionFiringService.ExecuteGlobalActionCached([deviceId], actions, null);
+            await GlobalActionFiringService.ExecuteGlobalActionCached([deviceId], actions, null, new RuleRunCtxOptional(null, null, null));
         }
     }
 }

@@ -28,7 +28,7 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs.CertificateAutoRenewal
             {
                 // Only certificates that need it are rescheduled, not all of them; deletion runs
                 // afterwards in the same try block.
-                await CertificateJobSchedulerService.ScheduleAutoRenewJobsAsync(recalculateAll: false);
+                await CertificateJobSchedulerService.ScheduleAutoRenewJobsAsync();
                 await CertificateJobSchedulerService.DeleteCertificatesScheduledForDeletion();
             }
             catch (System.Exception ex)

@@ -10,6 +10,7 @@ using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
 using Dratavo.Connect.ManagementServer.Services;
 using Dratavo.Connect.ManagementServer.Services.Actions;
 using Dratavo.Connect.ManagementServer.Services.Actions.Global;
+using Dratavo.Connect.ManagementServer.Services.ActionWorkflow;
 using Dratavo.Connect.ManagementServer.Services.Database;
 
 namespace Dratavo.Connect.ManagementServer.SchedulerJobs.CertificateAutoRenewal
@@ -81,7 +82,7 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs.CertificateAutoRenewal
                 {
                     List<IDevice> devices = await DeviceCertificateDatabaseService.GetDevicesByCertificateIds(dbContext,
                         batch).ConfigureAwait(false);
-                    await GlobalActionFiringService.ExecuteGlobalAction(devices, setStatusAction, null);
+                    await GlobalActionFiringService.ExecuteGlobalAction(devices, setStatusAction, null, new RuleRunCtxOptional(null, null, null));
                     // This passes the whole certIds list, not the batch, so every batch clears the
                     // auto-deploy date of all the job's certificates.
                     await DeviceCertificateDatabaseService.ClearCertificatesAutoDeployDateAsync(dbContext, certIds)

@@ -269,7 +269,7 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
                     // handler later overwrites it with Success or Failure once the final response
                     // arrives.
                     await CertificateManagementService.UpdateDeploymentStatusAsync(context,
-                        device.Id, certificateIdList, DeploymentStatus.DeploymentStarted);
+                        device.Id, certificateIdList, DeploymentStatus.DeploymentStarted, null);
 
                     // The callback is wrapped so that the deploy response also runs the rule
                     // handler. The certificate ids and template ids travel in the request context
@@ -419,7 +419,7 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
         try
         {
             var certTemplateId = -1;
-            ProtocolDefinitions.Models.Actions.ActionInput inputValue = null;
+            Dratavo.Connect.ProtocolDefinitions.Models.Actions.ActionInput inputValue = null;
             action?.Inputs.TryGetValue(GlobalConstants.CertificateTemplateId, out inputValue);
 
             if (inputValue == null)
@@ -1133,7 +1133,7 @@ public class CertificateActionFiringService : ICertificateActionFiringService, I
         // then on their final result comes from the action callback, and the caller's finally
         // block must not report them as failed.
         idTracker.ForgetAsProcessed(deviceIds);
-        var ctx = new RuleRunCtxOptional(ruleId, userId: userId);
+        var ctx = new RuleRunCtxOptional(ruleId, null, userId);
         await DeviceActionFiringService.SendDeviceActionToPAAsync(action, callback,
                 deviceIds, ctx, collectData, sendBrowserNotification, isFingerprintAction);
     }

@@ -128,9 +128,11 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             await ReadyScheduler.ScheduleJob(startupJob, startupTrigger);
         }
 
-        public async Task ScheduleAutoRenewJobsAsync(bool skipRenew = false)
+        public async Task ScheduleAutoRenewJobsAsync(bool skipRenew = false, bool addDelayBeforeJobExecution = false)
         {
             var now = DateTimeOffset.UtcNow;
+            // The renew and notify jobs start now, or a minute from now when a delay is asked for.
+            var startAt = addDelayBeforeJobExecution ? now.AddMinutes(1) : now;
             // "Today" is midnight UTC, so renewal and deployment days follow UTC rather than
             // server-local time.
             var today = new DateTimeOffset(now.Year, now.Month, now.Day, 0, 0, 0, TimeSpan.Zero);
@@ -209,12 +211,12 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             //Schedule renew job now
             if (certIdsToRenewToday.Any())
             {
-                await ScheduleCertRenewJob(certIdsToRenewToday);
+                await ScheduleCertRenewJob(certIdsToRenewToday, startAt);
             }
 
             if (certIdsToNotifyToday.Any())
             {
-                await ScheduleCertExpiryNotifyJob(certIdsToNotifyToday);
+                await ScheduleCertExpiryNotifyJob(certIdsToNotifyToday, startAt);
             }
 
 
@@ -233,7 +235,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             await CertificateManagementService.DeleteCertificatesScheduledForRemovalAsync(context);
         }
 
-        private async ValueTask ScheduleCertRenewJob(IEnumerable<int> certIdsToRenew)
+        private async ValueTask ScheduleCertRenewJob(IEnumerable<int> certIdsToRenew, DateTimeOffset startAt)
         {
             //Schedule renew job now
             var jobName = $"{nameof(CertificateRenewJob)}-{DateTimeOffset.UtcNow}";
@@ -244,15 +246,15 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
 
             var trigger = TriggerBuilder.Create()
                 .WithIdentity(jobName, DeviceCertificateRenewGroupName)
-                .StartNow()
+                .StartAt(startAt)
                 .ForJob(job)
                 .Build();
 
             await ReadyScheduler.ScheduleJob(job, trigger);
-            Log.Debug("Scheduled {JobName} for {Count} certs now", jobName, certIdsToRenew.Count());
+            Log.Debug("Scheduled {JobName} for {Count} certs at {StartAt}", jobName, certIdsToRenew.Count(), startAt);
         }
 
-        private async ValueTask ScheduleCertExpiryNotifyJob(IEnumerable<int> certsToNotify)
+        private async ValueTask ScheduleCertExpiryNotifyJob(IEnumerable<int> certsToNotify, DateTimeOffset startAt)
         {
             var jobName = $"{nameof(CertificateExpiryNotifyJob)}-{DateTimeOffset.UtcNow}";
             var job = JobBuilder.Create<CertificateExpiryNotifyJob>()
@@ -262,7 +264,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
 
             var trigger = TriggerBuilder.Create()
                 .WithIdentity(jobName, DeviceCertificateRenewGroupName)
-                .StartNow()
+                .StartAt(startAt)
                 .WithSimpleSchedule(b => b.WithMisfireHandlingInstructionFireNow())
                 .ForJob(job)
                 .Build();

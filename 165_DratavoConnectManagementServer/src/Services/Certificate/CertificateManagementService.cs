@@ -430,7 +430,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             // Database rows are removed first, and only the certificates actually returned have
             // their files deleted. If the file store fails afterwards, the rows are already gone
             // and only an error is logged.
-            var certificatesToBeDeleted = await DeviceCertificateDatabaseService.RemoveCertificatesFromDatabaseAsync(context, certificateIds);
+            var certificatesToBeDeleted = await DeviceCertificateDatabaseService.DeleteCertificateByIdsAsync(context, certificateIds);
 
             if (certificatesToBeDeleted.Count > 0)
             {
@@ -479,7 +479,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                                              : null;
             // The file is uploaded with secure set to false. When a private key is uploaded
             // through this method, it is sent with the same flag.
-            var fileInfo = await FileStoreClient.UploadStringContentAsync(cancellationToken, cert, fileName, FileStoreFilePurpose.Certificate, expirationDate: expiryDate, secure: false)
+            var fileInfo = await FileStoreClient.UploadStringContentAsync(cancellationToken, cert, fileName, FileStoreFilePurpose.Certificate, removalDate: expiryDate)
                                                 .ConfigureAwait(false);
             if (fileInfo is null)
             {
@@ -495,7 +495,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             DateTimeOffset? expiryDate = expiryPeriodDays.HasValue
                                              ? DateTimeOffset.Now.AddDays(expiryPeriodDays.Value)
                                              : null;
-            var fileInfo = await FileStoreClient.UploadByteContentAsync(cancellationToken, cert, fileName, FileStoreFilePurpose.Certificate, expirationDate: expiryDate, secure: false)
+            var fileInfo = await FileStoreClient.UploadByteContentAsync(cancellationToken, cert, fileName, FileStoreFilePurpose.Certificate, removalDate: expiryDate)
                                                 .ConfigureAwait(false);
             if (fileInfo is null)
             {

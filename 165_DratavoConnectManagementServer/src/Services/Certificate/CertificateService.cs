@@ -20,6 +20,7 @@ using Dratavo.Connect.Common.Certificate;
 using Dratavo.Connect.Common.Certificate.Validation;
 using Dratavo.Connect.Common.Clusterization;
 using Dratavo.Connect.Common.Definitions.DataTypes;
+using Dratavo.Connect.Common.Extensions;
 using Dratavo.Connect.Common.HealthCheck;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
 using Dratavo.Connect.ManagementServer.Database;
@@ -1054,7 +1055,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
 
             var password = ConnectRootCertificateDefaults.GeneratePassword();
             var (rootCertificate, _) = CertificateUtilitiesInstance.GenerateCACertificate(ConnectRootCertificateDefaults.RootDistinguishedName, 
-                "Dratavo Connect Infrastructure", RootCertValidityPeriodInYears, password, useOldKeyStrength: true, 4096);
+                "Dratavo Connect Infrastructure", RootCertValidityPeriodInYears, password, includeKey: true, 4096);
 
             var labelOfTheCertificate = String.IsNullOrWhiteSpace(generateRequest.Label) ? Enum.GetName(typeof(CertificateType), ConnectRootCertificateDefaults.CertificateType) : generateRequest.Label;
 
@@ -1522,23 +1523,23 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
 
                 switch (property.Name)
                 {
-                    case nameof(DeployCertificateMessage.Certificate):
+                    case nameof(CertificateInfo.Certificate):
                         protocolAdapterCertificateAction.Inputs[property.Name].Values!.Value.Add((new FileType(certificateObject.Thumbprint,"application/application/x-pkcs12",decryptedCertificate)).ToJson());
                         break;
-                    case nameof(ActivateCertificateMessage.TimeoutInMs):
+                    case nameof(CertificateActivationCancellationInfo.TimeoutInMs):
                         if (!actionId.Equals("ActivateCertificate"))
                         {
                             continue;
                         }
                         protocolAdapterCertificateAction.Inputs[property.Name].Values!.Value.Add(ActionPAWaitPeriodInMilliSeconds.ToString());
                         break;
-                    case nameof(ActivateCertificateMessage.RootCertificateThumbprint):
+                    case nameof(CertificateActivationCancellationInfo.RootCertificateThumbprint):
                         protocolAdapterCertificateAction.Inputs[property.Name].Values!.Value.Add(rootCertificateThumbprint);
                         break;
-                    case nameof(ActivateCertificateMessage.Password):
+                    case nameof(CertificateInfo.Password):
                         protocolAdapterCertificateAction.Inputs[property.Name].Values!.Value.Add(decryptedPassword);
                         break;
-                    case nameof(ActivateCertificateMessage.Component):
+                    case nameof(CertificateActivationCancellationInfo.Component):
                         protocolAdapterCertificateAction.Inputs[property.Name].Values!.Value.Add(componentConnectedFrom.ToString());
                         break;
                     default:
@@ -2089,7 +2090,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             // bits.
             var certificateKeyLengthToUse = useOldKeyStrength ? 3072 : 4096;
             var certificateObject = CertificateUtilitiesInstance.GenerateCertificateFromRoot(rootCertificate, subjectCn,
-                rootCertificate!.SubjectName, certificateExpiryTime, alternateNames, keyLength: certificateKeyLengthToUse);
+                rootCertificate!.SubjectName, certificateExpiryTime, alternateNames, certificateData.CertificateName, keyStrength: certificateKeyLengthToUse);
 
             // Each new certificate is checked to chain to the root before it is stored.
             if (!CertificateUtilitiesInstance.ValidateClientCertificateWithRoot(certificateObject, new X509Certificate2Collection(rootCertificate)))
@@ -2241,9 +2242,9 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                     CertificateSubjectName.SOTICONNECTMS, new List<CertificateData>
                     {
                         // MS Certificate
-                        new(null, ComponentType.Unknown, certificateExpiryTime, CertificateType.server, Common.Certificate.Protocol.Websocket, ComponentType.ManagementServer, -1, isHAMasterCert: true),
-                        new(null, ComponentType.Unknown, certificateExpiryTime, CertificateType.server, Common.Certificate.Protocol.MsCluster, ComponentType.ManagementServer, -1, isHAMasterCert: true),
-                        new(null, ComponentType.ManagementServer, certificateExpiryTime, CertificateType.client, Common.Certificate.Protocol.MsCluster, ComponentType.ManagementServer, -1, isHAMasterCert: true),
+                        new(null, ComponentType.Unknown, certificateExpiryTime, CertificateType.server, Common.Certificate.Protocol.Websocket, ComponentType.ManagementServer, -1, perInstance: true),
+                        new(null, ComponentType.Unknown, certificateExpiryTime, CertificateType.server, Common.Certificate.Protocol.MsCluster, ComponentType.ManagementServer, -1, perInstance: true),
+                        new(null, ComponentType.ManagementServer, certificateExpiryTime, CertificateType.client, Common.Certificate.Protocol.MsCluster, ComponentType.ManagementServer, -1, perInstance: true),
                         new(null, ComponentType.Unknown, certificateExpiryTime, CertificateType.server, Common.Certificate.Protocol.MsApiToken, ComponentType.ManagementServer, -1)
                     }
                 },
@@ -2560,9 +2561,9 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                     {
                         await CertificateActionFiringService.TriggerRootCertificateDeployActionAsync(dbContext,
                             batch.ToList(),
-                            triggeredBy: null,
-                            wsbCode: null,
-                            isForWsOrLsPa: false, userId: userId).ConfigureAwait(false);
+                            callback: null,
+                            ruleId: null,
+                            collectData: false, userId: userId).ConfigureAwait(false);
                     }
                 }
             }

@@ -325,8 +325,8 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
 
                 // ExportCert(false) is given false so only the public part is exported, never the
                 // private key.
-                return new X509Certificate2(certAndPasswordFromDbObject.certificateFile, certAndPasswordFromDbObject.certificatePassword)
-                    .ExportCert(false).pemKey;
+                return PemHelper.ExportCert(new X509Certificate2(certAndPasswordFromDbObject.certificateFile, certAndPasswordFromDbObject.certificatePassword),
+                    false).certificate;
             }
             catch (Exception e)
             {

@@ -350,7 +350,7 @@ public class DeviceCertificateDatabaseService(
                 : availableCertificates.Where(x => !string.IsNullOrEmpty(x.CertificateLocation));
         }
 
-        return availableCertificates.Paginate(skip, take, orderBy: primarySortProperty, secondarySortProperty: secondarySortProperty, ascending: sortAsc, customSorting: customSorting);
+        return availableCertificates.Paginate(skip, take, sortProperty: primarySortProperty, sortAsc: sortAsc, isChildRequired: customSorting, childPostFix: secondarySortProperty);
     }
 
     public IEnumerable<int> GetAssociateDeviceFromTemplateId(ApplicationDbContext dbContext, int certTemplateId)
@@ -728,7 +728,7 @@ public class DeviceCertificateDatabaseService(
     {
         // Rows are removed oldest first by GeneratedDateTime, which matches the age-based count
         // from GetNumberOfRowsToTruncateAsync.
-        context.BatchDelete<CertificateHistory, DateTimeOffset>(x => x.GeneratedDateTime, ascending: true, numberOfRows);
+        context.BatchDelete<CertificateHistory, DateTimeOffset>(x => x.GeneratedDateTime, asc: true, numberOfRows);
         await context.SaveChangesAsync();
     }
 }

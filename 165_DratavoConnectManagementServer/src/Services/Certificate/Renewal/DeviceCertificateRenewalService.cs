@@ -14,6 +14,7 @@ using Dratavo.Connect.ManagementServer.Services.Communication;
 using Dratavo.Connect.ManagementServer.Services.Database.Helpers;
 using Dratavo.Connect.ManagementServer.Services.LogicDistribution;
 using Dratavo.Connect.ManagementServer.Services.UiNotifications;
+using Polly;
 
 namespace Dratavo.Connect.ManagementServer.Services.Certificate.Renewal
 {
@@ -195,7 +196,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate.Renewal
                     var deviceIds = devices.Select(x => x.Id);
 
                     var callback =
-                        actionBrowserNotificationHelper.SubscribeForResultsIfRequired(SubscriptionUseCases.DeviceCertificateRenewalService, renewalOrGenerateAndDeployAction, originatingEntityId: null, deviceIds, userId);
+                        actionBrowserNotificationHelper.SubscribeForResultsIfRequired(SubscriptionUseCases.DeviceCertificateRenewalService, renewalOrGenerateAndDeployAction, callback: null, deviceIds, userId);
 
                     // Callbacks are chained, so the audit subscription wraps the browser
                     // notification one and the renewal handler wraps both.
@@ -211,7 +212,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate.Renewal
                     // to its certificate; results without it are ignored.
                     callback.RequestContext.Add(new CertificatesRenewalContextBagItem(userId, renewalOrGenerateAndDeployAction.Name, deviceIdToCertificateIdMapping));
 
-                    await globalActionFiringService.ExecuteGlobalAction(devices, renewalOrGenerateAndDeployAction, callback, new RuleRunCtxOptional(UserId: userId));
+                    await globalActionFiringService.ExecuteGlobalAction(devices, renewalOrGenerateAndDeployAction, callback, new RuleRunCtxOptional(null, null, userId));
                 });
         }
 
@@ -318,7 +319,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate.Renewal
                         // stored with IsError set and its description.
                         if (certificateResultItem!.GenerationFinalResult)
                         {
-                            renewedInfos.Add(new CertificateRenewedInfo(certificateId, IsError: !resultContext.Success, resultContext.Description));
+                            renewedInfos.Add(new CertificateRenewedInfo(certificateId, Failed: !resultContext.Success, resultContext.Description));
                         }
                     }
                 }
