@@ -573,7 +573,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             var deviceTypeIds = DeviceGroupDatabaseService.GetDeviceTypeIdsInGroups(context, groupSubTree);
             var deviceTypes = new List<DeviceType>();
 
-            deviceTypes.AddRange(DeviceTypesInMemoryService.FindByIds(deviceTypeIds, isAbstract: true));
+            deviceTypes.AddRange(DeviceTypesInMemoryService.FindByIds(deviceTypeIds));
 
             // Abstract types are hidden in DM but can still exist as parent for other device types
             // We need to include them, so the results can be properly processed
@@ -705,6 +705,43 @@ namespace Dratavo.Connect.ManagementServer.Services
             }
 
             return rootGroup1Id == rootGroup2Id;
+        }
+
+        /// <summary>
+        /// Builds the detail view of a group from the group row and the group cache: its direct
+        /// sub groups, the devices directly in the group and those in any group below it, and the
+        /// distinct device type names of each device set.
+        /// </summary>
+        private DeviceGroupDetailedView CreateDetailedDeviceGroup(DeviceGroup group)
+        {
+            var subGroups = CacheManagerDeviceGroup.GetGroupsByIds(CacheManagerDeviceGroup.GetAllSubGroups(new[] { group.Id }))
+                .Where(x => x.ParentId == group.Id).ToList();
+            var devicesInGroup = CacheManagerDeviceGroup.GetDeviceIdsByGroupId(group.Id).ToHashSet();
+            var devicesInSubGroups = CacheManagerDeviceGroup.GetAllSubGroups(new[] { group.Id })
+                .SelectMany(CacheManagerDeviceGroup.GetDeviceIdsByGroupId).ToHashSet();
+
+            IEnumerable<string> DeviceTypeNames(IEnumerable<int> deviceIds) => DeviceTypesInMemoryService
+                .FindByIds(deviceIds.Select(CacheManager.GetCacheManagerDevice().GetDeviceTypeId))
+                .Select(x => x.Name).Distinct().OrderBy(x => x).ToList();
+
+            return new DeviceGroupDetailedView
+            {
+                Id = group.Id,
+                GroupName = group.GroupName,
+                Description = group.Description,
+                Tag = group.Tag,
+                CreationDate = group.CreationDate,
+                CreatedBy = group.User?.GetUserName(),
+                ParentId = group.ParentId,
+                ParentName = group.Parent?.GroupName,
+                NumberOfSubGroups = subGroups.Count,
+                NumberOfDevicesInGroup = devicesInGroup.Count,
+                NumberOfDevicesInSubGroups = devicesInSubGroups.Count,
+                SubGroupNames = subGroups.Select(x => x.GroupName).OrderBy(x => x).ToList(),
+                UniqueDeviceTypeNamesInGroup = DeviceTypeNames(devicesInGroup),
+                UniqueDeviceTypeNamesInSubGroup = DeviceTypeNames(devicesInSubGroups),
+                GroupStoredPropertyValues = StoredPropertyDeviceGroupValueService.GetCachedDeviceGroupValues(new[] { group.Id }),
+            };
         }
 
         private DeviceGroup GetGroupById(ApplicationDbContext context, int groupId)

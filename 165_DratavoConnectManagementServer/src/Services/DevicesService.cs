@@ -467,14 +467,13 @@ namespace Dratavo.Connect.ManagementServer.Services
         {
             // Builds views for the given ids. A device is returned only if the user can read its
             // DeviceGroup permission. Unknown ids yield no view.
-            var devices = await DevicesDatabaseService.FindDevicesWithTypeInformationAsync(context, deviceIds);
+            var devices = DevicesDatabaseService.FindByIds(context, deviceIds);
 
             var deviceIdList = devices.Select(i => i.Id).ToList();
             var allDeviceInDeviceGroup = await context.DeviceInDeviceGroups
                 .Where(dId => deviceIdList.Contains(dId.DeviceId)).Include(x => x.DeviceGroup).ToListAsync();
 
-            var devicePermDictionary = await CacheManager.GetCacheManagerDevicePermissions()
-                .GetDevicePermissionDictionaryAsync(context, deviceIds);
+            var devicePermDictionary = await UserRolesFilteringHelper.GetDevicePermissions(context, deviceIds);
 
             bool IsDeviceReadable(int dId) =>
                 devicePermDictionary.TryGetValue(dId, out var permissionValues) &&
@@ -494,34 +493,35 @@ namespace Dratavo.Connect.ManagementServer.Services
             }
 
             var deviceProtocolAdapter =
-                ((IEnumerable<IDevice>)devices).GetProtocolAdapterCachedCollection(ProtocolAdaptersService);
+                ProtocolAdaptersService.GetProtocolAdapterCachedCollection(devices.Select(x => x.ProtocolAdapterId));
             var deviceProtocolInstance =
-                ((IEnumerable<IDevice>)devices).GetProtocolInstanceCachedCollection(ProtocolAdaptersService);
+                ProtocolAdaptersService.GetProtocolInstanceCachedCollection(devices.Select(x => x.ProtocolInstanceId));
             var deviceProtocolDefinition =
-                ((IEnumerable<IDevice>)devices).GetProtocolDefinitionCachedCollection(ProtocolAdaptersService);
+                ProtocolAdaptersService.GetProtocolCachedCollection(devices.Select(x => x.ProtocolId));
 
             // The let clauses run before the where clause. Permission lookups, and with them the
             // throw above, happen for every device, including ones later filtered out as
             // unreadable.
             return (from device in devices
                     let groups = allDeviceInDeviceGroup.Where(x => x.Device.Id == device.Id).ToList()
-                    let dView = new DeviceView(device, DeviceTypesInMemoryService.Find(device.Id),
-                        groups.Select(x => x.DeviceGroup.Name).ToArray(),
+                    let deviceType = DeviceTypesInMemoryService.FindById(device.DeviceTypeId)
+                    let dView = DeviceView.BuildDeviceViewLazyLoadingVulnerable(device, deviceType,
                         deviceProtocolAdapter[device.ProtocolAdapterId],
                         deviceProtocolInstance[device.ProtocolInstanceId],
                         deviceProtocolDefinition[device.ProtocolId],
                         null,
-                        GetDeviceFunctionalPermissions(device.Id, PermissionTypes.Devices),
-                        GetDeviceFunctionalPermissions(device.Id, PermissionTypes.ConfigModify),
+                        groups,
+                        GetDeviceFunctionalPermissions(device.Id, PermissionTypes.DeviceActionNormal),
                         GetDeviceFunctionalPermissions(device.Id, PermissionTypes.DeviceActionCertificateGenerateDeployOrRenew),
-                        GetDeviceFunctionalPermissions(device.Id, PermissionTypes.Devices)
+                        null,
+                        null
                     )
                     let state = evaluateHideCondition && deviceStatePropIds == null
-                        ? CacheManager.GetCacheManagerDevice().GetStateWithHideApplied(device.Id)
+                        ? GetStateWithHideApplied(device, deviceType, deviceProtocolDefinition[device.ProtocolId])
                         : CacheManager.GetCacheManagerDevice().GetDeviceStateCopy(device.Id,
                             key => deviceStatePropIds.IsNullOrEmpty() || deviceStatePropIds.Contains(key))
                     where IsDeviceReadable(device.Id)
-                    select new DeviceView(dView, state)
+                    select WithState(dView, state)
             ).ToList();
         }
 
@@ -540,8 +540,7 @@ namespace Dratavo.Connect.ManagementServer.Services
             // Permissions are fetched only when asked for and when the page is not empty. If not
             // fetched, every permission resolves to None.
             var devicePerm = !devices.Items.IsNullOrEmpty() && getDevicePerms ?
-                await CacheManager.GetCacheManagerDevicePermissions()
-                .GetDevicePermissionDictionaryAsync(context, devices.Items.Select(x => x.Id).ToList())
+                await UserRolesFilteringHelper.GetDevicePermissions(context, devices.Items.Select(x => x.Id).ToList())
                 : null;
 
             FunctionPermissions GetDeviceFunctionalPermissions(int deviceId, PermissionTypes permission)
@@ -557,15 +556,14 @@ namespace Dratavo.Connect.ManagementServer.Services
             }
 
             var deviceProtocolAdapter =
-                ((IEnumerable<IDevice>)(devices.Items)).GetProtocolAdapterCachedCollection(ProtocolAdaptersService);
+                ProtocolAdaptersService.GetProtocolAdapterCachedCollection(devices.Items.Select(x => x.ProtocolAdapterId));
             var deviceProtocolInstance =
-                ((IEnumerable<IDevice>)(devices.Items)).GetProtocolInstanceCachedCollection(ProtocolAdaptersService);
+                ProtocolAdaptersService.GetProtocolInstanceCachedCollection(devices.Items.Select(x => x.ProtocolInstanceId));
             var deviceProtocolDefinition =
-                ((IEnumerable<IDevice>)(devices.Items)).GetProtocolDefinitionCachedCollection(ProtocolAdaptersService);
+                ProtocolAdaptersService.GetProtocolCachedCollection(devices.Items.Select(x => x.ProtocolId));
             var deviceIds = devices.Items.Select(i => i.Id).ToList();
             // This second permission lookup is always made and only decides readability.
-            var devicePermDictionary = await CacheManager.GetCacheManagerDevicePermissions()
-            .GetDevicePermissionDictionaryAsync(context, deviceIds);
+            var devicePermDictionary = await UserRolesFilteringHelper.GetDevicePermissions(context, deviceIds);
 
             bool IsDeviceReadable(int dId) =>
                 devicePermDictionary.TryGetValue(dId, out var permissionValues) &&
@@ -581,17 +579,17 @@ namespace Dratavo.Connect.ManagementServer.Services
                          )
                 {
                     var dId = device.Id;
-                    var currentDeviceView = new DeviceView(device,
+                    var currentDeviceView = DeviceView.BuildDeviceViewLazyLoadingVulnerable(device,
                             deviceType,
-                            new[] { groups.DeviceGroup.Name },
                             deviceProtocolAdapter[device.ProtocolAdapterId],
                             deviceProtocolInstance[device.ProtocolInstanceId],
                             deviceProtocolDefinition[device.ProtocolId],
                             null,
-                            GetDeviceFunctionalPermissions(device.Id, PermissionTypes.Devices),
-                            GetDeviceFunctionalPermissions(device.Id, PermissionTypes.ConfigModify),
+                            new List<DeviceInDeviceGroup> { groups },
+                            GetDeviceFunctionalPermissions(device.Id, PermissionTypes.DeviceActionNormal),
                             GetDeviceFunctionalPermissions(device.Id, PermissionTypes.DeviceActionCertificateGenerateDeployOrRenew),
-                            GetDeviceFunctionalPermissions(device.Id, PermissionTypes.Devices)
+                            null,
+                            null
                         );
                     
                     if (!IsDeviceReadable(dId))
@@ -606,17 +604,17 @@ namespace Dratavo.Connect.ManagementServer.Services
                               : devicePropSortable.Contains(sortProperty)))
                     {
                         var state = evaluateHideCondition && deviceStatePropIds == null
-                            ? CacheManager.GetCacheManagerDevice().GetStateWithHideApplied(device.Id)
+                            ? GetStateWithHideApplied(device, deviceType, deviceProtocolDefinition[device.ProtocolId])
                             : CacheManager.GetCacheManagerDevice().GetDeviceStateCopy(device.Id,
                                 key => deviceStatePropIds == null || deviceStatePropIds.Contains(key));
-                        var dView = new DeviceView(currentDeviceView, state);
+                        var dView = WithState(currentDeviceView, state);
                         deviceView.Add(dView);
                         continue;
                     }
 
                     // On the sortable path the view always carries the state with hide conditions
                     // applied.
-                    var deviceState = CacheManager.GetCacheManagerDevice().GetStateWithHideApplied(device.Id);
+                    var deviceState = GetStateWithHideApplied(device, deviceType, deviceProtocolDefinition[device.ProtocolId]);
 
                     if (sortProperty == null || deviceState?.Properties == null)
                     {
@@ -628,12 +626,38 @@ namespace Dratavo.Connect.ManagementServer.Services
                         continue;
                     }
 
-                    var dView1 = new DeviceView(currentDeviceView, deviceState);
+                    var dView1 = WithState(currentDeviceView, deviceState);
                     deviceView.Add(dView1);
                 }
             }
 
             return deviceView;
+        }
+
+        /// <summary>
+        /// Copies the device state, with the properties hidden by the type's hide conditions
+        /// removed.
+        /// </summary>
+        private StateLite GetStateWithHideApplied(IDevice device, DeviceType deviceType, DataStructures.SystemComponentEntities.ProtocolDefinition protocol)
+        {
+            var state = CacheManager.GetCacheManagerDevice().GetDeviceStateCopy(device.Id);
+            if (state?.Properties == null || deviceType == null)
+                return state;
+
+            state.Properties = SemanticEngineService.FilteroutHiddenProperties(deviceType.InternalId, state.Properties,
+                conditionsCache, protocol?.InternalId, out var newConditions);
+            if (newConditions != null)
+                conditionsCache[deviceType.InternalId] = newConditions;
+            return state;
+        }
+
+        /// <summary>
+        /// Attaches the state's properties to the view; a null state leaves it without properties.
+        /// </summary>
+        private DeviceView WithState(DeviceView view, StateLite state)
+        {
+            view.Properties = state == null ? null : DeviceStateProcessingService.GetPropertyLiteViewsFromState(state).ToList();
+            return view;
         }
 
 

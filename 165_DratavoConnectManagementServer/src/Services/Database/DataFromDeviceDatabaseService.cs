@@ -161,23 +161,23 @@ public class DataFromDeviceDatabaseService : IDataFromDeviceDatabaseService
         // User and rule names are resolved to ids in separate queries first, so the record
         // predicate only compares ids. The ids are cast to int? to match the element type of the
         // policy id arrays.
-        var userIds = (await dbContext.Users.AsNoTracking()
-                .Where(x => x.Username != null && x.Username.Contains(queryNormalized))
+        var userIds = (await dbContext.SecurityUsers.AsNoTracking()
+                .Where(x => x.UserName != null && x.UserName.Contains(queryNormalized))
                 .Select(x => x.Id)
                 .ToListAsync().ConfigureAwait(false))
             .Select(x => (int?)x)
             .ToArray();
 
-        var ruleIds = (await dbContext.DataFileActionRules.AsNoTracking()
+        var ruleIds = (await dbContext.Rules.AsNoTracking()
                 .Where(x => x.Name.ToLower().Contains(queryNormalized))
                 .Select(x => x.Id)
                 .ToListAsync().ConfigureAwait(false))
             .Select(x => (int?)x)
             .ToArray();
-        // A record matches if its file name contains the query, or its activation policy lists any
-        // matched user id or rule id; the length checks skip records whose policy lists are empty.
+        // A record matches if its file name contains the query, or the user or the rule that
+        // requested it is one of the matched ids; records without a user or rule skip that check.
         return x => x.FileName.ToLower().Contains(queryNormalized)
-                    || x.ActivationPolicy!.UserIds.Length > 0 && x.ActivationPolicy.UserIds.Any(z => userIds.Contains(z))
-                    || x.ActivationPolicy!.DataFileActionRuleIds.Length > 0 && x.ActivationPolicy.DataFileActionRuleIds.Any(z => ruleIds.Contains(z));
+                    || x.UserId != null && userIds.Contains(x.UserId)
+                    || x.RuleId != null && ruleIds.Contains(x.RuleId);
     }
 }

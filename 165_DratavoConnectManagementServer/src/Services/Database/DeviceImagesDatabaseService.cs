@@ -118,7 +118,7 @@ public class DeviceImagesDatabaseService : IDeviceImagesDatabaseService
     public PaginatedItems<T> GetDashboardImagesMapped<T>(ApplicationDbContext databaseContext, ItemsQuery itemsQuery, Func<DeviceImage?, T> mappingFunction)
     {
         var itemsList = new List<T>();
-        var dataQuery = databaseContext.DeviceImages.Where(x => x.DisplayedOn == DashboardImageType.Dashboard)
+        var dataQuery = databaseContext.DeviceImages.Where(x => x.DisplayedOn == DisplayedOn.Dashboard)
             .ConditionalWhere(!string.IsNullOrWhiteSpace(itemsQuery.Query), x => x.Name.Contains(itemsQuery.Query));
         // The total is counted before Skip and Take are applied, so it reports every matching
         // dashboard image rather than the size of the returned page.
