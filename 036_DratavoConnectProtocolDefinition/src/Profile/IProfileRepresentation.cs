@@ -9,6 +9,12 @@ namespace Dratavo.Connect.ProtocolDefinitions.Models.Profile
     public interface IProfileRepresentation
     {
         /// <summary>
+        /// Id of the protocol definition the profile belongs to
+        /// </summary>
+        [JsonPropertyName("protocolId")]
+        string ProtocolId { get; set; }
+
+        /// <summary>
         /// Profile identifier, the semantic entity id for a device profile
         /// </summary>
         [JsonPropertyName("id")]

@@ -87,7 +87,7 @@ public class CheckinUtilityService : ICheckinUtilityService
                 if (isFingerprintingAction)
                     action.Priority = Priorities.Initialization;
 
-                await DeviceActionFiringService.SendDeviceActionToPAAsync(action, actionResultCallback, value, RuleRunCtxOptional.Empty, isSingleOut: false, sendNotificationToBrowser, isFingerprintingAction);
+                await DeviceActionFiringService.SendDeviceActionToPAAsync(action, actionResultCallback, value, RuleRunCtxOptional.Empty, collectData: false, sendNotificationToBrowser, isFingerprintingAction);
             }
         }
         finally

@@ -175,7 +175,7 @@ namespace Dratavo.Connect.ManagementServer.Services
                     }
                     return Task.CompletedTask;
                 });
-                await CheckinUtilityService.CreateCheckinActionAndTriggerAsync(approvedDevices, actionResultCallback, ignoreOnboardingStatus: true, ignoreLogicalZero: false);
+                await CheckinUtilityService.CreateCheckinActionAndTriggerAsync(approvedDevices, actionResultCallback);
             }
 
             foreach (var deviceId in approvedDevices)

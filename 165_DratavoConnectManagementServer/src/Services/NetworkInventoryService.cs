@@ -392,7 +392,7 @@ public class NetworkInventoryService : INetworkInventoryService
         foreach (var item in report.ProtocolAdapterSelection)
         {
             NetworkInventorySearchHelper.ValidatePa(context, ProtocolAdaptersService, item.ProtocolAdapterId, Log,
-                out _, out _, failIfNotMatchingIPAConfiguration: true);
+                out _, out _, throwIfInvalid: true);
 
             if (item.Range != null)
             {
@@ -400,7 +400,7 @@ public class NetworkInventoryService : INetworkInventoryService
             }
             // With failIfNull every selected adapter must have a range. A config that has an
             // adapter but no range is rejected.
-            NetworkInventorySearchHelper.ValidatePaRange(item.Range, out _, failIfNull: true);
+            NetworkInventorySearchHelper.ValidatePaRange(item.Range, out _, throwIfError: true);
         }
     }
 

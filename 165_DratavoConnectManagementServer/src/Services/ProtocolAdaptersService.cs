@@ -1289,7 +1289,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
         // delete. If either of those fails, memory and the database disagree.
         ProtocolAdapterInMemoryService.DeleteProtocolInstance(protocolInstance.Id);
 
-        await ConsistencyManager.OnProtocolInstanceDisconnectedAsync(context, protocolInstance, protocolAdapter, protocol, validateIfCurrentlyActive: true).ConfigureAwait(false);
+        await ConsistencyManager.OnProtocolInstanceDisconnectedAsync(context, protocolInstance, protocolAdapter, protocol, protocolInstanceIsBeingDeleted: true).ConfigureAwait(false);
 
         await ProtocolInstancesDatabaseService.DeleteProtocolInstanceAsync(context, protocolInstance.Id, AuditLoggingService.ContextUserId).ConfigureAwait(false);
     }

@@ -254,7 +254,7 @@ public class ProtocolInstanceCleanupService : IProtocolInstanceCleanupService, I
                     ProtocolInstanceIds = protocolInstanceIds,
                     InputAction = new BrowserInputActionView
                     {
-                        Id = nameof(ProtocolInstanceUnregisterActions.Unregister),
+                        Id = Dratavo.Connect.Common.ProtocolAdapterMessageConstants.ActionIdUnregister,
                         Inputs = new Dictionary<string, InputView>()
                     }
                 };

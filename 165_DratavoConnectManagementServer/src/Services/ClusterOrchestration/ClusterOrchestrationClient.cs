@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Reflection;
 using static Dratavo.Connect.Common.Extensions.SemaphoreSlimExtensions;
 using System.Security.Cryptography.X509Certificates;
+using CommCommon;
 using Serilog;
 
 namespace Dratavo.Connect.ManagementServer.Services.ClusterOrchestration

@@ -48,7 +48,7 @@ namespace Dratavo.Connect.ManagementServer.Services.ClusterOrchestration
             // own connection.
             await context.Database.Connection().OpenAsync().ConfigureAwait(false);
             var (bossId, hasActiveLock) =
-                await context.Database.Connection().GetBossIdWithActiveLockAsync(SqlCommandTimeoutSec).ConfigureAwait(false);
+                await SQLHelper.GetBossIdWithActiveLockAsync(context.Database.Connection(), SqlCommandTimeoutSec).ConfigureAwait(false);
             // A boss id with no matching server row counts as no boss. In that case hasActiveLock
             // is reported as false even when the lock itself is still active.
             if (bossId != null)

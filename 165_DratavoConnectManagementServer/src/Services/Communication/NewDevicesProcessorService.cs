@@ -611,9 +611,9 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
                         null,
                         devicesIdsToProcess,
                         RuleRunCtxOptional.Empty,
-                        sendToEDB: false,
-                        logAuditEvent: false,
-                        isCheckinAllTypeAction: true);
+                        collectData: false,
+                        sendBrowserNotification: false,
+                        isFingerprintAction: true);
                 }
                 else
                 {

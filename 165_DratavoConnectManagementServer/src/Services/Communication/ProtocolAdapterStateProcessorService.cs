@@ -1090,7 +1090,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
             // Cluster settings are added only when the adapter belongs to a cluster.
             if (clusterProtocolAdapter != null)
             {
-                var clusterSettings = clusterProtocolAdapter.GetClusterInfo();
+                var clusterSettings = ProtocolAdapterUtilities.GetClusterInfo(clusterProtocolAdapter);
                 initializeProtocolMessage.AddOrUpdateItem("ClusterSettings", clusterSettings);
             }
 

@@ -80,7 +80,7 @@ namespace Dratavo.Connect.ManagementServer.Services.DeviceConnectionStatus
 
         public void LoadRestDevicePingActions()
         {
-            var restApiProtocols = ProtocolDefinitionService.GetRestApiDeviceProfiles(fullLoad: false)
+            var restApiProtocols = ProtocolDefinitionService.GetRestApiDeviceProfiles(isUploaded: false)
                 .Select(x => (x.Id, x.ProtocolId));
 
             foreach (var (id, protocolId) in restApiProtocols)

@@ -88,14 +88,14 @@ namespace Dratavo.Connect.ManagementServer.Services.PrintServer
                     await using var context = _dbContextFactory.CreateNewApplicationDbContext();
                     await foreach (var device in _devicesDatabaseService.GetDevicesStreamFromRawSqlData(
                         context: context,
-                        deviceQueryMode: true,
-                        calculateLicense: false,
-                        filter: filter,
-                        deviceFilter: null,
-                        ignoreTopContacts: false,
-                        deviceTypes: deviceTypeIds,
-                        sortBy: "Id",
-                        sortOrder: true))
+                        approved: true,
+                        includeDeleted: false,
+                        searchQuery: filter,
+                        groupIds: null,
+                        includeSubGroups: false,
+                        deviceTypeIds: deviceTypeIds,
+                        sortByField: "Id",
+                        sortAsc: true))
                     {
                         // Assumes every device returned for the given type ids has a type id; a
                         // device without one throws here and ends the whole request.

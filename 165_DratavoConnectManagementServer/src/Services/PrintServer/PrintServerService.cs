@@ -65,9 +65,8 @@ public class PrintServerService : IPrintServerService
 
     commServer = new ConnectServer(
       MSParameterInfo.PrintServerListenPort,
-      certificate: cert,
-      certificateValidationCallback: certificateHandler.ValidateCertificateIgnoreRemoteAddress,
-      resuse: true);
+      cert: cert,
+      certValidation: certificateHandler.ValidateCertificateIgnoreRemoteAddress);
     commServer.OnClientDisconnected += CommServer_OnClientDisconnected;
 
     // Message types and their processors are registered before the server starts, so no message

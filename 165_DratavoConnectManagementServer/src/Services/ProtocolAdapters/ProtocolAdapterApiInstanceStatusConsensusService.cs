@@ -107,8 +107,7 @@ public class ProtocolAdapterApiInstanceStatusConsensusService(IProtocolAdaptersS
         {
             // Only successes, and failures that mean the protocol is not initialized or not
             // started, change reachability. Every other error code is ignored.
-            if (!response.Success && response.ErrorCode != (uint)DeviceActionErrorCode.ProtocolNotInitialized
-                && response.ErrorCode != (uint)DeviceActionErrorCode.ProtocolNotStarted)
+            if (!response.Success && response.ErrorCode != (uint)ErrorCodes.ProtocolProcessingError)
             {
                 return;
             }

@@ -10,6 +10,7 @@ using SqExpress.Syntax.Select;
 using SqExpress.Syntax.Value;
 using Dratavo.Connect.Common.Definitions;
 using Dratavo.Connect.Common.Definitions.DataTypes;
+using Dratavo.Connect.ManagementServer.DataStructures.Permissions;
 using Dratavo.Connect.ManagementServer.DataStructures.SqModels;
 using Dratavo.Connect.ManagementServer.DataStructures.SqTables;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
@@ -892,7 +893,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.QueryBuilders
                 if (filterVisitor.GetConditionsCount() > SavedSearchesService.MaxSearchConditionsAllowed)
                 {
                     throw new InvalidArgumentException(
-                        DeviceSearchErrorCode.ExceededMaximumConditionsLimit,
+                        ErrorCode.SavedSearchConditionsLimitExceeded,
                         "Device Search has exceeded the conditions limit");
                 }
 
@@ -933,8 +934,8 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.QueryBuilders
                         SqQueryBuilder.Exists(
                             SqQueryBuilder.SelectOne().From(tRolePermissions).Where(
                                 tRolePermissions.RoleId == tUserRoles.SecurityRoleId
-                                & tRolePermissions.PermissionType == (int)PermissionHandlerType.ViewDevices
-                                & tRolePermissions.AccessLevel != (int)AccessLevelType.None)
+                                & tRolePermissions.PermissionType == (int)PermissionTypes.AccessToAllDeviceGroups
+                                & tRolePermissions.AccessLevel != (int)FunctionPermissions.None)
                         )
                         |
                         // check whether the user has permission for the group itself or a parent group
@@ -1269,8 +1270,8 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.QueryBuilders
                 SqQueryBuilder.Exists(
                     SqQueryBuilder.SelectOne().From(tRolePermissions).Where(
                         (tRolePermissions.RoleId == roleId) &
-                        (tRolePermissions.PermissionType == (int)PermissionHandlerType.ViewDevices) &
-                        (tRolePermissions.AccessLevel != (int)AccessLevelType.None))
+                        (tRolePermissions.PermissionType == (int)PermissionTypes.AccessToAllDeviceGroups) &
+                        (tRolePermissions.AccessLevel != (int)FunctionPermissions.None))
                         ) |
                  SqQueryBuilder.Exists(
                      SqQueryBuilder.SelectOne()
@@ -1314,8 +1315,8 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.QueryBuilders
                         SqQueryBuilder.Exists(
                             SqQueryBuilder.SelectOne().From(tRolePermissions).Where(
                                 tRolePermissions.RoleId == tUserRoles.SecurityRoleId
-                                & tRolePermissions.PermissionType == (int)PermissionHandlerType.ViewDevices
-                                & tRolePermissions.AccessLevel != (int)AccessLevelType.None)
+                                & tRolePermissions.PermissionType == (int)PermissionTypes.AccessToAllDeviceTypes
+                                & tRolePermissions.AccessLevel != (int)FunctionPermissions.None)
                         )
                         |
                         // check whether the user has permission for the device type itself or a parent type

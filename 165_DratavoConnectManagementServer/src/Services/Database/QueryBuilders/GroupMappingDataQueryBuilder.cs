@@ -105,7 +105,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.QueryBuilders
 				return SqQueryBuilder.Exists(
 							SqQueryBuilder.SelectOne().From(rolePermissionTable)
 								.Where(rolePermissionTable.RoleId == roleId
-								& rolePermissionTable.PermissionType == (int)SecurityPermissionResources.ViewPropertyBasedGroupMapping & rolePermissionTable.AccessLevel != (int)PermissionType.None))
+								& rolePermissionTable.PermissionType == (int)PermissionTypes.AutomaticGroupMapping & rolePermissionTable.AccessLevel != (int)FunctionPermissions.None))
 				   | SqQueryBuilder.Exists(SqQueryBuilder.SelectOne().From(deviceGroupsClosure)
 				   .InnerJoin(roleDeviceGroupsTable, roleDeviceGroupsTable.DeviceGroupId == deviceGroupsClosure.ParentId)
 				   .Where((grpMappings.TargetGroupId == deviceGroupsClosure.Id | deviceGroupsClosure.Id.In(GetSourceGroupIdsQuery(tables))) & roleDeviceGroupsTable.SecurityRoleId == roleId))
@@ -198,7 +198,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.QueryBuilders
 				orderByColumn = attrTable.AttributeValue;
 				query = query.WithLeftJoin(attrTable, attrTable.MappingId == tables.PropertyBasedGroupMappings.Id & attrTable.AttributeId == searchField);
 			}
-			if (orderByColumn != null)
+			if (orderByColumn is not null)
 			{
 				// Sorting on this flag first puts null values last when ascending and first when
 				// descending.
@@ -251,7 +251,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.QueryBuilders
 		/// </summary>
 		public static ExprBoolean UpdateExpression(ExprBoolean filterQuery, PrimaryTables tables, UserAllRolesQuery tUserRoles)
 		{
-			return filterQuery.SyntaxTree().Modify(node =>
+			return (ExprBoolean)filterQuery.SyntaxTree().Modify(node =>
 			{
 				if (node is ExprPredicate predicate)
 				{

@@ -1,3 +1,4 @@
+using Dratavo.Connect.ManagementServer.DataStructures.Permissions;
 using Dratavo.Connect.ManagementServer.DataStructures.SqTables;
 using SqExpress;
 using SqExpress.Syntax.Boolean;
@@ -35,9 +36,9 @@ public class QueryBuilderCommon
                         SqQueryBuilder.Exists(SqQueryBuilder.SelectOne().From(tRolePermissions)
                             .Where(tRolePermissions.RoleId == tUserRoles.SecurityRoleId
                                    & tRolePermissions.PermissionType ==
-                                   RolePermissionType.ManageSecurityRoleDeviceType
+                                   (int)PermissionTypes.AccessToAllDeviceTypes
                                    & tRolePermissions.AccessLevel !=
-                                   RolePermissionAccessLevel.Restricted))
+                                   (int)FunctionPermissions.None))
                         | SqQueryBuilder.Exists(SqQueryBuilder
                             .SelectOne()
                             .From(tDeviceTypeClosure)
