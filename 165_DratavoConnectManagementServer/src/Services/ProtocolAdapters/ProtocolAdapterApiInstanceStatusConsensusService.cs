@@ -105,8 +105,8 @@ public class ProtocolAdapterApiInstanceStatusConsensusService(IProtocolAdaptersS
     {
         try
         {
-            // Only successes, and failures that mean the protocol is not initialized or not
-            // started, change reachability. Every other error code is ignored.
+            // Only successes, and failures where the adapter reports a protocol processing error
+            // (its API instance not reachable), change reachability. Every other error code is ignored.
             if (!response.Success && response.ErrorCode != (uint)ErrorCodes.ProtocolProcessingError)
             {
                 return;
