@@ -14,6 +14,7 @@ using Dratavo.Connect.Common;
 using Dratavo.Connect.Common.Certificate;
 using Dratavo.Connect.Common.Clusterization;
 using Dratavo.Connect.Common.Encryption;
+using Dratavo.Connect.ManagementServer.ConfigurationProviders;
 using Dratavo.Connect.ManagementServer.Database;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
 using Dratavo.Connect.ManagementServer.Services;

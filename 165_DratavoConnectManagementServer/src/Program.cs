@@ -11,6 +11,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Dratavo.Connect.Common;
 using Dratavo.Connect.Common.LocalSettings;
 using Dratavo.Connect.Common.Logging;
+using Dratavo.Connect.ManagementServer.ConfigurationProviders;
 using Dratavo.Connect.ManagementServer.Utilities;
 using Dratavo.Connect.Pdf;
 using ILogger = Serilog.ILogger;
@@ -117,7 +118,7 @@ namespace Dratavo.Connect.ManagementServer
                 {
                     if (multiplierStr > 1)
                     {
-                        ThreadPoolHelper.ConfigureThreadPool(multiplierStr);
+                        ThreadPoolHelper.ConfigureThreadPool(minMultiplier: multiplierStr, maxMultiplier: null);
                     }
                 }
 

@@ -690,7 +690,7 @@ public class ServerStartup
             container.AddSingleton<ISmsService, SmsService>();
             container.AddSingleton<IConnectSmsMessagingServiceClient, ConnectSmsMessagingServiceClient>();
             container.AddSingleton<ISMSTemplateDatabaseService, SMSTemplateDatabaseService>();
-            container.AddSingleton<IGoogleCloudPubSubModuleFactory, GoogleCloudPubSubModuleFactory>();
+            container.AddSingleton<IGoogleCloudPubSubModuleFactory, GoogleCloudPubSubModule.GoogleCloudPubSubModuleFactory>();
             container.AddSingleton<IGoogleCloudPubSubService, GoogleCloudPubSubService>();
             container.AddSingleton<IGoogleCloudPubSubEventService, GoogleCloudPubSubEventService>();
             container.AddSingleton<IGoogleCloudPubSubEventCustomPropertyService, GoogleCloudPubSubEventCustomPropertyService>();
@@ -700,7 +700,7 @@ public class ServerStartup
             container.AddSingleton<ILicenseDatabaseService, LicenseDatabaseService>();
             // The notification endpoint is fixed at registration, from MSParameterInfo.
             container.AddSingleton<IDratavoNotificationServiceClient>(new DratavoNotificationServiceClient(MSParameterInfo.NotificationServiceUri));
-            container.AddSingleton<INotificationService, NotificationService>();
+            container.AddSingleton<INotificationService, Services.NotificationService>();
             container.AddSingleton<IDratavoLocationServiceClient, DratavoLocationServiceClient>();
             container.AddSingleton<ILicenseService, LicenseService>();
             container.AddSingleton<IFsJwtService, FsJwtService>();
@@ -920,7 +920,6 @@ public class ServerStartup
             await serviceProvider.GetService<ICacheManager>().InitAsync(MSParameterInfo.SqlConnectionStringMain.connectionStringUseable,
                 syntheticPropertyIds,
                 serviceProvider.GetService<IDeviceInfoResolver>(),
-                serviceProvider.GetService<IStoredPropertyDeviceGroupValueService>(),
                 serviceProvider.GetService<ICacheSyncScheduler>()
             );
 

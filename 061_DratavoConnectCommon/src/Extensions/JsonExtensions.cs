@@ -309,6 +309,22 @@ namespace Dratavo.Connect.Common.Extensions
         }
 
         /// <summary>
+        /// Parses the text as JSON; invalid JSON gives a failed result carrying the parse exception
+        /// instead of throwing.
+        /// </summary>
+        public static Result<JsonNode> TryParseNode(this string json)
+        {
+            try
+            {
+                return Result<JsonNode>.Success(JsonNode.Parse(json));
+            }
+            catch (JsonException e)
+            {
+                return Result<JsonNode>.Failure(e);
+            }
+        }
+
+        /// <summary>
         /// Method to find all JsonNodeValue and its parent containing in given <see cref="JsonValue"/>
         /// </summary>
         /// <param name="obj">The <see cref="JsonNode"/> to get JSON VALUES from.</param>

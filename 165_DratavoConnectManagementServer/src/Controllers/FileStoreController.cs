@@ -211,8 +211,8 @@ namespace Dratavo.Connect.ManagementServer.Controllers
                 await using var context = MsDbContextFactory.CreateNewApplicationDbContext();
                 // Firmware records that refer to the deleted file token are removed so none point
                 // to a missing file.
-                await DeviceFirmwareService.DeleteFirmwaresByFileTokensAsync(context, token);
-                AuditLoggingService.FsFileDeleted(token);
+                await DeviceFirmwareService.DeleteFirmwaresByFileTokensAsync(context, new[] { token });
+                AuditLoggingService.FsFileDeleted(new[] { token });
             }
            
             // The file store status is returned even when it failed, so the caller sees the

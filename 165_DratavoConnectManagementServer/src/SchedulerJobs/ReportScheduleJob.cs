@@ -93,7 +93,7 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs
 
             // The report name becomes the attachment base name, e.g. a report named "Daily" gives
             // "Daily.csv" and "Daily.pdf".
-            var reportFileName = HostAccess.FileSystem.MakeValidFileName(report.Name);
+            var reportFileName = Common.HostAccess.FileSystem.MakeValidFileName(report.Name);
             // Keyed by file name, so the CSV and PDF entries can never collide because their
             // extensions differ.
             var attachmentStreams = new Dictionary<string, Stream>();
@@ -102,11 +102,11 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs
             {
                 // Left unsorted so the data comes back in retrieval order, which the existing
                 // comment below relies on.
-                var historicalDataQuery = DataReportingService.GetQueryForSavedReport(context, report, sorted: false);
+                var historicalDataQuery = DataReportingService.GetQueryForSavedReport(context, report, false, sorted: false);
 
                 //no sorting! Request data do the device state events are sent in order of retrieval
                 var historicalData = (await DataReportingService.GetHistoricalDataAsync(context, historicalDataQuery, false, 0,
-                    MSParameterInfo.ReportRowLimit)).historicalData;
+                    MSParameterInfo.ReportRowLimit)).Item1;
                         
                 // The measurement system setting is passed to the generator along with the data,
                 // so both formats use the same configured units.
@@ -162,7 +162,7 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs
 
                 // Only reached on success; when an exception is caught, the streams are not
                 // disposed here.
-                attachmentStreams.DisposeStreams();
+                StreamExtensions.DisposeStreams(attachmentStreams);
             }
             catch (ArgumentException ex)
             {

@@ -48,7 +48,7 @@ public class DataFromDeviceService : IDataFromDeviceService
         {
             ContentType = contentType,
             FileName = fileStoreType.Name,
-            FileStoreLocation = FileStoreUrlParser.ToRelativePath(fileStoreType.Url).RelativePath,
+            FileStoreLocation = FileStoreUrlParser.ToRelativePath(fileStoreType.Url).path,
             Purpose = purpose,
             RuleId = ruleId,
             Size = fileStoreType.Size,
@@ -241,7 +241,7 @@ public class DataFromDeviceService : IDataFromDeviceService
             }
 
             Stream sourceStream = await responseMessage.Content.ReadAsStreamAsync();
-            Stream attachmentStream = sourceStream.Compress(emailDataFromDeviceView.FileName);
+            Stream attachmentStream = StreamExtensions.Compress(sourceStream, emailDataFromDeviceView.FileName);
             // The attachment is named after the requested file with a .zip extension, for example
             // "report.csv" becomes "report.zip".
             streams.Add(Path.ChangeExtension(emailDataFromDeviceView.FileName, ".zip"), attachmentStream);
@@ -265,7 +265,7 @@ public class DataFromDeviceService : IDataFromDeviceService
         {
             // This runs on every path, including the early returns, so the compressed attachment
             // stream is always disposed.
-            streams.DisposeStreams();
+            StreamExtensions.DisposeStreams(streams);
         }
     }
 

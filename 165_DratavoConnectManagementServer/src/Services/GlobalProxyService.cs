@@ -40,7 +40,7 @@ public class GlobalProxyService : IGlobalProxyService
     {
         // A null or disabled config clears the proxy both for WebRequest defaults and for
         // CloudLink connections, keeping the two in step.
-        if (globalProxyConfig.IsNull() || !globalProxyConfig.Enabled)
+        if (globalProxyConfig is null || !globalProxyConfig.Enabled)
         {
             Log.Information("Disabling global proxy");
 
@@ -186,14 +186,14 @@ public class GlobalProxyService : IGlobalProxyService
     {
         // The existing config is updated in place so a stored password survives when the view does
         // not resend it.
-        if (globalProxyConfig.IsNull())
+        if (globalProxyConfig is null)
         {
             globalProxyConfig = new GlobalProxyConfig();
         }
 
         // Disabling only clears Enabled; address, port and credentials stay stored for when the
         // proxy is turned back on.
-        if (globalProxyConfigView.IsNull() || !globalProxyConfigView.Enabled)
+        if (globalProxyConfigView is null || !globalProxyConfigView.Enabled)
         {
             globalProxyConfig.Enabled = false;
         }

@@ -526,7 +526,7 @@ public class SettingsService : ISettingsService
     /// </summary>
     public async Task<FeLoginTimeoutConfigView> GetFeLoginTimeoutConfig(ApplicationDbContext context)
     {
-        int feRefreshTokenExpiry = await OAuthApiDatabaseService.GetApiClientLoginTimeoutAsync(context, Common.Constants.Security.FeClientId).ConfigureAwait(false);
+        int feRefreshTokenExpiry = await OAuthApiDatabaseService.GetApiClientLoginTimeoutAsync(context, Common.Constants.FrontEndApiClientName).ConfigureAwait(false);
         var autoLogoutConfig = SettingsDatabaseService.FindSettingByName<AutoLogoutConfig>(context, SettingsNames.AutoLogoutConfig);
         // A missing auto-logout config is not checked here. GetAllSettingsConfigAsync catches the
         // failure.
@@ -1020,7 +1020,7 @@ public class SettingsService : ISettingsService
         SettingsDatabaseService.UpdateSetting(context, new AutoLogoutConfig() { Enabled = feLoginTimeoutConfigView.Enabled }, SettingsNames.AutoLogoutConfig);
         
         (var newExpiry, var previousExpiry) = await OAuthApiDatabaseService.SetApiClientLoginTimeoutAsync(context, 
-            Common.Constants.Security.FeClientId, 
+            Common.Constants.FrontEndApiClientName, 
             feLoginTimeoutConfigView.TimeoutInMins)
             .ConfigureAwait(false);
         // Both the old and the new expiry returned by the OAuth service are audited, so the log

@@ -2,6 +2,7 @@ using Microsoft.Extensions.Configuration;
 using Serilog;
 using Dratavo.Connect.Common;
 using Dratavo.Connect.Common.Encryption;
+using Dratavo.Connect.ManagementServer.ConfigurationProviders;
 using Dratavo.Connect.ManagementServer.Database;
 using Dratavo.Connect.ManagementServer.Services.ClusterOrchestration;
 using Dratavo.Connect.ManagementServer.Services.Encryption;

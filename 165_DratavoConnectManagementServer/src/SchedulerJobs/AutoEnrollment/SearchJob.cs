@@ -229,7 +229,7 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs.AutoEnrollment
                 var searchModel = new BrowserInputActionView
                                   {
                                       Id = "SearchNewDevices",
-                                      Inputs = defaultSearchParamInputs
+                                      Inputs = new Dictionary<string, InputView>(defaultSearchParamInputs)
                                   };
                 ProtocolAdaptersService.ExecuteProtocolActionForProtocolAdapterAsync(context, protocolAdapterId,
                                                                                      new ProtocolActionExecutionView {InputAction = searchModel}, null, protocolId);

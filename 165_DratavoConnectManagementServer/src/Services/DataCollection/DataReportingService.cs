@@ -200,7 +200,7 @@ public class DataReportingService : IDataReportingService
         propertyHistoryView.Data.Insert(0, timeSeriesDataItem);
     }
 
-    public HistoricalDataQueryView GetQueryForSavedReport(ApplicationDbContext context, SavedReportQueryView savedReportQuery, bool includeSpecificProperties)
+    public HistoricalDataQueryView GetQueryForSavedReport(ApplicationDbContext context, SavedReportQueryView savedReportQuery, bool includeSpecificProperties, bool sorted = true)
     {
         // The same checks as add and update run here (name, exactly one kind of id list, column
         // infos, permissions), so a stored report the caller may no longer see is rejected before
@@ -220,6 +220,12 @@ public class DataReportingService : IDataReportingService
 
         historicalDataQueryView.OptionalFilterQuery.StartTime = savedReportQuery.StartTimePeriod;
         historicalDataQueryView.OptionalFilterQuery.EndTime = savedReportQuery.EndTimePeriod;
+
+        // Unsorted queries keep the rows in retrieval order.
+        if (!sorted)
+        {
+            return historicalDataQueryView;
+        }
 
         var sortPropertyString = savedReportQuery.SortProperty;
 

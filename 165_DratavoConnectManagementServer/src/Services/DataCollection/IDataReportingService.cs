@@ -25,7 +25,7 @@ public interface IDataReportingService
     /// includeSpecificProperties decides whether the saved report's specific properties are carried
     /// into the query.
     /// </summary>
-    HistoricalDataQueryView GetQueryForSavedReport(ApplicationDbContext context, SavedReportQueryView savedReportQuery, bool includeSpecificProperties);
+    HistoricalDataQueryView GetQueryForSavedReport(ApplicationDbContext context, SavedReportQueryView savedReportQuery, bool includeSpecificProperties, bool sorted = true);
 
     SavedReportQueryView AddReportInfo(ApplicationDbContext context, SavedReportQueryView addReportInfo);
 

@@ -182,7 +182,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Messaging
         /// <param name="smsText">The text body of the SMS.</param>
         public async Task SendSmsAsync(string[] recipientsPhoneNumbers, string smsText)
         {
-            var request = SmsSendActionRequest.BuildCommonActionRequest(ActionResultCallbackItemId, recipientsPhoneNumbers, smsText, RequestTitle);
+            var request = SmsSendActionRequest.BuildCommonActionRequest(ActionResultCallbackItemId, recipientsPhoneNumbers, smsText, RequestTitle, null);
             await ActionScheduler.EnqueueAsync(request);
         }
 

@@ -1,6 +1,6 @@
-using Dratavo.IoT.ManagementServer.Services.ActionScheduling;
+using Dratavo.Connect.Common.Databases;
 
-namespace Dratavo.IoT.Common.Databases;
+namespace Dratavo.Connect.ManagementServer.Services.ActionScheduling;
 
 /// <summary>
 /// Picks one of three scheduling paths per call from the mode flags fixed at construction; title is

@@ -1,11 +1,11 @@
-namespace Dratavo.IoT.Common;
+namespace Dratavo.Connect.Common.Compression;
 
 using System.IO.Compression;
-using Dratavo.IoT.Common.Extensions;
+using Dratavo.Connect.Common.Extensions;
 
 public static class Compression
 {
-    public static Stream ZipStringToStream(string textToZip, string fileName)
+    public static Stream ZipStringToStream(this string textToZip, string fileName)
     {
         var resultStream =  new MemoryStream();
         // leaveOpen keeps the memory stream usable; disposing the archive writes the zip
