@@ -18,5 +18,21 @@ namespace Dratavo.Connect.ManagementServer.DataStructures.ActivityTracking
         public short? ResultCode { get; set; }
         public int? ParentActionId { get; set; }
         public int? ParentTargetId { get; set; }
+
+        /// <summary>
+        /// Applies a later update of the same item over this one: every value the later update
+        /// carries replaces the current one, values it leaves null are kept.
+        /// </summary>
+        public void Aggregate(UpdateStateDto later)
+        {
+            StartTime = later.StartTime ?? StartTime;
+            EndTime = later.EndTime ?? EndTime;
+            ProgressState = later.ProgressState ?? ProgressState;
+            ResultState = later.ResultState ?? ResultState;
+            ResultStateDescription = later.ResultStateDescription ?? ResultStateDescription;
+            ResultCode = later.ResultCode ?? ResultCode;
+            ParentActionId = later.ParentActionId ?? ParentActionId;
+            ParentTargetId = later.ParentTargetId ?? ParentTargetId;
+        }
     }
 }

@@ -8,7 +8,7 @@ namespace Dratavo.Connect.ManagementServer.DataStructures.Settings
     /// Property-based group mapping of dbo.PropertyBasedGroupMapings (columns as in
     /// TblPropertyBasedGroupMapings).
     /// </summary>
-    public class PropertyBasedGroupMaping
+    public class PropertyBasedGroupMaping : IDatabaseEntity
     {
         public int Id { get; set; }
 

@@ -1082,17 +1082,17 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
 
     /// <summary>
     /// Deletes every property of the chosen kind without the in-use check that the id-based delete
-    /// performs; the dependency lookup here only gathers the property ids. Expressions are cleared
-    /// only when expression-based properties are included.
+    /// performs; the lookup here only gathers the property ids. Expressions are cleared only when
+    /// expression-based properties are included.
     /// </summary>
     public async Task DeleteAllStoredPropertiesAsync(ApplicationDbContext context, bool isDeviceGroupStoredProperty,
         bool includeExpressionBasedProperties = false, int[] managedPropertyIds = null)
     {
-        var allProperties =
-            await GetAllDependenciesAsync(context, isDeviceGroupStoredProperty, false,
-                includeExpressionBasedProperties, managedPropertyIds);
+        var idPropertyIdList =
+            await DeviceTypesInMemoryService.GetIdPropertyIdListByPropertyTypeAsync(context,
+                isDeviceGroupStoredProperty, includeExpressionBasedProperties, managedPropertyIds);
 
-        var propertyIds = allProperties.StoredPropertiesDictionary.Keys.ToList();
+        var propertyIds = idPropertyIdList.Select(x => x.PropertyId).ToList();
         List<int> returnedDeviceTypeIdsList = [];
         foreach (var propertyId in propertyIds)
         {
@@ -1109,8 +1109,7 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
             }
         }
 
-        await DeviceTypesInMemoryService.DeleteAllStoredPropertiesFromDbAndMemoryAsync(context,
-            propertyIds, includeExpressionBasedProperties, managedPropertyIds);
+        await DeviceTypesInMemoryService.DeleteAllStoredPropertiesFromDbAndMemoryAsync(context, propertyIds);
 
         CacheManagerDevice.DeleteProperties(propertyIds);
 

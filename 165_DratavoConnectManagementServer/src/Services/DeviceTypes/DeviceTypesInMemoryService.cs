@@ -679,6 +679,48 @@ public class DeviceTypesInMemoryService : IDeviceTypesInMemoryService, IDevicePr
     }
 
     /// <summary>
+    /// Group properties are told apart by their property id, expression-based ones by having a row
+    /// in StoredPropertyExpressions.
+    /// </summary>
+    public async Task<List<(int Id, string PropertyId)>> GetIdPropertyIdListByPropertyTypeAsync(MsDbContext databaseContext,
+        bool isDeviceGroupStoredProperty, bool includeExpressionBasedProperties, int[]? managedPropertyIds)
+    {
+        var groupIdentifier = StoredProperty.FullGroupStoredPropertyIdentifier;
+        IQueryable<StoredProperty> query = databaseContext.StoredProperties.AsNoTracking()
+            .Where(x => x.PropertyId.Contains(groupIdentifier) == isDeviceGroupStoredProperty);
+        if (!includeExpressionBasedProperties)
+        {
+            query = query.Where(x => !databaseContext.StoredPropertyExpressions.Any(e => e.StoredPropertyId == x.Id));
+        }
+
+        if (managedPropertyIds != null)
+        {
+            query = query.Where(x => managedPropertyIds.Contains(x.Id));
+        }
+
+        var list = await query.Select(x => new { x.Id, x.PropertyId }).ToListAsync().ConfigureAwait(false);
+        return list.Select(x => (x.Id, x.PropertyId)).ToList();
+    }
+
+    public async Task<List<int>> GetDeviceTypeIdsFromDbAsync(MsDbContext databaseContext, string propertyId)
+    {
+        return await databaseContext.StoredPropertyDeviceTypes.Where(x => x.StoredProperty.PropertyId == propertyId)
+            .Select(x => x.DeviceTypeId).Distinct().ToListAsync().ConfigureAwait(false);
+    }
+
+    /// <summary>
+    /// Resolves the property ids to stored property ids and then deletes like the id-based delete, so
+    /// group properties count under the root type and the device type access check applies.
+    /// </summary>
+    public async Task DeleteAllStoredPropertiesFromDbAndMemoryAsync(MsDbContext dbContext, List<string> propertyIds)
+    {
+        List<int> ids = await dbContext.StoredProperties.Where(x => propertyIds.Contains(x.PropertyId))
+            .Select(x => x.Id).ToListAsync().ConfigureAwait(false);
+        var storedPropertyIdToDeviceTypeIds = await GetStoredPropertyIdToDeviceTypeIdsFromDbAsync(dbContext, ids).ConfigureAwait(false);
+        await DeleteStoredPropertiesFromDbAndMemoryAsync(dbContext, storedPropertyIdToDeviceTypeIds).ConfigureAwait(false);
+    }
+
+    /// <summary>
     /// Uses the filtered view. Types outside the user's roots are logged as invalid and left
     /// unchanged in memory, even though the database call has already run for them.
     /// </summary>

@@ -350,6 +350,30 @@ namespace Dratavo.Connect.ManagementServer.Services.DeviceTypes
         Task DeleteStoredPropertiesFromDbAndMemoryAsync(ApplicationDbContext dbContext, Dictionary<string, IEnumerable<int>> storedPropertyIdToDeviceTypeIds);
 
         /// <summary>
+        /// Get the ids and property ids of every stored property of one kind (device group or device type) from the database.
+        /// </summary>
+        /// <param name="databaseContext">Database context</param>
+        /// <param name="isDeviceGroupStoredProperty">Device group properties instead of device type properties</param>
+        /// <param name="includeExpressionBasedProperties">Whether properties calculated from an expression are included</param>
+        /// <param name="managedPropertyIds">If given, only the stored properties with these ids</param>
+        Task<List<(int Id, string PropertyId)>> GetIdPropertyIdListByPropertyTypeAsync(ApplicationDbContext databaseContext,
+            bool isDeviceGroupStoredProperty, bool includeExpressionBasedProperties, int[]? managedPropertyIds);
+
+        /// <summary>
+        /// Get the ids of the device types a stored property is defined on from the database.
+        /// </summary>
+        /// <param name="databaseContext">Database context</param>
+        /// <param name="propertyId">Stored property's property id</param>
+        Task<List<int>> GetDeviceTypeIdsFromDbAsync(ApplicationDbContext databaseContext, string propertyId);
+
+        /// <summary>
+        /// Deletes the stored properties with the given property ids from the database and from memory, as the id-based delete does.
+        /// </summary>
+        /// <param name="dbContext">Database Context</param>
+        /// <param name="propertyIds">Property ids of the stored properties to delete</param>
+        Task DeleteAllStoredPropertiesFromDbAndMemoryAsync(ApplicationDbContext dbContext, List<string> propertyIds);
+
+        /// <summary>
         /// Get all the stored properties and their respective device type ids from the database who's device type ids match any of the requested subset of device type Ids, ordered by stored property id paginated.
         /// </summary>
         /// <param name="databaseContext">Database Context</param>

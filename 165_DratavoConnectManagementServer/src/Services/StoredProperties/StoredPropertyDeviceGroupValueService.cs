@@ -117,11 +117,11 @@ public class StoredPropertyDeviceGroupValueService(
                     PropertyId = propertyId,
                     Value = nonNull.Value,
                     Origin = nonNull.Origin,
-                    OriginDeviceGroup = nonNull.OriginDeviceGroup?.Map(e => new StoredPropertyDeviceGroupValueOriginGroupView
+                    OriginDeviceGroup = nonNull.OriginDeviceGroup is { } e ? new StoredPropertyDeviceGroupValueOriginGroupView
                     {
                         Id = e.Id,
                         Name = e.Name,
-                    }),
+                    } : null,
                 });
             }
         }
@@ -150,11 +150,11 @@ public class StoredPropertyDeviceGroupValueService(
                 PropertyId = id.PropertyId,
                 Value = nonNull.Value,
                 Origin = nonNull.Origin,
-                OriginDeviceGroup = nonNull.OriginDeviceGroup?.Map(e => new StoredPropertyDeviceGroupValueOriginGroupView
+                OriginDeviceGroup = nonNull.OriginDeviceGroup is { } e ? new StoredPropertyDeviceGroupValueOriginGroupView
                 {
                     Id = e.Id,
                     Name = e.Name,
-                }),
+                } : null,
             });
         }
 

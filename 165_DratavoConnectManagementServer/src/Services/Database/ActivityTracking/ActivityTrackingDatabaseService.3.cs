@@ -16,7 +16,7 @@ public partial class ActivityTrackingDatabaseService : IActivityTrackingDatabase
 	private IQueryable<ActivityInitiatorEntity> ApplyFilter(ApplicationDbContext context, PagePropertyFilter filter, IQueryable<ActivityInitiatorEntity> query)
 	{
     	// Any other filter.Name matches no arm and throws SwitchExpressionException.
-    	return filter.Name switch
+    	return filter.Path[0] switch
     	{
     	    nameof(ActivityInitiatorEntity.ActivityTargets) => query
     	.Where(x => context.ActivityTargets.Filter(filter).Any(y => y.ActivityId == x.ActivityId)),
@@ -25,7 +25,7 @@ public partial class ActivityTrackingDatabaseService : IActivityTrackingDatabase
     	    nameof(ActivityInitiatorEntity.ActivityArtifacts) => query
     	.Where(x => context.ActivityArtefacts.Filter(filter).Any(y => y.ActivityId == x.ActivityId)),
     	    nameof(ActivityInitiatorEntity.ExternalType) => query
-    	.Where(x => context.Devices.Filter(filter).Any(y => y.Id == x.ExternalId && x.ExternalType == ActivityExternalType.Device)),
+    	.Where(x => context.Devices.Filter(filter).Any(y => y.Id == x.ExternalId && x.ExternalType == ExternalObjectTypes.Device)),
     	};
 	}
 }

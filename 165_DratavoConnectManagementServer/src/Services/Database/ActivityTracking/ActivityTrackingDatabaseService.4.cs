@@ -26,7 +26,7 @@ public partial class ActivityTrackingDatabaseService : IActivityTrackingDatabase
             context.Rules.Filter(f)
                 .Any(y =>
                     y.Id == x.ExternalId
-                    && x.ExternalType == ActivityInitiatorType.Rule
+                    && x.ExternalType == ExternalObjectTypes.Rule
                 ));
 
     /// <summary>

@@ -63,7 +63,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.ActivityTracking
                     .Any(y =>
                         (long)y.Id == x.ExternalId
                         && x.ExternalType ==
-                        TargetTypeValues.TargetTypeDevice));
+                        ExternalObjectTypes.Device));
         }
     }
 }

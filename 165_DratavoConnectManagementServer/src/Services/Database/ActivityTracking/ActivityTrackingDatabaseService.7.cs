@@ -14,10 +14,11 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.ActivityTracking
     {
         /// <summary>
         /// Builds one row per matching combination of target, initiator, activity and action, then
-        /// pages the rows by the activity's submission timestamp. Every step is an inner join, so a
-        /// target whose activity has no initiator, activity row or matching action is left out
-        /// entirely. If an activity has several initiators, each target repeats once per initiator,
-        /// and the page size counts these joined rows rather than distinct targets.
+        /// pages the rows by the activity's start time. Every step is an inner join, so a target
+        /// whose activity has no initiator, activity row or action is left out entirely. Targets
+        /// carry no action, so each pairs with every action of its activity. If an activity has
+        /// several initiators, each target repeats once per initiator, and the page size counts
+        /// these joined rows rather than distinct targets.
         /// </summary>
         public async Task<PaginatedItems<TrackableItemsJoinedSet>> TrackableItems(ApplicationDbContext context,
             IPageFiltersCollection pageFiltersCollection, PageOptions pageOptions)
@@ -35,8 +36,8 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.ActivityTracking
                     atiAct => atiAct.Id,
                     (ati, atiAct) => new { ati.ActivityTarget, ati.ActivityInitiator, Activity = atiAct })
                 .Join(context.ActivityActions,
-                    atiAct => atiAct.ActivityTarget.ActionId,
-                    atiAcAct => atiAcAct.Id,
+                    atiAct => atiAct.ActivityTarget.ActivityId,
+                    atiAcAct => atiAcAct.ActivityId,
                     (atiAct, atiAcAct) => new
                         {
                             atiAct.ActivityInitiator,
@@ -45,7 +46,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.ActivityTracking
                             atiAct.ActivityTarget,
                         }
                     )
-                .GetItems(pageOptions, tji=>tji.Activity.SubmissionLocalTimestampUnixUtcOffset);
+                .GetItems(pageOptions, tji=>tji.Activity.StartTime);
             // The result already holds just the requested page of the ordered rows.
             return activities;
         }
@@ -73,8 +74,8 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.ActivityTracking
                     atR => atR.Id,
                     (ater, atr) => new { ater.ActivityTarget, ater.ActivityExecution, ater.ActivityInitiator, Activity = atr })
                 .Join(context.ActivityActions,
-                    ater=> ater.ActivityTarget.ActionId,
-                    aterActionId => aterActionId.Id,
+                    ater=> ater.ActivityExecution.ActivityActionId,
+                    aterActionId => (int?)aterActionId.Id,
                     (ater, aterAc) => new
                         {
                             ater.ActivityInitiator,
@@ -84,7 +85,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.ActivityTracking
                             ater.ActivityExecution
                         }
                     )
-                .GetItems(pageOptions, tji => tji.Activity.SubmissionLocalTimestampUnixUtcOffset);
+                .GetItems(pageOptions, tji => tji.Activity.StartTime);
             return activities;
         }
         
@@ -105,7 +106,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.ActivityTracking
                     ae => ae.ActivityId,
                     (at, ae) => new {ActivityTarget = at, ActivityExecution = ae})
                 .Join(context.ActivityArtefacts.Filter(pageFiltersCollection),
-                    ater=> new {ater.ActivityTarget.ActivityId,ater.ActivityExecution.Id},
+                    ater=> new {ater.ActivityTarget.ActivityId, ActivityExecutionId = (int?)ater.ActivityExecution.Id},
                     arte => new {arte.ActivityId, arte.ActivityExecutionId},
                     (ater, arte) => new
                         {
@@ -138,8 +139,8 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.ActivityTracking
                         }
                     )
                 .Join(context.ActivityActions,
-                    ater => ater.ActivityTarget.ActionId,
-                    aterActionId => aterActionId.Id,
+                    ater => ater.ActivityExecution.ActivityActionId,
+                    aterActionId => (int?)aterActionId.Id,
                     (ater, aterAc) => new
                         {
                             ater.ActivityInitiator,
@@ -151,12 +152,13 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.ActivityTracking
                         }
                     )
                 .GetItems(pageOptions,
-                    tji => tji.Activity.SubmissionLocalTimestampUnixUtcOffset);
+                    tji => tji.Activity.StartTime);
             return activities;
         }
         /// <summary>
-        /// Adds the device each execution ran on. An execution whose DeviceId has no matching
-        /// device row drops out of the result along with its target and initiator.
+        /// Adds the device each execution ran on (its external object). An execution that names no
+        /// existing device drops out of the result along with its target and initiator.
+        /// Executions bring their own action, so the action is joined through the execution.
         /// </summary>
         public async Task<PaginatedItems<TrackableItemsJoinedSet>> TrackableItemsWithDevices(ApplicationDbContext context,
             IPageFiltersCollection pageFiltersCollection, PageOptions pageOptions)
@@ -176,8 +178,8 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.ActivityTracking
                     atr => atr.Id,
                     (ate, atr) => new { ate.ActivityTarget, ate.ActivityExecution, ate.ActivityInitiator, Activity = atr })
                 .Join(context.ActivityActions,
-                    ate => ate.ActivityTarget.ActionId,
-                    aa => aa.Id,
+                    ate => ate.ActivityExecution.ActivityActionId,
+                    aa => (int?)aa.Id,
                     (ate, aa) => new
                         {
                             ate.ActivityInitiator,
@@ -188,8 +190,8 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.ActivityTracking
                         }
                     )
                 .Join(context.Devices,
-                    te => te.ActivityExecution.DeviceId,
-                    d => d.Id,
+                    te => new { Id = te.ActivityExecution.ExternalId, te.ActivityExecution.ExternalType },
+                    d => new { Id = (long?)d.Id, ExternalType = ExternalObjectTypes.Device },
                     (tje, d) => new
                         {
                             tje.ActivityInitiator,
@@ -201,21 +203,19 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.ActivityTracking
                         }
                     )
                 .GetItems(pageOptions,
-                    tji => tji.Activity.SubmissionLocalTimestampUnixUtcOffset);
+                    tji => tji.Activity.StartTime);
             return activities;
         }
 
         
        /// <summary>
-       /// Uses the same joins as TrackableItems. The only difference is that the filtered targets
-       /// pass through AsAsyncCompatibleQueryable before they are joined.
+       /// Uses the same joins as TrackableItems.
        /// </summary>
        public async Task<PaginatedItems<TrackableItemsJoinedSet>> TrackableItemsByTargetsWithRuleIdentifier(ApplicationDbContext context,
             IPageFiltersCollection pageFiltersCollection, PageOptions pageOptions)
        {
            var activities = await context.ActivityTargets
                .Filter(pageFiltersCollection)
-               .AsAsyncCompatibleQueryable()
                .Join(context.ActivityInitiators,
                    at => at.ActivityId,
                    ai => ai.ActivityId,
@@ -225,8 +225,8 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.ActivityTracking
                    atr => atr.Id,
                    (ati, atr) => new { ati.ActivityTarget, ati.ActivityInitiator, Activity = atr })
                .Join(context.ActivityActions,
-                   ate => ate.ActivityTarget.ActionId,
-                   aa => aa.Id,
+                   ate => ate.ActivityTarget.ActivityId,
+                   aa => aa.ActivityId,
                    (ate, aa) => new
                    {
                        ate.ActivityInitiator,
@@ -235,7 +235,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.ActivityTracking
                        ate.ActivityTarget
                    }
                )
-               .GetItems(pageOptions, tji => tji.Activity.SubmissionLocalTimestampUnixUtcOffset);
+               .GetItems(pageOptions, tji => tji.Activity.StartTime);
            return activities;
        }
        
@@ -262,8 +262,8 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.ActivityTracking
                    atr=>atr.Id,
                    (ater,atr) => new {ater.ActivityTarget,ater.ActivityExecution, ater.ActivityInitiator, Activity = atr})
                .Join(context.Devices,
-                   te=>te.ActivityExecution.DeviceId,
-                   d=>d.Id,
+                   te=>new { Id = te.ActivityExecution.ExternalId, te.ActivityExecution.ExternalType },
+                   d=>new { Id = (long?)d.Id, ExternalType = ExternalObjectTypes.Device },
                    (tatER,d) => new
                    {
                        tatER.ActivityInitiator,
@@ -274,7 +274,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.ActivityTracking
                    }
                )
                
-               .GetItems(pageOptions, tji => tji.Activity.SubmissionLocalTimestampUnixUtcOffset);
+               .GetItems(pageOptions, tji => tji.Activity.StartTime);
            return activities;
        }
        
@@ -292,7 +292,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.ActivityTracking
                    ae=>ae.ActivityId,
                    (at,ae) => new {ActivityTarget = at, ActivityExecution = ae})
                .Join(context.ActivityArtefacts.Filter(pageFiltersCollection),
-                   ater=> new {ater.ActivityTarget.ActivityId,ater.ActivityExecution.Id},
+                   ater=> new {ater.ActivityTarget.ActivityId, ActivityExecutionId = (int?)ater.ActivityExecution.Id},
                    arte=> new {arte.ActivityId,arte.ActivityExecutionId},
                    (ater,arte) => new{ater.ActivityTarget, ater.ActivityExecution,ActivityArtefact = arte})
                .Join(context.ActivityInitiators,
@@ -304,8 +304,8 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.ActivityTracking
                    atr=>atr.Id,
                    (ater,atr) => new{ater.ActivityArtefact,ater.ActivityTarget,ater.ActivityExecution, ater.ActivityInitiator, Activity = atr})
                .Join(context.Devices,
-                   te=>te.ActivityExecution.DeviceId,
-                   d=>d.Id,
+                   te=>new { Id = te.ActivityExecution.ExternalId, te.ActivityExecution.ExternalType },
+                   d=>new { Id = (long?)d.Id, ExternalType = ExternalObjectTypes.Device },
                    (tatER,d) => new
                    {
                        tatER.ActivityInitiator,
@@ -317,7 +317,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.ActivityTracking
                    }
                )
                
-               .GetItems(pageOptions, tji => tji.Activity.SubmissionLocalTimestampUnixUtcOffset);
+               .GetItems(pageOptions, tji => tji.Activity.StartTime);
            return activities;
        }
 
@@ -357,7 +357,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.ActivityTracking
                         ati.ActivityInitiator, 
                         Activity = atr 
                     })
-                .GetItems(pageOptions,tji => tji.Activity.SubmissionLocalTimestampUnixUtcOffset);
+                .GetItems(pageOptions,tji => tji.Activity.StartTime);
 
             return activities;
         }

@@ -21,31 +21,30 @@ public partial class ActivityTrackingDatabaseService : IActivityTrackingDatabase
 
             IQueryable<ActivityInitiatorEntity> filteredInitiators = context.ActivityInitiators.AsNoTracking();
 
-            // Each child filter is applied before the join so it narrows initiators alone; a null
-            // Action, Artefact, Device or Rule fails the match rather than throwing, because the
-            // null check runs first.
+            // Each child filter is applied before the join so it narrows initiators alone. Actions,
+            // targets and artefacts hang off the initiator by ActivityId and CreatedAt; executions
+            // share its ActivityId; a device or rule is the initiator's external object.
             filteredInitiators = ApplyChildrenFiltersIfRequired("Action", filteredInitiators, pageGroupedFiltersCollection,
-                (filter, query) => query.Where(initiator => (initiator.Action != null && initiator.Action.Name.Contains((string)filter.Value))));
+                (filter, query) => query.Where(initiator => initiator.ActivityActions.Any(action => action.Name.Contains((string)filter.Value))));
 
             filteredInitiators = ApplyChildrenFiltersIfRequired("Target", filteredInitiators, pageGroupedFiltersCollection,
                 (filter, query) => query.Where(initiator =>
-                                                   initiator.Targets.Any(target => target.Name.Contains((string)filter.Value))));
+                                                   initiator.ActivityTargets.Any(target => target.Name.Contains((string)filter.Value))));
 
-            // Unlike the single-reference filters, Executions and execution names are not
-            // null-checked here; the expression is translated to SQL, where the null-forgiving
-            // operators have no effect.
+            // Execution names are not null-checked here; the expression is translated to SQL,
+            // where the null-forgiving operators have no effect.
             filteredInitiators = ApplyChildrenFiltersIfRequired("Execution", filteredInitiators, pageGroupedFiltersCollection,
                 (filter, query) => query.Where(initiator =>
-                                                   initiator.Executions!.Any(execution => (execution.Name!.Contains((string)filter.Value)))));
+                                                   context.ActivityExecutions.Any(execution => execution.ActivityId == initiator.ActivityId && (execution.Name!.Contains((string)filter.Value)))));
 
             filteredInitiators = ApplyChildrenFiltersIfRequired("Artefact", filteredInitiators, pageGroupedFiltersCollection,
-                (filter, query) => query.Where(initiator => (initiator.Artefact != null && initiator.Artefact.Name.Contains((string)filter.Value))));
+                (filter, query) => query.Where(initiator => initiator.ActivityArtifacts.Any(artefact => artefact.Name.Contains((string)filter.Value))));
 
             filteredInitiators = ApplyChildrenFiltersIfRequired("Device", filteredInitiators, pageGroupedFiltersCollection,
-                (filter, query) => query.Where(initiator => (initiator.Device != null && initiator.Device.Name.Contains((string)filter.Value))));
+                (filter, query) => query.Where(initiator => initiator.ExternalType == ExternalObjectTypes.Device && context.Devices.Any(device => (long)device.Id == initiator.ExternalId && device.Name.Contains((string)filter.Value))));
 
             filteredInitiators = ApplyChildrenFiltersIfRequired("Rule", filteredInitiators, pageGroupedFiltersCollection,
-                (filter, query) => query.Where(initiator => (initiator.Rule != null && initiator.Rule.Name.Contains((string)filter.Value))));
+                (filter, query) => query.Where(initiator => initiator.ExternalType == ExternalObjectTypes.Rule && context.Rules.Any(rule => (long)rule.Id == initiator.ExternalId && rule.Name.Contains((string)filter.Value))));
 
             // Left outer join: GroupJoin plus DefaultIfEmpty keeps every filtered initiator even
             // when no activity has its ActivityId, so Activity is null for those rows instead of
@@ -87,14 +86,14 @@ public partial class ActivityTrackingDatabaseService : IActivityTrackingDatabase
                                            // because they were not loaded through this query.
                                            var set = new TrackableItemsJoinedSet
                                                      (
-                                                         Initiator: x.Initiator,
-                                                         Activity: x.Activity,
-                                                         Action: null,
-                                                         Target: null,
-                                                         Execution: null,
-                                                         Artefact: null,
-                                                         Rule: null,
-                                                         Device: null
+                                                         initiator: x.Initiator,
+                                                         activity: x.Activity,
+                                                         action: null,
+                                                         target: null,
+                                                         execution: null,
+                                                         artefact: null,
+                                                         rule: null,
+                                                         device: null
                                                      );
                                            return set;
                                        }).ToList()

@@ -39,7 +39,7 @@ public partial class ActivityTrackingDatabaseService
     {
         try
         {
-            var page = await items.Filter(pageFiltersCollection?.GetFilters() ?? []).PaginateAsync(pageOptions);
+            var page = await items.Filter(pageFiltersCollection?.GetFilters() ?? []).PaginateAsync(x => EF.Property<DateTimeOffset>(x, "CreatedAt"), pageOptions);
             return new PaginatedItems<TrackableItemsJoinedSet> { TotalCount = page.TotalCount, Items = page.Items.Select(toJoinedSet).ToList() };
         }
         catch (Exception ex)
