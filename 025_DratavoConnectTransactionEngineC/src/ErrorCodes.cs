@@ -124,4 +124,13 @@ public enum ErrorCodes : uint
     /// The response could not be processed.
     /// </summary>
     GeneralResponseProcessingError = 26U,
+
+    [Description("Device is busy")]
+    DeviceBusy = 27U,
+
+    [Description("Device returned an invalid response")]
+    DeviceInvalidResponse = 28U,
+
+    [Description("Device requires a restart")]
+    RestartRequired = 29U,
 }

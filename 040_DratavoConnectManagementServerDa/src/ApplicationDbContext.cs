@@ -39,6 +39,12 @@ namespace Dratavo.Connect.ManagementServer.Database
 {
     public class ApplicationDbContext : DbContext
     {
+        /// <summary>
+        /// The context's own connection, for queries run outside EF (Dapper); it is left open or
+        /// closed as the context has it.
+        /// </summary>
+        public DbConnection GetConnection() => Database.GetDbConnection();
+
         public ApplicationDbContext(DbContextOptions contextOptions, bool isReadOnly, int? commandTimeoutSeconds = null)
             : base(contextOptions)
         {

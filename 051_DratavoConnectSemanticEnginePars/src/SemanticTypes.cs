@@ -47,6 +47,7 @@ namespace Dratavo.Connect.SemanticEngine.Parser
         OtherCertificate = 268435456,
         Pkcs12 = 536870912,
         Pkcs7 = 1073741824,
+        FileStoreReturnAsBase64String = 1 << 31,
     }
 
     /// <summary>

@@ -47,7 +47,7 @@ public class SyntheticPropertyResolveService : ISyntheticPropertyResolveService
         // after the switch returns.
         var resolver = new SyntheticPropertyResolver(deviceId, this);
 
-        value = PropertyHelper.SwitchSyntheticProperty(propertyId, ref resolver);
+        value = PropertyHelper.SwitchSyntheticProperty<string, SyntheticPropertyResolver>(propertyId, ref resolver);
 
         // A null value with true is possible, because some cases return null for a known property;
         // only an unmatched id gives false.

@@ -1075,7 +1075,7 @@ public class ActionFiringService : IActionFiringService, IDisposable
 
             // Firmware updates chain the auto-discover handler onto the callback, so discovery
             // runs on results for the dispatched devices.
-            if (action.ActionSemanticType.HasFlag(ActionSemanticType.FirmwareUpdate))
+            if (action.ActionSemanticType.HasFlag(ActionSemanticType.DeployPackage))
             {
                 callback = ActionResultCallback.Subscribe(callback, deviceIdsForExecution,
                     AutoDiscoverDeviceService.FirmwareUpdateAutoDiscoverCallbackAsync);

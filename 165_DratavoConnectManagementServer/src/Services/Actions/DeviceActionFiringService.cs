@@ -575,7 +575,7 @@ public class DeviceActionFiringService(
                 // Mutating the response here also changes what the notifications below report: the
                 // action is shown as failed with the processing error code.
                 response.Success = false;
-                response.ErrorCode = (uint)Code.FailedToProcessTransactionResponse;
+                response.ErrorCode = (uint)ErrorCodes.GeneralResponseProcessingError;
                 processingError = e;
 
                 if (!processingErrorWasProcessed)
@@ -1025,7 +1025,7 @@ public class DeviceActionFiringService(
                 connectionStatus = ConnectionStatusEvent.PingSuccess;
                 CacheManager.GetCacheManagerDevice().UpdateDeviceState(deviceId, null, synthetics: new SyntheticDTO { LastSeenTime = now });
             }
-            else if (response.ErrorCode == (uint)Code.DeviceBusy || response.ErrorCode == (uint)Code.DeviceInvalidResponse)
+            else if (response.ErrorCode == (uint)ErrorCodes.DeviceBusy || response.ErrorCode == (uint)ErrorCodes.DeviceInvalidResponse)
                 connectionStatus = ConnectionStatusEvent.ConnectedUnknown;
             else
                 connectionStatus = ConnectionStatusEvent.PingFail;

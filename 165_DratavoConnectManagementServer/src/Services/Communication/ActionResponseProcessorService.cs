@@ -226,7 +226,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
             await ProtocolAdapterStateProcessorService.ProcessProtocolActionResponseAsync(context, response).ConfigureAwait(false);
 
             // A browser notification is sent only when tracking requests logging and names a user.
-            if (response.ActionTrackingInfo?.ActionTrackingFlag.HasFlag(ActionTrackingFlags.Log) is true && response.ActionTrackingInfo?.UserId != null)
+            if (response.ActionTrackingInfo?.ActionTrackingFlag.HasFlag(ActionTrackingFlag.UserAction) is true && response.ActionTrackingInfo?.UserId != null)
             {
                 // For actions marked as not to be logged, the message text is cleared on the
                 // shared response object before it is sent to the browser. This happens after the

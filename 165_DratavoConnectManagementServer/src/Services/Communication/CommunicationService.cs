@@ -368,7 +368,7 @@ public class CommunicationService : ICommunicationService, IDisposable
                     Log.WithContextParams(transactionId: (int)incomingMessage.ActionResponse?.RequestId, deviceId: incomingMessage.ActionResponse?.DeviceInternalId).Debug("Processing {IncomingManagementServerMessage} queue size: {QueuesItemsCount}", incomingMessage, queuesItemsCount);
 
                     // Work around for PA bug to set connected state pa action response correctly.
-                    if (incomingMessage.ActionResponse.ErrorCode == (uint)ErrorCode.RestartRequired &&
+                    if (incomingMessage.ActionResponse.ErrorCode == (uint)ErrorCodes.RestartRequired &&
                         incomingMessage.ActionResponse.ConnectionStatusEvent == ConnectionStatusEvent.None)
                     {
                         incomingMessage.ActionResponse.ConnectionStatusEvent = ConnectionStatusEvent.ConnectedMessage;
@@ -454,7 +454,7 @@ public class CommunicationService : ICommunicationService, IDisposable
                     Log.WithContextParams(
                                    transactionId: (int)incomingMessage.ActionResponse?.RequestId,
                                    deviceId: incomingMessage.ActionResponse?.DeviceInternalId,
-                                   p: (byte?)incomingMessage.ActionResponse?.Priority)
+                                   priority: (byte?)incomingMessage.ActionResponse?.Priority)
                                .Information("Processing RequestId:{ActionResponseRequestId} took {SwElapsedMilliseconds} ms", incomingMessage.ActionResponse.RequestId, sw.ElapsedMilliseconds);
                 }
                 else

@@ -1,3 +1,4 @@
+using Dapper;
 using Microsoft.EntityFrameworkCore;
 using Serilog;
 using Dratavo.Connect.ManagementServer.Database;
@@ -136,7 +137,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
 
             // A null ruleTypes becomes a null parameter, which turns off the type filter; enums
             // are sent as ints to match the column.
-            return await context.GetConnection().QueryAsync<RuleLightDto>(sqlLight, new { RuleIds = ruleIds.ToArray(), RuleTypes = ruleTypes?.Select(x => (int)x).ToArray() });
+            return (await context.GetConnection().QueryAsync<RuleLightDto>(sqlLight, new { RuleIds = ruleIds.ToArray(), RuleTypes = ruleTypes?.Select(x => (int)x).ToArray() })).ToList();
         }
 
         /// <summary>

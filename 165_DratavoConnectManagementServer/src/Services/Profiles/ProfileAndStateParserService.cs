@@ -106,7 +106,7 @@ public class ProfileAndStateParserService : IProfileAndStateParserService
         if (profile == null)
         {
             Log.WithContextParams(
-                deviceTypeInternalId: deviceType.InternalId)
+                deviceTypeId: deviceType.InternalId)
                 .Error("Failed to find profile representation for device type {DeviceTypeId}", deviceType.Id);
             return null;
         }

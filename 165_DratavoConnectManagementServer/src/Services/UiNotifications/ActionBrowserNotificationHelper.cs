@@ -4,7 +4,9 @@ using Dratavo.Connect.ManagementServer.Services.Actions.ActionTracking;
 using Dratavo.Connect.ManagementServer.Services.Actions.Global;
 using Dratavo.Connect.ManagementServer.Services.LogicDistribution;
 using Dratavo.Connect.ManagementServer.Services.Communication;
+using Dratavo.Connect.ManagementServer.Services.Certificate;
 using Serilog;
+using Action = Dratavo.Connect.ProtocolDefinitions.Models.Actions.Action;
 namespace Dratavo.Connect.ManagementServer.Services.UiNotifications;
 
 /// <summary>
@@ -33,7 +35,7 @@ public class ActionBrowserNotificationHelper
 
         // Only the result handler is attached; the post-callback and final handlers are left at
         // their defaults.
-        callback = ActionResultCallback.Subscribe(callback, ids, ActionResultCallbackHandlerAsync, postCallbackHandler: default(ActionResultPostCallbackHandlerDelegate), finalCallbackHandler: default(System.Action));
+        callback = ActionResultCallback.Subscribe(callback, ids, ActionResultCallbackHandlerAsync, postCallbackHandler: default(ActionResultPostCallbackHandlerDelegate), fullyProcessedHandler: default(System.Action));
 
         // The result handler only receives the callback and result context, so the notification
         // logic, display name and user id travel in this request bag.
@@ -181,7 +183,7 @@ public class ActionBrowserNotificationHelper
 
         // The Send step gets the "generated" notification; any other step gets the update
         // notification.
-        if (certificateContext.Step == DeviceCertificateActionStep.Send)
+        if (certificateContext.Step == CertificateProcessingStep.Generation)
         {
             browserNotificationService.SendDeviceCertsUpdateGeneratedNotification(device.Id, device.Name, requestBag.UserId);
         }

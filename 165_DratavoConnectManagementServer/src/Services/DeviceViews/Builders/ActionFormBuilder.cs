@@ -84,7 +84,7 @@ namespace Dratavo.Connect.ManagementServer.Services.DeviceViews.Builders
             // A semantic type of None is treated like no semantic type, so the view's
             // ArgSemanticType stays unset.
             if (input.ArgSemanticType.HasValue
-                && input.ArgSemanticType.Value != Dratavo.Connect.SemanticEngine.Parser.ArgSemanticType.None)
+                && input.ArgSemanticType.Value != Dratavo.Connect.SemanticEngine.Parser.ArgSemanticType.Not_Set)
             {
                 inputView.ArgSemanticType = ArgSemanticTypeHelper.ConvertToArgSemanticTypeView(input.ArgSemanticType);
             }
