@@ -801,7 +801,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             {
                 try
                 {
-                    Services.IdpLogoutRequestProcessedDto parsedLogoutRequest = IdentityClientAPI.ProcessLogoutRequestFromIdentity(formDataList, identitySettings, verboseLogging);
+                    DataStructures.Authentication.IdpLogoutRequestProcessedDto parsedLogoutRequest = IdentityClientAPI.ProcessLogoutRequestFromIdentity(formDataList, identitySettings, verboseLogging);
 
                     contentResult = parsedLogoutRequest.NoJsHtml;
                     Log.Debug("Result is " + contentResult);
@@ -819,7 +819,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
             {
                 try
                 {
-                    Services.IdpLogoutRequestProcessedDto parsedLogoutRequest = SAMLClientAPI.ProcessLogoutRequestFromIdp(formDataList, samlSettings, verboseLogging);
+                    DataStructures.Authentication.IdpLogoutRequestProcessedDto parsedLogoutRequest = SAMLClientAPI.ProcessLogoutRequestFromIdp(formDataList, samlSettings, verboseLogging);
                     contentResult = parsedLogoutRequest.NoJsHtml;
                 }
                 catch (Exception ex)
@@ -913,7 +913,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
                     Log.Debug("IDP logout request");
                     bool verboseLogging = FeatureToggleService.TestFeatureEnabled(DatabaseContext, FeatureToggleEnum.ExtraIDPLogging, 10000);
 
-                    Services.IdpLogoutRequestProcessedDto resultDto = SAMLClientAPI.ProcessLogoutRequestFromIdp(formDataPairs, samlSettings, verboseLogging);
+                    DataStructures.Authentication.IdpLogoutRequestProcessedDto resultDto = SAMLClientAPI.ProcessLogoutRequestFromIdp(formDataPairs, samlSettings, verboseLogging);
 
                     Response.Headers.ContentType = "text/html";
                     Log.Debug("Result is " + resultDto.NoJsHtml);

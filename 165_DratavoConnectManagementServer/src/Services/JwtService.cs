@@ -314,10 +314,10 @@ public class JwtService : IJwtService
             var expiration = EpochTime.DateTime((long)claims["exp"]);
             var issuance = EpochTime.DateTime((long)claims["iat"]);
 
-            // A user rebuilt from a token always carries the Empty authentication mechanism.
+            // The lifetime argument is 0 because the token's own issue and expiry times are set below.
             return new TokenUser((int)claims["userId"],
                                  (bool)claims["isLocal"],
-                                 (int)AuthenticationMechanism.Empty)
+                                 0)
             {
                 ClientId = (string)claims["clientId"],
                 IsScim = (bool)claims["isScim"],

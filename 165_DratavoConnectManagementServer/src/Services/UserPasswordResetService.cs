@@ -189,7 +189,7 @@ public class UserPasswordResetService : IUserPasswordResetService
         }
 
         await SecurityService.ResetPassword(
-            dbContext: dbContext,
+            context: dbContext,
             userId: user.Id,
             newPassword: newPassword);
 

@@ -19,7 +19,7 @@ namespace Dratavo.Utilities
     }
 
     /// <summary>Compares objects by a key taken from each.</summary>
-    internal sealed class KeyedEqualityComparer<T, TKey> : IEqualityComparer<T>
+    public sealed class KeyedEqualityComparer<T, TKey> : IEqualityComparer<T>
     {
         private readonly Func<T, TKey> _keySelector;
 

@@ -12,6 +12,7 @@ using Dratavo.Connect.Common.Extensions;
 using Dratavo.Connect.Directories;
 using Dratavo.Connect.Directories.Models;
 using Dratavo.Connect.ManagementServer.DataStructures.Settings.Directories;
+using Dratavo.Connect.ManagementServer.Services.Ldap.LdapSearches;
 
 namespace Dratavo.Connect.ManagementServer.Services.Ldap
 {

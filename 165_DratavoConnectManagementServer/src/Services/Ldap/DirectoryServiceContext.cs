@@ -11,6 +11,7 @@ using Dratavo.Connect.Directories;
 using Dratavo.Connect.ManagementServer.DataStructures.Settings.Directories;
 using Dratavo.Connect.Directories.Models;
 using Dratavo.Connect.Directories.Schema;
+using Dratavo.Utilities;
 using Serilog;
 
 namespace Dratavo.Connect.ManagementServer.Services.Ldap

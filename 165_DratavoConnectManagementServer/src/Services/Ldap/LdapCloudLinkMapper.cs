@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices;
+using Dratavo.Connect.Common.Directories;
 using Dratavo.Connect.Directories.Models;
 using Dratavo.Connect.ManagementServer.DataStructures.Settings.Directories;
 using UserPrincipal = Dratavo.Connect.Directories.Models.UserPrincipal;
@@ -25,9 +26,9 @@ public static class LdapCloudLinkMapper
             Server = from.Server,
             UniqueCharacteristic = from.DirectoryReferenceId,
             Port = from.Port,
-            ProviderType = from.ProviderType,
-            EncryptionType = from.DirectoriesEncryptionType,
-            AuthenticationType = from.DirectoriesAuthenticationType,
+            ProviderType = MapProviderType(from.ProviderType),
+            EncryptionType = MapEncryptionType(from.DirectoriesEncryptionType),
+            AuthenticationType = MapAuthenticationType(from.DirectoriesAuthenticationType),
             RootContainer = from.RootContainer,
             AcceptUntrustedCertificate = from.AcceptUntrustedCertificate,
             FollowReferrals = from.FollowReferrals,
@@ -40,6 +41,34 @@ public static class LdapCloudLinkMapper
             }
         };
     }
+
+    /// <summary>
+    /// Mapped by name: the relay's enums number their members differently. Undefined, the generic
+    /// Ldap provider and Test have no named counterpart and use the relay's generic context.
+    /// </summary>
+    private static ContextProviderType MapProviderType(DirectoriesProviderType from) => from switch
+    {
+        DirectoriesProviderType.ActiveDirectory => ContextProviderType.ActiveDirectory,
+        DirectoriesProviderType.OPEN_LDAP => ContextProviderType.OpenDirectory,
+        _ => ContextProviderType.Undefined,
+    };
+
+    private static EncryptionType MapEncryptionType(DirectoriesEncryptionType from) => from switch
+    {
+        DirectoriesEncryptionType.Ssl => EncryptionType.Ssl,
+        _ => EncryptionType.None,
+    };
+
+    /// <summary>
+    /// NTLM has no relay counterpart and is sent as Negotiate, as connections treat it.
+    /// </summary>
+    private static AuthenticationType MapAuthenticationType(DirectoriesAuthenticationType from) => from switch
+    {
+        DirectoriesAuthenticationType.Basic => AuthenticationType.Basic,
+        DirectoriesAuthenticationType.Negotiate => AuthenticationType.Negotiate,
+        DirectoriesAuthenticationType.NTLM => AuthenticationType.Negotiate,
+        _ => AuthenticationType.Anonymous,
+    };
 
     /// <summary>
     /// Converts a relay user record into the management-server model and returns null for null

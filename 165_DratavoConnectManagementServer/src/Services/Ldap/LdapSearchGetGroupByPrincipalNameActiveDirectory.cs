@@ -1,4 +1,5 @@
 using System.Globalization;
+using Dratavo.Connect.ManagementServer.Services.Ldap.LdapSearches;
 
 namespace Dratavo.Connect.ManagementServer.Services.Ldap
 {

@@ -2,6 +2,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.DirectoryServices.Protocols;
+using Dratavo.Connect.ManagementServer.Services.Ldap.LdapSearches;
 
 namespace Dratavo.Connect.ManagementServer.Services.Ldap
 {

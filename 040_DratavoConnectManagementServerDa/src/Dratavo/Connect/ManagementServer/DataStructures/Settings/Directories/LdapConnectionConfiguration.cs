@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Dratavo.Connect.Common.Directories;
 using Dratavo.Connect.ManagementServer.DataStructures.CloudLink;
 
@@ -10,7 +11,7 @@ namespace Dratavo.Connect.ManagementServer.DataStructures.Settings.Directories
     /// or through a CloudLink agent. Declared here, not in DataStructures, because CloudLinkAgent lives
     /// in WebEntities, which DataStructures cannot reference.
     /// </summary>
-    public class LdapConnectionConfiguration : IDatabaseEntity
+    public class LdapConnectionConfiguration : IDatabaseEntity, ICloneable
     {
         public int Id { get; set; }
 
@@ -50,6 +51,17 @@ namespace Dratavo.Connect.ManagementServer.DataStructures.Settings.Directories
 
         public virtual CloudLinkAgent CloudLinkAgent { get; set; }
 
-        public virtual ICollection<LdapConfigurationAttribute> LdapConfigurationAttributes { get; set; } = new List<LdapConfigurationAttribute>();
+        public virtual List<LdapConfigurationAttribute> LdapConfigurationAttributes { get; set; } = new List<LdapConfigurationAttribute>();
+
+        /// <summary>
+        /// Shallow copy of the values; the attribute list is copied so that later changes to this
+        /// connection's attributes do not show in the copy.
+        /// </summary>
+        public object Clone()
+        {
+            var clone = (LdapConnectionConfiguration)MemberwiseClone();
+            clone.LdapConfigurationAttributes = LdapConfigurationAttributes?.ToList();
+            return clone;
+        }
     }
 }

@@ -1,7 +1,7 @@
 using System.DirectoryServices.Protocols;
 using System.Globalization;
 
-namespace Dratavo.Connect.ManagementServer.Services.Ldap
+namespace Dratavo.Connect.ManagementServer.Services.Ldap.LdapSearches
 {
     public class LdapSearchGetUserBySid : LdapSearchGetUser
     {

@@ -3,7 +3,7 @@ using System.DirectoryServices.Protocols;
 using System.Globalization;
 using System.Linq;
 
-namespace Dratavo.Connect.ManagementServer.Services.Ldap
+namespace Dratavo.Connect.ManagementServer.Services.Ldap.LdapSearches
 {
     /// <summary>
     /// Checks that the entry named by the search string exists by reading it with a base-scope

@@ -8,7 +8,7 @@ using Serilog;
 using Dratavo.Connect.Common.Extensions;
 using Dratavo.Connect.Directories.Models;
 
-namespace Dratavo.Connect.ManagementServer.Services.Ldap
+namespace Dratavo.Connect.ManagementServer.Services.Ldap.LdapSearches
 {
     /// <summary>
     /// Finds a user by account name and then signs in as that user by binding with the given
@@ -62,7 +62,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Ldap
                 // domain; any other account form is refused as ambiguous.
                 if (base.SearchResult.Count > 1)
                 {
-                    if (inputUserAccountInfo.AccountType == AccountType.NetBios && !string.IsNullOrWhiteSpace(inputUserAccountInfo.DomainName))
+                    if (inputUserAccountInfo.AccountType == EUserAccountType.Domain && !string.IsNullOrWhiteSpace(inputUserAccountInfo.DomainName))
                     {
                         // This will fix the case of same user name exists in two different domain.
                         foundUser = base.SearchResult.SingleOrDefault(o =>

@@ -1,6 +1,6 @@
 using System.Globalization;
 
-namespace Dratavo.Connect.ManagementServer.Services.Ldap
+namespace Dratavo.Connect.ManagementServer.Services.Ldap.LdapSearches
 {
     /// <summary>
     /// Finds a group by the schema's id attribute.

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Globalization;
 
-namespace Dratavo.Connect.ManagementServer.Services.Ldap
+namespace Dratavo.Connect.ManagementServer.Services.Ldap.LdapSearches
 {
     /// <summary>
     /// Searches groups by name using the schema's group search pattern.

@@ -1,6 +1,6 @@
 using System.Globalization;
 
-namespace Dratavo.Connect.ManagementServer.Services.Ldap
+namespace Dratavo.Connect.ManagementServer.Services.Ldap.LdapSearches
 {
     /// <summary>
     /// Finds the groups whose member attribute holds the given value directly.

@@ -3,7 +3,7 @@ using System.DirectoryServices.Protocols;
 using System.Globalization;
 using System.Linq;
 
-namespace Dratavo.Connect.ManagementServer.Services.Ldap
+namespace Dratavo.Connect.ManagementServer.Services.Ldap.LdapSearches
 {
     public class LdapSearchGetRootDse : LdapSearchBase
     {
