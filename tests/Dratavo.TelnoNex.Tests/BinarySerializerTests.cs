@@ -31,19 +31,20 @@ namespace Dratavo.TelnoNex.Tests
         public void Remote_call_with_binary_payload_comes_back_equal()
         {
             var info = new FileRedirectInfo { Url = "https://files/x", FileName = "a.txt", Upload = true };
-            var sent = new RemoteCallMsg("Files.Redirect", new object[] { info, new Version(1, 2, 3), 7 }) { BinaryPayload = true };
+            var sent = new RemoteCallMsg("Files.Redirect", new object[] { info, new Version(2, 5), new Version(1, 2, 3, 0), 7 }) { BinaryPayload = true };
 
             using var wire = sent.Serialize();
             wire.Position = 0;
             var received = new RemoteCallMsg();
             received.Deserialize(wire);
-            var parameters = received.GetParameters(new[] { typeof(FileRedirectInfo), typeof(Version), typeof(int) });
+            var parameters = received.GetParameters(new[] { typeof(FileRedirectInfo), typeof(Version), typeof(Version), typeof(int) });
 
             Assert.Equal("Files.Redirect", received.CallId);
             var copy = Assert.IsType<FileRedirectInfo>(parameters[0]);
             Assert.Equal((info.Url, info.FileName, info.Upload), (copy.Url, copy.FileName, copy.Upload));
-            Assert.Equal(new Version(1, 2, 3), parameters[1]);
-            Assert.Equal(7, parameters[2]);
+            Assert.Equal(new Version(2, 5), parameters[1]);
+            Assert.Equal(new Version(1, 2, 3, 0), parameters[2]);
+            Assert.Equal(7, parameters[3]);
         }
 
         [Fact]

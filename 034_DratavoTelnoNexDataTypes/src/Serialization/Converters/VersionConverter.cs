@@ -23,7 +23,7 @@ namespace Dratavo.TelnoNex.DataTypes.Serialization.Converters
             var build = reader.ReadInt32();
             var revision = reader.ReadInt32();
 
-            return revision <= 0 ? new Version(major, minor, build) : new Version(major, minor, build, revision);
+            return build < 0 ? new Version(major, minor) : revision < 0 ? new Version(major, minor, build) : new Version(major, minor, build, revision);
         }
     }
 }
