@@ -37,6 +37,9 @@ namespace Dratavo.HelpDesk.Service.Account.RestApi
 
         public override IEnumerable<string> ConnectionStringNames => new[] { ConnectionStringName };
 
+        // The framework's message receiver takes the module's messenger from its container.
+        public override bool UseDependencyResolver => true;
+
         protected override void RegisterTypes(IUnityContainer container)
         {
             base.RegisterTypes(container);

@@ -10,5 +10,8 @@ namespace Dratavo.HelpDesk.Service.Email.RestApi
         public const string ServiceName = "email";
 
         public override string ConfigSectionName => ServiceName;
+
+        // The framework's message receiver takes the module's messenger from its container.
+        public override bool UseDependencyResolver => true;
     }
 }
