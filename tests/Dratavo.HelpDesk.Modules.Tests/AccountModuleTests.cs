@@ -8,7 +8,8 @@ using Xunit;
 
 namespace Dratavo.HelpDesk.Modules.Tests
 {
-    public class AccountModuleTests : IClassFixture<ModuleHost>
+    [Collection(ModuleHostCollection.Name)]
+    public class AccountModuleTests
     {
         private readonly ModuleHost _host;
 
@@ -21,9 +22,9 @@ namespace Dratavo.HelpDesk.Modules.Tests
         public async Task TokenEndpointRefusesALoginTheDeviceManagementServerRefuses()
         {
             Assert.Contains("Service account started", _host.Output);
-            // The MC server at McPort refuses every login.
+            // The device-management (MC) server at the address of the shipped config refuses every login.
             using var mc = new HttpListener();
-            mc.Prefixes.Add("http://127.0.0.1:" + _host.McPort + "/");
+            mc.Prefixes.Add(_host.RestApi("mobiControlRestApi"));
             mc.Start();
             string asked = null;
             _ = Task.Run(async () =>

@@ -4,7 +4,8 @@ using Xunit;
 
 namespace Dratavo.HelpDesk.Modules.Tests
 {
-    public class ActivityModuleTests : IClassFixture<ModuleHost>
+    [Collection(ModuleHostCollection.Name)]
+    public class ActivityModuleTests
     {
         private readonly ModuleHost _host;
 

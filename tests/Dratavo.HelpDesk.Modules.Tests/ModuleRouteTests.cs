@@ -2,12 +2,14 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Http;
+using System.Text;
 using System.Threading.Tasks;
 using Xunit;
 
 namespace Dratavo.HelpDesk.Modules.Tests
 {
-    public class ModuleRouteTests : IClassFixture<ModuleHost>
+    [Collection(ModuleHostCollection.Name)]
+    public class ModuleRouteTests
     {
         private readonly ModuleHost _host;
 
@@ -32,6 +34,19 @@ namespace Dratavo.HelpDesk.Modules.Tests
             Assert.Equal(HttpStatusCode.BadRequest, (await service.GetAsync(watcher + "?elementId=&elementType=ticket")).StatusCode);
             // Past the checks the watcher is read from SQL Server, which this machine does not run.
             Assert.Equal(HttpStatusCode.InternalServerError, (await service.GetAsync(watcher + "1")).StatusCode);
+        }
+
+        [Fact]
+        public async Task EmailModuleReceivesMessagesAtItsBaseUri()
+        {
+            Assert.Contains("Service email started at " + _host.BaseUri("email"), _host.Output);
+            // The module has no controller of its own: the framework's message receiver answers at its base URI, and a
+            // message nobody in the module subscribed to stays NotRead (0).
+            using var messaging = _host.Client(new { Service = "Messaging" });
+            var response = await messaging.PostAsync(_host.BaseUri("email") + "Messaging/Receive",
+                new StringContent("{\"Id\":\"" + Guid.NewGuid() + "\",\"Name\":\"Ticket.Created\",\"Content\":{}}", Encoding.UTF8, "application/json"));
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.Contains("\"Status\":0", await response.Content.ReadAsStringAsync());
         }
 
         [Fact]

@@ -4,7 +4,8 @@ using Xunit;
 
 namespace Dratavo.HelpDesk.Modules.Tests
 {
-    public class ReporterModuleTests : IClassFixture<ModuleHost>
+    [Collection(ModuleHostCollection.Name)]
+    public class ReporterModuleTests
     {
         private readonly ModuleHost _host;
 

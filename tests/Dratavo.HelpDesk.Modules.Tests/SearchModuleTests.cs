@@ -5,7 +5,8 @@ using Xunit;
 
 namespace Dratavo.HelpDesk.Modules.Tests
 {
-    public class SearchModuleTests : IClassFixture<ModuleHost>
+    [Collection(ModuleHostCollection.Name)]
+    public class SearchModuleTests
     {
         private readonly ModuleHost _host;
 

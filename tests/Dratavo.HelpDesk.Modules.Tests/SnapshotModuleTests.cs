@@ -7,7 +7,8 @@ using Xunit;
 
 namespace Dratavo.HelpDesk.Modules.Tests
 {
-    public class SnapshotModuleTests : IClassFixture<ModuleHost>
+    [Collection(ModuleHostCollection.Name)]
+    public class SnapshotModuleTests
     {
         private readonly ModuleHost _host;
 

@@ -7,7 +7,8 @@ using Xunit;
 
 namespace Dratavo.HelpDesk.Modules.Tests
 {
-    public class WorkflowModuleTests : IClassFixture<ModuleHost>
+    [Collection(ModuleHostCollection.Name)]
+    public class WorkflowModuleTests
     {
         private readonly ModuleHost _host;
 
@@ -20,8 +21,9 @@ namespace Dratavo.HelpDesk.Modules.Tests
         public async Task TicketUpdatedMessageReachesTheNotificationHandler()
         {
             Assert.Contains("Service workflow started", _host.Output);
-            // The ticket service's "Ticket.Updated"; the handler looks the reporter up in the reporter service, which is
-            // not reachable here, so the delivery fails and is left to the sender's retries (1 of 1 + maxRetries).
+            // The ticket service's "Ticket.Updated"; the handler looks the reporter up in the reporter service of this host,
+            // which answers 500 without its settings database, so the delivery fails and is left to the sender's retries
+            // (1 of 1 + maxRetries).
             var id = Guid.NewGuid();
             using var messaging = _host.Client(new { Service = "Messaging" });
             var response = await messaging.PostAsJsonAsync(_host.BaseUri("workflow") + "Messaging/Receive", new
