@@ -15,12 +15,13 @@ using System.Threading;
 using System.Threading.Tasks;
 using Dratavo.NetStandard.Abstractions.Cryptography;
 using Dratavo.NetStandard.Cryptography;
+using Dratavo.Tests.StandIns;
 
 namespace Dratavo.CloudLink.Broker.Tests;
 
 /// <summary>
-/// A local stand-in for the AWS parameter store holding the key that protects the broker's secrets
-/// (reached through AWS_ENDPOINT_URL_SSM), the certificates, and a settings file in a fresh folder.
+/// The AWS parameter store stand-in (stubs/AwsParameterStore, reached through AWS_ENDPOINT_URL_SSM) holding
+/// the key that protects the broker's secrets, the certificates, and a settings file in a fresh folder.
 /// </summary>
 public sealed class BrokerEnvironment : IDisposable
 {
@@ -34,26 +35,12 @@ public sealed class BrokerEnvironment : IDisposable
     /// </summary>
     private static readonly string Key = Convert.ToBase64String(RandomNumberGenerator.GetBytes(32));
 
-    private readonly HttpListener _parameterStore = new();
+    private readonly StandIn _parameterStore = new("AwsParameterStore", $$"""{ "Parameters": { "broker-key": "{{Key}}" } }""");
 
     public BrokerEnvironment()
     {
         Folder = Directory.CreateTempSubdirectory("broker-test").FullName;
-        var storePort = FreePort();
-        _parameterStore.Prefixes.Add($"http://127.0.0.1:{storePort}/");
-        _parameterStore.Start();
-        _ = Task.Run(async () =>
-        {
-            while (_parameterStore.IsListening)
-            {
-                var context = await _parameterStore.GetContextAsync();
-                var body = Encoding.UTF8.GetBytes($"{{\"Parameter\":{{\"Name\":\"broker-key\",\"Type\":\"SecureString\",\"Value\":\"{Key}\",\"Version\":1}}}}");
-                context.Response.ContentType = "application/x-amz-json-1.1";
-                await context.Response.OutputStream.WriteAsync(body);
-                context.Response.Close();
-            }
-        });
-        ParameterStoreUrl = $"http://127.0.0.1:{storePort}";
+        ParameterStoreUrl = _parameterStore.Url;
         Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_SSM", ParameterStoreUrl);
         Protector = CryptoProviderFactory.CreateCloudCryptoProvider("us-east-1", "broker-key", "id", "secret", false);
 
@@ -160,18 +147,11 @@ public sealed class BrokerEnvironment : IDisposable
         return JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement.GetProperty("access_token").GetString()!;
     }
 
-    public static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
-    }
+    public static int FreePort() => StandIn.FreePort();
 
     public void Dispose()
     {
-        _parameterStore.Close();
+        _parameterStore.Dispose();
         try
         {
             Directory.Delete(Folder, true);

@@ -1,32 +1,33 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using System.Xml.Linq;
+using Dratavo.Tests.StandIns;
 
 namespace Dratavo.ERG.Tests
 {
     /// <summary>
     /// Runs the ERG server program under Mono on 127.0.0.1 with its shipped app.config, ports
-    /// changed to free ones and the device management server pointed at a local stand-in that
-    /// answers compliance queries from <see cref="Devices"/>.
+    /// changed to free ones and the device management server pointed at its stand-in
+    /// (stubs/DeviceManagementServer), which knows an enabled enrolled device, a disabled one and
+    /// an unenrolled one.
     /// </summary>
     public sealed class ErgServer : IDisposable
     {
         private readonly string _directory;
         private readonly Process _process;
-        private readonly HttpListener _deviceManagement;
+        private readonly StandIn _deviceManagement = new StandIn("DeviceManagementServer", @"{
+            ""Devices"": {
+                ""known-device"": { ""IsEnabled"": true, ""IsEnrolled"": true },
+                ""disabled-device"": { ""IsEnabled"": false, ""IsEnrolled"": true },
+                ""unenrolled-device"": { ""IsEnabled"": true, ""IsEnrolled"": false }
+            }
+        }");
         private readonly StringBuilder _output = new StringBuilder();
-
-        /// <summary>Device id -> (IsEnabled, IsEnrolled) known to the device management stand-in.</summary>
-        public Dictionary<string, (bool Enabled, bool Enrolled)> Devices { get; } = new Dictionary<string, (bool, bool)>();
 
         public int Port { get; }
 
@@ -34,14 +35,7 @@ namespace Dratavo.ERG.Tests
 
         public ErgServer()
         {
-            Port = FreePort();
-            int deviceManagementPort = FreePort();
-
-            _deviceManagement = new HttpListener();
-            _deviceManagement.Prefixes.Add("http://127.0.0.1:" + deviceManagementPort + "/");
-            _deviceManagement.Start();
-            Task.Run(AnswerDeviceManagement);
-
+            Port = StandIn.FreePort();
             string source = typeof(ErgServer).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == "ErgServerDirectory").Value;
             _directory = Path.Combine(Path.GetTempPath(), "erg-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(_directory);
@@ -52,8 +46,8 @@ namespace Dratavo.ERG.Tests
             XDocument config = XDocument.Load(configPath);
             void Set(string key, string value) => config.Descendants("add").Single(e => (string)e.Attribute("key") == key).SetAttributeValue("value", value);
             Set("Port", Port.ToString());
-            Set("DevicIDSyncPort", FreePort().ToString());
-            Set("MobiControlServer", "127.0.0.1:" + deviceManagementPort);
+            Set("DevicIDSyncPort", StandIn.FreePort().ToString());
+            Set("MobiControlServer", "127.0.0.1:" + _deviceManagement.Port);
             config.Save(configPath);
 
             var start = new ProcessStartInfo("mono", "Dratavo.ERG.Server.exe")
@@ -81,42 +75,8 @@ namespace Dratavo.ERG.Tests
         public void Dispose()
         {
             try { if (!_process.HasExited) _process.Kill(); _process.WaitForExit(10000); } catch { }
-            try { _deviceManagement.Stop(); } catch { }
+            _deviceManagement.Dispose();
             try { Directory.Delete(_directory, true); } catch { }
-        }
-
-        public static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        private async Task AnswerDeviceManagement()
-        {
-            while (_deviceManagement.IsListening)
-            {
-                HttpListenerContext context;
-                try { context = await _deviceManagement.GetContextAsync(); }
-                catch { return; }
-
-                // GET /api/devices/{id}/compliance
-                string[] segments = context.Request.Url.AbsolutePath.Trim('/').Split('/');
-                string body = "{}";
-                context.Response.StatusCode = 404;
-                if (segments.Length == 4 && segments[1] == "devices" && Devices.TryGetValue(segments[2], out var device))
-                {
-                    context.Response.StatusCode = 200;
-                    body = "{\"ComplianceItems\":[{\"ComplianceType\":\"IsEnabled\",\"ComplianceValue\":" + device.Enabled.ToString().ToLowerInvariant() +
-                           "},{\"ComplianceType\":\"IsEnrolled\",\"ComplianceValue\":" + device.Enrolled.ToString().ToLowerInvariant() + "}]}";
-                }
-                byte[] bytes = Encoding.UTF8.GetBytes(body);
-                context.Response.ContentType = "application/json";
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                context.Response.Close();
-            }
         }
     }
 }

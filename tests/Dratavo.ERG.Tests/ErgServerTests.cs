@@ -14,9 +14,6 @@ namespace Dratavo.ERG.Tests
         public ErgServerTests(ErgServer server)
         {
             _server = server;
-            _server.Devices["known-device"] = (true, true);
-            _server.Devices["disabled-device"] = (false, true);
-            _server.Devices["unenrolled-device"] = (true, false);
         }
 
         [Fact]

@@ -6,7 +6,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Net.WebSockets;
 using System.Security.Claims;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Dratavo.Comm;
@@ -16,39 +15,43 @@ using Dratavo.RemoteControl.Server.Host;
 using Dratavo.RemoteControl.Server.Protocol;
 using Dratavo.RemoteControl.Server.Protocol.Messages.RemoteControl.Web;
 using Dratavo.XSight.Framework.Security.Clients;
+using Dratavo.Tests.StandIns;
+using Dratavo.XSight.Framework.MobiControl.Client.Models;
 using Dratavo.XSight.Framework.Security.Models;
 
 namespace Dratavo.RemoteControl.Tests;
 
 /// <summary>
-/// The host on 127.0.0.1 with a local permission service (answering per device id) and a device host.
+/// The host on 127.0.0.1 with the device-management stand-in (stubs/DeviceManagementServer) answering the devices' permissions, and a device host.
 /// </summary>
 public sealed class RemoteControlFixture : IDisposable
 {
     public const string SigningKey = "test-shared-service-token-signing-key-0123456789";
-    public readonly ConcurrentDictionary<string, long> Permissions = new ConcurrentDictionary<string, long>();
-    private readonly HttpListener permissionService = new HttpListener();
+    private readonly StandIn deviceManagement = new StandIn("DeviceManagementServer", $$"""
+        {
+          "Devices": {
+            "device-denied": { "RemoteControlPermissions": {{(long)(RCPermissions.RemoteControl | RCPermissions.FileSupport)}} },
+            "device-allowed": { "RemoteControlPermissions": {{(long)RCPermissions.ViewScreen}} },
+            "device-routed": { "RemoteControlPermissions": {{(long)RCPermissions.ViewScreen}} }
+          }
+        }
+        """);
     private readonly Service deviceHost = new Service();
 
     public RemoteControlFixture()
     {
-        int permissionPort = FreePort();
-        permissionService.Prefixes.Add($"http://127.0.0.1:{permissionPort}/MobiControl/");
-        permissionService.Start();
-        _ = AnswerPermissionsAsync();
-
-        DevicePort = FreePort();
+        DevicePort = StandIn.FreePort();
         deviceHost.Configuration.Protocol = Device;
         deviceHost.Start(new IPEndPoint(IPAddress.Loopback, DevicePort));
 
-        WebPort = FreePort();
+        WebPort = StandIn.FreePort();
         var settings = new NameValueCollection
         {
             ["listenHost"] = "127.0.0.1", ["listenPort"] = WebPort.ToString(), ["servicePath"] = "/rc/",
             ["mcConnectionId"] = "1", ["hostId"] = Guid.NewGuid().ToString(), ["tokenIssuer"] = "xsight",
             ["tokenSigningKey"] = SigningKey, ["storageDirectory"] = Path.GetTempPath(),
         };
-        Host = RemoteControlHost.Start(settings, new ApiConfig { BaseUri = $"http://127.0.0.1:{permissionPort}/MobiControl/" });
+        Host = RemoteControlHost.Start(settings, new ApiConfig { BaseUri = deviceManagement.Url + "/MobiControl/" });
     }
 
     public RemoteControlHost Host { get; }
@@ -107,40 +110,9 @@ public sealed class RemoteControlFixture : IDisposable
     {
         Host.Dispose();
         deviceHost.Stop();
-        permissionService.Stop();
+        deviceManagement.Dispose();
     }
 
-    private async Task AnswerPermissionsAsync()
-    {
-        while (permissionService.IsListening)
-        {
-            HttpListenerContext context;
-            try
-            {
-                context = await permissionService.GetContextAsync();
-            }
-            catch (Exception)
-            {
-                return;
-            }
-            // .../api/private/devices/{id}/remotecontrol/permissions
-            var segments = context.Request.Url.AbsolutePath.Split('/');
-            string deviceId = Uri.UnescapeDataString(segments[^3]);
-            var body = Encoding.UTF8.GetBytes($"{{\"RemoteControlPermissions\":{(Permissions.TryGetValue(deviceId, out var value) ? value : 0)}}}");
-            context.Response.ContentType = "application/json";
-            context.Response.OutputStream.Write(body);
-            context.Response.Close();
-        }
-    }
-
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
-    }
 
     private sealed class ApiConfig : IRestApiConfig
     {

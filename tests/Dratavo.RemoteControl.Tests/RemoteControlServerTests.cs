@@ -2,7 +2,6 @@ using System.Net.WebSockets;
 using System.Threading.Tasks;
 using Dratavo.Comm.Protocol.RemoteControl;
 using Dratavo.RemoteControl.Server.Protocol.Messages.RemoteControl;
-using Dratavo.XSight.Framework.MobiControl.Client.Models;
 
 namespace Dratavo.RemoteControl.Tests;
 
@@ -24,8 +23,6 @@ public class RemoteControlServerTests : IClassFixture<RemoteControlFixture>
     [Fact]
     public async Task WebInitIsRefusedWithoutViewScreenAndAcceptedWithIt()
     {
-        fixture.Permissions["device-denied"] = (long)(RCPermissions.RemoteControl | RCPermissions.FileSupport);
-        fixture.Permissions["device-allowed"] = (long)RCPermissions.ViewScreen;
         using var refused = await fixture.ConnectWebClientAsync();
         using var accepted = await fixture.ConnectWebClientAsync();
 
@@ -42,7 +39,6 @@ public class RemoteControlServerTests : IClassFixture<RemoteControlFixture>
     [Fact]
     public async Task MessagesAreRoutedBetweenWebClientAndDeviceHostOfOneSession()
     {
-        fixture.Permissions["device-routed"] = (long)RCPermissions.ViewScreen;
         using var client = await fixture.ConnectWebClientAsync();
         await fixture.SendInitAsync(client, "device-routed");
         Assert.IsType<InitRcMessageRequest>(fixture.Device.Take());
