@@ -1,9 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
-using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
+using Dratavo.Tests.StandIns;
 using Xunit;
 
 namespace Dratavo.HelpDesk.Modules.Tests
@@ -19,37 +19,26 @@ namespace Dratavo.HelpDesk.Modules.Tests
         }
 
         [Fact]
-        public async Task TokenEndpointRefusesALoginTheDeviceManagementServerRefuses()
+        public async Task TokenEndpointForwardsTheLoginToTheDeviceManagementServer()
         {
             Assert.Contains("Service account started", _host.Output);
-            // The device-management (MC) server at the address of the shipped config refuses every login.
-            using var mc = new HttpListener();
-            mc.Prefixes.Add(_host.RestApi("mobiControlRestApi"));
-            mc.Start();
-            string asked = null;
-            _ = Task.Run(async () =>
-            {
-                while (mc.IsListening)
-                {
-                    var context = await mc.GetContextAsync();
-                    Interlocked.CompareExchange(ref asked, context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath, null);
-                    byte[] body = Encoding.UTF8.GetBytes("{\"error\":\"invalid_grant\"}");
-                    context.Response.StatusCode = 400;
-                    context.Response.ContentType = "application/json";
-                    await context.Response.OutputStream.WriteAsync(body);
-                    context.Response.Close();
-                }
-            });
+            // The device-management server stand-in at the address of the shipped config knows one user.
+            using var mc = new StandIn("DeviceManagementServer", "{\"Users\":{\"alice\":{\"Password\":\"right\"}}}",
+                new Uri(_host.RestApi("mobiControlRestApi")).Port);
 
             using var client = _host.Client(null);
-            var response = await client.PostAsync(_host.BaseUri("account") + "token", new FormUrlEncodedContent(new Dictionary<string, string>
+            Task<HttpResponseMessage> LogIn(string password) => client.PostAsync(_host.BaseUri("account") + "token", new FormUrlEncodedContent(new Dictionary<string, string>
             {
-                ["grant_type"] = "password", ["username"] = "alice", ["password"] = "wrong", ["client_id"] = "valranix"
+                ["grant_type"] = "password", ["username"] = "alice", ["password"] = password, ["client_id"] = "valranix"
             }));
 
-            Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
-            Assert.Contains("\"error\":\"invalid_credentials\"", await response.Content.ReadAsStringAsync());
-            Assert.Equal("POST /MobiControl/api/token", asked);
+            var refused = await LogIn("wrong");
+            Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+            Assert.Contains("\"error\":\"invalid_credentials\"", await refused.Content.ReadAsStringAsync());
+
+            // The right login passes the device-management server; the module then reads its SQL Server, absent here.
+            var accepted = await LogIn("right");
+            Assert.DoesNotContain("invalid_credentials", await accepted.Content.ReadAsStringAsync());
         }
     }
 }

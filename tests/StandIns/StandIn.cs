@@ -11,15 +11,15 @@ namespace Dratavo.Tests.StandIns
 {
     /// <summary>
     /// Runs a stand-in program of stubs/ (its built dll named by the test assembly's metadata under the stand-in's
-    /// name) on a free port of 127.0.0.1, answering from the given data.
+    /// name) on the given port of 127.0.0.1 (a free one if none), answering from the given data.
     /// </summary>
     public sealed class StandIn : IDisposable
     {
         private readonly Process _process;
 
-        public StandIn(string name, string data)
+        public StandIn(string name, string data, int port = 0)
         {
-            Port = FreePort();
+            Port = port != 0 ? port : FreePort();
             DataFile = Path.Combine(Path.GetTempPath(), name + "-" + Guid.NewGuid().ToString("N") + ".json");
             File.WriteAllText(DataFile, data);
             string program = typeof(StandIn).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == name).Value;
