@@ -307,11 +307,11 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
         QueueTasks.Clear();
     }
 
-    private async Task DisconnectAndClearAllClientInfoAsync()
+    private async Task DisconnectAndClearAllClientInfoAsync(bool lockHeld = false)
     {
         // The lock serializes disconnects, so that a close and a re-registration do not clear and
-        // rebuild the state at the same time.
-        await disconnectionLock.WaitAsync().ConfigureAwait(false);
+        // rebuild the state at the same time; a registration holds it already while it rebuilds.
+        if (!lockHeld) await disconnectionLock.WaitAsync().ConfigureAwait(false);
         try
         {
             ApplyRegistrationDefsTimer?.Stop();
@@ -330,7 +330,7 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
         }
         finally
         {
-            disconnectionLock.Release();
+            if (!lockHeld) disconnectionLock.Release();
         }
     }
 
@@ -519,11 +519,13 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
             registerApiSettings.ApiIpAddress, apiDefinitions.RateLimitingOptions);
 
         // An existing client is torn down first, so the new settings replace it along with its
-        // subscriptions and devices.
+        // subscriptions and devices. The APIs are initialized at the same time, so the one set of
+        // clients is torn down, created and connected under the lock, one API after another.
+        using var clientsLock = await disconnectionLock.LockAsync().ConfigureAwait(false);
         if (MqttConnection.HasExistingClient)
         {
             // Only disconnect if there is an existing client, to avoid overwriting client state if not necessary
-            await DisconnectAndClearAllClientInfoAsync();
+            await DisconnectAndClearAllClientInfoAsync(lockHeld: true);
         }
 
         if (!MqttConnection.CreateClient(registerApiSettings))
@@ -550,6 +552,9 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
     protected override async Task FinalizeInitializingProtocolAsync(InputNG msg, MqttRpcApi? apiDefinitions,
         object? registrationSettings, BaseClusterSettingsNG? clusterSettings)
     {
+        // Under the lock, so that another API's initialization does not tear the clients down
+        // while they subscribe.
+        using var clientsLock = await disconnectionLock.LockAsync().ConfigureAwait(false);
         if (MqttConnection.HasExistingClient)
         {
             var settings = (MqttRpcSettings)registrationSettings!;
@@ -588,10 +593,11 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
         settings.ClientId = MqttRpcStateObject.Instance.ComponentId;
         settings.TenantId = GetTenantIdOrDefault(settings);
 
+        using var clientsLock = await disconnectionLock.LockAsync().ConfigureAwait(false);
         if (MqttConnection.HasExistingClient)
         {
             // Only disconnect if there is an existing client, to avoid overwriting client state if not necessary
-            await DisconnectAndClearAllClientInfoAsync().ConfigureAwait(false);
+            await DisconnectAndClearAllClientInfoAsync(lockHeld: true).ConfigureAwait(false);
         }
 
         var isClientCreated = MqttConnection.CreateClient(settings);

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Net;
 using System.Security.Cryptography;
 using System.Text.Json.Nodes;
 using Dratavo.Connect.Common.Encryption;
@@ -22,7 +24,7 @@ public class MqttRpcValidationTests : IDisposable
     [Fact]
     public void ValidateLoadsTheDefinitionsAndWritesAValidResult()
     {
-        var (exitCode, result, output) = Validate(null);
+        var (exitCode, result, output) = Validate((ZebraDefinitions.ApiId, null));
 
         Assert.True(exitCode == 0, output);
         Assert.True(result["IsValid"]!.GetValue<bool>(), output);
@@ -31,21 +33,37 @@ public class MqttRpcValidationTests : IDisposable
     [Fact]
     public void ValidateRejectsAnMqttServerOnALoopbackAddress()
     {
-        var (exitCode, result, _) = Validate(new MqttRpcSettings { ApiIpAddress = "localhost", Port = 1883 });
+        var (exitCode, result, _) = Validate((ZebraDefinitions.ApiId, new MqttRpcSettings { ApiIpAddress = "localhost", Port = 1883 }));
 
         Assert.NotEqual(0, exitCode);
         Assert.False(result["IsValid"]!.GetValue<bool>());
         Assert.Contains("loopback", result["ErrorInfo"]!.GetValue<string>());
     }
 
-    private (int exitCode, JsonNode result, string output) Validate(MqttRpcSettings server)
+    /// <summary>
+    /// Two APIs on one MQTT server, registered by the machine's name: the validator initializes them in parallel and
+    /// each must reach the server.
+    /// </summary>
+    [Fact]
+    public void ValidateConnectsTwoApisToTheirMqttServer()
+    {
+        using var broker = new Mosquitto(allAddresses: true);
+        var server = new MqttRpcSettings { ApiIpAddress = Dns.GetHostName(), Port = broker.Port };
+
+        var (exitCode, result, output) = Validate((ZebraDefinitions.ApiId, server), ("zebra-json-rpc-2", server));
+
+        Assert.True(exitCode == 0, output);
+        Assert.True(result["IsValid"]!.GetValue<bool>(), result["ErrorInfo"] + output);
+    }
+
+    private (int exitCode, JsonNode result, string output) Validate(params (string apiId, MqttRpcSettings server)[] apis)
     {
         var protector = new NgAESDataProtector("secure pa validation data", key);
         var input = Path.Combine(folder, "input.dat");
         var output = Path.Combine(folder, "out", "result.dat");
         var actions = new JsonObject
         {
-            ["InitActions"] = new JsonArray(new JsonObject { ["ApiId"] = ZebraDefinitions.ApiId, ["Resource"] = ZebraDefinitions.InitializeResource(server) })
+            ["InitActions"] = new JsonArray(apis.Select(a => (JsonNode)new JsonObject { ["ApiId"] = a.apiId, ["Resource"] = ZebraDefinitions.InitializeResource(a.server) }).ToArray())
         };
         File.WriteAllText(input, protector.Encrypt(actions.ToJsonString()));
 

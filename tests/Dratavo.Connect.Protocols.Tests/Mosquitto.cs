@@ -7,17 +7,25 @@ using System.Threading;
 namespace Dratavo.Connect.Protocols.Tests;
 
 /// <summary>
-/// Debian's mosquitto broker on 127.0.0.1 at a free port, for the time of one test.
+/// Debian's mosquitto broker on 127.0.0.1 at a free port, for the time of one test; on every address of the machine
+/// (anonymous listener) when a test reaches it by the machine's name.
 /// </summary>
 internal sealed class Mosquitto : IDisposable
 {
     private readonly Process process;
 
-    public Mosquitto()
+    public Mosquitto(bool allAddresses = false)
     {
         Port = MqttAdapterHost.FreePort();
         var executable = File.Exists("/usr/sbin/mosquitto") ? "/usr/sbin/mosquitto" : "mosquitto";
-        process = Process.Start(new ProcessStartInfo(executable, $"-p {Port}") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false })!;
+        var arguments = $"-p {Port}";
+        if (allAddresses)
+        {
+            var config = Path.GetTempFileName();
+            File.WriteAllText(config, $"listener {Port}\nallow_anonymous true\n");
+            arguments = $"-c {config}";
+        }
+        process = Process.Start(new ProcessStartInfo(executable, arguments) { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false })!;
 
         var deadline = DateTime.UtcNow.AddSeconds(10);
         while (true)
