@@ -36,9 +36,10 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
                 return result;
             }
 
-            // The result is ignored. If there is no DiscoverAll definition, discoverDef stays at
-            // its default and is still passed to GetDiscoveredDevicesAsync further down.
-            apiDefinitions.TryGetMessageDef(RequestProcessingFlag.DiscoverAll, out var discoverDef);
+            // DiscoverAll is preferred; without it the DiscoverDevices definition, which every API
+            // must have (ValidateSpecificInitializationSettings), lists the instance's devices.
+            _ = apiDefinitions.TryGetMessageDef(RequestProcessingFlag.DiscoverAll, out var discoverDef)
+                || apiDefinitions.TryGetMessageDef(RequestProcessingFlag.DiscoverDevices, out discoverDef);
             result.InstancesHaveValidFormat = true; //Currently there is no validation, 
 
             foreach (var restRegistrationSettings in restSettingsLst)

@@ -72,7 +72,8 @@ internal static class PrinterFleetDefinitions
 
     /// <summary>
     /// The Resource of InitializeProtocol4: the compressed definition file, the webhook session and, when given, the
-    /// fleet registered at its address with its Basic credentials and this adapter's webhook subscriber.
+    /// fleet registered at its address with its Basic credentials and this adapter's webhook subscriber (none when
+    /// componentId is null).
     /// </summary>
     public static JsonNode InitializeResource(string componentId, string fleetAddress = null, string user = null, string password = null)
     {
@@ -89,12 +90,15 @@ internal static class PrinterFleetDefinitions
         var instance = fleetAddress ?? "127.0.0.1:9";
         var registration = new JsonObject
         {
-            ["RestRegistrationSettings"] = new JsonObject { ["ApiIpAddress"] = instance, ["ApiKey"] = user, ["ApiSecret"] = password, ["UseTls"] = true },
-            ["WhrSubscriberInfo"] = new JsonObject
+            ["RestRegistrationSettings"] = new JsonObject { ["ApiIpAddress"] = instance, ["ApiKey"] = user, ["ApiSecret"] = password, ["UseTls"] = true }
+        };
+        if (componentId != null)
+        {
+            registration["WhrSubscriberInfo"] = new JsonObject
             {
                 [componentId] = new JsonArray(new JsonObject { ["SubscriberId"] = SubscriberId, ["AccessToken"] = AccessToken, ["ApiId"] = ApiId, ["ApiInstanceId"] = instance })
-            }
-        };
+            };
+        }
         message.AddOrUpdateItem("RegisterAPISettings", new[] { registration.ToJsonString() });
 
         return new JsonObject { ["InitializeProtocolMessageContentsJson"] = "OBJECT:" + message.Serialize() };

@@ -104,6 +104,30 @@ public class PrinterFleetTests : IClassFixture<GenericThermalFixture>, IDisposab
         Assert.All(printers, id => Assert.Contains(id, newDevices.inputNgJson));
     }
 
+    /// <summary>
+    /// The installer's --validate run on the fleet registered without a webhook subscriber: the adapter discovers the
+    /// fleet's printers with the API's DiscoverDevices definition and finds the instance reachable.
+    /// </summary>
+    [Fact]
+    public void ValidateDiscoversTheFleetsPrinters()
+    {
+        var key = RandomNumberGenerator.GetBytes(32);
+        var protector = new Dratavo.Connect.Common.Encryption.NgAESDataProtector("secure pa validation data", key);
+        var folder = Directory.CreateTempSubdirectory("rest-validate-").FullName;
+        var input = Path.Combine(folder, "input.dat");
+        var output = Path.Combine(folder, "out", "result.dat");
+        var resource = PrinterFleetDefinitions.InitializeResource(null, FleetAddress, GenericThermalFixture.User, GenericThermalFixture.Password);
+        File.WriteAllText(input, protector.Encrypt(new JsonObject { ["InitActions"] = new JsonArray(new JsonObject { ["ApiId"] = PrinterFleetDefinitions.ApiId, ["Resource"] = resource }) }.ToJsonString()));
+
+        using var adapter = RestAdapterHost.Start("--validate", "--validate_inputFilePath", input, "--validate_outputFilePath", output, "--validate_encryptionKey", Convert.ToBase64String(key));
+        Assert.True(adapter.WaitForExit(Wait, out var exitCode), adapter.Output);
+
+        var result = JsonNode.Parse(protector.Decrypt(File.ReadAllText(output))!)!;
+        Directory.Delete(folder, true);
+        Assert.True(exitCode == 0 && result["IsValid"]!.GetValue<bool>(), adapter.Output);
+        Assert.True(result["UnreachableApiInstancesByApiIds"] is not JsonObject { Count: > 0 }, result.ToJsonString() + adapter.Output);
+    }
+
     public void Dispose()
     {
         running.Reverse();
