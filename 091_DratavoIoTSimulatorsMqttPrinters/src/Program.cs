@@ -2,15 +2,16 @@ using log4net;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
-using Dratavo.IoT.Simulators.Common;
-using Dratavo.IoT.Simulators.Common.MQTT;
+using Dratavo.Connect.Simulators.Common;
+using Dratavo.Connect.Simulators.Common.Mqtt;
 using System;
 using System.Net;
 using System.Net.Security;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
-using Dratavo.IoT.Common.LocalSettings;
+using Dratavo.Connect.Common.LocalSettings;
+using Dratavo.Connect.Simulators.Mqtt.Printers;
 
 namespace Dratavo.IoT.Simulators.Mqtt.Printers
 {
@@ -19,7 +20,7 @@ namespace Dratavo.IoT.Simulators.Mqtt.Printers
         private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod()?.DeclaringType);
         private static SettingsConfig Settings;
 
-        private static MQTTSimulatorManager<MqttDevice> mqttManager;
+        private static MQTTDeviceManager<MqttDevice> mqttManager;
 
         static async Task Main(string[] args)
         {
@@ -89,7 +90,7 @@ namespace Dratavo.IoT.Simulators.Mqtt.Printers
                     KeepAlive = Settings.KeepAlive
                 };
 
-                mqttManager = new MQTTSimulatorManager<MqttDevice>(mqttConfiguration, OnFinished);
+                mqttManager = new MQTTDeviceManager<MqttDevice>(mqttConfiguration, OnFinished);
 
                 NetworkManager networkManager = new NetworkManager(Settings.IPAddressRangeStart, Settings.FQDNPrefix, Settings.FQDNSuffix, Settings.FQDNRangeMin, Settings.FQDNRangeMax);
                 mqttManager.Init("MqttPrinterSimulator", Settings.NumberOfDevices, Settings.PersistDevices, Settings.UsePersistedDevices, networkManager, Settings.ParallelMultiplier, Settings.MqttBrokerConnectionRetry, Settings.StrictValidation, false);

@@ -6,9 +6,10 @@ using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Hosting.WindowsServices;
 using Microsoft.Extensions.Logging;
 using MQTTnet.Protocol;
-using Dratavo.IoT.Common.LocalSettings;
-using Dratavo.IoT.Simulators.Common;
-using Dratavo.IoT.Simulators.Common.MQTT;
+using Dratavo.Connect.Common.LocalSettings;
+using Dratavo.Connect.Simulators.Common;
+using Dratavo.Connect.Simulators.Common.Mqtt;
+using Dratavo.Connect.Simulators.MqttRpc.Zebra;
 using System;
 using System.IO;
 using System.Net;
@@ -141,8 +142,8 @@ namespace Dratavo.IoT.Simulators.MqttRpc.Zebra
         private static IHost iHost = null;
         private static CancellationTokenSource ShutdownTokenSrc = new CancellationTokenSource();
 
-        private static MQTTSimulatorManager<MqttRpcZD> ZdManager;
-        private static MQTTSimulatorManager<MqttRpcZQ> ZqManager;
+        private static MQTTDeviceManager<MqttRpcZD> ZdManager;
+        private static MQTTDeviceManager<MqttRpcZQ> ZqManager;
         private static SettingsConfig Settings;
 
         private static async Task Main(string[] args)
@@ -201,7 +202,7 @@ namespace Dratavo.IoT.Simulators.MqttRpc.Zebra
                 // which the shutdown code checks.
                 if (Settings.NumberOfZDDevices > 0)
                 {
-                    ZdManager = new MQTTSimulatorManager<MqttRpcZD>(new MQTTConfiguration()
+                    ZdManager = new MQTTDeviceManager<MqttRpcZD>(new MQTTConfiguration()
                     {
                         Address = Settings.ServerAddress,
                         Port = Settings.Port,
@@ -235,7 +236,7 @@ namespace Dratavo.IoT.Simulators.MqttRpc.Zebra
                 // addresses and names from one pool.
                 if (Settings.NumberOfZQDevices > 0)
                 {
-                    ZqManager = new MQTTSimulatorManager<MqttRpcZQ>(new MQTTConfiguration()
+                    ZqManager = new MQTTDeviceManager<MqttRpcZQ>(new MQTTConfiguration()
                     {
                         Address = Settings.ServerAddress,
                         Port = Settings.Port,

@@ -3,9 +3,10 @@ using log4net.Repository;
 using MQTTnet.Protocol;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Hosting;
-using Dratavo.IoT.Simulators.Common;
+using Dratavo.Connect.Simulators.Common;
 using System.Reflection;
-using Dratavo.IoT.Simulators.Common.MQTT;
+using Dratavo.Connect.Simulators.Common.Mqtt;
+using Dratavo.Connect.Simulators.Zebra.RFID;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Net;
@@ -21,7 +22,7 @@ namespace Dratavo.IoT.Simulators.Zebra.RFID
         private static IHost? iHost = null;
 
         private static CancellationTokenSource ShutdownTokenSrc = new CancellationTokenSource();
-        private static MQTTSimulatorManager<ZebraRFID> RFIDManager;
+        private static MQTTDeviceManager<ZebraRFID> RFIDManager;
         private static SettingsConfig Settings;
 
         /// <summary>
@@ -44,7 +45,7 @@ namespace Dratavo.IoT.Simulators.Zebra.RFID
             try
             {
 
-                var configPath = Dratavo.IoT.Common.LocalSettings.Paths.GetPathForAppConfigJson("Simulators.Mqtt.Rfid");
+                var configPath = Dratavo.Connect.Common.LocalSettings.Paths.GetPathForAppConfigJson("Simulators.Mqtt.Rfid");
                 Log.Info($"Reading config file at {configPath}");
 
                 // The file is optional, so a missing file or missing AppSettings section gives a
@@ -100,7 +101,7 @@ namespace Dratavo.IoT.Simulators.Zebra.RFID
                         PublishDelay = Settings.PublishDelay,
                         KeepAlive = Settings.KeepAlive
                     };
-                    RFIDManager = new MQTTSimulatorManager<ZebraRFID>(config, OnFinished);
+                    RFIDManager = new MQTTDeviceManager<ZebraRFID>(config, OnFinished);
                     RFIDManager.Init("MqttRFIDSimulator", Settings.NumberOfRFIDDevices, Settings.StoreDevices, Settings.UseExistingDevices, networkManager, Settings.ParallelMultiplier, Settings.MqttBrokerConnectionRetry, Settings.StrictValidation, Settings.DynamicIP);
                     ZebraRFID.SetStaticProperties(Settings, RFIDManager);
                     // Started without awaiting so Main can go on to the host; failures inside

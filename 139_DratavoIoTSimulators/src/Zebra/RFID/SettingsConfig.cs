@@ -1,4 +1,4 @@
-using Dratavo.IoT.Simulators.Common;
+using Dratavo.Connect.Simulators.Common;
 using System;
 using Microsoft.Extensions.Configuration;
 
