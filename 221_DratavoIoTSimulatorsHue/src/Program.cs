@@ -1,4 +1,4 @@
-using Dratavo.IoT.Common;
+using Dratavo.Connect.Common;
 using Dratavo.IoT.Simulators.Hue.Config;
 using Dratavo.IoT.Simulators.Hue.Models;
 using System;

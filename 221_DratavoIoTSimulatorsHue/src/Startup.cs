@@ -2,7 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Web.Http;
 using System.Web.Http.Dependencies;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 
 using Owin;
 

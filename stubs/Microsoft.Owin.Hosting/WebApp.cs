@@ -27,5 +27,17 @@ namespace Microsoft.Owin.Hosting
             server.Start();
             return server;
         }
+
+        /// <summary>
+        /// Starts serving <paramref name="url"/> with the application that a new <typeparamref name="TStartup"/> builds in
+        /// its Configuration(IAppBuilder) method (the OWIN startup convention); dispose the result to stop.
+        /// </summary>
+        public static IDisposable Start<TStartup>(string url)
+        {
+            var startup = Activator.CreateInstance<TStartup>();
+            var configuration = typeof(TStartup).GetMethod("Configuration", new[] { typeof(global::Owin.IAppBuilder) })
+                ?? throw new MissingMethodException(typeof(TStartup).FullName, "Configuration");
+            return Start(url, builder => configuration.Invoke(startup, new object[] { builder }));
+        }
     }
 }

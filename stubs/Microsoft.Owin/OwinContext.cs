@@ -29,7 +29,7 @@ namespace Microsoft.Owin
 
         string PathBase { get; }
 
-        string Path { get; }
+        PathString Path { get; }
 
         string QueryString { get; }
 
@@ -68,7 +68,15 @@ namespace Microsoft.Owin
 
         IHeaderDictionary Headers { get; }
 
-        Stream Body { get; }
+        /// <summary>
+        /// The stream the response body is written to; a middleware may put another in its place.
+        /// </summary>
+        Stream Body { get; set; }
+
+        /// <summary>
+        /// The Content-Length header of the response.
+        /// </summary>
+        long? ContentLength { get; }
 
         void Redirect(string location);
     }
@@ -94,7 +102,7 @@ namespace Microsoft.Owin
 
         string IOwinRequest.PathBase => Get<string>("owin.RequestPathBase") ?? string.Empty;
 
-        string IOwinRequest.Path => Get<string>("owin.RequestPath") ?? string.Empty;
+        PathString IOwinRequest.Path => new PathString(Get<string>("owin.RequestPath") ?? string.Empty);
 
         string IOwinRequest.QueryString => Get<string>("owin.RequestQueryString") ?? string.Empty;
 
@@ -175,7 +183,13 @@ namespace Microsoft.Owin
 
         private const string FormKey = "Microsoft.Owin.Form#collection";
 
-        Stream IOwinResponse.Body => Get<Stream>("owin.ResponseBody");
+        Stream IOwinResponse.Body
+        {
+            get { return Get<Stream>("owin.ResponseBody"); }
+            set { Environment["owin.ResponseBody"] = value; }
+        }
+
+        long? IOwinResponse.ContentLength => long.TryParse(Response.Headers["Content-Length"], out var length) ? length : (long?)null;
 
         private T Get<T>(string key)
         {

@@ -20,5 +20,10 @@ namespace Microsoft.Owin
         public bool HasValue => !string.IsNullOrEmpty(Value);
 
         public override string ToString() => Value ?? string.Empty;
+
+        /// <summary>
+        /// Lets a path stand where a string is taken (comparisons, concatenation).
+        /// </summary>
+        public static implicit operator string(PathString path) => path.ToString();
     }
 }
