@@ -1,9 +1,0 @@
-namespace Dratavo.IoT.ManagementServer.Services.ActionScheduling;
-
-public interface IResourceLoadEstimator
-{
-    /// <summary>
-    /// Estimates the load one action request will need before it is scheduled.
-    /// </summary>
-    ResourceBasedConsumptionInfo EstimateRequiredConsumption(ActionRequestBase actionRequest);
-}
