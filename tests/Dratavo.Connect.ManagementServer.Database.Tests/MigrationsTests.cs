@@ -22,6 +22,10 @@ public class MigrationsTests
         Assert.Contains("20231108154638_IOT-18090", ids);
         // The built version of IOT-23379 (the ApplicationConfigs row).
         Assert.Contains("20250303143740_IOT-23379", ids);
+        // Joined from 042: the only migrations creating the SavedReportQueryTo*Ids and DeviceToApiDeviceIds
+        // tables that the model maps.
+        Assert.Contains("20240527194004_IOT-18700_1", ids);
+        Assert.Contains("20250826151228_IOT-26003", ids);
         // Baselines seeded by the migrator for databases converted from release 2.5.
         Assert.Contains("20230705185534_InitialMigration2", ids);
         Assert.Contains("20230712221122_InitialMigration3", ids);

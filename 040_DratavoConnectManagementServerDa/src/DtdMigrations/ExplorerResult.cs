@@ -1,6 +1,6 @@
 using System.Text;
 
-namespace Dratavo.IoT.Common.DtdMigrations
+namespace Dratavo.Connect.Common.DtdMigrations
 {
     /// <summary>
     /// Collects one flag per item kind and turns the set flags into a single summary line.

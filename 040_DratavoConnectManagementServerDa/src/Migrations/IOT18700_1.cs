@@ -4,7 +4,7 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 #nullable disable
 
-namespace Dratavo.IoT.ManagementServer.Database.Migrations
+namespace Dratavo.Connect.ManagementServer.Database.Migrations
 {
     [DbContext(typeof(ApplicationDbContext))]
     [Migration("20240527194004_IOT-18700_1")]

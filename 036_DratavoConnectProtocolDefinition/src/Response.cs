@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.ProtocolDefinitions.Models
+namespace Dratavo.Connect.ProtocolDefinitions.Models
 {
     public enum Response
     {

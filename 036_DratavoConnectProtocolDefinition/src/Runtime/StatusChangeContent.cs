@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.ProtocolDefinitions.Models.Runtime;
+namespace Dratavo.Connect.ProtocolDefinitions.Models.Runtime;
 
 /// <summary>
 /// Status change payload. Package, deployment and message are required by the constructor. The

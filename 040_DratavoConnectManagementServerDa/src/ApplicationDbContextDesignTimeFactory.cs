@@ -1,6 +1,6 @@
 using Microsoft.EntityFrameworkCore.Design;
 
-namespace Dratavo.IoT.ManagementServer.Database
+namespace Dratavo.Connect.ManagementServer.Database
 {
     /// <summary>
     /// Design-time tooling builds the context through the parameterless factory, so it reads the

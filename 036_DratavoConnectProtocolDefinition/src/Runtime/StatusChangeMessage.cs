@@ -1,7 +1,6 @@
 using Newtonsoft.Json.Linq;
-using Dratavo.IoT.ProtocolDefinitions.Models.Property.Destination;
 
-namespace Dratavo.IoT.ProtocolDefinitions.Models.Runtime;
+namespace Dratavo.Connect.ProtocolDefinitions.Models.Runtime;
 
 /// <summary>
 /// Represents message sent from runtime during update of the flow

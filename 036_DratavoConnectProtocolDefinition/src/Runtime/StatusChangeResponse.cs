@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.ProtocolDefinitions.Models.Runtime;
+namespace Dratavo.Connect.ProtocolDefinitions.Models.Runtime;
 
 /// <summary>
 /// Class representing content of StatusChangeResponse received from the DRATAVO IoT server 

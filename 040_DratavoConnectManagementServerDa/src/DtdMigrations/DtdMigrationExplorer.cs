@@ -1,9 +1,9 @@
 using System;
-using System.Data.SqlClient;
+using Microsoft.Data.SqlClient;
 using System.Linq;
-using log4net;
+using Serilog;
 
-namespace Dratavo.IoT.Common.DtdMigrations
+namespace Dratavo.Connect.Common.DtdMigrations
 {
     /// <summary>
     /// Read-only scan that reports which kinds of stored items still mention an identifier listed
@@ -11,7 +11,7 @@ namespace Dratavo.IoT.Common.DtdMigrations
     /// </summary>
     public class DtdMigrationExplorer
     {
-        private static readonly ILog Log = LogManager.GetLogger("Installer");
+        private static readonly ILogger Log = Serilog.Log.ForContext(Serilog.Core.Constants.SourceContextPropertyName, "Installer");
         /// <summary>
         /// Instance state, so flags set by one Explore call stay set on later calls on the same
         /// explorer; use a new instance per scan.
