@@ -5,8 +5,8 @@ using System.Linq;
 using System.Text;
 using log4net;
 using Newtonsoft.Json.Linq;
-using Dratavo.IoT.ManagementServer.DataStructures.ManagementServerEntities;
-using Dratavo.IoT.ManagementServer.DataStructures.Reports;
+using Dratavo.Connect.ManagementServer.DataStructures.ManagementServerEntities;
+using Dratavo.Connect.ManagementServer.DataStructures.Reports;
 
 namespace Dratavo.IoT.ManagementServer.Database.DuplicatePropertiesHelper
 {
@@ -74,10 +74,6 @@ namespace Dratavo.IoT.ManagementServer.Database.DuplicatePropertiesHelper
                         if (!string.IsNullOrEmpty(item.RuleJson) && item.RuleJson.Contains(kvp.Key))
                         {
                             item.RuleJson = item.RuleJson.Replace(kvp.Key, kvp.Value);
-                        }
-                        if (!string.IsNullOrEmpty(item.RuleText) && item.RuleText.Contains(kvp.Key))
-                        {
-                            item.RuleText = item.RuleText.Replace(kvp.Key, kvp.Value);
                         }
                     }
                 }

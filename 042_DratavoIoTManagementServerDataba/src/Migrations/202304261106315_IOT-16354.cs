@@ -2,7 +2,7 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations {
     using System;
     using System.Data.Entity.Migrations;
     using System.Data.SqlClient;
-    using Dratavo.IoT.Common;
+    using Dratavo.Connect.Common;
     using System.Collections.Generic;
     using System.Linq;
     using log4net;

@@ -1,21 +1,20 @@
 namespace Dratavo.IoT.ManagementServer.Database.Migrations
 {
-    using DataStructures.Settings;
+    using Dratavo.Connect.ManagementServer.DataStructures.Settings;
     using System.Data.Entity.Migrations;
     
     public partial class IOT10387 : DbMigration
     {
         public override void Up()
         {
-            // The toggle name comes from the enum member's name, so renaming that member changes
-            // which row is deleted.
-            Sql(@$"Delete from FeatureToggles where ToggleName = '{FeatureToggleEnum.AutoRelease}'");
+            // The toggle is the former FeatureToggleEnum member AutoRelease, matched by its name.
+            Sql(@$"Delete from FeatureToggles where ToggleName = 'AutoRelease'");
         }
         
         public override void Down()
         {
             // Restores the toggle as disabled (0), whatever value it had before Up.
-            Sql(@$"INSERT INTO FeatureToggles values ('{FeatureToggleEnum.AutoRelease}', 0)");
+            Sql(@$"INSERT INTO FeatureToggles values ('AutoRelease', 0)");
         }
     }
 }

@@ -8,9 +8,7 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
     using System.Data.Entity.Migrations.Infrastructure;
     using System.Linq;
     using System.Resources;
-    using Dratavo.IoT.NetStandardCommon.Encryption;
-    using Dratavo.IoT.NetStandardCommon.Logging;
-    using Dratavo.IoT.NGCommon.Encryption;
+    using Dratavo.Connect.Common.Encryption;
 
     /// <summary>
     /// IOT-13740: move certs from dedicated column to untyped (but size limited), that will be able to store protected data
@@ -70,8 +68,7 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
 
             var protector = new NgAESDataProtector(
                 "secure database data",
-                Convert.FromBase64String(mainProtector.Decrypt(dataEncryptionKey)),
-                Log.Wrap());
+                Convert.FromBase64String(mainProtector.Decrypt(dataEncryptionKey)));
 
             return protector;
         }

@@ -2,8 +2,8 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
 {
     using System.Data.Entity.Migrations;
     using System.Linq;
-    using Dratavo.IoT.NetStandardCommon;
-    using Dratavo.IoT.ProtocolDefinitions.Models.Profile;
+    using Dratavo.Connect.Common;
+    using Dratavo.Connect.ProtocolDefinitions.Models.Profile;
     
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("EntityFramework.Migrations", "6.4.4")]
     public sealed partial class IOT13794 : DbMigration

@@ -1,5 +1,5 @@
 using log4net;
-using Dratavo.IoT.ManagementServer.Database.DtdMigrationHelpers;
+using Dratavo.Connect.ManagementServer.Database.DtdMigrations;
 using System.Collections.Generic;
 using System.Data.Entity.Migrations;
 using System.Linq;
@@ -30,7 +30,7 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
             var factory = new DbContextFactory();
             var context = factory.Create();
 
-            var actionModificationHelper = new ActionModificationHelper();
+            var actionModificationHelper = new DtdActionsMigrator();
             var actions = new List<ActionsToModify>
             {
                 actionsToModify

@@ -5,7 +5,6 @@ using System.Data.Entity.Migrations.Infrastructure;
 using System.Resources;
 using System.Reflection;
 using log4net;
-using Dratavo.IoT.ManagementServer.Database.DtdMigrationHelpers;
 using Dratavo.IoT.ManagementServer.Database.DuplicatePropertiesHelper;
 
 namespace Dratavo.IoT.ManagementServer.Database.Migrations
@@ -73,7 +72,7 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
             ApplicationDbContext context = dbContextFactory.Create();
 
 
-            var helper = new Database.DtdMigrationHelpers.ActionModificationHelper();
+            var helper = new Dratavo.Connect.ManagementServer.Database.DtdMigrations.DtdActionsMigrator();
             var duplicateHelper = new DuplicatesPropertiesHelper();
             duplicateHelper.EditProperties(context, MigratedDatapoints);
             duplicateHelper.EditActions(context, MigratedActions);

@@ -7,8 +7,8 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
   using System.Data.SqlClient;
   using System.Resources;
   using log4net;
-  using Dratavo.IoT.NetStandardCommon;
-  using Dratavo.IoT.ProtocolDefinitions.Models.State;
+  using Dratavo.Connect.Common;
+  using Dratavo.Connect.ProtocolDefinitions.Models.State;
   using System.IO;
   using System.IO.Compression;
   using Newtonsoft.Json;

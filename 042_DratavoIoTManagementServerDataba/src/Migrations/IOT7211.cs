@@ -3,7 +3,6 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
     using System;
     using System.Data.Entity.Migrations;
     
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("EntityFramework.Migrations", "6.1.0-30225")]
     public sealed partial class IOT7211 : DbMigration
     {
         public override void Up()

@@ -5,7 +5,6 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
     using System.Data.Entity.Migrations;
     using System.Data.Entity.Migrations.Infrastructure;
     using System.Resources;
-    using Configuration;
     using log4net;
     using System.Data.SqlClient;
 

@@ -5,7 +5,7 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
     using System.Data.Entity.Migrations;
     using System.Data.Entity.Migrations.Infrastructure;
     using System.Resources;
-    using Dratavo.IoT.ManagementServer.DataStructures.Settings;
+    using Dratavo.Connect.ManagementServer.DataStructures.Settings;
     
     [GeneratedCode("EntityFramework.Migrations", "6.1.0-30225")]
     public sealed class IOT9034 : DbMigration, IMigrationMetadata
@@ -24,7 +24,7 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
                     })
                 .PrimaryKey(t => t.Id);
             
-            Sql($"INSERT INTO FeatureToggles values ('{FeatureToggleEnum.MetTraxForAndroid}', 0)");
+            Sql($"INSERT INTO FeatureToggles values ('MetTraxForAndroid', 0)");
         }
         
         public override void Down()

@@ -222,6 +222,6 @@ From RolePermissions RP inner join @rmap RM on Rp.RoleId = RM.ridstr
             get { return ((System.Resources.ResourceManager)Resources).GetString("Target"); }
         }
 
-        private readonly System.Resources.ResourceManager Resources = new System.Resources.ResourceManager(typeof(Identity2));
+        private readonly System.Resources.ResourceManager Resources = new System.Resources.ResourceManager(typeof(Identity3));
     }
 }

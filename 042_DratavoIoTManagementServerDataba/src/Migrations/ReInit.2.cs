@@ -5,7 +5,6 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
     using System.Data.Entity.Migrations;
     using System.Data.Entity.Migrations.Infrastructure;
     
-    [GeneratedCode("EntityFramework.Migrations", "6.1.0-30225")]
     public sealed partial class ReInit : DbMigration, IMigrationMetadata
     {
         public override void Up()
