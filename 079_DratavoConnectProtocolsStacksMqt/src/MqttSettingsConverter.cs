@@ -1,10 +1,10 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Dratavo.IoT.Common.Definitions.DataTypes;
-using Dratavo.IoT.Protocols.Stacks.Base;
+using Dratavo.Connect.Common.Definitions.DataTypes;
+using Dratavo.Connect.Protocols.Stacks.Base;
 using System;
 
-namespace Dratavo.IoT.Protocols.Stacks.MqttRpc
+namespace Dratavo.Connect.Protocols.Stacks.MqttRpc
 {
     /// <summary>
     /// Reads an MqttRpcSettings from JSON. Certificate entries become file records; every other

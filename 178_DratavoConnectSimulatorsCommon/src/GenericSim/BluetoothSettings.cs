@@ -1,6 +1,6 @@
 using System.Text.Json.Serialization;
 
-namespace Dratavo.IoT.Simulators.Common.GenericSim
+namespace Dratavo.Connect.Simulators.Common.GenericSim
 {
     /// <summary>
     /// Bluetooth settings; all flags default to false except Enable, which defaults to true.

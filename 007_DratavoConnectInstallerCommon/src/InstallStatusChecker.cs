@@ -1,8 +1,8 @@
 using Serilog;
-using Dratavo.IoT.Common.Installer;
+using Dratavo.Connect.Common.Installer;
 using System.Text;
 
-namespace Dratavo.IoT.Installer.Common
+namespace Dratavo.Connect.Installer.Common
 {
     public class InstallStatusChecker
     {

@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.Simulators.GenericThermal.Helpers
+namespace Dratavo.Connect.Simulators.GenericThermal.Helpers
 {
     /// <summary>
     /// Contains logic about when and how the issues should take place.

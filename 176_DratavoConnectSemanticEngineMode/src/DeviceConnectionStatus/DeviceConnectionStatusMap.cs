@@ -1,7 +1,7 @@
-using Dratavo.IoT.SemanticEngine.Models.Data;
-using SemanticEngineParser = Dratavo.IoT.SemanticEngine.Parser;
+using Dratavo.Connect.SemanticEngine.Models.Data;
+using SemanticEngineParser = Dratavo.Connect.SemanticEngine.Parser;
 
-namespace Dratavo.IoT.SemanticEngine.Models.DeviceConnectionStatus
+namespace Dratavo.Connect.SemanticEngine.Models.DeviceConnectionStatus
 {
     public class DeviceConnectionStatusMap : IDeviceConnectionStatusMap
     {

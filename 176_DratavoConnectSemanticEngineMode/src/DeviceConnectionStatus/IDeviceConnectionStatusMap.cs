@@ -1,6 +1,6 @@
-using Dratavo.IoT.SemanticEngine.Models.Data;
+using Dratavo.Connect.SemanticEngine.Models.Data;
 
-namespace Dratavo.IoT.SemanticEngine.Models.DeviceConnectionStatus
+namespace Dratavo.Connect.SemanticEngine.Models.DeviceConnectionStatus
 {
     /// <summary>
     /// Both members may be null when the definition omits them.

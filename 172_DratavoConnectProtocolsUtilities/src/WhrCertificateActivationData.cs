@@ -1,7 +1,7 @@
 using System.Security.Cryptography.X509Certificates;
-using Dratavo.IoT.Common.Certificate;
+using Dratavo.Connect.Common.Certificate;
 
-namespace Dratavo.IoT.Protocols.Utilities.Messages
+namespace Dratavo.Connect.Protocols.Utilities.Messages
 {
     /// <summary>
     /// Message data passed between server components for one certificate activation or cancellation

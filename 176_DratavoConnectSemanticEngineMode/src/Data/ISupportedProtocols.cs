@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Dratavo.IoT.SemanticEngine.Models.Data
+namespace Dratavo.Connect.SemanticEngine.Models.Data
 {
     public interface ISupportedProtocols
     {
