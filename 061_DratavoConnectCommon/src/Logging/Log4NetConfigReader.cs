@@ -4,7 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
 
-namespace Dratavo.IoT.Common.Logging
+namespace Dratavo.Connect.Common.Logging
 {
     public static class Log4NetConfigReader
     {

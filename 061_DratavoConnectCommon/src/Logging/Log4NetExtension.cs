@@ -2,7 +2,7 @@ using log4net;
 using System;
 using System.Diagnostics;
 
-namespace Dratavo.IoT.Common.Logging
+namespace Dratavo.Connect.Common.Logging
 {
     public record LogMessage(string? Message, string? MessageId, string? DeviceId, string? DeviceTypeId, string? ProtocolId, string? ProtocolInstanceId, int? TransactionId, byte? Priority, string? OperationId)
     {

@@ -3,7 +3,7 @@ using System;
 using System.Reflection;
 using System.Threading;
 
-namespace Dratavo.IoT.Common.ActionScheduling
+namespace Dratavo.Connect.Common.ActionScheduling
 {
     public class ActionSchedulingMetrics
     {

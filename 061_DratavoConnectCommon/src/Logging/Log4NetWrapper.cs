@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using ILog = log4net.ILog;
 using LogManager = log4net.LogManager;
 
-namespace Dratavo.IoT.Common.Logging
+namespace Dratavo.Connect.Common.Logging
 {
     public class Log4NetWrapper : ILogWrapper
     {

@@ -1,11 +1,11 @@
 using log4net;
 using log4net.Config;
 using log4net.Repository;
-using Dratavo.IoT.Common.LocalSettings;
+using Dratavo.Connect.Common.LocalSettings;
 using System.Globalization;
 using System.IO;
 
-namespace Dratavo.IoT.Common.Logging
+namespace Dratavo.Connect.Common.Logging
 {
     public class Log4NetConfigurator
     {

@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace Dratavo.IoT.Common
+namespace Dratavo.Connect.Common
 {
     public static class AsyncHelper
     {

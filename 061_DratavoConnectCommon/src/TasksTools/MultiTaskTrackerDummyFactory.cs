@@ -1,6 +1,6 @@
 using System;
 
-namespace Dratavo.IoT.Common.TasksTools
+namespace Dratavo.Connect.Common.TasksTools
 {
     /// <summary>
     /// Lets tests choose which tracker is built for a given concurrency limit.

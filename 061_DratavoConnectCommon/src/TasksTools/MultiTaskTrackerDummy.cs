@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace Dratavo.IoT.Common.TasksTools
+namespace Dratavo.Connect.Common.TasksTools
 {
     /// <summary>
     /// Wraps a real tracker and adds a wait with a time limit for tests.

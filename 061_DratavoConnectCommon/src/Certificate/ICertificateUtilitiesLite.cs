@@ -2,7 +2,7 @@ using System.Threading.Tasks;
 using System.Security.Cryptography.X509Certificates;
 using System.IO;
 
-namespace Dratavo.IoT.NetStandardCommon.Certificate
+namespace Dratavo.Connect.Common.Certificate
 {
     /* This is a special shim interface to allow for .net standard compatibility between .net core and .net framework. Please do not add any new dependency to this.
      */

@@ -1,4 +1,4 @@
-namespace Dratavo.IoT.Common.Legacy.Encryption
+namespace Dratavo.Connect.Common.Legacy.Encryption
 {
     public enum RSAProcessKeyContainerName
     {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Dratavo.IoT.Common.HealthCheck
+namespace Dratavo.Connect.Common.HealthCheck
 {
 
     public class ActionSchedulerHealthReport

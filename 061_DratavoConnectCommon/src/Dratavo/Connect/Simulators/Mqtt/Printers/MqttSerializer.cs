@@ -4,7 +4,7 @@ using System.Reflection;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 
-namespace Dratavo.IoT.Simulators.Mqtt.Printers
+namespace Dratavo.Connect.Simulators.Mqtt.Printers
 {
     /// <summary>
     /// Represents the printer state as a JSON string

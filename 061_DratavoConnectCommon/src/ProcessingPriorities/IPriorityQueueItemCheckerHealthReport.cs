@@ -1,6 +1,6 @@
-using Dratavo.IoT.Common.HealthCheck;
+using Dratavo.Connect.Common.HealthCheck;
 
-namespace Dratavo.IoT.Common.ProcessingPriorities
+namespace Dratavo.Connect.Common.ProcessingPriorities
 {
     public interface IPriorityQueueItemCheckerHealthReport<T>
     {

@@ -3,7 +3,7 @@ using MongoDB.Driver;
 using MongoDB.Bson;
 using log4net;
 
-namespace Dratavo.IoT.Common
+namespace Dratavo.Connect.Common
 {
 	public class MongoHelper
 	{

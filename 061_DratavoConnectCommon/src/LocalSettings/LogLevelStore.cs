@@ -1,7 +1,7 @@
-using Dratavo.IoT.Common.Logging;
+using Dratavo.Connect.Common.Logging;
 using System.IO;
 
-namespace Dratavo.IoT.Common.LocalSettings
+namespace Dratavo.Connect.Common.LocalSettings
 {
     public class LogLevelStore : ObjectPersister
     {

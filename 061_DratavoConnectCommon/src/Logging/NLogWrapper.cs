@@ -2,7 +2,7 @@ using System;
 using System.Runtime.CompilerServices;
 using NLog;
 
-namespace Dratavo.IoT.Common.Logging
+namespace Dratavo.Connect.Common.Logging
 {
     /// <summary>
     /// ILogWrapper implementation which forwards messages to NLog logger.
