@@ -2,7 +2,7 @@ using System;
 
 using log4net;
 
-namespace Dratavo.IoT.LoggingService.Client
+namespace Dratavo.Connect.LoggingService.Client
 {
     /// <summary>
     /// Provides additional log properties for service debugging.

@@ -4,16 +4,17 @@ using System.Linq;
 using log4net;
 using log4net.Core;
 using Newtonsoft.Json;
-using Dratavo.IoT.Common;
-using Dratavo.IoT.LoggingService.Models;
+using Dratavo.Connect.Common.HostAccess;
+using Dratavo.Connect.LoggingService.Models;
 
-namespace Dratavo.IoT.LoggingService.Serialization.JSON
+namespace Dratavo.Connect.LoggingService.Serialization.JSON
 {
     /// <summary>
     /// Appends each log event to the buffer file as one JSON line. Buffer, Empty and GetSize lock
     /// this instance, so they never interleave.
     /// </summary>
-    public class JsonLogFileSerializer : ILogFileSerializer
+    // Written against an older ILogFileSerializer (Buffer, Empty, GetSize); the interface now serializes one event.
+    public class JsonLogFileSerializer
     {
         private readonly string bufferFilename;
 

@@ -1,8 +1,8 @@
 using log4net.Core;
 
-using Dratavo.IoT.LoggingService.Utilities.UserName;
+using Dratavo.Connect.LoggingService.Utilities.UserName;
 
-namespace Dratavo.IoT.LoggingService.Client.Buffer
+namespace Dratavo.Connect.LoggingService.Client.Buffer
 {
     /// <inheritdoc />
     public class LoggingEventMapper(IUserNameGetter userNameGetter) : ILoggingEventMapper

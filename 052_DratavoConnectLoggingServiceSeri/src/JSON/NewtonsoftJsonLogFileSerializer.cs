@@ -2,10 +2,10 @@ using log4net;
 using log4net.Core;
 using log4net.Util;
 using Newtonsoft.Json;
-using Dratavo.IoT.LoggingService.Models;
-using Dratavo.IoT.NetStandardCommon.Logging;
+using Dratavo.Connect.LoggingService.Models;
+using Dratavo.Connect.Common.Logging;
 
-namespace Dratavo.IoT.LoggingService.Serialization.JSON
+namespace Dratavo.Connect.LoggingService.Serialization.JSON
 {
     /// <summary>
     /// Implementation of ILogFileSerializer which is based on Newtonsoft (JSON .NET) library.
@@ -39,7 +39,9 @@ namespace Dratavo.IoT.LoggingService.Serialization.JSON
                     deviceTypeId, 
                     protocolId, 
                     protocolInstanceId, 
-                    transactionId
+                    transactionId,
+                    _,
+                    _
                 ) = loggingEvent.MessageObject as LogMessage ?? LogMessage.Empty;
 
             var logEntry = new SerializableLogEntry

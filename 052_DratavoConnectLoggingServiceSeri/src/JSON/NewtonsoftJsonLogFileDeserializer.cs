@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using log4net;
 using Newtonsoft.Json;
-using Dratavo.IoT.LoggingService.Models;
-using Dratavo.IoT.LoggingService.Serialization.Exceptions;
+using Dratavo.Connect.LoggingService.Models;
+using Dratavo.Connect.LoggingService.Serialization.Exceptions;
 
-namespace Dratavo.IoT.LoggingService.Serialization.JSON
+namespace Dratavo.Connect.LoggingService.Serialization.JSON
 {
     /// <summary>
     /// Implementation of ILogFileDeserializer which is based on Newtonsoft (JSON .NET) library.

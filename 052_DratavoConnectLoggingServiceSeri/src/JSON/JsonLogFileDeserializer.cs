@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using Dratavo.IoT.LoggingService.Models;
-using Dratavo.IoT.LoggingService.Serialization.Exceptions;
+using Dratavo.Connect.LoggingService.Models;
+using Dratavo.Connect.LoggingService.Serialization.Exceptions;
 
-namespace Dratavo.IoT.LoggingService.Serialization.JSON
+namespace Dratavo.Connect.LoggingService.Serialization.JSON
 {
     /// <summary>
     /// Reads a buffer file written one JSON object per line back into log entries.

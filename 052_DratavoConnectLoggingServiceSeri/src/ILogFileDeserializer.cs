@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using Dratavo.IoT.LoggingService.Models;
+using Dratavo.Connect.LoggingService.Models;
 
-namespace Dratavo.IoT.LoggingService.Serialization
+namespace Dratavo.Connect.LoggingService.Serialization
 {
     /// <summary>
     /// Contracts on stateless functionality, transforming serialized string log content into corresponding .NET types.

@@ -1,6 +1,6 @@
 using log4net.Core;
 
-namespace Dratavo.IoT.LoggingService.Serialization
+namespace Dratavo.Connect.LoggingService.Serialization
 {
     /// <summary>
     /// Contracts on serializing log messages into strings.

@@ -1,6 +1,6 @@
 using log4net.Core;
 
-namespace Dratavo.IoT.LoggingService.Client.Buffer
+namespace Dratavo.Connect.LoggingService.Client.Buffer
 {
     /// <summary>
     /// Maps an instance of <see cref="LoggingEvent"/>.
