@@ -3,7 +3,7 @@ using MongoDB.Driver;
 using MongoDB.Bson;
 using log4net;
 
-namespace Dratavo.Connect.Common
+namespace Dratavo.IoT.Common
 {
 	public class MongoHelper
 	{
