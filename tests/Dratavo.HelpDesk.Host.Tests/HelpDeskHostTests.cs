@@ -33,6 +33,7 @@ namespace Dratavo.HelpDesk.Host.Tests
             host.Process.StandardInput.WriteLine();
 
             Assert.True(host.Process.WaitForExit(30000), host.Output);
+            host.Process.WaitForExit(); // the timed wait does not wait for the redirected output to be read to its end
             Assert.Equal(0, host.Process.ExitCode);
             Assert.Contains("Service system stopped", host.Output);
             using var client = host.Client(null);
