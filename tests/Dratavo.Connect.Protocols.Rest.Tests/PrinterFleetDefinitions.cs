@@ -12,7 +12,8 @@ namespace Dratavo.Connect.Protocols.Rest.Tests;
 /// <summary>
 /// A REST API definition for the generic thermal printer fleet (simulator 180) as the server sends it in
 /// InitializeProtocol4: a polled API with Basic auth, DiscoverDevices lists the printers, RebootPrinter calls
-/// printers/{id}/cmd/reboot, and a webhook definition turns the fleet's pushes into ALARM messages.
+/// printers/{id}/cmd/reboot, ManageUsers is a user-management request, and a webhook definition turns the fleet's
+/// pushes into ALARM messages.
 /// </summary>
 internal static class PrinterFleetDefinitions
 {
@@ -51,7 +52,8 @@ internal static class PrinterFleetDefinitions
             ["MessageDefinitionsById"] = new JsonObject
             {
                 ["DiscoverDevices"] = discover,
-                ["RebootPrinter"] = Definition("RebootPrinter", RequestProcessingFlag.DeviceAction, "POST", "printers/{device}/cmd/reboot", "$.Success", "PrinterRebooted")
+                ["RebootPrinter"] = Definition("RebootPrinter", RequestProcessingFlag.DeviceAction, "POST", "printers/{device}/cmd/reboot", "$.Success", "PrinterRebooted"),
+                ["ManageUsers"] = Definition("ManageUsers", RequestProcessingFlag.UserManagement, "POST", "users", "$.Success", "Success")
             },
             ["WhrDefinitionsById"] = new JsonObject
             {

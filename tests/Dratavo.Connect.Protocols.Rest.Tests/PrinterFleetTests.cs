@@ -63,6 +63,25 @@ public class PrinterFleetTests : IClassFixture<GenericThermalFixture>, IDisposab
         Assert.Contains($"Rebooted device with id {printer}.", answer.inputNgJson);
     }
 
+    /// <summary>
+    /// DiscoverDevices passes the user-management handler at the head of the chain and reaches the fleet; a request
+    /// whose definition is a user-management one stays with that handler (its payload check answers).
+    /// </summary>
+    [Fact]
+    public async Task ADiscoverDevicesRequestSendsTheFleetsPrintersAsNewDevices()
+    {
+        var printers = (await fleet.Client.GetFromJsonAsync<JsonNode>("printers"))!["GeneralInfo"]!.AsArray().Select(p => p!["DeviceId"]!.GetValue<string>());
+        var (server, adapter) = await StartAsync(FleetAddress);
+
+        var discover = await adapter.Await(server.Send(new InputNG("DiscoverDevices") { TransactionId = 3, ApiId = PrinterFleetDefinitions.ApiId, ApiInstanceId = FleetAddress }), Wait);
+        Assert.True(discover.mid == "Success", discover.inputNgJson + adapter.Output);
+        var newDevices = await adapter.Await(server.Received("NewDevices").Task, Wait);
+        Assert.All(printers, id => Assert.Contains(id, newDevices.inputNgJson));
+
+        var users = await adapter.Await(server.Send(new InputNG("ManageUsers") { TransactionId = 4, ApiId = PrinterFleetDefinitions.ApiId, ApiInstanceId = FleetAddress }), Wait);
+        Assert.Contains("Invalid or missing user management payload", users.inputNgJson);
+    }
+
     [Fact]
     public async Task TheWebhookReceiverTurnsASignedNotificationIntoAMessageToTheServer()
     {

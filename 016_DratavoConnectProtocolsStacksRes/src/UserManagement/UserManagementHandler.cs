@@ -119,14 +119,14 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.UserManagement
             // message definition means the request is not handled here.
             var apiDefs = RestStateObject.Instance.GetApiDefinitions<RestAPI>(request.ApiId);
             var msgDef = apiDefs?.GetMessageDefinition(request.MessageId);
-            return msgDef != null && (msgDef.RequestProcessing & RequestProcessingFlag.UserManagement) != 0;
+            return msgDef != null && msgDef.RequestProcessing == RequestProcessingFlag.UserManagement;
         }
 
         protected override async Task<InputNG?> HandleAsync(InputNG request, SettingsNG? settings = null, CancellationToken ct = default)
         {
             var apiDefs = RestStateObject.Instance.GetApiDefinitions<RestAPI>(request.ApiId);
             var msgDef = apiDefs?.GetMessageDefinition(request.MessageId);
-            if (msgDef != null && (msgDef.RequestProcessing & RequestProcessingFlag.UserManagement) != 0)
+            if (msgDef != null && msgDef.RequestProcessing == RequestProcessingFlag.UserManagement)
             {
                 // The already resolved definitions are passed on so the state machine does not
                 // look them up again.
