@@ -34,7 +34,7 @@ namespace Dratavo.IoT.Simulators.Hue.Config
         }
 
         /// <summary>
-        /// The address the web host listens on, e.g. http://127.0.0.1:8098/.
+        /// The address the web host listens on, e.g. http://127.0.0.1:8088/.
         /// </summary>
         public string ServerUrl { get; set; }
 
