@@ -83,7 +83,7 @@ namespace CloudLinkAdminUtility.ViewModels
 				{
 					if (OnBindingTargetUpdated != null)
 					{
-						ValidationSuccess(this);
+						OnBindingTargetUpdated(this, null);
 					}
 
 					OnPropertyChanged(() => IsValid);
