@@ -139,7 +139,7 @@ namespace Dratavo.IoT.Protocols.Stacks.Snmp.Utilities.Definitions
                 return;
             }
 
-            // DownloadCertificate has no case and falls through to the exception.
+            // DownloadCertificate builds no derived collections, like DownloadFile.
             switch (RequestProcessingFlag)
             {
                 case RequestProcessingFlag.DiscoverDevices:
@@ -155,6 +155,7 @@ namespace Dratavo.IoT.Protocols.Stacks.Snmp.Utilities.Definitions
                 case RequestProcessingFlag.Trap:
                 case RequestProcessingFlag.DownloadFile:
                 case RequestProcessingFlag.ExecuteFile:
+                case RequestProcessingFlag.DownloadCertificate:
                     break;
 
                 default:
