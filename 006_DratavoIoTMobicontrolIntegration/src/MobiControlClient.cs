@@ -162,7 +162,7 @@ namespace Dratavo.IoT.MobicontrolIntegration
 
             var uriBuilder = new UriBuilder(baseUri);
             // Appending keeps any path already in the configured server address.
-            uriBuilder.Path += "/api/devices/search";
+            uriBuilder.Path = uriBuilder.Path.TrimEnd('/') + "/api/devices/search";
             uriBuilder.Query = $"filter={queryString}";
 
             return uriBuilder.Uri;
