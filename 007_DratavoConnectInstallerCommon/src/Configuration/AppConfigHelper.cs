@@ -86,7 +86,7 @@ namespace Dratavo.Connect.Installer.Common.Configuration
             var valueFromJson = new JsonConfig(Log).ExtractSettingFromJsonFile<T>(appConfigPath, settingKey, "AppSettings");
             // A non-null JSON value wins outright. A path ending in "json" also returns here even
             // when the key is missing, so a JSON file is never parsed as XML.
-            if (valueFromJson != null || appConfigPath.EndsWith("json", StringComparison.InvariantCultureIgnoreCase)) return valueFromJson;
+            if (!EqualityComparer<T>.Default.Equals(valueFromJson, default(T)!) || appConfigPath.EndsWith("json", StringComparison.InvariantCultureIgnoreCase)) return valueFromJson;
 
             string? value = null;
 
@@ -191,7 +191,13 @@ namespace Dratavo.Connect.Installer.Common.Configuration
         private static void UpdateXmlConfigFile(string appConfigPath, Dictionary<string, string> configOverrides)
         {
             System.Configuration.Configuration configExe;
-            try { configExe = ConfigurationManager.OpenExeConfiguration(appConfigPath); }
+            try
+            {
+                configExe = appConfigPath.EndsWith(".exe")
+                    ? ConfigurationManager.OpenExeConfiguration(appConfigPath)
+                    : ConfigurationManager.OpenMappedExeConfiguration(
+                        new ExeConfigurationFileMap { ExeConfigFilename = appConfigPath }, ConfigurationUserLevel.None);
+            }
             catch (Exception ex)
             {
                 Log.Error($"Can not open exe config by the path: {appConfigPath}", ex);
