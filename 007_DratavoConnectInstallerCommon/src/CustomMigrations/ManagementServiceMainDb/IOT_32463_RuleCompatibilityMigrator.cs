@@ -617,6 +617,9 @@ internal class IOT_32463_RuleCompatibilityMigrator : IMigration
 
         [JsonPropertyName("deviceTypeId")]
         public int DeviceTypeId { get; set; }
+
+        [JsonExtensionData]
+        public Dictionary<string, JsonElement>? ExtensionData { get; set; }
     }
 
     /// <summary>
@@ -639,18 +642,27 @@ internal class IOT_32463_RuleCompatibilityMigrator : IMigration
 
         [JsonPropertyName("inputs")]
         public IDictionary<string, InputView>? Inputs { get; set; }
+
+        [JsonExtensionData]
+        public Dictionary<string, JsonElement>? ExtensionData { get; set; }
     }
 
     private sealed class LegacyInputActionRuleView
     {
         [JsonPropertyName("actions")]
         public List<LegacyConditionActionView>? Actions { get; set; }
+
+        [JsonExtensionData]
+        public Dictionary<string, JsonElement>? ExtensionData { get; set; }
     }
 
     private sealed class LegacyInputEnrollmentRuleView
     {
         [JsonPropertyName("overallDeviceTypeIDs")]
         public List<int>? OverallDeviceTypeIds { get; set; }
+
+        [JsonExtensionData]
+        public Dictionary<string, JsonElement>? ExtensionData { get; set; }
 
         [JsonPropertyName("actions")]
         public List<LegacyConditionActionView>? Actions { get; set; }
