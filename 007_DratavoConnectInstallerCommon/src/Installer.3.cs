@@ -243,6 +243,7 @@ namespace Dratavo.Connect.Installer.Common
             catch (Exception ex)
             {
                 Log.Error(ex, "PerformSqlConnectionInfoChangingRemoteAsync failed at step '{LogStepId}'", logStepId);
+                installerStatus.UpdateProperties(statusCode);
 
                 throw;
             }
@@ -909,7 +910,7 @@ namespace Dratavo.Connect.Installer.Common
 
                 foreach (var dirPath in Directory.EnumerateDirectories(directory, "*", enumOptions))
                 {
-                    if (!string.Equals(Path.GetDirectoryName(dirPath), InstallerUiConstants.SimSettingsDirName, StringComparison.OrdinalIgnoreCase))
+                    if (!string.Equals(Path.GetFileName(dirPath), InstallerUiConstants.SimSettingsDirName, StringComparison.OrdinalIgnoreCase))
                     {
                         DeleteDirectory(dirPath);
                     }
