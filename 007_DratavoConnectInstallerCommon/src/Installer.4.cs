@@ -53,6 +53,7 @@ namespace Dratavo.Connect.Installer.Common
                 portsListenedByComponentByComponentNameOnTcp.Add(serviceNameUpperCase, []);
                 portsListenedByComponentByComponentNameOnUdp.Add(serviceNameUpperCase, []);
                 
+                if (serviceConfig.CertificatesToImport != null)
                 foreach (var certToImport in serviceConfig.CertificatesToImport)
                 {
                     // We add it regardless of whether the certificate mode makes it so that we actually bind the port
@@ -201,9 +202,10 @@ namespace Dratavo.Connect.Installer.Common
 
             StatusUpdate("Removing Previous Port Bindings...", NotificationTypeId.Information);
 
-            // Unlike the hash query above, this does not skip a null CertificatesToImport. A port
+            // Like the hash query above, this skips a null CertificatesToImport. A port
             // binding is deleted only when the certificate has a non-default mode and a port.
-            configsForSelectedComponents.SelectMany(x => x.CertificatesToImport!)
+            configsForSelectedComponents.Where(x => x.CertificatesToImport != null)
+                .SelectMany(x => x.CertificatesToImport!)
                 .Where(x => x.Mode != default && !string.IsNullOrEmpty(x.Port))
                 .ToList()
                 .ForEach(x => CertificateHelper.DeleteSSLConfig(x.Port));
