@@ -148,7 +148,7 @@ public partial class Installer
         StatusUpdate("Configure and validate clustered components...", NotificationTypeId.Information);
 
         // Only services that are both installed and marked for clustering trigger the work; the
-        // loop below skips by the clustering flag alone.
+        // loop below skips the rest by the same two flags.
         if (!configurations.ServiceConfigs.Values.Any(x => x.Install && x.InstallAsPartOfCluster))
         {
             Log.Information("There is no components for clusterization.");
@@ -162,7 +162,7 @@ public partial class Installer
         foreach (var kvp in configurations.ServiceConfigs)
         {
             var config = kvp.Value;
-            if (!config.InstallAsPartOfCluster)
+            if (!config.Install || !config.InstallAsPartOfCluster)
             {
                 continue;
             }
