@@ -592,6 +592,7 @@ public partial class Installer
         SetMessageQueueTaskCountsForMqttPa();
         ModifyAppConfigs();
         RemoveKeysFromAppConfigs();
+        StartInstalledServices(DeprecatedComponentsNames);
 
         Log.Debug("Finished Update of Failover Connect Services configuration");
     }
