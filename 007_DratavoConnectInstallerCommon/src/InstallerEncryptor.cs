@@ -43,7 +43,7 @@ namespace Dratavo.Connect.Installer.Common
                     Directory.CreateDirectory(certDirectory);
                 }
 
-                await using var file = File.OpenWrite(encryptionCertFilePath);
+                await using var file = File.Create(encryptionCertFilePath);
                 await file.WriteAsync(encryptionCertBytes, 0, encryptionCertBytes.Length).ConfigureAwait(false);
             }
             catch (Exception e)
