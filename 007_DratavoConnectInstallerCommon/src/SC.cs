@@ -17,7 +17,10 @@ public static class SC
         string startMode = isRunAutomaticallyOnStartup ? "delayed-auto" : "demand";
         // sc.exe expects a space after each "option=" so that the value is read as a separate
         // token.
-        var (exitCode, output) = ShellExecute.ProcessAndReport(GetSCFilePath(), $"create {serviceName} binPath= \"{path}\" DisplayName= \"{displayName}\" start= {startMode}");
+        // The stored image path is quoted; a path that is already quoted (an executable followed by
+        // arguments) is kept as it is.
+        var quotedPath = path.StartsWith('"') ? path : $"\"{path}\"";
+        var (exitCode, output) = ShellExecute.ProcessAndReport(GetSCFilePath(), $"create {serviceName} binPath= \"{quotedPath.Replace("\"", "\\\"")}\" DisplayName= \"{displayName}\" start= {startMode}");
         if (exitCode != 0)
         {
             return (false, output);
