@@ -104,9 +104,9 @@ public class ClonePackage : IDisposable
             throw new Exception("Invalid password");
         }
         Log.Debug("Decrypting backup archive...");
-        // This purpose string differs from the one used in ExportEncryptedPackageAsync, and both
+        // This purpose string matches the one used in ExportEncryptedPackageAsync, and both
         // sides of a round trip must use matching purposes.
-        var encryptor = new NgAESDataProtector("secure backup archive", pwdBytes);
+        var encryptor = new NgAESDataProtector("secure backup package", pwdBytes);
         var decryptedStream = await encryptor.DecryptFromStreamAsync(fs, destinationStream);
         // A null result from decryption is reported as a wrong password.
         if (decryptedStream == null)
@@ -385,7 +385,7 @@ public class ClonePackage : IDisposable
                 if (Context.ContainsProgramFileForComponent(folderName))
                 {
                     Log.Debug("Backup already have executables for {FolderName}", folderName);
-                    return;
+                    continue;
                 }
 
                 var src = Path.Combine(installDir, folderName);
