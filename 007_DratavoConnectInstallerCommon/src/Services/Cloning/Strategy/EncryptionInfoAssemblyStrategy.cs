@@ -20,10 +20,14 @@ internal class EncryptionInfoAssemblyStrategy : BaseInfoAssemblyStrategy
         {
             // store 'master' keys in manifest, for other to use as backup.
             // this step always runs once, since it's exclusive to 'master'
-            Manifest.EncryptionInfo.MsDekSecured = await SQLHelper.FetchSecuredDataEncryptionKeyAsync(Context.MsConnStr, "MS_DEK");
-            // FS keys are read through the FS connection even when only the MS DB is available.
-            Manifest.EncryptionInfo.FsKekSecured = await SQLHelper.FetchSecuredDataEncryptionKeyAsync(Context.FsConnStr, "FS_KEK");
-            Manifest.EncryptionInfo.FsDekSecured = await SQLHelper.FetchSecuredDataEncryptionKeyAsync(Context.FsConnStr, "FS_DEK");
+            if (Context.MsDbAvailable)
+                Manifest.EncryptionInfo.MsDekSecured = await SQLHelper.FetchSecuredDataEncryptionKeyAsync(Context.MsConnStr, "MS_DEK");
+            // FS keys are read through the FS connection only when the FS DB is available.
+            if (Context.FsDbAvailable)
+            {
+                Manifest.EncryptionInfo.FsKekSecured = await SQLHelper.FetchSecuredDataEncryptionKeyAsync(Context.FsConnStr, "FS_KEK");
+                Manifest.EncryptionInfo.FsDekSecured = await SQLHelper.FetchSecuredDataEncryptionKeyAsync(Context.FsConnStr, "FS_DEK");
+            }
         }
 
         if (Context.MsInstalled)
