@@ -80,10 +80,10 @@ public partial class LinuxFirewallService : BaseFirewallService
 
         try
         {
-            // Deletes by rule number: the INPUT listing is searched for the comment, and the first
-            // column (the number) is passed to -D. The exit code is ignored, so a missing rule is
+            // Deletes by rule number: the INPUT listing is searched for the exact comment, and each
+            // matching number is passed to -D, highest first. The exit code is ignored, so a missing rule is
             // no error.
-            string arguments = "-c \"iptables -D INPUT $(iptables -L INPUT --line-numbers | grep '" + SanitizeRuleName(ruleName) + "' | awk '{print $1}')\"";
+            string arguments = "-c \"for n in $(iptables -L INPUT --line-numbers | grep -F -- '/* " + SanitizeRuleName(ruleName) + " */' | awk '{print $1}' | sort -rn); do iptables -D INPUT $n; done\"";
             ShellExecute.ProcessAndReport("/bin/bash", arguments, toleratedExitCode: 1);
         }
         catch (Exception ex)
