@@ -526,7 +526,7 @@ namespace Dratavo.Connect.Installer.Common.Services
                 {
                     var productVerStr = VersionHelper.GetExistingVersion(container).ToString();
                     installerConfigs.MsUpdateScenario = MsClusterizationHelpers
-                        .DetectMsUpdateScenario(installerConfigs, connStr, productVerStr, componentId: null);
+                        .DetectMsUpdateScenario(installerConfigs, InstallerExtras.GetConnectionStringFromConfig(installerConfigs, "DratavoConnectManagementServer").Item1, productVerStr, componentId: null);
 
                     await MsClusterizationHelpers.DefineClusterMaintenanceTimeIfRequiredAsync(installerConfigs);
                     await RestartAsync(ServiceNamesEnum.SOTICONNECTMS, installerConfigs, setStatus);
