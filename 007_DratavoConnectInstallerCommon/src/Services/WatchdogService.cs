@@ -144,7 +144,7 @@ namespace Dratavo.Connect.Installer.Common.Services
                 // A service that was never registered is looked up by exact name and cached, so
                 // later calls skip the full service enumeration.
                 controller = ServiceController.GetServices().FirstOrDefault(x => x.ServiceName == serviceName);
-                controllers[serviceName] = controller!;
+                if (controller != null) controllers[serviceName] = controller;
             }
 
             if (controller == null)
@@ -166,7 +166,7 @@ namespace Dratavo.Connect.Installer.Common.Services
                 // A service that was never registered is looked up by exact name and cached, so
                 // later calls skip the full service enumeration.
                 controller = ServiceController.GetServices().FirstOrDefault(x => x.ServiceName == serviceName);
-                controllers[serviceName] = controller!;
+                if (controller != null) controllers[serviceName] = controller;
             }
 
             if (controller == null)
