@@ -475,7 +475,7 @@ namespace Dratavo.RemoteControl.Cryptography
                     Sockaddr_in structure = new Sockaddr_in
                     {
                         sin_family = AF_INET,
-                        sin_addr = IPAddress.HostToNetworkOrder(BitConverter.ToInt32(address.GetAddressBytes(), 0)),
+                        sin_addr = BitConverter.ToInt32(address.GetAddressBytes(), 0),
                         sin_port = IPAddress.HostToNetworkOrder((short)port),
                         sin_zero = 0,
                     };
