@@ -69,11 +69,10 @@ public abstract class BaseBulkImportHandler<TSettings>() where TSettings : Setti
             // failure.
             var fileBytes = Convert.FromBase64String(inputFile.Content);
             var bytesToCheck = Encoding.UTF8.GetString(fileBytes.Take(6).ToArray());
-            // The first character decoded from the first six bytes at index 1 is checked rather
-            // than index 0, so a file starting with a byte order mark still has its header marker
-            // detected; a file under two characters throws here and is reported through the
-            // general catch.
-            FileHasHeader = bytesToCheck[1] == HeaderChar;
+            // A leading byte order mark is skipped before the first character is checked, so the
+            // header marker is detected with or without one; a file with no character after it
+            // throws here and is reported through the general catch.
+            FileHasHeader = bytesToCheck.TrimStart('\uFEFF')[0] == HeaderChar;
 
             // configure the CSV reader
             var config = new Configuration(System.Globalization.CultureInfo.InvariantCulture)
