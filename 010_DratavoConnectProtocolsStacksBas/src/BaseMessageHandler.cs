@@ -587,7 +587,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Base
                 var receiptURLCert = certs.FirstOrDefault(x => x.Certificate.Thumbprint != root.Certificate.Thumbprint && x.Certificate.Thumbprint != websocket.Certificate.Thumbprint);
 
                 this.ActivateNewCertificateAndReloadTEConnection(websocket.Certificate, root.Certificate);
-                this.ActivateNewCertificateAndReloadPSConnection(websocket.Certificate, websocket.Certificate);
+                this.ActivateNewCertificateAndReloadPSConnection(websocket.Certificate, root.Certificate);
 
                 Log.Info($"New connection established");
 
