@@ -151,8 +151,8 @@ namespace Dratavo.Connect.Protocols.Stacks.Base
         public void ProcessConnectedMessage(string deviceId, AgentAndLinkedDeviceInfo info, DiscoveredDevice discoveredDevice)
         {
             // Only the agent itself has a tracker keyed by its own id. This connected message is
-            // never forwarded, so a disconnect and connect inside the window leave no trace
-            // downstream.
+            // forwarded only if the held disconnect was already released, so a disconnect and
+            // connect inside the window leave no trace downstream.
             if (BufferedStatusTrackers.TryGetValue(deviceId, out var bufferTracker))
             {
                 /*
@@ -161,11 +161,14 @@ namespace Dratavo.Connect.Protocols.Stacks.Base
                  */
                 Log.Debug($"Processing connected message for agent {deviceId}");
                 var shouldDisposeBackground = false;
+                var isDisconnectReleased = false;
                 lock (bufferTracker.Lock)
                 {
                     // This is set under the lock. When the timer later fires it sees the flag and
                     // disposes the tracker without releasing the held disconnect.
                     bufferTracker.IsConnectedMessageReceivedForSelf = true;
+                    // A disconnect the timer has already released is followed by this connect.
+                    isDisconnectReleased = bufferTracker.IsCompleted;
                     // With no linked device, or once the linked device's connect has been seen,
                     // nothing else needs matching and the tracker ends. Otherwise it stays until
                     // the linked device connects or the timer runs out.
@@ -178,6 +181,11 @@ namespace Dratavo.Connect.Protocols.Stacks.Base
                         // Carrier agent connected message comes before the linked device swap. We need to go to the background and wait til the linked device connected messages are processed
                         shouldDisposeBackground = true;
                     }
+                }
+
+                if (isDisconnectReleased)
+                {
+                    AllowMessageToContinue(discoveredDevice);
                 }
 
                 if (shouldDisposeBackground)
@@ -349,13 +357,18 @@ namespace Dratavo.Connect.Protocols.Stacks.Base
                 Log.Debug($"Max wait time elapsed for device {DiscoveredDevice.Id}");
                 // If the agent's own connect arrived during the window, the held disconnect is
                 // dropped instead of released.
-                if (!IsConnectedMessageReceivedForSelf)
+                // The release runs under the lock, so a connected message processed after it sees
+                // the tracker completed and is forwarded after the disconnect.
+                lock (Lock)
                 {
-                    AllowMessageAndDispose(checkIfDisposedOrComplete: true);
-                }
-                else
-                {
-                    Dispose();
+                    if (!IsConnectedMessageReceivedForSelf)
+                    {
+                        AllowMessageAndDispose(checkIfDisposedOrComplete: true);
+                    }
+                    else
+                    {
+                        Dispose();
+                    }
                 }
             }
         }
