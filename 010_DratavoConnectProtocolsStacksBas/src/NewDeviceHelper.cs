@@ -191,13 +191,17 @@ namespace Dratavo.Connect.Protocols.Stacks.Base
             // Clear ack-related info
             lock (_pendingAcknowledgementsLock)
             {
-                // Keys are copied first because RemoveAckInfoByAckIdInternal deletes from the
-                // dictionary. Only heads sent under an ack id are dropped; unsent updates stay
-                // queued.
-                foreach (var ackId in PendingAcknowledgementsByAckId.Keys.ToList())
+                // Heads sent under an ack id get their ack state reset so they are sent again on
+                // the new connection; unsent updates stay queued.
+                foreach (var queue in PendingDeviceStatusUpdatesWithTimestamp.Values)
                 {
-                    RemoveAckInfoByAckIdInternal(ackId);
+                    if (queue.TryPeek(out var head, out _) && head.ackWaitingInfo.IsWaitingForAck)
+                    {
+                        head.ackWaitingInfo.Clear();
+                    }
                 }
+
+                PendingAcknowledgementsByAckId.Clear();
             }
         }
 
