@@ -309,6 +309,16 @@ public class InputNG : BaseParserObject
             parsedMessage.DeviceIdList = parsedMessage.DeviceIdListString!.Split(',');
         }
 
+        if (parsedMessage.TransactionIdList is { Count: 1 })
+        {
+            parsedMessage.TransactionId = parsedMessage.TransactionIdList[0];
+        }
+
+        if (parsedMessage.DeviceIdList is { Length: 1 })
+        {
+            parsedMessage.DeviceId = parsedMessage.DeviceIdList[0];
+        }
+
         // Connection is excluded from serializing to avoid infinite loops.
         parsedMessage.Connection = connection;
 
@@ -427,7 +437,11 @@ public class InputNG : BaseParserObject
     /// </summary>
     public override bool TrySetValue(string key, string value, bool canAddNewItem = true)
     {
+        // Named batch properties are set before the message-level default branch could take
+        // the key; batch items, which all messages of a batch share, are not overwritten.
         return
+            TrySetMessageLevelValue(key, value, false) ||
+            (!AdditionalBatchItems.ContainsKey(key) && TrySetBatchLevelValue(key, value, false)) ||
             TrySetMessageLevelValue(key, value, canAddNewItem) ||
             TrySetBatchLevelValue(key, value, canAddNewItem);
     }
