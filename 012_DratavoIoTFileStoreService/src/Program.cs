@@ -321,7 +321,7 @@ namespace Dratavo.IoT.FileStoreService
           throw;
         }
 
-        App.RunAsync();
+        await App.StartAsync(cancellationToken);
 
         Log.Information("Hosted service is started");
       }
