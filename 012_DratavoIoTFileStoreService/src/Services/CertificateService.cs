@@ -108,6 +108,12 @@ namespace Dratavo.IoT.FileStoreService.Services
                                                                                            && x.Protocol == Protocol.System.ToString()
                                                                                            && x.IsActive);
 
+            // does not exists
+            if (certificateEntity == null)
+            {
+                return null;
+            }
+
             return CertificateEntityToX509(certificateEntity, false);
         }
 
@@ -596,7 +602,10 @@ namespace Dratavo.IoT.FileStoreService.Services
                 // The system root is always read from the database, whichever source the Http
                 // certificates come from.
                 var databaseSystemRootCertificate = GetSystemRootCertificateFromDb();
-                SwitchSystemToDifferentSystemRootCertificate(databaseSystemRootCertificate);
+                if (databaseSystemRootCertificate != null)
+                {
+                    SwitchSystemToDifferentSystemRootCertificate(databaseSystemRootCertificate);
+                }
                 // The source flag is switched only after every certificate has loaded and been
                 // stored. If a lookup throws earlier, the storage keeps reporting the previous
                 // source even though some certificates may already have been replaced.
