@@ -332,11 +332,13 @@ namespace Dratavo.IoT.FileStoreService.Services
 
             var fileStoreEntry = await FileManagement.GetFileStoreEntryByTokenAsync(token);
 
-            // Runs before the null check. The download call re-resolves the token, and with
-            // takeIfRemoved false it throws for expired files.
+            // Runs before the null check. The stream is opened from this entry, so files past
+            // their removal date are checked as well.
             if (checkCertificate && fileStoreEntry != null)
             {
-                var result = CertificateUtilities.IsValidCertificateData((await GetDataStreamForDownloadAsync(token)).file, fileStoreEntry.Size);
+                using var certificateStream = await FileManagement.GetDataStreamForFileAsync(
+                    ValidateFileStoreEntryLocation(fileStoreEntry), fileStoreEntry.Encrypted);
+                var result = CertificateUtilities.IsValidCertificateData(certificateStream, fileStoreEntry.Size);
                 fileStoreEntry.IsX509CertificateData = result
                    ? CertificateFileCheckResult.Valid
                    : CertificateFileCheckResult.Invalid;
