@@ -55,6 +55,7 @@ namespace Dratavo.Connect.LoggingService.Utilities.Scheduled
         public void Stop()
         {
             timer?.Dispose();
+            timer = null;
         }
 
         private void TriggerListeners(object state)
