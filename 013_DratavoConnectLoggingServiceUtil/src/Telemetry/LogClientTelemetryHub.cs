@@ -70,11 +70,11 @@ namespace Dratavo.Connect.LoggingService.Utilities.Telemetry
         private ICounterMetricTracker databaseTruncationMs;
         private ICounterMetricTracker droppedSyslogMessages;
 
-        public static LogClientTelemetryHub Instance { get; private set; }
+        public static LogServerTelemetryHub Instance { get; private set; }
 
         public static void Reload()
         {
-            Instance = MetricsStaticService.Instance.GetTelemetryHub<LogClientTelemetryHub>(HubId);
+            Instance = MetricsStaticService.Instance.GetTelemetryHub<LogServerTelemetryHub>(HubId);
         }
 
         public override string Id => HubId;
