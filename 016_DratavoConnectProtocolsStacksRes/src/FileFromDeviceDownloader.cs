@@ -283,8 +283,14 @@ public class FileFromDeviceDownloader
         {
             long offset = 0;
             var contentType = isText ? mediaType : mediaType + "base64";
+            var decoder = Encoding.UTF8.GetDecoder();
             Func<byte[], int, int, string> getChunkData = isText
-                ? (buf, offset, count) => Encoding.UTF8.GetString(buf, offset, count)
+                ? (buf, offset, count) =>
+                {
+                    var chars = new char[decoder.GetCharCount(buf, offset, count)];
+                    decoder.GetChars(buf, offset, count, chars, 0);
+                    return new string(chars);
+                }
                 : (buf, offset, count) => Convert.ToBase64String(buf, offset, count);
             
             // we use a bytearraypool in the stream reading, because the server has relatively limited memory available
