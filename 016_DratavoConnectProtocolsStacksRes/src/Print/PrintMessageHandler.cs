@@ -85,8 +85,8 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.Print
             : await HandlePrintMessageAsync(new RequestTransaction(request, printerSettings));
 
         /// <summary>
-        /// Settings are null on this path, so a BulkImportDevices message arriving here reaches
-        /// settings members with nothing to read.
+        /// Settings are null on this path, so a BulkImportDevices message arriving here gets an
+        /// error reply.
         /// </summary>
         public async Task<bool> HandleMessageAsync(InputNG data, IListenerManager sender)
         {
@@ -121,7 +121,9 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.Print
                     return Success("Print request received");
 
                 case "BulkImportDevices":
-                    return await ValidatePrinterConnectivityAsync(request, apiDef);
+                    return request.Settings == null
+                        ? Error("Provided settings is not PrinterSettings")
+                        : await ValidatePrinterConnectivityAsync(request, apiDef);
 
                 default:
                     return Error($"Unrecognized message id {request.RequestMessage.MessageId}");
