@@ -163,6 +163,9 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
             TcpMessageHandler.Init();
             TcpMessageHandler.Start();
 
+            PrintMessageHandler?.Init();
+            PrintMessageHandler?.Start();
+
             WhrHandler.Init();
             WhrHandler.Start();
 
