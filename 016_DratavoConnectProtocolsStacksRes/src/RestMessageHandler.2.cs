@@ -375,9 +375,9 @@ public partial class RestMessageHandler : BaseMessageHandler<RestAPI, ReqRespDef
 
     private InputNG ProcessStopConnectNetworkInventory(InputNG msg)
     {
-        // The search ID is read from the key named by PaIsBusyErrorMessage; if that key is absent
+        // The search ID is read from the resource content; if it is absent
         // the ID is null and any running scan is stopped.
-        var searchId = msg.Resource[NetworkInventoryConstants.PaIsBusyErrorMessage]?.ToString();
+        var searchId = JsonSerializer.Deserialize<NetworkInventoryStartSearchMessage>(msg.Resource, JsonSerializerOptions)?.SearchId;
 
         StopInventorySearch(searchId);
 
