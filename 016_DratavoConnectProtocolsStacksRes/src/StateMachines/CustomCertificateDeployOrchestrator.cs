@@ -1,6 +1,7 @@
 using System.Text.Json.Nodes;
 using BlushingPenguin.JsonPath;
 using Microsoft.Extensions.Caching.Memory;
+using Microsoft.Extensions.Primitives;
 using Dratavo.Connect.Common.Logging;
 using Dratavo.Connect.Protocols.Stacks.Base;
 using Dratavo.Connect.Protocols.Stacks.Base.ParserObjects;
@@ -235,6 +236,9 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.StateMachines
         {
             // Absolute expiration ensures no sliding resurrection.
             entry.AbsoluteExpirationRelativeToNow = ttl ?? _absoluteExpirationDefault;
+
+            // A timed token evicts the entry at expiry even when the cache is not accessed again.
+            entry.AddExpirationToken(new CancellationChangeToken(new CancellationTokenSource(ttl ?? _absoluteExpirationDefault).Token));
 
             entry.RegisterPostEvictionCallback((key, value, reason, state) =>
             {
