@@ -37,8 +37,8 @@ public class NetworkConnectionsSet
     /// </summary>
     private Dictionary<string, NetworkConnection> endpointLookup = new();
     /// <summary>
-    /// Volatile because GetActiveConnectionInfo and GetConnection read it, and only
-    /// SetActiveConnection writes it, under the write lock.
+    /// Volatile because GetActiveConnectionInfo and GetConnection read it, and it is written
+    /// only under the write lock.
     /// </summary>
     private volatile NetworkConnection activeConnection;
     private readonly ReaderWriterLockSlim connectionLocker = new();
@@ -150,7 +150,10 @@ public class NetworkConnectionsSet
 
     public bool ContainsEndpoint(string endpoint)
     {
-        return endpointLookup.ContainsKey(endpoint);
+        lock (endpointLookup)
+        {
+            return endpointLookup.ContainsKey(endpoint);
+        }
     }
 
     private NetworkConnection GetConnection(IConnectionInfo connectionInfo)
@@ -191,14 +194,20 @@ public class NetworkConnectionsSet
         try
         {
             var networkConnection = new NetworkConnection(componentId, host, port, OriginConnectionType, rootCert, clientCert);
+            var wasActive = false;
             if (connections.TryGetValue(networkConnection.ConnectionId, out var oldConnection))
             {
+                wasActive = ReferenceEquals(activeConnection, oldConnection);
                 // far to be optimal but we need this to be sure we have just one connection at a time and a proper id
                 RemoveConnectionNotSynchronized(oldConnection.ServerAddr, oldConnection.ServerPort);
             }
             networkConnection.ConnectedToServer += Connection_ServerConnected;
             networkConnection.DisconnectedFromServer += Connection_ServerDisconnected;
             connections[networkConnection.ConnectionId] = networkConnection;
+            if (wasActive)
+            {
+                activeConnection = networkConnection;
+            }
 
             return networkConnection;
         }
@@ -232,6 +241,10 @@ public class NetworkConnectionsSet
         {
             foundConnection.ConnectedToServer -= Connection_ServerConnected;
             foundConnection.DisconnectedFromServer -= Connection_ServerDisconnected;
+            if (ReferenceEquals(activeConnection, foundConnection))
+            {
+                activeConnection = null;
+            }
             foundConnection.Close();
         }
     }
@@ -266,7 +279,10 @@ public class NetworkConnectionsSet
         Log.Info($"connected to server " + OriginConnectionType + $" {remoteEndPoint} ({e.ServerAddr}:{e.ServerPort})");
         // Maps the remote endpoint to this link so replies can be routed back; then the adapter
         // details are sent as the first message.
-        endpointLookup[remoteEndPoint] = e;
+        lock (endpointLookup)
+        {
+            endpointLookup[remoteEndPoint] = e;
+        }
         SendPaInfoMessage(e);
     }
 
@@ -286,7 +302,13 @@ public class NetworkConnectionsSet
     {
         var endpoint = message.Connection.DataLink.RemoteEndPointAsString;
         Log.Debug($"msg from datalink {endpoint} " + OriginConnectionType);
-        if (endpointLookup.TryGetValue(endpoint, out var conn))
+        NetworkConnection conn;
+        bool found;
+        lock (endpointLookup)
+        {
+            found = endpointLookup.TryGetValue(endpoint, out conn);
+        }
+        if (found)
         {
             if (MessageReceived != null)
             {
