@@ -44,9 +44,8 @@ namespace Dratavo.Connect.Protocols.Utilities.PACommon
 			int numBytesRead = -1;
 			var buffer = new byte[4096];
 
-			// OpenWrite does not truncate, so any existing bytes past the received length stay in
-			// the file.
-			using var fileStream = file.OpenWrite();
+			// FileMode.Create truncates an existing file, so no old bytes remain past the received length.
+			using var fileStream = file.Open(FileMode.Create, FileAccess.Write);
 			using var networkStream = new NetworkStream(socket);
 
 			while (numBytesRead != 0)
