@@ -171,11 +171,11 @@ namespace Dratavo.IoT.XsightIntegration {
             var stopwatch = Stopwatch.StartNew();
 
             Uri baseUri = new Uri(_baseRestUriForRawQueries!);
-            // Values are added to the query as given, without URL-escaping.
-            var relativeQuery = "search/devices/d/tickets?deviceId=" + deviceId;
+            // The device id and search text are URL-escaped before they are added to the query.
+            var relativeQuery = "search/devices/d/tickets?deviceId=" + Uri.EscapeDataString(deviceId);
 
             if (!string.IsNullOrEmpty(searchText)) {
-                relativeQuery = relativeQuery + "&filter=Title:" + searchText; ;
+                relativeQuery = relativeQuery + "&filter=Title:" + Uri.EscapeDataString(searchText); ;
             }
 
             // "order in the format of: [+/-][column_name]
