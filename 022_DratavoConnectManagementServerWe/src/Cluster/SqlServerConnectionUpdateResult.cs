@@ -17,10 +17,10 @@ namespace Dratavo.Connect.ManagementServer.WebEntities.Cluster
     public List<SqlServerConnectionUpdateIndividualResult> PerInstanceResults { get; set; }
 
     /// <summary>
-    /// True as soon as any one instance reports it, not only when all do.
+    /// True only when every instance reports it.
     /// </summary>
     public bool UpdateNotRequired => this.PerInstanceResults is null ||
-      this.PerInstanceResults.Any(x => x.UpdateNotRequired);
+      this.PerInstanceResults.All(x => x.UpdateNotRequired);
 
     public bool ServerAvailable => this.PerInstanceResults is null ||
       this.PerInstanceResults.Any(x => x.ServerAvailable);
