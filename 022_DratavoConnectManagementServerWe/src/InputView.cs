@@ -59,7 +59,7 @@ namespace Dratavo.Connect.ManagementServer.WebEntities
         {
             // Renders as id=v1,v2. For example, Id "mode" with values "a" and "b" gives
             // "mode=a,b".
-            return Id + "=" + string.Join(",", Values);
+            return Id + "=" + string.Join(",", Values ?? new List<string>());
         }
     }
 }
