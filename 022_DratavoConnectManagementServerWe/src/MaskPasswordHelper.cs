@@ -191,10 +191,10 @@ namespace Dratavo.Connect.ManagementServer.WebEntities
             var actions = JsonSerializer.Deserialize<List<ActionConfigurationActionView>>(input);
             var actionConfigId_inputs = new Dictionary<System.Guid, ActionConfigurationActionView>();
 
-            // Actions without an ActionConfigurationId all share Guid.Empty, so only the last of
-            // them survives the rebuild below.
+            // Actions without an ActionConfigurationId each get a fresh key, so all of them
+            // survive the rebuild below.
             foreach (var action in actions)
-                actionConfigId_inputs[action.ActionConfigurationId ?? System.Guid.Empty] = action;
+                actionConfigId_inputs[action.ActionConfigurationId ?? System.Guid.NewGuid()] = action;
 
             foreach (var actionconfiviews in actionConfigId_inputs)
             foreach (var actionInput in actionconfiviews.Value.Inputs)
