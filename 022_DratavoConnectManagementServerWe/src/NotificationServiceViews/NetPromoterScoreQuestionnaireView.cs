@@ -26,7 +26,7 @@ namespace Dratavo.Connect.ManagementServer.WebEntities.NotificationServiceViews
 
 		[JsonProperty("id")]
 		[System.Text.Json.Serialization.JsonPropertyName("id")]
-		public string Id { get; set; }
+		public string Id { get => base.Id; set => base.Id = value; }
 
 		[JsonProperty("lowestScoreMessage")]
 		[System.Text.Json.Serialization.JsonPropertyName("lowestScoreMessage")]
