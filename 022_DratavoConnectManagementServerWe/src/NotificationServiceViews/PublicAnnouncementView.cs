@@ -43,11 +43,11 @@ namespace Dratavo.Connect.ManagementServer.WebEntities.NotificationServiceViews
 		public Uri FollowUpUri { get; set; }
 
 		/// <summary>
-		/// Redeclares Id with the same JSON name, hiding the base property; the constructor
-		/// assignment sets this one.
+		/// Redeclares Id with the same JSON name, hiding the base property; it reads and
+		/// writes the base value.
 		/// </summary>
 		[JsonProperty("id")]
 		[System.Text.Json.Serialization.JsonPropertyName("id")]
-		public string Id { get; set; }
+		public new string Id { get => base.Id; set => base.Id = value; }
 	}
 }
