@@ -74,7 +74,7 @@ namespace Dratavo.CloudLinkAgent.NetCore.AppConfig
         /// Gets the call deadline converted in absolute time.
         /// </summary>
         /// <returns></returns>
-        public DateTime GetCallDeadline() => CallDeadline.HasValue
+        public DateTime GetCallDeadline() => CallDeadline.HasValue && CallDeadline.Value != 0
             ? DateTime.UtcNow.AddSeconds(CallDeadline.Value)
             : DateTime.MaxValue;
     }
