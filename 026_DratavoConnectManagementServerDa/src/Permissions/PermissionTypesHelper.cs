@@ -156,7 +156,7 @@ namespace Dratavo.Connect.ManagementServer.DataStructures.Permissions
             }
 
             // RBAC - null perms should be filtered out when retrieving perms
-            return devicePerms[permission];
+            return devicePerms.TryGetValue(permission, out var devicePerm) ? devicePerm : FunctionPermissions.None;
         }
 
         /// <summary>
