@@ -45,7 +45,8 @@ namespace Dratavo.CloudLink.GrpcServer.Services.CertificateManagement
             try
             {
                 // Deletion is queued rather than run at once, so the response returns before the
-                // configuration changes. The in-memory certificate map is not updated here.
+                // configuration changes. The in-memory certificate map is updated at once.
+                _certificates.Remove(cloudLinkAgentCertificateDeletionRequest.EncryptionConfigurationIdentifier);
                 _taskScheduler.ScheduleDeletionTask( () =>
                     {
                         _configurationCertificatesAccessor.RemoveCertificatesFromConfig(cloudLinkAgentCertificateDeletionRequest);
