@@ -118,11 +118,10 @@ namespace Dratavo.CloudLink.GrpcServer.Services.CertificateManagement
             {
                 foreach (var certificate in selectCACertificates)
                 {
-                    // Only the public key bytes of each authority certificate are returned, not
-                    // the full certificate.
+                    // Each authority certificate is returned in full as DER-encoded bytes.
                     caCertificates.Add(new CertificateResponse
                     {
-                        Content = certificate.GetPublicKey()
+                        Content = certificate.Export(X509ContentType.Cert)
                     });
                 }
             }
