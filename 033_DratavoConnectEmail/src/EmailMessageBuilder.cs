@@ -92,9 +92,11 @@ public class EmailMessageBuilder
         {
             foreach (var stream in streams)
             {
-                // Files are named after the attachment key in the temp folder, so equal names from
-                // concurrent calls map to the same path.
-                var filePath = Path.Combine(Path.GetTempPath(), stream.Key ?? "");
+                // Files are named after the attachment key in their own new folder under the temp
+                // folder, so equal names from concurrent calls map to different paths.
+                var fileFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(fileFolder);
+                var filePath = Path.Combine(fileFolder, stream.Key ?? "");
                 var fileStream = File.Create(filePath);
                 // Rewinds first so a partly read stream is copied in full.
                 stream.Value.Seek(0, SeekOrigin.Begin);
