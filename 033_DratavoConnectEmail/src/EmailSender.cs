@@ -40,8 +40,8 @@ public class EmailSender : IEmailSender
         {
             smtpClient.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => errors == System.Net.Security.SslPolicyErrors.None;
 
-            // One dictionary for every message in the batch, keyed by file name, so a name reused
-            // across messages makes Add throw.
+            // One dictionary reused for every message in the batch, keyed by file name, and cleared
+            // after each message.
             var fileStreams = new Dictionary<string, Stream>();
             try
             {
@@ -49,9 +49,26 @@ public class EmailSender : IEmailSender
 
                 foreach (var emailMessage in emailMessages)
                 {
-                    LoadAttachmentsStreams(emailMessage, fileStreams);
-                    var mimeMessage = GetMimeMessage(emailMessage, fileStreams);
-                    await SendAsync(emailMessage, smtpClient, mimeMessage);
+                    try
+                    {
+                        LoadAttachmentsStreams(emailMessage, fileStreams);
+                        var mimeMessage = GetMimeMessage(emailMessage, fileStreams);
+                        await SendAsync(emailMessage, smtpClient, mimeMessage);
+                    }
+                    finally
+                    {
+                        if (emailMessage.AttachmentPaths != null)
+                        {
+                            foreach (var attachmentPath in emailMessage.AttachmentPaths)
+                            {
+                                if (fileStreams.TryGetValue(Path.GetFileName(attachmentPath), out var fileStream))
+                                {
+                                    fileStream.Dispose();
+                                }
+                            }
+                        }
+                        fileStreams.Clear();
+                    }
                 }
             }
             catch (Exception exception)
@@ -245,8 +262,8 @@ public class EmailSender : IEmailSender
         {
             foreach (var attachmentPath in emailMessage.AttachmentPaths)
             {
-                // Opened file streams are handed to MimeKit and not disposed here, so the files
-                // remain open while deletion runs.
+                // Opened file streams are handed to MimeKit and not disposed here; the caller
+                // disposes them after the message is sent.
                 fileStreams.Add(Path.GetFileName(attachmentPath), File.OpenRead(attachmentPath));
             }
         }
