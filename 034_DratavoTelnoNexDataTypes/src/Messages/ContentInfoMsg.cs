@@ -167,6 +167,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
                 VersionNo = string.Empty;
                 NotUntil = DateTime.MinValue;
                 BestBefore = DateTime.MinValue;
+                UserNotes = string.Empty;
                 UserFlags = 0;
                 Categories.Clear();
                 ConnType = DataConnectionType.CONNMGR_TYPE_UNKNOWN;
@@ -193,7 +194,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
                 writer.WriteLegacy(NotUntil.ToInt64());
                 writer.WriteLegacy(BestBefore.ToInt64());
                 writer.Write(UserFlags);
-                // UserNotes is written after UserFlags, whereas Clear leaves UserNotes untouched.
+                // UserNotes is written after UserFlags.
                 writer.WriteDratavoString(UserNotes);
                 writer.Write((uint)Status);
                 writer.Write(Categories, (w, i) => { w.WriteDratavoString(i); });
