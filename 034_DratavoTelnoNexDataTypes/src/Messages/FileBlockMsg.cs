@@ -153,7 +153,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
                 writer.WriteDratavoString(FileName);
             }
             writer.Write(FileOffset);
-            if (IsResponse)
+            if (IsResponse && Result != 0 && Result != 200)
             {
                 writer.Write(IoError);
             }
@@ -180,8 +180,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
             }
             FileOffset = reader.ReadInt32();
             // A response carries IoError only when Result is neither 0 nor 200. Otherwise it
-            // carries a data blob, so the read condition differs from the write side, which always
-            // sends IoError for responses.
+            // carries a data blob, so the read condition matches the write side.
             if (IsResponse && Result != 0 && Result != 200)
             {
                 IoError = reader.ReadInt32();
