@@ -3,6 +3,7 @@ using Dratavo.Comm.Protocol;
 using Dratavo.TelnoNex.DataTypes.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Serialization;
 using System;
 using System.Collections.Generic;
 using System.Text.Json;
@@ -182,8 +183,49 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
                 return token.ToObject<object>();
             }
 
-            var serializer = Newtonsoft.Json.JsonSerializer.Create(new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto });
+            var serializer = Newtonsoft.Json.JsonSerializer.Create(new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto, SerializationBinder = new ParameterTypeBinder(parameterType) });
             return token.ToObject(parameterType, serializer);
+        }
+
+        private sealed class ParameterTypeBinder : DefaultSerializationBinder
+        {
+            readonly Type m_parameterType;
+
+            public ParameterTypeBinder(Type parameterType)
+            {
+                m_parameterType = parameterType;
+            }
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var type = base.BindToType(assemblyName, typeName);
+                if (Permits(m_parameterType, type) || type.Assembly == typeof(RemoteCallMsg).Assembly)
+                {
+                    return type;
+                }
+                throw new JsonSerializationException($"Type {typeName} is not permitted for parameter of type {m_parameterType}.");
+            }
+
+            // Items of an array or generic parameter (e.g. List<Base>) may name a type derived from the item type.
+            static bool Permits(Type expected, Type type)
+            {
+                if ((expected != typeof(object) && expected.IsAssignableFrom(type)) || type.Assembly == expected.Assembly)
+                {
+                    return true;
+                }
+                if (expected.HasElementType && Permits(expected.GetElementType(), type))
+                {
+                    return true;
+                }
+                foreach (var argument in expected.GetGenericArguments())
+                {
+                    if (Permits(argument, type))
+                    {
+                        return true;
+                    }
+                }
+                return false;
+            }
         }
 
         public T GetParameter<T>(int index)
