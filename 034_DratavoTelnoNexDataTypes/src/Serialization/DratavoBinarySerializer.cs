@@ -670,7 +670,7 @@ namespace Dratavo.TelnoNex.DataTypes.Serialization
                 }
 
                 if (conditionFound)
-                    gen.Emit(OpCodes.Br_S, skipLabel);
+                    gen.Emit(OpCodes.Br, skipLabel);
             }
 
             gen.MarkLabel(labelContinue);
@@ -1003,6 +1003,55 @@ namespace Dratavo.TelnoNex.DataTypes.Serialization
             }
 
             gen.Emit(OpCodes.Brtrue, moreItemLabel);
+            if (!type.IsArray && type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Stack<>))
+            {
+                // Stack items are written top-first, so the items just pushed are popped into an
+                // array and pushed back to restore the original order.
+                var stackItemType = type.GetGenericArguments()[0];
+                var stackItemsLocal = gen.DeclareLocal(stackItemType.MakeArrayType());
+                var popLabel = gen.DefineLabel();
+                var popCondLabel = gen.DefineLabel();
+                var pushLabel = gen.DefineLabel();
+                var pushCondLabel = gen.DefineLabel();
+                gen.Emit(OpCodes.Ldloc_S, itemCountLocal);
+                gen.Emit(OpCodes.Newarr, stackItemType);
+                gen.Emit(OpCodes.Stloc_S, stackItemsLocal);
+                gen.Emit(OpCodes.Ldc_I4_0);
+                gen.Emit(OpCodes.Stloc_S, itemIndexLocal);
+                gen.Emit(OpCodes.Br, popCondLabel);
+                gen.MarkLabel(popLabel);
+                gen.Emit(OpCodes.Ldloc_S, stackItemsLocal);
+                gen.Emit(OpCodes.Ldloc_S, itemIndexLocal);
+                gen.Emit(OpCodes.Ldloc_S, collectionLocal);
+                gen.Emit(OpCodes.Callvirt, type.GetMethod(nameof(Stack<object>.Pop), Type.EmptyTypes));
+                gen.Emit(OpCodes.Stelem, stackItemType);
+                gen.Emit(OpCodes.Ldloc_S, itemIndexLocal);
+                gen.Emit(OpCodes.Ldc_I4_1);
+                gen.Emit(OpCodes.Add);
+                gen.Emit(OpCodes.Stloc_S, itemIndexLocal);
+                gen.MarkLabel(popCondLabel);
+                gen.Emit(OpCodes.Ldloc_S, itemIndexLocal);
+                gen.Emit(OpCodes.Ldloc_S, itemCountLocal);
+                gen.Emit(OpCodes.Blt, popLabel);
+                gen.Emit(OpCodes.Ldc_I4_0);
+                gen.Emit(OpCodes.Stloc_S, itemIndexLocal);
+                gen.Emit(OpCodes.Br, pushCondLabel);
+                gen.MarkLabel(pushLabel);
+                gen.Emit(OpCodes.Ldloc_S, collectionLocal);
+                gen.Emit(OpCodes.Ldloc_S, stackItemsLocal);
+                gen.Emit(OpCodes.Ldloc_S, itemIndexLocal);
+                gen.Emit(OpCodes.Ldelem, stackItemType);
+                gen.Emit(OpCodes.Callvirt, type.GetMethod(nameof(Stack<object>.Push), type.GetGenericArguments()));
+                gen.Emit(OpCodes.Ldloc_S, itemIndexLocal);
+                gen.Emit(OpCodes.Ldc_I4_1);
+                gen.Emit(OpCodes.Add);
+                gen.Emit(OpCodes.Stloc_S, itemIndexLocal);
+                gen.MarkLabel(pushCondLabel);
+                gen.Emit(OpCodes.Ldloc_S, itemIndexLocal);
+                gen.Emit(OpCodes.Ldloc_S, itemCountLocal);
+                gen.Emit(OpCodes.Blt, pushLabel);
+            }
+
             gen.Emit(OpCodes.Ldloc_S, collectionLocal);
         }
 
