@@ -56,6 +56,7 @@ namespace Dratavo.TelnoNex.DataTypes.Serialization
                 res = res.Replace("\"", string.Empty);
                 writer.WriteStartObject();
                 writer.WriteString("VpnPayload", res);
+                writer.WritePropertyName("Message");
                 JsonSerializer.Serialize(writer, (Message)value);
                 writer.WriteEndObject();
                 return;
@@ -63,6 +64,7 @@ namespace Dratavo.TelnoNex.DataTypes.Serialization
             writer.WriteStartObject();
             writer.WriteString("Destination", value.Destination);
             writer.WriteString("PayloadType", value.PayloadType.ToString());
+            writer.WritePropertyName("Message");
             JsonSerializer.Serialize(writer, (Message)value);
             writer.WriteEndObject();
         }
