@@ -195,7 +195,7 @@ namespace Dratavo.TelnoNex.DataTypes
     {
       Type type = typeof(T);
 
-      var methods = GetAllPublicMethods(type).ToArray();
+      var methods = GetAllPublicMethods(type).Distinct().ToArray();
       // The name prefix must match the one used by RegisterService on the other side (same
       // useFullName), or call ids will not be found.
       string nameSpace = (useFullName ? type.FullName : type.Name) ?? "";
@@ -562,7 +562,7 @@ namespace Dratavo.TelnoNex.DataTypes
       var objArray = new[] { typeof(object[]) };
       // Cache key for the generated dispatcher; the target and authorizer instance are not in it,
       // since they are set per instance after creation.
-      var tb = string.Format("{0}.{1}.{2}.{3}.{4}.", method.DeclaringType.Name, method.Name, GetTypeName(method.ReturnType), method.IsStatic, authorizer != null);
+      var tb = string.Format("{0}.{1}.{2}.{3}.{4}.", method.DeclaringType.AssemblyQualifiedName, method.Name, GetTypeName(method.ReturnType), method.IsStatic, authorizer != null);
       tb += string.Join(".", parameterTypes.Select(GetTypeName));
       ReverseProxy newService = Activator.CreateInstance(s_channels.GetOrAdd(tb, _ =>
       {
@@ -814,7 +814,7 @@ namespace Dratavo.TelnoNex.DataTypes
 
       public void SetParameterTypes(MethodInfo[] methods, string nameSpace)
       {
-        _methodParameters = new ReadOnlyDictionary<string, Type[]>(methods.ToDictionary(m => nameSpace + "." + GetMethodNamePostfix(m), m => m.GetParameters()?.Select(i => i.ParameterType)?.ToArray()));
+        _methodParameters = new ReadOnlyDictionary<string, Type[]>(methods.Distinct().ToDictionary(m => nameSpace + "." + GetMethodNamePostfix(m), m => m.GetParameters()?.Select(i => i.ParameterType)?.ToArray()));
       }
 
       /// <summary>
