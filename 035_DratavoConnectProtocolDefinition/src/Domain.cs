@@ -352,7 +352,7 @@ namespace Dratavo.Connect.ProtocolDefinitions.Parser
                 logMessages.Append($"Failed to merge messages in {domain.ProtocolDefinition.name}");
             }
             var newMessages = thatDomain.Messages.ToList();
-            var existingMessages = thisDomain.Messages;
+            var existingMessages = thisDomain.Messages ?? (thisDomain.Messages = new List<MessageCollection>());
             foreach (MessageCollection newMessage in newMessages)
             {
                 var messageExists = false;
