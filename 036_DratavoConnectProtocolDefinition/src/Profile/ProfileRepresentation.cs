@@ -57,6 +57,9 @@ namespace Dratavo.Connect.ProtocolDefinitions.Models.Profile
             this.Actions = profile.Actions.ToDictionary(k => k.Key, v => v.Value.Clone());
             this.Name = profile.Name;
             this.Fingerprint = profile.Fingerprint;
+            this.Hide = profile.Hide;
+            this.OemGroup = profile.OemGroup;
+            this.SupportedProtocols = profile.SupportedProtocols;
             this.IsLinkedPrinter = profile.IsLinkedPrinter;
             this.IsAgent = profile.IsAgent;
         }
