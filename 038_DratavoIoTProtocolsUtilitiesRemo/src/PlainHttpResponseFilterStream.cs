@@ -62,7 +62,10 @@ namespace Dratavo.IoT.Protocols.Utilities.RemoteControl
             }
 
             var value = await originalStream.ReadAsync(buffer, ct).ConfigureAwait(false);
-            ExpectedUnreadContentLength -= value;
+            if (ExpectedUnreadContentLength != int.MaxValue)
+            {
+                ExpectedUnreadContentLength -= value;
+            }
 
             if (ExpectedUnreadContentLength <= 0)
             {
@@ -116,7 +119,11 @@ namespace Dratavo.IoT.Protocols.Utilities.RemoteControl
                     Log.Debug("Invalid HTTP header detected and removed.");
                 }
 
-                ExpectedUnreadContentLength = GetContentLength(headers) - expectedBufferedContentLength;
+                // 1xx, 204 and 304 responses have no body; any other response without
+                // Content-Length is read to the end of the connection.
+                var statusCode = headers.FirstOrDefault()?.Split(' ').ElementAtOrDefault(1) ?? string.Empty;
+                var hasContentLength = statusCode.StartsWith('1') || statusCode is "204" or "304" || headers.Any(x => x.StartsWith("Content-Length", StringComparison.OrdinalIgnoreCase));
+                ExpectedUnreadContentLength = hasContentLength ? GetContentLength(headers) - expectedBufferedContentLength : int.MaxValue;
 
                 ProcessingState = HttpResponseProcessingState.ExpectingContent;
             }
