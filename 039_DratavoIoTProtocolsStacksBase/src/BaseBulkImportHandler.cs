@@ -94,9 +94,9 @@ namespace Dratavo.IoT.Protocols.Stacks.Base
                     {
                         var setting = new TSettings
                         {
-                            ApiIpAddress = csv.GetField<string>(Headers[0]),
-                            ApiKey = csv.GetField<string>(Headers[1]),
-                            ApiSecret = csv.GetField<string>(Headers[2]),
+                            ApiIpAddress = GetFieldOrNull(csv, csv.GetFieldIndex(Headers[0])),
+                            ApiKey = GetFieldOrNull(csv, csv.GetFieldIndex(Headers[1])),
+                            ApiSecret = GetFieldOrNull(csv, csv.GetFieldIndex(Headers[2])),
                         };
 
                         if (ConfigureSettings(csv, setting) && !MissingDataExist(setting))
@@ -113,9 +113,9 @@ namespace Dratavo.IoT.Protocols.Stacks.Base
                     {
                         var setting = new TSettings
                         {
-                            ApiIpAddress = csv.GetField<string>(0),
-                            ApiKey = csv.GetField<string>(1),
-                            ApiSecret = csv.GetField<string>(2),
+                            ApiIpAddress = GetFieldOrNull(csv, 0),
+                            ApiKey = GetFieldOrNull(csv, 1),
+                            ApiSecret = GetFieldOrNull(csv, 2),
                         };
 
                         if (ConfigureSettings(csv, setting) && !MissingDataExist(setting))
@@ -142,6 +142,11 @@ namespace Dratavo.IoT.Protocols.Stacks.Base
 
             // Returns true even when every row was skipped, so the list can be empty.
             return true;
+        }
+
+        private static string GetFieldOrNull(CsvReader csv, int index)
+        {
+            return index < csv.Parser.Count ? csv.GetField<string>(index) : null;
         }
 
         private static bool MissingDataExist(SettingsNG setting)
