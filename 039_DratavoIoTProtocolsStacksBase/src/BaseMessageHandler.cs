@@ -600,6 +600,10 @@ namespace Dratavo.IoT.Protocols.Stacks.Base
 
         WritePublicCertificateDataToFile(root.Certificate, out var rootCertDestination);
         WriteCertificateDataToFile(websocket.Certificate, websocket.Password, out var websocketCertDestination);
+        if (rootCertDestination == null || websocketCertDestination == null)
+        {
+          throw new IOException("Failed to write certificate files");
+        }
 
         // Finalize the activation for websocket and update app settings for ms only
         // NOTE: We DONT update the app setting for LS at the moment because there is no use case for LS connection info to be updated in apppsettings
