@@ -4,6 +4,7 @@ using Dratavo.IoT.Protocols.Stacks.Base.ParserObjects;
 using Dratavo.IoT.Protocols.Utilities.Messages;
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Reflection;
 using System.Text.Json.Serialization;
 using System.Threading;
@@ -120,11 +121,13 @@ public class BufferedStatusMessageModule
         Log.Debug($"Adding status message tracking for device {deviceId} from disconnected message, " +
             $"will wait up to ${WaitTimeSeconds} seconds for connected message");
 
-        // If the disposed tracker's removal has not yet run, GetOrAdd returns that stale entry and
-        // no new tracker is added.
-        BufferedStatusTrackers.GetOrAdd(
+        // If a disposed tracker's removal has not yet run, GetOrAdd returns that stale entry; it is
+        // removed and the add is retried.
+        BufferedStatusTracker created = null;
+        BufferedStatusTracker current;
+        while ((current = BufferedStatusTrackers.GetOrAdd(
             deviceId,
-            _ => new BufferedStatusTracker(
+            _ => created = new BufferedStatusTracker(
                 WaitTimeSeconds,
                 discoveredDevice,
                 TimeProvider,
@@ -133,8 +136,13 @@ public class BufferedStatusMessageModule
                 {
                     // The tracker removes itself from the dictionary on dispose, so a new
                     // disconnect for the same id starts a fresh wait.
-                    BufferedStatusTrackers.TryRemove(deviceId, out var _);
-                }));
+                    BufferedStatusTrackers.TryRemove(
+                        new KeyValuePair<string, BufferedStatusTracker>(deviceId, created));
+                }))) != created &&
+            current.IsDisposed)
+        {
+            BufferedStatusTrackers.TryRemove(new KeyValuePair<string, BufferedStatusTracker>(deviceId, current));
+        }
 
         return;
     }
@@ -156,14 +164,17 @@ public class BufferedStatusMessageModule
 
             // "Break" the available tracker here so any other thread using it doesn't get stale data.
             var allowMessage = false;
+            var released = false;
             lock (selfTracker.Lock)
             {
-                // The connected message for the agent is never forwarded from here; the buffered
-                // disconnect is just dropped, so subscribers see no status flap.
+                // The connected message for the agent is forwarded from here only if the buffered
+                // disconnect was already released; otherwise that disconnect is just dropped, so
+                // subscribers see no status flap.
                 selfTracker.IsConnectedMessageReceivedForSelf = true;
-                // info is dereferenced without a null check on this path, unlike the disconnected
+                released = selfTracker.IsCompleted;
+                // Missing info is treated as having no linked device, as in the disconnected
                 // handler.
-                if (!info.HasLinkedDevice || selfTracker.IsConnectedMessageReceivedForLinkedDevice)
+                if (info is not { HasLinkedDevice: true } || selfTracker.IsConnectedMessageReceivedForLinkedDevice)
                 {
                     selfTracker.Dispose();
                 }
@@ -171,6 +182,11 @@ public class BufferedStatusMessageModule
                 {
                     allowMessage = true;
                 }
+            }
+
+            if (released)
+            {
+                AllowMessageToContinue(discoveredDevice);
             }
 
             if (allowMessage)
@@ -330,13 +346,16 @@ public class BufferedStatusMessageModule
             Log.Debug($"Max wait time elapsed for device {DiscoveredDevice.Id}");
 
             // A disconnect whose device reconnected in time is dropped rather than released.
-            if (!IsConnectedMessageReceivedForSelf)
+            lock (Lock)
             {
-                AllowMessageAndDispose();
-            }
-            else
-            {
-                Dispose();
+                if (!IsConnectedMessageReceivedForSelf)
+                {
+                    AllowMessageAndDispose();
+                }
+                else
+                {
+                    Dispose();
+                }
             }
         }
     }
