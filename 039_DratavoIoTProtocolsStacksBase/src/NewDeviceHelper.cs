@@ -165,10 +165,17 @@ public class NewDeviceHelper: IDisposable
         lock (_pendingAcknowledgementsLock)
         {
             // Clear all acknowledgement information.
-            foreach (var ackId in PendingAcknowledgementsByAckId.Keys.ToList())
+            foreach (var queue in PendingDeviceStatusUpdates.Values)
             {
-                RemoveAckInfoByAckIdInternal(ackId);
+                if (queue.TryPeek(out var head))
+                    head.AckInfo.Clear();
             }
+            foreach (var queue3 in PendingDeviceStatusUpdatesWithTimestamp.Values)
+            {
+                if (queue3.TryPeek(out var head, out _))
+                    head.AckInfo.Clear();
+            }
+            PendingAcknowledgementsByAckId.Clear();
         }
     }
 
