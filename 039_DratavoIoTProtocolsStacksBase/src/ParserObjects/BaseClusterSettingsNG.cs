@@ -59,9 +59,8 @@ public abstract class BaseClusterSettingsNG : BaseParserObject
 
     public string Serialize()
     {
-        // Serializes with the shared default options. Because `this` is typed as the abstract
-        // base, properties declared only on derived types are written only if those options or
-        // polymorphism attributes include them.
-        return JsonSerializer.Serialize(this, JsonSerializerOptions);
+        // Serializes with the shared default options. The runtime type is used, so properties
+        // declared only on derived types are written as well.
+        return JsonSerializer.Serialize(this, GetType(), JsonSerializerOptions);
     }
 }
