@@ -343,10 +343,10 @@ namespace Dratavo.IoT.Protocols.Stacks.Base.ParserObjects
 
         public override bool TrySetValue(string key, string value, bool canAddNewItem = true)
         {
-            // The batch setter runs only if the message setter returns false; since the message
-            // default branch accepts any new key when canAddNewItem is true, unknown keys always
-            // end up in the message store then.
-            return TrySetMessageLevelValue(key, value, canAddNewItem) || TrySetBatchLevelValue(key, value, canAddNewItem);
+            // Known message keys and named batch properties are set first; batch items, which all
+            // messages of a batch share, are not overwritten, and a new unknown key ends up in the
+            // message store when canAddNewItem is true.
+            return TrySetMessageLevelValue(key, value, false) || (!AdditionalBatchItems.ContainsKey(key) && TrySetBatchLevelValue(key, value, false)) || TrySetMessageLevelValue(key, value, canAddNewItem) || TrySetBatchLevelValue(key, value, canAddNewItem);
         }
 
         public bool TrySetMessageLevelValue(string key, string value, bool canAddNewItem = true)
@@ -444,7 +444,7 @@ namespace Dratavo.IoT.Protocols.Stacks.Base.ParserObjects
 
         private string SummarizeTransactionIds()
         {
-            if (TransactionIdList == null)
+            if (TransactionIdList == null || TransactionIdList.Count == 0)
             {
                 return TransactionId.ToString();
             }
