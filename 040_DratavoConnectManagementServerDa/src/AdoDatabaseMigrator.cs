@@ -58,10 +58,10 @@ namespace Dratavo.Connect.ManagementServer.Database
                     foreach (DataRow row in dataTable.Rows)
                     {
                         var alreadyApplied = row[migrationIdColumnName].ToString();
-                        // Matching is by substring on the full path, so one recorded entry can
-                        // remove several files whose paths contain it, and an empty entry removes
-                        // all of them.
-                        if (migrationScripts.RemoveAll(f => f.Contains(alreadyApplied!)) > 0)
+                        // Matching is by whole file name, with or without extension, so one
+                        // recorded entry removes only its own script and an empty entry removes none.
+                        var appliedName = Path.GetFileName(alreadyApplied);
+                        if (!string.IsNullOrEmpty(appliedName) && migrationScripts.RemoveAll(f => Path.GetFileName(f) == appliedName || Path.GetFileNameWithoutExtension(f) == appliedName) > 0)
                         {
                             Log.Debug("skipping migration {AlreadyApplied}", alreadyApplied);
                         }
