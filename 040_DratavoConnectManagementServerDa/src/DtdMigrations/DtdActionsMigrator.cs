@@ -88,12 +88,8 @@ namespace Dratavo.Connect.ManagementServer.Database.DtdMigrations
                                         // an input stored under "b7" with its inner "id" also set
                                         // to "b7".
                                         var newId = action.Args[id.ToString()];
-                                        var childrenOfInputs = new JsonObject();
-                                        x.GetChildren().ToList().ForEach(c =>
-                                                                        {
-                                                                            c["id"] = newId;
-                                                                            childrenOfInputs.Merge(c as JsonObject);
-                                                                        });
+                                        var childrenOfInputs = x.DeepClone().AsObject();
+                                        childrenOfInputs["id"] = newId;
 
                                         // Two inputs that map to the same new id make Add throw,
                                         // which fails the whole rule pass.
@@ -200,12 +196,8 @@ namespace Dratavo.Connect.ManagementServer.Database.DtdMigrations
                                     {
                                         var id = x.SelectToken("..id");
                                         var newId = action.Args[id.ToString()];
-                                        var childrenOfInputs = new JsonObject();
-                                        x.GetChildren().ToList().ForEach(c =>
-                                        {
-                                            c["id"] = newId;
-                                            childrenOfInputs.Merge(c as JsonObject);
-                                        });
+                                        var childrenOfInputs = x.DeepClone().AsObject();
+                                        childrenOfInputs["id"] = newId;
 
                                         newInputs.Add(newId, childrenOfInputs);
                                     });
@@ -259,8 +251,8 @@ namespace Dratavo.Connect.ManagementServer.Database.DtdMigrations
             }
         }
         /// <summary>
-        /// Inputs are keyed by their new id. The device, type and group nodes passed in become
-        /// children of the new object.
+        /// Inputs are keyed by their new id. Copies of the device, type and group nodes passed in
+        /// become children of the new object.
         /// </summary>
         private JsonNode BuildActionRule(string actionId, Dictionary<string, JsonObject> Inputs, JsonNode deviceType, JsonNode group, JsonNode device)
         {
@@ -274,9 +266,9 @@ namespace Dratavo.Connect.ManagementServer.Database.DtdMigrations
             {
                 ["actionId"] = actionId,
                 ["inputs"] = nodeInput,
-                ["deviceIDs"] = device,
-                ["deviceTypeIDs"] = deviceType,
-                ["deviceTypeInDeviceGroups"] = group,
+                ["deviceIDs"] = device == null ? null : JsonNode.Parse(device.ToJsonString()),
+                ["deviceTypeIDs"] = deviceType == null ? null : JsonNode.Parse(deviceType.ToJsonString()),
+                ["deviceTypeInDeviceGroups"] = group == null ? null : JsonNode.Parse(group.ToJsonString()),
             };
 
             return nA;
