@@ -199,7 +199,7 @@ namespace Dratavo.Connect.ManagementServer.Database.DtdMigrations
             query.Remove(query.Length - 1, 1);
             // Not Exists skips names already stored, so a rerun does not add a second row for the
             // same name.
-            query.Append("Insert INTO [DratavoConnectManagementServer].[dbo].[DeviceStateProperties] (Id, Name) Select newId, T.new FROM @table T Where Not Exists (Select Name from [DratavoConnectManagementServer].[dbo].[DeviceStateProperties] Where T.new = [DratavoConnectManagementServer].[dbo].[DeviceStateProperties].Name) ORDER BY T.new");
+            query.Append("Insert INTO [DratavoConnectManagementServer].[dbo].[DeviceStateProperties] (Id, Name) Select newId, T.new FROM @table T Where Not Exists (Select Name from [DratavoConnectManagementServer].[dbo].[DeviceStateProperties] Where T.new = [DratavoConnectManagementServer].[dbo].[DeviceStateProperties].Name) And T.newId = (Select Min(T2.newId) From @table T2 Where T2.new = T.new) ORDER BY T.new");
             if (!ExecuteQuery(query.ToString(), sqlConnection, insertParameters))
             {
                 Log.Warning("Failed to insert new properties");
