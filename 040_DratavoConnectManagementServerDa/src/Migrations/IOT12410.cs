@@ -68,6 +68,36 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations
                 name: "NewFirmwareAvailable",
                 table: "Devices",
                 schema: "dbo");
+
+            // The table type is recreated without the flag so its columns match the table again.
+            migrationBuilder.Sql(
+                   $@"    DROP TYPE [dbo].[DevicesUpdateDataType]
+    GO
+
+    CREATE TYPE [dbo].[DevicesUpdateDataType] AS TABLE(
+    	[Id] [int] NOT NULL,
+    	[Name] [nvarchar](150) NULL,
+    	[Description] [nvarchar](max) NULL,
+    	[DeviceTypeId] [int] NULL,
+    	[ProtocolAdapterId] [int] NULL,
+    	[ProtocolId] [int] NOT NULL,
+    	[ProtocolInstanceId] [int] NULL,
+    	[InternalId] [nvarchar](100) NULL,
+    	[Approved] [bit] NOT NULL,
+    	[Deleted] [bit] NOT NULL,
+    	[ApprovalDate] [datetimeoffset](7) NULL,
+    	[LastUpdate] [datetimeoffset](7) NULL,
+    	[DiscoverDate] [datetimeoffset](7) NOT NULL,
+    	[Status] [int] NOT NULL,
+    	[Fingerprint] [nvarchar](256) NULL,
+    	[ActiveIpAddress] [nvarchar](50) NULL,
+    	[LastSeenTime] [datetimeoffset](7) NULL,
+    	[ConnectionStatus] [int] NOT NULL,
+    	[LastConnectionCheckTime] [datetimeoffset](7) NULL,
+    	[LastConnectionUpdateTime] [datetimeoffset](7) NULL,
+    	[RemoteControlPaId] [int] NULL,
+    	[ComplianceStatus] [int] NOT NULL
+    )", suppressTransaction: false);
         }
     }
 }
