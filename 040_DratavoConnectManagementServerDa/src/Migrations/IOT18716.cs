@@ -49,7 +49,7 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations
 
         }
 
-        private void AlterDeviceCertificatesView(MigrationBuilder migrationBuilder)
+        private void AlterDeviceCertificatesView(MigrationBuilder migrationBuilder, bool withDeleteOnDeploy = true)
         {
             // History columns win over current ones through COALESCE, so a certificate with a
             // history row shows the history values. The FULL JOIN keeps certificates that have no
@@ -97,12 +97,21 @@ FROM [CertificateHistories] h
 	LEFT JOIN [DeviceToCertificates] d ON c.Id = d.CertificateId
     LEFT JOIN [CertificateTemplates] ct ON ct.Id = c.TemplateId";
 
+            if (!withDeleteOnDeploy)
+            {
+                sqlText = sqlText.Replace("COALESCE (h.DeleteOnDeploy, c.DeleteOnDeploy) AS DeleteOnDeploy,", "");
+            }
+
             migrationBuilder.Sql(sqlText);
         }
 
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {
+            // The view must stop reading DeleteOnDeploy before those columns are dropped, so it is
+            // redefined without it, as IOT-19907 left it.
+            AlterDeviceCertificatesView(migrationBuilder, withDeleteOnDeploy: false);
+
             migrationBuilder.DropColumn(
                 name: "CertificateFileExpirationMode",
                 schema: "dbo",
