@@ -25,7 +25,7 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations
             // Rows whose CaTemplateId matches no authority template are left out by the inner
             // join, so their CaAuthorityName stays null.
             string query = $@"
-                UPDATE CertificateTemplates SET CertificateTemplates.CaAuthorityName = cat.Name 
+                UPDATE ct SET ct.CaAuthorityName = cat.Name 
                 FROM CertificateTemplates ct 
                 INNER JOIN CertificateAuthorityTemplates cat ON ct.CaTemplateId = cat.Id";
 
