@@ -18,13 +18,10 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations
 
             // CREATE VIEW must be the first statement in its batch, so the GO lines around it are
             // needed; EF Core's SQL Server migrations split this text into separate batches at
-            // each GO line. USE fixes the target database by name. In the first branch, CROSS
+            // each GO line. The views go to the connection's database. In the first branch, CROSS
             // APPLY drops any action or condition without a deviceIDs array, and any rule with
             // none at all.
             string sql = @"
-
-USE [DratavoConnectManagementServer]
-GO
 
 SET ANSI_NULLS ON
 GO
@@ -93,8 +90,6 @@ GO
             // actions and conditions. Type 5 reads the top-level overallDeviceTypeIDs array
             // instead.
             string sql2 = @"
-USE [DratavoConnectManagementServer]
-GO
 
 SET ANSI_NULLS ON
 GO
@@ -203,9 +198,6 @@ GO
             // by the IS NOT NULL filter.
             string sql3 = @"
 
-USE [DratavoConnectManagementServer]
-GO
-
 SET ANSI_NULLS ON
 GO
 
@@ -295,9 +287,6 @@ GO
         {
             // IF EXISTS lets this rollback run even when some of the views were never created.
             string sql = @"
-
-                USE [DratavoConnectManagementServer]
-                GO
 
                 DROP VIEW If Exists [dbo].[ViewRuleDeviceIds]
                 DROP VIEW If Exists [dbo].[ViewRuleDeviceTypeIds]
