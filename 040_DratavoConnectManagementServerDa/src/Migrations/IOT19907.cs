@@ -33,6 +33,10 @@ public partial class IOT19907 : Migration
     /// <inheritdoc />
     protected override void Down(MigrationBuilder migrationBuilder)
     {
+        // The view selects h.DeletedDateTime, so it is redefined without that column before the
+        // column is dropped.
+        AlterDeviceCertificatesView(migrationBuilder, withDeletedDateTime: false);
+
         migrationBuilder.DropColumn(
             name: "DeletedDateTime",
             schema: "dbo",
@@ -43,7 +47,7 @@ public partial class IOT19907 : Migration
     /// DeletedDateTime is read only from the history side, so rows that exist only in Certificates
     /// always show NULL.
     /// </summary>
-    private void AlterDeviceCertificatesView(MigrationBuilder migrationBuilder)
+    private void AlterDeviceCertificatesView(MigrationBuilder migrationBuilder, bool withDeletedDateTime = true)
     {
         // Each history column wins over the current certificate's value through COALESCE, so a
         // history row shows its snapshot even while the certificate still exists. The FULL JOIN
@@ -89,6 +93,11 @@ FROM [CertificateHistories] h
 	FULL JOIN [Certificates] c ON h.CertificateId = c.Id
 	LEFT JOIN [DeviceToCertificates] d ON c.Id = d.CertificateId
     LEFT JOIN [CertificateTemplates] ct ON ct.Id = c.TemplateId";
+
+        if (!withDeletedDateTime)
+        {
+            sql = sql.Replace("AS TemplateName,", "AS TemplateName").Replace("h.DeletedDateTime AS DeletedDateTime", "");
+        }
 
         // CREATE OR ALTER lets this script run whether or not the view already exists.
         migrationBuilder.Sql(sql);
