@@ -46,7 +46,7 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations
                     ',\u0022expired\u0022:false,\u0022userVisible',
                     ',\u0022isRemoved\u0022:false,\u0022userVisible'
                 )
-                WHERE [RuleJson] LIKE '%""File"":{{""id"":""%'
+                WHERE [RuleJson] LIKE '%""File"":{""id"":""%'
 
 		        UPDATE [Rules]
                 SET [RuleJson] = REPLACE(
@@ -54,7 +54,7 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations
                     ',\u0022expired\u0022:true,\u0022userVisible',
                     ',\u0022isRemoved\u0022:true,\u0022userVisible'
                 )
-                WHERE [RuleJson] LIKE '%""File"":{{""id"":""%'
+                WHERE [RuleJson] LIKE '%""File"":{""id"":""%'
             ");
         }
 
