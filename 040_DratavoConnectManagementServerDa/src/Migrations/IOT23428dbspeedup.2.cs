@@ -17,13 +17,17 @@ public partial class IOT23428dbspeedup : Migration
             DROP CONSTRAINT IF EXISTS [FK_SDevicePollingInterfaceLog_SProjectLogicalPollingInterfaces];
             """);
 
-        // Rows with IsActive = 0 are deleted before the column is dropped, since afterwards they
-        // could no longer be told apart. The existence check makes a rerun skip this step.
+        // Rows with IsActive = 0 are deleted, together with the log rows that refer to them, before
+        // the column is dropped, since afterwards they could no longer be told apart. The existence
+        // check makes a rerun skip this step.
         migrationBuilder.Sql("""
             IF EXISTS (SELECT 1 FROM sys.columns 
                        WHERE Name = N'IsActive' 
                        AND Object_ID = Object_ID(N'SProjectLogicalPollingInterfaces'))
             BEGIN
+                DELETE l FROM SDevicePollingInterfaceLog l
+                WHERE EXISTS (SELECT 1 FROM SProjectLogicalPollingInterfaces p
+                              WHERE p.Id = l.LogicalDeviceId AND p.ProjectId = l.ProjectId AND p.IsActive = 0);
                 DELETE FROM SProjectLogicalPollingInterfaces WHERE IsActive = 0;
             END
             """);
@@ -83,8 +87,8 @@ public partial class IOT23428dbspeedup : Migration
             END
             """);
 
-        // The log rows are matched against Id alone. WITH CHECK validates existing rows, so a log
-        // row whose LogicalDeviceId points to a deleted inactive row makes this step fail.
+        // The log rows are matched against Id alone. WITH CHECK validates existing rows; log rows
+        // that pointed to deleted inactive rows were removed together with them above.
         migrationBuilder.Sql("""
             IF NOT EXISTS (SELECT 1 
                            FROM sys.key_constraints 
