@@ -83,21 +83,21 @@ public partial class IOT24660GroupLevelCustomAttributes : Migration
         // that key. The UPDATE only fills rows whose KeyId is still NULL. It matches on key name,
         // data type and device property, with a separate IS NULL branch because = never matches
         // two NULLs.
-        migrationBuilder.Sql(@"INSERT INTO GroupCustomAttributeValues(TenantGroupId, KeyId, KeyName)
-                              SELECT DISTINCT ge.TenantGroupId, cav.KeyId, cav.KeyName
-                              FROM GroupElements ge
-                              JOIN CustomAttributeValues cav ON ge.DeviceId = cav.DeviceId
-                              WHERE cav.KeyId IS NOT NULL;
-
-
-                              UPDATE CustomAttributeValues
+        migrationBuilder.Sql(@"UPDATE CustomAttributeValues
                               SET KeyId = CA.Id
                               FROM CustomAttributes AS CA
                               WHERE CustomAttributeValues.KeyId is NULL
                                     AND ((CustomAttributeValues.[KeyName] = CA.[KeyName]
-                                    AND (CustomAttributeValues.[KeyDataType] = CA.[KeyDataType]
-                                    AND (CustomAttributeValues.[DevicePropertyId] = CA.[DevicePropertyId])
-                                    OR (CustomAttributeValues.[DevicePropertyId] IS NULL AND CA.[DevicePropertyId] IS NULL))));"
+                                    AND CustomAttributeValues.[KeyDataType] = CA.[KeyDataType]
+                                    AND ((CustomAttributeValues.[DevicePropertyId] = CA.[DevicePropertyId])
+                                    OR (CustomAttributeValues.[DevicePropertyId] IS NULL AND CA.[DevicePropertyId] IS NULL))));
+
+
+                              INSERT INTO GroupCustomAttributeValues(TenantGroupId, KeyId, KeyName)
+                              SELECT DISTINCT ge.TenantGroupId, cav.KeyId, cav.KeyName
+                              FROM GroupElements ge
+                              JOIN CustomAttributeValues cav ON ge.DeviceId = cav.DeviceId
+                              WHERE cav.KeyId IS NOT NULL;"
                               );
     }
 
