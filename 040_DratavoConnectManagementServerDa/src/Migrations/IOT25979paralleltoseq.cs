@@ -27,7 +27,7 @@ FROM [dbo].[ActionConfiguration]
 CROSS APPLY
 (
     SELECT
-        '[' + STRING_AGG([NewInputs].Item, ',') + ']' NewActionConfigurationInputs
+        COALESCE('[' + STRING_AGG([NewInputs].Item, ',') + ']', [AC].ActionConfigurationInputs) NewActionConfigurationInputs
     FROM
     (
         SELECT
