@@ -63,15 +63,14 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations
             WITH NOCHECK ADD CONSTRAINT [FK_DashboardConfig_Users_LastUserId] FOREIGN KEY([LastUserId]) REFERENCES [dbo].[Users]([Id])
             ");
 
-            // Makes one copy for each pair of matching user and group, so several matching groups
-            // give one user several rows. A second row for the same user, SPKey and CType would
-            // break PK_DashboardConfig and fail the migration.
+            // Makes one copy for each matching user, tied to the matching group with the lowest Id,
+            // so each user gets a single row for each SPKey and CType, as PK_DashboardConfig needs.
             migrationBuilder.Sql($@"
             INSERT INTO [DashboardConfig]([SPKey],[JsonStr],[UpdateTime],[CType],[UsersId],[UsersGroupId])
             SELECT DC.SPKey, DC.JsonStr, DC.UpdateTime, DC.CType, U.Id, UG.Id
             FROM DashboardConfig as DC
             INNER JOIN Users as U ON U.SystemId = 1 AND U.Flag = 0
-            INNER JOIN UserGroup as UG ON UG.SystemUserType = 1 AND UG.Flag = 0
+            CROSS APPLY (SELECT TOP(1) G.Id FROM UserGroup as G WHERE G.SystemUserType = 1 AND G.Flag = 0 ORDER BY G.Id) as UG
             WHERE DC.SPKey = ',TotalDevices,TotalPasscodeResets,TotalRemoteWipes,AcceptEnrollmentFlag,IpsecDevices,NewDevicesPieChart,NewDevicesWithConfigurationIssue,PlatformBreakdown,MobileFileSharing,EmailMessagePieChart,EmailProfileList,MissingUpdatesPieChart,InactiveDevices,QuarantinedDevices,AppDistributionListMissingApps,AppDistributionListBundleMissingApps,RemoteActionFailures,DeviceFailures,TotalLostDevices,UnacceptedDevicesCountExceedPieChart,UnacceptedDevicesCountExceedTable,UnacceptedDevicesCountExceedByOwner,DeviceCounterThreshold,' AND DC.UsersId = 0"
             );
 
@@ -81,7 +80,7 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations
             SELECT DC.SPKey, DC.JsonStr, DC.UpdateTime, DC.CType, U.Id, UG.Id
             FROM DashboardConfig as DC
             INNER JOIN Users as U ON U.SystemId = 2 AND U.UserType = 1 AND U.Flag = 0
-            INNER JOIN UserGroup as UG ON UG.SystemUserType = 2 AND UG.UserType = 1 AND UG.Flag = 0
+            CROSS APPLY (SELECT TOP(1) G.Id FROM UserGroup as G WHERE G.SystemUserType = 2 AND G.UserType = 1 AND G.Flag = 0 ORDER BY G.Id) as UG
             WHERE DC.SPKey = ',TotalDevices,TotalPasscodeResets,TotalRemoteWipes,AcceptEnrollmentFlag,IpsecDevices,NewDevicesPieChart,NewDevicesWithConfigurationIssue,PlatformBreakdown,MobileFileSharing,EmailMessagePieChart,EmailProfileList,MissingUpdatesPieChart,InactiveDevices,QuarantinedDevices,AppDistributionListMissingApps,AppDistributionListBundleMissingApps,RemoteActionFailures,DeviceFailures,TotalLostDevices,UnacceptedDevicesCountExceedPieChart,UnacceptedDevicesCountExceedTable,UnacceptedDevicesCountExceedByOwner,DeviceCounterThreshold,' AND DC.UsersId = 0
             ");
 
