@@ -52,7 +52,6 @@ IF EXISTS (SELECT 1
 
 
 GO
-USE [DratavoConnectManagementServer];
 
 
 GO
@@ -430,7 +429,6 @@ PRINT N'Checking existing data against newly created constraints';
 
 
 GO
-USE [DratavoConnectManagementServer];
 
 
 GO
