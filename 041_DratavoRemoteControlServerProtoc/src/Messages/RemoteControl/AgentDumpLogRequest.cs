@@ -26,8 +26,19 @@ namespace Dratavo.RemoteControl.Server.Protocol.Messages.RemoteControl
 
         protected override void SerializePayload(DratavoStreamWriter writer)
         {
-            // Only the dump type is written, so Categories is never sent.
+            // Categories are written only for the by-list type, matching the reader.
             base.SerializePayload(writer);
+
+            if (DumpType == DumpLogMessageTypes.MCDebugReportByList)
+            {
+                var n = Categories == null ? 0 : Categories.Count;
+                writer.Write(n);
+
+                for (int i = 0; i < n; i++)
+                {
+                    writer.WriteDratavoString(Categories[i]);
+                }
+            }
         }
     }
 }
