@@ -51,9 +51,27 @@ namespace Dratavo.RemoteControl.Server.Protocol.Messages.RemoteControl
         {
             if (writer == null)
                 throw new ArgumentNullException("writer");
-            // The dump type is written as an Int32 but read as a single byte, so the two sides use
-            // different widths.
-            writer.Write((int) DumpType);
+            // The dump type is written as a single byte, matching the reader.
+            writer.Write((byte) DumpType);
+
+            switch (DumpType)
+            {
+                case DumpLogMessageTypes.MCDebugReport:
+                case DumpLogMessageTypes.MCDebugReportByList:
+                    if (FilePathOnAgent != null)
+                        writer.WriteDratavoString(FilePathOnAgent);
+                    break;
+                case DumpLogMessageTypes.MCDebugReportQuery:
+                    writer.Write(Categories == null ? 0 : Categories.Count);
+                    if (Categories != null)
+                    {
+                        foreach (var category in Categories)
+                            writer.WriteDratavoString(category);
+                    }
+                    break;
+                case DumpLogMessageTypes.AgentDebugFile:
+                    break;
+            }
         }
     }
 }
