@@ -286,6 +286,7 @@ namespace Dratavo.RemoteControl.Server.Protocol
                 // are written close to their due time.
                 _recordTimer = new System.Timers.Timer(16);
                 _recordTimer.Elapsed += (oAdr, eLA) => CalculateFrameRate();
+                _frameCount = 0;
                 _runningStopwatch.Restart(); // Here we try to receive as many images as possible.
                 _recordTimer.Start();
             }
@@ -377,16 +378,16 @@ namespace Dratavo.RemoteControl.Server.Protocol
                         // the video timing.
                         _encode.ResetTime();
                         _runningStopwatch.Start();
-                        // This throws if recording never started with an encoder, because
-                        // _recordTimer is still null.
-                        _recordTimer.Start();
+                        // The timer is restarted only if recording started with an encoder and
+                        // has not been stopped.
+                        _recordTimer?.Start();
                     }
                     else
                     {
                         _paused = true;
                         _encode.SetMouseMovement(false);
                         _encode.SetMouseClicks(false);
-                        _recordTimer.Stop();
+                        _recordTimer?.Stop();
                         _runningStopwatch.Stop();
                     }
                 }
