@@ -64,11 +64,11 @@ namespace Dratavo.IoT.ManagementServer.Database.DataStructureConfigs
             builder.Property(e => e.Model)
                 .HasMaxLength(256);
 
-            // Rows inserted without ManagedIn get ManualAdd from the database default. Because the
-            // default is a value, Entity Framework Core leaves the column out of an insert when
-            // the property holds its type's default value, so that value is replaced by ManualAdd.
+            // Rows inserted without ManagedIn get ManualAdd from the database default. Entity
+            // Framework Core always writes the property's value on insert, so every value is kept.
             builder.Property(e => e.ManagedIn)
-                .HasDefaultValue(InventoryDeviceMangedIn.ManualAdd);
+                .HasDefaultValue(InventoryDeviceMangedIn.ManualAdd)
+                .ValueGeneratedNever();
 
             // DeviceId is declared here and serves as the foreign key to Device below.
             builder.Property(e => e.DeviceId);
