@@ -35,8 +35,6 @@ namespace Dratavo.IoT.ManagementServer.Database.DataStructureConfigs
                 .WithMany()
                 .HasForeignKey(d => d.RoleId)
                 .HasConstraintName("FK_dbo.RolePermissions_dbo.SecurityRoles_RoleId");
-
-            builder.Ignore(x => x.PermissionType);
         }
     }
 }
