@@ -72,7 +72,7 @@ namespace Dratavo.Connect.ManagementServer.Database
                 if (dbExists)
                 {
                     // Comparing id with a value is more reliable than checking for count of rows since it's possible all rows got deleted and the db was initialized again and overwrote the UUIDs.
-                    var dtdPackages = context.DtdPackages.Where(x => x.Id == 1).Select(x => x.Id);
+                    var dtdPackages = context.DtdPackages.Where(x => x.Id == 1).Select(x => x.Id).ToList();
 
                     Log.Information("Database at {ConnectionStringLoggable} connection succeeded", connectionStringLoggable);
                     return true;
