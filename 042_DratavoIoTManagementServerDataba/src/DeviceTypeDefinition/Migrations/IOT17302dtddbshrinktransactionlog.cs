@@ -27,8 +27,8 @@ namespace Dratavo.IoT.ManagementServer.Database.DeviceTypeDefinition.Migrations
 
         public override void Up()
         {
-            Sql(@"ALTER DATABASE [DratavoConnectDeviceTypeDefinition] SET RECOVERY SIMPLE");
-            Sql("DBCC SHRINKFILE(DratavoConnectDeviceTypeDefinition_log, 1024)");
+            Sql(@"ALTER DATABASE [DratavoConnectDeviceTypeDefinition] SET RECOVERY SIMPLE", suppressTransaction: true);
+            Sql("DBCC SHRINKFILE(DratavoConnectDeviceTypeDefinition_log, 1024)", suppressTransaction: true);
         }
 
         public override void Down()
