@@ -4,6 +4,7 @@ using Dratavo.IoT.Common.DtdMigrations;
 using Dratavo.IoT.Common.Extensions;
 using Dratavo.IoT.ManagementServer.DataStructures.Configurations;
 using Dratavo.IoT.ManagementServer.DataStructures.RuleEntities;
+using Microsoft.EntityFrameworkCore;
 using System.Reflection;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -86,25 +87,20 @@ namespace Dratavo.IoT.ManagementServer.Database.DtdMigrations
                                         // not a key in Args; the catch then fails the whole rules
                                         // pass.
                                         string newId = action.Args[currentId.ToString()];
-                                        JsonObject childrenOfInputs = new JsonObject();
-                                        // Each property of the input gets its id overwritten and
-                                        // is merged into one object, so the moved input carries
-                                        // the new id. For example, with Args {"a":"b"}, an input
-                                        // holding id "a" becomes key "b" with id "b".
-                                        x.GetChildren().ToList().ForEach(c =>
-                                        {
-                                            c["id"] = newId;
-                                            childrenOfInputs.Merge(c as JsonObject);
-                                        });
+                                        // The moved input is a copy of the input with the new id.
+                                        // For example, with Args {"a":"b"}, an input holding id
+                                        // "a" becomes key "b" with id "b".
+                                        JsonObject childrenOfInputs = x.DeepClone().AsObject();
+                                        childrenOfInputs["id"] = newId;
                                         // Throws on a duplicate new id, when two old ids map to
                                         // the same target within one action.
                                         newInputs.Add(newId, childrenOfInputs);
                                     });
                                     // The device targeting of the source action is copied, so the
                                     // new action applies to the same devices, types and groups.
-                                    JsonNode deviceTypeIds = currentAction.SelectToken("deviceTypeIDs");
-                                    JsonNode deviceTypeInDeviceGroups = currentAction.SelectToken("deviceTypeInDeviceGroups");
-                                    JsonNode deviceIDs = currentAction.SelectToken("deviceIDs");
+                                    JsonNode deviceTypeIds = currentAction.SelectToken("deviceTypeIDs")?.DeepClone();
+                                    JsonNode deviceTypeInDeviceGroups = currentAction.SelectToken("deviceTypeInDeviceGroups")?.DeepClone();
+                                    JsonNode deviceIDs = currentAction.SelectToken("deviceIDs")?.DeepClone();
                                     JsonNode newActionRuleJson = BuildActionRule(action.ToActionId, newInputs, deviceTypeIds, deviceTypeInDeviceGroups, deviceIDs);
                                     actionsArray.Add(newActionRuleJson);
                                     // Removal happens only after the new action is built, because
@@ -125,9 +121,8 @@ namespace Dratavo.IoT.ManagementServer.Database.DtdMigrations
                         List<string> args = argToRemove.Args;
                         if (args.Any(x => inputIds.Any(y => y.ToString() == x)))
                         {
-                            // Unlike the move pass, this selects the "actions" token itself, so
-                            // the list holds the array rather than its elements.
-                            List<JsonNode> actions = ruleJson.SelectTokens("actions").ToList();
+                            // Like the move pass, this takes the elements of the "actions" array.
+                            List<JsonNode> actions = ruleJson.SelectToken("actions").AsArray().ToList();
                             foreach (var action in actions.Where(x => x.SelectToken("actionId").ToString() == argToRemove.ActionId).ToList())
                             {
                                 List<JsonNode> actionInputs = action.SelectToken("inputs").GetChildren().ToList();
@@ -156,6 +151,11 @@ namespace Dratavo.IoT.ManagementServer.Database.DtdMigrations
             catch (Exception ex)
             {
                 Log.Error(ex, "Failed to edit rules");
+                foreach (var entry in context.ChangeTracker.Entries<Rule>().Where(e => e.State == EntityState.Modified).ToList())
+                {
+                    entry.CurrentValues.SetValues(entry.OriginalValues);
+                    entry.State = EntityState.Unchanged;
+                }
                 return false;
             }
         }
@@ -190,12 +190,8 @@ namespace Dratavo.IoT.ManagementServer.Database.DtdMigrations
                                     {
                                         JsonNode currentId = x.SelectToken("..id");
                                         string newId = action.Args[currentId.ToString()];
-                                        JsonObject childrenOfInputs = new JsonObject();
-                                        x.GetChildren().ToList().ForEach(c =>
-                                        {
-                                            c["id"] = newId;
-                                            childrenOfInputs.Merge(c as JsonObject);
-                                        });
+                                        JsonObject childrenOfInputs = x.DeepClone().AsObject();
+                                        childrenOfInputs["id"] = newId;
                                         newInputs.Add(newId, childrenOfInputs);
                                     });
                                     JsonNode newActionRuleJson = BuildActionConfig(action.ToActionId, newInputs);
