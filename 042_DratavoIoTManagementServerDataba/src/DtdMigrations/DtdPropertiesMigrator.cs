@@ -3,6 +3,7 @@ using System.Reflection;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using BlushingPenguin.JsonPath;
 using Microsoft.Data.SqlClient;
 using Serilog;
@@ -83,12 +84,13 @@ namespace Dratavo.IoT.ManagementServer.Database.DtdMigrations
                 {
                     foreach (var oldAndNew in oldToNewMap)
                     {
-                        // Plain substring replacement, applied in dictionary order, so a key that
-                        // is a substring of another id or of a value mapped earlier also gets
-                        // rewritten.
-                        if (rule.RuleJson.Contains(oldAndNew.Key))
+                        // Replaces whole ids only (quoted, or inside a %macro%), not a key that is
+                        // part of a longer id; applied in dictionary order, so a value mapped
+                        // earlier can still be matched by a later key.
+                        var wholeId = new Regex($@"(?<![\w#.-]){Regex.Escape(oldAndNew.Key)}(?![\w#.-])");
+                        if (wholeId.IsMatch(rule.RuleJson))
                         {
-                            rule.RuleJson = rule.RuleJson.Replace(oldAndNew.Key, oldAndNew.Value);
+                            rule.RuleJson = wholeId.Replace(rule.RuleJson, _ => oldAndNew.Value);
                         }
                     }
 
@@ -189,8 +191,7 @@ namespace Dratavo.IoT.ManagementServer.Database.DtdMigrations
 
             //New props ordered by default collation
             var newPropsCollationOrder = oldToNewMap.Values.ToList();
-            // Sorted copy of the new names; only its Count is used below, as the number of
-            // old-to-new pairs to emit.
+            // Sorted copy of the new names; it is not used below.
             newPropsCollationOrder.Sort();
             strBuilder.Append("DECLARE @table TABLE(old nvarchar(256), new nvarchar(256), newId int) INSERT INTO @table(old, new, newId) VALUES");
 
@@ -230,10 +231,8 @@ namespace Dratavo.IoT.ManagementServer.Database.DtdMigrations
             //Update from old property Ids to new Properties
             strBuilder.Append("UPDATE DSV SET DSV.PropertyId = NewData.newpropid FROM [DratavoConnectManagementServer].[dbo].[DeviceStateValues] DSV INNER JOIN ( VALUES ");
 
-            // Indexes oldPropIds by a count taken from the whole map, so it assumes every old name
-            // in the map was found in the table; fewer found rows throws
-            // ArgumentOutOfRangeException.
-            for (int i = 0; i < newPropsCollationOrder.Count(); i++)
+            // Emits one pair for each old name that was found in the table.
+            for (int i = 0; i < oldPropIds.Count; i++)
             {
                 var oldId = oldPropIds[i].Item2;
                 // Looks up the id recorded for this old name's new name, either an existing row or
