@@ -82,9 +82,10 @@ namespace Dratavo.IoT.ManagementServer.Database.DtdMigrations
                     ++numChanged;
                     Log.Information("migrated rule id {RuleId}", rule.Id);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-
+                    ++numFailed;
+                    Log.Error(ex, "failed to migrate rule id {RuleId}", rule.Id);
                 }
             }
 
