@@ -330,7 +330,13 @@ namespace Dratavo.IoT.ManagementServer.Database.DuplicatePropertiesHelper
                 {
                     while (pref.PropertyValue.IndexOf(tst) != pref.PropertyValue.LastIndexOf(tst))
                     {
-                        pref.PropertyValue = pref.PropertyValue.Remove(pref.PropertyValue.LastIndexOf(",\"" + tst + "\""));
+                        var duplicate = ",\"" + tst + "\"";
+                        var duplicateIndex = pref.PropertyValue.LastIndexOf(duplicate);
+                        if (duplicateIndex < 0)
+                        {
+                            break;
+                        }
+                        pref.PropertyValue = pref.PropertyValue.Remove(duplicateIndex, duplicate.Length);
                     }
                 }
             }
