@@ -95,26 +95,26 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations {
                 return;
             }
 
-            if (obj[MoveFlag] == null) {
+            if (obj[MoveFlag] == null || obj[MoveFlag].Type == JTokenType.Null) {
                 obj.Remove(MoveFlag);
                 return;
             }
 
             // Only a first value that parses as true triggers the rewrite; false, unparsable or
-            // missing values just drop the flag. First throws if values is empty.
-            if (!bool.TryParse(obj[MoveFlag].ToObject<ActionInputForMigration>().values.First(), out var recursiveDelete) || !recursiveDelete) {
+            // missing values just drop the flag.
+            if (!bool.TryParse(obj[MoveFlag].ToObject<ActionInputForMigration>()?.values?.FirstOrDefault(), out var recursiveDelete) || !recursiveDelete) {
                 obj.Remove(MoveFlag);
                 return;
             }
 
-            if (!obj.ContainsKey(TargetGroupId) || obj[TargetGroupId] == null) {
+            if (!obj.ContainsKey(TargetGroupId) || obj[TargetGroupId] == null || obj[TargetGroupId].Type == JTokenType.Null) {
                 obj.Remove(MoveFlag);
                 return;
             }
 
             // A target of 0 or a non-integer target also just drops the flag, since there is no
             // group tree to expand.
-            if (!int.TryParse(obj[TargetGroupId].ToObject<ActionInputForMigration>().values.First(), out var targetGroupId) || targetGroupId == 0) {
+            if (!int.TryParse(obj[TargetGroupId].ToObject<ActionInputForMigration>()?.values?.FirstOrDefault(), out var targetGroupId) || targetGroupId == 0) {
                 obj.Remove(MoveFlag);
                 return;
             }
