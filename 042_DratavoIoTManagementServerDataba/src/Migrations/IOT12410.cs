@@ -67,6 +67,37 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
                 name: "NewFirmwareAvailable",
                 schema: "dbo",
                 table: "Devices");
+
+            // The table type is dropped and created again without NewFirmwareAvailable so that
+            // callers of the previous schema can pass it.
+            migrationBuilder.Sql(
+                @"    DROP TYPE [dbo].[DevicesUpdateDataType]
+    GO
+
+    CREATE TYPE [dbo].[DevicesUpdateDataType] AS TABLE(
+    	[Id] [int] NOT NULL,
+    	[Name] [nvarchar](150) NULL,
+    	[Description] [nvarchar](max) NULL,
+    	[DeviceTypeId] [int] NULL,
+    	[ProtocolAdapterId] [int] NULL,
+    	[ProtocolId] [int] NOT NULL,
+    	[ProtocolInstanceId] [int] NULL,
+    	[InternalId] [nvarchar](100) NULL,
+    	[Approved] [bit] NOT NULL,
+    	[Deleted] [bit] NOT NULL,
+    	[ApprovalDate] [datetimeoffset](7) NULL,
+    	[LastUpdate] [datetimeoffset](7) NULL,
+    	[DiscoverDate] [datetimeoffset](7) NOT NULL,
+    	[Status] [int] NOT NULL,
+    	[Fingerprint] [nvarchar](256) NULL,
+    	[ActiveIpAddress] [nvarchar](50) NULL,
+    	[LastSeenTime] [datetimeoffset](7) NULL,
+    	[ConnectionStatus] [int] NOT NULL,
+    	[LastConnectionCheckTime] [datetimeoffset](7) NULL,
+    	[LastConnectionUpdateTime] [datetimeoffset](7) NULL,
+    	[RemoteControlPaId] [int] NULL,
+    	[ComplianceStatus] [int] NOT NULL
+    )");
         }
     }
 }
