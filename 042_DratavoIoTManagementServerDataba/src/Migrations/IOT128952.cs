@@ -13,7 +13,7 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
 {
     [DbContext(typeof(ApplicationDbContext))]
     [Migration("20240819161100_IOT-12895-2")]
-    public class IOT128952 : Migration
+    public partial class IOT128952 : Migration
     {
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)
