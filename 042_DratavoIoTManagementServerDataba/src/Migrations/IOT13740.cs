@@ -97,6 +97,10 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
 
                         c.Content = dataProtector.Encrypt(content);
                     }
+                    else if (c.CertificateBase64 != null)
+                    {
+                        throw new InvalidOperationException($"Stored certificate with Id {c.Id} could not be decrypted for migration.");
+                    }
                 }
             }
 
