@@ -44,7 +44,7 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
             {"TSC-Smart-Battery#Battery-Current_Voltage", "voltageModule#voltage"},
 
             {"DevConductorBatteryStatus#battery_charge_cycle", "battery_charge_cycleModule#battery_charge_cycle"},
-            {"mqtt-symcod-sensor-module#StateOfCharge", "battery_charge_cycleModule#battery_charge_cycle"},
+            {"mqtt-symcod-sensor-module#StateOfCharge", "chargeModule#charge"},
             {"Honeywell-Battery#Battery_CycleCount", "battery_charge_cycleModule#battery_charge_cycle"},
 
             {"Advantech-Readings#BatteryCapacity", "BatteryCapacityModule#BatteryCapacity"},
