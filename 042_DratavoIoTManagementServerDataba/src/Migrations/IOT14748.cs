@@ -36,7 +36,8 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
 			select distinct D.DeviceTypeId from 		
 				SecurityUserRoles SUR inner join 
 				SecurityRoleDeviceGroups SRDG on SUR.SecurityRoleId = SRDG.SecurityRoleId inner join
-				DeviceGroupClosure DGC on SRDG.DeviceGroupId = DGC.ParentId	inner join 
+				DeviceGroupClosure PDGC on SRDG.DeviceGroupId = PDGC.ParentId inner join
+				DeviceGroupClosure DGC on PDGC.Id = DGC.Id inner join 
 				DeviceInDeviceGroups DIDG on DGC.Id = DIDG.DeviceGroupId
 				inner join Devices D on DIDG.DeviceId = D.Id
 			where DGC.ParentId in (Select Id from @RequestedGroupIds)
