@@ -37,7 +37,7 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
             { "Sato-CLNX-only#netSecAllowAddTcpDst", "Sato-Firewall-Datapoints#netSecAllowAddTcpDst" },
             { "Sato-CLNX-only#netSecAllowAddUdpSrc", "Sato-Firewall-Datapoints#netSecAllowAddUdpSrc" },
             { "Sato-CLNX-only#netSecAllowAddUdpDst", "Sato-Firewall-Datapoints#netSecAllowAddUdpDst" },
-            { "Sato-CLNX-only#netSecAllowAddIcmpType", "Sato-Firewall-Datapoints#netSecAllowAddIcmpTyp" },
+            { "Sato-CLNX-only#netSecAllowAddIcmpType", "Sato-Firewall-Datapoints#netSecAllowAddIcmpType" },
         };
 
         private static readonly Dictionary<string, string> MigratedActions = new Dictionary<string, string>
