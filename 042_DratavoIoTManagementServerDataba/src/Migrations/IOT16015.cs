@@ -6,9 +6,7 @@ using Microsoft.EntityFrameworkCore;
 
 namespace Dratavo.IoT.ManagementServer.Database.Migrations
 {
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20230814131300_IOT-16015")]
-    public class IOT16015 : Migration
+    public partial class IOT16015 : Migration
     {
         protected override void Up(MigrationBuilder migrationBuilder)
         {
