@@ -17,6 +17,7 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
         public override void Down()
         {
             DropForeignKey("dbo.GroupMappingsCustomAttributes", "StoredPropertyId", "dbo.StoredProperties");
+            DropColumn("dbo.GroupMappingsCustomAttributes", "StoredPropertyId");
         }
     }
 }
