@@ -16,8 +16,8 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
 
         public override void Up()
         {
-            Sql("ALTER DATABASE [DratavoConnectManagementServer] SET RECOVERY SIMPLE");
-            Sql("DBCC SHRINKFILE(DratavoConnectManagementServer_log, 1024)");
+            Sql("ALTER DATABASE [DratavoConnectManagementServer] SET RECOVERY SIMPLE", suppressTransaction: true);
+            Sql("DBCC SHRINKFILE(DratavoConnectManagementServer_log, 1024)", suppressTransaction: true);
         }
         
         public override void Down()
