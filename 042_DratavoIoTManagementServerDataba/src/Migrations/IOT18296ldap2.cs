@@ -5,8 +5,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace Dratavo.IoT.ManagementServer.Database.Migrations
 {
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20231127184311_IOT-18296-ldap2")]
     public partial class IOT18296ldap2 : Migration
     {
         protected override void Up(MigrationBuilder migrationBuilder)
