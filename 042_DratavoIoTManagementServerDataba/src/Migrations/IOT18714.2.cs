@@ -93,10 +93,12 @@ FROM [CertificateHistories] h
         }
 
         /// <summary>
-        /// Only drops CertificateHistories; the view and the truncation setting are left in place.
+        /// Drops DeviceCertificatesView and CertificateHistories; the truncation setting is left in place.
         /// </summary>
         protected override void Down(MigrationBuilder migrationBuilder)
         {
+            migrationBuilder.Sql("DROP VIEW IF EXISTS DeviceCertificatesView");
+
             migrationBuilder.DropTable(
                 name: "CertificateHistories",
                 schema: "dbo");
