@@ -8,8 +8,6 @@ using Dratavo.IoT.ManagementServer.Database;
 
 namespace Dratavo.IoT.ManagementServer.Database.Migrations
 {
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20240425195145_IOT-18715-change-period-unit")]
     partial class IOT18715changeperiodunit
     {
     }
