@@ -7,7 +7,7 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
 {
     [DbContext(typeof(ApplicationDbContext))]
     [Migration("20231218185115_IOT-18994")]
-    public class IOT18994 : Migration
+    public partial class IOT18994 : Migration
     {
         protected override void Up(MigrationBuilder migrationBuilder)
         {
