@@ -26,7 +26,7 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
             // dropped by the inner join and keep a null CaAuthorityName. The name is copied once
             // here; later renames of the authority template do not flow through.
             const string setCaAuthorityName = @"
-                UPDATE CertificateTemplates SET CertificateTemplates.CaAuthorityName = cat.Name 
+                UPDATE ct SET ct.CaAuthorityName = cat.Name 
                 FROM CertificateTemplates ct 
                 INNER JOIN CertificateAuthorityTemplates cat ON ct.CaTemplateId = cat.Id";
             migrationBuilder.Sql(setCaAuthorityName);
