@@ -78,14 +78,8 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {
-            // Rolling back discards every link row. A property linked to several device types
-            // cannot be represented in one column, and nothing is copied back.
-            migrationBuilder.DropTable(
-                name: "StoredPropertyDeviceTypes",
-                schema: "dbo");
-
-            // The column is non-nullable, so existing rows receive the default 0 rather than their
-            // former device type.
+            // The column is non-nullable, so existing rows first receive the default 0, and are then
+            // given a device type from their link rows. Rows with no link rows keep 0.
             migrationBuilder.AddColumn<int>(
                 name: "DeviceTypeId",
                 schema: "dbo",
@@ -93,6 +87,17 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations
                 type: "int",
                 nullable: false,
                 defaultValue: 0);
+
+            // A property linked to several device types cannot be represented in one column, so it
+            // keeps only the lowest device type Id.
+            migrationBuilder.Sql(@"UPDATE sp SET DeviceTypeId = l.DeviceTypeId FROM [StoredProperties] sp
+              INNER JOIN (SELECT StoredPropertyId, MIN(DeviceTypeId) AS DeviceTypeId FROM [StoredPropertyDeviceTypes]
+              GROUP BY StoredPropertyId) l ON l.StoredPropertyId = sp.Id;");
+
+            // Rolling back then discards every link row.
+            migrationBuilder.DropTable(
+                name: "StoredPropertyDeviceTypes",
+                schema: "dbo");
 
             migrationBuilder.AddForeignKey(
                 name: "FK_dbo.StoredProperties_dbo.DeviceTypes_DeviceTypeId",
