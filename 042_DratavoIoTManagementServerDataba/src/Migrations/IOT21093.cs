@@ -19,6 +19,10 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
             // is stored as a JSON string. A non-integer value fails the cast and aborts the
             // statement. Running this again multiplies by sixty once more.
             migrationBuilder.Sql(@"
+                DECLARE @i int = 0;
+                DECLARE @max int = (SELECT MAX(CAST(s.[key] AS int)) FROM [Rules] r CROSS APPLY OPENJSON(r.[RuleJson], '$.actions') s);
+                WHILE @i <= @max
+                BEGIN
                 ;WITH GlobalDelayActions AS (
                     SELECT r.[Id],
                            s.[key] AS StepIndex,
@@ -34,12 +38,18 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
                     CAST(CAST(GlobalDelayActions.OldValue AS int) * 60 AS NVARCHAR(10))
                 )
                 FROM [Rules] r
-                INNER JOIN GlobalDelayActions ON r.[Id] = GlobalDelayActions.[Id];
+                INNER JOIN GlobalDelayActions ON r.[Id] = GlobalDelayActions.[Id] AND GlobalDelayActions.StepIndex = CAST(@i AS NVARCHAR(10));
+                SET @i += 1;
+                END
             ");
 
             // Same conversion for saved action settings, whose JSON root is the step array itself,
             // so the path starts at '$['.
             migrationBuilder.Sql(@"
+                DECLARE @i int = 0;
+                DECLARE @max int = (SELECT MAX(CAST(s.[key] AS int)) FROM [ActionConfiguration] ac CROSS APPLY OPENJSON(ac.[ActionConfigurationInputs], '$') s);
+                WHILE @i <= @max
+                BEGIN
                 ;WITH GlobalDelayActions AS (
                     SELECT ac.[Id],
                            s.[key] AS StepIndex,
@@ -55,7 +65,9 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
                     CAST(CAST(GlobalDelayActions.OldValue AS int) * 60 AS NVARCHAR(10))
                 )
                 FROM [ActionConfiguration] ac
-                INNER JOIN GlobalDelayActions ON ac.[Id] = GlobalDelayActions.[Id];
+                INNER JOIN GlobalDelayActions ON ac.[Id] = GlobalDelayActions.[Id] AND GlobalDelayActions.StepIndex = CAST(@i AS NVARCHAR(10));
+                SET @i += 1;
+                END
             ");
         }
 
