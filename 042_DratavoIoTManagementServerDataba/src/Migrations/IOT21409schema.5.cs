@@ -13,7 +13,7 @@ public partial class IOT21409schema : Migration
     protected override void Up(MigrationBuilder migrationBuilder)
     {
         migrationBuilder.CreateTable(
-            name: "ActivityArtefact",
+            name: "ActivityArtefacts",
             columns: table => new
             {
                 ActivityId = table.Column<Guid>(type: "uniqueidentifier", nullable: false),
