@@ -19,13 +19,18 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations
                 schema: "dbo",
                 columns: table => new
                 {
-                    Id = table.Column<DateTimeOffset>(type: "datetimeoffset", nullable: false),
+                    Id = table.Column<Guid>(type: "uniqueidentifier", nullable: false),
                     LogicalProviderKey = table.Column<Guid>(type: "uniqueidentifier", nullable: false),
                     PartitionKey = table.Column<short>(type: "smallint", nullable: false),
                     ExternalId = table.Column<string>(type: "nvarchar(450)", nullable: false),
                     ExternalIdNumber = table.Column<int>(type: "int", nullable: false),
                     Name = table.Column<string>(type: "nvarchar(450)", nullable: true),
                     Order = table.Column<long>(type: "bigint", nullable: true),
+                    ExternalIdText = table.Column<string>(type: "nvarchar(450)", nullable: true),
+                    ExternalType = table.Column<short>(type: "smallint", nullable: false),
+                    Type = table.Column<short>(type: "smallint", nullable: false),
+                    StartTime = table.Column<DateTimeOffset>(type: "datetimeoffset", nullable: false),
+                    EndTime = table.Column<DateTimeOffset>(type: "datetimeoffset", nullable: true),
                     ActivityInitiatorId = table.Column<short>(type: "smallint", nullable: false),
                     CreatedAt = table.Column<DateTimeOffset>(type: "datetimeoffset", nullable: false),
                     UpdatedAt = table.Column<DateTimeOffset>(type: "datetimeoffset", nullable: true),
@@ -44,6 +49,10 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations
                     ActivityExecutionsSucceededCount = table.Column<int>(type: "int", nullable: false, defaultValue: 0),
                     ActivityExecutionsFailedCount = table.Column<int>(type: "int", nullable: false, defaultValue: 0),
                     ActivityExecutionsInProgressCount = table.Column<int>(type: "int", nullable: false, defaultValue: 0)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_dbo.Activity", x => new { x.Id, x.CreatedAt });
                 });
 
             // This table has both ExternalIdText and ExternalIdNumber, and both are nullable. A
@@ -59,6 +68,9 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations
                     ExternalId = table.Column<string>(type: "nvarchar(450)", nullable: false),
                     ExternalIdText = table.Column<string>(type: "nvarchar(450)", nullable: true),
                     ExternalIdNumber = table.Column<long>(type: "bigint", nullable: true),
+                    ExternalType = table.Column<short>(type: "smallint", nullable: false),
+                    Name = table.Column<string>(type: "nvarchar(450)", nullable: true),
+                    CreatedAt = table.Column<DateTimeOffset>(type: "datetimeoffset", nullable: false),
                     Type = table.Column<short>(type: "smallint", nullable: false)
                 });
 
@@ -72,9 +84,13 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations
                 {
                     Id = table.Column<DateTimeOffset>(type: "datetimeoffset", nullable: false),
                     LogicalProviderKey = table.Column<Guid>(type: "uniqueidentifier", nullable: false),
-                    ActivityId = table.Column<int>(type: "int", nullable: false),
+                    ActivityId = table.Column<Guid>(type: "uniqueidentifier", nullable: false),
                     PartitionKey = table.Column<short>(type: "smallint", nullable: false),
                     ExternalId = table.Column<string>(type: "nvarchar(450)", nullable: false),
+                    ExternalIdText = table.Column<string>(type: "nvarchar(450)", nullable: true),
+                    ExternalType = table.Column<short>(type: "smallint", nullable: false),
+                    StartTime = table.Column<DateTimeOffset>(type: "datetimeoffset", nullable: false),
+                    EndTime = table.Column<DateTimeOffset>(type: "datetimeoffset", nullable: true),
                     ExternalIdNumber = table.Column<int>(type: "int", nullable: false),
                     Name = table.Column<string>(type: "nvarchar(450)", nullable: true),
                     Order = table.Column<long>(type: "bigint", nullable: true),
@@ -103,9 +119,13 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations
                 {
                     Id = table.Column<DateTimeOffset>(type: "datetimeoffset", nullable: false),
                     LogicalProviderKey = table.Column<Guid>(type: "uniqueidentifier", nullable: false),
-                    ActivityId = table.Column<int>(type: "int", nullable: false),
+                    ActivityId = table.Column<Guid>(type: "uniqueidentifier", nullable: false),
                     PartitionKey = table.Column<short>(type: "smallint", nullable: false),
                     ExternalId = table.Column<string>(type: "nvarchar(450)", nullable: false),
+                    ExternalIdText = table.Column<string>(type: "nvarchar(450)", nullable: true),
+                    ExternalType = table.Column<short>(type: "smallint", nullable: false),
+                    StartTime = table.Column<DateTimeOffset>(type: "datetimeoffset", nullable: true),
+                    EndTime = table.Column<DateTimeOffset>(type: "datetimeoffset", nullable: true),
                     ExternalIdNumber = table.Column<int>(type: "int", nullable: false),
                     Name = table.Column<string>(type: "nvarchar(450)", nullable: true),
                     Order = table.Column<long>(type: "bigint", nullable: true),
@@ -131,11 +151,15 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations
                 {
                     Id = table.Column<DateTimeOffset>(type: "datetimeoffset", nullable: false),
                     LogicalProviderKey = table.Column<Guid>(type: "uniqueidentifier", nullable: false),
-                    ActivityId = table.Column<int>(type: "int", nullable: false),
+                    ActivityId = table.Column<Guid>(type: "uniqueidentifier", nullable: false),
                     ActivityTargetId = table.Column<int>(type: "int", nullable: true),
                     ActivityActionId = table.Column<int>(type: "int", nullable: true),
                     PartitionKey = table.Column<short>(type: "smallint", nullable: false),
                     ExternalId = table.Column<string>(type: "nvarchar(450)", nullable: false),
+                    ExternalIdText = table.Column<string>(type: "nvarchar(450)", nullable: true),
+                    ExternalType = table.Column<short>(type: "smallint", nullable: false),
+                    StartTime = table.Column<DateTimeOffset>(type: "datetimeoffset", nullable: false),
+                    EndTime = table.Column<DateTimeOffset>(type: "datetimeoffset", nullable: true),
                     ExternalIdNumber = table.Column<int>(type: "int", nullable: false),
                     Name = table.Column<string>(type: "nvarchar(450)", nullable: true),
                     Order = table.Column<long>(type: "bigint", nullable: true),
@@ -158,7 +182,7 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations
                 {
                     Id = table.Column<DateTimeOffset>(type: "datetimeoffset", nullable: false),
                     LogicalProviderKey = table.Column<Guid>(type: "uniqueidentifier", nullable: false),
-                    ActivityId = table.Column<int>(type: "int", nullable: false),
+                    ActivityId = table.Column<Guid>(type: "uniqueidentifier", nullable: false),
                     ActivityTargetId = table.Column<int>(type: "int", nullable: true),
                     ActivityActionId = table.Column<int>(type: "int", nullable: true),
                     ActivityExecutionId = table.Column<int>(type: "int", nullable: true),
@@ -168,7 +192,10 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations
                     Name = table.Column<string>(type: "nvarchar(450)", nullable: true),
                     Order = table.Column<long>(type: "bigint", nullable: true),
                     Type = table.Column<short>(type: "smallint", nullable: false),
-                    Time = table.Column<DateTimeOffset>(type: "datetimeoffset", nullable: true)
+                    Time = table.Column<DateTimeOffset>(type: "datetimeoffset", nullable: true),
+                    ExternalIdText = table.Column<string>(type: "nvarchar(450)", nullable: true),
+                    ExternalType = table.Column<short>(type: "smallint", nullable: false),
+                    CreatedAt = table.Column<DateTimeOffset>(type: "datetimeoffset", nullable: false)
                 });
 
             // Every index pairs a filter column with CreatedAt as the second key. An equality
