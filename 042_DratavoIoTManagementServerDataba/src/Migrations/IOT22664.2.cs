@@ -8,8 +8,6 @@ using Dratavo.IoT.ManagementServer.WebEntities.Action;
 
 namespace Dratavo.IoT.ManagementServer.Database.Migrations
 {
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20241220200135_IOT-22664")]
     public partial class IOT22664 : Migration
     {
         /// <summary>
