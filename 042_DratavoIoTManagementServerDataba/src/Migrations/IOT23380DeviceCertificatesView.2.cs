@@ -20,7 +20,6 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
                 select 
                 dc.MACAddress,
                 c.[CertificateIdentifier],
-                c.[CertificateIdentifier],                  
                 c.[SubjectName],
                 c.[IssuerName],
                 c.[ExpiryDate],
