@@ -35,8 +35,8 @@ END
 create view UserEffectiveRolesView as 
 select USER_ID, RO.KEY_ID as ROLE_ID, CLAIM_ID
 from UserEntityToSuperEntityToClaimView as S
-inner join USER AS UH on UH.KEY_ID = S.USER_ID and UH.TYPE = 'User'
-inner join USER AS RO on RO.KEY_ID = S.SUPER_ENTITY_ID and RO.TYPE = 'Role'
+inner join [USER] AS UH on UH.KEY_ID = S.USER_ID and UH.TYPE = 'User'
+inner join [USER] AS RO on RO.KEY_ID = S.SUPER_ENTITY_ID and RO.TYPE = 'Role'
 inner join USER_USER AS UR on UR.KEY_ID = RO.KEY_ID
 inner join USER_CLAIM AS CL on CL.KEY_ID = S.CLAIM_ID
 inner join USER_USER AS CR on CR.KEY_ID = CL.KEY_ID
