@@ -16,7 +16,7 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
             // Rebuilds each ActionConfigurationInputs array element by element, adding
             // flow.onFail.reaction = 0 only where an element has no flow object. JSON_QUERY wraps
             // the literal so it is stored as an object, not an escaped string. A row with an empty
-            // array gets NULL from STRING_AGG.
+            // array keeps [] via COALESCE.
             migrationBuilder.Sql(@"UPDATE 
     [AC]
 SET 
@@ -26,7 +26,7 @@ FROM [dbo].[ActionConfiguration]
 CROSS APPLY
 (
     SELECT
-        '[' + STRING_AGG([NewInputs].Item, ',') + ']' NewActionConfigurationInputs
+        COALESCE('[' + STRING_AGG([NewInputs].Item, ',') + ']', '[]') NewActionConfigurationInputs
     FROM
     (
         SELECT
