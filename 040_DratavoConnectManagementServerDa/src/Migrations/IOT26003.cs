@@ -91,6 +91,8 @@ WHERE d.[ProtocolInstanceId] IS NOT NULL;"
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {
+            migrationBuilder.Sql("DROP TYPE [dbo].[DeviceToApiDeviceIdsUpdateDataType];");
+
             // Dropping the table also removes its indexes, foreign keys and copied rows.
             migrationBuilder.DropTable(
                 name: "DeviceToApiDeviceIds",
