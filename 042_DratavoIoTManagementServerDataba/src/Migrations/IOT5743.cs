@@ -406,7 +406,7 @@ sp_rename 'ProtocolDefinitions2', 'ProtocolDefinitions'
             
             // References must go before the primary keys they depend on are dropped.
             DropForeignKey("dbo.Devices", "DeviceTypeId", "dbo.DeviceTypes");
-            DropForeignKey("dbo.DeviceTypes", "ParentId", "dbo.DeviceTypes");
+            DropForeignKey("dbo.DeviceTypes", "FK_dbo.DeviceTypes2_dbo.DeviceTypes2_ParentId");
             DropForeignKey("dbo.ProtocolToDeviceTypes", "ProtocolId", "dbo.ProtocolDefinitions");
             DropForeignKey("dbo.ProtocolToDeviceTypes", "DeviceTypeId", "dbo.DeviceTypes");
             DropForeignKey("dbo.OauthInfoes", "ProtocolAdapterId", "dbo.ProtocolAdapters");
@@ -415,9 +415,9 @@ sp_rename 'ProtocolDefinitions2', 'ProtocolDefinitions'
             DropForeignKey("dbo.ProtocolToProtocolAdapters", "ProtocolId", "dbo.ProtocolDefinitions");
             DropForeignKey("dbo.Devices", "ProtocolAdapterId", "dbo.ProtocolAdapters");
             DropForeignKey("dbo.Devices", "ProtocolId", "dbo.ProtocolDefinitions");
-            DropPrimaryKey("dbo.ProtocolAdapters");
-            DropPrimaryKey("dbo.ProtocolDefinitions");
-            DropPrimaryKey("dbo.DeviceTypes");
+            DropPrimaryKey("dbo.ProtocolAdapters", "PK_dbo.ProtocolAdapters2");
+            DropPrimaryKey("dbo.ProtocolDefinitions", "PK_dbo.ProtocolDefinitions2");
+            DropPrimaryKey("dbo.DeviceTypes", "PK_dbo.DeviceTypes2");
             // This removes the identity property, so Id once again has to be supplied with a
             // SystemComponents Id.
             AlterColumn("dbo.ProtocolAdapters", "Id", c => c.Int(nullable: false));
