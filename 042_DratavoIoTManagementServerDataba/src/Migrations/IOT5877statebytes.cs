@@ -24,7 +24,7 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
             var conn = new SqlConnection(Config.ManagementServerConnection);
             conn.Open();
             // Add StateBytes column.
-            using (var createColComm = new SqlCommand("alter table [Devices] add [StateBytes] varbinary(max)")
+            using (var createColComm = new SqlCommand("if COL_LENGTH('Devices', 'StateBytes') is null alter table [Devices] add [StateBytes] varbinary(max)")
             {
                 Connection = conn,
             })
