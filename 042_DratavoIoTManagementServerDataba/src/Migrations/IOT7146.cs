@@ -33,7 +33,7 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
         c => new
         {
           Id = c.Int(nullable: false, identity: true),
-          RuleId = c.String(),
+          RuleId = c.Int(),
           DeviceGroupId = c.Int(nullable: false),
           RuleName = c.String(nullable: false),
         })
