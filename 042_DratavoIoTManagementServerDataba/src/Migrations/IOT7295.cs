@@ -29,7 +29,7 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
 
     public override void Up()
     {
-      string queryString = "Update ConnectCertificates set Label = CASE  When (SELECT FileName FROM ConnectCertificates Where  CertificateType = @root GROUP BY fileName HAVING COUNT(fileName) > 1) = FileName THEN   CONCAT(Id,' ',FileName) ELSE FileName END where certificateType = @root";
+      string queryString = "Update ConnectCertificates set Label = CASE  When FileName IN (SELECT FileName FROM ConnectCertificates Where  CertificateType = @root GROUP BY fileName HAVING COUNT(fileName) > 1) THEN   CONCAT(Id,' ',FileName) ELSE FileName END where certificateType = @root";
 
       using (SqlConnection connection = new SqlConnection(Config.ManagementServerConnection))
       {
@@ -44,6 +44,7 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
         }
         catch (Exception)
         {
+          throw;
         }
         finally
         {
