@@ -20,6 +20,7 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
             AddColumn("dbo.PropertyBasedGroupMapings", "CreationDate", c => c.DateTimeOffset(nullable: false, precision: 7));
             AlterColumn("dbo.PropertyBasedGroupMapings", "DevicePropertyName", c => c.String());
             CreateIndex("dbo.PropertyBasedGroupMapings", "CreatedByUserId");
+            Sql("UPDATE dbo.PropertyBasedGroupMapings SET CreatedByUserId = (SELECT MIN(Id) FROM dbo.SecurityUsers) WHERE EXISTS (SELECT 1 FROM dbo.SecurityUsers)");
             AddForeignKey("dbo.PropertyBasedGroupMapings", "CreatedByUserId", "dbo.SecurityUsers", "Id", cascadeDelete: true);
         }
 
