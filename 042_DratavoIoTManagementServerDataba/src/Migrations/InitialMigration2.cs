@@ -8,9 +8,7 @@ using Dratavo.IoT.ManagementServer.Database;
 namespace Dratavo.IoT.ManagementServer.Database.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20230705185534_InitialMigration2")]
-    public class InitialMigration2 : Migration
+    public partial class InitialMigration2 : Migration
     {
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)
@@ -49,10 +47,6 @@ IF EXISTS (SELECT 1
             SET AUTO_CLOSE OFF 
             WITH ROLLBACK IMMEDIATE;
     END
-
-
-GO
-USE [DratavoConnectManagementServer];
 
 
 GO
@@ -427,10 +421,6 @@ BEGIN
 END
 GO
 PRINT N'Checking existing data against newly created constraints';
-
-
-GO
-USE [DratavoConnectManagementServer];
 
 
 GO
