@@ -6,7 +6,7 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations;
 
 [DbContext(typeof(ApplicationDbContext))]
 [Migration("20230814192052_MacroCounters")]
-public class MacroCounters
+public partial class MacroCounters
     : Migration
 {
     protected override void Up(MigrationBuilder migrationBuilder)
