@@ -70,7 +70,7 @@ public static class AppConfigHelper
     }
 
     /// <summary>
-    /// JSON is tried first. A null result falls back to XML only for non-JSON paths; an .exe path
+    /// JSON is tried first. A null or default result falls back to XML only for non-JSON paths; an .exe path
     /// goes through ConfigurationManager, and any other path is read as plain XML "add" elements.
     /// </summary>
     public static T ExtractSettingFromConfigFile<T>(string appConfigPath, string settingKey)
@@ -78,7 +78,7 @@ public static class AppConfigHelper
     {
         var jsonConfig = new JsonConfig(Log);
         var result = jsonConfig.ExtractSettingFromJsonFile<T>(appConfigPath, settingKey, "AppSettings");
-        if (result != null || appConfigPath.EndsWith("json", StringComparison.InvariantCultureIgnoreCase))
+        if (!EqualityComparer<T>.Default.Equals(result, default(T)) || appConfigPath.EndsWith("json", StringComparison.InvariantCultureIgnoreCase))
         {
             return result;
         }
