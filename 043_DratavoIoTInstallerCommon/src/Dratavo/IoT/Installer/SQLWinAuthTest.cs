@@ -138,7 +138,7 @@ namespace Dratavo.IoT.Installer
         public static (bool entireOperationSucceeded, string message) InstallTestServiceAsLocalSystem(string connString)
         {
             string installDir = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)!;
-            var exePath = System.IO.Path.Combine(installDir, EXTERNAL_TEST_EXE);
+            var exePath = "\"" + System.IO.Path.Combine(installDir, EXTERNAL_TEST_EXE) + "\"";
 
             // The connection string is Base64-encoded so that spaces and quotes survive as a
             // single argument on the service command line. For example, "a b" becomes "YSI=".
@@ -147,6 +147,7 @@ namespace Dratavo.IoT.Installer
 
             var logFilePath = System.IO.Path.Combine(installDir, "ServiceLogs.txt");
             var resultFilePath = System.IO.Path.Combine(installDir, "ServiceResult.txt");
+            System.IO.File.Delete(resultFilePath);
 
             // The service is created under a fixed name, so only one check can run at a time; if
             // creation fails, nothing is cleaned up.
@@ -160,39 +161,62 @@ namespace Dratavo.IoT.Installer
                 .Where(s => s.ServiceName == ServiceName)
                 .FirstOrDefault();
 
-            // An early return here leaves the created service registered.
+            // If the service cannot be started, it is deleted before returning.
             var result = RobustServiceStarter.StartAndConfirm(controller!);
             if (!result.Success)
             {
+                Common.SC.Delete(ServiceName);
                 return (false, result.FailMessage);
             }
 
             var sw = Stopwatch.StartNew();
             var foundResultFile = false;
             int resultValue = -1;
-            // Polls once per second for up to 30 s. The log file is read only after the result
-            // file appears, so it must exist by then.
-            while (sw.ElapsedMilliseconds < 30000)
+            try
             {
-                if (System.IO.File.Exists(resultFilePath))
+                // Polls once per second for up to 30 s. The log file is read only after the result
+                // file appears, so it must exist by then.
+                while (sw.ElapsedMilliseconds < 30000)
                 {
-                    // The result file must contain only an integer, and 1 means success as with
-                    // the exit code. Convert.ToInt32 throws on other text and also skips the stop
-                    // and delete below.
-                    resultValue = Convert.ToInt32(System.IO.File.ReadAllText(resultFilePath));
-                    var logs = System.IO.File.ReadAllText(logFilePath);
-                    Log.Information("result from service in {SwElapsedMilliseconds}ms: {Logs}", sw.ElapsedMilliseconds, logs);
-                    foundResultFile = true;
-                    break;
+                    if (System.IO.File.Exists(resultFilePath))
+                    {
+                        // The result file must contain only an integer, and 1 means success as with
+                        // the exit code. Other text is treated as not yet written and polled again.
+                        string resultText;
+                        try
+                        {
+                            resultText = System.IO.File.ReadAllText(resultFilePath);
+                        }
+                        catch (System.IO.IOException)
+                        {
+                            resultText = "";
+                        }
+
+                        if (int.TryParse(resultText, out resultValue))
+                        {
+                            var logs = System.IO.File.ReadAllText(logFilePath);
+                            Log.Information("result from service in {SwElapsedMilliseconds}ms: {Logs}", sw.ElapsedMilliseconds, logs);
+                            foundResultFile = true;
+                            break;
+                        }
+                    }
+
+                    Thread.Sleep(1000);
                 }
-
-                Thread.Sleep(1000);
             }
-
-            controller!.Stop();
-            // Waits up to 5 s for the service to stop before deleting it; a timeout here throws.
-            controller.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromMilliseconds(5000));
-            Common.SC.Delete(ServiceName);
+            finally
+            {
+                try
+                {
+                    controller!.Stop();
+                    // Waits up to 5 s for the service to stop before deleting it; a timeout here throws.
+                    controller.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromMilliseconds(5000));
+                }
+                finally
+                {
+                    Common.SC.Delete(ServiceName);
+                }
+            }
 
             if (!foundResultFile)
             {
