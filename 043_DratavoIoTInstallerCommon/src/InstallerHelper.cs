@@ -287,9 +287,10 @@ namespace Dratavo.IoT.Installer.Common
 
         public static bool IsDotNetInstalled(string dotnetVersion, out int numericalVersion)
         {
-            // The text left after removing "net" must be a whole integer, e.g. "net472" → 472.
+            // The text left after removing "net", up to the first dot, must be a whole integer,
+            // e.g. "net8.0" → 8, "net472" → 472.
             // Otherwise false is returned without probing any folders.
-            return int.TryParse(dotnetVersion.Replace("net", string.Empty), out numericalVersion) && InstallerHelper.IsDotNetInstalled(numericalVersion);
+            return int.TryParse(dotnetVersion.Replace("net", string.Empty).Split('.')[0], out numericalVersion) && InstallerHelper.IsDotNetInstalled(numericalVersion);
         }
 
         /// <summary>
