@@ -45,9 +45,9 @@ namespace Dratavo.IoT.Installer.Common
             {
                 var config = kvp.Value;
 
-                // The loop checks only InstallAsPartOfCluster and not Install, so a component that
-                // is not being installed but is still marked for clustering gets processed too.
-                if (!config.InstallAsPartOfCluster)
+                // Only components that are both being installed and marked for clustering are
+                // processed.
+                if (!config.Install || !config.InstallAsPartOfCluster)
                 {
                     continue;
                 }
