@@ -48,7 +48,8 @@ namespace Dratavo.Connect.Common.Certificate
 
             // A missing directory is logged and the method returns without writing anything or
             // throwing.
-            if (!Directory.Exists(Path.GetDirectoryName(outputFileName)))
+            var directoryName = Path.GetDirectoryName(outputFileName);
+            if (!string.IsNullOrEmpty(directoryName) && !Directory.Exists(directoryName))
             {
                 Log.Error("Export failed. Directory does not exist! {OutputFileName}...", outputFileName);
                 return;
@@ -76,15 +77,15 @@ namespace Dratavo.Connect.Common.Certificate
                 var privateKeyBytes = privateRsa.ExportPkcs8PrivateKey();
 
                 // A non-empty password replaces those bytes with encrypted PKCS#8 using 3DES and
-                // SHA-256 over 2048 iterations.
+                // SHA-1 over 2048 iterations.
                 if (!string.IsNullOrEmpty(password))
                 {
                     privateKeyBytes = privateRsa.ExportEncryptedPkcs8PrivateKey(
                         password,
-                        new PbeParameters(PbeEncryptionAlgorithm.TripleDes3KeyPkcs12, HashAlgorithmName.SHA256, 2048));
+                        new PbeParameters(PbeEncryptionAlgorithm.TripleDes3KeyPkcs12, HashAlgorithmName.SHA1, 2048));
                 }
 
-                var privateKeyChars = PemEncoding.Write("PRIVATE KEY", privateKeyBytes);
+                var privateKeyChars = PemEncoding.Write(string.IsNullOrEmpty(password) ? "PRIVATE KEY" : "ENCRYPTED PRIVATE KEY", privateKeyBytes);
 
                 // The file is rewritten with the key block first and the certificate block after
                 // it.
