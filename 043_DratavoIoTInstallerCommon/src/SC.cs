@@ -21,7 +21,8 @@ namespace Dratavo.IoT.Installer.Common
             // ArgumentList passes "binPath=" and its value as separate arguments, which gives the
             // space sc requires after the equals sign. Each value is quoted as needed, so a path
             // with spaces stays one argument.
-            foreach (var argument in new[] { "create", serviceName, "binPath=", path, "DisplayName=", displayName, "start=", startMode })
+            var quotedPath = path.StartsWith("\"") ? path : "\"" + path + "\"";
+            foreach (var argument in new[] { "create", serviceName, "binPath=", quotedPath, "DisplayName=", displayName, "start=", startMode })
                 process.StartInfo.ArgumentList.Add(argument);
             process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             process.StartInfo.CreateNoWindow = true;
