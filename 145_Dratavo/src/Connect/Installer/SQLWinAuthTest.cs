@@ -117,42 +117,67 @@ internal class SQLWinAuthTest
 	{
 		// install service and start it
 		var cd = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-		var exe = Path.Combine(cd, EXTERNAL_TEST_EXE);
+		var exe = "\"" + Path.Combine(cd, EXTERNAL_TEST_EXE) + "\"";
 		var b64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(connString));
 		exe = exe + " " + b64;
 		var logsFile = Path.Combine(cd, "ServiceLogs.txt");
 		var resultFile = Path.Combine(cd, "ServiceResult.txt");
+		File.Delete(resultFile);
 		var res = SC.Create(ServiceName, "DRATAVO Connect - Installer Check", "Test Local System DB access", exe, true);
 		if (!res.Item1) return (false, res.Item2);
-		// The result file is polled once a second for up to 30 seconds; its text must parse as an
-		// integer or Convert throws.
+		// The result file is polled once a second for up to 30 seconds; text that does not parse as
+		// an integer yet is polled again.
 		var service = ServiceController.GetServices().Where(s => s.ServiceName == ServiceName).FirstOrDefault();
 		var d = RobustServiceStarter.StartAndConfirm(service);
-		if (!d.Success) return (false, d.FailMessage);
+		if (!d.Success)
+		{
+			SC.Delete(ServiceName);
+			return (false, d.FailMessage);
+		}
 
 		// wait up for the file show up
 		var sw = Stopwatch.StartNew();
 		var foundFile = false;
 		var codeReturned = -1;
-		while (sw.ElapsedMilliseconds < MaxWaitServiceMs)
+		try
 		{
-			if (File.Exists(resultFile))
+			while (sw.ElapsedMilliseconds < MaxWaitServiceMs)
 			{
-				codeReturned = Convert.ToInt32(File.ReadAllText(resultFile));
-				var logs = File.ReadAllText(logsFile);
-				Log.Information($"result from service in {sw.ElapsedMilliseconds}ms: {logs}");
-				foundFile = true;
-				break;
+				string resultText;
+				try
+				{
+					resultText = File.Exists(resultFile) ? File.ReadAllText(resultFile) : "";
+				}
+				catch (IOException)
+				{
+					resultText = "";
+				}
+
+				if (int.TryParse(resultText, out codeReturned))
+				{
+					var logs = File.ReadAllText(logsFile);
+					Log.Information($"result from service in {sw.ElapsedMilliseconds}ms: {logs}");
+					foundFile = true;
+					break;
+				}
+
+				// Wait for a moment before checking again
+				Thread.Sleep(1000);
 			}
-
-			// Wait for a moment before checking again
-			Thread.Sleep(1000);
 		}
-
-		// stop
-		service.Stop();
-		service.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromMilliseconds(5000));
-		SC.Delete(ServiceName);
+		finally
+		{
+			try
+			{
+				// stop
+				service.Stop();
+				service.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromMilliseconds(5000));
+			}
+			finally
+			{
+				SC.Delete(ServiceName);
+			}
+		}
 		if (!foundFile)
 		{
 			Log.Error($"Service did not produce result file after {MaxWaitServiceMs / 1000} seconds");
