@@ -171,7 +171,10 @@ public static class AppConfigHelper
         System.Configuration.Configuration configFile;
         try
         {
-            configFile = ConfigurationManager.OpenExeConfiguration(appConfigPath);
+            configFile = appConfigPath.EndsWith(".exe")
+                ? ConfigurationManager.OpenExeConfiguration(appConfigPath)
+                : ConfigurationManager.OpenMappedExeConfiguration(
+                    new ExeConfigurationFileMap { ExeConfigFilename = appConfigPath }, ConfigurationUserLevel.None);
         }
         catch (Exception exception)
         {
