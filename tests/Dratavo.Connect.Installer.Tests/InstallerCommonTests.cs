@@ -36,6 +36,42 @@ public class InstallerCommonTests
     }
 
     [Fact]
+    public void ConfigOverrideIsWrittenIntoAnXmlSettingsFile()
+    {
+        // A component without JSON settings keeps ProgramData\<component>\Config\appsettings.config.
+        var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), $"installer-{Guid.NewGuid():N}")).FullName;
+        var path = Path.Combine(dir, "appsettings.config");
+        File.WriteAllText(path, """<?xml version="1.0" encoding="utf-8"?><configuration><appSettings><add key="dbServerName" value="old-sql" /></appSettings></configuration>""");
+        try
+        {
+            AppConfigHelper.UpdateAppSettingsConfig(path, new Dictionary<string, string> { ["dbServerName"] = "new-sql" });
+
+            Assert.Equal("new-sql", AppConfigHelper.ExtractSettingFromConfigFile(path, "dbServerName"));
+        }
+        finally
+        {
+            Directory.Delete(dir, true);
+        }
+    }
+
+    [Fact]
+    public void BooleanSettingIsReadFromAnXmlSettingsFile()
+    {
+        // The update carries useConnectTenantId=true over from the management server's XML settings.
+        var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), $"installer-{Guid.NewGuid():N}")).FullName;
+        var path = Path.Combine(dir, "appsettings.config");
+        File.WriteAllText(path, """<?xml version="1.0" encoding="utf-8"?><configuration><appSettings><add key="useConnectTenantId" value="true" /></appSettings></configuration>""");
+        try
+        {
+            Assert.True(AppConfigHelper.ExtractSettingFromConfigFile<bool>(path, "useConnectTenantId"));
+        }
+        finally
+        {
+            Directory.Delete(dir, true);
+        }
+    }
+
+    [Fact]
     public void RecommendedPerformanceProfileFollowsThisMachine()
     {
         // Large needs 4 processors and 15 GiB; the memory is read from /proc/meminfo here.
