@@ -379,6 +379,7 @@ namespace Dratavo.IoT.Installer.Common
                 udpPortRules.Add(key, new HashSet<int>());
 
                 // go through certificate import and biding info and extract port list
+                if (config.CertificatesToImport != null)
                 foreach (var certificateImportAndBindInfo in config.CertificatesToImport)
                 {
                     if (!string.IsNullOrEmpty(certificateImportAndBindInfo.Port))
@@ -529,6 +530,7 @@ namespace Dratavo.IoT.Installer.Common
             // Bindings for pre-installed certificates are left in place; only ports whose
             // certificates the installer manages are unbound.
             chosenConfigsForServices
+                .Where(x => x.CertificatesToImport != null)
                 .SelectMany(x => x.CertificatesToImport)
                 .Where(x => x.Mode != ServerCertificateMode.UsePreInstalled
                             && !string.IsNullOrEmpty(x.Port))
