@@ -461,7 +461,7 @@ namespace Dratavo.IoT.Installer.Common.Services
             if (startService && installerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTMS].Install)
             {
                 var strVer = VersionHelper.GetExistingVersion(container).ToString();
-                installerConfigs.MsUpdateScenario = MsClusterizationHelpers.DetectMsUpdateScenario(installerConfigs, connStr, strVer);
+                installerConfigs.MsUpdateScenario = MsClusterizationHelpers.DetectMsUpdateScenario(installerConfigs, InstallerExtras.GetConnectionStringFromConfig(installerConfigs, "DratavoConnectManagementServer").Item1, strVer);
                 await MsClusterizationHelpers.DefineClusterMaintenanceTimeIfRequiredAsync(installerConfigs);
                 await RestartAsync(ServiceNamesEnum.SOTICONNECTMS, installerConfigs, setStatus);
             }
