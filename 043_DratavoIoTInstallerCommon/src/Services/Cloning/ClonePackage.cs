@@ -383,7 +383,7 @@ public class ClonePackage : IDisposable
                 if (Context.ContainsProgramFileForComponent(folder))
                 {
                     Log.Debug("Backup already have executables for {FolderName}", folder);
-                    return;
+                    continue;
                 }
 
                 var srcPath = Path.Combine(path, folder);
