@@ -13,13 +13,16 @@ internal class EncryptionInfoAssemblyStrategy : BaseInfoAssemblyStrategy
 
     public override async Task ExecuteAsync()
     {
-        // Both FS keys use the File Store connection even when only the MS database is available,
-        // and these reads are not retried.
+        // Each key is read only from a database that is available, and these reads are not retried.
         if (Context.MsDbAvailable || Context.FsDbAvailable)
         {
-            Manifest.EncryptionInfo.MsDekSecured = await SQLHelper.FetchSecuredDataEncryptionKeyAsync(Context.MsConnStr, "MS_DEK");
-            Manifest.EncryptionInfo.FsKekSecured = await SQLHelper.FetchSecuredDataEncryptionKeyAsync(Context.FsConnStr, "FS_KEK");
-            Manifest.EncryptionInfo.FsDekSecured = await SQLHelper.FetchSecuredDataEncryptionKeyAsync(Context.FsConnStr, "FS_DEK");
+            if (Context.MsDbAvailable)
+                Manifest.EncryptionInfo.MsDekSecured = await SQLHelper.FetchSecuredDataEncryptionKeyAsync(Context.MsConnStr, "MS_DEK");
+            if (Context.FsDbAvailable)
+            {
+                Manifest.EncryptionInfo.FsKekSecured = await SQLHelper.FetchSecuredDataEncryptionKeyAsync(Context.FsConnStr, "FS_KEK");
+                Manifest.EncryptionInfo.FsDekSecured = await SQLHelper.FetchSecuredDataEncryptionKeyAsync(Context.FsConnStr, "FS_DEK");
+            }
         }
 
         // MS data encrytion key
