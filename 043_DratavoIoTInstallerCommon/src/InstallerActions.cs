@@ -662,8 +662,8 @@ public partial class Installer
 	{
 		Log.Debug("Starting Update of Failover Connect Services configuration");
 		this.ValidateInstalledProductVersion();
-		// Services are stopped before certificates and configs are rewritten, and nothing here
-		// starts them again.
+		// Services are stopped before certificates and configs are rewritten, and started again
+		// at the end.
 		this.StopAllServices();
 		this.SetupFileStoreCertificateEncryption(createCertEncryptionKey: false);
 		this.SetValuesInAppConfigs();
@@ -675,6 +675,7 @@ public partial class Installer
 		this.SetMessageQueueTaskCountsForMqttPa();
 		this.ModifyAppConfigs();
 		this.RemoveKeysFromAppConfigs();
+		this.StartInstalledServices();
 		Log.Debug("Finished Update of Failover Connect Services configuration");
 	}
 }
