@@ -76,9 +76,14 @@ public class CertificateService(
 
     public X509Certificate2 GetSystemRootCertificateFromDb()
     {
-        // This query tracks the entity, unlike the other reads. If no row matches, certificate is
-        // null and the conversion below dereferences it.
+        // This query tracks the entity, unlike the other reads. If no row matches, null is
+        // returned.
         ConnectCertificate? certificate = dbContext.ConnectCertificates.FirstOrDefault(x => x.CertificateType == CertificateType.root.ToString() && x.Protocol == Protocol.Ssl.ToString() && x.IsActive);
+
+        if (certificate == null)
+        {
+            return null;
+        }
 
         return CertificateEntityToX509(certificate);
     }
@@ -526,7 +531,10 @@ public class CertificateService(
             SaveCertificateInStorage(CertificateType.root, rootHttpCert);
 
             X509Certificate2 activeSystemRootCert = GetSystemRootCertificateFromDb();
-            SwitchSystemToDifferentSystemRootCertificate(activeSystemRootCert);
+            if (activeSystemRootCert != null)
+            {
+                SwitchSystemToDifferentSystemRootCertificate(activeSystemRootCert);
+            }
 
             // The source flag is updated last. Until this runs, GetCertificatesAsync and
             // activation still branch on the previous source.
