@@ -299,11 +299,12 @@ public class FileService : IFileService
         }
 
         FileStoreEntry? fileStoreEntry = await FileManagement.GetFileStoreEntryByTokenAsync(token);
-        if (checkCertificate)
+        if (checkCertificate && fileStoreEntry != null)
         {
-            // This reads the file through the download path before the null check below, so it
-            // runs while fileStoreEntry may still be null.
-            bool isCertificateCheckSuccessful = CertificateUtilities.IsValidCertificateData((await GetDataStreamForDownloadAsync(token)).stream, fileStoreEntry.Size);
+            // The stream is opened from this entry, so files past their removal date are checked
+            // as well.
+            using Stream certificateStream = await FileManagement.GetDataStreamForFileAsync(ValidateFileStoreEntryLocation(fileStoreEntry), fileStoreEntry.Encrypted);
+            bool isCertificateCheckSuccessful = CertificateUtilities.IsValidCertificateData(certificateStream, fileStoreEntry.Size);
             fileStoreEntry.IsX509CertificateData = isCertificateCheckSuccessful ? CertificateFileCheckResult.IsCertificate : CertificateFileCheckResult.NotCertificate;
         }
 
