@@ -227,10 +227,9 @@ public class XsightClientAPI: IXsightClientAPI
         var sw = Stopwatch.StartNew();
 
         var baseUri = new Uri(_baseRestUriForRawQueries);
-        // deviceId is inserted without escaping, so characters such as & or # in it change the
-        // query. searchText, by contrast, is escaped.
+        // deviceId and searchText are both escaped before they are added to the query.
         string uriPart = string.Format("search/devices/d/tickets?deviceId={0}",
-            deviceId
+            Uri.EscapeDataString(deviceId)
         );
 
         if (!String.IsNullOrEmpty(searchText))
