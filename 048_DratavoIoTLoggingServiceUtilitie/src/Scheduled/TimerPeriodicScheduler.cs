@@ -40,7 +40,11 @@ namespace Dratavo.IoT.LoggingService.Utilities.Scheduled
         /// </summary>
         public void Restart() => Restart(Period, Period);
 
-        public void Stop() => timer?.Dispose();
+        public void Stop()
+        {
+            timer?.Dispose();
+            timer = null;
+        }
 
         /// <summary>
         /// Runs on a thread-pool thread and calls listeners in registration order.
