@@ -21,9 +21,9 @@ namespace Dratavo.IoT.LoggingService.Utilities.Telemetry
         /// <summary>
         /// Instance stays null until Reload is called.
         /// </summary>
-        public static LogClientTelemetryHub Instance { get; private set; }
+        public static LogServerTelemetryHub Instance { get; private set; }
 
-        public static void Reload() => Instance = MetricsStaticService.Instance.GetTelemetryHub<LogClientTelemetryHub>(HubId);
+        public static void Reload() => Instance = MetricsStaticService.Instance.GetTelemetryHub<LogServerTelemetryHub>(HubId);
 
         public override string Id => HubId;
 
