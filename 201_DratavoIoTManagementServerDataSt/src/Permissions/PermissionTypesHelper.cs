@@ -136,9 +136,8 @@ namespace Dratavo.IoT.ManagementServer.DataStructures.Permissions
             }
             else if (devicePermDictionary.TryGetValue(deviceId, out var deviceRights))
             {
-                // Indexer throws KeyNotFoundException if the device's map lacks this permission
-                // type.
-                result = deviceRights[permission];
+                // A permission type missing from the device's map gives None.
+                result = deviceRights.TryGetValue(permission, out var deviceRight) ? deviceRight : FunctionPermissions.None;
             }
             else
             {
