@@ -237,8 +237,8 @@ namespace Dratavo.IoT.ManagementServer.WebEntities
 
         /// <summary>
         /// Marks every secret input (SecretPresent not null) as holding a secret, then returns the
-        /// list as JSON. Actions without an ActionConfigurationId all share Guid.Empty as their
-        /// key, so only the last of them survives.
+        /// list as JSON. Actions without an ActionConfigurationId each get a fresh key, so all of
+        /// them survive.
         /// </summary>
         public static string set_SecretAction(string input)
         {
@@ -249,7 +249,7 @@ namespace Dratavo.IoT.ManagementServer.WebEntities
 
             foreach (var item in entity)
             {
-                digentity[item.ActionConfigurationId ?? Guid.Empty] = item;
+                digentity[item.ActionConfigurationId ?? Guid.NewGuid()] = item;
             }
             foreach (var actionView in digentity)
             {
