@@ -5,10 +5,11 @@ public class SqlServerConnectionUpdateResult
     public List<string>? InstanceNames { get; set; }
     public List<SqlServerConnectionUpdateIndividualResult>? PerInstanceResults { get; set; }
     /// <summary>
-    /// Each aggregate is true when the per-instance list is null, and otherwise true as soon as any
-    /// one instance reports the flag; an empty list yields false.
+    /// Each aggregate is true when the per-instance list is null. UpdateNotRequired is otherwise
+    /// true only when every instance reports it; the others are true as soon as any one instance
+    /// reports the flag, and an empty list yields false.
     /// </summary>
-    public bool UpdateNotRequired => PerInstanceResults == null || PerInstanceResults.Any(x => x.UpdateNotRequired);
+    public bool UpdateNotRequired => PerInstanceResults == null || PerInstanceResults.All(x => x.UpdateNotRequired);
     public bool ServerAvailable => PerInstanceResults == null || PerInstanceResults.Any(x => x.ServerAvailable);
     /// <summary>
     /// Only instances flagged ActiveMs are considered; if none are, the result is false unless the
