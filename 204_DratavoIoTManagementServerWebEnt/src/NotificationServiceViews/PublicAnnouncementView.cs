@@ -32,12 +32,12 @@ namespace Dratavo.IoT.ManagementServer.WebEntities.NotificationServiceViews
         public string HighestScoreMessage { get; set; }
         
         /// <summary>
-        /// Hides the base Id with a new property of the same name, so code typed as
-        /// NotificationView reads the base Id, which this constructor never sets.
+        /// Hides the base Id with a new property of the same name; it reads and writes the base
+        /// value, so code typed as NotificationView sees the Id as well.
         /// </summary>
         [JsonProperty("id")]
         [System.Text.Json.Serialization.JsonPropertyName("id")]
-        public string Id { get; set; }
+        public new string Id { get => base.Id; set => base.Id = value; }
         
         /// <summary>
         /// The message appropriate for the end of the spectrum with the lowest score.
@@ -123,11 +123,11 @@ namespace Dratavo.IoT.ManagementServer.WebEntities.NotificationServiceViews
         public Uri FollowUpUri { get; set; }
         
         /// <summary>
-        /// Same hiding of the base Id as in the questionnaire view; the constructor sets only this
-        /// one.
+        /// Same hiding of the base Id as in the questionnaire view; it reads and writes the base
+        /// value.
         /// </summary>
         [JsonProperty("id")]
         [System.Text.Json.Serialization.JsonPropertyName("id")]
-        public string Id { get; set; }
+        public new string Id { get => base.Id; set => base.Id = value; }
     }
 }
