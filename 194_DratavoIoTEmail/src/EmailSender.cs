@@ -36,8 +36,8 @@ namespace Dratavo.IoT.Email
             // The server certificate is accepted only when there are no policy errors of any kind.
             smtpClient.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => errors == System.Net.Security.SslPolicyErrors.None;
 
-            // Shared by every message in the batch, keyed by file name; a name used by two
-            // messages makes Add throw.
+            // Reused by every message in the batch, keyed by file name, and cleared after each
+            // message.
             Dictionary<string, Stream> fileStreams = new Dictionary<string, Stream>();
             try
             {
@@ -45,13 +45,30 @@ namespace Dratavo.IoT.Email
 
                 foreach (var emailMessage in emailMessages)
                 {
-                    // Streams must be registered before building, because GetMimeMessage looks
-                    // each attachment up in this dictionary by name.
-                    LoadAttachmentsStreams(emailMessage, fileStreams);
+                    try
+                    {
+                        // Streams must be registered before building, because GetMimeMessage looks
+                        // each attachment up in this dictionary by name.
+                        LoadAttachmentsStreams(emailMessage, fileStreams);
 
-                    MimeMessage mimeMessage = GetMimeMessage(emailMessage, fileStreams);
+                        MimeMessage mimeMessage = GetMimeMessage(emailMessage, fileStreams);
 
-                    await SendAsync(emailMessage, smtpClient, mimeMessage);
+                        await SendAsync(emailMessage, smtpClient, mimeMessage);
+                    }
+                    finally
+                    {
+                        if (emailMessage.AttachmentPaths != null)
+                        {
+                            foreach (var attachmentPath in emailMessage.AttachmentPaths)
+                            {
+                                if (fileStreams.TryGetValue(Path.GetFileName(attachmentPath), out var fileStream))
+                                {
+                                    fileStream.Dispose();
+                                }
+                            }
+                        }
+                        fileStreams.Clear();
+                    }
                 }
             }
             catch (Exception ex)
@@ -228,7 +245,7 @@ namespace Dratavo.IoT.Email
                 foreach (var attachmentPath in emailMessage.AttachmentPaths)
                 {
                     // Files are opened here; these streams are passed to MimeKit and read during
-                    // sending.
+                    // sending, and the caller disposes them after the message is sent.
                     fileStreams.Add(Path.GetFileName(attachmentPath), File.OpenRead(attachmentPath));
                 }
             }
