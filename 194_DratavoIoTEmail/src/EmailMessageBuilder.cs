@@ -82,9 +82,11 @@ namespace Dratavo.IoT.Email
 
                 foreach (var stream in streams)
                 {
-                    // The file is named after the key, so an existing temp file with that name is
-                    // overwritten.
-                    var path = Path.Combine(Path.GetTempPath(), stream.Key ?? string.Empty);
+                    // The file is named after the key in its own new folder under the temp folder,
+                    // so equal names from concurrent calls map to different paths.
+                    var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+                    Directory.CreateDirectory(folder);
+                    var path = Path.Combine(folder, stream.Key ?? string.Empty);
                     var newFile = File.Create(path);
                     // Rewinds first so content already read from the stream is still copied in
                     // full.
