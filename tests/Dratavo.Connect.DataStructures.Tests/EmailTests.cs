@@ -121,6 +121,30 @@ public class EmailTests
     }
 
     [Fact]
+    public async Task Batch_of_messages_with_equally_named_attachments_is_sent_in_full()
+    {
+        using var smtp = new SmtpResponder();
+        var messages = new List<EmailMessage>();
+        foreach (var recipient in new[] { "ops@example.com", "admin@example.com" })
+        {
+            var builder = new EmailMessageBuilder();
+            builder.AddSender("connect@example.com");
+            builder.AddRecipients([recipient]);
+            builder.SetSubject("Daily report");
+            builder.SetTextBody("See the attached report.");
+            builder.AddAttachments(new Dictionary<string, Stream> { ["report.csv"] = new MemoryStream(Encoding.UTF8.GetBytes("device,status\r\np1,online\r\n")) });
+            messages.Add(builder.GetEmailMessage());
+        }
+
+        await new EmailSender().SendAsync(messages, Config(smtp.Port));
+        await smtp.Session;
+
+        Assert.Equal(["ops@example.com", "admin@example.com"], smtp.Recipients);
+        Assert.Equal(2, smtp.Messages.Count);
+        Assert.All(smtp.Messages, m => Assert.Equal("report.csv", Assert.IsType<MimePart>(Assert.Single(m.Attachments)).FileName));
+    }
+
+    [Fact]
     public void Attachments_need_a_file_name_and_content()
     {
         var builder = new EmailMessageBuilder();
