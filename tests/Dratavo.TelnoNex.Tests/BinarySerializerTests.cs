@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Text;
@@ -69,6 +70,19 @@ namespace Dratavo.TelnoNex.Tests
             {
                 DratavoBinarySerializer.ClearAll();
             }
+        }
+
+        [Fact]
+        public void Stack_comes_back_with_the_same_top()
+        {
+            var stack = new Stack<string>(new[] { "bottom", "middle", "top" });
+            using var writer = new DratavoStreamWriter();
+            DratavoBinarySerializer.Serialize(writer, stack);
+
+            using var reader = new DratavoStreamReader(new MemoryStream(((MemoryStream)writer.BaseStream).ToArray()));
+            var copy = DratavoBinarySerializer.Deserialize<Stack<string>>(reader);
+
+            Assert.Equal(new[] { "top", "middle", "bottom" }, copy.ToArray());
         }
 
         private static Shape Read(byte[] bytes)
