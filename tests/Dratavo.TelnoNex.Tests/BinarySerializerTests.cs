@@ -73,6 +73,29 @@ namespace Dratavo.TelnoNex.Tests
         }
 
         [Fact]
+        public void Remote_call_with_json_payload_keeps_derived_items_of_a_list_parameter()
+        {
+            ServiceChannelFactory.AutoSupportPolymorphicTypes = true;
+            try
+            {
+                var sent = new RemoteCallMsg("Shapes.Draw", new List<Shape> { new Circle { Id = 4, Radius = 2.5 } });
+
+                using var wire = sent.Serialize();
+                wire.Position = 0;
+                var received = new RemoteCallMsg();
+                received.Deserialize(wire);
+                var shapes = received.GetParameter<List<Shape>>(0);
+
+                var circle = Assert.IsType<Circle>(Assert.Single(shapes));
+                Assert.Equal((4, 2.5), (circle.Id, circle.Radius));
+            }
+            finally
+            {
+                ServiceChannelFactory.AutoSupportPolymorphicTypes = false;
+            }
+        }
+
+        [Fact]
         public void Stack_comes_back_with_the_same_top()
         {
             var stack = new Stack<string>(new[] { "bottom", "middle", "top" });
