@@ -60,6 +60,27 @@ public class MessageTests
         Assert.Null(failed.FilePath);
     }
 
+    [Fact]
+    public void AgentDumpLogRequestAndResponseKeepTheirFieldsThroughTheServer()
+    {
+        // The console's by-list request goes on to the device with its categories.
+        var request = Decode<AgentDumpLogRequest>(new AgentDumpLogRequest { DumpType = DumpLogMessageTypes.MCDebugReportByList, Categories = new[] { "Comm", "Ui" } });
+        Assert.Equal(new[] { "Comm", "Ui" }, request.Categories);
+
+        // The device's answers go on to the console with the dump type, the file path and the categories.
+        var report = FromDevice(new AgentDumpLogResponse { DumpType = DumpLogMessageTypes.MCDebugReport, FilePathOnAgent = @"\Logseport.zip" });
+        Assert.Equal((DumpLogMessageTypes.MCDebugReport, @"\Logseport.zip"), (report.DumpType, report.FilePathOnAgent));
+        var query = FromDevice(new AgentDumpLogResponse { DumpType = DumpLogMessageTypes.MCDebugReportQuery, Categories = new[] { "Comm" } });
+        Assert.Equal(new[] { "Comm" }, query.Categories);
+    }
+
+    private static AgentDumpLogResponse FromDevice(AgentDumpLogResponse message)
+    {
+        using var frame = new PocketCommMessageHandler().Encode(message, true);
+        Assert.True(new PocketCommMessageHandler().Decode(frame, false, out PocketCommMsg parsed));
+        return Assert.IsType<AgentDumpLogResponse>(parsed);
+    }
+
     private static T Decode<T>(PocketCommMsg message) where T : PocketCommMsg
     {
         using var frame = new PocketCommMessageHandler().Encode(message, false);
