@@ -53,9 +53,10 @@ namespace Dratavo.IoT.ManagementServer.Database
                     {
                         //migrationScripts Filenames are of format: YYYYMMDDHHmmSS_<Some text Description>.sql
                         var alreadyApplied = row[migrationIdColumnName].ToString();
-                        // Matches by substring of the full path, so an applied id that is part of
-                        // another filename also removes that file.
-                        if ((migrationScripts.RemoveAll(f => f.Contains(alreadyApplied)) > 0))
+                        // Matches by whole file name, with or without extension, so an applied id
+                        // removes only its own script and an empty id removes none.
+                        var appliedName = Path.GetFileName(alreadyApplied);
+                        if (!string.IsNullOrEmpty(appliedName) && (migrationScripts.RemoveAll(f => Path.GetFileName(f) == appliedName || Path.GetFileNameWithoutExtension(f) == appliedName) > 0))
                         {
                             Log.Debug("skipping migration {AlreadyApplied}", alreadyApplied);
                         }
