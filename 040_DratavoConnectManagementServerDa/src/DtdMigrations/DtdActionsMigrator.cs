@@ -3,6 +3,7 @@ using Dratavo.Connect.Common.DtdMigrations;
 using Dratavo.Connect.Common.Extensions;
 using Dratavo.Connect.ManagementServer.DataStructures.Configurations;
 using Dratavo.Connect.ManagementServer.DataStructures.RuleEntities;
+using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -158,6 +159,11 @@ namespace Dratavo.Connect.ManagementServer.Database.DtdMigrations
             catch (Exception e)
             {
                 Log.Error(e, "Failed to edit rules");
+                foreach (var entry in context.ChangeTracker.Entries<Rule>().Where(x => x.State == EntityState.Modified).ToList())
+                {
+                    entry.CurrentValues.SetValues(entry.OriginalValues);
+                    entry.State = EntityState.Unchanged;
+                }
                 return false;
             }
         }
