@@ -8,6 +8,7 @@ using System.Diagnostics;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using BlushingPenguin.JsonPath;
 using Microsoft.EntityFrameworkCore;
 using System.Text.Json.Serialization;
@@ -69,16 +70,17 @@ namespace Dratavo.Connect.ManagementServer.Database.DtdMigrations
         {
             try
             {
-                // Renames with plain substring replacement over the whole rule JSON, so a key that
-                // is part of a longer name is replaced inside that name too. Map entries apply in
-                // enumeration order, so a later key can match text written by an earlier value.
+                // Renames whole ids only (quoted, or inside a %macro%) over the whole rule JSON,
+                // not a key that is part of a longer name. Map entries apply in enumeration order,
+                // so a later key can match text written by an earlier value.
                 foreach (var rule in context.Rules)
                 {
                     foreach (var item in oldToNewMap)
                     {
-                        if (rule.RuleJson.Contains(item.Key))
+                        var wholeId = new Regex($@"(?<![\w#.-]){Regex.Escape(item.Key)}(?![\w#.-])");
+                        if (wholeId.IsMatch(rule.RuleJson))
                         {
-                            rule.RuleJson = rule.RuleJson.Replace(item.Key, item.Value);
+                            rule.RuleJson = wholeId.Replace(rule.RuleJson, _ => item.Value);
                         }
                     }
                     // Matched as literal text with the trailing comma, so this block only runs
