@@ -78,7 +78,8 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
                 "\t\tselect distinct D.DeviceTypeId from \t\t\r\n" +
                 "\t\t\tSecurityUserRoles SUR inner join \r\n" +
                 "\t\t\tSecurityRoleDeviceGroups SRDG on SUR.SecurityRoleId = SRDG.SecurityRoleId inner join\r\n" +
-                "\t\t\tDeviceGroupClosure DGC on SRDG.DeviceGroupId = DGC.ParentId\tinner join \r\n" +
+                "\t\t\tDeviceGroupClosure PDGC on SRDG.DeviceGroupId = PDGC.ParentId inner join\r\n" +
+                "\t\t\tDeviceGroupClosure DGC on PDGC.Id = DGC.Id inner join \r\n" +
                 "\t\t\tDeviceInDeviceGroups DIDG on DGC.Id = DIDG.DeviceGroupId\r\n" +
                 "\t\t\tinner join Devices D on DIDG.DeviceId = D.Id\r\n" +
                 "\t\twhere DGC.ParentId in (Select Id from @RequestedGroupIds)\r\n" +
