@@ -79,6 +79,8 @@ FROM [CertificateHistories] h
 
         protected override void Down(MigrationBuilder migrationBuilder)
         {
+            migrationBuilder.Sql("DROP VIEW IF EXISTS DeviceCertificatesView");
+
             migrationBuilder.DropTable(
                 name: "CertificateHistories",
                 schema: "dbo");
