@@ -54,7 +54,7 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
             AlterDeviceCertificatesView(migrationBuilder);
         }
 
-        private void AlterDeviceCertificatesView(MigrationBuilder migrationBuilder)
+        private void AlterDeviceCertificatesView(MigrationBuilder migrationBuilder, bool withDeleteOnDeploy = true)
         {
             // The FULL JOIN keeps certificates with no history and history rows with no current
             // certificate. COALESCE prefers the history value, so a history row overrides the live
@@ -102,6 +102,11 @@ FROM [CertificateHistories] h
 	LEFT JOIN [DeviceToCertificates] d ON c.Id = d.CertificateId
     LEFT JOIN [CertificateTemplates] ct ON ct.Id = c.TemplateId";
 
+            if (!withDeleteOnDeploy)
+            {
+                alterSQL = alterSQL.Replace("COALESCE (h.DeleteOnDeploy, c.DeleteOnDeploy) AS DeleteOnDeploy,", "");
+            }
+
             migrationBuilder.Sql(alterSQL, suppressTransaction: false);
         }
 
@@ -110,6 +115,10 @@ FROM [CertificateHistories] h
         /// </summary>
         protected override void Down(MigrationBuilder migrationBuilder)
         {
+            // The view must stop reading DeleteOnDeploy before those columns are dropped, so it is
+            // redefined without it, as IOT-19907 left it.
+            AlterDeviceCertificatesView(migrationBuilder, withDeleteOnDeploy: false);
+
             migrationBuilder.DropColumn(
                 name: "CertificateFileExpirationMode",
                     schema: "dbo",
