@@ -22,13 +22,17 @@ public partial class IOT19907 : Migration {
     }
 
     protected override void Down(MigrationBuilder migrationBuilder) {
+        // The view selects h.DeletedDateTime, so it is redefined without that column before the
+        // column is dropped.
+        AlterDeviceCertificatesView(migrationBuilder, withDeletedDateTime: false);
+
         migrationBuilder.DropColumn(
             name: "DeletedDateTime",
             table: "CertificateHistories",
             schema: "dbo");
     }
 
-    private void AlterDeviceCertificatesView(MigrationBuilder migrationBuilder) {
+    private void AlterDeviceCertificatesView(MigrationBuilder migrationBuilder, bool withDeletedDateTime = true) {
         // Every COALESCE prefers the history row and falls back to the current certificate,
         // assignment or template when no history row matches. A certificate with no history
         // therefore shows its live values. DeletedDateTime has no fallback and is null for such
@@ -72,6 +76,9 @@ FROM [CertificateHistories] h
 	FULL JOIN [Certificates] c ON h.CertificateId = c.Id
 	LEFT JOIN [DeviceToCertificates] d ON c.Id = d.CertificateId
     LEFT JOIN [CertificateTemplates] ct ON ct.Id = c.TemplateId";
+        if (!withDeletedDateTime) {
+            sqlQuery = sqlQuery.Replace("AS TemplateName,", "AS TemplateName").Replace("h.DeletedDateTime AS DeletedDateTime", "");
+        }
         // CREATE OR ALTER replaces the view whether or not it already exists.
         migrationBuilder.Sql(sqlQuery);
     }
