@@ -32,7 +32,7 @@ public partial class IOT19665 : Migration
     /// Id is a row number ordered by generation time, so it changes whenever rows are added or
     /// removed and identifies a row only within a single query.
     /// </summary>
-    private void AlterDeviceCertificatesView(MigrationBuilder migrationBuilder)
+    private void AlterDeviceCertificatesView(MigrationBuilder migrationBuilder, bool withTemplateName = true)
     {
         // Each history row is merged with its current certificate: a history value wins, and the
         // certificate or device link fills in only where the history column is NULL. The FULL JOIN
@@ -77,13 +77,16 @@ FROM [CertificateHistories] h
 	LEFT JOIN [DeviceToCertificates] d ON c.Id = d.CertificateId
     LEFT JOIN [CertificateTemplates] ct ON ct.Id = c.TemplateId";
 
-        migrationBuilder.Sql(viewSQL);
+        migrationBuilder.Sql(withTemplateName ? viewSQL : viewSQL.Replace("AS DeploymentStatus,", "AS DeploymentStatus").Replace("COALESCE (h.TemplateName, ct.Name) AS TemplateName", "").Replace("LEFT JOIN [CertificateTemplates] ct ON ct.Id = c.TemplateId", ""));
     }
 
     /// <inheritdoc />
     protected override void Down(MigrationBuilder migrationBuilder)
     {
-        // Only the column is dropped here; the view still references TemplateName.
+        // The view reads h.TemplateName, so it is redefined without it, as IOT-18714 left it,
+        // before the column is dropped.
+        AlterDeviceCertificatesView(migrationBuilder, withTemplateName: false);
+
         migrationBuilder.DropColumn(
             name: "TemplateName",
             table: "CertificateHistories",
