@@ -30,7 +30,7 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
         /// history rows whose certificate is gone, and a certificate with several history rows
         /// appears once per history row.
         /// </summary>
-        private void AlterDeviceCertificatesView(MigrationBuilder migrationBuilder)
+        private void AlterDeviceCertificatesView(MigrationBuilder migrationBuilder, bool withTemplateName = true)
         {
             // Id is a row number ordered by generation time, so it shifts whenever rows are added
             // or removed and cannot serve as a stable key. Device and template data come from
@@ -75,15 +75,17 @@ FROM [CertificateHistories] h
 	LEFT JOIN [DeviceToCertificates] d ON c.Id = d.CertificateId
     LEFT JOIN [CertificateTemplates] ct ON ct.Id = c.TemplateId";
 
-            migrationBuilder.Sql(query);
+            migrationBuilder.Sql(withTemplateName ? query : query.Replace("AS DeploymentStatus,", "AS DeploymentStatus").Replace("COALESCE (h.TemplateName, ct.Name) AS TemplateName", "").Replace("LEFT JOIN [CertificateTemplates] ct ON ct.Id = c.TemplateId", ""));
         }
 
         /// <summary>
-        /// Only the column is dropped. The view is not restored here and still reads
-        /// h.TemplateName.
+        /// The view is first redefined without h.TemplateName, as IOT-18714 left it, then the
+        /// column is dropped.
         /// </summary>
         protected override void Down(MigrationBuilder migrationBuilder)
         {
+            AlterDeviceCertificatesView(migrationBuilder, withTemplateName: false);
+
             migrationBuilder.DropColumn(
                 name: "TemplateName",
                 table: "CertificateHistories",
