@@ -14,13 +14,11 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
         protected override void Up(MigrationBuilder migrationBuilder)
         {
             // CREATE VIEW must be the only statement in its batch, so the GO lines split it from
-            // the USE and SET statements. EF Core's SQL Server migrations execute each
+            // the SET statements. EF Core's SQL Server migrations execute each
             // GO-separated batch on its own. ANSI_NULLS and QUOTED_IDENTIFIER are stored with the
             // view when it is created.
             var createRuleDeviceIdsView = @"
 
-USE [DratavoConnectManagementServer]
-GO
 
 SET ANSI_NULLS ON
 GO
@@ -89,8 +87,6 @@ GO
             // deviceTypeInDeviceGroups object. For type 7 the value is read as a single int at the
             // JSON root, and rows where it is missing are filtered out by the IS NOT NULL test.
             var createRuleDeviceTypeIdsView = @"
-USE [DratavoConnectManagementServer]
-GO
 
 SET ANSI_NULLS ON
 GO
@@ -199,8 +195,6 @@ GO
             // excluded.
             var createRuleGroupIdsView = @"
 
-USE [DratavoConnectManagementServer]
-GO
 
 SET ANSI_NULLS ON
 GO
@@ -290,9 +284,6 @@ GO
         {
             // IF EXISTS lets the rollback run even when some of the views are already gone.
             string cmdstr = @"
-
-                USE [DratavoConnectManagementServer]
-                GO
 
                 DROP VIEW If Exists [dbo].[ViewRuleDeviceIds]
                 DROP VIEW If Exists [dbo].[ViewRuleDeviceTypeIds]
