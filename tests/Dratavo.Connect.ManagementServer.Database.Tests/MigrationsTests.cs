@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
 using Xunit;
 
 namespace Dratavo.Connect.ManagementServer.Database.Tests;
@@ -29,5 +31,46 @@ public class MigrationsTests
         // Baselines seeded by the migrator for databases converted from release 2.5.
         Assert.Contains("20230705185534_InitialMigration2", ids);
         Assert.Contains("20230712221122_InitialMigration3", ids);
+    }
+
+    // The SQL that Migrate() runs for the migrations after fromMigration up to toMigration
+    // (downwards when toMigration is the older one); no SQL Server is needed to build it.
+    private static string Script(string fromMigration, string toMigration)
+    {
+        using var context = new DbContextFactory("Server=127.0.0.1,1;Database=none;User Id=u;Password=p;TrustServerCertificate=true", true)
+            .CreateNewApplicationDbContext();
+        return context.GetService<IMigrator>().GenerateScript(fromMigration, toMigration);
+    }
+
+    [Fact]
+    public void IOT19338CopiesEachTemplatesOwnAuthorityName()
+    {
+        var script = Script("20240214001739_IOT-19071", "20240214212702_IOT-19338");
+
+        // The UPDATE must target the joined alias; naming the table again adds an unjoined
+        // instance, and every template gets one arbitrary authority name.
+        Assert.Contains("UPDATE ct SET ct.CaAuthorityName = cat.Name", script);
+    }
+
+    [Fact]
+    public void IOT19398CreatesTheRuleViewsInTheConnectedDatabase()
+    {
+        var up = Script("20240826151346_IOT-12895-3", "20240827150852_IOT-19398");
+        var down = Script("20240827150852_IOT-19398", "20240826151346_IOT-12895-3");
+
+        Assert.Contains("CREATE VIEW [dbo].[ViewRuleGroupIds]", up);
+        Assert.DoesNotContain("USE [", up);
+        Assert.DoesNotContain("USE [", down);
+    }
+
+    [Fact]
+    public void IOT18716DownRedefinesTheCertificatesViewBeforeDroppingDeleteOnDeploy()
+    {
+        var down = Script("20240524004534_IOT-18716", "20240510161354_IOT-20357");
+
+        var view = down.IndexOf("CREATE OR ALTER VIEW DeviceCertificatesView", StringComparison.Ordinal);
+        var drop = down.IndexOf("DROP COLUMN [DeleteOnDeploy]", StringComparison.Ordinal);
+        Assert.True(view >= 0 && drop > view, down);
+        Assert.DoesNotContain("DeleteOnDeploy", down.Substring(view, drop - view).Split("FROM [CertificateHistories]")[0]);
     }
 }
