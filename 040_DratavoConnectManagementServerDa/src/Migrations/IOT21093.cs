@@ -28,6 +28,10 @@ public partial class IOT21093 : Migration
         // value that is not an integer makes the int cast fail, which stops the statement. Running
         // this a second time would multiply by sixty again.
         migrationBuilder.Sql(@"
+                DECLARE @i int = 0;
+                DECLARE @max int = (SELECT MAX(CAST(s.[key] AS int)) FROM [Rules] r CROSS APPLY OPENJSON(r.[RuleJson], '$.actions') s);
+                WHILE @i <= @max
+                BEGIN
                 ;WITH GlobalDelayActions AS (
                     SELECT r.[Id],
                            s.[key] AS StepIndex,
@@ -43,11 +47,17 @@ public partial class IOT21093 : Migration
                     CAST(CAST(GlobalDelayActions.OldValue AS int) * 60 AS NVARCHAR(10))
                 )
                 FROM [Rules] r
-                INNER JOIN GlobalDelayActions ON r.[Id] = GlobalDelayActions.[Id];
+                INNER JOIN GlobalDelayActions ON r.[Id] = GlobalDelayActions.[Id] AND GlobalDelayActions.StepIndex = CAST(@i AS NVARCHAR(10));
+                SET @i += 1;
+                END
             ");
 
         // Update ActionConfiguration.ActionConfigurationInputs
         migrationBuilder.Sql(@"
+                DECLARE @i int = 0;
+                DECLARE @max int = (SELECT MAX(CAST(s.[key] AS int)) FROM [ActionConfiguration] ac CROSS APPLY OPENJSON(ac.[ActionConfigurationInputs], '$') s);
+                WHILE @i <= @max
+                BEGIN
                 ;WITH GlobalDelayActions AS (
                     SELECT ac.[Id],
                            s.[key] AS StepIndex,
@@ -63,7 +73,9 @@ public partial class IOT21093 : Migration
                     CAST(CAST(GlobalDelayActions.OldValue AS int) * 60 AS NVARCHAR(10))
                 )
                 FROM [ActionConfiguration] ac
-                INNER JOIN GlobalDelayActions ON ac.[Id] = GlobalDelayActions.[Id];
+                INNER JOIN GlobalDelayActions ON ac.[Id] = GlobalDelayActions.[Id] AND GlobalDelayActions.StepIndex = CAST(@i AS NVARCHAR(10));
+                SET @i += 1;
+                END
             ");
     }
 
