@@ -59,14 +59,14 @@ declare @JsonText nvarchar(max)
 
 DECLARE employee_cursor CURSOR FOR
   SELECT RuleJson
-  FROM   [DratavoConnectManagementServer].[dbo].[Rules]
+  FROM   [dbo].[Rules]
 
 OPEN employee_cursor;
 FETCH NEXT FROM employee_cursor INTO @JsonText
 WHILE @@FETCH_STATUS = 0
   BEGIN  
 	  exec #removeJsonMetadata @JsonText, @JsonText output
-      UPDATE [DratavoConnectManagementServer].[dbo].[Rules]
+      UPDATE [dbo].[Rules]
       SET    RuleJson = @JsonText
       WHERE  CURRENT OF employee_cursor;
 
