@@ -20,8 +20,8 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations
         {
             //Elimina los ProtocolToProtocolAdapters que esten relacionadas con el protocolo con id 8609D5AD-FFA1-4A4D-A5B9-B4130D2EC112
             //Elimina el Protocolo con id 8609D5AD-FFA1-4A4D-A5B9-B4130D2EC112
-            var sqlCommand = @"Delete From [DratavoConnectManagementServer].[dbo].[ProtocolToProtocolAdapters] Where ProtocolId = (Select Id From [DratavoConnectManagementServer].[dbo].[ProtocolDefinitions] Where InternalId = '8609D5AD-FFA1-4A4D-A5B9-B4130D2EC112');
-                    Delete From [DratavoConnectManagementServer].[dbo].[ProtocolDefinitions] Where InternalId = '8609D5AD-FFA1-4A4D-A5B9-B4130D2EC112'";
+            var sqlCommand = @"Delete From [dbo].[ProtocolToProtocolAdapters] Where ProtocolId = (Select Id From [dbo].[ProtocolDefinitions] Where InternalId = '8609D5AD-FFA1-4A4D-A5B9-B4130D2EC112');
+                    Delete From [dbo].[ProtocolDefinitions] Where InternalId = '8609D5AD-FFA1-4A4D-A5B9-B4130D2EC112'";
             // If no definition has this InternalId, the subquery yields NULL and both deletes
             // remove nothing. If several match, SQL Server rejects the "=" comparison.
             migrationBuilder.Sql(sqlCommand);

@@ -37,12 +37,12 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations
             // If no property has this name, @PropID stays NULL, so "PropertyId = @PropID" matches
             // no rows and nothing is inserted.
             return "Declare @PropId int;Declare @versionPropertyId int;" +
-                   $"SELECT @PropID = ID FROM [DratavoConnectManagementServer].[dbo].[DeviceStateProperties] Where Name = '{escapedPropId}';" +
-                   "Select @versionPropertyId = ID  FROM [DratavoConnectManagementServer].[dbo].[DeviceStateProperties] " +
+                   $"SELECT @PropID = ID FROM [dbo].[DeviceStateProperties] Where Name = '{escapedPropId}';" +
+                   "Select @versionPropertyId = ID  FROM [dbo].[DeviceStateProperties] " +
                    "Where Name = 'base-module#version';" +
                    "Insert Into [DeviceStateValues] (PropertyId, DeviceId, [Value])" +
                    "Select @versionPropertyId, DeviceId, [Value] " +
-                   "From [DratavoConnectManagementServer].[dbo].[DeviceStateValues] " +
+                   "From [dbo].[DeviceStateValues] " +
                    "Where PropertyId = @PropID";
         }
 

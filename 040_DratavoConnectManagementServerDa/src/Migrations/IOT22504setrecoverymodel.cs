@@ -13,7 +13,7 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations
         {
             // Passing true runs this outside the migration transaction, because SQL Server rejects
             // ALTER DATABASE inside a user transaction.
-            migrationBuilder.Sql($"ALTER DATABASE [DratavoConnectManagementServer] SET RECOVERY SIMPLE", true);
+            migrationBuilder.Sql($"ALTER DATABASE CURRENT SET RECOVERY SIMPLE", true);
         }
 
         /// <summary>

@@ -18,7 +18,7 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations
         protected override void Up(MigrationBuilder migrationBuilder)
         {
             // Update new actionscheduler item queueTimeoutMin to 1 day 
-            migrationBuilder.Sql("UPDATE [DratavoConnectManagementServer].[dbo].[ApplicationConfigs]\r\nSET [Value] = \'{\"queueTimeoutMin\":1440,\"workersCountMultiplierPerCore\":2,\"queues\":[{\"queueId\":\"CommonActionsQueue\",\"detachMinUnitsAmount\":2500},{\"queueId\":\"FsRelatedActionsQueue\",\"detachMinUnitsAmount\":50},{\"queueId\":\"LimitedConnectivityDevicesActionsQueue\",\"detachMinUnitsAmount\":2500}]}\'\r\nWHERE  [key] = \'actionScheduler\'", false);
+            migrationBuilder.Sql("UPDATE [dbo].[ApplicationConfigs]\r\nSET [Value] = \'{\"queueTimeoutMin\":1440,\"workersCountMultiplierPerCore\":2,\"queues\":[{\"queueId\":\"CommonActionsQueue\",\"detachMinUnitsAmount\":2500},{\"queueId\":\"FsRelatedActionsQueue\",\"detachMinUnitsAmount\":50},{\"queueId\":\"LimitedConnectivityDevicesActionsQueue\",\"detachMinUnitsAmount\":2500}]}\'\r\nWHERE  [key] = \'actionScheduler\'", false);
             
             // Replaces the whole resourceMonitor JSON value rather than merging, so any thresholds
             // set earlier for this key are overwritten. Only rows whose key is exactly
@@ -26,7 +26,7 @@ namespace Dratavo.Connect.ManagementServer.Database.Migrations
             // the migration still succeeds. The second argument false runs the SQL inside the
             // migration's transaction, so a failure here also rolls back the actionScheduler
             // update above.
-            migrationBuilder.Sql("UPDATE [DratavoConnectManagementServer].[dbo].[ApplicationConfigs]\r\nSET [Value] = \'{\"resourceDescriptions\":[{\"typeId\":\"GeneralWorkload\",\"threshold\":5000},{\"typeId\":\"FsRelatedActiveTransactions\",\"threshold\":100},{\"typeId\":\"LimitedConnectivityDevicesActiveTransactions\",\"threshold\":10000000},{\"typeId\":\"DbRelatedOperations\",\"threshold\":5000},{\"typeId\":\"DbRelatedWorkers\",\"threshold\":3,\"softMaintenancePenalty\":1},{\"typeId\":\"ActionSchedulerQueueLength\",\"threshold\":500000}]}\'\r\nWHERE  [key] = \'resourceMonitor\'", false);  
+            migrationBuilder.Sql("UPDATE [dbo].[ApplicationConfigs]\r\nSET [Value] = \'{\"resourceDescriptions\":[{\"typeId\":\"GeneralWorkload\",\"threshold\":5000},{\"typeId\":\"FsRelatedActiveTransactions\",\"threshold\":100},{\"typeId\":\"LimitedConnectivityDevicesActiveTransactions\",\"threshold\":10000000},{\"typeId\":\"DbRelatedOperations\",\"threshold\":5000},{\"typeId\":\"DbRelatedWorkers\",\"threshold\":3,\"softMaintenancePenalty\":1},{\"typeId\":\"ActionSchedulerQueueLength\",\"threshold\":500000}]}\'\r\nWHERE  [key] = \'resourceMonitor\'", false);  
         }
 
         /// <inheritdoc />

@@ -52,13 +52,13 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
 
         private void UpdateRules(string old, string newString)
         {
-            Sql($"Update [DratavoConnectManagementServer].[dbo].[Rules] set [RuleText] = REPLACE([RuleText], '{old?.Replace("'", "''")}', '{newString?.Replace("'", "''")}')");
-            Sql($"Update [DratavoConnectManagementServer].[dbo].[Rules] set [RuleJson] = REPLACE([RuleJson], '{old?.Replace("'", "''")}', '{newString?.Replace("'", "''")}')");
+            Sql($"Update [dbo].[Rules] set [RuleText] = REPLACE([RuleText], '{old?.Replace("'", "''")}', '{newString?.Replace("'", "''")}')");
+            Sql($"Update [dbo].[Rules] set [RuleJson] = REPLACE([RuleJson], '{old?.Replace("'", "''")}', '{newString?.Replace("'", "''")}')");
         }
 
         private void UpdateCanvases(string old, string newName)
         {
-            Sql($"Update [DratavoConnectManagementServer].[dbo].[Canvas] set [JsonBlob] = REPLACE([JsonBlob], '{old?.Replace("'", "''")}', '{newName?.Replace("'", "''")}')");
+            Sql($"Update [dbo].[Canvas] set [JsonBlob] = REPLACE([JsonBlob], '{old?.Replace("'", "''")}', '{newName?.Replace("'", "''")}')");
         }
     }
 }

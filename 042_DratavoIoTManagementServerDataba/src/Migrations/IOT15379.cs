@@ -20,10 +20,10 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
             var tableBuilder = new SqlConnection(Config.ManagementServerConnection);
             tableBuilder.Open();
 
-            var alterDeviceTypeDeactivatedSql = "Alter Table [DratavoConnectManagementServer].[dbo].[DeviceTypes] Add DeactivatedByUser Bit;";
+            var alterDeviceTypeDeactivatedSql = "Alter Table [dbo].[DeviceTypes] Add DeactivatedByUser Bit;";
             ExecuteQuery(alterDeviceTypeDeactivatedSql, tableBuilder);
 
-            var updateQuery = $"UPDATE [DratavoConnectManagementServer].[dbo].[DeviceTypes] SET [DeactivatedByUser] = Deactivated;";
+            var updateQuery = $"UPDATE [dbo].[DeviceTypes] SET [DeactivatedByUser] = Deactivated;";
             ExecuteQuery(updateQuery, tableBuilder);
         }
 

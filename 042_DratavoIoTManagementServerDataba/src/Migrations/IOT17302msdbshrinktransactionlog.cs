@@ -16,7 +16,7 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
 
         public override void Up()
         {
-            Sql("ALTER DATABASE [DratavoConnectManagementServer] SET RECOVERY SIMPLE", suppressTransaction: true);
+            Sql("ALTER DATABASE CURRENT SET RECOVERY SIMPLE", suppressTransaction: true);
             Sql("DBCC SHRINKFILE(DratavoConnectManagementServer_log, 1024)", suppressTransaction: true);
         }
         

@@ -12,8 +12,8 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations {
             // Link rows go first because they reference the definition by Id; deleting the
             // definition first could fail on that reference. If no definition matches, both
             // statements delete nothing.
-            const string upSql = @"Delete From [DratavoConnectManagementServer].[dbo].[ProtocolToProtocolAdapters] Where ProtocolId = (Select Id From [DratavoConnectManagementServer].[dbo].[ProtocolDefinitions] Where InternalId = '8609D5AD-FFA1-4A4D-A5B9-B4130D2EC112');
-                    Delete From [DratavoConnectManagementServer].[dbo].[ProtocolDefinitions] Where InternalId = '8609D5AD-FFA1-4A4D-A5B9-B4130D2EC112'";
+            const string upSql = @"Delete From [dbo].[ProtocolToProtocolAdapters] Where ProtocolId = (Select Id From [dbo].[ProtocolDefinitions] Where InternalId = '8609D5AD-FFA1-4A4D-A5B9-B4130D2EC112');
+                    Delete From [dbo].[ProtocolDefinitions] Where InternalId = '8609D5AD-FFA1-4A4D-A5B9-B4130D2EC112'";
 
             migrationBuilder.Sql(upSql);
         }

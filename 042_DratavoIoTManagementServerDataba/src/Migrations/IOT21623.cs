@@ -29,10 +29,10 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
             // inserts NULL property ids.
             return  $"Declare @PropId int;" +
                     $"Declare @versionPropertyId int;" +
-                    $"SELECT @PropID = ID FROM [DratavoConnectManagementServer].[dbo].[DeviceStateProperties] Where Name = '{escapedPropId}';" +
-                    $"Select @versionPropertyId = ID  FROM [DratavoConnectManagementServer].[dbo].[DeviceStateProperties] Where Name = 'base-module#version';" +
+                    $"SELECT @PropID = ID FROM [dbo].[DeviceStateProperties] Where Name = '{escapedPropId}';" +
+                    $"Select @versionPropertyId = ID  FROM [dbo].[DeviceStateProperties] Where Name = 'base-module#version';" +
                     $"Insert Into [DeviceStateValues] (PropertyId, DeviceId, [Value])" +
-                    $"Select @versionPropertyId, DeviceId, [Value] From [DratavoConnectManagementServer].[dbo].[DeviceStateValues] Where PropertyId = @PropID";
+                    $"Select @versionPropertyId, DeviceId, [Value] From [dbo].[DeviceStateValues] Where PropertyId = @PropID";
         }
 
         /// <inheritdoc />

@@ -12,7 +12,7 @@ public partial class IOT22504setrecoverymodel : Migration
   {
     // The true argument suppresses the transaction, because SQL Server rejects ALTER DATABASE
     // inside one.
-    migrationBuilder.Sql("ALTER DATABASE [DratavoConnectManagementServer] SET RECOVERY SIMPLE", true);
+    migrationBuilder.Sql("ALTER DATABASE CURRENT SET RECOVERY SIMPLE", true);
   }
 
   /// <summary>
