@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using Dratavo.Connect.Common;
 using Dratavo.Connect.Common.Logging;
 using Dratavo.Connect.Protocols.Stacks.Base.ParserObjects;
@@ -135,11 +136,18 @@ namespace Dratavo.Connect.Protocols.Stacks.Base
             Log.Debug($"Adding status message tracking for device {deviceId} from disconnected message, " +
                 $"will wait up to ${WaitTimeSeconds} seconds for connected message");
             // The new tracker's one-shot timer starts in its constructor. The removal callback
-            // removes by device id, and that is how Dispose clears the dictionary entry.
-            BufferedStatusTrackers.GetOrAdd(deviceId, id => new BufferedStatusTracker(WaitTimeSeconds, discoveredDevice, TimeProvider, AllowMessageToContinue, () =>
+            // removes only this tracker's entry, and that is how Dispose clears the dictionary
+            // entry. A disposed tracker whose removal has not run yet is removed here and the add
+            // is retried.
+            BufferedStatusTracker created = null;
+            BufferedStatusTracker current;
+            while ((current = BufferedStatusTrackers.GetOrAdd(deviceId, id => created = new BufferedStatusTracker(WaitTimeSeconds, discoveredDevice, TimeProvider, AllowMessageToContinue, () =>
             {
-                _ = BufferedStatusTrackers.TryRemove(deviceId, out var _);
-            }));
+                _ = BufferedStatusTrackers.TryRemove(new KeyValuePair<string, BufferedStatusTracker>(deviceId, created));
+            }))) != created && current.IsDisposed)
+            {
+                _ = BufferedStatusTrackers.TryRemove(new KeyValuePair<string, BufferedStatusTracker>(deviceId, current));
+            }
         }
 
         /// <summary>
