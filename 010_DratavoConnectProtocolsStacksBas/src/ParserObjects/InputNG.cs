@@ -538,13 +538,12 @@ public class InputNG : BaseParserObject
 
     private string SummarizeTransactionIds()
     {
-        if (TransactionIdList is null)
+        if (TransactionIdList is null or { Count: 0 })
         {
             return TransactionId.ToString();
         }
 
-        // Assumes a non-null list is not empty; for three ids the summary reads "<3 ids> (first,
-        // ...)".
+        // For three ids the summary reads "<3 ids> (first, ...)".
         return TransactionIdList.Count == 1
             ? TransactionIdList[0].ToString()
             : $"<{TransactionIdList.Count} ids> ({TransactionIdList[0]}, ...)";
