@@ -240,6 +240,16 @@ namespace Dratavo.IoT.Protocols.Stacks.Base.ParserObjects
                 // A value of "a,b" gives two entries; empty parts between commas are kept.
                 result.DeviceIdList = result.DeviceIdListString.Split(',');
             }
+
+            if (result.TransactionIdList is { Count: 1 })
+            {
+                result.TransactionId = result.TransactionIdList[0];
+            }
+
+            if (result.DeviceIdList is { Length: 1 })
+            {
+                result.DeviceId = result.DeviceIdList[0];
+            }
             result.Connection = connection;
 
             // Unpack the fields from body.
