@@ -101,7 +101,10 @@ public class PlainHttpResponseFilterStream : Stream
         }
 
         var actuallyRead = await originalStream.ReadAsync(buffer, ct).ConfigureAwait(false);
-        ExpectedUnreadContentLength -= actuallyRead;
+        if (ExpectedUnreadContentLength != int.MaxValue)
+        {
+            ExpectedUnreadContentLength -= actuallyRead;
+        }
 
         if (ExpectedUnreadContentLength <= 0)
         {
@@ -187,7 +190,11 @@ public class PlainHttpResponseFilterStream : Stream
                 Log.Debug($"Invalid HTTP header detected and removed.");
             }
 
-            ExpectedUnreadContentLength = GetContentLength(headers) - remainingBufferLength;
+            // 1xx, 204 and 304 responses have no body; any other response without Content-Length
+            // is read to the end of the connection.
+            var statusCode = headers.FirstOrDefault()?.Split(' ').ElementAtOrDefault(1) ?? string.Empty;
+            var hasContentLength = statusCode.StartsWith('1') || statusCode is "204" or "304" || headers.Any(x => x.StartsWith("Content-Length", StringComparison.OrdinalIgnoreCase));
+            ExpectedUnreadContentLength = hasContentLength ? GetContentLength(headers) - remainingBufferLength : int.MaxValue;
             ProcessingState = HttpResponseProcessingState.ExpectingContent;
             return;
         }
