@@ -591,10 +591,14 @@ namespace Dratavo.Connect.Protocols.Stacks.Base
 
                 Log.Info($"New connection established");
 
-                // The file paths are filled with null when a write fails, and those nulls then
-                // flow into the config update.
+                // The file paths are filled with null when a write fails; the activation then
+                // fails before the config update and the queue is kept.
                 WritePublicCertificateDataToFile(root.Certificate, out var rootCertDestination);
                 WriteCertificateDataToFile(websocket.Certificate, websocket.Password, out var certDestination);
+                if (rootCertDestination == null || certDestination == null)
+                {
+                    throw new IOException("Failed to write certificate files");
+                }
                 this.FinalizeCertificateActivationAndUpdateAppSettings(
                     websocket.Certificate,
                     certDestination,
