@@ -155,9 +155,9 @@ public abstract class BaseBulkImportHandler<TSettings>() where TSettings : Setti
     {
         // Header lookups use the names in Headers, which derived classes can override; a missing
         // column throws MissingFieldException.
-        settings.ApiIpAddress = reader.GetField<string>(Headers[IpAddressIndex]);
-        settings.ApiKey = reader.GetField<string>(Headers[UsernameIndex]);
-        settings.ApiSecret = reader.GetField<string>(Headers[PasswordIndex]);
+        settings.ApiIpAddress = GetFieldOrNull(reader, reader.GetFieldIndex(Headers[IpAddressIndex]));
+        settings.ApiKey = GetFieldOrNull(reader, reader.GetFieldIndex(Headers[UsernameIndex]));
+        settings.ApiSecret = GetFieldOrNull(reader, reader.GetFieldIndex(Headers[PasswordIndex]));
     }
 
     protected virtual void PopulateSettingsFromIndex(
@@ -165,9 +165,17 @@ public abstract class BaseBulkImportHandler<TSettings>() where TSettings : Setti
         TSettings settings)
     {
         // Without a header, columns are positional: address, username, password.
-        settings.ApiIpAddress = reader.GetField<string>(IpAddressIndex);
-        settings.ApiKey = reader.GetField<string>(UsernameIndex);
-        settings.ApiSecret = reader.GetField<string>(PasswordIndex);
+        settings.ApiIpAddress = GetFieldOrNull(reader, IpAddressIndex);
+        settings.ApiKey = GetFieldOrNull(reader, UsernameIndex);
+        settings.ApiSecret = GetFieldOrNull(reader, PasswordIndex);
+    }
+
+    /// <summary>
+    /// A row too short for the column gives null, so the row is skipped as incomplete.
+    /// </summary>
+    private static string? GetFieldOrNull(CsvReader reader, int index)
+    {
+        return index < reader.Context.Record.Length ? reader.GetField<string>(index) : null;
     }
 
     protected virtual bool IsRequiredDataValid(TSettings setting, int rowNumber)
