@@ -66,10 +66,10 @@ namespace Dratavo.IoT.Protocols.Stacks.Base
                 var contentBytes = Convert.FromBase64String(inputFile.Content);
 
                 var header = Encoding.UTF8.GetString(contentBytes.Take(6).ToArray());
-                // The header flag rests only on the second character of the first six decoded
-                // bytes. A file shorter than two characters throws here and ends up in the general
-                // catch below.
-                FileHasHeader = header[1] == HeaderChar;
+                // A leading byte order mark is skipped before the first character is checked, so
+                // the header marker is detected with or without one. A file with no character after
+                // it throws here and ends up in the general catch below.
+                FileHasHeader = header.TrimStart('\uFEFF')[0] == HeaderChar;
 
                 var configuration = new CsvConfiguration(CultureInfo.InvariantCulture)
                 {
