@@ -62,6 +62,7 @@ public abstract class BaseClusterSettingsNG : BaseParserObject
 
     public string Serialize()
     {
-        return JsonSerializer.Serialize(this, JsonSerializerOptions);
+        // The runtime type is used, so properties declared only on derived types are written too.
+        return JsonSerializer.Serialize(this, GetType(), JsonSerializerOptions);
     }
 }
