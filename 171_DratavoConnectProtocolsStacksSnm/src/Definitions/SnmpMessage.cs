@@ -177,9 +177,9 @@ namespace Dratavo.Connect.Protocols.Stacks.Snmp.Utilities.Definitions
                 case RequestProcessingFlag.Trap:
                 case RequestProcessingFlag.DownloadFile:
                 case RequestProcessingFlag.ExecuteFile:
+                case RequestProcessingFlag.DownloadCertificate:
                     break;
-                // Every enum value must be listed here; DownloadCertificate currently reaches this
-                // throw when it has a payload.
+                // Every enum value must be listed here.
                 default:
                     throw new ArgumentOutOfRangeException(
                         $"Method for initializing payload-related values for request processing flag {RequestProcessingFlag} are not defined");
