@@ -292,10 +292,10 @@ namespace Dratavo.IoT.Protocols.Stacks.Rest
 
         private InputNG ProcessStopConnectNetworkInventory(InputNG msg)
         {
-            // The value is looked up under the key named by
-            // NetworkInventoryConstants.PaIsBusyErrorMessage; if that key is absent the search ID
-            // is null, and StopInventorySearch then stops whatever scan is current.
-            var searchId = msg.Resource[NetworkInventoryConstants.PaIsBusyErrorMessage]?.ToString();
+            // The value is looked up under the key named by NetworkInventoryConstants.StopSearchId;
+            // if that key is absent the search ID is null, and StopInventorySearch then stops
+            // whatever scan is current.
+            var searchId = msg.Resource[NetworkInventoryConstants.StopSearchId]?.ToString();
             StopInventorySearch(searchId);
             return Success("Network Inventory search stopped");
         }
