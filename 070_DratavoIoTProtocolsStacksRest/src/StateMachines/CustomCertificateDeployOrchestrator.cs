@@ -2,11 +2,13 @@ using System;
 using System.Collections.Concurrent;
 using System.Runtime.InteropServices;
 using System.Text.Json.Nodes;
+using System.Threading;
 using System.Threading.Tasks;
 
 using BlushingPenguin.JsonPath;
 
 using Microsoft.Extensions.Caching.Memory;
+using Microsoft.Extensions.Primitives;
 
 using Dratavo.IoT.Common;
 using Dratavo.IoT.Common.Logging;
@@ -241,6 +243,9 @@ namespace Dratavo.IoT.Protocols.Stacks.Rest.StateMachines
         private void ApplyOptions(ICacheEntry entry, string operationId, TimeSpan? ttl)
         {
             entry.AbsoluteExpirationRelativeToNow = ttl ?? _absoluteExpirationDefault;
+
+            // A timed token evicts the entry at expiry even when the cache is not accessed again.
+            entry.AddExpirationToken(new CancellationChangeToken(new CancellationTokenSource(ttl ?? _absoluteExpirationDefault).Token));
 
             entry.RegisterPostEvictionCallback((key, value, reason, state) =>
             {
