@@ -23,6 +23,8 @@ public class BulkImportTests
     [Theory]
     [InlineData("\uFEFFΩusername,address,password\nadmin,10.0.0.5,secret\n,10.0.0.6,secret\nadmin,not an address!,secret\nroot,printer.example.com:9100,pw\n")]
     [InlineData("10.0.0.5,admin,secret\n10.0.0.6,,secret\nnot an address!,admin,secret\nprinter.example.com:9100,root,pw\n")]
+    [InlineData("Ωusername,address,password\nadmin,10.0.0.5,secret\n,10.0.0.6,secret\nroot,printer.example.com:9100,pw\n")]
+    [InlineData("10.0.0.5,admin,secret\n10.0.0.7,admin\nprinter.example.com:9100,root,pw\n")]
     public void CsvRowsBecomeDeviceSettings(string csv)
     {
         var file = new FileType("devices.csv", "text/csv", Encoding.UTF8.GetBytes(csv));
