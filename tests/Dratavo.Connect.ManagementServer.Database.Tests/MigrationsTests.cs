@@ -1,8 +1,11 @@
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
+using Dratavo.Connect.ManagementServer.Database.Migrations;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
+using Microsoft.EntityFrameworkCore.Migrations.Operations;
 using Xunit;
 
 namespace Dratavo.Connect.ManagementServer.Database.Tests;
@@ -72,5 +75,41 @@ public class MigrationsTests
         var drop = down.IndexOf("DROP COLUMN [DeleteOnDeploy]", StringComparison.Ordinal);
         Assert.True(view >= 0 && drop > view, down);
         Assert.DoesNotContain("DeleteOnDeploy", down.Substring(view, drop - view).Split("FROM [CertificateHistories]")[0]);
+    }
+
+    [Fact]
+    public void InitialMigration2ScriptStaysInTheDatabaseOfTheConnection()
+    {
+        var script = Script(null, "20230705185534_InitialMigration2");
+
+        // The database name is a setting (msDbName); no batch may switch to a fixed one.
+        Assert.Contains("CREATE TYPE [dbo].[DeviceStateValuesType]", script);
+        Assert.DoesNotMatch(new Regex(@"^\s*USE\s", RegexOptions.Multiline | RegexOptions.IgnoreCase), script);
+    }
+
+    [Fact]
+    public void RevertingIOT12410RecreatesTheDevicesUpdateDataTypeWithoutTheFlag()
+    {
+        var script = Script("20240819211511_IOT-12410", "20240819161100_IOT-12895-2");
+
+        // The type is recreated as it was before the flag, which callers of that version fill.
+        Assert.Contains("CREATE TYPE [dbo].[DevicesUpdateDataType]", script);
+        Assert.Contains("[ComplianceStatus] [int] NOT NULL", script);
+        Assert.DoesNotContain("[NewFirmwareAvailable] [bit]", script);
+    }
+
+    [Fact]
+    public void EveryIOT21409schemaIndexNamesColumnsOfTheTableItIsCreatedOn()
+    {
+        // SQL Server rejects CREATE INDEX on a column its table lacks, and the migration aborts.
+        var operations = new IOT21409schema().UpOperations;
+        var columns = operations.OfType<CreateTableOperation>()
+            .ToDictionary(t => t.Name, t => t.Columns.Select(c => c.Name).ToHashSet());
+
+        var missing = operations.OfType<CreateIndexOperation>()
+            .SelectMany(i => i.Columns.Where(c => !columns[i.Table].Contains(c)).Select(c => $"{i.Table}.{c}"))
+            .ToList();
+
+        Assert.Empty(missing);
     }
 }
