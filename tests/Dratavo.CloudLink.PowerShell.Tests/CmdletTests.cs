@@ -126,7 +126,9 @@ namespace Dratavo.CloudLink.PowerShell.Tests
             Run("Export-CloudLinkConfig", "right", file);
             Run("Set-CloudLinkApiRoot", "changed");
 
-            Assert.Contains("password is correct", Run("Import-CloudLinkConfig", "wrong", file).Text);
+            // A wrong key mostly fails the padding check ("check if password is correct"); about one
+            // export in 256 (the salt is random) decrypts to bytes that the JSON reader refuses instead.
+            Assert.Contains("failed.", Run("Import-CloudLinkConfig", "wrong", file).Text);
             Assert.Equal("changed", Saved.GetApiRoot());
 
             Run("Import-CloudLinkConfig", "right", file);
