@@ -558,7 +558,7 @@ public class CloneService(
                             // Contents are moved back into the temp Program Files area instead of
                             // being deleted, which keeps the extracted copy available after a
                             // failed restore.
-                            HostAccess.FileSystem.MoveDirectoryContentsUnsafe(path, context.GetTempPathProgramFiles());
+                            HostAccess.FileSystem.MoveDirectoryContentsUnsafe(path, Path.Combine(context.GetTempPathProgramFiles(), folderName));
                         }
                         catch (Exception ex)
                         {
