@@ -31,8 +31,8 @@ internal class FsInfoAssembleStrategy : BaseInfoAssemblyStrategy
 			{
 				fromManifest.ComponentId = fromDb.ComponentId;
 				fromManifest.Fqdn = fromDb.Fqdn;
-				// An HTTPS port of 0 falls back to 4646.
-				fromManifest.HttpsPort = fromDb.HttpsPort == 0 ? 4646 : fromDb.HttpsPort;
+				// An HTTPS port of 0 is resolved later from the application config.
+				fromManifest.HttpsPort = fromDb.HttpsPort;
 			});
 
 			// Runs after the merge so that the port and version values reach every FS component,
