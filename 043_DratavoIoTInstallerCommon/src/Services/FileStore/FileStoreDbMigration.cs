@@ -101,7 +101,6 @@ internal class FileStoreDbMigration
                 ,[Token]
                 ,[Size]
                 ,[LastModified]
-                ,[ExpiryDate]
                 ,[UserVisible]
                 ,[Encrypted]
                 ,[Sha256Hash])
@@ -116,8 +115,7 @@ internal class FileStoreDbMigration
             // A missing UserVisible value is stored as true.
             var userVisible = currentFile.UserVisible ?? true;
 
-            // ExpiryDate appears in the column list but has no entry here, so each row has one
-            // value fewer than the column list has columns.
+            // One entry per column in the column list, in the same order.
             var defs = new List<(string name, SqlDbType type, object value)>
             {
                 ("@Name", SqlDbType.NVarChar, currentFile.Name),
