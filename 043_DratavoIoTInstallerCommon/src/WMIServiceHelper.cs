@@ -23,11 +23,11 @@ namespace Dratavo.IoT.Installer.Common
                 "SELECT * FROM Win32_Service where Name like '%" + EscapeWqlString(nameLike) + "%'").Get();
             foreach (var obj in servicesCollection.OfType<ManagementObject>().ToList())
             {
-                var displayName = obj.Properties["DisplayName"].Value.ToString();
-                var name = obj.Properties["Name"].Value.ToString();
-                var pathName = obj.Properties["PathName"].Value.ToString();
-                var status = obj.Properties["State"].Value.ToString();
-                var serviceDescription = new ServiceDescription(name, displayName, status, pathName);
+                var displayName = obj.Properties["DisplayName"].Value?.ToString() ?? "N/A";
+                var name = obj.Properties["Name"].Value?.ToString();
+                var pathName = obj.Properties["PathName"].Value?.ToString();
+                var status = obj.Properties["State"].Value?.ToString() ?? "N/A";
+                var serviceDescription = new ServiceDescription(name!, displayName, status, pathName);
                 services.Add(serviceDescription);
             }
             return services;
