@@ -8,6 +8,7 @@ using Dratavo.Connect.Common.Logging;
 using Dratavo.Connect.ManagementServer.DataStructures.Settings;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -127,11 +128,10 @@ namespace Dratavo.Connect.LoggingService.Client.Network
         public async Task<TruncationStatusCode> TruncateAsync(double maxSizeInGb, int timeValue)
             {
                 var uri = new Uri(httpClient.BaseAddress, TruncatePath);
-            // ToString follows the current culture, so maxSizeInGb 1.5 can become "1,5" on some
-            // machines.
+            // maxSizeInGb is formatted with the invariant culture, so 1.5 is always sent as "1.5".
             var payload = new Dictionary<string, string>
             {
-                { "maxSizeInGb" , maxSizeInGb.ToString() },
+                { "maxSizeInGb" , maxSizeInGb.ToString(CultureInfo.InvariantCulture) },
                 { "timeValue", timeValue.ToString() },
             };
 
