@@ -158,9 +158,9 @@ internal class SemanticEngine : ISemanticEngine
 
     public IEnumerable<ISemanticEntityOperation> GetSemanticOperations(string semanticId)
     {
-        // Throws a NullReferenceException when no entity has this id, because FirstOrDefault
-        // returns null and GetOperations is then called on it.
-        return GetSemanticEntities().FirstOrDefault(x => x.Id == semanticId).GetOperations();
+        // Returns an empty sequence when no entity has this id.
+        return GetSemanticEntities().FirstOrDefault(x => x.Id == semanticId)?.GetOperations() ??
+               Enumerable.Empty<ISemanticEntityOperation>();
     }
 
     public ISemanticOperation GetOperation(string operationId)
@@ -440,10 +440,15 @@ internal class SemanticEngine : ISemanticEngine
                 continue;
             }
 
-            // This can return null when required arguments are missing. The ExecuteFunction call
-            // then receives null.ToArray() and throws.
+            // This can return null when required arguments are missing. The method then returns
+            // null.
             conversionInputs =
                 GetConverterInputsUsingDeviceState(conversionInputs, operationConverter, input, deviceProperties);
+
+            if (conversionInputs == null)
+            {
+                return null;
+            }
 
             string argResult =
                 conversionEngine.ExecuteFunction(operationConverter.Converter, conversionInputs.ToArray());
@@ -584,15 +589,20 @@ internal class SemanticEngine : ISemanticEngine
 
     /// <summary>
     /// Returns the datapoint references of every mapping argument after the first, across all
-    /// inputs, or nothing when no provided argument needs device state. Throws when the entity is
-    /// unknown.
+    /// inputs, or nothing when no provided argument needs device state. Returns nothing when the
+    /// entity or its conversion is unknown.
     /// </summary>
     public IEnumerable<string> GetConversionInputsUsingDeviceProperties(string entityId,
         OperationAssignment operation,
         IEnumerable<string> providedArguments)
     {
         var results = new List<string>();
-        GetSemanticEntity(entityId).TryGetOperationConversion(operation.Key, out var conversionSemantic);
+        var entity = GetSemanticEntity(entityId);
+        if (entity == null || !entity.TryGetOperationConversion(operation.Key, out var conversionSemantic))
+        {
+            return results;
+        }
+
         if (!conversionSemantic.AnyArgsUsingDeviceStatePropertyForConversions(providedArguments))
         {
             return results;
@@ -600,10 +610,14 @@ internal class SemanticEngine : ISemanticEngine
 
         foreach (var x in conversionSemantic.InputsDict.Values)
         {
+            if (x.InheritedOperationIdAndConverterMap == null)
+            {
+                continue;
+            }
+
             foreach (var v in x.InheritedOperationIdAndConverterMap.Values)
             {
-                // Throws if any input has a null converter map, because the map is not
-                // null-checked here.
+                // Inputs with a null converter map are skipped above.
                 results.AddRange(v.MappingFunctionArguments.Skip(1).Select(x => x.DatapointReference));
             }
         }
