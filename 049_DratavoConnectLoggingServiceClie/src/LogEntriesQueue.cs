@@ -140,9 +140,12 @@ public class LoggingQueue : ILoggingQueue, ISchedulerListener
         // The queue is disposed first so no events arrive during the final flush. The uploader and
         // buffer must stay open until that flush ends.
         loggingEventsProcessingQueue.Dispose();
-        Flush();
-        logFilesUploader?.Close();
-        logBuffer?.Close();
+        lock (flushLock)
+        {
+            Flush();
+            logFilesUploader?.Close();
+            logBuffer?.Close();
+        }
         periodicFlushScheduler?.Stop();
     }
 }
