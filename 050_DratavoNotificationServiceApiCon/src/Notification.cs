@@ -13,9 +13,20 @@ namespace Dratavo.NotificationService.Api.Contracts;
 [JsonDerivedType(typeof(PublicAnnouncement), nameof(NotificationKind.PublicAnnouncement))]
 public abstract class Notification
 {
+    /// <summary>
+    /// Kind is not read from JSON (its name is the discriminator's), so it follows the subclass.
+    /// </summary>
+    protected Notification() => Kind = this switch
+    {
+        NetPromoterScoreQuestionary => NotificationKind.NetPromoterScoreQuestionary,
+        PublicAnnouncement => NotificationKind.PublicAnnouncement,
+        _ => default
+    };
+
     [Required]
     public string Id { get; set; } = null!;
 
     [Required]
+    [JsonIgnore]
     public NotificationKind Kind { get; set; }
 }
