@@ -139,7 +139,10 @@ namespace Dratavo.Connect.SemanticEngine.Parser
                 || readableField != other.readableField
                 || readableFieldSpecified != other.readableFieldSpecified
                 || isAbstractField != other.isAbstractField
-                || !ReferenceEquals(overridesField, other.overridesField)
+                || !(ReferenceEquals(overridesField, other.overridesField)
+                     || (overridesField != null && other.overridesField != null
+                         && overridesField.OrderBy(o => o, StringComparer.Ordinal)
+                             .SequenceEqual(other.overridesField.OrderBy(o => o, StringComparer.Ordinal))))
             ) {
                 return false;
             }
