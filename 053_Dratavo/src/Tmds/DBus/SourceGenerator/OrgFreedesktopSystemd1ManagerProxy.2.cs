@@ -1133,6 +1133,11 @@ partial class OrgFreedesktopSystemd1ManagerProxy
                         changed?.Add("CtrlAltDelBurstAction");
                         break;
                     }
+                    default:
+                    {
+                        reader.ReadVariantValue();
+                        break;
+                    }
                 }
             }
             // Only keys handled by a case above end up in the returned object.
