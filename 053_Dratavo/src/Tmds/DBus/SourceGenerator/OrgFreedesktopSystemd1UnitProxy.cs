@@ -761,6 +761,7 @@ namespace Tmds.DBus.SourceGenerator
                         changed?.Add("Refs");
                         break;
                     default:
+                        reader.ReadVariantValue();
                         break;
                 }
             }
