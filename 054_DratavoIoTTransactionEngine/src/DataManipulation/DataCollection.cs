@@ -235,14 +235,14 @@ namespace Dratavo.IoT.TransactionEngine.DataManipulation
                     }
                     break;
                 case BasicType.Single:
-                    if (float.TryParse(item, out float result7))
+                    if (float.TryParse(item, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float result7))
                     {
                         value = result7.ToString(CultureInfo.InvariantCulture);
                         return true;
                     }
                     break;
                 case BasicType.Double:
-                    if (double.TryParse(item, out double result8))
+                    if (double.TryParse(item, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double result8))
                     {
                         value = result8.ToString(CultureInfo.InvariantCulture);
                         return true;
