@@ -116,8 +116,8 @@ namespace Dratavo.IoT.TransactionEngine.DataManipulation
             {
                 // The tag lookup uses the normalised stored value, e.g. a converted timestamp, not
                 // the raw JSON text.
-                var cleanedValue = state.Properties[dataPointReference.path].Value;
-                if (dataPointReference.Reference.SemanticTagsTable.Tags.TryGetValue(cleanedValue, out SemanticTag semanticTag))
+                var cleanedValue = state.Properties.TryGetValue(dataPointReference.path, out var storedProperty) ? storedProperty.Value : null;
+                if (cleanedValue != null && dataPointReference.Reference.SemanticTagsTable.Tags.TryGetValue(cleanedValue, out SemanticTag semanticTag))
                 {
                     semanticTags.Add(semanticTag);
                 }
@@ -183,7 +183,10 @@ namespace Dratavo.IoT.TransactionEngine.DataManipulation
                     // A non-array compound reuses any stored value, so later mappings overwrite
                     // the same fields.
                     cmpTypeValue = ExtractCompoundType(cmpTypeValue, dataPointReference, profileProperty, token[dataPointReference.id]);
-                    valueStore[dataPointReference.path] = cmpTypeValue;
+                    if (cmpTypeValue != null)
+                    {
+                        valueStore[dataPointReference.path] = cmpTypeValue;
+                    }
                 }
             }
             catch (Exception ex)
