@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Reflection;
 using Serilog;
 using Dratavo.IoT.Common.Definitions.DataTypes;
@@ -64,8 +65,8 @@ namespace Dratavo.IoT.TransactionEngine.DataManipulation
             string returnValue = null;
 
             // Fractional seconds are accepted: 1.5 gives 1970-01-01T00:00:01.5000000Z; parsing
-            // uses the current culture.
-            if (double.TryParse(value, out var unixTimeStamp))
+            // uses the invariant culture.
+            if (double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var unixTimeStamp))
             {
                 DateTimeOffset dateTime = new DateTimeOffset(1970, 1, 1, 0, 0, 0, 0, TimeSpan.Zero);
                 // Out-of-range values make AddSeconds throw ArgumentOutOfRangeException, which is
