@@ -20,7 +20,7 @@ namespace Dratavo.IoT.TransactionEngine.MessageHandlers
 
         private static readonly ILogger Log = new LazyLogger(MethodBase.GetCurrentMethod().DeclaringType);
         /// <summary>
-        /// Only NewConnection takes this lock; the other members read Handlers without it.
+        /// Only NewConnection and EnqueueMessage take this lock; the other members read Handlers without it.
         /// </summary>
         private static readonly object HandlersLock = new object();
 
@@ -35,7 +35,13 @@ namespace Dratavo.IoT.TransactionEngine.MessageHandlers
 
         internal static void EnqueueMessage(string id, BasePAMessage msg)
         {
-            if (!Handlers.TryGetValue(id, out var handler))
+            PAHandler handler;
+            bool found;
+            lock (HandlersLock)
+            {
+                found = Handlers.TryGetValue(id, out handler);
+            }
+            if (!found)
             {
                 Log.Error("Failed to find handle matching id:{Id}", id);
                 return;
