@@ -138,7 +138,10 @@ namespace Dratavo.IoT.TransactionEngine.MessageHandlers
                 Log.Debug("Worker thread exited");
             });
 
-            WorkerThreadPool.Add(t);
+            lock (SyncObj)
+            {
+                WorkerThreadPool.Add(t);
+            }
             t.Start();
             Log.Debug("Worker thread added");
         }
