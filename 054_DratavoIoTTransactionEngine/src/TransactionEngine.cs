@@ -67,10 +67,11 @@ namespace Dratavo.IoT.TransactionEngine
                 if (!PAConnectionManager.Initialize(configuration))
                 {
                     Log.Fatal("Failed to start TE Server PG Manager during MS restart with new certificates.");
+                    return;
                 }
 
-                // This runs even when Initialize returned false, so connections are allowed
-                // regardless of the initialize result.
+                // This runs only when Initialize succeeded, so connections are allowed
+                // only on an initialized manager.
                 PAConnectionManager.StartAllowingConnections();
             }
             catch (Exception exp)
