@@ -86,7 +86,7 @@ namespace Dratavo.IoT.TransactionEngine.Transactions
                     DeviceProfileId = TransactionInfo.DeviceProfileId,
                     BatchTransactionId = TransactionInfo.BatchTransactionId,
                     DeviceId = TransactionInfo.DeviceId,
-                    DeviceProfileApiId = TransactionInfo.DeviceId,
+                    DeviceProfileApiId = TransactionInfo.DeviceProfileApiId,
                     IsBatchTransaction = TransactionInfo.IsBatchTransaction,
                     Protocold = TransactionInfo.Protocold,
                     ProtocolInstanceId = TransactionInfo.ProtocolInstanceId,
