@@ -42,7 +42,7 @@ namespace Dratavo.IoT.TransactionEngine.Transactions
                 return false;
             }
 
-            value = (string)values;
+            value = values.TryGetValue<string>(out var text) ? text : values.ToJsonString();
             return true;
         }
 
