@@ -185,7 +185,7 @@ namespace Dratavo.IoT.TransactionEngine.Transactions.MetaTransactions
                             {
                                 Log.Warning("Meta-transaction (requestId:{RequestId} opId:{ValueOperationId}): operation id is overridden to {ResponseOperationId} by the response from device {DeviceId}",
                                             requestId, transactionInfo.OperationId ?? "", responseOperationId, deviceId);
-                                if (validDevice)
+                                if (validDevice && transactionInfo.OperationId != null)
                                 {
                                     perDeviceInfo.OperationIdToInfo.Remove(transactionInfo.OperationId);
                                 }
@@ -278,7 +278,7 @@ namespace Dratavo.IoT.TransactionEngine.Transactions.MetaTransactions
                 // is blank.
                 if (messageIdInfo.OperationIdSource != OperationIdEnum.None)
                 {
-                    if (!perDeviceInfo.OperationIdToInfo.TryGetValue(msg.OperationId, out mtInfo))
+                    if (msg.OperationId == null || !perDeviceInfo.OperationIdToInfo.TryGetValue(msg.OperationId, out mtInfo))
                     {
                         Log.Debug("Meta-transaction (requestId:{MsgRequestId} opid:{MsgOperationId}): unrecognized alert ({MsgMessageId}) for device {MsgDeviceId})",
                                   msg.RequestId, msg.OperationId ?? "", msg.MessageId, msg.DeviceId);
@@ -388,7 +388,9 @@ namespace Dratavo.IoT.TransactionEngine.Transactions.MetaTransactions
                             perDeviceInfo.ExclusiveAlertIdToInfo.Remove(id);
                         }
 
-                        if (!string.IsNullOrWhiteSpace(transactionInfo.OperationId))
+                        if (!string.IsNullOrWhiteSpace(transactionInfo.OperationId)
+                            && perDeviceInfo.OperationIdToInfo.TryGetValue(transactionInfo.OperationId, out var opIdOwner)
+                            && opIdOwner == transactionInfo)
                         {
                             perDeviceInfo.OperationIdToInfo.Remove(transactionInfo.OperationId);
                         }
