@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.Json.Nodes;
 using Serilog;
 using Dratavo.IoT.Common.Logging;
@@ -44,7 +45,7 @@ internal static class SwitchCaseHelper
     {
         blockAction = null;
         // A missing field or a value that does not parse as a number returns false with no branch.
-        if (!JsonHelper.TryGetTokenValue(switchOn.SwitchOnField.path, (JsonObject)msg.Data, out var msgFieldValue) || !double.TryParse(msgFieldValue, out var doubleMsgValue))
+        if (!JsonHelper.TryGetTokenValue(switchOn.SwitchOnField.path, (JsonObject)msg.Data, out var msgFieldValue) || !double.TryParse(msgFieldValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var doubleMsgValue))
         {
             return false;
         }
