@@ -133,7 +133,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Mqtt.Utilities
                     return new ResponseState
                     {
                         ErrorMsg = errorMsg,
-                        IsError = false,
+                        IsError = true,
                         JsonNode = node,
                         Result = errorMsg
                     };
