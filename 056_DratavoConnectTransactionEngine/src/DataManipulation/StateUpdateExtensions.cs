@@ -426,6 +426,10 @@ namespace Dratavo.Connect.TransactionEngine.DataManipulation
                     // Extract data into this CompoundType
                     // (will replace any existing values)
                     value = ExtractCompoundType(value, dataPointReference, profileProperty, token[dataPointReference.id]);
+                    if (value == null)
+                    {
+                        return;
+                    }
                 }
 
                 // Update the datavault with final value
