@@ -48,12 +48,19 @@ namespace Dratavo.Connect.TransactionEngine.DataManipulation
         {
             string resultValue = null;
             // Fractional seconds are accepted, for example 1.5 gives 1970-01-01T00:00:01.5000000Z.
-            // Values beyond the DateTimeOffset range throw from AddSeconds.
+            // Values beyond the DateTimeOffset range give null, so the raw value is stored.
             if (double.TryParse(value, out var seconds))
             {
                 var utcUnixTimeOrigin = new DateTimeOffset(1970, 1, 1, 0, 0, 0, 0, TimeSpan.Zero);
-                utcUnixTimeOrigin = utcUnixTimeOrigin.AddSeconds(seconds);
-                resultValue = utcUnixTimeOrigin.UtcDateTime.ToString(DateTimeToStringPattern);
+                try
+                {
+                    utcUnixTimeOrigin = utcUnixTimeOrigin.AddSeconds(seconds);
+                    resultValue = utcUnixTimeOrigin.UtcDateTime.ToString(DateTimeToStringPattern);
+                }
+                catch (ArgumentOutOfRangeException)
+                {
+                    Log.Error("Unix time stamp out of range: {Value}.", value);
+                }
             }
             else
             {
