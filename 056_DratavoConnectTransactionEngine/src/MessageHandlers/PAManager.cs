@@ -19,12 +19,22 @@ internal static class PAManager
 
     private static readonly object HandlersLock = new();
 
+    private static bool TryGetPAHandler(string protocolAdapterId, out PAHandler handler)
+    {
+        lock (HandlersLock)
+        {
+            var found = Handlers.TryGetValue(protocolAdapterId, out var h);
+            handler = h!;
+            return found;
+        }
+    }
+
     /// <summary>
     /// Unknown ids are ignored.
     /// </summary>
     internal static void Disconnection(string protocolAdapterId)
     {
-        if (Handlers.TryGetValue(protocolAdapterId, out var pm))
+        if (TryGetPAHandler(protocolAdapterId, out var pm))
         {
             pm.Connected = false;
         }
@@ -32,7 +42,7 @@ internal static class PAManager
 
     internal static void EnqueueMessage(string id, BasePAMessage msg)
     {
-        if(!Handlers.TryGetValue(id, out var handler))
+        if(!TryGetPAHandler(id, out var handler))
         {
             Log.Error("Failed to find handle matching id:{Id}", id);
             return;
@@ -42,11 +52,14 @@ internal static class PAManager
     }
 
     /// <summary>
-    /// Returns the live dictionary values, including disconnected adapters.
+    /// Returns a snapshot of the dictionary values, including disconnected adapters.
     /// </summary>
     internal static IEnumerable<IPAHandler> Gethandlers()
     {
-        return Handlers.Values;
+        lock (HandlersLock)
+        {
+            return new List<IPAHandler>(Handlers.Values);
+        }
     }
 
     /// <summary>
@@ -54,7 +67,7 @@ internal static class PAManager
     /// </summary>
     internal static bool GetHandler(string protocolAdapterId, out IPAHandler handler)
     {
-        if (Handlers.TryGetValue(protocolAdapterId, out var h))
+        if (TryGetPAHandler(protocolAdapterId, out var h))
         {
             handler = h;
             return true;
@@ -91,7 +104,7 @@ internal static class PAManager
     internal static void ProcessMessage(BaseMessage msg)
     {
         var pamsg = (BasePAMessage)msg;
-        if(!Handlers.TryGetValue(pamsg.ProtocolAdapterId, out var handler))
+        if(!TryGetPAHandler(pamsg.ProtocolAdapterId, out var handler))
         {
             Log.Error("Failed to find handle matching id:{MessageProtocolAdapterId}", pamsg.ProtocolAdapterId);
             return;
