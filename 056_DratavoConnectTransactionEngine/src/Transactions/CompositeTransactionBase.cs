@@ -114,7 +114,7 @@ public class CompositeTransactionBase
                 DeviceProfileId = TransactionInfo.DeviceProfileId,
                 BatchTransactionId = TransactionInfo.BatchTransactionId,
                 DeviceId = TransactionInfo.DeviceId,
-                DeviceProfileApiId = TransactionInfo.DeviceId,
+                DeviceProfileApiId = TransactionInfo.DeviceProfileApiId,
                 IsBatchTransaction = TransactionInfo.IsBatchTransaction,
                 Protocold = TransactionInfo.Protocold,
                 ProtocolInstanceId = TransactionInfo.ProtocolInstanceId,
