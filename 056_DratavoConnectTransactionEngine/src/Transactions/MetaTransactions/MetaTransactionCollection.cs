@@ -68,8 +68,8 @@ namespace Dratavo.Connect.TransactionEngine.Transactions.MetaTransactions
 					return false;
 				}
 
-				// From here on, an early return false keeps what was already added: the request id
-				// entry, the raised device count and earlier message id entries stay registered.
+				// From here on, an early return false removes the request id entry and the raised
+				// device count again; earlier message id entries may stay registered.
 				activeTransactionsByRequestId[info.RequestId] = info;
 				var perDeviceInfo = deviceActiveTransactions.GetOrAdd(info.DeviceId, _ => new());
 				perDeviceInfo.ActiveTransactionsCount++;
@@ -87,6 +87,7 @@ namespace Dratavo.Connect.TransactionEngine.Transactions.MetaTransactions
 						if (operationIdSource == OperationIdEnum.NotUsed)
 						{
 							Log.Error($"Meta-transaction (requestId:{{InfoRequestId}}): there is no information about json path to alert id (action name = {{InfoActionName}})", info.RequestId, info.ActionName);
+							TryRemoveByRequestIdInternal(info.RequestId, out _);
 							return false;
 						}
 					}
@@ -171,7 +172,7 @@ namespace Dratavo.Connect.TransactionEngine.Transactions.MetaTransactions
 							if (responseOperationId != transactionInfo.OperationId)
 							{
 								Log.Warning("Meta-transaction (requestId:{RequestId} opId:{ValueOperationId}): operation id is overridden to {ResponseOperationId} by the response from device {DeviceId}", requestId, transactionInfo.OperationId ?? "", responseOperationId, deviceId);
-								if (deviceIdFound)
+								if (deviceIdFound && transactionInfo.OperationId != null)
 								{
 								    perDeviceInfo.OperationIdToInfo.Remove(transactionInfo.OperationId);
 								}
@@ -385,7 +386,9 @@ namespace Dratavo.Connect.TransactionEngine.Transactions.MetaTransactions
 						{
 							perDeviceInfo.ExclusiveAlertIdToInfo.Remove(alertId);
 						}
-						if (!string.IsNullOrWhiteSpace(transactionInfo.OperationId))
+						if (!string.IsNullOrWhiteSpace(transactionInfo.OperationId)
+							&& perDeviceInfo.OperationIdToInfo.TryGetValue(transactionInfo.OperationId, out var mappedInfo)
+							&& ReferenceEquals(mappedInfo, transactionInfo))
 						{
 							perDeviceInfo.OperationIdToInfo.Remove(transactionInfo.OperationId);
 						}
