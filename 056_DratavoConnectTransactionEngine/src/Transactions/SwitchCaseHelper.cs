@@ -51,9 +51,9 @@ internal static class SwitchCaseHelper
             return false;
         }
 
-        // The value is parsed with the current culture, so the decimal separator depends on the
-        // server's locale.
-        if (!double.TryParse(valueString, out double valueOfField))
+        // The value is parsed with the invariant culture, so the decimal separator does not depend
+        // on the server's locale.
+        if (!double.TryParse(valueString, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out double valueOfField))
         {
             return false;
         }
