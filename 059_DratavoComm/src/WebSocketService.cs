@@ -76,8 +76,17 @@ namespace Dratavo.Comm
                             if (!context.Request.IsWebSocketRequest)
                             {
                                 Log.Error($"WebSocketService: Invalid request received from {context.Request.RemoteEndPoint}: {context.Request.Url}");
-                                // A plain request is only logged and skipped. The loop keeps
-                                // listening, and the context is not answered or closed here.
+                                // A plain request is logged, answered with 400 and closed, or
+                                // aborted when the client has already gone. The loop keeps listening.
+                                context.Response.StatusCode = 400;
+                                try
+                                {
+                                    context.Response.Close();
+                                }
+                                catch (HttpListenerException)
+                                {
+                                    context.Response.Abort();
+                                }
                                 continue;
                             }
 
