@@ -59,9 +59,10 @@ public sealed class BinaryBlob : IEquatable<BinaryBlob>, IComparable<BinaryBlob>
 
     public bool Equals(BinaryBlob other)
     {
-        // TrimLength takes no part in equality, while it does change the hash code, so two blobs
-        // differing only in TrimLength are equal yet may hash differently.
-        return other is not null && (ReferenceEquals(this, other) || Value.SequenceEqual(other._value));
+        // TrimLength takes part in equality, as it does in the hash code, so two blobs differing
+        // only in TrimLength are not equal.
+        return other is not null && (ReferenceEquals(this, other) ||
+            TrimLength == other.TrimLength && Value.SequenceEqual(other._value));
     }
 
     public int CompareTo(BinaryBlob other)
