@@ -36,8 +36,8 @@ namespace Dratavo.Connect.Common.ApiRateLimit
 		};
 
 		/// <summary>
-		/// Set only by the overload that reads configuration; the overload taking a config object
-		/// directly leaves it as is.
+		/// Set by the overload that reads configuration; the overload taking a config object
+		/// directly creates it when it is not set yet.
 		/// </summary>
 		private static DelayedPartitionInfoReporter? reporter;
 
@@ -65,6 +65,8 @@ namespace Dratavo.Connect.Common.ApiRateLimit
 		{
 			if(config == null)
 				throw new Exception("Rate limitation configuration is not provided");
+
+			reporter ??= new DelayedPartitionInfoReporter(logDetectedIPs);
 
 			foreach (var policyInfo in existingPolicies)
 			{
@@ -117,13 +119,14 @@ namespace Dratavo.Connect.Common.ApiRateLimit
 			Func<HttpContext, RateLimitPartition<string>>? chainedLimitersInfo = null;
 			try
 			{
-				// Further limiters in the chain are ignored; an empty list leaves the partitioner
-				// null and fails on the first request.
+				// Further limiters in the chain are ignored; an empty list stops startup.
 				foreach (var config in limitersChainConfig.Limiters.Take(1)) //take the first now as we support only one limiter inside now
 				{
 					var limiterHelper = GetLimiterHelper(config.TypeId);
 					chainedLimitersInfo = limiterHelper.BuildLimiterPartitioner(logDetectedIPs, config, reporter!, policyInfo);
 				}
+				if (chainedLimitersInfo == null)
+					throw new Exception("No limiters are configured in the limiters chain for policy id = " + policyInfo.Name);
 
 				// Each call adds its own policy; the rejection status and handler are shared
 				// settings, so the last registered ones apply to all policies.
