@@ -100,7 +100,7 @@ namespace Dratavo.Connect.Common.Archival
             var partitionCount = partitions.Count;
             // Each pass removes the oldest partition and reads the state again from the database.
             // If truncation does not reduce the count, for example when the boundary value is
-            // missing, this loop does not end.
+            // missing, the loop stops.
             while (partitionCount > PartitionsToKeep)
             {
                 var partitionToArchive = partitions.OrderBy(x => x.PartitionNumber).First();
@@ -135,7 +135,12 @@ namespace Dratavo.Connect.Common.Archival
                 await TruncatePartitionAsync(lockId, partitionToArchive, connection, tableInfo, childPartitionToArchive, childTableInfo).ConfigureAwait(false);
                 partitions = await SqlSlidingWindowHelper.GetSlidingWindowInfoAsync(connection, tableInfo).ConfigureAwait(false);
                 LogPartitionsState(tableInfo.TableName, partitions);
+                var countBeforeTruncation = partitionCount;
                 partitionCount = partitions.Count;
+                if (partitionCount >= countBeforeTruncation)
+                {
+                    break;
+                }
                 if (hasChildTable)
                 {
                     childPartitions = await SqlSlidingWindowHelper.GetSlidingWindowInfoAsync(connection, childTableInfo).ConfigureAwait(false);
@@ -188,12 +193,17 @@ namespace Dratavo.Connect.Common.Archival
 
                 var boundaryValue = partitionToArchive.BoundaryValue;
                 Log.Information("Oldest partition {PartitionNumber} will be truncated", partitionToArchive.PartitionNumber);
-                // Failures inside this call are logged and swallowed, so a persistent failure
-                // makes the loop repeat until cancellation.
+                // Failures inside this call are logged and swallowed; the loop stops when the
+                // partition count does not drop.
                 await TruncatePartitionAsync(lockId, connection, tables, boundaryValue, partitionToArchive.PartitionNumber).ConfigureAwait(false);
 
                 tablesPartitions = await GetTablesPartitionsInfoAsync(connection, tables);
+                var countBeforeTruncation = partitionCount;
                 partitionCount = tablesPartitions[0].Count;
+                if (partitionCount >= countBeforeTruncation)
+                {
+                    break;
+                }
             }
 
             var result = cancellationToken.IsCancellationRequested ? ArchivalStatusCode.OperationCancelled : ArchivalStatusCode.Success;
@@ -832,10 +842,9 @@ namespace Dratavo.Connect.Common.Archival
                 foreach (var csvFile in files)
                 {
                     var fileFullName = csvFile.FullName;
-                    // The zip name is cut at the first dot in the full path, not the last one, so
-                    // a dot in a directory name or in the table name shortens the zip name and can
-                    // make two CSV files map to the same zip.
-                    var dotPos = fileFullName.IndexOf(".", StringComparison.Ordinal);
+                    // The zip name is cut at the last dot in the full path, so only the
+                    // extension is replaced.
+                    var dotPos = fileFullName.LastIndexOf(".", StringComparison.Ordinal);
                     var zipFullName = fileFullName.Substring(0, dotPos) + zipFileExtension;
                     // An existing zip of the same name is replaced, because ZipArchiveMode.Create
                     // fails if the file already exists.
