@@ -385,7 +385,20 @@ namespace Dratavo.Connect.Common.Caching
             // is inserted.
             _cacheModificationSemaphore.Release();
 
-            byte[] streamData = await GetDataFromStreamAsync(dataToCache.Stream).ConfigureAwait(false);
+            byte[] streamData;
+            try
+            {
+                streamData = await GetDataFromStreamAsync(dataToCache.Stream).ConfigureAwait(false);
+            }
+            catch
+            {
+                // Taken again so the caller's finally has a matching hold to release, and the
+                // reserved space and in-progress marker are cleared.
+                await _cacheModificationSemaphore.WaitAsync().ConfigureAwait(false);
+                Interlocked.Add(ref _currentCacheSizeInBytes, -1 * size);
+                ItemsBeingAdded.TryRemove(key, out var _);
+                throw;
+            }
 
             // Returns holding the semaphore. The caller releases it.
             await _cacheModificationSemaphore.WaitAsync().ConfigureAwait(false);
