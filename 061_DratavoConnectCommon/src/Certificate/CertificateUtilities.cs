@@ -265,9 +265,11 @@ namespace Dratavo.Connect.Common.Certificate
                         continue;
                     }
 
+                    // The entry is taken off first, so a failed read skips only that entry.
+                    var entryReader = new AsnReader(sequenceReader.ReadEncodedValue(), AsnEncodingRules.BER);
                     try
                     {
-                        var value = ReadAsnSequenceValue(sequenceReader, tag);
+                        var value = ReadAsnSequenceValue(entryReader, tag);
                         result.Add(value);
                     }
                     catch (Exception ex)
@@ -288,7 +290,7 @@ namespace Dratavo.Connect.Common.Certificate
             (Asn1TagValue)tag.TagValue switch
             {
                 Asn1TagValue.DnsName => sequenceReader.ReadCharacterString(UniversalTagNumber.IA5String, tag),
-                Asn1TagValue.IPAddress => new IPAddress(sequenceReader.ReadIntegerBytes(tag).ToArray()).ToString(),
+                Asn1TagValue.IPAddress => new IPAddress(sequenceReader.ReadOctetString(tag)).ToString(),
                 Asn1TagValue.Uri => sequenceReader.ReadCharacterString(UniversalTagNumber.IA5String, tag),
                 Asn1TagValue.Rfc822Name => sequenceReader.ReadCharacterString(UniversalTagNumber.IA5String, tag),
                 Asn1TagValue.RegisteredId => sequenceReader.ReadObjectIdentifier(tag),
