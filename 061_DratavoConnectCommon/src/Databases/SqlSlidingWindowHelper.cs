@@ -376,7 +376,7 @@ public class SqlSlidingWindowHelper
                 new()
                 {
                     ParameterName = "@IdOffset",
-                    SqlDbType = SysData.SqlDbType.Int,
+                    SqlDbType = SysData.SqlDbType.BigInt,
                     Value = pageIdOffset!.Value
                 }};
 
@@ -398,7 +398,7 @@ public class SqlSlidingWindowHelper
                         where
                             ([TimeStamp] = @TimeOffset AND [Id] > @IdOffset) 
                             OR 
-                            ([TimeStamp] >= @TimeOffset)
+                            ([TimeStamp] > @TimeOffset)
                         order by [TimeStamp], [Id]
                         ";
                 parameters.Add(
@@ -417,7 +417,7 @@ public class SqlSlidingWindowHelper
                         where
                             ([TimeStamp] = @TimeOffset AND [Id] > @IdOffset) 
                             OR 
-                            ([TimeStamp] >= @TimeOffset)
+                            ([TimeStamp] > @TimeOffset)
                         order by [TimeStamp], [Id]
                         ";
             }
@@ -447,7 +447,7 @@ public class SqlSlidingWindowHelper
         private async Task ProcessRowAsync(SqlDataReader reader)
         {
             // These two values become the keyset offset for the next page. Id is read as long here
-            // but sent as an Int parameter in ProcessNextPageAsync.
+            // and sent as a BigInt parameter in ProcessNextPageAsync.
             currentRowTimeStamp = (DateTimeOffset)reader["TimeStamp"];
             pageIdOffset = (long)reader["Id"];
             // A new zip starts in one of three cases: no file is open yet, the next predefined
@@ -460,9 +460,9 @@ public class SqlSlidingWindowHelper
                 // from predefinedSplitIds is dequeued at the same time, so each predefined id
                 // triggers at most one rollover.
                 actualZipSplitIds.Enqueue(pageIdOffset.Value);
-                // The first file also dequeues one predefined id when it opens, whether or not
+                // The first file also dequeues one predefined id, if any, when it opens, whether or not
                 // that id was reached. A caller's queue is mutated in place.
-                predefinedSplitIds?.Dequeue();
+                predefinedSplitIds?.TryDequeue(out _);
             }
             // A header row is written only at the start of each file, using the schema of the
             // current reader, so every zip holds a self-contained CSV.
