@@ -26,14 +26,19 @@ namespace Dratavo.Connect.Common.DeviceTypeDefinition
         {
         }
 
+        private DtdPackageDescriptorStore(string fullFilePath, bool isFullFilePath)
+            : base(fullFilePath, null, log: Log.Wrap())
+        {
+        }
+
         /// <summary>
-        /// Passes a full file path into the subfolder constructor, so the final path goes through
-        /// GetPath again.
+        /// Uses the full file path under the session's extract folder as it is, without going
+        /// through GetPath.
         /// </summary>
         public static DtdPackageDescriptorStore CreateForSessionId(string sessionId)
         {
             string filePathForSessionId = Path.Combine(Paths.GetPathDtdExtract(sessionId), "DtdPackageDescriptorStore.dat");
-            return new DtdPackageDescriptorStore(filePathForSessionId);
+            return new DtdPackageDescriptorStore(filePathForSessionId, true);
         }
 
         public async Task<DtdPackageDescriptor> GetDescriptorAsync()
