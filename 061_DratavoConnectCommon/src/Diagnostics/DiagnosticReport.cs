@@ -10,9 +10,9 @@ namespace Dratavo.Connect.Common.Diagnostics
         public const int ItemsCount = 10;
         public const string Size = "Size";
         /// <summary>
-        /// Has the same key string as Size, so writing Priority into Properties overwrites Size.
+        /// Key under which the priority value is stored in Properties.
         /// </summary>
-        public const string Priority = "Size";
+        public const string Priority = "Priority";
         public const string TopItems = "TopItems";
         public const string ItemInfo = "ItemInfo";
 
