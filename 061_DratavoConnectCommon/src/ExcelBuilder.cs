@@ -66,7 +66,7 @@ public class ExcelBuilder
             for (var i = 0; i < headers.Count; i++)
                 headerRow[i] = new StyledCell(headers[i].Title, headerStyleId);
             // The row buffer is reused, so when a row has fewer values than headers the trailing
-            // cells keep the previous row's values.
+            // cells are written empty.
             var dataRow = new Cell[headerRow.Length];
 
             await spreadsheet.AddRowAsync(headerRow);
@@ -90,6 +90,10 @@ public class ExcelBuilder
                         }
 
                         dataRow[i] = PrepareCell(rowData[i], colTypeData, styleId);
+                    }
+                    else
+                    {
+                        dataRow[i] = default;
                     }
                 }
 
