@@ -64,7 +64,7 @@ public class FileContainer
         // The trailing separator stops "C:/app" from matching "C:/application/..." as a prefix.
         if (!physicalPath.EndsWith(Path.DirectorySeparatorChar) && !physicalPath.EndsWith(Path.AltDirectorySeparatorChar))
         { 
-            normalizedPhysicalPath = physicalPath + Path.DirectorySeparatorChar;
+            normalizedPhysicalPath = physicalPath + (physicalPath.Contains(Path.AltDirectorySeparatorChar) && !physicalPath.Contains(Path.DirectorySeparatorChar) ? Path.AltDirectorySeparatorChar : Path.DirectorySeparatorChar);
         }
 
         // A rooted virtual path would make Path.Combine drop the container root, so leading
