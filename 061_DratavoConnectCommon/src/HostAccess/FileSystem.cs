@@ -236,9 +236,9 @@ namespace Dratavo.Connect.Common.HostAccess
                 throw new ArgumentException("backupSuffix is incorrect");
             }
 
-            // Only trailing '/' is trimmed, so "/data/" becomes "/data_BACKUP". A trailing '\' is
-            // not trimmed.
-            var backupDir = sourceDir.TrimEnd('/') + backupSuffix;
+            // Trailing directory separators are trimmed, so "/data/" becomes "/data_BACKUP" and
+            // "C:\data\" becomes "C:\data_BACKUP" on Windows.
+            var backupDir = sourceDir.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + backupSuffix;
             if (Directory.Exists(backupDir))
             {
                 // Any older backup is deleted first, so files that no longer exist in the source
@@ -362,12 +362,9 @@ namespace Dratavo.Connect.Common.HostAccess
                 {
                     var newDestinationDir = Path.Combine(destinationDir, subDir.Name);
 
-                    // A subdirectory that already exists at the destination is skipped as a whole,
-                    // so new files inside it are never merged in.
-                    if (!Directory.Exists(newDestinationDir))
-                    {
-                        CopyDirectoryContentsSkipIfExist(subDir.FullName, newDestinationDir, true);
-                    }
+                    // A subdirectory that already exists at the destination is merged into, so only
+                    // files that already exist inside it are skipped.
+                    CopyDirectoryContentsSkipIfExist(subDir.FullName, newDestinationDir, true);
                 }
             }
         }
@@ -427,11 +424,13 @@ namespace Dratavo.Connect.Common.HostAccess
         /// <returns>The free space in megabytes.</returns>
         public static double GetLocalFreeSpaceMb(string path, out string driveName)
         {
-            // The drive is matched by exact root string, ignoring case. If no mounted drive's Name
-            // equals the root, the method returns 0 and an empty name rather than throwing. On
-            // Unix the root is "/", so only the "/" mount can match.
-            var root = Path.GetPathRoot(path);
-            var drive = DriveInfo.GetDrives().FirstOrDefault(x => string.Equals(x.Name, root, StringComparison.OrdinalIgnoreCase));
+            // The drive is the mounted drive with the longest Name that contains the path, ignoring
+            // case. If no mounted drive contains the path, the method returns 0 and an empty name
+            // rather than throwing.
+            var drive = DriveInfo.GetDrives()
+                .Where(x => path != null && IsPathOnDrive(path, x.Name))
+                .OrderByDescending(x => x.Name.Length)
+                .FirstOrDefault();
             if (drive != null)
             {
                 driveName = drive.Name;
@@ -440,6 +439,14 @@ namespace Dratavo.Connect.Common.HostAccess
 
             driveName = string.Empty;
             return 0;
+        }
+
+        private static bool IsPathOnDrive(string path, string driveName)
+        {
+            var normalized = path.Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar);
+            var prefix = Path.EndsInDirectorySeparator(driveName) ? driveName : driveName + Path.DirectorySeparatorChar;
+            return string.Equals(normalized, driveName, StringComparison.OrdinalIgnoreCase)
+                || normalized.StartsWith(prefix, StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
