@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
@@ -20,10 +21,10 @@ public class AutoNumberToStringConverter : JsonConverter<object>
             // double and may lose precision.
             if (reader.TryGetInt64(out long l))
             {
-                return l.ToString();
+                return l.ToString(CultureInfo.InvariantCulture);
             }
 
-            return reader.GetDouble().ToString();
+            return reader.GetDouble().ToString(CultureInfo.InvariantCulture);
         }
         if (reader.TokenType == JsonTokenType.String)
         {
