@@ -43,7 +43,8 @@ public class FsJwtService : IFsJwtService
             signingKeyLocker.EnterWriteLock();
             try
             {
-                // Only the signing credentials are set here, never signingKeyThreadUnsafe.
+                // Only the signing credentials are set here; the validation key comes from
+                // InitializeTokenConsumer.
                 signingCredentialsThreadUnsafe = new X509SigningCredentials(certificate);
             }
             finally
@@ -157,14 +158,15 @@ public class FsJwtService : IFsJwtService
                     // least a minute of validity.
                     expirationTime = DateTimeOffset.UtcNow.AddMinutes(tokenLifetimeMin - 1);
                 }
+
+                jwt ??= currentToken;
             }
             finally
             {
                 tokenLocker.ExitWriteLock();
             }
         }
-        // When another thread refreshed first, this returns an empty string rather than the cached
-        // token.
+        // When another thread refreshed first, this returns the token that thread cached.
         return jwt ?? "";
     }
 
