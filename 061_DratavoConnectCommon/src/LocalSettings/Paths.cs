@@ -242,7 +242,7 @@ public static class Paths
     public static string GetProgramFilePathConnect()
     {
         // This walks up three levels from the entry executable's folder to the install root.
-        return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), @"..\..\..\"));
+        return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "..", "..", ".."));
     }
 
     public static string GetSimulatorsStatePath()
