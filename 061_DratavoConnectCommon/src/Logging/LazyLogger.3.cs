@@ -9,7 +9,7 @@ namespace Dratavo.Connect.Common.Logging
         /// <summary>
         /// Logger is built on first write, so it reflects global Log configured by then.
         /// </summary>
-        private readonly Lazy<ILogger> lazy = new(() => Log.ForContext(t));
+        private readonly Lazy<ILogger> lazy = new(() => global::Serilog.Log.ForContext(t));
 
         public void Write(LogEvent logEvent) => lazy.Value.Write(logEvent);
     }
