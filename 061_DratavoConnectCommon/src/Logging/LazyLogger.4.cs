@@ -29,5 +29,5 @@ public sealed class LazyLogger(Type t) : ILogger
     /// logger.
     /// </summary>
     private readonly Lazy<ILogger> lazy = new(
-        () => Log.ForContext(t));
+        () => global::Serilog.Log.ForContext(t));
 }
