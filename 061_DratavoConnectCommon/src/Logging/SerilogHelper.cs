@@ -23,10 +23,10 @@ public static class SerilogHelper
 
     public static void ConfigureWithAdditionalFileSink(string fileName, string additionalFilePath)
     {
-        // The directory and an empty file are made first so the file sink target exists before
+        // The directory and the file are made first if missing so the file sink target exists before
         // logging starts.
         Directory.CreateDirectory(Path.GetDirectoryName(additionalFilePath));
-        File.Create(additionalFilePath).Dispose();
+        File.Open(additionalFilePath, FileMode.OpenOrCreate).Dispose();
         var builder = new ConfigurationBuilder()
             .AddJsonFile(fileName, false, true);
 
