@@ -15,7 +15,7 @@ namespace Dratavo.Connect.Common.OAuthAuthorize
     /// </summary>
     public static class OAuthAuthorizer
     {
-        private static readonly ILogger Log;
+        private static readonly ILogger Log = Serilog.Log.ForContext(typeof(OAuthAuthorizer));
 
         private class Token
         {
@@ -166,7 +166,7 @@ namespace Dratavo.Connect.Common.OAuthAuthorize
                 tokenLastUpdated = DateTime.Now;
                 tokenExpiryInSeconds = token.ExpiresIn;
                 AccessToken = token.AccessToken;
-                refreshToken = token.RefreshToken;
+                refreshToken = token.RefreshToken ?? refreshToken;
             }
             catch (HttpRequestException ex)
             {
