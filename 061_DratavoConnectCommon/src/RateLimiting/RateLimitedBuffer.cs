@@ -150,9 +150,10 @@ namespace Dratavo.Connect.Common.RateLimiting
                 }
                 catch (Exception ex)
                 {
-                    // A failed slice is logged and skipped, so later slices still go out and its
-                    // items get no report.
+                    // A failed slice is logged and reported as failed, and later slices still go
+                    // out.
                     Log.Error(ex, "Processing failed for a container's slice");
+                    await slice.ReportProcessedAsync(new MessageServiceProcessingResult<TProcessingResult>() { Success = false, ErrorMessage = ex.Message });
                 }
 
                 maxEmailsToSend = Math.Min(container.Size, options.MaxBatchSize);
