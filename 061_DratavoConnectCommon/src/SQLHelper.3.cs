@@ -167,8 +167,9 @@ namespace Dratavo.Connect.Common
                         }
                     }
                     // Child rows are archived only when both a child table and a child file are
-                    // given. Otherwise only the parent table is exported.
-                    if (!string.IsNullOrEmpty(childTableName) && !string.IsNullOrEmpty(childFileName))
+                    // given and the parent query returned rows. Otherwise only the parent table is
+                    // exported.
+                    if (!string.IsNullOrEmpty(childTableName) && !string.IsNullOrEmpty(childFileName) && !string.IsNullOrEmpty(lastId))
                     {
                         // The same rule applies to the child file. Its header is written only when
                         // rows exist, because the writer is opened only inside the HasRows branch.
@@ -176,9 +177,7 @@ namespace Dratavo.Connect.Common
 
                         using (var cmd = new SqlCommand(childSelectQuery, sqlConnection))
                         {
-                            // If the parent query gave no rows, lastId is still empty and the
-                            // parse throws. The outer catch then turns that into
-                            // GenericArchivalError, even though the parent file was written.
+                            // lastId holds the Id of the last parent row written above.
                             cmd.Parameters.Add("@LastId", SqlDbType.Int).Value = int.Parse(lastId);
                             using SqlDataReader reader = await cmd.ExecuteReaderAsync();
                             var columnNames = GetColumnNames(reader).ToArray();
@@ -437,9 +436,9 @@ namespace Dratavo.Connect.Common
                     {
                         var reader = await cmd.ExecuteReaderAsync();
 
-                        // The result is true only when the count is above 1, so a database holding
-                        // a single dbo table reports false. Any exception is logged and also gives
-                        // false.
+                        // The result is true only when the count is above 1: a database holding a
+                        // single dbo table counts as not created, so the migrator drops it and runs
+                        // every script again. Any exception is logged and also gives false.
                         if (await reader.ReadAsync() && int.TryParse(reader[0].ToString(), out var count) && count > 1)
                         {
                             tableExists = true;
