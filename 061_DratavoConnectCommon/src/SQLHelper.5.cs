@@ -358,8 +358,8 @@ namespace Dratavo.Connect.Common
                     // rather than storing NULL, so values that may be null must be DBNull.
                     cmd.Parameters.AddWithValue("@ComponentId", instance.ComponentId);
                     cmd.Parameters.AddWithValue("@Host", instance.Host);
-                    cmd.Parameters.AddWithValue("@HttpsCertificateThumbprint", instance.HttpsCertificateThumbprint);
-                    cmd.Parameters.AddWithValue("@RootCertificateThumbprint", instance.RootCertificateThumbprint);
+                    cmd.Parameters.AddWithValue("@HttpsCertificateThumbprint", (object)instance.HttpsCertificateThumbprint ?? DBNull.Value);
+                    cmd.Parameters.AddWithValue("@RootCertificateThumbprint", (object)instance.RootCertificateThumbprint ?? DBNull.Value);
                     cmd.Parameters.AddWithValue("@RemainingConfigUpdatesCount", instance.RemainingConfigUpdatesCount);
                     cmd.Parameters.AddWithValue("@InstanceFqdn", instance.InstanceFqdn);
                     cmd.Parameters.AddWithValue("@InstanceHttpsPort", instance.InstanceHttpsPort);
