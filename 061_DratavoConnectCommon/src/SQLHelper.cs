@@ -312,6 +312,10 @@ public static partial class SQLHelper
             // CATCH block and the trailing statement both return the database to MULTI_USER so
             // that a failed backup does not leave it locked to one connection.
             sqlText = $@"
+                IF NOT EXISTS (select 1 from sys.databases where name = @param_dbName) BEGIN
+                    SELECT 0
+                    RETURN
+                END
                 ALTER DATABASE {QuoteName(dbName)} SET SINGLE_USER WITH ROLLBACK IMMEDIATE;
                 BEGIN TRY
                     IF EXISTS (select 1 from sys.databases where name = @param_dbName) BEGIN
