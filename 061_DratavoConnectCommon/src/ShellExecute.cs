@@ -41,8 +41,9 @@ public static class ShellExecute
         }
 
         var process = Process.Start(startInfo)!;
-        // Output is read in full before waiting; only standard output is read, although standard
-        // error is redirected too.
+        // Output is read in full before waiting; standard error is drained in the background and
+        // discarded.
+        _ = process.StandardError.ReadToEndAsync();
         var output = process.StandardOutput.ReadToEnd();
 
         process.WaitForExit();
@@ -92,9 +93,9 @@ public static class ShellExecute
         var process = new Process() { StartInfo = processInfo };
 
         process.Start();
-        // --no-block lets systemd-run return without waiting for the unit to start, so one second
-        // is allowed for it.
-        process.WaitForExit(TimeSpan.FromSeconds(1));
+        // --no-block lets systemd-run return without waiting for the unit to start, so this wait
+        // returns promptly.
+        await process.WaitForExitAsync();
 
         if (process.ExitCode != 0)
         {
