@@ -52,7 +52,7 @@ public class TempFileManager
     /// </summary>
     public async Task RestoreAllAsync()
     {
-        foreach ((string fullPath, string tempPath) in realToTempFileMap)
+        foreach ((string fullPath, string tempPath) in new List<KeyValuePair<string, string>>(realToTempFileMap))
         {
             await using FileStream srcFs = File.OpenRead(tempPath);
             // The original file is overwritten with the decrypted content; the source file itself
@@ -64,6 +64,7 @@ public class TempFileManager
             // file from being deleted.
             srcFs.Close();
             File.Delete(tempPath);
+            realToTempFileMap.Remove(fullPath);
         }
     }
 }
