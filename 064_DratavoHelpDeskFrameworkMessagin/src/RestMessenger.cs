@@ -279,9 +279,9 @@ namespace Dratavo.HelpDesk.Framework.Messaging
 					// grows.
 					double delayInSeconds = Math.Pow(InitialRetryDelayInSeconds, tryCount);
 					Log.DebugFormat("Delaying for {0} seconds before retrying message delivery", delayInSeconds);
-					// The cast truncates any fractional milliseconds. A large base or retry count
-					// can push the value past the int range, so keep both small.
-					await Task.Delay((int) (delayInSeconds * 1000));
+					// The cast truncates any fractional milliseconds. Values past the int range are
+					// capped at the largest delay Task.Delay accepts.
+					await Task.Delay((int) Math.Min(delayInSeconds * 1000, int.MaxValue));
 
 					Log.Debug("Retrying message delivery");
 				}
