@@ -28,6 +28,7 @@ internal class NamedPipeSocketBinding : ISocketBinding
     private SECURITY_ATTRIBUTES securityAttributes;
     private SafeAclHandle? pDacl;
     private IntPtr pSecurityDescriptor;
+    private NamedPipeServerStream? firstInstance;
     private readonly object lockObj;
 
     public NamedPipeSocketBinding(Func<INamedPipeServerSocket> createNamedPipeServerSocket,
@@ -40,8 +41,8 @@ internal class NamedPipeSocketBinding : ISocketBinding
     }
 
     /// <summary>
-    /// Claims the name by opening a first instance, then closes it; later instances reuse the same
-    /// security attributes.
+    /// Claims the name by opening a first instance, kept for the first CreateServerSocket call; later
+    /// instances reuse the same security attributes.
     /// </summary>
     public void Bind(string programId)
     {
@@ -61,11 +62,9 @@ internal class NamedPipeSocketBinding : ISocketBinding
             {
                 // FILE_FLAG_FIRST_PIPE_INSTANCE makes this fail when another process already owns
                 // the name, which is reported as AddressInUse.
-                using (CreateSecurePipe(PathUtil.GetSocketPath(programId), 
-                           isFirstInstance: true))
-                {
-                    logger.LogInformation("Binding named pipe {ProgId}", programId);
-                }
+                firstInstance = CreateSecurePipe(PathUtil.GetSocketPath(programId), 
+                           isFirstInstance: true);
+                logger.LogInformation("Binding named pipe {ProgId}", programId);
             }
             catch (IOException ex)
             {
@@ -95,7 +94,8 @@ internal class NamedPipeSocketBinding : ISocketBinding
                 return null;
             }
 
-            var serverStream = CreateSecurePipe(PathUtil.GetSocketPath(progId));
+            var serverStream = firstInstance ?? CreateSecurePipe(PathUtil.GetSocketPath(progId));
+            firstInstance = null;
 
             var namedPipeServerSocket = createNamedPipeServerSocket();
             namedPipeServerSocket.SetNamedPipeServerStream(serverStream);
@@ -112,6 +112,9 @@ internal class NamedPipeSocketBinding : ISocketBinding
         lock (lockObj)
         {
             progId = null;
+
+            firstInstance?.Dispose();
+            firstInstance = null;
 
             if (pSecurityDescriptor != IntPtr.Zero)
             {
