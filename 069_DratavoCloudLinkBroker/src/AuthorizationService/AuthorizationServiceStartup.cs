@@ -19,9 +19,9 @@ namespace Dratavo.CloudLink.Broker.AuthorizationService
             return new PluggableServiceBuilder()
                 .WithServices((context, services) =>
                 {
-                    // Lets identity model logs and exception messages include token and claim
-                    // details.
-                    IdentityModelEventSource.ShowPII = true;
+                    // Keeps token and claim details out of identity model logs and exception
+                    // messages.
+                    IdentityModelEventSource.ShowPII = false;
 
                     var configuration = context.Configuration.GetSection("AuthorizationServiceConfiguration").Get<AuthorizationServiceConfiguration>();
                     var databaseConfiguration = context.Configuration.GetSection("DatabaseConfiguration").Get<DatabaseConfiguration>();
