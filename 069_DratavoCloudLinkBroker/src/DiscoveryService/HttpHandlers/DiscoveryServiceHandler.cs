@@ -1,6 +1,7 @@
 using System;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
@@ -14,6 +15,7 @@ namespace Dratavo.CloudLink.Broker.DiscoveryService.HttpHandlers
     {
         private readonly IAccessTokenGenerator _accessTokenGenerator;
         private readonly HttpClient _httpClient;
+        private readonly SemaphoreSlim _requestLock = new SemaphoreSlim(1, 1);
         private readonly ILogger<DiscoveryServiceHandler> _logger;
         private readonly Abstractions.DiscoveryServiceConfiguration _discoveryServiceConfiguration;
         public DiscoveryServiceHandler(IHttpClientFactory httpClient, IOptions<Abstractions.DiscoveryServiceConfiguration> discoveryServiceConfiguration, IAccessTokenGenerator accessTokenGenerator, ILoggerFactory loggerFactory)
@@ -34,9 +36,18 @@ namespace Dratavo.CloudLink.Broker.DiscoveryService.HttpHandlers
 
             // Sets the bearer token on the shared client's default headers before the request, so
             // the call depends on this order.
-            await GetToken(cloudLinkAgentBrokerConnectionInfo.CloudLinkAgentIdentifier);
+            HttpResponseMessage response;
+            await _requestLock.WaitAsync();
+            try
+            {
+                await GetToken(cloudLinkAgentBrokerConnectionInfo.CloudLinkAgentIdentifier);
 
-            var response = await _httpClient.PutAsync(_discoveryServiceConfiguration.AddConnectionInfoEndpoint, content);
+                response = await _httpClient.PutAsync(_discoveryServiceConfiguration.AddConnectionInfoEndpoint, content);
+            }
+            finally
+            {
+                _requestLock.Release();
+            }
 
             if (!response.IsSuccessStatusCode)
             {
@@ -48,18 +59,35 @@ namespace Dratavo.CloudLink.Broker.DiscoveryService.HttpHandlers
 
         public async Task DeleteCloudLinkAgentBrokerConnectionInfo(string cloudLinkAgentIdentifier, string connectionId)
         {
-            await GetToken(cloudLinkAgentIdentifier);
-            // The endpoint setting is a format string, with {0} the agent identifier and {1} the
-            // connection id; the response is neither checked nor returned.
-            await _httpClient.DeleteAsync(string.Format(_discoveryServiceConfiguration.DeleteConnectionInfoEndpoint, cloudLinkAgentIdentifier, connectionId));
+            await _requestLock.WaitAsync();
+            try
+            {
+                await GetToken(cloudLinkAgentIdentifier);
+                // The endpoint setting is a format string, with {0} the agent identifier and {1} the
+                // connection id; the response is neither checked nor returned.
+                await _httpClient.DeleteAsync(string.Format(_discoveryServiceConfiguration.DeleteConnectionInfoEndpoint, cloudLinkAgentIdentifier, connectionId));
+            }
+            finally
+            {
+                _requestLock.Release();
+            }
         }
 
 
         public async Task<CloudLinkAgentBrokerConnectionInfo[]> GetCloudLinkAgentBrokerConnectionInfo(string cloudLinkAgentIdentifier)
         {
-            await GetToken(cloudLinkAgentIdentifier);
-            // {0} in the configured endpoint is replaced by the agent identifier.
-            var response = await _httpClient.GetAsync(string.Format(_discoveryServiceConfiguration.GetConnectionInfoEndpoint, cloudLinkAgentIdentifier));
+            HttpResponseMessage response;
+            await _requestLock.WaitAsync();
+            try
+            {
+                await GetToken(cloudLinkAgentIdentifier);
+                // {0} in the configured endpoint is replaced by the agent identifier.
+                response = await _httpClient.GetAsync(string.Format(_discoveryServiceConfiguration.GetConnectionInfoEndpoint, cloudLinkAgentIdentifier));
+            }
+            finally
+            {
+                _requestLock.Release();
+            }
 
             if (!response.IsSuccessStatusCode)
             {
@@ -75,8 +103,8 @@ namespace Dratavo.CloudLink.Broker.DiscoveryService.HttpHandlers
 
 
         /// <summary>
-        /// Stores the token on the shared HttpClient's default headers, so concurrent calls for
-        /// different agents can overwrite each other's token before sending.
+        /// Stores the token on the shared HttpClient's default headers; callers hold _requestLock
+        /// from this call until their request has been sent.
         /// </summary>
         private async Task GetToken(string cloudlinkAgentId)
         {
