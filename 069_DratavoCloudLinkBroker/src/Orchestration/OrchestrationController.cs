@@ -41,7 +41,7 @@ public sealed class OrchestrationController : ControllerBase
         var body = new { EncryptionCertificate = request.AgentEncryptionCertificate, SigningCertificate = request.AgentSigningCertificate };
 
         // ConfigurationEndpoint is a format string with {0} for the agent identifier.
-        string endpoint = string.Format(_configuration.ConfigurationEndpoint, request.AgentIdentifier);
+        string endpoint = string.Format(_configuration.ConfigurationEndpoint, Uri.EscapeDataString(request.AgentIdentifier));
         await _proxy.VoidRequest(HttpMethod.Put, endpoint, body);
     }
 
