@@ -83,9 +83,8 @@ public sealed class OrchestrationProxy
 
     private async Task ForceGetToken(HttpClient client)
     {
-        // Clearing the token first ensures a failed request leaves no stale token cached.
-        _token = null;
-        _token = await client.GetPasswordToken(
+        // The shared token is replaced only on success; a failed request leaves the expired one, so the next call refreshes again.
+        string? token = await client.GetPasswordToken(
             HttpMethod.Post,
             _configuration.AuthorizationEndpoint,
             _configuration.UserName!,
@@ -93,10 +92,12 @@ public sealed class OrchestrationProxy
             _configuration.ClientId!,
             _configurationExtensions.DecryptText(_configuration.Secret));
 
-        if (_token == null)
+        if (token == null)
         {
             throw new InvalidOperationException($"Unable to obtain authorization token: {_configuration.AuthorizationEndpoint}");
         }
+
+        _token = token;
 
         // Local time is used here and in GetToken, so the comparison stays consistent.
         _tokenExpirationTime = DateTime.Now + _tokenCacheTimeout;
