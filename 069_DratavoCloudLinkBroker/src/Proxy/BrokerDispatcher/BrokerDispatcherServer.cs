@@ -173,7 +173,7 @@ public class BrokerDispatcherServer : IBrokerDispatcherServer
             while (!_cancellationToken.IsCancellationRequested)
             {
                 //read
-                await _streamReader.MoveNext(_cancellationToken).ConfigureAwait(false);
+                if (!await _streamReader.MoveNext(_cancellationToken).ConfigureAwait(false)) break;
                 ProtoMessage messageResponse = _streamReader.Current;
 
                 // dispatch
@@ -204,9 +204,9 @@ public class BrokerDispatcherServer : IBrokerDispatcherServer
                     // if a direct response to the request is received before, the broadcast will not be executed.
                     if (_discoveryServiceConfiguration.Enabled)
                     {
-                        // The timer runs once after 1000 ms and then never again;
+                        // The delayed broadcast runs once after 1000 ms and then never again;
                         // messageResponse.Attributes["To"] throws if the attribute is absent.
-                        _ = new Timer(state => _brokerBroadcastHandler.InitiateBroadCast(messageResponse.Attributes["To"], messageResponse), null, 1000, Timeout.Infinite);
+                        _ = Task.Delay(1000).ContinueWith(t => _brokerBroadcastHandler.InitiateBroadCast(messageResponse.Attributes["To"], messageResponse), TaskScheduler.Default);
                     }
                     // Forwarding happens right away, independent of the delayed broadcast.
                     await _parentBrokerDispatcher.SendAsync(messageResponse);
