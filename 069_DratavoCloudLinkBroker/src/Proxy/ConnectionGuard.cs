@@ -193,14 +193,20 @@ namespace Dratavo.CloudLink.Broker.Proxy
                     blockedConnections = JsonConvert.DeserializeObject<System.Collections.Generic.List<BlockedConnection>>(fileContent)
                         ?? new System.Collections.Generic.List<BlockedConnection>();
                 }
+
+                var fileKeys = blockedConnections.Select(connection => connection.AgentIdentifier).ToList();
+                foreach (var key in _blockedConnectionsContainer.Keys.Except(fileKeys).ToList())
+                {
+                    _blockedConnectionsContainer.TryRemove(key, out _);
+                }
             }
             catch (Exception ex)
             {
                 _logger.LogError(ex.Message);
             }
 
-            // Entries are only added, never removed, during a load, so keys deleted from an
-            // existing file stay in memory until the file is missing.
+            // Keys deleted from a successfully read file are removed above; entries in the file
+            // are added here.
             foreach (var blockedConnection in blockedConnections)
             {
                 _blockedConnectionsContainer.TryAdd(blockedConnection.AgentIdentifier, blockedConnection);
