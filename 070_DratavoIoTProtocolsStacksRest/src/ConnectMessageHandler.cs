@@ -777,7 +777,7 @@ namespace Dratavo.IoT.Protocols.Stacks.Rest
 			}
 
 			var results = await Task.WhenAll(tasks.ToArray()).ConfigureAwait(false);
-			var success = results.FirstOrDefault(result => result.IsError == false);
+			var success = results.FirstOrDefault(result => result?.IsError == false);
 			if (success == null)
 				return Error(@"Search for new devices failed for all registered protocol instances");
 			return Success(@"Search for new devices completed successfully");
