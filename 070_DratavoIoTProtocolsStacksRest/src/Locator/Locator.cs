@@ -104,7 +104,14 @@ namespace Dratavo.IoT.Protocols.Stacks.Rest.Locator
         {
             var macs = CreateMacsHashSet(macsStr);
             var tags = CreateTagsHashSet(tagsStr);
-            string[] ipFields = GetGatewayAddress().Split('.');
+            string gatewayAddress = GetGatewayAddress();
+            if (gatewayAddress == null)
+            {
+                Log.Error("IPv4 gateway address is not found");
+                return new List<string>();
+            }
+
+            string[] ipFields = gatewayAddress.Split('.');
             var networkScanner = new NetworkScanner();
             for (int i = 1; i < 255; i++)
             {
@@ -194,7 +201,10 @@ namespace Dratavo.IoT.Protocols.Stacks.Rest.Locator
                 {
                     foreach (GatewayIPAddressInformation address in network.GetIPProperties().GatewayAddresses)
                     {
-                        result = address?.Address?.ToString();
+                        if (address?.Address?.AddressFamily == AddressFamily.InterNetwork)
+                        {
+                            result = address.Address.ToString();
+                        }
                     }
                 }
             }
