@@ -110,7 +110,7 @@ namespace Dratavo.IoT.Protocols.Stacks.Rest
                     whrHandler.Start();
                     WebhookReceiverHandler.Health = new HealthCheckState
                     {
-                        Status = true,
+                        Status = false,
                         ComponentType = ComponentType.WebhookReceiver,
                         ComponentId = startupParams.ComponentId,
                         Name = null,
@@ -119,6 +119,7 @@ namespace Dratavo.IoT.Protocols.Stacks.Rest
                     var hostIp = System.Net.Dns.GetHostEntry(System.Net.Dns.GetHostName());
                     Log.Info($"Starting Webhook receiver on URL: {whAddr} at {hostIp.HostName}");
                     webAppHandle = WebApp.Start<ServerStartup>(whAddr);
+                    WebhookReceiverHandler.Health.Status = true;
                 }
                 catch (Exception ex)
                 {
