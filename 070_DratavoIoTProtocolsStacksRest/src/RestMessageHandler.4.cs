@@ -50,9 +50,10 @@ namespace Dratavo.IoT.Protocols.Stacks.Rest
             catch (Exception e)
             {
                 Log.Error($"Registration failed with exception for an API instance at {settings.ApiIpAddress}", e);
+                return false;
             }
-            // Only the validation result above leads to false. Anything thrown after it is logged
-            // and still returns true.
+            // A failed validation or anything thrown above leads to false. Only a completed
+            // registration returns true.
             return true;
         }
 
