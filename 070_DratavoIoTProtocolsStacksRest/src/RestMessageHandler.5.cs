@@ -66,7 +66,10 @@ namespace Dratavo.IoT.Protocols.Stacks.Rest
                 // Handle the response and notify message system
                 InputNG msgResponse = await HandleDeviceActionResponseAsync(response, msg, settings, apiDefinitions, messageDefinition).ConfigureAwait(false);
                 // Merge metrics to original request
-                metrics.TransferStopwatchTo(msgResponse.PAtoMSMessageMetrics);
+                if (msgResponse != null)
+                {
+                    metrics.TransferStopwatchTo(msgResponse.PAtoMSMessageMetrics);
+                }
                 return msgResponse;
             }
             catch (Exception e)
