@@ -178,8 +178,8 @@ namespace Dratavo.IoT.Protocols.Stacks.Rest.StateMachines
                         break;
 
                     case EpsonCertificateState.ApplyFailed:
-                        CompleteAndNotify(info, true,
-                            $"Certificate '{info.CertificatePurpose} {info.CertificateType}' applied successfully.");
+                        CompleteAndNotify(info, false,
+                            info.ErrorMessage ?? $"Certificate '{info.CertificatePurpose} {info.CertificateType}' apply failed.");
                         break;
 
                     default:
