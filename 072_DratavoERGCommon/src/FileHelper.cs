@@ -51,6 +51,7 @@ namespace Dratavo.ERG.Common
             {
                 // Throws if fileName has no dot. The catch block then drops the write.
                 string fileExtension = fileName.Substring(fileName.IndexOf("."));
+                string baseName = fileName.Replace(fileExtension, string.Empty);
                 // Text that is blank or only whitespace is never written.
                 if (text.Trim().Length > 0)
                 {
@@ -76,11 +77,12 @@ namespace Dratavo.ERG.Common
                                 {
                                     if (maxFileSize != 0)
                                     {
-                                        // The first 12 characters are treated as a fixed-length
-                                        // base name, and the remainder is the rollover suffix. For
+                                        // The base name of the given file name is the fixed
+                                        // prefix, and the remainder is the rollover suffix. For
                                         // example, with "app_log_2024.txt" a suffix of "_3"
                                         // becomes "_4".
-                                        string value = info.Name.Replace(fileExtension, string.Empty).Substring(12);
+                                        int prefixLength = baseName.Length;
+                                        string value = info.Name.Replace(fileExtension, string.Empty).Substring(prefixLength);
                                         if (value.Length > 0)
                                         {
                                             int tmpVal = 0;
@@ -88,7 +90,7 @@ namespace Dratavo.ERG.Common
                                             // parse, tmpVal stays 0 and the suffix gets a "1"
                                             // appended.
                                             int.TryParse(value.Substring(1), out tmpVal);
-                                            fileName = fileName.Substring(0, 12) + fileName.Substring(12).Replace(value, value.Substring(0, value.Length - tmpVal.ToString().Length) + (tmpVal + 1).ToString());
+                                            fileName = fileName.Substring(0, prefixLength) + fileName.Substring(prefixLength).Replace(value, value.Substring(0, value.Length - tmpVal.ToString().Length) + (tmpVal + 1).ToString());
                                         }
                                         else
                                         {
