@@ -38,7 +38,7 @@ namespace Dratavo.Connect.SemanticEngine.Conversions.Converters.Shells
                 return null;
             }
 
-            if (!float.TryParse(args[0], out float result))
+            if (!float.TryParse(args[0], NumberStyles.Float | NumberStyles.AllowThousands, NumberFormatInfo.InvariantInfo, out float result))
             {
                 return null;
             }
