@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
 using IdentityModel.Client;
@@ -58,10 +59,9 @@ namespace Dratavo.NetStandard.Http
                 Method = HttpMethod.Get,
                 RequestUri = endpointForCode.Uri
             };
-            // SetBearerToken sets the Authorization header on the shared client's default headers
-            // rather than on this message. Concurrent calls on one client with different tokens
-            // can therefore send each other's token.
-            client.SetBearerToken(token);
+            // The Authorization header is set on this message rather than on the shared client's
+            // default headers, so each call carries only its own token.
+            requestMessage.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
             var resultMessage = await client.SendAsync(requestMessage);
             // An error status throws HttpRequestException here, before any body is read, so the
             // caller never sees the reply content.
@@ -105,7 +105,7 @@ namespace Dratavo.NetStandard.Http
                         encoding: Encoding.UTF8,
                         mediaType: "application/json")
             };
-            client.SetBearerToken(token);
+            requestMessage.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
             var resultMessage = await client.SendAsync(requestMessage);
             resultMessage.EnsureSuccessStatusCode();
             return resultMessage;
