@@ -88,15 +88,16 @@ namespace Dratavo.Comm.Protocol
             }
         }
 
-        public ValueTask SendAsync(Message message, CancellationToken cancellationToken)
+        public async ValueTask SendAsync(Message message, CancellationToken cancellationToken)
         {
             ValueTask sendTask;
             using (PagedMemoryStream stream = this.Serialize(message))
             {
+                stream.Position = 0L;
                 sendTask = this.DataLink.SendAsync(stream, cancellationToken);
                 this.PostSend(message);
+                await sendTask;
             }
-            return sendTask;
         }
 
         /// <summary>
@@ -258,11 +259,11 @@ namespace Dratavo.Comm.Protocol
                     this.messageFilters.Clear();
                     this.messageFilters = null;
                 }
-            }
-            if (this.messageWaitingList != null)
-            {
-                this.messageWaitingList.Clear();
-                this.messageWaitingList = null;
+                if (this.messageWaitingList != null)
+                {
+                    this.messageWaitingList.Clear();
+                    this.messageWaitingList = null;
+                }
             }
             this.PulseEnabled = false;
             this.PeerPulseEnabled = false;
