@@ -77,7 +77,7 @@ namespace Dratavo.Comm.Protocol
          var length = this.ReadInt32();
 
          // Protect against forged messages
-         if (length < 2 || length % 2 != 0)
+         if (length < 2 || length % 2 != 0 || length > this.BaseStream.Length - this.BaseStream.Position)
             throw new SerializationException($"Invalid string length {length}");
 
          // Get the number of Unicode characters, and read them
