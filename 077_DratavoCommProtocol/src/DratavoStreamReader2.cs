@@ -54,9 +54,16 @@ namespace Dratavo.Comm.Protocol
             // long string cannot overflow the stack.
             Span<byte> bytes = length <= 1024 * 32 ? stackalloc byte[length] : (poolBytes = ArrayPool<byte>.Shared.Rent(length)).AsSpan(0, length);
 
-            // This is a single read, so fewer bytes than asked for can come back, and only those
-            // bytes are decoded.
-            var readBytesCount = this.BaseStream.Read(bytes);
+            // Reads repeat until all the bytes asked for have come back or the stream ends, and
+            // only the bytes read are decoded.
+            var readBytesCount = 0;
+            while (readBytesCount < length)
+            {
+               var chunk = this.BaseStream.Read(bytes.Slice(readBytesCount));
+               if (chunk <= 0)
+                  break;
+               readBytesCount += chunk;
+            }
             return encoding.GetString(bytes.Slice(0, readBytesCount));
          }
          finally
