@@ -373,7 +373,7 @@ namespace Dratavo.Comm.Protocol
         /// </summary>
         private async System.Threading.Tasks.Task StartTimer()
         {
-            int wait = TimeoutMilliseconds;
+            int wait = Math.Max(TimeoutMilliseconds, 1);
             while (wait > 0)
             {
                 try
