@@ -184,7 +184,7 @@ namespace Dratavo.Comm.Protocol
             {
                 // Accepts a web address as host: the host name and, when port is not positive, the
                 // scheme's default port are taken from it.
-                Uri? uri = host.StartsWith(Uri.UriSchemeHttp, StringComparison.OrdinalIgnoreCase) || host.StartsWith(Uri.UriSchemeHttps, StringComparison.OrdinalIgnoreCase) ? new Uri(host) : null;
+                Uri? uri = host.StartsWith(Uri.UriSchemeHttp + Uri.SchemeDelimiter, StringComparison.OrdinalIgnoreCase) || host.StartsWith(Uri.UriSchemeHttps + Uri.SchemeDelimiter, StringComparison.OrdinalIgnoreCase) ? new Uri(host) : null;
                 if (uri != null)
                 {
                     host = uri.Host;
@@ -221,6 +221,11 @@ namespace Dratavo.Comm.Protocol
                 if (conn != null && conn.DataLink.IsConnected && uri != null)
                 {
                     CommClient.SendHttpPost(conn.DataLink, host, port, uri.PathAndQuery);
+                }
+
+                if (conn == null)
+                {
+                    client.Dispose();
                 }
 
                 return conn;
