@@ -430,7 +430,7 @@ namespace Dratavo.Comm.Protocol
                 using (var input = compressedPayloadLength < availLength ? new ReadOnlyStream(compressed, compressedPayloadLength) : null)
                 using (var deflate = new DeflateStream(input ?? compressed, CompressionMode.Decompress, true))
                 {
-                    stream.CopyFrom(deflate);
+                    CopyBounded(stream, deflate, decompressedLength);
                     if (!nowrap)
                     {
                         compressed.Position += 4;
@@ -708,6 +708,7 @@ namespace Dratavo.Comm.Protocol
                         {
                             EnableFlags(MessageFlags.IsCompressed, false);
                             resultStream.Position = saveToSignOrCompressStreamPosition;
+                            resultStream.SetLength(saveToSignOrCompressStreamPosition);
                             SerializeProtocol11(resultStream, messagePayloadStream, signingConfiguration);
                             return;
                         }
@@ -967,6 +968,28 @@ namespace Dratavo.Comm.Protocol
                 sum += buffer[offset + i];
             }
             return sum;
+        }
+
+        private static void CopyBounded(Stream destination, Stream source, int maxLength)
+        {
+            if (maxLength <= 0)
+            {
+                destination.CopyFrom(source);
+                return;
+            }
+
+            var buffer = new byte[Math.Min(maxLength + 1, CompressBlockSize)];
+            long total = 0;
+            int read;
+            while ((read = source.Read(buffer, 0, buffer.Length)) > 0)
+            {
+                total += read;
+                if (total > maxLength)
+                {
+                    throw new InvalidDataException("Decompressed data exceeds the declared length.");
+                }
+                destination.Write(buffer, 0, read);
+            }
         }
 
         [ExcludeFromCodeCoverage]
