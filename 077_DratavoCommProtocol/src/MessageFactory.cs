@@ -86,9 +86,15 @@ namespace Dratavo.Comm.Protocol
         /// <returns>A message instance.</returns>
         public static Message Create(int type)
         {
-            if (IsMessagePoolEnabled && messagePool.TryGetValue(type, out var queue) && queue.Count > 0)
+            if (IsMessagePoolEnabled && messagePool.TryGetValue(type, out var queue))
             {
-                return queue.Dequeue();
+                lock (queue)
+                {
+                    if (queue.Count > 0)
+                    {
+                        return queue.Dequeue();
+                    }
+                }
             }
 
             if (!typeDictionary.TryGetValue(type, out var messageType))
@@ -115,11 +121,14 @@ namespace Dratavo.Comm.Protocol
                 var type = message.Type;
                 var queue = messagePool.GetOrAdd(type, t => new Queue<Message>());
 
-                if (queue.Count < MessagePoolSize)
+                lock (queue)
                 {
-                    message.Clear();
-                    queue.Enqueue(message);
-                    return true;
+                    if (queue.Count < MessagePoolSize)
+                    {
+                        message.Clear();
+                        queue.Enqueue(message);
+                        return true;
+                    }
                 }
             }
 
