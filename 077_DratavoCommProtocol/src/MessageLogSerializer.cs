@@ -257,11 +257,11 @@ namespace Dratavo.Comm.Protocol
                   ilGenerator.Emit(OpCodes.Unbox_Any, type3);
                }
             }
-            // LogAsString is handled using the member's declared type, even when LogAs has already
-            // converted the value on the stack.
+            // LogAsString is handled using the type of the value on the stack, which is the LogAs
+            // type when one is given.
             if (customAttribute?.LogAsString == true)
             {
-               EmitConvertToStringAndLog(ilGenerator, type2);
+               EmitConvertToStringAndLog(ilGenerator, type3 ?? type2);
             }
             else
             {
@@ -503,17 +503,22 @@ namespace Dratavo.Comm.Protocol
          EmitProcessChar(ilGenerator, '"');
          EmitProcessString(ilGenerator, text ?? string.Empty);
          EmitProcessChar(ilGenerator, '[');
-         // A stream that cannot be read is given the count 0, so Length is never asked of it.
+         // A stream that cannot be read or cannot seek is given the count 0, so Length is never asked of it.
          // Length is cut down to an int.
          if (type == typeof(System.IO.Stream) || type.IsSubclassOf(typeof(System.IO.Stream)))
          {
             LocalBuilder localBuilder2 = ilGenerator.DeclareLocal(typeof(object));
             Label label = ilGenerator.DefineLabel();
             Label label2 = ilGenerator.DefineLabel();
+            Label label3 = ilGenerator.DefineLabel();
             ilGenerator.Emit(OpCodes.Stloc_S, localBuilder2);
             ilGenerator.Emit(OpCodes.Ldloc_S, localBuilder2);
             ilGenerator.Emit(OpCodes.Callvirt, typeof(System.IO.Stream).GetProperty("CanRead").GetGetMethod());
+            ilGenerator.Emit(OpCodes.Brfalse_S, label3);
+            ilGenerator.Emit(OpCodes.Ldloc_S, localBuilder2);
+            ilGenerator.Emit(OpCodes.Callvirt, typeof(System.IO.Stream).GetProperty("CanSeek").GetGetMethod());
             ilGenerator.Emit(OpCodes.Brtrue_S, label);
+            ilGenerator.MarkLabel(label3);
             ilGenerator.Emit(OpCodes.Ldc_I4_S, 0);
             ilGenerator.Emit(OpCodes.Br, label2);
             ilGenerator.MarkLabel(label);
