@@ -110,6 +110,7 @@ namespace Dratavo.Comm.Protocol.RemoteControl
         public async Task<PocketMessage> WaitAsync(CancellationToken cancellationToken)
         {
             Task<PocketMessage> task;
+            TaskCompletionSource<PocketMessage> tcs;
 
             // Checking the queue and installing the waiter under the same lock that Process uses
             // stops a message from being queued between the two steps and never reaching this
@@ -129,13 +130,34 @@ namespace Dratavo.Comm.Protocol.RemoteControl
                     throw new InvalidOperationException("A WaitAsync() call is already in progress.");
                 }
 
-                tcsWaitAsync = new TaskCompletionSource<PocketMessage>();
-                task = tcsWaitAsync.Task;
+                tcs = new TaskCompletionSource<PocketMessage>();
+                tcsWaitAsync = tcs;
+                task = tcs.Task;
             }
 
-            // Cancelling here only abandons the wait; tcsWaitAsync stays set until Process or
-            // Clear resets it, so a later WaitAsync throws until then.
-            return await task.WithCancellation(cancellationToken);
+            // Cancelling removes the waiter if Process has not taken it yet, so a later message
+            // goes to the queue and a later WaitAsync can register; once taken, the message is
+            // still returned here.
+            using (cancellationToken.Register(() =>
+            {
+                bool removed;
+                lock (pocketCommMessageQueue)
+                {
+                    removed = tcsWaitAsync == tcs;
+                    if (removed)
+                    {
+                        tcsWaitAsync = null;
+                    }
+                }
+
+                if (removed)
+                {
+                    tcs.TrySetCanceled();
+                }
+            }))
+            {
+                return await task;
+            }
         }
 
         public void Clear()
@@ -226,19 +248,19 @@ namespace Dratavo.Comm.Protocol.RemoteControl
             {
                 local = tcsWaitAsync;
                 tcsWaitAsync = null;
-            }
 
-            if (local != null)
-            {
-                // We call this asynchronously because we don't know what continuation needs to happen after the TCS is resolved
-                // and we can't afford to be blocking this object when evaluating the continuation.
-                _ = Task.Run(() => local.TrySetResult(message));
-            }
-            else // Enqueue for processing
-            {
-                // The message goes to the queue only when no waiter was registered at the moment
-                // it arrived.
-                pocketCommMessageQueue.Enqueue(message);
+                if (local != null)
+                {
+                    // We call this asynchronously because we don't know what continuation needs to happen after the TCS is resolved
+                    // and we can't afford to be blocking this object when evaluating the continuation.
+                    _ = Task.Run(() => local.TrySetResult(message));
+                }
+                else // Enqueue for processing
+                {
+                    // The message goes to the queue only when no waiter was registered at the moment
+                    // it arrived.
+                    pocketCommMessageQueue.Enqueue(message);
+                }
             }
         }
 
