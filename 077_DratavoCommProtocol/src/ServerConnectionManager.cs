@@ -387,6 +387,11 @@ namespace Dratavo.Comm.Protocol
 
                 if(Stopped || cancel.IsCancellationRequested)
                 {
+                    lock(lockFlag)
+                    {
+                        tcs?.TrySetResult(false);
+                    }
+
                     return;
                 }
 
@@ -405,6 +410,18 @@ namespace Dratavo.Comm.Protocol
                     }
 
                     Connection = await connectAsync();
+
+                    if(Stopped)
+                    {
+                        Connection?.Disconnect();
+
+                        lock(lockFlag)
+                        {
+                            tcs?.TrySetResult(false);
+                        }
+
+                        return;
+                    }
 
                     if(IsConnected)
                     {
