@@ -46,14 +46,14 @@ namespace Dratavo.Connect.Protocols.Stacks.MqttRpc
         }
 
         /// <summary>
-        /// Status is used as an index into the reason list, so 0 maps to the first entry and 4 to
-        /// the last. Any higher value gets the plain refusal text.
+        /// Status is used as a one-based index into the reason list, so 1 maps to the first entry and 5 to
+        /// the last. Any other value gets the plain refusal text.
         /// </summary>
         public static string GetConnectErrorMsg(byte status)
         {
-            if (status < ConnectionErrors.Length)
+            if (status >= 1 && status <= ConnectionErrors.Length)
             {
-                return $"Connection Refused, {ConnectionErrors[status]}";
+                return $"Connection Refused, {ConnectionErrors[status - 1]}";
             }
             return ConnectionError;
         }
