@@ -684,10 +684,17 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
 
     private async void OnApplyRegistrationDefsTimerElapsedAsync(string apiId, MqttRpcSettings settings)
     {
-        Log.Debug($"Applying registration definitions after timer event");
-        await SubscribeToTopicsByClusterRoleAsync(settings, MqttRpcStateObject.Instance.Definitions)
-            .ConfigureAwait(false);
-        Log.Info("Successfully applied registration definitions");
+        try
+        {
+            Log.Debug($"Applying registration definitions after timer event");
+            await SubscribeToTopicsByClusterRoleAsync(settings, MqttRpcStateObject.Instance.Definitions)
+                .ConfigureAwait(false);
+            Log.Info("Successfully applied registration definitions");
+        }
+        catch (Exception e)
+        {
+            Log.Error("Exception when applying registration definitions", e);
+        }
     }
 
     /// <summary>
@@ -1749,7 +1756,7 @@ public class MqttRpcMessageHandler(int numRetainedMessageProcessingTasks)
         }
 
         // Release PA resources when the operation is fully completed or when an error occurs
-        if (alertToSend?.Id == "Error" || state.CurrentState == State.Exit)
+        if (alertToSend?.Type == "Error" || state.CurrentState == State.Exit)
         {
             context.ClearMessageAndStateContext();
         }
