@@ -126,7 +126,11 @@ public class LoggingQueue : ILoggingQueue, ISchedulerListener
         // The queue is disposed first so no new batches reach the buffer during the last flush.
         loggingEventsProcessingQueue.Dispose();
         // The last flush runs before the uploader and buffer close, because it needs both.
-        _ = Flush();
+        lock (flushLock)
+        {
+            periodicFlushScheduler?.Stop();
+            _ = Flush();
+        }
         logFilesUploader?.Close();
         logBuffer?.Close();
 
