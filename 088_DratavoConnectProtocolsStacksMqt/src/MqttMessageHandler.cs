@@ -247,7 +247,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Mqtt
                     // Use Stringbuilder to cut out duplicate substring
                     var sb = new StringBuilder(jsonString, 0, startIndex, jsonString.Length);
 
-                    sb.Append(jsonString, index, jsonString.Length - (index + 1));
+                    sb.Append(jsonString, index, jsonString.Length - index);
 
                     return sb.ToString();
                 }
