@@ -19,6 +19,6 @@ public class TypeMismatchException : ResponseException
     /// </summary>
     private static string GetActualType(JToken actual)
     {
-        return actual is JValue jval ? jval.Value.GetType().ToString() : actual.Type.ToString();
+        return actual is JValue jval && jval.Value != null ? jval.Value.GetType().ToString() : actual.Type.ToString();
     }
 }
