@@ -18,11 +18,11 @@ internal class TypeMismatchException : ResponseException
     
     private static string GetActualType(JToken? actual)
     {
-        // For a JValue this reports the CLR type of the value; any other token reports its
-        // JTokenType.
+        // For a JValue holding a value this reports the CLR type of the value; any other token
+        // reports its JTokenType.
         if (actual is JValue jValue)
         {
-            return jValue.Value.GetType().ToString();
+            return jValue.Value?.GetType().ToString() ?? jValue.Type.ToString();
         }
         return actual.Type.ToString();
     }
