@@ -16,7 +16,7 @@ internal class EventDispatcher
 
     /// <summary>
     /// Keyed by feature; each set holds the callbacks for that feature. The sets themselves are
-    /// plain HashSets, so only the outer map is concurrent.
+    /// plain HashSets, so only the outer map is concurrent; all set access holds a lock on the map.
     /// </summary>
     private readonly ConcurrentDictionary<IamType, HashSet<Action<CollectorResult.Data>>> listeners = new();
 
@@ -30,16 +30,19 @@ internal class EventDispatcher
     /// </summary>
     public void Subscribe(IamType topic, Action<CollectorResult.Data> listener)
     {
-        // First subscriber for a topic creates the set. If another thread adds one first, TryAdd
-        // keeps that one, and the indexer below picks up whichever set is stored.
-        if (!listeners.TryGetValue(topic, out var subscribers))
+        // First subscriber for a topic creates the set. The lock keeps this consistent with
+        // Unsubscribe dropping an empty set.
+        lock (listeners)
         {
-            subscribers = new HashSet<Action<CollectorResult.Data>>();
-            listeners.TryAdd(topic, subscribers);
-        }
+            if (!listeners.TryGetValue(topic, out var subscribers))
+            {
+                subscribers = new HashSet<Action<CollectorResult.Data>>();
+                listeners.TryAdd(topic, subscribers);
+            }
 
-        // HashSet ignores duplicates, so subscribing the same delegate twice leaves one entry.
-        listeners[topic].Add(listener);
+            // HashSet ignores duplicates, so subscribing the same delegate twice leaves one entry.
+            subscribers.Add(listener);
+        }
     }
 
     /// <summary>
@@ -47,18 +50,21 @@ internal class EventDispatcher
     /// </summary>
     public void Unsubscribe(IamType topic, Action<CollectorResult.Data> listener)
     {
-        if (!listeners.TryGetValue(topic, out var subscribers))
+        lock (listeners)
         {
-            logger.LogWarning("No listeners found for topic {Topic}", topic.GetKey());
-            return;
-        }
+            if (!listeners.TryGetValue(topic, out var subscribers))
+            {
+                logger.LogWarning("No listeners found for topic {Topic}", topic.GetKey());
+                return;
+            }
 
-        // When the last listener is removed, the topic entry is dropped so Dispatch sees no
-        // subscribers.
-        subscribers.Remove(listener);
-        if (subscribers.Count == 0)
-        {
-            listeners.TryRemove(topic, out _);
+            // When the last listener is removed, the topic entry is dropped so Dispatch sees no
+            // subscribers.
+            subscribers.Remove(listener);
+            if (subscribers.Count == 0)
+            {
+                listeners.TryRemove(topic, out _);
+            }
         }
     }
 
@@ -75,7 +81,12 @@ internal class EventDispatcher
 
         // Iterates a snapshot because a failing subscriber is removed from the same set inside the
         // loop.
-        foreach (var subscriber in subscribers.ToList())
+        List<Action<CollectorResult.Data>> snapshot;
+        lock (listeners)
+        {
+            snapshot = subscribers.ToList();
+        }
+        foreach (var subscriber in snapshot)
         {
             try
             {
