@@ -89,13 +89,13 @@ internal class RequestHandler(
         var mainKeyRequest = new Request(mainKey, request.inputs);
         var mainResponse = ProcessMainKeyRequest(mainKeyRequest, mainKeyDataMap);
 
-        if (!string.IsNullOrEmpty(subKey))
+        if (!string.IsNullOrEmpty(subKey) && mainResponse.error == null)
         {
             return errorHandler.HandleError(request.key, () => ProcessSubKeyResponse(mainResponse, subKey));
         }
 
-        // With no path after the main key, such as "$.info", the main value is returned under the
-        // requested key.
+        // With no path after the main key, such as "$.info", or a failed main collection, the main
+        // value and error are returned under the requested key.
         return new XTSResponse(request.key, mainResponse.value, mainResponse.error);
     }
 
