@@ -9,7 +9,7 @@ using Dratavo.XTSocket.Transform.Interfaces;
 namespace Dratavo.XTSocket.Ipc.Controller;
 
 /// <summary>
-/// Pushes keyed events to subscribed consumers and broadcasts text messages to every consumer.
+/// Pushes keyed events to subscribed consumers and sends text messages to every consumer or to the listed connections.
 /// </summary>
 internal class Transmitter : ITransmitter
 {
@@ -76,10 +76,12 @@ internal class Transmitter : ITransmitter
     {
         logger.LogDebug("Send Message to {count} Clients: {content}", consumers.GetAll().Count, content);
 
-        // Every consumer receives the message under the fixed key "Message". Deliveries run one
-        // after another, so one slow consumer delays the rest.
+        // Every consumer, or only those listed in "to" as "xts:processId", receives the message under
+        // the fixed key "Message". Deliveries run one after another, so one slow consumer delays the rest.
         foreach (var consumer in consumers.GetAll().Values)
         {
+            if (to != null && !to.Contains("xts:" + consumer.connectionData.processData?.processId))
+                continue;
             var data = new XTSResponse(
                 "Message",
                 content,
