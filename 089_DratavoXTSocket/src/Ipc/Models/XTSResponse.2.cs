@@ -24,7 +24,7 @@ namespace Dratavo.XTSocket.Ipc.models
         public object? GetValue()
         {
             var deserialized = JsonConvert.DeserializeObject(value ?? "null");
-            if (deserialized is long dlong && dlong <= int.MaxValue)
+            if (deserialized is long dlong && dlong <= int.MaxValue && dlong >= int.MinValue)
             {
                 return (int)dlong;
             }
