@@ -151,11 +151,15 @@ namespace Dratavo.XTSocket.Ipc.Transport.ChannelLayer
             try
             {
                 if (isConnected)
+                {
+                    ConnectionEvent?.Invoke(this, server.GetConnectionData(null));
                     await HandleConnectionEventAsync(server.GetId()).ConfigureAwait(continueOnCapturedContext: false);
+                }
                 else
+                {
                     RemoveAndDisposeServerSocket(server.GetId());
-
-                ConnectionEvent?.Invoke(this, server.GetConnectionData(null));
+                    ConnectionEvent?.Invoke(this, server.GetConnectionData(null));
+                }
             }
             catch (Exception exception)
             {
