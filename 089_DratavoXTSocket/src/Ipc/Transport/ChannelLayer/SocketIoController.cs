@@ -89,8 +89,15 @@ namespace Dratavo.XTSocket.Ipc.Transport.ChannelLayer
         {
             var size = new byte[PAYLOAD_SIZE_PREFIX_LENGTH];
 
-            var readSize = await connectedSocket.ReadAsync(size, 0, PAYLOAD_SIZE_PREFIX_LENGTH, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
-            return readSize > 0 ? BinaryPrimitives.ReadInt32BigEndian(size) : -1;
+            var totalRead = 0;
+            while (totalRead < PAYLOAD_SIZE_PREFIX_LENGTH)
+            {
+                var readSize = await connectedSocket.ReadAsync(size, totalRead, PAYLOAD_SIZE_PREFIX_LENGTH - totalRead, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
+                if (readSize <= 0)
+                    return -1;
+                totalRead += readSize;
+            }
+            return BinaryPrimitives.ReadInt32BigEndian(size);
         }
 
         private async Task<string> ReadMessageOfLength(int messageLengthInBytes, CancellationToken cancellationToken)
