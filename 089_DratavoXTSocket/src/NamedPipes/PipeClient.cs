@@ -32,26 +32,35 @@ namespace Dratavo.XTSocket.NamedPipes
 
         public async void StartOrConnect()
         {
-            if (disposed)
+            try
             {
-                throw new ObjectDisposedException("PipeClient");
-            }
+                if (disposed)
+                {
+                    throw new ObjectDisposedException("PipeClient");
+                }
 
-            // If no server accepts within 2000 ms, the call returns quietly and MessengerConnected
-            // is not raised.
-            if (!await ConnectAsync(2000))
+                // If no server accepts within 2000 ms, the call returns quietly and MessengerConnected
+                // is not raised.
+                if (!await ConnectAsync(2000))
+                {
+                    return;
+                }
+
+                // Read mode can only be set once the pipe is connected. Message mode hands each
+                // message to the receiver whole.
+                clientStream.ReadMode = PipeTransmissionMode.Message;
+
+                // The receive loop is not awaited. It runs under the token that was also given to
+                // ioHandler, and Stop cancels that token.
+                _ = Task.Run(ioHandler.StartReceiver, tokenSource.Token);
+                MessengerConnected?.Invoke(this, true);
+            }
+            catch (Exception)
             {
+                // An error here cannot reach the caller of an async void method, so the call
+                // returns quietly and MessengerConnected is not raised.
                 return;
             }
-
-            // Read mode can only be set once the pipe is connected. Message mode hands each
-            // message to the receiver whole.
-            clientStream.ReadMode = PipeTransmissionMode.Message;
-
-            // The receive loop is not awaited. It runs under the token that was also given to
-            // ioHandler, and Stop cancels that token.
-            _ = Task.Run(ioHandler.StartReceiver, tokenSource.Token);
-            MessengerConnected?.Invoke(this, true);
         }
 
         private async Task<Boolean> ConnectAsync(int timeout)
