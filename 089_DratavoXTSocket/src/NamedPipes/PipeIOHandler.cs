@@ -25,6 +25,8 @@ namespace Dratavo.XTSocket.NamedPipes
         {
             byte[] buffer = new byte[BUFFER_SIZE];
             StringBuilder message = new();
+            Decoder decoder = Encoding.UTF8.GetDecoder();
+            char[] chars = new char[Encoding.UTF8.GetMaxCharCount(BUFFER_SIZE)];
             while (!token.IsCancellationRequested)
             {
                 var size = 0;
@@ -35,7 +37,8 @@ namespace Dratavo.XTSocket.NamedPipes
                     break;
                 }
 
-                message.Append(Encoding.UTF8.GetString(buffer, 0, size));
+                var charCount = decoder.GetChars(buffer, 0, size, chars, 0, stream.IsMessageComplete);
+                message.Append(chars, 0, charCount);
                 if (stream.IsMessageComplete)
                 {
                     pipeListener.OnMessageReceived(new MessageReceivedEventArgs(message.ToString()));
