@@ -3,6 +3,7 @@ using System.IO;
 using System.IO.Pipes;
 using System.Runtime.Versioning;
 using System.Security.AccessControl;
+using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -71,7 +72,7 @@ namespace Dratavo.XTSocket.NamedPipes
         {
             cancellationTokenSource = new CancellationTokenSource();
             PipeSecurity aclpipe = new PipeSecurity();
-            aclpipe.AddAccessRule(new PipeAccessRule("Everyone", PipeAccessRights.ReadWrite, AccessControlType.Allow));
+            aclpipe.AddAccessRule(new PipeAccessRule(new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null), PipeAccessRights.ReadWrite, AccessControlType.Allow));
             serverStream = NamedPipeServerStreamAcl.Create(pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Message, PipeOptions.Asynchronous, 0, 0, aclpipe, HandleInheritability.None);
             ioHandler = new PipeIOHandler(serverStream, this, cancellationTokenSource.Token);
             disposed = false;
