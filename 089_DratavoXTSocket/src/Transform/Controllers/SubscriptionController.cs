@@ -12,6 +12,7 @@ namespace Dratavo.XTSocket.Transform.Controllers
         private XtsApplication xtsApp;
         private IFeature feature;
         private readonly ILogger<SubscriptionController> logger;
+        private readonly object subscriptionLock = new object();
 
         public SubscriptionController(IConsumersDictionary consumers, XtsApplication xtsApp, IFeature iFeature, ILogger<SubscriptionController>? logger = null)
         {
@@ -30,27 +31,33 @@ namespace Dratavo.XTSocket.Transform.Controllers
             logger.LogDebug("Subscribe");
             var eventKeys = GetEventKeys(subscriptions);
 
-            // This snapshot must be taken before the change, because the old/new difference
-            // decides which features start.
-            var oldSubscribedFeatures = GetSubscribedFeatures().ToList();
+            lock (subscriptionLock)
+            {
+                // This snapshot must be taken before the change, because the old/new difference
+                // decides which features start.
+                var oldSubscribedFeatures = GetSubscribedFeatures().ToList();
 
-            var consumer = consumers.GetByConnectionId(connectionId);
-            // An unknown connection adds nothing, so the difference is empty and no event starts.
-            // AddRange does not deduplicate.
-            consumer?.subscriptions.AddRange(eventKeys);
+                var consumer = consumers.GetByConnectionId(connectionId);
+                // An unknown connection adds nothing, so the difference is empty and no event starts.
+                // AddRange does not deduplicate.
+                consumer?.subscriptions.AddRange(eventKeys);
 
-            ProcessSubscription(oldSubscribedFeatures, GetSubscribedFeatures().ToList());
+                ProcessSubscription(oldSubscribedFeatures, GetSubscribedFeatures().ToList());
+            }
         }
         public void Unsubscribe(string connectionId)
         {
             logger.LogDebug("Unsubscribe");
-            var oldSubscribedFeatures = GetSubscribedFeatures().ToList();
-            
-            // Clears every key of this consumer. Keys still held by another consumer stay in the
-            // union and keep running.
-            consumers.GetByConnectionId(connectionId)?.subscriptions.Clear();
+            lock (subscriptionLock)
+            {
+                var oldSubscribedFeatures = GetSubscribedFeatures().ToList();
 
-            ProcessSubscription(oldSubscribedFeatures, GetSubscribedFeatures().ToList());
+                // Clears every key of this consumer. Keys still held by another consumer stay in the
+                // union and keep running.
+                consumers.GetByConnectionId(connectionId)?.subscriptions.Clear();
+
+                ProcessSubscription(oldSubscribedFeatures, GetSubscribedFeatures().ToList());
+            }
         }
         /// <summary>
         /// Union over all consumers: a feature stays active while at least one consumer holds its
