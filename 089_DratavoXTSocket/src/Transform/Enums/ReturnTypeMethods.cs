@@ -28,6 +28,10 @@ internal static class ReturnTypeMethods
                     return val.Value is string;
             }
         }
+        if (type == ReturnType.ANY)
+        {
+            return true;
+        }
         // A scalar JValue reaches here and fails, since it is neither JArray nor JObject.
         if (type == ReturnType.ARRAY)
         {
