@@ -20,9 +20,9 @@ public partial class Plugin
     internal string AppName { get; set; }
 
     /// <summary>
-    /// Each read builds a fresh Plugin, so topics added through one read are not kept for the next.
+    /// A single Plugin is built once and shared, so topics added through one read are kept for the next.
     /// </summary>
-    public static Plugin IamPlugin => new Plugin(new List<string> { "LV", "NAT" }, "IAM", "", null);
+    public static Plugin IamPlugin { get; } = new Plugin(new List<string> { "LV", "NAT" }, "IAM", "", null);
 
     private void SetTab(int tab)
     {
