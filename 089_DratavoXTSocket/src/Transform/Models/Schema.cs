@@ -61,6 +61,7 @@ namespace Dratavo.XTSocket.Transform.Models
         /// System.Text.Json collects unmapped properties here. It starts as an empty dictionary.
         /// </summary>
         [System.Text.Json.Serialization.JsonExtensionData]
+        [System.Text.Json.Serialization.JsonInclude]
         internal Dictionary<string, System.Text.Json.JsonElement> Misc { get; set; } = new Dictionary<string, System.Text.Json.JsonElement>();
     }
 }
