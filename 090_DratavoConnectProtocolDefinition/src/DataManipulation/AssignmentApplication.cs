@@ -153,10 +153,15 @@ namespace Dratavo.Connect.ProtocolDefinitions.Loader.DataManipulation
                     return;
                 }
                 
+                if (value == null)
+                {
+                    Log.Warning("No value for required assignment with path:{Path}", path);
+                    return;
+                }
+
                 if (isArray)
                 {
-                    // A null value with optional false reaches Parse and throws
-                    // ArgumentNullException, which the JsonException handler does not catch.
+                    // A null value with optional false is logged above and never reaches Parse.
                     token[splits[^1]] = JsonNode.Parse(value);    
                 }
                 else
