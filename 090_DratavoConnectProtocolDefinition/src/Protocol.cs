@@ -254,6 +254,15 @@ public class Protocol
                     Log.Error("The device profile {ProfileId} is already defined in this protocol", profile.Id);
                     return false;
                 }
+
+                foreach (var profileApiTypeId in profile.ApiTypeIds)
+                {
+                    if (!deviceProfilesApiKeyMap.TryAdd(profileApiTypeId, profile.Id))
+                    {
+                        Log.Error("The API type {ProfileApiTypeId} is already defined in this protocol", profileApiTypeId);
+                        return false;
+                    }
+                }
             }
             finally
             {
@@ -292,7 +301,7 @@ public class Protocol
     private bool CheckAllOperationsHaveProtocolRepresentation(ISemanticEntity semanticEntity, Device device)
     {
         // Operations are checked in order. A hidden operation, or an event that has no
-        // transaction, returns true right away, so the operations after it are not checked.
+        // transaction, is skipped and the check goes on with the next operation.
         foreach (var operation in semanticEntity.GetOperations().ToList())
         {
             // "none#none" marks a placeholder operation and needs no transaction.
@@ -309,14 +318,14 @@ public class Protocol
                 operation.Operation.HideCondition.HideProtocolConditions.Any(x => x == Id))
             {
                 Log.Information("Semantic Operation {OperationId} in device {DeviceId} is hidden for {S}", operation.Operation.Id, device.id, Id);
-                return true;
+                continue;
             }
 
             if (operation.Operation.IsEvent)
             {
                 Log.Information("Semantic Operation {OperationId} in device {DeviceId} is an event but does not have a protocol representation for {S}", operation.Operation.Id, device.id,
                     Id);
-                return true;
+                continue;
             }
 
             // An abstract action passes even when it has no conversion. That case is only logged
