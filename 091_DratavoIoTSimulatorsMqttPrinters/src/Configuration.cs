@@ -116,7 +116,7 @@ namespace Dratavo.IoT.Simulators.Mqtt.Printers
         [Option('j', "fqdn_range_min", HelpText = "Minimum value for FQDN")]
         public int FqdnRangeMin { get; set; }
 
-        [Option('q', "fqdn_range_max", HelpText = "Maximum value for FQDN")]
+        [Option('m', "fqdn_range_max", HelpText = "Maximum value for FQDN")]
         public int FqdnRangeMax { get; set; }
 
         /// <summary>
