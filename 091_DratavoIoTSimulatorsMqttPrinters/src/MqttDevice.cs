@@ -805,6 +805,7 @@ namespace Dratavo.IoT.Simulators.Mqtt.Printers
                 UpdateFirmwareVersion();
             }
             msg = package.Type + " Installation started";
+            installTimer.AutoReset = false;
             installTimer.Enabled = true;
             return true;
         }
