@@ -489,6 +489,13 @@ namespace Dratavo.IoT.Simulators.Mqtt.Printers
                 Log.Error("CA Certificate is not found");
                 return false;
             }
+            // A name mismatch passes only when the subject CN is the configured address.
+            if ((sslPolicyErrors & SslPolicyErrors.RemoteCertificateNameMismatch) != 0 &&
+                Array.IndexOf(certificate.Subject.ToUpper().Split(','), ("CN=" + config.Addr).ToUpper()) < 0)
+            {
+                Log.Error("Connection failed: remote certificate name mismatch");
+                return false;
+            }
             if ((sslPolicyErrors & (SslPolicyErrors.RemoteCertificateNameMismatch |
                                             SslPolicyErrors.RemoteCertificateChainErrors)) != 0)
             {
