@@ -15,6 +15,7 @@ namespace Dratavo.IoT.Watchdog
     {
         private WatchedServiceInfoManager manager;
         private bool isAdministrator;
+        private int refreshInProgress;
         public Form1()
         {
             InitializeComponent();
@@ -48,8 +49,8 @@ namespace Dratavo.IoT.Watchdog
             RefreshServiceStatus();
 
             // System.Timers.Timer raises Elapsed on a thread-pool thread, so every control update
-            // goes through the AnyThread helpers. Elapsed can fire again while a slow refresh,
-            // such as one against a remote host, is still running.
+            // goes through the AnyThread helpers. A tick that comes while a slow refresh, such as
+            // one against a remote host, is still running is skipped.
             System.Timers.Timer aTimer = new System.Timers.Timer();
             aTimer.Elapsed += new ElapsedEventHandler(OnTimedEvent);
 
@@ -76,8 +77,20 @@ namespace Dratavo.IoT.Watchdog
 
         private void OnTimedEvent(object? source, ElapsedEventArgs e)
         {
+            // Skip this tick if the previous refresh has not finished yet.
+            if (System.Threading.Interlocked.Exchange(ref this.refreshInProgress, 1) == 1)
+            {
+                return;
+            }
 
-            this.RefreshServiceStatus();
+            try
+            {
+                this.RefreshServiceStatus();
+            }
+            finally
+            {
+                System.Threading.Interlocked.Exchange(ref this.refreshInProgress, 0);
+            }
 
         }
 
