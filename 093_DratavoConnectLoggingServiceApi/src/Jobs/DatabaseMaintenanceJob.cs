@@ -177,6 +177,12 @@ namespace Dratavo.Connect.LoggingService.Api.Jobs
 								wait: true)
 							.ConfigureAwait(false))
 						{
+							if (synchronizedProcessReIndect == null)
+							{
+								Log.Debug("Logs table maintenance ReIndex skipped, partition bulk copy lock is held");
+								return;
+							}
+
 							using var telemetryTimerReIndex = TeleHub?.StartDatabaseReIndex();
 							await LogDatabaseService.ReIndexAsync(reindexingConfig);
 						}
