@@ -17,6 +17,6 @@ namespace Dratavo.Connect.Common
             taskFactory.StartNew(func).Unwrap().GetAwaiter().GetResult();
 
         public static void RunSync(Func<ValueTask> func) =>
-            taskFactory.StartNew(func).GetAwaiter().GetResult();
+            taskFactory.StartNew(() => func().AsTask()).Unwrap().GetAwaiter().GetResult();
     }
 }
