@@ -51,9 +51,10 @@ public class CSVStreamBuilder
             }
         }
         
-        // Only '+', '-' and '=' get the leading space; it goes inside the quotes when the cell is
-        // quoted.
-        var needsPrefix = value.StartsWith('+') || value.StartsWith('-') || value.StartsWith('=');
+        // Only '+', '-', '=', '@', tab and carriage return get the leading space; it goes inside the
+        // quotes when the cell is quoted.
+        var needsPrefix = value.StartsWith('+') || value.StartsWith('-') || value.StartsWith('=') ||
+                          value.StartsWith('@') || value.StartsWith('\t') || value.StartsWith('\r');
 
         if (needsQuotes)
         {
