@@ -356,7 +356,18 @@ namespace Dratavo.IoT.Common.Caching
             _cacheModificationSemaphore.Release();
 
             //Get the data from the data stream
-            var streamData = await GetDataFromStreamAsync(dataToCache.Stream).ConfigureAwait(false);
+            byte[] streamData;
+            try
+            {
+                streamData = await GetDataFromStreamAsync(dataToCache.Stream).ConfigureAwait(false);
+            }
+            catch
+            {
+                await _cacheModificationSemaphore.WaitAsync().ConfigureAwait(false);
+                Interlocked.Add(ref _currentCacheSizeInBytes, -1 * size);
+                _itemsBeingAdded.TryRemove(key, out _);
+                throw;
+            }
 
             // The lock is taken again before returning, so the caller's finally releases a lock
             // that is actually held.
