@@ -400,7 +400,7 @@ namespace Dratavo.IoT.Common.Databases
                     actualZipSplitIds.Enqueue(pageIdOffset.Value); // All zips ends the file at the previous vaue then continues.
                     // Consumes the split that was just honoured, so Peek in
                     // ShouldCreateNewByPredefinedIds compares against the next one.
-                    predefinedSplitIds?.Dequeue(); // Remove the predefined one
+                    predefinedSplitIds?.TryDequeue(out _); // Remove the predefined one
                 }
 
                 // Add headers if they are a new file (this would leave an empty .zip file otherwise)
@@ -554,9 +554,8 @@ namespace Dratavo.IoT.Common.Databases
             private string ConvertColumnValue(int colunIndex, object sqlVal)
             {
                 string val = null;
-                // DBNull is not null, so database NULLs reach the switch. For the default types
-                // they print as an empty string.
-                if (sqlVal is not null)
+                // Database NULLs (DBNull) skip the switch and print as an empty string.
+                if (sqlVal is not null && sqlVal is not DBNull)
                 {
                     var (_, sqlType) = columnsInfo[colunIndex];
                     switch (sqlType)
