@@ -3,6 +3,7 @@ using System.IO;
 using System.Reflection;
 using Newtonsoft.Json;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Dratavo.Connect.Simulators.Mqtt.Printers
 {
@@ -52,25 +53,29 @@ namespace Dratavo.Connect.Simulators.Mqtt.Printers
                     {
                         jw.WritePropertyName(properties[i].Name);
                         var value = properties[i].GetValue(printerState);
-                        // A null top-level property throws here; the catch below then returns
-                        // whatever JSON was written so far, which is unterminated.
+                        // A null top-level property is written as a JSON null.
+                        if (value == null)
+                        {
+                            jw.WriteNull();
+                            continue;
+                        }
                         var type = value.GetType();
                         // Only a closed List<T> counts as an array; arrays, other collections and
                         // plain values all go through the object branch.
                         if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
                         {
                             jw.WriteStartArray();
-                            // This cast succeeds only for lists of reference types, since
-                            // IEnumerable<T> covariance does not cover value types; a List<int>
-                            // throws here.
-                            var valueAsList = (IEnumerable<object>)value;
+                            // Elements are boxed, so lists of value types are handled as well.
+                            var valueAsList = ((System.Collections.IEnumerable)value).Cast<object>();
                             WriteListProperties(valueAsList);
                             jw.WriteEndArray();
                         }
+                        else if (IsSimpleType(type))
+                        {
+                            jw.WriteValue(value);
+                        }
                         else
                         {
-                            // Strings and numbers at the top level are also wrapped as objects, so
-                            // their public properties are written instead of the value itself.
                             jw.WriteStartObject();
                             WriteObjectProperties(value);
                             jw.WriteEndObject();
@@ -99,8 +104,9 @@ namespace Dratavo.Connect.Simulators.Mqtt.Printers
             }
             catch(Exception e)
             {
-                // Only the message is logged; the caller still gets the partial JSON text.
+                // The message is logged and the exception is passed on to the caller.
                 Log.Error("Exception: " + e.Message + " serializing printer state");
+                throw;
             }
 
             //Return the JSON printer state as a string
@@ -121,16 +127,27 @@ namespace Dratavo.Connect.Simulators.Mqtt.Printers
         }
 
         /// <summary>
-        /// Every list element becomes a JSON object, even when the elements are strings or numbers.
+        /// Simple list elements are written as values; other elements become JSON objects.
         /// </summary>
         private void WriteListProperties(IEnumerable<object> list)
         {
             foreach (object obj in list)
             {
+                if (IsSimpleType(obj.GetType()))
+                {
+                    jw.WriteValue(obj);
+                    continue;
+                }
                 jw.WriteStartObject();
                 WriteObjectProperties(obj);
                 jw.WriteEndObject();
             }
+        }
+
+        private static bool IsSimpleType(Type t)
+        {
+            return t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(decimal)
+                || t == typeof(DateTime) || t == typeof(DateTimeOffset) || t == typeof(TimeSpan) || t == typeof(Guid);
         }
 
         /// <summary>
@@ -151,14 +168,13 @@ namespace Dratavo.Connect.Simulators.Mqtt.Printers
                     var valueType = value.GetType();
                     //Checks if the property is not a primitive type and therefore needs further serialization
                     //Primitive types being .NET Core corelib's Boolean, Char, SByte, Byte, Int16, UInt16, Int32, UInt32, Int64, UInt64, IntPtr, UIntPtr, Single, and Double
-                    if (!(valueType.IsPrimitive || valueType == typeof(string)))
+                    if (!IsSimpleType(valueType))
                     {
                         if (valueType.IsGenericType && valueType.GetGenericTypeDefinition() == typeof(List<>))
                         {
                             jw.WriteStartArray();
-                            // This cast assumes every nested list is a List<string>; any other
-                            // element type throws InvalidCastException.
-                            WriteListProperties((List<string>)value);
+                            // Elements of any type are boxed and written one by one.
+                            WriteListProperties(((System.Collections.IEnumerable)value).Cast<object>());
                             jw.WriteEndArray();
                         }
                         else
