@@ -54,12 +54,12 @@ public class DynamicArraySegment<T>
             throw new ArgumentNullException("Cannot have a null Array provided.");
         }
 
-        if (this.offset < 0 || this.count < 0)
+        if (offset < 0 || count < 0)
         {
             throw new ArgumentOutOfRangeException("Cannot have count or offset provided to be less than zero.");
         }
 
-        if (this.offset + this.count > array.Length)
+        if (offset + count > array.Length)
         {
             throw new ArgumentOutOfRangeException("Cannot have the sum of count and offset be greater than the array length.");
         }
@@ -102,14 +102,26 @@ public class DynamicArraySegment<T>
     /// </summary>
     /// <param name="i">Amount to increment values count by, 1 by default.</param>
     /// <returns>Boolean indicating if it was successful in incrementing the count.</returns>
-    public bool IncrementCount(int i = 1) => ChangeCount(count + i);
+    public bool IncrementCount(int i = 1)
+    {
+        lock (countLock)
+        {
+            return ChangeCount(count + i);
+        }
+    }
 
     /// <summary>
     ///     Decrements the values count in the segment of the array.
     /// </summary>
     /// <param name="i">Amount to decrement values count by, 1 by default.</param>
     /// <returns>Boolean indicating if it was successful in decrementing the count.</returns>
-    public bool DecrementCount(int i = 1) => ChangeCount(count - i);
+    public bool DecrementCount(int i = 1)
+    {
+        lock (countLock)
+        {
+            return ChangeCount(count - i);
+        }
+    }
 
     /// <summary>
     ///     Changes the count on the segment with supplied new value.
