@@ -75,7 +75,16 @@ public abstract class BaseDataProtector(string purpose, byte[]? entropy, ILogWra
 
 	public virtual bool TryDecrypt(byte[] encryptedBytes, out byte[] plaintext)
 	{
-		plaintext = Decrypt(encryptedBytes)!;
+		try
+		{
+			plaintext = Decrypt(encryptedBytes)!;
+		}
+		catch (Exception e)
+		{
+			Log.Error($"Error occurred during decryption: {e.Message}");
+			plaintext = null!;
+			return false;
+		}
 		return plaintext is not null;
 	}
 
