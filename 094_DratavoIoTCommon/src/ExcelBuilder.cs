@@ -74,7 +74,7 @@ public class ExcelBuilder
         {
             for (int i = 0; i < headers.Count; i++)
             {
-                // Columns past the end of a short row are skipped, and extra values beyond the
+                // Columns past the end of a short row are left empty, and extra values beyond the
                 // headers are ignored.
                 if (i < row.Length)
                 {
@@ -89,6 +89,10 @@ public class ExcelBuilder
                         }
                     
                     dataRow[i] = PrepareCell(row[i], columnTypeData, styleId);
+                }
+                else
+                {
+                    dataRow[i] = default;
                 }
             }
 
