@@ -33,7 +33,7 @@ namespace Dratavo.Connect.Common.Extensions
         #region DateTime
 
         public static string ToStringISO(this DateTimeOffset dto)
-            => dto.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
+            => dto.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
 
         public static string ToStringISO(this DateTimeOffset? dto)
             => dto.HasValue
