@@ -21,9 +21,17 @@ namespace Dratavo.Connect.Common.Extensions
         public static async Task<HttpResponseMessage> SendWithDigestAuthAsync(
             this HttpClient client, string username, string password, HttpRequestMessage httpRequest, CancellationToken ct = default)
         {
-            // The first attempt copies only method and URI, so the original request stays unsent
-            // and can be sent again with the Authorization header.
-            var cloneOfOriginalRequest = new HttpRequestMessage(httpRequest.Method, httpRequest.RequestUri);
+            // The first attempt copies method, URI, version, headers and body, so the original request
+            // stays unsent and can be sent again with the Authorization header.
+            var cloneOfOriginalRequest = new HttpRequestMessage(httpRequest.Method, httpRequest.RequestUri)
+            {
+                Content = httpRequest.Content,
+                Version = httpRequest.Version
+            };
+            foreach (var header in httpRequest.Headers)
+            {
+                cloneOfOriginalRequest.Headers.TryAddWithoutValidation(header.Key, header.Value);
+            }
             var response = await client.SendAsync(cloneOfOriginalRequest, ct).ConfigureAwait(false);
 
             // Return the response to the user if we receive a status code other than 401.
@@ -44,11 +52,11 @@ namespace Dratavo.Connect.Common.Extensions
             }
 
             // Turns 'realm="x", nonce="y"' into key/value pairs with quotes and spaces removed.
-            // Pieces without exactly one '=' are skipped, and a repeated key makes ToDictionary
+            // Pieces without an '=' are skipped, and a repeated key makes ToDictionary
             // throw.
             var digestChallenges = digestAuthenticationCredentials.Parameter
                     .Split(',')
-                    .Select(challenge => challenge.Split('='))
+                    .Select(challenge => challenge.Split('=', 2))
                     .Where(kvpArray => kvpArray.Length == 2)
                     .ToDictionary(kvpArray => kvpArray[0].Trim(), kvpArray => kvpArray[1].Trim('\"', ' '));
 
