@@ -492,9 +492,9 @@ namespace Dratavo.Connect.Common.Extensions
 
             foreach (var childNode in node)
             {
-                // Add throws on a key already present in the target, and a child that still has a
-                // parent throws as well.
-                jo.Add(childNode.Key, childNode.Value);
+                // Add throws on a key already present in the target; each child is copied so the
+                // source keeps its own nodes.
+                jo.Add(childNode.Key, childNode.Value?.DeepClone());
             }
         }
 
@@ -624,13 +624,27 @@ namespace Dratavo.Connect.Common.Extensions
                         // New leaves start as an empty string, and jsonValue stays null if every
                         // segment already existed as an object.
                         jsonValue = JsonValue.Create(string.Empty);
-                        currentNode.Add(segment, jsonValue);
+                        if (currentNode[segment] is null)
+                        {
+                            currentNode[segment] = jsonValue;
+                        }
+                        else
+                        {
+                            currentNode.Add(segment, jsonValue);
+                        }
                     }
                     else
                     {
                         // otherwise it needs to contain another json object. If not yet set, create the intermediate element
                         var jO = new JsonObject();
-                        currentNode.Add(segment, jO);
+                        if (currentNode[segment] is null)
+                        {
+                            currentNode[segment] = jO;
+                        }
+                        else
+                        {
+                            currentNode.Add(segment, jO);
+                        }
                         currentNode = jO;
                     }
                 }
