@@ -183,6 +183,12 @@ public static class IpAddressUtilities
 
         for (var i = 0; i < segments.Length; i++)
         {
+            // Empty segments of a compressed IPv6 run stay empty.
+            if (delimiter == ":" && segments[i].Length == 0)
+            {
+                continue;
+            }
+
             // A segment made only of zeros would become empty and is turned back into "0", e.g.
             // "000" -> "0".
             segments[i] = segments[i].TrimStart('0');
@@ -262,6 +268,12 @@ public static class IpAddressUtilities
         {
             var minAddress = GetIpAddressFromString(baseFirst);
             var maxAddress = GetIpAddressFromString(baseLast);
+            if (minAddress == null || maxAddress == null)
+            {
+                errorCode = IpRangeParsingErrorCode.InvalidIPAddressRangeFormat;
+                return false;
+            }
+
             // TryParse leads to the same dependency of ipaddress parse
             hostCount = (int)(maxAddress.ToUInt32() - minAddress.ToUInt32()) + 1;
 
@@ -379,19 +391,25 @@ public static class IpAddressUtilities
             yield break;
         }
 
+        if (firstIpAddress == null || lastIpAddress == null)
+        {
+            Log.Warning("Invalid format for IP range/mask: {RangeString}", rangeString);
+            yield break;
+        }
+
         Log.Information("Input {RangeString} evaluates to {IpAddress} -> {LastIp}, skipping first and last ips: {SkipFirstAndLast}",
                         rangeString, firstIpAddress, lastIpAddress, skipFirstAndLast);
         var firstIpUInt32 = firstIpAddress.ToUInt32();
         var lastIpUInt32 = lastIpAddress.ToUInt32();
 
-        for (var i = firstIpUInt32; i <= lastIpUInt32; i++)
+        for (ulong i = firstIpUInt32; i <= lastIpUInt32; i++)
         {
             if (skipFirstAndLast && (i == firstIpUInt32 || i == lastIpUInt32))
             {
                 continue;
             }
 
-            yield return IpAddressExtensions.IpFromUint32(i);
+            yield return IpAddressExtensions.IpFromUint32((uint)i);
         }
     }
 
