@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.Json.Serialization;
 using System.Text.Json;
 
@@ -17,10 +18,10 @@ namespace Dratavo.IoT.Common.Json
             if (reader.TokenType == JsonTokenType.Number)
             {
                 // Integers that fit in a long keep their exact digits. Anything else goes through
-                // double formatting in the current culture, which can lose precision.
+                // round-trip double formatting in the invariant culture.
                 return reader.TryGetInt64(out var l)
-                                ? l.ToString()
-                                : reader.GetDouble().ToString();
+                                ? l.ToString(CultureInfo.InvariantCulture)
+                                : reader.GetDouble().ToString("R", CultureInfo.InvariantCulture);
             }
 
             if (reader.TokenType == JsonTokenType.String)
