@@ -123,7 +123,7 @@ namespace Dratavo.IoT.Common.Jwt
                         token = tokenHandler.WriteToken(securityToken);
                     }
                     // When another thread already refreshed the token, token is null here. The
-                    // cache is then left as is, and the method returns "".
+                    // cache is then left as is, and the cached token is returned.
                     if (!string.IsNullOrEmpty(token))
                     {
                         currentToken = token;
@@ -131,6 +131,7 @@ namespace Dratavo.IoT.Common.Jwt
                         // if they are up to date. https://auth0.com/docs/tokens/concepts/jwt-claims
                         expirationTime = DateTimeOffset.UtcNow.AddMinutes(tokenLifetimeMin - 1);
                     }
+                    token = currentToken;
                 }
                 finally
                 {
