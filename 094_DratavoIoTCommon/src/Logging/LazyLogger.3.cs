@@ -10,7 +10,7 @@ namespace Dratavo.IoT.Common.Logging
         {
             // Log.ForContext runs on first Write, so later global logger configuration is picked
             // up.
-            lazy = new Lazy<ILogger>(() => Log.ForContext(t));
+            lazy = new Lazy<ILogger>(() => global::Serilog.Log.ForContext(t));
         }
 
         public void Write(LogEvent logEvent) => lazy.Value.Write(logEvent);
