@@ -14,7 +14,7 @@ namespace Dratavo.Connect.Common;
 public static class LogicalExpressionEvaluator
 {
     private const string DefaultValidateValue = "\"\"\"";
-    private const string DefaultValidateString = "hello";
+    private const string DefaultValidateString = "'hello'";
     private const string DefaultValidateNumber = "0";
     private const string DefaultValidateBoolean = "false";
     private const string LogicalCharacters = "&|";
@@ -124,8 +124,14 @@ public static class LogicalExpressionEvaluator
             // Encountered a logical operator
             if (LogicalCharacters.Contains(expression[i]))
             {
-                // Reads expression[i + 1] unchecked, so a trailing single & or | throws
-                // IndexOutOfRangeException instead of returning false.
+                // A trailing single & or | has no second character, so the expression is rejected.
+                if (i + 1 >= expression.Length)
+                {
+                    Log.Error("Unsupported logical operator {LogicalOperator} used.", expression[i].ToString());
+                    result = false;
+                    return false;
+                }
+
                 string logicalOperator = new(
                     [
                         expression[i],
@@ -200,6 +206,15 @@ public static class LogicalExpressionEvaluator
                 // Two comparison characters in a row form one operator, such as <=, ==, != or >=.
                 // Unsupported pairs such as <> or =! reach the type-specific switch and fail
                 // there.
+                if (i + 1 >= expression.Length)
+                {
+                    Log.Error(
+                        "The logical expression provided is invalid: {S}",
+                        new string(expression));
+                    result = false;
+                    return false;
+                }
+
                 if (ComparisonCharacters.Contains(expression[i + 1]))
                 {
                     comparisonOperator = new string([expression[i], expression[i + 1]]);
