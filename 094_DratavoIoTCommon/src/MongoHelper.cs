@@ -25,7 +25,7 @@ namespace Dratavo.IoT.Common
 				throw new Exception("Username and Password are required");
 			}
             
-			var hidden = p;
+			var hidden = Uri.EscapeDataString(p);
 			
 			if (hidePassword)
 			{
@@ -33,7 +33,7 @@ namespace Dratavo.IoT.Common
 				// connect.
 				hidden = "?????";
 			}
-			return "mongodb://" + u + ":" + hidden + "@" + h + ":" + port;
+			return "mongodb://" + Uri.EscapeDataString(u) + ":" + hidden + "@" + h + ":" + port;
 		}
 		
 		public bool CreateClient(string connectionString)
