@@ -136,9 +136,9 @@ public static class OAuthAuthorizer
             tokenLastUpdated = DateTime.Now;
             tokenExpiryInSeconds = token.ExpiresIn;
             AccessToken = token.AccessToken;
-            // Replaced with whatever the response returns, which may be null when no new refresh
-            // token is given.
-            refreshToken = token.RefreshToken;
+            // Replaced only when the response returns a new refresh token; otherwise the previous
+            // one is kept.
+            refreshToken = token.RefreshToken ?? refreshToken;
         }
         catch (HttpRequestException ex)
         {
