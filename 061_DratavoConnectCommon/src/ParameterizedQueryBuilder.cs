@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Microsoft.Data.SqlClient;
 
@@ -46,12 +47,12 @@ namespace Dratavo.Connect.Common
             {
                 hasMore = false;
                 var paramName = $"@p{paramIndex++}";
-                if (sqlWithParams.Contains(paramName))
+                if (Regex.IsMatch(sqlWithParams, paramName + @"(?!\d)"))
                 {
                     // Uppercase P keeps replaced names from matching the case-sensitive "@p"
                     // search on later passes.
                     var parameterNameAfterReplacement = $"@P{globalParamIndexReferenced++}";
-                    sqlWithParams = sqlWithParams.Replace(paramName, parameterNameAfterReplacement);
+                    sqlWithParams = Regex.Replace(sqlWithParams, paramName + @"(?!\d)", parameterNameAfterReplacement);
                     hasMore = true;
                     continue;
                 }
