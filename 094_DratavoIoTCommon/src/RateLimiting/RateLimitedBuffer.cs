@@ -160,9 +160,14 @@ public sealed class RateLimitedBuffer<TContainer, TItem, TProcessingResult> : IA
             }
             catch (Exception ex)
             {
-                // A failed slice is only logged; its items are not reported or retried, and the
+                // A failed slice is logged and reported as failed; its items are not retried, and the
                 // loop moves on to the rest.
                 Log.Error(ex, "Processing failed for a container's slice");
+                await slice.ReportProcessedAsync(new MessageServiceProcessingResult<TProcessingResult>
+                {
+                    Success = false,
+                    ErrorMessage = ex.Message
+                });
             }
 
             // Re-read from the container's reduced Size. Example: 300 items, MaxBatchSize 128, 100
