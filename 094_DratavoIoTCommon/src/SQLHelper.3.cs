@@ -110,9 +110,9 @@ namespace Dratavo.IoT.Common
             }
           }
 
-          // Child export runs only when both the child table and the child file are given.
-          // Otherwise the parent export alone is a success.
-          if (!string.IsNullOrEmpty(childTableName) && !string.IsNullOrEmpty(childFileName))
+          // Child export runs only when both the child table and the child file are given and
+          // parent rows were read. Otherwise the parent export alone is a success.
+          if (!string.IsNullOrEmpty(childTableName) && !string.IsNullOrEmpty(childFileName) && !string.IsNullOrEmpty(lastId))
           {
             bool childFileExists = File.Exists(childFileName);
             cmd = new SqlCommand(childSelectQuery, sqlConnection);
