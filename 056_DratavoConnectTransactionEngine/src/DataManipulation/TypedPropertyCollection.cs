@@ -49,7 +49,7 @@ namespace Dratavo.Connect.TransactionEngine.DataManipulation
             string resultValue = null;
             // Fractional seconds are accepted, for example 1.5 gives 1970-01-01T00:00:01.5000000Z.
             // Values beyond the DateTimeOffset range give null, so the raw value is stored.
-            if (double.TryParse(value, out var seconds))
+            if (double.TryParse(value, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out var seconds))
             {
                 var utcUnixTimeOrigin = new DateTimeOffset(1970, 1, 1, 0, 0, 0, 0, TimeSpan.Zero);
                 try
