@@ -154,11 +154,11 @@ namespace Dratavo.Connect.TransactionEngine.DataManipulation
             if (dataPointReference.Reference.SemanticTagsTable != null)
             {
                 // For compound types this reads the placeholder value, because the merged compound
-                // value is written only later. The lookup runs against that placeholder.
-                string value = state.Properties[dataPointReference.path].Value;
+                // value is written only later. A missing or null placeholder adds no tag.
+                string value = state.Properties.TryGetValue(dataPointReference.path, out StateProperty storedProperty) ? storedProperty.Value : null;
 
                 // Lookup is by exact string value; a value with no entry in the table adds no tag.
-                if (dataPointReference.Reference.SemanticTagsTable.Tags.TryGetValue(value, out SemanticTag semanticTag))
+                if (value != null && dataPointReference.Reference.SemanticTagsTable.Tags.TryGetValue(value, out SemanticTag semanticTag))
                 {
                     semanticTagStore.Add(semanticTag);
                 }
