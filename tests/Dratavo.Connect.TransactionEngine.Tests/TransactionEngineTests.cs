@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Dratavo.Connect.ProtocolDefinitions.Models.Actions;
 using Dratavo.Connect.TransactionEngine.Communication;
@@ -69,6 +70,23 @@ public class TransactionEngineTests(EngineFixture engine) : IClassFixture<Engine
         var response = engine.ActionResponse(requestId);
         Assert.Equal(success, response.Success);
         Assert.Equal(success ? 0u : (uint)ErrorCodes.NoResponseReceivedFromDevice, response.ErrorCode);
+    }
+
+    [Fact]
+    public void NumericFieldSwitchReadsADecimalPointUnderACommaCulture()
+    {
+        var culture = CultureInfo.DefaultThreadCurrentCulture;
+        CultureInfo.DefaultThreadCurrentCulture = TypedPropertyCollectionTests.CommaCulture;
+        try
+        {
+            engine.FromServer(ProtocolAction("TonerCheckAll", 303));
+            engine.Answer(engine.ToAdapter("SelfTest", 303), "TonerLevel", "{\"level\":0.5}");
+            Assert.True(engine.ActionResponse(303).Success);
+        }
+        finally
+        {
+            CultureInfo.DefaultThreadCurrentCulture = culture;
+        }
     }
 
     [Fact]
