@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Dratavo.Connect.Common;
 using Dratavo.Connect.SemanticEngine;
 using Dratavo.Connect.SemanticEngine.Parser;
 using Xunit;
@@ -71,6 +72,16 @@ namespace Dratavo.Connect.SemanticEngine.Tests
 
             Assert.False(engine.TryLoadSemanticModelsFromXmlString(ModelXml.Replace(from, to)));
             Assert.Null(engine.GetSemanticEntity("ModelX"));
+        }
+
+        [Fact]
+        public void ConditionExpressionsAreCheckedWithoutThrowing()
+        {
+            // A data point compared with a quoted string is a valid condition.
+            Assert.True(LogicalExpressionEvaluator.IsValidExpression("mx#mode == 'eco'"));
+            // An expression cut off after an operator is refused, not thrown on.
+            Assert.False(LogicalExpressionEvaluator.TryEvaluateExpression("true &", out _));
+            Assert.False(LogicalExpressionEvaluator.TryEvaluateExpression("1 <", out _));
         }
 
         [Fact]
