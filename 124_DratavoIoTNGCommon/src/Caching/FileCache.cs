@@ -293,7 +293,19 @@ namespace Dratavo.IoT.NGCommon.Caching
             _cacheModificationSemaphore.Release();
             // The stream is copied outside the lock, so slow reads do not block other cache
             // operations.
-            var value = await GetDataFromStreamAsync(dataStream).ConfigureAwait(false);
+            byte[] value;
+            try
+            {
+                value = await GetDataFromStreamAsync(dataStream).ConfigureAwait(false);
+            }
+            catch
+            {
+                // Taken again for the caller's finally; the reserved space and marker are undone.
+                await _cacheModificationSemaphore.WaitAsync().ConfigureAwait(false);
+                Interlocked.Add(ref _currentCacheSizeInBytes, -1 * size);
+                ItemsBeingAdded.TryRemove(key, out _);
+                throw;
+            }
             await _cacheModificationSemaphore.WaitAsync().ConfigureAwait(false);
             var item = new CacheItem(key, value, size, currentTimeUtc, _slidingExpiration);
             item.EvictionEvent += (sender, expiredItem) => EvictTimerExpired(sender, expiredItem);
