@@ -450,7 +450,7 @@ namespace Dratavo.IoT.NetStandardCommon.Databases
                     new SqlParameter
                     {
                         ParameterName = "@IdOffset",
-                        SqlDbType = SqlDbType.Int,
+                        SqlDbType = SqlDbType.BigInt,
                         Value = pageIdOffset.Value,
                     }
                 };
@@ -472,7 +472,7 @@ namespace Dratavo.IoT.NetStandardCommon.Databases
                         where
                             ([TimeStamp] = @TimeOffset AND [Id] > @IdOffset) 
                             OR 
-                            ([TimeStamp] >= @TimeOffset)
+                            ([TimeStamp] > @TimeOffset)
                         order by [TimeStamp], [Id]
                         ";
 
@@ -491,7 +491,7 @@ namespace Dratavo.IoT.NetStandardCommon.Databases
                         where
                             ([TimeStamp] = @TimeOffset AND [Id] > @IdOffset) 
                             OR 
-                            ([TimeStamp] >= @TimeOffset)
+                            ([TimeStamp] > @TimeOffset)
                         order by [TimeStamp], [Id]
                         ";
                 }
@@ -539,7 +539,7 @@ namespace Dratavo.IoT.NetStandardCommon.Databases
                     actualZipSplitIds.Enqueue(pageIdOffset.Value);
                     // Each new file consumes one predefined Id, including the very first file, so
                     // the first queued Id is taken by the opening file whether or not it matched.
-                    predefinedSplitIds?.Dequeue();
+                    if (predefinedSplitIds?.Count > 0) predefinedSplitIds.Dequeue();
                 }
 
                 if (isNewFile)
