@@ -41,7 +41,7 @@ namespace Dratavo.IoT.Common.HostAccess
             // The trailing separator keeps "C:\data" from matching "C:\database\...".
             if (!sourcePath.EndsWith(Path.DirectorySeparatorChar) && !sourcePath.EndsWith(Path.AltDirectorySeparatorChar))
             {
-                sourcePath = $"{sourcePath}{Path.DirectorySeparatorChar}";
+                sourcePath = $"{sourcePath}{(sourcePath.Contains(Path.AltDirectorySeparatorChar) && !sourcePath.Contains(Path.DirectorySeparatorChar) ? Path.AltDirectorySeparatorChar : Path.DirectorySeparatorChar)}";
             }
 
             // Leading slashes are removed so Path.Combine does not treat the virtual path as
