@@ -135,7 +135,7 @@ namespace Dratavo.IoT.Common.LocalSettings
         public static string GetProgramFilePathConnect()
         {
             var location = Assembly.GetEntryAssembly();
-            var path = Path.Combine(Path.GetDirectoryName(location.Location), "..\\..\\..\\..\\");
+            var path = Path.Combine(Path.GetDirectoryName(location.Location), "..", "..", "..", "..");
             return Path.GetFullPath(path);
         }
 
