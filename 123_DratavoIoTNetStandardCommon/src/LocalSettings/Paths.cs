@@ -130,7 +130,7 @@ namespace Dratavo.IoT.NetStandardCommon.LocalSettings
 
         //C:\Program Files\DRATAVO\MobiControlConnect
         public static string GetProgramFilePathConnect() => Path.GetFullPath(
-            Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), @"..\..\..\..\")
+            Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "..", "..", "..", "..")
         );
 
         public static string GetSimulatorsStatePath() => Path.Combine(GetPathConnect(), "SimulatorsStates");
