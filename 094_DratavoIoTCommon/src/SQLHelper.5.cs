@@ -270,8 +270,8 @@ public static partial class SQLHelper
         await using var cmd = new SqlCommand(query, sqlConnection);
         cmd.Parameters.AddWithValue("@ComponentId", instance.ComponentId);
         cmd.Parameters.AddWithValue("@Host", instance.Host);
-        cmd.Parameters.AddWithValue("@HttpsCertificateThumbprint", instance.HttpsCertificateThumbprint);
-        cmd.Parameters.AddWithValue("@RootCertificateThumbprint", instance.RootCertificateThumbprint);
+        cmd.Parameters.AddWithValue("@HttpsCertificateThumbprint", (object)instance.HttpsCertificateThumbprint ?? DBNull.Value);
+        cmd.Parameters.AddWithValue("@RootCertificateThumbprint", (object)instance.RootCertificateThumbprint ?? DBNull.Value);
         cmd.Parameters.AddWithValue("@RemainingConfigUpdatesCount", instance.RemainingConfigUpdatesCount);
         cmd.Parameters.AddWithValue("@InstanceFqdn", instance.InstanceFqdn);
         cmd.Parameters.AddWithValue("@InstanceHttpsPort", instance.InstanceHttpsPort);
