@@ -123,6 +123,10 @@ namespace Dratavo.IoT.Common
                 await sqlConnection.OpenAsync();
                 var safeDbName = dbName?.Replace("]", "]]");
                 var query = singleUserMode ? $@"
+                IF NOT EXISTS (select 1 from sys.databases where name = @param_dbName) BEGIN
+                    SELECT 0
+                    RETURN
+                END
                 ALTER DATABASE [{safeDbName}] SET SINGLE_USER WITH ROLLBACK IMMEDIATE;
                 BEGIN TRY
                     IF EXISTS (select 1 from sys.databases where name = @param_dbName) BEGIN
