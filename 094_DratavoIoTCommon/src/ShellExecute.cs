@@ -42,7 +42,9 @@ public static class ShellExecute
         }
         Process process = Process.Start(processStart)!;
         // Standard output is read to the end before WaitForExit. Waiting first could block forever
-        // if the child fills the pipe buffer while waiting for it to be drained.
+        // if the child fills the pipe buffer while waiting for it to be drained; standard error is
+        // drained in the background for the same reason.
+        _ = process.StandardError.ReadToEndAsync();
         string processOutputResults = process.StandardOutput.ReadToEnd();
         process.WaitForExit();
         ((process.ExitCode != 0 && process.ExitCode != toleratedExitCode) ? new Action<string>(Log.Error) : Log.Debug)($"Process Exit Code: {process.ExitCode} Result: {processOutputResults}");
