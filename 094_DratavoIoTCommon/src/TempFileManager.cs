@@ -32,6 +32,7 @@ namespace Dratavo.IoT.Common
                 File.Copy(tempPath, realPath, overwrite: true);
                 File.Delete(tempPath);
             }
+            realToTempFileMap.Clear();
         }
     }
 }
