@@ -112,6 +112,11 @@ namespace Dratavo.IoT.NetStandardCommon.Archival
 
                 partitions = await SqlSlidingWindowHelper.GetSlidingWindowInfoAsync(connection, tableName).ConfigureAwait(false);
                 LogPartitionsState(tableName, partitions);
+                // A truncation that removes nothing, e.g. without a boundary value, ends the loop.
+                if (partitions.Count >= partitionCount)
+                {
+                    break;
+                }
                 partitionCount = partitions.Count; // Can't use childPartitions.Count, because can be null, and can't use childPartitions!.Count, because can't predict childPartitions are not-null
 
                 // ReSharper disable once InvertIf
@@ -586,10 +591,9 @@ namespace Dratavo.IoT.NetStandardCommon.Archival
                 foreach (var csvFile in csvInDirectory)
                 {
                     var fileName = csvFile.FullName;
-                    // The archive name is cut at the first dot in the full path. For example,
-                    // "2024-01-05Logs.csv" becomes "2024-01-05Logs.zip". A dot in a folder name
-                    // would also be the cut point.
-                    var endOfCurrentFilename = fileName.IndexOf(".", StringComparison.Ordinal);
+                    // The archive name is cut at the last dot in the full path. For example,
+                    // "2024-01-05Logs.csv" becomes "2024-01-05Logs.zip".
+                    var endOfCurrentFilename = fileName.LastIndexOf(".", StringComparison.Ordinal);
                     var archiveName = fileName.Substring(0, endOfCurrentFilename) + zipExtension;
                     // An existing zip of the same name is replaced, not appended to, because the
                     // Create mode needs a new file.
