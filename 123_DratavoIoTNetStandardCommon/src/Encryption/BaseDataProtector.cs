@@ -130,9 +130,16 @@ namespace Dratavo.IoT.NetStandardCommon.Encryption
 
         public virtual bool TryDecrypt( byte[] encryptedBytes, out byte[] plaintext )
         {
-            // Unlike the string overload, this does not catch exceptions from the byte-level
-            // Decrypt.
-            plaintext = Decrypt( encryptedBytes );
+            try
+            {
+                plaintext = Decrypt( encryptedBytes );
+            }
+            catch (Exception ex)
+            {
+                Log.Error( "Error occurred during decryption: " + ex.Message );
+                plaintext = null;
+                return false;
+            }
             return plaintext != null;
         }
 
