@@ -21,6 +21,17 @@ namespace Dratavo.Connect.Common.Tests
         }
 
         [Fact]
+        public void Statement_WithElevenParameters_KeepsEachName()
+        {
+            var builder = new ParameterizedQueryBuilder()
+                .AddStatement("SELECT @p0").WithParameters(0)
+                .AddStatement("VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10)")
+                .WithParameters(1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11);
+
+            Assert.StartsWith("SELECT @P0 VALUES (@P1, @P2, @P3, @P4, @P5, @P6, @P7, @P8, @P9, @P10, @P11) ", builder.ToString());
+        }
+
+        [Fact]
         public void Exec_RefusesMismatchedParameters_BeforeConnecting()
         {
             var builder = new ParameterizedQueryBuilder().AddStatement("DELETE FROM [T] WHERE Id = @p0 OR Id = @p1").WithParameters(1);
