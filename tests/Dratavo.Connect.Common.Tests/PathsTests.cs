@@ -30,5 +30,13 @@ namespace Dratavo.Connect.Common.Tests
             var rooted = Path.Combine(Path.GetTempPath(), "x");
             Assert.Equal(rooted, rooted.AddConnectRootIfMisssing());
         }
+
+        [Fact]
+        public void ProgramRoot_IsThreeFoldersAboveTheEntryProgram()
+        {
+            var entryDir = new FileInfo(System.Reflection.Assembly.GetEntryAssembly()!.Location).Directory!;
+
+            Assert.Equal(entryDir.Parent!.Parent!.Parent!.FullName, Paths.GetProgramFilePathConnect().TrimEnd(Path.DirectorySeparatorChar));
+        }
     }
 }
