@@ -93,6 +93,17 @@ public class XtSocketTests(ProducerProcesses producers) : IClassFixture<Producer
     }
 
     [Fact]
+    public async Task SubKeyOfAFailedFeatureCarriesTheFeatureError()
+    {
+        var ipc = await ConnectToOpenProducer(CreateConsumer());
+
+        var data = await ipc.RequestDataAsync(new List<Request> { new("$.weather.today") });
+
+        Assert.Equal((long)XTSStatus.INVALID_FEATURE, data["$.weather.today"].status);
+        ipc.Disconnect();
+    }
+
+    [Fact]
     public async Task ProgramIdIsTakenOnlyWhileItsProducerRuns()
     {
         await Assert.ThrowsAsync<AddressInUseException>(() => RunInProcessProducer(ProducerProcesses.OpenProgId));
