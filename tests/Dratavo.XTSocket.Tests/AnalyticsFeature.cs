@@ -10,7 +10,7 @@ namespace Dratavo.XTSocket.Tests;
 
 /// <summary>
 /// The producer's feature: answers polls, pushes an event for each newly subscribed topic and
-/// echoes every message back.
+/// echoes every message back; a message "to:{recipient}" is echoed to that recipient only.
 /// </summary>
 public sealed class AnalyticsFeature(IEvent events, IMessenger messenger) : IFeature
 {
@@ -45,6 +45,6 @@ public sealed class AnalyticsFeature(IEvent events, IMessenger messenger) : IFea
 
     public override void OnMessageReceived(string from, string message)
     {
-        messenger.SendAsync("echo:" + message);
+        messenger.SendAsync("echo:" + message, message.StartsWith("to:") ? new List<string> { message[3..] } : null);
     }
 }

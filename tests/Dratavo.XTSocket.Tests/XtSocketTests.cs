@@ -104,6 +104,29 @@ public class XtSocketTests(ProducerProcesses producers) : IClassFixture<Producer
     }
 
     [Fact]
+    public async Task MessageWithRecipientsReachesOnlyThoseListed()
+    {
+        var ipc = await ConnectToOpenProducer(CreateConsumer());
+        var listener = new Listener();
+        await ipc.RegisterXtsListenerAsync(listener, new List<string>());
+        var seen = new List<string>();
+        void WaitFor(string text)
+        {
+            using var cts = new CancellationTokenSource(System.TimeSpan.FromSeconds(10));
+            while (!seen.Contains(text)) seen.Add(listener.Messages.Take(cts.Token));
+        }
+
+        await ipc.SendMessageAsync("to:xts:0");
+        await ipc.SendMessageAsync("to:xts:" + System.Environment.ProcessId);
+        WaitFor("echo:to:xts:" + System.Environment.ProcessId);
+        await ipc.SendMessageAsync("hello");
+        WaitFor("echo:hello");
+
+        Assert.DoesNotContain("echo:to:xts:0", seen);
+        ipc.Disconnect();
+    }
+
+    [Fact]
     public async Task ProgramIdIsTakenOnlyWhileItsProducerRuns()
     {
         await Assert.ThrowsAsync<AddressInUseException>(() => RunInProcessProducer(ProducerProcesses.OpenProgId));
@@ -151,10 +174,15 @@ public class XtSocketTests(ProducerProcesses producers) : IClassFixture<Producer
     {
         public TaskCompletionSource<XTSResponse> Event { get; } = new();
         public TaskCompletionSource<XTSResponse> Message { get; } = new();
+        public System.Collections.Concurrent.BlockingCollection<string> Messages { get; } = new();
 
         public void OnEvent(string from, XTSResponse data) => Event.TrySetResult(data);
 
-        public void OnMessage(string from, XTSResponse message) => Message.TrySetResult(message);
+        public void OnMessage(string from, XTSResponse message)
+        {
+            Message.TrySetResult(message);
+            Messages.Add(message.value);
+        }
 
         public void OnDisconnected(string packageName)
         {
