@@ -127,6 +127,23 @@ public class XtSocketTests(ProducerProcesses producers) : IClassFixture<Producer
     }
 
     [Fact]
+    public void LengthPrefixArrivingInPiecesIsReadWhole()
+    {
+        using var socket = new System.Net.Sockets.Socket(AddressFamily.Unix, SocketType.Stream, ProtocolType.Unspecified);
+        socket.Connect(new UnixDomainSocketEndPoint(System.IO.Path.Combine(producers.SocketDirectory, "net.dratavo." + ProducerProcesses.OpenProgId)));
+        var query = System.Text.Encoding.UTF8.GetBytes("{\"id\":\"1\",\"type\":\"GetMetadata\"}");
+        var prefix = new byte[4];
+        System.Buffers.Binary.BinaryPrimitives.WriteInt32BigEndian(prefix, query.Length);
+
+        socket.Send(prefix[..2]);
+        Thread.Sleep(200);
+        socket.Send([.. prefix[2..], .. query]);
+        socket.ReceiveTimeout = 10000;
+
+        Assert.True(socket.Receive(new byte[4096]) > 4);
+    }
+
+    [Fact]
     public async Task ProgramIdIsTakenOnlyWhileItsProducerRuns()
     {
         await Assert.ThrowsAsync<AddressInUseException>(() => RunInProcessProducer(ProducerProcesses.OpenProgId));
