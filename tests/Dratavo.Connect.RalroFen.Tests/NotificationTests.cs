@@ -25,6 +25,17 @@ namespace Dratavo.Connect.RalroFen.Tests
         }
 
         [Fact]
+        public void Notification_reads_with_default_json_options_and_keeps_its_kind()
+        {
+            const string json = "{\"Kind\":\"PublicAnnouncement\",\"Id\":\"n-1\",\"AnnouncementTitle\":\"Maintenance\"}";
+
+            var notification = System.Text.Json.JsonSerializer.Deserialize<Notification>(json);
+
+            Assert.IsType<PublicAnnouncement>(notification);
+            Assert.Equal(NotificationKind.PublicAnnouncement, notification.Kind);
+        }
+
+        [Fact]
         public void Feedback_is_posted_for_the_notification_and_blank_installation_data_is_rejected()
         {
             using var server = new LocalHttpServer(204, "application/json", "");
