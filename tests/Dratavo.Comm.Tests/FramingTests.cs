@@ -60,4 +60,25 @@ public class FramingTests
         received.Deserialize(pocketFrame, 0x5A);
         Assert.Equal(blob, received.Payload.ToArray());
     }
+
+    /// <summary>
+    /// A payload that deflate makes larger goes out uncompressed, with no bytes of the discarded
+    /// compressed attempt left behind.
+    /// </summary>
+    [Fact]
+    public void IncompressiblePayloadFrameEqualsTheUncompressedFrame()
+    {
+        var data = new byte[5000];
+        new System.Random(1).NextBytes(data);
+        var packed = new BlobMsg { Data = data }.Serialize(CommVersion.Comm2).ToArray();
+        var plain = new BlobMsg { Data = data, CompressionLevel = System.IO.Compression.CompressionLevel.NoCompression }.Serialize(CommVersion.Comm2).ToArray();
+        Assert.Equal(plain, packed);
+    }
+
+    private sealed class BlobMsg() : Message(250)
+    {
+        public byte[] Data { get; set; } = [];
+
+        protected override void SerializePayload(DratavoStreamWriter writer) => writer.WriteBlob(Data);
+    }
 }
