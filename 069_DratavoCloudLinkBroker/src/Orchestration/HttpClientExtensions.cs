@@ -37,7 +37,7 @@ internal static class HttpClientExtensions
 
     public static async Task<TResponse?> GetRequest<TResponse>(this HttpClient client, string endpoint, string token, string identifier)
     {
-        string url = string.Format(endpoint, identifier);
+        string url = string.Format(endpoint, Uri.EscapeDataString(identifier));
         UriBuilder builder = new(url);
         HttpRequestMessage requestMessage = new()
         {
