@@ -206,8 +206,14 @@ namespace Dratavo.Connect.Protocols.Utilities.NetworkLocator
             var tags = CreateTagsHashSet(tagsStr);
 
             // Only the first three octets of the gateway are used, so the sweep assumes a /24
-            // network. If no gateway is found this is null and Split throws.
+            // network. Without an IPv4 gateway nothing is scanned.
             var gatewayIp = GetGatewayAddress();
+            if (gatewayIp == null)
+            {
+                Log.Error("IPv4 gateway address is not found");
+                return new List<string>();
+            }
+
             var ipElements = gatewayIp.Split('.');
 
             var hosts = Enumerable.Range(1, 254).Select(i => $"{ipElements[0]}.{ipElements[1]}.{ipElements[2]}.{i}").ToList();
