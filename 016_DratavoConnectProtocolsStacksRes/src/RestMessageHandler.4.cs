@@ -64,7 +64,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
         }
 
         /// <summary>
-        /// This returns false only when validation fails or print-server device ids are missing.
+        /// This returns false when validation fails, print-server device ids are missing or an exception is thrown.
         /// Each call handles its own exceptions, so one failing address does not fault the
         /// Task.WhenAll in the caller.
         /// </summary>
@@ -113,6 +113,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
             catch (Exception ex)
             {
                 Log.Error("Registration failed with exception for an API instance at " + settings.ApiIpAddress, ex);
+                return false;
             }
 
             return true;
