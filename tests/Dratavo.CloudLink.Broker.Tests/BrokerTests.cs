@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -123,6 +124,23 @@ public sealed class BrokerTests : IClassFixture<BrokerFixture>
         Assert.Equal("True", await client.GetStringAsync("/api/connections/agent-blocked"));
         Assert.Equal("True", await (await client.DeleteAsync("/api/connections/agent-blocked")).Content.ReadAsStringAsync());
         Assert.Equal("False", await client.GetStringAsync("/api/connections/agent-blocked"));
+    }
+
+    [Fact]
+    public async Task EntryRemovedFromTheBlockFileIsNoLongerBlocked()
+    {
+        var token = await _environment.GetToken();
+        using var channel = CreateChannel();
+        using (var stream = new Messenger.MessengerClient(channel).ExchangeMessageStreams(AgentHeaders("agent-edited", token)))
+        {
+            await Assert.ThrowsAsync<RpcException>(() => stream.ResponseStream.MoveNext(default));
+        }
+
+        using var client = _environment.CreateHttpClient();
+        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+        Assert.Equal("True", await client.GetStringAsync("/api/connections/agent-edited"));
+        File.WriteAllText(Path.Combine(_environment.Folder, "blocked.json"), "[]");
+        Assert.Equal("False", await client.GetStringAsync("/api/connections/agent-edited"));
     }
 
     private GrpcChannel CreateChannel() => GrpcChannel.ForAddress($"https://127.0.0.1:{_environment.Port}", new GrpcChannelOptions
