@@ -102,7 +102,7 @@ public class ClonePackage : IDisposable
         }
 
         Log.Debug("Decrypting backup archive...");
-        var dataProtector = new NgAESDataProtector("secure backup archive", iv);
+        var dataProtector = new NgAESDataProtector("secure backup package", iv);
         var decryptedFs = await dataProtector.DecryptFromStreamAsync(fs, destinationStream);
 
         // A null result from the decryptor is reported as a wrong password, because the content
