@@ -575,7 +575,7 @@ namespace Dratavo.Connect.Installer.Common.Services.Cloning
                             {
                                 // Files are moved back into the temp folder rather than deleted,
                                 // so the extracted backup stays whole.
-                                FileSystem.MoveDirectoryContentsUnsafe(restoredProgFilesPath, context.GetTempPathProgramFiles(), true);
+                                FileSystem.MoveDirectoryContentsUnsafe(restoredProgFilesPath, Path.Combine(context.GetTempPathProgramFiles(), path), true);
                             }
                             catch (Exception ex)
                             {
