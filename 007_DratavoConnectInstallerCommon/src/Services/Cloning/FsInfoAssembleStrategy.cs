@@ -29,8 +29,8 @@ internal class FsInfoAssembleStrategy : BaseInfoAssemblyStrategy
             {
                 fromManifest.ComponentId = fromDb.ComponentId;
                 fromManifest.Fqdn = fromDb.Fqdn;
-                // A missing (zero) HTTPS port in the database defaults to 4646.
-                fromManifest.HttpsPort = fromDb.HttpsPort == 0 ? 4646 : fromDb.HttpsPort; // In case db does not contains it
+                // A missing (zero) HTTPS port in the database is taken from the app config below.
+                fromManifest.HttpsPort = fromDb.HttpsPort;
                 // Take note that we do not get the FileStoreRootPath, this is intentional because this value is shared across all components
                 //  And will be done later
             });
