@@ -15,8 +15,8 @@ public static class WMIServiceHelper
     private static readonly ILogger Log = new LazyLogger(MethodBase.GetCurrentMethod().DeclaringType);
     
     /// <summary>
-    /// Matches nameLike anywhere in the name, because it is wrapped in '%' on both sides. Every
-    /// property is read without a null check, so a service with a null PathName or State throws.
+    /// Matches nameLike anywhere in the name, because it is wrapped in '%' on both sides. Missing
+    /// DisplayName or State becomes "N/A"; Name and PathName may stay null.
     /// </summary>
     public static List<ServiceDescription> GetServiceInfo(string nameLike)
     {
@@ -29,10 +29,10 @@ public static class WMIServiceHelper
         var collection = searcher.Get().OfType<ManagementObject>().ToList();
         foreach (var service in collection)
         {
-            var displayName = service.Properties["DisplayName"].Value.ToString();
-            var serviceName = service.Properties["Name"].Value.ToString();
-            var pathName = service.Properties["PathName"].Value.ToString();
-            var state = service.Properties["State"].Value.ToString();
+            var displayName = service.Properties["DisplayName"].Value?.ToString() ?? NA;
+            var serviceName = service.Properties["Name"].Value?.ToString();
+            var pathName = service.Properties["PathName"].Value?.ToString();
+            var state = service.Properties["State"].Value?.ToString() ?? NA;
 
             var serviceDescription = new ServiceDescription(serviceName, displayName, state, pathName);
             result.Add(serviceDescription);
