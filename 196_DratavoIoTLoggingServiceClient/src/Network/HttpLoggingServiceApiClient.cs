@@ -123,7 +123,7 @@ namespace Dratavo.IoT.LoggingService.Client.Network
             var requestUri = new Uri(httpClient.BaseAddress, TruncatePath);
             var parameters = new Dictionary<string, string?>
             {
-                { "maxSizeInGb", maxSizeInGb.ToString() },
+                { "maxSizeInGb", maxSizeInGb.ToString(System.Globalization.CultureInfo.InvariantCulture) },
                 { "timeValue", timeValue.ToString() }
             };
             var httpRequestMessageWithQueryString = QueryHelpers.AddQueryString(requestUri.ToString(), parameters);
