@@ -142,6 +142,12 @@ public class DatabaseMaintenanceJob : IJob
 
                         await using (ISynchronizedProcess? processDb = await SynchronizedProcessesService.TryStartProcessAsync("connect_bulkCopy_partition_lock_for_Logs", true, true).ConfigureAwait(false))
                         {
+                            if (processDb is null)
+                            {
+                                Log.Debug("Logs table maintenance ReIndex skipped, partition bulk copy lock is held");
+                                return;
+                            }
+
                             using (ITelemetryStopwatch? databaseMaintenanceReindex = this.TeleHub?.StartDatabaseReIndex())
                             {
                                 await this.LogDatabaseService.ReIndexAsync(reindexingConfiguration);
