@@ -132,7 +132,7 @@ namespace Dratavo.IoT.Simulators.Mqtt.Sensors
         /// <summary>
         /// Maximum value for FQDN
         /// </summary>
-        [Option('q', "fqdn_range_max", HelpText = "Maximum value for FQDN")]
+        [Option('m', "fqdn_range_max", HelpText = "Maximum value for FQDN")]
         public int FqdnRangeMax { get; set; }
 
         /// <summary>
