@@ -14,9 +14,9 @@ namespace Dratavo.IoT.Simulators.Mqtt.Sensors.Helpers
 
         public static string GetConnectErrorMsg(byte status)
         {
-            if (status < ConnectionErrors.Length)
+            if (status >= 1 && status <= ConnectionErrors.Length)
             {
-                return ConnectionError + ", " + ConnectionErrors[status];
+                return ConnectionError + ", " + ConnectionErrors[status - 1];
             }
             return ConnectionError;
         }
