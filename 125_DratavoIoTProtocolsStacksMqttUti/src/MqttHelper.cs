@@ -103,9 +103,9 @@ public static class MqttHelper
     /// </summary>
     public static string GetConnectErrorMsg(byte status)
     {
-        if (status < ConnectionErrors.Length)
+        if (status >= 1 && status <= ConnectionErrors.Length)
         {
-            return $"{ConnectionError}, {ConnectionErrors[status]}";
+            return $"{ConnectionError}, {ConnectionErrors[status - 1]}";
         }
 
         return ConnectionError;
