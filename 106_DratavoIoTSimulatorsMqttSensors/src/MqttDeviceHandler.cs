@@ -457,6 +457,14 @@ namespace Dratavo.IoT.Simulators.Mqtt.Sensors
                 return false;
             }
 
+            // A name mismatch passes only when the subject CN is the configured address.
+            if (sslPolicyErrors.HasFlag(SslPolicyErrors.RemoteCertificateNameMismatch) &&
+                Array.IndexOf(certificate.Subject.ToUpper().Split(','), ("CN=" + config.Addr).ToUpper()) < 0)
+            {
+                Log.Error("Connection failed: remote certificate name mismatch");
+                return false;
+            }
+
             if (sslPolicyErrors.HasFlag(SslPolicyErrors.RemoteCertificateNameMismatch)
                 || sslPolicyErrors.HasFlag(SslPolicyErrors.RemoteCertificateChainErrors))
             {
