@@ -1019,6 +1019,7 @@ public class MqttDevice : IMqttSimulator
     msg = package.Type + " Installation started";
 
     //begin install for 2 cycles
+    installTimer.AutoReset = false;
     installTimer.Enabled = true;
     return true;
   }
