@@ -104,6 +104,41 @@ public sealed class LogBufferTests : IDisposable
         Assert.Equal(["a", "b"], ReadArchive(zip).Select(e => e.Message));
     }
 
+    [Fact]
+    public async Task CloseWaitsForARunningFlushBeforeClosingTheUploader()
+    {
+        var uploader = new BlockingUploader();
+        var queue = Factory.CreateLoggingQueue(NewBuffer(), uploader);
+        queue.MaxBufferSize = 2;
+        queue.Open();
+        queue.Append([Event("a"), Event("b")]);
+        Assert.True(uploader.Entered.Wait(TimeSpan.FromSeconds(5)));
+
+        var close = Task.Run(queue.Close);
+        await Task.Delay(300);
+        uploader.Release.Set();
+        await close;
+
+        Assert.False(uploader.ClosedDuringUpload);
+    }
+
+    private sealed class BlockingUploader : ILogFilesUploader
+    {
+        public readonly ManualResetEventSlim Entered = new(), Release = new();
+        public bool ClosedDuringUpload;
+        private volatile bool uploading;
+
+        public void Close() => ClosedDuringUpload |= uploading;
+
+        public void UploadLogs()
+        {
+            uploading = true;
+            Entered.Set();
+            Release.Wait();
+            uploading = false;
+        }
+    }
+
     private sealed class RecordingUploader : ILogFilesUploader
     {
         public int Uploads;
