@@ -135,6 +135,21 @@ public class MqttSimulatorHostTests(SimulatorHostFixture host) : IClassFixture<S
     }
 
     [Fact]
+    public async Task MqttPrintersSendOneSuccessAlertPerInstall()
+    {
+        var printer = await host.DeviceOnAsync("SOTICONNECT/clients/status/json/");
+        var file = new JsonObject { ["name"] = "fw.bin", ["type"] = "application/octet-stream", ["content"] = "AQID", ["size"] = 3, ["hash"] = Convert.ToBase64String(SHA256.HashData(new byte[] { 1, 2, 3 })) };
+        var request = new JsonObject { ["Id"] = "InstallPackage", ["From"] = "installer", ["TransactionId"] = "9", ["Resource"] = new JsonObject { ["File"] = file, ["Type"] = "App" } };
+        await host.Client.PublishStringAsync($"SOTICONNECT/clients/request/json/{printer}", request.ToJsonString());
+
+        bool Installed((string Topic, string Body) m) => m.Topic == $"SOTICONNECT/clients/alerts/json/{printer}" && m.Body.Contains("Installation success");
+        await host.WaitForAsync(() => host.Messages.FirstOrDefault(Installed).Body);
+        // The install takes two alert periods (1 s here); a repeating timer would report it again.
+        await Task.Delay(5000);
+        Assert.Single(host.Messages, Installed);
+    }
+
+    [Fact]
     public async Task ZebraRpcPrintersAnswerCommands()
     {
         var printer = await host.WaitForAsync(() => host.Messages.Where(m => m.Topic.StartsWith("zebra/") && m.Topic.EndsWith("/connected")).Select(m => m.Topic.Split('/')[1]).FirstOrDefault());
