@@ -69,10 +69,16 @@ namespace Dratavo.IoT.TransactionEngine.DataManipulation
             if (double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var unixTimeStamp))
             {
                 DateTimeOffset dateTime = new DateTimeOffset(1970, 1, 1, 0, 0, 0, 0, TimeSpan.Zero);
-                // Out-of-range values make AddSeconds throw ArgumentOutOfRangeException, which is
-                // not caught here.
-                dateTime = dateTime.AddSeconds(unixTimeStamp);
-                returnValue = dateTime.UtcDateTime.ToString(DateTimeToStringPattern);
+                // Out-of-range values give null, so the raw value is stored.
+                try
+                {
+                    dateTime = dateTime.AddSeconds(unixTimeStamp);
+                    returnValue = dateTime.UtcDateTime.ToString(DateTimeToStringPattern);
+                }
+                catch (ArgumentOutOfRangeException)
+                {
+                    Log.Error("Unix time stamp out of range: {Value}.", value);
+                }
             }
             else
             {
