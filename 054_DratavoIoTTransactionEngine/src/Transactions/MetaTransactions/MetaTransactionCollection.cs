@@ -57,8 +57,8 @@ namespace Dratavo.IoT.TransactionEngine.Transactions.MetaTransactions
                     return false;
                 }
 
-                // From here on the transaction is stored; a later return false or exception still
-                // leaves it registered and the device count incremented.
+                // From here on the transaction is stored; a later return false removes it again, an
+                // exception still leaves it registered and the device count incremented.
                 activeTransactionsByRequestId[info.RequestId] = info;
                 var perDeviceInfo = deviceActiveTransactions.GetOrAdd(info.DeviceId, _ => new PerDeviceInfo());
                 perDeviceInfo.ActiveTransactionsCount += 1;
@@ -80,6 +80,7 @@ namespace Dratavo.IoT.TransactionEngine.Transactions.MetaTransactions
                     else if (operationIdSource == OperationIdEnum.None)
                     {
                         Log.Error("Meta-transaction (requestId:{InfoRequestId}): there is no information about json path to alert id (action name = {InfoActionName})", info.RequestId, info.ActionName);
+                        TryRemoveByRequestIdInternal(info.RequestId, out _);
                         return false;
                     }
 
