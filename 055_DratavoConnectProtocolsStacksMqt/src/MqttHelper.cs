@@ -17,8 +17,8 @@ namespace Dratavo.Connect.Protocols.Stacks.Mqtt.Utilities
             //MQTT connection error code descriptions
             ConnectionError = "Connection Refused";
         /// <summary>
-        /// Indexed directly by the status byte, so status 0 gives the first entry. A status of 5 or
-        /// higher yields only the prefix.
+        /// Indexed by the refusal code minus one, so status 1 gives the first entry. Any other status
+        /// yields only the prefix.
         /// </summary>
         static readonly string[] ConnectionErrors =
         [
@@ -106,13 +106,13 @@ namespace Dratavo.Connect.Protocols.Stacks.Mqtt.Utilities
 
         public static string GetConnectErrorMsg(byte status)
         {
-            if (status >= ConnectionErrors.Length)
+            if (status < 1 || status > ConnectionErrors.Length)
             {
                 return ConnectionError;
             }
             else
             {
-                return ConnectionError + ", " + ConnectionErrors[status];
+                return ConnectionError + ", " + ConnectionErrors[status - 1];
             }
 
         }
