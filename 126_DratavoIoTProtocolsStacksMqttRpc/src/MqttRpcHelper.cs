@@ -57,12 +57,12 @@ namespace Dratavo.IoT.Protocols.Stacks.MqttRpc
         }
 
         /// <summary>
-        /// The status indexes the message list directly, so status 0 gives "Unacceptable protocol
-        /// version" and status 5 or higher gives only the generic text.
+        /// The status indexes the message list from one, so status 1 gives "Unacceptable protocol
+        /// version" and any other status gives only the generic text.
         /// </summary>
         public static string GetConnectErrorMsg(byte status)
         {
-            return status < ConnectionErrors.Length ? $"{ConnectionError}, {ConnectionErrors[status]}" : ConnectionError;
+            return status >= 1 && status <= ConnectionErrors.Length ? $"{ConnectionError}, {ConnectionErrors[status - 1]}" : ConnectionError;
         }
 
     }
