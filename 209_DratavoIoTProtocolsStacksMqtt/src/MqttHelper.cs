@@ -62,8 +62,8 @@ namespace Dratavo.IoT.Protocols.Stacks.Mqtt
 
         public static string GetConnectErrorMsg(byte status)
         {
-            return status < ConnectionErrors.Length
-                ? $"{ConnectionError}, {ConnectionErrors[status]}"
+            return status >= 1 && status <= ConnectionErrors.Length
+                ? $"{ConnectionError}, {ConnectionErrors[status - 1]}"
                 : ConnectionError;
         }
     }
