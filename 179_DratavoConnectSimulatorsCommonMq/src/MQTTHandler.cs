@@ -38,7 +38,7 @@ namespace Dratavo.Connect.Simulators.Common.Mqtt
         };
 
         /// <summary>
-        /// Indexed by a connect refusal code, so the order must match the codes starting at zero;
+        /// Indexed by a connect refusal code minus one, so the order must match the codes starting at one;
         /// see GetConnectErrorMsg.
         /// </summary>
         private static readonly string[] ConnectionErrors =
@@ -110,7 +110,7 @@ namespace Dratavo.Connect.Simulators.Common.Mqtt
             string errMsg = "Connection Refused";
             // Codes past the end of the table get only the generic text, for example 7 gives
             // "Connection Refused".
-            return status < ConnectionErrors.Length ? errMsg + ", " + ConnectionErrors[status] : errMsg;
+            return status >= 1 && status <= ConnectionErrors.Length ? errMsg + ", " + ConnectionErrors[status - 1] : errMsg;
         }
 
         /// <summary>
