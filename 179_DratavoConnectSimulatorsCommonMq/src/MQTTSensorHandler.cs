@@ -76,8 +76,8 @@ namespace Dratavo.Connect.Simulators.Common.Mqtt
         private static string GetConnectErrorMsg(byte status)
         {
             var defaultDesc = "Connection Refused";
-            if (status < ConnectionErrors.Length)
-                return defaultDesc + ", " + ConnectionErrors[status];
+            if (status >= 1 && status <= ConnectionErrors.Length)
+                return defaultDesc + ", " + ConnectionErrors[status - 1];
             else return defaultDesc;
         }
 
