@@ -55,8 +55,7 @@ public class MQTTHandler
     TimeSpan keepAliveTimeSpan;
     private bool disconnecting;
     /// <summary>
-    /// Indexed by the MQTT 3.1 CONNACK return code minus one; GetConnectErrorMsg indexes it by the
-    /// status directly.
+    /// Indexed by the MQTT 3.1 CONNACK return code minus one.
     /// </summary>
     private static readonly string[] ConnectionErrors = {
       "Unacceptable protocol version",
@@ -88,8 +87,8 @@ public class MQTTHandler
     static string GetConnectErrorMsg(byte status)
     {
         var msg = "Connection Refused";
-        // Status values at or above the array length fall back to the bare "Connection Refused".
-        return status < ConnectionErrors.Length ? msg + ", " + ConnectionErrors[status] : msg;
+        // Status values outside 1 to the array length fall back to the bare "Connection Refused".
+        return status >= 1 && status <= ConnectionErrors.Length ? msg + ", " + ConnectionErrors[status - 1] : msg;
     }
 
     public bool Start()
