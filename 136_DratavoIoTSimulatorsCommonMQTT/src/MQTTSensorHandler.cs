@@ -54,7 +54,7 @@ namespace Dratavo.IoT.Simulators.Common.MQTT
         private SemaphoreSlim reconnectLock;
         private TimeSpan keepAliveTimeSpan;
         /// <summary>
-        /// Indexed by the CONNACK return code, so index 1 is code 1. Code 0 means success and never
+        /// Indexed by the CONNACK return code minus one, so index 0 is code 1. Code 0 means success and never
         /// reaches the lookup as a refusal.
         /// </summary>
         private static readonly string[] ConnectionErrors = new[]
@@ -89,7 +89,7 @@ namespace Dratavo.IoT.Simulators.Common.MQTT
 
             // A code at or beyond the table length gets only the generic text. For example, status
             // 7 yields "Connection Refused".
-            return status < ConnectionErrors.Length ? description + ", " + ConnectionErrors[status] : description;
+            return status >= 1 && status <= ConnectionErrors.Length ? description + ", " + ConnectionErrors[status - 1] : description;
         }
 
         #region Common
