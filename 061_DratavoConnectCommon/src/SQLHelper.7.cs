@@ -290,10 +290,9 @@ namespace Dratavo.Connect.Common
                         X509Certificate2 x = null;
                         try
                         {
-                            // PersistKeySet can leave the private key stored on the machine after
-                            // this object goes away; only Thumbprint and NotAfter are read from it
-                            // here.
-                            x = new X509Certificate2(certificate, password, X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
+                            // The private key is not persisted on the machine; only Thumbprint and
+                            // NotAfter are read from it here.
+                            x = new X509Certificate2(certificate, password, X509KeyStorageFlags.Exportable);
                         }
                         catch (System.Security.Cryptography.CryptographicException exce)
                         {
@@ -305,6 +304,7 @@ namespace Dratavo.Connect.Common
                         // being stored as a DateTimeOffset, keeping the value independent of the
                         // host's time zone.
                         emptyCertificateDataList.Add((id, x.Thumbprint, x.NotAfter.ToUniversalTime()));
+                        x.Dispose();
                     }
                     await dataReader.CloseAsync();
                     
