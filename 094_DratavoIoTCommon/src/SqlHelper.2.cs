@@ -5,6 +5,7 @@ using Dratavo.IoT.Common.Encryption;
 using Dratavo.IoT.Common.Extensions;
 using System.Data;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace Dratavo.IoT.Common
 {
@@ -75,7 +76,7 @@ namespace Dratavo.IoT.Common
         {
             const string query = @"SELECT ClientId, ClientSecret FROM ApiClients WHERE Description = @name";
 
-            var sqlConnection = new SqlConnection(connectionString);
+            using var sqlConnection = new SqlConnection(connectionString);
             await sqlConnection.OpenAsync();
             var cmd = new SqlCommand(query, sqlConnection);
             cmd.Parameters.AddWithValue("@name", name);
@@ -373,7 +374,7 @@ WHERE DB_NAME(dovs.database_id) like @tableNameQuery";
         private static IEnumerable<string> SplitSqlStatements(string sqlScript)
         {
             // Split by "GO" statements
-            var statements = sqlScript.Split(new[] { "GO" }, StringSplitOptions.RemoveEmptyEntries);
+            var statements = Regex.Split(sqlScript, @"^\s*GO\s*$", RegexOptions.Multiline);
 
             // Clean up whitespace
             return statements.Select(x => x.Trim(' ', '\r', '\n')).Where(x => !string.IsNullOrWhiteSpace(x));
