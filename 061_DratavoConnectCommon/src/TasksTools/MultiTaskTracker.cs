@@ -26,7 +26,18 @@ namespace Dratavo.Connect.Common.TasksTools
             // The count goes up before the wait, so a task still waiting for a slot already keeps
             // completion from firing.
             Interlocked.Increment(ref counter);
-            await concurrentRequestsLimiter.WaitAsync(cancellationToken);
+            try
+            {
+                await concurrentRequestsLimiter.WaitAsync(cancellationToken);
+            }
+            catch
+            {
+                if (Interlocked.Decrement(ref counter) == 0)
+                {
+                    SetAllTasksCompleted();
+                }
+                throw;
+            }
         }
 
         public void CompleteTask()
