@@ -22,7 +22,7 @@ namespace Dratavo.IoT.Common
 
         public void RestoreAll()
         {
-            foreach (var realToTempKvp in realToTempFileMap)
+            foreach (var realToTempKvp in new List<KeyValuePair<string, string>>(realToTempFileMap))
             {
                 var realPath = realToTempKvp.Key;
                 var tempPath = realToTempKvp.Value;
@@ -31,6 +31,7 @@ namespace Dratavo.IoT.Common
                 // files after it are left as they were.
                 File.Copy(tempPath, realPath, overwrite: true);
                 File.Delete(tempPath);
+                realToTempFileMap.Remove(realPath);
             }
             realToTempFileMap.Clear();
         }
