@@ -137,20 +137,51 @@ namespace Dratavo.Connect.Common
 
             foreach (var batch in batches)
             {
-                // Run is called outside the lock. If it throws, the batches after it are skipped
-                // and their tasks stay pending.
-                Run(
-                    batch.Key.Item1,
-                    batch.Value,
-                    (arg, result, error) =>
+                // Run is called outside the lock. If it throws, the tasks of that batch still
+                // pending fail with the exception and the later batches still run.
+                try
+                {
+                    Run(
+                        batch.Key.Item1,
+                        batch.Value,
+                        (arg, result, error) =>
+                        {
+                            TaskCompletionSource<TRes> tcs = null;
+                            CancellationTokenRegistration? registration = null;
+
+                            lock (grouper)
+                            {
+                                // The callback returns false when the task was already cancelled or
+                                // completed, or is not known.
+                                if (taskCompletions.Remove((batch.Key.Item1, arg), out var taskCompletion))
+                                {
+                                    registration = taskCompletion.Item2;
+                                    tcs = taskCompletion.Item1;
+                                }
+                            }
+
+                            if (error != null)
+                            {
+                                tcs?.SetException(error);
+                            }
+                            else
+                            {
+                                tcs?.SetResult(result);
+                            }
+
+                            registration?.Dispose();
+                            return tcs != null;
+                        });
+                }
+                catch (Exception ex)
+                {
+                    foreach (var arg in batch.Value)
                     {
                         TaskCompletionSource<TRes> tcs = null;
                         CancellationTokenRegistration? registration = null;
 
                         lock (grouper)
                         {
-                            // The callback returns false when the task was already cancelled or
-                            // completed, or is not known.
                             if (taskCompletions.Remove((batch.Key.Item1, arg), out var taskCompletion))
                             {
                                 registration = taskCompletion.Item2;
@@ -158,18 +189,10 @@ namespace Dratavo.Connect.Common
                             }
                         }
 
-                        if (error != null)
-                        {
-                            tcs?.SetException(error);
-                        }
-                        else
-                        {
-                            tcs?.SetResult(result);
-                        }
-
+                        tcs?.SetException(ex);
                         registration?.Dispose();
-                        return tcs != null;
-                    });
+                    }
+                }
             }
         }
 
