@@ -168,9 +168,10 @@ namespace Dratavo.Connect.Common.Timers
                 orderedPeriods.Enqueue(container, periodKey);
             }
 
+            RemoveItemInternal(item);
             container.Items.Add(item);
-            // Adding the same item again points it at the newer container, but it stays in the
-            // older container as well and is handled when that one expires.
+            // Adding the same item again takes it out of the older container and points it at the
+            // newer one.
             itemToPeriodContainer[item] = container;
         }
 
