@@ -17,6 +17,14 @@ namespace Dratavo.IoT.Common
         {
             url = url.ToLower();
 
+            var schemeIndex = url.IndexOf("://", StringComparison.Ordinal);
+            if (schemeIndex >= 0)
+            {
+                url = url.Substring(schemeIndex + 3);
+            }
+
+            url = url.TrimStart('[');
+
             foreach (var warnable in loopbackWarnables)
             {
                 if (url.StartsWith(warnable))
