@@ -115,7 +115,7 @@ namespace Dratavo.Connect.Common
                 [2.6.0] -> [2.6.2] denied, returned fix [2.7.0]                 
             */
             // running newer or same than target? [2.5.1] -> [2.4.2] allowed
-            if (from > to)
+            if (from > to && from.CloneKeepMajorMaintenanceMinor() != to.CloneKeepMajorMaintenanceMinor())
             {
                 // not allowed, returning closest up-to-date version
                 var minimumVersioRequired = GetNextFullList(from);   // eg: -> [2.6.0]
