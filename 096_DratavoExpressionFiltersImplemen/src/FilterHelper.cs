@@ -12,7 +12,7 @@ namespace Dratavo.ExpressionFilters.Implementation.Filter
             // not 0, so they never compare equal.
             if (left is not { Exact: not null })
             {
-                return right is not { Exact: not null } ? -1 : 0;
+                return -1;
             }
 
             // Any missing right value sorts below a present left value.
