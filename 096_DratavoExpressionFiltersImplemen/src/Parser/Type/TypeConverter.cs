@@ -122,9 +122,9 @@ namespace Dratavo.ExpressionFilters.Implementation.Filter.Parser.Type
                 throw new FilterException($"Literal type : '{literal.Type}' can not be converted to float primitive.");
             }
 
-            // Uses the current culture, so the decimal separator depends on the machine, unlike
-            // the lexer's invariant check.
-            if (!float.TryParse(literal.Value, out var result))
+            // Uses the invariant culture, so the decimal separator does not depend on the machine,
+            // matching the lexer's invariant check.
+            if (!float.TryParse(literal.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var result))
             {
                 throw new FilterException($"Literal value : '{literal.Value}' can not be converted to long primitive.");
             }
@@ -329,9 +329,9 @@ namespace Dratavo.ExpressionFilters.Implementation.Filter.Parser.Type
         /// </summary>
         private static long ResolveMemory(string value, string size)
         {
-            // This parse uses the current culture, so the decimal separator depends on the
-            // machine.
-            if (!decimal.TryParse(value, out var result))
+            // This parse uses the invariant culture, so the decimal separator does not depend on
+            // the machine.
+            if (!decimal.TryParse(value, NumberStyles.Number, CultureInfo.InvariantCulture, out var result))
             {
                 throw new FilterException($"Memory literal size '{value}' is in invalid format.");
             }
