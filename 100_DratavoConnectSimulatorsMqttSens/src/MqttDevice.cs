@@ -246,6 +246,8 @@ namespace Dratavo.Connect.Simulators.Mqtt.Sensors
         public void ResetToDefaults()
         {
             SensorState = new SensorState();
+            cycleTimer?.Dispose();
+            alertsTimer?.Dispose();
             Initialize();
         }
 
