@@ -237,10 +237,14 @@ namespace Dratavo.Connect.Simulators.MqttRpc.Zebra
                         {
                             Logger.Error("Empty payload for message {MsgId}", msg.id);
 
-                            responseMessage = new ZebraError
+                            responseMessage = new ZebraResponse
                             {
-                                code = -32603,
-                                message = $"Empty payload in file download request",
+                                id = msg.id.ToString(),
+                                error = new ZebraError
+                                {
+                                    code = -32603,
+                                    message = $"Empty payload in file download request",
+                                }
                             };
                         }
                         else if (Uri.TryCreate(url, UriKind.Absolute, out var uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
@@ -255,10 +259,14 @@ namespace Dratavo.Connect.Simulators.MqttRpc.Zebra
                         {
                             Logger.Error("string {Url} is not a valid url", url);
 
-                            responseMessage = new ZebraError
+                            responseMessage = new ZebraResponse
                             {
-                                code = -32603,
-                                message = $"Invalid URL",
+                                id = msg.id.ToString(),
+                                error = new ZebraError
+                                {
+                                    code = -32603,
+                                    message = $"Invalid URL",
+                                }
                             };
                         }
 
@@ -696,7 +704,7 @@ namespace Dratavo.Connect.Simulators.MqttRpc.Zebra
 
             var matchedRegExp = regex.Match(firmwareFileName);
 
-            if (matchedRegExp.Groups.Count == 0 || matchedRegExp.Groups.Values.FirstOrDefault() == null)
+            if (!matchedRegExp.Success || matchedRegExp.Groups.Values.FirstOrDefault() == null)
             {
                 Logger.Debug("Firmware file name is not expected, please send a proper zpl file if firmware update is expected");
                 return;
