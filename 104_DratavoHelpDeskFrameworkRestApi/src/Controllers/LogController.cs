@@ -93,7 +93,12 @@ namespace Dratavo.HelpDesk.Framework.RestApi.Controllers
             // The file is opened with FileShare.ReadWrite so it can be read while log4net still
             // holds it open for writing. Reverse puts the newest rows first, so Take returns the
             // most recent entries.
-            var logEntries = new CsvReader(new StreamReader(logFileInfo.Open(FileMode.Open, FileAccess.Read, FileShare.ReadWrite))).GetRecords<dynamic>().Reverse();
+            IEnumerable<dynamic> logEntries;
+            using (var logReader = new StreamReader(logFileInfo.Open(FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            using (var csvReader = new CsvReader(logReader))
+            {
+                logEntries = csvReader.GetRecords<dynamic>().Reverse().ToList();
+            }
 
             // filter eg. filter=k1:v1,k2:v2
             filter = (filter ?? string.Empty);
