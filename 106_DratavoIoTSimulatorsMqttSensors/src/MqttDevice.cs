@@ -306,10 +306,12 @@ public class MqttDevice : ConnectMQTTSimulator
         SensorState.Location = new Common.Location(rand);
 
         // Config specified alerts period
+        cycleTimer?.Dispose();
         cycleTimer = new System.Timers.Timer(config.AlertsPeriod * 1000 + 200);
         cycleTimer.Elapsed += CycleTimerElapsed;
         cycleTimer.Enabled = true;
 
+        alertsTimer?.Dispose();
         alertsTimer = new System.Timers.Timer(config.AlertsPeriod * 10000);
         alertsTimer.Elapsed += AlertsTimerElapsed;
         alertsTimer.Enabled = true;
