@@ -121,6 +121,7 @@ namespace Dratavo.IoT.Simulators.Mqtt.Sensors
         {
             Log.Info("Disconnecting client " + device.ClientId);
             stop = true;
+            reconnectTimer.Stop();
             try
             {
                 var topic = topicPrefix + ClientStateTopic + "/" + device.ClientId;
