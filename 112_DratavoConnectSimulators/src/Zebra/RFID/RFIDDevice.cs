@@ -113,7 +113,7 @@ namespace Dratavo.Connect.Simulators.Zebra.RFID
             /// </summary>
             public string GetConnectionStateMessage(bool isLwt)
             {
-                string ipAddress = State.ReaderVersion.DetailedVersions.IotcVersion.Substring(1);
+                string ipAddress = State.ReaderVersion.DetailedVersions.IotcVersion.Substring(1).TrimStart('.');
                 var connectMessage = new RFIDConnectMessage()
                 {
                     ConnectionState = isLwt ? "DISCONNECTED" : "CONNECTED",
@@ -359,7 +359,8 @@ namespace Dratavo.Connect.Simulators.Zebra.RFID
 
                     responseMessage.Response = JsonNode.Parse(MessageSerializer<Response>.SerializeToJson(errResponse));
 
-
+                    Log.Error($"Error processing request message: {ex.Message}");
+                    await BuildAndSendResponse(responseMessage).ConfigureAwait(false);
 
                 }
             }
@@ -732,9 +733,7 @@ namespace Dratavo.Connect.Simulators.Zebra.RFID
                             _ => newSettings.Value
                         };
                         // An ethConfig value replaces only ethConfig.interfaceDetails in the
-                        // current state. Since ethConfig is not wifiConfig, the else branch below
-                        // also runs for it, so the value is applied a second time through the
-                        // adapter.
+                        // current state and is not passed to the adapter.
                         if (newSettings.Key == ethKey)
                         {
                             var ethPayload = currentState["ethConfig"] as JsonObject;
@@ -744,7 +743,7 @@ namespace Dratavo.Connect.Simulators.Zebra.RFID
                         }
                         // The wifiConfig key goes through HandleWifiSetAction. That method edits
                         // State.WifiConfig directly and does not use the JSON merge.
-                        if (newSettings.Key == wifiKey)
+                        else if (newSettings.Key == wifiKey)
                         {
                             await HandleWifiSetAction(valueClone);
                         }
