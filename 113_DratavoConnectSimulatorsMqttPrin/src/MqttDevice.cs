@@ -828,7 +828,7 @@ public class MqttDevice : IMqttSimulator
         // Arrays and scalar values replace the original value wholesale, and a JSON null in the
         // patch overwrites the field with null. DeepClone is required because a JsonNode can
         // belong to only one parent, so reusing the node from the patch would throw.
-        originalSetting[propertyKey] = propertyValue!.DeepClone();
+        originalSetting[propertyKey] = propertyValue?.DeepClone();
       }
     }
   }
