@@ -71,7 +71,7 @@ namespace Dratavo.Cryptography.Scep
             // With several CA/RA certificates, the one with KeyEncipherment usage is chosen as
             // recipient. With exactly one, it is used as is. An empty collection makes the indexer
             // throw.
-            var cert = caCerts.Count > 1 ? GetRecipientCert(caCerts) : caCerts[0];
+            var cert = caCerts.Count > 1 ? (GetRecipientCert(caCerts) ?? caCerts[0]) : caCerts[0];
             var enc = MessageHelper.Encrypt(msg, cert);
 
             // Create a temp cert
