@@ -54,12 +54,17 @@ namespace Dratavo.Cryptography.Scep.Transaction
         }
 
         /// <summary>
-        /// The hash uses the array reference, so two nonces that are equal by content usually hash
-        /// differently.
+        /// The hash is computed from the array contents, so two nonces that are equal by content hash
+        /// the same.
         /// </summary>
         public override int GetHashCode()
         {
-            return _nonce.GetHashCode();
+            int hash = 17;
+            foreach (var b in _nonce)
+            {
+                hash = unchecked(hash * 31 + b);
+            }
+            return hash;
         }
     }
 }
