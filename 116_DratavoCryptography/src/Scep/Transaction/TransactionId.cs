@@ -66,11 +66,11 @@ namespace Dratavo.Cryptography.Scep.Transaction
         }
 
         /// <summary>
-        /// As in Nonce, the hash uses the array reference rather than the contents.
+        /// The hash is computed from the contents of the array, matching Equals.
         /// </summary>
         public override int GetHashCode()
         {
-            return _id.GetHashCode();
+            return _id.Aggregate(17, (hash, b) => unchecked(hash * 31 + b));
         }
     }
 }
