@@ -37,6 +37,8 @@ public partial class ProtocolAdapterConfigsPageViewModel : PageViewModelBase
     [NotNull]
     private PaConfigSectionViewModel? _paConfigSectionViewModel;
 
+    private readonly SemaphoreSlim _prefillLock = new SemaphoreSlim(1, 1);
+
     public ProtocolAdapterConfigsPageViewModel(IWatchdogService watchdogService, DialogService dialogService, PaConfigSectionViewModel paConfigSectionViewModel)
     {
         WatchdogService = watchdogService;
@@ -57,14 +59,31 @@ public partial class ProtocolAdapterConfigsPageViewModel : PageViewModelBase
             // trigger a prefill from both that handler and the call below.
             SelectedPa = ProtocolAdapters?.FirstOrDefault();
         }
-        await PaConfigSectionViewModel.PrefillAsync(SelectedPa);
+        await PrefillLatestAsync(SelectedPa);
+    }
+
+    private async Task PrefillLatestAsync(ServiceDescription? value)
+    {
+        await _prefillLock.WaitAsync();
+        try
+        {
+            if (!ReferenceEquals(value, SelectedPa))
+            {
+                return;
+            }
+            await PaConfigSectionViewModel.PrefillAsync(value);
+        }
+        finally
+        {
+            _prefillLock.Release();
+        }
     }
 
     partial void OnSelectedPaChanged(ServiceDescription? value)
     {
-        // Fire-and-forget on the thread pool, so changing the selection never blocks the UI.
-        // Prefills for quick successive selections can overlap and finish in any order. Any
+        // Fire-and-forget, so changing the selection never blocks the UI.
+        // Prefills run one at a time, and a prefill for a selection that is no longer current is skipped. Any
         // exception stays inside the discarded task.
-        _ = Task.Run((async () => { await PaConfigSectionViewModel.PrefillAsync(value); }));
+        _ = PrefillLatestAsync(value);
     }
 }
