@@ -216,7 +216,7 @@ public partial class CloneStepsViewModel(
                 // they are and skips the rest.
                 _cts.Token.ThrowIfCancellationRequested();
 
-                ProgressMsg = App.Translation("Common_StoppingService", servicesValue.DisplayName);
+                Dispatcher.UIThread.Invoke(() => ProgressMsg = App.Translation("Common_StoppingService", servicesValue.DisplayName));
 
                 watchdogService.StopService(servicesValue.ServiceName);
             }
@@ -275,7 +275,7 @@ public partial class CloneStepsViewModel(
             {
                 _cts.Token.ThrowIfCancellationRequested();
 
-                ProgressMsg = App.Translation("Common_StoppingService", servicesValue.DisplayName);
+                Dispatcher.UIThread.Invoke(() => ProgressMsg = App.Translation("Common_StoppingService", servicesValue.DisplayName));
 
                 watchdogService.StopService(servicesValue.ServiceName);
             }
