@@ -57,7 +57,7 @@ public partial class MsConfigSectionViewModel : ViewModelBase
         // even if the property is replaced during the awaits.
         var msConfigInputViewModel = MsConfigInputViewModel;
         msConfigInputViewModel.ValidateAllProperties();
-        if (HasErrors)
+        if (msConfigInputViewModel.HasErrors)
         {
             return;
         }
