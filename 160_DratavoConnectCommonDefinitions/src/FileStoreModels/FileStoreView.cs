@@ -112,11 +112,11 @@ public class FileStoreView: IFileStoreView
     
     private static string BuildUrl(string baseUrlDownload, FileStoreEntry fileStoreEntry)
     {
-        // FolderPath and Name are escaped as whole segments, so a '/' inside FolderPath becomes
-        // %2F rather than a path break. Token is not escaped. Null or empty parts are dropped, so
+        // FolderPath is escaped per folder, keeping its separators as '/' path breaks; Name is
+        // escaped as a whole segment. Token is not escaped. Null or empty parts are dropped, so
         // no "//" appears. Example: base "dl", token "abc", folder "a b", name "f.txt" gives
         // "dl/abc/a%20b/f.txt".
-        var escaped = new[] { fileStoreEntry.Token, Uri.EscapeDataString(fileStoreEntry.FolderPath ?? string.Empty), Uri.EscapeDataString(fileStoreEntry.Name ?? string.Empty) }
+        var escaped = new[] { fileStoreEntry.Token, string.Join("/", (fileStoreEntry.FolderPath ?? string.Empty).Split(new[] { '/', Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries).Select(Uri.EscapeDataString)), Uri.EscapeDataString(fileStoreEntry.Name ?? string.Empty) }
             .Where(x => !String.IsNullOrEmpty(x))
             .Select(x => x.Replace(Path.DirectorySeparatorChar, '/'));
         
