@@ -100,6 +100,11 @@ public static class DictionaryExtensions
         {
             foreach (var singleKey in input.AllKeys)
             {
+                if (singleKey is null)
+                {
+                    continue;
+                }
+
                 // A null key from AllKeys would make Add throw; the values of a repeated name
                 // arrive joined into one comma separated string.
                 dictionary.Add(singleKey, input[singleKey]!);
