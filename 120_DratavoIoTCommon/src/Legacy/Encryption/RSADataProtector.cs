@@ -56,6 +56,12 @@ namespace Dratavo.IoT.Common.Legacy.Encryption
 
             if( clearBytes.Length == 0 ) return new byte[0];
 
+            if( keyParameters == null )
+            {
+                Log.Error( "Key container name for the process was not specified on startup" );
+                return null;
+            }
+
             try
             {
                 using var rsa = new RSACryptoServiceProvider( keyParameters );
@@ -74,6 +80,12 @@ namespace Dratavo.IoT.Common.Legacy.Encryption
             if( encryptedBytes == null ) return null;
 
             if( encryptedBytes.Length == 0 ) return new byte[0];
+
+            if( keyParameters == null )
+            {
+                Log.Warn( "Key container name for the process was not specified on startup" );
+                return null;
+            }
 
             try
             {
