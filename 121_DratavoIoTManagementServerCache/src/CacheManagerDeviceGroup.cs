@@ -455,9 +455,12 @@ namespace Dratavo.IoT.ManagementServer.Cache
             this.dtDeviceGroupsBulk!.Clear();
             foreach (var id in ids)
             {
-                // The indexer throws if a queued id is no longer in the cache, for example when
+                // A queued id that is no longer in the cache is skipped, for example when
                 // the group was deleted after it had been marked modified.
-                var group = this.CachedDeviceGroups[id];
+                if (!this.CachedDeviceGroups.TryGetValue(id, out var group))
+                {
+                    continue;
+                }
 
                 var dr = this.dtDeviceGroupsBulk.NewRow();
                 var i = 0;
