@@ -203,8 +203,8 @@ namespace Dratavo.IoT.ManagementServer.Cache
             }
 
             CachedDeviceState? deviceState;
-            // Only the dictionary lookup is locked. The per-device properties read afterwards
-            // happens without the device lock.
+            // The dictionary lookup is locked first. The per-device properties read afterwards
+            // happens under the device lock.
             lock (cachedDeviceStates)
             {
                 if (!cachedDeviceStates.TryGetValue(deviceId, out deviceState))
@@ -213,10 +213,13 @@ namespace Dratavo.IoT.ManagementServer.Cache
                 }
             }
 
-            if (deviceState.properties.TryGetValue(idProp, out string? other))
+            lock (deviceState)
             {
-                value = other;
-                return true;
+                if (deviceState.properties.TryGetValue(idProp, out string? other))
+                {
+                    value = other;
+                    return true;
+                }
             }
 
             return false;
@@ -297,10 +300,14 @@ namespace Dratavo.IoT.ManagementServer.Cache
             string propertyName;
             string propertyNameInList;
             var properties = new Dictionary<string, string>();
-            // Reads the dictionary without locking cachedDeviceStates, unlike the other readers.
-            if ((!cachedDeviceStates.TryGetValue(deviceId, out CachedDeviceState? deviceState)))
+            // Reads the dictionary under the cachedDeviceStates lock, like the other readers.
+            CachedDeviceState? deviceState;
+            lock (cachedDeviceStates)
             {
-                return properties;
+                if ((!cachedDeviceStates.TryGetValue(deviceId, out deviceState)))
+                {
+                    return properties;
+                }
             }
 
             lock (deviceState)
