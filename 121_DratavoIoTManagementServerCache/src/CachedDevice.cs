@@ -554,7 +554,7 @@ namespace Dratavo.IoT.ManagementServer.Cache
             {
                 case "synthetic#device_name":
                     retValue = device.Name;
-                    return true;
+                    return retValue != null;
                 // The enum name is returned, for example "Pending", not its numeric value.
                 case "synthetic#device_status":
                     var statusStr = device.Status;
@@ -562,25 +562,24 @@ namespace Dratavo.IoT.ManagementServer.Cache
                     return true;
                 case "synthetic#active_ip_address":
                     retValue = device.ActiveIpAddress;
-                    return true;
-                // Returns true with a null value when the time is not set, so callers must handle
-                // null on success despite NotNullWhen(true).
+                    return retValue != null;
+                // Returns false with a null value when the time is not set.
                 case "synthetic#last_seen_time":
                     var seenStr = device.LastSeenTime;
-                    // The "Z" is a literal letter and DateTime drops the offset without converting
-                    // to UTC, so a non-UTC value carries a wrong suffix.
-                    retValue = seenStr?.DateTime.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
-                    return true;
+                    // The "Z" is a literal letter, so the value is converted to UTC before
+                    // formatting.
+                    retValue = seenStr?.UtcDateTime.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
+                    return retValue != null;
                 case "synthetic#connection_status":
                     retValue = device.ConnectionStatus.ToString();
                     return true;
                 case "synthetic#last_connection_check_time":
                     var lastCheckStr = device.LastConnectionCheckTime;
-                    retValue = lastCheckStr?.DateTime.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
+                    retValue = lastCheckStr?.UtcDateTime.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
                     return true;
                 case "synthetic#last_connection_update_time":
                     var lastUpdateStr = device.LastConnectionUpdateTime;
-                    retValue = lastUpdateStr?.DateTime.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
+                    retValue = lastUpdateStr?.UtcDateTime.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
                     return true;
                 case "synthetic#compliance_status":
                     retValue = device.ComplianceStatus.ToString();
