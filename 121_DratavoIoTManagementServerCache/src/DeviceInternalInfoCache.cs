@@ -278,27 +278,30 @@ public class DeviceInternalInfoCache : IDeviceInternalInfoCache
 
   public virtual async Task<List<int>> SyncUpToDbAsync(ICacheSyncScheduler cacheSyncScheduler)
   {
-    // The order is New, then Modified, then Deleted. Any failure rethrows and skips the later
+    // The order is Deleted, then New, then Modified. Any failure rethrows and skips the later
     // flushes.
+    await DirtyDevicesInternalDeleted.FlushAsync(SyncUpToDbDeletedBatchAsync, Log, cacheSyncScheduler);
+
     await DirtyDevicesInternalNew.FlushAsync(SyncUpToDbNewBatchAsync, Log, cacheSyncScheduler);
 
     // Used later to update the LastConnectedHost in the Devices table
     List<DeviceIdProtocolInstanceIdPair> updatedIds = await DirtyDevicesInternalModified.FlushAsync(SyncUpToDbModifiedBatchAsync, Log, cacheSyncScheduler);
-
-    await DirtyDevicesInternalDeleted.FlushAsync(SyncUpToDbDeletedBatchAsync, Log, cacheSyncScheduler);
 
     // Several protocol instances of one device collapse to one deviceId.
     return updatedIds.Select(x => x.DeviceId).Distinct().ToList();
   }
 
   /// <summary>
-  /// This reads data without taking locker, so the values written are those present at flush time,
+  /// This reads data under the read lock of locker, so the values written are those present at flush time,
   /// not at the time they were queued.
   /// </summary>
   private async Task SyncUpToDbNewBatchAsync(IEnumerable<DeviceIdProtocolInstanceIdPair> myDirtyDeviceIds)
   {
     dataTableBulkOperations.Clear();
 
+    locker.EnterReadLock();
+    try
+    {
     foreach (var (deviceId, pId) in myDirtyDeviceIds)
     {
       // A pair removed by a merge after it was queued is skipped here, not inserted.
@@ -316,6 +319,11 @@ public class DeviceInternalInfoCache : IDeviceInternalInfoCache
       row[3] = apiDeviceId;
 
       dataTableBulkOperations.Rows.Add(row);
+    }
+    }
+    finally
+    {
+      locker.ExitReadLock();
     }
 
     Log.Debug($"Inserting {dataTableBulkOperations.Rows.Count} new DeviceToApiDeviceIds");
@@ -354,6 +362,9 @@ public class DeviceInternalInfoCache : IDeviceInternalInfoCache
     // there.
     int rowCounter = 1;
 
+    locker.EnterReadLock();
+    try
+    {
     foreach (var (deviceId, pInstanceId) in myDirtyDeviceIds)
     {
       if (!data.TryGetValue(deviceId, out Dictionary<int, string> deviceMap) || !deviceMap.TryGetValue(pInstanceId, out string apiDeviceId) || string.IsNullOrEmpty(apiDeviceId))
@@ -369,6 +380,11 @@ public class DeviceInternalInfoCache : IDeviceInternalInfoCache
       row[3] = apiDeviceId;
 
       dataTableBulkOperations.Rows.Add(row);
+    }
+    }
+    finally
+    {
+      locker.ExitReadLock();
     }
 
     // Unlike the insert path, an all-skipped batch makes no DB call.
