@@ -193,6 +193,7 @@ namespace Dratavo.Connect.ManagementServer.Cache
                     parent = new Node(parentId.Value);
                     index[parentId.Value] = parent;
                 }
+                node.parent?.children.Remove(node);
                 node.parent = parent;
                 parent.children.Add(node);
                 if (existingRoot != null)
@@ -202,6 +203,8 @@ namespace Dratavo.Connect.ManagementServer.Cache
             }
             else
             {
+                node.parent?.children.Remove(node);
+                node.parent = null;
                 if (existingRoot == null)
                 {
                     roots.Add(node);
