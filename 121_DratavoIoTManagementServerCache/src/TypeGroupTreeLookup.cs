@@ -144,7 +144,7 @@ namespace Dratavo.IoT.ManagementServer.Cache
         /// </summary>
         public bool HasAnyGroups(Dictionary<int, List<int>>? conditionDeviceTypeIdToGroupIds)
         {
-            return (conditionDeviceTypeIdToGroupIds.Count > 0);
+            return (conditionDeviceTypeIdToGroupIds?.Count > 0);
         }
 
         private int? TestGroups(
@@ -155,6 +155,10 @@ namespace Dratavo.IoT.ManagementServer.Cache
         {
             // Type keys are ignored. Only the group lists are searched, and null lists are
             // skipped.
+            if(deviceTypeIdToGroupIds == null)
+            {
+                return null;
+            }
             foreach(var kvp in deviceTypeIdToGroupIds)
             {
                 if(kvp.Value != null)
@@ -237,8 +241,8 @@ namespace Dratavo.IoT.ManagementServer.Cache
             bool? searchUpHierarchy)
         {
             // Condition types are tried first, and || skips the action side once they match.
-            return TestTypes(searchTypeIds, new List<int>(conditionDeviceTypeIdToGroupIds.Keys), searchUpHierarchy) 
-                || TestTypes(searchTypeIds, new List<int>(actionDeviceTypeIdToGroupIds.Keys), searchUpHierarchy);
+            return (conditionDeviceTypeIdToGroupIds != null && TestTypes(searchTypeIds, new List<int>(conditionDeviceTypeIdToGroupIds.Keys), searchUpHierarchy)) 
+                || (actionDeviceTypeIdToGroupIds != null && TestTypes(searchTypeIds, new List<int>(actionDeviceTypeIdToGroupIds.Keys), searchUpHierarchy));
         }
 
         public bool TestTypes(
