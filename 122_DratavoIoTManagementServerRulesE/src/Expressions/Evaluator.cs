@@ -82,7 +82,11 @@ namespace Dratavo.IoT.ManagementServer.Rules.Engine2.Expressions
                     }
                     else
                     {
-                        dtoRight = DateTimeOffset.Parse(right);
+                        if (!DateTimeOffset.TryParse(right, out dtoRight))
+                        {
+                            error = "could not parse DateTimeOffset";
+                            return ExpressionEvalResultEnum.ERROR;
+                        }
                     }
 
                     // DateTimeOffset ordering compares instants, so the same moment written with
