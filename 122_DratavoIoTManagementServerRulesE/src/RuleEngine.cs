@@ -712,8 +712,8 @@ public class RuleEngine
     /// <summary>
     /// Returns the devices tied to the given compliance rules minus complianceDeviceIds. The other
     /// active compliance rules are gathered into otherRuleDeviceIds and
-    /// otherDeviceTypeIdToGroupIds, but only the PopulateAffectedDeviceIds call on an empty
-    /// RelevantEntities fills complianceDeviceIds.
+    /// otherDeviceTypeIdToGroupIds, and PopulateAffectedDeviceIds fills complianceDeviceIds from
+    /// each of those rules' condition entities.
     /// </summary>
     public HashSet<int> GetDeviceIdsExclusivelyAssociatedWithComplianceRules(IEnumerable<int> ruleIds, ICacheManager cacheManager)
     {
@@ -733,6 +733,7 @@ public class RuleEngine
             {
                 otherRuleDeviceIds.UnionWith(rule.relevantConditionEntities.deviceIds);
                 MergeTwoDeviceTypeInGroups(rule.relevantConditionEntities.deviceTypeIdToGroupIds, otherDeviceTypeIdToGroupIds);
+                RuleEvalHelper.PopulateAffectedDeviceIds(cacheManager, complianceDeviceIds, rule.relevantConditionEntities);
             }
 
             RuleEvalHelper.PopulateAffectedDeviceIds(cacheManager, complianceDeviceIds, new RelevantEntities());
