@@ -46,6 +46,10 @@ namespace Dratavo.IoT.NetStandardCommon.Diagnostics
         public void Stop()
         {
             this._bStop = true;
+            if ((this._gcWatchThread.ThreadState & System.Threading.ThreadState.Unstarted) != 0)
+            {
+                return;
+            }
             // Cancelling wakes the waiting thread with Canceled, so it can see the stop flag and
             // return.
             GC.CancelFullGCNotification();
