@@ -172,12 +172,14 @@ namespace Dratavo.IoT.NetStandardCommon.LocalSettings
                 using (var sourceStream = new FileStream(filePath, FileMode.Open))
                 {
                     var buffer = new byte[BUFFER_SIZE];
+                    var decoder = Encoding.UTF8.GetDecoder();
+                    var chars = new char[Encoding.UTF8.GetMaxCharCount(BUFFER_SIZE)];
 
                     int numRead;
                     while ((numRead = await sourceStream.ReadAsync(buffer, 0, buffer.Length)) != 0)
                     {
-                        var text = Encoding.UTF8.GetString(buffer, 0, numRead);
-                        sb.Append(text);
+                        var charCount = decoder.GetChars(buffer, 0, numRead, chars, 0);
+                        sb.Append(chars, 0, charCount);
                     }
                 }
                 data = JsonConvert.DeserializeObject<T>(Decrypt(sb.ToString()), jsonSerializerSettings);
