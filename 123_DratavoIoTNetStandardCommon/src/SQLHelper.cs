@@ -786,7 +786,7 @@ namespace Dratavo.IoT.NetStandardCommon
 
                     if (sqlDataReader.HasRows)
                     {
-                        sqlDataReader.Read();
+                        sqlDataReader.NextResult();
                         sqlDataReader.Read();
                         // first item is database total size, second was reserved...we only want second
                         // i know this is dumb but it works
@@ -2770,15 +2770,15 @@ namespace Dratavo.IoT.NetStandardCommon
                     var sqlDataReader = sqlCommand.ExecuteReader();
                     while (sqlDataReader.Read())
                     {
-                        // Content and Password are read as strings and decrypted before the
+                        // Content is read as bytes and Password as a string, and both are decrypted before the
                         // certificate is built. Any row that cannot be decrypted or loaded throws
                         // and ends the whole fetch, so no partial list is returned.
-                        var certificateData = sqlDataReader["Content"].ToString();
+                        var certificateData = (byte[])sqlDataReader["Content"];
                         var password = sqlDataReader["Password"].ToString();
                         // An Id that does not parse becomes 0, and that row's update would then
                         // target id 0.
                         int.TryParse(sqlDataReader["id"].ToString(), out int sqlTableId);
-                        var isCertificateDecrypted = dataProtector.TryDecrypt(certificateData, out string decryptedCertificateData);
+                        var isCertificateDecrypted = dataProtector.TryDecrypt(certificateData, out byte[] decryptedCertificateData);
                         var isPasswordDecrypted = dataProtector.TryDecrypt(password, out string decryptedPassword);
                         if (!isCertificateDecrypted || !isPasswordDecrypted)
                         {
