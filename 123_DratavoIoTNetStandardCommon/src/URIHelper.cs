@@ -21,6 +21,11 @@ namespace Dratavo.IoT.NetStandardCommon
         public static bool IsLoopback(string url)
         {
             url = url.ToLower();
+            int schemeEnd = url.IndexOf("://", StringComparison.Ordinal);
+            if (schemeEnd >= 0)
+            {
+                url = url.Substring(schemeEnd + 3).TrimStart('[');
+            }
             
             return loopbackWarnables.Any(url.StartsWith);
         }
