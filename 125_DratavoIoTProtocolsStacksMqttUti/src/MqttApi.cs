@@ -111,7 +111,7 @@ public class MqttApi : BaseApiDefinitions<MessageDefinition>
                     sd.Notifications = sd.Notifications.Union(sdef.Notifications).ToList();
                     sd.AlertIdFilter.UnionWith(sdef.AlertIdFilter);
                 }
-                else if (api.MessageDefinitionsById[key] != MessageDefinitionsById[key])
+                else if (!Equals(api.MessageDefinitionsById[key], MessageDefinitionsById[key]))
                 {
                     throw new Exception("There are two instances of definition " + api.MessageDefinitionsById[key].Name + " that have the same message IDs but different attributes or types.");
                 }
