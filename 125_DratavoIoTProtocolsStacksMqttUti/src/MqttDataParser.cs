@@ -54,8 +54,7 @@ public static class MqttDataParser
             return new ResponseState { ErrorMsg = "Empty response", IsError = true };
         }
 
-        // ResponseResult itself is dereferenced for UseResponseCodes, so a definition without
-        // ResponseResult throws here.
+        // A definition without ResponseResult is read as not using response codes.
         var responseState = GetResponseState(
             new ResponseInterpreter
             {
@@ -63,7 +62,7 @@ public static class MqttDataParser
                 Success = msgDefs.ResponseResult?.Success,
                 StateTokenSuccessValue = msgDefs.ResponseResult?.StateTokenSuccessValue,
                 StateToken = msgDefs.ResponseResult?.StateToken,
-                UseResponseCodes = msgDefs.ResponseResult.UseResponseCodes,
+                UseResponseCodes = msgDefs.ResponseResult?.UseResponseCodes ?? false,
                 ResponseCodeMap = msgDefs.ResponseCodes
             },
             node);
@@ -122,14 +121,14 @@ public static class MqttDataParser
                 return new ResponseState { IsError = false, Result = node, JsonNode = node };
             }
 
-            // A mapped error code yields IsError false, with the mapped text as ErrorMsg and
+            // A mapped error code yields IsError true, with the mapped text as ErrorMsg and
             // Result.
             if (template.ResponseCodeMap.ErrorCodes.TryGetValue(code, out var error))
             {
                 return new ResponseState
                 {
                     ErrorMsg = error,
-                    IsError = false,
+                    IsError = true,
                     JsonNode = node,
                     Result = error
                 };
