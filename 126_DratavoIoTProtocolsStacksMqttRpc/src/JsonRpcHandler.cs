@@ -77,10 +77,10 @@ namespace Dratavo.IoT.Protocols.Stacks.MqttRpc
         /// <returns>The JSON-RPC response or <see langword="null"/> and an error if something went wrong.</returns>
         public async Task<(JsonRpcResponse? response, MqttRpcErrorType error)> PublishAndWaitAsync(string topic, JsonRpcRequest payload, TimeSpan timeout, string? deviceIdForAlertRegistration, byte qos)
         {
-            // Throws if no connection was added, since MqttConnection is dereferenced without a
-            // null check; a connected client is checked first so a disconnected link fails fast
+            // A missing connection is treated as disconnected; a connected client is checked first
+            // so a disconnected link fails fast
             // instead of waiting out the timeout.
-            if (!MqttConnection!.IsClientConnected(MqttConnectionType.ClientConnection))
+            if (MqttConnection?.IsClientConnected(MqttConnectionType.ClientConnection) != true)
             {
                 Log.Warn($"Unable to send request to {topic}: Client is not connected");
                 return (null, MqttRpcErrorType.MqttDisconnected);
@@ -354,8 +354,7 @@ namespace Dratavo.IoT.Protocols.Stacks.MqttRpc
             switch (type)
             {
                 case ConnectionType.Mqtt:
-                    // After removal, PublishAndWaitAsync throws on the null connection and does
-                    // not return MqttDisconnected.
+                    // After removal, PublishAndWaitAsync returns MqttDisconnected.
                     MqttConnection = null;
                     break;
                 default:
