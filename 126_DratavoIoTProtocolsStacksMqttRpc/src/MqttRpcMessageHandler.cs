@@ -446,9 +446,16 @@ namespace Dratavo.IoT.Protocols.Stacks.MqttRpc
         /// </summary>
         private async void OnApplyRegistrationDefsTimerElapsedAsync(string apiId, MqttRpcSettings settings)
         {
-            Log.Debug("Applying registration definitions after timer event");
-            await SubscribeToTopicsByClusterRoleAsync(settings, MqttRpcStateObject.Instance.Definitions).ConfigureAwait(false);
-            Log.Info("Successfully applied registration definitions");
+            try
+            {
+                Log.Debug("Applying registration definitions after timer event");
+                await SubscribeToTopicsByClusterRoleAsync(settings, MqttRpcStateObject.Instance.Definitions).ConfigureAwait(false);
+                Log.Info("Successfully applied registration definitions");
+            }
+            catch (Exception e)
+            {
+                Log.Error("Exception when applying registration definitions", e);
+            }
         }
 
         private void ResetApplyRegistrationDefsTimer()
