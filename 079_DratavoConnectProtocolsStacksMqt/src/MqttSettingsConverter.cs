@@ -21,7 +21,7 @@ namespace Dratavo.Connect.Protocols.Stacks.MqttRpc
         {
             if (reader.TokenType == JsonToken.Null)
             {
-                return string.Empty;
+                return null;
             }
             MqttRpcSettings? settings = null;
             if (reader.TokenType == JsonToken.StartObject)
