@@ -4,21 +4,21 @@ using Newtonsoft.Json.Linq;
 namespace Dratavo.IoT.Protocols.Stacks.MqttRpc.Utilities
 {
     /// <summary>
-    /// Property names carry no explicit key, so the default Newtonsoft naming writes them as
-    /// "Code", "Message" and "Data".
+    /// Property names carry explicit keys, so they are written as
+    /// "code", "message" and "data".
     /// </summary>
     [JsonObject(MemberSerialization.OptIn)]
     public class JsonRpcResponseError
     {
         #region Properties
 
-        [JsonProperty]
+        [JsonProperty("code")]
         public int Code { get; set; }
 
-        [JsonProperty]
+        [JsonProperty("message")]
         public string Message { get; set; }
 
-        [JsonProperty]
+        [JsonProperty("data")]
         public JToken Data { get; set; }
 
         #endregion
