@@ -138,18 +138,20 @@ namespace Dratavo.IoT.Protocols.Stacks.Rest.NetworkLocator
 
             // A scan already running is cancelled rather than awaited, so both runs may briefly
             // overlap before the new token source replaces the old one.
+            CancellationTokenSource scanTokenSource;
             lock (syncObj)
             {
                 if (isInProgress)
                 {
                     CancelScan();
                 }
-            }
 
-            // These are set outside the lock, so a CancelScan racing with this point may see the
-            // old token source or none at all.
-            isInProgress = true;
-            cancellationTokenSource = new CancellationTokenSource();
+                // These are set under the lock, and this run keeps its own token source so it only
+                // finishes the scan state that it started.
+                isInProgress = true;
+                cancellationTokenSource = new CancellationTokenSource();
+                scanTokenSource = cancellationTokenSource;
+            }
 
             // At most maxParallelScans pings run at once, and each host adds its own list to the
             // merged results.
@@ -161,7 +163,18 @@ namespace Dratavo.IoT.Protocols.Stacks.Rest.NetworkLocator
 
             Log.Info($"Found {results.Count} devices with ping scan");
 
-            this.FinishScan();
+            lock (syncObj)
+            {
+                if (ReferenceEquals(cancellationTokenSource, scanTokenSource))
+                {
+                    this.FinishScan();
+                }
+                else
+                {
+                    scanTokenSource.Dispose();
+                }
+            }
+
             return results;
         }
 
