@@ -73,26 +73,33 @@ namespace Dratavo.IoT.Protocols.Stacks.Rest.NetworkLocator
             this.scanTimeoutTimer = new Timer(this.TimeoutTimerHandlerAsync, null,
                timeoutMSec, Timeout.Infinite);
 
-            this.scanners = new List<INetworkScanner>
+            var scanners = new List<INetworkScanner>
             {
                 new ConcurrentPingNetworkScanner(hosts, pingTimeoutMSec, parallelScansCount),
                 new OnvifNetworkScanner(parallelScansCount)
             };
+            this.scanners = scanners;
 
             // Fire-and-forget: exceptions thrown by a scanner here are not observed, and
             // onFinished then depends on the timer alone.
             Task.Run(async () =>
             {
-                await Task.WhenAll(this.scanners.Select(async (scanner) =>
+                await Task.WhenAll(scanners.Select(async (scanner) =>
                 {
                     var scanResults = await scanner.RunScanAsync().ConfigureAwait(false);
-                    if (scanResults.Any())
+                    lock (this.scannerLocker)
                     {
-                        this.StoreResultHandler(scanResults);
+                        if (scanResults.Any() && ReferenceEquals(this.scanners, scanners))
+                        {
+                            this.StoreResultHandler(scanResults);
+                        }
                     }
                 })).ConfigureAwait(false);
 
-                await this.FinalizationAsync().ConfigureAwait(false);
+                if (ReferenceEquals(this.scanners, scanners))
+                {
+                    await this.FinalizationAsync().ConfigureAwait(false);
+                }
             });
         }
 
