@@ -86,6 +86,13 @@ namespace Dratavo.IoT.Protocols.Stacks.Rest.NetworkLocator
             {
                 Log.Warn("Error running ONVIF discovery", ex);
             }
+            finally
+            {
+                lock (syncObj)
+                {
+                    if (cancellationTokenSource?.Token == cancellationToken) isInProgress = false;
+                }
+            }
 
 
             // Reached on cancellation or on any other failure. Callers get an empty list rather
