@@ -116,7 +116,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Snmp.Utilities.SnmpEngine
                     var community = message.Community().ToString();
                     // Matching is exact and case-sensitive, using the string form of the message's
                     // community.
-                    if (communityStrings.Contains(community) == false)
+                    if (HasCommunityString(community) == false)
                     {
                         // Ignore messages but don't throw exceptions. Nothing to do with the message, just drop it.
                         Log.Debug($"Dropping SNMP message with unrecognized community string '{community}'");
@@ -152,7 +152,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Snmp.Utilities.SnmpEngine
 
                         // The set is checked again here because it can change between the first
                         // check and this point.
-                        if (communityStrings.Contains(incomingMessage.CommunityString))
+                        if (HasCommunityString(incomingMessage.CommunityString))
                             await SnmpTrapHandlerFunc!.Invoke(incomingMessage).ConfigureAwait(false);
                     }
                     else
@@ -245,14 +245,22 @@ namespace Dratavo.Connect.Protocols.Stacks.Snmp.Utilities.SnmpEngine
 
         public void AddCommunityString(string s)
         {
-            if(communityStrings.Add(s))
-                Log.Info($"Added trap community string '{s}'");
+            lock (communityStrings)
+                if(communityStrings.Add(s))
+                    Log.Info($"Added trap community string '{s}'");
         }
 
         public void RemoveCommunityString(string s)
         {
-            if(communityStrings.Remove(s))
-                Log.Info($"Removed trap community string '{s}'");
+            lock (communityStrings)
+                if(communityStrings.Remove(s))
+                    Log.Info($"Removed trap community string '{s}'");
+        }
+
+        private bool HasCommunityString(string? s)
+        {
+            lock (communityStrings)
+                return communityStrings.Contains(s);
         }
         #endregion Private functions
     }
