@@ -110,7 +110,14 @@ namespace Dratavo.Connect.Protocols.Stacks.Snmp.Utilities.SnmpEngine
 
                     // Closing the socket is what ends a pending ReceiveFromAsync. Cancelling the
                     // token alone does not, because no token is passed to the receive.
-                    Socket?.Shutdown(SocketShutdown.Both);
+                    try
+                    {
+                        Socket?.Shutdown(SocketShutdown.Both);
+                    }
+                    // An unconnected UDP socket reports that it is not connected; it is closed anyway.
+                    catch (SocketException)
+                    {
+                    }
                     Socket?.Close();
                 }
                 // Exception might happen when we're closing the inner socket, while requests are being sent.
@@ -137,7 +144,8 @@ namespace Dratavo.Connect.Protocols.Stacks.Snmp.Utilities.SnmpEngine
             Log.Info($"Started trap listener on {Endpoint}");
 
             ListenerCts = new CancellationTokenSource();
-            while (ListenerCts.Token.IsCancellationRequested == false)
+            var token = ListenerCts.Token;
+            while (token.IsCancellationRequested == false)
             {
                 try
                 {
@@ -163,6 +171,10 @@ namespace Dratavo.Connect.Protocols.Stacks.Snmp.Utilities.SnmpEngine
                 }
                 // Suppress the exception when it's triggered by stop
                 catch (ObjectDisposedException)
+                {
+                }
+                // A receive pending when Stop closes the socket ends as aborted.
+                catch (SocketException) when (token.IsCancellationRequested)
                 {
                 }
             }
