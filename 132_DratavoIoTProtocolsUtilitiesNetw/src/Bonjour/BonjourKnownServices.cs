@@ -60,7 +60,10 @@ public static class BonjourKnownServices
     {
         string? value = null;
         // Only the given property set is read, and a missing key leaves the result null.
-        service.Properties[propertySet]?.TryGetValue(key, out value);
+        if (propertySet < service.Properties.Count)
+        {
+            service.Properties[propertySet]?.TryGetValue(key, out value);
+        }
         return value;
     }
 
