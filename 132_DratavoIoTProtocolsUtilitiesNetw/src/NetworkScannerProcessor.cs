@@ -93,26 +93,30 @@ public class NetworkScannerProcessor
 
         // Reset before the timer and the scanners start, so a finalization from this run never
         // sees results or the finished flag left over from the previous run.
-        networkInfo.Clear();
-        this.onFinished = onFinished;
-        isFinalized = false;
+        List<INetworkScanner> runScanners;
+        lock (scannerLocker)
+        {
+            networkInfo.Clear();
+            this.onFinished = onFinished;
+            isFinalized = false;
 
-        //defining global scan period for all selected protocols
-        scanTimeoutTimer = new Timer(TimeoutTimerHandlerAsync, null, timeoutMSec, Timeout.Infinite);
+            //defining global scan period for all selected protocols
+            scanTimeoutTimer = new Timer(TimeoutTimerHandlerAsync, null, timeoutMSec, Timeout.Infinite);
 
-        scanners =
-        [
-            new ConcurrentPingNetworkScanner(ips, pingTimeoutMSec, parallelScansCount, usePInvokeForArp),
-            new OnvifNetworkScanner(parallelScansCount, usePInvokeForArp),
-            new BonjourNetworkScanner(usePInvokeForArp)
-        ];
+            scanners = runScanners =
+            [
+                new ConcurrentPingNetworkScanner(ips, pingTimeoutMSec, parallelScansCount, usePInvokeForArp),
+                new OnvifNetworkScanner(parallelScansCount, usePInvokeForArp),
+                new BonjourNetworkScanner(usePInvokeForArp)
+            ];
+        }
 
         // Fire-and-forget so the caller returns at once; completion is reported through onFinished
         // rather than by awaiting this method.
         _ = Task.Run(async () =>
         {
             await Task
-                .WhenAll(scanners.Select(async scanner =>
+                .WhenAll(runScanners.Select(async scanner =>
                 {
                     var scannerResults = await scanner
                         .RunScanAsync()
@@ -122,14 +126,20 @@ public class NetworkScannerProcessor
                     // nothing.
                     if (scannerResults.Any())
                     {
-                        StoreResultHandler(scannerResults);
+                        lock (scannerLocker)
+                        {
+                            if (ReferenceEquals(scanners, runScanners))
+                            {
+                                StoreResultHandler(scannerResults);
+                            }
+                        }
                     }
                 }))
                 .ConfigureAwait(false);
 
             // This path and the timeout handler can both reach finalization; the isFinalized flag
             // decides which of them actually reports.
-            await FinalizationAsync().ConfigureAwait(false);
+            await FinalizationAsync(runScanners).ConfigureAwait(false);
         });
     }
 
@@ -257,7 +267,13 @@ public class NetworkScannerProcessor
     /// <summary>
     /// Conclude the search
     /// </summary>
-    private async Task FinalizationAsync()
+    private Task FinalizationAsync() => FinalizationAsync(null);
+
+    /// <summary>
+    /// Conclude the search, unless it belongs to a run that has since been replaced
+    /// </summary>
+    /// <param name="run">Scanners of the run asking to conclude, or null for the current run</param>
+    private async Task FinalizationAsync(List<INetworkScanner>? run)
     {
         Log.Debug("Finalizing network searches");
 
@@ -269,6 +285,11 @@ public class NetworkScannerProcessor
         // collected results and swapping in a new dictionary.
         lock (scannerLocker)
         {
+            if (run != null && !ReferenceEquals(run, scanners))
+            {
+                return;
+            }
+
             if (IsScanningInProgress())
             {
                 StopScanning();
