@@ -51,8 +51,9 @@ namespace Dratavo.IoT.Protocols.Utilities.NetworkLocator.Onvif
                 isInProgress = true;
             }
 
-            cancellationTokenSource = new CancellationTokenSource();
-            var cancellationToken = cancellationTokenSource.Token;
+            var scanTokenSource = new CancellationTokenSource();
+            cancellationTokenSource = scanTokenSource;
+            var cancellationToken = scanTokenSource.Token;
             try
             {
                 // The prober runs one search at a time, and overlapping calls get an empty list
@@ -86,6 +87,16 @@ namespace Dratavo.IoT.Protocols.Utilities.NetworkLocator.Onvif
             catch (Exception e)
             {
                 Log.Warn("Error running ONVIF discovery", e);
+            }
+            finally
+            {
+                lock (syncObj)
+                {
+                    if (cancellationTokenSource == scanTokenSource)
+                    {
+                        isInProgress = false;
+                    }
+                }
             }
 
             // Cancellation and every other failure end here, so callers get an empty list instead
