@@ -213,10 +213,10 @@ namespace Dratavo.Connect.Protocols.Utilities.NetworkLocator.Onvif
 
         private static string GetValueFromScopes(string scopes, string scopeName)
         {
-            // Takes the text after "scopeName/" lazily, up to the next space. For example, scopes
+            // Takes the text after "scopeName/" lazily, up to the next space or the end. For example, scopes
             // "x/hardware/AB%20C y/name/Cam " with scopeName "hardware" give "AB C" after URL
             // decoding. No match gives an empty string.
-            var pattern = $@"(?<={scopeName}/).*?(?= )";
+            var pattern = $@"(?<={scopeName}/).*?(?= |$)";
             // A match that runs past one second throws RegexMatchTimeoutException, which drops the
             // whole reply in ProcessResponses.
             var regEx = new Regex(pattern, RegexOptions.None, TimeSpan.FromSeconds(1));
