@@ -110,10 +110,12 @@ public class ConcurrentPingNetworkScanner : INetworkScanner
             {
                 this.CancelScan();
             }
+
+            this.isInProgress = true;
+            this.cancellationTokenSource = new CancellationTokenSource();
         }
 
-        this.isInProgress = true;
-        this.cancellationTokenSource = new CancellationTokenSource();
+        var runTokenSource = this.cancellationTokenSource;
 
         // Per-host lists are merged into one list; at most maxParallelScans pings are in flight.
         var result = await ConcurrencyHelper.RunInParallelAndCoalesceResultsAsync(this.hosts, host =>
@@ -123,7 +125,17 @@ public class ConcurrentPingNetworkScanner : INetworkScanner
 
         // Always reached after the parallel run, because per-host errors are caught inside
         // ExecutePingForSingleHostAsync.
-        this.FinishScan();
+        lock (this.syncObj)
+        {
+            if (ReferenceEquals(this.cancellationTokenSource, runTokenSource))
+            {
+                this.FinishScan();
+            }
+            else
+            {
+                runTokenSource.Dispose();
+            }
+        }
 
         return result;
     }
