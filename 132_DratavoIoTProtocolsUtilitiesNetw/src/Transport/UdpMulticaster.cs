@@ -64,7 +64,7 @@ public class UdpMulticaster
         {
             var adapterEndpoints = this
                 .GetAdapterIpv4s()
-                .Select((ip) => new IPEndPoint(ip, this.MulticastPort));
+                .Select((ip) => new IPEndPoint(ip, this.ListenPort ?? this.MulticastPort));
 
             var tasks = adapterEndpoints
                 .Select((ep) => this.SendMulticastInternalAsync(ep, timeoutSeconds, sendBuffers, cancellationToken))
@@ -97,7 +97,7 @@ public class UdpMulticaster
                 return [];
             }
 
-            // Binding to the adapter's address and the multicast port makes probes leave from that
+            // Binding to the adapter's address and the listen port makes probes leave from that
             // interface and replies arrive on this socket.
             using var client = new UdpClient(interfaceEp);
             client.EnableBroadcast = true;
