@@ -198,9 +198,10 @@ public class BluetoothDevice : Simulator
             // entry whole.
             if(propertyValueType == typeof(JsonObject)) // JsonArray, JsonObject, JsonValue
             {
-                // When the key is absent, the recursion gets null and returns null, so the nested
-                // object is not added.
-                originalSetting[propertyKey] = this.MergeJsonNode(originalSetting[propertyKey], propertyValue);
+                // When the key is absent, a copy of the nested object is added.
+                originalSetting[propertyKey] = originalSetting[propertyKey] == null
+                    ? propertyValue.DeepClone()
+                    : this.MergeJsonNode(originalSetting[propertyKey], propertyValue);
             }
             else if (propertyValue != null)
             {
