@@ -197,12 +197,16 @@ public class FileDownloadHelper
 
             if (partialDownload)
             {
-                await PartialDownloadFile(uri, deviceId, options.TimeoutHttpClientSeconds, fileStream).ConfigureAwait(false);
+                if (!await PartialDownloadFile(uri, deviceId, options.TimeoutHttpClientSeconds, fileStream).ConfigureAwait(false))
+                {
+                    throw new Exception("Partial download did not complete");
+                }
             }
             else
             {
                 using CancellationTokenSource? cancellationTokenSource = new CancellationTokenSource(TimeSpan.FromSeconds(options.TimeoutHttpClientSeconds));
                 using HttpResponseMessage response = await _httpClient.GetAsync(uri, HttpCompletionOption.ResponseHeadersRead, cancellationTokenSource.Token).ConfigureAwait(false);
+                response.EnsureSuccessStatusCode();
                 using var stream = await response.Content.ReadAsStreamAsync().ConfigureAwait(false);
                 if (fileStream != null)
                 {
@@ -328,9 +332,9 @@ public class FileDownloadHelper
 
                     if (fileLength < blockSize)
                     {
-                        if (fileLength == 0)
+                        if (fileLength <= 0)
                         {
-                            // Only an exact zero stops the loop here; the last short block makes
+                            // Zero or less stops the loop here; the last short block makes
                             // the remainder zero on the next pass.
                             break;
                         }
