@@ -31,9 +31,10 @@ public class LocationManager
     public Location GetClosestLocation(Location currentLocation)
     {
         double slope = (currentLocation.latitude - centre.latitude) / (currentLocation.longitude - centre.longitude);
-        // The new distance is 1 to Region, never zero, and always lands on the east side of the
-        // centre.
-        double newLongitude = ((Region - rand.Next(0, Region))) / Math.Sqrt(1 + Math.Pow(slope, 2)) + centre.longitude;
+        // The new distance is 1 to Region, never zero, and lands on the same side of the centre as
+        // the original location.
+        double side = currentLocation.longitude < centre.longitude ? -1 : 1;
+        double newLongitude = side * ((Region - rand.Next(0, Region))) / Math.Sqrt(1 + Math.Pow(slope, 2)) + centre.longitude;
         double newLatitude = slope * (newLongitude - centre.longitude) + centre.latitude;
         // Latitude is clamped to -90..90; longitude is not.
         if (newLatitude > 90)
