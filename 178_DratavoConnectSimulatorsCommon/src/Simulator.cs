@@ -120,7 +120,10 @@ public abstract class Simulator
         var persister = new SimulatorPersister(deviceId, name);
         var simulator = await persister.LoadFromFileAsync<T>(useNewtonSoft).ConfigureAwait(false);
         // Reuses the persister that loaded the state, so later saves go to the same file.
-        simulator._persister = persister;
+        if (simulator is not null)
+        {
+            simulator._persister = persister;
+        }
 
         return simulator;
     }
@@ -186,7 +189,10 @@ public abstract class Simulator
             }
             if (partialDownload)
             {
-                await PartialDownloadFile(uri, deviceId, options.TimeoutHttpClientSeconds, fileStream).ConfigureAwait(false);
+                if (!await PartialDownloadFile(uri, deviceId, options.TimeoutHttpClientSeconds, fileStream).ConfigureAwait(false))
+                {
+                    throw new Exception("Partial file download failed");
+                }
             }
             else
             {
@@ -303,7 +309,7 @@ public abstract class Simulator
                     // remainingSize reaches zero and the loop ends.
                     if (remainingSize < bufferSize)
                     {
-                        if (remainingSize == 0)
+                        if (remainingSize <= 0)
                         {
                             break;
                         }
