@@ -18,7 +18,14 @@ namespace Dratavo.IoT.Simulators.Common
         {
             get
             {
-                return new SimulatorAlertsHandler();
+                lock (_lock)
+                {
+                    if (instance == null)
+                    {
+                        instance = new SimulatorAlertsHandler();
+                    }
+                    return instance;
+                }
             }
         }
 
