@@ -213,11 +213,11 @@ namespace Dratavo.IoT.Simulators.Common
 
                 Counters = new BD.Counters
                 {
-                    Life = (int)telrivia.TelriviaInfo?.Counters?.Life,
-                    Head1 = (int)telrivia.TelriviaInfo?.Counters?.Head1,
-                    Head2 = (int)telrivia.TelriviaInfo?.Counters?.Head2,
-                    Head3 = (int)telrivia.TelriviaInfo?.Counters?.Head3,
-                    Cutter = (int)telrivia.TelriviaInfo?.Counters?.Cutter
+                    Life = (int)(telrivia.TelriviaInfo?.Counters?.Life ?? 0),
+                    Head1 = (int)(telrivia.TelriviaInfo?.Counters?.Head1 ?? 0),
+                    Head2 = (int)(telrivia.TelriviaInfo?.Counters?.Head2 ?? 0),
+                    Head3 = (int)(telrivia.TelriviaInfo?.Counters?.Head3 ?? 0),
+                    Cutter = (int)(telrivia.TelriviaInfo?.Counters?.Cutter ?? 0)
                 },
 
                 Warnings = new BD.Warnings
@@ -395,9 +395,12 @@ namespace Dratavo.IoT.Simulators.Common
                     {
                         prop.SetValue(target, sourceValue);
                     }
-                    else
+                    // Collections are left alone: their indexer cannot be read without an index.
+                    else if (sourceValue is not System.Collections.IEnumerable)
                     {
-                        UpdateProperties(targetValue, sourceValue);
+                        typeof(SimulatorMappingHelper).GetMethod(nameof(UpdateProperties))
+                            .MakeGenericMethod(prop.PropertyType)
+                            .Invoke(null, new[] { targetValue, sourceValue });
                     }
                 }
                 else if (!Equals(sourceValue, targetValue) && !prop.Name.Contains("Model"))
