@@ -216,7 +216,7 @@ namespace Dratavo.IoT.Simulators.Common.MQTT
                     .WithClientId(device.deviceId)
                     .WithWillRetain(true)
                     .WithWillQualityOfServiceLevel(config.Qos)
-                    .WithWillTopic(ConnectedTopic)
+                    .WithWillTopic(DisconnectedTopic)
                     .WithWillPayload(device.GetConnectionStateMessage(true))
                     .WithCleanSession(CleanSession)
                     .WithKeepAlivePeriod(keepAliveTimeSpan)
