@@ -232,9 +232,9 @@ namespace Dratavo.IoT.Simulators.Common.MQTT
                 }
                 var left = IPAddress.Parse(lstr);
                 var right = IPAddress.Parse(rstr);
-                // The candidate replaces the current maximum when Compare returns 1 for (current,
-                // candidate).
-                if (IPExtensions.Compare(left, right) == 1)
+                // The candidate replaces the current maximum when Compare returns a negative value
+                // for (current, candidate).
+                if (IPExtensions.Compare(left, right) < 0)
                 {
                     key = data.Key;
                 }
@@ -286,6 +286,7 @@ namespace Dratavo.IoT.Simulators.Common.MQTT
 
         private async Task ConnectAndSubscribeAsync(T device)
         {
+            var subscribePending = false;
             for (int attempt = 0; attempt < connectionRetryConfig.MaxAttempts; attempt++)
             {
                 // The delay grows by the exponential base per attempt; for example 500 ms with
@@ -301,18 +302,18 @@ namespace Dratavo.IoT.Simulators.Common.MQTT
                 
                 // A device that is already connected, or reconnected while waiting, ends the retry
                 // loop without a new connection.
-                if (device.Handler.IsConnected())
+                if (device.Handler.IsConnected() && !subscribePending)
                 {
                     break;
                 }
                 
-                if (await device.Handler.ConnectAsync().ConfigureAwait(false))
+                if (device.Handler.IsConnected() || await device.Handler.ConnectAsync().ConfigureAwait(false))
                 {
                     try
                     {
                         // A subscribe failure counts as a failed attempt even though the
-                        // connection succeeded, so the next attempt finds it connected and exits
-                        // early.
+                        // connection succeeded, so the next attempt retries the subscription on
+                        // the existing connection.
                         await device.Handler.SubscribeAsync().ConfigureAwait(false);
 
                         // Success.
@@ -320,6 +321,7 @@ namespace Dratavo.IoT.Simulators.Common.MQTT
                     }
                     catch (Exception ex)
                     {
+                        subscribePending = true;
                         Log.Error(ex);
                     }
                 }
