@@ -429,7 +429,14 @@ namespace Dratavo.IoT.Simulators.GenericThermal.Controllers
 			}
 			// The device type comes from the stored state's generalInfo. The lookup must find the
 			// device before the install call.
-			var deviceType = (await DeviceServiceImpl.GetDeviceStateAsync(deviceId, cancellationToken).ConfigureAwait(false)).generalInfo.deviceType;
+			var device = await DeviceServiceImpl.GetDeviceStateAsync(deviceId, cancellationToken).ConfigureAwait(false);
+			if (device is null)
+			{
+				var errorMsg = $"Device with id {deviceId} not found.";
+				Logger.Warning(errorMsg);
+				return Ok(new Response { error = new Common.GenericSim.Error { errorId = ErrorId.InstallFirmwareUpdate_Error, errorMessage = errorMsg } });
+			}
+			var deviceType = device.generalInfo.deviceType;
 			// The final false selects a full download. The partial-download route passes true, and
 			// that flag is the only difference between the two actions.
 			var success = await DeviceServiceImpl.InstallFirmwareUpdateAsync(body, deviceId, deviceType, false).ConfigureAwait(true);
@@ -474,7 +481,14 @@ namespace Dratavo.IoT.Simulators.GenericThermal.Controllers
 				response = DeviceServiceImpl.BuildErrorResponse("Action Error simulation Enabled For this action", ErrorId.InstallFirmwareUpdate_Error);
 				return Ok(response);
 			}
-			var deviceType = (await DeviceServiceImpl.GetDeviceStateAsync(deviceId, cancellationToken).ConfigureAwait(false)).generalInfo.deviceType;
+			var device = await DeviceServiceImpl.GetDeviceStateAsync(deviceId, cancellationToken).ConfigureAwait(false);
+			if (device is null)
+			{
+				var errorMsg = $"Device with id {deviceId} not found.";
+				Logger.Warning(errorMsg);
+				return Ok(new Response { error = new Common.GenericSim.Error { errorId = ErrorId.InstallFirmwareUpdate_Error, errorMessage = errorMsg } });
+			}
+			var deviceType = device.generalInfo.deviceType;
 			// Passing true selects the partial download path. The rest matches
 			// InstallFirmwareUpdate.
 			var success = await DeviceServiceImpl.InstallFirmwareUpdateAsync(body, deviceId, deviceType, true).ConfigureAwait(true);
@@ -713,7 +727,14 @@ namespace Dratavo.IoT.Simulators.GenericThermal.Controllers
 				response = DeviceServiceImpl.BuildErrorResponse("Action Error simulation Enabled For this action", ErrorId.UpdateCertificates_Error);
 				return Ok(response);
 			}
-			var deviceType = (await DeviceServiceImpl.GetDeviceStateAsync(deviceId, cancellationToken).ConfigureAwait(false)).generalInfo.deviceType;
+			var device = await DeviceServiceImpl.GetDeviceStateAsync(deviceId, cancellationToken).ConfigureAwait(false);
+			if (device is null)
+			{
+				var errorMsg = $"Device with id {deviceId} not found.";
+				Logger.Warning(errorMsg);
+				return Ok(new Response { error = new Common.GenericSim.Error { errorId = ErrorId.UpdateCertificates_Error, errorMessage = errorMsg } });
+			}
+			var deviceType = device.generalInfo.deviceType;
 			// This passes PEM format. The Ethernet route below makes the same call with the same
 			// format, and only the success message differs.
 			var success = await DeviceServiceImpl.UpdateCertificatesAsync(body, deviceId, deviceType, Common.CertificateFormat.PEM).ConfigureAwait(false);
@@ -758,7 +779,14 @@ namespace Dratavo.IoT.Simulators.GenericThermal.Controllers
 				response = DeviceServiceImpl.BuildErrorResponse("Action Error simulation Enabled For this action", ErrorId.UpdateCertificates_Error);
 				return Ok(response);
 			}
-			var deviceType = (await DeviceServiceImpl.GetDeviceStateAsync(deviceId, cancellationToken).ConfigureAwait(false)).generalInfo.deviceType;
+			var device = await DeviceServiceImpl.GetDeviceStateAsync(deviceId, cancellationToken).ConfigureAwait(false);
+			if (device is null)
+			{
+				var errorMsg = $"Device with id {deviceId} not found.";
+				Logger.Warning(errorMsg);
+				return Ok(new Response { error = new Common.GenericSim.Error { errorId = ErrorId.UpdateCertificates_Error, errorMessage = errorMsg } });
+			}
+			var deviceType = device.generalInfo.deviceType;
 			// This is the same service call as UpdateCertificates, also with PEM. Only the success
 			// wording names Ethernet.
 			var success = await DeviceServiceImpl.UpdateCertificatesAsync(body, deviceId, deviceType, Common.CertificateFormat.PEM).ConfigureAwait(false);
@@ -800,7 +828,14 @@ namespace Dratavo.IoT.Simulators.GenericThermal.Controllers
 				response = DeviceServiceImpl.BuildErrorResponse("Action Error simulation Enabled For this action", ErrorId.UpdateCertificates_Error);
 				return Ok(response);
 			}
-			var deviceType = (await DeviceServiceImpl.GetDeviceStateAsync(deviceId, cancellationToken).ConfigureAwait(false)).generalInfo.deviceType;
+			var device = await DeviceServiceImpl.GetDeviceStateAsync(deviceId, cancellationToken).ConfigureAwait(false);
+			if (device is null)
+			{
+				var errorMsg = $"Device with id {deviceId} not found.";
+				Logger.Warning(errorMsg);
+				return Ok(new Response { error = new Common.GenericSim.Error { errorId = ErrorId.UpdateCertificates_Error, errorMessage = errorMsg } });
+			}
+			var deviceType = device.generalInfo.deviceType;
 			// The PFX format is the only difference from the PEM routes. The same body type
 			// carries the urls.
 			var success = await DeviceServiceImpl.UpdateCertificatesAsync(body, deviceId, deviceType, Common.CertificateFormat.PFX).ConfigureAwait(false);
@@ -887,6 +922,12 @@ namespace Dratavo.IoT.Simulators.GenericThermal.Controllers
 			}
 			// The device type is read from the stored state before the background download starts.
 			var device = await DeviceServiceImpl.GetDeviceStateAsync(deviceId, cancellationToken).ConfigureAwait(false);
+			if (device is null)
+			{
+				var errorMsg = $"Device with id {deviceId} not found.";
+				Logger.Warning(errorMsg);
+				return Ok(new Response { error = new Common.GenericSim.Error { errorId = ErrorId.UpdateCertificates_Error, errorMessage = errorMsg } });
+			}
 			var deviceType = device.generalInfo.deviceType;
 			// The download runs on the thread pool and is not awaited. Its boolean result is
 			// discarded, so the response always says it started once the lookup succeeded.
@@ -974,6 +1015,12 @@ namespace Dratavo.IoT.Simulators.GenericThermal.Controllers
 				return Ok(response);
 			}
 			var device = await DeviceServiceImpl.GetDeviceStateAsync(deviceId, cancellationToken).ConfigureAwait(false);
+			if (device is null)
+			{
+				var errorMsg = $"Device with id {deviceId} not found.";
+				Logger.Warning(errorMsg);
+				return Ok(new Response { error = new Common.GenericSim.Error { errorId = ErrorId.InstallFirmwareUpdate_Error, errorMessage = errorMsg } });
+			}
 			var deviceType = device.generalInfo.deviceType;
 			// The download task is neither awaited nor stored, and no cancellation token reaches
 			// it. The success message is sent before the download runs, and later failures do not
@@ -1013,6 +1060,12 @@ namespace Dratavo.IoT.Simulators.GenericThermal.Controllers
 				return Ok(response);
 			}
 			var device = await DeviceServiceImpl.GetDeviceStateAsync(deviceId, cancellationToken).ConfigureAwait(false);
+			if (device is null)
+			{
+				var errorMsg = $"Device with id {deviceId} not found.";
+				Logger.Warning(errorMsg);
+				return Ok(new Response { error = new Common.GenericSim.Error { errorId = ErrorId.InstallAppCertificate_Error, errorMessage = errorMsg } });
+			}
 			// The device type is read here, but InstallCertificateAsync does not take it. Only the
 			// lookup's use of deviceId has any effect on this path.
 			var deviceType = device.generalInfo.deviceType;
