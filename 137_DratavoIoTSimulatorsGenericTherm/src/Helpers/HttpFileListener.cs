@@ -31,7 +31,7 @@ public class HttpFileListener
             listener.Prefixes.Add($"http://{hostName}:8080/");
             listener.Start();
 
-            // This loop never ends unless an exception is thrown, so Listen blocks its caller for
+            // This loop never ends unless the listener itself throws, so Listen blocks its caller for
             // the life of the listener.
             while (true)
             {
@@ -39,34 +39,42 @@ public class HttpFileListener
                 var request = context.Request;
                 var response = context.Response;
 
-                // Only the last segment of the request path is kept, so every request maps to a
-                // file directly inside the state folder.
-                var fileName = Path.GetFileName(request.Url!.LocalPath);
-                var stateFolders = Paths.GetSimulatorsStatePath();
-                var completePath = Path.Combine(stateFolders, fileName);
-
-                if (File.Exists(completePath))
+                try
                 {
-                    var filePath = completePath;
-                    var fileBytes = File.ReadAllBytes(filePath);
+                    // Only the last segment of the request path is kept, so every request maps to a
+                    // file directly inside the state folder.
+                    var fileName = Path.GetFileName(request.Url!.LocalPath);
+                    var stateFolders = Paths.GetSimulatorsStatePath();
+                    var completePath = Path.Combine(stateFolders, fileName);
 
-                    response.StatusCode = 200;
-                    response.ContentType = "application/octet-stream";
-                    response.ContentLength64 = fileBytes.Length;
-                    response.OutputStream.Write(fileBytes, 0, fileBytes.Length);
-                    response.OutputStream.Flush();
-                    response.OutputStream.Close();
+                    if (File.Exists(completePath))
+                    {
+                        var filePath = completePath;
+                        var fileBytes = File.ReadAllBytes(filePath);
+
+                        response.StatusCode = 200;
+                        response.ContentType = "application/octet-stream";
+                        response.ContentLength64 = fileBytes.Length;
+                        response.OutputStream.Write(fileBytes, 0, fileBytes.Length);
+                        response.OutputStream.Flush();
+                        response.OutputStream.Close();
+                    }
+                    else
+                    {
+                        response.StatusCode = (int)HttpStatusCode.NotFound;
+                        response.OutputStream.Close();
+                    }
                 }
-                else
+                catch (Exception ex)
                 {
-                    response.StatusCode = (int)HttpStatusCode.NotFound;
-                    response.OutputStream.Close();
+                    Logger.Error(ex, "Failed to handle request");
+                    response.Abort();
                 }
             }
         }
         catch (Exception ex)
         {
-            // Any single failed request closes the listener, and it is never restarted here.
+            // A failure of the listener itself closes it, and it is never restarted here.
             Logger.Error(ex,"Closing listener due to exception");
             listener.Close();
         }
