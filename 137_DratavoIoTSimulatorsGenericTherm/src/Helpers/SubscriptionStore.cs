@@ -23,7 +23,7 @@ public class SubscriptionStore : ObjectPersister
     public SubscriptionStore(string name) : base(GetPath(name), null, Log.ForContext<SubscriptionStore>().Wrap())
     {
         // Loading runs in the background, so calls made right after construction can see an empty
-        // store, and a later load replaces whatever they added.
+        // store; the later load is merged with whatever they added.
         Task.Run(ReadSubscribers);
     }
 
@@ -76,12 +76,11 @@ public class SubscriptionStore : ObjectPersister
         {
             var protocol = protocolMap
                 .Where(p => p.Value.SubscriberUuid == subscriberUuid)
-                .Select(p => p.Key)
+                .Select(p => (Protocol?)p.Key)
                 .FirstOrDefault();
 
-            // FirstOrDefault gives the default protocol (0) when no uuid matches, so a subscriber
-            // stored under protocol 0 can never be removed this way.
-            if (protocol is not 0 && protocolMap.TryRemove(protocol, out _))
+            // FirstOrDefault gives null when no uuid matches in this protocol map.
+            if (protocol is { } match && protocolMap.TryRemove(match, out _))
             {
                 if (protocolMap.IsEmpty)
                 {
@@ -121,9 +120,16 @@ public class SubscriptionStore : ObjectPersister
         var jsonSubscribers = await ReadAsync<ConcurrentDictionary<string, ConcurrentDictionary<Protocol, Subscriber>>>().ConfigureAwait(false);
         if (jsonSubscribers != null)
         {
-            // The whole map is swapped for the loaded one; a missing or unreadable file leaves the
-            // current map in place.
-            subscriptionStore = jsonSubscribers;
+            // Loaded entries are merged into the current map without replacing entries added
+            // meanwhile; a missing or unreadable file leaves the current map in place.
+            foreach (var (callbackUrl, loadedMap) in jsonSubscribers)
+            {
+                var protocolMap = subscriptionStore.GetOrAdd(callbackUrl, _ => new ConcurrentDictionary<Protocol, Subscriber>());
+                foreach (var (protocol, subscriber) in loadedMap)
+                {
+                    protocolMap.TryAdd(protocol, subscriber);
+                }
+            }
             return true;
         }
         return false;
