@@ -20,6 +20,10 @@ public class WebhookQueuebleMessage
     [JsonPropertyName("operation")]
     public WebhookOperation Operation { get; set; }
 
+    public WebhookQueuebleMessage()
+    {
+    }
+
     /// <summary>
     /// Subscriber id is always null here; the device id and type come from the Bluetooth device,
     /// and the operation token and message id come from the incoming operation.
