@@ -37,6 +37,9 @@ namespace Dratavo.IoT.Simulators.GenericThermal.Services
         private bool isProcessing;
         private bool isCleaningUp;
 
+        // Guards adding to a device queue against cleanup swapping or removing that queue
+        private readonly object queueLock = new();
+
         public BluetoothDeviceQueueService(IBluetoothDeviceService bluetoothDeviceService, IConfiguration configuration)
         {
             this.bluetoothDeviceService = bluetoothDeviceService;
@@ -171,8 +174,11 @@ namespace Dratavo.IoT.Simulators.GenericThermal.Services
 
                 // GetOrAdd creates the device's queue on first use. Cleanup removes it again once
                 // it is empty.
-                var queue = deviceQueue.GetOrAdd(device, _ => new ConcurrentQueue<BluetoothQueueItem>());
-                queue.Enqueue(item);
+                lock (queueLock)
+                {
+                    var queue = deviceQueue.GetOrAdd(device, _ => new ConcurrentQueue<BluetoothQueueItem>());
+                    queue.Enqueue(item);
+                }
             }
             catch (Exception ex)
             {
@@ -322,6 +328,8 @@ namespace Dratavo.IoT.Simulators.GenericThermal.Services
                     var removedCount = 0;
                     var totalCount = 0;
 
+                    lock (queueLock)
+                    {
                     // Dequeue everything and re-enqueue only valid
                     while (queue.TryDequeue(out var item))
                     {
@@ -365,6 +373,8 @@ namespace Dratavo.IoT.Simulators.GenericThermal.Services
                         {
                             Logger.Information("Device {DeviceDeviceId}: queue is now empty. Removed from dictionary.", device.deviceId);
                         }
+                    }
+
                     }
 
                     totalRemoved += removedCount;
