@@ -809,7 +809,7 @@ public class BluetoothDeviceService : IBluetoothDeviceService
         foreach (var device in devices)
         {
             // compare largestIp with the current ip in the dictionary
-            if (IPAddress.Parse(devices[largestIp].Interface.Network.Wifi.Lan4IpAddress).Compare(IPAddress.Parse(device.Value.Interface.Network.Wifi.Lan4IpAddress)) == 1)
+            if (IPAddress.Parse(device.Value.Interface.Network.Wifi.Lan4IpAddress).Compare(IPAddress.Parse(devices[largestIp].Interface.Network.Wifi.Lan4IpAddress)) == 1)
             {
                 largestIp = device.Key;
             }
