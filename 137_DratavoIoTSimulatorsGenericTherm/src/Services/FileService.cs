@@ -102,9 +102,8 @@ namespace  Dratavo.IoT.Simulators.GenericThermal.Services
                         url = body.clientUrl
                     };
                     bool? resultClient = await DownloadFileAsync(downloadClientBody, protocol, deviceId, deviceType, FileDownloadType.ClientCertificate).ConfigureAwait(false);
-                    // Only an explicit false stops the update here. A timeout's null lets the
-                    // update carry on and can end in a return of true.
-                    if (resultClient == false)
+                    // Any result other than true, including a timeout's null, stops the update.
+                    if (resultClient != true)
                     {
                         return false;
                     }
@@ -114,7 +113,7 @@ namespace  Dratavo.IoT.Simulators.GenericThermal.Services
                         url = body.clientKeyUrl
                     };
                     bool? resultClientKey = await DownloadFileAsync(downloadClientKeyBody, protocol, deviceId, deviceType, FileDownloadType.ClientKeyCertificate).ConfigureAwait(false);
-                    if (resultClientKey == false)
+                    if (resultClientKey != true)
                     {
                         return false;
                     }
