@@ -315,7 +315,7 @@ namespace Dratavo.IoT.Simulators.GenericThermal.Services
 
           foreach (KeyValuePair<string, SatoDevice> device in devices)
           {
-              if (IPExtensions.Compare(IPAddress.Parse(devices[key].SatoInfo.Network.Ipaddress), IPAddress.Parse(device.Value.SatoInfo.Network.Ipaddress)) == 1)
+              if (IPExtensions.Compare(IPAddress.Parse(device.Value.SatoInfo.Network.Ipaddress), IPAddress.Parse(devices[key].SatoInfo.Network.Ipaddress)) == 1)
               {
                   key = device.Key;
               }
