@@ -161,7 +161,7 @@ namespace Dratavo.IoT.Simulators.Mqtt.Services
 		/// can be taken, so an idle loop waits for a release from elsewhere. A pass with every
 		/// device connected leaves the lock held, draining it if needed, so the next pass waits. A
 		/// pass with some devices still down releases it to run again at once. The loop stops when
-		/// no device is connected.
+		/// keepReconnecting is cleared.
 		/// </summary>
 		private async Task ConnectDevicesAsync()
 		{
@@ -180,7 +180,7 @@ namespace Dratavo.IoT.Simulators.Mqtt.Services
 				}
 
 				var remainingDevices = devices.Count(d => d.IsConnected());
-				if (remainingDevices == 0)
+				if (!keepReconnecting)
 				{
 					break;
 				}
