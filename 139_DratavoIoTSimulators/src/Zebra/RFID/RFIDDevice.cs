@@ -143,11 +143,11 @@ namespace Dratavo.IoT.Simulators.Zebra.RFID
         /// <summary>
         /// A last-will message is DISCONNECTED and carries a timestamp. CONNECTED has a null
         /// timestamp, which is left out because nulls are skipped when writing. ApiVersion is
-        /// parsed from IotcVersion with its first character dropped.
+        /// parsed from IotcVersion with its first character and any dot after it dropped.
         /// </summary>
         public string GetConnectionStateMessage(bool isLwt)
         {
-            string apiVersion = State.ReaderVersion.DetailedVersions.IotcVersion.Substring(1);
+            string apiVersion = State.ReaderVersion.DetailedVersions.IotcVersion.Substring(1).TrimStart('.');
             RFIDConnectMessage checkin = new()
             {
                 ConnectionState = isLwt ? "DISCONNECTED" : "CONNECTED",
@@ -207,6 +207,7 @@ namespace Dratavo.IoT.Simulators.Zebra.RFID
         public async Task HandleRequestMessage(byte[] payload)
         {
             string messageId = "";
+            string command = "";
             Log.Information("Start processing request message.");
             try
             {
@@ -216,6 +217,7 @@ namespace Dratavo.IoT.Simulators.Zebra.RFID
                 // Kept outside the try so the default branch and the catch can still use the
                 // request id.
                 messageId = msg.RequestId;
+                command = msg.Command;
 
                 if (SettingsHelper.ErrorSimulationOptions.ShouldActionSimulateTimeOut(msg.Command))
                 {
@@ -371,14 +373,16 @@ namespace Dratavo.IoT.Simulators.Zebra.RFID
             }
             catch (Exception e)
             {
+                Log.Error($"Error processing request message: {e.Message}");
                 var responseError = new Dratavo.IoT.Simulators.Zebra.RFID.Model.Response { Code = 101, Description = "Error in processing command" };
                 ResponseMessage msgMessageError = new()
                 {
-                    Command = "get_config",
+                    Command = command,
                     RequestId = messageId,
                     ApiVersion = State.ReaderVersion.DetailedVersions.IotcVersion
                 };
                 msgMessageError.Response = JsonNode.Parse(MessageSerializer<Dratavo.IoT.Simulators.Zebra.RFID.Model.Response>.SerializeToJson(responseError));
+                await BuildAndSendResponse(msgMessageError).ConfigureAwait(false);
             }
         }
 
@@ -683,10 +687,10 @@ namespace Dratavo.IoT.Simulators.Zebra.RFID
             {
                 WifiConfig profile = State.wifiProfiles[essidKey];
                 // The cast throws unless isPreferred is a JSON boolean.
-                profile.WifiInterfacedetails.AccessPoint.IsPreferred = (bool)wifi["isPreferred"];
+                bool isPreferred = (bool)wifi["isPreferred"];
                 State.wifiProfiles[essidKey] = profile;
 
-                if (profile.WifiInterfacedetails.AccessPoint.IsPreferred)
+                if (isPreferred)
                 {
                     foreach (var val in State.wifiProfiles.Values)
                     {
