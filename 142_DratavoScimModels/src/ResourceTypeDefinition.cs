@@ -12,7 +12,7 @@ namespace Dratavo.Scim.Models
         /// <summary>
         /// Default constructor for Resource Type Definition.
         /// </summary>
-        public ResourceTypeDefinition() : base("urn:ietf:params:scim:schemas:extension:enterprise:2.0:ResourceType")
+        public ResourceTypeDefinition() : base("urn:ietf:params:scim:schemas:core:2.0:ResourceType")
         {
         }
 
@@ -25,7 +25,7 @@ namespace Dratavo.Scim.Models
         /// <param name="endPoint">EndPoint.</param>
         /// <param name="description">Description of the resource.</param>
         public ResourceTypeDefinition(string identifier, string name, string schema, string endPoint, 
-            string description): base("urn:ietf:params:scim:schemas:extension:enterprise:2.0:ResourceType")
+            string description): base("urn:ietf:params:scim:schemas:core:2.0:ResourceType")
         {
             // Name, Schema, Endpoint and Description are get-only, so this constructor is the only
             // place they can be set; the parameterless constructor leaves them null.
@@ -36,7 +36,7 @@ namespace Dratavo.Scim.Models
             Description = description;
             // The schema is added here as well as passed to the base, because the base constructor
             // only records the identifier and does not fill the serialized "schemas" list.
-            AddSchema("urn:ietf:params:scim:schemas:extension:enterprise:2.0:ResourceType");
+            AddSchema("urn:ietf:params:scim:schemas:core:2.0:ResourceType");
         }
 
         /// <summary>
