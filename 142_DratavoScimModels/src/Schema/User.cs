@@ -137,7 +137,7 @@ namespace Dratavo.Scim.Models.Schema
         [Description("Indicates user is active or not.")]
         [DefaultValue(true)]
         [JsonProperty(PropertyName = "active")]
-        public bool Active { get; set; }
+        public bool Active { get; set; } = true;
 
         /// <summary>
         /// A list of groups to which user belongs.
