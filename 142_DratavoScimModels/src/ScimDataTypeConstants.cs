@@ -13,7 +13,7 @@ namespace Dratavo.Scim.Models
 
 		public const string Integer = "integer";
 
-		public const string DateTime = "datetime";
+		public const string DateTime = "dateTime";
 
 		public const string Reference = "reference";
 
