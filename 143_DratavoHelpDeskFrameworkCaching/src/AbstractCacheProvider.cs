@@ -97,22 +97,22 @@ namespace Dratavo.HelpDesk.Framework.Caching
             // callers never both repopulate.
             SyncRoot.EnterUpgradeableReadLock();
 
-            // A cache that was never populated is always loaded here, even when it holds items
-            // added through HandleDataSourceChanged's subclass handling.
-            if (!PopulateMethodCalled || IsCacheOutdated())
-            {
-                Log.DebugFormat(
-                    "{0} is {1}. Populating cache items now.",
-                    GetType().Name,
-                    PopulateMethodCalled ? "out of date" : "unpopulated");
-
-                // This is called outside the try block, so if PopulateItems throws, the
-                // upgradeable lock is never released.
-                PopulateItemsUnderLock();
-            }
-
             try
             {
+                // A cache that was never populated is always loaded here, even when it holds items
+                // added through HandleDataSourceChanged's subclass handling.
+                if (!PopulateMethodCalled || IsCacheOutdated())
+                {
+                    Log.DebugFormat(
+                        "{0} is {1}. Populating cache items now.",
+                        GetType().Name,
+                        PopulateMethodCalled ? "out of date" : "unpopulated");
+
+                    // This is called inside the try block, so if PopulateItems throws, the
+                    // upgradeable lock is still released.
+                    PopulateItemsUnderLock();
+                }
+
                 // A copy is returned so callers can enumerate it after the lock is released
                 // without racing later writes.
                 return new Dictionary<TKey, TValue>(CachedItems);
@@ -237,6 +237,7 @@ namespace Dratavo.HelpDesk.Framework.Caching
         {
             // By default any change message reloads everything; subclasses can override this to
             // apply only the changed item.
+            CachedItems.Clear();
             PopulateItems();
         }
 
