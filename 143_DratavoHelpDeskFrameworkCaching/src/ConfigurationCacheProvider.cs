@@ -116,7 +116,7 @@ namespace Dratavo.HelpDesk.Framework.Caching
 
             // we have to propagate the global settings to all group and user-specific configurations
             // for that type
-            if (ConfigurationKey.TypeDetails.TryGetValue(key.ConfigurationType, out var typeDetails) && typeDetails.HasGlobalSettings)
+            if (config != null && ConfigurationKey.TypeDetails.TryGetValue(key.ConfigurationType, out var typeDetails) && typeDetails.HasGlobalSettings)
             {
                 // we catch the current configuration and copy the property values into a delegate 
                 // for easy invocation
@@ -124,7 +124,7 @@ namespace Dratavo.HelpDesk.Framework.Caching
                 foreach (var cachedConfig in this.CachedItems.Values)
                 {
                     // Exact type match: entries of derived or base types are not updated.
-                    if (cachedConfig.GetType() == key.ConfigurationType)
+                    if (cachedConfig != null && cachedConfig.GetType() == key.ConfigurationType)
                     {
                         foreach (var copyPropertyDelegate in copyPropertyDelegates)
                         {
