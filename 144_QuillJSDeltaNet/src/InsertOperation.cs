@@ -247,7 +247,7 @@ namespace QuillJS.Delta.Net
                 result.Insert(0, html.ToString());
                 result.Append("</span>");
             }
-            if (!string.IsNullOrEmpty(Attributes.Link))            
+            if (!string.IsNullOrEmpty(Attributes.Link) && IsSafeLink(Attributes.Link))            
             {                                                
 				var link = new StringBuilder();
 				link.Append("<a href=\"");
@@ -258,6 +258,17 @@ namespace QuillJS.Delta.Net
             }            
 
             return result;            
+        }
+
+        private static bool IsSafeLink(string link)
+        {
+            var cleaned = new string(link.Where(c => !char.IsWhiteSpace(c) && !char.IsControl(c)).ToArray());
+            var colon = cleaned.IndexOf(':');
+            if (colon < 0) { return true; }
+            var firstDelimiter = cleaned.IndexOfAny(new[] { '/', '?', '#' });
+            if (firstDelimiter >= 0 && firstDelimiter < colon) { return true; }
+            var scheme = cleaned.Substring(0, colon).ToLowerInvariant();
+            return scheme == "http" || scheme == "https" || scheme == "mailto" || scheme == "tel";
         }
 
         private static StringBuilder FormatWhitespace(StringBuilder result)
