@@ -587,7 +587,8 @@ namespace Dratavo.Connect.Installer.Screens
         /// <summary>
         /// Rebuilds the screen from the saved CertificatesToImport entries. Both a root entry
         /// (IsCustomRoot) and a non-root entry are required. A non-null CertHash on the non-root
-        /// entry means the store option; otherwise the file option is assumed.
+        /// entry means the store option; its Mode marks the generate-from-root and default options;
+        /// otherwise the file option is assumed.
         /// </summary>
         private void PrefillFromConfig()
         {
@@ -604,6 +605,16 @@ namespace Dratavo.Connect.Installer.Screens
                 rbLoadCaAndHttpsFromStore.Checked = true;
                 txtHttpRootCertThumbprint.Text = cert1.CertHash;
                 txtHttpCertThumbprint.Text = cert2.CertHash;
+            }
+            else if (cert2.Mode == ServerCertificateMode.Root)
+            {
+                rbLoadCaFromFileAndGenerate.Checked = true;
+                txtRootLocation.Text = cert1.FilePath;
+                txtRootPassword.Text = cert1.Password;
+            }
+            else if (cert2.Mode == ServerCertificateMode.UseRootCert)
+            {
+                rbCaFromMs.Checked = true;
             }
             else
             {
