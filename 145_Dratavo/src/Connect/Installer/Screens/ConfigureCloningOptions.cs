@@ -168,7 +168,7 @@ namespace Dratavo.Connect.Installer.Screens
                     ClonePackage = await cloneValidation.ValidateExistingBackupReadableAsync(txtSavePath.Text, txtPassword.Text);
                     Log.Information("Loaded backup version {ContextCommonProductVersion}", ClonePackage.Context.CommonProductVersion);
 
-                    if (DotNetHelper.IsDotNetInstalled(InstallerHelper.GetRequiredDotNetVersion(ClonePackage.Context.CommonProductVersion),
+                    if (!DotNetHelper.IsDotNetInstalled(InstallerHelper.GetRequiredDotNetVersion(ClonePackage.Context.CommonProductVersion),
                             out int installedDotNetVersion))
                     {
                         throw new Exception(string.Format(Resources.LatestDotnet_NotInstalled, installedDotNetVersion));
