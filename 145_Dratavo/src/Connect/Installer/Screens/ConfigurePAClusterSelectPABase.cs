@@ -388,13 +388,17 @@ namespace Dratavo.Connect.Installer.Screens
 		/// </summary>
 		private void OnDataGridCellContentClick(object sender, DataGridViewCellEventArgs e)
 		{
+			// Header clicks carry no row.
+			if (e.RowIndex < 0)
+				return;
+
 			// Manually handle radio button behavior.
 			// Reset all value to false.
 			foreach (var row in dgvProtocolAdaptersList.Rows)
 				(row as DataGridViewRow)!.Cells[0].Value = false;
 
 			// Make current value to be true.
-			dgvProtocolAdaptersList.CurrentRow!.Cells[0].Value = true;
+			dgvProtocolAdaptersList.Rows[e.RowIndex].Cells[0].Value = true;
 			// Clears a previous "not selected" or failure message once a row is picked.
 			SetInfoMessage(InfoMessageIds.None);
 		}
