@@ -29,6 +29,10 @@ namespace Dratavo.Connect.Installer.Screens
             MouseDoubleClick += OnMouseDoubleClick;
             OptionPanel.MouseDoubleClick += OnMouseDoubleClick;
 
+            // Not all options share one container, so checking one clears the rest here.
+            foreach (var option in AllOptions())
+                option.CheckedChanged += OnOptionCheckedChanged;
+
             lblStatusDetail.Text = string.Empty;
             lblVer.Text = string.Empty;
 
@@ -71,6 +75,21 @@ namespace Dratavo.Connect.Installer.Screens
         /// and the " [Manual]" suffix is appended only once.
         /// </summary>
         internal static Welcome Instance => instance ??= new Welcome();
+
+        RadioButton[] AllOptions() => new[]
+        {
+            rbInstall, rbUninstall, rbUpdate, rbFailoverInstall, rbFailoverUpdateConfig,
+            rbChangeDbConnStr, repairDtdBtn, rbBackupMain, rbBackupOther, rbRestore,
+        };
+
+        void OnOptionCheckedChanged(object? sender, EventArgs e)
+        {
+            if (sender is not RadioButton { Checked: true } checkedOption)
+                return;
+            foreach (var option in AllOptions())
+                if (option != checkedOption)
+                    option.Checked = false;
+        }
 
         /// <summary>
         /// Extract Build Version and display label at the bottom right of the screen
@@ -194,7 +213,7 @@ namespace Dratavo.Connect.Installer.Screens
         bool ValidateAndSaveChoices()
         {
             // The backup, repair and change-connection options sit outside one shared container,
-            // so two radio buttons can be checked at once; the first matching branch wins. If none
+            // so OnOptionCheckedChanged clears the others when one is checked. If none
             // is checked, SetupMethod keeps its previous value.
             if (rbInstall.Checked)
                 InstallerConfigs.SetupMethod = InstallMode.Install;
