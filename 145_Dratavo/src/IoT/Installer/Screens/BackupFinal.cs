@@ -136,9 +136,9 @@ namespace Dratavo.IoT.Installer.Screens
                     return await installer.GoAsync().ConfigureAwait(false);
                 });
                 string extraMessages = "";
-                // A rolled-back clean install is the only status that adds an extra status
-                // message; every other status leaves the status line empty.
-                if (installerStatus.EnumInstallationStatus == EnumInstallationStatus.CleanInstallationFailed_RollbackSucceeded)
+                // Every status except a rolled-back clean install shows the success message; a
+                // rolled-back clean install leaves the status line empty.
+                if (installerStatus.EnumInstallationStatus != EnumInstallationStatus.CleanInstallationFailed_RollbackSucceeded)
                 {
                     extraMessages = string.Format(CultureInfo.CurrentCulture, Resources.BackupFinal_Success);
                 }
