@@ -27,6 +27,9 @@ namespace Dratavo.IoT.Installer.Screens
         // still in play; flips back to false if the user edits anything.
         private bool RootCertificateUseExistingDbFileForImport;
 
+        // The certificate path written into the location box during prefill.
+        private string RootCertificatePrefilledFileName;
+
         /// <summary>
         /// The screen is a singleton that is reused across Back/Next. Control setup that depends on
         /// the PA install choice is therefore reapplied on every access, while the initial defaults
@@ -145,6 +148,7 @@ namespace Dratavo.IoT.Installer.Screens
             if (!string.IsNullOrWhiteSpace(cert.FileName))
             {
                 txtCertLocation.Text = cert.FileName;
+                RootCertificatePrefilledFileName = cert.FileName;
                 txtPassword.Text = "PASSWORD PLACEHOLDER";
                 toolTipPrefilledInputs.SetToolTip(txtCertLocation, Properties.Resources.Prefill_Inputs_Explanation);
                 toolTipPrefilledInputs.SetToolTip(txtPassword, Properties.Resources.Prefill_Inputs_Explanation);
@@ -245,11 +249,12 @@ namespace Dratavo.IoT.Installer.Screens
 
             // The literal must match the one written into the password box during prefill. Any
             // other text means the user typed a real password, so the file has to be read and
-            // validated again. Only the password box is checked here; the location box keeps
-            // whatever it holds.
-            if (RootCertificateUseExistingDbFileForImport && txtPassword.Text != "PASSWORD PLACEHOLDER")
+            // validated again. The same applies when the location box no longer holds the
+            // prefilled path.
+            if (RootCertificateUseExistingDbFileForImport
+                && (txtPassword.Text != "PASSWORD PLACEHOLDER" || txtCertLocation.Text != RootCertificatePrefilledFileName))
             {
-                // user typed in a new password. reset settings for UseExistingFile
+                // user typed in a new password or path. reset settings for UseExistingFile
                 toolTipPrefilledInputs.SetToolTip(txtCertLocation, null);
                 toolTipPrefilledInputs.SetToolTip(txtPassword, null);
                 RootCertificateUseExistingDbFileForImport = false;
