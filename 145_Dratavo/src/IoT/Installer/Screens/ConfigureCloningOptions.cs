@@ -160,7 +160,7 @@ namespace Dratavo.IoT.Installer.Screens
 
                     Log.Information("Loaded backup version {ContextCommonProductVersion}", ClonePackage.Context.CommonProductVersion);
 
-                    if (InstallerHelper.IsDotNetInstalled(InstallerHelper.GetRequiredDotNetVersion(ClonePackage.Context.CommonProductVersion), out int dotnetVersion))
+                    if (!InstallerHelper.IsDotNetInstalled(InstallerHelper.GetRequiredDotNetVersion(ClonePackage.Context.CommonProductVersion), out int dotnetVersion))
                     {
                         throw new Exception(string.Format(Resources.LatestDotnet_NotInstalled, dotnetVersion));
                     }
@@ -211,10 +211,10 @@ namespace Dratavo.IoT.Installer.Screens
             btnNext.Enabled = false;
             UseWaitCursor = true;
 
-            // The checks run on a pool thread so the form stays responsive while a restore archive
-            // is opened and read; Back and Next are disabled first so the user cannot navigate or
-            // start a second run meanwhile.
-            var isValid = await Task.Run(ValidateAndSaveChoicesAsync);
+            // The checks run on the UI thread and await the archive load, so the form stays responsive
+            // while a restore archive is opened and read; Back and Next are disabled first so the user
+            // cannot navigate or start a second run meanwhile.
+            var isValid = await ValidateAndSaveChoicesAsync();
 
             btnBack.Enabled = true;
             btnNext.Enabled = true;
