@@ -238,7 +238,7 @@ namespace Dratavo.IoT.Installer.Screens
 
             // All three settings are written together once every check has passed. The tenant ID
             // is saved even when it is empty.
-            var configOverrides = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.MqttSimulator].ConfigOverrides;
+            var configOverrides = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.MqttSensorSimulator].ConfigOverrides;
             configOverrides[TenantIdConfigName] = txtInstanceId.Text;
             configOverrides[ServerAddressConfigName] = txtConnectServer.Text;
             configOverrides[PortConfigName] = txtConnectPort.Text;
