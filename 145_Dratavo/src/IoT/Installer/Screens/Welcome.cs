@@ -57,6 +57,12 @@ public class Welcome : BaseInstallForm
         MouseDoubleClick += OnMouseDoubleClick;
         OptionPanel.MouseDoubleClick += OnMouseDoubleClick;
 
+        // The panel options and the two form-level options act as one choice.
+        foreach (RadioButton rb in OptionPanel.Controls.OfType<RadioButton>().Append(rbFailoverUpdateConfig).Append(rbChangeDbConnStr))
+        {
+            rb.CheckedChanged += OnOptionCheckedChanged;
+        }
+
         // Cleared so the designer text does not show before detection fills these labels.
         _ = lblStatusDetail.Text = string.Empty;
         _ = lblVer.Text = string.Empty;
@@ -214,8 +220,8 @@ public class Welcome : BaseInstallForm
     
     /// <summary>
     /// rbFailoverUpdateConfig and rbChangeDbConnStr sit on the form, outside OptionPanel, so they
-    /// form their own radio group. A panel option can be checked at the same time, and then the
-    /// earlier branch here wins. If nothing is checked, SetupMethod keeps its previous value.
+    /// form their own radio group. Checking an option in one group clears the other group, so only
+    /// one option is checked at a time. If nothing is checked, SetupMethod keeps its previous value.
     /// </summary>
     private bool ValidateAndSaveChoices()
     {
@@ -263,6 +269,23 @@ public class Welcome : BaseInstallForm
         Log.Debug("Chosen Setup Method: {InstallerConfigsSetupMethod}", InstallerConfigs.SetupMethod);
 
         return true;
+    }
+
+    private void OnOptionCheckedChanged(object? sender, EventArgs e)
+    {
+        if (sender is not RadioButton { Checked: true } checkedButton)
+        {
+            return;
+        }
+
+        bool inPanel = checkedButton.Parent == OptionPanel;
+        foreach (RadioButton rb in OptionPanel.Controls.OfType<RadioButton>().Append(rbFailoverUpdateConfig).Append(rbChangeDbConnStr))
+        {
+            if ((rb.Parent == OptionPanel) != inPanel)
+            {
+                rb.Checked = false;
+            }
+        }
     }
 
     private void BtnViewLog_Click(object sender, EventArgs e) => ViewLog();
