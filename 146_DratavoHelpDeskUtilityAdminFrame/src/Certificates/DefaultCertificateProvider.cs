@@ -448,9 +448,10 @@ namespace Dratavo.HelpDesk.Utility.Admin.Framework.Certificates
                 _currentCertificate = importedCertificate;
                 _isCertificateFromStore = true;
                 _importCertificatePath = string.Empty;
+                return true;
             }
 
-            return true;
+            return false;
         }
 
         /// <summary>
