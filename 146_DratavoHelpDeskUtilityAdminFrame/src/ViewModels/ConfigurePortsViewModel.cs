@@ -213,7 +213,9 @@ namespace Dratavo.HelpDesk.Utility.Admin.Framework.ViewModels
         {
             // Recomputed from the reloaded configuration, since a reload can merge or split the
             // ports.
-            ConflictingPorts = !MutableConfig.GetConsolidatedPortNumber().HasValue;
+            int? consolidatedPort = MutableConfig.GetConsolidatedPortNumber();
+            HttpsPort = consolidatedPort.HasValue ? consolidatedPort.ToString() : string.Empty;
+            ConflictingPorts = !consolidatedPort.HasValue;
             base.OnModelReloaded(eventParameter);
         }
 
