@@ -19,8 +19,8 @@ internal class AdcsRequestBuilderCertEnroll : AdcsRequestBuilder
 {
     private const string TraceCategory = "General";
     /// <summary>
-    /// Each lock guards one add/use/remove sequence on the MY store. The locks are static, so they
-    /// cover every instance in the process.
+    /// Each lock guards the add/use/remove sequences on the MY store that touch the same
+    /// certificate. The locks are static, so they cover every instance in the process.
     /// </summary>
     private static readonly object RequestMessageStoreLock = new();
     private static readonly object RenewalRequestMessageStoreLock1 = new();
@@ -37,7 +37,7 @@ internal class AdcsRequestBuilderCertEnroll : AdcsRequestBuilder
     public AdcsRequestBuilderCertEnroll(X509Certificate2 enrollmentAgentCertificate, ILogger trace)
         : base(enrollmentAgentCertificate)
     {
-        // The logger is required because store failures are logged here instead of being thrown.
+        // The logger is required because store failures are logged here before being rethrown.
         _trace = trace ?? throw new ArgumentNullException(nameof(trace));
     }
 
@@ -118,9 +118,8 @@ internal class AdcsRequestBuilderCertEnroll : AdcsRequestBuilder
         var cert64Encoded = Convert.ToBase64String(certificate.RawData);
 
         var x509Enrollment = ComHelper.CreateComObject("884E2042-217D-11DA-B2A4-000E7BBB2B09");    // IX509Enrollment
-        // With only a name, X509Store opens the current user's store, whatever the machineContext
-        // value is.
-        var store = new X509Store("My");
+        // The store location follows the machineContext value, so CertEnroll finds the certificate.
+        var store = new X509Store(StoreName.My, machineContext ? StoreLocation.LocalMachine : StoreLocation.CurrentUser);
 
         // Held around the add, use and remove so that one call cannot remove a certificate from
         // the shared store while another call still needs it there.
@@ -140,6 +139,7 @@ internal class AdcsRequestBuilderCertEnroll : AdcsRequestBuilder
             catch (Exception ex)
             {
                 _trace.LogError(ex, "Failed to add RenewalCertificate to the MY store.");
+                throw;
             }
             finally
             {
@@ -163,9 +163,9 @@ internal class AdcsRequestBuilderCertEnroll : AdcsRequestBuilder
 
         var signerCertificateChain = ComHelper.CreateComObject("884E203D-217D-11DA-B2A4-000E7BBB2B09");   // IX509CertificateChain
 
-        // A separate lock from the one above, so that the certificate step and the agent step are
-        // each serialized on their own.
-        lock (RenewalRequestMessageStoreLock2)
+        // A separate lock from the one above, shared with every other step that adds and removes
+        // the enrollment agent certificate.
+        lock (RequestMessageStoreLock)
         {
             try
             {
@@ -179,6 +179,7 @@ internal class AdcsRequestBuilderCertEnroll : AdcsRequestBuilder
             catch (Exception ex)
             {
                 _trace.LogError(ex, "Failed to add Renewal EnrollmentAgentCertificate to the MY store.");
+                throw;
             }
             finally
             {
@@ -187,8 +188,7 @@ internal class AdcsRequestBuilderCertEnroll : AdcsRequestBuilder
             }
         }
 
-        // Set again outside the lock. If building the chain failed above, the error was only
-        // logged and this still assigns the chain.
+        // Set again outside the lock.
         x509Request.SignerCertificate = signerCertificateChain;
         // Encode must run after the requester name and signer are set, so that both are included
         // in the signed request.
@@ -271,6 +271,7 @@ internal class AdcsRequestBuilderCertEnroll : AdcsRequestBuilder
                 catch (Exception ex)
                 {
                     _trace.LogError(ex, "Failed to add EnrollmentAgentCertificate to the MY store.");
+                    throw;
                 }
                 finally
                 {
