@@ -32,6 +32,7 @@ public static class CrlStatusChecker
 
                 if (crl != null)
                 {
+                    VerifyCrl(crl, certificate, certificate2);
                     if (crl.IsRevoked(certificate))
                     {
                         return true;
@@ -40,7 +41,7 @@ public static class CrlStatusChecker
             }
             catch (Exception e)
             {
-                // If we can't download the CRL, we assume the certificate is not revoked
+                // If we can't download or trust the CRL, we assume the certificate is not revoked
                 trace.WriteException(TraceLevel.Exception, "Exception while checking certificate status", e);
             }
         }
@@ -59,6 +60,21 @@ public static class CrlStatusChecker
         var certParser = new X509CertificateParser();
         var bouncyCastleCertificate = certParser.ReadCertificate(der);
         return bouncyCastleCertificate;
+    }
+
+    private static void VerifyCrl(X509Crl crl, X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Certificate2 certificate2)
+    {
+        using var chain = new System.Security.Cryptography.X509Certificates.X509Chain();
+        chain.ChainPolicy.RevocationMode = System.Security.Cryptography.X509Certificates.X509RevocationMode.NoCheck;
+        chain.Build(certificate2);
+        if (chain.ChainElements.Count == 0)
+            throw new InvalidOperationException("CRL issuer certificate not found");
+        var issuer = ConvertCertificate(chain.ChainElements[chain.ChainElements.Count > 1 ? 1 : 0].Certificate)!;
+        if (!crl.IssuerDN.Equivalent(certificate.IssuerDN) || !issuer.SubjectDN.Equivalent(certificate.IssuerDN))
+            throw new InvalidOperationException("CRL issuer does not match certificate issuer");
+        crl.Verify(issuer.GetPublicKey());
+        if (crl.NextUpdate != null && crl.NextUpdate.Value < DateTime.UtcNow)
+            throw new InvalidOperationException("CRL is outdated");
     }
 
     private static X509Crl? DownloadCrl(string crlUrl)
