@@ -369,21 +369,16 @@ namespace Dratavo.CertificateManagement.Implementation.Symantec
 
         private string ProcessPkiServiceFault(FaultException fe)
         {
-            // The exception text is serialized and parsed as XML. Parse throws when the "detail"
-            // element or an "errorcode" or "message" descendant is missing, so a fault without
-            // that shape surfaces as a parsing error and not as the original fault.
-            fe.CreateMessageFault();
+            // The fault detail is read as XML. Reading throws when the fault has no detail, and
+            // the lookups below throw when an "errorcode" or "message" element is missing, so a
+            // fault without that shape surfaces as that error and not as the original fault.
+            var messageFault = fe.CreateMessageFault();
 
             XElement[] details;
-            using (var mStream = new MemoryStream())
+            using (var reader = messageFault.GetReaderAtDetailContents())
             {
-                var sWriter = new StringWriter();
-                fe.Write(sWriter);
-                sWriter.Flush();
-                mStream.Position = 0;
-                var sReader = new StreamReader(mStream);
-
-                details = XElement.Parse(sReader.ReadToEnd()).Element("detail")!.Descendants().ToArray();
+                reader.MoveToContent();
+                details = ((XElement)XNode.ReadFrom(reader)).DescendantsAndSelf().ToArray();
             }
 
             var errorCode = details.First(e => e.Name.LocalName == "errorcode").Value;
