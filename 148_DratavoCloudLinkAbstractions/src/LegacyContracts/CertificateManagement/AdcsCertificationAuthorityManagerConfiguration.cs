@@ -135,12 +135,29 @@ namespace Dratavo.CloudLink.Abstractions.LegacyContracts.CertificateManagement
                 // A null member contributes 1. For example, if Profile is null, the seed is 1, and
                 // the next step gives (1 * 397) ^ the RootCertificate term.
                 var hashCode = (Profile != null ? Profile.GetHashCode() : 1);
-                hashCode = (hashCode * 397) ^ (RootCertificate != null ? RootCertificate.GetHashCode() : 1);
-                hashCode = (hashCode * 397) ^ (EnrollmentAgentCertificate != null ? EnrollmentAgentCertificate.GetHashCode() : 1);
+                hashCode = (hashCode * 397) ^ GetBytesHashCode(RootCertificate);
+                hashCode = (hashCode * 397) ^ GetBytesHashCode(EnrollmentAgentCertificate);
                 hashCode = (hashCode * 397) ^ (AdcsConfiguration != null ? AdcsConfiguration.GetHashCode() : 1);
                 hashCode = (hashCode * 397) ^ (AdcsScepConfiguration != null ? AdcsScepConfiguration.GetHashCode() : 1);
-                hashCode = (hashCode * 397) ^ (UserCredentialsCertificate != null ? UserCredentialsCertificate.GetHashCode() : 1);
+                hashCode = (hashCode * 397) ^ GetBytesHashCode(UserCredentialsCertificate);
                 return hashCode;
+            }
+        }
+
+        private static int GetBytesHashCode(byte[] bytes)
+        {
+            unchecked
+            {
+                var hash = 1;
+                if (bytes != null)
+                {
+                    foreach (var b in bytes)
+                    {
+                        hash = (hash * 31) + b;
+                    }
+                }
+
+                return hash;
             }
         }
     }
