@@ -29,12 +29,12 @@ namespace Dratavo.CloudLink.Administration
         /// </summary>
         internal string GetInstallationPath()
         {
-            // In local development the path is relative to the calling assembly's location.
+            // In local development the path is relative to this assembly's location.
             // Otherwise it is read from HKLM and is null if the value is absent.
             switch (_environment.Type)
             {
                 case EnvironmentType.LocalDevelopment:
-                    var binPath = new[] {Assembly.GetCallingAssembly().Location, "..", "..", "..", "..", ".bin", "Debug"};
+                    var binPath = new[] {typeof(ConfigurationSupplier).Assembly.Location, "..", "..", "..", "..", ".bin", "Debug"};
                     return Path.GetFullPath(Path.Combine(binPath));
                 default:
                     return WinRegistryHelperWrapper.GetLocalMachineValue(@"SOFTWARE\DRATAVO\DRATAVO CloudLink Agent", "InstallationPath")?.ToString();
