@@ -23,7 +23,7 @@ namespace Dratavo.CloudLink.Agent
         }
 
         /// <summary>
-        /// Runs just before registration, so the resource values replace the hard-coded name and
+        /// Runs just before registration and removal, so the resource values replace the hard-coded name and
         /// description set in InitializeComponent.
         /// </summary>
         private void CloudLinkAgentServiceInstaller_BeforeInstall(object sender, InstallEventArgs e)
@@ -66,6 +66,7 @@ namespace Dratavo.CloudLink.Agent
             CloudLinkAgentServiceInstaller.StartType = ServiceStartMode.Automatic;
             
             CloudLinkAgentServiceInstaller.BeforeInstall += CloudLinkAgentServiceInstaller_BeforeInstall;
+            CloudLinkAgentServiceInstaller.BeforeUninstall += CloudLinkAgentServiceInstaller_BeforeInstall;
 
             Installers.AddRange(new Installer[] { CloudLinkAgentServiceProcessInstaller, CloudLinkAgentServiceInstaller });
         }
