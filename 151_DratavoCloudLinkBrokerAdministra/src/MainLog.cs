@@ -59,12 +59,12 @@ namespace Dratavo.CloudLink.Broker.Administration
 			/// <summary>
 			/// A warning message that may suggest a problem, but not critical.
 			/// </summary>
-			public const int Warning = 0;
+			public const int Warning = 1;
 
 			/// <summary>
 			/// Error message that requires an immediate attention.
 			/// </summary>
-			public const int Error = 0;
+			public const int Error = 2;
 		}
 
 		/// <summary>
