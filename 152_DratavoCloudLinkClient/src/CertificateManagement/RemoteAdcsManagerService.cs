@@ -108,14 +108,19 @@ namespace Dratavo.CloudLink.Client.CertificateManagement
             {
                 // A "ConfigurationRequired" key in the exception data means the remote side has
                 // lost its setup; the stored create request is re-sent and its Guid is discarded.
-                if (transportResponse.Exception.Data != null && transportResponse.Exception.Data.Contains("ConfigurationRequired"))
+                if (transportResponse.Exception.Data != null && transportResponse.Exception.Data.Contains("ConfigurationRequired") && createAdcsCertificationAuthorityManagerRequest != null)
                 {
-                    // There is no limit on retries: the call recurses for as long as the remote
-                    // keeps reporting ConfigurationRequired.
+                    // The call is retried once; if it fails again, that exception is thrown.
                     _ = _transport.RequestResponse<CreateAdcsCertificationAuthorityManagerRequest, Guid>(RemoteAction.GetName<IRemoteAdcsManagerService, CreateAdcsCertificationAuthorityManagerRequest, Guid>(ds => ds.CreateAdcsCertificationAuthorityManager), createAdcsCertificationAuthorityManagerRequest, RequestDeliveryType.AnyNode);
 
-                    // Recursion to ensure configuration is successful
-                    return GetResponse(request, expression, requestDeliveryType);
+                    // Single retry after configuration is restored
+                    var retryResponse = _transport.RequestResponse<TRequest, TResponse>(RemoteAction.GetName(expression), request, requestDeliveryType);
+                    if (retryResponse?.Exception != null)
+                    {
+                        throw retryResponse.Exception;
+                    }
+
+                    return retryResponse.Response;
                 }
 
                 throw transportResponse.Exception;
