@@ -106,15 +106,20 @@ namespace Dratavo.CloudLink.Client.CertificateManagement
                 // its authority manager setup; the setup request stored by
                 // CreateEjbcaCertificationAuthorityManager is replayed with guaranteed delivery
                 // before retrying.
-                if (transportResponse.Exception.Data != null && transportResponse.Exception.Data.Contains("ConfigurationRequired"))
+                if (transportResponse.Exception.Data != null && transportResponse.Exception.Data.Contains("ConfigurationRequired")
+                    && createEjbcaCertificationAuthorityManagerRequest != null)
                 {
                     _transport.RequestResponse<CreateEjbCaEstCertificationAuthorityManagerRequest, Guid>(
                     RemoteAction.GetName<IRemoteEjbcaManagerService, CreateEjbCaEstCertificationAuthorityManagerRequest, Guid>(ds => ds.CreateEjbcaCertificationAuthorityManager),
                     createEjbcaCertificationAuthorityManagerRequest, RequestDeliveryType.AnyNode);
-                    // After resending the stored setup request, the whole call is retried with the
-                    // same arguments; nothing limits the number of retries, so a remote side that
-                    // keeps reporting missing configuration keeps this recursing.
-                    return GetResponse(request, expression, requestDeliveryType);
+                    // After resending the stored setup request, the call is retried once with the
+                    // same arguments; any exception from that retry is rethrown to the caller.
+                    var retryResponse =
+                        _transport.RequestResponse<TRequest, TResponse>(RemoteAction.GetName(expression), request,
+                            requestDeliveryType);
+                    if (retryResponse?.Exception != null)
+                        throw retryResponse.Exception;
+                    return retryResponse.Response;
                 }
 
                 // Any other remote exception is rethrown unchanged to the caller.
