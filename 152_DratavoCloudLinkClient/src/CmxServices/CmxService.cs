@@ -68,16 +68,22 @@ namespace Dratavo.CloudLink.Client.CmxServices
             {
                 // A "ConfigurationRequired" key in the exception data means the service has lost
                 // the registration, so re-register before retrying.
-                if (response.Exception.Data != null && response.Exception.Data.Contains(@"ConfigurationRequired"))
+                if (cmxInfo != null && response.Exception.Data != null && response.Exception.Data.Contains(@"ConfigurationRequired"))
                 {
                     Expression<Func<ICmxService, Func<CmxInfo, AddCmxResponse>>> ds = cs => cs.AddCmx;
                     var requestName = RemoteAction.GetName(ds);
                     // The registration response is not checked; any failure surfaces through the
                     // retried call instead.
                     _transport.RequestResponse<CmxInfo, AddCmxResponse>(requestName, cmxInfo, RequestDeliveryType.AnyNode);
-                    // Retries the original call with the same action and delivery type; each
-                    // further "ConfigurationRequired" answer repeats the re-registration.
-                    return GetResponse(request, expression, requestDeliveryType);
+                    // Retries the original call once with the same action and delivery type; any
+                    // further exception is thrown to the caller.
+                    response = _transport.RequestResponse<TRequest, TResponse>(
+                        RemoteAction.GetName(expression), request, requestDeliveryType);
+                    if (response?.Exception != null)
+                    {
+                        throw response.Exception;
+                    }
+                    return response.Response;
                 }
                 throw response.Exception;
             }
