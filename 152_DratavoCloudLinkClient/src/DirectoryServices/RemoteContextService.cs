@@ -248,11 +248,13 @@ namespace Dratavo.CloudLink.Client.DirectoryServices
                         RemoteAction.GetName<IRemoteContextService, LdapConnectionInfoRequest, Guid>(ds => ds.CreateContext),
                         ldapConnectionInfoReqeust,
                         RequestDeliveryType.AnyNode);
-                    // The retry calls this method again with the same request, expression and
-                    // delivery type. Nothing limits how many times this can happen, so an agent
-                    // that keeps reporting "ConfigurationRequired" makes the calls recurse without
-                    // end.
-                    return GetResponse(request, expression, requestDeliveryType);
+                    // The original request is sent once more with the same action and delivery
+                    // type. If that reply also carries an exception, it is thrown below.
+                    response = _transport.RequestResponse<TRequest, TResponse>(RemoteAction.GetName(expression), request, requestDeliveryType);
+                    if (response?.Exception == null)
+                    {
+                        return response.Response;
+                    }
                 }
                 // Throwing the exception object taken from the response resets its stack trace to
                 // this point.
