@@ -45,6 +45,7 @@ namespace Dratavo.CloudLink.Server
         private readonly CloudLinkTransportFactory _grpcTransportFactory;
         private Channel? _authenticatedChannel;
         private string? _previousExceptionLogged;
+        private CancellationTokenSource? _stoppingCts;
         /// <summary>
         /// Constructor initializes an instance of <see cref="BrokerServer"/> class with defined parameters.
         /// </summary>
@@ -83,9 +84,12 @@ namespace Dratavo.CloudLink.Server
         {
             // The wrapper retries the whole connect-and-read cycle and runs FailureHandler after
             // each failed attempt.
+            _stoppingCts = new CancellationTokenSource();
+            using var stoppingSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, _stoppingCts.Token);
+            var stoppingToken = stoppingSource.Token;
             var connectionHandler = new ServerWrapper(_logger, _transportConfiguration);
             await connectionHandler.HandleFaults(
-                () => connectionHandler.RetryOnFailureAsync(() => DuplexConnectionInitiation(cancellationToken),
+                () => connectionHandler.RetryOnFailureAsync(() => DuplexConnectionInitiation(stoppingToken),
                     FailureHandler()));
         }
 
@@ -120,6 +124,11 @@ namespace Dratavo.CloudLink.Server
 
         private async Task DuplexConnectionInitiation(CancellationToken cancellationToken)
         {
+            if (cancellationToken.IsCancellationRequested)
+            {
+                return;
+            }
+
             var token = await GetAuthorizationToken();
             // Only a 401 is treated as bad credentials here; other status codes go on to the token
             // parse.
@@ -190,6 +199,12 @@ namespace Dratavo.CloudLink.Server
                             })
                             .ParallelForEachAsync(messageRequest => ProcessMessageRequest(messageRequest, call), 
                                 Math.Min(Environment.ProcessorCount * 8, _grpcStreamLimit), cancellationToken);
+
+                        if (!cancellationToken.IsCancellationRequested)
+                        {
+                            throw new RpcException(new Status(StatusCode.Unavailable,
+                                "Broker closed the response stream."));
+                        }
                     }
                 }
 
@@ -411,8 +426,9 @@ namespace Dratavo.CloudLink.Server
         /// <param name="cancellationToken">Cancellation token.</param>
         public Task StopAsync(CancellationToken cancellationToken)
         {
-            // Stopping only closes the current channel; if a reconnect is in progress, there may
-            // be no channel to close yet.
+            // Stopping cancels the connection loop and closes the current channel; if a reconnect
+            // is in progress, there may be no channel to close yet.
+            _stoppingCts?.Cancel();
             if (_authenticatedChannel != null)
             {
                 return _authenticatedChannel.ShutdownAsync();
