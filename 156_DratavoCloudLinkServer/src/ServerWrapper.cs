@@ -88,8 +88,9 @@ namespace Dratavo.CloudLink.Server
                 throw new ArgumentNullException(nameof(failureHandler));
 
             var retryAttempts = 1;
-            // Loops until serviceCall throws invalid credentials or the attempt count reaches
-            // RetryAttempts. With int.MaxValue, other failures are retried almost without limit.
+            // Loops until serviceCall ends without a fault (it does so only once stopped), throws
+            // invalid credentials or the attempt count reaches RetryAttempts. With int.MaxValue,
+            // other failures are retried almost without limit.
             while (true)
             {
                 Exception eOuter = null;
@@ -101,15 +102,22 @@ namespace Dratavo.CloudLink.Server
                     if (deadline == DateTime.MaxValue)
                     {//Handling deadline explicitly. We should honor it if it has been set.
                         await serviceCall();
+                        return;
                     }
                     else
                     {
                         var time = deadline - DateTime.UtcNow;
                         // The wait ends 10 seconds before the deadline. For example, a deadline 60
                         // seconds away gives a 50-second delay. After the delay the loop starts a
-                        // new call without awaiting the old one, so faults from that task are not
-                        // observed here.
-                        await Task.WhenAny(serviceCall(), Task.Delay(TimeSpan.FromSeconds(time.TotalSeconds + SecondsBeforeDeadlineReconnect)));
+                        // new call without awaiting the old one; a call that ends before the delay
+                        // is awaited so its fault is observed here.
+                        var callTask = serviceCall();
+                        var completed = await Task.WhenAny(callTask, Task.Delay(TimeSpan.FromSeconds(time.TotalSeconds + SecondsBeforeDeadlineReconnect)));
+                        if (completed == callTask)
+                        {
+                            await callTask;
+                            return;
+                        }
                     }
                 }
                 catch (Exception ex)
