@@ -82,7 +82,7 @@ namespace Dratavo.CloudLink.Services.Api.OAuth
             {
                 {OauthConstants.ClientId, clientId},
                 {OauthConstants.Name, userName},
-                {OauthConstants.Email, email },
+                {OauthConstants.Email, email ?? string.Empty },
                 {OauthConstants.UserPrincipalName, upn},
 #pragma warning disable S2068 // No hard-coded passwords
                 {OauthConstants.PrincipalType, OauthConstants.PrincipalTypeUser}
