@@ -82,15 +82,16 @@ namespace Dratavo.CloudLink.Services.Api.OAuth
             var ldapConnectionKey = context.Scope.FirstOrDefault();
             if (ldapConnectionKey == null)
             {
-                // Thrown instead of calling SetError, so the error goes up the OWIN pipeline
-                // rather than becoming an OAuth error reply.
-                throw new InvalidOperationException("Missing LDAP connection id.");
+                // Reported through SetError, so the client gets an OAuth error reply.
+                context.SetError("invalid_grant", "Missing LDAP connection id.");
+                return Task.FromResult(0);
             }
 
             var ldapConnectionInfo = _ldapConnectionInfoRepository.GetByKey(ldapConnectionKey);
             if (ldapConnectionInfo == null)
             {
-                throw new InvalidOperationException($"LDAP connection info {ldapConnectionKey} not found.");
+                context.SetError("invalid_grant", $"LDAP connection info {ldapConnectionKey} not found.");
+                return Task.FromResult(0);
             }
 
             var user = _directoryService
@@ -99,7 +100,8 @@ namespace Dratavo.CloudLink.Services.Api.OAuth
 
             if (user == null)
             {
-                throw new AuthenticationException("LDAP user authentication failed.");
+                context.SetError("invalid_grant", "LDAP user authentication failed.");
+                return Task.FromResult(0);
             }
 
             var identity = new ClaimsIdentity(context.Options.AuthenticationType);
