@@ -148,6 +148,12 @@ namespace Dratavo.CloudLink.Services.CertificateManagement
                         throw new ArgumentException(string.Format("Access to specified server '{0}' was not enabled.", hostName));
                     }
 
+                    var adcsHostName = GetAdcsHostName(request.Configuration);
+                    if (adcsHostName != null && !HostAccessValidator.IsAccessible(adcsHostName))
+                    {
+                        throw new ArgumentException(string.Format("Access to specified server '{0}' was not enabled.", adcsHostName));
+                    }
+
                     // A fresh id on every rebuild means ids handed out before an eviction stay
                     // invalid.
                     var id = Guid.NewGuid();
@@ -327,6 +333,26 @@ namespace Dratavo.CloudLink.Services.CertificateManagement
         private static string GetHostNameFromUrl(string address)
         {
             return new Uri(address).Host;
+        }
+
+        private static string GetAdcsHostName(AdcsCertificationAuthorityManagerConfiguration configuration)
+        {
+            if (configuration.AdcsConfiguration == null)
+            {
+                return null;
+            }
+
+            if (configuration.AdcsConfiguration.Protocol == AdcsProtocol.Https && !string.IsNullOrEmpty(configuration.AdcsConfiguration.EnrolmentServiceAddress))
+            {
+                return GetHostNameFromUrl(configuration.AdcsConfiguration.EnrolmentServiceAddress);
+            }
+
+            if (configuration.AdcsConfiguration.Protocol != AdcsProtocol.Https && !string.IsNullOrEmpty(configuration.AdcsConfiguration.ServerHostName))
+            {
+                return GetHostNameFromServerName(configuration.AdcsConfiguration.ServerHostName);
+            }
+
+            return null;
         }
 
         /// <summary>
