@@ -561,11 +561,14 @@ namespace Dratavo.CloudLink.Services.DirectoryServices
         {
             // An unregistered or mistyped Guid fails here with ArgumentException before the
             // factory is called.
-            if (!ConnectionEntityMap.ContainsKey(id))
+            Dratavo.DirectoryServices.Model.LdapConnectionInfo connectionInfo;
+            lock (ConnectionMap)
             {
-                throw new ArgumentException("Invalid context identifier");
+                if (!ConnectionEntityMap.TryGetValue(id, out connectionInfo))
+                {
+                    throw new ArgumentException("Invalid context identifier");
+                }
             }
-            var connectionInfo = ConnectionEntityMap[id];
             return ContextFactory.CreateContext(connectionInfo);
         }
         #endregion
