@@ -35,9 +35,12 @@ internal class TransportResponseJsonConverter<T> : JsonConverter<TransportRespon
             var className = exceptionElement.GetProperty("ClassName").GetString() ?? string.Empty;
             try
             {
-                // This needs a resolvable type name with a public string constructor; any failure
+                // This needs a resolvable Exception type name with a public string constructor; any failure
                 // falls back to a plain Exception that keeps the class name in its message.
-                ex = (Exception)Activator.CreateInstance(Type.GetType(className), message);
+                var exceptionType = Type.GetType(className);
+                ex = typeof(Exception).IsAssignableFrom(exceptionType)
+                    ? (Exception)Activator.CreateInstance(exceptionType, message)
+                    : new Exception($"[{className}]: {message}");
             }
             catch
             {
