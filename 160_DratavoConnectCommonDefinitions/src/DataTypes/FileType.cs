@@ -52,7 +52,7 @@ namespace Dratavo.Connect.Common.Definitions.DataTypes
         throw new ArgumentNullException("Argument name is invalid.");
       }
 
-      if (string.IsNullOrEmpty(content))
+      if (content == null)
       {
         throw new ArgumentNullException("Argument content is invalid.");
       }
