@@ -55,15 +55,18 @@ namespace Dratavo.Connect.Common.Definitions.DataTypes
       // To get rid of duplicated nodes, collect them in a set.
       var pool = new HashSet<ITreeNode<TEntity, TEntityId>>();
 
-      // Walks descendants breadth-first. The start node is not included in the result. A node
-      // reached by several paths is visited each time but stored once in the pool.
+      // Walks descendants breadth-first. The start node is not included in the result unless it is
+      // its own descendant. A node reached by several paths is expanded once and stored once in the pool.
       IList<ITreeNode<TEntity, TEntityId>> currentChildren = new List<ITreeNode<TEntity, TEntityId>>(node.Children);
 
       while (currentChildren.Count > 0)
       {
         var currentChild = currentChildren[0];
-        pool.Add(currentChild);
         currentChildren.RemoveAt(0);
+        if (!pool.Add(currentChild))
+        {
+          continue;
+        }
 
         foreach (var grandChild in currentChild.Children)
         {
