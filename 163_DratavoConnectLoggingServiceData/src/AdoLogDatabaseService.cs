@@ -447,10 +447,15 @@ namespace Dratavo.Connect.LoggingService.Database.Ado
                 }
 
                 // The DataTable is built once, outside the retry, so each attempt sends the same
-                // rows. Every attempt opens its own sync connection, and con stays open for the
-                // whole retry sequence.
+                // rows. Every attempt opens its own sync connection, and con is reopened when an
+                // earlier attempt left it closed.
                 await BulkInsertRetryPolicy.ExecuteAsync(async () =>
                 {
+                    if (con.State != ConnectionState.Open)
+                    {
+                        con.Close();
+                        await con.OpenAsync().ConfigureAwait(false);
+                    }
                     using (var syncConnection = new SqlConnection(connectionString))
                     {
                         await syncConnection.OpenAsync();
