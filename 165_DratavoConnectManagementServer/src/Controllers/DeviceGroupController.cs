@@ -221,7 +221,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [Route("api/groups/{groupId:int}/device-types"), HttpGet]
         [DbContextTransactionFilter]
         [ConnectAuthorize]
-        public IActionResult GetDeviceTypesInGroup([FromRoute(Name = "groupId")] int groupId, [FromRoute(Name = "includeAbstract")] bool? includeAbstract)
+        public IActionResult GetDeviceTypesInGroup([FromRoute(Name = "groupId")] int groupId, [FromQuery(Name = "includeAbstract")] bool? includeAbstract)
         {
             var result = DeviceGroupService.GetDeviceTypesInGroups(DatabaseContext, new[] { groupId }, includeAbstract ?? false);
             return Ok(result);
@@ -239,7 +239,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
         [Route("api/groups/device-types"), HttpPost]
         [ConnectAuthorize]
-        public IActionResult GetDeviceTypesInGroupsAsPost([FromBody] int[] groupIds, [FromRoute(Name = "includeAbstract")] bool? includeAbstract)
+        public IActionResult GetDeviceTypesInGroupsAsPost([FromBody] int[] groupIds, [FromQuery(Name = "includeAbstract")] bool? includeAbstract)
         {
             var result = DeviceGroupService.GetDeviceTypesInGroups(DatabaseContext, groupIds, includeAbstract ?? false);
             return Ok(result);
