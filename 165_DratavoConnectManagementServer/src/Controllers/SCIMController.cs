@@ -546,7 +546,7 @@ public class SCIMController : BaseApiController
             }
             // Stored as "given family" with one space. GetUserByUserId splits on that space to
             // rebuild the name.
-            dbUser.FullName = c2u.Name!.GivenName + " " + c2u.Name.FamilyName;
+            dbUser.FullName = c2u.Name?.GivenName + " " + c2u.Name?.FamilyName;
             dbUser.ExternalId = c2u.ExternalIdentifier;
 
             // Keyed on ExternalId within the identity-provider source, so POST and PUT both create
@@ -556,23 +556,29 @@ public class SCIMController : BaseApiController
             var securityGroups = new List<SecurityGroup>();
             // Each listed group is upserted by its external id, so a user can reference a group
             // the provider has not pushed yet. Its display name also renames an existing group.
-            foreach (var @group in c2u.Groups)
+            if (c2u.Groups != null)
             {
-                var dbGroup = new SecurityGroup();
-                dbGroup.ExternalId = group.Value;
-                dbGroup.Source = IdentitySource;
-                dbGroup.Name = group.Display;
-                dbGroup = await SecurityService.UpsertSecurityGroupByIDPId(DatabaseContext, dbGroup).ConfigureAwait(false);
-                securityGroups.Add(dbGroup);
+                foreach (var @group in c2u.Groups)
+                {
+                    var dbGroup = new SecurityGroup();
+                    dbGroup.ExternalId = group.Value;
+                    dbGroup.Source = IdentitySource;
+                    dbGroup.Name = group.Display;
+                    dbGroup = await SecurityService.UpsertSecurityGroupByIDPId(DatabaseContext, dbGroup).ConfigureAwait(false);
+                    securityGroups.Add(dbGroup);
+                }
+
+                // The groups in the request become the user's whole membership.
+                await SecurityService.AssignUserToGroups(DatabaseContext, dbUser, securityGroups).ConfigureAwait(false);
             }
 
-            // The groups in the request become the user's whole membership.
-            await SecurityService.AssignUserToGroups(DatabaseContext, dbUser, securityGroups).ConfigureAwait(false);
-
             // Safe to parse because ValidateUserInput checked every value.
-            var roles = c2u.Roles.Select(r => int.Parse(r.Value)).ToList();
+            if (c2u.Roles != null)
+            {
+                var roles = c2u.Roles.Select(r => int.Parse(r.Value)).ToList();
 
-            await SecurityService.AssignRolesToUserByRoleIdAsync(DatabaseContext, dbUser, roles).ConfigureAwait(false);
+                await SecurityService.AssignRolesToUserByRoleIdAsync(DatabaseContext, dbUser, roles).ConfigureAwait(false);
+            }
         }
 
         private Scim.Models.Schema.Group ConvertSecurityGroupToGroup(SecurityGroup sg, IEnumerable<SecurityRole> roles)
