@@ -807,7 +807,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         /// <param name="globalProxyConfigView"></param>
         /// <returns>Returns 200 (OK) on success.</returns>
         /// <exception cref="FailedServiceCallException">If any validation fails</exception>
-        [ConnectAuthorize]
+        [ConnectAuthorize(PermissionTypes.GlobalSettings, FunctionPermissions.Update)]
         [SwaggerResponse(HttpStatusCode.OK, null, Description = "Return OK on success")]
         [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ErrorView), Description = "Null or invalid input parameters")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system errors.")]
