@@ -394,7 +394,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
 
                 try
                 {
-                    userIdentityInfo = IdentityClientAPI.GetUserIdentityInfo(formDataList, identitySettings);
+                    userIdentityInfo = IdentityClientAPI.GetUserIdentityInfo(formDataList, refetchedIdentitySettings);
                 }
                 catch (SecurityTokenInvalidAudienceException stiae)
                 {
@@ -422,6 +422,8 @@ namespace Dratavo.Connect.ManagementServer.Controllers
                         case "There should be exactly one assertion element":
                         case "invalid element name":
                             return HttpResponseHelper.MakeErrorPageRedirect(Request, Response, "SAMLInvalidResponse", true, true);
+                        default:
+                            return HttpResponseHelper.MakeErrorPageRedirect(Request, Response, "SAMLParsingFailed", true, true);
                     }
                 }
                 catch (Exception ex2)
@@ -1457,7 +1459,7 @@ namespace Dratavo.Connect.ManagementServer.Controllers
         [SwaggerResponse(HttpStatusCode.InternalServerError, typeof(ErrorView), Description = "Internal system error")]
         [Microsoft.AspNetCore.Mvc.Route("api/system/authentication-options")]
         [HttpPut]
-        [ConnectAuthorize]
+        [ConnectAuthorize(PermissionTypes.UserSecurity, FunctionPermissions.Update)]
         public async Task<IActionResult> ChangeAuthenticationOptions([FromBody] AuthenticationOptionsView options)
         {
             await AuthenticationOptionsService.ChangeAuthenticationOptionsAsync(DatabaseContext, options);
