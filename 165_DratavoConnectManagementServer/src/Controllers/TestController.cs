@@ -124,10 +124,9 @@ public class TestController : BaseApiController
         // later background pass.
         await VerifySyncNoErrorsAsync("Cache errors occurred.");
 
-        // Assumes the three new devices got consecutive ids, e.g. 41, 42, 43 when the first is 41;
-        // otherwise cleanup deletes other devices.
-        CacheManager.DeleteDevicesHard(new[] { deviceToDelete + 1 });
-        CacheManager.DeleteDevicesHard(new[] { deviceToDelete + 2 });
+        // Removes the two remaining devices this test created, using the ids the cache assigned.
+        CacheManager.DeleteDevicesHard(new[] { toCreate[1].DeviceId });
+        CacheManager.DeleteDevicesHard(new[] { toCreate[2].DeviceId });
         await VerifySyncNoErrorsAsync("Cache errors occurred on cleanup");
 
 
@@ -203,9 +202,9 @@ public class TestController : BaseApiController
 
         await VerifySyncNoErrorsAsync("Cache errors occurred.");
 
-        // Cleanup relies on consecutive ids, as in the add and delete test.
-        CacheManager.DeleteDevicesHard(new[] { deviceToDelete + 1 });
-        CacheManager.DeleteDevicesHard(new[] { deviceToDelete + 2 });
+        // Cleanup uses the assigned ids, as in the add and delete test.
+        CacheManager.DeleteDevicesHard(new[] { toCreate[1].DeviceId });
+        CacheManager.DeleteDevicesHard(new[] { toCreate[2].DeviceId });
         await VerifySyncNoErrorsAsync("Cache errors occurred on cleanup");
 
 
