@@ -1,4 +1,5 @@
 using Dratavo.Connect.ManagementServer.Database;
+using Microsoft.AspNetCore.Mvc.Infrastructure;
 
 namespace Dratavo.Connect.ManagementServer.Filters;
 
@@ -27,11 +28,14 @@ public class DbContextTransactionFilter : IAsyncActionFilter
         using var transaction = DbContext.BeginTransaction(true);
         try
         {
-            await next().ConfigureAwait(false);
+            var executedContext = await next().ConfigureAwait(false);
 
-            // Checks the status as set when the action has run; a later result that changes the
-            // status does not affect the commit.
-            if (IsSuccessStatusCode(context.HttpContext.Response))
+            // Checks the status of the action result when it declares one, else the status as set
+            // when the action has run; an unhandled exception from the action always rolls back.
+            var statusCode = (executedContext.Result as IStatusCodeActionResult)?.StatusCode
+                ?? context.HttpContext.Response.StatusCode;
+            if ((executedContext.Exception == null || executedContext.ExceptionHandled)
+                && statusCode is >= 200 and <= 299)
             {
                 transaction.Commit();
             }
