@@ -36,7 +36,7 @@ internal class StaticFileMiddleware
             context.Response.Headers.TryAdd("Cache-Control", "public, max-age=31536000, immutable");
 
             // this is a pretty special case for just serving the UI. We serve a precompressed main.*.js together with the correct header to enable running browsers to immediately use the file
-            if (context.Request.Headers.AcceptEncoding.ToString().Contains("gzip") && Regex.IsMatch(reqPath, @"main\.[a-z0-9]+\.js", RegexOptions.None, TimeSpan.FromMilliseconds(MSParameterInfo.RegexMatchTimeoutInMs)))
+            if (context.Request.Headers.AcceptEncoding.ToString().Contains("gzip") && Regex.IsMatch(reqPath, @"^/main\.[a-z0-9]+\.js\z", RegexOptions.None, TimeSpan.FromMilliseconds(MSParameterInfo.RegexMatchTimeoutInMs)))
             {
                 // Without this, Path.Combine would treat "/main.x.js" as rooted and ignore
                 // WebServerRoot.
