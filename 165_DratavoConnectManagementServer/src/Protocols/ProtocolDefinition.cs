@@ -204,7 +204,7 @@ namespace Dratavo.Connect.ManagementServer.Protocols
                 if (deviceType == null)
                 {
                     Log.Error("Device type {ProfileId} is not supported by semantic model, will not add it to database", t.Id);
-                    return;
+                    continue;
                 }
 
                 // The credential type comes from the protocol domain, so every device type in this
