@@ -232,7 +232,8 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs.AutoEnrollment
                                       Inputs = new Dictionary<string, InputView>(defaultSearchParamInputs)
                                   };
                 ProtocolAdaptersService.ExecuteProtocolActionForProtocolAdapterAsync(context, protocolAdapterId,
-                                                                                     new ProtocolActionExecutionView {InputAction = searchModel}, null, protocolId);
+                                                                                     new ProtocolActionExecutionView {InputAction = searchModel}, null, protocolId)
+                                       .GetAwaiter().GetResult();
                 return;
             }
 
@@ -260,7 +261,8 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs.AutoEnrollment
                 }
 
                 ProtocolAdaptersService.ExecuteProtocolActionForProtocolAdapterAsync(context, protocolAdapterId,
-                                                                                     new ProtocolActionExecutionView {InputAction = searchModel}, null, protocolId);
+                                                                                     new ProtocolActionExecutionView {InputAction = searchModel}, null, protocolId)
+                                       .GetAwaiter().GetResult();
             }
         }
 
@@ -274,7 +276,8 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs.AutoEnrollment
                                       Id = "Unregister",
                                       Inputs = new Dictionary<string, InputView>()
                                   };
-            ProtocolAdaptersService.ExecuteProtocolActionForProtocolAdapterAsync(context, protocolAdapterId, new ProtocolActionExecutionView {InputAction = unregisterModel, ProtocolInstanceId = protocolInstanceId}, null, protocolId);
+            ProtocolAdaptersService.ExecuteProtocolActionForProtocolAdapterAsync(context, protocolAdapterId, new ProtocolActionExecutionView {InputAction = unregisterModel, ProtocolInstanceId = protocolInstanceId}, null, protocolId)
+                                   .GetAwaiter().GetResult();
         }
 
         private Dictionary<(string ApiKey, string ApiSecret), HashSet<string>> GetNewOrChangedAddressInfos(List<ThingNetworkInfo> thingNetworkInfos,
