@@ -43,7 +43,7 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs
 				if (!GetParameterFromJobContext(jobExecutionContext, out int protocolAdapterId, ProtocolAdapterIdKey)) return;
 				if (!GetParameterFromJobContext(jobExecutionContext, out string actionId, ActionIdKey)) return;
 
-				SendActionMessage(context, protocolId, protocolAdapterId, actionId);
+				await SendActionMessage(context, protocolId, protocolAdapterId, actionId);
 			}
 		}
 
@@ -62,7 +62,7 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs
 		}
 
 
-        private void SendActionMessage(Database.ApplicationDbContext context, int protocolId, int protocolAdapterId, string actionId)
+        private async Task SendActionMessage(Database.ApplicationDbContext context, int protocolId, int protocolAdapterId, string actionId)
         {
             Log.Debug("Sending {ActionId} message to protocol adapter {ProtocolAdapterId} with protocol {ProtocolId}", actionId, protocolAdapterId, protocolId);
 
@@ -70,9 +70,8 @@ namespace Dratavo.Connect.ManagementServer.SchedulerJobs
             // scheduled this way.
             var actionView = new BrowserInputActionView {Id = actionId, Inputs = new Dictionary<string, InputView>()};
 			
-			// The returned task is not awaited. The using block may dispose the context while the
-			// call is still running.
-			ProtocolAdaptersService.ExecuteProtocolActionForProtocolAdapterAsync(context, protocolAdapterId, new ProtocolActionExecutionView
+			// The returned task is awaited so the context stays alive until the call completes.
+			await ProtocolAdaptersService.ExecuteProtocolActionForProtocolAdapterAsync(context, protocolAdapterId, new ProtocolActionExecutionView
                 {
                     InputAction = actionView
                 }, null, protocolId: protocolId);
