@@ -126,7 +126,7 @@ public class ActionQueueContainer
             this.CancellExpirationTrackingHandler = null;
         }
 
-        return true;
+        return startProcessingResult;
     }
 
     public ActionQueueContainer Detach(int numberOfIdsToDeath)
