@@ -100,10 +100,10 @@ internal class FsRelatedActionsQueue : PriorityQueueActionsQueueBase
 			communicationServiceActionFsRelatedManager.ProcessingRequirementsPerId,
 			communicationServiceActionFsRelatedManager.ProcessingRequirementsBase);
 
-		// GlobalActionFsRelated is mapped to the manager that has no per-id thread cost, while the
+		// CommunicationServiceActionFsRelated is mapped to the manager that has no per-id thread cost, while the
 		// default manager, which does charge threads, serves every other type in this queue.
 		queueResourceManagers.AddRequestSpecificManager(
-			RequestTypeIds.GlobalActionFsRelated,
+			RequestTypeIds.CommunicationServiceActionFsRelated,
 			communicationServiceActionFsRelatedManager);
 
 		return queueResourceManagers;
