@@ -72,9 +72,9 @@ internal abstract class MessagingActionsQueueBase<TKey, TBucketItem, TBucket> : 
     {
         var requestItem = actionRequest as TBucketItem;
 
-        // Any request of the bucket item type is accepted; a request that only passes CanProcess
-        // gets a null item here.
-        if (requestItem is not null || CanProcess(actionRequest))
+        // Only a request of the bucket item type that also passes CanProcess is accepted, so the
+        // item is never null here.
+        if (requestItem is not null && CanProcess(actionRequest))
         {
             return new AggregatedPreProcessingResult<TKey, TBucketItem>(
                 this,
