@@ -115,7 +115,7 @@ namespace Dratavo.Connect.ManagementServer.Services.ActionScheduling
             IWaitEvent? goSleepNow = await queuesSyncContext.TryLockQueuesByWorkerAsync();
             if (goSleepNow != null)
             {
-                await BringWorkerToSleepAsync(goSleepNow);
+                await BringWorkerToSleepAsync(goSleepNow, ct);
                 return null;
             }
 
@@ -151,7 +151,7 @@ namespace Dratavo.Connect.ManagementServer.Services.ActionScheduling
 
             if (goSleepNow != null)
             {
-                await BringWorkerToSleepAsync(goSleepNow);
+                await BringWorkerToSleepAsync(goSleepNow, ct);
             }
 
             return null;
@@ -179,11 +179,11 @@ namespace Dratavo.Connect.ManagementServer.Services.ActionScheduling
                 Log.Debug("Container expired. Container: {S}", container.ToString());
             }
         }
-        private async Task BringWorkerToSleepAsync(IWaitEvent waitEvent)
+        private async Task BringWorkerToSleepAsync(IWaitEvent waitEvent, CancellationToken ct)
         {
             if (waitEvent != null)
             {
-                await waitEvent!.WaitTask;
+                await waitEvent!.WaitTask.WaitAsync(ct);
             }
         }
         private bool ChoosePeekProbeToProcess(IList<IPeekProbe> peekProbes, out IPeekProbe? peekProbeToGo, out IEnumerable<IResourceCondition>? conditions)
