@@ -230,6 +230,7 @@ internal class DeviceWorkflowState : IEnumerator<IWorkflowActionState>, IEnumera
         }
         currentIndex = null;
         nextIndex = null;
+        subroutines = null;
         if (actionsStates.Count > 0)
         {
             nextIndex = 0;
