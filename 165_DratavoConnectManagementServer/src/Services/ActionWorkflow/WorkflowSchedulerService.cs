@@ -392,6 +392,12 @@ public class WorkflowSchedulerService : IWorkflowSchedulerService, IDisposable
             {
                 var currentDevice = cacheManagerDevice.GetDeviceById(deviceId);
 
+                if (currentDevice is null)
+                {
+                    Log.Error("Rule action {ActionName}. Could not find Device:{DeviceId}", action.actionName, deviceId);
+                    continue;
+                }
+
                 if (captured.ContainsKey(deviceId))
                 {
                     currentDevice = new DeviceWithCapturedProperties(currentDevice, captured[deviceId]);
@@ -428,16 +434,15 @@ public class WorkflowSchedulerService : IWorkflowSchedulerService, IDisposable
                 var deviceId = deviceOperationsPair.Key.Id;
                 var register = true;
 
-                // An unknown device that is not at the repeat limit still goes through the else-if
-                // and is added to lockedRuleDevices even though register is false. It is not in
-                // regDiffPayload, so ReleasePayload never removes that entry.
+                // An unknown device skips the lock below, so no entry is added to lockedRuleDevices
+                // for a device that is not in regDiffPayload.
                 if (cacheManagerDevice.GetDeviceById(deviceId) is null)
                 {
                     unknownDeviceIds.Add(deviceId);
                     register = false;
                 }
                 
-                if (devicesAtRepeatLimitIds.Contains(deviceId))
+                if (!register || devicesAtRepeatLimitIds.Contains(deviceId))
                 {
                     register = false;
                 }
