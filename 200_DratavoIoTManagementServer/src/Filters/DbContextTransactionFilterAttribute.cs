@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
+using Microsoft.AspNetCore.Mvc.Infrastructure;
 using Dratavo.IoT.ManagementServer.Database;
 
 namespace Dratavo.IoT.ManagementServer.Filters;
@@ -29,10 +30,15 @@ public class DbContextTransactionFilter : IAsyncActionFilter
 
         try
         {
-            await next().ConfigureAwait(false);
+            var executedContext = await next().ConfigureAwait(false);
 
             // Commit happens only for a 2xx status; for example, a 404 or 500 result rolls back.
-            if (IsSuccessStatusCode(context.HttpContext.Response))
+            // The result has not run yet, so its own status is read first, and an unhandled
+            // exception from the action always rolls back.
+            var statusCode = (executedContext.Result as IStatusCodeActionResult)?.StatusCode
+                ?? context.HttpContext.Response.StatusCode;
+            if ((executedContext.Exception == null || executedContext.ExceptionHandled)
+                && statusCode is >= 200 and <= 299)
             {
                 transaction.Commit();
             }
