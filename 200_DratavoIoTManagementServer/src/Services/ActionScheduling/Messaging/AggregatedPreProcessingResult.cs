@@ -30,8 +30,7 @@ public record struct AggregatedPreProcessingResult<TKey, TBucketItem>(
 
     public override string ToString()
     {
-        // ParentQueue and ActionRequest are dereferenced without checks, so a default-constructed
-        // struct throws here.
-        return $"Queue: {ParentQueue.QueueId}, CanBeProcessed: {CanBeProcessed}, AggregationKey: {ActionRequest.AggregationKey}";
+        // ParentQueue is dereferenced without a check, so a default-constructed struct throws here.
+        return $"Queue: {ParentQueue.QueueId}, CanBeProcessed: {CanBeProcessed}, AggregationKey: {(ActionRequest is null ? null : (object)ActionRequest.AggregationKey)}";
     }
 }
