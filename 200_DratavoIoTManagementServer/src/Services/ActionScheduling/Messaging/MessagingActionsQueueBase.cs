@@ -66,9 +66,9 @@ internal abstract class MessagingActionsQueueBase<TKey, TBucketItem, TBucket> : 
     {
         var aggregatedActionRequest = actionRequest as TBucketItem;
 
-        // Only a request of neither the bucket item type nor one this queue can process is
+        // A request that is not of the bucket item type, or that this queue cannot process, is
         // rejected.
-        if (aggregatedActionRequest == null && !CanProcess(actionRequest))
+        if (aggregatedActionRequest == null || !CanProcess(actionRequest))
         {
             return new AggregatedPreProcessingResult<TKey, TBucketItem>(this, false, default, null);
         }
