@@ -109,6 +109,7 @@ internal class DeviceWorkflowState : IEnumerator<IWorkflowActionState>, IEnumera
 
         currentIndex = null;
         nextIndex = null;
+        subroutines = null;
 
         if (actionsStates.Count > 0)
         {
