@@ -127,11 +127,10 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                         }
                         catch (Exception ex)
                         {
-                            // If both attempts fail, the request is still encoded and enrolled
-                            // below with no signer set, so the only trace of the failure is these
-                            // two error entries.
+                            // If both attempts fail, no request without a signer is built.
                             Log.Error(e, "Failed to add EnrollmentAgentCertificate to the User MY store");
                             Log.Error(ex, "Failed to find EnrollmentAgentCertificate in the Machine store");
+                            throw;
                         }
 
                     }
