@@ -469,8 +469,9 @@ namespace Dratavo.IoT.Installer.Screens
         }
 
         /// <summary>
-        /// A stored HTTPS thumbprint means the store flow; otherwise both certificates are taken as
-        /// files. Nothing is prefilled unless both a root and a non-root entry exist.
+        /// A stored HTTPS thumbprint means the store flow; the HTTPS entry's Mode marks the generate
+        /// and default flows; otherwise both certificates are taken as files. Nothing is prefilled
+        /// unless both a root and a non-root entry exist.
         /// </summary>
         private void PrefillFromConfig()
         {
@@ -486,6 +487,16 @@ namespace Dratavo.IoT.Installer.Screens
                 rbLoadCaAndHttpsFromStore.Checked = true;
                 txtHttpRootCertThumbprint.Text = rootConfig.CertHash;
                 txtHttpCertThumbprint.Text = httpConfig.CertHash;
+            }
+            else if (httpConfig.Mode == ServerCertificateMode.ModernTlsGenerateFiles)
+            {
+                rbLoadCaFromFileAndGenerate.Checked = true;
+                txtRootLocation.Text = rootConfig.FilePath;
+                txtRootPassword.Text = rootConfig.Password;
+            }
+            else if (httpConfig.Mode == ServerCertificateMode.ModernTlsLoadCertificateFromDb)
+            {
+                rbCaFromMs.Checked = true;
             }
             else
             {
