@@ -107,7 +107,7 @@ namespace Dratavo.Connect.Installer.Screens
         }
 
         /// <summary>
-        /// Runs through Task.Run from BtnNext_Click. Each rejection shows its message and returns
+        /// Runs on the UI thread from BtnNext_Click. Each rejection shows its message and returns
         /// false; InstallerConfigs is written only after the checks for the current mode pass.
         /// </summary>
         private async Task<bool> ValidateAndSaveChoicesAsync()
@@ -222,8 +222,8 @@ namespace Dratavo.Connect.Installer.Screens
             btnBack.Enabled = false;
             btnNext.Enabled = false;
             UseWaitCursor = true;
-            // Keeps the window responsive while the backup is read.
-            var success = await Task.Run(ValidateAndSaveChoicesAsync);
+            // Awaiting the backup load keeps the window responsive while it is read.
+            var success = await ValidateAndSaveChoicesAsync();
             btnBack.Enabled = true;
             btnNext.Enabled = true;
             UseWaitCursor = false;
