@@ -410,6 +410,12 @@ namespace Dratavo.IoT.Installer.Screens
         /// </summary>
         private void OnDataGridCellContentClick(object sender, DataGridViewCellEventArgs e)
         {
+            // Header clicks carry no row.
+            if (e.RowIndex < 0)
+            {
+                return;
+            }
+
             // Clear any existing selection first
             foreach (DataGridViewRow row in dgvProtocolAdaptersList.Rows)
             {
@@ -417,7 +423,7 @@ namespace Dratavo.IoT.Installer.Screens
             }
 
             // Set the clicked row as selected
-            dgvProtocolAdaptersList.CurrentRow.Cells[0].Value = true;
+            dgvProtocolAdaptersList.Rows[e.RowIndex].Cells[0].Value = true;
 
             SetInfoMessage(InfoMessageIds.None);
         }
