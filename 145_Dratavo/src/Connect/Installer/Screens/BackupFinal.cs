@@ -138,9 +138,9 @@ namespace Dratavo.Connect.Installer.Screens
                 });
 
                 var successMessage = "";
-                // Any other status still shows the path, password and warnings below it. Only the
-                // success text stays empty.
-                if (installerStatus.EnumInstallationStatus == EnumInstallationStatus.Success)
+                // A backup that succeeded reports CloneArchiveCreated. Any other status still shows
+                // the path, password and warnings below it. Only the success text stays empty.
+                if (installerStatus.EnumInstallationStatus is EnumInstallationStatus.Success or EnumInstallationStatus.CloneArchiveCreated)
                 {
                     successMessage = string.Format(Resources.BackupFinal_Success);
                 }
