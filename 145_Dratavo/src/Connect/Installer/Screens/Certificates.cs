@@ -330,8 +330,10 @@ namespace Dratavo.Connect.Installer.Screens
             // This stays null in Generate mode and is passed as null to the warning check.
             CertificateValidationResult? certificateValidationResult = null;
             // The literal must match the placeholder set in PrepopulateFromDbAsync. If the two
-            // differ, the prefilled state is dropped on every Next.
-            if (RootCertificateUseExistingDbFileForImport && txtPassword.Text != "PASSWORD PLACEHOLDER")
+            // differ, or the location box no longer holds the prefilled path, the prefilled state
+            // is dropped on every Next.
+            if (RootCertificateUseExistingDbFileForImport
+                && (txtPassword.Text != "PASSWORD PLACEHOLDER" || txtCertLocation.Text != existingConnectRoot?.FileName))
             {
                 // if the user has previously selected a prefilled cert and has modified the password
                 // we need to remove the prefilled tool tip and reset the state
