@@ -242,9 +242,10 @@ namespace Dratavo.Connect.Installer.Screens
 
             // The password box was prefilled with a literal placeholder, not the real password. If
             // the user typed anything else, the page stops reusing the stored file and validates
-            // the typed path and password as a new PFX. This literal must match the one written
-            // during prefill.
-            if (HttpCertificateUseExistingDbFileForImport && this.txtPassword.Text != "PASSWORD PLACEHOLDER")
+            // the typed path and password as a new PFX, as it does when the path was changed. This
+            // literal must match the one written during prefill.
+            if (HttpCertificateUseExistingDbFileForImport
+                && (this.txtPassword.Text != "PASSWORD PLACEHOLDER" || this.txtCertLocation.Text != this.existingManagementServiceHttp?.FileName))
             {
                 this.toolTipPrefilledInputs.SetToolTip(this.txtCertLocation, null);
                 this.toolTipPrefilledInputs.SetToolTip(this.txtPassword, null);
