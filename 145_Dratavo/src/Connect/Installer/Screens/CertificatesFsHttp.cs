@@ -270,9 +270,10 @@ namespace Dratavo.Connect.Installer.Screens
         {
             var certsToImport = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.SOTICONNECTFSS].CertificatesToImport;
 
-            // Typing a new password drops reuse for that certificate only. Root and HTTPS are
-            // decided independently, and the stored key details are no longer passed for it.
-            if (RootCertificateUseExistingDbFileForImport && txtCustomRootPassword.Text != "PASSWORD PLACEHOLDER")
+            // Typing a new password or path drops reuse for that certificate only. Root and HTTPS
+            // are decided independently, and the stored key details are no longer passed for it.
+            if (RootCertificateUseExistingDbFileForImport
+                && (txtCustomRootPassword.Text != "PASSWORD PLACEHOLDER" || txtCustomRootLocation.Text != existingHttpRoot?.FileName))
             {
                 toolTipPrefilledInputs.SetToolTip(txtCustomRootLocation, null);
                 toolTipPrefilledInputs.SetToolTip(txtCustomRootPassword, null);
@@ -283,7 +284,8 @@ namespace Dratavo.Connect.Installer.Screens
             CertificateValidationResult httpRootCertValidationResult = null;
             CertificateValidationResult httpCertValidationResult = null;
 
-            if (HttpCertificateUseExistingDbFileForImport && txtHttpCertPassword.Text != "PASSWORD PLACEHOLDER")
+            if (HttpCertificateUseExistingDbFileForImport
+                && (txtHttpCertPassword.Text != "PASSWORD PLACEHOLDER" || txtHttpCertLocation.Text != existingHttpServer?.FileName))
             {
                 toolTipPrefilledInputs.SetToolTip(txtHttpCertLocation, null);
                 toolTipPrefilledInputs.SetToolTip(txtHttpCertPassword, null);
