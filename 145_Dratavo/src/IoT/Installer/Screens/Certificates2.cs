@@ -31,6 +31,9 @@ namespace Dratavo.IoT.Installer.Screens
         /// </summary>
         private bool HttpCertificateUseExistingDbFileForImport;
 
+        // The certificate path written into the location box during prefill.
+        private string HttpCertificatePrefilledFileName;
+
         private System.ComponentModel.IContainer components;
         private System.Windows.Forms.Label lblInfo;
         private System.Windows.Forms.Label lblCertLocation;
@@ -141,6 +144,7 @@ namespace Dratavo.IoT.Installer.Screens
                     if (!string.IsNullOrWhiteSpace(httpCertData.FileName))
                     {
                         txtCertLocation.Text = httpCertData.FileName;
+                        HttpCertificatePrefilledFileName = httpCertData.FileName;
                         txtPassword.Text = "PASSWORD PLACEHOLDER";
                         toolTipPrefilledInputs.SetToolTip(txtCertLocation, Resources.Prefill_Inputs_Explanation);
                         toolTipPrefilledInputs.SetToolTip(txtPassword, Resources.Prefill_Inputs_Explanation);
@@ -228,9 +232,10 @@ namespace Dratavo.IoT.Installer.Screens
 
         private bool ValidateAndSaveChoices()
         {
-            // An edited password means the user is supplying the file again, so it is loaded as a
-            // new file rather than reusing the stored one.
-            if (this.HttpCertificateUseExistingDbFileForImport && this.txtPassword.Text != "PASSWORD PLACEHOLDER")
+            // An edited password or path means the user is supplying the file again, so it is
+            // loaded as a new file rather than reusing the stored one.
+            if (this.HttpCertificateUseExistingDbFileForImport
+                && (this.txtPassword.Text != "PASSWORD PLACEHOLDER" || this.txtCertLocation.Text != HttpCertificatePrefilledFileName))
             {
                 this.toolTipPrefilledInputs.SetToolTip(txtCertLocation, null);
                 this.toolTipPrefilledInputs.SetToolTip(txtPassword, null);
