@@ -20,6 +20,10 @@ namespace Dratavo.IoT.Installer.Screens
         private bool HttpCertificateUseExistingDbFileForImport;
         private bool RootCertificateUseExistingDbFileForImport;
 
+        // The certificate paths written into the location boxes during prefill.
+        private string HttpCertificatePrefilledFileName;
+        private string RootCertificatePrefilledFileName;
+
         /// <summary>
         /// Creates the single screen lazily and reuses it, so entered values survive navigating
         /// back and forth.
@@ -113,6 +117,7 @@ namespace Dratavo.IoT.Installer.Screens
                         if (!string.IsNullOrWhiteSpace(certHttpModern.FileName))
                         {
                             txtHttpCertLocation.Text = certHttpModern.FileName;
+                            HttpCertificatePrefilledFileName = certHttpModern.FileName;
                             // The password is not read back from the database; this marker stands
                             // in for it, and ValidateAndSaveChoices treats an unchanged marker as
                             // "reuse the stored file".
@@ -132,6 +137,7 @@ namespace Dratavo.IoT.Installer.Screens
                     if (!string.IsNullOrWhiteSpace(certHttpRoot.FileName))
                     {
                         txtCustomRootLocation.Text = certHttpRoot.FileName;
+                        RootCertificatePrefilledFileName = certHttpRoot.FileName;
                         txtCustomRootPassword.Text = "PASSWORD PLACEHOLDER";
 
                         toolTipPrefilledInputs.SetToolTip(txtCustomRootLocation, Resources.Prefill_Inputs_Explanation);
@@ -200,15 +206,17 @@ namespace Dratavo.IoT.Installer.Screens
             var rootCerts = InstallerConfigs.ServiceConfigs[ServiceNamesEnum.DratavoConnectFileStoreService].CertificatesToImport;
 
             // The prefill put a fixed marker in the password box; once the user has typed anything
-            // else, the stored DB file must no longer be reused, so the flag and the explanatory
-            // tooltips are dropped before any request is built.
-            if (RootCertificateUseExistingDbFileForImport && txtCustomRootPassword.Text != "PASSWORD PLACEHOLDER")
+            // else, or another path, the stored DB file must no longer be reused, so the flag and
+            // the explanatory tooltips are dropped before any request is built.
+            if (RootCertificateUseExistingDbFileForImport
+                && (txtCustomRootPassword.Text != "PASSWORD PLACEHOLDER" || txtCustomRootLocation.Text != RootCertificatePrefilledFileName))
             {
                 toolTipPrefilledInputs.SetToolTip(txtCustomRootLocation, null);
                 toolTipPrefilledInputs.SetToolTip(txtCustomRootPassword, null);
                 RootCertificateUseExistingDbFileForImport = false;
             }
-            if (HttpCertificateUseExistingDbFileForImport && txtHttpCertPassword.Text != "PASSWORD PLACEHOLDER")
+            if (HttpCertificateUseExistingDbFileForImport
+                && (txtHttpCertPassword.Text != "PASSWORD PLACEHOLDER" || txtHttpCertLocation.Text != HttpCertificatePrefilledFileName))
             {
                 toolTipPrefilledInputs.SetToolTip(txtHttpCertLocation, null);
                 toolTipPrefilledInputs.SetToolTip(txtHttpCertPassword, null);
