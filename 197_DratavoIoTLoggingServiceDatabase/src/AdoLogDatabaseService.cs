@@ -454,10 +454,15 @@ namespace Dratavo.IoT.LoggingService.Database.Ado
                     dataTable.Rows.Add(row);
                 }
                 // Each attempt copies the same filled DataTable again and opens a fresh sync
-                // connection, while the bulk-copy connection opened above is reused for every
-                // attempt.
+                // connection, while the bulk-copy connection opened above is reopened when an
+                // earlier attempt left it closed.
                 await BulkInsertRetryPolicy.ExecuteAsync(async () =>
                 {
+                    if (sqlConnection.State != ConnectionState.Open)
+                    {
+                        sqlConnection.Close();
+                        await sqlConnection.OpenAsync().ConfigureAwait(false);
+                    }
                     using (var syncConnection = new SqlConnection(connectionString))
                     {
                         await syncConnection.OpenAsync();
