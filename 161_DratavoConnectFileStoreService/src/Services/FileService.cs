@@ -231,6 +231,7 @@ public class FileService : IFileService
         catch (Exception e)
         {
             Log.Error(e, "Error deleted multiple files");
+            throw;
         }
     }
 
