@@ -238,8 +238,7 @@ namespace Dratavo.IoT.FileStoreService.Services
         {
             try
             {
-                // Blank tokens are dropped; any failure is logged and swallowed, so callers get no
-                // error for a partial batch.
+                // Blank tokens are dropped; any failure is logged and rethrown to the caller.
                 var filteredTokens = fileTokens.Where(x => !string.IsNullOrWhiteSpace(x)).ToArray();
                 var deleted = await FileManagement.DeleteMultipleAsync(filteredTokens);
 
@@ -254,6 +253,7 @@ namespace Dratavo.IoT.FileStoreService.Services
             catch (Exception ex)
             {
                 Log.Error(ex, "Error deleted multiple files");
+                throw;
             }
         }
 
