@@ -122,9 +122,14 @@ namespace Dratavo.CloudLink.Client.DirectoryServices
                     _transport.RequestResponse<LdapConnectionInfo, DirectoryResponse>(RemoteAction.GetName(addDirExp),
                                                                                       ldapConnectionInfo,
                                                                                       RequestDeliveryType.Broadcast);
-                    // Recursive retry with no limit: it repeats for as long as the server keeps
-                    // reporting "ConfigurationRequired" after each re-broadcast.
-                    return GetResponse(request, expression, requestDeliveryType);
+                    // The original request is sent once more; if that reply also carries an
+                    // exception, it is thrown below.
+                    response = _transport.RequestResponse<TRequest, TResponse>(RemoteAction.GetName(expression), request,
+                        requestDeliveryType);
+                    if (response?.Exception is null)
+                    {
+                        return response.Response;
+                    }
                 }
 
                 throw response.Exception;
