@@ -113,7 +113,7 @@ namespace Dratavo.CloudLink.Services.Api.OAuth
             {
                 { "principal_type", "user" },
                 { "name", user.UserName },
-                { "email", user.EmailAddress },
+                { "email", user.EmailAddress ?? string.Empty },
                 { "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/upn", user.UserPrincipalName }
             });
 
