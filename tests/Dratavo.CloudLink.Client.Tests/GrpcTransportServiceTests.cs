@@ -140,6 +140,37 @@ namespace Dratavo.CloudLink.Client.Tests
             Assert.Equal(new[] { name + ".GetUsers|AnyNode", name + ".AddDirectory|Broadcast", name + ".GetUsers|AnyNode" }, actions);
         }
 
+        [Fact]
+        public void ContextLookupAnsweredWithConfigurationRequiredEveryTimeIsRetriedOnceThenThrown()
+        {
+            var actions = new List<string>();
+            _server.Handler = (message, context) =>
+            {
+                var action = Read<object>(message).Action;
+                actions.Add(action.Substring(action.LastIndexOf('.') + 1));
+                if (action.EndsWith(".CreateContext"))
+                {
+                    return Answer(new TransportResponse<Guid> { Response = Guid.NewGuid() });
+                }
+
+                // The agent has lost the context on every answer; after a few answers it reports
+                // another error, so a client that retries without limit ends too.
+                var failure = new InvalidOperationException(actions.Count < 10 ? "no context" : "gave up");
+                if (actions.Count < 10)
+                {
+                    failure.Data.Add("ConfigurationRequired", true);
+                }
+                return Answer(new TransportResponse<UserPrincipalResponse> { Exception = failure });
+            };
+            var service = new RemoteContextService(CreateFactory(_server.Uri, new RecordingCallback()).Create("agent-7"));
+            var id = service.CreateContext(new LdapConnectionInfoRequest { LdapConnectionInfo = new LdapConnectionInfo { Server = "ldap.example" } });
+
+            var error = Assert.ThrowsAny<Exception>(() => service.GetUser(new NameRequest { Id = id, Name = "jdoe" }));
+
+            Assert.Equal("no context", error.Message);
+            Assert.Equal(new[] { "CreateContext", "GetUser", "CreateContext", "GetUser" }, actions);
+        }
+
         private static GrpcTransportServiceFactory CreateFactory(Uri broker, ITransportCallback callback)
         {
             var transportFactory = new CloudLinkTransportFactory(() => new[]
