@@ -91,8 +91,9 @@ namespace Dratavo.HelpDesk.Framework.SystemManagement.RestApi.Controllers
         [Route("{logName}")]
         public Task<IEnumerable<dynamic>> GetLogEntries(string logName, int maxEntries = 1000, string filter = null)
         {
-            // Traversal and file opening happen eagerly, but row reading, reversing and filtering
-            // run lazily when the result is enumerated during response serialization.
+            // Traversal, file opening, row reading and reversing happen eagerly, and the file is
+            // closed again; filtering runs lazily when the result is enumerated during response
+            // serialization.
             Log.TraceBegin();
             var fileAppender = GetFileAppender(logName);
             if (fileAppender == null)
@@ -105,12 +106,15 @@ namespace Dratavo.HelpDesk.Framework.SystemManagement.RestApi.Controllers
             // FileShare.ReadWrite lets the file be read while log4net still holds it open for
             // writing.
             var fileInfo = new FileInfo(fileAppender.File);
-            var csv = new CsvHelper.CsvReader(new StreamReader(fileInfo.Open(FileMode.Open, FileAccess.Read, FileShare.ReadWrite)));
-
-            // Reverse puts the newest entries first, so the Take below keeps the most recent rows
-            // rather than the oldest. Reverse has to buffer every row of the file before yielding
-            // the first one.
-            var records = csv.GetRecords<dynamic>().Reverse();
+            IEnumerable<dynamic> records;
+            using (var logReader = new StreamReader(fileInfo.Open(FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            using (var csv = new CsvHelper.CsvReader(logReader))
+            {
+                // Reverse puts the newest entries first, so the Take below keeps the most recent rows
+                // rather than the oldest. Reverse has to buffer every row of the file before yielding
+                // the first one.
+                records = csv.GetRecords<dynamic>().Reverse().ToList();
+            }
             filter = filter ?? string.Empty;
             // Entries are comma separated and each must be "column:value", for example
             // "Level:ERROR,Logger:Main". Several entries are ANDed together because each one wraps
