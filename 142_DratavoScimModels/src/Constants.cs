@@ -65,7 +65,7 @@ namespace Dratavo.Scim.Models
 
 			public const string Integer = "integer";
 
-			public const string DateTime = "datetime";
+			public const string DateTime = "dateTime";
 
 			public const string Reference = "reference";
 
