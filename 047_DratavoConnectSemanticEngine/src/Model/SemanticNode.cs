@@ -63,7 +63,10 @@ namespace Dratavo.Connect.SemanticEngine.Model
             while (queue.Count > 0)
             {
                 var current = queue.Dequeue();
-                children.Add(current);
+                if (!children.Add(current))
+                {
+                    continue;
+                }
 
                 foreach (var child in current.Children)
                 {
