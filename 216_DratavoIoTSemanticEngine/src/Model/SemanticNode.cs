@@ -37,10 +37,10 @@ internal class SemanticNode : ISemanticNode
         while (q.Count > 0)
         {
             var currentNode = q.Dequeue();
-            nodes.Add(currentNode);
+            if (!nodes.Add(currentNode)) { continue; }
 
-            // Children are enqueued without checking the visited set, so shared descendants are
-            // walked again; a cycle would never end.
+            // A node already in the set is not expanded again, so shared descendants are walked
+            // once and a cycle ends.
             foreach (var childNode in currentNode.Children)
             {
                 q.Enqueue(childNode);
