@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Dratavo.ExpressionFilters.Exception;
 using Dratavo.ExpressionFilters.Filter.Symbols.Symbol;
 using Dratavo.ExpressionFilters.Implementation;
@@ -25,6 +26,7 @@ public sealed class Device
     public string Location { get; set; }
     public DeviceInfo Info { get; set; }
     public Dratavo.ExpressionFilters.Core.Version.Version Build { get; set; }
+    public float Rating { get; set; } = 1.5f;
 }
 
 public class ExpressionFilterTests
@@ -92,6 +94,24 @@ public class ExpressionFilterTests
             "Build > '2.9' AND Build = '2.10B.0' AND Build < '2.10c'", null, [new VersionSymbol("Build", VersionTypes.NonStrict)]);
 
         Assert.True(compiled.Filter(device));
+    }
+
+    [Fact]
+    public void DecimalLiteralIsReadWithADotOnACommaDecimalMachine()
+    {
+        var machineCulture = CultureInfo.CurrentCulture;
+        var commaDecimal = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        commaDecimal.NumberFormat.NumberDecimalSeparator = ",";
+        commaDecimal.NumberFormat.NumberGroupSeparator = ".";
+        CultureInfo.CurrentCulture = commaDecimal;
+        try
+        {
+            Assert.True(Evaluate("Rating = 1.5", new Device()));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = machineCulture;
+        }
     }
 
     [Theory]
