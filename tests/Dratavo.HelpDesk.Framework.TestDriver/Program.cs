@@ -20,6 +20,7 @@ namespace Dratavo.HelpDesk.Framework.TestDriver
     ///   mc BASEURI CLIENTID SECRET USER PASSWORD DEVICE   gets a token from the device-management server, then the device
     ///   config   reads and writes a MailConfig through DefaultConfigurationProvider over an in-memory settings store
     ///   cache    reads a QuotaConfig through CachingConfigurationProvider after the store changed behind it, then deletes it
+    ///   cachelock   reads a cache whose first load fails, then reads it again from another thread
     /// Prints the outcome on the last line.
     /// </summary>
     public static class Program
@@ -61,6 +62,22 @@ namespace Dratavo.HelpDesk.Framework.TestDriver
                         Console.WriteLine(cached + ";required");
                     }
 
+                    return 0;
+                }
+
+                if (args[0] == "cachelock")
+                {
+                    var cache = new FlakyCache();
+                    try
+                    {
+                        cache.GetItems();
+                    }
+                    catch (InvalidOperationException)
+                    {
+                    }
+
+                    var second = System.Threading.Tasks.Task.Run(() => cache.GetItems().Count);
+                    Console.WriteLine(second.Wait(10000) ? "loaded " + second.Result : "blocked");
                     return 0;
                 }
 
@@ -113,6 +130,29 @@ namespace Dratavo.HelpDesk.Framework.TestDriver
         {
             [ConfigurationSetting("Quota.max", IsGroupSetting = true, Required = true)]
             public int Max { get; set; }
+        }
+
+        /// <summary>
+        /// A cache whose data source is unreachable on the first load only.
+        /// </summary>
+        public class FlakyCache : AbstractCacheProvider<int, string>
+        {
+            private bool _reachable;
+
+            public FlakyCache() : base(TimeSpan.FromMinutes(5))
+            {
+            }
+
+            protected override void PopulateItems()
+            {
+                if (!_reachable)
+                {
+                    _reachable = true;
+                    throw new InvalidOperationException("data source unreachable");
+                }
+
+                CachedItems[1] = "one";
+            }
         }
 
         /// <summary>
