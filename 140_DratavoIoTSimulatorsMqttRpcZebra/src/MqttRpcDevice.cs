@@ -477,21 +477,28 @@ public abstract class MqttRpcDevice : IMqttSimulator
 					if (string.IsNullOrEmpty(url))
 					{
 						Logger.Error("Empty payload for message {MsgId}", msg.id);
-						// These error replies carry no id, unlike the other error responses.
-						responseMessage = new ZebraError
+						responseMessage = new ZebraResponse
 						{
-							code = -32603,
-							message = "Empty payload in file download request"
+							id = msg.id.ToString(),
+							error = new ZebraError
+							{
+								code = -32603,
+								message = "Empty payload in file download request"
+							}
 						};
 					}
 					else if (!(Uri.TryCreate(url, UriKind.Absolute, out var parsedUrl) &&
 					           (parsedUrl.Scheme == Uri.UriSchemeHttp || parsedUrl.Scheme == Uri.UriSchemeHttps)))
 					{
 						Logger.Error("string {Url} is not a valid url", url);
-						responseMessage = new ZebraError
+						responseMessage = new ZebraResponse
 						{
-							code = -32603,
-							message = "Invalid URL"
+							id = msg.id.ToString(),
+							error = new ZebraError
+							{
+								code = -32603,
+								message = "Invalid URL"
+							}
 						};
 					}
 					else
