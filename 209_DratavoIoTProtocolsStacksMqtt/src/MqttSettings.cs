@@ -225,7 +225,7 @@ namespace Dratavo.IoT.Protocols.Stacks.Mqtt
         {
             if (reader.TokenType == JsonToken.Null)
             {
-                return string.Empty;
+                return null;
             }
 
             MqttSettings result = null;
