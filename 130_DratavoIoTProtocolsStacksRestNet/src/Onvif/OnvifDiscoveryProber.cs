@@ -244,15 +244,14 @@ namespace Dratavo.IoT.Protocols.Stacks.Rest.NetworkLocator.Onvif
 
         private static string ParseModelFromScopes(string scopes)
         {
-            // Takes the text after "hardware/" up to the next space, so the last scope in the
-            // string yields "". For ".../hardware/X1 .../name/Cam" this gives Model "X1" and Name
-            // "".
-            return Regex.Match(scopes, "(?<=hardware/).*?(?= )").Value;
+            // Takes the text after "hardware/" up to the next space or the end. For
+            // ".../hardware/X1 .../name/Cam" this gives Model "X1" and Name "Cam".
+            return Regex.Match(scopes, "(?<=hardware/).*?(?= |$)").Value;
         }
 
         private static string ParseNameFromScopes(string scopes)
         {
-            return Regex.Match(scopes, "(?<=name/).*?(?= )").Value;
+            return Regex.Match(scopes, "(?<=name/).*?(?= |$)").Value;
         }
     }
 }
