@@ -201,6 +201,7 @@ public abstract class Simulator
                 // stream.
                 using var tokenSource = new CancellationTokenSource(TimeSpan.FromSeconds(options.TimeoutHttpClientSeconds));
                 using var responseMessage = await _httpClient.GetAsync(uri, HttpCompletionOption.ResponseHeadersRead, tokenSource.Token).ConfigureAwait(false);
+                responseMessage.EnsureSuccessStatusCode();
                 using var readAsStreamAsync = await responseMessage.Content.ReadAsStreamAsync().ConfigureAwait(false);
 
                 if (fileStream is not null)
