@@ -178,6 +178,7 @@ namespace Dratavo.Connect.Simulators.Zebra.RFID
 
                 RequestMessage msg;
                 string messageId = "";
+                string command = "";
                 Log.Information("Start processing request message.");
                 try
                 {
@@ -185,6 +186,7 @@ namespace Dratavo.Connect.Simulators.Zebra.RFID
                     Log.Debug($"Processing message {textMessage}.");
                     msg = JsonSerializer.Deserialize<RequestMessage>(textMessage);
                     messageId = msg.RequestId;
+                    command = msg.Command;
                     // The simulated timeout returns without publishing anything, so the server
                     // sees no response to this request.
                     if (SettingsHelper.ErrorSimulationOptions.ShouldActionSimulateTimeOut(msg.Command))
@@ -351,7 +353,7 @@ namespace Dratavo.Connect.Simulators.Zebra.RFID
                     };
                     var responseMessage = new ResponseMessage()
                     {
-                        Command = "get_config",
+                        Command = command,
                         RequestId = messageId,
                         ApiVersion = State.ReaderVersion.DetailedVersions.IotcVersion
 
