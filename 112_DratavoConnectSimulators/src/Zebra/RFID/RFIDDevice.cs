@@ -674,14 +674,14 @@ namespace Dratavo.Connect.Simulators.Zebra.RFID
                 {
                     WifiConfig profile = State.wifiProfiles[essid];
                     // This throws if isPreferred is missing or is not a JSON boolean.
-                    profile.WifiInterfacedetails.AccessPoint.IsPreferred = (bool)accessPointJson["isPreferred"];
+                    bool isPreferred = (bool)accessPointJson["isPreferred"];
                     State.wifiProfiles[essid] = profile;
 
                     // When the flag is true, every profile is cleared and then this one is set, so
                     // at most one profile ends up preferred. The loop also clears this profile,
                     // which is why line 600 sets it again. The chosen profile object becomes
                     // State.WifiConfig itself, so later edits to either one affect both.
-                    if (profile.WifiInterfacedetails.AccessPoint.IsPreferred)
+                    if (isPreferred)
                     {
                         foreach (var p in State.wifiProfiles.Values)
                         {
@@ -696,8 +696,7 @@ namespace Dratavo.Connect.Simulators.Zebra.RFID
                     }
                 }
                 // This code is returned both for an unknown ESSID and for a request with
-                // isPreferred false. In the second case the profile's flag has already been
-                // changed to false.
+                // isPreferred false. In the second case the profile's flag is left as it was.
                 res = CreateResponse(14, "WIFI Error - SSID not found");
                 Log.Error("ESSID not found in wifiProfiles.");
 
