@@ -747,9 +747,7 @@ namespace Dratavo.IoT.Simulators.Zebra.RFID
                         currentState["ethConfig"] = jsonObject;
                         DeserializeAndUpdateState(currentState);
                     }
-                    // The else pairs only with this check, so an ethConfig key also goes through
-                    // the generic adapter after the block above.
-                    if (pair.Key == wifiKey)
+                    else if (pair.Key == wifiKey)
                     {
                         // Wi-Fi changes go to State directly, not into currentState. A later key
                         // in the same payload that rebuilds State from currentState replaces them.
