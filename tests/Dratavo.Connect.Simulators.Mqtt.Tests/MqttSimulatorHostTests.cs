@@ -174,6 +174,20 @@ public class MqttSimulatorHostTests(SimulatorHostFixture host) : IClassFixture<S
     }
 
     [Fact]
+    public async Task RfidReadersAnswerARequestTheyCannotHandleWithAnError()
+    {
+        // The other reader than the get_config case's, so each case reads its own answer.
+        var first = await host.DeviceOnAsync("SOTICONNECT/clients/rfid/");
+        var reader = await host.WaitForAsync(() => host.Messages.Where(m => m.Topic.StartsWith("SOTICONNECT/clients/rfid/")).Select(m => m.Topic["SOTICONNECT/clients/rfid/".Length..].Split('/')[0]).FirstOrDefault(id => id != first));
+
+        await host.Client.PublishStringAsync($"SOTICONNECT/clients/cmnd/{reader}", """{"command":"install_certificate","command_id":"c2","payload":{}}""");
+
+        var answer = JsonNode.Parse(await host.WaitForAsync(() => host.Messages.FirstOrDefault(m => m.Topic == $"SOTICONNECT/clients/resp/{reader}").Body))!;
+        Assert.Equal("c2", answer["command_id"]!.GetValue<string>());
+        Assert.Equal(101, answer["response"]!["code"]!.GetValue<int>());
+    }
+
+    [Fact]
     public async Task TcpPrintersAnswerDeviceQueriesOnTheirPort()
     {
         // The TCP servers start once the devices are made, shortly after the host.
