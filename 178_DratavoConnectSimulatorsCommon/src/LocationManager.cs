@@ -31,9 +31,10 @@ public class LocationManager
         // If the point shares the centre's longitude this divides by zero and the gradient becomes
         // infinite or NaN.
         var gradient = (currentLocation.latitude - centre.latitude) / (currentLocation.longitude - centre.longitude);
-        // Picks a distance of 1 to Region along the line through the centre, always on the side of
-        // larger longitude; with Region 10 and a draw of 3, distance is 7.
-        var newLongitude = ((Region - rand.Next(0, Region)) / (Math.Sqrt(1 + Math.Pow(gradient, 2)))) + centre.longitude;
+        // Picks a distance of 1 to Region along the line through the centre, on the same side as
+        // the point; with Region 10 and a draw of 3, distance is 7.
+        var side = currentLocation.longitude < centre.longitude ? -1 : 1;
+        var newLongitude = side * ((Region - rand.Next(0, Region)) / (Math.Sqrt(1 + Math.Pow(gradient, 2)))) + centre.longitude;
         var newLatitude = gradient * (newLongitude - centre.longitude) + centre.latitude;
 
         // Only latitude is clamped; longitude is left unbounded.
