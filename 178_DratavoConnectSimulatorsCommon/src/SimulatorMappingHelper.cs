@@ -215,11 +215,11 @@ namespace Dratavo.Connect.Simulators.Common
                 },
                 Counters = new BluetoothDevice.Counters
                 {
-                    Life = (int)sato.SatoInfo?.Counters?.Life!,
-                    Head1 = (int)sato.SatoInfo?.Counters?.Head1!,
-                    Head2 = (int)sato.SatoInfo?.Counters?.Head2!,
-                    Head3 = (int)sato.SatoInfo?.Counters?.Head3!,
-                    Cutter = (int)sato.SatoInfo?.Counters?.Cutter!
+                    Life = (int)(sato.SatoInfo?.Counters?.Life ?? 0),
+                    Head1 = (int)(sato.SatoInfo?.Counters?.Head1 ?? 0),
+                    Head2 = (int)(sato.SatoInfo?.Counters?.Head2 ?? 0),
+                    Head3 = (int)(sato.SatoInfo?.Counters?.Head3 ?? 0),
+                    Cutter = (int)(sato.SatoInfo?.Counters?.Cutter ?? 0)
                 },
                 Warnings = new BluetoothDevice.Warnings
                 {
@@ -380,9 +380,12 @@ namespace Dratavo.Connect.Simulators.Common
                         // afterwards.
                         prop.SetValue(target, sourceValue);
                     }
-                    else
+                    // Collections are left alone: their indexer cannot be read without an index.
+                    else if (sourceValue is not System.Collections.IEnumerable)
                     {
-                        UpdateProperties(targetValue, sourceValue);
+                        typeof(SimulatorMappingHelper).GetMethod(nameof(UpdateProperties))!
+                            .MakeGenericMethod(prop.PropertyType)
+                            .Invoke(null, new[] { targetValue, sourceValue });
                     }
                 }
                 else if(Equals(sourceValue, targetValue) == false && !prop.Name.Contains("Model"))
