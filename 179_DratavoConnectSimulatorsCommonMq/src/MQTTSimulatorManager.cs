@@ -237,9 +237,9 @@ namespace Dratavo.Connect.Simulators.Common.Mqtt
                 // Devices without an address are skipped rather than compared.
                 if (currentIpAddress is not null && newIpAddress is not null)
                 {
-                    // Switches whenever the current pick compares greater than the candidate, per
-                    // IPExtensions.Compare returning 1.
-                    if (IPExtensions.Compare(IPAddress.Parse(currentIpAddress), IPAddress.Parse(newIpAddress)) == 1)
+                    // Switches whenever the candidate compares greater than the current pick, per
+                    // IPExtensions.Compare returning -1.
+                    if (IPExtensions.Compare(IPAddress.Parse(currentIpAddress), IPAddress.Parse(newIpAddress)) < 0)
                         tempDevice = item.Key;
                 }
             }
