@@ -295,6 +295,7 @@ namespace Dratavo.Connect.Simulators.Common.Mqtt
         /// </summary>
         private async Task ConnectAndSubscribeAsync(T device)
         {
+            var subscribePending = false;
             for (var attempts = 0; attempts < connectionRetryConfig.MaxAttempts; attempts++)
             {
                 // The delay grows per attempt, e.g. an initial 1000 ms with base 2 gives 1000,
@@ -310,22 +311,23 @@ namespace Dratavo.Connect.Simulators.Common.Mqtt
                     await Task.Delay(delay).ConfigureAwait(false);
                 }
 
-                if (device.Handler.IsConnected())
+                if (device.Handler.IsConnected() && !subscribePending)
                 {
                     break;
                 }
 
-                if (await device.Handler.ConnectAsync().ConfigureAwait(false))
+                if (device.Handler.IsConnected() || await device.Handler.ConnectAsync().ConfigureAwait(false))
                 {
                     try
                     {
                         await device.Handler.SubscribeAsync().ConfigureAwait(false);
                         // Success requires both connect and subscribe; a subscribe failure falls
-                        // through to the retry delay.
+                        // through to the retry delay and is retried on the existing connection.
                         break;
                     }
                     catch (Exception e)
                     {
+                        subscribePending = true;
                         Log.Error(e, "Failed to subscribe");
                     }
                 }
