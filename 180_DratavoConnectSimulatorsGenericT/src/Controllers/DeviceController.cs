@@ -433,9 +433,14 @@ public class DeviceController(
             return Ok(response2);
         }
 
-        // The device state is dereferenced without a null check, so this line throws for an
-        // unknown deviceId. InstallFirmwareUpdateAsync is only reached for an existing device.
-        string deviceType = (await DeviceServiceImpl.GetDeviceStateAsync(deviceId, cancellationToken).ConfigureAwait(false)).generalInfo.deviceType;
+        // An unknown deviceId gets an error body, so InstallFirmwareUpdateAsync is only reached
+        // for an existing device.
+        var device = await DeviceServiceImpl.GetDeviceStateAsync(deviceId, cancellationToken).ConfigureAwait(false);
+        if (device == null)
+        {
+            return Ok(DeviceServiceImpl.BuildErrorResponse($"Device with id {deviceId} not found.", ErrorId.DownloadFirmwareFailure));
+        }
+        string deviceType = device.generalInfo.deviceType;
         // The final argument false selects a full download. The partial-download endpoint below
         // passes true to the same service call.
         bool   success    = await DeviceServiceImpl.InstallFirmwareUpdateAsync(body, deviceId, deviceType, false).ConfigureAwait(true);
@@ -476,7 +481,12 @@ public class DeviceController(
             return Ok(response2);
         }
 
-        string deviceType = (await DeviceServiceImpl.GetDeviceStateAsync(deviceId, cancellationToken).ConfigureAwait(false)).generalInfo.deviceType;
+        var device = await DeviceServiceImpl.GetDeviceStateAsync(deviceId, cancellationToken).ConfigureAwait(false);
+        if (device == null)
+        {
+            return Ok(DeviceServiceImpl.BuildErrorResponse($"Device with id {deviceId} not found.", ErrorId.DownloadFirmwareFailure));
+        }
+        string deviceType = device.generalInfo.deviceType;
         // true selects the partial-download variant of the firmware update.
         bool   success    = await DeviceServiceImpl.InstallFirmwareUpdateAsync(body, deviceId, deviceType, true).ConfigureAwait(true);
         var    resp       = new Simulators.Common.GenericSim.Response();
@@ -770,7 +780,12 @@ public class DeviceController(
 
         // Both certificate endpoints pass CertificateFormat.Default. Only the Pkcs12 endpoint uses
         // Pfx.
-        string deviceType = (await DeviceServiceImpl.GetDeviceStateAsync(deviceId, cancellationToken).ConfigureAwait(false)).generalInfo.deviceType;
+        var device = await DeviceServiceImpl.GetDeviceStateAsync(deviceId, cancellationToken).ConfigureAwait(false);
+        if (device == null)
+        {
+            return Ok(DeviceServiceImpl.BuildErrorResponse($"Device with id {deviceId} not found.", ErrorId.UpdateCertificateFailure));
+        }
+        string deviceType = device.generalInfo.deviceType;
         bool   success    = await DeviceServiceImpl.UpdateCertificatesAsync(body, deviceId, deviceType, CertificateFormat.Default).ConfigureAwait(false);
         var    resp       = new Simulators.Common.GenericSim.Response();
         string message    = string.Empty;
@@ -816,7 +831,12 @@ public class DeviceController(
 
         // This uses the same service call and format as UpdateCertificates. Only the success
         // message differs for the ethernet route.
-        string deviceType = (await DeviceServiceImpl.GetDeviceStateAsync(deviceId, cancellationToken).ConfigureAwait(false)).generalInfo.deviceType;
+        var device = await DeviceServiceImpl.GetDeviceStateAsync(deviceId, cancellationToken).ConfigureAwait(false);
+        if (device == null)
+        {
+            return Ok(DeviceServiceImpl.BuildErrorResponse($"Device with id {deviceId} not found.", ErrorId.UpdateCertificateFailure));
+        }
+        string deviceType = device.generalInfo.deviceType;
         bool   success    = await DeviceServiceImpl.UpdateCertificatesAsync(body, deviceId, deviceType, CertificateFormat.Default).ConfigureAwait(false);
         var    resp       = new Simulators.Common.GenericSim.Response();
         string message    = string.Empty;
@@ -860,7 +880,12 @@ public class DeviceController(
             return Ok(response2);
         }
 
-        string deviceType = (await DeviceServiceImpl.GetDeviceStateAsync(deviceId, cancellationToken).ConfigureAwait(false)).generalInfo.deviceType;
+        var device = await DeviceServiceImpl.GetDeviceStateAsync(deviceId, cancellationToken).ConfigureAwait(false);
+        if (device == null)
+        {
+            return Ok(DeviceServiceImpl.BuildErrorResponse($"Device with id {deviceId} not found.", ErrorId.UpdateCertificateFailure));
+        }
+        string deviceType = device.generalInfo.deviceType;
         bool   success    = await DeviceServiceImpl.UpdateCertificatesAsync(body, deviceId, deviceType, CertificateFormat.Pfx).ConfigureAwait(false);
         var    resp       = new Simulators.Common.GenericSim.Response();
         string message    = string.Empty;
@@ -951,9 +976,11 @@ public class DeviceController(
             return Ok(response2);
         }
 
-        // There is no null check here, unlike UpdateWebhookCertificate. An unknown deviceId throws
-        // on the next line instead of returning an error body.
         var    device     = await DeviceServiceImpl.GetDeviceStateAsync(deviceId, cancellationToken).ConfigureAwait(false);
+        if (device == null)
+        {
+            return Ok(DeviceServiceImpl.BuildErrorResponse($"Device with id {deviceId} not found.", ErrorId.UpdateCertificateFailure));
+        }
         string deviceType = device.generalInfo.deviceType;
         // Fire-and-forget: the returned task is neither awaited nor observed. The success message
         // below is therefore sent before the download runs and whatever its result is. It still
@@ -1044,7 +1071,10 @@ public class DeviceController(
         }
 
         var device = await DeviceServiceImpl.GetDeviceStateAsync(deviceId, cancellationToken).ConfigureAwait(false);
-
+        if (device == null)
+        {
+            return Ok(DeviceServiceImpl.BuildErrorResponse($"Device with id {deviceId} not found.", ErrorId.DownloadFirmwareFailure));
+        }
         string deviceType = device.generalInfo.deviceType;
 
         // Fire-and-forget: success is reported as soon as the download is queued. Its outcome and
@@ -1072,9 +1102,14 @@ public class DeviceController(
             return Ok(response2);
         }
 
-        // deviceType is only read to force the lookup. An unknown device throws here before the
-        // certificate install is attempted.
-        string deviceType = (await DeviceServiceImpl.GetDeviceStateAsync(deviceId, cancellationToken).ConfigureAwait(false)).generalInfo.deviceType;
+        // deviceType is only read to force the lookup. An unknown device gets an error body before
+        // the certificate install is attempted.
+        var device = await DeviceServiceImpl.GetDeviceStateAsync(deviceId, cancellationToken).ConfigureAwait(false);
+        if (device == null)
+        {
+            return Ok(DeviceServiceImpl.BuildErrorResponse($"Device with id {deviceId} not found.", ErrorId.InstallCertificateFailure));
+        }
+        string deviceType = device.generalInfo.deviceType;
         bool   success    = await DeviceServiceImpl.InstallCertificateAsync(body, deviceId, cancellationToken).ConfigureAwait(false);
         var    response   = new Simulators.Common.GenericSim.Response();
         if (success)
