@@ -33,22 +33,31 @@ namespace Dratavo.Connect.Simulators.GenericThermal.Helpers
                     HttpListenerRequest request = httpContext.Request;
                     HttpListenerResponse response = httpContext.Response;
 
-                    string fileName = System.IO.Path.GetFileName(request.Url.LocalPath);
-                    string filePath = System.IO.Path.Combine(Paths.GetSimulatorsStatePath(), fileName);
-                    if (File.Exists(filePath))
+                    try
                     {
-                        byte[] data = File.ReadAllBytes(filePath);
-                        response.StatusCode = 200;
-                        response.ContentType = "application/octet-stream";
-                        response.ContentLength64 = data.Length;
-                        response.OutputStream.Write(data, 0, data.Length);
-                        response.OutputStream.Flush();
-                        response.OutputStream.Close();
+                        string fileName = System.IO.Path.GetFileName(request.Url.LocalPath);
+                        string filePath = System.IO.Path.Combine(Paths.GetSimulatorsStatePath(), fileName);
+                        if (File.Exists(filePath))
+                        {
+                            byte[] data = File.ReadAllBytes(filePath);
+                            response.StatusCode = 200;
+                            response.ContentType = "application/octet-stream";
+                            response.ContentLength64 = data.Length;
+                            response.OutputStream.Write(data, 0, data.Length);
+                            response.OutputStream.Flush();
+                            response.OutputStream.Close();
+                        }
+                        else
+                        {
+                            response.StatusCode = 404;
+                            response.OutputStream.Close();
+                        }
                     }
-                    else
+                    catch (Exception ex)
                     {
-                        response.StatusCode = 404;
-                        response.OutputStream.Close();
+                        // A failed request is dropped; the listener keeps serving the next ones.
+                        Logger.Error(ex, "Failed to handle request");
+                        response.Abort();
                     }
                 }
             }
