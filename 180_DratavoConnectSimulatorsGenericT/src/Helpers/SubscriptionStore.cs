@@ -75,13 +75,14 @@ namespace Dratavo.Connect.Simulators.GenericThermal.Helpers{
 
                 var protocolToRemove = protocolMap
                     .Where(p => p.Value.SubscriberUuid == subscriberUuid)
-                    .Select(p => p.Key)
+                    .Select(p => (Protocol?)p.Key)
                     .FirstOrDefault();
 
-                if (Equals(protocolToRemove, default(Protocol)))
+                // Null when no uuid matches; the default (0) would be bt, a real protocol.
+                if (protocolToRemove is not { } match)
                     continue;
 
-                if (protocolMap.TryRemove(protocolToRemove, out _))
+                if (protocolMap.TryRemove(match, out _))
                 {
                     // Clean up empty callbackUrl key
                     if (protocolMap.IsEmpty)
@@ -123,7 +124,15 @@ namespace Dratavo.Connect.Simulators.GenericThermal.Helpers{
 
             if (storeFromFile != null)
             {
-                this.subscriptionStore = storeFromFile;
+                // Merged in, so subscribers added while the file was read are kept.
+                foreach (var (callbackUrl, loadedMap) in storeFromFile)
+                {
+                    var innerDict = subscriptionStore.GetOrAdd(callbackUrl, _ => new ConcurrentDictionary<Protocol, Subscriber>());
+                    foreach (var (protocol, subscriber) in loadedMap)
+                    {
+                        innerDict.TryAdd(protocol, subscriber);
+                    }
+                }
                 return true;
             }
 
