@@ -21,6 +21,10 @@ namespace Dratavo.Connect.Simulators.GenericThermal.Models.Webhook
         [JsonPropertyName("operation")]
         public WebhookOperation Operation { get; set; }
 
+        public WebhookQueuebleMessage()
+        {
+        }
+
         /// <summary>
         /// SubscriberId is always null here. The device must not be null, because deviceId and
         /// Model are read from it.
@@ -46,8 +50,7 @@ namespace Dratavo.Connect.Simulators.GenericThermal.Models.Webhook
                 };
         }
         /// <summary>
-        /// The constructor has parameters with no matching properties, so whether this deserializes
-        /// depends on the shared serializer settings.
+        /// Deserializes through the parameterless constructor.
         /// </summary>
         public static WebhookQueuebleMessage FromJson(string data)
         {
