@@ -29,6 +29,9 @@ public class BluetoothDeviceQueueService : IBluetoothDeviceQueueService, IDispos
     private bool isProcessing;
     private bool isCleaningUp;
 
+    // Guards adding to a device queue against cleanup swapping or removing that queue.
+    private readonly object queueLock = new();
+
     public BluetoothDeviceQueueService(IBluetoothDeviceService bluetoothDeviceService, IConfiguration configuration)
     {
         this.bluetoothDeviceService = bluetoothDeviceService;
@@ -138,7 +141,10 @@ public class BluetoothDeviceQueueService : IBluetoothDeviceQueueService, IDispos
                 queueItem.ExpiryTime, messageId, operation.OperationToken, device.AvailabilityGroup, device.AvailabilityTime);
             // The device object itself is the dictionary key. The first action for a device
             // creates its queue, and later actions append to it in arrival order.
-            deviceQueue.GetOrAdd(device, _ => new ConcurrentQueue<BluetoothQueueItem>()).Enqueue(queueItem);
+            lock (queueLock)
+            {
+                deviceQueue.GetOrAdd(device, _ => new ConcurrentQueue<BluetoothQueueItem>()).Enqueue(queueItem);
+            }
         }
         catch (Exception e)
         {
@@ -286,46 +292,49 @@ public class BluetoothDeviceQueueService : IBluetoothDeviceQueueService, IDispos
                 var removedCount = 0;
                 var totalCount = 0;
 
-                // The queue is fully drained and rebuilt. Items that have not expired keep their
-                // order in the new queue.
-                while (queue.TryDequeue(out var item))
+                lock (queueLock)
                 {
-                    totalCount++;
-                    // Here an item expires when ExpiryTime is at or before the moment the cleanup
-                    // pass started.
-                    if (item.ExpiryTime <= now)
+                    // The queue is fully drained and rebuilt. Items that have not expired keep their
+                    // order in the new queue.
+                    while (queue.TryDequeue(out var item))
                     {
-                        removedCount++;
-                        // Expired items get the expiry reply id before the device service is told
-                        // about them. These ids differ from the ones ProcessItemAsync sets for
-                        // completed actions.
-                        AssignOperationMessageId(item);
-                        bluetoothDeviceService.ActionExpiredAsync(item.DeviceId, item.Operation, item.CancellationToken).ConfigureAwait(false);
+                        totalCount++;
+                        // Here an item expires when ExpiryTime is at or before the moment the cleanup
+                        // pass started.
+                        if (item.ExpiryTime <= now)
+                        {
+                            removedCount++;
+                            // Expired items get the expiry reply id before the device service is told
+                            // about them. These ids differ from the ones ProcessItemAsync sets for
+                            // completed actions.
+                            AssignOperationMessageId(item);
+                            bluetoothDeviceService.ActionExpiredAsync(item.DeviceId, item.Operation, item.CancellationToken).ConfigureAwait(false);
+                        }
+                        else
+                        {
+                            nonExpired.Enqueue(item);
+                        }
+                    }
+
+                    if (removedCount > 0)
+                    {
+                        Logger.Information("Device {DeviceDeviceId}: removed {RemovedCount}/{TotalCount} expired item(s) from the queue.", device.deviceId, removedCount, totalCount);
+                    }
+
+                    // Update or remove the queue in the dictionary
+                    if (!nonExpired.IsEmpty)
+                    {
+                        // The device's dictionary entry is replaced with the rebuilt queue instance.
+                        deviceQueue[device] = nonExpired;
                     }
                     else
                     {
-                        nonExpired.Enqueue(item);
-                    }
-                }
-
-                if (removedCount > 0)
-                {
-                    Logger.Information("Device {DeviceDeviceId}: removed {RemovedCount}/{TotalCount} expired item(s) from the queue.", device.deviceId, removedCount, totalCount);
-                }
-
-                // Update or remove the queue in the dictionary
-                if (!nonExpired.IsEmpty)
-                {
-                    // The device's dictionary entry is replaced with the rebuilt queue instance.
-                    deviceQueue[device] = nonExpired;
-                }
-                else
-                {
-                    // A device whose queue ends up empty is dropped from the dictionary. The next
-                    // Enqueue for it creates a fresh queue.
-                    if (deviceQueue.TryRemove(device, out var _))
-                    {
-                        Logger.Information("Device {DeviceDeviceId}: queue is now empty. Removed from dictionary.", device.deviceId);
+                        // A device whose queue ends up empty is dropped from the dictionary. The next
+                        // Enqueue for it creates a fresh queue.
+                        if (deviceQueue.TryRemove(device, out var _))
+                        {
+                            Logger.Information("Device {DeviceDeviceId}: queue is now empty. Removed from dictionary.", device.deviceId);
+                        }
                     }
                 }
 
