@@ -872,8 +872,8 @@ namespace Dratavo.Connect.Simulators.GenericThermal.Services
             foreach (var device in devices)
             {
                 // Each device's address is compared with the current pick, and the key moves
-                // whenever Compare returns 1.
-                if (IPExtensions.Compare(IPAddress.Parse(devices[key].Interface.Network.Wifi.Lan4IpAddress), IPAddress.Parse(device.Value.Interface.Network.Wifi.Lan4IpAddress)) == 1)
+                // whenever it is the larger one.
+                if (IPExtensions.Compare(IPAddress.Parse(device.Value.Interface.Network.Wifi.Lan4IpAddress), IPAddress.Parse(devices[key].Interface.Network.Wifi.Lan4IpAddress)) == 1)
                 {
                     key = device.Key;
                 }
