@@ -562,9 +562,9 @@ namespace Dratavo.Connect.Simulators.GenericThermal.Services
             string maxIpSerial = devices.First().Key;
             foreach (KeyValuePair<string, SatoDevice> device in devices)
             {
-                // The stored address must parse, or IPAddress.Parse throws. The current best is
-                // compared against each device, with only a result of 1 replacing it.
-                int IPComparison = IPExtensions.Compare(IPAddress.Parse(devices[maxIpSerial].SatoInfo.Network.Ipaddress), IPAddress.Parse(device.Value.SatoInfo.Network.Ipaddress));
+                // The stored address must parse, or IPAddress.Parse throws. Each device is
+                // compared against the current best, with only a larger address replacing it.
+                int IPComparison = IPExtensions.Compare(IPAddress.Parse(device.Value.SatoInfo.Network.Ipaddress), IPAddress.Parse(devices[maxIpSerial].SatoInfo.Network.Ipaddress));
                 if (IPComparison == 1)
                 {
                     maxIpSerial = device.Key;
