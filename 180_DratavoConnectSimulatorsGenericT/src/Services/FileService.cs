@@ -95,14 +95,14 @@ namespace Dratavo.Connect.Simulators.GenericThermal.Services
                 case CertificateFormat.ServerUrl:
                 default:
                     // The client certificate is downloaded before the key, and both URLs must be
-                    // present. A failure on either one ends the method with false.
+                    // present. A failure or timeout on either one ends the method with false.
                     if (body.clientUrl != null && body.clientKeyUrl != null)
                     {
                         var downloadBody = new DownloadFileBody()
                         {
                             url = body.clientUrl
                         };
-                        if (await DownloadFileAsync(downloadBody, protocol, deviceId, deviceType, FileDownloadType.ClientCertificate).ConfigureAwait(false) == false)
+                        if (await DownloadFileAsync(downloadBody, protocol, deviceId, deviceType, FileDownloadType.ClientCertificate).ConfigureAwait(false) != true)
                         {
                             return false;
                         }
@@ -112,7 +112,7 @@ namespace Dratavo.Connect.Simulators.GenericThermal.Services
                             url = body.clientKeyUrl
                         };
 
-                        if (await DownloadFileAsync(downloadKeyBody, protocol, deviceId, deviceType, FileDownloadType.ClientKey).ConfigureAwait(false) == false)
+                        if (await DownloadFileAsync(downloadKeyBody, protocol, deviceId, deviceType, FileDownloadType.ClientKey).ConfigureAwait(false) != true)
                         {
                             return false;
                         }
@@ -135,7 +135,7 @@ namespace Dratavo.Connect.Simulators.GenericThermal.Services
                             url = body.clientUrl
                         };
 
-                        if (await DownloadFileAsync(downloadBody, protocol, deviceId, deviceType, FileDownloadType.ACMEClientCertificate).ConfigureAwait(false) == false)
+                        if (await DownloadFileAsync(downloadBody, protocol, deviceId, deviceType, FileDownloadType.ACMEClientCertificate).ConfigureAwait(false) != true)
                         {
                             return false;
                         }
