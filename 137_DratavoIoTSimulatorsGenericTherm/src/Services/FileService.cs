@@ -143,7 +143,7 @@ namespace  Dratavo.IoT.Simulators.GenericThermal.Services
                         url = body.clientUrl
                     };
                     bool? resultClient = await DownloadFileAsync(downloadClientBody, protocol, deviceId, deviceType, FileDownloadType.PKCS12Certificate).ConfigureAwait(false);
-                    if (resultClient == false)
+                    if (resultClient != true)
                     {
                         return false;
                     }
