@@ -281,12 +281,6 @@ namespace Dratavo.Connect.Simulators.Mqtt.Services
                 }
 
                 int connectedDeviceCount = simulators.Values.Count(d => d.IsConnected());
-                // When no device connected at all, the loop stops for good rather than retrying.
-                if (connectedDeviceCount == 0)
-                {
-                    break;
-                }
-
                 if (connectedDeviceCount < simulators.Values.Count)
                 {
                     // The lock is released only when its count is zero, so repeated passes never
