@@ -45,6 +45,15 @@ public class GenericThermalTests : IClassFixture<GenericThermalFixture>
     }
 
     [Fact]
+    public async Task AnUnknownPrinterGetsAnErrorBodyForADownload()
+    {
+        var answer = await Post("printers/no-such-printer/cmd/downloadFile", new JsonObject { ["Url"] = "http://127.0.0.1:9/file.bin" });
+
+        Assert.Null(answer["Success"]);
+        Assert.Contains("no-such-printer", answer["Error"]!["ErrorMessage"]!.GetValue<string>());
+    }
+
+    [Fact]
     public async Task BluetoothPrintersNeedTheOAuthTokenAndQueueActions()
     {
         var token = (await (await Client.PostAsync("v3/oauth2/token", null)).Content.ReadFromJsonAsync<JsonNode>())!["access_token"]!.GetValue<string>();
