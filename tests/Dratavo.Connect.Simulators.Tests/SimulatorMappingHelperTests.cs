@@ -1,0 +1,23 @@
+using Dratavo.Connect.Simulators.Common;
+using Dratavo.Connect.Simulators.Common.BluetoothDevice;
+using Xunit;
+
+namespace Dratavo.Connect.Simulators.Tests;
+
+/// <summary>
+/// The copy that keeps a printer's Bluetooth and SATO views in step (180): changes inside a
+/// section reach the device that is kept.
+/// </summary>
+public class SimulatorMappingHelperTests
+{
+    [Fact]
+    public void UpdatePropertiesCopiesAChangeInsideASection()
+    {
+        var kept = new Common.BluetoothDevice.BluetoothDevice { Counters = new Counters { Cutter = 52 } };
+        var update = new Common.BluetoothDevice.BluetoothDevice { Counters = new Counters { Cutter = 60 } };
+
+        SimulatorMappingHelper.UpdateProperties(kept, update);
+
+        Assert.Equal(60, kept.Counters.Cutter);
+    }
+}
