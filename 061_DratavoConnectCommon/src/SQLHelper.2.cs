@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Microsoft.Data.SqlClient;
 using Dratavo.Connect.Common.Certificate;
@@ -458,15 +459,15 @@ group by DB.[name]";
         }
 
         /// <summary>
-        /// Splits on every occurrence of the uppercase text GO, not only on a line holding GO
-        /// alone, so a script must not contain GO inside other words, names or strings. Lowercase
-        /// go is not a separator. Only spaces, CR and LF are trimmed, and blank chunks are dropped.
+        /// Splits only on a line holding the uppercase text GO alone, so GO inside other words,
+        /// names or strings is kept. Lowercase go is not a separator. Only spaces, CR and LF are
+        /// trimmed, and blank chunks are dropped.
         /// </summary>
         static IEnumerable<string> SplitSqlStatements(string sqlScript)
         {
             // Split by "GO" statements
             var statements =
-                sqlScript.Split(new[] { "GO" }, StringSplitOptions.RemoveEmptyEntries).Select(x => x.Trim(' ', '\r', '\n'))
+                Regex.Split(sqlScript, @"^\s*GO\s*$", RegexOptions.Multiline).Select(x => x.Trim(' ', '\r', '\n'))
                 .Where(x => !string.IsNullOrWhiteSpace(x));
 
             return statements;
