@@ -16,6 +16,11 @@ public static class URIHelper
     {
         // ToLower uses the current culture, unlike the invariant lowering used for port parsing.
         url = url.ToLower();
+        int schemeEnd = url.IndexOf("://", StringComparison.Ordinal);
+        if (schemeEnd >= 0)
+        {
+            url = url.Substring(schemeEnd + 3).TrimStart('[');
+        }
         foreach(var warnable in loopbackWarnables)
         {
             if (url.StartsWith(warnable))
