@@ -54,6 +54,10 @@ namespace Dratavo.Connect.Common.Diagnostics
         public void Stop()
         {
             _bStop = true;
+            if ((_gcWatchThread.ThreadState & System.Threading.ThreadState.Unstarted) != 0)
+            {
+                return;
+            }
             // Cancelling releases the thread from WaitForFullGCApproach or WaitForFullGCComplete
             // with Canceled, which is what ends its loop.
             GC.CancelFullGCNotification();
