@@ -357,12 +357,12 @@ namespace Dratavo.Connect.Common
                     // makes AddWithValue send a parameter with no value, which fails the command
                     // rather than storing NULL, so values that may be null must be DBNull.
                     cmd.Parameters.AddWithValue("@ComponentId", instance.ComponentId);
-                    cmd.Parameters.AddWithValue("@Host", instance.Host);
+                    cmd.Parameters.AddWithValue("@Host", (object)instance.Host ?? DBNull.Value);
                     cmd.Parameters.AddWithValue("@HttpsCertificateThumbprint", (object)instance.HttpsCertificateThumbprint ?? DBNull.Value);
                     cmd.Parameters.AddWithValue("@RootCertificateThumbprint", (object)instance.RootCertificateThumbprint ?? DBNull.Value);
                     cmd.Parameters.AddWithValue("@RemainingConfigUpdatesCount", instance.RemainingConfigUpdatesCount);
-                    cmd.Parameters.AddWithValue("@InstanceFqdn", instance.InstanceFqdn);
-                    cmd.Parameters.AddWithValue("@InstanceHttpsPort", instance.InstanceHttpsPort);
+                    cmd.Parameters.AddWithValue("@InstanceFqdn", (object)instance.InstanceFqdn ?? DBNull.Value);
+                    cmd.Parameters.AddWithValue("@InstanceHttpsPort", (object)instance.InstanceHttpsPort ?? DBNull.Value);
                     await cmd.ExecuteNonQueryAsync();
                 }
             }
