@@ -661,7 +661,7 @@ namespace Dratavo.IoT.NetStandardCommon.Databases
             private string ConvertColumnValue(int colunIndex, object sqlVal)
             {
                 string resultInString = null;
-                if (sqlVal != null)
+                if (sqlVal != null && sqlVal != DBNull.Value)
                 {
                     switch (columnsInfo[colunIndex].SqlType)
                     {
