@@ -200,7 +200,7 @@ public partial class CloneStepsViewModel : ViewModelBase, Dialog.IDialogContentV
                 // Cancellation is observed only between service stops and just before the clone
                 // call; a stop already in progress is not interrupted.
                 _cts.Token.ThrowIfCancellationRequested();
-                ProgressMsg = App.Translation("Common_StoppingService", service.DisplayName);
+                Dispatcher.UIThread.Invoke(() => ProgressMsg = App.Translation("Common_StoppingService", service.DisplayName));
                 WatchdogService.StopService(service.ServiceName);
             }
 
@@ -282,7 +282,7 @@ public partial class CloneStepsViewModel : ViewModelBase, Dialog.IDialogContentV
             foreach (var service in Services)
             {
                 _cts.Token.ThrowIfCancellationRequested();
-                ProgressMsg = App.Translation("Common_StoppingService", service.DisplayName);
+                Dispatcher.UIThread.Invoke(() => ProgressMsg = App.Translation("Common_StoppingService", service.DisplayName));
                 WatchdogService.StopService(service.ServiceName);
             }
             _cts.Token.ThrowIfCancellationRequested();
