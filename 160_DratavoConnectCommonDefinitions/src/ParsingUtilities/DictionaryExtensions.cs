@@ -116,8 +116,8 @@ namespace Dratavo.Connect.Common.Definitions.ParsingUtilities
         }
 
         /// <summary>
-        /// A null collection gives an empty dictionary. Entries are added with Add, so a null key
-        /// in AllKeys throws rather than being skipped.
+        /// A null collection gives an empty dictionary. A null key in AllKeys is skipped, since Add
+        /// would throw on it.
         /// </summary>
         public static Dictionary<string, string> ToDictionary(this NameValueCollection? input) 
         {
@@ -127,7 +127,12 @@ namespace Dratavo.Connect.Common.Definitions.ParsingUtilities
 
             foreach (var key in input.AllKeys)
             {
-                result.Add(key!, input[key]!);
+                if (key is null)
+                {
+                    continue;
+                }
+
+                result.Add(key, input[key]!);
             }
 
             return result;
