@@ -479,7 +479,11 @@ public class CacheManagerDeviceGroup : OrchestratorDrivenCachesManager<int>, ICa
         dtDeviceGroupsBulk.Clear();
         foreach (var id in ids)
         {
-            var group = CachedDeviceGroups[id];
+            // A group deleted after it was queued as modified is skipped.
+            if (!CachedDeviceGroups.TryGetValue(id, out var group))
+            {
+                continue;
+            }
             var row = dtDeviceGroupsBulk.NewRow();
             var i = 0;
             row[i++] = group.Id;
