@@ -1120,11 +1120,14 @@ JOIN @TableParam u ON u.Id = D.Id";
             }
         }
 
-        // The lookup happens outside the lock on the state object.
-        if (cachedDeviceState.properties.TryGetValue(propId, out var v))
+        // The lookup happens under the lock on the state object, which writers hold.
+        lock (cachedDeviceState)
         {
-            value = v!;
-            return true;
+            if (cachedDeviceState.properties.TryGetValue(propId, out var v))
+            {
+                value = v!;
+                return true;
+            }
         }
 
         return false;
