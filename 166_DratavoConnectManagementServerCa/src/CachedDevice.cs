@@ -369,34 +369,34 @@ public class CachedDevice : IDevice, IComparable<IDevice>
                 return true;
             case "synthetic#last_seen_time":
                 var lastSeenTime = device.LastSeenTime;
-                // Dates are written from the DateTime part with a literal Z and millisecond
-                // precision, and the offset is not converted. For example, 2024-03-05 14:07:09.123
-                // at +02:00 gives "2024-03-05T14:07:09.123Z".
-                retValue = lastSeenTime?.DateTime.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
+                // Dates are converted to UTC and written with a literal Z and millisecond
+                // precision. For example, 2024-03-05 14:07:09.123 at +02:00 gives
+                // "2024-03-05T12:07:09.123Z".
+                retValue = lastSeenTime?.UtcDateTime.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
                 return true;
             case "synthetic#connection_status":
                 retValue = device.ConnectionStatus.ToString();
                 return true;
             case "synthetic#last_connection_check_time":
                 var lastConnCheckTime = device.LastConnectionCheckTime;
-                retValue = lastConnCheckTime?.DateTime.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
+                retValue = lastConnCheckTime?.UtcDateTime.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
                 return true;
             case "synthetic#last_connection_update_time":
                 var lastConnUpdateTime = device.LastConnectionUpdateTime;
-                retValue = lastConnUpdateTime?.DateTime.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
+                retValue = lastConnUpdateTime?.UtcDateTime.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
                 return true;
             case "synthetic#last_update":
                 var lastUpdate = device.LastUpdate;
-                retValue = lastUpdate?.DateTime.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
+                retValue = lastUpdate?.UtcDateTime.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
                 return true;
             case "synthetic#approval_date":
                 var approvedDate = device.ApprovalDate;
-                retValue = approvedDate?.DateTime.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
+                retValue = approvedDate?.UtcDateTime.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
                 return true;
             case "synthetic#discover_date":
                 var discoveryDate = device.DiscoverDate;
                 // DiscoverDate is not nullable, so this key always yields text.
-                retValue = discoveryDate.DateTime.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
+                retValue = discoveryDate.UtcDateTime.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
                 return true;
             case "synthetic#compliance_status":
                 var complianceStatus = device.ComplianceStatus;
