@@ -305,13 +305,20 @@ public partial class DeviceInternalInfoCache : OrchestratorDrivenCachesManager<i
 
    protected override async Task SyncBackBufferAsync(ICachesSyncResults<int> syncResults)
    {
-      // Counts how many flushes finished, so the error log shows whether New (0), Modified (1) or
-      // Deleted (2) failed.
+      // Counts how many flushes finished, so the error log shows whether Deleted (0), New (1) or
+      // Modified (2) failed.
       int index = 0;
       try
       {
-         // New is flushed before Deleted, so a merge that queues both inserts keep's rows and
-         // deletes extra's in that order within one cycle.
+         // Deleted is flushed before New, so a device merged away and then given a new mapping
+         // keeps that mapping: its old rows go first and the new row is inserted after.
+         await DirtyDevicesInternalDeleted.FlushBackBufferAsync(
+            null,
+            SyncUpToDbDeletedBatchAsync,
+            cacheSyncScheduler);
+
+         index++;
+
          await DirtyDevicesInternalNew.FlushBackBufferAsync(
             null,
             SyncUpToDbNewBatchAsync,
@@ -328,13 +335,6 @@ public partial class DeviceInternalInfoCache : OrchestratorDrivenCachesManager<i
                flushed.Select(x => x.DeviceId).Distinct()),
             SyncUpToDbModifiedBatchAsync,
             cacheSyncScheduler);
-
-         index++;
-
-         await DirtyDevicesInternalDeleted.FlushBackBufferAsync(
-            null,
-            SyncUpToDbDeletedBatchAsync,
-            cacheSyncScheduler);
       }
       catch (Exception e)
       {
@@ -344,11 +344,14 @@ public partial class DeviceInternalInfoCache : OrchestratorDrivenCachesManager<i
    }
 
    /// <summary>
-   /// Reads data without taking locker.
+   /// Reads data under the read lock of locker.
    /// </summary>
    private async Task SyncUpToDbNewBatchAsync(IEnumerable<DeviceIdProtocolInstanceIdPair> myDirtyDeviceIds)
    {
       dataTableBulkOperations.Clear();
+      locker.EnterReadLock();
+      try
+      {
       foreach ((int deviceId, int protocolInstanceId) in myDirtyDeviceIds)
       {
          // Pairs whose mapping has since vanished are skipped, so a device merged away after
@@ -367,6 +370,11 @@ public partial class DeviceInternalInfoCache : OrchestratorDrivenCachesManager<i
          row[2] = protocolInstanceId;
          row[3] = val;
          dataTableBulkOperations.Rows.Add(row);
+      }
+      }
+      finally
+      {
+         locker.ExitReadLock();
       }
 
       Log.Debug($"Inserting {dataTableBulkOperations.Rows.Count} new DeviceToApiDeviceIds");
@@ -399,6 +407,9 @@ public partial class DeviceInternalInfoCache : OrchestratorDrivenCachesManager<i
    {
       dataTableBulkOperations.Clear();
       int index = 1;
+      locker.EnterReadLock();
+      try
+      {
       foreach ((int deviceId, int protocolInstanceId) in myDirtyDeviceIds)
       {
          if (!data.TryGetValue(deviceId, out Dictionary<int, string> devicesPiMap)
@@ -417,6 +428,11 @@ public partial class DeviceInternalInfoCache : OrchestratorDrivenCachesManager<i
          row[3] = val;
 
          dataTableBulkOperations.Rows.Add(row);
+      }
+      }
+      finally
+      {
+         locker.ExitReadLock();
       }
 
       if (dataTableBulkOperations.Rows.Count == 0)
