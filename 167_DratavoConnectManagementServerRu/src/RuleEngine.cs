@@ -637,6 +637,7 @@ public class RuleEngine
                 otherDeviceIds.UnionWith(otherRule.relevantEntities.deviceIds);
                 MergeTwoDeviceTypeInGroups(otherRule.relevantEntities.deviceTypeIdToGroupIds,
                     otherDeviceTypeIdToGroupIds);
+                RuleEvalHelper.PopulateAffectedDeviceIds(cacheManager, deviceIds, otherRule.relevantEntities);
             }
 
             // The populated set is subtracted from the devices to reset.
