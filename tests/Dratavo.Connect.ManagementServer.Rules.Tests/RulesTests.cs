@@ -160,4 +160,21 @@ public class RulesTests
         Assert.Equal([inFloor], Assert.Single(result.actions).actualDeviceIds);
         Assert.DoesNotContain(elsewhere, result.actions[0].actualDeviceIds);
     }
+
+    [Fact]
+    public void A_compliance_rule_does_not_claim_devices_that_another_active_compliance_rule_covers()
+    {
+        var cache = TestCache.Create();
+        var shared = TestCache.AddDevice(cache, 10, "printer-1");
+        var own = TestCache.AddDevice(cache, 10, "printer-2");
+        var byType = new RuleConditional { id = 3, name = "all printers", isActive = true, type = RuleType.Compliance, relevantEntities = new RelevantEntities() };
+        byType.relevantEntities.AddTypes([10]);
+        var byDevice = new RuleConditional { id = 4, name = "printer 1", isActive = true, type = RuleType.Compliance, relevantEntities = new RelevantEntities() };
+        byDevice.relevantEntities.AddDevices(shared);
+        var engine = new RuleEngine();
+        engine.AddRule(byType);
+        engine.AddRule(byDevice);
+
+        Assert.Equal([own], engine.GetDeviceIdsAssociatedWithComplianceRule(3, cache));
+    }
 }
