@@ -106,7 +106,7 @@ public class MqttApi : BaseApiDefinitions<MessageDefinition>
                     oldDef.Notifications = oldDef.Notifications.Union(newDef.Notifications).ToList();
                     oldDef.AlertIdFilter.UnionWith(newDef.AlertIdFilter);
                 }
-                else if (api.MessageDefinitionsById[defKey] != MessageDefinitionsById[defKey])
+                else if (!Equals(api.MessageDefinitionsById[defKey], MessageDefinitionsById[defKey]))
                 {
                     throw new Exception($"There are two instances of definition {api.MessageDefinitionsById[defKey].Name} that have the same message IDs but different attributes or types.");
                 }
