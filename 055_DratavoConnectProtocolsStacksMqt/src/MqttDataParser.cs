@@ -51,15 +51,14 @@ namespace Dratavo.Connect.Protocols.Stacks.Mqtt.Utilities
                 return new ResponseState { IsError = true, ErrorMsg = "Empty response" };
             }
 
-            // ResponseResult is dereferenced for UseResponseCodes, so a definition without
-            // ResponseResult throws here.
+            // A definition without ResponseResult is read as not using response codes.
             var responseState = GetResponseState(new ResponseInterpreter
             {
                 Error = msgDefs.ResponseResult?.Error,
                 Success = msgDefs.ResponseResult?.Success,
                 StateTokenSuccessValue = msgDefs.ResponseResult?.StateTokenSuccessValue,
                 StateToken = msgDefs.ResponseResult?.StateToken,
-                UseResponseCodes = msgDefs.ResponseResult!.UseResponseCodes,
+                UseResponseCodes = msgDefs.ResponseResult?.UseResponseCodes ?? false,
                 ResponseCodeMap = msgDefs.ResponseCodes
             }, node);
 
