@@ -50,7 +50,7 @@ public class JsonRpcHandler : IMessageHandler<MqttResponseData>
 	public async Task<(JsonRpcResponse Response, MqttRpcErrorType Error)> PublishAndWaitAsync(string topic, JsonRpcRequest payload, TimeSpan timeout,
 		string deviceIdForAlertRegistration, byte qos)
 	{
-		if (!MqttConnection.IsClientConnected(MqttConnectionType.Request))
+		if (MqttConnection?.IsClientConnected(MqttConnectionType.Request) != true)
 		{
 			Log.Warn($"Unable to send request to {topic}: Client is not connected");
 			return (null, MqttRpcErrorType.ClientDisconnected);
