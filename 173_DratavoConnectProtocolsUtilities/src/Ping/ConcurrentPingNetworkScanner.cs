@@ -106,24 +106,25 @@ public class ConcurrentPingNetworkScanner : INetworkScanner
     }
 
     /// <summary>
-    /// The token source is replaced outside the lock, so a scan that overlaps another shares this
-    /// field with it.
+    /// The token source is replaced under the lock, and a run finishes only the scan state it
+    /// started, so a scan that overlapped a newer one leaves the newer one running.
     /// </summary>
     public async Task<List<NetworkScanResult>> RunScanAsync()
     {
         Log.Debug(
             $"{nameof(RunScanAsync)} with params: {nameof(maxParallelScans)} = {maxParallelScans}, {nameof(timeoutPerHost)} = {timeoutPerHost}");
 
+        CancellationTokenSource runTokenSource;
         lock (this.syncObj)
         {
             if (this.isInProgress)
             {
                 this.CancelScan();
             }
-        }
 
-        this.isInProgress = true;
-        this.cancellationTokenSource = new CancellationTokenSource();
+            this.isInProgress = true;
+            this.cancellationTokenSource = runTokenSource = new CancellationTokenSource();
+        }
 
         var allScanResult = await ConcurrencyHelper.RunInParallelAndCoalesceResultsAsync(this.hosts,
                 host => { return this.ExecutePingForSingleHostAsync(host, this.timeoutPerHost); }, this.maxParallelScans)
@@ -131,7 +132,18 @@ public class ConcurrentPingNetworkScanner : INetworkScanner
 
         Log.Info($"Found {allScanResult.Count} devices with ping scan");
 
-        this.FinishScan();
+        lock (this.syncObj)
+        {
+            if (ReferenceEquals(this.cancellationTokenSource, runTokenSource))
+            {
+                this.FinishScan();
+            }
+            else
+            {
+                runTokenSource.Dispose();
+            }
+        }
+
         return allScanResult;
     }
 
