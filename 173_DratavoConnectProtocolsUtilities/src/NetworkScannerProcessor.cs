@@ -99,43 +99,51 @@ public class NetworkScannerProcessor
             }
         }
 
-        // Results are cleared only after the address list is built, so a bad range throws before
-        // the previous results are touched.
-        networkInfo.Clear();
-
-        this.onFinished = onFinished;
-        // Reset here so that whichever of the timer or the scan completion finishes first will
-        // invoke the callback once for this search.
-        isFinalized = false;
-
-        // One-shot timer: a period of -1 means it fires once after timeoutMSec and then finalizes
-        // even if scanners are still running.
-        scanTimeoutTimer = new System.Threading.Timer(TimeoutTimerHandlerAsync, null, timeoutMSec, -1);
-        scanners = new List<INetworkScanner>
+        List<INetworkScanner> runScanners;
+        lock (scannerLocker)
         {
-            new ConcurrentPingNetworkScanner(ipList, pingTimeoutMSec, parallelScansCount, usePInvokeForArp),
-            new OnvifNetworkScanner(parallelScansCount, usePInvokeForArp),
-            new BonjourNetworkScanner(usePInvokeForArp)
-        };
+            // Results are cleared only after the address list is built, so a bad range throws before
+            // the previous results are touched.
+            networkInfo.Clear();
+
+            this.onFinished = onFinished;
+            // Reset here so that whichever of the timer or the scan completion finishes first will
+            // invoke the callback once for this search.
+            isFinalized = false;
+
+            // One-shot timer: a period of -1 means it fires once after timeoutMSec and then finalizes
+            // even if scanners are still running.
+            scanTimeoutTimer = new System.Threading.Timer(TimeoutTimerHandlerAsync, null, timeoutMSec, -1);
+            scanners = runScanners = new List<INetworkScanner>
+            {
+                new ConcurrentPingNetworkScanner(ipList, pingTimeoutMSec, parallelScansCount, usePInvokeForArp),
+                new OnvifNetworkScanner(parallelScansCount, usePInvokeForArp),
+                new BonjourNetworkScanner(usePInvokeForArp)
+            };
+        }
         // Fire-and-forget, so StartScanning returns at once and results arrive only through
         // onFinished.
         Task.Run(
             async () =>
             {
                 await Task.WhenAll(
-                    scanners.Select(async scanner =>
+                    runScanners.Select(async scanner =>
                     {
                         var results = await scanner.RunScanAsync().ConfigureAwait(false);
-                        if (results.Any())
+                        lock (scannerLocker)
                         {
-                            StoreResultHandler(results);
+                            // A run replaced by a newer StartScanning stores nothing into it.
+                            if (results.Any() && ReferenceEquals(scanners, runScanners))
+                            {
+                                StoreResultHandler(results);
+                            }
                         }
                     }))
                     .ConfigureAwait(false);
 
                 // Runs after every scanner has returned; if the timer already finalized, this call
-                // finds isFinalized set and skips the callback.
-                await FinalizationAsync().ConfigureAwait(false);
+                // finds isFinalized set and skips the callback. A replaced run does not finalize.
+                await FinalizationAsync(runScanners).ConfigureAwait(false);
             });
     }
 
@@ -263,7 +271,7 @@ public class NetworkScannerProcessor
     /// <summary>
     /// Finalizes the network search and invokes onFinished callback if it's still active
     /// </summary>
-    private async Task FinalizationAsync()
+    private async Task FinalizationAsync(List<INetworkScanner> run = null)
     {
         Log.Debug("Finalizing network searches");
 
@@ -272,6 +280,11 @@ public class NetworkScannerProcessor
         Func<ConcurrentDictionary<string, NetworkScanResult>, Task> onFinishedLocal;
         lock (scannerLocker)
         {
+            if (run != null && !ReferenceEquals(run, scanners))
+            {
+                return;
+            }
+
             if (IsScanningInProgress())
             {
                 StopScanning();
