@@ -77,6 +77,16 @@ public class OnvifNetworkScanner : INetworkScanner
         {
             Log.Warn("Error running ONVIF discovery", ex);
         }
+        finally
+        {
+            lock (this.syncObj)
+            {
+                if (this.cancellationTokenSource?.Token == cancellationToken)
+                {
+                    this.isInProgress = false;
+                }
+            }
+        }
 
         return new List<NetworkScanResult>();
     }
