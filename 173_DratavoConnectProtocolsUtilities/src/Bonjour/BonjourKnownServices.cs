@@ -118,7 +118,10 @@ public static class BonjourKnownServices
     private static string? GetValue(IService service, int propertySet, string key)
     {
         string? value = null;
-        service.Properties[propertySet]?.TryGetValue(key, out value);
+        if (propertySet < service.Properties.Count)
+        {
+            service.Properties[propertySet]?.TryGetValue(key, out value);
+        }
         return value;
     }
 
