@@ -92,7 +92,7 @@ public class SunapiScanMessageV1 : ISunapiScanMessage
             Gateway = reader.ReadBytes(16),
             Password = reader.ReadBytes(20),
             Port = reader.ReadUInt16(),
-            StatusUpnp = reader.ReadByte(),
+            StatusUpnp = reader.ReadUInt16(),
             DeviceName = reader.ReadBytes(10),
             HttpPort = reader.ReadUInt16(),
             DevicePort = reader.ReadUInt16(),
