@@ -33,7 +33,7 @@ public class UdpMulticaster(string name, string multicastAddress, int multicastP
             // One send-and-listen task per local IPv4 address, so each interface uses its own
             // socket and receives its own replies.
             var tasks = GetAdapterIpv4s()
-                .Select(x => new IPEndPoint(x, MulticastPort))
+                .Select(x => new IPEndPoint(x, ListenPort ?? MulticastPort))
                 .Select(ep => SendMulticastInternalAsync(ep, timeoutSeconds, sendBuffers, cancellationToken))
                 .ToList();
 
@@ -60,7 +60,7 @@ public class UdpMulticaster(string name, string multicastAddress, int multicastP
                 return []; // No discovered devices, Hands off
             }
 
-            // The socket binds to the interface address and the multicast port, so replies sent to
+            // The socket binds to the interface address and the listen port, so replies sent to
             // that port on this address arrive on this client.
             using var client = new UdpClient(interfaceEp)
             {
