@@ -1,9 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using Dratavo.Connect.Protocols.Utilities.NetworkLocator;
+using Dratavo.Connect.Protocols.Utilities.NetworkLocator.Bonjour;
+using Dratavo.Connect.Protocols.Utilities.NetworkLocator.Onvif.Models;
 using Xunit;
+using Zeroconf;
 
 namespace Dratavo.Connect.Protocols.Rest.Tests;
 
@@ -39,5 +43,31 @@ public class DiscoveryTests
 
         Assert.Equal(["00-1a-2b-3c-4d-5e", "aa-bb-cc-dd-ee-ff"], macs);
         Assert.Null(Locator.CreateMacsHashSet(" "));
+    }
+
+    [Fact]
+    public void AHanwhaCameraAnnouncedWithoutTxtRecordGetsItsModelFromTheName()
+    {
+        var camera = new BonjourHost("XNV-6080 - 000918A1B2C3", new BonjourService(BonjourKnownServices.Hanwha, []));
+        var device = new DiscoveryDevice();
+
+        BonjourKnownServices.PopulateMetadata(device, camera);
+
+        Assert.Null(device.MacAddress);
+        Assert.Equal("XNV-6080", device.Model);
+        Assert.Equal("000918A1B2C3", device.Serial);
+    }
+
+    private sealed record BonjourService(string Name, IReadOnlyList<IReadOnlyDictionary<string, string>> Properties) : IService
+    {
+        public int Port => 80;
+    }
+
+    private sealed class BonjourHost(string displayName, IService service) : IZeroconfHost
+    {
+        public string DisplayName => displayName;
+        public string IPAddress => "192.0.2.10";
+        public IReadOnlyList<string> IPAddresses => [IPAddress];
+        public IReadOnlyDictionary<string, IService> Services => new Dictionary<string, IService> { [service.Name] = service };
     }
 }
