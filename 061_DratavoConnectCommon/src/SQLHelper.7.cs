@@ -272,7 +272,7 @@ namespace Dratavo.Connect.Common
                         // The reader is never disposed on the throw paths below; only the
                         // CloseAsync call after the loop releases it, and the update that follows
                         // needs this connection free of an open reader.
-                        string encryptedCertificate = dataReader["Content"].ToString();
+                        byte[] encryptedCertificate = (byte[])dataReader["Content"];
                         string encryptedPassword = dataReader["Password"].ToString();
                         int id;
                         // A failed parse leaves id at 0, so a row whose Id cannot be parsed would
