@@ -2789,7 +2789,7 @@ namespace Dratavo.IoT.NetStandardCommon
                         X509Certificate2 pfxCertificate = null;
                         try
                         {
-                            pfxCertificate = new X509Certificate2(decryptedCertificateData, decryptedPassword, X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
+                            pfxCertificate = new X509Certificate2(decryptedCertificateData, decryptedPassword, X509KeyStorageFlags.Exportable);
                         }
                         catch (System.Security.Cryptography.CryptographicException cryptographicException)
                         {
@@ -2798,6 +2798,7 @@ namespace Dratavo.IoT.NetStandardCommon
                         }
                         Log.Debug($"Existing certificate with empty thumbprint and expiry date found with certificate id {sqlTableId}");
                         emptyThumbprintList.Add((sqlTableId, pfxCertificate.Thumbprint, pfxCertificate.NotAfter));
+                        pfxCertificate.Dispose();
                     }
                     sqlDataReader.Close();
 
