@@ -89,7 +89,10 @@ public class ActionResultCallback : ActionResultCallbackBase, IActionResultCallb
         // A child with no ids never links to the parent and reports completion at once.
         if (!this.associatedIds.Any())
         {
-            ReportFullyProcessed();
+            if (!disposed)
+            {
+                ReportFullyProcessed();
+            }
             return;
         }
 
@@ -321,19 +324,22 @@ public class ActionResultCallback : ActionResultCallbackBase, IActionResultCallb
 
         lock (associatedIds)
         {
-            // Counted before the ids are checked, so a failed registration leaves the count raised
-            // and this parent never self-disposes.
-            childrenCount++;
-
+            // All ids are checked before any change, so a failed registration leaves this parent
+            // untouched.
             foreach (var childRelatedId in childRelatedIds)
             {
                 if (!associatedIds.Contains(childRelatedId))
                 {
                     throw new Exception($"Callback {ToString()} failed to register a child {child}. Id {childRelatedId} is not know for the parent Callback");
                 }
+            }
 
+            foreach (var childRelatedId in childRelatedIds)
+            {
                 associatedIds.Remove(childRelatedId);
             }
+
+            childrenCount++;
         }
     }
 
