@@ -74,12 +74,11 @@ public static class SetComplianceStatusActionBuilder
     }
 
     /// <summary>
-    /// Pre-fills the Status input with the numeric form of the enum, since format "D" gives the
-    /// underlying integer, not the name.
+    /// Pre-fills the Status input with the name of the enum, which matches the allowed values.
     /// </summary>
     public static Action CreateAction(ComplianceStatus complianceStatus)
     {
-        var status = complianceStatus.ToString("D");
+        var status = complianceStatus.ToString();
         var action = CreateAction();
         // Values is replaced rather than appended to, so the input carries exactly one value.
         action.Inputs[StatusKey].Values = new ListOfValues();
@@ -94,7 +93,7 @@ public static class SetComplianceStatusActionBuilder
     {
         ComplianceStatus complianceStatus = passOrFail ? ComplianceStatus.Compliant : ComplianceStatus.NonCompliant;
 
-        // Unlike CreateAction(ComplianceStatus), this writes the enum name, not its number.
+        // Like CreateAction(ComplianceStatus), this writes the enum name, not its number.
         return new()
         {
             ActionId = ID,
