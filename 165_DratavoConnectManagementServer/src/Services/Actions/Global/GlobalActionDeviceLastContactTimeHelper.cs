@@ -49,7 +49,7 @@ public class GlobalActionDeviceLastContactTimeHelper
         try
         {
             _ = resultContext.Results.TryGet<ActionResponseResultItem>(out var res);
-            if (res is not null && res.ActionResponse?.Success == true)
+            if (res is null || res.ActionResponse?.Success != true)
             {
                 return;
             }
