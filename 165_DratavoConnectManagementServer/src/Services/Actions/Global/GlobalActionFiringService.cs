@@ -595,9 +595,8 @@ namespace Dratavo.Connect.ManagementServer.Services.Actions.Global
                 {
                     var deviceLimitExceededMsg = deviceLimitReached ? deviceLimitMsg : string.Empty;
 
-                    // Each rejected device triggers a failure callback for all devices in the
-                    // input, not only the rejected one.
-                    await TriggerActionResultCallbackAsync(callback, false, devices.Select(x => x.Id), idTracker, deviceLimitExceededMsg, null);
+                    // Each rejected device triggers a failure callback for that device only.
+                    await TriggerActionResultCallbackAsync(callback, false, deviceId, idTracker, deviceLimitExceededMsg, null);
                 }
             }
 
