@@ -387,8 +387,10 @@ public class ActivityTrackingDbSynchronizer : IDisposable, IActivityTrackingDbSy
 
             return true;
         }
-        catch
+        catch (Exception ex)
         {
+            teleHub?.CountFailures();
+            Log.Error(ex, "Failed to save activity tracking items to the database");
             return false;
         }
     }
