@@ -386,6 +386,10 @@ namespace Dratavo.Connect.ManagementServer.Services.ActivityTracking
                         perDeviceInfo = info;
                         return actionPerTargetResult;
                     });
+                if (perDeviceInfo == null)
+                {
+                    actionPerDeviceResults.TryGetValue(new ActionPerDeviceResultKey(actionTrackingId, deviceTrackingId), out perDeviceInfo);
+                }
 
                 if (!failedOnStart && knownActionsById.TryGetValue(actionTrackingId, out var actionInfoContainer))
                 {
