@@ -166,9 +166,9 @@ public class AutoEnrollmentJobsSchedulerService : IAutoEnrollmentJobsSchedulerSe
 
     private async Task DeleteJobsWithPrefixAsync(string jobKeyPrefix)
     {
-        // Prefix matching also catches longer ids: for schedule 1 the prefix "SearchJob-1" also
-        // matches "SearchJob-12".
-        var jobs = (await ReadyScheduler.GetJobKeys(GroupMatcher<JobKey>.GroupEquals(AutoEnrollmentGroupName)).ConfigureAwait(false)).Where(key => key.Name.StartsWith(jobKeyPrefix));
+        // A name matches only when it equals the prefix or continues with a dash, so for schedule 1
+        // the prefix "SearchJob-1" does not match "SearchJob-12".
+        var jobs = (await ReadyScheduler.GetJobKeys(GroupMatcher<JobKey>.GroupEquals(AutoEnrollmentGroupName)).ConfigureAwait(false)).Where(key => key.Name == jobKeyPrefix || key.Name.StartsWith(jobKeyPrefix + "-", StringComparison.Ordinal));
         foreach (var jobKey in jobs)
         {
             Log.Debug("Deleting auto enrollment job {JobKeyName}", jobKey.Name);
