@@ -48,7 +48,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Canvases
             }
 
             return dashboardToken.GetChildren()
-                .SelectMany(t => t["Items:"].AsArray())
+                .SelectMany(t => t["items"].AsArray())
                 .Where(i => i != null && i["contentId"] != null)
                 .Select(i => (string)i["contentId"])
                 .Where(contentId => Guid.TryParse(contentId, out _))
