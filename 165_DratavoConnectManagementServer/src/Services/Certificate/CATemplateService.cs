@@ -154,6 +154,12 @@ public class CATemplateService(
         Log.Information("Fetching CA template for id: {CaTemplateId}", caTemplateId);
         var template =
             await CATemplateDatabaseService.GetCATemplateByIdAsync(dbContext, caTemplateId, true).ConfigureAwait(false);
+        if (template == null)
+        {
+            Log.Error("CA Template Id {CaTemplateId} does not exist in db and cannot be fetched", caTemplateId);
+            throw new EntityNotFoundException(ErrorCode.CATemplateNotFound, caTemplateId);
+        }
+
         return CreateCaTemplateViewFromDbObject(template);
     }
 
@@ -200,12 +206,12 @@ public class CATemplateService(
                     // The stored enrollment password is not available here, so the enrollment
                     // certificate must open with the password sent in the view, or with none.
                     var adcsPkiTemplate = CreateAdcsPkiTemplateFromView(adcsPkiTemplateView, null);
-                    // The SCEP part is built whatever UseScep says, so AdcsScepTemplateView must
-                    // be present and ChallengeUrl must be an absolute URI, or this case throws.
+                    // The SCEP part is built whenever AdcsScepTemplateView is present, whatever
+                    // UseScep says, and then ChallengeUrl must be an absolute URI, or this case throws.
                     var adcsHttpsTemplate = new AdcsTemplate
                     {
                         AdcsPkiTemplate = adcsPkiTemplate,
-                        AdcsScepTemplate = new AdcsScepTemplate
+                        AdcsScepTemplate = adcsPkiTemplateView.AdcsScepTemplateView == null ? null : new AdcsScepTemplate
                         {
                             ServiceUrl = adcsPkiTemplateView.AdcsScepTemplateView.ServiceUrl,
                             UseScepClient = adcsPkiTemplateView.AdcsScepTemplateView.UseScepClient,
@@ -867,7 +873,7 @@ public class CATemplateService(
     }
 
     /// <summary>
-    /// oldPassword is only used when the view's password is blank or whitespace. A null return
+    /// oldPassword is only used when the view's password is blank, whitespace or marked as present. A null return
     /// means the trust store certificate could not be read.
     /// </summary>
     private AdcsTemplate UpdateAdcsTemplateWithDataFromView(AdcsTemplate adcsTemplate, AdcsTemplateView adcsTemplateView,
@@ -875,7 +881,7 @@ public class CATemplateService(
     {
         try
         {
-            var password = string.IsNullOrWhiteSpace(adcsTemplateView.Password?.Secret) ? oldPassword : adcsTemplateView.Password?.Secret;
+            var password = adcsTemplateView.Password?.SecretPresent == true || string.IsNullOrWhiteSpace(adcsTemplateView.Password?.Secret) ? oldPassword : adcsTemplateView.Password?.Secret;
             adcsTemplate.Username = adcsTemplateView.Username;
             adcsTemplate.Password = password;
             adcsTemplate.UseScep = adcsTemplateView.UseScep;
