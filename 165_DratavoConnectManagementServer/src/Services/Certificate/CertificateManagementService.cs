@@ -176,10 +176,9 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                         {
                             Log.Error("Retrying {I}/{RetryCount} to send request in {RetryDelay} s", i + 1, retryCount, retryDelay);
                             // retryDelay is in seconds, so it is multiplied by 1000 for
-                            // milliseconds. Thread.Sleep blocks the calling thread for the whole
-                            // wait, and the cancellation token is only checked again at the top of
-                            // the next attempt.
-                            Thread.Sleep(retryDelay * 1000);
+                            // milliseconds. The wait does not block the thread and ends early if
+                            // the cancellation token is cancelled.
+                            await Task.Delay(retryDelay * 1000, cancellationToken);
                         }
                         else
                         {
