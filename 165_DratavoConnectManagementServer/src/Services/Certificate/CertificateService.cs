@@ -138,7 +138,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             {
                 using var dbContext = MsDbContextFactory.CreateNewApplicationDbContext();
                 var httpCertificateInfo = await ExtractHttpsCertificateAsync(dbContext);
-                runtimeHttpServerCertificate = new X509Certificate2(httpCertificateInfo.CertificateBytes, httpCertificateInfo.Password);
+                runtimeHttpServerCertificate = httpCertificateLoadedFromStore ? runtimeHttpServerCertificate : new X509Certificate2(httpCertificateInfo.CertificateBytes, httpCertificateInfo.Password);
 
                 var connectActiveRootCertificateDbObject = await CertificateDatabaseService.GetActiveSystemRootAsync(dbContext);
                 connectActiveRootCertificate = ConvertConnectCertificateToX509Certificate2(connectActiveRootCertificateDbObject);
@@ -1175,8 +1175,9 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                 {
                     await ActivateLSCertificateAsync(context, componentCertificateList).ConfigureAwait(false);
 
-                    Common.Logging.GlobalLogManager.SetLsClientRootCertificate(ConvertConnectCertificateToX509Certificate2(rootCert));
-                    Telemetry.TelemetryStaticHelper.SetOtelClientRootCertificate(connectActiveRootCertificate!);
+                    connectActiveRootCertificate = ConvertConnectCertificateToX509Certificate2(rootCert);
+                    Common.Logging.GlobalLogManager.SetLsClientRootCertificate(connectActiveRootCertificate);
+                    Telemetry.TelemetryStaticHelper.SetOtelClientRootCertificate(connectActiveRootCertificate);
                 }
                 catch (Exception ex)
                 {
