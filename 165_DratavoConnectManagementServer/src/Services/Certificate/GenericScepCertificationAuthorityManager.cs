@@ -117,7 +117,8 @@ public class GenericScepCertificationAuthorityManager : ICertificationAuthorityM
             // what is checked.
             isOk = response.StatusCode == HttpStatusCode.BadRequest || response.StatusCode == HttpStatusCode.OK; //Address reachable
         }
-        catch (HttpRequestException e)
+        catch (Exception e) when (e is HttpRequestException or UriFormatException or InvalidOperationException ||
+                                  (e is TaskCanceledException && !cancellationToken.IsCancellationRequested))
         {
             Log.Error("Error: {ExMessage}", e.Message);
         }
