@@ -45,14 +45,13 @@ namespace Dratavo.Connect.ManagementServer.Services.CertifiedDevices
 
         public PaginatedItems<CertifiedDeviceView> GetCertifiedDevices(string searchQuery, string sortProperty, bool sortAsc, int skip, int take)
         {
-            // Only devices whose type id still resolves are listed. TotalCount is taken before the
-            // search filter, so it counts every listed device, not just the matches, and paging
-            // the search results cannot rely on it.
+            // Only devices whose type id still resolves are listed. TotalCount is taken after the
+            // search filter, so it counts only the matches.
             IEnumerable<CertifiedDeviceView> items = this.certifiedDevices.Values.SelectMany(x => x).Where(x => this.DeviceTypesInMemoryService.FindById(x.DeviceTypeId) != null).ToList();
-            var totalItemCount = items.Count();
 
             PaginationExtensions.ValidatePaginationParameter(skip, take);
-            items = this.ApplySearchQuery(items, searchQuery);
+            items = this.ApplySearchQuery(items, searchQuery).ToList();
+            var totalItemCount = items.Count();
             items = this.ApplySortQuery(items, sortProperty, sortAsc);
 
             // Skip/Take run after sorting, so a page is a slice of the full sorted order. For
@@ -240,7 +239,7 @@ namespace Dratavo.Connect.ManagementServer.Services.CertifiedDevices
                         Name = imageName,
                         DeviceTypeId = deviceTypeId,
                         ContentId = Guid.NewGuid().ToString(),
-                        Content = memStream.GetBuffer(),
+                        Content = memStream.ToArray(),
                         ContentType = file.Headers.ContentType,
                         DisplayedOn = SDSC::DisplayedOn.Both
                     };
