@@ -89,7 +89,7 @@ public class ChartsService(IDevicesDatabaseService devicesDatabaseService, IDevi
             {
                 ValidateChartInputView(chartInputView);
                 var buckets = GetBucketNumber(chartInputView.BucketsCount);
-                IReadOnlyList<ChartBucketView?>? chartBuckets;
+                List<ChartBucketView?>? chartBuckets;
                 if (chartInputView.ConnectPropertyId != ConnectProperty.None)
                 {
                     chartBuckets = await GetChartForConnectPropertiesAsync(context, buckets, chartInputView, deviceFilter, externalNow, cancellationToken).ConfigureAwait(false);
@@ -161,6 +161,7 @@ public class ChartsService(IDevicesDatabaseService devicesDatabaseService, IDevi
                         break;
                     default:
                         Log.Warning("{PropertyType} type of the property {StatePropertyId} is not supported for charts.", stateProperty.Type.Type, stateProperty.Id);
+                        charts.Add(null);
                         break;
                 }
             }
