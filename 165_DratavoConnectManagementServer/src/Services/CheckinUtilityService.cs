@@ -72,9 +72,9 @@ public class CheckinUtilityService : ICheckinUtilityService
                 if (operation is null)
                 {
                     Log.Debug("DeviceType id {DeviceTypeInternalId} does not contain checkin action and auto checkin cannot be performed on device enrollment", deviceType.InternalId);
-                    // This return skips every remaining device type, not only this one; their
-                    // devices stay in the tracker and get the failure callback.
-                    return;
+                    // This skips only this device type; its devices stay in the tracker and get
+                    // the failure callback.
+                    continue;
                 }
 
                 var parameters = new Dictionary<string, string>();
