@@ -274,7 +274,7 @@ namespace Dratavo.Connect.ManagementServer.Services.CloudLink
                     AgentName = cla.Name,
                     ClientEncryptionCertificatePublicBase64 = clientEncryptionCertificatePublicBase64,
                     ClientSigningCertificatePublicBase64 = clientSigningCertificatePublicBase64,
-                    EncryptionConfigurationIdentifier = encryptionCert.Thumbprint
+                    EncryptionConfigurationIdentifier = certs.EncryptionId
                 };
 
                 // ClaId is null until the agent has completed onboarding in
