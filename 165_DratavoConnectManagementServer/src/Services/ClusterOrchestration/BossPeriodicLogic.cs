@@ -230,7 +230,8 @@ public class BossPeriodicLogic : ComponentPeriodicLogicBase
     {
         // The flag is consumed once and reset, so later deactivations suspend the component as
         // usual.
-        if (!this.dontSuspendComponent)
+        bool lockHandedOver = this.dontSuspendComponent;
+        if (!lockHandedOver)
         {
             BossPeriodicLogic.Log.Debug("Trigger BossModeDeactivatedAsync");
             await this.componentRunner.BossModeDeactivatedAsync();
@@ -241,13 +242,14 @@ public class BossPeriodicLogic : ComponentPeriodicLogicBase
         }
 
         // The lock is released before the server is stopped, which frees the database lock even if
-        // stopping fails.
+        // stopping fails. A lock handed over to standalone mode is kept held.
         using (await this.syncObj.LockAsync()
             .ConfigureAwait(false))
         {
             if (this.dbLock != null)
             {
-                this.dbLock.Release();
+                if (!lockHandedOver)
+                    this.dbLock.Release();
                 this.dbLock = null;
             }
         }
