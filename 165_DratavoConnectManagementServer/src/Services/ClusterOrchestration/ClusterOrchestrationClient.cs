@@ -77,15 +77,22 @@ namespace Dratavo.Connect.ManagementServer.Services.ClusterOrchestration
 					return false;
 				}
 
+				var certificateHandler = new CertificateHandler($"Client@{this.remoteInfo.Host}");
+
+				try
+				{
+					// We need to refresh current certificates
+					await this.config.UseLatestCertificatesAsync().ConfigureAwait(false);
+				}
+				catch (Exception ex)
+				{
+					Log.Error(ex, "Failed to use latest certificate in db for new cluster connection");
+					return false;
+				}
+
 				// Taken after the refresh so the client presents the certificate that matches the
 				// current root.
 				X509Certificate2 certificate = this.config.ClientCertificate;
-
-				var certificateHandler = new CertificateHandler($"Client@{this.remoteInfo.Host}");
-
-				// We need to refresh current certificates
-				await this.config.UseLatestCertificatesAsync().ConfigureAwait(false);
-
 				clustRootCert = this.config.RootCertificate;
 				// With no root certificate the handler gets no CA, so the cluster is treated as
 				// not configured.
