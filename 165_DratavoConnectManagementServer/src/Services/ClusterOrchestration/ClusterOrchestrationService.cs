@@ -562,7 +562,7 @@ public class ClusterOrchestrationService : IClusterOrchestrationService, IMessag
                 }
 
                 HealthStatusInternalView healthStatus;
-                if (remoteStatusesTask.Result.Responses.TryGetValue(c.ComponentId, out var remoteStatus))
+                if (remoteStatusesTask.Result.Responses != null && remoteStatusesTask.Result.Responses.TryGetValue(c.ComponentId, out var remoteStatus))
                 {
                     healthStatus = remoteStatus.HealthStatus;
                     // A member that answered is NoHealthResultYet while its check is still
@@ -683,8 +683,8 @@ public class ClusterOrchestrationService : IClusterOrchestrationService, IMessag
             var dictionaryDetailedResult = new Dictionary<string, SqlServerConnectionUpdateIndividualResult>();
             ComponentAppSettingUpdateResult appliedLocalToMaintenanceResult = null;
             
-            // The validation pass only fills in per-instance results. Unless ValidateOnly is set,
-            // those results are thrown away below and the apply pass fills them in again.
+            // The validation pass only fills in per-instance results. Unless ValidateOnly is set or
+            // a validation failed, those results are thrown away below and the apply pass fills them in again.
             if (newConnectionInfo.AcceptWithoutValidation == false)
             {
                 if (newConnectionInfo.ApplyToLocalInstance)
@@ -715,7 +715,7 @@ public class ClusterOrchestrationService : IClusterOrchestrationService, IMessag
                 }
             }
 
-            if (newConnectionInfo.ValidateOnly == false)
+            if (newConnectionInfo.ValidateOnly == false && dictionaryDetailedResult.Values.All(x => x.ServerAvailable == true))
             {
                 dictionaryDetailedResult.Clear();
 
