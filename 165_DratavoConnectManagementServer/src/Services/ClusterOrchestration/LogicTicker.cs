@@ -134,7 +134,11 @@ namespace Dratavo.Connect.ManagementServer.Services.ClusterOrchestration
                     {
                         using (await syncObj.LockAsync().ConfigureAwait(false))
                         {
-                            if (!stopped)
+                            if (stopped)
+                            {
+                                tickInProgress = false;
+                            }
+                            else
                             {
                                 if (desiredDelay.HasValue)
                                 {
