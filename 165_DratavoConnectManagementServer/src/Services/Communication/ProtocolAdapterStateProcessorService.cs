@@ -311,11 +311,11 @@ namespace Dratavo.Connect.ManagementServer.Services.Communication
                         // Only cluster members tell the consensus service about a successful
                         // initialization. ClusterProtocolAdapterId must be set for a member, or
                         // the Value access throws. successDetails may be null if parsing failed,
-                        // and the member access would then throw.
+                        // and then no unreachable addresses are passed on.
                         if (protocolAdapter.IsClusterMember())
                         {
                             await ProtocolAdapterApiInstanceStatusConsensusService.OnPaInitializeSuccess(protocolAdapter.ClusterProtocolAdapterId!.Value,
-                                protocolAdapter.Id, protocol.InternalId, successDetails.UnreachableApiInstanceAddresses).ConfigureAwait(false);
+                                protocolAdapter.Id, protocol.InternalId, successDetails?.UnreachableApiInstanceAddresses!).ConfigureAwait(false);
                         }
                     }
                     else
