@@ -514,11 +514,13 @@ namespace Dratavo.Connect.ManagementServer.Services.Configuration
                                     .ConvertCsvToEnumerable()
                                     .Any(id => groupIds.Contains(id)))
                                 {
-                                    // The break leaves only the input loop. If a second matching
-                                    // action in the same configuration also hit, Add would throw
-                                    // on the duplicate key.
-                                    addToGlobalIdNamePair.Add(actionConfiguration.Id, actionConfiguration.Name);
-                                    count++;
+                                    // The break leaves only the input loop. A second matching
+                                    // action in the same configuration is neither added nor
+                                    // counted again.
+                                    if (addToGlobalIdNamePair.TryAdd(actionConfiguration.Id, actionConfiguration.Name))
+                                    {
+                                        count++;
+                                    }
                                     break;
                                 }
                             }
@@ -924,18 +926,23 @@ namespace Dratavo.Connect.ManagementServer.Services.Configuration
         {
             if (configIdsDictionary.TryGetValue(configId, out var childIds))
             {
+                var ownChildIds = new List<string>();
                 foreach (var childId in childIds.Distinct())
                 {
                     // Reference values that do not parse as integers are skipped.
                     if (int.TryParse(childId, out var childIdInt))
                     {
-                        FlatteningDictionaries(childIdInt, configIdsDictionary, flattenChildIds);
+                        FlatteningDictionaries(childIdInt, configIdsDictionary, ownChildIds);
                     }
                 }
 
                 // Nothing guards against revisiting a key, so a cycle among the candidates'
                 // references would recurse without end.
-                configIdsDictionary[configId] = flattenChildIds.Distinct().ToList();
+                configIdsDictionary[configId] = ownChildIds.Distinct().ToList();
+                foreach (var ownChildId in ownChildIds)
+                {
+                    flattenChildIds.Add(ownChildId);
+                }
             }
             else
             {
