@@ -177,13 +177,13 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
                 CreateEntitiesForPropertyAdding(viewItem, relationView, userId);
 
             // Each profile representation built in CreateEntitiesForPropertyAdding holds exactly
-            // one property and, when linked via an action, one action. First() takes those.
+            // one property and, when linked via an action, one action; otherwise Action is null.
             Dictionary<int, StoredPropertyProfileUpdateDto> defaultValueMapping =
                 deviceTypeIdToProfileRepresentationMap.ToDictionary(kvp => kvp.Key,
                     kvp => new StoredPropertyProfileUpdateDto
                     {
                         Property = kvp.Value.Properties.First().Value,
-                        Action = kvp.Value.Actions.First().Value
+                        Action = kvp.Value.Actions.FirstOrDefault().Value
                     });
 
             StoredPropertiesBatchCreateDto createDto = new StoredPropertiesBatchCreateDto
@@ -1337,14 +1337,14 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
 
     /// <summary>
     /// Saved searches store their filter as JSON, so each query is parsed and walked to find which
-    /// custom attributes it uses. The returned total is the repository count of searches with
-    /// custom attributes, not the number kept after filtering.
+    /// custom attributes it uses. The returned total is the number of searches kept after
+    /// filtering, and take caps the returned list.
     /// </summary>
     private async Task<(int savedSearchesTotalEntities, List<SavedSearch>? savedSearches)>
         GetSavedSearchesWithPropertyIdsAsync(ApplicationDbContext context, List<string> propertyIds, int? take)
     {
         (int savedSearchesTotalEntities, List<SavedSearch> savedSearches) =
-            await SavedSearchesDatabaseService.GetSavedSearchesWithCustomAttrbuteAsync(context, take);
+            await SavedSearchesDatabaseService.GetSavedSearchesWithCustomAttrbuteAsync(context, null);
 
         var validSavedSearches = new List<SavedSearch>();
         foreach (SavedSearch search in savedSearches)
@@ -1378,7 +1378,8 @@ public class StoredPropertyService : IStoredPropertyService, IStoredPropertyServ
             }
         }
 
-        return (totalEntities: savedSearchesTotalEntities, savedSearches: validSavedSearches);
+        return (totalEntities: validSavedSearches.Count,
+            savedSearches: take.HasValue ? validSavedSearches.Take(take.Value).ToList() : validSavedSearches);
     }
 
     /// <summary>
