@@ -72,8 +72,8 @@ public class DataCollectionService : IDataCollectionService
     private readonly SnapshotTracker snapshotTracker;
 
     /// <summary>
-    /// Plain Dictionary shared between SetCollectedProperties callers and the worker thread with no
-    /// locking.
+    /// Plain Dictionary shared between SetCollectedProperties callers and the worker thread; every
+    /// access locks on the dictionary itself.
     /// </summary>
     private readonly Dictionary<int, List<string>> rulePropertyFilters;
 
@@ -159,7 +159,10 @@ public class DataCollectionService : IDataCollectionService
     /// </summary>
     public void SetCollectedProperties(int ruleId, List<string> props)
     {
-        rulePropertyFilters[ruleId] = props;
+        lock (rulePropertyFilters)
+        {
+            rulePropertyFilters[ruleId] = props;
+        }
         snapshotTracker.IncrementRuleVersion(ruleId);
     }
 
@@ -175,16 +178,26 @@ public class DataCollectionService : IDataCollectionService
             teleHub?.DequeuedItem();
             ResourceMonitor?.ChangeResource(ResourceTypeIds.QueuedHistoricalData, -1);
 
-            using var dbContext = await HistoricalStateDatabaseService.GetDatabaseConnectionContextAsync();
+            try
             {
-                // Plan to take one more item
-                var itemsToProcess = Math.Min(PageSize, InsertToDBQueue.Count() + 1);
-                await ActionScheduler.ScheduleDbOperationAsync(
-                    nameof(DataCollectionService),
-                    async _ => await InsertToDBMultipleItemsItemsAsync(dbContext,
-                                                                       itemsToProcess,
-                                                                       insertData)
-                );
+                using var dbContext = await HistoricalStateDatabaseService.GetDatabaseConnectionContextAsync();
+                {
+                    // Plan to take one more item
+                    var itemsToProcess = Math.Min(PageSize, InsertToDBQueue.Count() + 1);
+                    await ActionScheduler.ScheduleDbOperationAsync(
+                        nameof(DataCollectionService),
+                        async _ => await InsertToDBMultipleItemsItemsAsync(dbContext,
+                                                                           itemsToProcess,
+                                                                           insertData)
+                    );
+                }
+            }
+            catch (Exception e)
+            {
+                teleHub?.CountFailures();
+                Log.Error(e, "failing to process historical data for device {InsertDataDeviceId}", insertData.deviceId);
+                Interlocked.Increment(ref ErrorCounter);
+                snapshotTracker.DeviceNeedsSnapshot(insertData.deviceId);
             }
         }
     }
@@ -266,7 +279,10 @@ public class DataCollectionService : IDataCollectionService
         {
             // Indexer throws KeyNotFoundException for a rule id that was never registered through
             // SetCollectedProperties; that failure is counted in the caller's catch.
-            propNames = rulePropertyFilters[ruleId.Value];
+            lock (rulePropertyFilters)
+            {
+                propNames = rulePropertyFilters[ruleId.Value];
+            }
         }
 
         // if no filters from rule or filters contain computeds, then save properties to cache
