@@ -152,11 +152,12 @@ namespace Dratavo.Connect.ManagementServer.Services.DataCollection
                         allDeviceTypesInReports.Add(row.DeviceTypeId);
                     }
 
-                    // Keeps only the type ids that both appear in some report and are returned by
-                    // GetAllDeviceTypeIds(false). Any report type id missing from that list counts
-                    // as not allowed.
+                    // Keeps only the type ids that appear in some report, are returned by
+                    // GetAllDeviceTypeIds(false) and are allowed for the user. Any other report
+                    // type id counts as not allowed.
                     var allowedDeviceTypes = DeviceTypesInMemoryService.GetAllDeviceTypeIds(false)
-                        .Where(x => allDeviceTypesInReports.Contains(x))
+                        .Where(x => allDeviceTypesInReports.Contains(x)
+                            && UserRolesFilteringHelper.CheckDeviceTypeIdsAreAllowed(context, new[] { x }))
                         .ToHashSet();
 
                     foreach (var mappingKvp in mapping)
