@@ -41,7 +41,7 @@ public class ActivityTrackingDatabaseService(ApplicationDbContext context) : IAc
     {
         var query = context.ActivityTargets
             .Filter(f)
-            .Where(x => x.ActivityId == Guid.Empty && x.ActivityActionId == 0)
+            .Where(x => x.ActivityId == Guid.Empty && x.ActivityActionId != null)
             .Where(x => f.Filters.Any(y => y.PropertyName == "DeviceId" || y.PropertyName == "AssetTag" || y.PropertyName == "SerialNumber" || y.PropertyName == "Imei")
                         ? context.Devices.Filter(f).Any(y => (int)x.ExternalType == 1 && x.ExternalId == y.Id) : true)
             .AsQueryable();
