@@ -231,22 +231,16 @@ public class CanvasDatabaseService : ICanvasDatabaseService
                     x => x.DeviceTypeId != null && deviceTypeIds.AsEnumerable().Contains(x.DeviceTypeId.Value))
                 .ConditionalWhere(!includeHidden, x => !x.Hidden);
         var filterExpression = GetQueryExpression(itemsQuery.Query);
-        var paginatedItems = allVisualBoards.Paginate(itemsQuery.Skip, itemsQuery.Take, filterExpression,
+        // The model-name filter runs before paging, so pages and TotalCount reflect the full
+        // matching set. Boards with a null or empty ModelNames list match every model.
+        var visualBoards = string.IsNullOrWhiteSpace(modelName)
+            ? allVisualBoards
+            : allVisualBoards.AsEnumerable().Where(
+                    x => x.ModelNames == null || x.ModelNames.Contains(modelName) || x.ModelNames.Count == 0)
+                .AsQueryable();
+
+        return visualBoards.Paginate(itemsQuery.Skip, itemsQuery.Take, filterExpression,
             itemsQuery.SortProperty, itemsQuery.SortAsc);
-
-        if (string.IsNullOrWhiteSpace(modelName))
-        {
-            return paginatedItems;
-        }
-
-        // The model-name filter runs after paging, so it trims only the current page and
-        // TotalCount becomes that page's filtered count, not the full matching total. Boards with
-        // a null or empty ModelNames list match every model.
-        var canvases = paginatedItems.Items.Where(
-                x => x.ModelNames == null || x.ModelNames.Contains(modelName) || x.ModelNames.Count == 0)
-            .ToList();
-
-        return new PaginatedItems<Canvas> { Items = canvases, TotalCount = canvases.Count };
     }
 
     public PaginatedItems<Canvas> GetCanvasesDashboards(ApplicationDbContext databaseContext, ItemsQuery itemsQuery,
