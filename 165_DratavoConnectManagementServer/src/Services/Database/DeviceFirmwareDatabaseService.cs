@@ -35,15 +35,15 @@ public class DeviceFirmwareDatabaseService : IDeviceFirmwareDatabaseService
 			Token = FileStoreUrlParser.ExtractToken(fileStoreLocation)
 		};
 		context.FirmwareFiles.Add(fw);
-		// Device type and model links are created only when metadata carries a model list.
-		// Otherwise deviceTypeIds is ignored and the file is stored with no links.
+		// Device type links are always created. Model links are created only when metadata
+		// carries a model list.
+		fw.FirmwareFileToDeviceTypes = (from x in deviceTypeIds
+									   select new FirmwareFileToDeviceType
+									   {
+										   DeviceTypeId = x
+									   }).ToList();
 		if (metadata != null && metadata.Models != null)
 		{
-			fw.FirmwareFileToDeviceTypes = (from x in deviceTypeIds
-										   select new FirmwareFileToDeviceType
-										   {
-											   DeviceTypeId = x
-										   }).ToList();
 			fw.FirmwareFileToModels = (from x in metadata.Models.Select((string x) => new FirmwareFileToModel
 			{
 				Model = x
@@ -215,9 +215,9 @@ public class DeviceFirmwareDatabaseService : IDeviceFirmwareDatabaseService
 		}
 		// The search text is capped at 256 characters before it is placed in the query. For
 		// example, a 300-character input keeps only its first 256 characters.
-		string queryValue = query.Truncate(256);
+		string queryValue = query.Truncate(256).ToLower();
 		// The search matches on name, version, any model name or any linked device type name. The
-		// name, model and device type fields are lowercased before the comparison.
-		return (FirmwareFile x) => x.Name.ToLower().Contains(queryValue) || x.Version.Contains(queryValue) || x.FirmwareFileToModels.Any((FirmwareFileToModel f2m) => f2m.Model.ToLower().Contains(queryValue)) || x.FirmwareFileToDeviceTypes.Any((FirmwareFileToDeviceType f2t) => f2t.DeviceType.Name.ToLower().Contains(queryValue));
+		// query and the compared fields are lowercased before the comparison.
+		return (FirmwareFile x) => x.Name.ToLower().Contains(queryValue) || x.Version.ToLower().Contains(queryValue) || x.FirmwareFileToModels.Any((FirmwareFileToModel f2m) => f2m.Model.ToLower().Contains(queryValue)) || x.FirmwareFileToDeviceTypes.Any((FirmwareFileToDeviceType f2t) => f2t.DeviceType.Name.ToLower().Contains(queryValue));
 	}
 }
