@@ -251,8 +251,8 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.HistoricalData
         /// <summary>
         /// Builds the sort value from the values row. With extPropId set, the result is the
         /// extPropId value, "_", then this row's value, so rows sort by the second property first.
-        /// Otherwise it is the first 256 characters of the value, which matches the 256-character
-        /// Value column.
+        /// Otherwise it is the value. Either way only the first 256 characters are kept, which
+        /// matches the 256-character Value column.
         /// </summary>
         internal static ExprValue Selection(TblDeviceStateHistoryValues tblValues, int? propId, int? extPropId)
         {
@@ -262,7 +262,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.HistoricalData
                 // This is a second instance of the values table, so the subquery can correlate
                 // with the outer tblValues on HistoryId.
                 var tblValue = new TblDeviceStateHistoryValues();
-                return SqQueryBuilder.ValueQuery(SqQueryBuilder.Select(tblValue.Value).From(tblValue).Where((tblValue.HistoryId == tblValues.HistoryId) & (tblValue.PropertyId == extPropId))) + "_" + tblValues.Value;
+                return SqQueryBuilder.ScalarFunctionSys("LEFT", SqQueryBuilder.ValueQuery(SqQueryBuilder.Select(tblValue.Value).From(tblValue).Where((tblValue.HistoryId == tblValues.HistoryId) & (tblValue.PropertyId == extPropId))) + "_" + tblValues.Value, 256);
             }
             return SqQueryBuilder.ScalarFunctionSys("LEFT", tblValues.Value, 256);
         }
