@@ -31,11 +31,11 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
                     : default;
 
         /// <summary>
-        /// Throws a NullReferenceException rather than returning null when no key row with this
+        /// Returns null when no key row with this
         /// name exists.
         /// </summary>
         public async Task<string?> GetEncryptionKeyEncryptedBase64Async(InstallerDbContext context)
-            => (await context.DataEncryptionKeys.FirstOrDefaultAsync(p => p.Name == "I_DEK")).Value;
+            => (await context.DataEncryptionKeys.FirstOrDefaultAsync(p => p.Name == "I_DEK"))?.Value;
 
         /// <inheritdoc/>
         public async Task UpdatePackageTokenAsync(InstallerDbContext context, RuntimeIdentifier runtime, string token)
