@@ -424,7 +424,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.QueryBuilders
             if (interval == DateAddDatePart.Day || interval == DateAddDatePart.Week || interval == DateAddDatePart.Month || interval == DateAddDatePart.Year)
             {
                 var utfOffsetMinutes = (int)now.Offset.TotalMinutes;
-                var nowUtfDate = now.LocalDateTime.Date;
+                var nowUtfDate = now.DateTime.Date;
 
                 var groupByDiffValue = SqQueryBuilder.ScalarFunctionSys("CONVERT", SqQueryBuilder.UnsafeValue("date"),
                 SqQueryBuilder.ScalarFunctionSys("SWITCHOFFSET", groupByColumn, utfOffsetMinutes));
