@@ -48,7 +48,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.QueryBuilders
 			if (searchFilter != null)
 			{
 				GroupMappingFilterExpressionBuilder filterExpressionBuilder = new GroupMappingFilterExpressionBuilder(tables);
-				whereFilter = (ExprBoolean)searchFilter.Accept(filterExpressionBuilder);
+				ExprBoolean searchWhere = (ExprBoolean)searchFilter.Accept(filterExpressionBuilder);
 				// The count is only known after the visitor has walked the whole filter, so the
 				// limit is checked after the expression is built.
 				if (filterExpressionBuilder.GetConditionsCount() > SavedSearchesService.MaxSearchConditionsAllowed)
@@ -57,7 +57,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.QueryBuilders
 				}
 				// Turns placeholder columns (device type, group paths, custom attributes, mapping
 				// property text) into real subqueries or literals.
-				whereFilter = UpdateExpression(whereFilter, tables, tUserRoles);
+				whereFilter = whereFilter & UpdateExpression(searchWhere, tables, tUserRoles);
 			}
 
 			var query = GetDeviceTablesPrimaryJoin(tables, columns);
@@ -495,7 +495,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.QueryBuilders
 					completeSearch = completeSearch.InnerJoin(parentDeviceGroup, parentDeviceGroup.ParentId == deviceGroups.Id);
 
 					searchExpression = searchExpression & (isLast && searchExact == false ? parentDeviceGroup.GroupName.Like(searchGroup) : parentDeviceGroup.GroupName == searchGroup);
-					searchExpression = searchExpression & DeviceDataQueryBuilder.GetGroupPermissionsPredicate(deviceGroups.Id, tUserRoles);
+					searchExpression = searchExpression & DeviceDataQueryBuilder.GetGroupPermissionsPredicate(parentDeviceGroup.Id, tUserRoles);
 					deviceGroups = parentDeviceGroup;
 				}
 			}
