@@ -441,7 +441,7 @@ public class RulesDataQueryBuilder
                             (isLast && !isPathFullPathGiven
                                 ? SqQueryBuilder.Like(tGroupNext.GroupName, groupName)
                                 : tGroupNext.GroupName == groupName);
-                condition &= DeviceDataQueryBuilder.GetGroupPermissionsPredicate(tGroup.Id, tUserRoles);
+                condition &= DeviceDataQueryBuilder.GetGroupPermissionsPredicate(tGroupNext.Id, tUserRoles);
                 tGroup = tGroupNext;
             }
         }
