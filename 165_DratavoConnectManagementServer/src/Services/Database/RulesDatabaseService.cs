@@ -180,9 +180,9 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
 
         public async Task<Dictionary<int, string>> GetRuleDependenciesForCertTemplatesAsync(ApplicationDbContext context, IEnumerable<int> certTemplateIds)
         {
-            // ToDictionaryAsync throws on a duplicate RuleId, so a rule that depends on several of
-            // the given templates fails this call.
-            return await context.ViewRuleCertTemplates.Where(x => certTemplateIds.Contains(x.CertTemplateId)).ToDictionaryAsync(x => x.RuleId, x => x.RuleName);
+            // Rows are made distinct first, so a rule that depends on several of the given
+            // templates appears once.
+            return await context.ViewRuleCertTemplates.Where(x => certTemplateIds.Contains(x.CertTemplateId)).Select(x => new { x.RuleId, x.RuleName }).Distinct().ToDictionaryAsync(x => x.RuleId, x => x.RuleName);
         }
 
         /// <summary>
