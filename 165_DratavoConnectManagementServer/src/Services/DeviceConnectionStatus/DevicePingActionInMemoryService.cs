@@ -162,10 +162,10 @@ namespace Dratavo.Connect.ManagementServer.Services.DeviceConnectionStatus
                 var protocolDefinition = ProtocolAdapterInMemoryService.GetProtocolDefinitionById(device.ProtocolId);
                 var pingGroupKey = (device.DeviceTypeId.Value, protocolDefinition.InternalId);
 
-                // Devices with no recorded check time are skipped, as are devices checked at or
-                // after the cutoff. With a 15 minute interval and a current time of 12:00, only
+                // Devices with no recorded check time are included, and devices checked at or
+                // after the cutoff are skipped. With a 15 minute interval and a current time of 12:00, only
                 // devices last checked before 11:45 are returned.
-                if (!device.LastConnectionCheckTime.HasValue || device.LastConnectionCheckTime.Value >= cutoffTime) continue;
+                if (device.LastConnectionCheckTime.HasValue && device.LastConnectionCheckTime.Value >= cutoffTime) continue;
 
                 // Devices are grouped by device type and protocol definition, so each group can be
                 // pinged with one action.
