@@ -118,6 +118,7 @@ public class DeviceProtocolConnectionService : IDeviceProtocolConnectionService
 
         var instances = protocolInstanceIds
             .Select(piid => ProtocolAdaptersService.GetProtocolInstanceById(piid))
+            .Where(pi => pi != null)
             .DistinctBy(pi => pi.Id)
             .ToList();
 
