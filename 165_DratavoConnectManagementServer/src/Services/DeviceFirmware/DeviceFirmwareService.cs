@@ -95,8 +95,9 @@ public class DeviceFirmwareService : IDeviceFirmwareService
             throw new FailedServiceCallException(ErrorCode.FailedToProcessRequest, "Failed to upload firmware file to FileStore");
         }
 
-        // Anything failing after the upload removes the stored file again and rethrows, so no file
-        // is left without a database record.
+        // Anything failing after the upload and before the database record is stored removes the
+        // stored file again and rethrows, so no file is left without a database record.
+        var metadataStored = false;
         try
         {
             // A null result means nothing could be extracted. The firmware is then stored with no
@@ -115,6 +116,7 @@ public class DeviceFirmwareService : IDeviceFirmwareService
             var deviceFirmwareMetadata = await DeviceFirmwareDatabaseService
                 .AddFirmwareFileAsync(context, fsResult.Name, fsResult.Size, relativePath, fsResult.LastModified, uploadView.RemovalDate, uploadView.Description, firmwareMetadata, deviceTypeIds)
                 .ConfigureAwait(false);
+            metadataStored = true;
             // The cache is written only after the database add returned, so the in-memory index
             // never holds an id the database lacks.
             CachedFirmwareMetadata[deviceFirmwareMetadata.Id] = new CachedFirmwareMetadata(deviceFirmwareMetadata);
@@ -127,6 +129,10 @@ public class DeviceFirmwareService : IDeviceFirmwareService
         }
         catch
         {
+            if (metadataStored)
+            {
+                throw;
+            }
             // Best-effort rollback: remove the uploaded file if creating its metadata failed
             try
             {
@@ -452,7 +458,9 @@ public class DeviceFirmwareService : IDeviceFirmwareService
         // A record loaded without its device-type links gets an empty device-type name list.
         if (firmware.FirmwareFileToDeviceTypes == null)
         {
-            return new FirmwareFileView(firmware, []);
+            var viewWithoutDeviceTypes = new FirmwareFileView(firmware, []);
+            viewWithoutDeviceTypes.Url = FileStoreClient.PrependBaseToRelativeUrl(viewWithoutDeviceTypes.Url);
+            return viewWithoutDeviceTypes;
         }
 
         var deviceTypeIds = firmware.FirmwareFileToDeviceTypes.Select(x => x.DeviceTypeId);
