@@ -596,8 +596,8 @@ public class DeviceTypesInMemoryService : IDeviceTypesInMemoryService, IDevicePr
             //and skip the api call to fetch the representations for the other additional device types
             foreach (StoredPropertyDeviceType storedPropertyDeviceType in storedPropertyDeviceTypes)
             {
-                // The same instances are passed to both the assigned types and their children. The
-                // flag is toggled before each call.
+                // The assigned type gets these instances with the flag off; its children get a
+                // copy with the flag on.
                 if (profileRepresentation.Properties.Values.Count > 0)
                 {
                     profileRepresentation.Properties.Values.First().IsInherited = false;
@@ -610,17 +610,18 @@ public class DeviceTypesInMemoryService : IDeviceTypesInMemoryService, IDevicePr
                 AddUpdateStoredProfileProperty(id, profileRepresentation.Properties.FirstOrDefault().Value, profileRepresentation.Actions.FirstOrDefault().Value);
                 List<int> childIds = childDeviceTypeIdsMap[id];
 
-                if (profileRepresentation.Properties.Values.Count > 0)
+                ProfileRepresentation inheritedRepresentation = ProfileRepresentation.Deserialize(ProfileRepresentation.Serialize(profileRepresentation));
+                if (inheritedRepresentation.Properties.Values.Count > 0)
                 {
-                    profileRepresentation.Properties.Values.First().IsInherited = true;
+                    inheritedRepresentation.Properties.Values.First().IsInherited = true;
                 }
-                if (profileRepresentation.Actions.Values.Count > 0)
+                if (inheritedRepresentation.Actions.Values.Count > 0)
                 {
-                    profileRepresentation.Actions.Values.First().IsInherited = true;
+                    inheritedRepresentation.Actions.Values.First().IsInherited = true;
                 }
                 foreach (int childId in childIds)
                 {
-                    AddUpdateStoredProfileProperty(childId, profileRepresentation.Properties.FirstOrDefault().Value, profileRepresentation.Actions.FirstOrDefault().Value);
+                    AddUpdateStoredProfileProperty(childId, inheritedRepresentation.Properties.FirstOrDefault().Value, inheritedRepresentation.Actions.FirstOrDefault().Value);
                 }
             }
             PopulateSemanticTypeToPropertyIdMap();
@@ -1711,10 +1712,8 @@ public class DeviceTypesInMemoryService : IDeviceTypesInMemoryService, IDevicePr
             type.StoredPropertyJsonProfile = ProfileRepresentation.Serialize(profileRepresentation);
             deviceStoredPropertyProfiles[deviceTypeId] = profileRepresentation;
             treeNode.UpdateEntity(type);
+            deviceTypeNodeSource[deviceTypeId] = treeNode;
         }
-        // This runs even when the node was not found, and stores a null value under that id. Later
-        // lookups then find the key with a null node.
-        deviceTypeNodeSource[deviceTypeId] = treeNode;
     }
 
     /// <summary>
