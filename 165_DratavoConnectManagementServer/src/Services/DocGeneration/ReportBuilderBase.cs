@@ -77,11 +77,11 @@ namespace Dratavo.Connect.ManagementServer.Services.DocGeneration
                 return string.Join(", ", items.Select(ConvertToString));
             }
 
-            // Any generic type is cast to IList, so a generic value that is not a list throws
-            // here.
-            if (value.GetType().IsGenericType)
+            // Generic collections are joined item by item; other generic values fall through to
+            // Convert.ToString.
+            if (value.GetType().IsGenericType && value is System.Collections.IEnumerable enumerable)
             {
-                var items = ((System.Collections.IList)value).OfType<object>();
+                var items = enumerable.OfType<object>();
                 return string.Join(", ", items.Select(ConvertToString));
             }
 
