@@ -81,9 +81,11 @@ internal class ArithmeticExpressionStrategy : IExpressionStrategy
         }
 
         // Convert.ToInt32 rounds half to even, so 2.5 gives "2" and 3.5 gives "4"; values outside
-        // the Int32 range throw OverflowException.
+        // the Int32 range are rounded half to even as decimals.
         return this.roundToInteger 
-            ? Convert.ToInt32(result.Value).ToString(CultureInfo.InvariantCulture) 
+            ? (result.Value is >= int.MinValue and <= int.MaxValue
+                ? Convert.ToInt32(result.Value).ToString(CultureInfo.InvariantCulture)
+                : Math.Round(result.Value, MidpointRounding.ToEven).ToString(CultureInfo.InvariantCulture))
             : result.Value.ToString(CultureInfo.InvariantCulture);
     }
     
