@@ -452,7 +452,7 @@ public static class FilterExAstHelpers {
          var (result, valueOrError) = targetType switch {
             ValueType.Int32 =>
                int.TryParse(s, CultureInfo.InvariantCulture, out var parsedInt) ? (true, new Value(parsedInt)) :
-               double.TryParse(s, out var parsedDouble) ? (true, new Value(parsedDouble)) :
+               double.TryParse(s, CultureInfo.InvariantCulture, out var parsedDouble) ? (true, new Value(parsedDouble)) :
                (false, CreateUndefined($"String value '{s}' cannot be parsed as a compatible target type ({targetType}) using InvariantCulture.")),
             ValueType.Double =>
                double.TryParse(s, CultureInfo.InvariantCulture, out var parsedDouble) ? (true, new Value(parsedDouble)) :
@@ -475,7 +475,7 @@ public static class FilterExAstHelpers {
 
       /// <summary>
       /// Only one side is parsed, and only when the two types differ. If both sides are strings,
-      /// neither is parsed, and relational comparison then throws.
+      /// neither is parsed, and relational comparison then fails with an explanation.
       /// </summary>
       private bool TryDoCompareTo(Value other, out int result, out string? explanation) {
          if (Type == ValueType.Undefined || other.Type == ValueType.Undefined) {
@@ -511,7 +511,9 @@ public static class FilterExAstHelpers {
          var rightType = right.Type;
 
          if (leftType == ValueType.String || rightType == ValueType.String) {
-            throw new InvalidOperationException("Relational comparison (CompareTo) is not supported for String values.");
+            result = 0;
+            explanation = "Relational comparison (CompareTo) is not supported for String values.";
+            return false;
          }
 
          // Int32 and Double are compared as doubles. For example, 2 against 2.5 gives -1.
