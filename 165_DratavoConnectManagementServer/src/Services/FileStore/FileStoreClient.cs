@@ -563,7 +563,8 @@ public class FileStoreClient : IFileStoreClient
 
         var content = JsonContent.Create(updateRequest);
 
-        await SendRequestAsync(config, HttpMethod.Put, uri, content, cancellationToken: cancellationToken);
+        var response = await SendRequestAsync(config, HttpMethod.Put, uri, content, cancellationToken: cancellationToken);
+        response.EnsureSuccessStatusCode();
     }
 
     /// <summary>
@@ -1129,7 +1130,14 @@ public class FileStoreClient : IFileStoreClient
         // Only one caller builds the config at a time, so concurrent first requests do not each
         // download the root certificate and create their own HttpClient. Waiting is bounded by the
         // 45-second initialization timeout.
-        await configBuildLocker.WaitAsync(configInitializationTimeout).ConfigureAwait(false);
+        if (!await configBuildLocker.WaitAsync(configInitializationTimeout).ConfigureAwait(false))
+        {
+            if (throwOnFailure)
+                throw new FailedOperationException(WebEntities.ErrorCode.FsNotInitialized,
+                    "Timed out waiting for File Store config initialization");
+            Log.Warning("Timed out waiting for File Store config initialization");
+            return null;
+        }
         try
         {
             // Second check under the build semaphore: another caller may have finished building
@@ -1207,6 +1215,7 @@ public class FileStoreClient : IFileStoreClient
             else
             {
                 requestContent = new StreamContent(request.Body);
+                requestMessage.Content = requestContent;
             }
         }
 
