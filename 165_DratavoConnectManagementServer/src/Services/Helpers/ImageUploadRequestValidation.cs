@@ -92,6 +92,10 @@ public class ImageUploadRequestValidation: IImageUploadRequestValidation
         var image = Image.FromStream(contentStream!);
         // The loaded image is only logged, never returned.
         Log.Information("Loaded image format {ImageRawFormat}", image.RawFormat);
+        if (contentStream!.CanSeek)
+        {
+            contentStream.Position = 0;
+        }
     }
 
     private static bool IsValidImageContentType(string? contentType)
