@@ -277,11 +277,14 @@ public class IdentityClientAPI : IIdentityClientAPI
 
     /// <summary>
     /// Each call makes a new SCIM client id and secret and overwrites the stored pair, so earlier
-    /// credentials are replaced.
+    /// credentials are replaced unless the provider rejects the update.
     /// </summary>
     public async Task EnableDynamicClientRegistration(IdentitySettings identitySettings)
     {
         Log.Debug("Generating SCIM clientId and secret");
+
+        var previousScimClientId = identitySettings.ScimClientId;
+        var previousScimClientSecret = identitySettings.ScimClientSecret;
 
         identitySettings.ScimClientId = Guid.NewGuid().ToString();
         identitySettings.ScimClientSecret = Guid.NewGuid().ToString();
@@ -313,8 +316,7 @@ public class IdentityClientAPI : IIdentityClientAPI
 
         LogApiDataResult("resourceClientV1.UpdateApplicationDynamicRegistrationConfiguration", result);
 
-        // A non-200 reply is only logged as a warning; the caller is not told about it and the new
-        // SCIM credentials stay in the settings.
+        // A non-200 reply restores the previous SCIM credentials and is reported to the caller.
         if (result.StatusCode == 200)
         {
             Log.Information("Successfully communicated Urls to IDP. api/dcr/register endpoint call expected.");
@@ -322,6 +324,9 @@ public class IdentityClientAPI : IIdentityClientAPI
         else
         {
             Log.Warning("Error Response while Communicating Urls to IDP. Message = " + result.Message);
+            identitySettings.ScimClientId = previousScimClientId;
+            identitySettings.ScimClientSecret = previousScimClientSecret;
+            throw new FailedServiceCallException(WebEntities.ErrorCode.IDPCreateSAMLAppFailed, result.Message, result.Message);
         }
     }
 
