@@ -126,7 +126,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Ldap
 
             var result = principal.PasswordExpiryDate;
 
-            if (result != null && maxPwdAge != long.MaxValue && maxPwdAge != 0)
+            if (result != null && maxPwdAge != long.MaxValue && maxPwdAge != long.MinValue && maxPwdAge != 0)
             {
                 try
                 {
