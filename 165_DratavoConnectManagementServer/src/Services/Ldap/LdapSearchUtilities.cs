@@ -9,6 +9,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Ldap
         {
             return new Dictionary<string, string>
             {
+                {@"\", @"\5c"},
                 {"*", @"\2a"},
                 {"(", @"\28"},
                 {")", @"\29"},
