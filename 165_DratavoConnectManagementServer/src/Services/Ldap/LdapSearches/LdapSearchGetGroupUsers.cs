@@ -75,7 +75,7 @@ public class LdapSearchGetGroupUsers : LdapSearchBase
                 "(&({0}={1})(|(memberof:1.2.840.113556.1.4.1941:={2})(primaryGroupID={3})))",
                 Context.Schema.GeneralAttributes.ObjectClassAttributeName,
                 Context.Schema.GeneralAttributes.ObjectClassUserAttributeValue,
-                groupDistinguishedName,
+                EscapeFilterValue(groupDistinguishedName),
                 primaryGroupToken);
 
             var search = new LdapSearchGetUserByPrimaryGroupId(Context, filter);
@@ -88,5 +88,24 @@ public class LdapSearchGetGroupUsers : LdapSearchBase
         }
 
         return result;
+    }
+
+    private static string EscapeFilterValue(string value)
+    {
+        var builder = new System.Text.StringBuilder(value.Length);
+        foreach (var c in value)
+        {
+            builder.Append(c switch
+            {
+                '\\' => "\\5c",
+                '*' => "\\2a",
+                '(' => "\\28",
+                ')' => "\\29",
+                '\0' => "\\00",
+                _ => c.ToString(),
+            });
+        }
+
+        return builder.ToString();
     }
 }
