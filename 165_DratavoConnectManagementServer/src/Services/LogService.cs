@@ -183,7 +183,7 @@ public class LogService : ILogService
         CopyResponseHeaders(loggingServiceResponse, response);
         // The upstream file name is rewritten through ContentDisposition so the client receives it
         // as a formatted header value. With no file name, no Content-Disposition header is set.
-        var fileName = loggingServiceResponse.Content.Headers.ContentDisposition?.FileName;
+        var fileName = loggingServiceResponse.Content.Headers.ContentDisposition?.FileName?.Trim('"');
         if (!string.IsNullOrEmpty(fileName))
         {
             var cd = new ContentDisposition
