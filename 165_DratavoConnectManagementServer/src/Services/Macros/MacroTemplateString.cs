@@ -109,7 +109,7 @@ internal class MacroTemplateString
                     break;
                 }
 
-                stringParts.Add(new StringPart(stringWithMacros.Substring(stringMarker)));
+                stringParts.Add(new StringPart(stringWithMacros.Substring(startMacroIndex)));
                 return;
             }
 
