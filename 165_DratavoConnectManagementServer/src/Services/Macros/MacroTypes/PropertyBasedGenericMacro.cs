@@ -77,9 +77,8 @@ public class PropertyBasedGenericMacro : Macro
 
         if (resolvingContext != null)
         {
-            // The cache is looked up with Id here, unlike ResolveValueAsync, which uses the
-            // derived property id.
-            if (!resolvingContext.Environment.CacheManagerDevice.TryGetDeviceProp_Legacy(resolvingContext.Device.Id, Id, out _))
+            // The cache is looked up with the derived property id, as in ResolveValueAsync.
+            if (!resolvingContext.Environment.CacheManagerDevice.TryGetDeviceProp_Legacy(resolvingContext.Device.Id, propertyId, out _))
             {
                 // This makes sense only when we are resolving for a particular device: there is no such thing
                 // as a test for device "of type Type1" or other
