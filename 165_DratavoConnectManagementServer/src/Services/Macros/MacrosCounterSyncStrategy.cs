@@ -270,8 +270,11 @@ namespace Dratavo.Connect.ManagementServer.Services.Macros
                 {
                     teleHub?.AddSyncFailuresEvent();
                     Log.Error(e, "Faild to sync delayed a counter. Counter id = {MacrosCounterId}", counterId);
-                    // Queues the counter again for a retry, although Durty stays false, so unless
-                    // a new increment happens the retry writes nothing.
+                    // Marks the counter dirty again and queues it for a retry.
+                    lock (context.IncrementLocker)
+                    {
+                        context.Durty = true;
+                    }
                     StartDelayedSyncFor(counterId);
                 }
             }
