@@ -194,8 +194,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Messaging
         {
             foreach (var template in templates)
             {
-                // Messages are escaped before they are stored alongside the new rule id.
-                template.Message = EscapeText(template.Message);
+                // Messages were already escaped when the template was created.
 
                 SlackMessageTemplateDatabaseService.UpdateTemplateRuleId(context, template, ruleId);
             }
@@ -447,7 +446,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Messaging
             try
             {
                 var template = GetMessageTemplate(context, messageTemplate.TemplateId);
-                var escaped = EscapeText(template.Message);
+                var escaped = template.Message;
 
                 // Add more test into message
                 string footerMessage = string.Empty;
