@@ -69,7 +69,7 @@ public class SmsBucket
     }
     /// <inheritdoc />
     /// <remarks> Size is calculated by the number of recipients. </remarks>
-    public int Size => recipientsPhoneNumbers.Length;
+    public int Size => recipientsPhoneNumbers.Length - position;
 
     /// <summary>
     /// Attempts to split up to <paramref name="n"/> recipients into a new bucket.
