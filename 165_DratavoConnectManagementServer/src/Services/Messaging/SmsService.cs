@@ -80,7 +80,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Messaging
         {
             using ApplicationDbContext context = msDbContextFactory.CreateNewApplicationDbContext();
             RateLimitingConfig settings = settingsDatabaseService.FindSettingByName<RateLimitingConfig>(context, "RateLimitingConfig");
-            RateLimitedBufferOptions smsOptions = settings.Sms;
+            RateLimitedBufferOptions smsOptions = settings?.Sms;
 
             // A missing Sms section or one with IsEnabled false leaves rateLimitedBuffer null.
             // AddToBufferAsync then processes each message inline instead.
@@ -533,8 +533,16 @@ namespace Dratavo.Connect.ManagementServer.Services.Messaging
                 {
                     // The email is sent after the result is built but while the context is still
                     // alive, and before disposal in the outer finally. An exception thrown here
-                    // still escapes to the caller.
-                    await SendEmailForMaxSmsLimitAsync(smsConfig);
+                    // is logged and counted, so the result is still returned.
+                    try
+                    {
+                        await SendEmailForMaxSmsLimitAsync(smsConfig);
+                    }
+                    catch (Exception ex)
+                    {
+                        teleHub?.CountSmsSentFailed();
+                        Log.Error(ex, "Could not send the email alert for reaching the max SMS limit");
+                    }
                 }
             }
             finally
