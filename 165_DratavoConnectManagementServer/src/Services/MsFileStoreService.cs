@@ -41,7 +41,8 @@ public class MsFileStoreService : IMsFileStoreService
                 EntityType = "rule",
                 EntityId = x.rule.Id,
                 EntityName = x.rule.Name
-            });
+            })
+            .Distinct();
 
 
         var actionConfigsQuery = dbContext.ViewActionConfigurationFileTokens
@@ -56,7 +57,8 @@ public class MsFileStoreService : IMsFileStoreService
                 EntityType = "ac",
                 EntityId = x.actionConfiguration.Id,
                 EntityName = x.actionConfiguration.Name
-            });
+            })
+            .Distinct();
 
         // Take caps the combined list, so both dictionaries together hold at most take entries.
         // For example, with take 10 and 4 matching rules, at most 6 action configurations are
