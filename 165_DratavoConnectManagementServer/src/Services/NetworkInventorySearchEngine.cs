@@ -826,7 +826,7 @@ public class NetworkInventorySearchEngine
 
     private async Task LinkInventoryDeviceToMobiControlDevice(MobiControlConfig settings, List<InventoryDevice> devices)
     {
-        if (settings.Enabled && devices.Any())
+        if (devices.Any() && this.CheckMobiControlSettings(settings))
         {
             await this.MobiControlClient.SearchMobiControlDevices(settings, devices);
         }
@@ -917,7 +917,7 @@ public class NetworkInventorySearchEngine
 
     private (bool IsAllPasStarted, bool IsAnyPaFailedToStart) CheckConfirmationResults(InventoryReportSearch search)
     {
-        bool isAllPasStarted = search.PaStates.Values.All(x => x.State != InventoryReportSearchPaStates.Started);
+        bool isAllPasStarted = search.PaStates.Values.All(x => x.State != InventoryReportSearchPaStates.Started && x.State != InventoryReportSearchPaStates.StartMessageSent);
         bool isAnyPaFailedToStart = search.PaStates.Values.Any(x => x.State == InventoryReportSearchPaStates.Busy);
 
         return (isAnyPaFailedToStart, isAllPasStarted);
