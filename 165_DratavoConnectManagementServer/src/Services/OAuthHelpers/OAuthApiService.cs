@@ -197,9 +197,10 @@ namespace Dratavo.Connect.ManagementServer.Services.OAuthHelpers
 
             ApiClient updatedApiClient;
             ApiClient previousApiClient;
+            var targetApiClient = context.Set<ApiClient>().AsNoTracking().FirstOrDefault(c => c.Id == apiClientId);
             // Non-editable clients keep their id and secret, and only the description changes; the
             // supplied secret is then ignored and not encrypted.
-            if (existingApiClient is { IsEditable: false })
+            if (targetApiClient is { IsEditable: false })
             {
                 (updatedApiClient, previousApiClient) =
                     await ApiClientsDatabaseService.UpdateExternalApiClientDescriptionAsync(context, apiClientId, apiClientView.Description);
