@@ -93,9 +93,9 @@ namespace Dratavo.Connect.ManagementServer.Services.Properties
 
         private string GetProfilePropertyId(string statePropertyId)
         {
-            // Greedy match: "a[1].b[2]" becomes "a[]", since ".+" spans from the first "[" to the
-            // last "]". The timeout stops slow matches on long ids.
-            string subscript = @"(\[.+\])";
+            // Each subscript is matched on its own: "a[1].b[2]" becomes "a[].b[]", since a match
+            // stops at the first "]". The timeout stops slow matches on long ids.
+            string subscript = @"(\[[^\]]+\])";
             return Regex.Replace(statePropertyId, subscript, "[]", RegexOptions.None, TimeSpan.FromMilliseconds(MSParameterInfo.RegexMatchTimeoutInMs));
         }
     }
