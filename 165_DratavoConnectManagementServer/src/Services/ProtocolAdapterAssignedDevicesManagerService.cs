@@ -287,12 +287,12 @@ public class ProtocolAdapterAssignedDevicesManagerService : IProtocolAdapterAssi
             {
                 var (apiId, apiInstanceAddress) = kvp.Key;
                 var assignedDeviceSet = kvp.Value;
-                // A donor's devices for a source that the donor itself cannot reach are left out
+                // A donor's devices for a source that the new member cannot reach are left out
                 // of the move entirely.
                 if (clusterInfo.ClusterSupportsApiInstanceConsensus &&
-                    !await ProtocolAdapterApiInstanceStatusConsensusService.IsApiInstanceReachableByProtocolAdapterAsync(clusterInfo.ClusterProtocolAdapterId, paId, apiId, apiInstanceAddress).ConfigureAwait(false))
+                    !await ProtocolAdapterApiInstanceStatusConsensusService.IsApiInstanceReachableByProtocolAdapterAsync(clusterInfo.ClusterProtocolAdapterId, newProtocolAdapter.Id, apiId, apiInstanceAddress).ConfigureAwait(false))
                 {
-                    Log.Debug($"Physical protocol adapter with ID {paId} for cluster with ID {clusterInfo.ClusterProtocolAdapterId} cannot currently reach API instance {apiInstanceAddress} with API ID {apiId}, will not assign it any devices belonging to this API instance until it becomes reachable");
+                    Log.Debug($"Physical protocol adapter with ID {newProtocolAdapter.Id} for cluster with ID {clusterInfo.ClusterProtocolAdapterId} cannot currently reach API instance {apiInstanceAddress} with API ID {apiId}, will not assign it any devices belonging to this API instance until it becomes reachable");
                     continue;
                 }
                 
