@@ -395,6 +395,10 @@ public class ProtocolAdapterBossManagementService(IConsistencyManager consistenc
         catch (Exception e)
         {
             Log.Error(e, "Exception when sending cluster role information to protocol adapter {ProtocolAdapterInternalId}", protocolAdapter.InternalId);
+            if (protocolAdapter.ClusterProtocolAdapterId is int clusterId)
+            {
+                ActiveClusterPromotionOrDemotionRequests.TryRemove(new KeyValuePair<int, int>(clusterId, protocolAdapter.Id));
+            }
         }
     }
 
