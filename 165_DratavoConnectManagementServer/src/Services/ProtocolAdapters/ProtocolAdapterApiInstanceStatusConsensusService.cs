@@ -283,7 +283,7 @@ public class ProtocolAdapterApiInstanceStatusConsensusService(IProtocolAdaptersS
             // decremented.
             if (!consensusInfo.UnreachableApiInstancesToPhysicalProtocolAdapters.Remove(apiInstanceKey, out var affectedPhysicalPaIds))
             {
-                return;
+                affectedPhysicalPaIds = new();
             }
             // Leaves the instance being removed out of the total if it is still stored, so the
             // comparisons use the count after removal.
