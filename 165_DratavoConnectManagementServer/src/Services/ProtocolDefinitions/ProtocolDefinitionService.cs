@@ -359,9 +359,9 @@ namespace Dratavo.Connect.ManagementServer.Services.ProtocolDefinitions
         public Dictionary<string, string> GetProtocolAdapterData(string filePath)
         {
             var filename = Path.GetFileNameWithoutExtension(filePath);
-            // FileInfo.Directory gives the folder that contains the given path. A path without a
-            // parent yields null.
-            var directoryPath = new FileInfo(filePath).Directory?.FullName;
+            // An existing folder is searched as given; otherwise FileInfo.Directory gives the folder
+            // that contains the given path. A path without a parent yields null.
+            var directoryPath = Directory.Exists(filePath) ? Path.GetFullPath(filePath) : new FileInfo(filePath).Directory?.FullName;
 
             if (directoryPath == null)
             {
