@@ -135,7 +135,7 @@ public class ReportJobsSchedulerService : IReportJobsSchedulerService, IAsyncDis
             // With a frequency above one the calendar-interval schedule has no weekday, so the
             // first fire must itself land on the chosen weekday; the cron path for frequency one
             // picks the weekday itself.
-            var nextStartDate = reportSchedule.OccurenceFrequency == 1 ? reportSchedule.StartDate : GetNextDay(reportSchedule.StartDate.DateTime, reportSchedule.DayOfWeek);
+            var nextStartDate = reportSchedule.OccurenceFrequency == 1 ? reportSchedule.StartDate : new DateTimeOffset(GetNextDay(reportSchedule.StartDate.DateTime, reportSchedule.DayOfWeek), reportSchedule.StartDate.Offset);
 
             return TriggerBuilder.Create().WithIdentity(jobDetail.Name, ReportScheduleJobsGroupName)
                 .WithSchedule(schedule)
@@ -257,7 +257,7 @@ public class ReportJobsSchedulerService : IReportJobsSchedulerService, IAsyncDis
         // Cron fields are seconds, minutes, hours, day-of-month, month, day-of-week, year; "?"
         // leaves day-of-month open because day-of-week is set. The time comes from StartDate's own
         // offset, read as wall-clock time in the destination zone.
-        return CronScheduleBuilder.CronSchedule($"{startDate.Second} {startDate.Minute} {startDate.Hour} ? * {reportSchedule.DayOfWeek}/7 *")
+        return CronScheduleBuilder.CronSchedule($"{startDate.Second} {startDate.Minute} {startDate.Hour} ? * {reportSchedule.DayOfWeek + 1}/7 *")
             .InTimeZone(destinationTimeZone);
     }
 
