@@ -24,7 +24,14 @@ internal abstract class ConsumedResourcesHandlerBase : IConsumedResources
         if (!disposed)
         {
             Log.Error("Lost resource dependent process is detected; {S}", Information);
-            Dispose();
+            try
+            {
+                Dispose();
+            }
+            catch (Exception)
+            {
+                // Already logged by Dispose; an exception must not leave the finalizer thread.
+            }
         }
     }
 
