@@ -351,7 +351,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
                 // action gets the same input rule.
                 actionId = NormalizeActionId(actionId);
 
-                if (!IsActionInputsAllowed(actionId, actionInputs, accessToDeviceGroups))
+                if (actionInputs != null && !IsActionInputsAllowed(actionId, actionInputs, accessToDeviceGroups))
                 {
                     return ActionAllowance.NotAllowed;
                 }
