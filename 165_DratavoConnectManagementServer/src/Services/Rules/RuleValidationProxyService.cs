@@ -121,10 +121,13 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
         public bool IsValidDevicePropertyType(ApplicationDbContext context, int deviceId, string property, PropertyType propertyType)
         {
             var device = DevicesDatabaseService.FindById(context, deviceId);
+            if (device == null)
+            {
+                return false;
+            }
             var profile = ProfileAndStateParserService.GetProfile(device.DeviceTypeId);
-            PropertyService.TryGetPropertyType(profile, property, out var expectedPropertyType);
 
-            return expectedPropertyType == propertyType;
+            return PropertyService.TryGetPropertyType(profile, property, out var expectedPropertyType) && expectedPropertyType == propertyType;
         }
 
         /// <summary>
@@ -196,6 +199,10 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
         public bool IsValidActionCallForDeviceId(ApplicationDbContext context, int deviceId, string action, IReadOnlyDictionary<string, string> inputs, IReadOnlyDictionary<PermissionTypes, FunctionPermissions> userPermissions)
         {
             var device = DevicesDatabaseService.FindActiveDeviceById(context, deviceId);
+            if (device == null)
+            {
+                return false;
+            }
             var deviceType = DeviceTypesInMemoryService.FindById(device!.DeviceTypeId)!;
             return ProfileAndStateParserService.IsValidActionCall(deviceType, action, inputs, userPermissions);
         }
