@@ -284,7 +284,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
                 }
             }
 
-            foreach (var action in actions)
+            foreach (var action in actions ?? new List<ConditionActionView>())
             {
                 if (action.ActionId.Equals("Global_SendEmail"))
                 {
@@ -1404,14 +1404,14 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
                         ProcessSlackConditionActionView(context, inputRule.InputActionRuleView.Actions).ToList();
                     // The filter runs after the template rewrite. It receives the stored rule's
                     // expanded actions together with the new ones.
-                    MaskPasswordHelper.ruleinput_Filter(ruleWrapper.InputActionRuleView.Actions, inputRule.InputActionRuleView.Actions);
+                    MaskPasswordHelper.ruleinput_Filter(ruleWrapper.InputActionRuleView?.Actions ?? new List<ConditionActionView>(), inputRule.InputActionRuleView.Actions);
                     ruleJson = GetRuleAsJson(inputRule.InputActionRuleView);
                     ruleName = inputRule.InputActionRuleView.Name;
                     description = inputRule.InputActionRuleView.Description;
                     break;
                 case RuleType.IndividualAutomation:
                     // The stored actions are taken before validation mutates the input.
-                    actionsCopy = ruleWrapper.InputIndividualAutomationRuleView.Actions;
+                    actionsCopy = ruleWrapper.InputIndividualAutomationRuleView?.Actions ?? new List<ConditionActionView>();
 
                     ValidateInputIndividualAutomationRuleView(
                         context, inputRule.InputIndividualAutomationRuleView, user.Permissions);
@@ -1446,7 +1446,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
                         ProcessSMSConditionActionView(context, inputRule.InputEnrollmentRuleView.Actions).ToList();
                     slackTemplates =
                         ProcessSlackConditionActionView(context, inputRule.InputEnrollmentRuleView.Actions).ToList();
-                    MaskPasswordHelper.ruleinput_Filter(ruleWrapper.InputEnrollmentRuleView.Actions, inputRule.InputEnrollmentRuleView.Actions);
+                    MaskPasswordHelper.ruleinput_Filter(ruleWrapper.InputEnrollmentRuleView?.Actions ?? new List<ConditionActionView>(), inputRule.InputEnrollmentRuleView.Actions);
 
                     ruleJson = GetRuleAsJson(inputRule.InputEnrollmentRuleView);
                     ruleName = inputRule.InputEnrollmentRuleView.Name;
@@ -1462,7 +1462,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
 
                     emailTemplates =
                         ProcessEmailConditionActionView(context, inputRule.InputComplianceRuleView.Actions, true).ToList();
-                    MaskPasswordHelper.ruleinput_Filter(ruleWrapper.InputComplianceRuleView.Actions, inputRule.InputComplianceRuleView.Actions);
+                    MaskPasswordHelper.ruleinput_Filter(ruleWrapper.InputComplianceRuleView?.Actions ?? new List<ConditionActionView>(), inputRule.InputComplianceRuleView.Actions);
                     ruleJson = GetRuleAsJson(inputRule.InputComplianceRuleView);
                     ruleName = inputRule.InputComplianceRuleView.Name;
                     description = inputRule.InputComplianceRuleView.Description;
@@ -1494,9 +1494,10 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
 
         public async ValueTask RenameRule(ApplicationDbContext context, int ruleId, string ruleName, string description)
         {
-            // The rule is reloaded in its expanded form. The JSON is then serialized again, which
-            // repeats the template rewrite on the expanded actions, so that must be accounted for.
+            // The rule is loaded in its expanded form for the checks. The stored JSON, which keeps
+            // the template ids, is what gets renamed and serialized again.
             var rule = await GetRuleById(context, ruleId);
+            var storedJson = RulesDatabaseService.FindById(context, ruleId).RuleJson;
 
             ThrowIfNoRuleTypePermissions(rule.RuleType, FunctionPermissions.Update);
 
@@ -1510,21 +1511,25 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules
             switch (rule.RuleType)
             {
                 case RuleType.Action or RuleType.DataCollection:
+                    rule.InputActionRuleView = JsonSerializer.Deserialize<InputActionRuleView>(storedJson, JsonSerializerUtilities.DefaultOptions);
                     rule.InputActionRuleView.Name = ruleName;
                     rule.InputActionRuleView.Description = description;
                     ruleJson = GetRuleAsJson(rule.InputActionRuleView);
                     break;
                 case RuleType.IndividualAutomation:
+                    rule.InputIndividualAutomationRuleView = JsonSerializer.Deserialize<InputIndividualAutomationRuleView>(storedJson, JsonSerializerUtilities.DefaultOptions);
                     rule.InputIndividualAutomationRuleView.Name = ruleName;
                     rule.InputIndividualAutomationRuleView.Description = description;
                     ruleJson = GetRuleAsJson(rule.InputIndividualAutomationRuleView);
                     break;
                 case RuleType.Enrollment:
+                    rule.InputEnrollmentRuleView = JsonSerializer.Deserialize<InputEnrollmentRuleView>(storedJson, JsonSerializerUtilities.DefaultOptions);
                     rule.InputEnrollmentRuleView.Name = ruleName;
                     rule.InputEnrollmentRuleView.Description = description;
                     ruleJson = GetRuleAsJson(rule.InputEnrollmentRuleView);
                     break;
                 case RuleType.Compliance:
+                    rule.InputComplianceRuleView = JsonSerializer.Deserialize<InputComplianceRuleView>(storedJson, JsonSerializerUtilities.DefaultOptions);
                     rule.InputComplianceRuleView.Name = ruleName;
                     rule.InputComplianceRuleView.Description = description;
                     ruleJson = GetRuleAsJson(rule.InputComplianceRuleView);
