@@ -862,15 +862,15 @@ public class RulesService2 : IRulesService2, IAsyncDisposable
     /// <returns> The calculated time intervals for. </returns>
     private static List<Services.Rules.TimeConditions.TimeInterval> ComputeTimeIntervalsFor(TimeConditionView? timeCondition)
     {
-        // With either interval list null, the code below would throw. Only the case where both
-        // lists are null returns early.
+        // When both interval lists are null this returns early. A single null list is treated as
+        // empty.
         if (timeCondition == null || (timeCondition.MultipleDayTimeIntervals == null && timeCondition.OneDayTimeIntervals == null))
         {
             Log.Debug("No time conditions specified");
             return new();
         }
         Log.Debug("Time conditions are specified");
-        IEnumerable<Services.Rules.TimeConditions.TimeInterval>? multiTimeInterval = timeCondition.MultipleDayTimeIntervals.Select(
+        IEnumerable<Services.Rules.TimeConditions.TimeInterval>? multiTimeInterval = (timeCondition.MultipleDayTimeIntervals ?? []).Select(
             interval => new Services.Rules.TimeConditions.TimeInterval
             {
                 StartDay = (int)interval.StartDay,
@@ -879,8 +879,8 @@ public class RulesService2 : IRulesService2, IAsyncDisposable
                 EndTime = interval.EndTime
             }
         );
-        List<Services.Rules.TimeConditions.TimeInterval> oneDayTimeInterval = new(timeCondition.OneDayTimeIntervals.Count);
-        foreach (OneDayTimeIntervalsView oneDayTimeInterval1 in timeCondition.OneDayTimeIntervals)
+        List<Services.Rules.TimeConditions.TimeInterval> oneDayTimeInterval = new(timeCondition.OneDayTimeIntervals?.Count ?? 0);
+        foreach (OneDayTimeIntervalsView oneDayTimeInterval1 in timeCondition.OneDayTimeIntervals ?? [])
         {
             foreach (OneDayTimeIntervalView intervals in oneDayTimeInterval1.Intervals)
             {
@@ -914,7 +914,7 @@ public class RulesService2 : IRulesService2, IAsyncDisposable
         {
             return;
         }
-        foreach (var timeInterval in timeCondition.MultipleDayTimeIntervals)
+        foreach (var timeInterval in timeCondition.MultipleDayTimeIntervals ?? [])
         {
             if (timeInterval.StartDay < 0 || timeInterval.StartDay > DayOfWeek.Saturday)
             {
@@ -929,7 +929,7 @@ public class RulesService2 : IRulesService2, IAsyncDisposable
             }
         }
 
-        foreach (var timeInterval in timeCondition.OneDayTimeIntervals)
+        foreach (var timeInterval in timeCondition.OneDayTimeIntervals ?? [])
         {
             foreach (var dayOfWeek in timeInterval.WeekDays)
             {
@@ -1051,10 +1051,9 @@ public class RulesService2 : IRulesService2, IAsyncDisposable
 
                         foreach (var actualDeviceId in action.actualDeviceIds)
                         {
-                            // This assignment replaces any map built for the same device by an
-                            // earlier action in this result. Only the last action's reserved
-                            // properties are kept per device.
-                            propertyAccessMap[actualDeviceId] = new(actionPropertyReservations.Count);
+                            // A map built for the same device by an earlier action in this result
+                            // is kept, so reserved properties of all actions are merged per device.
+                            propertyAccessMap.TryAdd(actualDeviceId, new(actionPropertyReservations.Count));
                             foreach (var propertyName in actionPropertyReservations)
                             {
                                 // A property is added only if the cache holds a value for it, so a
@@ -1180,6 +1179,7 @@ public class RulesService2 : IRulesService2, IAsyncDisposable
                         {
                             slot.CompliantDeviceIds.Remove(devId);
                         }
+                        foundInNotCompliant.TryAdd(devId, ruleId);
                         ret.GetOrAdd(ruleId, new DevicesCompliantInfo(new(), new())).NonCompliantDeviceIds.Add(devId);
                     }
                     else
