@@ -43,7 +43,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Rules.TimeConditions
             {
                 if (startTime > endTime)
                 {
-                    return nowTime <= endTime || startTime <= nowTime;
+                    return startDayOfWeek == nowDayOfWeek && (nowTime <= endTime || startTime <= nowTime);
                 }
 
                 return startDayOfWeek == nowDayOfWeek && startTime <= nowTime && nowTime <= endTime;
