@@ -153,10 +153,13 @@ namespace Dratavo.Connect.ManagementServer.Services
             ValidateAndConstructSaml2AuthenticationHandler(ref saml2AuthenticationHandler, identitySettings, certificate, entityId);
 
             // Providing '/' as the relay state will result in Windows Credential Manager errors and it shouldn't be used as a relaystate anyways, so just use an empty string instead
-            saml2AuthenticationHandler.SPConfiguration.RelayState = relayState == "/" ? string.Empty : relayState;
+            lock (HandlerLock)
+            {
+                saml2AuthenticationHandler.SPConfiguration.RelayState = relayState == "/" ? string.Empty : relayState;
 
-            var sdkLoginUrl = saml2AuthenticationHandler.CreateSamlRequest(SamlBindingTypes.HttpPost);
-            return sdkLoginUrl.Data;
+                var sdkLoginUrl = saml2AuthenticationHandler.CreateSamlRequest(SamlBindingTypes.HttpPost);
+                return sdkLoginUrl.Data;
+            }
         }
 
         public Saml2AuthenticationHandler ConstructIdentitySDK(
