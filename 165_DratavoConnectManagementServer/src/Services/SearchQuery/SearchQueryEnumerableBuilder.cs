@@ -190,7 +190,7 @@ namespace Dratavo.Connect.ManagementServer.Services.SearchQuery
         /// <summary>
         /// Compares the query text v1 with a field value according to the value's runtime type.
         /// Text that cannot be parsed into that type counts as not equal, so no exception is
-        /// thrown. A null v2 reaches the default branch and throws there.
+        /// thrown. A null v2 reaches the default branch and counts as not equal.
         /// </summary>
         private static bool AreEquals(string v1, object v2)
         {
@@ -235,7 +235,7 @@ namespace Dratavo.Connect.ManagementServer.Services.SearchQuery
                 default:
                     // Other types are compared to their ToString result, ordinally and with case
                     // taken into account, unlike the string case above.
-                    return string.Equals(v1, v2.ToString());
+                    return v2 != null && string.Equals(v1, v2.ToString());
             }
         }
     }
