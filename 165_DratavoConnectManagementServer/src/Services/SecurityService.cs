@@ -857,9 +857,12 @@ public class SecurityService : ISecurityService
                 defaultRoleAssigned = true;
                 var defaultRoleId = defaultRoleConfig.DefaultRoleId.Value;
                 // If the configured default role id has no row, GetRoleById can return null, and
-                // that null is added to the list as it is.
+                // then no role is added to the list.
                 var role = GetRoleById(context, defaultRoleId);
-                roles.Add(role);
+                if (role != null)
+                {
+                    roles.Add(role);
+                }
             }
         }
 
