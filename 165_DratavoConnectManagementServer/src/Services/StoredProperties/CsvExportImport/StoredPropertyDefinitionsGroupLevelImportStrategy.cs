@@ -184,13 +184,13 @@ namespace Dratavo.Connect.ManagementServer.Services.StoredProperties.CsvExportIm
             return new FailedImportPropertyDefinitionsGroupLevelRow
             {
                 RowNum = rowNumber,
-                Name = parsedRow.Name,
-                DataType = parsedRow.DataType,
-                RestrictionType = parsedRow.RestrictionType,
-                RestrictionValues = parsedRow.RestrictionValues,
-                Units = parsedRow.Units,
-                InitialValue = parsedRow.InitialValue,
-                AmbiguityResolution = parsedRow.AmbiguityResolution
+                Name = parsedRow?.Name,
+                DataType = parsedRow?.DataType,
+                RestrictionType = parsedRow?.RestrictionType,
+                RestrictionValues = parsedRow?.RestrictionValues,
+                Units = parsedRow?.Units,
+                InitialValue = parsedRow?.InitialValue,
+                AmbiguityResolution = parsedRow?.AmbiguityResolution
             };
         }
 
