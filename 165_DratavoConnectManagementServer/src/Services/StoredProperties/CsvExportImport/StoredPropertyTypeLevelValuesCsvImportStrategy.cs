@@ -124,6 +124,7 @@ public class StoredPropertyTypeLevelValuesCsvImportStrategy(
         if (row.propertyValue.IsNullOrEmpty())
         {
             cacheManagerDevice.DeleteDeviceStateProperty(storedProperty.Id, deviceId);
+            deviceIdsProcessed.Add(deviceId);
             return Task.FromResult(new RowProcessingResult<FailedImportTypeLevelPropertyValuesRow>
             {
                 IsSuccessful = true
