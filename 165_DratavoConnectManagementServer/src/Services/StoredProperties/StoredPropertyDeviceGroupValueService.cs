@@ -244,8 +244,10 @@ public class StoredPropertyDeviceGroupValueService(
             }
         }
 
-        // Deleting values sends notifications but does not schedule a rule run.
-        NotifySubscribers(propertyDeviceGroups.Select(dg => dg.PropertyId).Distinct().ToList());
+        // Deleting values sends notifications and schedules a rule run for the changed properties.
+        var deletedPropertyIds = propertyDeviceGroups.Select(dg => dg.PropertyId).Distinct().ToList();
+        NotifySubscribers(deletedPropertyIds);
+        await ScheduleRuleRunAsync(null, deletedPropertyIds);
     }
 
     public async ValueTask UpsertPropertyDefaultsAsync(string propertyId, string defaultValue, string ambiguityResolutionValue)
