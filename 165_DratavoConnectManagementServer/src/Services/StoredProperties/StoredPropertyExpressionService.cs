@@ -251,7 +251,8 @@ public class StoredPropertyExpressionService : IStoredPropertyExpressionService,
         
         var resultPropertyIds = new List<PropertyDependencyView>();
 
-        foreach (var key in this.calculatedPropertiesDependantProperties.GetAllKeys())
+        // When no ids are given, the dependencies of every calculated property are reported.
+        foreach (var key in propertyIds ?? this.calculatedPropertiesDependantProperties.GetAllKeys())
         {
             if (!this.calculatedPropertiesDependantProperties.TryGetValue(key, out var dependencies) || dependencies.Count <= 0)
             {
@@ -445,14 +446,14 @@ public class StoredPropertyExpressionService : IStoredPropertyExpressionService,
             if (deviceIds is not null)
             {
                 var modifiedDevices = new List<int>();
-                HashSet<string>? modifiedProperties = null;
+                var modifiedProperties = new HashSet<string>();
             
                 foreach (var deviceId in deviceIds)
                 {
                     var value = await queueItem.ExpressionStrategy.EvaluateAsync(deviceId);
-                    // Only the last device's modified-properties set is kept. That set is later
-                    // passed to the rules run as the changed properties of all modified devices.
-                    modifiedProperties =  this
+                    // The modified-properties sets of all modified devices are joined. That set is
+                    // later passed to the rules run as the changed properties of all modified devices.
+                    var deviceModifiedProperties =  this
                         .cacheManagerDevice.UpdateDeviceState(
                             deviceId,
                             new Dictionary<string, string?>
@@ -465,8 +466,9 @@ public class StoredPropertyExpressionService : IStoredPropertyExpressionService,
                     // A device counts as modified only when the cache reports that the value
                     // actually changed. This keeps rules and group mappings from running for
                     // unchanged values.
-                    if (modifiedProperties.Contains(queueItem.PropertyId))
+                    if (deviceModifiedProperties.Contains(queueItem.PropertyId))
                     {
+                        modifiedProperties.UnionWith(deviceModifiedProperties);
                         modifiedDevices.Add(deviceId);
                     }
                 }
