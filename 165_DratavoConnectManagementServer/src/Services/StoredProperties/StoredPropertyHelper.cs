@@ -133,7 +133,7 @@ namespace Dratavo.Connect.ManagementServer.Services.StoredProperties
                             float.TryParse(enumValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var val);
                             // A value that does not parse throws here and ends in the catch, which
                             // returns false.
-                            if (val == float.Parse(value))
+                            if (val == float.Parse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture))
                             {
                                 return true;
                             }
@@ -176,12 +176,12 @@ namespace Dratavo.Connect.ManagementServer.Services.StoredProperties
             }
 
             // The bounds are inclusive, so -90 and 90 pass.
-            if (!double.TryParse(geoParameters[0], out double latitude) || latitude < -90 || latitude > 90)
+            if (!double.TryParse(geoParameters[0], NumberStyles.Float, CultureInfo.InvariantCulture, out double latitude) || latitude < -90 || latitude > 90)
             {
                 return false;
             }
 
-            if (!double.TryParse(geoParameters[1], out double longitude) || longitude < -180 || longitude > 180)
+            if (!double.TryParse(geoParameters[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double longitude) || longitude < -180 || longitude > 180)
             {
                 return false;
             }
@@ -189,7 +189,7 @@ namespace Dratavo.Connect.ManagementServer.Services.StoredProperties
             double altitude = 0;
 
             // The optional third part only has to parse. Altitude has no range check.
-            if (geoParameters.Length == 3 && !double.TryParse(geoParameters[2], out altitude))
+            if (geoParameters.Length == 3 && !double.TryParse(geoParameters[2], NumberStyles.Float, CultureInfo.InvariantCulture, out altitude))
             {
                 return false;
             }
