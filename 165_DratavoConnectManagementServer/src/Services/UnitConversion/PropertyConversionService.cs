@@ -348,10 +348,13 @@ public class PropertyConversionService : IPropertyConversionService
                             targetMeasurementUnit);
                         // The offset is deliberately left out here; adding it would turn a step
                         // into an absolute reading.
-                        List<double> listResult = ConvertChangesFromFactor(conversionFactor,
-                            new List<double> { property.DisplayPrecision.Value });
+                        if (conversionFactor != null)
+                        {
+                            List<double> listResult = ConvertChangesFromFactor(conversionFactor,
+                                new List<double> { property.DisplayPrecision.Value });
 
-                        returnValue.DisplayPrecision = listResult[0];
+                            returnValue.DisplayPrecision = listResult[0];
+                        }
                     }
                     
                     // The tuple keeps the original (for its source unit), the converted copy, and
@@ -388,7 +391,8 @@ public class PropertyConversionService : IPropertyConversionService
         {
             return null;
         }
-        var convertedProperty = values.Item2;
+        var convertedProperty = new Property(values.Item2.Id, values.Item2.Value, values.Item2.UnitOfMeasure,
+            values.Item2.ProfileProperty, values.Item2.Range, values.Item2.DisplayPrecision);
         var orgProperty = values.Item1;
         propertyModified = values.Item3;
         double? newValue = ConvertToNumericOrBlank(propertyValue);
@@ -396,8 +400,8 @@ public class PropertyConversionService : IPropertyConversionService
         {
             double? convertedValue = ConvertValue(orgProperty.UnitOfMeasure,
                 convertedProperty.UnitOfMeasure, newValue.Value);
-            // The cached converted object is mutated in place, so its Value is shared by every
-            // caller that retrieved it.
+            // Each call sets the Value on its own copy of the cached converted object, so it is
+            // not shared between callers.
             convertedProperty.Value = TruncateValue(convertedValue, convertedProperty.DisplayPrecision, convertedProperty.Range);
         }
 
@@ -1095,7 +1099,7 @@ public class PropertyConversionService : IPropertyConversionService
                     // Digits before the point, including any minus sign, use up significant
                     // figures: 12.34567 has prefix 2 and keeps 3 decimals, giving 12.346.
                     int prefix = originalValue.ToString().Substring(0, currValue).Length;
-                    int remainingFigures = sigFigs - prefix;
+                    int remainingFigures = Math.Max(0, sigFigs - prefix);
                     newValue = Math.Round(originalValue, remainingFigures).ToString();
                 }
                 else
