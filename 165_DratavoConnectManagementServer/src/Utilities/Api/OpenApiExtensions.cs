@@ -156,11 +156,11 @@ public static class OpenApiExtensions
                     TokenUrl = webBasePath + "/token"
                 };
 
-                // The scheme is registered under the key "bearer", while both UI documents scope
-                // their operations with "oauth2" (78, 101); the Swagger UI sign-in only attaches
+                // The scheme is registered under the key "oauth2", the same name both UI documents
+                // scope their operations with (78, 101); the Swagger UI sign-in only attaches
                 // the token when these names line up, so check both sides before renaming either
                 // one.
-                document.SecurityDefinitions.Add("bearer", oAuthSecurityScheme);
+                document.SecurityDefinitions.Add("oauth2", oAuthSecurityScheme);
             };
         });
 
