@@ -55,10 +55,10 @@ public static class PaginationExtensions
 
         var path = filter.Path;
 
-        // Non-public properties are matched as well, so a client filter can reach members that are
-        // not part of the public entity shape.
+        // Only public properties are matched, so a client filter stays within the public entity
+        // shape.
         var member = entityType.GetProperty(path[0],
-            BindingFlags.IgnoreCase | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            BindingFlags.IgnoreCase | BindingFlags.Instance | BindingFlags.Public);
         if (member is null)
         {
             //The property specified in the filter does not exist...treat as a no-match.
@@ -72,7 +72,7 @@ public static class PaginationExtensions
         foreach (var part in path.Skip(1))
         {
             member = member.PropertyType.GetProperty(part,
-                BindingFlags.IgnoreCase | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                BindingFlags.IgnoreCase | BindingFlags.Instance | BindingFlags.Public);
             if (member is null)
             {
                 //The property specified in the filter does not exist...treat as a no-match.
