@@ -70,7 +70,15 @@ namespace Dratavo.Connect.ManagementServer
                     // If message is a ping, send a pong
                     if (this.IsAPing(receivedMessageBytes))
                     {
-                        await webSocket.SendAsync(PONGBYTES, WebSocketMessageType.Text, true, cancellationToken.Token);
+                        await sendToBrowserLock.WaitAsync();
+                        try
+                        {
+                            await webSocket.SendAsync(PONGBYTES, WebSocketMessageType.Text, true, cancellationToken.Token);
+                        }
+                        finally
+                        {
+                            sendToBrowserLock.Release();
+                        }
                     }
                 }
                 catch (OperationCanceledException ex)
