@@ -177,6 +177,7 @@ namespace Dratavo.Connect.ManagementServer
                 if (!UserToWebsocketMapping.TryAdd(userId, wsDict))
                 {
                     Log.Error("Error adding websocket handler to the dictionary for new user");
+                    UserToWebsocketMapping[userId].TryAdd(webSocketHandler, webSocketHandler);
                 }
             }
             else
