@@ -672,10 +672,10 @@ JOIN @TableParam u ON u.Id = D.Id";
             dr[fieldCount++] = device.Id;
             dr[fieldCount++] = device.Name;
             dr[fieldCount++] = device.Description;
-            dr[fieldCount++] = device.DeviceTypeId;
-            dr[fieldCount++] = device.ProtocolAdapterId;
+            dr[fieldCount++] = device.DeviceTypeId is null ? DBNull.Value : device.DeviceTypeId;
+            dr[fieldCount++] = device.ProtocolAdapterId is null ? DBNull.Value : device.ProtocolAdapterId;
             dr[fieldCount++] = device.ProtocolId;
-            dr[fieldCount++] = device.ProtocolInstanceId;
+            dr[fieldCount++] = device.ProtocolInstanceId is null ? DBNull.Value : device.ProtocolInstanceId;
             dr[fieldCount++] = device.InternalId;
             dr[fieldCount++] = device.Approved;
             dr[fieldCount++] = device.Deleted;
@@ -731,7 +731,7 @@ JOIN @TableParam u ON u.Id = D.Id";
             dr[fieldCounter++] = device.Id;
             dr[fieldCounter++] = device.Name;
             dr[fieldCounter++] = device.Description;
-            dr[fieldCounter++] = device.DeviceTypeId;
+            dr[fieldCounter++] = device.DeviceTypeId is null ? DBNull.Value : device.DeviceTypeId;
             dr[fieldCounter++] = device.ProtocolAdapterId is null ? DBNull.Value : device.ProtocolAdapterId;
             dr[fieldCounter++] = device.ProtocolId;
             dr[fieldCounter++] = device.ProtocolInstanceId is null ? DBNull.Value : device.ProtocolInstanceId;
@@ -829,9 +829,16 @@ JOIN @TableParam u ON u.Id = D.Id";
         localTempTableNewStateValues.Clear();
         foreach (var deviceId in deviceIds)
         {
-            // Every id in the batch is expected to still have a state. DeleteDevices removes the
+            // An id whose state was removed meanwhile is skipped. DeleteDevices removes the
             // id from this dirty set when it removes the state.
-            var cachedDeviceState = cachedDeviceStates[deviceId];
+            CachedDeviceState? cachedDeviceState;
+            lock (cachedDeviceStates)
+            {
+                if (!cachedDeviceStates.TryGetValue(deviceId, out cachedDeviceState))
+                {
+                    continue;
+                }
+            }
             lock (cachedDeviceState.dirtyPropIdsNew)
             {
                 foreach (var propId in cachedDeviceState.dirtyPropIdsNew)
@@ -871,7 +878,14 @@ JOIN @TableParam u ON u.Id = D.Id";
         localTempTableNewStateValues.Clear();
         foreach (var deviceId in deviceIds)
         {
-            var cachedDeviceState = cachedDeviceStates[deviceId];
+            CachedDeviceState? cachedDeviceState;
+            lock (cachedDeviceStates)
+            {
+                if (!cachedDeviceStates.TryGetValue(deviceId, out cachedDeviceState))
+                {
+                    continue;
+                }
+            }
             lock (cachedDeviceState.dirtyPropIdsModified)
             {
                 foreach (var propId in cachedDeviceState.dirtyPropIdsModified)
