@@ -21,6 +21,9 @@ namespace Dratavo.Connect.ManagementServer.Cache
         private TaskCompletionSource delayCancellation =
             new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
 
+        // Waiters taken over by the run in progress
+        private TaskCompletionSource runningWaiter;
+
 
         public async Task WaitAndRunSynchronizationAsync(int dbSyncFrequencyMs)
         {
@@ -30,9 +33,10 @@ namespace Dratavo.Connect.ManagementServer.Cache
                 if (somebodyInterruptedDelay)
                 {
                     // Do not wait and start sync immediately
+                    BeginRun();
                     return;
                 }
-                // Capture the current source under the lock, because CompleteSynchronization may
+                // Capture the current source under the lock, because the start of a run may
                 // replace it once the interrupt has been consumed.
                 interrupt = delayCancellation;
             }
@@ -40,6 +44,28 @@ namespace Dratavo.Connect.ManagementServer.Cache
             // Returns after the full period or as soon as a trigger completes the captured source,
             // whichever comes first.
             await Task.WhenAny(Task.Delay(dbSyncFrequencyMs), interrupt.Task);
+            lock (syncObj)
+            {
+                BeginRun();
+            }
+        }
+
+        // Called under the lock when a run starts: consumes the pending interrupt and takes over
+        // the waiters registered so far, so later triggers wait for the next run.
+        private void BeginRun()
+        {
+            if (somebodyInterruptedDelay)
+            {
+                somebodyInterruptedDelay = false;
+                delayCancellation = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+            }
+
+            runningWaiter = somebodyWaitSynchronization ? completionWaiter : null;
+            if (somebodyWaitSynchronization)
+            {
+                somebodyWaitSynchronization = false;
+                completionWaiter = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+            }
         }
 
         /// <summary>
@@ -50,24 +76,16 @@ namespace Dratavo.Connect.ManagementServer.Cache
         {
             lock (syncObj)
             {
-                // Reset only after a run, so a trigger arriving during the delay makes exactly one
-                // early run, and the next delay waits normally.
-                if (somebodyInterruptedDelay)
-                {
-                    somebodyInterruptedDelay = false;
-                    // Prepare delay interrupter for next use
-                    delayCancellation = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
-                }
-
-                if (!somebodyWaitSynchronization)
+                // The interrupt was consumed when this run started, so a trigger arriving during
+                // the run makes exactly one more run.
+                if (runningWaiter == null)
                 {
                     return;
                 }
 
-                somebodyWaitSynchronization = false;
                 // Handle long-time wait finishing
-                completionWaiter.SetResult();
-                completionWaiter = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+                runningWaiter.SetResult();
+                runningWaiter = null;
             }
         }
 
