@@ -639,10 +639,9 @@ public class CachedDevice : IDevice, IComparable<IDevice>
 
         if (synthetics.IsModified(nameof(SyntheticDTO.NewFirmwareAvailable)))
         {
-            // The DTO value is nullable. A null never equals the stored bool, so it would reach
-            // .Value below and throw.
+            // The DTO value is nullable. A null is skipped, since it has no bool to store.
             var newVal = synthetics.NewFirmwareAvailable;
-            if (newVal != NewFirmwareAvailable)
+            if (newVal.HasValue && newVal != NewFirmwareAvailable)
             {
                 NewFirmwareAvailable = newVal.Value;
                 current["synthetic#new_firmware_available"] = newVal.ToString();
