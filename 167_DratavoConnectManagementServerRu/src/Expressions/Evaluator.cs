@@ -48,6 +48,7 @@ namespace Dratavo.Connect.ManagementServer.Rules.Engine2.Expressions
                 // to the six ordering operators.
                 if (TryDoStringEval(comparison, left, right, out var result))
                 {
+                    if (result == ExpressionEvalResultEnum.ERROR) error = "could not evaluate regex";
                     return result;
                 }
 
@@ -200,9 +201,20 @@ namespace Dratavo.Connect.ManagementServer.Rules.Engine2.Expressions
                     break;
                 case "regex":
                     // right is the regex pattern. An invalid pattern or a match that runs past one
-                    // second throws, and nothing here catches it.
-                    var m = Regex.Match(left, right, RegexOptions.None, TimeSpan.FromSeconds(1));
-                    result = m.Success ? ExpressionEvalResultEnum.TRUE : ExpressionEvalResultEnum.FALSE;
+                    // second gives ERROR.
+                    try
+                    {
+                        var m = Regex.Match(left, right, RegexOptions.None, TimeSpan.FromSeconds(1));
+                        result = m.Success ? ExpressionEvalResultEnum.TRUE : ExpressionEvalResultEnum.FALSE;
+                    }
+                    catch (ArgumentException)
+                    {
+                        result = ExpressionEvalResultEnum.ERROR;
+                    }
+                    catch (RegexMatchTimeoutException)
+                    {
+                        result = ExpressionEvalResultEnum.ERROR;
+                    }
                     break;
                 default:
                     return false;
