@@ -64,6 +64,7 @@ namespace Dratavo.Connect.Pdf
             Document document = new Document();
             document.Styles.Normal.Font.Size = 8;
             var section = document.AddSection();
+            section.PageSetup = document.DefaultPageSetup.Clone();
             section.PageSetup.LeftMargin = XUnit.FromCentimeter(1).Point;
             section.PageSetup.RightMargin = XUnit.FromCentimeter(1).Point;
             section.PageSetup.TopMargin = XUnit.FromCentimeter(1).Point;
