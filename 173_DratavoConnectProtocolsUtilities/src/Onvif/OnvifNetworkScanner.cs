@@ -39,9 +39,9 @@ public class OnvifNetworkScanner : INetworkScanner
             }
 
             this.isInProgress = true;
+            this.cancellationTokenSource = new CancellationTokenSource();
         }
 
-        this.cancellationTokenSource = new CancellationTokenSource();
         var cancellationToken = this.cancellationTokenSource.Token;
 
         try
