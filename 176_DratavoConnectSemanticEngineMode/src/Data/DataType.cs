@@ -1,6 +1,7 @@
 using Dratavo.Connect.Common.Definitions.DataTypes;
 using Dratavo.Connect.SemanticEngine.Parser;
 
+using System.Globalization;
 using System.Text.Json.Serialization;
 
 namespace Dratavo.Connect.SemanticEngine.Models.Data;
@@ -30,7 +31,7 @@ public abstract class DataType : IDataType
     MaxStringLength = uint.TryParse(type.maxStringLength, out var maxLength) ? maxLength : defaultMaxStringLength;
     MaxFileSizeKb = DetermineMaxFileSize(type);
     // A missing or non-numeric step size stays null rather than defaulting.
-    StepSize = double.TryParse(type.stepSize, out var stepSize) ? stepSize : null;
+    StepSize = double.TryParse(type.stepSize, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var stepSize) ? stepSize : null;
   }
 
   public string Name { get; }
