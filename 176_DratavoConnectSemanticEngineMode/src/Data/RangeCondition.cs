@@ -30,11 +30,11 @@ namespace Dratavo.Connect.SemanticEngine.Models.Data
         /// <inheritdoc />
         public string Apply(string value)
         {
-            // Parsing uses the current culture and throws on null or non-numeric text. For example
-            // "1.5" may fail under a comma-decimal culture.
-            double minValue = System.Double.Parse(MinValue);
-            double maxValue = System.Double.Parse(MaxValue);
-            double val = System.Double.Parse(value);
+            // Parsing uses the invariant culture and throws on null or non-numeric text. For example
+            // "1.5" is read with a decimal point whatever the process culture.
+            double minValue = System.Double.Parse(MinValue, System.Globalization.CultureInfo.InvariantCulture);
+            double maxValue = System.Double.Parse(MaxValue, System.Globalization.CultureInfo.InvariantCulture);
+            double val = System.Double.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
             if (val > maxValue)
             {
                 // The original bound strings are returned, not reformatted. With min "0" and max
