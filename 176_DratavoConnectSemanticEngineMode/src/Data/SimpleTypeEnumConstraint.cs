@@ -26,9 +26,9 @@ namespace Dratavo.Connect.SemanticEngine.Models.Data
                 availableLabels = new();
                 foreach (var enumValue in enumeration.Value)
                 {
-                    // Find gives null when a value has no label, and reading labelValue then
-                    // throws. Every value therefore needs a label once any label exists.
-                    availableLabels.Add(enumeration.Label.Find(x => x.enumValue == enumValue).labelValue);
+                    // Find gives null when a value has no label, and the entry for that value
+                    // is then null.
+                    availableLabels.Add(enumeration.Label.Find(x => x.enumValue == enumValue)?.labelValue);
                 }
             }
         }
