@@ -75,8 +75,7 @@ public class SemanticOperation : ISemanticOperation
   }
 
   /// <summary>
-  /// Copies every field of the given operation but replaces its inputs;
-  /// ConnectionDependantExecution is not copied and keeps its default.
+  /// Copies every field of the given operation but replaces its inputs.
   /// </summary>
   public SemanticOperation(ISemanticOperation operation, Dictionary<string, IOperationInput> inputOverrides)
   {
@@ -95,6 +94,7 @@ public class SemanticOperation : ISemanticOperation
     HideCondition = operation.HideCondition;
     InputsDict = inputOverrides;
     IsAbstract = operation.IsAbstract;
+    ConnectionDependantExecution = operation.ConnectionDependantExecution;
   }
 
   public string Id { get; }
