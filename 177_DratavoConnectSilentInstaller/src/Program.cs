@@ -372,6 +372,7 @@ namespace Dratavo.Connect.SilentInstaller
             catch (ArgumentException)
             {
                 Log.Error("Unable to parse the component name: {Component} provided as argument", component);
+                throw;
             }
         }
 
