@@ -16,7 +16,7 @@ namespace Dratavo.Connect.Simulators.Common.Sato
         /// JsonInclude is what lets System.Text.Json read and write this private field.
         /// </summary>
         [JsonInclude, JsonPropertyName("files")]
-        private readonly List<File> _files = new List<File>();
+        private List<File> _files = new List<File>();
 
         /// <summary>
         /// Shared by every directory; a change applies to all instances, including files already
