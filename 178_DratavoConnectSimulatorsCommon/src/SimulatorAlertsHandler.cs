@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 public sealed class SimulatorAlertsHandler
 {
     /// <summary>
-    /// Holds no state of its own.
+    /// Holds the single shared instance.
     /// </summary>
     private static SimulatorAlertsHandler instance = null;
     private static readonly object _lock = new();
@@ -23,7 +23,16 @@ public sealed class SimulatorAlertsHandler
     public System.Timers.Timer alertsTimer;
     public System.Timers.Timer eventsTimer;
 
-    public static SimulatorAlertsHandler Instance => new SimulatorAlertsHandler();
+    public static SimulatorAlertsHandler Instance
+    {
+        get
+        {
+            lock (_lock)
+            {
+                return instance ??= new SimulatorAlertsHandler();
+            }
+        }
+    }
 
     public void InitAlerts(int alertTimePeriod = 0)
     {
