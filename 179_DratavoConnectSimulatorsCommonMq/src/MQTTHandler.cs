@@ -358,7 +358,14 @@ namespace Dratavo.Connect.Simulators.Common.Mqtt
                     device.GetIId(), config.Address, config.Port);
                 // On an exception the client is rebuilt from the current config, so the next
                 // ConnectAsync uses a fresh client; its result is ignored here.
-                CreateClient();
+                try
+                {
+                    CreateClient();
+                }
+                catch (Exception)
+                {
+                    // CreateClient has already logged the error.
+                }
                 return false;
             }
         }
@@ -557,7 +564,7 @@ namespace Dratavo.Connect.Simulators.Common.Mqtt
                 var chain = new X509Chain();
                 chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
                 chain.ChainPolicy.RevocationFlag = X509RevocationFlag.ExcludeRoot;
-                var customCaStore = new X509Certificate2(config.CaCertificatePath);
+                var customCaStore = string.IsNullOrEmpty(config.CaCertPassword) ? new X509Certificate2(config.CaCertificatePath) : new X509Certificate2(config.CaCertificatePath, config.CaCertPassword);
                 chain.ChainPolicy.ExtraStore.Add(customCaStore);
                 chain.ChainPolicy.VerificationFlags = X509VerificationFlags.AllowUnknownCertificateAuthority;
                 bool isValid = chain.Build(new X509Certificate2(args.Certificate));
