@@ -438,7 +438,9 @@ namespace Dratavo.Connect.Simulators.Common.Mqtt
                         RevocationFlag = X509RevocationFlag.ExcludeRoot,
                     }
                 };
-                var CA = new X509Certificate2(config.CaCertificatePath);
+                var CA = string.IsNullOrEmpty(config.CaCertPassword)
+                    ? new X509Certificate2(config.CaCertificatePath)
+                    : new X509Certificate2(config.CaCertificatePath, config.CaCertPassword);
                 chain.ChainPolicy.ExtraStore.Add(CA);
                 
                 var cert = new X509Certificate2(args.Certificate);
