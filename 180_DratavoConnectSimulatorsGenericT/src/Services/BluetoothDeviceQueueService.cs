@@ -475,7 +475,7 @@ public class BluetoothDeviceQueueService : IBluetoothDeviceQueueService, IDispos
                     {
                         caUrl = bluetoothCertificateUpdateRequest.RootCertificateUrl,
                         clientUrl = bluetoothCertificateUpdateRequest.ClientCertificateUrl,
-                        clientKeyUrl = bluetoothCertificateUpdateRequest.ClientCertificateUrl
+                        clientKeyUrl = bluetoothCertificateUpdateRequest.PrivateKeyUrl
                     };
                     item.Operation.OperationMessageId = "MultiPackageInstallResult";
                     await bluetoothDeviceService.UpdateCertificatesAsync(item.DeviceId, bodyCertificates, item.Operation,
