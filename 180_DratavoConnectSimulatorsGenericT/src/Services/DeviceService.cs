@@ -1051,8 +1051,8 @@ namespace Dratavo.Connect.Simulators.GenericThermal.Services
             {
                 // Every device is parsed, so a missing or malformed wlan IP on any loaded device
                 // throws here and aborts initialization.
-                if (System.Net.IPAddress.Parse(devices[deviceWithLargestIpAddress].networking.wlan.ipAddress).Compare(
-                        System.Net.IPAddress.Parse(device.Value.networking.wlan.ipAddress)) == 1)
+                if (System.Net.IPAddress.Parse(device.Value.networking.wlan.ipAddress).Compare(
+                        System.Net.IPAddress.Parse(devices[deviceWithLargestIpAddress].networking.wlan.ipAddress)) == 1)
                 {
                     deviceWithLargestIpAddress = device.Key;
                 }
