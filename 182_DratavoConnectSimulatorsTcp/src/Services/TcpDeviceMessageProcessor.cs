@@ -66,7 +66,7 @@ public class TcpDeviceMessageProcessor(IDeviceStateStore stateStore, InboundTcpD
                 return;
             }
 
-            var newSize = Buffer.Length;
+            var newSize = Math.Max(Buffer.Length, 1);
 
             while (newSize < needed)
             {
@@ -136,8 +136,11 @@ public class TcpDeviceMessageProcessor(IDeviceStateStore stateStore, InboundTcpD
                     {
                         var st = states.GetOrAdd(msg.DeviceId, _ => new ReassemblyState());
 
-                        AppendBytes(st, msg.Bytes, msg.Length);
-                        ProcessCompleteLines(msg.DeviceId, st);
+                        lock (st)
+                        {
+                            AppendBytes(st, msg.Bytes, msg.Length);
+                            ProcessCompleteLines(msg.DeviceId, st);
+                        }
                     }
                     catch (Exception e)
                     {
@@ -472,7 +475,10 @@ public class TcpDeviceMessageProcessor(IDeviceStateStore stateStore, InboundTcpD
         // returned.
         if (states.Remove(deviceId, out var st))
         {
-            st.Dispose();
+            lock (st)
+            {
+                st.Dispose();
+            }
         }
     }
 
