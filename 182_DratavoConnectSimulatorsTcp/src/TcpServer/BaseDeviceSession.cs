@@ -97,9 +97,14 @@ namespace Dratavo.Connect.Simulators.Tcp.TcpServer
                 await foreach (var msg in _outbound.Reader.ReadAllAsync())
                 {
                     // SendAsync returns false while the session cannot take the data; the loop
-                    // yields and retries the same message so none is skipped.
+                    // yields and retries the same message so none is skipped while connected,
+                    // and drops it once the session has disconnected.
                     while (!_sessionConcrete.SendAsync(msg))
                     {
+                        if (!_sessionConcrete.IsConnected)
+                        {
+                            break;
+                        }
                         await Task.Yield();
                     }
                 }
