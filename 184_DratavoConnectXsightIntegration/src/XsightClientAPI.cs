@@ -182,7 +182,7 @@ public class XsightClientAPI: IXsightClientAPI
             Title = title,
             Description = description,
             Priority = priority,
-            Status = "open",
+            Status = status,
             ReportedMethod = method,
             ReporterPublicId = reporterPublicId,
             AssociatedDeviceIds = deviceIds,
@@ -329,6 +329,7 @@ public class XsightClientAPI: IXsightClientAPI
                 {
                     Log.Warning("response: {ResponseAsString} in {SwElapsedMilliseconds} ms",
                         responseAsString, sw.ElapsedMilliseconds);
+                    throw new HttpRequestException("Ticket status transition failed: " + responseAsString);
                 }
                 else
                 {
