@@ -40,9 +40,9 @@ namespace Dratavo.Cryptography.CertEnrol
             }
 
             dynamic cx509CertificateRequestCertificate = comFactory(ComGuids.X509CertificateRequestCertificateGuid);
-            // The request always uses the user enrollment context, even when machineContext is
-            // true. The empty string means no template is used.
-            cx509CertificateRequestCertificate.InitializeFromPrivateKey(X509CertificateEnrollmentContext.ContextUser, privateKey, string.Empty);
+            // The request uses the machine enrollment context when machineContext is true,
+            // otherwise the user context. The empty string means no template is used.
+            cx509CertificateRequestCertificate.InitializeFromPrivateKey(machineContext ? X509CertificateEnrollmentContext.ContextMachine : X509CertificateEnrollmentContext.ContextUser, privateKey, string.Empty);
 
             dynamic dn = comFactory(ComGuids.X500DistinguishedNameGuid);
             dn.Encode(subjectName, X500NameFlags.XcnCertNameStrNone);
