@@ -40,7 +40,7 @@ namespace Dratavo.Cryptography
 				// throws CryptographicException and the method returns null.
 				signedCms.CheckSignature(trustedCertificates, true);
 
-				foreach (X509Certificate2 certificate in signedCms.Certificates)
+				foreach (X509Certificate2 certificate in signedCms.SignerInfos.Cast<SignerInfo>().Select(signerInfo => signerInfo.Certificate).OfType<X509Certificate2>())
 				{
 					// A certificate whose chain cannot be built from validCertificates yields no
 					// issuer and is skipped.
@@ -188,10 +188,17 @@ namespace Dratavo.Cryptography
 			};
 			chain.ChainPolicy.ExtraStore.AddRange(validCertificates);
 
-			// The result of Build is ignored; an untrusted or invalid chain can still yield an
-			// issuer from the elements it built.
-			chain.Build(certificate);
+			// An invalid chain yields no issuer. A root that the system does not trust counts only
+			// when it is one of validCertificates (see the note above).
+			var built = chain.Build(certificate);
 			if (chain.ChainElements.Count <= 1)
+			{
+				return null;
+			}
+
+			if (!built &&
+			    !(chain.ChainStatus.All(status => status.Status == X509ChainStatusFlags.UntrustedRoot) &&
+			      validCertificates.Find(X509FindType.FindByThumbprint, chain.ChainElements[chain.ChainElements.Count - 1].Certificate.Thumbprint, false).Count > 0))
 			{
 				return null;
 			}
