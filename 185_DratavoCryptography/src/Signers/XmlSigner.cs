@@ -51,10 +51,12 @@ namespace Dratavo.Cryptography.Signers
             // Provider type 24 is the enhanced RSA and AES provider, which supports SHA-256; a
             // default RSA provider would reject SHA-256 signing.
             var cspParameters = new CspParameters(24);
-            cspParameters.KeyContainerName = "XML_DSIG_RSA_KEY";
+            cspParameters.KeyContainerName = "XML_DSIG_RSA_KEY_" + Guid.NewGuid().ToString("N");
 
             using (var provider = new RSACryptoServiceProvider(2048, cspParameters))
             {
+                provider.PersistKeyInCsp = false;
+
                 // Copies the certificate's private key into the provider; this requires the
                 // certificate to carry an exportable private key, otherwise export fails.
                 provider.FromXmlString(Certificate.GetRSAPrivateKey().ToXmlString(true));
