@@ -128,7 +128,7 @@ namespace Dratavo.DependencyInjection
         {
             // Enumeration rebuilds descriptors from the registered types only, each shown as
             // scoped, so lifetime and implementation details are not what was originally added.
-            return GetRegisteredTypes().Select(t => new ServiceDescriptor(t, ServiceLifetime.Scoped)).GetEnumerator();
+            return GetRegisteredTypes().Select(t => new ServiceDescriptor(t, t, ServiceLifetime.Scoped)).GetEnumerator();
         }
 
         private readonly TransformationSequence<ServiceDescriptor> _serviceRegistrationTransformations = new TransformationSequence<ServiceDescriptor>();
