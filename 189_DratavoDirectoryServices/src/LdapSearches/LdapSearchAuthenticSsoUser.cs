@@ -151,7 +151,8 @@ public abstract class LdapSearchAuthenticSsoUser : LdapSearchBase
 
         principalAttributes.PrincipalAttributes = principalCustomAttributes;
         principalAttributes.DistinguishedName = entry.DistinguishedName;
-        principalAttributes.DomainName = _email.Split('@')[1];
+        var emailParts = _email.Split('@');
+        principalAttributes.DomainName = emailParts.Length > 1 ? emailParts[1] : string.Empty;
 
         return principalAttributes;
     }
