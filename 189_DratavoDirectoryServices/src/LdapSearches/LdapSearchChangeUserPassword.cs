@@ -118,18 +118,9 @@ public class LdapSearchChangeUserPassword : LdapSearchBase
 
             return true;
         }
-        catch (DirectoryOperationException)
+        catch (DirectoryOperationException ex)
         {
-            try
-            {
-                ResetPassword(connection, userDistinguishedName, newPassword);
-
-                return true;
-            }
-            catch (Exception ex)
-            {
-                Trace.LogError(ex, ex.Message);
-            }
+            Trace.LogError(ex, ex.Message);
         }
         catch (Exception ex)
         {
