@@ -122,7 +122,7 @@ public class LdapSearchGetAuthenticSsoUser : LdapSearchAuthenticSsoUser
                                 networkCredential = new NetworkCredential(ldapSsoAuthenticatedUser.DistinguishedName,
                                     _password);
                             }
-                            if (TryLdapBinding(currentConnection, networkCredential))
+                            if (!string.IsNullOrEmpty(_password) && TryLdapBinding(currentConnection, networkCredential))
                             {
                                 this.SsoAuthenticateResult = ldapSsoAuthenticatedUser;
                             }
