@@ -95,7 +95,7 @@ namespace Dratavo.DirectoryServices.LdapSearches
                             currentConnection.AuthType = AuthType.Basic;
                             if (!string.IsNullOrEmpty(userPrincipal.DistinguishedName))
                                 credential = new NetworkCredential(userPrincipal.DistinguishedName, _password);
-                            if (!string.IsNullOrEmpty(_password) && TryLdapBinding(currentConnection, credential))
+                            if (SearchResult == null && !string.IsNullOrEmpty(_password) && TryLdapBinding(currentConnection, credential))
                             {
                                 SearchResult = userPrincipal;
                             }
