@@ -46,7 +46,7 @@ namespace Dratavo.DirectoryServices.LdapSearches
                 string distinguishedName = entry.DistinguishedName;
                 string ldapFilter = string.Format(CultureInfo.InvariantCulture, "(&({0}={1})(|(memberof:1.2.840.113556.1.4.1941:={2})(primaryGroupID={3})))",
                     Context.Schema.GeneralAttributes.ObjectClassAttributeName,
-                    Context.Schema.GeneralAttributes.ObjectClassUserAttributeValue, distinguishedName, primaryGroupId);
+                    Context.Schema.GeneralAttributes.ObjectClassUserAttributeValue, EscapeFilterValue(distinguishedName), primaryGroupId);
 
                 LdapSearchGetUserByPrimaryGroupId ldapSearch = new LdapSearchGetUserByPrimaryGroupId(Context, ldapFilter);
                 LdapSearchExtension.DoSearch(ldapSearch, currentConnection);
@@ -57,6 +57,12 @@ namespace Dratavo.DirectoryServices.LdapSearches
                 break;
             }
             return flag;
+        }
+
+        private static string EscapeFilterValue(string value)
+        {
+            if (value == null) return null;
+            return value.Replace("\\", "\\5c").Replace("*", "\\2a").Replace("(", "\\28").Replace(")", "\\29").Replace("\0", "\\00");
         }
     }
 }
