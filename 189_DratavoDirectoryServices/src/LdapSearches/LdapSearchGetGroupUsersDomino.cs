@@ -15,7 +15,7 @@ namespace Dratavo.DirectoryServices.LdapSearches
         public LdapSearchGetGroupUsersDomino(DirectoryServiceContext context, string searchObject)
             : base(context, searchObject)
         {
-            this.LdapFilter = $"(&({context.Schema.GeneralAttributes.ObjectClassAttributeName}={context.Schema.GeneralAttributes.ObjectClassGroupAttributeValue})({context.Schema.GroupAttributes.IdAttributeName}={searchObject}))({context.Schema.GroupAttributes.MemberAttributeName}={context.Schema.GroupAttributes.IdAttributeName})";
+            this.LdapFilter = $"(&({context.Schema.GeneralAttributes.ObjectClassAttributeName}={context.Schema.GeneralAttributes.ObjectClassGroupAttributeValue})({context.Schema.GroupAttributes.IdAttributeName}={searchObject}))";
             SearchAttributeList = new string[] { "member" };
         }
 
@@ -59,7 +59,7 @@ namespace Dratavo.DirectoryServices.LdapSearches
         }
         private void LoadUserPrincipal(SearchResultEntry entry)
         {
-            foreach (var data in entry.Attributes[Context.Schema.GroupAttributes.MemberAttributeName].GetValues(typeof(string)))
+            foreach (var data in entry.Attributes[Context.Schema.GroupAttributes.MemberAttributeName]?.GetValues(typeof(string)) ?? Array.Empty<object>())
             {
                 Model.UserPrincipal userPrincipal = new Model.UserPrincipal(data.ToString());
                 _searchResult.Add(userPrincipal);
