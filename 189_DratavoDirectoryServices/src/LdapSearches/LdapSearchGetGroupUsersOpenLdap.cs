@@ -15,7 +15,7 @@ namespace Dratavo.DirectoryServices.LdapSearches
         public LdapSearchGetGroupUsersOpenLdap(DirectoryServiceContext context, string searchObject)
             : base(context, searchObject)
         {
-            this.LdapFilter = $"(&({context.Schema.GeneralAttributes.ObjectClassAttributeName}={context.Schema.GeneralAttributes.ObjectClassGroupAttributeValue})({context.Schema.GroupAttributes.IdAttributeName}={searchObject}))";
+            this.LdapFilter = $"(&({context.Schema.GeneralAttributes.ObjectClassAttributeName}={context.Schema.GeneralAttributes.ObjectClassGroupAttributeValue})({context.Schema.GroupAttributes.IdAttributeName}={EscapeLdapFilterValue(searchObject)}))";
             SearchAttributeList = new string[] { context.Schema.GroupAttributes.MemberAttributeName };
         }
 
@@ -68,6 +68,25 @@ namespace Dratavo.DirectoryServices.LdapSearches
                     _searchResult.Add(userPrincipal);
                 }
             }
+        }
+
+        private static string EscapeLdapFilterValue(string value)
+        {
+            if (value == null) return null;
+            var sb = new System.Text.StringBuilder(value.Length);
+            foreach (char c in value)
+            {
+                switch (c)
+                {
+                    case '\\': sb.Append("\\5c"); break;
+                    case '*': sb.Append("\\2a"); break;
+                    case '(': sb.Append("\\28"); break;
+                    case ')': sb.Append("\\29"); break;
+                    case '\0': sb.Append("\\00"); break;
+                    default: sb.Append(c); break;
+                }
+            }
+            return sb.ToString();
         }
     }
 }
