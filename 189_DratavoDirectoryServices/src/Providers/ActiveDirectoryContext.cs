@@ -180,11 +180,12 @@ public class ActiveDirectoryContext : DirectoryServiceContext
         }
 
         List<UserPrincipal> users;
+        LdapConnection currentLdapConnection = null;
 
         try
         {
             UserAccountInfo inputUserAccountInfo = ParserUserAccountName(distinguishedName);
-            LdapConnection currentLdapConnection = GetConnectionByAccountInfo(inputUserAccountInfo);
+            currentLdapConnection = GetConnectionByAccountInfo(inputUserAccountInfo);
             users = SearchUsersByDNAndGivenConnection(distinguishedName, currentLdapConnection);
         }
         catch (Exception ex)
@@ -195,6 +196,10 @@ public class ActiveDirectoryContext : DirectoryServiceContext
                 $"Exception: {ex.GetType().Name}, Message: {ex.Message}:");
 
             return null;
+        }
+        finally
+        {
+            ReleaseConnection(currentLdapConnection);
         }
 
         return users;
@@ -208,11 +213,11 @@ public class ActiveDirectoryContext : DirectoryServiceContext
         }
 
         List<GroupPrincipal> ret;
+        LdapConnection currentLdapConnection = null;
         try
         {
             UserAccountInfo inputUserAccountInfo = ParserUserAccountName(expression);
-            LdapConnection
-                currentLdapConnection = GetConnectionByAccountInfo(inputUserAccountInfo);
+            currentLdapConnection = GetConnectionByAccountInfo(inputUserAccountInfo);
             var search = new LdapSearchGetGroupByName(this, inputUserAccountInfo.UserName);
 
             search.DoSearch(currentLdapConnection);
@@ -222,6 +227,10 @@ public class ActiveDirectoryContext : DirectoryServiceContext
         {
             Trace.LogError($"Exception: {ex}");
             return null;
+        }
+        finally
+        {
+            ReleaseConnection(currentLdapConnection);
         }
 
         return ret;
@@ -286,7 +295,15 @@ public class ActiveDirectoryContext : DirectoryServiceContext
         // needed here.
         var search = new LdapSearchGetUserPrincipalTokenGroups(this, user.DistinguishedName);
 
-        search.DoSearch(connection);
+        try
+        {
+            search.DoSearch(connection);
+        }
+        finally
+        {
+            ReleaseConnection(connection);
+        }
+
         if (search.SearchResult != null)
         {
             result = search.SearchResult.Select(token =>
@@ -545,10 +562,10 @@ public class ActiveDirectoryContext : DirectoryServiceContext
         object value = entry.GetFirstValue(attribute);
         byte[] bytes = null;
 
-        // A SID returned as a string is turned back into bytes with ASCII before parsing.
+        // A SID returned as a string is read again as raw bytes before parsing.
         if (value is string str)
         {
-            bytes = ConvertToByteArray(System.Text.Encoding.ASCII.GetBytes(str));
+            bytes = ConvertToByteArray(entry.Attributes[attribute].GetValues(typeof(byte[]))[0]);
             Trace.LogInformation(
                 $"LDAP: GetGroupSid: attribute string value: {str} Length {str.Length} value {JsonConvert.SerializeObject(value)}");
         }
@@ -611,11 +628,12 @@ public class ActiveDirectoryContext : DirectoryServiceContext
         }
 
         var users = new List<UserPrincipal>();
+        LdapConnection currentLdapConnection = null;
 
         try
         {
             UserAccountInfo inputUserAccountInfo = ParserUserAccountName(expression);
-            LdapConnection currentLdapConnection = GetConnectionByAccountInfo(inputUserAccountInfo);
+            currentLdapConnection = GetConnectionByAccountInfo(inputUserAccountInfo);
             // Only the account-name part is searched, on the connection picked for its domain.
             users = SearchUsersByGivenConnection(inputUserAccountInfo.UserName, currentLdapConnection);
         }
@@ -623,6 +641,10 @@ public class ActiveDirectoryContext : DirectoryServiceContext
         {
             Trace.LogError(
                 $"Exception: {ex.GetType().Name}, Message: {ex.Message}:");
+        }
+        finally
+        {
+            ReleaseConnection(currentLdapConnection);
         }
 
         return users;
@@ -636,10 +658,11 @@ public class ActiveDirectoryContext : DirectoryServiceContext
         }
 
         UserPrincipal user;
+        LdapConnection currentLdapConnection = null;
         try
         {
             UserAccountInfo inputUserAccountInfo = ParserUserAccountName(userName);
-            LdapConnection currentLdapConnection = GetConnectionByAccountInfo(inputUserAccountInfo);
+            currentLdapConnection = GetConnectionByAccountInfo(inputUserAccountInfo);
             user = Authenticate(userName, password, currentLdapConnection);
         }
         catch (Exception ex)
@@ -648,6 +671,10 @@ public class ActiveDirectoryContext : DirectoryServiceContext
                 $"Exception: {ex.GetType().Name}, Message: {ex.Message}:");
 
             return null;
+        }
+        finally
+        {
+            ReleaseConnection(currentLdapConnection);
         }
 
         return user;
@@ -661,10 +688,11 @@ public class ActiveDirectoryContext : DirectoryServiceContext
         }
 
         PrincipalAttributeCollection principalAttributes;
+        LdapConnection currentLdapConnection = null;
         try
         {
             UserAccountInfo inputUserAccountInfo = ParserUserAccountName(userName);
-            LdapConnection currentLdapConnection = GetConnectionByAccountInfo(inputUserAccountInfo);
+            currentLdapConnection = GetConnectionByAccountInfo(inputUserAccountInfo);
             principalAttributes = SsoAuthenticate(userName, password, currentLdapConnection);
         }
         catch (Exception ex)
@@ -673,6 +701,10 @@ public class ActiveDirectoryContext : DirectoryServiceContext
                 $"Exception: {ex.GetType().Name}, Message: {ex.Message}:");
 
             return null;
+        }
+        finally
+        {
+            ReleaseConnection(currentLdapConnection);
         }
 
         return principalAttributes;
@@ -736,6 +768,14 @@ public class ActiveDirectoryContext : DirectoryServiceContext
         }
 
         return DefaultConnection;
+    }
+
+    private void ReleaseConnection(LdapConnection connection)
+    {
+        if (connection != null && !ReferenceEquals(connection, DefaultConnection))
+        {
+            connection.Dispose();
+        }
     }
 
     /// <summary>
