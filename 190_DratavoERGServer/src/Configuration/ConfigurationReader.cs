@@ -168,7 +168,7 @@ namespace Dratavo.ERG.Server.Configuration
             {
                 // The default is 1000 * 60 * 30 = 1,800,000 ms, that is 30 minutes.
                 int threadWaitTime = 1000 * 60 * 30;
-                int.TryParse(ConfigurationManager.AppSettings["CleanupThreadWaitTimeInMilSec"], out threadWaitTime);
+                if (!int.TryParse(ConfigurationManager.AppSettings["CleanupThreadWaitTimeInMilSec"], out threadWaitTime)) threadWaitTime = 1000 * 60 * 30;
                 return threadWaitTime;
             }
         }
@@ -211,7 +211,7 @@ namespace Dratavo.ERG.Server.Configuration
             get
             {
                 int maxState = 1000;
-                int.TryParse(ConfigurationManager.AppSettings["MaxStateMemoryLimit"], out maxState);
+                if (!int.TryParse(ConfigurationManager.AppSettings["MaxStateMemoryLimit"], out maxState)) maxState = 1000;
                 return maxState;
             }
         }
@@ -237,7 +237,7 @@ namespace Dratavo.ERG.Server.Configuration
             get
             {
                 int bufferSize = 4096;
-                int.TryParse(ConfigurationManager.AppSettings["BufferSize"], out bufferSize);
+                if (!int.TryParse(ConfigurationManager.AppSettings["BufferSize"], out bufferSize)) bufferSize = 4096;
                 return bufferSize;
             }
         }
@@ -251,7 +251,7 @@ namespace Dratavo.ERG.Server.Configuration
             get
             {
                 int bufferSize = 4096;
-                int.TryParse(ConfigurationManager.AppSettings["BufferSize"], out bufferSize);
+                if (!int.TryParse(ConfigurationManager.AppSettings["BufferSize"], out bufferSize)) bufferSize = 4096;
                 // The extra 32 bytes always keeps this buffer larger than the session buffer,
                 // whatever BufferSize is set to.
                 bufferSize = bufferSize  + 32;
@@ -333,7 +333,7 @@ namespace Dratavo.ERG.Server.Configuration
                 // Falls back to the shared constant, so the fallback changes together with
                 // Constants.
                 int maxConnection = Constants.MAX_CONNECTION;
-                int.TryParse(ConfigurationManager.AppSettings["MaxConnection"], out maxConnection);
+                if (!int.TryParse(ConfigurationManager.AppSettings["MaxConnection"], out maxConnection)) maxConnection = Constants.MAX_CONNECTION;
                 return maxConnection;
             }
         }
@@ -346,7 +346,7 @@ namespace Dratavo.ERG.Server.Configuration
             get
             {
                 int requestTimeout = Constants.REQUEST_TIMEOUT;
-                int.TryParse(ConfigurationManager.AppSettings["RequestTimeout"], out requestTimeout);
+                if (!int.TryParse(ConfigurationManager.AppSettings["RequestTimeout"], out requestTimeout)) requestTimeout = Constants.REQUEST_TIMEOUT;
                 return requestTimeout;
             }
         }
@@ -610,7 +610,7 @@ namespace Dratavo.ERG.Server.Configuration
             get
             {
                 int tokenTimeInSec = 1800;
-                int.TryParse(ConfigurationManager.AppSettings["TokenRefreshTimeInSec"], out tokenTimeInSec);
+                if (!int.TryParse(ConfigurationManager.AppSettings["TokenRefreshTimeInSec"], out tokenTimeInSec)) tokenTimeInSec = 1800;
                 return tokenTimeInSec;
             }
         }
