@@ -39,13 +39,13 @@ namespace Dratavo.ERG.Server.HTTPHelper
         {
             try
             {
-                // A cancelled task is not faulted, so it reaches task.Result, which throws. The
-                // client is still disposed by the finally block.
-                if (task.IsFaulted)
+                // A cancelled task is not faulted, so it is reported to the failure callback as
+                // well. The client is disposed by the finally block.
+                if (task.IsFaulted || task.IsCanceled)
                 {
                     // A null failure callback means errors are silently dropped.
                     if (failureCallback != null)
-                    failureCallback(task.Exception, proxyAddress);
+                    failureCallback(task.Exception ?? (Exception)new TaskCanceledException(task), proxyAddress);
                 }
                 else
                 {
