@@ -123,16 +123,16 @@ namespace Dratavo.ERG.Server.Implementation.Authencation
             try
             {
                 var requestStream = stream;
-                // Disposing the writer also closes the request stream. That can happen before the
+                // Disposing the writer also closes the request stream. That happens once the
                 // asynchronous write below has finished.
-                using (var streamWriter = new StreamWriter(requestStream))
+                var streamWriter = new StreamWriter(requestStream);
                 {
                     // Constants.LDAPPostContent is a format string: {0} is the user ID and {1} is
                     // the password. Admin requests use a separate template.
-                    var postParameter = string.Format(Constants.LDAPPostContent, user.UserId, user.Password);
+                    var postParameter = string.Format(Constants.LDAPPostContent, WebUtility.UrlEncode(user.UserId), WebUtility.UrlEncode(user.Password));
 
                     if (isAdminAuthorization)
-                        postParameter = string.Format(Constants.LDAPPostContentForAdmin, user.UserId, user.Password);
+                        postParameter = string.Format(Constants.LDAPPostContentForAdmin, WebUtility.UrlEncode(user.UserId), WebUtility.UrlEncode(user.Password));
 
                     // The body is encoded as UTF-8, although the writer above is not used to write
                     // it.
@@ -147,6 +147,7 @@ namespace Dratavo.ERG.Server.Implementation.Authencation
                             }
                             else
                             {
+                                streamWriter.Dispose();
                                 DoAction(state, callback);
                             }
                         }
