@@ -4,6 +4,8 @@ using Dratavo.ERG.Server.Configuration;
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
 using Dratavo.ERG.Common;
 using Dratavo.ERG.Server.Server;
 
@@ -181,7 +183,10 @@ namespace Dratavo.ERG.Server.Implementation
         {
             try
             {
-                Socket.AcceptAsync(arg);
+                if (!Socket.AcceptAsync(arg))
+                {
+                    ThreadPool.QueueUserWorkItem(RaiseCompleted, arg);
+                }
             }
             catch (ObjectDisposedException)
             { }
@@ -265,6 +270,12 @@ namespace Dratavo.ERG.Server.Implementation
             {
                 return string.Empty;
             }
+        }
+
+        private static void RaiseCompleted(object state)
+        {
+            var onCompleted = typeof(SocketAsyncEventArgs).GetMethod("OnCompleted", BindingFlags.Instance | BindingFlags.NonPublic);
+            onCompleted.Invoke(state, new[] { state });
         }
         #endregion
 
