@@ -92,7 +92,10 @@ namespace Dratavo.ERG.Server.MemorySync
                 acceptEventArg.AcceptSocket = null;
             }
 
-            this.listenSocket.AcceptAsync(acceptEventArg);
+            if (!this.listenSocket.AcceptAsync(acceptEventArg))
+            {
+                ProcessAccept(acceptEventArg);
+            }
         }
 
         private void AcceptEventArg_Completed(object sender, SocketAsyncEventArgs e)
@@ -102,6 +105,14 @@ namespace Dratavo.ERG.Server.MemorySync
 
         private void ProcessAccept(SocketAsyncEventArgs e)
         {
+            if (e.SocketError != SocketError.Success || e.AcceptSocket == null)
+            {
+                if (e.SocketError != SocketError.OperationAborted)
+                {
+                    StartAccept(null);
+                }
+                return;
+            }
 
             Interlocked.Increment(ref m_numConnectedSockets);
 
@@ -112,7 +123,10 @@ namespace Dratavo.ERG.Server.MemorySync
             SocketAsyncEventArgs readEventArgs = this.m_readWritePool.Pop();
             AsyncUserToken userToken = new AsyncUserToken(e.AcceptSocket, readEventArgs);
             readEventArgs.UserToken = userToken;
-            e.AcceptSocket.ReceiveAsync(readEventArgs);
+            if (!e.AcceptSocket.ReceiveAsync(readEventArgs))
+            {
+                ProcessReceive(readEventArgs);
+            }
 
             StartAccept(null);
         }
@@ -141,6 +155,12 @@ namespace Dratavo.ERG.Server.MemorySync
         {
             AsyncUserToken token = (AsyncUserToken)e.UserToken;
 
+            if (e.BytesTransferred == 0 || e.SocketError != SocketError.Success)
+            {
+                CloseClientSocket(e);
+                return;
+            }
+
             token.SetData(e);
 
             var content = token.sb.ToString();
@@ -148,7 +168,12 @@ namespace Dratavo.ERG.Server.MemorySync
             RequestHelper requestHelper = new RequestHelper(logger);
             requestHelper.PrepareRequest(header.RequestHeader, false);
             var contentLength = header.RequestHeader["Content-Length"];
-            long contentTobeProcessed = contentLength == "default" ? -1 : Int64.Parse(contentLength);
+            long contentTobeProcessed = -1;
+            if (contentLength != "default" && !Int64.TryParse(contentLength, out contentTobeProcessed))
+            {
+                CloseClientSocket(e);
+                return;
+            }
             ///For HTTP, the EOF required to end the response is being appended on the device server
             ///while sending the first response of chunk data. Also the EOF is 5 bytes long instead of 4
             ///since the text is converted to \r\n0\r\n\r\n.The transfer of 2 bytes is shown in the network packets also.
@@ -158,7 +183,10 @@ namespace Dratavo.ERG.Server.MemorySync
             }
             else
             {
-                token.Connection.ReceiveAsync(e);
+                if (!token.Connection.ReceiveAsync(e))
+                {
+                    ProcessReceive(e);
+                }
             }
         }
 
@@ -184,8 +212,17 @@ namespace Dratavo.ERG.Server.MemorySync
             }
             if (requestHelper.InternalMemSyncAdd(request.RequestHeader))
             {
-                ConcurrentDictionary<string, DeviceData> obj = JsonConvert.DeserializeObject<ConcurrentDictionary<string, DeviceData>>(request.Content);
-                ValidDeviceListWrapper.AddRange(obj);
+                ConcurrentDictionary<string, DeviceData> obj = null;
+                try
+                {
+                    obj = JsonConvert.DeserializeObject<ConcurrentDictionary<string, DeviceData>>(request.Content);
+                }
+                catch (JsonException)
+                { }
+                if (obj != null)
+                {
+                    ValidDeviceListWrapper.AddRange(obj);
+                }
             }
             if (requestHelper.InternalMemSyncRemove(request.RequestHeader))
             {
@@ -195,7 +232,10 @@ namespace Dratavo.ERG.Server.MemorySync
             }
             byte[] msg = Encoding.ASCII.GetBytes(message.ToString());
             e.SetBuffer(msg, 0, msg.Length);
-            token.Connection.SendAsync(e);
+            if (!token.Connection.SendAsync(e))
+            {
+                ProcessSend(e);
+            }
         }
 
         private void ProcessSend(SocketAsyncEventArgs e)
