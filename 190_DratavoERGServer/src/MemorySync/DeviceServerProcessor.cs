@@ -120,11 +120,10 @@ namespace Dratavo.ERG.Server.MemorySync
                 foreach (var address in IPAddressList)
                 {
                     var proxyAddress = GetUriFromAdressAndprot(address, configuration.DevicIDSyncPort);
-                    logger.Write(TraceLevel.Info, "", string.Format("Sending device id details : {0} to add object to Server {1}", JsonConvert.SerializeObject(deviceList), proxyAddress.AbsoluteUri));
-                    if (client == null)
-                        client = new HttpClientERG(GetHttpClient(proxyAddress));
+                    logger.Write(TraceLevel.Info, "", string.Format("Sending device id details : {0} to add object to Server {1}", guid, proxyAddress.AbsoluteUri));
+                    IHttpClient peerClient = client ?? new HttpClientERG(GetHttpClient(proxyAddress));
                     HTTPHelper.HttpHelper httpHelper = new HTTPHelper.HttpHelper();
-                    httpHelper.Post(Constants.SERVER_DATA_SYNC_ADD, deviceList, client, proxyAddress, null, LogHttpException);
+                    httpHelper.Post(Constants.SERVER_DATA_SYNC_ADD, deviceList, peerClient, proxyAddress, null, LogHttpException);
                 }
             }
             catch (Exception ex)
@@ -151,10 +150,9 @@ namespace Dratavo.ERG.Server.MemorySync
                 {
                     var proxyAddress = GetUriFromAdressAndprot(address, configuration.DevicIDSyncPort);
                     logger.Write(TraceLevel.Info, "", string.Format("Sending device id details : {0} to remove object from Server {1}", deviceId, proxyAddress.AbsoluteUri));
-                    if (client == null)
-                        client = new HttpClientERG(GetHttpClient(proxyAddress));
+                    IHttpClient peerClient = client ?? new HttpClientERG(GetHttpClient(proxyAddress));
                     HTTPHelper.HttpHelper httpHelper = new HTTPHelper.HttpHelper();
-                    httpHelper.Post(Constants.SERVER_DATA_SYNC_REMOVE, deviceId, client, proxyAddress, null, LogHttpException);
+                    httpHelper.Post(Constants.SERVER_DATA_SYNC_REMOVE, deviceId, peerClient, proxyAddress, null, LogHttpException);
                 }
             }
             catch (Exception ex)
