@@ -96,8 +96,29 @@ namespace Dratavo.ERG.Server.RequestHandlers
 
         private void DoSSLHandshakeViaExternalProxy(object sender, SocketAsyncEventArgs args)
         {
-            // Continues after the upstream proxy's response, without inspecting its status.
-            DoSSLHandshake((StateObject)args.UserToken);
+            StateObject state = (StateObject)args.UserToken;
+            try
+            {
+                // Continues only when the upstream proxy's response carries a 2xx status.
+                string statusLine = args.BytesTransferred > 0 ? Encoding.ASCII.GetString(args.Buffer, args.Offset, args.BytesTransferred).Split('\r', '\n')[0] : String.Empty;
+                string[] parts = statusLine.Split(' ');
+                if (args.SocketError != SocketError.Success || parts.Length < 2 || !parts[0].StartsWith("HTTP/", StringComparison.Ordinal) || parts[1].Length != 3 || parts[1][0] != '2')
+                {
+                    try {
+                        logger.Write(TraceLevel.Error, String.Empty, String.Format(Constants.CLIENTINFO_FOR_LOGGING, state.DeviceID, state.RequestID) + statusLine);
+                    }
+                    catch { }
+                    state.Dispose();
+                    return;
+                }
+            }
+            catch
+            {
+                try { state.Dispose(); }
+                catch { }
+                return;
+            }
+            DoSSLHandshake(state);
         }
         #endregion
 
