@@ -47,12 +47,12 @@ namespace Dratavo.ERG.Server.Server
 
             string[] slit;
             string content = string.Empty;
-            // The header block is everything before the first blank line, and Content is the piece
-            // right after it. Without a blank line the whole text counts as headers and Content
+            // The header block is everything before the first blank line, and Content is everything
+            // after it. Without a blank line the whole text counts as headers and Content
             // stays empty.
             if (ascii.Contains("\r\n\r\n"))
             {
-                slit = ascii.Split(new[] { "\r\n\r\n" }, StringSplitOptions.None);
+                slit = ascii.Split(new[] { "\r\n\r\n" }, 2, StringSplitOptions.None);
                 ascii = slit[0];
                 if (slit.Length > 1)
                 {
