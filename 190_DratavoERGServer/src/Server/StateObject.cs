@@ -337,6 +337,7 @@ namespace Dratavo.ERG.Server.Server
                         serverEvent.UserToken = null;
                         //Dispose the Servereventpool back
                         ProxyServer.serverEventPool.Push(serverEvent);
+                        serverEvent = null;
                     }
 
                     //Cleanup the client stuff now.
@@ -355,6 +356,7 @@ namespace Dratavo.ERG.Server.Server
                         clientEvent.AcceptSocket = null;
                         clientEvent.UserToken = null;
                         ProxyServer.clientEventPool.Push(clientEvent);
+                        clientEvent = null;
                     }
 
                     if (cumulativeBuffer != null)
