@@ -31,9 +31,9 @@ namespace Dratavo.ERG.Server.Server
             //If Key is not present it will add the entry to the list else replace with new value.
 
             //Broadcasting to other Servers
-            if (Convert.ToBoolean(ConfigurationManager.AppSettings["IsDeviceSyncFeatureOn"]))
+            if (updateAllServers && Convert.ToBoolean(ConfigurationManager.AppSettings["IsDeviceSyncFeatureOn"]))
             {
-                // Runs only when the "IsDeviceSyncFeatureOn" app setting parses as true. A missing
+                // Runs only when updateAllServers is set and the "IsDeviceSyncFeatureOn" app setting parses as true. A missing
                 // setting converts to false, and text that is not a boolean throws.
                 DeviceServerProcessor deviceServerProcessor = new DeviceServerProcessor();
                 deviceServerProcessor.UpdateAllServersAfterAdd(guid, obj, null);
@@ -45,7 +45,7 @@ namespace Dratavo.ERG.Server.Server
             // The broadcast below is sent whether or not the key was present.
             ValidDeviceIDList.TryRemove(deviceId, out deviceInfo);
             //Broadcasting to other Servers
-            if (Convert.ToBoolean(ConfigurationManager.AppSettings["IsDeviceSyncFeatureOn"]))
+            if (updateAllServers && Convert.ToBoolean(ConfigurationManager.AppSettings["IsDeviceSyncFeatureOn"]))
             {
                 DeviceServerProcessor deviceServerProcessor = new DeviceServerProcessor();
                 deviceServerProcessor.UpdateAllServersAfterRemove(deviceId, null);
