@@ -158,8 +158,8 @@ namespace Dratavo.ERG.Server.Utils
                     };
 
                     // Only a WebException reaches the inner handler. Any other exception, such as
-                    // a null result from an empty body, is swallowed by the outer one without
-                    // changing Counter.
+                    // a null result from an empty body, is handled by the outer one, which also
+                    // decrements Counter and logs it.
                     WebTokenJsonResponse newToken = JsonConvert.DeserializeObject<WebTokenJsonResponse>(result, settings);
                     // The token is written before LastUpdated and the expiry, so a reader can
                     // briefly see the new token with the old timestamp.
@@ -176,8 +176,11 @@ namespace Dratavo.ERG.Server.Utils
                     logger.Write(TraceLevel.Error, string.Empty, webEx.GetMessageForException());
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Interlocked.Decrement(ref Counter);
+                logger.Write(TraceLevel.Error, string.Empty, "Admin Authentication failed");
+                logger.Write(TraceLevel.Error, string.Empty, ex.GetMessageForException());
             }
         }
     }
