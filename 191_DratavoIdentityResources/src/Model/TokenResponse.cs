@@ -30,7 +30,7 @@ namespace Dratavo.Identity.Resources.Model
             }
         }
 
-        public IEnumerable<string> ConsentedScopes => TryGetStringArray("Scope");
+        public IEnumerable<string> ConsentedScopes => TryGetStringArray("scope");
         /// <summary>
         /// The value comes from base TryGetInteger, keyed on request_batch_size.
         /// </summary>
