@@ -182,7 +182,7 @@ namespace Dratavo.ERG.Server.Configuration
             {
                 // The default is 1000 * 10 = 10,000 ms, that is 10 seconds.
                 int stateWaitTime = 1000 * 10;
-                int.TryParse(ConfigurationManager.AppSettings["CleanupStateWaitTimeInMilSecLower"], out stateWaitTime);
+                if (!int.TryParse(ConfigurationManager.AppSettings["CleanupStateWaitTimeInMilSecLower"], out stateWaitTime)) stateWaitTime = 1000 * 10;
                 return stateWaitTime;
             }
         }
@@ -197,7 +197,7 @@ namespace Dratavo.ERG.Server.Configuration
                 // The default is 1000 * 30 = 30,000 ms, that is 30 seconds. It is meant to be
                 // paired with the lower bound above.
                 int stateWaitTime = 1000 * 30;
-                int.TryParse(ConfigurationManager.AppSettings["CleanupStateWaitTimeInMilSecUpper"], out stateWaitTime);
+                if (!int.TryParse(ConfigurationManager.AppSettings["CleanupStateWaitTimeInMilSecUpper"], out stateWaitTime)) stateWaitTime = 1000 * 30;
                 return stateWaitTime;
             }
         }
@@ -224,7 +224,7 @@ namespace Dratavo.ERG.Server.Configuration
             get
             {
                 int cleanUpTaskState = 100;
-                int.TryParse(ConfigurationManager.AppSettings["CleanUpTaskStateCount"], out cleanUpTaskState);
+                if (!int.TryParse(ConfigurationManager.AppSettings["CleanUpTaskStateCount"], out cleanUpTaskState)) cleanUpTaskState = 100;
                 return cleanUpTaskState;
             }
         }
@@ -360,7 +360,7 @@ namespace Dratavo.ERG.Server.Configuration
             get
             {
                 int bufferPoolSize = 500;
-                int.TryParse(ConfigurationManager.AppSettings["BufferPoolSize"], out bufferPoolSize);
+                if (!int.TryParse(ConfigurationManager.AppSettings["BufferPoolSize"], out bufferPoolSize)) bufferPoolSize = 500;
                 return bufferPoolSize;
             }
         }
@@ -374,7 +374,7 @@ namespace Dratavo.ERG.Server.Configuration
             {
                 //4 MB log file is created
                 int logFileSize = 4194304;
-                int.TryParse(ConfigurationManager.AppSettings["MaxLogFileLength"], out logFileSize);
+                if (!int.TryParse(ConfigurationManager.AppSettings["MaxLogFileLength"], out logFileSize)) logFileSize = 4194304;
                 return logFileSize;
             }
         }
@@ -553,7 +553,7 @@ namespace Dratavo.ERG.Server.Configuration
             get
             {
                 int ipEntryCleanUpTimeInSec = 600;
-                int.TryParse(ConfigurationManager.AppSettings["IPCleanUpTimeInSec"], out ipEntryCleanUpTimeInSec);
+                if (!int.TryParse(ConfigurationManager.AppSettings["IPCleanUpTimeInSec"], out ipEntryCleanUpTimeInSec)) ipEntryCleanUpTimeInSec = 600;
                 return ipEntryCleanUpTimeInSec;
             }
         }
