@@ -171,7 +171,7 @@ namespace Dratavo.ERG.Server.MemorySync
             try
             {
                 var result = response.Content.ReadAsStringAsync().Result;
-                logger.Write(TraceLevel.Info, "", string.Format("Getting device id details from Server {0}, Response : {1}", proxyAddress.AbsoluteUri, result));
+                logger.Write(TraceLevel.Info, "", string.Format("Getting device id details from Server {0}", proxyAddress.AbsoluteUri));
                 if (response.IsSuccessStatusCode && !string.IsNullOrWhiteSpace(result))
                 {
                     ConcurrentDictionary<string, DeviceData> result2 = JsonConvert.DeserializeObject<ConcurrentDictionary<string, DeviceData>>(result);
