@@ -101,6 +101,33 @@ namespace Dratavo.ERG.Tests
         }
 
         [Fact]
+        public async Task PostBodyWithBlankLineReachesLocalServerWhole()
+        {
+            var target = new TcpListener(IPAddress.Loopback, 0);
+            target.Start();
+            int port = ((IPEndPoint)target.LocalEndpoint).Port;
+            const string body = "part one\r\n\r\npart two";
+            Task<string> received = Task.Run(() =>
+            {
+                using (Socket socket = target.AcceptSocket())
+                {
+                    string request = ReadUntil(socket, "part two");
+                    socket.Send(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 2\r\nConnection: close\r\n\r\nok"));
+                    return request;
+                }
+            });
+            var device = new ErgDevice(_server.Port);
+            Assert.Equal("HTTP/1.1 200 - OK", device.Register("known-device").Trim());
+
+            device.Exchange(device.Encrypt(
+                "POST http://127.0.0.1:" + port + "/form HTTP/1.1\r\nHost: 127.0.0.1:" + port + "\r\nContent-Length: " + body.Length + "\r\n\r\n" + body));
+
+            string request = await received.WaitAsync(TimeSpan.FromSeconds(20));
+            target.Stop();
+            Assert.EndsWith("\r\n\r\n" + body, request);
+        }
+
+        [Fact]
         public async Task ConnectTunnelCarriesBytesBothWays()
         {
             var target = new TcpListener(IPAddress.Loopback, 0);
