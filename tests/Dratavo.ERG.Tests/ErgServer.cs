@@ -33,7 +33,12 @@ namespace Dratavo.ERG.Tests
 
         public string Output { get { lock (_output) return _output.ToString(); } }
 
-        public ErgServer()
+        public ErgServer() : this(new string[0])
+        {
+        }
+
+        /// <summary>Runs the server with the named settings taken out of its config.</summary>
+        internal ErgServer(params string[] absentSettings)
         {
             Port = StandIn.FreePort();
             string source = typeof(ErgServer).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == "ErgServerDirectory").Value;
@@ -48,6 +53,8 @@ namespace Dratavo.ERG.Tests
             Set("Port", Port.ToString());
             Set("DevicIDSyncPort", StandIn.FreePort().ToString());
             Set("MobiControlServer", "127.0.0.1:" + _deviceManagement.Port);
+            foreach (string key in absentSettings)
+                config.Descendants("add").Single(e => (string)e.Attribute("key") == key).Remove();
             config.Save(configPath);
 
             var start = new ProcessStartInfo("mono", "Dratavo.ERG.Server.exe")

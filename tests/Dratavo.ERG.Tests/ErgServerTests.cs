@@ -63,6 +63,17 @@ namespace Dratavo.ERG.Tests
         }
 
         [Fact]
+        public void ServerWithoutBufferSizeSettingAdmitsDevice()
+        {
+            using (var server = new ErgServer("BufferSize"))
+            {
+                var device = new ErgDevice(server.Port);
+
+                Assert.Equal("HTTP/1.1 200 - OK", device.Register("known-device").Trim());
+            }
+        }
+
+        [Fact]
         public void RequestWithoutSessionIsDropped()
         {
             var device = new ErgDevice(_server.Port);
