@@ -39,7 +39,7 @@ namespace Dratavo.Connect.Simulators.Common
                 {
                     GeneralInfo = new Sato.GeneralInfo
                     {
-                        Ipaddress = bt.Interface?.Network?.Wifi.Lan4IpAddress,
+                        Ipaddress = bt.Interface?.Network?.Wifi?.Lan4IpAddress,
                         Serial = bt.SerialNumber,
                         Firmware = bt.Information?.Firmware
                     },
@@ -123,7 +123,7 @@ namespace Dratavo.Connect.Simulators.Common
                     },
                     Network = new Sato.Network
                     {
-                        Gateway6 = bt.Interface?.Network.Wifi.Lan6Gateway,
+                        Gateway6 = bt.Interface?.Network?.Wifi?.Lan6Gateway,
                         Ipv6 = !string.IsNullOrEmpty(bt.Interface?.Network?.Wifi?.Lan6IpAddress),
                         Dns = bt.Interface?.Network?.Wifi?.Lan4Dns,
                         Netmask = bt.Interface?.Network?.Wifi?.Lan4Netmask,
@@ -140,20 +140,20 @@ namespace Dratavo.Connect.Simulators.Common
                     SettingsDetails = new Sato.SettingsDetails()
                     {
                         LabelNearEnd = bt.Printing.Advanced.LabelNearEnd,
-                        NetLanGateway = bt.Interface?.Network?.Wifi.Lan4Gateway,
+                        NetLanGateway = bt.Interface?.Network?.Wifi?.Lan4Gateway,
                         NetActive = bt.Cloud.Connected,
                         NetLanIp = bt.Interface?.Network?.Wifi?.Lan4IpAddress,
                         HeadCheck = bt.Printing.Advanced?.HeadCheck,
                         RibbonEnable = bt.Printing.RibbonEnable,
-                        NetLanNetmask = bt.Interface?.Network?.Wifi.Lan4Netmask,
-                        NetLan6Dns = bt.Interface?.Network?.Wifi.Lan6Dns,
-                        NetLanDns = bt.Interface?.Network?.Wifi.Lan4Dns,
-                        NetLan6Ip = bt.Interface?.Network?.Wifi.Lan6IpAddress,
+                        NetLanNetmask = bt.Interface?.Network?.Wifi?.Lan4Netmask,
+                        NetLan6Dns = bt.Interface?.Network?.Wifi?.Lan6Dns,
+                        NetLanDns = bt.Interface?.Network?.Wifi?.Lan4Dns,
+                        NetLan6Ip = bt.Interface?.Network?.Wifi?.Lan6IpAddress,
                         RibbonNearEnd = bt.Printing.RibbonNearEnd,
                         DarknessLvl = bt.Printing.DarknessLvl,
                         NetPingEnable = bt.Interface.Network.NetPingEnabled,
                         DarknessRange = bt.Printing.DarknessRange,
-                        NetLanProxyServer = bt.Interface?.Network?.Wifi.ProxyServer,
+                        NetLanProxyServer = bt.Interface?.Network?.Wifi?.ProxyServer,
                         NetSosQrVertical = bt.Interface?.Network?.Services?.Sos?.QrVertical ?? 0,
                         NetSosTime3 = bt.Interface?.Network?.Services?.Sos?.PeriodicTime3.ToString(),
                         Darkness = bt.Printing.Darkness,
@@ -166,8 +166,8 @@ namespace Dratavo.Connect.Simulators.Common
                         NetDataportEnable = bt.Interface.Network.NetDataportEnabled,
                         BackfeedMode = bt.Printing.BackfeedMode,
                         PrintMode = bt.Printing.PrintingMode,
-                        NetLan6Gateway = bt.Interface?.Network?.Wifi.Lan6Gateway,
-                        NetLanProxyEnabled = bt.Interface.Network.Wifi.ProxyEnabled,
+                        NetLan6Gateway = bt.Interface?.Network?.Wifi?.Lan6Gateway,
+                        NetLanProxyEnabled = bt.Interface.Network.Wifi?.ProxyEnabled ?? false,
                         NetMailcEnable = bt.Interface.Network.NetMailCEnabled,
                         BluetoothSetting = bt.Options.Bluetooth,
                         ImageOffsetVertical = bt.Printing.Image?.VerticalMm ?? 0,
@@ -176,9 +176,9 @@ namespace Dratavo.Connect.Simulators.Common
                         NetWlanEapFastinner = bt.Interface?.Network?.Wifi?.EapInnerMethod,
                         SatoBluetoothEnable = bt.Options.Bluetooth,
                         NetWlanProxyServer = bt.Interface?.Network?.Wifi?.ProxyServer,
-                        NetWlanProxyEnabled = bt.Interface.Network.Wifi.ProxyEnabled,
+                        NetWlanProxyEnabled = bt.Interface.Network.Wifi?.ProxyEnabled ?? false,
                         ImageOffsetHorizontal = bt.Printing.Image?.HorizontalMm ?? 0,
-                        NetWlanProxyNoProxy = bt.Interface?.Network?.Wifi.ProxyExclude
+                        NetWlanProxyNoProxy = bt.Interface?.Network?.Wifi?.ProxyExclude
                     }
                 }
             };
@@ -395,11 +395,12 @@ namespace Dratavo.Connect.Simulators.Common
             }
         }
         /// <summary>
-        /// Types treated as single values to compare and copy, not to walk into: primitives and the
-        /// listed framework value types.
+        /// Types treated as single values to compare and copy, not to walk into: primitives, enums,
+        /// their nullable forms and the listed framework value types.
         /// </summary>
         private static bool IsSimpleType(Type type)
         {
+            type = Nullable.GetUnderlyingType(type) ?? type;
             return type.IsPrimitive
                    || new[]
                    {
@@ -410,7 +411,7 @@ namespace Dratavo.Connect.Simulators.Common
                        typeof(TimeSpan),
                        typeof(Guid)
                    }.Contains(type)
-                   || Convert.GetTypeCode(type) != TypeCode.Object;
+                   || Type.GetTypeCode(type) != TypeCode.Object;
         }
 
 
