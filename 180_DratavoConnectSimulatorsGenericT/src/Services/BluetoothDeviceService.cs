@@ -326,8 +326,10 @@ namespace Dratavo.Connect.Simulators.GenericThermal.Services
                 ConnectionStatusTimer?.Stop();
                 return;
             }
-            // Each call with a positive period creates and starts a new timer without stopping the
-            // previous one.
+            // Each call with a positive period stops and disposes any previous timer, then
+            // creates and starts a new one.
+            ConnectionStatusTimer?.Stop();
+            ConnectionStatusTimer?.Dispose();
             ConnectionStatusTimer = new System.Timers.Timer(TimeSpan.FromMilliseconds(periodMs));
             // Elapsed runs on a thread-pool thread, so alerts can overlap with command handling
             // and with each other.
