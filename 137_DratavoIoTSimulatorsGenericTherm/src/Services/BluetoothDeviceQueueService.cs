@@ -549,7 +549,7 @@ namespace Dratavo.IoT.Simulators.GenericThermal.Services
                             {
                                 caUrl = certUpdate!.RootCertificateUrl,
                                 clientUrl = certUpdate!.ClientCertificateUrl,
-                                clientKeyUrl = certUpdate!.ClientCertificateUrl
+                                clientKeyUrl = certUpdate!.PrivateKeyUrl
                             };
 
                             item.Operation.OperationMessageId = "MultiPackageInstallResult";
