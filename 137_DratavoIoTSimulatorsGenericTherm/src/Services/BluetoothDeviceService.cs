@@ -317,6 +317,8 @@ public class BluetoothDeviceService : IBluetoothDeviceService
         // The percentage is stored before the timer starts, because the first Elapsed callback
         // reads it.
         ConnectionStatusBucketSizeInPercent = bucketSize;
+        ConnectionStatusTimer?.Stop();
+        ConnectionStatusTimer?.Dispose();
         ConnectionStatusTimer = new Timer(TimeSpan.FromMilliseconds(periodMs));
         // The Elapsed handler runs on a thread-pool thread.
         ConnectionStatusTimer.Elapsed += async (sender, e) => await SendConnectionStatusAlerts(sender, e);
