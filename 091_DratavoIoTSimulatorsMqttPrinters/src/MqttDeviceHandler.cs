@@ -508,7 +508,7 @@ namespace Dratavo.IoT.Simulators.Mqtt.Printers
                     }
                 };
 
-                var customCa = new X509Certificate2(config.CaCertificatePath);
+                var customCa = string.IsNullOrEmpty(config.CaCertPassword) ? new X509Certificate2(config.CaCertificatePath) : new X509Certificate2(config.CaCertificatePath, config.CaCertPassword);
                 certificateChain.ChainPolicy.ExtraStore.Add(customCa);
                 certificateChain.ChainPolicy.VerificationFlags = X509VerificationFlags.AllowUnknownCertificateAuthority;
                 if (certificateChain.Build(new X509Certificate2(certificate)))

@@ -459,7 +459,7 @@ public class MQTTHandler
             {
                 ChainPolicy = { RevocationMode = X509RevocationMode.NoCheck, RevocationFlag = X509RevocationFlag.ExcludeRoot }
             };
-            var certCA = new X509Certificate2(config.CaCertificatePath);
+            var certCA = string.IsNullOrEmpty(config.CaCertPassword) ? new X509Certificate2(config.CaCertificatePath) : new X509Certificate2(config.CaCertificatePath, config.CaCertPassword);
             chain.ChainPolicy.ExtraStore.Add(certCA);
             // The private CA need not be in the system store; acceptance then depends on the
             // thumbprint check of the root.
