@@ -478,7 +478,7 @@ namespace Dratavo.IoT.Simulators.Mqtt.Sensors
                     }
                 };
 
-                var caCert = new X509Certificate2(config.CaCertificatePath);
+                var caCert = string.IsNullOrEmpty(config.CaCertPassword) ? new X509Certificate2(config.CaCertificatePath) : new X509Certificate2(config.CaCertificatePath, config.CaCertPassword);
                 chainValidation.ChainPolicy.ExtraStore.Add(caCert);
                 chainValidation.ChainPolicy.VerificationFlags =
                     X509VerificationFlags.AllowUnknownCertificateAuthority;

@@ -490,7 +490,7 @@ namespace Dratavo.IoT.Simulators.Common.MQTT
                           }
                 };
 
-                X509Certificate2 CA = new X509Certificate2(config.CaCertificatePath);
+                X509Certificate2 CA = string.IsNullOrEmpty(config.CaCertPassword) ? new X509Certificate2(config.CaCertificatePath) : new X509Certificate2(config.CaCertificatePath, config.CaCertPassword);
                 failedChain.ChainPolicy.ExtraStore.Add(CA);
                 failedChain.ChainPolicy.VerificationFlags = X509VerificationFlags.AllowUnknownCertificateAuthority;
 
