@@ -292,7 +292,11 @@ public class MQTTHandler
             Log.Error($"Can't connect client {this.device.GetIId()} to MQTT server at {this.config.Address}:{this.config.Port};  {ex}");
             // The client is rebuilt after an exception so the next attempt starts with fresh
             // options and handlers.
-            this.CreateClient(false);
+            try {
+                this.CreateClient(false);
+            } catch (Exception) {
+                // CreateClient has already logged the error.
+            }
             return false;
         }
 

@@ -321,8 +321,15 @@ namespace Dratavo.IoT.Simulators.Common.MQTT
                 Log.Error($"Can't connect client {device.deviceId} to MQTT server at {config.Address}:{config.Port};  {e}");
 
                 // After an exception the client is rebuilt with fresh options for the next
-                // attempt. If name resolution fails, CreateClient throws out of this catch.
-                CreateClient();
+                // attempt. A name resolution failure is already logged and reported as false.
+                try
+                {
+                    CreateClient();
+                }
+                catch (Exception)
+                {
+                    // CreateClient has already logged the error.
+                }
                 return false;
             }
         }

@@ -274,7 +274,14 @@ namespace Dratavo.Connect.Simulators.Common.Mqtt
 
                 Log.Error(e, "Can't connect client {DeviceDeviceId} to MQTT server at {ConfigAddress}:{ConfigPort}", device.deviceId,
                     config.Address, config.Port);
-                CreateClient();
+                try
+                {
+                    CreateClient();
+                }
+                catch (Exception)
+                {
+                    // CreateClient has already logged the error.
+                }
                 return false;
             }
         }
