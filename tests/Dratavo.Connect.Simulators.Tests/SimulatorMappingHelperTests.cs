@@ -20,4 +20,15 @@ public class SimulatorMappingHelperTests
 
         Assert.Equal(60, kept.Counters.Cutter);
     }
+
+    [Fact]
+    public void UpdatePropertiesCopiesAChangedNullableValue()
+    {
+        var kept = new Common.BluetoothDevice.BluetoothDevice { LastConfigurationDateTime = new DateTimeOffset(2024, 1, 1, 0, 0, 0, TimeSpan.Zero) };
+        var update = new Common.BluetoothDevice.BluetoothDevice { LastConfigurationDateTime = new DateTimeOffset(2025, 6, 1, 0, 0, 0, TimeSpan.Zero) };
+
+        SimulatorMappingHelper.UpdateProperties(kept, update);
+
+        Assert.Equal(update.LastConfigurationDateTime, kept.LastConfigurationDateTime);
+    }
 }
