@@ -144,9 +144,9 @@ namespace Dratavo.Connect.Protocols.Stacks.Snmp.Utilities.Definitions
                 }
             }
 
-            // An empty formatter formats to an empty string, since only null is skipped here. A
+            // Null or empty formatters are skipped here. A
             // formatter with an index above {0} throws FormatException.
-            return DeviceTypeFormatter != null
+            return !string.IsNullOrEmpty(DeviceTypeFormatter)
                 ? string.Format(DeviceTypeFormatter, modelToProcess)
                 : modelToProcess;
         }
