@@ -111,7 +111,7 @@ namespace Dratavo.IoT.Protocols.Stacks.Snmp.Utilities.Definitions
                 }
             }
 
-            if (DeviceTypeFormatter != null)
+            if (!string.IsNullOrEmpty(DeviceTypeFormatter))
             {
                 // The formatter receives the extracted type as argument {0}.
                 return string.Format(DeviceTypeFormatter, extractedDeviceType);
