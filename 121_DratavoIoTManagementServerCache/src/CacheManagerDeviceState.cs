@@ -649,7 +649,16 @@ namespace Dratavo.IoT.ManagementServer.Cache
             {
                 // copy it as response.
 
-                CachedDeviceState state = cachedDeviceStates[deviceId];
+                CachedDeviceState? state;
+                lock (cachedDeviceStates)
+                {
+                    // A device deleted while this batch was flushed has no state left.
+                    if (!cachedDeviceStates.TryGetValue(deviceId, out state))
+                    {
+                        continue;
+                    }
+                }
+
                 lock (state.dirtyPropIdsNew)
                 {
                     foreach (int idProperty in state.dirtyPropIdsNew)
@@ -690,7 +699,15 @@ namespace Dratavo.IoT.ManagementServer.Cache
 
             foreach (int deviceId in deviceIds)
             {
-                CachedDeviceState state = cachedDeviceStates[deviceId];
+                CachedDeviceState? state;
+                lock (cachedDeviceStates)
+                {
+                    if (!cachedDeviceStates.TryGetValue(deviceId, out state))
+                    {
+                        continue;
+                    }
+                }
+
                 lock (state.dirtyPropIdsModified)
                 {
                     foreach (int idProperty in state.dirtyPropIdsModified)
