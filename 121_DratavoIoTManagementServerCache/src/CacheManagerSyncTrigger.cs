@@ -26,6 +26,9 @@ internal class CacheManagerSyncTrigger
 
     private bool somebodyInterruptedDelay;
 
+    // Waiters taken over by the run in progress
+    private TaskCompletionSource? runningWaiter;
+
     /// <summary>
     /// Wait for the synchronization delay with a <paramref name="dbSyncFrequencyMs" /> period,
     /// and continue running when the delay ends or when someone interrupt the delay to start the synchronization.
@@ -39,6 +42,7 @@ internal class CacheManagerSyncTrigger
             if (somebodyInterruptedDelay)
             {
                 // avoid going inside the delay if somebody already interrupt the delay between loops.
+                BeginRun();
                 return;
             }
 
@@ -48,6 +52,28 @@ internal class CacheManagerSyncTrigger
         // The interrupt source is captured under the lock; a trigger that lands after the capture
         // still completes this same instance and ends the wait early.
         await Task.WhenAny(Task.Delay(dbSyncFrequencyMs), delayCancellationWaiter.Task);
+        lock (syncObj)
+        {
+            BeginRun();
+        }
+    }
+
+    // Called under the lock when a run starts: consumes the pending interrupt and takes over the
+    // waiters registered so far, so later triggers wait for the next run.
+    private void BeginRun()
+    {
+        if (somebodyInterruptedDelay)
+        {
+            somebodyInterruptedDelay = false;
+            delayCancellation = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        }
+
+        runningWaiter = somebodyWaitSynchronization ? completionWaiter : null;
+        if (somebodyWaitSynchronization)
+        {
+            somebodyWaitSynchronization = false;
+            completionWaiter = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        }
     }
 
     /// <summary>
@@ -57,29 +83,15 @@ internal class CacheManagerSyncTrigger
     {
         lock (syncObj)
         {
-            // Resetting here, after the sync ran, keeps later triggers merged into one run until
-            // this one completes; the already-completed source must be replaced, since a completed
-            // source cannot be awaited again.
-            if (somebodyInterruptedDelay)
-            {
-                // if the synchronization was triggered and the system was waiting on the delay, force the delay to break.
-                // set flag to allow others to trigger synchronization again.
-                somebodyInterruptedDelay = false;
-
-                // generate a new delay cancellation to reset the state.
-                delayCancellation = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
-            }
-
-            if (somebodyWaitSynchronization)
+            // The interrupt was consumed when this run started, so a trigger arriving during the
+            // run makes exactly one more run.
+            if (runningWaiter != null)
             {
                 // notify that the synchronization is completed
-                somebodyWaitSynchronization = false;
-                // Every caller that joined before this point shares one source and is released
-                // together by this single SetResult.
-                completionWaiter.SetResult();
-
-                // generate a new completion to reset the state
-                completionWaiter = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+                // Every caller that joined before this run started shares one source and is
+                // released together by this single SetResult.
+                runningWaiter.SetResult();
+                runningWaiter = null;
             }
         }
     }
