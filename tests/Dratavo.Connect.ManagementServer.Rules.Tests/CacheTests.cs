@@ -48,6 +48,19 @@ public class CacheTests
     }
 
     [Fact]
+    public void A_synthetic_update_with_no_firmware_flag_still_applies_the_other_values()
+    {
+        var cache = TestCache.Create();
+        var device = TestCache.AddDevice(cache, 10, "printer-1");
+        var devices = cache.GetCacheManagerDevice();
+
+        devices.UpdateDeviceState(device, null, new Cache.SyntheticDTO { Name = "printer-2", NewFirmwareAvailable = null });
+
+        Assert.Equal("printer-2", devices.GetName(device));
+        Assert.False(devices.GetNewFirmwareAvailable(device));
+    }
+
+    [Fact]
     public void Deleting_a_group_moves_its_devices_and_subgroups_to_the_parent()
     {
         var cache = TestCache.Create();
