@@ -85,6 +85,20 @@ namespace Dratavo.Connect.SemanticEngine.Tests
         }
 
         [Fact]
+        public void EnumWithSomeValuesUnlabelledKeepsOneLabelPerValue()
+        {
+            var enumeration = new Dratavo.Connect.Common.Definitions.DataTypes.Enumeration
+            {
+                Value = ["0", "1"],
+                Label = [new Dratavo.Connect.Common.Definitions.DataTypes.EnumerationLabel { enumValue = "1", labelValue = "On" }],
+            };
+
+            var constraint = new Dratavo.Connect.SemanticEngine.Models.Data.SimpleTypeEnumConstraint(enumeration);
+
+            Assert.Equal(new string[] { null, "On" }, constraint.AvailableLabels);
+        }
+
+        [Fact]
         public void ConverterScriptThatImportsOsIsRefused()
         {
             var engine = SemanticEngineFactory.CreateSemanticEngine();
