@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.Json.Serialization;
 using Dratavo.IoT.Common.Definitions.DataTypes;
 using Dratavo.IoT.SemanticEngine.Parser;
@@ -24,7 +25,7 @@ namespace Dratavo.IoT.SemanticEngine.Models.Data
             MaxStringLength = (uint?)(uint.TryParse(type.maxStringLength, out var maxLength) ? maxLength : DefaultMaxStringLength);
             MaxFileSizeKb = DetermineMaxFileSize(type);
             // A step size that does not parse gives null rather than a default.
-            StepSize = double.TryParse(type.stepSize, out var size) ? size : null;
+            StepSize = double.TryParse(type.stepSize, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var size) ? size : null;
         }
 
         public string Name { get; }
