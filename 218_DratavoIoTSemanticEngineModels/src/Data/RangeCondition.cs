@@ -29,11 +29,11 @@ namespace Dratavo.IoT.SemanticEngine.Models.Data
 
         public string Apply(string value)
         {
-            // double.Parse uses the current culture and throws on null or non-numeric text,
+            // double.Parse uses the invariant culture and throws on null or non-numeric text,
             // including an unset bound.
-            double min = double.Parse(MinValue);
-            double max = double.Parse(MaxValue);
-            double valueToTest = double.Parse(value);
+            double min = double.Parse(MinValue, System.Globalization.CultureInfo.InvariantCulture);
+            double max = double.Parse(MaxValue, System.Globalization.CultureInfo.InvariantCulture);
+            double valueToTest = double.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
 
             // Example: with min "0" and max "100", "150" gives "100", "-5" gives "0" and "42.5"
             // comes back unchanged.
