@@ -27,8 +27,8 @@ namespace Dratavo.IoT.SemanticEngine.Models.Data
 
                 foreach (var enumValue in enumeration.Value)
                 {
-                    // Throws if a value has no matching label, because Find then returns null.
-                    availableLabels.Add(enumeration.Label.Find(x => x.enumValue == enumValue).labelValue);
+                    // A value with no matching label gets a null entry, because Find then returns null.
+                    availableLabels.Add(enumeration.Label.Find(x => x.enumValue == enumValue)?.labelValue);
                 }
             }
         }
