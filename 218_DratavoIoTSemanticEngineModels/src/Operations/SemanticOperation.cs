@@ -99,9 +99,8 @@ namespace Dratavo.IoT.SemanticEngine.Models.Operations
             // The given dictionary replaces all inputs, not only those it names; any input left
             // out disappears.
             InputsDict = inputOverrides;
-            // ConnectionDependantExecution is not copied, so it keeps its default value in this
-            // copy.
             IsAbstract = operation.IsAbstract;
+            ConnectionDependantExecution = operation.ConnectionDependantExecution;
         }
 
         public string Id { get; }
