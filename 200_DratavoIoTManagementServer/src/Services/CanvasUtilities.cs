@@ -37,7 +37,7 @@ public static class CanvasUtilities
             return [];
 
         return tabs.GetChildren()
-                   .SelectMany(t => t["Items:"].AsArray())
+                   .SelectMany(t => t["items"].AsArray())
                    .Where(i => i != null && i["contentId"] != null)
                    .Select(i => (string)i["contentId"])
                    .Where(contentId => Guid.TryParse(contentId, out _))
