@@ -117,14 +117,13 @@ namespace Dratavo.IoT.XsightIntegration {
                 RequestUri = uriBuilder,
                 Method = HttpMethod.Post
             };
-            // Status is always sent as "open"; the status argument does not reach the payload.
             request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("text/plain"));
 
             var payload = new CreateTicket() {
                 Title = title,
                 Description = description,
                 Priority = priority,
-                Status = "open",
+                Status = status,
                 ReportedMethod = method,
                 ReporterPublicId = reporterPublicId,
                 AssociatedDeviceIds = deviceIds,
@@ -259,11 +258,12 @@ namespace Dratavo.IoT.XsightIntegration {
                 Log.Warn($"response: {responseText} in {stopwatch.ElapsedMilliseconds} ms");
             }
             else {
-                // -1 is logged as a warning, other integers as info, and a non-numeric body as an
-                // error. None of these throw.
+                // -1 is logged as a warning and throws, other integers are logged as info, and a
+                // non-numeric body as an error.
                 if (Int32.TryParse(responseText, out int responseCode)) {
                     if (responseCode == -1) {
                         Log.Warn($"response: {responseText} in {stopwatch.ElapsedMilliseconds} ms");
+                        throw new HttpRequestException("Ticket status transition failed: " + responseText);
                     } else {
                         Log.Info($"response: {responseText} in {stopwatch.ElapsedMilliseconds} ms");
                     }
@@ -271,7 +271,7 @@ namespace Dratavo.IoT.XsightIntegration {
                     Log.Error($"response: {responseText} in {stopwatch.ElapsedMilliseconds} ms");
                 }
             }
-            // Only an HTTP failure status throws; a -1 body does not.
+            // An HTTP failure status throws here; a -1 body has thrown above.
             response.EnsureSuccessStatusCode();
         }
 
