@@ -20,9 +20,9 @@ namespace Dratavo.Cryptography.CertEnrol
                 throw new ArgumentNullException(nameof(privateKey));
             
             var certificateRequestType = ComObjectFactory.CreateComObject(ComGuids.X509CertificateRequestCertificateGuid);
-            // The request is always built in the user context; the machineContext and providerType
-            // arguments are not read here.
-            certificateRequestType.InitializeFromPrivateKey(X509CertificateEnrollmentContext.ContextUser, privateKey, string.Empty);
+            // The request is built in the machine context when machineContext is true, otherwise in
+            // the user context; the providerType argument is not read here.
+            certificateRequestType.InitializeFromPrivateKey(machineContext ? X509CertificateEnrollmentContext.ContextMachine : X509CertificateEnrollmentContext.ContextUser, privateKey, string.Empty);
 
             var distinguishedNameType = ComObjectFactory.CreateComObject(ComGuids.X500DistinguishedNameGuid);
             distinguishedNameType.Encode(subjectName, X500NameFlags.XcnCertNameStrNone);
