@@ -56,7 +56,7 @@ namespace Dratavo.IoT.ManagementServer.Services.Ldap.LdapSearches
                     var nestedGroupUsersFilter = string.Format(CultureInfo.InvariantCulture, "(&({0}={1})(|(memberof:1.2.840.113556.1.4.1941:={2})(primaryGroupID={3})))",
                         Context.Schema.GeneralAttributes.ObjectClassAttributeName,
                         Context.Schema.GeneralAttributes.ObjectClassUserAttributeValue,
-                        distinguishedName,
+                        LdapSearchUtilities.EscapeValue(distinguishedName),
                         primaryGroupToken); // primaryGroupId is the part of sid after -
                     var nestedGroupUsersSearch = new LdapSearchGetUserByPrimaryGroupId(Context, nestedGroupUsersFilter);
                     nestedGroupUsersSearch.DoSearch(currentConnection);
