@@ -15,7 +15,7 @@ namespace Dratavo.DirectoryServices.LdapSearches
         public LdapSearchGetGroupUsersDomino(DirectoryServiceContext context, string searchObject)
             : base(context, searchObject)
         {
-            this.LdapFilter = $"(&({context.Schema.GeneralAttributes.ObjectClassAttributeName}={context.Schema.GeneralAttributes.ObjectClassGroupAttributeValue})({context.Schema.GroupAttributes.IdAttributeName}={searchObject}))";
+            this.LdapFilter = $"(&({context.Schema.GeneralAttributes.ObjectClassAttributeName}={context.Schema.GeneralAttributes.ObjectClassGroupAttributeValue})({context.Schema.GroupAttributes.IdAttributeName}={EscapeFilterValue(searchObject)}))";
             SearchAttributeList = new string[] { "member" };
         }
 
@@ -64,6 +64,12 @@ namespace Dratavo.DirectoryServices.LdapSearches
                 Model.UserPrincipal userPrincipal = new Model.UserPrincipal(data.ToString());
                 _searchResult.Add(userPrincipal);
             }
+        }
+
+        private static string EscapeFilterValue(string value)
+        {
+            if (value == null) return null;
+            return value.Replace("\\", "\\5c").Replace("*", "\\2a").Replace("(", "\\28").Replace(")", "\\29").Replace("\0", "\\00");
         }
     }
 }
