@@ -55,7 +55,7 @@ public sealed class XsightClientAPITests : IAsyncLifetime
         Assert.Equal(new[] { "client_id=xs-client&client_secret=xs-secret&grant_type=password&password=pw&username=admin" }, _tokenForms);
         Assert.Equal(new[] { "POST tickets|Bearer xs-token" }, _calls);
         Assert.Equal("Paper jam", (string)_createdTicket["Title"]);
-        Assert.Equal("open", (string)_createdTicket["Status"]);
+        Assert.Equal("new", (string)_createdTicket["Status"]);
         Assert.Equal(reporter.ToString(), (string)_createdTicket["ReporterPublicId"]);
         Assert.Equal(3, (int)_createdTicket["GroupId"]);
         Assert.Equal("dev-7", (string)_createdTicket["AssociatedDeviceIds"][0]);
