@@ -95,6 +95,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                 lock (RequestMessageStoreLock)
                 {
                     store.Open(OpenFlags.ReadWrite);
+                    var alreadyPresent = store.Certificates.Contains(EnrollmentAgentCertificate);
                     try
                     {
                         store.Add(EnrollmentAgentCertificate);
@@ -136,8 +137,12 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                     }
                     finally
                     {
-                        // Removal runs whether or not the add succeeded.
-                        store.Remove(EnrollmentAgentCertificate);
+                        // Removal runs whether or not the add succeeded, unless the certificate
+                        // was already in the store before the call.
+                        if (!alreadyPresent)
+                        {
+                            store.Remove(EnrollmentAgentCertificate);
+                        }
                         store.Close();
                     }
                 }
@@ -185,7 +190,8 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                     break;
                 case CertificateUsage.Both:
                     flags = X509KeyUsageFlags.DataEncipherment |
-                            X509KeyUsageFlags.KeyEncipherment;
+                            X509KeyUsageFlags.KeyEncipherment |
+                            X509KeyUsageFlags.DigitalSignature;
                     break;
                 default:
                     flags = X509KeyUsageFlags.None;
