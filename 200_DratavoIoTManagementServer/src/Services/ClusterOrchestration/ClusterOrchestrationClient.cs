@@ -86,7 +86,6 @@ public class ClusterOrchestrationClient
 
 			var certificate = this.config.ClientCertificate;
 			var certificateHandler = new CertificateHandler($"Client@{this.remoteInfo.Host}");
-			await this.config.UseLatestCertificatesAsync().ConfigureAwait(false);
 			var rootCertificate = this.config.RootCertificate;
 			// With no root certificate, no CA is added and the client certificate is null as well.
 			if(rootCertificate != null)
