@@ -65,9 +65,8 @@ namespace Dratavo.IoT.ManagementServer.Services.Actions.Global.Builders
         /// </summary>
         public static Action CreateAction(ComplianceStatus complianceStatus)
         {
-            // The "D" format gives the enum's numeric value, for example "2", not its name, so it
-            // does not match the EnumValues names.
-            var complianceStatusValue = complianceStatus.ToString("D");
+            // The enum's name, so it matches the EnumValues names.
+            var complianceStatusValue = complianceStatus.ToString();
 
             var complianceStatusAction = CreateAction();
             // A fresh list replaces the values, so the action holds exactly one value.
