@@ -204,7 +204,7 @@ public class ProtocolAdapterStateProcessorService : IProtocolAdapterStateProcess
                     {
                         await ProtocolAdapterApiInstanceStatusConsensusService.OnPaInitializeSuccess(
                                 protocolAdapter.ClusterProtocolAdapterId!.Value, protocolAdapter.Id, protocol.InternalId,
-                                successDetails.UnreachableApiInstanceAddresses)
+                                successDetails?.UnreachableApiInstanceAddresses!)
                             .ConfigureAwait(false);
                     }
                 }
