@@ -167,11 +167,12 @@ internal class AdcsRequestBuilderCertEnroll : AdcsRequestBuilder
         // the enrollment agent certificate.
         lock (RequestMessageStoreLock)
         {
+            var alreadyPresent = store.Certificates.Contains(EnrollmentAgentCertificate!);
             try
             {
                 // The enrollment agent certificate must sit in the MY store while the signer chain
                 // is built, so that its private key can be located. It is taken out again right
-                // after.
+                // after, unless it was already there.
                 store.Add(EnrollmentAgentCertificate!);
                 signerCertificateChain.Initialize(machineContext, X509PrivateKeyVerify.VerifyAllowUi, EncodingType.XcnCryptStringBase64, Convert.ToBase64String(EnrollmentAgentCertificate!.GetRawCertData()!));
                 x509Request.SignerCertificate = signerCertificateChain;
@@ -183,7 +184,10 @@ internal class AdcsRequestBuilderCertEnroll : AdcsRequestBuilder
             }
             finally
             {
-                store.Remove(EnrollmentAgentCertificate!);
+                if (!alreadyPresent)
+                {
+                    store.Remove(EnrollmentAgentCertificate!);
+                }
                 store.Close();
             }
         }
@@ -259,6 +263,7 @@ internal class AdcsRequestBuilderCertEnroll : AdcsRequestBuilder
             lock (RequestMessageStoreLock)
             {
                 store.Open(OpenFlags.ReadWrite);
+                var alreadyPresent = store.Certificates.Contains(EnrollmentAgentCertificate!);
 
                 try
                 {
@@ -275,7 +280,10 @@ internal class AdcsRequestBuilderCertEnroll : AdcsRequestBuilder
                 }
                 finally
                 {
-                    store.Remove(EnrollmentAgentCertificate!);
+                    if (!alreadyPresent)
+                    {
+                        store.Remove(EnrollmentAgentCertificate!);
+                    }
                     store.Close();
                 }
             }
