@@ -106,7 +106,7 @@ public sealed class GenericScepCertificationAuthorityManager : ICertificationAut
             // A plain GET without a SCEP operation may be refused with 400; the service still answered.
             return response.StatusCode == HttpStatusCode.OK || response.StatusCode == HttpStatusCode.BadRequest;
         }
-        catch (HttpRequestException)
+        catch (Exception e) when (e is HttpRequestException or OperationCanceledException or UriFormatException or InvalidOperationException)
         {
             return false;
         }
