@@ -38,7 +38,7 @@ public static class StoredPropertyHelper
 
                         // A value that does not parse throws here. The catch below turns that into
                         // false.
-                        if (result == float.Parse(value))
+                        if (result == float.Parse(value, CultureInfo.InvariantCulture))
                         {
                             return true;
                         }
@@ -96,14 +96,14 @@ public static class StoredPropertyHelper
             return false;
         }
 
-        var latitudeIsValid = double.TryParse(elements[0], out var latitudeValue);
+        var latitudeIsValid = double.TryParse(elements[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var latitudeValue);
         // The bounds are inclusive, so -90 and 90 are accepted.
         if (!latitudeIsValid || latitudeValue is < -90 or > 90)
         {
             return false;
         }
 
-        var longitudeIsValid = double.TryParse(elements[1], out var longitudeValue);
+        var longitudeIsValid = double.TryParse(elements[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var longitudeValue);
         if (!longitudeIsValid || longitudeValue is < -180 or > 180)
         {
             return false;
@@ -112,7 +112,7 @@ public static class StoredPropertyHelper
         var altitudeValue = 0.0;
         if (elements.Length == 3)
         {
-            var altitudeIsValid = double.TryParse(elements[2], out altitudeValue);
+            var altitudeIsValid = double.TryParse(elements[2], NumberStyles.Float, CultureInfo.InvariantCulture, out altitudeValue);
             if (!altitudeIsValid)
             {
                 return false;
