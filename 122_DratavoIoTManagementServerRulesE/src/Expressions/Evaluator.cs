@@ -37,7 +37,10 @@ namespace Dratavo.IoT.ManagementServer.Rules.Engine2.Expressions
                     // Text tests such as contains are tried first. Any other operator falls
                     // through to ordering comparisons on the raw strings.
                     if (TryDoStringEval(comparison, left, right, out ExpressionEvalResultEnum stringResult)) 
+                    {
+                        if (stringResult == ExpressionEvalResultEnum.ERROR) error = "could not evaluate regex";
                         return stringResult;
+                    }
                     return DoEvalBasic<string>(comparison, left, right, out error);
 
                 case "int":
@@ -189,10 +192,20 @@ namespace Dratavo.IoT.ManagementServer.Rules.Engine2.Expressions
                     return true;
 
                 case "regex":
-                    // right is the pattern. A match running past one second throws
-                    // RegexMatchTimeoutException, and an invalid pattern throws ArgumentException.
-                    // Neither becomes ERROR.
-                    result = Regex.Match(left, right, RegexOptions.None, TimeSpan.FromSeconds(1)).Success ? ExpressionEvalResultEnum.TRUE : ExpressionEvalResultEnum.FALSE;
+                    // right is the pattern. A match running past one second or an invalid pattern
+                    // gives ERROR.
+                    try
+                    {
+                        result = Regex.Match(left, right, RegexOptions.None, TimeSpan.FromSeconds(1)).Success ? ExpressionEvalResultEnum.TRUE : ExpressionEvalResultEnum.FALSE;
+                    }
+                    catch (ArgumentException)
+                    {
+                        result = ExpressionEvalResultEnum.ERROR;
+                    }
+                    catch (RegexMatchTimeoutException)
+                    {
+                        result = ExpressionEvalResultEnum.ERROR;
+                    }
                     return true;
             }
             return false;
