@@ -117,11 +117,12 @@ public class RuleValidationProxyService : IRuleValidationProxyService
     public bool IsValidDevicePropertyType(ApplicationDbContext context, int deviceId, string property, PropertyType propertyType)
     {
         var device = DevicesDatabaseService.FindById(context, deviceId);
+        if (device == null)
+        {
+            return false;
+        }
         var profile = ProfileAndStateParserService.GetProfile(device.DeviceTypeId);
-        // The return value is ignored, so an unknown property leaves prop at its default and the
-        // result depends on whether that default equals propertyType.
-        PropertyService.TryGetPropertyType(profile, property, out var prop);
-        return prop == propertyType;
+        return PropertyService.TryGetPropertyType(profile, property, out var prop) && prop == propertyType;
     }
 
     public bool IsValidDeviceTypePropertyType(ApplicationDbContext context, int deviceTypeId, string property, PropertyType propertyType)
@@ -185,6 +186,10 @@ public class RuleValidationProxyService : IRuleValidationProxyService
     {
         // Only active devices are looked up here, while IsValidDevicePropertyType uses FindById.
         var device = DevicesDatabaseService.FindActiveDeviceById(context, deviceId);
+        if (device == null)
+        {
+            return false;
+        }
         var deviceType = DeviceTypesInMemoryService.FindById(device.DeviceTypeId);
         return ProfileAndStateParserService.IsValidActionCall(deviceType, action, inputs, userPermissions);
     }
