@@ -165,7 +165,7 @@ public static class SearchQueryEnumerableBuilder
             default:
                 // Any other type compares its ToString output ordinally with case, so it depends
                 // on that type's formatting.
-                return string.Equals(v1, v2.ToString());
+                return v2 != null && string.Equals(v1, v2.ToString());
         }
     }
 }
