@@ -366,14 +366,14 @@ public class StoredPropertyDefinitionsTypeLevelImportStrategy(
         return new FailedImportPropertyDefinitionsTypeLevelRow
         {
             RowNum = rowNumber,
-            Name = parsedRow.Name,
-            DeviceTypes = parsedRow.DeviceTypes,
-            DataType = parsedRow.DataType,
-            ActionName = parsedRow.ActionName,
-            RestrictionType = parsedRow.RestrictionType,
-            RestrictionValues = parsedRow.RestrictionValues,
-            Units = parsedRow.Units,
-            InitialValue = parsedRow.InitialValue,
+            Name = parsedRow?.Name,
+            DeviceTypes = parsedRow?.DeviceTypes,
+            DataType = parsedRow?.DataType,
+            ActionName = parsedRow?.ActionName,
+            RestrictionType = parsedRow?.RestrictionType,
+            RestrictionValues = parsedRow?.RestrictionValues,
+            Units = parsedRow?.Units,
+            InitialValue = parsedRow?.InitialValue,
         };
     }
 }
