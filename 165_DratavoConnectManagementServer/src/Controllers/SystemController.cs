@@ -584,9 +584,12 @@ namespace Dratavo.Connect.ManagementServer.Controllers
                     Log.Warning("{IdpSource} user has no roles. Will assign the default role with Id: {DefaultRoleId}", source, defaultRoleId);
 
                     SecurityRole role = SecurityService.GetRoleById(DatabaseContext, defaultRoleId);
-                    connectUser.RoleNames.Add(role.Name);
+                    if (role != null)
+                    {
+                        connectUser.RoleNames.Add(role.Name);
 
-                    Log.Information(" added default role {DefaultRoleName}", role.Name);
+                        Log.Information(" added default role {DefaultRoleName}", role.Name);
+                    }
                 }
 
                 var (permissionAccessMap, _, _) = SecurityService.GetAllPermissionAccessMappingsForRoles(DatabaseContext, connectUser.RoleNames);
@@ -1393,9 +1396,12 @@ namespace Dratavo.Connect.ManagementServer.Controllers
                     Log.Information("Local user has no roles. Will assign the default role with Id: {DefaultRoleId}", defaultRoleId);
 
                     SecurityRole role = SecurityService.GetRoleById(DatabaseContext, defaultRoleId);
-                    userView.RoleNames.Add(role.Name);
+                    if (role != null)
+                    {
+                        userView.RoleNames.Add(role.Name);
 
-                    Log.Information(" added default role {DefaultRoleName}", role.Name);
+                        Log.Information(" added default role {DefaultRoleName}", role.Name);
+                    }
                 }
                 else
                 {
