@@ -123,6 +123,13 @@ public class RulesTests
     }
 
     [Fact]
+    public void An_invalid_regex_pattern_gives_error()
+    {
+        Assert.Equal(ExpressionEvalResultEnum.ERROR, Evaluator.DoEval("regex", "string", "ABC-123", "[A-Z", out var error));
+        Assert.NotNull(error);
+    }
+
+    [Fact]
     public void Only_active_rules_of_the_event_run_while_the_engine_is_enabled()
     {
         var cache = TestCache.Create();
