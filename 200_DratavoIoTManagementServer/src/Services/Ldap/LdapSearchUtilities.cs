@@ -15,10 +15,11 @@ namespace Dratavo.IoT.ManagementServer.Services.Ldap
         public static string EscapeValue(string value)
         {
             // Each special character becomes a backslash plus two hex digits, for example "a*(b)"
-            // becomes "a\2a\28b\29". No replacement adds a key back, so the order does not matter.
-            // A null value throws.
+            // becomes "a\2a\28b\29". The backslash is replaced first, so the escapes added after it
+            // are not escaped again. A null value throws.
             return new System.Collections.Generic.Dictionary<string, string>
             {
+                ["\\"] = "\\5c",
                 ["*"] = "\\2a",
                 ["("] = "\\28",
                 [")"] = "\\29",
