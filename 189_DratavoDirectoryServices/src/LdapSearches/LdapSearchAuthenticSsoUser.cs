@@ -108,7 +108,7 @@ public abstract class LdapSearchAuthenticSsoUser : LdapSearchBase
         }
 
         DateTime? result;
-        if (passwordExpiryDate.HasValue && maxPwdAge != long.MaxValue && maxPwdAge != 0)
+        if (passwordExpiryDate.HasValue && maxPwdAge != long.MaxValue && maxPwdAge != long.MinValue && maxPwdAge != 0)
         {
             try
             {

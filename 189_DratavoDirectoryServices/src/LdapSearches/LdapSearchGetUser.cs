@@ -130,7 +130,7 @@ public abstract class LdapSearchGetUser : LdapSearchBase
             (int.Parse(value, CultureInfo.InvariantCulture) & UserAccountDontExpirePasswd) == UserAccountDontExpirePasswd)
             return null;
 
-        if (!principal.PasswordExpiryDate.HasValue || maxPwdAge == long.MaxValue || maxPwdAge == 0)
+        if (!principal.PasswordExpiryDate.HasValue || maxPwdAge == long.MaxValue || maxPwdAge == long.MinValue || maxPwdAge == 0)
             return null;
 
         try

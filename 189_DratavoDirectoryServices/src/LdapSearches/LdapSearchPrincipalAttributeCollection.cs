@@ -98,7 +98,7 @@ public class LdapSearchPrincipalAttributeCollection : LdapSearchGetUserByName
 
         var expiryDate = Context.GetExpiryDate(entry);
 
-        if (!expiryDate.HasValue || maxPwdAge == long.MaxValue || maxPwdAge == 0)
+        if (!expiryDate.HasValue || maxPwdAge == long.MaxValue || maxPwdAge == long.MinValue || maxPwdAge == 0)
             return null;
 
         try
