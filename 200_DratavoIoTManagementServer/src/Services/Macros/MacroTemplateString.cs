@@ -87,7 +87,7 @@ namespace Dratavo.IoT.ManagementServer.Services.Macros
                         break;
                     }
 
-                    stringParts.Add(new StringPart(stringWithMacros.Substring(beginSubstring)));
+                    stringParts.Add(new StringPart(stringWithMacros.Substring(referenceBegin)));
                     break;
                 }
 
