@@ -60,10 +60,10 @@ namespace Dratavo.IoT.ManagementServer.Services.Macros.MacroTypes
             }
 
             // For a specific device the macro applies only if the cached state holds a value under
-            // the macro's own id.
+            // the derived property id, as in ResolveValueAsync.
             if (resolvingContext != null)
             {
-                if (!resolvingContext.Environment.CacheManagerDeviceState.TryGetDeviceProp(resolvingContext.Device.Id, Id, out string value))
+                if (!resolvingContext.Environment.CacheManagerDeviceState.TryGetDeviceProp(resolvingContext.Device.Id, propertyId, out string value))
                 {
                     return false;
                 }
