@@ -310,8 +310,6 @@ namespace Dratavo.IoT.ManagementServer.Services.Macros
 
                     if (somethingToSync && lastUsedValueValue != null)
                     {
-                        // If this write fails Durty is already false, so the id is requeued and
-                        // saved on the next tick only if it increments again.
                         await dbService.UpdateLastUsedValue(counterId, lastUsedValueValue.Value);
                     }
                 }
@@ -319,7 +317,11 @@ namespace Dratavo.IoT.ManagementServer.Services.Macros
                 {
                     teleHub?.AddSyncFailuresEvent();
                     Log.Error(exc, "Faild to sync delayed a counter. Counter id = {MacrosCounterId}", counterId);
-                    // Add counter to the queue of counters with undone sync.
+                    // Mark the counter dirty again and add it to the queue of counters with undone sync.
+                    lock (counterContext.IncrementLocker)
+                    {
+                        counterContext.Durty = true;
+                    }
                     StartDelayedSyncFor(counterId);
                 }
             }
