@@ -87,9 +87,9 @@ namespace Dratavo.IoT.ManagementServer.Services.Properties
 
         private string GetProfilePropertyId(string statePropertyId)
         {
-            // The match is greedy and spans from the first '[' to the last ']', so "a[1].b[2]"
-            // becomes "a[]" rather than "a[].b[]"; "a[0]" becomes "a[]".
-            var arrayIndexPattern = "(\\[.+\\])";
+            // Each subscript is matched on its own, stopping at the first ']', so "a[1].b[2]"
+            // becomes "a[].b[]"; "a[0]" becomes "a[]".
+            var arrayIndexPattern = "(\\[[^\\]]+\\])";
             // A match running past the configured timeout throws RegexMatchTimeoutException
             // instead of returning an id.
             return Regex.Replace(statePropertyId, arrayIndexPattern, "[]", RegexOptions.None, TimeSpan.FromMilliseconds(MSParameterInfo.RegexMatchTimeoutInMs));
