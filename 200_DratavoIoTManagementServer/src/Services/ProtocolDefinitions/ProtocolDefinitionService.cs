@@ -336,13 +336,13 @@ namespace Dratavo.IoT.ManagementServer.Services.ProtocolDefinitions
         }
 
         /// <summary>
-        /// Reads every *.pa file in the directory that contains filePath. The result maps each
-        /// adapter Id to its XML text.
+        /// Reads every *.pa file in filePath when it is an existing folder, else in the folder that
+        /// contains it. The result maps each adapter Id to its XML text.
         /// </summary>
         public Dictionary<string, string> GetProtocolAdapterData(string filePath)
         {
             var fileName = Path.GetFileNameWithoutExtension(filePath);
-            var directory = new FileInfo(filePath).Directory?.FullName;
+            var directory = Directory.Exists(filePath) ? Path.GetFullPath(filePath) : new FileInfo(filePath).Directory?.FullName;
 
             if (directory == null)
             {
