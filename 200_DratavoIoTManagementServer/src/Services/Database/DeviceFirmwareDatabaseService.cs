@@ -51,12 +51,10 @@ public class DeviceFirmwareDatabaseService : IDeviceFirmwareDatabaseService
         context.FirmwareFiles.Add(fw);
 
         // Add many to many relationships for ->Device types, models
+        // Device type links are always set; model links only when the metadata carries a model list.
+        fw.FirmwareFileToDeviceTypes = [.. deviceTypeIds.Select(static x => new FirmwareFileToDeviceType { DeviceTypeId = x })];
         if (metadata != null && metadata.Models != null)
         {
-            // Device type links are only set when the metadata carries a model list; with null
-            // metadata or null models the file is saved with no links at all, even if
-            // deviceTypeIds is not empty.
-            fw.FirmwareFileToDeviceTypes = [.. deviceTypeIds.Select(static x => new FirmwareFileToDeviceType { DeviceTypeId = x })];
             // Distinct compares the new link objects, so duplicate model names are only dropped if
             // FirmwareFileToModel defines value equality.
             fw.FirmwareFileToModels = [.. metadata.Models.Select(static x => new FirmwareFileToModel { Model = x }).Distinct()];
@@ -248,13 +246,12 @@ public class DeviceFirmwareDatabaseService : IDeviceFirmwareDatabaseService
             return null;
         }
 
-        var queryValue = query.Truncate(256);
-        // The search value is matched as given, while Name, Model and device type name are
-        // lowercased first, so a query with capitals can match Version but not the lowercased
-        // fields. Input longer than 256 characters is cut to 256 before matching.
+        var queryValue = query.Truncate(256).ToLower();
+        // The search value and the compared fields are lowercased first. Input longer than 256
+        // characters is cut to 256 before matching.
         return (x =>
             x.Name.ToLower().Contains(queryValue) ||
-            x.Version.Contains(queryValue) ||
+            x.Version.ToLower().Contains(queryValue) ||
             x.FirmwareFileToModels.Any(f2m => f2m.Model.ToLower().Contains(queryValue)) ||
             x.FirmwareFileToDeviceTypes.Any(f2t => f2t.DeviceType.Name.ToLower().Contains(queryValue)));
     }
