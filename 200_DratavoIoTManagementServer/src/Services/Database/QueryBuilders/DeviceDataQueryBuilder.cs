@@ -378,7 +378,7 @@ namespace Dratavo.IoT.ManagementServer.Services.Database.QueryBuilders
             {
                 // Offset in minutes for SWITCHOFFSET; +02:00 gives 120.
                 var offsetInt = (int)now.Offset.TotalMinutes;
-                var endDate = now.LocalDateTime.Date; 
+                var endDate = now.DateTime.Date; 
                 var tConvert = SqQueryBuilder.ScalarFunctionSys("CONVERT",SqQueryBuilder.UnsafeValue("date"), SqQueryBuilder.ScalarFunctionSys("SWITCHOFFSET", groupByColumn, offsetInt));
                 diffTerms = DateDiff(interval, tConvert, endDate);
             }
