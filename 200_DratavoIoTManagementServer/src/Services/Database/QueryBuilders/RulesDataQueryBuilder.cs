@@ -393,9 +393,9 @@ namespace Dratavo.IoT.ManagementServer.Services.Database.QueryBuilders
                     // Middle segments are always matched exactly; only the last segment of a LIKE
                     // keeps its pattern.
                     predicateOnColumn = predicateOnColumn & (!isLastSegment || isEqualToPredicate ? tDeviceGroupsChild.GroupName == segment : SqQueryBuilder.Like(tDeviceGroupsChild.GroupName, segment));
-                    // Permissions are checked on the parent alias before it is advanced to the
-                    // child, so each level of the chain is checked except the last group.
-                    predicateOnColumn &= DeviceDataQueryBuilder.GetGroupPermissionsPredicate(tDeviceGroups.Id, tUserRoles);
+                    // Permissions are checked on the child alias, so each level of the chain is
+                    // checked, the last group included.
+                    predicateOnColumn &= DeviceDataQueryBuilder.GetGroupPermissionsPredicate(tDeviceGroupsChild.Id, tUserRoles);
                     // After the loop tDeviceGroups holds the deepest group in the chain, which the
                     // closure condition below joins on.
                     tDeviceGroups = tDeviceGroupsChild;
