@@ -1219,8 +1219,8 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.QueryBuilders
                 // Only the last term of a non-equality match uses LIKE; the middle terms must
                 // match a group name exactly.
                 join &= isLast && !isEquals ?
-                    (GetGroupPermissionsPredicate(tCurrentDeviceGroup.Id, userRoles) & SqQueryBuilder.Like(junctionGroup.GroupName, fixedValue)) :
-                    (GetGroupPermissionsPredicate(tCurrentDeviceGroup.Id, userRoles) & (junctionGroup.GroupName == fixedValue));
+                    (GetGroupPermissionsPredicate(junctionGroup.Id, userRoles) & SqQueryBuilder.Like(junctionGroup.GroupName, fixedValue)) :
+                    (GetGroupPermissionsPredicate(junctionGroup.Id, userRoles) & (junctionGroup.GroupName == fixedValue));
                 // The walk continues from the child, so after the loop this table refers to the
                 // group matched by the last term.
                 tCurrentDeviceGroup = junctionGroup;

@@ -1175,11 +1175,11 @@ namespace Dratavo.IoT.ManagementServer.Services.Database.QueryBuilders
                         .InnerJoin(tGroups2, on: tGroups2.ParentId == tGroups.Id);
 
 
-                    // The permission check is applied to the parent of each joined level; only the
+                    // The permission check is applied to each joined level; only the
                     // last segment of a like search is matched with LIKE, the rest by equality.
                     eBool &= isLast && !isExactMatchSearch ?
-                            GetGroupPermissionsPredicate(tGroups.Id, userRoles) & (ExprBoolean)SqQueryBuilder.Like(tGroups2.GroupName, current) :
-                            GetGroupPermissionsPredicate(tGroups.Id, userRoles) & (ExprBoolean)(tGroups2.GroupName == current);
+                            GetGroupPermissionsPredicate(tGroups2.Id, userRoles) & (ExprBoolean)SqQueryBuilder.Like(tGroups2.GroupName, current) :
+                            GetGroupPermissionsPredicate(tGroups2.Id, userRoles) & (ExprBoolean)(tGroups2.GroupName == current);
 
                     tGroups = tGroups2;
                 }

@@ -605,11 +605,11 @@ namespace Dratavo.IoT.ManagementServer.Services.Database.QueryBuilders
 
                     subSubQuery = subSubQuery.InnerJoin(previousGroup,
                     previousGroup.ParentId == deviceGroups.Id);
-                    // Permission is checked again on deviceGroups, which at this point is still
-                    // the previous (parent) group, before it is moved on.
+                    // Permission is checked on the newly joined child group before deviceGroups is
+                    // moved on to it.
                     customExpression = customExpression & (negatedGroupPath || !isLastItereation ?
                       previousGroup.GroupName == currentGroupName : SqQueryBuilder.Like(previousGroup.GroupName, currentGroupName));
-                    customExpression &= DeviceDataQueryBuilder.GetGroupPermissionsPredicate(deviceGroups.Id, tUserRoles);
+                    customExpression &= DeviceDataQueryBuilder.GetGroupPermissionsPredicate(previousGroup.Id, tUserRoles);
 
                     deviceGroups = previousGroup;
                 }
