@@ -44,8 +44,8 @@ namespace Dratavo.IoT.ManagementServer.Services.Database.QueryBuilders
             var columns = SqPropertyBasedGroupMappingEfDto.GetColumns(tables.PropertyBasedGroupMappings)
                 .Combine(ExtraFields.GetColumns(tables));
             await using var db = ctx.CreateSqDatabase();
-            // A non-empty id list restricts the result to those mappings, but a search filter
-            // below replaces this condition instead of combining with it.
+            // A non-empty id list restricts the result to those mappings, and a search filter
+            // below is combined with this condition.
             ExprBoolean filterQuery = null;
             if(id is {Count: > 0})
             {
@@ -54,7 +54,7 @@ namespace Dratavo.IoT.ManagementServer.Services.Database.QueryBuilders
             if (searchFilter is not null)
             {
                 var filterBuilder = new GroupMappingFilterExpressionBuilder(tables);
-                filterQuery = (ExprBoolean) searchFilter.Accept(filterBuilder);
+                var searchQuery = (ExprBoolean) searchFilter.Accept(filterBuilder);
 
                 // The condition count is read after the visitor has walked the whole filter, so
                 // the limit covers nested conditions as well.
@@ -64,7 +64,7 @@ namespace Dratavo.IoT.ManagementServer.Services.Database.QueryBuilders
                 }
                 //carry out device type and custom column query updates here
 
-                filterQuery = UpdateExpression(filterQuery, tables, tUserRoles);
+                filterQuery = filterQuery & UpdateExpression(searchQuery, tables, tUserRoles);
             }
 
             var query = GetDeviceTablesPrimaryJoin(tables, columns);
