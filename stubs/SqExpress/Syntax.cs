@@ -157,7 +157,7 @@ namespace SqExpress.Syntax.Boolean
 {
     public abstract class ExprBoolean : Expr
     {
-        public static ExprBoolean operator &(ExprBoolean left, ExprBoolean right) => new ExprBooleanAnd(left, right);
+        public static ExprBoolean operator &(ExprBoolean left, ExprBoolean right) => left is null ? right : right is null ? left : new ExprBooleanAnd(left, right);
 
         public static ExprBoolean operator |(ExprBoolean left, ExprBoolean right) => new ExprBooleanOr(left, right);
 
