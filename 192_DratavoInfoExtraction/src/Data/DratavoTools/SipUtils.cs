@@ -5,6 +5,7 @@ namespace Dratavo.InfoExtraction.Data.DratavoTools
     using System;
     using System.Collections.Generic;
     using System.Runtime.InteropServices; 
+    using System.Security.Cryptography;
     using System.Security.Cryptography.Pkcs;
     using System.Security.Cryptography.X509Certificates;
     using WinCryptHelper = Dratavo.Cryptography.Signers.WinCryptHelper;
@@ -131,6 +132,32 @@ namespace Dratavo.InfoExtraction.Data.DratavoTools
 
     public class SipUtils
     {
+        [DllImport("crypt32.dll", SetLastError = true)]
+        private static extern bool CertCloseStore(IntPtr hCertStore, uint dwFlags);
+
+        [DllImport("crypt32.dll", SetLastError = true)]
+        private static extern bool CryptMsgClose(IntPtr hCryptMsg);
+
+        [DllImport("crypt32.dll", SetLastError = true)]
+        private static extern bool CertFreeCertificateContext(IntPtr pCertContext);
+
+        [DllImport("crypt32.dll", SetLastError = true)]
+        private static extern bool CertFreeCTLContext(IntPtr pCtlContext);
+
+        [DllImport("crypt32.dll", SetLastError = true)]
+        private static extern bool CertFreeCRLContext(IntPtr pCrlContext);
+
+        private static void ReleaseQueryHandles(IntPtr hStore, IntPtr hMsg, IntPtr pvContext, long contentType)
+        {
+            if (pvContext != IntPtr.Zero)
+            {
+                if (contentType == 1 || contentType == 5) CertFreeCertificateContext(pvContext);
+                else if (contentType == 2 || contentType == 6) CertFreeCTLContext(pvContext);
+                else if (contentType == 3 || contentType == 7) CertFreeCRLContext(pvContext);
+            }
+            if (hMsg != IntPtr.Zero) CryptMsgClose(hMsg);
+            if (hStore != IntPtr.Zero) CertCloseStore(hStore, 0);
+        }
         public static IList<X509Certificate2> SipValidateAndGetCertificates(Stream fileContent, string fileName)
         {
             List<X509Certificate2> result = null;
@@ -188,7 +215,7 @@ namespace Dratavo.InfoExtraction.Data.DratavoTools
                         (int) WinCryptHelper.NativeMethods.CertQueryFormatFlag.CERT_QUERY_FORMAT_FLAG_ALL,
                         0,
                         out _,
-                        out _,
+                        out var contentType,
                         out _,
                         ref hStore,
                         ref hMsg,
@@ -199,11 +226,9 @@ namespace Dratavo.InfoExtraction.Data.DratavoTools
                     return null;
                 }
 
-                // These handles come from CryptoAPI but are released with FreeHGlobal, which is
-                // not the matching CryptoAPI release call.
-                using (var hStoreHandle = new HGlobalPointer(hStore))
-                using (var hMsgHandle = new HGlobalPointer(hMsg))
-                using (var pvContextHandle = new HGlobalPointer(pvContext))
+                // These handles come from CryptoAPI and are released with the matching CryptoAPI
+                // release calls.
+                try
                 {
                     // Get signer info to build the chain.
                     int pbSignedMessage = 0;
@@ -234,6 +259,14 @@ namespace Dratavo.InfoExtraction.Data.DratavoTools
 
                     var signedCms = new SignedCms();
                     signedCms.Decode(data);
+                    try
+                    {
+                        signedCms.CheckSignature(true);
+                    }
+                    catch (CryptographicException)
+                    {
+                        return null;
+                    }
 
                     foreach (var cert in signedCms.Certificates)
                     {
@@ -244,6 +277,10 @@ namespace Dratavo.InfoExtraction.Data.DratavoTools
                     }
 
                     return result;
+                }
+                finally
+                {
+                    ReleaseQueryHandles(hStore, hMsg, pvContext, contentType);
                 }
             }
         }
