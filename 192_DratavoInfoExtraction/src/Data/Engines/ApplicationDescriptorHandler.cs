@@ -76,19 +76,18 @@ namespace Dratavo.InfoExtraction.Data.Engines
                 throw new InvalidDataException("input");
             }
 
-            // Extension checks are case-sensitive: "App.APPX" matches no branch and reaches the
-            // final throw.
-            if (input.FilePath.EndsWith(".appx") || input.FilePath.EndsWith(".xap"))
+            // Extension checks ignore case: "App.APPX" is handled the same as "App.appx".
+            if (input.FilePath.EndsWith(".appx", StringComparison.OrdinalIgnoreCase) || input.FilePath.EndsWith(".xap", StringComparison.OrdinalIgnoreCase))
             {
                 return _applicationDescriptionAppxXap.GetAppFullData(input);
             }
 
-            if (input.FilePath.EndsWith(".exe") || input.FilePath.EndsWith(".dll"))
+            if (input.FilePath.EndsWith(".exe", StringComparison.OrdinalIgnoreCase) || input.FilePath.EndsWith(".dll", StringComparison.OrdinalIgnoreCase))
             {
                 return _applicationDescriptionExeDll.GetAppFullData(input);
             }
 
-            if (input.FilePath.EndsWith(".msi") || input.FilePath.EndsWith(".ps1"))
+            if (input.FilePath.EndsWith(".msi", StringComparison.OrdinalIgnoreCase) || input.FilePath.EndsWith(".ps1", StringComparison.OrdinalIgnoreCase))
             {
                 return _applicationDescriptionMsiPs1.GetAppFullData(input);
             }
