@@ -389,9 +389,8 @@ namespace Dratavo.InfoExtraction.Data.ModernAppInfoExtractionLogic
                 {
                     if (appTag != null)
                     {
-                        // A missing attribute on App throws NullReferenceException, which neither
-                        // catch below handles.
-                        return appTag.Attributes[attrib].Value.ToString(CultureInfo.InvariantCulture);
+                        // A missing attribute on App yields an empty string.
+                        return appTag.Attributes[attrib]?.Value.ToString(CultureInfo.InvariantCulture) ?? string.Empty;
                     }
                     else
                     {
