@@ -288,9 +288,10 @@ namespace Dratavo.IoT.LoggingService.SelfHost
                     throw;
                 }
 
-                // The returned task is not awaited. The web application keeps running in the
-                // background, StartAsync returns, and StopAsync shuts the application down.
-                App.RunAsync();
+                // Startup is awaited so a failure to start the web application is rethrown. The
+                // web application then keeps running, StartAsync returns, and StopAsync shuts the
+                // application down.
+                await App.StartAsync(cancellationToken).ConfigureAwait(false);
                 Log.Information("Hosted service is started");
             }
             catch (Exception ex)
