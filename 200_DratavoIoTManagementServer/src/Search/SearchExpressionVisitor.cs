@@ -135,7 +135,7 @@ namespace Dratavo.IoT.ManagementServer.Search
 
             if (context.PROTOCOLINSTANCENAME() != null)
             {
-                return device => device.ProtocolInstance.ProtocolToProtocolAdapter == null ? null : device.ProtocolInstance.Name;
+                return device => device.ProtocolInstance.Name;
             }
 
             throw new FailedOperationException(ErrorCode.InvalidSearchQueryNotSupportedVariable);
