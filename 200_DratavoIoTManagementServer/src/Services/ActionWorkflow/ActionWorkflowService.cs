@@ -247,10 +247,17 @@ namespace Dratavo.IoT.ManagementServer.Services.ActionWorkflow
                 }
                 catch (Exception ex)
                 {
+                    foreach (var deviceId in payload.Keys)
+                    {
+                        lockedRuleDevices.Remove((ruleEval.ruleId, deviceId));
+                    }
+
                     if (activityContext != null)
                     {
                         CompleteActivityAsFailed(activityContext, ex);
                     }
+
+                    throw;
                 }
                 finally
                 {
@@ -787,10 +794,16 @@ namespace Dratavo.IoT.ManagementServer.Services.ActionWorkflow
 
             var runContext = new RuleRunCtxOptional(runCtx.RuleId, runCtx.ChainId, runCtx.UserId);
             // WhenAny only waits for the fire call to return. The result itself comes from the
-            // callback or from cancellation, so the await below can outlast the fire task. An
-            // exception from the fire task is not observed through WhenAny.
-            await Task.WhenAny(actionFiringService.FireActionFromSequentialRuleAsync(runCtx.Device, action, runContext, action.IsDataCollection,
-                delayCallback), taskCompletionSource.Task);
+            // callback or from cancellation, so the await below can outlast the fire task. A fire
+            // task that faults before any result is reported as a failure.
+            var fireTask = actionFiringService.FireActionFromSequentialRuleAsync(runCtx.Device, action, runContext, action.IsDataCollection,
+                delayCallback);
+            await Task.WhenAny(fireTask, taskCompletionSource.Task);
+            if (fireTask.IsFaulted && !taskCompletionSource.Task.IsCompleted)
+            {
+                resultMessage.AddAdditionalInfoMessage(fireTask.Exception!.GetBaseException().Message);
+                return (DeviceActionResponse.Failure, resultMessage);
+            }
             return (await taskCompletionSource.Task, resultMessage);
         }
 
