@@ -18,16 +18,15 @@ namespace Dratavo.IoT.ManagementServer.Services.Actions.Global.Builders
         /// </summary>
         public static Action CreateAction(string actionName)
         {
-            // This assigns the shared static Name, so a custom name persists for later calls that
-            // pass null.
-            Name = actionName ?? Name;
+            // Falls back to the shared default Name when no custom name is given.
+            var name = actionName ?? Name;
 
             return new Action
             {
                 Id = ID,
                 IsActionAbstract = true,
                 Inputs = new Dictionary<string, ActionInput>(),
-                Name = Name,
+                Name = name,
                 ActionSemanticType = ActionSemanticType.SoftwareProvisioning
             };
         }
