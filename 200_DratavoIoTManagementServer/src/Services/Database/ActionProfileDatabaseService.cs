@@ -20,7 +20,7 @@ namespace Dratavo.IoT.ManagementServer.Services.Database
             var actionProfile = actionProfileView.ConvertToDataStructure();
             var resActionProfile = context.ActionProfiles.Add(actionProfile);
             context.SaveChanges();
-            return resActionProfile;
+            return resActionProfile.Entity;
         }
 
         /// <summary>
