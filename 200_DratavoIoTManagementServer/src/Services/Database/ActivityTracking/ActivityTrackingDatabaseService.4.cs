@@ -57,13 +57,13 @@ namespace Dratavo.IoT.ManagementServer.Services.Database.ActivityTracking
         /// <returns>The activity actions that have an execution targeting a device.</returns>
         private IQueryable<ActivityActionEntity> GetRelatedActivityActionDevices(PagePropertyFilter filter, IQueryable<ActivityActionEntity> query, ApplicationDbContext context)
         {
-            // The filtered devices are never compared with the execution, so they act only as a
-            // gate: if none remain, nothing is returned, and otherwise every action passes that
-            // has an execution whose target type is 1 and whose ExternalId equals the action's own
-            // Id. The nullable cast lets that comparison translate against ExternalId.
+            // Each filtered device is compared with the execution: if none remain, nothing is
+            // returned, and otherwise every action passes that has an execution whose target type
+            // is 1 and whose ExternalId equals the Id of a filtered device. The nullable cast lets
+            // that comparison translate against ExternalId.
             return query.Where(x => context.Devices.Filter(filter)
                 .Any(y => x.ActivityExecutions
-                    .Any(z => (int)z.ActivityTarget.ExternalType == 1 && z.ActivityTarget.ExternalId == ((long?)x.Id))));
+                    .Any(z => (int)z.ActivityTarget.ExternalType == 1 && z.ActivityTarget.ExternalId == ((long?)y.Id))));
         }
     }
 }
