@@ -136,6 +136,7 @@ namespace Dratavo.IoT.ManagementServer.Services.Database
             var totalCount = dashboardImagesQuery.Count();
             // Zero or negative Skip and Take values are ignored; with Take at zero every remaining
             // row is returned.
+            dashboardImagesQuery = dashboardImagesQuery.OrderBy(x => x.Id);
             if (itemsQuery.Skip > 0)
             {
                 dashboardImagesQuery = dashboardImagesQuery.Skip(itemsQuery.Skip);
