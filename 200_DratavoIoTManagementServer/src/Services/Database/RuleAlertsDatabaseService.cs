@@ -104,7 +104,7 @@ namespace Dratavo.IoT.ManagementServer.Services.Database
             }
 
             var count = context.RuleAlerts.Count();
-            var toDelete = (int)(count * (sizeInGbs / currentSize));
+            var toDelete = (int)(count * (1 - sizeInGbs / currentSize));
             var toKeep = count - toDelete;
             // Deletes in ascending TimeStamp order, so the oldest alerts go first and toKeep rows
             // remain.
