@@ -143,9 +143,11 @@ namespace Dratavo.IoT.ManagementServer.Services
 				// its a group
 				if( ! IsUser(u.utype) )
 				{
-					// Group inserts have no existence guard, so running the script twice inserts
-					// the groups twice.
-					sb.AppendLine( "insert into SecurityGroups values('"+Esc(u.fname)+"', 'DRATAVO_Identity', '"+ Esc(u.idpRefId) +"', GETUTCDATE(), GETUTCDATE(), null, null)" );
+					// Group inserts are guarded by an existence check on the external reference,
+					// so running the script twice does not insert the groups again.
+					sb.AppendLine( "IF NOT Exists (select 1 from SecurityGroups where ExternalId = '" + Esc(u.idpRefId) + "') BEGIN" );
+					sb.AppendLine( "  insert into SecurityGroups values('"+Esc(u.fname)+"', 'DRATAVO_Identity', '"+ Esc(u.idpRefId) +"', GETUTCDATE(), GETUTCDATE(), null, null)" );
+					sb.AppendLine( "END" );
 				}
 			}
 			// add all users
