@@ -137,9 +137,8 @@ namespace Dratavo.IoT.ManagementServer.Services.OAuthHelpers
             csp.Flags = System.Security.Cryptography.CspProviderFlags.UseMachineKeyStore;
             csp.KeyNumber = 1;
             
-            // Grants the World SID full control over the container key, so any account on the
-            // machine can open it.
-            var rule = new System.Security.AccessControl.CryptoKeyAccessRule(new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.WorldSid, null), System.Security.AccessControl.CryptoKeyRights.FullControl, System.Security.AccessControl.AccessControlType.Allow);
+            // Grants the account running this process full control over the container key.
+            var rule = new System.Security.AccessControl.CryptoKeyAccessRule(System.Security.Principal.WindowsIdentity.GetCurrent().User, System.Security.AccessControl.CryptoKeyRights.FullControl, System.Security.AccessControl.AccessControlType.Allow);
             
             csp.CryptoKeySecurity = new System.Security.AccessControl.CryptoKeySecurity();
             
