@@ -135,6 +135,7 @@ namespace Dratavo.IoT.ManagementServer.Services.Registry
             // register that registry will use default trusted CA keystore.
             if (string.IsNullOrWhiteSpace(registryServiceConfig?.CertificateBase64))
             {
+                CertHandler = null;
                 return;
             }
 
