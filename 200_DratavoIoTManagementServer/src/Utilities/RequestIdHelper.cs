@@ -32,14 +32,14 @@ namespace Dratavo.IoT.ManagementServer.Utilities
         {
             lock (ThreadLock)
             {
-                if (requestId >= int.MaxValue) // signed int max value
+                if (requestId > int.MaxValue - count) // signed int max value
                 {
                     requestId = 0;
                 }
 
                 // The list is materialised inside the lock so that concurrent callers never get
-                // overlapping ids. A large count can push requestId past int.MaxValue, and the
-                // next call resets it.
+                // overlapping ids. A count that would pass int.MaxValue resets the counter first,
+                // so the block starts again at 1.
                 IEnumerable<uint> range = Enumerable.Range((int)requestId + 1, count)
                     .Select(x => (uint)x)
                     .ToList();
