@@ -36,6 +36,8 @@ namespace Dratavo.Connect.ManagementServer.DataStructures.CertificateEntities
             RevocationStatus = certificate.RevocationStatus;
             RevocationDateTime = certificate.RevocationDateTime;
             IsRenewed = certificate.IsRenewed;
+            RenewDate = certificate.RenewDate;
+            DeployDate = certificate.DeployDate;
             RenewOfCertificateId = certificate.RenewOfCertificateId;
             ErrorMessage = certificate.ErrorMessage;
             DeletedDateTime = DateTimeOffset.UtcNow;
