@@ -8,6 +8,7 @@ namespace Dratavo.IoT.ManagementServer.DataStructures.Permissions
     [Flags]
     public enum FunctionPermissions
     {
+        None = 0x0,
         Create = 0x1,
         Read = 0x2,
         Update = 0x4,
