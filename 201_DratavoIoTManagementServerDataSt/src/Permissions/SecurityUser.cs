@@ -48,11 +48,12 @@ namespace Dratavo.IoT.ManagementServer.DataStructures.Permissions
         public int GetUserId() => Anonymized ? 0 : Id;
 
         /// <summary>
-        /// Drops only the password hash; the reset token and other fields are kept.
+        /// Drops the password hash and the reset token; other fields are kept.
         /// </summary>
         public void ClearSensitiveData()
         {
             PasswordHash = null;
+            PasswordResetJweToken = null;
         }
     }
 }
