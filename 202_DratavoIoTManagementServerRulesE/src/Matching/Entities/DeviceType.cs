@@ -110,7 +110,7 @@ namespace Dratavo.IoT.ManagementServer.Rules.Engine.Matching.Entities
 
                 if (selectionProfile == null)
                 {
-                    selectionProfile = new Profile(TypeProfileId, this, this.RuleFilter);
+                    selectionProfile = new Profile(SelectionProfileId, this, this.RuleFilter);
                 }
 
                 foreach (var selectionExpressionContext in ContextTraversal.GetSelectionExpressionContexts(context.ExpressionContext))
