@@ -71,7 +71,7 @@ namespace Dratavo.IoT.ManagementServer.Rules.Engine
                 expressionTriggerHandler?.Evaluate();
 
                 // Check for WasTransitionLastEvalTrue was true in the last evaluation of the trigger
-                if (wasTransitionLastEvalTrue != trigger.WasTransitionLastEvalTrue)
+                if (trigger != null && wasTransitionLastEvalTrue != trigger.WasTransitionLastEvalTrue)
                 {
                     wasTransitionLastEvalTrue = trigger.WasTransitionLastEvalTrue;
                     ActionFiringHelper.UpdateRuleLastTransitionLastEval(Id, trigger.WasTransitionLastEvalTrue);
