@@ -182,9 +182,12 @@ namespace Dratavo.IoT.ManagementServer.Rules.Engine
 
             // Remove returns false when the device was not already true, so only a true-to-false
             // change is persisted, with a null timestamp.
-            if (ruleContext.IsTransitionRule && wasEvalTrueDeviceIds.Remove(deviceId))
+            lock (selectionTriggerLock)
             {
-                ActionFiringHelper.EnqueueRuleUpdate(Id, wasEvalTrueDeviceIds, null);
+                if (ruleContext.IsTransitionRule && wasEvalTrueDeviceIds.Remove(deviceId))
+                {
+                    ActionFiringHelper.EnqueueRuleUpdate(Id, wasEvalTrueDeviceIds, null);
+                }
             }
         }
 
