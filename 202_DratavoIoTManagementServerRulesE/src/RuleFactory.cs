@@ -64,6 +64,11 @@ namespace Dratavo.IoT.ManagementServer.Rules.Engine
                 // ruleEntity is still null if parsing failed, so only an entity that was already
                 // built is deleted. The exception is rethrown so the caller sees the failure.
                 ruleEntity?.Delete();
+                if (ruleEntity != null && _rules.TryGetValue(ruleId, out var addedEntity) && ReferenceEquals(addedEntity, ruleEntity))
+                {
+                    _ruleFilter.DeleteRule(ruleId);
+                    _rules.Remove(ruleId);
+                }
                 Log.Error($"Rule verification failed", e);
                 throw;
             }
@@ -88,7 +93,7 @@ namespace Dratavo.IoT.ManagementServer.Rules.Engine
         {
             if (!_rules.TryGetValue(ruleId, out var ruleEntity))
             {
-                CreateRule(ruleId, ruleText, actionFiringHelper);
+                CreateRule(ruleId, ruleText, actionFiringHelper, timeZoneId: timeZoneId, timeIntervals: timeIntervals);
                 return;
             }
             IManagementRuleContext ruleContext;
