@@ -38,7 +38,7 @@ public class AdcsScepTemplateView
     }
 
     /// <summary>
-    /// ChallengeUrl is converted with ToString, so a null ChallengeUrl on the source throws here.
+    /// ChallengeUrl is converted with ToString; a null ChallengeUrl on the source stays null here.
     /// </summary>
     public AdcsScepTemplateView(AdcsScepTemplate authorityTemplate)
     {
@@ -50,7 +50,7 @@ public class AdcsScepTemplateView
         Thumbprint = authorityTemplate.Thumbprint;
         RetryAttempts = authorityTemplate.RetryAttempts;
         RetryDelayInSeconds = authorityTemplate.RetryDelayInSeconds;
-        ChallengeUrl = authorityTemplate.ChallengeUrl.ToString();
+        ChallengeUrl = authorityTemplate.ChallengeUrl?.ToString();
     }
 
     [JsonProperty("serviceUrl")]
