@@ -34,7 +34,7 @@ namespace Dratavo.IoT.ManagementServer.WebEntities
             Value = property.Value;
             IsInherited = property.IsInherited;
             HasConversion = property.HasConversion;
-            Type = property.Type.Type;
+            Type = property.Type != null ? property.Type.Type : default(BasicType);
             // The unit fields stay null when the type carries none, and Newtonsoft's default
             // settings write them as JSON null.
             UnitOfMeasure = property.Type?.UnitOfMeasure;
