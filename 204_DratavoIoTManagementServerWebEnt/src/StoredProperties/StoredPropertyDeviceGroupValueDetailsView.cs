@@ -16,9 +16,10 @@ namespace Dratavo.IoT.ManagementServer.WebEntities.StoredProperties
         public StoredPropertyDeviceGroupValueOrigin Origin { get; set; }
 
         /// <summary>
-        /// Carries only the System.Text.Json name, so Newtonsoft writes this property as
-        /// "OriginDeviceGroup".
+        /// Carries both the Newtonsoft and System.Text.Json names, so this property is written as
+        /// "originDeviceGroup".
         /// </summary>
+        [JsonProperty("originDeviceGroup")]
         [JsonPropertyName("originDeviceGroup")]
         public StoredPropertyDeviceGroupValueOriginGroupView OriginDeviceGroup { get; set; }
     }
