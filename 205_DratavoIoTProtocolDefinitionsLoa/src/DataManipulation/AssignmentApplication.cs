@@ -241,7 +241,7 @@ namespace Dratavo.IoT.ProtocolDefinitions.Loader.DataManipulation
                     }
                     else
                     {
-                        successful = (!value.StartsWith("{") || !value.EndsWith("}")) && (!value.StartsWith("[") || !value.EndsWith("]"));
+                        successful = (value.StartsWith("{") && value.EndsWith("}")) || (value.StartsWith("[") && value.EndsWith("]"));
                         typedValue = value;
                     }
                     break;
