@@ -201,6 +201,15 @@ public class Protocol
                     Log.Error("The device profile {ProfileId} is already defined in this protocol", profile.Id);
                     return false;
                 }
+
+                foreach (var apiKey in profile.ApiTypeIds)
+                {
+                    if (!this.deviceProfilesApiKeyMap.TryAdd(apiKey, profile.Id))
+                    {
+                        Log.Error("The API type {ProfileApiTypeId} is already defined in this protocol", apiKey);
+                        return false;
+                    }
+                }
             }
             finally
             {
