@@ -388,9 +388,9 @@ namespace Dratavo.IoT.ProtocolDefinitions.Parser {
 
         private bool MergeTransactions(IDomain domain, StringBuilder logMessages) {
             var transactionsToMerge = new List<Transaction>();
-            foreach (var t in domain.Transactions) {
+            foreach (var t in domain.Transactions ?? new List<Transaction>()) {
                 var merged = false;
-                foreach (var t2 in Transactions) {
+                foreach (var t2 in Transactions ?? new List<Transaction>()) {
                     if (t.id == t2.id) {
                         merged = true;
                     }
@@ -406,7 +406,9 @@ namespace Dratavo.IoT.ProtocolDefinitions.Parser {
                 }
             }
 
-            Transactions.AddRange(transactionsToMerge);
+            if (transactionsToMerge.Count > 0) {
+                (Transactions ?? (Transactions = new List<Transaction>())).AddRange(transactionsToMerge);
+            }
 
             return true;
         }
