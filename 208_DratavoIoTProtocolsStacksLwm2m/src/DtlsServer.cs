@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using log4net;
 
@@ -14,6 +15,8 @@ namespace Dratavo.IoT.Protocols.Stacks.Lwm2m
         private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
         private readonly ConcurrentDictionary<int, IPEndPoint> connections = new ConcurrentDictionary<int, IPEndPoint>();
+        private readonly ConcurrentDictionary<IPEndPoint, int> sessions = new ConcurrentDictionary<IPEndPoint, int>();
+        private int nextSession;
 
         private const int MaxQueueSize = 20000;
 
@@ -108,8 +111,8 @@ namespace Dratavo.IoT.Protocols.Stacks.Lwm2m
             try
             {
                 var ep = endPoint as IPEndPoint;
-                var session = BitConverter.ToInt32(ep.Address.GetAddressBytes(), 0);
-                connections.TryAdd(session, ep);
+                var session = sessions.GetOrAdd(ep, e => Interlocked.Increment(ref nextSession));
+                connections[session] = ep;
                 var data = new Tuple<int, byte[]>(session, input);
 
                 var text = Encoding.UTF8.GetString(input);
@@ -134,7 +137,14 @@ namespace Dratavo.IoT.Protocols.Stacks.Lwm2m
                 Tuple<int, byte[]> input;
                 if ((input = inQueue.Take()) != null)
                 {
-                    ilwHandler.ProcessMessage(input.Item1, input.Item2, input.Item2.Length);
+                    try
+                    {
+                        ilwHandler.ProcessMessage(input.Item1, input.Item2, input.Item2.Length);
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Error(string.Format("Error processing message from {0} ; {1}", input.Item1, ex.Message));
+                    }
                 }
             }
         }
