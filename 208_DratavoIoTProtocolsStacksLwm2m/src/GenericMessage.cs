@@ -35,7 +35,7 @@ namespace Dratavo.IoT.Protocols.Stacks.Lwm2m
 
         public JToken GetToken(string key)
         {
-            if (Bd.AdditionalData == null)
+            if (Bd == null || Bd.AdditionalData == null)
             {
                 return null;
             }
