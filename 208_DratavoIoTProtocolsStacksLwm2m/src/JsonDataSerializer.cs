@@ -48,7 +48,7 @@ namespace Dratavo.IoT.Protocols.Stacks.Lwm2m
                             resource.SetValue(item.StringValue, DataType.StringData);
                             break;
                         case DataType.ObjLink:
-                            resource.SetValue(item.StringValue, DataType.ObjLink);
+                            resource.SetValue(item.ObjLinkValue, DataType.ObjLink);
                             break;
                         default:
                             throw new ArgumentOutOfRangeException();
@@ -87,12 +87,15 @@ namespace Dratavo.IoT.Protocols.Stacks.Lwm2m
                         resource.DigitValue = double.Parse(item.Value);
                         break;
                     case DataType.BoolData:
-                        resource.BoleanValue = item.Value == "true";
+                        resource.BoleanValue = string.Equals(item.Value, "true", StringComparison.OrdinalIgnoreCase);
                         resource.DigitValue = Double.MaxValue;
                         break;
                     case DataType.StringData:
                     case DataType.ByteArrayData:
                         resource.StringValue = item.Value;
+                        break;
+                    case DataType.ObjLink:
+                        resource.ObjLinkValue = item.Value;
                         break;
                     default:
                         throw new ArgumentOutOfRangeException();
