@@ -88,14 +88,14 @@ namespace Dratavo.IoT.Protocols.Stacks.Lwm2m
                 var resourceInstance = -1;
                 if (property.Name.Contains("_"))
                 {
-                    // int.TryParse writes 0 when parsing fails, so a non-numeric part becomes 0,
-                    // not -1.
-                    int.TryParse(ids[0], out resourceId);
+                    // A non-numeric resource part gives -1, so the request is rejected below; a
+                    // non-numeric instance part becomes 0.
+                    if (!int.TryParse(ids[0], out resourceId)) resourceId = -1;
                     int.TryParse(ids[1], out resourceInstance);
                 }
                 else
                 {
-                    int.TryParse(property.Name, out resourceId);
+                    if (!int.TryParse(property.Name, out resourceId)) resourceId = -1;
                 }
 
                 if (resourceId != -1)
