@@ -131,10 +131,10 @@ namespace Dratavo.IoT.Protocols.Stacks.Lwm2m
 
         public static long CalculateKey(int did, int objId, int operation)
         {
-            // The operation fills the top 16 bits, and the low bits are the OR of the 16-bit objId
-            // and the 32-bit did. With did 5, objId 3 and operation 4 the key is
-            // 0x0004000000000007.
-            return ((Int64)operation << 48) | (UInt16)objId | (UInt32)did;
+            // The operation fills the top 16 bits, the 16-bit objId the next 16 bits, and the
+            // 32-bit did the low 32 bits. With did 5, objId 3 and operation 4 the key is
+            // 0x0004000300000005.
+            return ((Int64)operation << 48) | ((Int64)(UInt16)objId << 32) | (UInt32)did;
         }
 
         public DataType GetDataType(int objId, int resId)
