@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Dratavo.IoT.Protocols.Stacks.Lwm2m
@@ -15,6 +16,8 @@ namespace Dratavo.IoT.Protocols.Stacks.Lwm2m
         private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         private const int MaxQueueSize = 20000;
         private readonly ConcurrentDictionary<int, IPEndPoint> connections = new ConcurrentDictionary<int, IPEndPoint>();
+        private readonly ConcurrentDictionary<IPEndPoint, int> sessions = new ConcurrentDictionary<IPEndPoint, int>();
+        private int nextSession;
 
         private int dropped;
         private ILWHandler ilwHandler;
@@ -90,6 +93,8 @@ namespace Dratavo.IoT.Protocols.Stacks.Lwm2m
             Log.Info("LWM2M is listening ...");
             IPEndPoint item = null;
             byte[] bytes = null;
+            while (isRunning && server != null)
+            {
             try
             {
                 while (isRunning)
@@ -98,9 +103,9 @@ namespace Dratavo.IoT.Protocols.Stacks.Lwm2m
                     bytes = server.Receive(ref item);
                     if (bytes.Length != 0)
                     {
-                        int session = BitConverter.ToInt32(item.Address.GetAddressBytes(), 0);
+                        int session = sessions.GetOrAdd(item, e => Interlocked.Increment(ref nextSession));
 
-                        connections.TryAdd(session, item);
+                        connections[session] = item;
 
                         var inp = new Tuple<int, byte[]>(session, bytes);
                         var debug = Encoding.UTF8.GetString(bytes);
@@ -117,11 +122,7 @@ namespace Dratavo.IoT.Protocols.Stacks.Lwm2m
             catch (Exception ex)
             {
                 Log.Error($"Fatal Error {item} {ex.Message}");
-                if (server != null)
-                {
-                    Execute();
-                }
-
+            }
             }
         }
 
@@ -131,7 +132,14 @@ namespace Dratavo.IoT.Protocols.Stacks.Lwm2m
             {
                 if (inQueue.Take() is Tuple<int, byte[]> data)
                 {
-                    ilwHandler.ProcessMessage(data.Item1, data.Item2, data.Item2.Length);
+                    try
+                    {
+                        ilwHandler.ProcessMessage(data.Item1, data.Item2, data.Item2.Length);
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Error($"Failed to process message from {data.Item1} ; {ex.Message}");
+                    }
                 }
             }
         }
