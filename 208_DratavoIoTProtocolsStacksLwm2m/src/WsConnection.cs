@@ -98,7 +98,14 @@ namespace Dratavo.IoT.Protocols.Stacks.Lwm2m
                 if ((data = inQueue.Take()) != null)
                 {
                     Log.Info($"received from IoT server {data}");
-                    handler.ProcessMessage(data);
+                    try
+                    {
+                        handler.ProcessMessage(data);
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Error($"failed to process message from IoT server {data}", ex);
+                    }
                 }
             }
         }
@@ -152,7 +159,10 @@ namespace Dratavo.IoT.Protocols.Stacks.Lwm2m
             ws.OnClosed += delegate (int code, bool clean)
             {
                 Log.Debug($"Connection closed with code {code} and clean {clean} ");
-                timer.Start();
+                if (!shouldStop)
+                {
+                    timer.Start();
+                }
             };
 
             ws.Connect();
