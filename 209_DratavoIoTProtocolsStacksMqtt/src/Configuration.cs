@@ -38,7 +38,7 @@ namespace Dratavo.IoT.Protocols.Stacks.Mqtt
         [Option('u', "componentId", HelpText = "Unique Id for this component.")]
         internal String ComponentId { get; set; }
         
-        [Option('t', "useConnectTenantId", HelpText = "Use Connect Tenant Id in topics schema.")]
+        [Option("useConnectTenantId", HelpText = "Use Connect Tenant Id in topics schema.")]
         internal Boolean UseConnectInstanceId { get; set; }
         #endregion
         public Configuration(String[] args)
