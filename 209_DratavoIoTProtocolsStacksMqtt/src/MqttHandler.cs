@@ -103,7 +103,7 @@ public class MqttHandler : MessageHandler
                 client.Disconnect();
             }
 
-            this.certActivationTimer.Dispose();
+            this.certActivationTimer.Stop();
         }
         catch (Exception ex)
         {
@@ -264,8 +264,8 @@ public class MqttHandler : MessageHandler
                 if (sharedSubClient != null)
                 {
                     string sharedClientId = string.Format("{0}--{1}", settings.ClientId, sharedSubIdx);
-                    success = this.Connect(sharedSubClient, sharedClientId, settings, out msg);
-                    if (success)
+                    bool sharedConnected = this.Connect(sharedSubClient, sharedClientId, settings, out msg);
+                    if (sharedConnected)
                     {
                         this.mqttClients.Add(sharedSubClient);
                     }
@@ -493,6 +493,7 @@ public class MqttHandler : MessageHandler
     }
 
     Timer certActivationTimer = new Timer { AutoReset = false };
+    ElapsedEventHandler? certActivationHandler;
 
     async Task<Input> ProcessCancelCertActivation(Input msg)
     {
@@ -561,7 +562,12 @@ public class MqttHandler : MessageHandler
             }
 
             certActivationTimer.Interval = activateCert.TimeoutInMs + 3;
-            certActivationTimer.Elapsed += (sender, e) => CertActivationElapsedMethod(sender, e, cert, certData.Password, rootCert, rootCertData.Password);
+            if (certActivationHandler != null)
+            {
+                certActivationTimer.Elapsed -= certActivationHandler;
+            }
+            certActivationHandler = (sender, e) => CertActivationElapsedMethod(sender, e, cert, certData.Password, rootCert, rootCertData.Password);
+            certActivationTimer.Elapsed += certActivationHandler;
             certActivationTimer.Start();
             string msgBack = $"Certificate {activateCert.Thumbprint} ready to activate in {activateCert.TimeoutInMs} ms.";
             Log.Info(msgBack);
@@ -844,7 +850,7 @@ public class MqttHandler : MessageHandler
 
             if (cfgChain.Build(new X509Certificate2(certificate!)))
             {
-                return cfgChain.ChainElements[cfgChain.ChainElements.Count - 1].Certificate.Thumbprint == foundCert.Thumbprint;
+                return (sslPolicyErrors & SslPolicyErrors.RemoteCertificateNameMismatch) == 0 && cfgChain.ChainElements[cfgChain.ChainElements.Count - 1].Certificate.Thumbprint == foundCert.Thumbprint;
             }
         }
         catch (Exception ex)
@@ -1302,6 +1308,10 @@ public class MqttHandler : MessageHandler
         if (!this.waitingToReconnectClients.Any())
         {
             this.StateObject.Initialized(true);
+        }
+        else
+        {
+            this.reconnectTimer?.Start();
         }
     }
 
