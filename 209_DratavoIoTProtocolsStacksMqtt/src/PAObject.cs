@@ -26,10 +26,12 @@ namespace Dratavo.IoT.Protocols.Stacks.Mqtt
         {
         }
 
+        private static PAObject instance;
+
         public static PAObject Instance
         {
-            get => Lazy.Value;
-            set => Instance = value;
+            get => instance ?? Lazy.Value;
+            set => instance = value;
         }
 
         public bool InitializationState { get; set; }
