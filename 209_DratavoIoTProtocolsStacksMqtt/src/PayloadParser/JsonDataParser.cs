@@ -501,8 +501,8 @@ namespace Dratavo.IoT.Protocols.Stacks.Mqtt.PayloadParser
             else
             {
                 var list = new List<JToken>();
-                // A type path without "$" is a literal type, repeated once per id token.
-                foreach (var unused in tokens)
+                // A type path without "$" is a literal type, repeated once per resulting id.
+                foreach (var unused in GetResultList(tokens, s0))
                 {
                     list.Add(msgDefs.DeviceTypePath);
                 }
@@ -654,9 +654,13 @@ namespace Dratavo.IoT.Protocols.Stacks.Mqtt.PayloadParser
                         }
                         if (t.Equals(Value))
                         {
+                            if (token.Type != JTokenType.Object)
+                            {
+                                break;
+                            }
                             var properties = ((JObject)token).Properties();
                             //there should be only one property
-                            specialText = properties.First().Value.ToString();
+                            specialText = properties.FirstOrDefault()?.Value.ToString();
                             if (properties.Count() <= 1)
                             {
                                 break;
