@@ -66,6 +66,7 @@ namespace Dratavo.IoT.Protocols.Stacks.Rest.Utilities
                         return new HttpResponseMessage(HttpStatusCode.BadRequest) { ReasonPhrase = "Bad header" };
                     }
 
+                    client.DefaultRequestHeaders.Remove(kvp.Item1);
                     client.DefaultRequestHeaders.Add(kvp.Item1, kvp.Item2);
                 }
             }
@@ -147,7 +148,7 @@ namespace Dratavo.IoT.Protocols.Stacks.Rest.Utilities
 
         private static async Task<string> ProcessResponse(HttpResponseMessage response)
         {
-            var ctype = response.Content.Headers.ContentType.MediaType;
+            var ctype = response.Content.Headers.ContentType?.MediaType ?? string.Empty;
             
             return ctype.Contains("image") || ctype.Contains("octet-stream") ? Convert.ToBase64String(await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false)) : await response.Content.ReadAsStringAsync().ConfigureAwait(false);
             
