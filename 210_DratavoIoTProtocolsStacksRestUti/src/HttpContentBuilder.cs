@@ -44,9 +44,9 @@ namespace Dratavo.IoT.Protocols.Stacks.Rest.Utilities
             {
                 if (Log.IsDebugEnabled)
                 {
-                    // Stream.Length throws on non-seekable streams, but only when debug logging is
-                    // on.
-                    Log.Debug($"Request payload: <BINARY({_stream.Length})>");
+                    // Stream.Length throws on non-seekable streams, so it is only read when the
+                    // stream can seek.
+                    Log.Debug(_stream.CanSeek ? $"Request payload: <BINARY({_stream.Length})>" : "Request payload: <BINARY>");
                 }
 
                 return new StreamContent(_stream);
