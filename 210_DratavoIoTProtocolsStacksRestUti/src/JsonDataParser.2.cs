@@ -93,6 +93,10 @@ namespace Dratavo.IoT.Protocols.Stacks.Rest.Utilities
 
                 ret.Add(sb.ToString());
             }
+            else if (!string.IsNullOrEmpty(msgDefs.UrlTemplate))
+            {
+                ret.Add(sb.ToString());
+            }
 
             if (msgDefs.UrlTemplateSet == null)
             {
