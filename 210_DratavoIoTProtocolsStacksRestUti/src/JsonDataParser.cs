@@ -761,7 +761,7 @@ namespace Dratavo.IoT.Protocols.Stacks.Rest.Utilities
 
                 var result = GetPropertyValue(obj, path);
 
-                return result.ToString();
+                return result?.ToString();
             }
 
             return null;
