@@ -47,7 +47,7 @@ namespace Dratavo.Connect.Installer.Common
             var serverHost = "127.0.0.1";
 
             // Fixing scheme. Expecting at least http
-            if (serverAccessUrl != null && !serverAccessUrl.StartsWith("https://"))
+            if (serverAccessUrl != null && !serverAccessUrl.StartsWith("https://") && !serverAccessUrl.StartsWith("http://"))
             {
                 serverAccessUrl = "https://" + serverAccessUrl;
             }
