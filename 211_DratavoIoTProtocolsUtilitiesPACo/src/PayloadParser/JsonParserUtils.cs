@@ -107,11 +107,11 @@ namespace Dratavo.IoT.Protocols.Utilities.PACommon.PayloadParser
                     return default(T);
                 }
 
-                // Works like the array prefix. With no "OBJECT:" the index is -1 and the first six
-                // characters are dropped before parsing.
+                // Unlike the array prefix, with no "OBJECT:" the index is -1 and the whole string
+                // is parsed as is.
                 var hashIdx = prefixedJsonObject.IndexOf("OBJECT:", StringComparison.OrdinalIgnoreCase);
 
-                var jsonObject = prefixedJsonObject.Substring(hashIdx + "OBJECT:".Length);
+                var jsonObject = hashIdx < 0 ? prefixedJsonObject : prefixedJsonObject.Substring(hashIdx + "OBJECT:".Length);
 
                 var result = JsonConvert.DeserializeObject<T>(jsonObject);
 
@@ -406,8 +406,8 @@ namespace Dratavo.IoT.Protocols.Utilities.PACommon.PayloadParser
 
             if (parserDataObject == null) { return null; }
 
-            // Requires a dot after the type name. A bare type name reaching this point throws on
-            // Substring.
+            // Requires a dot after the type name. A bare type name returns null.
+            if (splitPath.Length < 2) { return null; }
             var newPath = path.Substring(splitPath[0].Length + 1);
 
             var jsonProperty = parserDataObject.GetJsonToken(newPath);
@@ -538,9 +538,9 @@ namespace Dratavo.IoT.Protocols.Utilities.PACommon.PayloadParser
                         //The selectToken method for VALUE keyword will select an appropriate value based on the parent
                         else if (tok.Equals(Value))
                         {
-                            // The cast throws unless the token is a JObject, and First throws on
-                            // an empty object. PROPERTY guards the type, VALUE does not.
-                            var properties = ((JObject)token).Properties();
+                            // A property token is read through its containing object. The cast
+                            // throws unless that is a JObject, and First throws on an empty object.
+                            var properties = ((JObject)(token is JProperty ? token.Parent : token)).Properties();
 
                             expr = properties.First().Value.ToString();
 
