@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace Dratavo.IoT.Protocols.Utilities.PACommon.Rollback
 {
@@ -19,17 +20,22 @@ namespace Dratavo.IoT.Protocols.Utilities.PACommon.Rollback
 
         /// <summary>
         /// After a JSON round trip this is typically a JToken rather than the original type, so the
-        /// type check below then fails.
+        /// typed getter below converts it.
         /// </summary>
         public object RollbackInfo { get; set; }
 
         public T GetRollbackInfoAsType<T>()
         {
-            // Only a direct type match succeeds; no conversion is tried, and a mismatch returns
-            // default(T).
+            // A direct type match is returned as is, a JToken is converted, and any other
+            // mismatch returns default(T).
             if (RollbackInfo is T rollbackInfoAsType)
             {
                 return rollbackInfoAsType;
+            }
+
+            if (RollbackInfo is JToken rollbackInfoToken)
+            {
+                return rollbackInfoToken.ToObject<T>();
             }
 
             return default;
