@@ -39,6 +39,7 @@ public class MessageHub : IMessageHub
     /// Timer is used to introduce delay before certificate activation.
     /// </summary>
     public Timer CertActivationTimer = new Timer { AutoReset = false };
+    private ElapsedEventHandler certActivationHandler;
     /// <summary>
     /// Null-valued members are left out of every outgoing message.
     /// </summary>
@@ -339,8 +340,10 @@ public class MessageHub : IMessageHub
             // Interval must be greater than zero; a zero or negative timeout throws and is
             // answered as a failed activation.
             CertActivationTimer.Interval = activationData.CertInfo.TimeoutInMs;
-            CertActivationTimer.Elapsed +=
+            CertActivationTimer.Elapsed -= certActivationHandler;
+            certActivationHandler =
                 (sender, e) => CertActivationElapsedMethod(sender, e, cert, storedCert.Password, rootCert, storedRootCert.Password);
+            CertActivationTimer.Elapsed += certActivationHandler;
             // AutoReset is false, so the activation fires once after the delay.
             CertActivationTimer.Start();
             
