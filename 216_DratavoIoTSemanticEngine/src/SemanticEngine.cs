@@ -185,9 +185,9 @@ internal class SemanticEngine : ISemanticEngine
     /// </summary>
     public IEnumerable<ISemanticEntityOperation> GetSemanticOperations(string semanticId)
     {
-        // FirstOrDefault yields null for an unknown id, so GetOperations is then called on null
-        // and throws instead of returning an empty list.
-        return this.modelRegistry.GetSemanticEntities().FirstOrDefault(x => x.Id == semanticId)!.GetOperations();
+        // FirstOrDefault yields null for an unknown id, which returns an empty list.
+        return this.modelRegistry.GetSemanticEntities().FirstOrDefault(x => x.Id == semanticId)?.GetOperations()
+            ?? Enumerable.Empty<ISemanticEntityOperation>();
     }
 
     /// <summary>
@@ -402,6 +402,11 @@ internal class SemanticEngine : ISemanticEngine
 
                     // May return null when a required input has fewer values than named arguments.
                     conversionInputs = GetConverterInputsUsingDeviceState(conversionInputs, operationArgConverter, input, deviceProperties);
+                    if (conversionInputs == null)
+                    {
+                        return null;
+                    }
+
                     var convertedValue = conversionEngine.ExecuteFunction(operationArgConverter.Converter, conversionInputs.ToArray());
                     if (convertedValue == null)
                     {
@@ -567,6 +572,11 @@ internal class SemanticEngine : ISemanticEngine
         {
             foreach (var input in entityOperation.InputsDict.Values)
             {
+                if (input.InheritedOperationIdAndConverterMap == null)
+                {
+                    continue;
+                }
+
                 foreach (var inheritedOperationIdAndConverterKVPair in input.InheritedOperationIdAndConverterMap)
                 {
                     var operationInput = inheritedOperationIdAndConverterKVPair.Value;
