@@ -33,7 +33,7 @@ namespace Dratavo.Connect.SemanticEngine.Conversions.Converters
 
             var InchToMm = new InchToMm("InchToMm");
 
-            var imgLength = new string[] { (dotsPerInch / dots).ToString() };
+            var imgLength = new string[] { (dots / dotsPerInch).ToString() };
 
             return InchToMm.Execute(imgLength);
         }
