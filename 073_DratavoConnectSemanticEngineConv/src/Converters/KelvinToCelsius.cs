@@ -18,7 +18,7 @@ namespace Dratavo.Connect.SemanticEngine.Conversions.Converters
       if (args == null || args.Length == 0)
         return null;
 
-      if (!float.TryParse(args[0], out float val))
+      if (!float.TryParse(args[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float val))
         return null;
 
       // The "0.##" format drops trailing zeros, so 300 gives "26.85" and 273.15 gives "0".
