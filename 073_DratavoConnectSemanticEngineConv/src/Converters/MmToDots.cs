@@ -26,7 +26,7 @@ namespace Dratavo.Connect.SemanticEngine.Conversions.Converters
 
             // Reuses MmToInch on the dpi to get dots per millimetre, rounded to one decimal; 203
             // dpi gives 8.
-            float inch = float.Parse((string)(new MmToInch("MmToInch")).Execute(new string[] { dpi.ToString() }));
+            float inch = float.Parse((string)(new MmToInch("MmToInch")).Execute(new string[] { dpi.ToString() }), CultureInfo.InvariantCulture);
 
             // For example 10 mm at 203 dpi gives 80 dots.
             double dots = Math.Round((inch*val), 0);
