@@ -22,7 +22,7 @@ namespace Dratavo.IoT.SemanticEngine.Conversions.Converters.Shells
       if (args == null || args.Length == 0)
         return null;
 
-      if (!float.TryParse(args[0], out float val))
+      if (!float.TryParse(args[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float val))
         return null;
 
       // NaN fails both comparisons and is replaced by MinBound then kept, since MinBound passes
