@@ -39,7 +39,8 @@ public class OperationInput : IOperationInput
 
     public ISimpleTypeConstraint SimpleTypeConstraint { get; }
 
-    public string Name { get; }
+    [JsonInclude]
+    public string Name { get; private set; }
 
     /// <summary>
     /// Settable so converter inputs can be made with only a datapoint reference and no name or
@@ -47,7 +48,8 @@ public class OperationInput : IOperationInput
     /// </summary>
     public string DatapointReference { get; set; }
 
-    public string Hint { get; }
+    [JsonInclude]
+    public string Hint { get; private set; }
 
     public IDataType DataType { get; }
 
@@ -55,7 +57,8 @@ public class OperationInput : IOperationInput
     /// Description is never set by either constructor, so it stays null unless deserialization
     /// fills it.
     /// </summary>
-    public string Description { get; }
+    [JsonInclude]
+    public string Description { get; private set; }
 
     public string DefaultValue { get; set; }
 
