@@ -503,9 +503,8 @@ namespace Dratavo.IoT.SemanticEngine.Models
                             }).ToList()
                             .ForEach(item =>
                             {
-                                // Removal looks up ActionsMap by the argument name, not by the
-                                // action key x.Key.
-                                if (device.ActionsMap.TryGetValue(item.name, out var action))
+                                // Removal looks up ActionsMap by the action key x.Key.
+                                if (device.ActionsMap.TryGetValue(x.Key, out var action))
                                 {
                                     action.RemoveArg(item);
                                 }
