@@ -23,12 +23,12 @@ namespace Dratavo.IoT.Simulators.Hue.Helpers
             {
                 // A value below Min counts down from Max. With 1..254, 0 gives 254 and -5 gives
                 // 249.
-                targetValue = Max - (Min - value) % (Max - Min + 1) + 1;
+                targetValue = Max - (Min - value - 1) % (Max - Min + 1);
             }
             else if (value > Max)
             {
                 // A value above Max counts up from Min. With 0..65535, 65536 gives 0.
-                targetValue = (value - Max) % (Max - Min + 1) + Min - 1;
+                targetValue = (value - Max - 1) % (Max - Min + 1) + Min;
             }
             return targetValue;
         }
