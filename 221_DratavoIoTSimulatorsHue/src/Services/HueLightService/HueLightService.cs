@@ -376,7 +376,7 @@ namespace Dratavo.IoT.Simulators.Hue.Services.HueLightService
         /// </summary>
         private void UpdateLightAlertStatus(string id, DimmableLightState targetLightState, string newAlert, Dictionary<string, string> updateDictionary, string key)
         {
-            if (newAlert == "none" | newAlert == "select" | newAlert == "Iselect")
+            if (newAlert == "none" | newAlert == "select" | newAlert == "lselect")
             {
                 targetLightState.Alert = newAlert;
             }
