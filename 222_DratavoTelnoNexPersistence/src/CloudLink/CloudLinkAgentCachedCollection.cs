@@ -2,6 +2,7 @@ using Microsoft.Extensions.Caching.Memory;
 using Dratavo.TelnoNex.Persistence.Abstractions;
 using Dratavo.NetStandard.Abstractions.Entities;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
@@ -20,6 +21,7 @@ namespace Dratavo.TelnoNex.Persistence.CloudLink
         private static TimeSpan _cacheLifetime; //Define the timespan in which objects should be cached in memory.
         private readonly ICloudLinkAgentCollection _collection;
         private readonly IMemoryCache _cache;
+        private readonly ConcurrentDictionary<string, byte> _secondaryKeys = new ConcurrentDictionary<string, byte>();
 
 #nullable enable
 
@@ -57,7 +59,9 @@ namespace Dratavo.TelnoNex.Persistence.CloudLink
             lock ((_cache))
             {
                 // Each take and skip pair is cached separately, for example "0:50" and "50:50".
-                return _cache.GetValue(GetCacheKey(nameof(All), $"{take}:{skip}"), () => _collection.All(take, skip), _cacheLifetime);
+                var key = GetCacheKey(nameof(All), $"{take}:{skip}");
+                _secondaryKeys.TryAdd(key, 0);
+                return _cache.GetValue(key, () => _collection.All(take, skip), _cacheLifetime);
             }
         }
 
@@ -68,13 +72,17 @@ namespace Dratavo.TelnoNex.Persistence.CloudLink
                 throw new ArgumentException(ClientIdKey);
             }
 
-            return _cache.GetValue(GetCacheKey(ClientIdKey, clientId), () => _collection.SingleOrDefaultByClientId(clientId), _cacheLifetime);
+            var key = GetCacheKey(ClientIdKey, clientId);
+            _secondaryKeys.TryAdd(key, 0);
+            return _cache.GetValue(key, () => _collection.SingleOrDefaultByClientId(clientId), _cacheLifetime);
         }
 
         public IEntity<CloudLinkAgent>? SingleOrDefaultByName(string name)
         {
             // No check on name, and a null name yields the same key as an empty one.
-            return _cache.GetValue(GetCacheKey(NameKey, name), () => _collection.SingleOrDefaultByName(name), _cacheLifetime);
+            var key = GetCacheKey(NameKey, name);
+            _secondaryKeys.TryAdd(key, 0);
+            return _cache.GetValue(key, () => _collection.SingleOrDefaultByName(name), _cacheLifetime);
         }
 
         /// <inheritdoc />
@@ -89,8 +97,9 @@ namespace Dratavo.TelnoNex.Persistence.CloudLink
         {
             _collection.Update(identifier, data);
             // Only the entry keyed by id is refreshed; the entries keyed by name, client id and
-            // the paged lists can stay stale for up to the lifetime.
+            // the paged lists are removed and reload on the next read.
             _cache.Set(GetCacheKey(IdKey, identifier), data, _cacheLifetime);
+            RemoveSecondaryEntries();
         }
 
         /// <inheritdoc />
@@ -99,7 +108,18 @@ namespace Dratavo.TelnoNex.Persistence.CloudLink
             // The entry is removed before the delete, so a read running at the same time can cache
             // the agent again.
             _cache.Remove(GetCacheKey(IdKey, identifier));
-            return _collection.Delete(identifier);
+            var deleted = _collection.Delete(identifier);
+            RemoveSecondaryEntries();
+            return deleted;
+        }
+
+        private void RemoveSecondaryEntries()
+        {
+            foreach (var key in _secondaryKeys.Keys)
+            {
+                _secondaryKeys.TryRemove(key, out _);
+                _cache.Remove(key);
+            }
         }
 
         /// <inheritdoc />
