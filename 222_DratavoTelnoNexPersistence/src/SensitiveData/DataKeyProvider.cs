@@ -47,9 +47,8 @@ namespace Dratavo.TelnoNex.Persistence.SensitiveData
                 key.CreationTime = DateTime.UtcNow;
             }
 
-            // A null master key id is stored even if key.MasterKeyId is set, but the returned
-            // model still carries the caller's value.
-            var id = _dataKeyCollection.Create(new DataKey(key.KeyData, (short)key.DataKeyAlgorithm, key.CreationTime, null));
+            // The caller's master key id is stored, and the returned model carries the same value.
+            var id = _dataKeyCollection.Create(new DataKey(key.KeyData, (short)key.DataKeyAlgorithm, key.CreationTime, key.MasterKeyId));
 #nullable restore
             return new ModelDataKey
             {
