@@ -30,9 +30,9 @@ public static class PrinterLanguageExtensions
             return PrinterLanguage.Zpl;
         }
 
-        // Case-sensitive, so "zpl" becomes Unknown while "Zpl" parses; numeric strings also parse
-        // to any value.
-        return Enum.TryParse<PrinterLanguage>(rawString, out var parsedLanguage)
+        // Matched ignoring case; values outside the defined members become Unknown.
+        return Enum.TryParse<PrinterLanguage>(rawString, true, out var parsedLanguage)
+            && Enum.IsDefined(typeof(PrinterLanguage), parsedLanguage)
             ? parsedLanguage
             : PrinterLanguage.Unknown;
     }
