@@ -56,7 +56,9 @@ public class CImageDecoder : IDisposable
     private unsafe void ReleaseResources()
     {
         Module1.free(this.imageBuffer);
+        this.imageBuffer = null;
         Module1.delete(this.changeSetList, 4ul);
+        this.changeSetList = null;
 
         byte* buffer = this.changeSetBuffer;
         if (buffer != null)
@@ -75,12 +77,14 @@ public class CImageDecoder : IDisposable
         {
             Module1.jy(decoder);
             Module1.delete(decoder, 48ul);
+            this.jpegDecoder = null;
         }
 
         CRLEDecoder* rle = this.rleDecoder;
         if (rle != null)
         {
             Module1.it(rle, 1u);
+            this.rleDecoder = null;
         }
 
         ChunkContainer* container = this.chunkContainer;
@@ -88,12 +92,14 @@ public class CImageDecoder : IDisposable
         {
             Module1.ik(container);
             Module1.delete(container, 24ul);
+            this.chunkContainer = null;
         }
 
         CChangeSet* changes = this.changeSet;
         if (changes != null)
         {
             Module1.iu(changes, 1u);
+            this.changeSet = null;
         }
     }
 
