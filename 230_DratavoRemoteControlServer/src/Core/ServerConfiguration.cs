@@ -14,7 +14,7 @@ namespace Dratavo.RemoteControl.Server.Core
             {
                 if (string.IsNullOrEmpty(BaseUri))
                 {
-                    return "https://localhost:" + Port + "/MobiControl/DeviceManagement/";
+                    return (UseHTTPS ? "https" : "http") + "://localhost:" + Port + "/MobiControl/DeviceManagement/";
                 }
 
                 return BaseUri + "DeviceManagement/";
