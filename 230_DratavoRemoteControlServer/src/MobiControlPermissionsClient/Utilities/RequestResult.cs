@@ -48,7 +48,7 @@ namespace Dratavo.RemoteControl.Server.MobiControlPermissionsClient.Utilities
         /// <returns>Created failure request result.</returns>
         public static RequestResult<TResult, TError> CreateAsFailure(TError error, string serverError, HttpStatusCode statusCode)
         {
-            return new RequestResult<TResult, TError>(default(TResult), error, serverError, statusCode);
+            return new RequestResult<TResult, TError>(default(TResult), error, serverError, statusCode) { isFailure = true };
         }
 
         /// <summary>
@@ -59,9 +59,8 @@ namespace Dratavo.RemoteControl.Server.MobiControlPermissionsClient.Utilities
         /// <returns>Created failure request result.</returns>
         public static RequestResult<TResult, TError> CreateAsFailure(string serverError, HttpStatusCode statusCode)
         {
-            // Error stays default here, so HasError depends only on serverError. Null or
-            // whitespace-only text gives false.
-            return new RequestResult<TResult, TError>(default(TResult), default(TError), serverError, statusCode);
+            // Error stays default here; HasError is still true because the result is a failure.
+            return new RequestResult<TResult, TError>(default(TResult), default(TError), serverError, statusCode) { isFailure = true };
         }
 
         /// <summary>
@@ -71,9 +70,10 @@ namespace Dratavo.RemoteControl.Server.MobiControlPermissionsClient.Utilities
         {
             get
             {
-                // A parsed error counts only if it differs from default(TError). For an int error,
-                // 0 is ignored. For a string error, "" counts because it is not null.
-                return !EqualityComparer<TError>.Default.Equals(Error, default(TError)) ||
+                // Any result created as a failure has an error. Otherwise a parsed error counts only
+                // if it differs from default(TError).
+                return isFailure ||
+                       !EqualityComparer<TError>.Default.Equals(Error, default(TError)) ||
                        !string.IsNullOrWhiteSpace(ServerErrorText);
             }
         }
@@ -97,5 +97,10 @@ namespace Dratavo.RemoteControl.Server.MobiControlPermissionsClient.Utilities
         /// Gets status code.
         /// </summary>
         public HttpStatusCode StatusCode { get; private set; }
+
+        /// <summary>
+        /// Whether the result was created by a failure factory method.
+        /// </summary>
+        private bool isFailure;
     }
 }
