@@ -111,15 +111,24 @@ namespace Dratavo.SecurityTokens
       issuedSecurityTokenProvider.IssuerBinding = customBinding;
 
       // The provider must be opened before GetToken. The request gives up after 120 seconds.
-      issuedSecurityTokenProvider.Open();
-      var generatedToken = issuedSecurityTokenProvider.GetToken(TimeSpan.FromSeconds(120));
-      var xmlToken = generatedToken as GenericXmlSecurityToken;
-      if (xmlToken == null || xmlToken.TokenXml == null || string.IsNullOrEmpty(xmlToken.TokenXml.OuterXml))
+      try
       {
-        throw new InvalidDataException(string.Format(CultureInfo.InvariantCulture, "Not supported token type: {0}", generatedToken.GetType()));
-      }
+        issuedSecurityTokenProvider.Open();
+        var generatedToken = issuedSecurityTokenProvider.GetToken(TimeSpan.FromSeconds(120));
+        var xmlToken = generatedToken as GenericXmlSecurityToken;
+        if (xmlToken == null || xmlToken.TokenXml == null || string.IsNullOrEmpty(xmlToken.TokenXml.OuterXml))
+        {
+          throw new InvalidDataException(string.Format(CultureInfo.InvariantCulture, "Not supported token type: {0}", generatedToken.GetType()));
+        }
 
-      return xmlToken.TokenXml.OuterXml;
+        var tokenXml = xmlToken.TokenXml.OuterXml;
+        issuedSecurityTokenProvider.Close();
+        return tokenXml;
+      }
+      finally
+      {
+        issuedSecurityTokenProvider.Abort();
+      }
     }
   }
 }
