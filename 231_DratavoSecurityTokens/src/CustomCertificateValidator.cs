@@ -27,7 +27,20 @@ namespace Dratavo.SecurityTokens
         chain.ChainPolicy.ExtraStore.Add(customCertificate);
       }
 
+      chain.ChainPolicy.VerificationFlags = X509VerificationFlags.AllowUnknownCertificateAuthority;
+
       var result = chain.Build(certificate);
+
+      if (result && chain.ChainStatus.Any(s => s.Status == X509ChainStatusFlags.PartialChain))
+      {
+        result = false;
+      }
+
+      if (result && chain.ChainStatus.Any(s => s.Status == X509ChainStatusFlags.UntrustedRoot))
+      {
+        var root = chain.ChainElements[chain.ChainElements.Count - 1].Certificate;
+        result = CustomTrusted.Any(c => c.RawData.SequenceEqual(root.RawData));
+      }
 
       if (!result)
       {
