@@ -444,7 +444,7 @@ namespace Dratavo.HelpDesk.Framework.Client.MobiControl
                 // A non-empty DeviceName replaces any Filter the caller set, and it overwrites
                 // that Filter on the caller's own request object. The filter is escaped here, so a
                 // space in it becomes %20.
-                mcSearchDevicesRequest.Filter = Uri.EscapeDataString($"DeviceName CONTAINS '{mcSearchDevicesRequest.DeviceName}'");
+                mcSearchDevicesRequest.Filter = Uri.EscapeDataString($"DeviceName CONTAINS '{mcSearchDevicesRequest.DeviceName.Replace("'", "\\u0027")}'");
             }
 
             var param = new Dictionary<string, dynamic>();
