@@ -27,8 +27,8 @@ namespace Dratavo.HelpDesk.Framework.Client.MobiControl.Models
 
         /// <summary>
         /// Only Name feeds the hash, upper-cased, which keeps it consistent with Equals. Users
-        /// equal by Name, Domain and Kind always hash alike. A null user or null Name returns the
-        /// fixed starting value.
+        /// equal by Name, Domain and Kind always hash alike. A null Name hashes as empty, and a
+        /// null user returns the fixed starting value.
         /// </summary>
         public int GetHashCode(McApplicationUserModel obj)
         {
@@ -37,9 +37,9 @@ namespace Dratavo.HelpDesk.Framework.Client.MobiControl.Models
 
             var hashCode = offsetBasis;
 
-            if (obj != null && obj.Name != null)
+            if (obj != null)
             {
-                hashCode = (hashCode * prime) ^ obj.Name.ToUpperInvariant().GetHashCode();
+                hashCode = (hashCode * prime) ^ (obj.Name ?? string.Empty).ToUpperInvariant().GetHashCode();
             }
 
             return hashCode;
