@@ -12,6 +12,7 @@ namespace Dratavo.HelpDesk.Framework.Client.MobiControl.Models
         /// <value>
         /// The friendlyname.
         /// </value>
+        [DataMember]
         public string FriendlyName { get; set; }
     }
 }
