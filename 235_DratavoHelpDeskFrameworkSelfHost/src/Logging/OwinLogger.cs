@@ -61,17 +61,17 @@ namespace Dratavo.HelpDesk.Framework.SelfHost.Logging
         /// <returns>a boolean value true when the logging is enabled</returns>
         public bool WriteCore(TraceEventType eventType, int eventId, object state, Exception exception, Func<object, Exception, string> formatter)
         {
-            // Critical, Error and Warning all map to Debug, so OWIN failures appear only when
-            // Debug is enabled for this logger.
+            // Critical and Error map to Error, and Warning maps to Warn, so OWIN failures appear
+            // at the usual thresholds for this logger.
             Level level;
             switch (eventType)
             {
                 case TraceEventType.Critical:
                 case TraceEventType.Error:
-                    level = Level.Debug;
+                    level = Level.Error;
                     break;
                 case TraceEventType.Warning:
-                    level = Level.Debug;
+                    level = Level.Warn;
                     break;
                 case TraceEventType.Information:
                     level = Level.Info;
