@@ -1012,15 +1012,29 @@ namespace Dratavo.HelpDesk.Service.Account.RestApi.Providers
             if (dbConnectionModel.AuthenticationMode == ServerAuthenticationMode.SqlServer)
             {
                 authenticationString = string.Format(CultureInfo.InvariantCulture, "User ID={0};Password={1}",
-                    dbConnectionModel.UserName, dbConnectionModel.Password);
+                    QuoteConnectionValue(dbConnectionModel.UserName), QuoteConnectionValue(dbConnectionModel.Password));
             }
 
             // For example, server "srv" and database "db" in integrated mode give "Data
-            // Source=srv;Initial Catalog=db;Integrated
-            // Security=True;Encrypt=True;TrustServerCertificate=False". The values are inserted as
-            // given, without escaping.
+            // Source="srv";Initial Catalog="db";Integrated
+            // Security=True;Encrypt=True;TrustServerCertificate=False". The values are enclosed in
+            // double quotes, with embedded double quotes doubled.
             return string.Format(CultureInfo.InvariantCulture, "Data Source={0};Initial Catalog={1};{2};{3}",
-                dbConnectionModel.ServerName, dbConnectionModel.DatabaseName, authenticationString, EncryptionSettingString);
+                QuoteConnectionValue(dbConnectionModel.ServerName), QuoteConnectionValue(dbConnectionModel.DatabaseName),
+                authenticationString, EncryptionSettingString);
+        }
+
+        /// <summary>
+        /// Encloses a connection string value in double quotes so it is read as a single value.
+        /// </summary>
+        private static string QuoteConnectionValue(string value)
+        {
+            if (value == null)
+            {
+                return value;
+            }
+
+            return "\"" + value.Replace("\"", "\"\"") + "\"";
         }
 
         /// <summary>
