@@ -501,7 +501,7 @@ namespace Dratavo.HelpDesk.Service.Activity.RestApi.Middleware
                         foreach (var child in outboundEmailActivity.ChildActivities)
                         {
                             if (child.ParentActivityId == outboundEmailActivity.ActivityId &&
-                                !outboundEmail.AttachmentActivityIds.Any(x => x == child.ActivityId) &&
+                                !(outboundEmail.AttachmentActivityIds ?? Enumerable.Empty<int>()).Any(x => x == child.ActivityId) &&
                                 !ImageOperations.Any(x => x.ImageId == child.ActivityId)
                                 )
                             {
@@ -640,6 +640,12 @@ namespace Dratavo.HelpDesk.Service.Activity.RestApi.Middleware
                 if (outboundEmail.ActivityId != null)
                 {
                     outboundEmailActivity = activityProvider.GetActivity(outboundEmail.ActivityId.Value) as OutboundEmailActivityModel;
+
+                    if (outboundEmailActivity != null &&
+                        (outboundEmailActivity.ParentActivityId != int.Parse(requestValues[ParentActivityIdPlaceholder]) || outboundEmailActivity.Status == "sending"))
+                    {
+                        outboundEmailActivity = null;
+                    }
                 }
 
                 if (outboundEmailActivity == null)
