@@ -287,6 +287,11 @@ namespace Dratavo.HelpDesk.Service.Activity.RestApi.Providers
 
             // Let's get the complete activity. The param may not have brought up all child activities, etc.
             activity = GetActivity(activity.ActivityId.Value, Operation.Delete);
+            if (activity == null)
+            {
+                Log.TraceEnd();
+                return;
+            }
 
             // First delete any child activities else they'll be orphaned.
             if (!activity.ChildActivities.IsNullOrEmpty())
