@@ -1,5 +1,6 @@
 using System;
 using System.Security.Principal;
+using System.Threading.Tasks;
 using log4net;
 using Dratavo.HelpDesk.Framework.Core;
 using Dratavo.HelpDesk.Framework.Messaging;
@@ -70,10 +71,10 @@ namespace Dratavo.HelpDesk.Service.Activity.RestApi.Providers
         }
 
         /// <summary>
-        /// async void: callers cannot await the publish, and an exception thrown after the first
-        /// await is not returned to them.
+        /// Does not wait for the publish (it retries for long and runs inside the delete's
+        /// transaction); a failed publish is logged.
         /// </summary>
-        public override async void DeleteActivity(ActivityModel activity)
+        public override void DeleteActivity(ActivityModel activity)
         {
             // The record is deleted before the message goes out, so a failed publish leaves the
             // delete in place.
@@ -91,7 +92,8 @@ namespace Dratavo.HelpDesk.Service.Activity.RestApi.Providers
             };
 
             // The message name is built from the activity type, so listeners subscribe per type.
-            await Messenger.Publish(MessageNames.Action.Delete(activity.ActivityType), messageContent);
+            Messenger.Publish(MessageNames.Action.Delete(activity.ActivityType), messageContent)
+                .ContinueWith(t => Log.Error("Publishing the delete message failed.", t.Exception), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         /// <summary>
