@@ -121,9 +121,9 @@ namespace Dratavo.HelpDesk.Service.Activity.RestApi.Providers
         protected override void InsertRelatedData(InboundEmailActivityModel activity)
         {
             Log.TraceBegin();
-            // Recipients must not be null; an empty list inserts nothing, and duplicate addresses
+            // A null or empty Recipients inserts nothing, and duplicate addresses
             // produce duplicate rows.
-            var recipients = activity.Recipients.Select(emailAddress => new ActivityEmailAddressData()
+            var recipients = (activity.Recipients ?? new List<string>()).Select(emailAddress => new ActivityEmailAddressData()
             {
                 ActivityId = activity.ActivityId.Value,
                 EmailAddress = emailAddress,
