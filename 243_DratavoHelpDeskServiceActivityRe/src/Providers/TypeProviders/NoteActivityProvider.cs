@@ -85,9 +85,9 @@ namespace Dratavo.HelpDesk.Service.Activity.RestApi.Providers.TypeProviders
                         {
                             throw new SecurityException("Not allowed to change note privacy!");
                         }
-                        // Making a public note private requires private-note access; an update
-                        // that leaves privacy unchanged needs no check here.
-                        if (!canAccessPrivateNote && !dbActivity.IsPrivate && updatedActivity.IsPrivate)
+                        // Making a public note private, or updating a private note, requires
+                        // private-note access.
+                        if (!canAccessPrivateNote && updatedActivity.IsPrivate)
                         {
                             throw new SecurityException("Not allowed to change note privacy for current user!");
                         }
