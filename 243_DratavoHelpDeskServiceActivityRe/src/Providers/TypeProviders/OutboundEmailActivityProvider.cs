@@ -165,14 +165,16 @@ namespace Dratavo.HelpDesk.Service.Activity.RestApi.Providers.TypeProviders
                     // the base provider.
                     if (emailActivityDictionary.TryGetValue(resultActivity.ActivityId.Value, out activityEmails))
                     {
-                        // These queries are not materialised, and they read RecipientId.Value
-                        // without the HasValue filter used in the single-activity path. A row with
-                        // a null recipient would throw when the list is enumerated.
+                        // Entries with no RecipientId are skipped, as in the single-activity path.
                         resultActivity.RecipientIds = activityEmails.Where((address) => IsToRecipient(address))
-                                                      .Select(s => s.RecipientId.Value);
+                                                      .Select(s => s.RecipientId).Where(x => x.HasValue)
+                                                      .Select(u => u.Value)
+                                                      .ToList();
 
                         resultActivity.RecipientCCIds = activityEmails.Where((address) => IsCCRecipient(address))
-                                                          .Select(s => s.RecipientId.Value);
+                                                          .Select(s => s.RecipientId).Where(x => x.HasValue)
+                                                          .Select(u => u.Value)
+                                                          .ToList();
                     }
 
                     if (FeatureToggles.IsEnabled("EmailRichTextEditor"))
