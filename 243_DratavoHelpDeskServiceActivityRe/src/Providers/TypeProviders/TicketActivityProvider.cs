@@ -84,7 +84,8 @@ namespace Dratavo.HelpDesk.Service.Activity.RestApi.Providers.TypeProviders
             // stored record is reloaded so every caller gets the same activity id.
             if (activityData != null)
             {
-                newActivity = GetTicketActivityById(activityData.ActivityId);
+                newActivity = GetTicketActivityById(activityData.ActivityId)
+                    ?? activityData.ToModel(GetActivity(activityData.ActivityId));
                 Log.DebugFormat("Returned {0} activity with id {1}", newActivity.ActivityType, newActivity.ActivityId);
             }
 
