@@ -216,7 +216,7 @@ namespace Dratavo.HelpDesk.Service.Attachment.RestApi.Providers
 
                 if (stream.Length > 0)
                 {
-                    thumbImage = Image.FromStream(stream);
+                    thumbImage = Image.FromStream(new MemoryStream(stream.ToArray()));
 
                     if (!FeatureToggles.IsEnabled("GifThumbnail"))
                     {
