@@ -69,7 +69,7 @@ namespace Dratavo.HelpDesk.Service.Attachment.RestApi.Providers
             CreateDownloadModel attachment = null;
 
             // location where we would expect our files/info to be
-            var filePath = Path.Combine(FolderProvider.GetDownloadPath(), downloadId);
+            var filePath = Path.Combine(FolderProvider.GetDownloadPath(), Path.GetFileName(downloadId));
 
             if (File.Exists(filePath))
             {
@@ -108,7 +108,7 @@ namespace Dratavo.HelpDesk.Service.Attachment.RestApi.Providers
             }
 
             // location where we would expect our files/info to be
-            var filePath = Path.Combine(FolderProvider.GetDownloadPath(), downloadId);
+            var filePath = Path.Combine(FolderProvider.GetDownloadPath(), Path.GetFileName(downloadId));
 
             if (File.Exists(filePath) && !IsExpired(filePath))
             {
