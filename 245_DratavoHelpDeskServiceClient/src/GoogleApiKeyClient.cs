@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using log4net;
 using Dratavo.HelpDesk.Framework.Client.Connection;
@@ -44,17 +45,27 @@ namespace Dratavo.HelpDesk.Service.Client
             var bytes = Convert.ToBase64String(Encoding.UTF8.GetBytes(registrationCode+":"+installationId));
             // This writes to the shared connection's default headers, so the credentials stay on
             // every later request made through this connection, not just this one.
-            Connection.DefaultHeadersDictionary["Authorization"] = new string[] { $"Basic {bytes}" };
-            var response = await Connection.HttpGetAsync("ApiKey", args: null);
-            
-            // A failing status stops here before the body is read as a key.
-            EnsureSuccessStatusCode(response);
+            await _headerLock.WaitAsync();
+            try
+            {
+                Connection.DefaultHeadersDictionary["Authorization"] = new string[] { $"Basic {bytes}" };
+                var response = await Connection.HttpGetAsync("ApiKey", args: null);
 
-            var key = await response.Content.ReadAsAsync<GoogleApiKey>();
+                // A failing status stops here before the body is read as a key.
+                EnsureSuccessStatusCode(response);
 
-            Log.TraceEnd();
-            return key;
+                var key = await response.Content.ReadAsAsync<GoogleApiKey>();
+
+                Log.TraceEnd();
+                return key;
+            }
+            finally
+            {
+                _headerLock.Release();
+            }
         }
+
+        private readonly SemaphoreSlim _headerLock = new SemaphoreSlim(1, 1);
 
         private static readonly ILog Log = LogManager.GetLogger(typeof(GoogleApiKeyClient));
     }
