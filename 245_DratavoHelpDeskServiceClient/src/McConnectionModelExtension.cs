@@ -23,8 +23,8 @@ namespace Dratavo.HelpDesk.Service.Client
             // only when a host is given; otherwise it stays relative.
             if (!new Uri(accessUrl, UriKind.RelativeOrAbsolute).IsAbsoluteUri && currentHostUri != null)
             {
-                // The path used here is AccessUrl, even when LocalAccessUrl was picked above.
-                accessUrl = new UriBuilder(currentHostUri.Scheme, currentHostUri.Host, currentHostUri.Port, mcConnectionModel.AccessUrl).Uri.AbsoluteUri;
+                // The path used here is the URL picked above.
+                accessUrl = new UriBuilder(currentHostUri.Scheme, currentHostUri.Host, currentHostUri.Port, accessUrl).Uri.AbsoluteUri;
             }
 
             return new RestApiConfigModel
