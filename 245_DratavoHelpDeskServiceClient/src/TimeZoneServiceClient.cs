@@ -58,6 +58,7 @@ namespace Dratavo.HelpDesk.Service.Client
         {
             Log.TraceBegin();
             var webResponse = await Connection.HttpGetAsync("TimeZonesResourceCollection", null, null);
+            EnsureSuccessStatusCode(webResponse);
             var response = await webResponse.Content.ReadAsAsync<IEnumerable<TimeZoneModel>>();
             Log.TraceEnd();
             return response;
