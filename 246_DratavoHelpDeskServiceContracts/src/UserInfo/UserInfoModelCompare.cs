@@ -53,18 +53,18 @@ namespace Dratavo.HelpDesk.Service.Contracts.UserInfo
         }
 
         /// <summary>
-        /// Hashes only UserInfoId, so two records that Equals matches by e-mail, name or SID but
-        /// with different ids hash differently and a hash set keeps both.
+        /// Hashes no field, because Equals matches by any one of several rules, so every non-null
+        /// record gets the same hash and records that Equals matches always hash alike.
         /// </summary>
         public int GetHashCode(UserInfoModel obj)
         {
-            // Starts from the FNV-1a offset basis and folds in one value with the FNV prime;
+            // Starts from the FNV-1a offset basis and multiplies once by the FNV prime for non-null;
             // overflow wraps because the context is unchecked.
             int hash = unchecked((int)2166136261);
 
             if (obj != null)
             {
-                hash = (hash * 16777619) ^ obj.UserInfoId.GetHashCode();
+                hash = unchecked(hash * 16777619);
             }
 
             return hash;
