@@ -64,9 +64,8 @@ namespace Dratavo.HelpDesk.Service.Privacy.RestApi.Providers
             var tasks = new List<Task<ResultModel>>();
             var result = new ResultModel { Success = true, Reasons = reasons };
 
-            // Without an anonymous account nothing is replaced and no failure is set, so the
-            // record is still deleted below and the missing account is only reported in the
-            // reasons.
+            // Without an anonymous account nothing is replaced, so a failure is set, the record
+            // is kept and the missing account is reported in the reasons.
             if (anonymizeUser.UserInfoId != null)
             {
                 foreach (var client in Clients)
@@ -112,6 +111,7 @@ namespace Dratavo.HelpDesk.Service.Privacy.RestApi.Providers
             }
             else
             {
+                result.Success = false;
                 reasons.Add("No Anonymize User record found.");
             }
 
