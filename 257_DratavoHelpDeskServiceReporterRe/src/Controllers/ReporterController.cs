@@ -192,7 +192,7 @@ namespace Dratavo.HelpDesk.Service.Reporter.RestApi.Controllers
                     users = await UserInfoService.SearchUserInfo(
                         searchText, reporterIds, excludeIds, newFilter,
                         config.IsLdap, null, !config.IsLdap, //isLdap and isNotLdap must be opposites
-                        new[] { config.ReporterGroup }, external, true, max);
+                        new[] { config.ReporterGroup }, false, true, max);
                 }
                 else
                 {
