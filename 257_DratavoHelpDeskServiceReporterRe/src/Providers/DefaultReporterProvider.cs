@@ -596,7 +596,7 @@ namespace Dratavo.HelpDesk.Service.Reporter.RestApi.Providers
                 data = GetByEmail(allReporterData, emailAddress, maxResults);
                 AppendResults(reporters, data, maxResults);
 
-                if (MoreResultsNeeded(maxResults, reporters))
+                if (MoreResultsNeeded(maxResults, reporters) && !emailAddress.StartsWith("@", StringComparison.Ordinal))
                 {
                     // Check the start of the email address (the part before the '@')
                     var userName = emailAddress.Split('@')[0];
@@ -919,7 +919,7 @@ namespace Dratavo.HelpDesk.Service.Reporter.RestApi.Providers
         private IEnumerable<McApplicationUserModel> GetMobiControlUsers(string searchText, string reporterGroup, MCSearchBy searchBy = MCSearchBy.Name)
         {
             Log.TraceBegin();
-            IEnumerable<McApplicationUserModel> retVal = null;
+            IEnumerable<McApplicationUserModel> retVal = new McApplicationUserModel[0];
             var groupName = reporterGroup;
 
             IEnumerable<McApplicationUserModel> mcUsers = new McApplicationUserModel[0];
@@ -927,9 +927,9 @@ namespace Dratavo.HelpDesk.Service.Reporter.RestApi.Providers
             {
                 // The union with an empty array plus McApplicationUserNameComparer removes users
                 // that the comparer treats as the same. Distinct alone uses the model's own
-                // equality. .Result blocks until the call completes, and a failure surfaces as
-                // AggregateException, which this catch does not handle.
-                mcUsers = mcUsers.Union(this.McPublicService.GetUsersByGroupName(groupName).Result.Distinct(), new McApplicationUserNameComparer());
+                // equality. GetResult blocks until the call completes, and a failure surfaces as
+                // the original exception.
+                mcUsers = mcUsers.Union(this.McPublicService.GetUsersByGroupName(groupName).GetAwaiter().GetResult().Distinct(), new McApplicationUserNameComparer());
                 switch (searchBy)
                 {
                     case MCSearchBy.Name:
@@ -952,7 +952,7 @@ namespace Dratavo.HelpDesk.Service.Reporter.RestApi.Providers
             }
 
             Log.TraceEnd();
-            // Returns null when the request fails with RestRequestException or when searchBy
+            // Returns an empty set when the request fails with RestRequestException or when searchBy
             // matches neither case.
             return retVal;
         }
