@@ -403,7 +403,7 @@ namespace Dratavo.HelpDesk.Service.Search.RestApi.Providers
                 IEnumerable<int> userInfoIds = assigneeIdToTicketCounts.Where(statistic => statistic.Key != null).Select(statistic => statistic.Key.Value);
                 var userInfos = UserInfoService.SearchUserInfo(userInfoIds: userInfoIds).Result;
                 // ToDictionary throws on a duplicate UserInfoId. Users with a null id are skipped.
-                Dictionary<int, string> assigneeLookup = userInfos?.Where(userInfo => userInfo.UserInfoId != null).ToDictionary(userInfo => userInfo.UserInfoId.Value, userInfo => userInfo.DisplayName);
+                Dictionary<int, string> assigneeLookup = userInfos?.Where(userInfo => userInfo.UserInfoId != null).ToDictionary(userInfo => userInfo.UserInfoId.Value, userInfo => userInfo.DisplayName) ?? new Dictionary<int, string>();
 
                 var assigneeNameIdAndCounts = assigneeIdToTicketCounts
                     .Select(statistic => new { AssigneeId = statistic.Key, AssigneeName = GetUserName(statistic.Key, assigneeLookup), Total = statistic.Value })
@@ -453,7 +453,7 @@ namespace Dratavo.HelpDesk.Service.Search.RestApi.Providers
                 try
                 {
                     Log.DebugFormat("Updating DeviceModels dictionary {0}", listOfDevices);
-                    devices = DeviceSvc.GetDevicesInfo(listOfDevices).Result;
+                    devices = DeviceSvc.GetDevicesInfo(listOfDevices).GetAwaiter().GetResult();
                     // When fewer devices come back than were requested, each missing id gets a
                     // placeholder with an empty name. Example: 5 ids requested and 3 returned
                     // gives 2 placeholders plus the 3 real models.
@@ -484,7 +484,7 @@ namespace Dratavo.HelpDesk.Service.Search.RestApi.Providers
                         {
                             try
                             {
-                                listOfDeviceModels.Add(DeviceSvc.GetDevice(singleDeviceId).Result);
+                                listOfDeviceModels.Add(DeviceSvc.GetDevice(singleDeviceId).GetAwaiter().GetResult());
                             }
                             catch (RestRequestException singleDeviceException)
                             {
