@@ -350,9 +350,13 @@ namespace Dratavo.HelpDesk.Service.Snapshot.Database.Interface
                     {
                         OrdinalColumnMapping mapping = GetColumnMapping(reader);
 
-                        if (reader.Read())
+                        while (reader.Read())
                         {
-                            return ParseEntity(reader, mapping);
+                            SnapshotSectionsData entity = ParseEntity(reader, mapping);
+                            if (entity.DataKey == sectionName)
+                            {
+                                return entity;
+                            }
                         }
                     }
                 }
