@@ -272,6 +272,7 @@ namespace Dratavo.HelpDesk.Service.Ticket.RestApi.Middleware
             {
                 MemoryStream memoryStream = new MemoryStream();
                 context.Request.Body.CopyTo(memoryStream);
+                memoryStream.Seek(0, SeekOrigin.Begin);
                 context.Request.Body = memoryStream;
             }
 
