@@ -275,7 +275,7 @@ namespace Dratavo.HelpDesk.Service.Workflow.RestApi.Handlers
 
             if (FeatureToggles.IsEnabled("WatchList") && recipients != null)
             {
-                recipientIds = new ConcurrentDictionary<string, int>();
+                recipientIds = new ConcurrentDictionary<string, int>(StringComparer.OrdinalIgnoreCase);
                 // Lookups run in parallel, so results go into a concurrent dictionary. When two
                 // addresses resolve to the same user email, the last writer wins.
                 Parallel.ForEach(recipients, recipient =>
@@ -288,7 +288,7 @@ namespace Dratavo.HelpDesk.Service.Workflow.RestApi.Handlers
                     }
                 });
 
-                result = recipientIds.ToDictionary(k => k.Key, k => k.Value);
+                result = recipientIds.ToDictionary(k => k.Key, k => k.Value, StringComparer.OrdinalIgnoreCase);
             }
 
             return result;
