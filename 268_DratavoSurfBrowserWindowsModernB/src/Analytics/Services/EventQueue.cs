@@ -91,11 +91,18 @@ namespace Dratavo.SurfBrowser.WindowsModern.BrowserApp.Analytics.Services
             {
                 if (_blockingCollection != null)
                 {
-                    // Sends one event at a time in queue order; any send failure ends the loop for
-                    // good.
+                    // Sends one event at a time in queue order; a send failure is logged and the
+                    // loop moves on to the next event.
                     foreach (var logEvent in _blockingCollection.GetConsumingEnumerable(ct))
                     {
-                        await _analyticsService.Send(logEvent);
+                        try
+                        {
+                            await _analyticsService.Send(logEvent);
+                        }
+                        catch (Exception sendException) //NOSONAR we want to trace any exception here
+                        {
+                            _logger.Error($"While Sending Event : {sendException}");
+                        }
                     }
                 }
             }
