@@ -104,23 +104,23 @@ namespace Dratavo.SurfBrowser.WindowsModern.BrowserApp
             _ = services.AddSingleton<WebView2RuntimeDownloadViewModel>();
             _ = services.AddSingleton(s => new WebView2RuntimeDownload() { DataContext = s.GetRequiredService<WebView2RuntimeDownloadViewModel>() });
             _ = services.AddSingleton<ITabManagerViewModel, TabManagerViewModel>();
-            _ = services.AddSingleton(s => new MainScreen() { DataContext = s.GetRequiredService<MainScreenViewModel>() });
+            _ = services.AddSingleton(s => new MainScreen() { DataContext = s.GetRequiredService<IMainScreenViewModel>() });
             _ = services.AddSingleton<IMainScreenViewModel, MainScreenViewModel>();
-            _ = services.AddSingleton(s => new LoginPage() { DataContext = s.GetRequiredService<LoginPageViewModel>() });
+            _ = services.AddSingleton(s => new LoginPage() { DataContext = s.GetRequiredService<ILoginPageViewModel>() });
             _ = services.AddSingleton<ILoginPageViewModel, LoginPageViewModel>();
-            _ = services.AddSingleton(s => new UserInfo() { DataContext = s.GetRequiredService<UserInfoViewModel>() });
+            _ = services.AddSingleton(s => new UserInfo() { DataContext = s.GetRequiredService<IUserInfoViewModel>() });
             _ = services.AddSingleton<IUserInfoViewModel, UserInfoViewModel>();
             _ = services.AddSingleton<IWebViewModel, WebViewModel>();
-            _ = services.AddSingleton(s => new LoginScreen() { DataContext = s.GetRequiredService<LoginScreenViewModel>() });
+            _ = services.AddSingleton(s => new LoginScreen() { DataContext = s.GetRequiredService<ILoginScreenViewModel>() });
             _ = services.AddSingleton<ILoginScreenViewModel, LoginScreenViewModel>();
             _ = services.AddSingleton<INavBarViewModel, NavBarViewModel>();
             _ = services.AddSingleton<IConfirmationDialogViewModel, ConfirmationDialogViewModel>();
             _ = services.AddSingleton<ILoginWebViewModel, LoginWebViewModel>();
-            _ = services.AddSingleton(s => new LoginWebView() { DataContext = s.GetRequiredService<LoginWebViewModel>() });
+            _ = services.AddSingleton(s => new LoginWebView() { DataContext = s.GetRequiredService<ILoginWebViewModel>() });
             _ = services.AddSingleton<INoNetworkScreenViewModel, NoNetworkScreenViewModel>();
             // GetService, unlike GetRequiredService, yields null for an unregistered type rather
             // than throwing.
-            _ = services.AddSingleton(s => new NoNetworkScreen() { DataContext = s.GetService<NoNetworkScreenViewModel>() });
+            _ = services.AddSingleton(s => new NoNetworkScreen() { DataContext = s.GetService<INoNetworkScreenViewModel>() });
         }
     }
 }
