@@ -217,7 +217,7 @@ namespace Dratavo.SurfBrowser.WindowsModern.BrowserApp.Service
                 totalFileSize += file.Value.TotalFileSize;
             }
 
-            double percentage = ((double)currentFileSize) * 100 / totalFileSize;
+            double percentage = totalFileSize == 0 ? 0 : ((double)currentFileSize) * 100 / totalFileSize;
 
             OnDownloadPercentChanged?.Raise(this, new DownloadPercentChangedArgs(percentage));
             if (percentage >= 100)
