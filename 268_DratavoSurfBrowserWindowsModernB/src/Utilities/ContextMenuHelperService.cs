@@ -269,7 +269,7 @@ namespace Dratavo.SurfBrowser.WindowsModern.BrowserApp.Utilities
             for (int i = menuList.Count - 1; i >= 0; i--)
             {
                 // Unlike FindItem, retention matching here is case-sensitive.
-                if (!itemToRetain.Contains(menuList[i].Name))
+                if (!itemToRetain.Contains(menuList[i].Name) && !itemToRetain.Contains(menuList[i].Label))
                 {
                     menuList.RemoveAt(i);
                 }
