@@ -45,19 +45,22 @@ namespace Dratavo.SurfBrowser.WindowsModern.BrowserApp.Utilities
             if (d is ListView listView)
             {
                 var newValue = e.NewValue;
-                if (newValue is ICommand command)
+                // A single handler is kept per list view; it reads the current command when invoked.
+                listView.MouseDoubleClick -= OnListViewMouseDoubleClick;
+                if (newValue is ICommand)
                 {
-                    // Each new command assignment adds another handler without removing the
-                    // earlier one, so replaced commands still run on double-click.
-                    listView.MouseDoubleClick += (sender, args) =>
-                    {
-                        // The command receives null as its parameter, never the clicked item.
-                        if (command.CanExecute(null))
-                        {
-                            command.Execute(null);
-                        }
-                    };
+                    listView.MouseDoubleClick += OnListViewMouseDoubleClick;
                 }
+            }
+        }
+
+        private static void OnListViewMouseDoubleClick(object sender, MouseButtonEventArgs args)
+        {
+            var command = GetDoubleClickCommand((ListView)sender);
+            // The command receives null as its parameter, never the clicked item.
+            if (command != null && command.CanExecute(null))
+            {
+                command.Execute(null);
             }
         }
     }
