@@ -333,8 +333,9 @@ namespace Dratavo.SurfBrowser.WindowsModern.BrowserApp.ViewModels
         /// <returns></returns>
         private async Task FilterPaginatedList(object arg)
         {
-            // Clearing before the load means a new search term replaces the list but keeps the
-            // current _pageNumber.
+            // Clearing before the load means a new search term replaces the list and starts
+            // again at page zero.
+            _pageNumber = 0;
             _downloadList.Clear();
 
             await LoadPaginatedDownloadListAsync();
@@ -573,13 +574,12 @@ namespace Dratavo.SurfBrowser.WindowsModern.BrowserApp.ViewModels
                     }
                     if (!_downloadList.ContainsKey(e.Id))
                     { 
-                        // The single shared downloadItem instance is added for every unknown id,
-                        // so all items added here point to the same object and share their sizes
-                        // and id.
-                        downloadItem.CurrentDownloadingFileSize = (ulong)e.CurrentFileSize;
-                        downloadItem.DownloadedFileSize = (ulong)e.TotalFileSize;
-                        downloadItem.DownloadedFileId = e.Id;
-                        _downloadList.Add(e.Id, downloadItem);
+                        // Each unknown id gets its own item holding that download's sizes and id.
+                        DownloadItemViewModel newDownloadItem = new();
+                        newDownloadItem.CurrentDownloadingFileSize = (ulong)e.CurrentFileSize;
+                        newDownloadItem.DownloadedFileSize = (ulong)e.TotalFileSize;
+                        newDownloadItem.DownloadedFileId = e.Id;
+                        _downloadList.Add(e.Id, newDownloadItem);
                     }
                     // Indexing throws KeyNotFoundException when the manager no longer tracks this
                     // location; the catch below then skips the rest of this update.
@@ -592,11 +592,9 @@ namespace Dratavo.SurfBrowser.WindowsModern.BrowserApp.ViewModels
 
                 if (_downloadInProgressList.ContainsKey(e.DownloadLocation))
                 {
-                    // This indexes _downloadList before the ContainsKey check on the next line, so
-                    // a missing id throws and the whole update is dropped by the catch.
-                    _downloadList[e.Id].IsDownloadChunked = _downloadManager.CurrentDownloadsResources[location].IsDownloadChunked;
                     if (_downloadList.ContainsKey(e.Id))
                     {
+                        _downloadList[e.Id].IsDownloadChunked = _downloadManager.CurrentDownloadsResources[location].IsDownloadChunked;
                         var downloadingItemPausedReason = _downloadList[e.Id].DownloadingFilePausedReason;
                         if (downloadingItemPausedReason != DownloadStatus.Deleted.ToString() && downloadingItemPausedReason != DownloadStatus.Cancelled.ToString())
                         {
@@ -743,9 +741,9 @@ namespace Dratavo.SurfBrowser.WindowsModern.BrowserApp.ViewModels
             fileDetails.DownloadingFilePausedReason = DownloadStatus.None.ToString();
             OnPropertyChanged("existingDownloadItem");
             FileInfo fileInfo = new(fileDetails.DownloadedFileLocation);
-            // FileInfo.Length throws FileNotFoundException when the partial file is gone; the
-            // manager's current size, when tracked, takes precedence over the file on disk.
-            long localFileLength = fileInfo.Length;
+            // A missing partial file counts as zero bytes; the manager's current size, when
+            // tracked, takes precedence over the file on disk.
+            long localFileLength = fileInfo.Exists ? fileInfo.Length : 0;
             if(_downloadManager.CurrentDownloadsResources.ContainsKey(fileDetails.DownloadedFileLocation))
             {
                 localFileLength = _downloadManager.CurrentDownloadsResources[fileDetails.DownloadedFileLocation].CurrentFileSize;
@@ -918,7 +916,12 @@ namespace Dratavo.SurfBrowser.WindowsModern.BrowserApp.ViewModels
 
         private void OnNetworkAddressChanged(object? sender, System.EventArgs e)
         {
-            // Network changes arrive on a system thread. In a restricted network every unfinished
+            Application.Current.Dispatcher.BeginInvoke(new Action(PauseDownloadsOnRestrictedNetwork));
+        }
+
+        private void PauseDownloadsOnRestrictedNetwork()
+        {
+            // Runs on the UI thread. In a restricted network every unfinished
             // tracked download is paused and recorded as interrupted with the localized
             // NetworkFail text as its reason.
             if (DisableActionWhenNetworkIsLost())
