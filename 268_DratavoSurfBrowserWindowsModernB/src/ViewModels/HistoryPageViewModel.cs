@@ -284,21 +284,21 @@ namespace Dratavo.SurfBrowser.WindowsModern.BrowserApp.ViewModels
         /// <returns></returns>
         private async Task ClearSearchTerm(object? parameter)
         {
-            // Setting the property already starts a first-page reload, so this leads to a second
-            // reload of the same first page.
-            SearchTerm = string.Empty;
+            // The field is set directly so the setter does not start its own reload; only the
+            // awaited reload below runs.
+            _searchTerm = string.Empty;
+            OnPropertyChanged(nameof(SearchTerm));
             await LoadHistory(null);
         }
 
-        private void OnHistoryDeleteItemTriggerReceived(object? sender, Models.EventArgs<int> e)
+        private async void OnHistoryDeleteItemTriggerReceived(object? sender, Models.EventArgs<int> e)
         {
             // Only positive ids are deleted; zero and negative values are ignored.
             if (e.Value > 0)
             {
                 _historyService.DeleteHistory(e.Value);
-                // Blocks the calling thread until the reload finishes, so the list is rebuilt
-                // before the handler returns.
-                LoadHistory(null).GetAwaiter().GetResult();
+                // Awaits the reload so the list is rebuilt without blocking the calling thread.
+                await LoadHistory(null);
             }
         }
 
@@ -418,12 +418,12 @@ namespace Dratavo.SurfBrowser.WindowsModern.BrowserApp.ViewModels
             IsClearAllMenuOpen = false;
         }
 
-        private void ConfirmationDialogViewModelOnOkRequested(object? sender, System.EventArgs e)
+        private async void ConfirmationDialogViewModelOnOkRequested(object? sender, System.EventArgs e)
         {
             _historyService.ClearHistory();
-            // Runs the reload synchronously so the list is already empty when the popup flag is
+            // Awaits the reload so the list is already empty when the popup flag is
             // cleared.
-            LoadHistory(null).GetAwaiter().GetResult();
+            await LoadHistory(null);
             // Only the OK handler is detached here; the Close handler stays subscribed until a
             // close or cancel happens.
             _confirmationDialogViewModel.OkRequested -= ConfirmationDialogViewModelOnOkRequested;
