@@ -330,7 +330,7 @@ namespace Dratavo.SurfBrowser.WindowsModern.BrowserApp.ViewModels
                 }
                 Task.Delay(2000);
                 // Close the window of the target element.
-                var window = Window.GetWindow(targetWindow);
+                var window = targetWindow != null ? Window.GetWindow(targetWindow) : null;
                 // An unknown parameter opens nothing, but it still closes the target window.
                 window?.Close();
                 return;
