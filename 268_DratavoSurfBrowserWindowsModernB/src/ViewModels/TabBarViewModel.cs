@@ -715,7 +715,8 @@ namespace Dratavo.SurfBrowser.WindowsModern.BrowserApp.ViewModels
                     }
                 }
 
-                // Removing the node also removes its subtree from the rebuilt list.
+                // Removing the node moves its children up to its parent, so they stay in the
+                // rebuilt list.
                 if (nodeToBeDeleted != null)
                 {
                     TabTree.RemoveNode(nodeToBeDeleted);
@@ -733,6 +734,15 @@ namespace Dratavo.SurfBrowser.WindowsModern.BrowserApp.ViewModels
             }
             
             BuildTabList();
+            int newTabIndex = TabList.IndexOf(CurrentTabItem);
+            if (newTabIndex >= 0)
+            {
+                CurrentTabIndex = newTabIndex;
+            }
+            else if (TabList.Count > 0)
+            {
+                CurrentTabIndex = Math.Min(CurrentTabIndex, TabList.Count - 1);
+            }
             CalculateExpandWidthOfSelectedTab();
         }
 
@@ -846,12 +856,12 @@ namespace Dratavo.SurfBrowser.WindowsModern.BrowserApp.ViewModels
             // setting behaves like false.
             if (parentTabItem != null && (isAlwaysOpenOnNewTab == null || isAlwaysOpenOnNewTab == false))
             {
-                // The new child sits after the parent and its earlier children in the depth-first
-                // list, so adding the parent's child count to the current index (the parent's
-                // position) lands on it. Example: parent at index 2 with three children, the new
-                // one being the third, selects index 5. This holds only when the parent was the
-                // selected tab.
-                CurrentTabIndex += parentTabItem.Children.Count;
+                // The new child sits after the parent and all its earlier descendants in the
+                // depth-first list, so adding the parent's descendant count to the current index
+                // (the parent's position) lands on it. Example: parent at index 2 with three
+                // descendants, the new one being the third, selects index 5. This holds only when
+                // the parent was the selected tab.
+                CurrentTabIndex += TabTree.TraverseDepthFirst(parentTabItem).Count - 1;
                 OnPropertyChanged("CurrentTabIndex");
             }
         }
