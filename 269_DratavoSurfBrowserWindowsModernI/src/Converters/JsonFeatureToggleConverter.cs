@@ -35,6 +35,17 @@ namespace Dratavo.SurfBrowser.WindowsModern.Implementation.Converters
             if (reader.TokenType == JsonToken.String)
                 return feature;
 
+            // An array lists the names directly.
+            if (reader.TokenType == JsonToken.StartArray)
+            {
+                feature.List = JArray.Load(reader).Select(token => token.ToString()).ToList<string>();
+                return feature;
+            }
+
+            // Any other non-object value gives the empty feature
+            if (reader.TokenType != JsonToken.StartObject)
+                return feature;
+
             // For example, {"x":1,"y":{}} gives ["x","y"] in document order.
             var allProps = JObject.Load(reader).Properties().Select(prop => prop.Name).ToList<string>();
 
