@@ -16,7 +16,7 @@ namespace Dratavo.SurfBrowser.WindowsModern.Implementation.Converters
             if (reader.Value == null && existingValue != null)
                 return existingValue;
 
-            return (string)reader.Value;
+            return reader.Value == null ? null : Convert.ToString(reader.Value, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         public override void WriteJson(JsonWriter writer, string value, JsonSerializer serializer)
