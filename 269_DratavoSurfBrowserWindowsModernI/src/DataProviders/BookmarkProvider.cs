@@ -222,14 +222,41 @@ namespace Dratavo.SurfBrowser.WindowsModern.Implementation.DataProviders
             bookmarkModel.Url = bookmarkUrl;
             bookmarkModel.Title = title;
             // A different bookmark of the same type already holding the new URL is removed first,
-            // so the URL stays unique per type. Every row with that URL is deleted, whatever its
-            // type. previousUrl must not be null.
+            // so the URL stays unique per type. Only rows of the same type with that URL are
+            // deleted. previousUrl must not be null.
             if (IsAlreadyInBookmark(bookmarkUrl, bookmarkModel.BookmarkType) && !previousUrl.Equals(bookmarkUrl))
             {
-                DeleteBookmark(bookmarkUrl);
+                DeleteBookmarkOfType(bookmarkUrl, bookmarkModel.BookmarkType);
             }
 
             UpdateBookmark(bookmarkModel);
+        }
+
+        private long DeleteBookmarkOfType(string url, int bookmarkType)
+        {
+            var queryBuilder = new SqliteQueryBuilder()
+                .DeleteFrom("Bookmark");
+
+            _sqliteUserQueryHelper.AddUserIdCondition(queryBuilder, "UserId");
+
+            var deleteBookmark = queryBuilder
+                .And()
+                .EqualTo("BookmarkUrl", "@BookmarkUrl")
+                    .And()
+                    .EqualTo("BookmarkType", "@BookmarkType")
+                .Build();
+
+            using (var sqlConnection = _database.Connection)
+            {
+                sqlConnection.Open();
+                using (var command = new SqliteCommand(deleteBookmark, sqlConnection))
+                {
+                    command.Parameters.AddWithValue("@BookmarkUrl", url);
+                    command.Parameters.AddWithValue("@BookmarkType", bookmarkType);
+                    _sqliteUserQueryHelper.AddUserIdParameter(command);
+                    return command.ExecuteNonQuery();
+                }
+            }
         }
 
         /// <see cref="IBookmarkProvider" />
