@@ -61,10 +61,9 @@ namespace Dratavo.SurfBrowser.WindowsModern.Implementation.DataProviders
         private const string DownloadStatus = "@DownloadStatus";
 
         /// <summary>
-        /// The trailing space is part of the parameter name, and the same constant is used both in
-        /// the query and when binding, so the two stay in step.
+        /// The same constant is used both in the query and when binding, so the two stay in step.
         /// </summary>
-        private const string IsDownloadChunk = "@IsDownloadChunked ";
+        private const string IsDownloadChunk = "@IsDownloadChunked";
 
         private const string Id = "@Id";
 
@@ -477,7 +476,7 @@ namespace Dratavo.SurfBrowser.WindowsModern.Implementation.DataProviders
 
             var queryBuilder = new SqliteQueryBuilder()
                 .Update("DownloadContent")
-                .Set("IsDownloadChunked", IsDownloadChunk)
+                .Set("IsDownloadChunked = " + IsDownloadChunk)
                 .Where(null).EqualTo("DownloadId", Id).Build();
 
             using (var sqlConnection = this.database.Connection)
