@@ -198,10 +198,9 @@ namespace Dratavo.SurfBrowser.WindowsModern.Implementation.DataProviders
                     UpdateKey(key, value, valuePayloadPrev, isUserConfigurable, connection);
                 }
 
-                // Runs after any update and uses the payload read before it, so a row whose value
-                // was empty is filled from the old payload, which can overwrite a value just
-                // written.
-                if (string.IsNullOrEmpty(valueInDb))
+                // Runs only when no update happened and uses the payload read before it, so a row
+                // whose value was empty is filled from the stored payload.
+                else if (string.IsNullOrEmpty(valueInDb))
                 {
                     UpdateNewValue(key, payloadInDb, connection);
                 }
