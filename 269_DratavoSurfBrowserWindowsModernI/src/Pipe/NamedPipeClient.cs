@@ -82,7 +82,14 @@ namespace Dratavo.SurfBrowser.WindowsModern.Implementation.Pipe
             isClientStarted = false;
             cancellationTokenSource?.Cancel();
             Dispose();
-            backgroundProcessTask?.Wait();
+            try
+            {
+                backgroundProcessTask?.Wait();
+            }
+            catch (AggregateException ex)
+            {
+                traceLogger.Info($"{ClassName} Surf client worker ended: {ex.Flatten().InnerException?.Message}");
+            }
             backgroundProcessTask?.Dispose();
         }
         #endregion
@@ -90,22 +97,22 @@ namespace Dratavo.SurfBrowser.WindowsModern.Implementation.Pipe
         #region private methods
         public override void Dispose()
         {
-            // clientStream is assigned only inside the loop. Calling this before the first
-            // iteration dereferences null.
-            if (clientStream.IsConnected)
+            // clientStream is assigned only inside the loop. Before the first iteration it is
+            // still null.
+            if (clientStream?.IsConnected == true)
             {
                 clientStream.Close();
             }
 
-            clientStream.Dispose();
+            clientStream?.Dispose();
         }
 
         // Main logic goes in here
         private Task ClientBackgroundProcess()
         {
             // StartNew with an async lambda returns the outer Task, which completes at the first
-            // await. Waiting on backgroundProcessTask therefore does not wait for the loop itself.
-            // Exceptions from the loop stay in the inner task.
+            // await. Unwrap returns the inner task, so waiting on backgroundProcessTask waits for
+            // the loop itself and observes its exceptions.
             return Task.Factory.StartNew(async () =>
              {
                  isClientStarted = true;
@@ -135,7 +142,7 @@ namespace Dratavo.SurfBrowser.WindowsModern.Implementation.Pipe
                      // Start reading until there is no connection...
                      await StartReading(cancellationTokenSource.Token);
                  }
-             }, cancellationTokenSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
+             }, cancellationTokenSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default).Unwrap();
              
         }
 
