@@ -109,6 +109,10 @@ public class CryptoService : ICryptoService
 
                     var decryptedPayload = Decrypt(compensationBuffer, ErgSettingsProvider.SessionKey,
                         ErgSettingsProvider.SessionKey);
+                    if (tempBufferOffset + decryptedPayload.Length > buffer.Length)
+                    {
+                        Array.Resize(ref buffer, Math.Max(buffer.Length * 2, tempBufferOffset + decryptedPayload.Length));
+                    }
                     Array.Copy(decryptedPayload, 0, buffer, tempBufferOffset, decryptedPayload.Length);
                     tempBufferOffset += decryptedPayload.Length;
 
@@ -135,6 +139,7 @@ public class CryptoService : ICryptoService
             catch (Exception ex)
             {
                 _logger.Error("Error occurred when decrypting response: " + ex);
+                remainingBytes = 0;
                 break;
             }
         }
