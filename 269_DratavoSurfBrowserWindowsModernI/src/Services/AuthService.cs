@@ -98,7 +98,9 @@ namespace Dratavo.SurfBrowser.WindowsModern.Implementation.Services
             return Impl(accessToken);
         }
 
-        private async Task<DeviceUserPerson> Impl(string accessToken)
+        private Task<DeviceUserPerson> Impl(string accessToken) => Impl(accessToken, true);
+
+        private async Task<DeviceUserPerson> Impl(string accessToken, bool retryOnUnauthorized)
         {
             try
             {
@@ -119,15 +121,17 @@ namespace Dratavo.SurfBrowser.WindowsModern.Implementation.Services
                         return deviceUserInfo;
                     // A 401 with a stored refresh token triggers one refresh and a retry; the
                     // refresh overwrites the stored refresh token, so the retry runs only if the
-                    // service issues tokens again, and a repeated 401 repeats this cycle.
+                    // service issues tokens again, and a repeated 401 on the retry returns null.
                     case HttpStatusCode.Unauthorized:
                         {
-                            if (IsAuthFlow())
+                            if (retryOnUnauthorized && IsAuthFlow())
                             {
                                 var token = await GetTokensAsync();
                                 if(token != null)
                                 {
-                                    var info = await GetUserInfo(token.AccessToken);
+                                    var info = string.IsNullOrWhiteSpace(token.AccessToken)
+                                        ? await GetUserInfo(token.AccessToken)
+                                        : await Impl(token.AccessToken, false);
                                     return info;
                                 }
                                 else
