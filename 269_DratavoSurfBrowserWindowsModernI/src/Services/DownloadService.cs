@@ -75,7 +75,7 @@ namespace Dratavo.SurfBrowser.WindowsModern.Implementation.Services
         public bool IsDownloadDisabled()
         {
             // Missing payload sections mean downloads stay enabled.
-            return _surfPayloadService.GetPayloadConfig().CvPayloadList?.CvPayload.ApplicationSettings?.DisableDownloads ?? false;
+            return _surfPayloadService.GetPayloadConfig().CvPayloadList?.CvPayload?.ApplicationSettings?.DisableDownloads ?? false;
         }
 
         public bool IsAllowedFileType(string type)
@@ -85,7 +85,7 @@ namespace Dratavo.SurfBrowser.WindowsModern.Implementation.Services
                 throw new ArgumentException(nameof(type));
             }
             const char delimiter = ',';
-            string disallowedTypes = _surfPayloadService.GetPayloadConfig().CvPayloadList?.CvPayload.ApplicationSettings?.ExcludedFileFormats;
+            string disallowedTypes = _surfPayloadService.GetPayloadConfig().CvPayloadList?.CvPayload?.ApplicationSettings?.ExcludedFileFormats;
             List<string> disallowedTypeList = disallowedTypes?
                 .Split(delimiter)
                 .Select(part =>
