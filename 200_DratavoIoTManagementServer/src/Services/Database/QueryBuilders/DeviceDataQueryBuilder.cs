@@ -617,7 +617,7 @@ namespace Dratavo.IoT.ManagementServer.Services.Database.QueryBuilders
             {
                 return new ExtraFields
                 {
-                    DeviceTypesDeactivated = tables.DeviceTypes.Deactivated.Read(r),
+                    DeviceTypesDeactivated = r.GetNullableBoolean(tables.DeviceTypes.Deactivated.ColumnName.Name) ?? false,
                     DeviceTypesInternalId = r.GetNullableString("dtInternalId"),
                     DeviceTypesName = r.GetNullableString("dtName"),
                     ProtocolToProtocolAdapterId = tables.ProtocolInstances.ProtocolToProtocolAdapterId.Read(r),
