@@ -1839,7 +1839,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.QueryBuilders
             {
                 return new ExtraFields
                 {
-                    DeviceTypesDeactivated = tables.DeviceTypes.Deactivated.Read(r),
+                    DeviceTypesDeactivated = r.GetNullableBoolean(tables.DeviceTypes.Deactivated.ColumnName.Name) ?? false,
                     DeviceTypesInternalId = r.GetNullableString("dtInternalId"),
                     DeviceTypesName = r.GetNullableString("dtName"),
 
