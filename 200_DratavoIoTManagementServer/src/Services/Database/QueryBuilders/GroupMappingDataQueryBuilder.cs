@@ -627,8 +627,8 @@ namespace Dratavo.IoT.ManagementServer.Services.Database.QueryBuilders
                         & (deviceGroupClosure.ParentId == deviceGroups.Id))
                     )
                 & ((negatedGroupPath || isExactMatchFromEnd)
-                    ? deviceGroupClosure.Id == tables.PropertyBasedGroupMappings.TargetGroupId
-                    : deviceGroupClosure.ParentId == tables.PropertyBasedGroupMappings.TargetGroupId)));
+                    ? deviceGroupClosure.ParentId == tables.PropertyBasedGroupMappings.TargetGroupId
+                    : deviceGroupClosure.Id == tables.PropertyBasedGroupMappings.TargetGroupId)));
             }
             else
             {
