@@ -502,15 +502,14 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.QueryBuilders
 
 			ExprPredicate filterExistsCheck = null;
 
-			// For exact or ends-with searches, the target group must be a closure descendant of
-			// the deepest matched group. Otherwise the deepest matched group must itself be the
-			// target.
+			// For exact or ends-with searches, the deepest matched group must itself be the
+			// target. Otherwise the target may be that group or any closure descendant of it.
 			if (isTargetPath)
 			{
 				filterExistsCheck = SqQueryBuilder.Exists(SqQueryBuilder.SelectOne().From(deviceGroupClosure)
 						   .Where(SqQueryBuilder.Exists(completeSearch.Where(searchExpression & deviceGroupClosure.ParentId == deviceGroups.Id))
-						   & ((searchExact || isEndsWithSearch) ? deviceGroupClosure.Id == tables.PropertyBasedGroupMappings.TargetGroupId
-						   : deviceGroupClosure.ParentId == tables.PropertyBasedGroupMappings.TargetGroupId)));
+						   & ((searchExact || isEndsWithSearch) ? deviceGroupClosure.ParentId == tables.PropertyBasedGroupMappings.TargetGroupId
+						   : deviceGroupClosure.Id == tables.PropertyBasedGroupMappings.TargetGroupId)));
 			}
 			else
 			{
