@@ -126,6 +126,7 @@ public class DeviceImagesDatabaseService : IDeviceImagesDatabaseService
 
         // A Skip or Take of zero or less leaves the query unpaged; with both at zero every
         // matching image is returned.
+        dataQuery = dataQuery.OrderBy(x => x.Id);
         if (itemsQuery.Skip > 0)
         {
             dataQuery = dataQuery.Skip(itemsQuery.Skip);
