@@ -53,11 +53,12 @@ namespace Dratavo.Connect.ManagementServer.DataStructures.Permissions
         }
 
         /// <summary>
-        /// Clears only the password hash; PasswordResetJweToken is left as it is.
+        /// Clears the password hash and the password reset token.
         /// </summary>
         public void ClearSensitiveData()
         {
             PasswordHash = null;
+            PasswordResetJweToken = null;
         }
 
         public virtual ICollection<SecurityUserIdpSessionIndex> IdpSessionIndexes { get; set; }
