@@ -25,4 +25,16 @@ public class PermissionTypesHelperTests
         Assert.False(normalMissed);
         Assert.False(certificateMissed);
     }
+
+    [Fact]
+    public void Clearing_sensitive_data_drops_the_password_reset_token()
+    {
+        var user = new SecurityUser { UserName = "u", PasswordHash = "hash", PasswordResetJweToken = "token" };
+
+        user.ClearSensitiveData();
+
+        Assert.Null(user.PasswordHash);
+        Assert.Null(user.PasswordResetJweToken);
+        Assert.Equal("u", user.UserName);
+    }
 }
