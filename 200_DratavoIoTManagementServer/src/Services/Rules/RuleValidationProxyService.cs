@@ -129,8 +129,7 @@ public class RuleValidationProxyService : IRuleValidationProxyService
     {
         var deviceType = DeviceTypesInMemoryService.FindById(deviceTypeId);
         var profile = ProfileAndStateParserService.GetProfile(deviceType);
-        PropertyService.TryGetPropertyType(profile, property, out var prop);
-        return prop == propertyType;
+        return PropertyService.TryGetPropertyType(profile, property, out var prop) && prop == propertyType;
     }
 
     /// <summary>
