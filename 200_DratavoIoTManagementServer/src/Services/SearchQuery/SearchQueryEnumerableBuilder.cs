@@ -70,17 +70,17 @@ public static class SearchQueryEnumerableBuilder
             case SearchQueryFilterOperation.Contains:
                 // The selected value is cast to string, so this type is only meant for
                 // string-valued properties.
-                return entities.Where(x => ((string)valueSelector(x, searchExpression.FieldName)).Contains(constantValue, StringComparison.OrdinalIgnoreCase));
+                return entities.Where(x => ((string)(valueSelector(x, searchExpression.FieldName) ?? string.Empty)).Contains(constantValue, StringComparison.OrdinalIgnoreCase));
             case SearchQueryFilterOperation.NotContains:
-                return entities.Where(x => !((string)valueSelector(x, searchExpression.FieldName)).Contains(constantValue, StringComparison.OrdinalIgnoreCase));
+                return entities.Where(x => !((string)(valueSelector(x, searchExpression.FieldName) ?? string.Empty)).Contains(constantValue, StringComparison.OrdinalIgnoreCase));
             case SearchQueryFilterOperation.StartsWith:
-                return entities.Where(x => ((string)valueSelector(x, searchExpression.FieldName)).StartsWith(constantValue, StringComparison.OrdinalIgnoreCase));
+                return entities.Where(x => ((string)(valueSelector(x, searchExpression.FieldName) ?? string.Empty)).StartsWith(constantValue, StringComparison.OrdinalIgnoreCase));
             case SearchQueryFilterOperation.NotStartsWith:
-                return entities.Where(x => !((string)valueSelector(x, searchExpression.FieldName)).StartsWith(constantValue, StringComparison.OrdinalIgnoreCase));
+                return entities.Where(x => !((string)(valueSelector(x, searchExpression.FieldName) ?? string.Empty)).StartsWith(constantValue, StringComparison.OrdinalIgnoreCase));
             case SearchQueryFilterOperation.EndsWith:
-                return entities.Where(x => ((string)valueSelector(x, searchExpression.FieldName)).EndsWith(constantValue, StringComparison.OrdinalIgnoreCase));
+                return entities.Where(x => ((string)(valueSelector(x, searchExpression.FieldName) ?? string.Empty)).EndsWith(constantValue, StringComparison.OrdinalIgnoreCase));
             case SearchQueryFilterOperation.NotEndsWith:
-                return entities.Where(x => !((string)valueSelector(x, searchExpression.FieldName)).EndsWith(constantValue, StringComparison.OrdinalIgnoreCase));
+                return entities.Where(x => !((string)(valueSelector(x, searchExpression.FieldName) ?? string.Empty)).EndsWith(constantValue, StringComparison.OrdinalIgnoreCase));
             default:
                 throw new InvalidOperationException();
         }
