@@ -69,24 +69,24 @@ namespace Dratavo.Connect.ManagementServer.Services.SearchQuery
                 case SearchQueryFilterOperation.NotEqual:
                     return entities.Where(x => !AreEquals(constantValue, valueSelector(x, searchExpression.FieldName)));
                 case SearchQueryFilterOperation.Contains:
-                    // The cast requires the field to be a string. A null field throws
-                    // NullReferenceException while the filter is being enumerated.
-                    return entities.Where(x => ((string)valueSelector(x, searchExpression.FieldName)).Contains(constantValue,
+                    // The cast requires the field to be a string. A null field counts as an
+                    // empty string.
+                    return entities.Where(x => ((string)(valueSelector(x, searchExpression.FieldName) ?? string.Empty)).Contains(constantValue,
                         StringComparison.OrdinalIgnoreCase));
                 case SearchQueryFilterOperation.NotContains:
-                    return entities.Where(x => !((string)valueSelector(x, searchExpression.FieldName)).Contains(constantValue,
+                    return entities.Where(x => !((string)(valueSelector(x, searchExpression.FieldName) ?? string.Empty)).Contains(constantValue,
                         StringComparison.OrdinalIgnoreCase));
                 case SearchQueryFilterOperation.StartsWith:
-                    return entities.Where(x => ((string)valueSelector(x, searchExpression.FieldName)).StartsWith(constantValue,
+                    return entities.Where(x => ((string)(valueSelector(x, searchExpression.FieldName) ?? string.Empty)).StartsWith(constantValue,
                         StringComparison.OrdinalIgnoreCase));
                 case SearchQueryFilterOperation.NotStartsWith:
-                    return entities.Where(x => !((string)valueSelector(x, searchExpression.FieldName)).StartsWith(constantValue,
+                    return entities.Where(x => !((string)(valueSelector(x, searchExpression.FieldName) ?? string.Empty)).StartsWith(constantValue,
                         StringComparison.OrdinalIgnoreCase));
                 case SearchQueryFilterOperation.EndsWith:
-                    return entities.Where(x => ((string)valueSelector(x, searchExpression.FieldName)).EndsWith(constantValue,
+                    return entities.Where(x => ((string)(valueSelector(x, searchExpression.FieldName) ?? string.Empty)).EndsWith(constantValue,
                         StringComparison.OrdinalIgnoreCase));
                 case SearchQueryFilterOperation.NotEndsWith:
-                    return entities.Where(x => !((string)valueSelector(x, searchExpression.FieldName)).EndsWith(constantValue,
+                    return entities.Where(x => !((string)(valueSelector(x, searchExpression.FieldName) ?? string.Empty)).EndsWith(constantValue,
                         StringComparison.OrdinalIgnoreCase));
             }
             throw new InvalidOperationException();
