@@ -39,7 +39,7 @@ namespace Dratavo.Connect.ManagementServer.Utilities
         {
             lock (ThreadLock)
             {
-                if (requestId >= int.MaxValue)
+                if (requestId > int.MaxValue - count)
                 {
                     requestId = 0;
                 }
