@@ -43,12 +43,13 @@ public partial class RegistryServiceClient : IRegistryServiceClient
     public void Configure(RegistryServiceConfig registryServiceConfig)
     {
         // Stored before the certificate check, so a config without a certificate still sets the
-        // URL while CertHandler keeps any earlier value.
+        // URL and drops any earlier CertHandler.
         RegistryServiceConfig = registryServiceConfig;
         try
         {
             if (string.IsNullOrWhiteSpace(registryServiceConfig?.CertificateBase64))
             {
+                CertHandler = null;
                 return;
             }
             
