@@ -185,11 +185,11 @@ namespace Dratavo.IoT.ManagementServer.WebEntities
                 old_inputs[actionView.ActionConfigurationId?.ToString("D") ?? actionView.ActionId] = actionView;
             }
 
-            foreach (var newOuter in old_inputs)
+            foreach (var newOuter in new_entity)
             {
-                string actionId = newOuter.Key;
+                string actionId = newOuter.ActionConfigurationId?.ToString("D") ?? newOuter.ActionId;
 
-                var newInner = newOuter.Value.Inputs;
+                var newInner = newOuter.Inputs;
                 foreach (var newInput in newInner)
                 {
                     if (newInput.Value.Values.Count == 0 && newInput.Value.SecretPresent == null)
@@ -223,13 +223,12 @@ namespace Dratavo.IoT.ManagementServer.WebEntities
                 }
             }
 
-            // The output is rebuilt from the keyed dictionary, so duplicate keys end up as a
-            // single action.
+            // The output is rebuilt from the edited list, so every action is kept.
             old_entity.Clear();
 
-            foreach (var item in old_inputs)
+            foreach (var item in new_entity)
             {
-                old_entity.Add(item.Value);
+                old_entity.Add(item);
             }
 
             return JsonSerializer.Serialize(old_entity);
