@@ -139,15 +139,13 @@ namespace Dratavo.Connect.ManagementServer.WebEntities
             var new_ins = JsonSerializer.Deserialize<List<ActionConfigurationActionView>>(new_inputs);
 
             var old_map = new Dictionary<string, ActionConfigurationActionView>();
-            var new_map = new Dictionary<string, ActionConfigurationActionView>();
 
             foreach (var old_in in old_ins) old_map[old_in.ActionConfigurationId?.ToString() ?? old_in.ActionId] = old_in;
-            foreach (var new_in in new_ins) new_map[new_in.ActionConfigurationId?.ToString() ?? new_in.ActionId] = new_in;
 
-            foreach (var actionconfiviews in new_map)
+            foreach (var actionconfiviews in new_ins)
             {
-                var configid = actionconfiviews.Key;
-                var newinputs = actionconfiviews.Value.Inputs;
+                var configid = actionconfiviews.ActionConfigurationId?.ToString() ?? actionconfiviews.ActionId;
+                var newinputs = actionconfiviews.Inputs;
 
                 foreach (var input in newinputs)
                 {
@@ -176,10 +174,7 @@ namespace Dratavo.Connect.ManagementServer.WebEntities
                 }
             }
 
-            // Rebuilding from the map drops duplicate keys, keeping the last action for each key.
-            new_ins.Clear();
-            foreach (var new_in in new_map) new_ins.Add(new_in.Value);
-
+            // The edited list is returned as it is, so every action is kept.
             return JsonSerializer.Serialize(new_ins);
         }
 
