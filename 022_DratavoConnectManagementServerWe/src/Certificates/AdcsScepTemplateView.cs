@@ -83,8 +83,8 @@ public class AdcsScepTemplateView
         Thumbprint = authorityTemplate.Thumbprint;
         RetryAttempts = authorityTemplate.RetryAttempts;
         RetryDelayInSeconds = authorityTemplate.RetryDelayInSeconds;
-        // ToString on a null ChallengeUrl throws. The entity value is stored as a string here,
+        // A null ChallengeUrl stays null. The entity value is stored as a string here,
         // whereas the PKI view keeps its URLs as Uri.
-        ChallengeUrl = authorityTemplate.ChallengeUrl.ToString();
+        ChallengeUrl = authorityTemplate.ChallengeUrl?.ToString();
     }
 }
