@@ -12,10 +12,7 @@ public class StoredPropertyDeviceGroupValueDetailsView : StoredPropertyDeviceGro
     [JsonPropertyName("origin")]
     public StoredPropertyDeviceGroupValueOrigin Origin { get; set; }
 
-    /// <summary>
-    /// Only System.Text.Json has a name attribute here; Newtonsoft uses its own default naming for
-    /// this property.
-    /// </summary>
+    [JsonProperty("originDeviceGroup")]
     [JsonPropertyName("originDeviceGroup")]
     public StoredPropertyDeviceGroupValueOriginGroupView? OriginDeviceGroup { get; set; }
 }
