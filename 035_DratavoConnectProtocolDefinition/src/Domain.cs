@@ -382,10 +382,10 @@ namespace Dratavo.Connect.ProtocolDefinitions.Parser
         private bool MergeTransactions(IDomain domain, StringBuilder logMessages)
         {
             var trailingTransactions = new List<Transaction>();
-            foreach (Transaction otherTransaction in domain.Transactions)
+            foreach (Transaction otherTransaction in domain.Transactions ?? new List<Transaction>())
             {
                 var transactionExists = false;
-                foreach (Transaction thisTransaction in this.Transactions)
+                foreach (Transaction thisTransaction in this.Transactions ?? new List<Transaction>())
                 {
                     if (otherTransaction.id == thisTransaction.id)
                     {
@@ -406,7 +406,10 @@ namespace Dratavo.Connect.ProtocolDefinitions.Parser
                     }
                 }
             }
-            this.Transactions.AddRange(trailingTransactions);
+            if (trailingTransactions.Count > 0)
+            {
+                (this.Transactions ?? (this.Transactions = new List<Transaction>())).AddRange(trailingTransactions);
+            }
             return true;
         }
 
