@@ -1,4 +1,5 @@
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
 using Dratavo.Connect.Common.Json;
 
@@ -29,9 +30,15 @@ public class ManagementMessageRollbackInfo
 
     public T? GetRollbackInfoAsType<T>()
     {
-        // Returns the default of T when RollbackInfo is null or of another type; it never
-        // converts.
-        return RollbackInfo is T typedRollbackInfo ? typedRollbackInfo : default;
+        // A direct type match is returned as is; after a JSON round trip the value is a JsonNode
+        // or JsonElement and is converted. Null or any other type gives the default of T.
+        return RollbackInfo switch
+        {
+            T typedRollbackInfo => typedRollbackInfo,
+            JsonNode node => node.Deserialize<T>(JsonSerializerOptions),
+            JsonElement element => element.Deserialize<T>(JsonSerializerOptions),
+            _ => default
+        };
     }
 
     public string Serialize()
