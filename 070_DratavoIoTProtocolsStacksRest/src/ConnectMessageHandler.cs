@@ -54,6 +54,7 @@ namespace Dratavo.IoT.Protocols.Stacks.Rest
 		/// token.
 		/// </summary>
 		private static SemaphoreSlim tokenSemaphoreSlim = new SemaphoreSlim(1, 1);
+		private ElapsedEventHandler certActivationHandler;
 
 		internal class TResult
 		{
@@ -548,7 +549,9 @@ namespace Dratavo.IoT.Protocols.Stacks.Rest
 					// The timer fires 5 ms after the announced timeout. For example, TimeoutInMs
 					// 30000 gives an interval of 30005 ms.
 					timer.Interval = info.TimeoutInMs + 5;
-					timer.Elapsed += (sender, e) => CertActivationElapsedMethod(sender, e, cert, certData.Password, rootCert, rootCertData.Password, info.ComponentConnectedTo);
+					timer.Elapsed -= certActivationHandler;
+					certActivationHandler = (sender, e) => CertActivationElapsedMethod(sender, e, cert, certData.Password, rootCert, rootCertData.Password, info.ComponentConnectedTo);
+					timer.Elapsed += certActivationHandler;
 					timer.Start();// start activation
 
 					var s = $"Certificate {info.Thumbprint} ready to activate in {info.TimeoutInMs} ms.";
