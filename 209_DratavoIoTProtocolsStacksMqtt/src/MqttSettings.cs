@@ -72,11 +72,11 @@ namespace Dratavo.IoT.Protocols.Stacks.Mqtt
             switch (name)
             {
                 case "CaCertificate":
-                    value = CaCertificate.Content;
+                    value = CaCertificate?.Content;
                     break;
 
                 case "Certificate":
-                    value = Certificate.Content;
+                    value = Certificate?.Content;
                     break;
 
                 case "CertificatePassword":
