@@ -232,8 +232,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.Utilities
         }
         private static async Task<string> ProcessResponse(HttpResponseMessage response)
         {
-            // Throws when the response has no Content-Type header.
-            var mt = response.Content.Headers.ContentType.MediaType;
+            var mt = response.Content.Headers.ContentType?.MediaType ?? string.Empty;
 
             // check for specific media types
             if (mt.Contains("image") || mt.Contains("octet-stream"))
