@@ -260,8 +260,7 @@ namespace Dratavo.IoT.Protocols.Stacks.Rest.Utilities
 
         private static async Task<string> ProcessResponse(HttpResponseMessage response)
         {
-            // Throws if the response has no Content-Type header.
-            var responseMediaType = response.Content.Headers.ContentType.MediaType;
+            var responseMediaType = response.Content.Headers.ContentType?.MediaType ?? string.Empty;
             // Image or octet-stream bodies are returned as Base64 so binary data survives as a
             // string.
             if (responseMediaType.Contains("image") || responseMediaType.Contains("octet-stream"))
