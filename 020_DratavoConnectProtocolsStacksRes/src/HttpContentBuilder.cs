@@ -42,7 +42,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.Utilities
             if (_stream != null)
             {
                 if (Log.IsDebugEnabled)
-                    Log.Debug($"Request payload: <BINARY({_stream.Length})>");
+                    Log.Debug(_stream.CanSeek ? $"Request payload: <BINARY({_stream.Length})>" : "Request payload: <BINARY>");
                 return new StreamContent(_stream);
             }
             return null;
