@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace Dratavo.Connect.SemanticEngine.Conversions.Converters
 {
@@ -9,8 +10,8 @@ namespace Dratavo.Connect.SemanticEngine.Conversions.Converters
         }
 
         /// <summary>
-        /// args[0] and args[1] are parsed with the current culture. The quotient is passed on as
-        /// text to InchToMm.
+        /// args[0] and args[1] are parsed invariantly. The quotient is passed on as invariant text
+        /// to InchToMm.
         /// </summary>
         public override object Execute(string[] args)
         {
@@ -20,20 +21,20 @@ namespace Dratavo.Connect.SemanticEngine.Conversions.Converters
             }
 
             float dots;
-            if (!float.TryParse(args[0], out dots))
+            if (!float.TryParse(args[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dots))
             {
                 return null;
             }
 
             float dotsPerInch;
-            if (!float.TryParse(args[1], out dotsPerInch))
+            if (!float.TryParse(args[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dotsPerInch))
             {
                 return null;
             }
 
             var InchToMm = new InchToMm("InchToMm");
 
-            var imgLength = new string[] { (dots / dotsPerInch).ToString() };
+            var imgLength = new string[] { (dots / dotsPerInch).ToString(CultureInfo.InvariantCulture) };
 
             return InchToMm.Execute(imgLength);
         }
