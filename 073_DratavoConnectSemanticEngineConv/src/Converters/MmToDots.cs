@@ -18,15 +18,15 @@ namespace Dratavo.Connect.SemanticEngine.Conversions.Converters
             if (args == null || args.Length < 2)
                 return null;
 
-            if (!Single.TryParse(args[0], out float val))
+            if (!Single.TryParse(args[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float val))
                 return null;
 
-            if (!Single.TryParse(args[1], out float dpi))
+            if (!Single.TryParse(args[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float dpi))
                 return null;
 
             // Reuses MmToInch on the dpi to get dots per millimetre, rounded to one decimal; 203
             // dpi gives 8.
-            float inch = float.Parse((string)(new MmToInch("MmToInch")).Execute(new string[] { dpi.ToString() }), CultureInfo.InvariantCulture);
+            float inch = float.Parse((string)(new MmToInch("MmToInch")).Execute(new string[] { dpi.ToString(CultureInfo.InvariantCulture) }), CultureInfo.InvariantCulture);
 
             // For example 10 mm at 203 dpi gives 80 dots.
             double dots = Math.Round((inch*val), 0);
