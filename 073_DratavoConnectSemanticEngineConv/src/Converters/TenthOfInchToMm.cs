@@ -18,7 +18,7 @@ namespace Dratavo.Connect.SemanticEngine.Conversions.Converters
             if (args == null || args.Length == 0)
                 return null;
 
-            if (!Single.TryParse(args[0], out float val))
+            if (!Single.TryParse(args[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float val))
                 return null;
 
             // For example 10 gives 25.4 and 5 gives 12.7.
