@@ -17,7 +17,7 @@ namespace Dratavo.Connect.SemanticEngine.Conversions.Converters
       if (args == null || args.Length == 0)
         return null;
 
-      if (!Single.TryParse(args[0], out float val))
+      if (!Single.TryParse(args[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float val))
         return null;
 
       // For example 25.4 mm gives 100 and 10 mm gives 39.
