@@ -14,9 +14,7 @@ internal class CelsiusToKelvin(string name) : Converter(name)
             return null;
         }
 
-        // The value is parsed with the current culture but written out invariantly, so on a
-        // comma-decimal system "25,5" is read as 25.5.
-        if (!float.TryParse(args[0], out var val))
+        if (!float.TryParse(args[0], System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out var val))
         {
             return null;
         }
