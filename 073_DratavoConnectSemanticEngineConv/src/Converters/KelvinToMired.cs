@@ -18,7 +18,7 @@ namespace Dratavo.Connect.SemanticEngine.Conversions.Converters
       if (args == null || args.Length == 0)
         return null;
 
-      if (!float.TryParse(args[0], out float val))
+      if (!float.TryParse(args[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float val))
         return null;
 
       // For example 2500 K gives 400; zero gives float division by zero, not an exception.
