@@ -21,7 +21,7 @@ namespace Dratavo.Connect.SemanticEngine.Conversions.Converters
         {
             if (args == null || args.Length == 0)
                 return null;
-            if (!float.TryParse(args[0], out float val))
+            if (!float.TryParse(args[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float val))
                 return null;
             // Math.Round here uses banker's rounding by default; 0.5 gives 127.5, rounded to 128.
             return ((int)Math.Round((val * 255))).ToString(CultureInfo.InvariantCulture);
