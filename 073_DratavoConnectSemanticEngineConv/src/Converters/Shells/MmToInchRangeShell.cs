@@ -39,7 +39,7 @@ namespace Dratavo.Connect.SemanticEngine.Conversions.Converters.Shells
                 return null;
             }
 
-            if (!float.TryParse(args[0], out float param))
+            if (!float.TryParse(args[0], NumberStyles.Float | NumberStyles.AllowThousands, NumberFormatInfo.InvariantInfo, out float param))
             {
                 return null;
             }
