@@ -39,9 +39,7 @@ namespace Dratavo.Connect.SemanticEngine.Conversions.Converters.Shells
                 return null;
             }
 
-            // float.TryParse uses the current culture, so how a decimal separator is read depends
-            // on the thread culture.
-            if (!float.TryParse(args[0], out float param))
+            if (!float.TryParse(args[0], NumberStyles.Float | NumberStyles.AllowThousands, NumberFormatInfo.InvariantInfo, out float param))
             {
                 return null;
             }
