@@ -3,7 +3,7 @@ using System.Globalization;
 namespace Dratavo.IoT.SemanticEngine.Conversions.Converters
 {
     /// <summary>
-    /// Input is parsed with the current culture, output written invariantly. For example 25 becomes
+    /// Input is parsed and output written invariantly. For example 25 becomes
     /// "298.15".
     /// </summary>
     class CelsiusToKelvin : Converter
@@ -20,7 +20,7 @@ namespace Dratavo.IoT.SemanticEngine.Conversions.Converters
             }
 
             float temp;
-            if (!float.TryParse(args[0], out temp))
+            if (!float.TryParse(args[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out temp))
             {
                 return null;
             }
