@@ -20,7 +20,7 @@ namespace Dratavo.IoT.SemanticEngine.Conversions.Converters.Shells
       if (args == null || args.Length == 0)
         return null;
 
-      if (!Single.TryParse(args[0], out float val))
+      if (!Single.TryParse(args[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float val))
         return null;
 
       // Doubling, rounding, then halving gives half-inch steps; 38.1 mm gives 1.5.
