@@ -99,6 +99,33 @@ namespace Dratavo.Connect.SemanticEngine.Tests
         }
 
         [Fact]
+        public void DotsAtAResolutionConvertToMillimetres()
+        {
+            var engine = new Dratavo.Connect.SemanticEngine.Conversions.ConversionEngine();
+            Assert.True(engine.TryGetConverter("DotsPerInchToMm", out var converter));
+
+            // 600 dots at 300 dpi are 2 inches.
+            Assert.Equal("50.8", engine.ExecuteFunction(converter, ["600", "300"]));
+        }
+
+        [Fact]
+        public void DottedValueConvertsAlikeUnderACommaDecimalCulture()
+        {
+            var engine = new Dratavo.Connect.SemanticEngine.Conversions.ConversionEngine();
+            Assert.True(engine.TryGetConverter("TempCtoF", out var converter));
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("99.5", engine.ExecuteFunction(converter, ["37.5"]));
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void ConverterScriptThatImportsOsIsRefused()
         {
             var engine = SemanticEngineFactory.CreateSemanticEngine();
