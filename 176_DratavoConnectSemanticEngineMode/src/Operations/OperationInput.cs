@@ -36,11 +36,14 @@ public class OperationInput : IOperationInput
   }
 
   public ISimpleTypeConstraint? SimpleTypeConstraint { get; }
-  public string Name { get; }
+  [JsonInclude]
+  public string Name { get; private set; }
   public string DatapointReference { get; set; }
-  public string? Hint { get; }
+  [JsonInclude]
+  public string? Hint { get; private set; }
   public IDataType DataType { get; }
-  public string? Description { get; }
+  [JsonInclude]
+  public string? Description { get; private set; }
   public string DefaultValue { get; set; }
   public bool Optional { get; set; }
   public bool Secret { get; set; }
