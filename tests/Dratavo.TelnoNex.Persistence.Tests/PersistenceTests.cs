@@ -52,6 +52,22 @@ namespace Dratavo.TelnoNex.Persistence.Tests
         }
 
         [Fact]
+        public void Agent_list_read_before_an_update_shows_the_update()
+        {
+            var store = Store(new FakeDatabase());
+            store.GetCollection<CloudLinkBroker>().Create(Broker("north"));
+            var agents = store.GetCloudLinkAgentCollection();
+            var agent = new CloudLinkAgent(Guid.NewGuid().ToString(), "agent-1", "north");
+            agents.Create(agent);
+            agents.Update(agent.Identifier, agent.UpdateClient("client-1", "secret-hash", new byte[] { 1, 2 }, new byte[] { 3, 4 }));
+            Assert.Equal("client-1", agents.All(int.MaxValue, 0).Single().Data.ClientId);
+
+            agents.Update(agent.Identifier, agent.UpdateClient("client-2", "secret-hash", new byte[] { 1, 2 }, new byte[] { 3, 4 }));
+
+            Assert.Equal("client-2", agents.All(int.MaxValue, 0).Single().Data.ClientId);
+        }
+
+        [Fact]
         public void Default_broker_name_comes_from_the_stored_setting_or_falls_back_to_Default()
         {
             var settings = Store(new FakeDatabase()).GetCollection<Setting>();
