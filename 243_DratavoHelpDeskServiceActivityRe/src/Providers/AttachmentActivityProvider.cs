@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.Principal;
+using System.Threading.Tasks;
 using log4net;
 using Dratavo.HelpDesk.Framework.Core;
 using Dratavo.HelpDesk.Framework.Messaging;
@@ -117,10 +118,9 @@ namespace Dratavo.HelpDesk.Service.Activity.RestApi.Providers
         }
 
         /// <summary>
-        /// async void, as in the other provider: the publish cannot be awaited and its errors do
-        /// not reach the caller.
+        /// Does not wait for the publish, as in the other provider; a failed publish is logged.
         /// </summary>
-        public override async void DeleteActivity(ActivityModel activity)
+        public override void DeleteActivity(ActivityModel activity)
         {
             base.DeleteActivity(activity);
             string fileId = string.Empty;
@@ -147,7 +147,8 @@ namespace Dratavo.HelpDesk.Service.Activity.RestApi.Providers
                     UserId = Identity.GetUserInfoId(),
                     OldValue = activity.ToInternalModel()
                 };
-                await Messenger.Publish(MessageNames.Action.Delete(activity.ActivityType), messageContent);
+                Messenger.Publish(MessageNames.Action.Delete(activity.ActivityType), messageContent)
+                    .ContinueWith(t => Log.Error("Publishing the delete message failed.", t.Exception), TaskContinuationOptions.OnlyOnFaulted);
             }
         }
 
