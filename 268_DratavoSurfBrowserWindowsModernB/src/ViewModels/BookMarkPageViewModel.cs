@@ -270,7 +270,7 @@ namespace Dratavo.SurfBrowser.WindowsModern.BrowserApp.ViewModels
         {
             // Read from the payload configuration on every get. A missing configuration counts as
             // not disabled, so editing is allowed.
-            get => !(this.surfPayloadService.GetPayloadConfig()?.CvPayloadList.CvPayload.ApplicationSettings.DisableBookmarks ?? false);
+            get => !(this.surfPayloadService.GetPayloadConfig()?.CvPayloadList?.CvPayload?.ApplicationSettings?.DisableBookmarks ?? false);
             set
             {
                 this.isEditAllowed = value;
@@ -542,7 +542,7 @@ namespace Dratavo.SurfBrowser.WindowsModern.BrowserApp.ViewModels
         {
             // Evaluated once per batch, and every item in the batch gets the same hyperlink
             // setting. A missing configuration means hyperlinks are allowed.
-            bool isHyperlinkAllowed = !(this.surfPayloadService.GetPayloadConfig()?.CvPayloadList.CvPayload.ApplicationSettings.DisableBookmarks ?? false);
+            bool isHyperlinkAllowed = !(this.surfPayloadService.GetPayloadConfig()?.CvPayloadList?.CvPayload?.ApplicationSettings?.DisableBookmarks ?? false);
             foreach (BookmarkModel bookmark in bookmarks)
             {
                 BookMarkItemViewModel bookMarkItemViewModel = BookmarkConverter.ToViewModel(bookmark, isHyperlinkAllowed);
@@ -564,7 +564,7 @@ namespace Dratavo.SurfBrowser.WindowsModern.BrowserApp.ViewModels
         /// otherwise, they are hidden.</param>
         private void InsertToCollection(ObservableCollection<Dratavo.SurfBrowser.WindowsModern.Model.Configuration.Bookmark> bookmarks, bool showIcon = true)
         {
-            bool isHyperlinkAllowed = !(this.surfPayloadService.GetPayloadConfig()?.CvPayloadList.CvPayload.ApplicationSettings.DisableBookmarks ?? false);
+            bool isHyperlinkAllowed = !(this.surfPayloadService.GetPayloadConfig()?.CvPayloadList?.CvPayload?.ApplicationSettings?.DisableBookmarks ?? false);
             // This overload replaces the whole collection. Callers that combine types must call it
             // before adding personal items.
             this.Bookmarks.Clear();
