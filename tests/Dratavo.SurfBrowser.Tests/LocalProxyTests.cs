@@ -81,6 +81,16 @@ namespace Dratavo.SurfBrowser.Tests
             Assert.False(erg.Pending());
         }
 
+        [Fact]
+        public void ResponsesTogetherOver16KbAreDecryptedWhole()
+        {
+            ErgSettingsProvider.SessionKey = Enumerable.Range(1, 16).Select(i => (byte)i).ToArray();
+            var part = Encoding.UTF8.GetBytes(new string('a', 10000));
+            var response = crypto.ReadyForEncrypt(part, null, false).Concat(crypto.ReadyForEncrypt(part, null, false)).ToArray();
+
+            Assert.Equal(part.Concat(part), crypto.ReadyForDecrypt(response));
+        }
+
         private void StartProxy(TcpListener erg, string gatewayHost)
         {
             var ergPort = ((IPEndPoint)erg.LocalEndpoint).Port;

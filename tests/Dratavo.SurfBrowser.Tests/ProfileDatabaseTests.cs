@@ -59,6 +59,16 @@ namespace Dratavo.SurfBrowser.Tests
         }
 
         [Fact]
+        public void DownloadIsMarkedChunked()
+        {
+            var downloads = surf.Get<IDownloadService>();
+            var id = downloads.AddDownload(new DownloadModel { Url = "https://files.example/c.bin", FileName = "c.bin", ContentPath = "/tmp/c.bin", MimeType = "application/octet-stream", Status = "InProgress", InterruptReason = "", DownloadTime = DateTime.Now });
+
+            Assert.Equal(1, downloads.UpdateIsDownloadChunk(id, true));
+            Assert.True(downloads.GetAllDownloads().Single(d => d.Id == id).IsDownloadChunked);
+        }
+
+        [Fact]
         public void ProfileDatabaseIsEncrypted()
         {
             surf.Get<IPersonalBookmarkService>().AddBookmark(new BookmarkModel { Title = "Secret", Url = "https://secret-bookmark.example/", BookmarkType = 1, Timestamp = "1", FavIcon = "icon" });
