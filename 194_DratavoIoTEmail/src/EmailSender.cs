@@ -85,7 +85,7 @@ namespace Dratavo.IoT.Email
                 {
                     if (emailMessage.AttachmentPaths != null && emailMessage.AttachmentPaths.Count() > 0)
                     {
-                        attachmentsPaths.Concat(emailMessage.AttachmentPaths);
+                        attachmentsPaths = attachmentsPaths.Concat(emailMessage.AttachmentPaths).ToArray();
                     }
                 }
                 DeleteEmailFilesIfExist(attachmentsPaths);
