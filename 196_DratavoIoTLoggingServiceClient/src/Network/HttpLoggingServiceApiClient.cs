@@ -51,10 +51,9 @@ namespace Dratavo.IoT.LoggingService.Client.Network
         private const string BaseCertificatePath = "api/certificate";
         private readonly HttpClient httpClient;
         /// <summary>
-        /// Static and replaced by every constructor call, so SetRootCertificate on any instance
-        /// affects the handler created last.
+        /// Created per instance, so SetRootCertificate affects this client's own handler.
         /// </summary>
-        private static CertificateHandler certificateHandler;
+        private readonly CertificateHandler certificateHandler;
 
         public HttpLoggingServiceApiClient(string baseUrl)
         {
