@@ -142,9 +142,9 @@ public class Program : IHostedService
             throw;
         }
 
-        // Not awaited on purpose: StartAsync must return so the outer host can finish
-        // starting, while the web application keeps running until StopAsync.
-        App.RunAsync();
+        // Startup is awaited so a failure to start the web application is rethrown; it then
+        // keeps running until StopAsync.
+        await App.StartAsync(cancellationToken).ConfigureAwait(false);
         Log.Information("Hosted service is started");
     }
 
