@@ -118,7 +118,7 @@ namespace Dratavo.IoT.LoggingService.Serialization.JSON
         {
             CacheUserName(loggingEvent);
 
-            // ThreadContext values are read on the writing thread, so a batch gets the caller's
+            // Context values are looked up on the event, so each entry keeps its own event's
             // context. A non-int transactionId makes the cast throw.
             return new SerializableLogEntry
             {
@@ -133,12 +133,12 @@ namespace Dratavo.IoT.LoggingService.Serialization.JSON
                 UserName = cachedUserName,
                 TimeStamp = loggingEvent.TimeStampUtc,
 
-                MessageId = ThreadContext.Properties["messageId"]?.ToString(),
-                DeviceId = ThreadContext.Properties["deviceId"]?.ToString(),
-                DeviceTypeId = ThreadContext.Properties["deviceTypeId"]?.ToString(),
-                ProtocolId = ThreadContext.Properties["protocolId"]?.ToString(),
-                ProtocolInstanceId = ThreadContext.Properties["protocolInstanceId"]?.ToString(),
-                TransactionId = (int?) ThreadContext.Properties["transactionId"]
+                MessageId = loggingEvent.LookupProperty("messageId")?.ToString(),
+                DeviceId = loggingEvent.LookupProperty("deviceId")?.ToString(),
+                DeviceTypeId = loggingEvent.LookupProperty("deviceTypeId")?.ToString(),
+                ProtocolId = loggingEvent.LookupProperty("protocolId")?.ToString(),
+                ProtocolInstanceId = loggingEvent.LookupProperty("protocolInstanceId")?.ToString(),
+                TransactionId = (int?) loggingEvent.LookupProperty("transactionId")
             };
         }
 
