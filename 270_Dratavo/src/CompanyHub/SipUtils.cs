@@ -3,6 +3,7 @@ using Dratavo.Cryptography.Signers.WinCryptHelper;
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using System.Security.Cryptography;
 using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
 
@@ -19,6 +20,21 @@ namespace Dratavo.CompanyHub
         private const int CertQueryContentFlagAll = 0x3FFE;
         private const int CertQueryFormatFlagAll = 0xE;
         private const int CmsgEncodedMessageParam = 29;
+
+        [DllImport("crypt32.dll", SetLastError = true)]
+        private static extern bool CertCloseStore(IntPtr hCertStore, uint dwFlags);
+
+        [DllImport("crypt32.dll", SetLastError = true)]
+        private static extern bool CryptMsgClose(IntPtr hCryptMsg);
+
+        [DllImport("crypt32.dll", SetLastError = true)]
+        private static extern bool CertFreeCertificateContext(IntPtr pCertContext);
+
+        [DllImport("crypt32.dll", SetLastError = true)]
+        private static extern bool CertFreeCTLContext(IntPtr pCtlContext);
+
+        [DllImport("crypt32.dll", SetLastError = true)]
+        private static extern bool CertFreeCRLContext(IntPtr pCrlContext);
 
         /// <summary>
         /// Returns null, not an empty list, when both inputs are missing, when the file holds no
@@ -83,10 +99,8 @@ namespace Dratavo.CompanyHub
                     return result;
                 }
 
-                //Manage out going pointers
-                using (new HGlobalPointer(secProvStoreHandle))
-                using (new HGlobalPointer(secProvMsgHandle))
-                using (new HGlobalPointer(secProvCertContext))
+                //Manage out going pointers: released with the matching CryptoAPI calls
+                try
                 {
                     //Discover the size of the encoded message
                     int pcbData = 0;
@@ -107,6 +121,14 @@ namespace Dratavo.CompanyHub
                     SignedCms signedCms = new SignedCms();
                     // Decode throws on malformed content; that exception is not caught here.
                     signedCms.Decode(pvData);
+                    try
+                    {
+                        signedCms.CheckSignature(true);
+                    }
+                    catch (CryptographicException)
+                    {
+                        return null;
+                    }
 
                     foreach (X509Certificate2 certificate in signedCms.Certificates)
                     {
@@ -116,6 +138,17 @@ namespace Dratavo.CompanyHub
                         }
                         result.Add(certificate);
                     }
+                }
+                finally
+                {
+                    if (secProvCertContext != IntPtr.Zero)
+                    {
+                        if (dwContent == 1 || dwContent == 5) CertFreeCertificateContext(secProvCertContext);
+                        else if (dwContent == 2 || dwContent == 6) CertFreeCTLContext(secProvCertContext);
+                        else if (dwContent == 3 || dwContent == 7) CertFreeCRLContext(secProvCertContext);
+                    }
+                    if (secProvMsgHandle != IntPtr.Zero) CryptMsgClose(secProvMsgHandle);
+                    if (secProvStoreHandle != IntPtr.Zero) CertCloseStore(secProvStoreHandle, 0);
                 }
                 return result;
             }
