@@ -242,9 +242,8 @@ namespace Dratavo.InfoExtraction.ViewModel
             if (dlg.ShowDialog() == true)
             {
                 // This check is needed because the dialog's "All Files" filter lets any file be
-                // chosen. EndsWith is case-sensitive, so "APP.EXE" passes only if that exact
-                // casing is listed.
-                if (!SupportedFileTypes.CombinedListOfFileTypes.Any(s => dlg.FileName.EndsWith(s)))
+                // chosen. Case is ignored, so "APP.EXE" passes like "app.exe".
+                if (!SupportedFileTypes.CombinedListOfFileTypes.Any(s => dlg.FileName.EndsWith(s, StringComparison.OrdinalIgnoreCase)))
                 {
                     MessageBox.Show(Resources.FileTypeNotSupported, "Windows Companion for MobiControl", MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK);
                     return;
