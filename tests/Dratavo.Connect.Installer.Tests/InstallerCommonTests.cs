@@ -99,4 +99,12 @@ public class InstallerCommonTests
         var data = encryptor.EncryptInstallerData([1, 2, 3]);
         Assert.Equal(new byte[] { 1, 2, 3 }, new NgAESDataProtector("secure data encryption key", installerKey).Decrypt(data));
     }
+
+    [Fact]
+    public void InstanceIdFromAnHttpAccessUrlIsTheOneOfItsHost()
+    {
+        // An http:// URL keeps its own host instead of hashing the scheme word "http".
+        Assert.Equal(ConnectInstanceIdHelper.CreateConnectInstanceId("ms1.example.com:4649"),
+            ConnectInstanceIdHelper.CreateConnectInstanceIdFromAccessUrlAndPort("http://ms1.example.com", 4649));
+    }
 }
