@@ -118,6 +118,7 @@ namespace Dratavo.SurfBrowser.WindowsModern.Implementation.Services
                         // the saved PNG.
                         graphics.DrawImage(originalImage, 0, 0, originalImage.Width, originalImage.Height);
                     }
+                    processedImage.MakeTransparent(Color.Black);
 
                     using (var outputStream = new MemoryStream())
                     {
