@@ -365,7 +365,7 @@ namespace Dratavo.SurfBrowser.WindowsModern.Implementation.Utilities
 
             try
             {
-                var resolved = Dns.GetHostAddresses(gatewayHost).FirstOrDefault();
+                var resolved = Dns.GetHostAddresses(gatewayHost).FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork);
                 if (resolved == null)
                     _logger.Error($"Failed to resolve hostname '{gatewayHost}'");
                 else
