@@ -49,6 +49,7 @@ namespace Dratavo.SurfBrowser.WindowsModern.Implementation.Utilities
         public async Task StartAsync()
         {
             cts = new CancellationTokenSource();
+            var token = cts.Token;
             var localAddress = IPAddress.Loopback;
             listener = new TcpListener(localAddress, ErgSettingsProvider.LocalProxyPort);
 
@@ -59,14 +60,14 @@ namespace Dratavo.SurfBrowser.WindowsModern.Implementation.Utilities
 
                 // Cancellation only stops the loop between accepts. A pending AcceptSocketAsync
                 // ends when listener.Stop makes it throw, and that exception is caught below.
-                while (!cts.Token.IsCancellationRequested)
+                while (!token.IsCancellationRequested)
                 {
                     try
                     {
                         var clientSocket = await listener.AcceptSocketAsync().ConfigureAwait(continueOnCapturedContext: false);
                         // The handler is not awaited, so several clients are served at the same
                         // time. The task is kept so that disposal can wait for it.
-                        var task = HandleClientAsync(clientSocket, cts.Token);
+                        var task = HandleClientAsync(clientSocket, token);
                         _activeTasks.Add(task);
 
                         // Runs after every accept, so the bag only shrinks when new connections
@@ -94,12 +95,12 @@ namespace Dratavo.SurfBrowser.WindowsModern.Implementation.Utilities
             }
         }
 
-        public async void Dispose()
+        public void Dispose()
         {
             // Cancels, stops the listener and waits for in-flight handlers before the synchronous
             // cleanup releases the token source. The synchronous cleanup cancels and stops again,
             // and does nothing on a second call.
-            await DisposeAsync();
+            DisposeAsync().GetAwaiter().GetResult();
             Dispose(disposing: true);
             GC.SuppressFinalize(this);
         }
