@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -432,7 +433,13 @@ namespace Dratavo.SurfBrowser.WindowsModern.Implementation.Utils
         /// </summary>
         public SqliteQueryBuilder WhereEquals(string column, object value)
         {
-            return Where().EqualTo(column, value.ToString());
+            if (value == null)
+            {
+                Where();
+                AppendRelationalClause(column, "NULL", "IS");
+                return this;
+            }
+            return Where().EqualTo(column, ToSqlLiteral(value));
         }
 
         /// <summary>
@@ -467,6 +474,20 @@ namespace Dratavo.SurfBrowser.WindowsModern.Implementation.Utils
         {
             CommonUtils.ValidateParam(prefix, nameof(prefix));
             _query.Append(condition == null ? prefix + " " : $"{prefix} {condition} ");
+        }
+
+        private static string ToSqlLiteral(object value)
+        {
+            switch (value)
+            {
+                case bool b:
+                    return b ? "1" : "0";
+                case sbyte _: case byte _: case short _: case ushort _: case int _:
+                case uint _: case long _: case ulong _: case float _: case double _: case decimal _:
+                    return Convert.ToString(value, CultureInfo.InvariantCulture);
+                default:
+                    return "'" + Convert.ToString(value, CultureInfo.InvariantCulture).Replace("'", "''") + "'";
+            }
         }
 
         private void AppendRelationalClause(string column, string placeHolderOrPattern, string operation)
