@@ -157,6 +157,8 @@ namespace Dratavo.CompanyHub
                 // Matches from the last period to the end, so "a.b.xap" gives ".xap" and text
                 // without a period gives an empty string.
                 Regex rgx = new Regex(@"\.[^\.]*$");
+                if (uri == null)
+                    return string.Empty;
                 if (uri.Contains(@"://"))
                 {
                     var builder = new UriBuilder(uri);
