@@ -180,12 +180,14 @@ namespace Dratavo.Utilities.Collections
                 _state = PagerEnumeratorState.Initial;
                 // Reset takes a fresh enumerator from the source, so the pages start again from
                 // the beginning of the source.
+                _sourceEnumerator?.Dispose();
                 _sourceEnumerator = _sourceEnumerable.GetEnumerator();
             }
 
             void IDisposable.Dispose()
             {
                 _state = PagerEnumeratorState.Disposed;
+                _sourceEnumerator?.Dispose();
             }
         }
         
@@ -569,6 +571,11 @@ namespace Dratavo.Utilities.Collections
                             // When iteration is completely done - enumerator can be returned quickly without pointing at CacheEnumerator since all cached are no more extended
                             return _cached.GetEnumerator();
                         }
+                        else if (!_isEnumeratorRequested)
+                        {
+                            _isEnumeratorRequested = true;
+                            return _cached.GetEnumerator();
+                        }
                         else
                         {
                             throw new InvalidOperationException("Double enumeration is not allowed for this enumerable");
@@ -685,6 +692,7 @@ namespace Dratavo.Utilities.Collections
                         {
                             case false:
                                 whenNullOrEmpty?.Invoke();
+                                enumerator?.Dispose();
                                 break;
                             case true:
                                 var first = enumerator.Current;
@@ -701,6 +709,7 @@ namespace Dratavo.Utilities.Collections
                                         whenMany?.Invoke(new ContinueEnumerable<T>(innerEnumerable: source, innerEnumerator: enumerator, first: first));
                                         break;
                                 }
+                                enumerator.Dispose();
 
                                 // NOTE Simple "SwitchCount" overload supports capturing the source enumerable itself. 
                                 break;
