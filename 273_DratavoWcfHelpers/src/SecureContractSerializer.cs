@@ -177,9 +177,8 @@ namespace Dratavo.WcfHelpers
 
                     var filteredAttribute = (Type) null;
                     var dataContract = false;
-                    // The scan stops at the first filtered attribute. dataContract holds only the
-                    // result for the last attribute checked before the loop ends or stops, so
-                    // attribute order can change whether a member is walked into.
+                    // The scan stops at the first filtered attribute. dataContract becomes true
+                    // when any attribute checked before the loop ends or stops marks a data member.
                     foreach (var attribute in property.GetCustomAttributes(true))
                     {
                         if (_attributes.Contains(attribute.GetType()))
@@ -188,9 +187,8 @@ namespace Dratavo.WcfHelpers
                             break;
                         }
 
-                        // This assignment replaces the value each time, so an earlier DataMember
-                        // can be overwritten by a later attribute of another kind.
-                        dataContract = (attribute is DataMemberAttribute) || (attribute is EnumMemberAttribute);
+                        // Once set, the value stays true for later attributes of another kind.
+                        dataContract |= (attribute is DataMemberAttribute) || (attribute is EnumMemberAttribute);
                     }
 
                     if (filteredAttribute == null)
