@@ -782,10 +782,12 @@ namespace Dratavo.Utilities.Collections
                         {
                             case false:
                                 whenNullOrEmpty?.Invoke();
+                                enumerator?.Dispose();
                                 break;
                             case true:
                                 //NOTE Here we use overload without third argument for "alreadyTakenFirst", since Any does not yet take the first off
                                 whenAny?.Invoke(new ContinueEnumerable<T>(innerEnumerable: source, innerEnumerator: enumerator));
+                                enumerator.Dispose();
 
                                 // NOTE Simple "SwitchCount" overload supports capturing the source enumerable itself. 
                                 break;
