@@ -95,6 +95,16 @@ namespace Dratavo.Foundation.Utilities.Tests
                 Assert.Throws<InvalidOperationException>(() => pages.MoveNext());
             }
         }
+
+        [Fact]
+        public void SinglePassCacheCountedFirstCanStillBeEnumeratedOnce()
+        {
+            var cached = Enumerable.Range(1, 3).Select(i => i).Cache(allowSecondPass: false);
+
+            Assert.Equal(3, cached.Count);
+            Assert.Equal(new[] { 1, 2, 3 }, cached);
+            Assert.Throws<InvalidOperationException>(() => cached.GetEnumerator());
+        }
     }
 
     public class DiagnosticsTests
