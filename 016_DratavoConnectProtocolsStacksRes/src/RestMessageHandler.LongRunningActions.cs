@@ -519,6 +519,6 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
             internal bool IsTransportTimeout { get; set; }
         }
 
-        // RestBulkActionValidationResult is declared in RestMessageHandler.8.cs (the positional record the callers deconstruct).
+        // RestBulkActionValidationResult is declared in RestMessageHandler.BulkActionTypesAndApiSearch.cs (the positional record the callers deconstruct).
     }
 }
