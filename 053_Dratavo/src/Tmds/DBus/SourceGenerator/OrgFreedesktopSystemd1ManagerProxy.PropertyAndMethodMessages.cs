@@ -798,8 +798,8 @@ internal partial class OrgFreedesktopSystemd1ManagerProxy
         return __message;
     }
 
-    // The proxy's callers (OrgFreedesktopSystemd1ManagerProxy.2.cs, .3.cs) pass plain arguments; these
-    // pack them into the Args structs that the builders above take.
+    // The proxy's callers (OrgFreedesktopSystemd1ManagerProxy.ReadProperties.cs, .Methods.cs) pass
+    // plain arguments; these pack them into the Args structs that the builders above take.
     private MessageBuffer CreateGetUnitMessage(string name) { var args = new GetUnitArgs { proxy = this, name = name }; return __CreateMessage_GetUnit(ref args); }
     private MessageBuffer CreateGetUnitByPIDMessage(uint pid) { var args = new GetUnitByPIDArgs { proxy = this, pid = pid }; return __CreateMessage_GetUnitByPID(ref args); }
     private MessageBuffer CreateGetUnitByInvocationIDMessage(byte[] invocationId) { var args = new GetUnitByInvocationIDArgs { proxy = this, invocationId = invocationId }; return __CreateMessage_GetUnitByInvocationID(ref args); }
