@@ -3,7 +3,7 @@ using System;
 namespace Dratavo.Connect.Common.Dbus;
 
 /// <summary>
-/// The members of ServiceProperties that none of its pieces (ServiceProperties.cs, .2 to .5) holds:
+/// The members of ServiceProperties that none of its other pieces holds:
 /// written in the pieces' own pattern from IServiceProperties, INullableServiceProperties and
 /// IChangedServiceProperties, so that every property ReadFrom assigns has its field, its checked
 /// getter, its nullable view and its changed flag.
