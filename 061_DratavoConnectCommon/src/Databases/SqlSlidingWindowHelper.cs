@@ -217,13 +217,13 @@ public class SqlSlidingWindowHelper
             SqlDbType = SysData.SqlDbType.Int,
             Value = partitionNumber
         };
-        // Despite the name, this holds the newest timestamp, because the query orders descending.
-        DateTimeOffset? oldestDate = null;
+        // This holds the newest timestamp, because the query orders descending.
+        DateTimeOffset? youngestDate = null;
         await ExecuteReaderAsync(connection, query, reader =>
         {
-            oldestDate = (DateTimeOffset)reader["TimeStamp"];
+            youngestDate = (DateTimeOffset)reader["TimeStamp"];
         }, paramPartitionNumer).ConfigureAwait(false);
-        return oldestDate;
+        return youngestDate;
     }
 
     private static async Task ExecuteNonQueryAsync(SqlConnection connection, string query, SqlTransaction? transaction = null, params SqlParameter[] sqlParameters)
