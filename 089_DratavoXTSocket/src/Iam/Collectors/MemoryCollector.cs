@@ -54,11 +54,11 @@ internal class MemoryCollector : ICollector
     private int GetRamUsedPercent()
     {
         var process = Process.GetCurrentProcess();
-        // This value is in MiB despite the name, so it must match the unit of
+        // This value is in MiB, so it must match the unit of
         // FetchTotalMemorySize.
-        long usedMemoryKB = process.WorkingSet64 / (1024 * 1024);
-        long totalMemoryKB = _IMemoryApi.FetchTotalMemorySize();
-        switch (totalMemoryKB)
+        long usedMemoryMiB = process.WorkingSet64 / (1024 * 1024);
+        long totalMemoryMiB = _IMemoryApi.FetchTotalMemorySize();
+        switch (totalMemoryMiB)
         {
             // A total of zero returns 0 to avoid dividing by zero.
             case 0:
@@ -66,7 +66,7 @@ internal class MemoryCollector : ICollector
         }
 
         // Rounded up, e.g. 150 of 4000 gives 3.75, which becomes 4.
-        return (int)Math.Ceiling((double)usedMemoryKB / (double)totalMemoryKB * 100);
+        return (int)Math.Ceiling((double)usedMemoryMiB / (double)totalMemoryMiB * 100);
     }
     
     private long GetPrivateMemory()
@@ -74,7 +74,7 @@ internal class MemoryCollector : ICollector
         var process = Process.GetCurrentProcess();
 
         // Bytes divided by 1048576 give whole MiB.
-        long privateBytesKB = process.PrivateMemorySize64 / (1024 * 1024);
-        return privateBytesKB;
+        long privateMemoryMiB = process.PrivateMemorySize64 / (1024 * 1024);
+        return privateMemoryMiB;
     }
 }
