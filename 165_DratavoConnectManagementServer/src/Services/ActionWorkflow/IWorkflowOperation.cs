@@ -16,7 +16,7 @@ public interface IWorkflowOperation
     ActionFlow Flow { get; }
     WorkflowOperationSequentialIndex SequentialIndex { get; }
     bool IsSubroutine([NotNullWhen(true)] out WorkflowSubroutine subroutine);
-    bool IsAction([NotNullWhen(true)] out WorkflowAction subroutine);
+    bool IsAction([NotNullWhen(true)] out WorkflowAction action);
     /// <summary>
     /// The With methods return an operation with the changed value instead of editing this one.
     /// </summary>

@@ -23,10 +23,10 @@ public record WorkflowAction(
     }
 
     /// <inheritdoc />
-    public bool IsAction(out WorkflowAction? subroutine)
+    public bool IsAction(out WorkflowAction? action)
     {
-        // Always true. The out parameter, despite its name subroutine, receives this action.
-        subroutine = this;
+        // Always true. The out parameter receives this action.
+        action = this;
         return true;
     }
 

@@ -23,9 +23,9 @@ public record WorkflowSubroutine(
         return true;
     }
 
-    public bool IsAction(out WorkflowAction? subroutine)
+    public bool IsAction(out WorkflowAction? action)
     {
-        subroutine = null;
+        action = null;
         return false;
     }
 
