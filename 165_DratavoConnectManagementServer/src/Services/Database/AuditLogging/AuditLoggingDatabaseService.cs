@@ -94,18 +94,18 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.AuditLogging
             {
                 ParameterizedQueryBuilder queryBuilder = new ParameterizedQueryBuilder();
                 queryBuilder.AddStatement("INSERT into [AuditTargets](AuditLogId, TargetId, TargetType, TimeStamp) VALUES ");
-                // Despite the name, this flag is true once the first tuple is written, so a comma
+                // This flag is true once the first tuple is written, so a comma
                 // precedes every tuple after the first.
-                bool isFirst = false;
+                bool hasPreviousTuple = false;
 
                 foreach (AuditTarget auditTarget in batch)
                 {
-                    if (isFirst)
+                    if (hasPreviousTuple)
                     {
                         queryBuilder.AddStatement(",");
                     }
 
-                    isFirst = true;
+                    hasPreviousTuple = true;
                     // The same @p0..@p3 placeholders repeat per tuple; the builder is relied on to
                     // bind each set to its own values.
                     queryBuilder.AddStatement("(@p0, @p1, @p2, @p3)")
