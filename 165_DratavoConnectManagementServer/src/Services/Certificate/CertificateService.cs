@@ -992,10 +992,10 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
                 }
 
                 // The "not deployed" check runs only when the controller asks for it.
-                var validateIfDeploymentIsComplete = activationCancellationFlagFromController &&
+                var deploymentIsIncomplete = activationCancellationFlagFromController &&
                                                 await CertificateDatabaseService
                                                     .ValidateComponentCertificatesNotDeployed(context, rootCertificateThumbprint);
-                if (validateIfDeploymentIsComplete)
+                if (deploymentIsIncomplete)
                 {
                     Log.Error("Certificate activation cannot start if deployment is not complete");
                     throw new InvalidArgumentException(ErrorCode.CertificateDeploymentNotComplete, nameof(rootCertificateThumbprint));
