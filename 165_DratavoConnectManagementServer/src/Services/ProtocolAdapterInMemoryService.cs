@@ -839,10 +839,10 @@ namespace Dratavo.Connect.ManagementServer.Services
             locker.EnterReadLock();
             try
             {
-                var initializedPids = protocol2protocolAdapterById.Values.Where(p => p.ProtocolAdapterId == protocolAdapterId).Select(p => p.ProtocolId).ToList();
-                // This is deferred and enumerated outside the lock. The name says initialized, but
-                // the filter covers all links of the adapter, whatever their initialized state.
-                return protocolDefinitionsById.Values.Where(p => !initializedPids.Contains(p.Id));
+                var associatedPids = protocol2protocolAdapterById.Values.Where(p => p.ProtocolAdapterId == protocolAdapterId).Select(p => p.ProtocolId).ToList();
+                // This is deferred and enumerated outside the lock. The filter covers all links of
+                // the adapter, whatever their initialized state.
+                return protocolDefinitionsById.Values.Where(p => !associatedPids.Contains(p.Id));
             }
             finally
             {
