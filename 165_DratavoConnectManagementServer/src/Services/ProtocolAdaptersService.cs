@@ -1682,7 +1682,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
 
         foreach (var protocolId in protocols.Select(x => x.Id))
         {
-            var anyUninitialized = false;
+            var anyInitialized = false;
 
             foreach (var paId in clusterMemberPaIds)
             {
@@ -1693,10 +1693,10 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
                         if (protocolInitStatus == ProtocolAdapterProtocolInitializationStatus.Success)
                         {
                             // This flag is set when a member reports Success for the protocol, so
-                            // despite its name the map value means "at least one member
+                            // the map value means "at least one member
                             // initialized". For example, with members A (Success) and B (Failure),
                             // the value is true.
-                            anyUninitialized = true;
+                            anyInitialized = true;
                             break;
                         }
                     }
@@ -1706,7 +1706,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
 
             // Protocols with no member reporting Success, including a cluster with no members, map
             // to false.
-            isFullyInitializedClusterProtocolsMap.Add(protocolId, anyUninitialized);
+            isFullyInitializedClusterProtocolsMap.Add(protocolId, anyInitialized);
         }
 
         return isFullyInitializedClusterProtocolsMap;
