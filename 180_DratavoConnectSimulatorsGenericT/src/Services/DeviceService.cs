@@ -62,7 +62,7 @@ namespace Dratavo.Connect.Simulators.GenericThermal.Services
         private static bool RealisticAlertMode = false;
 
         private static bool disconnectDevicesRandomly = false;
-        private static int asyncResponseDelaySeconds;
+        private static int asyncResponseDelayMilliseconds;
 
         SimulatorSettingsHelper simulatorSettingsHelper = SimulatorSettingsHelper.GetInstance();
 
@@ -96,10 +96,10 @@ namespace Dratavo.Connect.Simulators.GenericThermal.Services
 
             fileService.InitDownloadFileOptions(settingsConfig);
             disconnectDevicesRandomly = settingsConfig.DisconnectDevicesRandomly;
-            // Stored in milliseconds despite the name, because Task.Delay in PushDeviceStateAsync
+            // Stored in milliseconds, because Task.Delay in PushDeviceStateAsync
             // takes milliseconds. A setting of 3 becomes 3000. Negative settings are clamped to 0,
             // so there is no delay.
-            asyncResponseDelaySeconds = settingsConfig.AsyncResponseDelaySeconds < 0 ? 0 : settingsConfig.AsyncResponseDelaySeconds * 1000;
+            asyncResponseDelayMilliseconds = settingsConfig.AsyncResponseDelaySeconds < 0 ? 0 : settingsConfig.AsyncResponseDelaySeconds * 1000;
 
             Stopwatch watch = new Stopwatch();
 
@@ -1079,7 +1079,7 @@ namespace Dratavo.Connect.Simulators.GenericThermal.Services
                 // The delay runs before the push, so a configured response delay postpones every
                 // webhook answer. It is inside the try, so a cancelled or failed send is only
                 // logged.
-                await Task.Delay(asyncResponseDelaySeconds).ConfigureAwait(false);
+                await Task.Delay(asyncResponseDelayMilliseconds).ConfigureAwait(false);
                 await channelService.PushDeviceStateAsync(responseStatus, state, Protocol.generic, request.RequestId, token).ConfigureAwait(false);
             }
             catch (Exception exc)
