@@ -68,12 +68,12 @@ namespace Dratavo.SurfBrowser.WindowsModern.BrowserApp.Views
            Size targetSize,
            Point offset)
         {
-            // Despite its name, this shifts the popup horizontally: its right edge lands 5 units
+            // This shifts the popup horizontally: its right edge lands 5 units
             // left of the target.
-            const int VerticalOffset = -5;
+            const int HorizontalOffset = -5;
 
             var placement = new CustomPopupPlacement(
-                new Point(-popupSize.Width + VerticalOffset, 0), PopupPrimaryAxis.None);
+                new Point(-popupSize.Width + HorizontalOffset, 0), PopupPrimaryAxis.None);
 
             return new[] { placement };
         }
