@@ -206,11 +206,11 @@ namespace Dratavo.Comm.Protocol
             if (Enabled && message.Connection != null)  // do not measure for internal messages (e.g.: timer).
             {
                 // Waiting time is the time from the message's TimeStamp to the start of
-                // processing, in whole milliseconds despite the variable name, e.g. a message
+                // processing, in whole milliseconds, e.g. a message
                 // stamped 250.7 ms earlier adds 250. TimeStamp is assumed to be UTC; a local time
                 // would skew every sample by the zone offset.
-                var ticks = (long)(DateTime.UtcNow - message.TimeStamp).TotalMilliseconds;
-                _averageWaitingTimeCounter.Add(ticks);
+                var waitingMilliseconds = (long)(DateTime.UtcNow - message.TimeStamp).TotalMilliseconds;
+                _averageWaitingTimeCounter.Add(waitingMilliseconds);
                 // The counter is NumberOfItems32, so the monitor shows the stored average as it is
                 // rather than computing a rate from it.
                 _counters[(int)CounterIndex.AverageWaitingTime].RawValue = _averageWaitingTimeCounter.Average;
