@@ -61,8 +61,5 @@ public interface IDataReportingService
     /// </summary>
     Task<(int totalCount, List<SavedReportQueryView> items)> FetchSavedReportListByStoredPropertyIdsAsync(ApplicationDbContext databaseContext, List<string> propertyIds, int? take);
     
-    /// <summary>
-    /// Despite the singular parameter name, several group ids can be passed.
-    /// </summary>
-    Task<(int totalCount, List<SavedReportQuery> items)> FetchSavedReportListByGroupIdAsync(ApplicationDbContext context, List<int> groupId, int? take);
+    Task<(int totalCount, List<SavedReportQuery> items)> FetchSavedReportListByGroupIdAsync(ApplicationDbContext context, List<int> groupIds, int? take);
 }
