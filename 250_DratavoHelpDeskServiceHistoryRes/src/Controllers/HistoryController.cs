@@ -47,7 +47,7 @@ namespace Dratavo.HelpDesk.Service.History.RestApi.Controllers
             // received. For an update, both values must be JObjects or the casts throw.
             if (messageContent.Operation.Equals(ResourceOperation.Update))
             {
-                var oldValues = (JObject)messageContent.NewValue;
+                var originalNewValues = (JObject)messageContent.NewValue;
                 var newValue = new JObject((JObject)messageContent.NewValue);
                 var oldValue = new JObject((JObject)messageContent.OldValue);
 
@@ -55,11 +55,11 @@ namespace Dratavo.HelpDesk.Service.History.RestApi.Controllers
                 // loop never modifies the collection it walks.
                 foreach (var kvp in (JObject)messageContent.OldValue)
                 {
-                    // The lookup runs against NewValue, despite the variable name; the match
+                    // The lookup runs against NewValue; the match
                     // ignores key case.
-                    var oldToken = oldValues.GetValue(kvp.Key, StringComparison.OrdinalIgnoreCase);
+                    var newToken = originalNewValues.GetValue(kvp.Key, StringComparison.OrdinalIgnoreCase);
                     var tokenEqComparer = new JTokenEqualityComparer();
-                    if (tokenEqComparer.Equals(kvp.Value, oldToken))
+                    if (tokenEqComparer.Equals(kvp.Value, newToken))
                     {
                         // A key that holds an equal value on both sides is removed from both
                         // copies, so only changed fields are stored. For example, old {a:1,b:2}
