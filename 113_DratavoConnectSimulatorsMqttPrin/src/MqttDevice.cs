@@ -1076,8 +1076,8 @@ public class MqttDevice : IMqttSimulator
         }
         else
         {
-          var alertUrlIsNotValid = AlertBuilder("InstallPackagefromFilestoreFailure", "Install package from filestore failed", "Alert");
-          await ProcessAlert(alertUrlIsNotValid!);
+          var alertIsFailure = AlertBuilder("InstallPackagefromFilestoreFailure", "Install package from filestore failed", "Alert");
+          await ProcessAlert(alertIsFailure!);
         }
       });
 
