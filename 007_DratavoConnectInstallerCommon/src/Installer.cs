@@ -147,7 +147,7 @@ public partial class Installer
             new Dictionary<ServiceNamesEnum, ComponentConfigurationRetainedInfo>()
             {
                 { ServiceNamesEnum.SOTICONNECTFSS, new ComponentConfigurationRetainedInfo(true) },
-                // LoggingManagement and LoggingService of the first commit are both the logging service now; one entry (a repeated key throws).
+                // LoggingManagement and LoggingService were both the logging service; one entry (a repeated key throws).
                 { ServiceNamesEnum.SOTICONNECTLS, new ComponentConfigurationRetainedInfo(true) },
             };
 
