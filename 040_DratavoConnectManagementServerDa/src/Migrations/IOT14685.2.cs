@@ -1,9 +1,0 @@
-using Microsoft.EntityFrameworkCore.Infrastructure;
-using Microsoft.EntityFrameworkCore.Migrations;
-
-namespace Dratavo.Connect.ManagementServer.Database.Migrations
-{
-    public partial class IOT14685 : Migration
-    {
-    }
-}
