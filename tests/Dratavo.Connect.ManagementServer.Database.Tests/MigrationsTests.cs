@@ -23,7 +23,7 @@ public class MigrationsTests
 
         Assert.Equal(ids.OrderBy(id => id, StringComparer.Ordinal), ids);
         Assert.Equal(ids.Count, ids.Distinct().Count());
-        // Bodies joined from split files: X.cs holds the id, X.2.cs the Up.
+        // Bodies joined from split files: X.cs holds the id, X.UpDown.cs the Up.
         Assert.Contains("20231108154638_IOT-18090", ids);
         // The built version of IOT-23379 (the ApplicationConfigs row).
         Assert.Contains("20250303143740_IOT-23379", ids);
