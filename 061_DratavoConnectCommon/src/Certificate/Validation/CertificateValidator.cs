@@ -15,8 +15,8 @@ public static class CertificateValidator
     /// </summary>
     public static int ToExpectedKeyLength(CertificateKeyAlgorithm keyAlgorithm) => keyAlgorithm switch
     {
-        CertificateKeyAlgorithm.Rsa => 4096,
-        CertificateKeyAlgorithm.Ecdsa => 256,
+        CertificateKeyAlgorithm.Rsa => CertificateUtilities.KeyStrengthRsa4K,
+        CertificateKeyAlgorithm.Ecdsa => CertificateUtilities.KeyStrengthEcdsa256,
         _ => 0
     };
 
