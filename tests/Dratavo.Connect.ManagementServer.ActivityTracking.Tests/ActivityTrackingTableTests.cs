@@ -24,7 +24,7 @@ public class ActivityTrackingTableTests
         new ActivityActionTableDescriptor().InsertData(table, [action]);
 
         var row = table.Rows[0];
-        Assert.Equal<(int, short, int, object, short, int)>((4, (short)1, 450, DBNull.Value, (short)1, 2),
+        Assert.Equal<(int, short, int, object, short, int)>((4, 1, 450, DBNull.Value, 1, 2),
             ((int)row["Id"], (short)row["Type"], ((string)row["Name"]).Length, row["ExternalId"], (short)row["ProgressState"], (int)row["ActivityExecutionsCount"]));
     }
 
