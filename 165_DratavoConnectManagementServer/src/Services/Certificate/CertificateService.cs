@@ -2089,7 +2089,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
             var certificateId = Guid.NewGuid().ToString();
             // 4096-bit keys are the default. The file-store HTTP server certificate uses 3072
             // bits.
-            var certificateKeyLengthToUse = useOldKeyStrength ? 3072 : 4096;
+            var certificateKeyLengthToUse = useOldKeyStrength ? CertificateUtilities.KeyStrengthRsa3K : CertificateUtilities.KeyStrengthRsa4K;
             var certificateObject = CertificateUtilitiesInstance.GenerateCertificateFromRoot(rootCertificate, subjectCn,
                 rootCertificate!.SubjectName, certificateExpiryTime, alternateNames, certificateData.CertificateName, keyStrength: certificateKeyLengthToUse);
 
