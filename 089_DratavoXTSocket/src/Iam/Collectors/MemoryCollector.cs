@@ -66,7 +66,7 @@ internal class MemoryCollector : ICollector
         }
 
         // Rounded up, e.g. 150 of 4000 gives 3.75, which becomes 4.
-        return (int)Math.Ceiling((double)usedMemoryMiB / (double)totalMemoryMiB * 100);
+        return (int)Math.Ceiling((double)usedMemoryMiB / totalMemoryMiB * 100);
     }
     
     private long GetPrivateMemory()

@@ -61,7 +61,7 @@ namespace Dratavo.XTSocket.Ipc.Models
             // Newtonsoft reads whole numbers as long. Values in int range are narrowed, e.g. "42"
             // gives int 42, while "3000000000" stays long. Objects and arrays come back as JToken
             // types.
-            if (o is long number && number <= (long) int.MaxValue && number >= (long) int.MinValue)
+            if (o is long number && number <= int.MaxValue && number >= int.MinValue)
             {
                 return (int) number;
             }

@@ -12,8 +12,8 @@ namespace Dratavo.XTSocket.Transform.Enums
         /// Primitive members borrow their values from PrimitiveReturnType, so both enums must
         /// change together.
         /// </summary>
-        STRING =  (int)PrimitiveReturnType.STRING,
-        INTEGER = (int)PrimitiveReturnType.INTEGER,
+        STRING =  PrimitiveReturnType.STRING,
+        INTEGER = PrimitiveReturnType.INTEGER,
         /// <summary>
         /// The FLOAT values 30 to 33 match DataType, so changing them here breaks that match.
         /// </summary>
@@ -21,9 +21,9 @@ namespace Dratavo.XTSocket.Transform.Enums
         FLOAT2  = 31,
         FLOAT3  = 32,
         FLOAT4  = 33,
-        LONG    = (int)PrimitiveReturnType.LONG,
-        BOOLEAN = (int)PrimitiveReturnType.BOOLEAN,
-        DOUBLE  = (int)PrimitiveReturnType.DOUBLE,
+        LONG    = PrimitiveReturnType.LONG,
+        BOOLEAN = PrimitiveReturnType.BOOLEAN,
+        DOUBLE  = PrimitiveReturnType.DOUBLE,
         /// <summary>
         /// ARRAY, OBJECT and ANY take 4 to 6, which must not collide with the primitive values 1,
         /// 2, 3, 23 and 24.
