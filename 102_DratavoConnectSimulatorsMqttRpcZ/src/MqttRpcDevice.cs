@@ -497,7 +497,7 @@ namespace Dratavo.Connect.Simulators.MqttRpc.Zebra
                 currentState.Add(item.Key, item.Value.ToString());
             }
 
-            State = (State)JsonSerializer.Deserialize<T>(currentState.ToJsonString())!;
+            State = JsonSerializer.Deserialize<T>(currentState.ToJsonString())!;
 
             // conn1 is checked first and returns at once. If a request carries both addresses, the
             // conn2 address is merged into State but not applied to the connection.
