@@ -152,7 +152,7 @@ namespace Dratavo.HelpDesk.Utility.Admin.Framework.ViewModels
                 int port;
 
                 // Range allows 1 to 65535; "0", "70000" or "abc" give null, while "443" gives 443.
-                return string.IsNullOrEmpty(HttpsPort) || !int.TryParse(HttpsPort, out port) ? null : (int?)port;
+                return string.IsNullOrEmpty(HttpsPort) || !int.TryParse(HttpsPort, out port) ? null : port;
             }
         }
 
