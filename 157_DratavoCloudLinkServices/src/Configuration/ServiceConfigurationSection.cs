@@ -65,7 +65,7 @@ namespace Dratavo.CloudLink.Services.Configuration
         /// </summary>
         public IServiceConfiguration CloneServiceConfigurationByName(string interfaceTypeName)
         {
-            var configuration = (Clone() as ServiceConfigurationElement) ?? new ServiceConfigurationElement();
+            var configuration = Clone() ?? new ServiceConfigurationElement();
             foreach (var service in Services)
             {
                 if (service == null || !service.Name.Equals(interfaceTypeName, System.StringComparison.OrdinalIgnoreCase)) continue;
