@@ -200,7 +200,7 @@ namespace Dratavo.Connect.AdminUtility.Features.SimConfigs
         [RelayCommand]
         public async Task BrowseCertificateAsync(bool isRoot)
         {
-            IStorageProvider storageProvider = ((Avalonia.Controls.TopLevel)App.MainWindow).StorageProvider;
+            IStorageProvider storageProvider = App.MainWindow.StorageProvider;
 
             var title = App.Translation("Certificate_Import_Server_Title");
             // The root picker offers only the password-protected private-key filter. The client

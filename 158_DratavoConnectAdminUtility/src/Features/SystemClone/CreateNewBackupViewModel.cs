@@ -106,7 +106,7 @@ public partial class CreateNewBackupViewModel : PageViewModelBase, ITabViewModel
     public async Task BrowseBackupLocationAsync()
     {
         // The picker opens at the current location.
-        var selectedPath = await ((TopLevel)App.MainWindow!).StorageProvider.OpenFolderPickerAsync(
+        var selectedPath = await App.MainWindow!.StorageProvider.OpenFolderPickerAsync(
             App.Translation("Backup_ChooseFolder_Title"),
             BackupLocation);
 

@@ -197,7 +197,7 @@ public partial class SelectMsCertificateViewModel : ViewModelBase, IDialogConten
     [RelayCommand]
     public async Task BrowseCertificateAsync()
     {
-        var filePath = await ((TopLevel)App.MainWindow).StorageProvider.OpenFilePickerAsync(
+        var filePath = await App.MainWindow.StorageProvider.OpenFilePickerAsync(
             App.Translation("Certificate_Import_Server_Title"),
             [AdminUtilityConstants.CertPrivateKeyPasswordProtectedFilter]);
         // An empty or null path from the picker leaves the current path, password and mode
