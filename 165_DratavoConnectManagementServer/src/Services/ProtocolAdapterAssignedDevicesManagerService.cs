@@ -601,7 +601,7 @@ public class ProtocolAdapterAssignedDevicesManagerService : IProtocolAdapterAssi
         {
             // The last stage spreads what remains evenly per unit of cumulative weight. For
             // example, 3 remaining over a cumulative weight factor of 2 gives 1.5.
-            var finalStageScore = (double) numNewDevicesToAssign / forwardPassInfo.CumulativeWeightFactor;
+            var finalStageScore = numNewDevicesToAssign / forwardPassInfo.CumulativeWeightFactor;
             forwardPassInfo.StagesForReversePass[forwardPassInfo.MaxIndexReached] = finalStageScore;
         }
 

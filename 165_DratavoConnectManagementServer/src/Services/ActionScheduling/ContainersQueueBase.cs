@@ -133,7 +133,7 @@ namespace Dratavo.Connect.ManagementServer.Services.ActionScheduling
             // A missing or null handler is skipped without error.
             if (handlers.TryGetValue(container.ActionRequest.RequestTypeId, out var handler)
                 && handler != null)
-            { await handler((IActionRequest)container.ActionRequest); }
+            { await handler(container.ActionRequest); }
         }
 
         // Callback related

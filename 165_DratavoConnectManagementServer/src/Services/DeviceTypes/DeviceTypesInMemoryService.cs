@@ -1654,7 +1654,7 @@ public class DeviceTypesInMemoryService : IDeviceTypesInMemoryService, IDevicePr
 
     private Expression<Func<DeviceType, bool>> GetQueryExpression(string query)
     {
-        return string.IsNullOrEmpty(query) ? null : (Expression<Func<DeviceType, bool>>)(type => type.Name.ToLower().Contains(query.ToLower()));
+        return string.IsNullOrEmpty(query) ? null : type => type.Name.ToLower().Contains(query.ToLower());
     }
 
     private void DeleteStoredProfileProperties(List<string> storedPropertyIds, Dictionary<int, List<string>> deviceTypeIdToStoredPropertyIds)

@@ -131,6 +131,6 @@ internal class BoolExpressionStrategy : IExpressionStrategy
             return ValueTask.FromResult<string>(value);
         }
 
-        return ValueTask.FromResult<string>((string)null);
+        return ValueTask.FromResult<string>(null);
     }
 }

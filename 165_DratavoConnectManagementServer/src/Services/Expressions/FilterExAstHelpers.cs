@@ -524,7 +524,7 @@ public static class FilterExAstHelpers {
             return true;
          }
          if (leftType == ValueType.Double && rightType == ValueType.Int32) {
-            result = left._doubleValue.CompareTo((double)right._int32Value);
+            result = left._doubleValue.CompareTo(right._int32Value);
             explanation = null;
             return true;
          }

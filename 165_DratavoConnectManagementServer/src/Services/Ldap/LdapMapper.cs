@@ -199,7 +199,7 @@ public static class LdapMapper
 			DisplayName = group.DisplayName,
 			EmailAddress = group.EmailAddress,
 			CustomAttributes = group.CustomAttributes,
-			ExtraInformation = (Dictionary<string, object>)group.ExtraInformation
+			ExtraInformation = group.ExtraInformation
 		};
 	}
 
@@ -226,7 +226,7 @@ public static class LdapMapper
 			DisplayName = user.DisplayName,
 			EmailAddress = user.EmailAddress,
 			CustomAttributes = user.CustomAttributes,
-			ExtraInformation = (Dictionary<string, object>)user.ExtraInformation
+			ExtraInformation = user.ExtraInformation
 		};
 	}
 	

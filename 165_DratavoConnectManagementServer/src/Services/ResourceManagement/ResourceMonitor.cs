@@ -163,7 +163,7 @@ namespace Dratavo.Connect.ManagementServer.Services.ResourceManagement
         /// </summary>
         public void ConsumeResourcesForMsIncomingQueueMessageIfRequired(IncomingManagementServerMessage incomingMessage)
         {
-            const uint requestIdMax = (uint)int.MaxValue;
+            const uint requestIdMax = int.MaxValue;
 
             if (incomingMessage?.ActionResponse != null
                 && incomingMessage.ActionResponse.RequestId > requestIdMax)

@@ -687,7 +687,7 @@ public class PropertyConversionService : IPropertyConversionService
                         throw new InvalidArgumentException(ErrorCode.ZeroDenominatorInFractionMultiplier, fracionMultiplierString);
                     }
                     // For example "1/1000 s" gives a multiplier of 0.001.
-                    result.Multiplier = (double)numerator / (double)denominator;
+                    result.Multiplier = (double)numerator / denominator;
                  
                 }
                 else

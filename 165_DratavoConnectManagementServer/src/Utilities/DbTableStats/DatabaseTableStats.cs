@@ -101,7 +101,7 @@ public class DatabaseTableStats : IDatabaseTableStats
                 sizeInGbs = rawSize / 1024D;
                 return true;
             case "GB":
-                sizeInGbs = (double)rawSize;
+                sizeInGbs = rawSize;
                 return true;
         }
 

@@ -21,5 +21,5 @@ public record struct AggregatedPreProcessingResult<
         }
     }
 
-    public override string ToString() => $"Queue: {ParentQueue.QueueId}, CanBeProcessed: {CanBeProcessed}, AggregationKey: {(ActionRequest is null ? null : (object)ActionRequest.AggregationKey)}";
+    public override string ToString() => $"Queue: {ParentQueue.QueueId}, CanBeProcessed: {CanBeProcessed}, AggregationKey: {(ActionRequest is null ? null : ActionRequest.AggregationKey)}";
 }

@@ -41,10 +41,10 @@ public partial class ActivityTrackingDatabaseService : IActivityTrackingDatabase
                 (filter, query) => query.Where(initiator => initiator.ActivityArtifacts.Any(artefact => artefact.Name.Contains((string)filter.Value))));
 
             filteredInitiators = ApplyChildrenFiltersIfRequired("Device", filteredInitiators, pageGroupedFiltersCollection,
-                (filter, query) => query.Where(initiator => initiator.ExternalType == ExternalObjectTypes.Device && context.Devices.Any(device => (long)device.Id == initiator.ExternalId && device.Name.Contains((string)filter.Value))));
+                (filter, query) => query.Where(initiator => initiator.ExternalType == ExternalObjectTypes.Device && context.Devices.Any(device => device.Id == initiator.ExternalId && device.Name.Contains((string)filter.Value))));
 
             filteredInitiators = ApplyChildrenFiltersIfRequired("Rule", filteredInitiators, pageGroupedFiltersCollection,
-                (filter, query) => query.Where(initiator => initiator.ExternalType == ExternalObjectTypes.Rule && context.Rules.Any(rule => (long)rule.Id == initiator.ExternalId && rule.Name.Contains((string)filter.Value))));
+                (filter, query) => query.Where(initiator => initiator.ExternalType == ExternalObjectTypes.Rule && context.Rules.Any(rule => rule.Id == initiator.ExternalId && rule.Name.Contains((string)filter.Value))));
 
             // Left outer join: GroupJoin plus DefaultIfEmpty keeps every filtered initiator even
             // when no activity has its ActivityId, so Activity is null for those rows instead of

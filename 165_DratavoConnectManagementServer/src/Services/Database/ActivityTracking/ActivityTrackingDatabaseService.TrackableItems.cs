@@ -75,7 +75,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.ActivityTracking
                     (ater, atr) => new { ater.ActivityTarget, ater.ActivityExecution, ater.ActivityInitiator, Activity = atr })
                 .Join(context.ActivityActions,
                     ater=> ater.ActivityExecution.ActivityActionId,
-                    aterActionId => (int?)aterActionId.Id,
+                    aterActionId => aterActionId.Id,
                     (ater, aterAc) => new
                         {
                             ater.ActivityInitiator,
@@ -140,7 +140,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.ActivityTracking
                     )
                 .Join(context.ActivityActions,
                     ater => ater.ActivityExecution.ActivityActionId,
-                    aterActionId => (int?)aterActionId.Id,
+                    aterActionId => aterActionId.Id,
                     (ater, aterAc) => new
                         {
                             ater.ActivityInitiator,
@@ -179,7 +179,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.ActivityTracking
                     (ate, atr) => new { ate.ActivityTarget, ate.ActivityExecution, ate.ActivityInitiator, Activity = atr })
                 .Join(context.ActivityActions,
                     ate => ate.ActivityExecution.ActivityActionId,
-                    aa => (int?)aa.Id,
+                    aa => aa.Id,
                     (ate, aa) => new
                         {
                             ate.ActivityInitiator,

@@ -506,7 +506,7 @@ public class UserRolesFilteringHelper : IUserRolesFilteringHelper
         }
 
         // A null or empty filter adds no condition on permission type.
-        var permissionFilterTypes = (List<int>?) permissionFilter?.Cast<int>()
+        var permissionFilterTypes = permissionFilter?.Cast<int>()
                                                                 .ToList();
 
         var rolePermissions = AllTables.GetRolePermissions();

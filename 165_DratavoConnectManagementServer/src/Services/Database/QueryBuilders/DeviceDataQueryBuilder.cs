@@ -183,7 +183,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.QueryBuilders
                 // Without a cast type the raw text value is returned, which the count and date
                 // queries rely on.
                 return SqQueryBuilder.Select(
-                        (this.castType == null ? (ExprValue)tVals.Value : SqQueryBuilder.Cast(tVals.Value, this.castType)).As(this.Value)
+                        (this.castType == null ? tVals.Value : SqQueryBuilder.Cast(tVals.Value, this.castType)).As(this.Value)
                     )
                     .From(tVals)
                     .InnerJoin(tProps, tProps.Id == tVals.PropertyId)
@@ -898,7 +898,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.QueryBuilders
                 }
 
                 UserAllRolesQuery? tUserRoles = filterData.UserIdForPermissionFiltering != null ? new UserAllRolesQuery(filterData.UserIdForPermissionFiltering.Value) : null;
-                var updatedDeviceSearchExpression = (ExprBoolean)UpdateExpression(deviceSearchExpression, tables, GetSynonyms, tUserRoles);
+                var updatedDeviceSearchExpression = UpdateExpression(deviceSearchExpression, tables, GetSynonyms, tUserRoles);
 
                 filterQuery &= updatedDeviceSearchExpression;
             }
@@ -983,7 +983,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.QueryBuilders
                     if (expNode2.SyntaxTree().Descendants().Any(c => c is NullableStringTableColumn col && col.Table == tables.ProtocolAdapters && col.ColumnName == tables.ProtocolAdapters.Name.ColumnName))
                     {
                         ExprBooleanEq connectionStatusEquals = tables.ProtocolInstances.IsConnected == true;
-                        return (ExprBoolean)expNode2 & connectionStatusEquals;
+                        return expNode2 & connectionStatusEquals;
                     }
                 }
 
