@@ -37,7 +37,7 @@ public abstract class OrchestratorDrivenCachesManager<TItem> : IOrchestratorDriv
         {
             foreach (var cache in Caches)
             {
-                locks.Add((ICacheLockRef)cache.LockBuffer());
+                locks.Add(cache.LockBuffer());
                 i++;
             }
         }
