@@ -37,7 +37,7 @@ public class RuleConditional : RuleBase // engine 2
         // An explicit device filter replaces the approved-device list. Those devices still have to
         // pass the scope test below.
         var deviceIdsToUse = rec.ruleFilters.deviceIds.Count > 0
-            ? (IEnumerable<int>)rec.ruleFilters.deviceIds
+            ? rec.ruleFilters.deviceIds
             : rec.cacheManager.GetCacheManagerDevice().GetApprovedDeviceIds();
 
         foreach (var deviceId in deviceIdsToUse)

@@ -179,7 +179,7 @@ public class RuleParser
                     {
                         ActionRetryFailReaction.Continue => ActionFlowReactionContinue.Instance,
                         ActionRetryFailReaction.GoTo => new ActionFlowReactionGoTo(failDef.GoToIndex.GetValueOrDefault()),
-                        _ => (IRetryFailFlowReaction)ActionFlowReactionInterrupt.Instance,
+                        _ => ActionFlowReactionInterrupt.Instance,
                     }),
                     _ => ActionFlowReactionInterrupt.Instance
                 };
