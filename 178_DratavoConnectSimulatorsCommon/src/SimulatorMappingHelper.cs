@@ -217,9 +217,9 @@ namespace Dratavo.Connect.Simulators.Common
                 {
                     Life = (int)(sato.SatoInfo?.Counters?.Life ?? 0),
                     Head1 = (int)(sato.SatoInfo?.Counters?.Head1 ?? 0),
-                    Head2 = (int)(sato.SatoInfo?.Counters?.Head2 ?? 0),
-                    Head3 = (int)(sato.SatoInfo?.Counters?.Head3 ?? 0),
-                    Cutter = (int)(sato.SatoInfo?.Counters?.Cutter ?? 0)
+                    Head2 = sato.SatoInfo?.Counters?.Head2 ?? 0,
+                    Head3 = sato.SatoInfo?.Counters?.Head3 ?? 0,
+                    Cutter = sato.SatoInfo?.Counters?.Cutter ?? 0
                 },
                 Warnings = new BluetoothDevice.Warnings
                 {
