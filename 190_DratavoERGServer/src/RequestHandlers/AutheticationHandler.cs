@@ -188,7 +188,7 @@ namespace Dratavo.ERG.Server.RequestHandlers
                     logger.Write(TraceLevel.Information, "", ex.Message);
                 }
 
-                result = string.Format(response, (int)userAuthResponse.StatusCode, ((System.Net.HttpStatusCode)userAuthResponse.StatusCode).ToString());
+                result = string.Format(response, (int)userAuthResponse.StatusCode, userAuthResponse.StatusCode.ToString());
                 SendResponse(result, state);
             }
             catch (Exception)
