@@ -28,7 +28,7 @@ namespace Dratavo.IoT.Simulators.Hue.Config
             LoadDataDirectory = settings["loadDataDirectory"];
             SaveDeviceInfoOnStop = bool.TryParse(settings["saveDeviceInfoOnStop"], out bool saveDeviceInfoOnStop) && saveDeviceInfoOnStop;
             SaveDeviceInfoDirectory = settings["saveDeviceInfoDirectory"];
-            StartIndex = int.TryParse(settings["startIndex"], out int startIndex) ? startIndex : (int?)null;
+            StartIndex = int.TryParse(settings["startIndex"], out int startIndex) ? startIndex : null;
             DeviceConfigSection = (DeviceConfigSection)ConfigurationManager.GetSection("deviceConfig");
             JsonSerializerSettings = new JsonSerializerSettings { Formatting = Formatting.Indented };
         }
