@@ -30,9 +30,9 @@ namespace Dratavo.TelnoNex.Persistence.Auxiliary
 			// throws.
 			_database
 				.StoredProcedures["[dbo].[InstallLog_Add]"]
-				.AddParameter("Severity", (int)data.Severity)
+				.AddParameter("Severity", data.Severity)
 				.AddParameter("ResTxt", data.Text)
-				.AddParameter("Category", (int)data.EventClass)
+				.AddParameter("Category", data.EventClass)
 				.AddParameter("UserName", data.Login)
 				.AddParameter("Message", data.LogEvent)
 				.ExecuteNonQuery();

@@ -39,7 +39,7 @@ namespace Dratavo.TelnoNex.Persistence.SensitiveData
 
             var result = _database.StoredProcedures["[dbo].[GEN_DataKey_Insert]"]
                 .AddParameter("EncryptionKey", data.EncryptionKey)
-                .AddParameter("EncryptionAlgorithmId", (int)data.EncryptionAlgorithm)
+                .AddParameter("EncryptionAlgorithmId", data.EncryptionAlgorithm)
                 .AddParameter("MasterKeyId", data.MasterKeyId)
                 .AddParameter("CreationTime", data.CreationTime)
                 .AddParameter("DataKeyId", out var id)
