@@ -15,11 +15,11 @@ namespace Dratavo.HelpDesk.Framework.Client.Models
         /// <summary>
         /// A null scheme list falls back to HTTP, HTTPS and FTP.
         /// </summary>
-        public UrlDataTypeAttribute() : this((string[])null, true)
+        public UrlDataTypeAttribute() : this(null, true)
         {
         }
 
-        public UrlDataTypeAttribute(bool allowFragmentsInUrl) : this((string[])null, allowFragmentsInUrl)
+        public UrlDataTypeAttribute(bool allowFragmentsInUrl) : this(null, allowFragmentsInUrl)
         {
         }
 
