@@ -156,7 +156,7 @@ namespace Dratavo.HelpDesk.Framework.SystemManagement.RestApi.Controllers
             // A maxEntries of 0 returns an empty sequence.
             records = records.Take(maxEntries);
             Log.TraceEnd();
-            return Task.FromResult((IEnumerable<dynamic>)records);
+            return Task.FromResult(records);
         }
 
         private static FileAppender GetFileAppender(string name)
