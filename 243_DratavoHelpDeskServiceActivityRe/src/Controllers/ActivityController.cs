@@ -524,7 +524,7 @@ namespace Dratavo.HelpDesk.Service.Activity.RestApi.Controllers
             // its parent, so following ParentActivityId from each match climbs the chain toward
             // parentActivityId. When checkDescendentIsUpdatable is false it stays null and no
             // updatability check ever matches.
-            int? updatableAncestorActivityId = checkDescendentIsUpdatable ? activityId : (int?) null;
+            int? updatableAncestorActivityId = checkDescendentIsUpdatable ? activityId : null;
             foreach (var childActivity in parentActivity.RecurseChildActivitiesBottomUp())
             {
                 // Check to see if the child activity we wish to operate on is in context

@@ -521,7 +521,7 @@ namespace Dratavo.HelpDesk.Service.Activity.RestApi.Providers.TypeProviders
                         // plus a Service=Attachment claim and is applied to the attachment
                         // client's connection before each download request.
                         var token = TokenGenerator.GenerateHelpDeskToken((ClaimsIdentity)ClaimsPrincipal.Identity, new Claim("Service", "Attachment"));
-                        ((IBasicConnection)AttachmentServiceClient).Connection.ApplyToken(token);
+                        AttachmentServiceClient.Connection.ApplyToken(token);
                         // Blocking on .Result wraps failures in AggregateException. The catch
                         // below logs the error and leaves that image's content unchanged, so one
                         // failed image does not abort the rest.
