@@ -226,7 +226,7 @@ namespace Dratavo.HelpDesk.Service.Client.Caching
 
             var token = TokenGenerator.GenerateHelpDeskToken(identity);
             var client = ServiceClientFactory.CreateServiceClient<IMcConnectionsService>();
-            ((IBasicConnection)client).Connection.ApplyToken(token);
+            client.Connection.ApplyToken(token);
             return client;
         }
 

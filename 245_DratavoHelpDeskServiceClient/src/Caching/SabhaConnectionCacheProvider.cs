@@ -58,7 +58,7 @@ namespace Dratavo.HelpDesk.Service.Client.Caching
             identity.AddClaim(new Claim("Service", "Sabha"));
             var token = TokenGenerator.GenerateHelpDeskToken(identity);
             var client = ServiceClientFactory.CreateServiceClient<ISabhaService>();
-            ((IBasicConnection)client).Connection.ApplyToken(token);
+            client.Connection.ApplyToken(token);
             return client;
         }
     }
