@@ -42,7 +42,7 @@ namespace Dratavo.HelpDesk.Service.Contracts.Attachment
 
             var json = JObject.Load(reader);
             CreateDownloadModel model = json.GetValue("Files", StringComparison.OrdinalIgnoreCase) != null
-                ? (CreateDownloadModel)new MultiFileDownloadModel()
+                ? new MultiFileDownloadModel()
                 : new SingleFileDownloadModel();
             serializer.Populate(json.CreateReader(), model);
             return model;
