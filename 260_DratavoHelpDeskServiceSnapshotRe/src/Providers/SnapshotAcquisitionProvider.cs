@@ -88,7 +88,7 @@ namespace Dratavo.HelpDesk.Service.Snapshot.RestApi.Providers
             if (this.Identity != null && this.Identity.HasMobiControlClaims() && this.MCPublicService != null)
             {
                 var token = this.Identity.GetMobiControlAuthToken();
-                ((IBasicConnection)mcPublicService).Connection.ApplyToken(token);
+                mcPublicService.Connection.ApplyToken(token);
             }
 
             // A device is routed to an external connection only when the flag is on, it has both a
@@ -106,7 +106,7 @@ namespace Dratavo.HelpDesk.Service.Snapshot.RestApi.Providers
                 if (mc.Value.Value != null && !string.IsNullOrEmpty(accountMcToken.Value.Value))
                 {
                     mcPublicService = mc.Value.Value;
-                    ((IBasicConnection)mcPublicService).Connection.ApplyToken(accountMcToken.Value.Value);
+                    mcPublicService.Connection.ApplyToken(accountMcToken.Value.Value);
                     // External servers identify the device by McDeviceId, not by the help desk
                     // DeviceId.
                     deviceId = deviceModel.McDeviceId;
