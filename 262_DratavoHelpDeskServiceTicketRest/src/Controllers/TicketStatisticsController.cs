@@ -133,7 +133,7 @@ namespace Dratavo.HelpDesk.Service.Ticket.RestApi.Controllers
                 .Select(grp => new TicketStatistic
                 {
                     Key = grp.Key,
-                    Value = (int) grp.Count(),
+                    Value = grp.Count(),
                 });
     
             #endregion
@@ -191,7 +191,7 @@ namespace Dratavo.HelpDesk.Service.Ticket.RestApi.Controllers
                 .Select(grp => new TicketStatistic
                 {
                     Key = grp.Key.ToString(),
-                    Value = (int) grp.Count(),
+                    Value = grp.Count(),
                 });
 
             #endregion
