@@ -16,7 +16,7 @@ namespace Dratavo.HelpDesk.Framework.Core
         {
             var copyright = assembly.GetCustomAttribute<AssemblyCopyrightAttribute>()?.Copyright;
             MatchCollection years = Regex.Matches(copyright ?? string.Empty, @"\b\d{4}\b");
-            return years.Count == 0 ? (int?)null : int.Parse(years[years.Count - 1].Value, CultureInfo.InvariantCulture);
+            return years.Count == 0 ? null : int.Parse(years[years.Count - 1].Value, CultureInfo.InvariantCulture);
         }
     }
 }
