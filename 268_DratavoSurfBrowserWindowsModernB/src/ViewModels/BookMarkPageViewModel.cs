@@ -599,7 +599,7 @@ namespace Dratavo.SurfBrowser.WindowsModern.BrowserApp.ViewModels
             }
 
             // Published even when no URL was found; in that case the new tab gets an empty string.
-            EventAggregator.Instance.PublishCreateNewTabCommand(this, new CreateTabEventArgs(url, (IViewModelBase)null));
+            EventAggregator.Instance.PublishCreateNewTabCommand(this, new CreateTabEventArgs(url, null));
         }
 
         /// <summary>

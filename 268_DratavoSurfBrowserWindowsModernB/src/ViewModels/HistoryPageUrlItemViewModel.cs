@@ -234,7 +234,7 @@ namespace Dratavo.SurfBrowser.WindowsModern.BrowserApp.ViewModels
             var url = data as string;
             // The raw parameter is the event sender, and no owning view model is supplied for the
             // new tab.
-            EventAggregator.Instance.PublishCreateNewTabCommand(data, new CreateTabEventArgs(url, (IViewModelBase)null));
+            EventAggregator.Instance.PublishCreateNewTabCommand(data, new CreateTabEventArgs(url, null));
         }
 
         ///<Summary>

@@ -109,7 +109,7 @@ namespace Dratavo.SurfBrowser.WindowsModern.BrowserApp.ViewModels
             var url = Uri.TryCreate(text, UriKind.Absolute, out var uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps) ? uri : new Uri(Uri.UriSchemeHttps + "://" + text);
             if (_currentWebView == null)
             {
-                EventAggregator.Instance.PublishCreateNewTabCommand(this, new CreateTabEventArgs(url.AbsoluteUri, (IViewModelBase)null));
+                EventAggregator.Instance.PublishCreateNewTabCommand(this, new CreateTabEventArgs(url.AbsoluteUri, null));
                 return;
             }
 

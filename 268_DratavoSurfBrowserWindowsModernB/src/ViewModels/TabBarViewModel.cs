@@ -691,7 +691,7 @@ namespace Dratavo.SurfBrowser.WindowsModern.BrowserApp.ViewModels
                     return;
                 }
 
-                ( (HwndHost)tabItemVM.WebView ).Dispose();
+                tabItemVM.WebView.Dispose();
 
                 var nodeToBeDeleted = TabTree.FindNode(RootNode, tabItemVM);
 
