@@ -80,7 +80,7 @@ namespace Dratavo.CompanyHub
 
                 NativeMethods.BLOB blob;
                 blob.pbData = (IntPtr)pinnedToken;
-                blob.cbData = (int)content.Length;
+                blob.cbData = content.Length;
 
                 // The BLOB struct itself is marshalled into its own block, so in blob mode two
                 // allocations are freed when the using scope ends.
