@@ -189,7 +189,7 @@ namespace Microsoft.Owin
             set { Environment["owin.ResponseBody"] = value; }
         }
 
-        long? IOwinResponse.ContentLength => long.TryParse(Response.Headers["Content-Length"], out var length) ? length : (long?)null;
+        long? IOwinResponse.ContentLength => long.TryParse(Response.Headers["Content-Length"], out var length) ? length : null;
 
         private T Get<T>(string key)
         {
