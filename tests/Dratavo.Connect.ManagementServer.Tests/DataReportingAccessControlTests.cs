@@ -35,7 +35,7 @@ public class DataReportingAccessControlTests
                 case nameof(IUserRolesFilteringHelper.CheckDeviceTypeIdsAreAllowed):
                     return ((IEnumerable<int>)args[1]).All(id => id == 1);
                 case nameof(IUserRolesFilteringHelper.GetDeviceTypesIdsAllowedForUser):
-                    return (IReadOnlyList<int>)((IEnumerable<int>)args[1]).Where(id => id == 1).ToList();
+                    return ((IEnumerable<int>)args[1]).Where(id => id == 1).ToList();
                 default:
                     throw new NotSupportedException(method.Name);
             }
