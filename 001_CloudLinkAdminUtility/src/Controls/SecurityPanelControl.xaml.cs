@@ -17,6 +17,6 @@ public partial class SecurityPanelControl : UserControl
     (this.DataContext as SecurityPanelViewModel).AddNewTrustedHost(this.NewTrustedHostName.Text);
     // Clearing after the add readies the box for the next host name, whether or not the add was
     // accepted.
-    this.NewTrustedHostName.Text = (string) null;
+    this.NewTrustedHostName.Text = null;
   }
 }

@@ -81,7 +81,7 @@ namespace CloudLinkAdminUtility.Data
 			{
 				if (AgentHostSection != null)
 				{
-					return AgentHostSection as IServiceConfigurationSection;
+					return AgentHostSection;
 				}
 
 				return null;
