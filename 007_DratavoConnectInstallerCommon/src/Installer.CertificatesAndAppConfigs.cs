@@ -484,7 +484,7 @@ public partial class Installer
 
             var actualFileSize = FileSizeConverter.ParseBytes(configurations.OverrideLogMaximumFileSize);
             // A backup count that cannot be parsed becomes null.
-            int? rollingFileRollBackups = int.TryParse(configurations.OverrideLogMaxSizeRollBackups, out var backups) ? backups : (int?)null;
+            int? rollingFileRollBackups = int.TryParse(configurations.OverrideLogMaxSizeRollBackups, out var backups) ? backups : null;
             CustomAppConfigurator.UpdateFileSinkSettings(customizeConfigAppSettingsPath, actualFileSize, rollingFileRollBackups);
         }
     }

@@ -133,7 +133,7 @@ public abstract class SaveCertificateFromInstallerActionBase
     cmd.Parameters.Add("@rootThumbprint", SqlDbType.NVarChar);
     // An empty root thumbprint is stored as NULL. Then "@thumbprint = @rootThumbprint" is never
     // true, so the type-scoped branch runs.
-    cmd.Parameters["@rootThumbprint"].Value = string.IsNullOrEmpty(rootThumbprint) ? (object)DBNull.Value : rootThumbprint;
+    cmd.Parameters["@rootThumbprint"].Value = string.IsNullOrEmpty(rootThumbprint) ? DBNull.Value : rootThumbprint;
     cmd.Parameters.Add("@password", SqlDbType.NVarChar);
     cmd.Parameters["@password"].Value = databaseDataProtector.Encrypt(pass);
     cmd.Parameters.Add("@active", SqlDbType.Bit);

@@ -36,7 +36,7 @@ internal class HostInfoAssemblyStrategy : BaseInfoAssemblyStrategy
         hostInfo.RuntimeIdentifier = RuntimeInformation.RuntimeIdentifier;
 
         // Resolve compatibility version from product version
-        var productVersionStore = new ProductVersionStore(Log.Wrap(), (FileContainer)null);
+        var productVersionStore = new ProductVersionStore(Log.Wrap(), null);
         // Must run before the database steps that pass CommonProductVersion to their queries.
         Context.CommonProductVersion = new ProductVersion(productVersionStore.GetProductVersion());
         Context.InstallerActionFactory.SetCompatibilityVersion(Context.CommonProductVersion);
