@@ -31,7 +31,7 @@ namespace Dratavo.RemoteControl.Cryptography
                     HttpApiMajorVersion = 1,
                     HttpApiMinorVersion = 0
                 },
-                (uint)HTTP_INITIALIZE_CONFIG,
+                HTTP_INITIALIZE_CONFIG,
                 IntPtr.Zero);
 
             if (result != NO_ERROR)
@@ -57,7 +57,7 @@ namespace Dratavo.RemoteControl.Cryptography
                 // even if this one fails.
                 disposed = true;
 
-                int result = HttpTerminate((uint)HTTP_INITIALIZE_CONFIG, IntPtr.Zero);
+                int result = HttpTerminate(HTTP_INITIALIZE_CONFIG, IntPtr.Zero);
 
                 if (result != NO_ERROR)
                 {
