@@ -61,12 +61,12 @@ public static class PACustomAlertHelper
             // connectivity change.
             customAlertMessage.Message = "Device connectivity changed";
             customAlertMessage.InfoCode = PAInfoCode.DeviceConnectivityChanged;
-            ((Dictionary<string, object>)customAlertMessage.AdditionalData)["OnlineProtocolInstanceIdList"] = onlineInstances;
+            customAlertMessage.AdditionalData["OnlineProtocolInstanceIdList"] = onlineInstances;
         }
 
         if (offlineInstances != null && offlineInstances.Count > 0)
         {
-            ((Dictionary<string, object>)customAlertMessage.AdditionalData)["OfflineProtocolInstanceIdList"] = offlineInstances;
+            customAlertMessage.AdditionalData["OfflineProtocolInstanceIdList"] = offlineInstances;
             customAlertMessage.Message = "Device connectivity changed";
             customAlertMessage.InfoCode = PAInfoCode.DeviceConnectivityChanged;
         }

@@ -155,7 +155,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Base.Communication
                 msg.MessageUniqueId = Guid.NewGuid().ToString();
                 // Unix time in milliseconds, for example 1700000000000 means 2023-11-14 22:13:20
                 // UTC.
-                msg.Timestamp = (long)DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+                msg.Timestamp = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
                 // A message with no connection goes to the default connection.
                 var connection = msg.Connection ?? ConnectionInfo.Default;
 
