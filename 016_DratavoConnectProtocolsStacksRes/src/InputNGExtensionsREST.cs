@@ -21,6 +21,6 @@ public static class InputNGExtensionsREST
     /// <returns></returns>
     public static bool PreventPayloadAndHeaderCaching(this InputNG msg)
     {
-        return ((ConcurrentDictionary<string, object>)msg.AdditionalBatchItems).TryAdd(nameof(PreventPayloadAndHeaderCaching), true);
+        return msg.AdditionalBatchItems.TryAdd(nameof(PreventPayloadAndHeaderCaching), true);
     }
 }

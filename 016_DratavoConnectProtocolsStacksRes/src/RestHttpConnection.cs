@@ -351,7 +351,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
                 var cts = new CancellationTokenSource();
                 try
                 {
-                    var timeout = ((BaseStateObject)RestStateObject.Instance).CalculateTransactionTransportTimeout(unixTransactionExpiryTime);
+                    var timeout = RestStateObject.Instance.CalculateTransactionTransportTimeout(unixTransactionExpiryTime);
                     Log.Debug($"Sending request {requestMessage.RequestUri}. Timeout after {timeout.TotalSeconds}s");
 
                     cts.CancelAfter(timeout);
