@@ -103,7 +103,7 @@ namespace Dratavo.HelpDesk.Framework.Security.Formats
                 var jwt = (JwtSecurityToken)validatedToken;
                 var properties = new AuthenticationProperties
                 {
-                    IssuedUtc = jwt.ValidFrom == DateTime.MinValue ? (DateTimeOffset?)null : jwt.ValidFrom,
+                    IssuedUtc = jwt.ValidFrom == DateTime.MinValue ? null : jwt.ValidFrom,
                     ExpiresUtc = jwt.ValidTo
                 };
                 properties.Dictionary[AudiencePropertyKey] = jwt.Audiences.FirstOrDefault();
