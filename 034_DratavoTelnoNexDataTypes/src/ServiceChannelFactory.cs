@@ -1024,7 +1024,7 @@ namespace Dratavo.TelnoNex.DataTypes
           return null;
         }
 
-        return JsonSerializer.Serialize((IReadOnlyDictionary<string, string>)Message.CurrentProperties);
+        return JsonSerializer.Serialize(Message.CurrentProperties);
       }
 
       public void Exec(string callId, params object[] parameters)

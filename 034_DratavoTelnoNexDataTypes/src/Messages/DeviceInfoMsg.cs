@@ -29,7 +29,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
 		/// </summary>
 		protected override void SerializePayload(DratavoStreamWriter writer)
 		{
-			writer.Write((DratavoKeyString)Snapshot);
+			writer.Write(Snapshot);
 			writer.WriteBlob(PackageList);
 		}
 

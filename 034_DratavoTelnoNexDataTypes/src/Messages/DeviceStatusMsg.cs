@@ -49,7 +49,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
 				{
 					// unchecked lets the complemented uint flag cast back to the enum; the AND
 					// clears only this bit.
-					Status &= unchecked((StatusFlags)(~StatusFlags.OnlineStatusFlag));
+					Status &= unchecked(~StatusFlags.OnlineStatusFlag);
 				}
 			}
 		}
@@ -65,7 +65,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
 				}
 				else
 				{
-					Status &= unchecked((StatusFlags)(~StatusFlags.DeviceInfoStatusFlag));
+					Status &= unchecked(~StatusFlags.DeviceInfoStatusFlag);
 				}
 			}
 		}
@@ -81,7 +81,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
 				}
 				else
 				{
-					Status &= unchecked((StatusFlags)(~StatusFlags.PackageInfoStatusFlag));
+					Status &= unchecked(~StatusFlags.PackageInfoStatusFlag);
 				}
 			}
 		}
@@ -97,7 +97,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
 				}
 				else
 				{
-					Status &= unchecked((StatusFlags)(~StatusFlags.RelocationStatusFlag));
+					Status &= unchecked(~StatusFlags.RelocationStatusFlag);
 				}
 			}
 		}
@@ -113,7 +113,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
 				}
 				else
 				{
-					Status &= unchecked((StatusFlags)(~StatusFlags.RemoteControlSessionStatusFlag));
+					Status &= unchecked(~StatusFlags.RemoteControlSessionStatusFlag);
 				}
 			}
 		}
@@ -129,7 +129,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
 				}
 				else
 				{
-					Status &= unchecked((StatusFlags)(~StatusFlags.XtremeHubInfoStatusFlag));
+					Status &= unchecked(~StatusFlags.XtremeHubInfoStatusFlag);
 				}
 			}
 		}
@@ -145,7 +145,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
 				}
 				else
 				{
-					Status &= unchecked((StatusFlags)(~StatusFlags.ReloadDeviceUserFlag));
+					Status &= unchecked(~StatusFlags.ReloadDeviceUserFlag);
 				}
 			}
 		}

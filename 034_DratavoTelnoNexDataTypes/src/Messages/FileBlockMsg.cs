@@ -75,7 +75,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
                 {
                     // The flag is cleared through uint because the enum has no complement
                     // operator.
-                    Flags &= (FileBlockFlags)~(uint)FileBlockFlags.IsPackageFileFlag;
+                    Flags &= (FileBlockFlags)~FileBlockFlags.IsPackageFileFlag;
                 }
             }
         }
@@ -92,7 +92,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
                 }
                 else
                 {
-                    Flags &= (FileBlockFlags)~(uint)FileBlockFlags.UseTempFileFlag;
+                    Flags &= (FileBlockFlags)~FileBlockFlags.UseTempFileFlag;
                 }
             }
         }
@@ -108,7 +108,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
                 }
                 else
                 {
-                    Flags &= (FileBlockFlags)~(uint)FileBlockFlags.IsContentLibraryFlags;
+                    Flags &= (FileBlockFlags)~FileBlockFlags.IsContentLibraryFlags;
                 }
             }
         }

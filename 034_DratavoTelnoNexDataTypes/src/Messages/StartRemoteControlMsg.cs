@@ -396,7 +396,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
                     reader.BaseStream.Position += 20;
 
                     //if we have an unreasonable length then this is a legacy message.
-                    if (((int)length < -2) || ((int)length > 6))
+                    if ((length < -2) || (length > 6))
                     {
                         IsLegacy = true;
                     }
