@@ -152,7 +152,7 @@ namespace Dratavo.RemoteControl.Server.Protocol.Messages.RemoteControl.Web
                 }
 
                 // OSType is always written on success, whichever flags are set.
-                writer.Write((Int32)OSType);
+                writer.Write(OSType);
             }
             // Permissions are written on every reply, including failures, and always come last.
             writer.Write(RemoteControlPermissions);
