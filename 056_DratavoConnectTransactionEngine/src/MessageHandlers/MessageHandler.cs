@@ -206,7 +206,7 @@ internal class MessageHandler
                     // TryPopRange empties the stack into the array in pop order, so the last
                     // device pushed comes first in TransactionStack. Only the last device in the
                     // loop carries the full stack.
-                    transactionStackBuilder.TryPopRange(transactionInformation.TransactionStack, 0, (int)numElements);//we cannot modify the hash table if it is being copied
+                    transactionStackBuilder.TryPopRange(transactionInformation.TransactionStack, 0, numElements);//we cannot modify the hash table if it is being copied
                     transactionStackBuilder.Clear();
                 }
 

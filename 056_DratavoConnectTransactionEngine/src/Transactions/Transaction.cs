@@ -139,7 +139,7 @@ internal sealed class Transaction
         if (process.CurrentState == TransactionFSM.State.WaitOnReceive)
         {
             // Waiting on a receive matches only the message id of the current item.
-            return (((List<object>)currentBlock.Items)[currentItemIndex] as ReceiveMessage).id.Equals(msgId);
+            return (currentBlock.Items[currentItemIndex] as ReceiveMessage).id.Equals(msgId);
         }
 
         if (process.CurrentState == TransactionFSM.State.WaitOnMessageTypeSwitch)
@@ -231,7 +231,7 @@ internal sealed class Transaction
         //received msg is handled by current transaction
         if (process.CurrentState == TransactionFSM.State.WaitOnReceive)
         {
-            if (((List<object>)currentBlock.Items)[currentItemIndex] is not ReceiveMessage message)
+            if (currentBlock.Items[currentItemIndex] is not ReceiveMessage message)
             {
                 process.MoveNext(TransactionFSM.Command.CollectionFail);
             }
@@ -242,7 +242,7 @@ internal sealed class Transaction
                 currentItemIndex++;
                 // The index has already been moved past this receive, so the choice depends on
                 // whether any item follows it in the block.
-                process.MoveNext(currentItemIndex <= ((List<object>)currentBlock.Items).Count - 1 ? TransactionFSM.Command.ReceiveSuccessMoreItems : TransactionFSM.Command.ReceiveSuccessNoMoreItems);
+                process.MoveNext(currentItemIndex <= currentBlock.Items.Count - 1 ? TransactionFSM.Command.ReceiveSuccessMoreItems : TransactionFSM.Command.ReceiveSuccessNoMoreItems);
             }
         }
         else if (process.CurrentState == TransactionFSM.State.WaitOnMessageTypeSwitch)
@@ -1086,11 +1086,11 @@ internal sealed class Transaction
         else if (process.CurrentState == TransactionFSM.State.NewBlock)
         {
             // An empty block goes directly to its tail switch or block action.
-            process.MoveNext((currentBlock.Items as List<object>).Count > 0 ? TransactionFSM.Command.AvailableBlockItems : TransactionFSM.Command.NoBlockItems);
+            process.MoveNext(currentBlock.Items.Count > 0 ? TransactionFSM.Command.AvailableBlockItems : TransactionFSM.Command.NoBlockItems);
         }
         else if (process.CurrentState == TransactionFSM.State.FetchNewBlockItem)
         {
-            var item = ((List<object>)currentBlock.Items)[currentItemIndex];
+            var item = currentBlock.Items[currentItemIndex];
             if (item is SendMessage _)
             {
                 process.MoveNext(TransactionFSM.Command.SendBlockItem);
@@ -1213,10 +1213,10 @@ internal sealed class Transaction
         }
         else if (process.CurrentState == TransactionFSM.State.Send)
         {
-            if (SendMessage(((List<object>)currentBlock.Items)[currentItemIndex] as SendMessage))
+            if (SendMessage(currentBlock.Items[currentItemIndex] as SendMessage))
             {
                 currentItemIndex++;
-                process.MoveNext(currentItemIndex <= ((List<object>)currentBlock.Items).Count - 1 ? TransactionFSM.Command.SendSuccessMoreItems : TransactionFSM.Command.SendSuccessNoMoreItems);
+                process.MoveNext(currentItemIndex <= currentBlock.Items.Count - 1 ? TransactionFSM.Command.SendSuccessMoreItems : TransactionFSM.Command.SendSuccessNoMoreItems);
             }
             else
             {
