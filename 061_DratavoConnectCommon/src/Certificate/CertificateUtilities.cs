@@ -513,7 +513,7 @@ namespace Dratavo.Connect.Common.Certificate
         /// <returns>private key.</returns>
         public RSAParameters GetPrivateKey(X509Certificate2 cert)
         {
-            var privateKey = cert.GetRSAPrivateKey() as RSA;
+            var privateKey = cert.GetRSAPrivateKey();
             using var privateKeyExporter = RSA.Create();
             // The key is round-tripped through encrypted PKCS#8 with a single iteration because
             // the exported parameters are only used in memory; this makes the key exportable even

@@ -165,12 +165,12 @@ namespace Dratavo.Connect.Common.ProcessingPriorities
         private int ToIndex(Priorities priority)
         {
             //to avoid 0 index array
-            var index = (int)(byte)priority - 1;
+            var index = (byte)priority - 1;
 
             if (index < 0 || index >= queues.Length)
             {
                 Log.Debug("Unknown priority value {Priority} was changed to default {Value}", (int)(byte)priority, (int)(byte)PriorityDefault.Value);
-                index = (int)(byte)PriorityDefault.Value - 1;
+                index = (byte)PriorityDefault.Value - 1;
             }
 
             return index;
