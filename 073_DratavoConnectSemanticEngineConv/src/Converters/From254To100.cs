@@ -19,7 +19,7 @@ namespace Dratavo.Connect.SemanticEngine.Conversions.Converters
             {
                 return null;
             }
-            return (Math.Round((decimal)val / (decimal)254 * (decimal)100, MidpointRounding.AwayFromZero)).ToString(CultureInfo.InvariantCulture);
+            return (Math.Round((decimal)val / 254 * 100, MidpointRounding.AwayFromZero)).ToString(CultureInfo.InvariantCulture);
         }
     }
 }

@@ -19,7 +19,7 @@ namespace Dratavo.Connect.SemanticEngine.Conversions.Converters
             {
                 return null;
             }
-            return (Math.Round((decimal)val / (decimal)65535 * (decimal)360, MidpointRounding.AwayFromZero)).ToString(CultureInfo.InvariantCulture);
+            return (Math.Round((decimal)val / 65535 * 360, MidpointRounding.AwayFromZero)).ToString(CultureInfo.InvariantCulture);
         }
     }
 }

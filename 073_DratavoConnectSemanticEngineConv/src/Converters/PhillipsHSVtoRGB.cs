@@ -23,8 +23,8 @@ namespace Dratavo.Connect.SemanticEngine.Conversions.Converters
                 return null;
 
             // Rescales hue to degrees; for example 21845 gives 120.
-            double top_hue = ((double)hue / (double)65535 * (double)360);
-            double sat_test = (double)sat / (double)255.0;
+            double top_hue = ((double)hue / 65535 * 360);
+            double sat_test = sat / (double)255.0;
             Color col1 = ColorFromHSV(top_hue, sat_test, 1); //Brieghtness is not supported within this implementation
 
             // Builds an uppercase hex colour like "#00FF00" from the RGB bytes.

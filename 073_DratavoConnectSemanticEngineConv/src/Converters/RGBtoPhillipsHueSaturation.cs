@@ -23,7 +23,7 @@ namespace Dratavo.Connect.SemanticEngine.Conversions.Converters
             Color col = ColorTranslator.FromHtml(args[0]);
             int maxRGB = Math.Max(col.R, Math.Max(col.G, col.B));
             // Black has max zero, so it is given saturation 0 to avoid dividing by zero.
-            double saturation = maxRGB == 0 ? (double)0 : (1.0d - 1.0d * Math.Min(col.R, Math.Min(col.G, col.B)) / maxRGB);
+            double saturation = maxRGB == 0 ? 0 : (1.0d - 1.0d * Math.Min(col.R, Math.Min(col.G, col.B)) / maxRGB);
 
             // The result is not rounded, so fractional text may be returned.
             return ((saturation) * 254.0d).ToString(CultureInfo.InvariantCulture);
