@@ -97,7 +97,7 @@ namespace Dratavo.Comm.Protocol
                         }
                     }
                     // An empty window averages to zero instead of dividing by zero.
-                    result = ((num2 > 0) ? (num3 / (long)num2) : 0L);
+                    result = ((num2 > 0) ? (num3 / num2) : 0L);
                 }
                 else
                 {

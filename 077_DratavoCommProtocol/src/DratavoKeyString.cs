@@ -200,9 +200,9 @@ public class DratavoKeyString : ICollection<KeyValuePair<string, object>>, IEqua
 
     [ExcludeFromCodeCoverage] IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
 
-    [ExcludeFromCodeCoverage] public void Add(KeyValuePair<string, object> item) { ((ICollection<KeyValuePair<string, object>>)_keyValue).Add(item); }
+    [ExcludeFromCodeCoverage] public void Add(KeyValuePair<string, object> item) { _keyValue.Add(item); }
 
-    [ExcludeFromCodeCoverage] public bool Remove(KeyValuePair<string, object> item) { return ((ICollection<KeyValuePair<string, object>>)_keyValue).Remove(item); }
+    [ExcludeFromCodeCoverage] public bool Remove(KeyValuePair<string, object> item) { return _keyValue.Remove(item); }
 
     [ExcludeFromCodeCoverage] public void CopyTo(KeyValuePair<string, object>[] array, int arrayIndex) { _keyValue.CopyTo(array, arrayIndex); }
 

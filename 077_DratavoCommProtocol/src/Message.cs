@@ -287,7 +287,7 @@ namespace Dratavo.Comm.Protocol
                     b = (b + a) % 65521;
                 }
 
-                var hash = (int)((((int)b << 16) + (int)a));
+                var hash = ((int)b << 16) + (int)a;
                 compressed.Write(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(hash)), 0, 4);
             }
         }

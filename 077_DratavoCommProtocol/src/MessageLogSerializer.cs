@@ -450,7 +450,7 @@ namespace Dratavo.Comm.Protocol
          ilGenerator.Emit(OpCodes.Ldarg_0);
          // The short-form opcode is used here, which only holds for characters with codes up to
          // 127. All characters passed in here are ASCII.
-         ilGenerator.Emit(OpCodes.Ldc_I4_S, (int)c);
+         ilGenerator.Emit(OpCodes.Ldc_I4_S, c);
          ilGenerator.Emit(OpCodes.Callvirt, typeof(StringBuilder).GetMethod("Append", BindingFlags.Public | BindingFlags.Instance, null, new Type[1]
          {
             typeof(char)
