@@ -47,8 +47,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
 				}
 				else
 				{
-					// unchecked lets the complemented uint flag cast back to the enum; the AND
-					// clears only this bit.
+					// The AND clears only this bit.
 					Status &= unchecked(~StatusFlags.OnlineStatusFlag);
 				}
 			}

@@ -73,9 +73,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
                 }
                 else
                 {
-                    // The flag is cleared through uint because the enum has no complement
-                    // operator.
-                    Flags &= (FileBlockFlags)~FileBlockFlags.IsPackageFileFlag;
+                    Flags &= ~FileBlockFlags.IsPackageFileFlag;
                 }
             }
         }
@@ -92,7 +90,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
                 }
                 else
                 {
-                    Flags &= (FileBlockFlags)~FileBlockFlags.UseTempFileFlag;
+                    Flags &= ~FileBlockFlags.UseTempFileFlag;
                 }
             }
         }
@@ -108,7 +106,7 @@ namespace Dratavo.TelnoNex.DataTypes.Messages
                 }
                 else
                 {
-                    Flags &= (FileBlockFlags)~FileBlockFlags.IsContentLibraryFlags;
+                    Flags &= ~FileBlockFlags.IsContentLibraryFlags;
                 }
             }
         }
