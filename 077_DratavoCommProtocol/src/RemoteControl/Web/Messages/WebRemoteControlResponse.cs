@@ -73,7 +73,7 @@ namespace Dratavo.Comm.Protocol.RemoteControl.Web.Messages
                 // when ReturnCode is Okay; permissions and Keys always close the payload.
                 writer.Write((int)Flags);
                 
-                if (ReturnCode == (byte) InitErrorCode.Okay)
+                if (ReturnCode == InitErrorCode.Okay)
                 {
                     if (Flags.HasFlag(PayloadFlags.PayloadFlagsScreenInfo))
                     {
@@ -104,7 +104,7 @@ namespace Dratavo.Comm.Protocol.RemoteControl.Web.Messages
                 Flags = (PayloadFlags)reader.ReadInt32();
                 // Must mirror SerializePayload exactly; on an error code the screen, model and
                 // OsType fields are absent on the wire and keep their previous values.
-                if (ReturnCode == (byte) InitErrorCode.Okay)
+                if (ReturnCode == InitErrorCode.Okay)
                 {
                     if (Flags.HasFlag(PayloadFlags.PayloadFlagsScreenInfo))
                     {
