@@ -37,9 +37,10 @@ namespace Dratavo.Connect.Protocols.Stacks.Base.ParserObjects
         private Uri? _callbackUri;
 
         /// <summary>
-        /// Gets the host name of the callback URL.
+        /// Gets the host name of the callback URL. This and the two below are derived from
+        /// CallbackUrl, which is serialized, so they are left out of the JSON.
         /// </summary>
-        [JsonPropertyName("CallbackUrlHostname")]
+        [JsonIgnore]
         public string CallbackUrlHostname {
             // Throws rather than returning null, so reading this while no absolute URL is set
             // fails, and so does the key lookup for it.
@@ -54,7 +55,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Base.ParserObjects
         /// <summary>
         /// Gets the port of the callback URL.
         /// </summary>
-        [JsonPropertyName("CallbackUrlPort")]
+        [JsonIgnore]
         public int CallbackUrlPort {
             get {
                 if (_callbackUri == null) {
@@ -69,7 +70,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Base.ParserObjects
         /// <summary>
         /// Gets the path of the callback URL.
         /// </summary>
-        [JsonPropertyName("CallbackUrlPath")]
+        [JsonIgnore]
         public string CallbackUrlPath {
             get {
                 if (_callbackUri == null) {
