@@ -48,7 +48,7 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
         private bool canBeStarted;
         private bool connectionSet;
         private bool picApiRegistered;
-        private bool deactivated; // Deactivated when enabling flag feature-gate is "false"
+        private bool deactivated; // Deactivated unless the settings' Deactivated flag is "false"
 
         /// <summary>
         /// Ids are compared ignoring letter case, so an API id that differs only in case still
@@ -67,7 +67,9 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest
             IPicTelemetryService telemetryService)
         {
             settings = restStateObject.PicPeriodicJobSettings;
-            deactivated = true;
+            // The job runs only where the picPeriodicJob settings section sets Deactivated to
+            // false. Without that section settings is null, and the job stays off.
+            deactivated = settings?.Deactivated ?? true;
 
             this.restStateObject = restStateObject;
             this.picMessagesSender = picMessagesSender;
