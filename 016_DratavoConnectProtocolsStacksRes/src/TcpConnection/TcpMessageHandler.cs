@@ -244,8 +244,9 @@ namespace Dratavo.Connect.Protocols.Stacks.Rest.TcpConnection
 
                 // Any definition with a processing flag other than None gets its raw reply wrapped
                 // as a JSON string before parsing, so the parser always receives an object with a
-                // single "latest-response" property. A null result stays null.
-                if(msgDef.RequestProcessing != RequestProcessingFlag.Regular)
+                // single "latest-response" property. A null result stays null, and an
+                // "Unauthorized" reply stays raw for the unauthorized check.
+                if(msgDef.RequestProcessing != RequestProcessingFlag.Regular && response.Result != "Unauthorized")
                     response.Result = WrapLatestResponse(response.Result);
 
                 var resultInput = await HandleDeviceActionResponseAsync(response, msg, settings, msgDef, readResponse);
