@@ -64,7 +64,9 @@ namespace Dratavo.IoT.Protocols.Stacks.Rest
             IPicTelemetryService telemetryService)
         {
             settings = restStateObject.PicPeriodicJobSettings;
-            deactivated = true;
+            // The job runs only where the settings set Deactivated to false; without settings it
+            // stays off.
+            deactivated = settings?.Deactivated ?? true;
 
             this.restStateObject = restStateObject;
             this.picMessagesSender = picMessagesSender;
