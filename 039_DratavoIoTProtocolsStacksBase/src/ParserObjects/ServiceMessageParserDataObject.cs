@@ -33,15 +33,16 @@ namespace Dratavo.IoT.Protocols.Stacks.Base.ParserObjects
             }
         }
 
-        [JsonPropertyName(nameof(CallbackUrlHostname))]
+        [JsonIgnore]
         public string CallbackUrlHostname
         {
             // Throws if CallbackUrl is unset or not an absolute URI; this also happens through
-            // GetObjectValue and during serialization.
+            // GetObjectValue. This and the two below are derived from CallbackUrl, which is
+            // serialized, so they are left out of the JSON.
             get => _callbackUri == null ? throw new ArgumentNullException(nameof(CallbackUrlHostname), "Callback URI is not defined") : _callbackUri.Host;
         }
 
-        [JsonPropertyName(nameof(CallbackUrlPort))]
+        [JsonIgnore]
         public int CallbackUrlPort
         {
             // Uri fills in the scheme's default port when none is given, for example 443 for
@@ -49,7 +50,7 @@ namespace Dratavo.IoT.Protocols.Stacks.Base.ParserObjects
             get => _callbackUri == null ? throw new ArgumentNullException(nameof(CallbackUrlPort), "Callback URI is not defined") : _callbackUri.Port;
         }
 
-        [JsonPropertyName(nameof(CallbackUrlPath))]
+        [JsonIgnore]
         public string CallbackUrlPath
         {
             get => _callbackUri == null ? throw new ArgumentNullException(nameof(CallbackUrlPath), "Callback URI is not defined") : _callbackUri.AbsolutePath;
