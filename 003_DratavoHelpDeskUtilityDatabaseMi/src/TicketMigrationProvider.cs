@@ -76,12 +76,11 @@ namespace Dratavo.HelpDesk.Utility.DatabaseMigration
             // This means the later calls pass a mask of columns to update as cleared bits.
             IncidentTicketDataColumns updateColumns = ~IncidentTicketDataColumns.None;
 
-            if (!incidentTicketData.Assignee.IsNullOrEmpty())
+            // A name with no case-insensitive match in the user list is left on the ticket as it
+            // is, so users resolved for only some names still migrate the rest.
+            if (!incidentTicketData.Assignee.IsNullOrEmpty()
+                && users.FirstOrDefault(r => string.Equals(r.UserName, incidentTicketData.Assignee, StringComparison.OrdinalIgnoreCase)) is UserInfoModel assignee)
             {
-                // First throws if the user list has no case-insensitive match for this name.
-                // Callers have to pass users resolved for every name on the ticket.
-                var assignee = users.First(r => string.Equals(r.UserName, incidentTicketData.Assignee, StringComparison.OrdinalIgnoreCase));
-
                 // The name column is always cleared to null, even when the ID is already set and
                 // kept.
                 updatedIncidentTicketData.Assignee = null;
@@ -96,10 +95,9 @@ namespace Dratavo.HelpDesk.Utility.DatabaseMigration
                 }
             }
 
-            if (!incidentTicketData.CreationUser.IsNullOrEmpty())
+            if (!incidentTicketData.CreationUser.IsNullOrEmpty()
+                && users.FirstOrDefault(r => string.Equals(r.UserName, incidentTicketData.CreationUser, StringComparison.OrdinalIgnoreCase)) is UserInfoModel creationUser)
             {
-                var creationUser = users.First(r => string.Equals(r.UserName, incidentTicketData.CreationUser, StringComparison.OrdinalIgnoreCase));
-
                 updatedIncidentTicketData.CreationUser = null;
                 updateColumns &= ~IncidentTicketDataColumns.CreationUser;
 
@@ -110,10 +108,9 @@ namespace Dratavo.HelpDesk.Utility.DatabaseMigration
                 }
             }
 
-            if (!incidentTicketData.ResolutionUser.IsNullOrEmpty())
+            if (!incidentTicketData.ResolutionUser.IsNullOrEmpty()
+                && users.FirstOrDefault(r => string.Equals(r.UserName, incidentTicketData.ResolutionUser, StringComparison.OrdinalIgnoreCase)) is UserInfoModel resolutionUser)
             {
-                var resolutionUser = users.First(r => string.Equals(r.UserName, incidentTicketData.ResolutionUser, StringComparison.OrdinalIgnoreCase));
-
                 updatedIncidentTicketData.ResolutionUser = null;
                 updateColumns &= ~IncidentTicketDataColumns.ResolutionUser;
 
