@@ -1,4 +1,8 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -49,6 +53,28 @@ namespace Dratavo.HelpDesk.Migration.Tests
 
             Assert.Equal(255, exitCode);
             Assert.Contains("Migration of user data failed", output);
+        }
+
+        [Fact]
+        public void TicketUpdate_KeepsANameWithNoUserRecord()
+        {
+            string tool = typeof(MigrationToolTests).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == "Tool").Value;
+            Type Load(string file, string type) => Assembly.LoadFrom(Path.Combine(Path.GetDirectoryName(tool), file)).GetType(type, true);
+            Type userType = Load("Dratavo.HelpDesk.Service.Contracts.dll", "Dratavo.HelpDesk.Service.Contracts.UserInfo.UserInfoModel");
+            dynamic ticket = Activator.CreateInstance(Load("Dratavo.HelpDesk.Service.Ticket.Database.Interface.dll", "Dratavo.HelpDesk.Service.Ticket.Database.Interface.IncidentTicketData"));
+            ticket.IncidentTicketId = 1;
+            ticket.Assignee = "carol";
+            dynamic alice = Activator.CreateInstance(userType);
+            alice.UserName = "alice";
+            alice.UserInfoId = 5;
+            var users = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(userType));
+            users.Add(alice);
+            // The lookup found alice but not carol: the ticket keeps its name and no database call is made.
+            dynamic provider = Activator.CreateInstance(Load(Path.GetFileName(tool), "Dratavo.HelpDesk.Utility.DatabaseMigration.TicketMigrationProvider"), new object[] { null });
+
+            dynamic updated = provider.UpdateIncidentTicketUserInfo(ticket, (dynamic)users);
+
+            Assert.Null(updated.AssigneeId);
         }
 
         private static (int ExitCode, string Output) Run(params string[] args)
