@@ -119,8 +119,7 @@ namespace Dratavo.HelpDesk.Utility.DatabaseMigration
                 return;
             }
 
-            // No empty check here: if no user comes back, the first recipient lookup throws and
-            // ends the run.
+            // No empty check here: an address with no user record is left on its row.
             var usersByEmail = this.UserInfoMigrationProvider.GetUserInfoByEmail(emails);
 
             int rowCount = 0;

@@ -75,9 +75,8 @@ namespace Dratavo.HelpDesk.Utility.DatabaseMigration.Providers
                 inboundEmailActivity = (InboundEmailActivityData)this.InboundEmailActivityDataProvider.Get(activityData.ActivityId, true);
                 if (inboundEmailActivity != null && !inboundEmailActivity.Sender.IsNullOrEmpty())
                 {
-                    // First throws when the sender has no user record; the exception is not caught
-                    // here.
-                    user = users.First(r => string.Equals(r.Email, inboundEmailActivity.Sender, StringComparison.OrdinalIgnoreCase));
+                    // A sender with no user record leaves user null, so the activity is not updated.
+                    user = users.FirstOrDefault(r => string.Equals(r.Email, inboundEmailActivity.Sender, StringComparison.OrdinalIgnoreCase));
                 }
                 else
                 {
@@ -87,7 +86,7 @@ namespace Dratavo.HelpDesk.Utility.DatabaseMigration.Providers
             }
             else if (!activityData.CreationUser.IsNullOrEmpty())
             {
-                user = users.First(r => string.Equals(r.UserName, activityData.CreationUser, StringComparison.OrdinalIgnoreCase));
+                user = users.FirstOrDefault(r => string.Equals(r.UserName, activityData.CreationUser, StringComparison.OrdinalIgnoreCase));
             }
 
             // The text field is cleared only when a user was found and it still holds a value, so
@@ -174,11 +173,10 @@ namespace Dratavo.HelpDesk.Utility.DatabaseMigration.Providers
 
             ActivityEmailAddressDataColumns updatedColumns = ~ActivityEmailAddressDataColumns.None;
 
-            if (!activityData.EmailAddress.IsNullOrEmpty())
+            // An address with no user record is left on the row as it is.
+            if (!activityData.EmailAddress.IsNullOrEmpty()
+                && users.FirstOrDefault(r => string.Equals(r.Email, activityData.EmailAddress, StringComparison.OrdinalIgnoreCase)) is UserInfoModel user)
             {
-                // Throws when the address has no user record; the row stays unchanged and the run
-                // stops.
-                UserInfoModel user = users.First(r => string.Equals(r.Email, activityData.EmailAddress, StringComparison.OrdinalIgnoreCase));
 
                 updatedActivity.EmailAddress = null;
                 updatedColumns &= ~ActivityEmailAddressDataColumns.EmailAddress;
