@@ -17,8 +17,8 @@ public class ScepInformation
         // container by default.
         Id = Guid.NewGuid();
         SubjectAlternativeNameType = SubjectAlternativeNameType.None;
-        // Defaults to a 1024-bit key, 3 retries and a delay of 10 between them.
-        KeySize = KeySize.Size1024Bits;
+        // Defaults to a 2048-bit key, 3 retries and a delay of 10 between them.
+        KeySize = KeySize.Size2048Bits;
         Retries = 3;
         RetryDelay = 10;
         ContainerName = Guid.NewGuid().ToString();
