@@ -33,12 +33,12 @@ namespace Dratavo.IoT.Common.Legacy.Encryption
                 CryptoKeySecurity = new CryptoKeySecurity()
             };
 
-            var everyoneFullAccessRule = new CryptoKeyAccessRule(
-                new SecurityIdentifier( WellKnownSidType.WorldSid, null ),
-                CryptoKeyRights.FullControl,
-                AccessControlType.Allow
-            );
-            keyParameters.CryptoKeySecurity.SetAccessRule( everyoneFullAccessRule );
+            // Only the account running this process, the local administrators and SYSTEM (the
+            // services' account) get full control of the machine-store key.
+            foreach( var owner in new[] { WindowsIdentity.GetCurrent().User, new SecurityIdentifier( WellKnownSidType.BuiltinAdministratorsSid, null ), new SecurityIdentifier( WellKnownSidType.LocalSystemSid, null ) } )
+            {
+                keyParameters.CryptoKeySecurity.SetAccessRule( new CryptoKeyAccessRule( owner, CryptoKeyRights.FullControl, AccessControlType.Allow ) );
+            }
         }
 
         private static readonly ILog Log = LogManager.GetLogger( MethodBase.GetCurrentMethod().DeclaringType );
