@@ -378,9 +378,24 @@ namespace Dratavo.Connect.Installer.Common.Services.Cloning
                 context.StatusUpdate($"Restoring database {db.DbName}. This can take a few minutes...");
 
                 var path = Path.Combine(backupDbPath, db.BackupName);
-                // Opens the file permissions so the SQL Server service account can read the
-                // extracted backup file.
-                FileSystem.GiveEveryonePermission(path);
+                // Lets only SQL Server read the extracted backup file: on Windows its service
+                // account (NT SERVICE\MSSQLSERVER, or NT SERVICE\MSSQL$<instance> for a named
+                // instance), elsewhere the mssql user it runs as. Other local accounts get no access.
+                if (OperatingSystem.IsWindows())
+                {
+                    var sqlServiceName = (string)await SQLHelper.ExecQueryScalarAsync(connectionString.Item1, "SELECT @@SERVICENAME");
+                    var fileInfo = new FileInfo(path);
+                    var fileSecurity = fileInfo.GetAccessControl();
+                    fileSecurity.AddAccessRule(new System.Security.AccessControl.FileSystemAccessRule(
+                        new System.Security.Principal.NTAccount("NT SERVICE", sqlServiceName == "MSSQLSERVER" ? sqlServiceName : "MSSQL$" + sqlServiceName),
+                        System.Security.AccessControl.FileSystemRights.Read,
+                        System.Security.AccessControl.AccessControlType.Allow));
+                    fileInfo.SetAccessControl(fileSecurity);
+                }
+                else
+                {
+                    FileSystem.SetUnixFileOwner(path, "mssql", "mssql");
+                }
 
                 await SQLHelper.RestoreDatabaseWithBackupOfAnotherServerAsync(
                     connectionString.Item1,
