@@ -4,10 +4,13 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text.Json.Nodes;
+using System.Threading.Tasks;
+using Dratavo.Connect.Common.Cloning;
 using Dratavo.Connect.Common.Encryption;
 using Dratavo.Connect.Installer.Common;
 using Dratavo.Connect.Installer.Common.Actions;
 using Dratavo.Connect.Installer.Common.Configuration;
+using Dratavo.Connect.Installer.Common.Services.Cloning;
 using Xunit;
 
 namespace Dratavo.Connect.Installer.Tests;
@@ -106,5 +109,29 @@ public class InstallerCommonTests
         // An http:// URL keeps its own host instead of hashing the scheme word "http".
         Assert.Equal(ConnectInstanceIdHelper.CreateConnectInstanceId("ms1.example.com:4649"),
             ConnectInstanceIdHelper.CreateConnectInstanceIdFromAccessUrlAndPort("http://ms1.example.com", 4649));
+    }
+
+    [Fact]
+    public async Task RestoredDatabaseBackupIsNotMadeReadableByOtherAccounts()
+    {
+        // A backup taken on Linux comes out of the archive readable by its owner and group only.
+        var context = new CloneContext(Path.GetTempPath()) { StatusUpdate = (_, _) => { } };
+        context.Manifest.Databases.Add(new DatabaseInfo { DbName = "DratavoConnectManagementServer", BackupName = "DratavoConnectManagementServer.bak" });
+        var path = Path.Combine(Directory.CreateDirectory(context.GetTempPathDbBackups()).FullName, "DratavoConnectManagementServer.bak");
+        using (new FileStream(path, new FileStreamOptions { Mode = FileMode.CreateNew, Access = FileAccess.Write, UnixCreateMode = UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.GroupRead }))
+        {
+        }
+        var configs = new InstallerConfigs { SQLServerHost = "np:restore", SQLUsername = "sa", SQLPassword = "restore" };
+        try
+        {
+            // SQL Server is reached through a named pipe, which this machine cannot open, so the
+            // restore fails after the file was prepared for it.
+            await Assert.ThrowsAnyAsync<Exception>(() => new CloneService(null, null, null, null, null, null).RestoreSqlServerFromBackupAsync(configs, context));
+            Assert.Equal(UnixFileMode.None, File.GetUnixFileMode(path) & UnixFileMode.OtherRead);
+        }
+        finally
+        {
+            Directory.Delete(context.TempDir, true);
+        }
     }
 }
