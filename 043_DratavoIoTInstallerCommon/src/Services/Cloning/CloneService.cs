@@ -371,9 +371,17 @@ public class CloneService(
         {
             context.StatusUpdate.Invoke($"Restoring database {db.DbName}. This can take a few minutes...", NotificationTypeId.Information);
             var backupDbFilePath = Path.Combine(backupDbPath, db.BackupName);
-            // The backup file's permissions are opened up before SQL Server reads it during the
-            // restore.
-            HostAccess.FileSystem.GiveEveryonePermission(backupDbFilePath);
+            // Only the SQL Server service account (NT SERVICE\MSSQLSERVER, or
+            // NT SERVICE\MSSQL$<instance> for a named instance) is let read the backup file before
+            // SQL Server reads it during the restore. Other local accounts get no access.
+            var sqlServiceName = (string)await SQLHelper.ExecQueryScalarAsync(connectionString, "SELECT @@SERVICENAME");
+            var backupFileInfo = new FileInfo(backupDbFilePath);
+            var backupFileSecurity = backupFileInfo.GetAccessControl();
+            backupFileSecurity.AddAccessRule(new System.Security.AccessControl.FileSystemAccessRule(
+                new System.Security.Principal.NTAccount("NT SERVICE", sqlServiceName == "MSSQLSERVER" ? sqlServiceName : "MSSQL$" + sqlServiceName),
+                System.Security.AccessControl.FileSystemRights.Read,
+                System.Security.AccessControl.AccessControlType.Allow));
+            backupFileInfo.SetAccessControl(backupFileSecurity);
 
             await SQLHelper.RestoreDatabaseWithBackupOfAnotherServerAsync(connectionString, db.DbName, backupDbFilePath);
             // Database properties are applied per database after its restore, taking the values
