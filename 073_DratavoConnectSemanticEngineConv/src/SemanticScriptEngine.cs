@@ -60,7 +60,20 @@ def guarded_import(name, globals=None, locals=None, fromlist=(), level=0):
     if not _is_allowed_module(name):
         raise ImportError(""Import %r not allowed by policy"" % name)
 
-    return _real_import(name, globals, locals, fromlist, level)
+    module = _real_import(name, globals, locals, fromlist, level)
+    if fromlist or _is_allowed_module(name.split(""."")[0]):
+        return module
+
+    # Without a fromlist a dotted import binds its top-level package (for ""System.Collections.Generic""
+    # all of System). Hand back stand-in packages that hold only the path down to the allowed module.
+    parts = name.split(""."")
+    for part in parts[1:]:
+        module = getattr(module, part)
+    for i in range(len(parts) - 1, 0, -1):
+        holder = type(sys)(""."".join(parts[:i]))
+        setattr(holder, parts[i], module)
+        module = holder
+    return module
 
 
 # Patch the import mechanism
