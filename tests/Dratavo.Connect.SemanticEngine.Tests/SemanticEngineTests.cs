@@ -131,5 +131,13 @@ namespace Dratavo.Connect.SemanticEngine.Tests
             var engine = SemanticEngineFactory.CreateSemanticEngine();
             Assert.False(engine.LoadConverter(DataFile("escape.py")));
         }
+
+        [Fact]
+        public void DottedImportOfGenericCollectionsBindsOnlyThatNamespace()
+        {
+            var engine = SemanticEngineFactory.CreateSemanticEngine();
+            Assert.True(engine.LoadConverter(DataFile("dotted_import.py")));
+            Assert.False(engine.LoadConverter(DataFile("dotted_import_io.py")));
+        }
     }
 }
