@@ -14,6 +14,7 @@ using Dratavo.CloudLink.Services.DirectoryServices.Deprecated;
 using Dratavo.DirectoryServices;
 using Dratavo.DirectoryServices.Model;
 using Dratavo.Utilities;
+using Newtonsoft.Json;
 using GroupPrincipal = Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices.GroupPrincipal;
 using UserPrincipal = Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices.UserPrincipal;
 
@@ -37,7 +38,8 @@ namespace Dratavo.CloudLink.Services.DirectoryServices
         [SuppressMessage("Microsoft.Performance", "CA1810:InitializeReferenceTypeStaticFieldsInline", Justification = "By design")]
         static RemoteContextService()
         {
-            // Maps a settings hash (from GetKey) to the Guid handed out for those settings.
+            // Maps a settings hash (from GetKey) to the Guid last handed out for settings with that
+            // hash.
             ConnectionMap = new Dictionary<int, Guid>();
             // Maps each handed-out Guid to the settings used to open contexts for it. Entries are
             // shared by all service instances and are never removed except when the probe in
@@ -402,15 +404,16 @@ namespace Dratavo.CloudLink.Services.DirectoryServices
             // ConnectionEntityMap is only written inside this lock.
             lock (ConnectionMap)
             {
-                // The key is a hash of the settings, not the settings themselves. Two requests
-                // with equal settings always map to the same Guid. Any change, including a
-                // different password, gives a new key and therefore a new Guid, while the earlier
-                // Guid stays registered.
+                // The key is a hash of the settings, not the settings themselves, so different
+                // settings may share it. Two requests with equal settings map to the same Guid. Any
+                // change, including a different password, gives a new Guid, while the earlier Guid
+                // stays registered.
                 Int32 hash = GetKey(ldapConnectionInfoRequest.LdapConnectionInfo);
 
-                // Host validation and the probe run only for a key not seen before. A known key
-                // skips straight to returning its existing Guid.
-                if (IsNotKnownOrWasChanged(hash))
+                // Host validation and the probe run only for a key not seen before, or one whose
+                // stored settings differ from these. A known key with the same settings skips
+                // straight to returning its existing Guid.
+                if (IsNotKnownOrWasChanged(hash, ldapConnectionInfoRequest.LdapConnectionInfo))
                 {
                     // The host check comes before anything is added to either map, so a refused
                     // server leaves no trace and no Guid.
@@ -545,12 +548,13 @@ namespace Dratavo.CloudLink.Services.DirectoryServices
         }
 
         /// <summary>
-        /// Only tests whether the key is already registered. A registered key always counts as
-        /// known, whatever is stored under its Guid.
+        /// A registered key counts as changed when the settings stored under its Guid differ from
+        /// the given ones, as different settings can share a hash.
         /// </summary>
-        static bool IsNotKnownOrWasChanged(int key)
+        static bool IsNotKnownOrWasChanged(int key, Dratavo.CloudLink.Abstractions.LegacyContracts.DirectoryServices.LdapConnectionInfo ldapConnectionInfo)
         {
-            return !ConnectionMap.ContainsKey(key);
+            return !ConnectionMap.TryGetValue(key, out var id)
+                || JsonConvert.SerializeObject(ConnectionEntityMap[id]) != JsonConvert.SerializeObject(ldapConnectionInfo.ToEntity());
         }
 
         /// <summary>
