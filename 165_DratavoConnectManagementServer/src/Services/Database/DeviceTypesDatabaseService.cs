@@ -816,7 +816,7 @@ public class DeviceTypesDatabaseService : IDeviceTypesDatabaseService
             throw new InvalidArgumentException(ErrorCode.DeviceTypeIdInvalidForStoredProperty, "deviceTypeId");
         }
 
-        if (!UserRolesFilteringHelper.CheckDeviceIdsAreAllowed(dbContext, deviceTypeIds))
+        if (!UserRolesFilteringHelper.CheckDeviceTypeIdsAreAllowed(dbContext, deviceTypeIds))
         {
             throw new Dratavo.Connect.ManagementServer.ErrorHandling.Exceptions.UnauthorizedAccessException(ErrorCode.NetworkInventoryPermissionDenied, "Current user has no access to this device types");
         }
