@@ -45,21 +45,20 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
 
             var query = context.PropertyBasedGroupMappings.Where(m => mappingIds.Contains(m.Id));
 
-            if (!allRightsForDeviceGroups)
-            {
-                // Restricted group rights: keep only rules whose target group is allowed and whose
-                // source groups are all allowed. The source check runs in memory after ToList, so
-                // SourceGroupIds is tested on loaded entities. An empty or null source list
-                // passes. This branch returns before the device type filter, so with restricted
-                // group rights the device type rights are not applied.
-                return query.Where(m => allowedDeviceGroupIds.Contains(m.TargetGroupId)).ToList().Where(m => m.SourceGroupIds.IsNullOrEmpty() || m.SourceGroupIds.All(s => allowedDeviceGroupIds.Contains(s))).ToList();
-            }
-
             if (!allRightsForDeviceType)
             {
                 // Every device type linked to the rule must be allowed. A rule with no linked
                 // device types passes because All is true on an empty set.
                 query = query.Where(m => m.DeviceTypesInGroupMapping.All(t => allowedDeviceTypes.Any(x => x.Id == t.DeviceTypeId)));
+            }
+
+            if (!allRightsForDeviceGroups)
+            {
+                // Restricted group rights: keep only rules whose target group is allowed and whose
+                // source groups are all allowed. The source check runs in memory after ToList, so
+                // SourceGroupIds is tested on loaded entities. An empty or null source list
+                // passes. The device type filter above is already part of the query.
+                return query.Where(m => allowedDeviceGroupIds.Contains(m.TargetGroupId)).ToList().Where(m => m.SourceGroupIds.IsNullOrEmpty() || m.SourceGroupIds.All(s => allowedDeviceGroupIds.Contains(s))).ToList();
             }
 
             return query.ToList();
