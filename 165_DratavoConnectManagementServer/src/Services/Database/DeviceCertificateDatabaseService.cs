@@ -251,6 +251,13 @@ public class DeviceCertificateDatabaseService(
             return false;
         }
 
+        // Check device permission
+        if (!userRolesFilteringHelper.CheckDeviceIdIsAllowed(dbContext, deviceId))
+        {
+            Log.Error("Can't get access to the device with Id {DeviceId}", deviceId);
+            return false;
+        }
+
         // Unassociate Device
         dbContext.DeleteWhere<DeviceToCertificate>(d => d.CertificateId == certificateId
                                                         && d.DeviceId == deviceId);
