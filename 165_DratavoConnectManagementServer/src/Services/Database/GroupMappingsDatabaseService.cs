@@ -38,21 +38,21 @@ namespace Dratavo.Connect.ManagementServer.Services.Database
         private IEnumerable<PropertyBasedGroupMaping> GetEditableGroupMappings(ApplicationDbContext context, List<int> mappingIds)
         {
             var allowedDeviceGroupIds = userRolesFilteringHelper
-                .GetAllowedDeviceGroupsAsQuery(context, out var allRightsForDeviceGroups)
+                .GetAllowedDeviceGroupsAsQuery(context, out var groupAccessIsRestricted)
                 .Select(group => group.Id);
 
-            var allowedDeviceTypes = userRolesFilteringHelper.GetAllowedDeviceTypesAsQuery(context, out var allRightsForDeviceType);
+            var allowedDeviceTypes = userRolesFilteringHelper.GetAllowedDeviceTypesAsQuery(context, out var typeAccessIsRestricted);
 
             var query = context.PropertyBasedGroupMappings.Where(m => mappingIds.Contains(m.Id));
 
-            if (!allRightsForDeviceType)
+            if (typeAccessIsRestricted)
             {
                 // Every device type linked to the rule must be allowed. A rule with no linked
                 // device types passes because All is true on an empty set.
                 query = query.Where(m => m.DeviceTypesInGroupMapping.All(t => allowedDeviceTypes.Any(x => x.Id == t.DeviceTypeId)));
             }
 
-            if (!allRightsForDeviceGroups)
+            if (groupAccessIsRestricted)
             {
                 // Restricted group rights: keep only rules whose target group is allowed and whose
                 // source groups are all allowed. The source check runs in memory after ToList, so
