@@ -60,4 +60,15 @@ public class GroupMappingsDatabaseServiceTests
 
         Assert.Equal(new[] { rules[0] }, toggled.Select(m => m.Id));
     }
+
+    [Fact]
+    public void RulesOfAGroupTheUserMayNotUseAreNotToggled()
+    {
+        using var context = CreateRules((1, 1), (2, 1));
+        var rules = context.PropertyBasedGroupMappings.OrderBy(m => m.Id).Select(m => m.Id).ToList();
+
+        var toggled = new GroupMappingsDatabaseService(UserOfGroup1(context, typesRestricted: false)).EnableDisableGroupMappings(context, rules, true);
+
+        Assert.Equal(new[] { rules[0] }, toggled.Select(m => m.Id));
+    }
 }
