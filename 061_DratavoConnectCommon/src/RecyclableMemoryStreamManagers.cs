@@ -9,7 +9,7 @@ namespace Dratavo.Connect.Common
         /// small and 64 MB large kept free in the pools.
         /// </summary>
         public static RecyclableMemoryStreamManager CreateJsonManager()
-            => new RecyclableMemoryStreamManager(
+            => new RecyclableMemoryStreamManager(new RecyclableMemoryStreamManager.Options(
                 4096,
                 1024 * 1024,
                 16 * 1024 * 1024,
@@ -17,6 +17,6 @@ namespace Dratavo.Connect.Common
                 64L * 1024 * 1024)
             {
                 AggressiveBufferReturn = true
-            };
+            });
     }
 }

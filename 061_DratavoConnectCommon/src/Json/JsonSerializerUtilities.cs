@@ -58,7 +58,7 @@ public static class JsonSerializerUtilities
 		bool writeSuccess;
 		// The writer is disposed, which flushes it, before the stream is copied out, so no
 		// buffered bytes are lost.
-		await using (var writer = new Utf8JsonWriter(stream))
+		await using (var writer = new Utf8JsonWriter((Stream)stream))
 		{
 			writeSuccess = await writerTask(writer).ConfigureAwait(false);
 		}
