@@ -244,7 +244,7 @@ public partial class IOT23428dbspeedup : Migration
     /// <summary>
     /// Restores ProjectId, IsActive, the composite key and the trigger, but not the rows that Up
     /// deleted or the dropped procedures. Restored columns take their defaults, so every existing
-    /// row gets ProjectId 0 and IsActive 1.
+    /// row gets IsActive 1, and ProjectId 0 unless its log rows carry one.
     /// </summary>
     protected override void Down(MigrationBuilder migrationBuilder)
     {
@@ -273,7 +273,8 @@ public partial class IOT23428dbspeedup : Migration
                              """);
 
         // NOT NULL with a default lets the column be added to a table that already holds rows.
-        // Each row gets 0, which is not the ProjectId it had before Up ran.
+        // Each row gets 0, then the ProjectId its log rows still carry, so the composite foreign
+        // key below validates; rows without log rows keep 0.
         migrationBuilder.Sql("""
                              IF NOT EXISTS (SELECT 1 FROM sys.columns 
                                        WHERE Name = N'ProjectId' 
@@ -282,6 +283,12 @@ public partial class IOT23428dbspeedup : Migration
                                 ALTER TABLE [dbo].[SProjectLogicalPollingInterfaces]
                                 ADD ProjectId INT CONSTRAINT DF_SProjectLogicalPollingInterfaces_ProjectId DEFAULT ((0)) NOT NULL;
                              END
+                             """);
+
+        migrationBuilder.Sql("""
+                             UPDATE p SET p.ProjectId = l.ProjectId
+                             FROM [dbo].[SProjectLogicalPollingInterfaces] p
+                             JOIN [dbo].[SDevicePollingInterfaceLog] l ON l.LogicalDeviceId = p.Id;
                              """);
 
         // Default 1 marks every existing row active, since the rows Up deleted are not restored.
