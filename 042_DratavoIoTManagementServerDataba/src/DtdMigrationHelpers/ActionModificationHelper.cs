@@ -116,7 +116,8 @@ namespace Dratavo.IoT.ManagementServer.Database.DtdMigrationHelpers
                             rule.RuleJson = ruleJToken.ToString();
                             // Appends the moved arguments as an extra AND clause; the same call
                             // also strips them from the existing text.
-                            rule.RuleText += UpdateRulesText(rule, action.ToActionId, argKeys, action.Args);
+                            var movedArgs = UpdateRulesText(rule, action.ToActionId, argKeys, action.Args);
+                            rule.RuleText += movedArgs;
                         }
                     }
 
