@@ -151,7 +151,8 @@ namespace Dratavo.IoT.ManagementServer.Database.DtdMigrationHelpers
                             rule.RuleJson = ruleJToken.ToString();
                             // Called without a replacement map, so the removed arguments are still
                             // appended under the same action id.
-                            rule.RuleText += UpdateRulesText(rule, argToRemove.ActionId, argToRemove.Args);
+                            var removedArgs = UpdateRulesText(rule, argToRemove.ActionId, argToRemove.Args);
+                            rule.RuleText += removedArgs;
                         }
                     }
                 }
