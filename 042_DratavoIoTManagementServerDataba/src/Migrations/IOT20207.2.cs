@@ -26,11 +26,8 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
             // existence check turns a missing procedure into a no-op.
             DropIfExists(migrationBuilder, "DeviceFilter.Table_GetDevices");
             
-            // Step 1: Drop columns if they exist
-            DropColumnIfExists(migrationBuilder, "Applications.AgentApplicationVersions", "CompatibleApplications");
-            // The table argument is a schema-qualified "Schema.Table" name, which OBJECT_ID
-            // resolves as schema Applications and table AgentApplicationVersions.
-            DropColumnIfExists(migrationBuilder, "Applications.AgentApplicationVersions", "InteropVersion");
+            // Step 1: CompatibleApplications and InteropVersion are kept: steps 5 and 6 fill and
+            // alter them.
 
             // Step 2: Add new columns
             migrationBuilder.AddColumn<string>(
