@@ -39,12 +39,36 @@ namespace Dratavo.IoT.ManagementServer.Database.Migrations
         
         public override void Down()
         {
-            // Undoes Up in reverse: keys and indexes go before the table.
+            // Undoes Up in reverse: keys and indexes go before the table, then the two tables Up
+            // dropped come back empty, as IOT8984 created them, for IOT8984's Down to drop.
             DropForeignKey("dbo.PropertyBasedGroupMapings", "TargetGroupId", "dbo.DeviceGroups");
             DropForeignKey("dbo.PropertyBasedGroupMapings", "DeviceTypeId", "dbo.DeviceTypes");
             DropIndex("dbo.PropertyBasedGroupMapings", new[] { "TargetGroupId" });
             DropIndex("dbo.PropertyBasedGroupMapings", new[] { "DeviceTypeId" });
             DropTable("dbo.PropertyBasedGroupMapings");
+            CreateTable(
+                "dbo.DeviceTypeToIpProperty",
+                c => new
+                    {
+                        Id = c.Int(nullable: false, identity: true),
+                        DeviceTypeId = c.Int(nullable: false),
+                        PropertyName = c.String(nullable: false, maxLength: 128),
+                    })
+                .PrimaryKey(t => t.Id)
+                .ForeignKey("dbo.DeviceTypes", t => t.DeviceTypeId, cascadeDelete: true)
+                .Index(t => t.DeviceTypeId);
+            
+            CreateTable(
+                "dbo.IpToGroups",
+                c => new
+                    {
+                        Id = c.Int(nullable: false, identity: true),
+                        DeviceTypeId = c.String(nullable: false, maxLength: 128),
+                        Language = c.String(nullable: false, maxLength: 128),
+                        OldGroupId = c.String(nullable: false, maxLength: 128),
+                        IpAddress = c.String(nullable: false, maxLength: 128),
+                    })
+                .PrimaryKey(t => t.Id);
         }
     }
 }
