@@ -127,6 +127,18 @@ public class XtSocketTests(ProducerProcesses producers) : IClassFixture<Producer
     }
 
     [Fact]
+    public async Task ValidationReplyTellsThatTheProducerDoesNotValidate()
+    {
+        var ipc = await ConnectToOpenProducer(CreateConsumer());
+
+        // The producers here never switch data validation on.
+        var reply = await ipc.IsValidationEnabledAsync();
+
+        Assert.Equal("false", reply.value);
+        ipc.Disconnect();
+    }
+
+    [Fact]
     public void LengthPrefixArrivingInPiecesIsReadWhole()
     {
         using var socket = new System.Net.Sockets.Socket(AddressFamily.Unix, SocketType.Stream, ProtocolType.Unspecified);

@@ -230,9 +230,8 @@ namespace Dratavo.XTSocket.Ipc.Controller
             {
                 ThrowExceptionIfCallNotFromDratavo(consumer.connectionData);
 
-                // The value sent is the negation of EnableDataValidation, serialized as a JSON
-                // boolean.
-                return JsonConvert.SerializeObject(!xtsApp.EnableDataValidation);
+                // The value sent is EnableDataValidation, serialized as a JSON boolean.
+                return JsonConvert.SerializeObject(xtsApp.EnableDataValidation);
             }));
         }
 
