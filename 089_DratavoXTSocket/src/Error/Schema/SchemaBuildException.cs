@@ -9,9 +9,9 @@ namespace Dratavo.XTSocket.Error.Schema
     public class SchemaBuildException : SchemaException
     {
         /// <summary>
-        /// The status defaults to VALIDATION_ERROR; the caller supplies the message.
+        /// The status defaults to SCHEMA_BUILD; the caller supplies the message.
         /// </summary>
-        public SchemaBuildException(string message, XTSStatus status = XTSStatus.VALIDATION_ERROR) : base(message, status)
+        public SchemaBuildException(string message, XTSStatus status = XTSStatus.SCHEMA_BUILD) : base(message, status)
         {
 
         }
