@@ -76,6 +76,8 @@ public class RpcHandler : Disposable
                 "GetInfo" => iRequest?.GetInfo(request),
                 "Init" => iRequest?.Init(request),
                 "RequestData" => iRequest?.RequestData(request),
+                "IsValidationEnabled" => iRequest?.IsValidationEnabled(request),
+                "GetSocketVersion" => iRequest?.GetSocketVersion(request),
                 _ => throw new ArgumentOutOfRangeException(request.function)
             };
         }
