@@ -511,10 +511,10 @@ namespace Dratavo.Connect.Common
             {
                 Log.Information("Previous Product Version: {OldVersion}", currentVersion);
                 // The UPDATE has no WHERE clause, so every row is rewritten, and EULA acceptance
-                // is reset to 0 whenever this runs. Single quotes are doubled because the values
-                // are placed straight into the SQL text.
+                // is reset to 0 only when the version changes. Single quotes are doubled because
+                // the values are placed straight into the SQL text.
                 var query =
-                    $"UPDATE ProductInformations set ProductVersion = '{newVersion?.Replace("'", "''")}', EulaAccepted = 0, GitHash = '{gitHash?.Replace("'", "''")}', Fqdn = '{fqdn?.Replace("'", "''")}';";
+                    $"UPDATE ProductInformations set ProductVersion = '{newVersion?.Replace("'", "''")}', EulaAccepted = {(currentVersion == newVersion ? "EulaAccepted" : "0")}, GitHash = '{gitHash?.Replace("'", "''")}', Fqdn = '{fqdn?.Replace("'", "''")}';";
                 await ExecQueryAsync(connectionString, query, null); // CT IRRLEVANT, NO LONG-TERM PUSH
             }
         }
