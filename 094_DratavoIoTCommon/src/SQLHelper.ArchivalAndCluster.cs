@@ -459,8 +459,8 @@ namespace Dratavo.IoT.Common
       string gitHash, string fqdn)
     {
       var existingVersion = await QueryProductInformationVersionAsync(connectionString);
-      // The EULA flag is written as 0 on both insert and update, so any version change clears an
-      // earlier acceptance.
+      // The EULA flag is written as 0 on insert, and on update only when the version changes, so
+      // a version change clears an earlier acceptance.
       string addEula = "0";
       if (existingVersion == null)
       {
@@ -474,7 +474,7 @@ namespace Dratavo.IoT.Common
         // There is no WHERE clause, so every row is updated, which keeps a single-row table
         // consistent.
         var query =
-          $"UPDATE ProductInformations set ProductVersion = '{newVersion?.Replace("'", "''")}', EulaAccepted = {addEula}, GitHash = '{gitHash?.Replace("'", "''")}', Fqdn = '{fqdn?.Replace("'", "''")}';";
+          $"UPDATE ProductInformations set ProductVersion = '{newVersion?.Replace("'", "''")}', EulaAccepted = {(existingVersion == newVersion ? "EulaAccepted" : addEula)}, GitHash = '{gitHash?.Replace("'", "''")}', Fqdn = '{fqdn?.Replace("'", "''")}';";
         await ExecQueryAsync(connectionString, query);
       }
     }
