@@ -358,7 +358,7 @@ namespace Dratavo.IoT.Common
       }
 
       string serverRoleQuery =
-        "DECLARE @IsAdmin bit;\r\nDECLARE @Login varchar(100);\r\n\r\nSET @Login = SYSTEM_USER;\r\nIF (SELECT IS_SRVROLEMEMBER('Sysadmin', @Login)) = 1\r\n\tSET @IsAdmin = 1\r\nELSE IF (select USER_NAME(grantee_principal_id) from sys.database_permissions where permission_name = 'CONNECT' AND class = 0 ) IN \r\nSELECT members.name AS member  FROM sys.server_role_members, sys.server_principals roles, sys.server_principals members WHERE server_role_members.role_principal_id = roles.principal_id AND server_role_members.member_principal_id = members.principal_id  AND roles.name = 'Sysadmin' COLLATE DATABASE_DEFAULT)\r\n\tSET @IsAdmin = 1\r\nELSE IF (select USER_NAME(grantee_principal_id) from sys.database_permissions where permission_name = 'CONNECT' AND class = 0 ) IN \r\n(\r\nSELECT CaseWhenWindowsAdmins FROM(\r\n(SELECT CHARINDEX('Administrators',members) as filter\r\nFROM(\r\nSELECT  TOP 1 members.name AS members FROM sys.server_role_members, sys.server_principals roles, sys.server_principals members WHERE server_role_members.role_principal_id = roles.principal_id AND server_role_members.member_principal_id = members.principal_id  AND roles.name = 'Sysadmin' COLLATE DATABASE_DEFAULT AND members.type_desc = 'Windowsgroup')as A)as B,\r\nCASE WHEN filter > 0 THEN(\r\n\t\t-- get all windows administrators\r\n\t\tSELECT TOP 1 member_name AS CaseWhenWindowsAdmins\r\n\t\tFROM (\r\n\t\tSELECT local_group=Substring(member, 1, Charindex('\\', member)-1), CASE WHEN Charindex('\\', member) <> 0 THEN Substring(member, Charindex('\\', member)+1, 100) END AS member_name\r\n\t\tFROM (\r\n\t\tSELECT Cast(C.value AS XML).value('ResultString[1]', 'varchar(100)') AS member\r\n\t\tFROM (\r\n\t\t-- get administrators group\r\n\t\tSELECT A.value AS value\r\n\t\tFROM sys.dm_xe_session_targets t\r\n\t\tJOIN sys.dm_xe_sessions s ON s.address = t.event_session_address\r\n\t\tCROSS APPLY (SELECT Cast(t.target_data AS XML).query('EventFileTarget/File').value('@name', 'varchar(100)') AS value) A) A\r\n\t\tOUTER APPLY sys.fn_xe_file_target_read_file(value, NULL, NULL, NULL) B\r\n\t\tCROSS APPLY (SELECT Cast(event_data AS XML).value('(event/@timestamp)[1]', 'DATETIME2(7)') AS event_time) timezoneconfig\r\n\t\tCROSS JOIN (SELECT DateAdd(minute, Datediff(minute, Getutcdate(), Sysdatetime()), timezoneconfig.event_time) AS event_time) timezoneconversion\r\n\t\tCROSS APPLY (SELECT Cast(event_data AS XML)) D (C)\r\n\t\tWHERE object_name = 'xp_logininfo'\r\n\t\t\tAND C.value('UserData[1]/EventLog[1]/LoginType[1]', 'varchar(100)') = 'Admin'\r\n\t\t) A\r\n\t) B where local_group = (SELECT TOP 1 members AS WindowsAdminGroup FROM(\r\n\t\tSELECT members.name AS members FROM sys.server_role_members, sys.server_principals roles, sys.server_principals members WHERE server_role_members.role_principal_id = roles.principal_id AND server_role_members.member_principal_id = members.principal_id  AND roles.name = 'Sysadmin' COLLATE DATABASE_DEFAULT AND members.type_desc = 'Windowsgroup'\r\n\t)A WHERE members LIKE 'BUILTIN%')\r\n) \r\n)ELSE\r\nNULL END\r\nWHERE filter <= 0)) IS NOT NULL\r\n))\r\nSET @IsAdmin = 1\r\nELSE\r\nSET @IsAdmin = 0\r\n";
+        "SELECT IS_SRVROLEMEMBER('sysadmin') AS IsAdmin";
       bool isSysAdmin = false;
       using (var cmd = new SqlCommand(serverRoleQuery, sqlConnection))
       {
@@ -366,9 +366,9 @@ namespace Dratavo.IoT.Common
         {
           if (await reader.ReadAsync())
           {
-            // The batch ends after SET statements, so a row is only read if a result set is
-            // returned. If none is, isSysAdmin stays false.
-            isSysAdmin = DbUtil.IsTrue(reader, "IsAdmin");
+            // IS_SRVROLEMEMBER without a login checks the connection's own login, Windows groups
+            // included. It returns 1, 0 or NULL; only 1 counts as sysadmin.
+            isSysAdmin = reader["IsAdmin"].ToString() == "1";
           }
         }
       }
