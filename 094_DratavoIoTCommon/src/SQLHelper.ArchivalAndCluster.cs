@@ -358,8 +358,9 @@ namespace Dratavo.IoT.Common
       }
 
       string serverRoleQuery =
-        "SELECT IS_SRVROLEMEMBER('sysadmin') AS IsAdmin";
+        "SELECT IS_SRVROLEMEMBER('sysadmin') AS IsAdmin;\r\nSELECT name FROM sys.login_token WHERE type = 'WINDOWS GROUP';";
       bool isSysAdmin = false;
+      var groups = new List<string>();
       using (var cmd = new SqlCommand(serverRoleQuery, sqlConnection))
       {
         using (var reader = await cmd.ExecuteReaderAsync())
@@ -370,10 +371,18 @@ namespace Dratavo.IoT.Common
             // included. It returns 1, 0 or NULL; only 1 counts as sysadmin.
             isSysAdmin = reader["IsAdmin"].ToString() == "1";
           }
+
+          // The Windows groups of the login's token, which the caller names when the role is
+          // missing.
+          await reader.NextResultAsync();
+          while (await reader.ReadAsync())
+          {
+            groups.Add(reader.GetString(0));
+          }
         }
       }
 
-      return (isSysAdmin, systemUser, null);
+      return (isSysAdmin, systemUser, groups);
     }
 
     /// <summary>
