@@ -129,4 +129,18 @@ public class AdminUtilityTests
     [InlineData("N/A", WatchdogItemState.NotApplicable)]
     public void WatchdogItem_StateFollowsStatusText(string status, WatchdogItemState expected) =>
         Assert.Equal(expected, new WatchdogItemViewModel("S", "S", status).State);
+
+    [Fact]
+    public void CloneBanner_FromBackupSuccessToError_NotifiesSuccess()
+    {
+        var banner = new CloneCompleteBannerViewModel();
+        banner.BackupSuccess("/var/backups/connect.zip", [1, 2, 3]);
+        var changed = new List<string?>();
+        banner.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+
+        banner.Error("disk full");
+
+        Assert.False(banner.Success);
+        Assert.Contains(nameof(CloneCompleteBannerViewModel.Success), changed);
+    }
 }

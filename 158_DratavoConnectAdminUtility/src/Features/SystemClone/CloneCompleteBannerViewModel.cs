@@ -21,6 +21,7 @@ public partial class CloneCompleteBannerViewModel : ViewModelBase
     private string _title;
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(Success))]
     private FAInfoBarSeverity _infoBarSeverity;
 
     [ObservableProperty]
