@@ -377,14 +377,15 @@ internal static class Navigation
                 breadCrumbs.Push(Final.Instance);
                 break;
             // ManagementService needs an initial user. FileStore alone continues to its
-            // configuration screen.
+            // configuration screen, unless that screen was already passed on the way here
+            // (Database selected: Certificates2, FileStore, ..., InstallPath, DBSQL).
             case Screens.DBSQL:
             {
                 if (YES(ServiceNamesEnum.SOTICONNECTMS))
                 {
                     breadCrumbs.Push(InitialUser.Instance);
                 }
-                else if (YES(ServiceNamesEnum.SOTICONNECTFSS))
+                else if (YES(ServiceNamesEnum.SOTICONNECTFSS) && !breadCrumbs.Any(f => f is FileStoreServiceConfig))
                 {
                     breadCrumbs.Push(FileStoreServiceConfig.Instance);
                 }
