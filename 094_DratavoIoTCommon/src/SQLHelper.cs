@@ -13,13 +13,13 @@ namespace Dratavo.IoT.Common
     {
         private static readonly ILogger Log = Serilog.Log.ForContext(typeof(SQLHelper));
         private const int ConnectTimeoutSeconds = 30;
-        public static readonly int sqlInvalidCredCode;
-        public static readonly int sqlServerNotFound;
-        public static readonly int sqlInvalidCredDomainCode;
-        public static readonly int sqlNoProcessOnPipe;
-        public static readonly int sqlAccountDisabled;
-        private static ApplicationConfigTableSchema _defaultAppConfigSchema;
-        private static ApplicationConfigTableSchema _loggingServiceAppConfigSchema;
+        public static readonly int sqlInvalidCredCode = 18456;
+        public static readonly int sqlServerNotFound = 26;
+        public static readonly int sqlInvalidCredDomainCode = 4060;
+        public static readonly int sqlNoProcessOnPipe = 64;
+        public static readonly int sqlAccountDisabled = 18463;
+        private static ApplicationConfigTableSchema _defaultAppConfigSchema = new("ApplicationConfigs", "Key", "Value");
+        private static ApplicationConfigTableSchema _loggingServiceAppConfigSchema = new("Settings", "Name", "Json");
         public static async Task<bool> DatabaseExistsAsync(string masterConnectionString, string databaseName)
         {
             var dbState = await GetDatabaseStateAsync(masterConnectionString, databaseName);
