@@ -126,6 +126,26 @@ namespace Dratavo.Connect.SemanticEngine.Tests
         }
 
         [Fact]
+        public void DottedRangeConditionFitsItsItemRangeUnderACommaDecimalCulture()
+        {
+            var condition = new Dratavo.Connect.Common.Definitions.DataTypes.Condition
+            {
+                Range = new Dratavo.Connect.Common.Definitions.DataTypes.Range { min = "0.5", max = "1.5" },
+            };
+            var item = new Dratavo.Connect.Common.Definitions.DataTypes.Range { min = "0", max = "10" };
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.True(condition.ValidateRangeEnumerationBounds(item));
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void ConverterScriptThatImportsOsIsRefused()
         {
             var engine = SemanticEngineFactory.CreateSemanticEngine();

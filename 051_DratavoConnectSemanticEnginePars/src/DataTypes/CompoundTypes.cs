@@ -3,6 +3,7 @@ using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Globalization;
 using System.ComponentModel;
 using System.Reflection;
 using System.Text.Json.Nodes;
@@ -332,10 +333,10 @@ public class Condition
             return false;
         }
 
-        if (!(double.TryParse(Range.min, out var cMin) &&
-              double.TryParse(Range.max, out var cMax) &&
-              double.TryParse(itemRange.min, out var iMin) && 
-              double.TryParse(itemRange.max, out var iMax)))
+        if (!(double.TryParse(Range.min, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var cMin) &&
+              double.TryParse(Range.max, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var cMax) &&
+              double.TryParse(itemRange.min, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var iMin) && 
+              double.TryParse(itemRange.max, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var iMax)))
         {
             Log.Error("{Type} Failed to parse one or more range bounds: Cond[{RangeMin}-{RangeMax}], Item[{ItemMin}-{ItemMax}]", GetType(), Range.min, Range.max, itemRange.min, itemRange.max);
             return false;
