@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.Xml.Serialization;
 using System.CodeDom.Compiler;
 using System.IO;
@@ -254,13 +255,13 @@ namespace Dratavo.Connect.SemanticEngine.Parser
         private bool ValidateRangeConstraint()
         {
             double max;
-            if (!double.TryParse(Constraint.Range.max, out max))
+            if (!double.TryParse(Constraint.Range.max, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out max))
             {
                 Log.Error("{Type} Initialization failed. Could not parse max value in Range constraint", this.GetType());
                 return false;
             }
             double min;
-            if (!double.TryParse(Constraint.Range.min, out min))
+            if (!double.TryParse(Constraint.Range.min, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out min))
             {
                 Log.Error("{Type} Initialization failed. Could not parse min value in Range constraint", this.GetType());
                 return false;

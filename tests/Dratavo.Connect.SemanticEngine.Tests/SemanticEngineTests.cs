@@ -146,6 +146,28 @@ namespace Dratavo.Connect.SemanticEngine.Tests
         }
 
         [Fact]
+        public void DottedRangeConstraintsLoadUnderACommaDecimalCulture()
+        {
+            string model = ModelXml
+                .Replace("<SimpleType type=\"float\"/>",
+                         "<SimpleType type=\"float\"><Constraint><Range min=\"9.5\" max=\"40\"/></Constraint></SimpleType>")
+                .Replace("<SimpleType type=\"integer\"/>",
+                         "<SimpleType type=\"byte\"><Constraint><Range min=\"0\" max=\"100.0\"/></Constraint></SimpleType>");
+            var engine = SemanticEngineFactory.CreateSemanticEngine();
+            engine.LoadConverter(DataFile("raw_to_percent.py"));
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.True(engine.TryLoadSemanticModelsFromXmlString(model));
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void ConverterScriptThatImportsOsIsRefused()
         {
             var engine = SemanticEngineFactory.CreateSemanticEngine();

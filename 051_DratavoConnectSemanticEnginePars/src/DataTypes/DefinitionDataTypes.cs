@@ -2,6 +2,7 @@ using System;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Serialization;
@@ -37,7 +38,8 @@ namespace Dratavo.Connect.Common.Definitions.DataTypes
                 return false;
             }
 
-            if (double.TryParse(min, out var low) && double.TryParse(max, out var high) && low > high)
+            if (double.TryParse(min, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var low) &&
+                double.TryParse(max, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var high) && low > high)
             {
                 Log.Error("{Type} Initialization failed. min {Min} is greater than max {Max}", GetType(), min, max);
                 return false;
