@@ -28,7 +28,7 @@ namespace Dratavo.IoT.ManagementServer.Rules.Engine2
         /// Only devices in the filter's device id list are visited when that list is non-empty;
         /// otherwise every cached device is tested.
         /// </summary>
-        public void EvaluateEach(RuleEvalContext rec, RuleDebug ruleDebug)
+        public void EvaluateEach(RuleEvalContext rec, RuleDebug ruleDebug, bool parentIsTrue)
         {
             // Declared outside the local function so the closure reuses the same variables on
             // every device.
@@ -56,7 +56,7 @@ namespace Dratavo.IoT.ManagementServer.Rules.Engine2
                     // the next device.
                     try
                     {
-                        itemRule.EvaluateRule(rec, ruleDebug);
+                        itemRule.EvaluateRule(rec, ruleDebug, parentIsTrue);
                     }
                     catch (Exception e)
                     {

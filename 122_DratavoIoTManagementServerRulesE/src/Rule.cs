@@ -35,10 +35,10 @@ namespace Dratavo.IoT.ManagementServer.Rules.Engine2
         /// The sequence number starts at 0 on every evaluation and is shared by the whole tree
         /// through ref, so actions are numbered in declaration order, depth first.
         /// </summary>
-        public void EvaluateRule(RuleEvalContext rec, RuleDebug ruleDebug)
+        public void EvaluateRule(RuleEvalContext rec, RuleDebug ruleDebug, bool parentIsTrue = true)
         {
             var actionSequence = 0;
-            EvaluateRuleInternal(rec, ruleDebug, true, ref actionSequence);
+            EvaluateRuleInternal(rec, ruleDebug, parentIsTrue, ref actionSequence);
         }
 
         private void EvaluateRuleInternal(RuleEvalContext rec, RuleDebug ruleDebug, bool parentIsTrue,
@@ -131,10 +131,11 @@ namespace Dratavo.IoT.ManagementServer.Rules.Engine2
                     }
                 }
 
-            // The EACH block runs after conditions, whatever parentIsTrue is.
+            // The EACH block runs after conditions and inherits parentIsTrue, so an inactive
+            // branch keeps the per-device actions inactive.
             if (eachBlock != null)
             {
-                eachBlock.EvaluateEach(rec, ruleDebug);
+                eachBlock.EvaluateEach(rec, ruleDebug, parentIsTrue);
             }
         }
 
