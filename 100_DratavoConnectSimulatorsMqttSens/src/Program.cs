@@ -36,12 +36,12 @@ namespace Dratavo.Connect.Simulators.Mqtt.Sensors
                 var config = new ConfigurationBuilder()
                     .AddJsonFile(configFile, optional: true, reloadOnChange: true)
                     .Build();
-                // The logger is bound to the Program type before Serilog is configured, so these
-                // lines go to whatever global logger is in place at that point.
+                // Serilog is configured before the logger is bound to the Program type, so these
+                // lines go to the configured global logger.
+                SerilogHelper.ConfigureForComponentNoId(config);
                 Log = Serilog.Log.ForContext(MethodBase.GetCurrentMethod().DeclaringType);
                 Log.Information("---------- Simulator: MQTT Sensors Starting...");
                 Log.Information("Reading config file at {ConfigFile}", configFile);
-                SerilogHelper.ConfigureForComponentNoId(config);
 
                 Settings = config.GetSection("AppSettings").Get<SettingsConfig>();
                 Log.Information("Will use server at {SettingsServerAddress}:{SettingsPort}", Settings.ServerAddress, Settings.Port);

@@ -63,6 +63,29 @@ public class MqttSensorsTests
         Assert.Equal(sensor, answer["Resource"]!["Info"]!["DeviceId"]!.GetValue<string>());
     }
 
+    [Fact]
+    public async Task StartupLinesOfTheProgramReachTheConfiguredLog()
+    {
+        using var broker = new MosquittoBroker();
+        var settings = new JsonObject
+        {
+            ["AppSettings"] = new JsonObject
+            {
+                ["server"] = "127.0.0.1", ["port"] = broker.Port, ["device_type"] = "DRATAVO@@MqttSensorSimulator@@1",
+                ["number_of_devices"] = 1, ["parallel_multiplier"] = 1, ["ip_address_range_start"] = "10.10.0.1",
+                ["fqdn_prefix"] = "sensor", ["fqdn_suffix"] = "local", ["fqdn_range_min"] = 1, ["fqdn_range_max"] = 10,
+                ["alerts_period"] = 1, ["qos"] = 1, ["publishDelay"] = 1, ["keepAlive"] = "00:00:30",
+            },
+            ["Serilog"] = new JsonObject { ["WriteTo"] = new JsonArray(new JsonObject { ["Name"] = "Console" }) },
+        };
+        var configFile = Path.Combine(SimulatorProcess.ConnectDataFolder, "Simulators.Mqtt.Sensors", "Config", "appsettings.json");
+        using var simulator = new SimulatorProcess("100_DratavoConnectSimulatorsMqttSens", "Dratavo.Connect.Simulators.Mqtt.Sensors",
+            new Dictionary<string, byte[]> { [configFile] = Encoding.UTF8.GetBytes(settings.ToJsonString()) });
+        await simulator.WaitStartedAsync();
+
+        Assert.Contains($"Will use server at 127.0.0.1:{broker.Port}", simulator.Output);
+    }
+
     [Theory]
     [InlineData(0, false)]
     [InlineData(1, true)]
