@@ -33,14 +33,14 @@ public class Program
             var configuration = configurationBuilder.Build();
 
 
+            SerilogHelper.ConfigureForComponentNoId(configuration);
+
             // Before we do anything give Log some context.
             Log = Serilog.Log.ForContext(MethodBase.GetCurrentMethod()!.DeclaringType!);
 
             Log.Information("---------- Simulator: MQTT Sensors Starting...");
 
             Log.Information("Reading config file at {ConfigFile}", path);
-
-            SerilogHelper.ConfigureForComponentNoId(configuration);
 
             Settings = configuration.GetSection("AppSettings").Get<SettingsConfig>()!;
 
