@@ -28,13 +28,16 @@ namespace Dratavo.IoT.Protocols.Stacks.Rest.Webhook
         /// </summary>
         public const string OK = "ok";
 
-        public static MessageHub Instance { get; } = new MessageHub();
-
         private WebhookReceiverHandler handler;
 
         private WhrMessageHubStore whrMessageHubStore;
 
         private static readonly ILog Log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+
+        /// <summary>
+        /// Below Log: static fields initialize in textual order, and the constructor logs.
+        /// </summary>
+        public static MessageHub Instance { get; } = new MessageHub();
 
         private JsonSerializerSettings JsonSerSettings { get; set; } = new JsonSerializerSettings()
         {
