@@ -24,7 +24,7 @@ public class ListenerCallbackInfo
         // listener and event name if later lookups depend on them.
         Listener = listener;
         EventName = eventName;
-        // The callback has only a private getter, so nothing outside this class can invoke it.
+        // The callback is public, so the listener manager that stores this info can invoke it.
         Callback = callback;
         ListenerPriorityForEvent = listenerPriorityForEvent;
     }
@@ -40,7 +40,7 @@ public class ListenerCallbackInfo
     public string EventName { get; }
 
     /// <summary>Gets the callback.</summary>
-    private Action<IListenerManager, EventArgs> Callback { get; }
+    public Action<IListenerManager, EventArgs> Callback { get; }
 
     /// <summary>
     /// Priority for event broadcast
