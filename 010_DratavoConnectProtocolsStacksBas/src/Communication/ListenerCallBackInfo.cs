@@ -10,9 +10,9 @@ namespace Dratavo.Connect.Protocols.Stacks.Base.Communication
     public class ListenerCallbackInfo
     {
         /// <summary>
-        /// Stored for the event registration and not read by any member of this class.
+        /// Stored for the event registration and read by the listener manager that notifies the listener.
         /// </summary>
-        private Action<IListenerManager, EventArgs> Callback { get; }
+        public Action<IListenerManager, EventArgs> Callback { get; }
 
         public ListenerCallbackInfo(
             IMessageHandler listener,
