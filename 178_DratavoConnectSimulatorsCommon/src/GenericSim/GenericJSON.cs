@@ -56,11 +56,11 @@ namespace Dratavo.Connect.Simulators.Common.GenericSim
         public string macAddress { get; set; } = "30-9C-23-C9-58-9A";
 
         /// <summary>
-        /// Deserializes a JSON string into a <see cref="Networking"/> instance.
+        /// Deserializes a JSON string into a <see cref="Network"/> instance.
         /// </summary>
         /// <param name="data">The JSON data to deserialize.</param>
-        /// <returns>A <see cref="Networking"/> object representing the deserialized JSON data.</returns>
-        public static Networking FromJson(string data) => JsonSerializer.Deserialize<Networking>(data, SerializerSettings.Settings);
+        /// <returns>A <see cref="Network"/> object representing the deserialized JSON data.</returns>
+        public static Network FromJson(string data) => JsonSerializer.Deserialize<Network>(data, SerializerSettings.Settings);
 
         /// <summary>
         /// Serializes the current instance of <see cref="Network"/> to its equivalent string
