@@ -9,9 +9,9 @@ namespace Dratavo.IoT.Simulators.Common.GenericSim
     public class Network
     {
         /// <summary>
-        /// This deserializes a Networking object, not a Network. Callers receive the outer type.
+        /// Deserializes the LAN settings made by ToJson back into a Network.
         /// </summary>
-        public static Networking FromJson(string data) => System.Text.Json.JsonSerializer.Deserialize<Networking>(data, SerializerSettings.Settings);
+        public static Network FromJson(string data) => System.Text.Json.JsonSerializer.Deserialize<Network>(data, SerializerSettings.Settings);
         public string ToJson() => System.Text.Json.JsonSerializer.Serialize(this, SerializerSettings.Settings);
 
         [JsonPropertyName("NetworkMode")]
