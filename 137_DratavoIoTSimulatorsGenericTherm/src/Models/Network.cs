@@ -30,10 +30,9 @@ namespace Dratavo.IoT.Simulators.GenericThermal.Models
         public string macAddress { get; set; } = "30-9C-23-C9-58-9A";
 
         /// <summary>
-        /// This returns a Networking, not a Network, so it cannot round-trip the JSON made by
-        /// ToJson below.
+        /// Deserializes the interface settings made by ToJson below back into a Network.
         /// </summary>
-        public static Networking FromJson(string data) => System.Text.Json.JsonSerializer.Deserialize<Networking>(data, Common.SerializerSettings.Settings);
+        public static Network FromJson(string data) => System.Text.Json.JsonSerializer.Deserialize<Network>(data, Common.SerializerSettings.Settings);
 
         public string ToJson() => System.Text.Json.JsonSerializer.Serialize(this, Common.SerializerSettings.Settings);
     }
