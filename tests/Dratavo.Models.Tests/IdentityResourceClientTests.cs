@@ -79,4 +79,18 @@ public class IdentityResourceClientTests
 
         Assert.Equal(400, error.StatusCode);
     }
+
+    [Fact]
+    public async Task AccessTokenClientSendsTheGivenTokenToTheV2Api()
+    {
+        using var server = new FakeIdentityServer(r => (200, ClaimsAnswer));
+
+        var manager = new AuthorizationServerResourceManagerBuilder<V2.IAuthorizationServerResourceManager>()
+            .GetAuthorizationServerReourceManagerWithAccessToken("user-token", server.BaseAddress, () => "next-token");
+        var result = await manager.CreateApplicationClaimsAsync(Claims());
+
+        Assert.Equal("app-1", result.Result.ApplicationReferenceId);
+        var call = Assert.Single(server.Requests);
+        Assert.Equal(("POST", "/api/applications/claims", "Bearer user-token", "2.0"), (call.Method, call.Path, call.Authorization, call.ApiVersion));
+    }
 }

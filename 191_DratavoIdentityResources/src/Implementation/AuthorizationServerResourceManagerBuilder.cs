@@ -95,8 +95,16 @@ public sealed class AuthorizationServerResourceManagerBuilder<TVersion> :
         string authorityAddress,
         Func<string> refreshTokenHandler)
     {
-        // A V1 manager is built whatever TVersion is. The cast succeeds only when that result is
-        // assignable to TVersion, and otherwise it throws InvalidCastException.
+        // The V2 interface gets a V2 manager; for any other TVersion a V1 manager is built, and the
+        // cast succeeds only when that result is assignable to TVersion.
+        if (typeof(TVersion) == typeof(Dratavo.Identity.Resources.Contracts.V2.IAuthorizationServerResourceManager))
+        {
+            return (TVersion)(object)new AuthResourceManagerV2().GetWithAccessToken(
+                accessToken,
+                authorityAddress,
+                refreshTokenHandler);
+        }
+
         return (TVersion)(object)new AuthResourceManagerV1().GetWithAccessToken(
             accessToken,
             authorityAddress,

@@ -72,6 +72,19 @@ namespace Dratavo.Identity.Resources.Implementation.V2
             return this;
         }
 
+        /// <summary>
+        /// Configures this instance with the caller's access token, as the version 1 manager does:
+        /// the authority address is the service base and the API suffix is "api/". The instance is
+        /// returned as the version 2 interface.
+        /// </summary>
+        internal Contracts.V2.IAuthorizationServerResourceManager GetWithAccessToken(string accessToken, string authorityAddress, Func<string> refreshTokenHandler)
+        {
+            ApiAddressSuffix = "api/";
+            ServiceBaseAddress = authorityAddress;
+            BuildWithAccessToken(accessToken, refreshTokenHandler);
+            return this;
+        }
+
         public async Task<ApiDataResult<List<User>>> GetUsersAsync()
         {
             try
