@@ -80,8 +80,8 @@ namespace Dratavo.Connect.ManagementServer.Services.ActionScheduling
         }
 
         /// <summary>
-        /// Spends at most MaxPossibleRequirements, or what is currently available when less than
-        /// that is free.
+        /// Spends at most MaxPossibleRequirements, or, per resource kind, what is currently
+        /// available when less than that is free.
         /// </summary>
         public IResourcesRecord GetMaxResourcesWeCanSpend(IResourcesState resourcesState)
         {
@@ -90,6 +90,7 @@ namespace Dratavo.Connect.ManagementServer.Services.ActionScheduling
             {
                 return MaxPossibleRequirements;
             }
+            availableResources.LimitBy(MaxPossibleRequirements);
             return availableResources;
         }
 
