@@ -26,10 +26,10 @@ namespace Dratavo.Connect.ManagementServer.Services.ActionScheduling
                     caringAboutCurrentResourceType = true;
                     freeAmount -= amountForBatch;
                 }
+                long localNumberOfItemsToProceed = freeAmount >= 0 ? long.MaxValue : 0;
                 // When the base exceeds what is free, this clamps to 0, so the per-id quotient
                 // becomes 0 instead of negative.
                 freeAmount = freeAmount > 0 ? freeAmount : 0;
-                long localNumberOfItemsToProceed = freeAmount >= 0 ? long.MaxValue : 0;
 
                 var amountPerId = processingRequirementsPerId == null ? 0 : processingRequirementsPerId[resourceTypeId];
                 if (amountPerId > 0)
