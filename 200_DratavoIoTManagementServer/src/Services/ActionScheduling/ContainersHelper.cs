@@ -29,10 +29,10 @@ public static class ContainersHelper
                 available -= baseRequirement;
             }
 
+            long max = available >= 0 ? long.MaxValue : 0;
             // A base requirement above what is available clamps to zero, so the per-unit division
             // yields 0 units.
             available = available > 0 ? available : 0;
-            long max = available >= 0 ? long.MaxValue : 0;
 
             long perUnitRequirement = processingRequirementsPerId?[type] ?? 0;
             if (perUnitRequirement > 0)
