@@ -32,10 +32,12 @@ namespace Dratavo.Connect.ManagementServer.Services.ActionScheduling
       // Retire any running delay first. The new timer carries the fresh generation id.
       var myId = CancelActiveDelayInternal();
 
-      // One-shot timer, because the period is Infinite.
-      var delayTimer = new Timer(TimerTickHandler, myId, delayMs, Timeout.Infinite);
+      // One-shot timer, because the period is Infinite. It is started only once stored, so a short
+      // delay cannot fire before its reference is set.
+      var delayTimer = new Timer(TimerTickHandler, myId, Timeout.Infinite, Timeout.Infinite);
 
       Interlocked.Exchange(ref currentDelayTimer, delayTimer);
+      delayTimer.Change(delayMs, Timeout.Infinite);
     }
 
     // ---------------
@@ -61,12 +63,16 @@ namespace Dratavo.Connect.ManagementServer.Services.ActionScheduling
     // ---------------
     private void TimerTickHandler(object myId)
     {
-      // Drop the reference to the timer that has just fired.
-      Interlocked.Exchange(ref currentDelayTimer, null);
+      // Read before the id check: a newer delay bumps the id before it swaps the reference, so
+      // while the id still matches, this is the timer that has just fired.
+      var localCurrentDelayTimer = Interlocked.CompareExchange(ref currentDelayTimer, null, null);
 
       // A stale timer does nothing
       if ((long)myId == Interlocked.Read(ref timerId))
       {
+        // Drop the reference to the timer that has just fired, unless a newer delay replaced it.
+        Interlocked.CompareExchange(ref currentDelayTimer, null, localCurrentDelayTimer);
+
         // Release the thread
         resumeProcessingHandler.Invoke();
       }
