@@ -950,7 +950,7 @@ public class DeviceActionFiringService(
         if(matchDevice.DeviceTypeId != currentDevice.DeviceTypeId )
         {
             var responseDeviceTypeApiIds = DeviceTypesInMemoryService.GetDeviceTypeProfile((int) matchDevice.DeviceTypeId).ApiTypeIds;
-            var deviceApiIds = DeviceTypesInMemoryService.GetDeviceTypeProfile(currentDevice.Id).ApiTypeIds;
+            var deviceApiIds = DeviceTypesInMemoryService.GetDeviceTypeProfile((int) currentDevice.DeviceTypeId).ApiTypeIds;
             if (DeviceVersionHelper.ShouldUpdateDeviceTypeId(responseDeviceTypeApiIds, deviceApiIds))
             {
                 cacheManagerDevice.UpdateDeviceState(matchedDeviceId, null, synthetics: new SyntheticDTO { DeviceTypeId = (int)currentDevice.DeviceTypeId }, userId: response.ActionTrackingInfo?.UserId);
