@@ -61,7 +61,7 @@ public partial class AuditLoggingService : IAuditLoggingService
 
         var logEvent = CreateLogEvent(AuditSource.UsersPermissions, AuditAction.LdapUserImported, logMessage, importedUser, null);
         var target = new AuditTarget(
-            importedUser.Id,
+            connection.Id,
             AuditTargetType.LdapConnection);
         AuditLogProcessorService.LogEvent(logEvent, [target]);
     }
