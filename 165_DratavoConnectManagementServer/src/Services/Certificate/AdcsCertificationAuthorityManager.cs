@@ -380,10 +380,10 @@ namespace Dratavo.Connect.ManagementServer.Services.Certificate
         {
             dynamic certificateRequest = ComObjectFactory.CreateComObject(ComGuids.CertRequestGuid);
 
-            // Credentials are set only for non-DCOM protocols and only under this authentication
-            // type.
+            // Credentials are set only for non-DCOM protocols and only under these authentication
+            // types; anonymous mode sets them empty.
             if(AdcsConfiguration.AdcsPkiTemplate!.Protocol != AdcsProtocol.DCOM
-                && AdcsConfiguration.AdcsPkiTemplate!.AdcsAuthenticationType == AdcsAuthenticationType.None)
+                && AdcsConfiguration.AdcsPkiTemplate!.AdcsAuthenticationType is AdcsAuthenticationType.None or AdcsAuthenticationType.UserNamePassword)
             {
                 // Set the user info in the request (username and password)
                 certificateRequest.SetCredential(
