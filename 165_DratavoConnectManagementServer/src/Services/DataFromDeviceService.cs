@@ -25,6 +25,7 @@ public class DataFromDeviceService : IDataFromDeviceService
     private readonly ISecurityDatabaseService securityDatabaseService;
     private readonly IBrowserNotificationService browserNotificationService;
     private readonly IEmailService emailService;
+    private readonly IMsUrlService msUrlService;
 
     public DataFromDeviceService(
         IDataFromDeviceDatabaseService dataFromDeviceDatabaseService,
@@ -32,7 +33,8 @@ public class DataFromDeviceService : IDataFromDeviceService
         IRulesDatabaseService rulesDatabaseService,
         ISecurityDatabaseService securityDatabaseService,
         IEmailService emailService,
-        IBrowserNotificationService browserNotificationService)
+        IBrowserNotificationService browserNotificationService,
+        IMsUrlService msUrlService)
     {
         this.dataFromDeviceDatabaseService = dataFromDeviceDatabaseService;
         this.fileStoreClient = fileStoreClient;
@@ -40,6 +42,7 @@ public class DataFromDeviceService : IDataFromDeviceService
         this.securityDatabaseService = securityDatabaseService;
         this.emailService = emailService;
         this.browserNotificationService = browserNotificationService;
+        this.msUrlService = msUrlService;
     }
 
     public async Task AddAsync(ApplicationDbContext dbContext, FileStoreType fileStoreType, string purpose, string contentType, int? userId, int? ruleId, string deviceInternalId)
@@ -219,9 +222,11 @@ public class DataFromDeviceService : IDataFromDeviceService
             throw new EntityNotFoundException(ErrorCode.NotFoundDataFromDevice, emailDataFromDeviceView.Id);
         }
 
+        // The stored location (relative, as AddAsync saves it) is put under the File Store base URL.
         // Only an absolute URL can be downloaded. The browser is notified before the exception is
         // thrown, so the user sees the failure either way.
-        if (!Uri.TryCreate(dataFromDevice.FileStoreLocation, UriKind.Absolute, out _))
+        var fileUrl = FileStoreUrlParser.BuildProperFileStoreDownloadUrl(dataFromDevice.FileStoreLocation, msUrlService.GetFileStoreBaseUrl());
+        if (!Uri.TryCreate(fileUrl, UriKind.Absolute, out _))
         {
             browserNotificationService.SendSimpleNotification(BrowserNotificationType.EmailDataFromDeviceFailed);
             throw new InvalidArgumentException(ErrorCode.FailedToDownloadFileFromFileStore,"File url is not valid");
@@ -231,7 +236,7 @@ public class DataFromDeviceService : IDataFromDeviceService
         HttpResponseMessage responseMessage;
         try
         {
-            responseMessage = await fileStoreClient.SendRequestAsync(HttpMethod.Get, dataFromDevice.FileStoreLocation)
+            responseMessage = await fileStoreClient.SendRequestAsync(HttpMethod.Get, fileUrl)
                                                    .ConfigureAwait(false);
 
             if (!responseMessage.IsSuccessStatusCode)
