@@ -158,8 +158,7 @@ namespace Dratavo.Connect.ManagementServer.Services
                 await HandleLicenseThresholdNotification(context, license, newApprovedDevicesCount).ConfigureAwait(false);
             }
 
-            // ToDictionary throws on duplicate keys; the returned list is the caller's sequence,
-            // not the de-duplicated set.
+            // The returned list is the de-duplicated set, so ToDictionary sees each device once.
             var deviceDeviceTypeMap = approvedDevices.ToDictionary(x => x, x => cacheManagerDevice.GetDeviceTypeId(x));
             StoredPropertyService.SetDefaultPropertyValues(deviceDeviceTypeMap);
 
@@ -304,9 +303,8 @@ namespace Dratavo.Connect.ManagementServer.Services
             // Blocking sync writes the cache to the database before callers run audit, rules and
             // listeners that may read stored state.
             await CacheManager.SyncToDBNowBlockingAsync();
-            // The original sequence is returned, so duplicates in the input appear more than once
-            // here.
-            return deviceIds;
+            // The de-duplicated set is returned, so a device listed twice is handled once.
+            return deviceIdSet;
         }
 
         private IDictionary<int, bool> SetDevicesAsApprovedForEnrollmentRule(ApplicationDbContext context,
