@@ -77,7 +77,7 @@ public partial class AuditLoggingService : IAuditLoggingService
 
         var logEvent = CreateLogEvent(AuditSource.UsersPermissions, AuditAction.UserGroupImport, logMessage, importedGroup, null);
         var target = new AuditTarget(
-            importedGroup.Id,
+            connection.Id,
             AuditTargetType.LdapConnection);
         AuditLogProcessorService.LogEvent(logEvent, [target]);
     }
