@@ -40,4 +40,22 @@ public class DeviceCertificateDatabaseServiceTests
         Assert.False(unlinked);
         Assert.Equal(new[] { 1, 2 }, context.DeviceToCertificates.Select(d => d.DeviceId).OrderBy(id => id));
     }
+
+    [Fact]
+    public async Task AnUnlinkedCertificateOfTheCategoryIsNotPendingForTheDevice()
+    {
+        using var context = SqliteTables.Create(typeof(Certificate), typeof(DeviceToCertificate));
+        context.Certificates.AddRange(
+            new Certificate { Id = 10, CommonName = "new", SerialNumber = "10", Category = CertificateCategory.MQTT_Client_Certificate },
+            new Certificate { Id = 11, CommonName = "older", SerialNumber = "11", Category = CertificateCategory.MQTT_Client_Certificate },
+            new Certificate { Id = 12, CommonName = "uploaded", SerialNumber = "12", Category = CertificateCategory.MQTT_Client_Certificate });
+        context.DeviceToCertificates.AddRange(
+            new DeviceToCertificate { DeviceId = 1, CertificateId = 10, DeploymentStatus = DeploymentStatus.NotDeployed },
+            new DeviceToCertificate { DeviceId = 1, CertificateId = 11, DeploymentStatus = DeploymentStatus.NotDeployed });
+        context.SaveChanges();
+
+        var ids = await new DeviceCertificateDatabaseService(null!, null!).GetNotDeployedCertificateIdsForDeviceInCategoryAsync(context, 10, 1, CertificateCategory.MQTT_Client_Certificate);
+
+        Assert.Equal(new[] { 11 }, ids);
+    }
 }

@@ -498,6 +498,7 @@ public class DeviceCertificateDatabaseService(
         return await context.Certificates
             .Where(x => x.Category == category
                         && x.Id != certificateId
+                        && x.DeviceToCertificates.Any()
                         && x.DeviceToCertificates.All(dc => dc.DeviceId == deviceId && dc.DeploymentStatus == DeploymentStatus.NotDeployed))
             .Select(x => x.Id)
             .ToArrayAsync();
