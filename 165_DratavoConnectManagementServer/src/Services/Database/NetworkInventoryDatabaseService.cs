@@ -107,10 +107,10 @@ public class NetworkInventoryDatabaseService : INetworkInventoryDatabaseService
             if (report.PreviousSearchStartedAt.HasValue && report.PreviousSearchFinishedAt.HasValue)
             {
                 statistics.PreviouseSearchDate = report.PreviousSearchFinishedAt;
-                // This counts links whose LastTimeAtThisReport falls within the previous search
-                // window, using the same inclusive start and exclusive finish.
+                // This counts links first made since the last search started, i.e. devices the
+                // last search found for the first time in this report.
                 statistics.NewDevicesCount = await query
-                    .CountAsync(x => x.LastTimeAtThisReport >= report.PreviousSearchStartedAt.Value && x.LastTimeAtThisReport < report.PreviousSearchFinishedAt.Value)
+                    .CountAsync(x => x.FirstTimeAtThisIP >= report.LastSearchStartedAt)
                     .ConfigureAwait(false);
             }
             else
