@@ -58,15 +58,15 @@ public class InstallerService(IInstallerDbContextFactory installerDbContextFacto
     private async Task<FileStoreType?> UploadAndGetNewInstallerFileAsync(InstallerDbContext context, RuntimeIdentifier runtimeIdentifier)
     {
         var uploadCompletionSource = new TaskCompletionSource<bool>();
+        // Registered before waiting for the lock so waiters calling
+        // WaitForPackageUploadToFileStoreToCompleteAsync while this attempt is queued or running
+        // wait for this attempt.
+        PackageUploadToFileStoreCompleteByRuntime[runtimeIdentifier] = uploadCompletionSource;
         // One upload at a time across all runtimes prevents two checks of the same runtime both
         // uploading and deleting each other's file.
         await InstallerFileLock.WaitAsync();
         try
         {
-            // Registered before any check so waiters calling
-            // WaitForPackageUploadToFileStoreToCompleteAsync during the run wait for this attempt.
-            PackageUploadToFileStoreCompleteByRuntime[runtimeIdentifier] = uploadCompletionSource;
-
             var (fileToken, hashOfFileInDb) = await InstallerDatabaseService.GetInstallerFileTokenAndHashAsync(context, runtimeIdentifier.Value);
 
             // Without a stored hash there is nothing to compare or upload, so the runtime is
