@@ -18,4 +18,19 @@ public class SmsBucketTests
         Assert.Equal(2, slice.Size);
         Assert.Equal(3, bucket.Size);
     }
+
+    [Fact]
+    public void SplitAfterAllRecipientsWereTakenGivesAnEmptySlice()
+    {
+        var request = SmsSendActionRequest.BuildCommonActionRequest(
+            null, ["+1001", "+1002"], "Toner low", "Alert", null!);
+        var bucket = new SmsBucket(request);
+        bucket.Split(2, out _);
+
+        var slice = bucket.Split(1, out var sliceSize);
+
+        Assert.Equal(0, sliceSize);
+        Assert.Equal(0, slice.Size);
+        Assert.Equal(0, bucket.Size);
+    }
 }

@@ -62,7 +62,7 @@ public class SmsBucket
     /// <param name="recipientsPhoneNumbers">Remaining recipients to process for this bucket.</param>
     /// <param name="isChild">Indicates whether this instance is a split child that should not propagate completion upstream.</param>
     public SmsBucket(SmsSendActionRequest item, ReadOnlyMemory<string> recipientsPhoneNumbers, bool isChild)
-        : base(item.AggregationKey, item)
+        : base(item?.AggregationKey, item)
     {
         this.isChild = isChild;
         this.recipientsPhoneNumbers = recipientsPhoneNumbers;
