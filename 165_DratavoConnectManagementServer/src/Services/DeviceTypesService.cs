@@ -775,6 +775,9 @@ dtdPackageDescriptor.Version, bytes.Length);
                 throw new InvalidArgumentException(ErrorCode.FolderNotFound, sourceDir + " folder not found");
             }
 
+            if (!Directory.Exists(sourceDir))
+                return;
+
             var sourceDirectoryInfo = new DirectoryInfo(sourceDir);
             var targetDirectoryInfo = new DirectoryInfo(targetDir);
             if (!Directory.Exists(targetDir))
