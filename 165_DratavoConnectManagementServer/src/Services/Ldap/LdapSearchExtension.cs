@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using Serilog;
 using Dratavo.Connect.Common.Directories;
 using Dratavo.Connect.Common.Logging;
+using Dratavo.Connect.ManagementServer.DataStructures.Settings.Directories;
 
 namespace Dratavo.Connect.ManagementServer.Services.Ldap
 {
@@ -81,7 +82,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Ldap
                 // same host in this loop is skipped.
                 visitedHosts.Add(upHost);
 
-                tasks.Add(Task.Factory.StartNew(() => ChildSearchTask(search, visitedHosts)));
+                tasks.Add(Task.Factory.StartNew(() => ChildSearchTask(host, search, visitedHosts)));
             }
 
             try
@@ -107,14 +108,18 @@ namespace Dratavo.Connect.ManagementServer.Services.Ldap
         /// Runs on a worker thread, so visitedHosts must stay a concurrent collection. Only
         /// DirectoryServiceException is caught here; other exceptions reach Task.WaitAll.
         /// </summary>
-        private static void ChildSearchTask(ILdapSearch search, ConcurrentBag<string> visitedHosts)
+        private static void ChildSearchTask(string host, ILdapSearch search, ConcurrentBag<string> visitedHosts)
         {
             try
             {
-                var connection = search.Context.DefaultConnection;
+                var connectionInfo = (LdapConnectionConfiguration)search.Context.ConnectionInfo.Clone();
+                connectionInfo.Server = host;
+                using var connection = search.Context.CreateLdapConnection(connectionInfo);
 
+                // The referred host itself was marked as visited by the caller; only a connection
+                // that reached another, already visited host is skipped.
                 var upHost = connection.SessionOptions.HostName.ToUpperInvariant();
-                if (visitedHosts.Contains(upHost))
+                if (upHost != host.ToUpperInvariant() && visitedHosts.Contains(upHost))
                 {
                     return;
                 }
