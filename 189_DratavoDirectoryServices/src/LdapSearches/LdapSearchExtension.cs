@@ -127,7 +127,9 @@ public static class LdapSearchExtension
 
             var visitedHost = connection.SessionOptions.HostName.ToUpperInvariant();
 
-            if (visitedHosts.Contains(visitedHost))
+            // The referred host itself was marked as visited by the caller; only a connection
+            // that reached another, already visited host is skipped.
+            if (visitedHost != host && visitedHosts.Contains(visitedHost))
             {
                 return;
             }
