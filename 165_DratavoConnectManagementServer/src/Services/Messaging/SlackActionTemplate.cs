@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using Dratavo.Connect.ManagementServer.DataStructures.Settings;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
 using Dratavo.Connect.ManagementServer.Slack.Message;
 
@@ -26,4 +27,10 @@ public class SlackActionTemplate
     public string ActionName;
 
     public IList<IDevice> AffectedDevices;
+
+    /// <summary>
+    /// Set only by a test call; the message is then sent with this configuration instead of the
+    /// stored one.
+    /// </summary>
+    public SlackConfig Config;
 }

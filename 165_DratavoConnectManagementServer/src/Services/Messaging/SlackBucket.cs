@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Dratavo.Connect.Common.RateLimiting;
+using Dratavo.Connect.ManagementServer.DataStructures.Settings;
 using Dratavo.Connect.ManagementServer.DataStructures.SystemComponentEntities;
 using Dratavo.Connect.ManagementServer.Services.ActionScheduling;
 using Dratavo.Connect.ManagementServer.Services.ActionScheduling.Messaging;
@@ -35,6 +36,8 @@ namespace Dratavo.Connect.ManagementServer.Services.Messaging
         public string ActionName => AnyTemplate.ActionName;
 
         public int TemplateId => AnyTemplate.TemplateId;
+
+        public SlackConfig Config => AnyTemplate.Config;
 
         /// <summary>
         /// Devices are gathered from every item, so one send covers all grouped requests; null when

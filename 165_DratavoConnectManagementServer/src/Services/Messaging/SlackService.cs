@@ -31,7 +31,7 @@ namespace Dratavo.Connect.ManagementServer.Services.Messaging
     /// Sends Slack messages for test calls, plain posts with attachments and rule-triggered device
     /// alerts. Every send goes through the action scheduler, then either the rate-limited buffer or
     /// a direct call to ActionHandlerAsync. The Slack configuration is read again from settings
-    /// each time it is needed.
+    /// each time it is needed, except for a test call, which sends with the configuration it is given.
     /// </summary>
     public class SlackService : ISlackService, IDisposable
     {
@@ -156,7 +156,8 @@ namespace Dratavo.Connect.ManagementServer.Services.Messaging
             var template = new SlackActionTemplate
             {
                 MessageType = SlackMessageTypes.RawMessage,
-                RawMessage = message
+                RawMessage = message,
+                Config = config
             };
 
             // We directly use rawMessage since itâ€™s already a valid Slack message object
@@ -319,14 +320,14 @@ namespace Dratavo.Connect.ManagementServer.Services.Messaging
                     }
 
                     context = MsDbContextFactory.CreateNewApplicationDbContext();
-                    // Settings are reread for every message, so a configuration change or a
-                    // refreshed token takes effect without a restart. This also overwrites the
-                    // shared slackConfig field.
-                    slackConfig = SettingsDatabaseService.FindSettingByName<SlackConfig>(context, "SlackConfig");
+                    // Settings are reread for every message that carries no test configuration, so
+                    // a configuration change or a refreshed token takes effect without a restart.
+                    // This also overwrites the shared slackConfig field.
+                    slackConfig = message.Config ?? SettingsDatabaseService.FindSettingByName<SlackConfig>(context, "SlackConfig");
 
                     ValidateSlackConfig(slackConfig);
 
-                    await slackClient.ConnectAsync(slackConfig).ConfigureAwait(false);
+                    await slackClient.ConnectAsync(slackConfig, message.Config != null).ConfigureAwait(false);
                 }
                 catch (Exception ex)
                 {
