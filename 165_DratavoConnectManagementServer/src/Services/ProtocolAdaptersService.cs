@@ -712,7 +712,7 @@ public class ProtocolAdaptersService : IProtocolAdaptersService
         // if not, add them to the set for deletion.
         // Additionally, if by chance there are PAs with the cluster role == ClusterMember, add their master cluster PA's ids to the set for deletion.
         // If there are PAs to delete and some master cluster PAs, save the ids of the master PAs for the last step.
-        var groupWithClusterMemberAndStandalone = groups.FirstOrDefault(c => c.Key == ProtocolAdapterClusterRole.ClusterMember || c.Key == ProtocolAdapterClusterRole.NotClustered);
+        var groupWithClusterMemberAndStandalone = groups.Where(c => c.Key == ProtocolAdapterClusterRole.ClusterMember || c.Key == ProtocolAdapterClusterRole.NotClustered).SelectMany(c => c);
         if (groupWithClusterMemberAndStandalone != null)
         {
             foreach (var pa in groupWithClusterMemberAndStandalone)
