@@ -638,7 +638,8 @@ public class SAMLService : ISAMLService
             IdentitySettingsId = identitySettingsId,
             ClientId = samlSettingsView.GraphClientId,
             TenantId = samlSettingsView.GraphTenantId,
-            ClientSecret = EncryptionService.Encrypt(samlSettingsView.GraphClientSecret.Secret)
+            // A blank secret stays blank, so an update keeps the stored secret.
+            ClientSecret = string.IsNullOrWhiteSpace(samlSettingsView.GraphClientSecret.Secret) ? null : EncryptionService.Encrypt(samlSettingsView.GraphClientSecret.Secret)
         };
     }
 
