@@ -11,13 +11,14 @@ namespace Dratavo.Connect.ManagementServer.Services.StoredProperties.CsvExportIm
 
         /// <summary>
         /// The state only moves forward: FirstRow, then AfterTitle, then Data. At most two leading
-        /// rows can be skipped, and only at the start. Blank rows never advance the state.
+        /// rows can be skipped, and only at the start. Blank rows are skipped anywhere and never
+        /// advance the state.
         /// </summary>
         public bool ShouldSkipLeadingRow(string[] row)
         {
             if (row == null || row.Length == 0 || (row.Length == 1 && string.IsNullOrWhiteSpace(row[0])))
             {
-                return false;
+                return true;
             }
 
             switch (state)
