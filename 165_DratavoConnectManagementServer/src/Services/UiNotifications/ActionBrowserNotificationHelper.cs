@@ -181,9 +181,9 @@ public class ActionBrowserNotificationHelper
             return;
         }
 
-        // The Send step gets the "generated" notification; any other step gets the update
-        // notification.
-        if (certificateContext.Step == CertificateProcessingStep.Generation)
+        // The Generation step gets the "generated" notification; any other step, or a result
+        // without a certificate node, gets the update notification.
+        if (certificateContext?.Step == CertificateProcessingStep.Generation)
         {
             browserNotificationService.SendDeviceCertsUpdateGeneratedNotification(device.Id, device.Name, requestBag.UserId);
         }
