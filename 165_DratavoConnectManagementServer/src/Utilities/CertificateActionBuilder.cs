@@ -47,14 +47,17 @@ public static class CertificateActionBuilder
                 continue;
             }
 
-            // Set as soon as any input matches a template, even if its serialization later yields
-            // null and the input is left out.
+            // Set as soon as any input matches a template.
             isActionDeploymentAction = true;
             var actionArgValue = await SerializeArgumentAsync(inputDict.Value, certificateDeploymentTemplate.Value, false, downloadFileFunc);
             if (actionArgValue != null)
             {
                 actionInputDict[inputDict.Key] = actionArgValue;
                 optionalDict[inputDict.Key] = inputDict.Value.Input.Optional;
+            }
+            else
+            {
+                return new BuildInputsResult(false, actionInputDict, optionalDict, certificateIds);
             }
 
             // A template with a separate key file needs the key argument; without one, the
@@ -108,8 +111,7 @@ public static class CertificateActionBuilder
 
     /// <summary>
     /// Returns null for non-compound inputs, a missing store type, an unsupported property type or
-    /// a failed download; the caller treats null as "leave this input out" for certificates and as
-    /// failure for keys.
+    /// a failed download; the caller treats null as failure for certificates and for keys.
     /// </summary>
     private static async Task<string?> SerializeArgumentAsync(IEntityOperationInput inputDef, CertificateDeployTemplate templateValue, bool forKey, FileDownloader downloadFileFunc)
     {
