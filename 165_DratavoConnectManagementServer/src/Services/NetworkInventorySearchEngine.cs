@@ -601,7 +601,6 @@ public class NetworkInventorySearchEngine
                     report.PreviousSearchStartedAt = report.LastSearchStartedAt;
                     report.PreviousSearchFinishedAt = report.LastSearchFinishedAt;
                     report.LastSearchStartedAt = search.StartedAt;
-                    report.LastSearchFinishedAt = DateTimeOffset.UtcNow;
                     List<InventoryReportWarning> warnings = this.SearchPaStatesToWarnings(search);
 
                     await this.NetworkInventoryDatabaseService.MarkReportAllDevicesAsSeenAsync(locaDbContext, report.Id).ConfigureAwait(false);
@@ -627,6 +626,10 @@ public class NetworkInventorySearchEngine
                             newDevicesCount += npc;
                         }
                     }
+
+                    // Stamped after the results are saved, so the devices this search found fall
+                    // within its window.
+                    report.LastSearchFinishedAt = DateTimeOffset.UtcNow;
 
                     await locaDbContext.SaveChangesAsync().ConfigureAwait(true);
 
