@@ -471,7 +471,7 @@ namespace Dratavo.IoT.ManagementServer.Services.Database.ActivityTracking
 
             // Left as a deferred query, so it becomes a subquery inside each table's Where rather
             // than being loaded here.
-            var initiatorsIds = initiatorIdsQuery.Select(x => x.Id);
+            var initiatorsIds = initiatorIdsQuery.Select(x => x.ActivityId);
 
             // The root filters run now, against the database, and their result is held in memory.
             // Every call therefore issues a query before the main joined query is built.
@@ -490,9 +490,9 @@ namespace Dratavo.IoT.ManagementServer.Services.Database.ActivityTracking
             switch(typeof(TEntity).Name)
             {
                 case nameof(ActivityEntity):
-                    // Keeps activities whose ActivityId appears among the Ids of the filtered
-                    // initiators. With no initiator filters that is every initiator Id, so no
-                    // activity whose ActivityId is absent from that list survives.
+                    // Keeps activities whose ActivityId appears among the ActivityIds of the
+                    // filtered initiators. With no initiator filters that is every initiator's
+                    // ActivityId, so no activity without an initiator survives.
                     query = (query as IQueryable<ActivityEntity>).Where(x => initiatorsIds.Contains(x.ActivityId)).Select(y => y).AsQueryable() as IQueryable<TEntity>;
                     break;
                 // Same restriction as for activities, matched through the action's ActivityId.
