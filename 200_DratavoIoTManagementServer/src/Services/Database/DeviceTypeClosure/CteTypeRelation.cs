@@ -33,7 +33,7 @@ public class CteTypeRelation : CteBase
         // Example: for chain 3→2→1 this yields (3,3,0), (3,2,1), (3,1,2), plus the matching rows
         // for 2 and 1.
         return SqQueryBuilder
-            .Select(recursiveTypesCte.Id, recursiveTypesCte.ParentId, SqQueryBuilder.Literal(1).As(this.Depth))
+            .Select(recursiveTypesCte.Id, recursiveTypesCte.ParentId, recursiveTypesCte.Depth)
             .From(recursiveTypesCte)
             .UnionAll()
             .Select(deviceTypesForBaseQuery.Id, deviceTypesForBaseQuery.Id.As(this.ParentId), SqQueryBuilder.Literal(0).As(this.Depth))
