@@ -27,9 +27,8 @@ namespace Dratavo.Connect.ManagementServer.Services.Database.DeviceTypeClosure
             var cteRecursive = new CteRecursive();
             var childDevice = AllTables.GetDeviceTypes();
 
-            // Each ancestor row gets depth 1 regardless of how far up it is, so the recursive
-            // depth is dropped here.
-            return SqQueryBuilder.Select(cteRecursive.Id, cteRecursive.ParentId, SqQueryBuilder.Literal(1).As(this.Depth))
+            // Each ancestor row keeps the recursive depth, its distance up the parent chain.
+            return SqQueryBuilder.Select(cteRecursive.Id, cteRecursive.ParentId, cteRecursive.Depth)
                 .From(cteRecursive)
                 .UnionAll(
                     SqQueryBuilder.Select(childDevice.Id, childDevice.Id.As(this.ParentId), SqQueryBuilder.Literal(0).As(this.Depth))
