@@ -21,7 +21,7 @@ namespace Dratavo.IoT.ManagementServer.Services.Ldap.LdapSearches
             // Placeholder 0 is the search string, so the filter matches a group object whose id
             // attribute equals the searched value.
             LdapFilter = string.Format(CultureInfo.InvariantCulture, "(&({1}={2})({3}={0}))",
-                SearchString, Context.Schema.GeneralAttributes.ObjectClassAttributeName, Context.Schema.GeneralAttributes.ObjectClassGroupAttributeValue, Context.Schema.UserAttributes.IdAttributeName);
+                SearchString, Context.Schema.GeneralAttributes.ObjectClassAttributeName, Context.Schema.GeneralAttributes.ObjectClassGroupAttributeValue, Context.Schema.GroupAttributes.IdAttributeName);
             // Only primaryGroupToken is requested; the second search needs it to find users whose
             // primary group this is.
             SearchAttributeList = new[] { "primaryGroupToken" };
