@@ -23,14 +23,14 @@ public class LdapSearchGetGroupUsers : LdapSearchBase
         : base(context, searchObject)
     {
         // Placeholder {0} is the searched value and goes last in the filter, matched against the
-        // configured user id attribute on objects of the group class.
+        // configured group id attribute on objects of the group class.
         LdapFilter = string.Format(
             CultureInfo.InvariantCulture,
             "(&({1}={2})({3}={0}))",
             SearchString,
             Context.Schema.GeneralAttributes.ObjectClassAttributeName,
             Context.Schema.GeneralAttributes.ObjectClassGroupAttributeValue,
-            Context.Schema.UserAttributes.IdAttributeName);
+            Context.Schema.GroupAttributes.IdAttributeName);
 
         // Only primaryGroupToken is requested because the second search needs the token and the
         // distinguished name, which every entry carries anyway.
