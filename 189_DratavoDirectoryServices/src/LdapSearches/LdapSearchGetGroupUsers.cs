@@ -18,7 +18,7 @@ namespace Dratavo.DirectoryServices.LdapSearches
             LdapFilter = string.Format(CultureInfo.InvariantCulture, "(&({1}={2})({3}={0}))", SearchString,
                 Context.Schema.GeneralAttributes.ObjectClassAttributeName,
                 Context.Schema.GeneralAttributes.ObjectClassGroupAttributeValue,
-                Context.Schema.UserAttributes.IdAttributeName);
+                Context.Schema.GroupAttributes.IdAttributeName);
             SearchAttributeList = new string[] { "primaryGroupToken" };
         }
 
