@@ -7,10 +7,7 @@ namespace Dratavo.HelpDesk.Framework.Client.MobiControl.Models
     [ExcludeFromCodeCoverage]
     public class MobiControlUserGroup
     {
-        /// <summary>
-        /// Read from and written under the member name "false", not "IsInherited".
-        /// </summary>
-        [DataMemberAttribute(Name="false")]
+        [DataMemberAttribute(Name="IsInherited")]
         public bool IsInherited{ get; set; }
 
         [DataMemberAttribute(Name="Name")]
