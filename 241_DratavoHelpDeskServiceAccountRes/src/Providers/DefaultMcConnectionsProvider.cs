@@ -439,10 +439,11 @@ namespace Dratavo.HelpDesk.Service.Account.RestApi.Providers
             updateConnection.StoreClientSecret = updateConnection.UpdateClientSecret
                 ? updateConnection.ClientSecret
                 : updateConnection.StoreClientSecret;
-            // The column argument limits which columns the data provider updates. The row is then
-            // read back by Id so the result reflects what was written.
+            // The column argument names the columns the data provider leaves unchanged; none is
+            // left, so every column is written. The row is then read back by Id so the result
+            // reflects what was written.
             var affectedRows = await DataProvider.UpdateAsync(updateConnection.ToData(RsaKey),
-                McConnectionsDataColumns.ConnectionName);
+                McConnectionsDataColumns.None);
 
             var updatedConnectionData = await DataProvider.GetAsync(updateConnection.Id);
 
