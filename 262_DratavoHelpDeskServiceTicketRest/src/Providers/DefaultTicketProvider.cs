@@ -1227,12 +1227,12 @@ namespace Dratavo.HelpDesk.Service.Ticket.RestApi.Providers
 
                 if (associationChanges.SourceIncidentTicketId == sourceTicket.IncidentTicketId)
                 {
-                    newValueModel.AssociatedTicketId = associationChanges.SourceIncidentPrefixedId;
+                    newValueModel.AssociatedTicketId = associationChanges.DestinationIncidentPrefixedId;
                     newValueModel.AssociationType = associationChanges.AssociationType;
                 }
                 else
                 {
-                    newValueModel.AssociatedTicketId = associationChanges.DestinationIncidentPrefixedId;
+                    newValueModel.AssociatedTicketId = associationChanges.SourceIncidentPrefixedId;
                     newValueModel.AssociationType = GetInverseAssociationName(associationChanges.AssociationType);
                 }
             }
