@@ -121,6 +121,14 @@ public static class Program
             Assert.Contains("returned on HD-2 HD-1 resolvedby", output);
         }
 
+        [Fact]
+        public void UpdatedLinkTypeIsStored()
+        {
+            string[] output = RunUnderMono(UpdateProgram, "related", "HD-1", "resolves");
+
+            Assert.Contains("stored HD-1 resolves HD-2", output);
+        }
+
         /// <summary>
         /// Compiles the program with Mono's mcs against the net48 HelpDesk libraries in the console host's build output, runs
         /// it under Mono with the arguments and returns its output lines.

@@ -1114,7 +1114,9 @@ namespace Dratavo.HelpDesk.Service.Ticket.RestApi.Providers
                     throw new NotFoundException(Resources.Error_TicketAssociationNotFound);
                 }
 
-                const TicketAssociationDataColumns dataColumns = TicketAssociationDataColumns.AssociationType;
+                // The columns the update leaves unchanged: none, so the new type and any swapped
+                // ends are written.
+                const TicketAssociationDataColumns dataColumns = TicketAssociationDataColumns.None;
 
                 IncidentTicketData destinationTicket;
 
