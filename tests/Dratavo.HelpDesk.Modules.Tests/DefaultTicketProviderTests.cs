@@ -129,6 +129,17 @@ public static class Program
             Assert.Contains("stored HD-1 resolves HD-2", output);
         }
 
+        [Fact]
+        public void TurnedLinkPublishesEachTicketsOldView()
+        {
+            // HD-1 blockedby HD-2 becomes HD-1 blocking HD-2, stored as HD-2 blockedby HD-1.
+            string[] output = RunUnderMono(UpdateProgram, "blockedby", "HD-1", "blocking");
+
+            Assert.Contains("stored HD-2 blockedby HD-1", output);
+            Assert.Contains("old on HD-2 blocking HD-1", output);
+            Assert.Contains("old on HD-1 blockedby HD-2", output);
+        }
+
         /// <summary>
         /// Compiles the program with Mono's mcs against the net48 HelpDesk libraries in the console host's build output, runs
         /// it under Mono with the arguments and returns its output lines.

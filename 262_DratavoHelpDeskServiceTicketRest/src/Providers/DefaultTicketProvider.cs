@@ -1106,7 +1106,8 @@ namespace Dratavo.HelpDesk.Service.Ticket.RestApi.Providers
                 var associationChanges = existingTicketAssociations.FirstOrDefault(association => association.TicketAssociationId == ticketAssociationId);
 
                 // This copy is taken before any field is changed. The OldValue of both Updated
-                // messages is built from it, so it must stay ahead of the edits below.
+                // messages is built from it, so it must stay ahead of the edits below; only a swap
+                // of the ends turns it too.
                 var oldAssociationModel = associationChanges == null ? null : associationChanges.ShallowCopy<TicketAssociationData, TicketAssociationData>(); 
 
                 if (associationChanges == null)
@@ -1161,6 +1162,12 @@ namespace Dratavo.HelpDesk.Service.Ticket.RestApi.Providers
                         string tempPrefixId = associationChanges.SourceIncidentPrefixedId;
                         associationChanges.SourceIncidentPrefixedId = associationChanges.DestinationIncidentPrefixedId;
                         associationChanges.DestinationIncidentPrefixedId = tempPrefixId;
+
+                        // The old copy is turned the same way, so the OldValue of each message
+                        // below is still the link as the ticket of that message saw it.
+                        oldAssociationModel.SourceIncidentPrefixedId = associationChanges.SourceIncidentPrefixedId;
+                        oldAssociationModel.DestinationIncidentPrefixedId = associationChanges.DestinationIncidentPrefixedId;
+                        oldAssociationModel.AssociationType = GetInverseAssociationName(oldAssociationModel.AssociationType);
                     }
                 }
 
