@@ -92,7 +92,7 @@ namespace Dratavo.Identity.Resources.Model
             // userName and userPassword are stored as given, with no null or empty check.
             UserName = userName;
             UserPassword = userPassword;
-            AuthenticationType = AuthenticationTypeEnum.ANONYMOUS;
+            AuthenticationType = AuthenticationTypeEnum.BASIC;
         }
         public int Id { get; set; }
         public ConnectionType ConnectionType { get; set; }
