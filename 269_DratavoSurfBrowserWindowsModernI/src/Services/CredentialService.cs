@@ -76,9 +76,6 @@ namespace Dratavo.SurfBrowser.WindowsModern.Implementation.Services
             if (this._credentialManager.ReadCredential(targetName, CredentialType.Generic, 0, out IntPtr credPtr))
             {
                 Credential credStruct = (Credential)Marshal.PtrToStructure(credPtr, typeof(Credential));
-                // The struct fields point into the native buffer, so the blob is read after this
-                // free.
-                this._credentialManager.FreeCredential(credPtr);
 
                 SecureString password = new SecureString();
                 // Rebuilds the password one UTF-16 character at a time from the blob length in
@@ -88,6 +85,10 @@ namespace Dratavo.SurfBrowser.WindowsModern.Implementation.Services
                     char c = (char)Marshal.ReadInt16(credStruct.CredentialBlob, i * 2);
                     password.AppendChar(c);
                 }
+
+                // The blob points into the native buffer, so the buffer is freed only after the
+                // password has been read from it.
+                this._credentialManager.FreeCredential(credPtr);
 
                 return new NetworkCredential(credStruct.UserName, password);
             }
