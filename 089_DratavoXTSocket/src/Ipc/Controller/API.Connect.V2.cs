@@ -21,7 +21,8 @@ public static class XTSocket
 
     /// <summary>
     /// Tries pipe and COM at once and returns whichever sets the shared variable last before the
-    /// wait ends. A result can be null when neither succeeds within the timeout.
+    /// wait ends; the other connection is disposed. A result can be null when neither succeeds
+    /// within the timeout.
     /// </summary>
     public static interfaces.Ipc Connect(string progId)
     {
@@ -34,7 +35,14 @@ public static class XTSocket
         Task<interfaces.Ipc> comTask = Task.Run(async () => ipc = await ConnectAsync(progId, IpcType.COM));
 
         Task.WaitAny(new Task[] { pipeTask, comTask}, Ipc.constants.Constants.CONNECTION_TIMEOUT);
-        return ipc;
+        interfaces.Ipc? connected = ipc;
+        // Any other connection made, by the other transport or after the wait, is disposed as soon
+        // as it is made, so only the returned one stays open.
+        foreach (Task<interfaces.Ipc> task in new[] { pipeTask, comTask })
+        {
+            task.ContinueWith(t => { if (t.Result != null && t.Result != connected) t.Result.Dispose(); }, TaskContinuationOptions.OnlyOnRanToCompletion);
+        }
+        return connected;
     }
 
     private static async Task<interfaces.Ipc> ConnectAsync(string progId, IpcType type)
