@@ -36,11 +36,8 @@ namespace Dratavo.CloudLink.Broker.Utils
                     return;
                 }
 
-                // TryAdd fails when the key already exists, so on this path the factory result is
-                // computed but never enqueued.
                 var newValue = updateValueFactory(key);
-                if (dictionary.TryAdd(key, new ConcurrentQueue<TValue>()))
-                    dictionary[key].Enqueue(newValue);
+                dictionary[key].Enqueue(newValue);
             }
             else
             {
