@@ -41,10 +41,7 @@ namespace Dratavo.CloudLink.Broker.Utils
             }
             else
             {
-                // If another thread adds the key between ContainsKey and TryAdd, TryAdd returns
-                // false and the value is dropped.
-                if (dictionary.TryAdd(key, new ConcurrentQueue<TValue>()))
-                    dictionary[key].Enqueue(value);
+                dictionary.GetOrAdd(key, new ConcurrentQueue<TValue>()).Enqueue(value);
             }
         }
     }
