@@ -640,9 +640,8 @@ namespace Dratavo.IoT.Installer.Common
                     X509KeyStorageFlags.PersistKeySet);
             }
 
-            // Store failures are logged and swallowed, so a caller such as
-            // ImportCertToStoreAndBind still goes on to bind the port even when the certificate
-            // never reached the store.
+            // Store failures are logged and thrown on, so a caller such as ImportCertToStoreAndBind
+            // never binds the port to a certificate that did not reach the store.
             try
             {
                 var store = new X509Store(storename, storelocation);
@@ -653,6 +652,7 @@ namespace Dratavo.IoT.Installer.Common
             catch (Exception ex)
             {
                 Log.Error(" addCertToStore: {EMessage}", ex.Message);
+                throw;
             }
         }
 
