@@ -729,6 +729,7 @@ public partial class CertificateHelper
         catch (Exception e)
         {
             Log.Error(" addCertToStore: {EMessage}", e.Message);
+            throw;
         }
     }
 
