@@ -43,6 +43,9 @@ public class ZebraUdpScanner
         var found = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         using var udp = new UdpClient(AddressFamily.InterNetwork);
         udp.Client.Bind(new IPEndPoint(IPAddress.Any, 0));
+        // Windows reports a probed address's port-unreachable answer as a reset on this socket,
+        // which would end listening early; SIO_UDP_CONNRESET turns that report off.
+        if (OperatingSystem.IsWindows()) udp.Client.IOControl(unchecked((int)0x9800000C), new byte[4], null);
 
         foreach (var ip in targets)
         {
