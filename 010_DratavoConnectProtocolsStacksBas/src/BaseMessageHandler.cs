@@ -1061,6 +1061,10 @@ namespace Dratavo.Connect.Protocols.Stacks.Base
             Log.Info($"Downloading portable installer package {installerPackageInfo.Sha256Hash} (size: {Math.Round(installerPackageInfo.Size / 1024d /1024, 1, MidpointRounding.AwayFromZero)} MB) from File Store...");
 
             var installerPackageStreamEncrypted = await this.StateObject.FileStoreModule.GetFileAsync(installerPackageInfo.Url, installerPackageInfo.Sha256Hash, this.StateObject.InstallerPackageDownloadTimeoutSeconds).ConfigureAwait(false);
+            if (installerPackageStreamEncrypted == null)
+            {
+                return (false, null, "Unable to run portable installer: Failed to download installer package from File Store");
+            }
             
             Log.Info($"Finished downloading portable installer package {installerPackageInfo.Sha256Hash} from File Store");
 
