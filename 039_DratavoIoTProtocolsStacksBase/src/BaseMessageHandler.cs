@@ -1057,6 +1057,10 @@ namespace Dratavo.IoT.Protocols.Stacks.Base
       // 5.0 MB.
       Log.Info($"Downloading portable installer package {installerPackageInfo.Sha256Hash} (size: {Math.Round(installerPackageInfo.Size / 1024d / 1024d, 1, MidpointRounding.AwayFromZero)} MB) from File Store...");
       var installerDownloadStream = await StateObject.FileStoreModule.GetFileAsync(installerPackageInfo.Url, installerPackageInfo.Sha256Hash, StateObject.InstallerPackageDownloadTimeoutSeconds).ConfigureAwait(false);
+      if (installerDownloadStream == null)
+      {
+        return (false, null, "Unable to run portable installer: Failed to download installer package from File Store");
+      }
       Log.Info($"Finished downloading portable installer package {installerPackageInfo.Sha256Hash} from File Store");
 
       // The hash is computed again over the downloaded bytes and compared with the expected value
