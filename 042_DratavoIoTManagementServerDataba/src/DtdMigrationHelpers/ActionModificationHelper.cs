@@ -149,10 +149,9 @@ namespace Dratavo.IoT.ManagementServer.Database.DtdMigrationHelpers
                             ruleJToken["actions"] = JToken.FromObject(actions);
 
                             rule.RuleJson = ruleJToken.ToString();
-                            // Called without a replacement map, so the removed arguments are still
-                            // appended under the same action id.
-                            var removedArgs = UpdateRulesText(rule, argToRemove.ActionId, argToRemove.Args);
-                            rule.RuleText += removedArgs;
+                            // Strips the removed arguments from the rule text; the clause it returns
+                            // is not appended, so they are dropped.
+                            UpdateRulesText(rule, argToRemove.ActionId, argToRemove.Args);
                         }
                     }
                 }
