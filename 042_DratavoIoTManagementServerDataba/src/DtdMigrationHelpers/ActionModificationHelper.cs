@@ -260,7 +260,7 @@ namespace Dratavo.IoT.ManagementServer.Database.DtdMigrationHelpers
 
         /// <summary>
         /// Removes every argument containing one of inputArgs from the rule text and returns them
-        /// as " AND target.actionId(args)".
+        /// as " AND target.actionId(args)", renamed by replacementInputArgs when it is given.
         /// </summary>
         private string UpdateRulesText(Rule rule, string actionId, List<string> inputArgs, Dictionary<string, string>? replacementInputArgs = null)
         {
@@ -311,8 +311,10 @@ namespace Dratavo.IoT.ManagementServer.Database.DtdMigrationHelpers
                         rule.RuleText = rule.RuleText.Replace(",,", ",");
                         rule.RuleText = rule.RuleText.Replace(",)", ")");
                         // Arguments from every parenthesised group are concatenated into one list,
-                        // with a comma only between those from the same group.
-                        returnValue.Append($"{arg}");
+                        // with a comma only between those from the same group; a moved argument
+                        // takes its new name from the replacement map.
+                        var inputArg = inputArgs.First(x => arg.Contains(x));
+                        returnValue.Append(replacementInputArgs != null ? arg.Replace(inputArg, replacementInputArgs[inputArg]) : arg);
                         count++;
                     }
 
