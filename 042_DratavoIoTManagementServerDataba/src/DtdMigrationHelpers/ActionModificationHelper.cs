@@ -306,10 +306,11 @@ namespace Dratavo.IoT.ManagementServer.Database.DtdMigrationHelpers
                             returnValue.Append(",");
                         }
                         // Replace removes every occurrence of the argument text, not just this
-                        // one; the next two lines tidy the leftover commas.
+                        // one; the next three lines tidy the leftover commas.
                         rule.RuleText = rule.RuleText.Replace(arg, "");
                         rule.RuleText = rule.RuleText.Replace(",,", ",");
                         rule.RuleText = rule.RuleText.Replace(",)", ")");
+                        rule.RuleText = rule.RuleText.Replace("(,", "(");
                         // Arguments from every parenthesised group are concatenated into one list,
                         // with a comma only between those from the same group; a moved argument
                         // takes its new name from the replacement map.
