@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.Json;
 using MethodBase = System.Reflection.MethodBase;
 using Dratavo.IoT.Common.Logging;
@@ -96,28 +97,29 @@ namespace Dratavo.IoT.ManagementServer.WebEntities
             }
         }
         /// <summary>
-        /// Merges an edited rule with the stored one, keyed by ActionId. If an ActionId appears
-        /// twice, the later entry wins. An empty secret input with SecretPresent true means "keep
-        /// the stored value", so the old input object replaces it.
+        /// Merges an edited rule with the stored one, keyed by ActionId and its occurrence, so the
+        /// second action with an ActionId is matched with the second stored one. An empty secret
+        /// input with SecretPresent true means "keep the stored value", so the old input object
+        /// replaces it.
         /// </summary>
         public static void ruleinput_Filter(List<ConditionActionView> old_ActionViews, List<ConditionActionView> new_ActionViews)
         {
-            var old_inputs = new Dictionary<string, IDictionary<string, InputView>>();
-            var new_inputs = new Dictionary<string, IDictionary<string, InputView>>();
+            var old_inputs = new Dictionary<(string, int), IDictionary<string, InputView>>();
+            var new_inputs = new Dictionary<(string, int), IDictionary<string, InputView>>();
 
             foreach (var item in old_ActionViews)
             {
-                old_inputs[item.ActionId] = item.Inputs;
+                old_inputs[(item.ActionId, old_inputs.Keys.Count(k => k.Item1 == item.ActionId))] = item.Inputs;
             }
 
             foreach (var actionView in new_ActionViews)
             {
-                new_inputs[actionView.ActionId] = actionView.Inputs;
+                new_inputs[(actionView.ActionId, new_inputs.Keys.Count(k => k.Item1 == actionView.ActionId))] = actionView.Inputs;
             }
 
             foreach (var newOuter in new_inputs)
             {
-                string actionId = newOuter.Key;
+                var actionId = newOuter.Key;
 
                 foreach (var newInner in newOuter.Value)
                 {
