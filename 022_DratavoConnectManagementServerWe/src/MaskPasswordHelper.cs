@@ -71,20 +71,20 @@ namespace Dratavo.Connect.ManagementServer.WebEntities
             new LazyLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
         /// <summary>
-        /// Merges returned rule actions with the stored ones, matched by ActionId. A later action
-        /// with the same ActionId overwrites an earlier one in both maps.
+        /// Merges returned rule actions with the stored ones, matched by ActionId and its
+        /// occurrence, so the second action with an ActionId is matched with the second stored one.
         /// </summary>
         public static void ruleinput_Filter(List<ConditionActionView> old_ActionViews,
             List<ConditionActionView> new_ActionViews)
         {
             var conditionActionView_inputs_old =
-                new Dictionary<string, IDictionary<string, InputView>>();
+                new Dictionary<(string, int), IDictionary<string, InputView>>();
             var conditionActionView_inputs_new =
-                new Dictionary<string, IDictionary<string, InputView>>();
+                new Dictionary<(string, int), IDictionary<string, InputView>>();
             foreach (var old_ActionView in old_ActionViews)
-                conditionActionView_inputs_old[old_ActionView.ActionId] = old_ActionView.Inputs;
+                conditionActionView_inputs_old[(old_ActionView.ActionId, conditionActionView_inputs_old.Keys.Count(k => k.Item1 == old_ActionView.ActionId))] = old_ActionView.Inputs;
             foreach (var new_ActionView in new_ActionViews)
-                conditionActionView_inputs_new[new_ActionView.ActionId] = new_ActionView.Inputs;
+                conditionActionView_inputs_new[(new_ActionView.ActionId, conditionActionView_inputs_new.Keys.Count(k => k.Item1 == new_ActionView.ActionId))] = new_ActionView.Inputs;
 
             foreach (var map in conditionActionView_inputs_new)
             {

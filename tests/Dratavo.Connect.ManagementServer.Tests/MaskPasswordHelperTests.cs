@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.Text.Json;
 using Dratavo.Connect.ManagementServer.WebEntities;
+using Dratavo.Connect.ManagementServer.WebEntities.RuleEntities;
 using Xunit;
 
 namespace Dratavo.Connect.ManagementServer.Tests;
@@ -15,5 +17,22 @@ public class MaskPasswordHelperTests
         var merged = MaskPasswordHelper.actioninput_Filter(stored, edited);
 
         Assert.Equal(3, JsonDocument.Parse(merged).RootElement.GetArrayLength());
+    }
+
+    [Fact]
+    public void RuleUpdateKeepsTheStoredSecretOfEachActionOfTheSameKind()
+    {
+        static ConditionActionView Webhook(string secret) => new()
+        {
+            ActionId = "webhook",
+            Inputs = new Dictionary<string, InputView> { ["token"] = new() { Id = "token", Values = secret == null ? [] : [secret], SecretPresent = true } },
+        };
+        var stored = new List<ConditionActionView> { Webhook("first"), Webhook("second") };
+        var edited = new List<ConditionActionView> { Webhook(null), Webhook(null) };
+
+        MaskPasswordHelper.ruleinput_Filter(stored, edited);
+
+        Assert.Equal(["first"], edited[0].Inputs["token"].Values);
+        Assert.Equal(["second"], edited[1].Inputs["token"].Values);
     }
 }
