@@ -209,9 +209,9 @@ namespace Dratavo.Connect.ManagementServer.WebEntities
         public static void set_SecretRule(List<ConditionActionView> ActionViews)
         {
             var conditionActionView_inputs =
-                new Dictionary<string, IDictionary<string, InputView>>();
+                new Dictionary<(string, int), IDictionary<string, InputView>>();
             foreach (var ActionView in ActionViews)
-                conditionActionView_inputs[ActionView.ActionId] = ActionView.Inputs;
+                conditionActionView_inputs[(ActionView.ActionId, conditionActionView_inputs.Keys.Count(k => k.Item1 == ActionView.ActionId))] = ActionView.Inputs;
 
             foreach (var conditionActionView_input in conditionActionView_inputs)
             foreach (var input in conditionActionView_input.Value)

@@ -276,21 +276,21 @@ namespace Dratavo.IoT.ManagementServer.WebEntities
 
         }
         /// <summary>
-        /// Marks every secret input of each action as holding a secret. When an ActionId is
-        /// duplicated, only the inputs of the last action with that id are touched.
+        /// Marks every secret input of each action as holding a secret, also when an ActionId is
+        /// duplicated.
         /// </summary>
         public static void set_SecretRule(List<ConditionActionView> ActionViews)
         {
-            var actionInputs = new Dictionary<string, IDictionary<string, InputView>>();
+            var actionInputs = new Dictionary<(string, int), IDictionary<string, InputView>>();
 
             foreach (var actionView in ActionViews)
             {
-                actionInputs[actionView.ActionId] = actionView.Inputs;
+                actionInputs[(actionView.ActionId, actionInputs.Keys.Count(k => k.Item1 == actionView.ActionId))] = actionView.Inputs;
             }
 
             foreach (var actionInput in actionInputs)
             {
-                string actionId = actionInput.Key;
+                var actionId = actionInput.Key;
 
                 foreach (var variableInput in actionInput.Value)
                 {

@@ -35,4 +35,20 @@ public class MaskPasswordHelperTests
         Assert.Equal(["first"], edited[0].Inputs["token"].Values);
         Assert.Equal(["second"], edited[1].Inputs["token"].Values);
     }
+
+    [Fact]
+    public void NewRuleMarksTheSecretOfEachActionOfTheSameKindAsPresent()
+    {
+        static ConditionActionView Webhook(string secret) => new()
+        {
+            ActionId = "webhook",
+            Inputs = new Dictionary<string, InputView> { ["token"] = new() { Id = "token", Values = [secret], SecretPresent = false } },
+        };
+        var actions = new List<ConditionActionView> { Webhook("first"), Webhook("second") };
+
+        MaskPasswordHelper.set_SecretRule(actions);
+
+        Assert.True(actions[0].Inputs["token"].SecretPresent);
+        Assert.True(actions[1].Inputs["token"].SecretPresent);
+    }
 }
