@@ -90,9 +90,9 @@ public sealed class JsonMessageFactory
     private JsonObject Build(IDictionaryDataType datatype)
     {
         JsonObject token = new();
-        ExpandToken(token, datatype.Name, datatype.KeyDataType);
-        // The key entry is stored under the dictionary's own name and the value entry under the
-        // value type's name.
+        ExpandToken(token, datatype.KeyDataType.Name, datatype.KeyDataType);
+        // The key entry is stored under the key type's name and the value entry under the value
+        // type's name.
         ExpandToken(token, datatype.ValueDataType.Name, datatype.ValueDataType);
         return token;
     }
