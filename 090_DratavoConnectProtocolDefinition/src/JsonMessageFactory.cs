@@ -83,7 +83,7 @@ public sealed class JsonMessageFactory
     private JsonObject Build(IDictionaryDataType datatype)
     {
         var token = new JsonObject();
-        ExpandToken(token, datatype.Name, datatype.KeyDataType);
+        ExpandToken(token, datatype.KeyDataType.Name, datatype.KeyDataType);
         ExpandToken(token, datatype.ValueDataType.Name, datatype.ValueDataType);
         return token;
     }
