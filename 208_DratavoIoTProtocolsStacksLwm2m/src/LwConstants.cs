@@ -41,6 +41,7 @@ namespace Dratavo.IoT.Protocols.Stacks.Lwm2m
             ErrorTuple.Add(Coap404NotFound, MessageStatus.NotFound);
             ErrorTuple.Add(Coap401Unauthorized, MessageStatus.Unauthorized);
             ErrorTuple.Add(Coap405MethodNotAllowed, MessageStatus.MethodNotAllowed);
+            ErrorTuple.Add(Coap406NotAcceptable, MessageStatus.BadRequest);
             ErrorTuple.Add(Coap400BadRequest, MessageStatus.BadRequest);
             ErrorTuple.Add(Coap409Conflict, MessageStatus.Conflict);
             ErrorTuple.Add(Coap501NotImplemented, MessageStatus.NotImplemented);
