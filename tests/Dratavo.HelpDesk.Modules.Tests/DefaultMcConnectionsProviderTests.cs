@@ -1,10 +1,5 @@
 using System;
-using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Threading.Tasks;
 using Xunit;
 
 namespace Dratavo.HelpDesk.Modules.Tests
@@ -18,7 +13,7 @@ namespace Dratavo.HelpDesk.Modules.Tests
         [Fact]
         public void UpdateStoresTheNewNameUrlAndSecret()
         {
-            string stored = RunUnderMono(@"
+            string stored = MonoProgram.Run(@"
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -76,23 +71,13 @@ public static class Program
         public Task<int> DeleteAsync(int? id) { throw new NotSupportedException(); }
         private static McConnectionsData Copy(McConnectionsData r) { return new McConnectionsData { Id = r.Id, ConnectionName = r.ConnectionName, AccessUrl = r.AccessUrl, ClientId = r.ClientId, ClientSecret = r.ClientSecret, GrantType = r.GrantType, Issuer = r.Issuer, Aliases = r.Aliases }; }
     }
-}");
+}", Config).LastOrDefault();
 
             Assert.Equal("West;https://west.example/MobiControl;new", stored);
         }
 
-        /// <summary>
-        /// Compiles the program with Mono's mcs against the net48 HelpDesk libraries in the console host's build output (with
-        /// the MobiControlConnections toggle on), runs it under Mono and returns its last output line.
-        /// </summary>
-        private static string RunUnderMono(string source)
-        {
-            string libraries = Path.Combine(Metadata("Root"), "107_DratavoHelpDeskHostingConsole", "bin", Metadata("Configuration"), "net48");
-            string directory = Directory.CreateTempSubdirectory("helpdesk-mcconnections").FullName;
-            try
-            {
-                File.WriteAllText(Path.Combine(directory, "Program.cs"), source);
-                File.WriteAllText(Path.Combine(directory, "Program.exe.config"), @"<?xml version=""1.0"" encoding=""utf-8""?>
+        // The program's config: the MobiControlConnections toggle on.
+        private const string Config = @"<?xml version=""1.0"" encoding=""utf-8""?>
 <configuration>
   <configSections>
     <section name=""featureToggles"" type=""Dratavo.HelpDesk.Framework.Core.FeatureToggleConfigCollection, Dratavo.HelpDesk.Framework.Core"" />
@@ -100,32 +85,6 @@ public static class Program
   <featureToggles>
     <add id=""MobiControlConnections"" enabled=""true"" />
   </featureToggles>
-</configuration>");
-                Run(directory, libraries, "mcs", new[] { "-out:Program.exe", "-lib:" + libraries, "-r:System.Net.Http.dll", "-r:System.Configuration.dll" }
-                    .Concat(Directory.GetFiles(libraries, "Dratavo.*.dll").Select(file => "-r:" + Path.GetFileName(file))).Append("Program.cs"));
-                string output = Run(directory, libraries, "mono", new[] { "Program.exe" });
-                return output.Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).LastOrDefault();
-            }
-            finally
-            {
-                Directory.Delete(directory, true);
-            }
-        }
-
-        private static string Run(string directory, string libraries, string program, IEnumerable<string> args)
-        {
-            var start = new ProcessStartInfo(program) { WorkingDirectory = directory, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
-            start.Environment["MONO_PATH"] = libraries;
-            foreach (string arg in args) start.ArgumentList.Add(arg);
-            using var process = Process.Start(start);
-            Task<string> error = process.StandardError.ReadToEndAsync();
-            string output = process.StandardOutput.ReadToEnd();
-            if (!process.WaitForExit(60000)) { process.Kill(); throw new TimeoutException(program + " did not finish"); }
-            if (process.ExitCode != 0) throw new InvalidOperationException(program + " failed: " + output + error.Result);
-            return output;
-        }
-
-        private static string Metadata(string key) =>
-            typeof(DefaultMcConnectionsProviderTests).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == key).Value;
+</configuration>";
     }
 }

@@ -1,10 +1,5 @@
 using System;
-using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Threading.Tasks;
 using Xunit;
 
 namespace Dratavo.HelpDesk.Modules.Tests
@@ -115,7 +110,7 @@ public static class Program
         [Fact]
         public void UpdatedLinkNamesTheOtherTicket()
         {
-            string[] output = RunUnderMono(UpdateProgram, "related", "HD-1", "resolves", "related", "HD-2", "resolvedby");
+            string[] output = MonoProgram.Run(UpdateProgram, null, "related", "HD-1", "resolves", "related", "HD-2", "resolvedby");
 
             Assert.Contains("returned on HD-1 HD-2 resolves", output);
             Assert.Contains("returned on HD-2 HD-1 resolvedby", output);
@@ -124,7 +119,7 @@ public static class Program
         [Fact]
         public void UpdatedLinkTypeIsStored()
         {
-            string[] output = RunUnderMono(UpdateProgram, "related", "HD-1", "resolves");
+            string[] output = MonoProgram.Run(UpdateProgram, null, "related", "HD-1", "resolves");
 
             Assert.Contains("stored HD-1 resolves HD-2", output);
         }
@@ -133,49 +128,11 @@ public static class Program
         public void TurnedLinkPublishesEachTicketsOldView()
         {
             // HD-1 blockedby HD-2 becomes HD-1 blocking HD-2, stored as HD-2 blockedby HD-1.
-            string[] output = RunUnderMono(UpdateProgram, "blockedby", "HD-1", "blocking");
+            string[] output = MonoProgram.Run(UpdateProgram, null, "blockedby", "HD-1", "blocking");
 
             Assert.Contains("stored HD-2 blockedby HD-1", output);
             Assert.Contains("old on HD-2 blocking HD-1", output);
             Assert.Contains("old on HD-1 blockedby HD-2", output);
         }
-
-        /// <summary>
-        /// Compiles the program with Mono's mcs against the net48 HelpDesk libraries in the console host's build output, runs
-        /// it under Mono with the arguments and returns its output lines.
-        /// </summary>
-        private static string[] RunUnderMono(string source, params string[] args)
-        {
-            string libraries = Path.Combine(Metadata("Root"), "107_DratavoHelpDeskHostingConsole", "bin", Metadata("Configuration"), "net48");
-            string directory = Directory.CreateTempSubdirectory("helpdesk-tickets").FullName;
-            try
-            {
-                File.WriteAllText(Path.Combine(directory, "Program.cs"), source);
-                Run(directory, libraries, "mcs", new[] { "-out:Program.exe", "-lib:" + libraries, "-r:System.Net.Http.dll", "-r:System.Configuration.dll" }
-                    .Concat(Directory.GetFiles(libraries, "Dratavo.*.dll").Select(file => "-r:" + Path.GetFileName(file))).Append("Program.cs"));
-                string output = Run(directory, libraries, "mono", args.Prepend("Program.exe"));
-                return output.Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
-            }
-            finally
-            {
-                Directory.Delete(directory, true);
-            }
-        }
-
-        private static string Run(string directory, string libraries, string program, IEnumerable<string> args)
-        {
-            var start = new ProcessStartInfo(program) { WorkingDirectory = directory, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
-            start.Environment["MONO_PATH"] = libraries;
-            foreach (string arg in args) start.ArgumentList.Add(arg);
-            using var process = Process.Start(start);
-            Task<string> error = process.StandardError.ReadToEndAsync();
-            string output = process.StandardOutput.ReadToEnd();
-            if (!process.WaitForExit(60000)) { process.Kill(); throw new TimeoutException(program + " did not finish"); }
-            if (process.ExitCode != 0) throw new InvalidOperationException(program + " failed: " + output + error.Result);
-            return output;
-        }
-
-        private static string Metadata(string key) =>
-            typeof(DefaultTicketProviderTests).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == key).Value;
     }
 }
